@@ -1,0 +1,9 @@
+/// <summary>
+/// Order used when listing aligned segments; none leaves them unsorted.
+/// </summary>
+public enum SortOrderOfAlignedSegments
+{
+    none,
+    descendingGoodness,
+    ascendingAudioTime
+}

@@ -1,0 +1,33 @@
+namespace Drasaren.WelEvaluator
+{
+    /// <summary>
+    /// Event that carries only a type, with no score reference; frets and actions come from a
+    /// freshly built JSON event object.
+    /// </summary>
+    class TypeOnlyEvaluatorEvent : EvaluatorEventBase
+    {
+        internal readonly InternalJsonObject eventData;
+        
+        internal TypeOnlyEvaluatorEvent(ExerciseEventType type) : base(null)
+        {
+            eventData = new JsonEventObject {
+                        type = type, };
+        }
+
+        public override IFretsAndActions FretsAndActions
+        {
+            get
+            {
+                return eventData;
+            }
+        }
+
+        public override ExerciseEventType Type
+        {
+            get
+            {
+                return eventData.type;
+            }
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace EventPreprocessing
+{
+  class cRFIGfe : GXfcBNe<VMIHYDB>
+  {
+    private readonly List<ExerciseAnnotation> collectedAnnotations;
+
+    public cRFIGfe(List<ExerciseAnnotation> collectedAnnotations)
+    {
+      this.collectedAnnotations = collectedAnnotations;
+    }
+
+    public override DZMQKcf ProcessOne(VMIHYDB eventBuilder)
+    {
+      // Annotations are parsed from the beat text and anchored at this event's start, so timing
+      // must already be set on the builder before this step runs.
+      eventBuilder.KBGLNXe = ExerciseAnnotation.Parse(eventBuilder.GpBeat.Text, eventBuilder.time.Start).ToList();
+      // A null list means annotations are only attached to the event and not gathered.
+      if (collectedAnnotations != null)
+        collectedAnnotations.AddRange(eventBuilder.KBGLNXe);
+      return eventBuilder;
+    }
+  }
+}

@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MusicRepresentations;
+using MusicScore;
+using Newtonsoft.Json;
+using Drasaren.WelEvaluator;
+
+/// Represents a performable event.
+public class ExerciseEvent : IFretsAndActions, IClienDataHolder, ITimed, IIntrusiveLinkedListNode<ExerciseEvent>, IFrets, IActions
+{
+    #region - Member variables -
+
+    // Constructors
+    ////////////////////////////////////////////////////////////////////////////
+    internal ExerciseEvent(InternalJsonObject jsonObject, ExerciseEvent previousEvent, bool makeCopiesOfArrayReferences)
+    {
+        ClientData = new ClientDataContainer(true, 4);
+
+        if (jsonObject.ScoreReference != null)
+        {
+            Notes       = jsonObject.ScoreReference.Notes;
+            TiedNotes   = jsonObject.ScoreReference.TiedNotes;
+            AllNotes    = jsonObject.ScoreReference.AllNotes;
+            ScoreRegion = Notes.Select(n => n.ScoreRegion).FirstOrDefault(s => s != null);
+        }
+
+        // A type of none is replaced by one inferred from the frets and actions, so Type is never
+        // left as none by this path unless the inference returns it.
+        if (jsonObject.type == ExerciseEventType.none)
+            Type = jsonObject.GetGeneralEvaluationTypeFromFretsAndActions();
+        else
+            Type = jsonObject.type;
+
+        Time                = jsonObject.time;
+        Name                = jsonObject.Name;
+        IsAutoPauseEvent    = jsonObject.annotations?.Any(el => el.IsAutoPauseAnnotation()) ?? false;
+        // FirstOrDefault yields null when no annotation has an onset, so GetOnsetAnnotation must
+        // accept a null receiver, as an extension method can.
+        OnsetNotation       = jsonObject.annotations?.FirstOrDefault(annotation => annotation.HasOnsetAnnotation()).GetOnsetAnnotation();
+        ChordStrumDirection = jsonObject.ChordStrumDirection;
+
+        // Cloning leaves the JSON object's arrays usable; moving takes them over through ref, so
+        // after this the JSON object's array fields must not be relied on.
+        if (makeCopiesOfArrayReferences)
+        {
+            DurationsPerNote = ReadonlyArray.Clone(jsonObject.durationsPerNote);
+            Frets            = ReadonlyArray.Clone(jsonObject.frets);
+            Fingers          = ReadonlyArray.Clone(jsonObject.fingers);
+            Actions          = ReadonlyArray.Clone(jsonObject.actions);
+
+            // Expressions stay null when the JSON has none, which GetBendExpressionIfAny reports
+            // as Expression.Invalid.
+            if (jsonObject.expressions != null)
+                Expressions = ReadonlyArray.Clone(jsonObject.expressions);
+        }
+        else
+        {
+            DurationsPerNote = ReadonlyArray.Move(ref jsonObject.durationsPerNote);
+            Frets            = ReadonlyArray.Move(ref jsonObject.frets);
+            Fingers          = ReadonlyArray.Move(ref jsonObject.fingers);
+            Actions          = ReadonlyArray.Move(ref jsonObject.actions);
+
+            if (jsonObject.expressions != null)
+                Expressions = ReadonlyArray.Move(ref jsonObject.expressions);
+        }
+
+        Annotations = jsonObject.annotations?.ToReadonlyArray();
+
+        // Linking happens at construction, so events must be built in time order, each given the
+        // one before it.
+        if (previousEvent != null)
+        {
+            previousEvent.NextEvent = this;
+            PreviousEvent           = previousEvent;
+
+            // An overlapping previous event is cut to end where this one starts: previous 1.0s to
+            // 2.5s and this one starting at 2.0s leaves previous at 1.0s to 2.0s.
+            if (previousEvent.Time.End > Time.Start)
+                previousEvent.Time = TimeRange.FromStartAndEnd(previousEvent.Time.Start, Time.Start);
+        }
+    }
+
+    /// <summary>
+    /// Sentinels sit one hour before and after zero with no duration and no neighbours, bounding
+    /// any list of real events placed between them.
+    /// </summary>
+    internal static readonly ExerciseEvent StartSentinel = new ExerciseEvent(new JsonEventObject() {time = TimeRange.FromStartAndDuration(TimeSpan.FromHours(-1), TimeSpan.Zero)}, null, default(bool));
+    internal static readonly ExerciseEvent EndSentinel = new ExerciseEvent(new JsonEventObject() {time = TimeRange.FromStartAndDuration(TimeSpan.FromHours(+1), TimeSpan.Zero)}, null, default(bool));
+
+	// IFretsAndActions
+    ////////////////////////////////////////////////////////////////////////////
+
+	ActionType IActions.this[int iString] => Actions[iString];
+
+	int IActions.Length => Actions.Length;
+
+	// IFrets
+	////////////////////////////////////////////////////////////////////////////
+
+	sbyte IFrets.this[int iString] => Frets[iString];
+
+	int IFrets.Length => Frets.Length;
+
+	public int StringCount => Frets.Length;
+
+	/// from 'time.Start'
+    public TimeSpan Onset => Time.Start;
+    public virtual TimeRange Time { get; private set; }
+
+    #endregion
+
+    public ClientDataContainer ClientData { get; private set; }
+
+    #region - IIntrusiveLinkedListNode<IExerciseEvent> -
+
+    public ExerciseEvent PreviousEvent { get; private set; }
+
+    ExerciseEvent IIntrusiveLinkedListNode<ExerciseEvent>.Previous => PreviousEvent;
+
+    public ExerciseEvent NextEvent { get; private set; }
+
+    ExerciseEvent IIntrusiveLinkedListNode<ExerciseEvent>.Next => NextEvent;
+
+    #endregion
+
+    /// <summary>
+    /// Default-constructed Expression has Type none, which is what makes Invalid and IsValid agree.
+    /// </summary>
+    public struct Expression
+    {
+	    public static readonly Expression Invalid = new Expression();
+
+	    public Expression(ExpressionType expressionType, float midiExtent)
+	    {
+		    Type       = expressionType;
+		    MidiExtent = midiExtent;
+	    }
+
+	    public readonly ExpressionType Type;
+	    public readonly float MidiExtent;
+
+	    public bool IsValid => Type != ExpressionType.none;
+    }
+
+    public readonly ExerciseEventType                        Type;
+    public readonly string                                   Name;
+    public readonly bool                                     IsAutoPauseEvent;
+    public readonly OnsetNotationType?                       OnsetNotation;
+    public readonly StrumDirection?                          ChordStrumDirection;
+    public readonly ReadonlyArray<TimeSpan>                  DurationsPerNote;
+    public readonly ReadonlyArray<sbyte>                     Frets;
+    public readonly ReadonlyArray<sbyte>                     Fingers;
+    public readonly ReadonlyArray<ActionType>                Actions;
+    public readonly ReadonlyArray<Expression>?               Expressions;
+    public readonly ReadonlyArray<ExerciseAnnotation>?       Annotations;
+    public readonly System.Collections.ObjectModel.ReadOnlyCollection<Note>  Notes;
+    public readonly System.Collections.ObjectModel.ReadOnlyCollection<Note>  TiedNotes;
+    public readonly System.Collections.ObjectModel.ReadOnlyCollection<Note>  AllNotes;
+    public readonly ScoreRegion ScoreRegion;
+
+    /// <summary>
+    /// Returns the first bend found in order; later bends are ignored.
+    /// </summary>
+    public Expression GetBendExpressionIfAny()
+    {
+	    if (Expressions.HasValue == false)
+		    return Expression.Invalid;
+
+	    for (var iExpression = 0; iExpression < Expressions.Value.Length; iExpression++)
+	    {
+		    var expression = Expressions.Value[iExpression];
+			if (expression.Type.IsBend())
+				return expression;
+	    }
+
+	    return Expression.Invalid;
+    }
+
+    /// <summary>
+    /// Needs a chord type, a non-empty name and more than one pitched string; Name must not be null
+    /// here.
+    /// </summary>
+    public bool ShouldDisplayAsChord() => Type == ExerciseEventType.chord && Name.Length > 0 && FretsAndActions.GetPitchedStringCount(this) > 1;
+}
+
+/// <summary>
+/// Two events are equal when their frets match; timing, actions and names play no part.
+/// </summary>
+public class ExerciseEventFretsEqualityComparer : IEqualityComparer<ExerciseEvent>
+{
+    public ExerciseEventFretsEqualityComparer()
+    {
+    }
+
+    public bool Equals(ExerciseEvent left, ExerciseEvent right)
+    {
+        if (right == null && left == null)
+            return true;
+
+        if (left == null || right == null)
+            return false;
+
+        return Frets.FretsAreEqual(left, right);
+    }
+
+    /// <summary>
+    /// Hash comes from the same fret identity that Equals compares, keeping equal events in the
+    /// same bucket.
+    /// </summary>
+    public int GetHashCode(ExerciseEvent obj) => Frets.UniqueIdForFrets(obj).GetHashCode();
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Implemented by objects that carry a ClientDataContainer.
+/// </summary>
+public interface IClienDataHolder 
+{
+    ClientDataContainer ClientData { get; }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Implemented by items that occupy a TimeRange.
+/// </summary>
+public interface ITimed
+{
+    TimeRange Time { get; }
+}

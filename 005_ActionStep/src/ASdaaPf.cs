@@ -1,0 +1,205 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MusicScore;
+using PhoneGuitarTab.Tablature.GuitarPro;
+using Beat = PhoneGuitarTab.Tablature.GuitarPro.Beat;
+using ChordDiagram = PhoneGuitarTab.Tablature.GuitarPro.ChordDiagram;
+using Note = PhoneGuitarTab.Tablature.GuitarPro.Note;
+
+public static class ASdaaPf
+{
+	/// <summary>
+	/// Returns an empty list when the track has no string tuning. Otherwise it returns one beat per
+	/// distinct fret pattern, keeping only beats whose chord name is empty.
+	/// </summary>
+	public static List<Beat> cMYLaKf(AXaBIBf exercise)
+	{
+		List<Beat> list = new List<Beat>();
+		if (exercise.Score.GetStringTuning(exercise.ExerciseTrackId) != null)
+		{
+			IEnumerable<TabEvent> enumerable = ASdaaPf.GetTabEvents(exercise);
+			list = ASdaaPf.KeepBeatsWithoutChordName(ASdaaPf.ToBeats(enumerable)).ToList<Beat>();
+		}
+		return list;
+	}
+
+	/// <summary>
+	/// GroupBy keeps groups in order of first appearance, so the first event with each fret pattern
+	/// wins and song order is preserved.
+	/// </summary>
+	private static IEnumerable<TabEvent> DistinctByFrets(List<TabEvent> tabEvents)
+	{
+		return from g in tabEvents
+		group g by ASdaaPf.GetFretsKey(g) into g
+		select g.First<TabEvent>();
+	}
+
+	public static sbyte[] LBYESPA(AXaBIBf exercise)
+	{
+		// Only a null exercise yields null.
+		if (exercise == null)
+		{
+			return null;
+		}
+		return exercise.Score.GetStringTuning(exercise.ExerciseTrackId).GetOldFormat();
+	}
+
+	private static IEnumerable<Beat> KeepBeatsWithoutChordName(IEnumerable<Beat> beats)
+	{
+		if (beats == null)
+		{
+			return null;
+		}
+		return beats.Where(new Func<Beat, bool>(ASdaaPf.HasNoChordName));
+	}
+
+	private static IEnumerable<Beat> ToBeats(IEnumerable<TabEvent> tabEvents)
+	{
+		return from g in tabEvents
+		select ASdaaPf.CreateBeat(g);
+	}
+
+	private static IEnumerable<TabEvent> GetTabEvents(AXaBIBf exercise)
+	{
+		Part part = exercise.Score.Parts[exercise.ExerciseTrackId];
+		MusicScoreTab musicScoreTab = MusicScoreTab.ConvertFromPart(part);
+		List<TabEvent> tabEventsInMeasureRange = musicScoreTab.GetTabEventsInMeasureRange(musicScoreTab.TabMeasures);
+		return ASdaaPf.DistinctByFrets(tabEventsInMeasureRange);
+	}
+
+	public static List<JSaXLSA> JcWXbaf(AXaBIBf exercise)
+	{
+		ExerciseLoader.Args args = new ExerciseLoader.Args(exercise.Score, exercise.AlignmentMetaDataInfo, exercise.ExerciseTrackId, exercise.Song.Instrument, exercise.StrummingDisplayMode).ForNativeFingering(exercise.Song.Instrument, exercise.Song.Level, exercise.Song.SongMeta.IsMelodyTranscribed, exercise.Song.IsUserSong);
+		ExerciseData exerciseData = ExerciseLoader.ScoreToExerciseEvents(args, false);
+		// Events are deduplicated by their frets, so a chord shape played many times yields one
+		// entry.
+		IEnumerable<ExerciseEvent> source = exerciseData.EnumerateEvents().Where(new Func<ExerciseEvent, bool>(ChordDiagramShower.IsEventValidForChordDiagram)).Distinct(new ExerciseEventFretsEqualityComparer());
+		IEnumerable<JSaXLSA> chords = source.Select(new Func<ExerciseEvent, JSaXLSA>(ASdaaPf.CreateChordEntry));
+		return chords.ToList<JSaXLSA>();
+	}
+
+	public static Dictionary<string, object> QSFUbAA(List<JSaXLSA> chords)
+	{
+		Dictionary<string, object> dictionary = new Dictionary<string, object>();
+		dictionary.Add("gamemode", "once");
+		dictionary.Add("gametype", "4");
+		dictionary.Add("time", (object)new List<object>{
+			new Dictionary<string, object>{{"unlimited","true"}}});
+		List<object> list = new List<object>();
+		foreach (JSaXLSA chord in chords)
+		{
+			ASdaaPf.FretOffset offset = new ASdaaPf.FretOffset();
+			sbyte[] array = chord.Frets.ToArray();
+			Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
+			dictionary2.Add("name", chord.ChordName);
+			offset.BaseFret = 0;
+			// Open (0) and muted (-1) strings are excluded, so they never widen the span or set
+			// the base fret.
+			List<sbyte> list2 = array.Where(new Func<sbyte, bool>(ASdaaPf.IsFretted)).ToList<sbyte>();
+			if (list2.Count > 0)
+			{
+				sbyte b = list2.Min();
+				sbyte b2 = list2.Max();
+				// Shapes whose fretted notes span more than 3 frets are left out of the chord
+				// list. For example, frets 5 to 9 give a span of 4 and are skipped.
+				if ((int)(b2 - b) > 3)
+				{
+					continue;
+				}
+				// When every fretted note is at fret 4 or lower, the diagram stays at the nut
+				// (base 0). Otherwise the lowest fretted note becomes the base, so frets 5, 7, 7
+				// give base 5.
+				offset.BaseFret = ((b2 <= 4) ? 0 : b);
+			}
+			List<object> list3 = array.Select(new Func<sbyte, int>(offset.ToRelativeFret)).Cast<object>().ToList<object>();
+			dictionary2.Add("fret", offset.BaseFret);
+			dictionary2.Add("frets", list3);
+			list.Add(dictionary2);
+		}
+		dictionary.Add("chords", list);
+		return dictionary;
+	}
+
+	private static string GetFretsKey(TabEvent tabEvent)
+	{
+		// Notes are joined with no separator, and the order of the notes is part of the key.
+		return string.Join(string.Empty, (from note in tabEvent.Frets.Notes
+		select ASdaaPf.NoteToString(note)).ToArray<string>());
+	}
+
+	private static bool HasNoChordName(Beat beat)
+	{
+		return string.IsNullOrEmpty(GuitarProFileTool.GetChordNameFromDiagram(beat.ChordDiagram));
+	}
+
+	private static Beat CreateBeat(TabEvent tabEvent)
+	{
+		Beat beat = new Beat();
+		List<Note> list = new List<Note>(tabEvent.Frets.Notes.Count);
+		foreach (TabNote tabNote in ((IEnumerable<TabNote>)tabEvent.Frets.Notes))
+		{
+			Note note = new Note();
+			// A muted string is stored as fret -1, the same marker used for unused strings below.
+			note.FretNumber = ((!tabNote.StringAndFret.IsMuted) ? tabNote.StringAndFret.Fret : -1);
+			note.StringIndex = tabNote.StringAndFret.StringIndex;
+			list.Add(note);
+		}
+		beat.Notes = list.ToArray();
+		// Must run after Notes is assigned and before the loop, which reads FingeringLeftHand from
+		// each note.
+		TabFingers.CreateChordFingerings(beat);
+		sbyte[] array = new sbyte[6];
+		sbyte[] array2 = new sbyte[6];
+		// The layout is fixed at six strings. Positions past the last note get -1 and are flagged
+		// unused, and notes beyond the sixth are ignored.
+		for (int i = 0; i < 6; i++)
+		{
+			if (i < beat.Notes.Length)
+			{
+				array[i] = (sbyte)beat.Notes[i].FretNumber;
+				array2[i] = (sbyte)beat.Notes[i].FingeringLeftHand;
+				beat.Strings[i] = true;
+			}
+			else
+			{
+				array[i] = -1;
+				array2[i] = -1;
+				beat.Strings[i] = false;
+			}
+		}
+		if (tabEvent.Frets != null && tabEvent.Frets.Harmony != null)
+		{
+			beat.ChordDiagram = new ChordDiagram();
+			beat.ChordDiagram.Name = tabEvent.Frets.Harmony.GetDisplayString();
+		}
+		return beat;
+	}
+
+	private static JSaXLSA CreateChordEntry(ExerciseEvent exerciseEvent)
+	{
+		return new JSaXLSA(exerciseEvent);
+	}
+
+	private static bool IsFretted(sbyte fret)
+	{
+		return fret > 0;
+	}
+
+	private static string NoteToString(TabNote note)
+	{
+		return note.StringAndFret.ToString();
+	}
+
+	private sealed class FretOffset
+	{
+		internal int BaseFret;
+
+		internal int ToRelativeFret(sbyte fret)
+		{
+			// The base fret maps to 1. With base 5, fret 7 becomes 3. Open and muted strings pass
+			// through unchanged, as do all frets when the base is 0.
+			return (int)((this.BaseFret > 0 && fret > 0) ? (fret - (sbyte)this.BaseFret + 1) : fret);
+		}
+	}
+}

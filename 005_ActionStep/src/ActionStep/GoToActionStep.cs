@@ -1,0 +1,25 @@
+using System.Collections;
+using System.Collections.Generic;
+
+namespace ActionStep
+{
+    public class GoToActionStep : ActionStep
+    {
+		string MenuName;
+
+        public GoToActionStep (Dictionary<string, object> actionStepDefinition) : base(actionStepDefinition)
+        {
+            MenuName = DictionaryUtils.Get<string>(actionStepDefinition, "name", false, null);
+        }
+    
+        public override IEnumerator Run (Database database = null)
+        {
+            UnityEngine.Debug.Log( "GoTo event: " + MenuName);
+
+            // The name is sent as an event to the menu navigator FSM, and the step ends in the
+            // same frame without waiting for navigation.
+            PrivarenMenuManager.SendMenuNavigatorFSMEvent(MenuName);
+            yield break;
+        }
+    }
+}

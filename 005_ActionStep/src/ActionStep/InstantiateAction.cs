@@ -1,0 +1,48 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace ActionStep
+{
+    public class InstantiateAction : ActionStep
+    {
+	    string parentName;
+	    string resourcesPath;
+
+	    public InstantiateAction (Dictionary<string, object> actionStepDefinition) : base(actionStepDefinition)
+	    {
+	        parentName = DictionaryUtils.Get<string>(actionStepDefinition, "parent", false, null);
+	        resourcesPath = DictionaryUtils.Get<string>(actionStepDefinition, "path", false, null);
+	    }
+
+		public override IEnumerator Run (Database database = null)
+		{
+			Debug.Log( "Instantiating: " + resourcesPath);
+
+			GameObject parent = GameObject.Find(parentName);
+			if (parent == null)
+			{
+				Debug.LogWarning("Couldn't find parent " + parentName);
+			}
+			else
+			{
+				// The path is relative to a Resources folder, without extension. "as" yields null
+				// when the clone isn't a GameObject.
+				GameObject go = GameObject.Instantiate(Resources.Load(resourcesPath)) as GameObject;
+				if (go == null)
+				{
+					Debug.LogWarning("Couldn't instantiate " + resourcesPath);
+				}
+				else
+				{
+					go.transform.parent = parent.transform;
+					// Scale is reset to 1 after reparenting, because assigning transform.parent
+					// keeps world scale and so changes local scale.
+					go.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+				}
+			}
+
+			yield break;
+		}
+    }
+}

@@ -1,0 +1,58 @@
+using System.Collections;
+using UnityEngine;
+
+namespace ActionStep.Mission
+{
+    public class ToggleLoadingCurtainAction : UriActionStep
+    {
+        public ToggleLoadingCurtainAction(System.Collections.Generic.Dictionary<string, object> data) : base(data)
+        {
+        }
+
+        /// <summary>
+        /// Completes the current task if there is one and finishes in a single step.
+        /// </summary>
+        public override IEnumerator Run(object caller)
+        {
+            UnityEngine.Debug.Log("Completing task.");
+            if (ABTestingManager.CurrentTask != null)
+            {
+                ABTestingManager.CurrentTask.CompleteProgress();
+            }
+            yield break;
+        }
+    }
+
+    public class ShowMissionAction : UriActionStep
+    {
+        private string _missionId;
+
+        public ShowMissionAction(System.Collections.Generic.Dictionary<string, object> data) : base(data)
+        {
+            // The id is read once at construction; a missing key is handled by Web.Response.Get.
+            _missionId = Web.Response.Get<string>(data, "missionId");
+        }
+
+        public override IEnumerator Run(object caller)
+        {
+            UnityEngine.Debug.Log("Starting mission " + _missionId);
+            
+            var syllabus = ABTestingManager.CurrentSyllabus;
+            // Without a syllabus or a matching mission, the step logs a warning and ends without
+            // opening a page.
+            if (syllabus == null)
+            {
+                UnityEngine.Debug.LogWarning("There is no sillabus!");
+                yield break;
+            }
+            
+            var mission = syllabus.GetMissionById(_missionId);
+            if (mission == null)
+            {
+                UnityEngine.Debug.LogWarning("Couldn't find mission " + _missionId + " in the current sillabus.");
+                yield break;
+            }
+            MissionMenuPage.Show(mission);
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace ActionStep
+{
+    public class PlaySoundAction : ActionStep
+    {
+	    int soundEnum;
+
+	    public PlaySoundAction (Dictionary<string, object> actionStepDefinition) : base(actionStepDefinition)
+	    {
+	        soundEnum = DictionaryUtils.Get<int>(actionStepDefinition, "sound", false, 0);
+	    }
+
+	    public override IEnumerator Run (Database database = null)
+    	{
+			Debug.Log( "Play sound: " + soundEnum);
+            // The integer is cast directly to the sound enum, so it depends on the enum's numeric
+            // values. A missing key gives 0.
+            FabricManager.PlayFabricSound((FabricManager.Sound)soundEnum, 1f, false);
+            yield break;
+	    }
+	}
+
+}

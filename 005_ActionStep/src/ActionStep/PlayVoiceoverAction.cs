@@ -1,0 +1,33 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace ActionStep
+{
+	public class PlayVoiceoverAction : ActionStep
+	{
+		string voiceoverName;
+
+		public string Name
+		{
+			get
+			{
+				return voiceoverName;
+			}
+		}
+	
+	    public PlayVoiceoverAction (Dictionary<string, object> actionStepDefinition) : base(actionStepDefinition)
+	    {
+	    	voiceoverName = DictionaryUtils.Get<string>(actionStepDefinition, "name", false, null);
+	    }
+
+		public override IEnumerator Run (Database database = null)
+		{
+			Debug.Log("Play voiceover: " + voiceoverName);
+			// Returns at once; the step doesn't wait for the voiceover to finish.
+			VoiceoverManager.PlayVoiceover(voiceoverName);
+			yield break;
+		}
+	}
+
+}

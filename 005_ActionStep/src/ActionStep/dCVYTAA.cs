@@ -1,0 +1,54 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+using ActionStep;
+
+namespace ActionStep
+{
+	/// <summary>
+	/// InstantiatePrefab action step.
+	/// </summary>
+	public class dCVYTAA: TQcfdCe
+	{
+		string parentName;
+		string prefabPath;
+		
+		public dCVYTAA(Dictionary<string, object> parameters): base(parameters)
+		{
+			parentName = MBNPBZe.Get<string>(parameters, "parent");
+			prefabPath = MBNPBZe.Get<string>(parameters, "path");
+		}
+		
+		/// <summary>
+		/// Run action step.
+		/// </summary>
+		public override IEnumerator Run(object context)
+		{
+			Debug.Log("Instantiating: " + prefabPath);
+			GameObject parent = GameObject.Find(parentName);
+			// A missing parent skips loading, so no unparented instance is ever created.
+			if (parent == null)
+			{
+				Debug.LogWarning("Couldn't find parent " + parentName);
+			}
+			else
+			{
+				// The path is relative to a Resources folder. An asset that is not a GameObject
+				// makes the cast give null.
+				GameObject instance = Object.Instantiate(Resources.Load(prefabPath)) as GameObject;
+				if (instance == null)
+				{
+					Debug.LogWarning("Couldn't instantiate " + prefabPath);
+				}
+				else
+				{
+					instance.transform.parent = parent.transform;
+					// Reset after parenting, because assigning the parent keeps world scale and
+					// would fold the parent's scale into the local scale.
+					instance.transform.localScale = new Vector3(1, 1, 1);
+				}
+			}
+			yield break;
+		}
+	}
+}

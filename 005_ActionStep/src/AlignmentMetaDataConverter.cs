@@ -1,0 +1,34 @@
+using System;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Converters;
+using MusicRepresentations.Utils;
+using UnityEngine;
+
+public class AlignmentMetaDataConverter : CustomCreationConverter<AlignmentMetaData>
+{
+
+    /// <summary>
+    /// Never used, because ReadJson builds and populates the instance itself.
+    /// </summary>
+    public override AlignmentMetaData Create(Type objectType)
+    {
+        throw new NotSupportedException();
+    }
+
+    public override object ReadJson(JsonReader reader, Type objectType, object existingValue,  JsonSerializer serializer) {
+        JToken jArr = JToken.ReadFrom(reader);
+        try {
+             // This is only reading alignerVersion 0.2.
+             if((string) jArr["alignerVersion"] != "0.2")
+                return null;
+            
+            var target = new AlignmentMetaData();
+            // The payload sits under "data", beside the version field.
+            serializer.Populate(jArr["data"].CreateReader(), target);
+                return target;
+        } catch {
+            return null;
+        }
+    }
+}

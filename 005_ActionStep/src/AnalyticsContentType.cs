@@ -1,0 +1,8 @@
+/// <summary>
+/// Song is 0, Task is 1.
+/// </summary>
+public enum AnalyticsContentType
+{
+	Song, 	
+	Task  
+}

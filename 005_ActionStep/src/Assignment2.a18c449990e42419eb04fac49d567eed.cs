@@ -1,0 +1,38 @@
+internal class ProductOfferTable
+{
+	public ProductOfferTable()
+	{
+	}
+	/// <summary>
+	/// Sixteen entries: four instruments, two product keys, EUR and USD each, every entry with its
+	/// own offer id.
+	/// </summary>
+	private static readonly System.Collections.Generic.IList<ProductOfferEntry> Entries = new System.Collections.Generic.List<ProductOfferEntry>
+	{
+		new ProductOfferEntry(Instrument.GUITAR, "EUR", cJHcUGA.YadICHA(false), "12"), new ProductOfferEntry(Instrument.GUITAR, "USD", cJHcUGA.YadICHA(false), "11"), new ProductOfferEntry(Instrument.GUITAR, "EUR", cJHcUGA.OOGXGNB(false), "10"), new ProductOfferEntry(Instrument.GUITAR, "USD", cJHcUGA.OOGXGNB(false), "9"), new ProductOfferEntry(Instrument.DRUMS, "EUR", cJHcUGA.YadICHA(false), "8"), new ProductOfferEntry(Instrument.DRUMS, "USD", cJHcUGA.YadICHA(false), "5"), new ProductOfferEntry(Instrument.DRUMS, "EUR", cJHcUGA.OOGXGNB(false), "7"), new ProductOfferEntry(Instrument.DRUMS, "USD", cJHcUGA.OOGXGNB(false), "6"), new ProductOfferEntry(Instrument.VOICE, "EUR", cJHcUGA.YadICHA(false), "13"), new ProductOfferEntry(Instrument.VOICE, "USD", cJHcUGA.YadICHA(false), "14"), new ProductOfferEntry(Instrument.VOICE, "EUR", cJHcUGA.OOGXGNB(false), "16"), new ProductOfferEntry(Instrument.VOICE, "USD", cJHcUGA.OOGXGNB(false), "15"), new ProductOfferEntry(Instrument.BASS, "EUR", cJHcUGA.YadICHA(false), "4"), new ProductOfferEntry(Instrument.BASS, "USD", cJHcUGA.YadICHA(false), "3"), new ProductOfferEntry(Instrument.BASS, "EUR", cJHcUGA.OOGXGNB(false), "1"), new ProductOfferEntry(Instrument.BASS, "USD", cJHcUGA.OOGXGNB(false), "2")
+	};
+	/// <summary>
+	/// Returns the first entry that matches for the current profile instrument, so list order
+	/// decides when two keys both appear in one product name; null when nothing matches.
+	/// </summary>
+	public string GetOfferId(string productName, string currency)
+	{
+		string result = null;
+		for (int i = 0; i < Entries.Count; i++)
+		{
+			result = Entries[i].GetOfferId(ProfileManager.CurrentInstrument, productName, currency);
+			if (result != null)
+			{
+				return result;
+			}
+		}
+		// Reached only when no entry matched, so this is always null.
+		return result;
+	}
+}
+public class AssignmentPlaceholder
+{
+	public AssignmentPlaceholder()
+	{
+	}
+}

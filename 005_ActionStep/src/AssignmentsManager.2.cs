@@ -1,0 +1,236 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using BestHTTP;
+using UnityEngine;
+
+public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEfA
+{
+	public class AssignmentsResponse
+	{
+		public AssignmentsResponse()
+		{
+		}
+		public List<XOIfWUA> Assignments { get; set; }
+	}
+
+	private const int refreshDelay = 300;
+
+	public List<XOIfWUA> Assignments { get; private set; }
+
+	public float LastUpdate => lastUpdate;
+
+	public int IncompleteCount
+	{
+		get
+		{
+			if (Assignments == null)
+			{
+				return 0;
+			}
+			// Completion below 1 counts as unfinished, so three assignments at 0.5, 1 and 0 give a
+			// count of 2.
+			return Assignments.Count((XOIfWUA assignment) => assignment.Completion < 1f);
+		}
+	}
+
+	private Coroutine fetchingRoutine;
+
+	private Dictionary<string, int> assignmentDictionary = new Dictionary<string, int>();
+
+	private float lastUpdate = float.NegativeInfinity;
+
+	public event Action AssignmentsUpdatedEvent;
+
+	public event Action<ZQDCOZe.KfLEJNA, ZQDCOZe.cGEJbQe> DependencyUpdatedEvent;
+
+	public void Awake()
+	{
+		RegisterSingleton();
+		ProfileManager.OnProfileUpdated += ProfileManager_OnProfileUpdated;
+		SillabusManager.OnSillabusLoadFinished += SillabusManager_OnSillabusLoadFinished;
+	}
+
+	public void OnDestroy()
+	{
+		ProfileManager.OnProfileUpdated -= ProfileManager_OnProfileUpdated;
+		SillabusManager.OnSillabusLoadFinished -= SillabusManager_OnSillabusLoadFinished;
+		UnregisterSingleton();
+	}
+
+	public void TryFetchAssignments()
+	{
+		if (SingletonBehaviour<ProfileManager>.Instance.LoggedIn())
+		{
+			// Stopping the old loop before starting a new one keeps a single five-minute poll
+			// running per login.
+			if (fetchingRoutine != null)
+			{
+				SingletonBehaviour<CoroutineRunner>.Instance.StopCoroutine(fetchingRoutine);
+			}
+			fetchingRoutine = SingletonBehaviour<CoroutineRunner>.Instance.StartCoroutine(FetchAssignmentsRoutine());
+		}
+	}
+
+	private IEnumerator FetchAssignmentsRoutine()
+	{
+		while (true)
+		{
+			FcMAUWB request = new FcMAUWB("/assignments", HTTPMethods.Post);
+			request.Execute<AssignmentsResponse>(OnFetchAssignmentsFinished);
+			// Stamped when the request is sent, not when the response arrives, and also when it
+			// later fails.
+			lastUpdate = Time.time;
+			// Matches refreshDelay (300 seconds); the loop ends only when the coroutine is
+			// stopped.
+			yield return new WaitForSeconds(300f);
+		}
+	}
+
+	public void OnFetchAssignmentsFinished(bQZfdef<AssignmentsResponse> response)
+	{
+		if (!response.IsSuccess)
+		{
+			Debug.LogWarning("Could not fetch assignments! " + response);
+			OnDependencyUpdate(ZQDCOZe.cGEJbQe.Failure);
+			return;
+		}
+		// Lessons from the previous list are locked before the list is replaced, so missions
+		// dropped from the new list do not stay unlocked.
+		UnlockMissions(isUnlocked: false);
+		Assignments = response.Data.Assignments;
+		TopMenuPage<AssignmentsMenuPage>.NotificationHandler.NotificationCount = IncompleteCount;
+		// The index map is rebuilt with the list; Add throws on a duplicate id, which stops the
+		// rest of this handler, including the unlock.
+		assignmentDictionary.Clear();
+		for (int i = 0; i < Assignments.Count; i++)
+		{
+			assignmentDictionary.Add(Assignments[i].Id, i);
+		}
+		OnDependencyUpdate(ZQDCOZe.cGEJbQe.Success);
+		UnlockMissions(isUnlocked: true);
+		OnAssignmentsChanged();
+	}
+
+	private void UnlockMissions(bool isUnlocked)
+	{
+		VeOPTIf syllabus = GAVQdQA.CurrentSyllabus;
+		if (syllabus == null)
+		{
+			return;
+		}
+		if (Assignments == null)
+		{
+			return;
+		}
+		for (int i = 0; i < Assignments.Count; i++)
+		{
+			string text = Assignments[i].LTKNSde();
+			if (text == null)
+			{
+				continue;
+			}
+			// Assignments whose link names no mission in the current syllabus are skipped.
+			DBWBAAA mission = syllabus.DLVLMaf(text);
+			if (mission != null)
+			{
+				mission.aIPPeOf(isUnlocked);
+			}
+		}
+	}
+
+	/// <summary>
+	/// A profile change locks and clears the old student's assignments before refetching, so
+	/// nothing of theirs shows while the request is in flight.
+	/// </summary>
+	private void ProfileManager_OnProfileUpdated(bSGBNZf profile)
+	{
+		UnlockMissions(isUnlocked: false);
+		Assignments = null;
+		OnAssignmentsChanged();
+		TryFetchAssignments();
+	}
+
+	/// <summary>
+	/// The syllabus may load after assignments arrived; unlocking then was a no-op, so it is
+	/// repeated here.
+	/// </summary>
+	private void SillabusManager_OnSillabusLoadFinished(bool success)
+	{
+		UnlockMissions(isUnlocked: true);
+	}
+
+	public void NavigateToAssignmentTarget(XOIfWUA assignment)
+	{
+		if (!assignment.CanLink)
+		{
+			return;
+		}
+		// Switching instrument returns without opening anything; the created
+		// AssignmentInstrumentSwitch holds the assignment for the later step.
+		if (ProfileManager.CurrentInstrument != assignment.Instrument)
+		{
+			SwitchInstrument(assignment);
+			return;
+		}
+		string text = assignment.ReQNMLf();
+		if (assignment.QIWSVCe() == "Mission")
+		{
+			MissionMenuPage.Show(text);
+		}
+		else if (assignment.QIWSVCe() == "Song")
+		{
+			TWbWBff song = SingletonBehaviour<SongDataManager>.Instance.GetSong(text);
+			if (song != null)
+			{
+				SongDetailsMenuBase<SongOverviewMenuPage>.Show(song, "Assignment");
+				return;
+			}
+			// The song is not cached, so it is loaded with a modal waiting screen; a null result
+			// just closes the screen.
+			GenericWaitingScreen.StartWaiting(base.gameObject, "Loading song...", isModal: true);
+			QcBKSCe.PSeSPOe(text, delegate(TWbWBff loadedSong)
+			{
+				GenericWaitingScreen.StopWaiting(base.gameObject);
+				if (loadedSong != null)
+				{
+					SongDetailsMenuBase<SongOverviewMenuPage>.Show(loadedSong, "Assignment");
+				}
+			});
+		}
+	}
+
+	private void SwitchInstrument(XOIfWUA assignment)
+	{
+		GameObject gameObject = DXDXQJB.CreateGameObjectWithComponent<AssignmentInstrumentSwitch>();
+		AssignmentInstrumentSwitch component = gameObject.GetComponent<AssignmentInstrumentSwitch>();
+		component.Assignment = assignment;
+		SingletonBehaviour<ProfileManager>.Instance.SwitchInstrument(assignment.Instrument);
+	}
+
+	public XOIfWUA GetAssignment(string id)
+	{
+		if (assignmentDictionary.ContainsKey(id))
+		{
+			return Assignments[assignmentDictionary[id]];
+		}
+		return null;
+	}
+
+	public void OnDependencyUpdate(ZQDCOZe.cGEJbQe status)
+	{
+		if (this.DependencyUpdatedEvent != null)
+		{
+			this.DependencyUpdatedEvent(ZQDCOZe.KfLEJNA.Assignments, status);
+		}
+	}
+
+	private void OnAssignmentsChanged()
+	{
+		if (this.AssignmentsUpdatedEvent != null)
+		{
+			this.AssignmentsUpdatedEvent();
+		}
+	}
+}

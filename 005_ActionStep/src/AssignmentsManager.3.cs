@@ -1,0 +1,272 @@
+using BestHTTP;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+/// <summary>
+/// A singleton that the latest constructor sets and Dispose clears. It fetches assignments every
+/// 300 seconds while the current profile is a student.
+/// </summary>
+public class AssignmentsManager : cRCGEfA, IDisposable
+{
+    public class AssignmentsResponse
+    {
+        public List<XOIfWUA> Assignments
+        {
+            get;
+            set;
+        }
+    }
+
+    private const int RefreshIntervalSeconds = 300;
+
+    private Coroutine refreshCoroutine;
+
+    private static AssignmentsManager instance;
+
+    public event Action AssignmentsUpdatedEvent;
+
+    public event Action<ZQDCOZe.KfLEJNA, ZQDCOZe.cGEJbQe> DependencyUpdatedEvent;
+
+    public List<XOIfWUA> Assignments
+    {
+        get;
+        private set;
+    }
+
+    public int IncompleteCount
+    {
+        get
+        {
+            if (Assignments == null)
+            {
+                return 0;
+            }
+
+            return Assignments.Count(IsIncomplete);
+        }
+    }
+
+    private Dictionary<string, int> assignmentIndexById = new Dictionary<string, int>();
+
+    public static AssignmentsManager Instance
+    {
+        get
+        {
+            return instance;
+        }
+    }
+
+    public AssignmentsManager()
+    {
+        instance = this;
+        UFDFAKf.OnProfileUpdated += OnProfileUpdated;
+        SyllabusManager.OnSyllabusLoadFinished += OnSyllabusLoadFinished;
+    }
+
+    public void Dispose()
+    {
+        UFDFAKf.OnProfileUpdated -= OnProfileUpdated;
+        SyllabusManager.OnSyllabusLoadFinished -= OnSyllabusLoadFinished;
+        instance = null;
+    }
+
+    public void StartRefreshing()
+    {
+        // Stopping the old loop keeps a single refresh running. Each restart sends a request
+        // immediately.
+        if (refreshCoroutine != null)
+        {
+            SingletonBehaviour<CoroutineRunner>.Instance.StopCoroutine(refreshCoroutine);
+        }
+
+        refreshCoroutine = SingletonBehaviour<CoroutineRunner>.Instance.StartCoroutine(RefreshRoutine());
+    }
+
+    private IEnumerator RefreshRoutine()
+    {
+        // The loop ends once there is no profile or it is not a student. Only StartRefreshing,
+        // which runs on every profile update, starts it again.
+        while (LegacySingleton<UFDFAKf>.Instance.Current != null && LegacySingleton<UFDFAKf>.Instance.Current.IsStudent)
+        {
+            FcMAUWB request = new FcMAUWB("/assignments", HTTPMethods.Post, null, false);
+            // The response arrives asynchronously. The next request goes out after 300 seconds
+            // whether or not this one has returned.
+            request.Execute<AssignmentsResponse>(OnAssignmentsFetched);
+            yield return new WaitForSeconds(300f);
+        }
+    }
+
+    public void OnAssignmentsFetched(bQZfdef<AssignmentsResponse> response)
+    {
+        // On failure, the previous list and id index are kept.
+        if (!response.IsSuccess)
+        {
+            Debug.LogWarning("Could not fetch assignments! " + response);
+            OnDependencyUpdate(ZQDCOZe.cGEJbQe.Failure);
+            return;
+        }
+
+        // Flags from the old list are cleared before it is replaced, so topics that are no longer
+        // assigned lose their flag. The new list's flags are set after.
+        SetSyllabusTopicsAssigned(false);
+        Assignments = response.Data.Assignments;
+        TopMenuPage<AssignmentsMenuPage>.NotificationHandler.NotificationCount = IncompleteCount;
+        assignmentIndexById.Clear();
+        for (int i = 0; i < Assignments.Count; i++)
+        {
+            // Add throws on a duplicate Id, which skips the Success update, the flags and the
+            // event.
+            assignmentIndexById.Add(Assignments[i].Id, i);
+        }
+
+        OnDependencyUpdate(ZQDCOZe.cGEJbQe.Success);
+        SetSyllabusTopicsAssigned(true);
+        RaiseAssignmentsUpdated();
+    }
+
+    private void SetSyllabusTopicsAssigned(bool assigned)
+    {
+        FXQSCCf currentSyllabus = GAVQdQA.CurrentSyllabus;
+        if (currentSyllabus == null)
+        {
+            return;
+        }
+
+        if (Assignments == null)
+        {
+            return;
+        }
+
+        for (int i = 0; i < Assignments.Count; i++)
+        {
+            string syllabusTopicId = Assignments[i].LTKNSde();
+            if (syllabusTopicId != null)
+            {
+                DBWBAAA topic = currentSyllabus.YGedSHA(syllabusTopicId);
+                if (topic != null)
+                {
+                    topic.aIPPeOf(assigned);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The list is dropped and fetched again at once for the new profile. Old flags are cleared
+    /// first while the list is still set.
+    /// </summary>
+    private void OnProfileUpdated(bSGBNZf profile)
+    {
+        SetSyllabusTopicsAssigned(false);
+        Assignments = null;
+        RaiseAssignmentsUpdated();
+        StartRefreshing();
+    }
+
+    /// <summary>
+    /// A syllabus that loads after the fetch needs its topics flagged from the current list.
+    /// </summary>
+    private void OnSyllabusLoadFinished(bool success)
+    {
+        SetSyllabusTopicsAssigned(true);
+    }
+
+    public void OpenAssignment(XOIfWUA assignment)
+    {
+        if (!assignment.CanLink)
+        {
+            return;
+        }
+
+        if (UFDFAKf.LegacyCurrentInstrument != assignment.Instrument)
+        {
+            // A true result means the paywall is shown, and the switch then waits for its
+            // callback.
+            if (LegacySingleton<HHDGaDf>.Instance.ShowHardPaywallForStudent(() =>
+            {
+                SwitchInstrumentForAssignment(assignment);
+            }))
+            {
+                return;
+            }
+
+            SwitchInstrumentForAssignment(assignment);
+            return;
+        }
+
+        string contentId = assignment.ReQNMLf();
+        // Content types other than Mission and Song are ignored.
+        if (assignment.QIWSVCe() == "Mission")
+        {
+            MissionMenuPage.Show(contentId);
+        }
+        else if (assignment.QIWSVCe() == "Song")
+        {
+            // A song already in the syllabus opens directly. Otherwise it is loaded behind a
+            // waiting screen.
+            TWbWBff song = SingletonBehaviour<SongDataManager>.Instance.GetSyllabusSong(contentId);
+            if (song != null)
+            {
+                QeCeIMB.RcFTKdB(song, "Assignment", false);
+                return;
+            }
+            GenericWaitingScreen.StartWaiting(this, "Loading song...", false, null);
+            QcBKSCe.PSeSPOe(contentId, delegate (TWbWBff loadedSong)
+            {
+                // The waiting screen is stopped before either outcome.
+                GenericWaitingScreen.StopWaiting(this);
+                if (loadedSong != null)
+                {
+                    QeCeIMB.RcFTKdB(loadedSong, "Assignment", false);
+                }
+                else
+                {
+                    GenericErrorPopup.Show("The song does not exist anymore", null);
+                }
+            });
+        }
+    }
+
+    private void SwitchInstrumentForAssignment(XOIfWUA assignment)
+    {
+        GameObject gameObject = DXDXQJB.CreateGameObjectWithComponent<AssignmentInstrumentSwitch>(null);
+        var component = gameObject.GetComponent<AssignmentInstrumentSwitch>();
+        component.Assignment = assignment;
+        LegacySingleton<UFDFAKf>.Instance.SwitchInstrument(assignment.Instrument, null);
+    }
+
+    public XOIfWUA GetAssignment(string assignmentId)
+    {
+        if (assignmentIndexById.ContainsKey(assignmentId))
+        {
+            return Assignments[assignmentIndexById[assignmentId]]; 
+        }
+        // An unknown id returns null.
+        return null;
+    }
+
+    public void OnDependencyUpdate(ZQDCOZe.cGEJbQe state)
+    {
+        if (this.DependencyUpdatedEvent != null)
+        {
+            this.DependencyUpdatedEvent(ZQDCOZe.KfLEJNA.Assignments, state);
+        }
+    }
+
+    private void RaiseAssignmentsUpdated()
+    {
+        if (this.AssignmentsUpdatedEvent != null)
+        {
+            this.AssignmentsUpdatedEvent();
+        }
+    }
+
+    private static bool IsIncomplete(XOIfWUA assignment)
+    {
+        // Anything below 1 counts as incomplete, e.g. 0.99.
+        return assignment.Completion < 1f;
+    }
+}

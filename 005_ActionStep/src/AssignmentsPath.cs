@@ -1,0 +1,15 @@
+public class AssignmentsPath : DeepLinkPath
+{
+    public AssignmentsPath() { }
+    public AssignmentsPath(string assignmentId) { AssignmentId = assignmentId; }
+
+    public string AssignmentId { get; private set; }
+
+    public override void Follow(string origin)
+    {
+        // Only students get the assignments page, and other profiles get nothing.
+        if (!LegacySingleton<UFDFAKf>.Instance.Current.IsStudent) return;
+
+        SimpleMenuPageBase<AssignmentsMenuPage>.Show();
+    }
+}

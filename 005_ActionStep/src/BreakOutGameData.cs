@@ -1,0 +1,13 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// NumRows of zero selects the built-in first level. Steps is passed on to GetNoteRange as an
+/// array.
+/// </summary>
+public class BreakOutGameData : MinigameGameData {
+  public int NumRows { get; set; }
+  public int NumCols { get; set; }
+  public IntervalRange VoiceRangeFrom { get; set; }
+  public List<int> Steps { get; set; }
+}

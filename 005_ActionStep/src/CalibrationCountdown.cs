@@ -1,0 +1,56 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class CalibrationCountdown : InputCalibration
+{
+	private const int CountdownStartPoint = 3;
+
+	private int prevCount;
+
+	private NativeAudioClip tickSoundClip;
+
+	private void OnEnable()
+	{
+		PhaseStartTime = Time.realtimeSinceStartup;
+		Wobbling = false;
+	}
+
+	private void Awake()
+	{
+		tickSoundClip = AudioEngine.Instance.CreateClip(AudioEngineExtensions.SFX.ButtonClick);
+	}
+
+	private void OnDestroy()
+	{
+		((NativeWrapper)tickSoundClip).Dispose();
+	}
+
+	private void Update()
+	{
+		// Counts 3, 2, 1, one second each, with the cast truncating. At 1.4 s elapsed it shows 2.
+		int num = 3 - (int)(Time.realtimeSinceStartup - PhaseStartTime);
+		if (num > 0)
+		{
+			// Text, tick sound and wobble are set once per number, not every frame.
+			if (num != prevCount)
+			{
+				// Font size grows per number: 100, 110, 120.
+				int num2 = 100 + (3 - num) * 10;
+				SetInstructionText(InstructionMessage, num.ToString(), Color.yellow, 0f, 0f, num2);
+				tickSoundClip.Play(1f, false, false);
+				prevCount = num;
+				DoWobble = Wobble(InstructionMessage.gameObject, 0.5f, 0.9f, 1.1f);
+			}
+			if (!Wobbling)
+			{
+				StartCoroutine(DoWobble);
+			}
+		}
+		else
+		{
+			// At zero the stage hides itself and advances.
+			InputCalibration.HideGameObject(gameObject);
+			CalibrationPanel.GoToNoNextStage();
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses only the alpha, applied to the whole group. RGB is ignored.
+/// </summary>
+public class CanvasGroupColorSettable : ColorSettable {
+    public CanvasGroup canvasGroup;
+    public CanvasGroupColorSettable(CanvasGroup cg) {
+        canvasGroup = cg;
+    }
+    public void SetColor(Color newColor) {
+        canvasGroup.alpha = newColor.a;
+    }
+}

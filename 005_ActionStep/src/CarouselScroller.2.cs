@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class CarouselScroller : AutoScrollingSnappingScrollView
+{
+    public CarouselSlide SlidePrefab;
+
+	public CarouselScroller()
+	{
+	}
+	
+	protected override void Awake()
+	{
+		base.Awake();
+		// The scene's default items are replaced only if at least one slide has entries. Otherwise
+		// they stay.
+		if (LCTRNGA.UCVDdYB.CarouselData.Values.Any(slide => slide.Value.Count > 0))
+		{
+			foreach (var itemView in ItemViews)
+			{
+				Destroy(itemView.gameObject);
+			}
+			ItemViews.Clear();
+			InstantiateSlides(LCTRNGA.UCVDdYB.CarouselData);
+		}
+	}
+
+    private void InstantiateSlides(Dictionary<int, SNPVYfB<Dictionary<string, string>>> carouselData)
+    {
+        // Slides appear in ascending key order.
+        foreach (var pair in carouselData.OrderBy(entry => entry.Key))
+        {
+            var dictionary = pair.Value.Value;
+
+            // The single & makes both lookups run. The loop stops at the first slide with neither
+            // key, so later slides are not shown.
+            if (!dictionary.TryGetValue("title", out string title) & !dictionary.TryGetValue("subtitle", out string subtitle))
+                break;
+
+            var obj = Instantiate(SlidePrefab, ScrollRect.content, false);
+            obj.SetTexts(title, subtitle);
+            ItemViews.Add(obj.transform);
+        }
+        // The scroll view is refreshed after slides are added.
+        UpdateItems();
+    }
+}

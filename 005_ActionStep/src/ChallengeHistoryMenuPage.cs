@@ -1,0 +1,24 @@
+public class ChallengeHistoryMenuPage : TopMenuPage<ChallengeHistoryMenuPage>
+{
+    public static void Show(TSTZZMB challenge)
+    {
+        TopMenuPage<ChallengeHistoryMenuPage>.Show();
+        PreviousChallengeMenuPage.Show(challenge);
+    }
+
+    public ChallengeHistoryListView HistoryListView;
+
+    protected override void Close()
+    {
+        base.Close();
+
+        // Waits 1 s after closing. If the page was reopened in that time, its banners are kept.
+        CoroutineRunner.Instance.WaitThen(1f, () =>
+        {
+            if (Visible.Value == false)
+            {
+                HistoryListView.UnloadUnusedAssets(all: true);
+            }
+        });
+    }
+}

@@ -1,0 +1,50 @@
+public class ChallengePath : DeepLinkPath
+{
+    /// <summary>
+    /// A bare "challenge" link opens the current challenge.
+    /// </summary>
+    public ChallengePath()                { ChallengeKeyOrId = "current"; }
+    public ChallengePath(string challengeKeyOrId)  { ChallengeKeyOrId = challengeKeyOrId; }
+    public ChallengePath(string challengeKeyOrId, string songId) 
+    {
+        ChallengeKeyOrId = challengeKeyOrId;
+        SongId = songId;
+    }
+
+    public string ChallengeKeyOrId { get; private set; }
+    public string SongId { get; private set; }
+
+    public TSTZZMB Challenge { get; private set; }
+
+    public override void Follow(string origin)
+    {
+        if (string.IsNullOrEmpty(ChallengeKeyOrId))
+        {
+            Log.Warning("No challenge key or ID to follow.");
+            return;
+        }
+
+        switch (ChallengeKeyOrId)
+        {
+            case "history":
+                SimpleMenuPageBase<ChallengeHistoryMenuPage>.Show();
+                break;
+            case "current":
+                SimpleMenuPageBase<CurrentChallengeMenuPage>.Show();
+                break;
+            default:
+                // Any other value is treated as a challenge id and fetched, and the song id, if
+                // present, is played afterwards.
+                LoadChallenge(ChallengeKeyOrId, SongId);
+                break;
+        }
+    }
+
+    protected override void OnGetChallengeFinished(TSTZZMB challenge, string songId = null)
+    {
+        base.OnGetChallengeFinished(challenge, songId);
+
+        // Read by ResumeChallenge to replay this challenge once an instrument switch completes.
+        Challenge = challenge;
+    }
+}

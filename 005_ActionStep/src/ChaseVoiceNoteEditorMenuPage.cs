@@ -1,0 +1,199 @@
+using UnityEngine;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine.UI;
+
+/// <summary>
+/// Editor page that builds an ExerciseData step by step; each section or message row maps to one
+/// StepData, and each note row to one MidiInfoData, so removal can find the data.
+/// </summary>
+public class ChaseVoiceNoteEditorMenuPage : AnimatedMenuPage<ChaseVoiceNoteEditorMenuPage>
+{
+    [SerializeField]
+    private RectTransform playArea;
+    [SerializeField]
+    private InputField filenameInput;
+    [SerializeField]
+    private RectTransform buttonsArea;
+    [SerializeField]
+    private ChaseEditorNote editorNotePrefab;
+    [SerializeField]
+    private ChaseSectionEditor chaseSectionPrefab;
+
+    private ExerciseData exerciseData;
+    private MidiInfoData currentMidiInfo;
+    private List<MidiInfoData> midiInfo;
+
+
+    private List<Button> buttonsCreated;
+
+    private bool insideSection;
+    private ChaseSectionEditor currentSection;
+    private StepData currentStep;
+    private Dictionary<ChaseSectionEditor, StepData> sectionMap;
+    private Dictionary<ChaseEditorNote, MidiInfoData> notesMap;
+
+    private const string SectionTitleText = "Section Title"; 
+    private const string MessageTitleText = "Message"; 
+    private const string HarmonyText = "Harmony"; 
+
+    public static void Show()
+    {
+        ChaseVoiceNoteEditorMenuPage e = CreateInstance();
+        e.ShowInstance();
+    }
+
+    void ShowInstance()
+    {
+        // Fresh data and maps on every show, so a reopened editor never carries steps from an
+        // earlier session.
+        exerciseData = new ExerciseData();
+        exerciseData.Steps = new List<StepData>();
+        sectionMap = new Dictionary<ChaseSectionEditor, StepData>();
+        notesMap = new Dictionary<ChaseEditorNote, MidiInfoData>();
+
+        Open();
+    }
+
+    public void OnCreateNotePressed()
+    {
+        // Notes only attach to the section created most recently; after a message is added there
+        // is no open section and this does nothing.
+        if (!insideSection)
+        {
+            return;
+        }
+
+        // The harmony flag comes from the current section's step type, so the popup matches how
+        // the section was created.
+        VideoEditorChaseNotePopupMenuPage.Show(currentMidiInfo, currentStep.Type == StepData.StepType.PlayHarmonyAndWaitTarget, AddNote);
+    }
+
+    public void AddNote(string text, MidiInfoData midiInfo)
+    {
+        // Clears any pending note info even when nothing is added, so a cancelled or late popup
+        // leaves no stale value behind.
+        if (midiInfo == null || !insideSection || currentStep == null)
+        {
+            currentMidiInfo = null;
+            return;
+        }
+
+        /// Add prefab to scene map
+        ChaseEditorNote newNote = currentSection.RectTransform.InstantiateAndPrepare(editorNotePrefab, false);
+        newNote.Initialize(text, currentSection, this.RemoveNote);
+        currentStep.MidiInfo.Add(midiInfo);
+        notesMap.Add(newNote, midiInfo);
+        currentMidiInfo = null;
+    }
+
+    public void OnCreateSectionPressed()
+    {
+        TextPopupMenuPage.Show(SectionTitleText, true, HarmonyText, CreateSection);
+    }
+
+    public void OnTestExercisePressed()
+    { 
+        // With no steps there is nothing to play, so the test run is skipped.
+        if (exerciseData.Steps.Count > 0)
+        {
+            ChaseVoiceNoteMenuPage.ShowStandalone(exerciseData, true);
+        }
+    }
+
+    private void CreateSection(string title, bool harmony)
+    {
+        ChaseSectionEditor newSection = buttonsArea.InstantiateAndPrepare(chaseSectionPrefab, false);
+        newSection.Initialize(title, RemoveSection, true);
+        currentStep = new StepData();
+        // The popup switch decides whether the step plays harmony before waiting for the target.
+        currentStep.Type = harmony ? StepData.StepType.PlayHarmonyAndWaitTarget : StepData.StepType.PlayAndWaitTarget;
+        currentStep.SectionTitle = title;
+        currentStep.MidiInfo = new List<MidiInfoData>();
+        exerciseData.Steps.Add(currentStep);
+        sectionMap.Add(newSection, currentStep);
+        insideSection = true;
+        currentSection = newSection;
+    }
+
+    public void OnCreateMessagePressed()
+    {
+        TextPopupMenuPage.Show(MessageTitleText, false, string.Empty, CreateMessage);
+    }
+
+    /// <summary>
+    /// The harmony flag is ignored; the message popup is shown without a switch.
+    /// </summary>
+    private void CreateMessage(string title, bool harmony)
+    {
+        ChaseSectionEditor newSection = buttonsArea.InstantiateAndPrepare(chaseSectionPrefab, false);
+        newSection.Initialize(title, RemoveMessage, false);
+        currentStep = new StepData();
+        currentStep.Type = StepData.StepType.InfoMessage;
+        currentStep.MessageInfo = new List<MessageInfoData>();
+        exerciseData.Steps.Add(currentStep);
+        sectionMap.Add(newSection, currentStep);
+        // A message closes the open section, so later notes need a new section first.
+        insideSection = false;
+        currentSection = null;
+        MessageInfoData newMessage = new MessageInfoData();
+        newMessage.Text = title;
+        currentStep.MessageInfo.Add(newMessage);
+    }
+
+    public void RemoveNote(ChaseSectionEditor section, ChaseEditorNote note)
+    {
+        // The note is destroyed even when it is not in the maps; only mapped notes update the step
+        // data.
+        if (this.sectionMap.ContainsKey(section) && this.notesMap.ContainsKey(note))
+        {
+            StepData stepData = this.sectionMap[section];
+            MidiInfoData midiInfoData = this.notesMap[note];
+            // Map entries stay after removal; only the step's MidiInfo list changes.
+            stepData.MidiInfo.Remove(midiInfoData);
+        }
+
+        Destroy(note.gameObject);
+    }
+
+    /// <summary>
+    /// Deleting a section removes its step, and the notes saved with it, from the exercise.
+    /// </summary>
+    public void RemoveSection(ChaseSectionEditor section)
+    {
+        if (this.sectionMap.ContainsKey(section))
+        {
+            StepData stepData = this.sectionMap[section];
+            this.exerciseData.Steps.Remove(stepData);
+        }
+
+        Destroy(section.gameObject);
+    }
+
+    public void RemoveMessage(ChaseSectionEditor section)
+    {
+        if (this.sectionMap.ContainsKey(section))
+        {
+            StepData stepData = this.sectionMap[section];
+            this.exerciseData.Steps.Remove(stepData);
+        }
+
+        Destroy(section.gameObject);
+    }
+
+    public void OnSaveDataPressed()
+    {
+        string filename = this.filenameInput.text;
+        // An empty name writes nothing and keeps the page open.
+        if (filename != null && filename.Length > 0)
+        {
+            string content = Newtonsoft.Json.JsonConvert.SerializeObject(this.exerciseData);
+            string songsPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
+            // Saved as "<name>.json" on the user's desktop; a file with the same name is
+            // overwritten.
+            string filePath = string.Format("{0}/{1}.json", songsPath, filename);
+            File.WriteAllText(filePath, content);
+            OnBackPressed();
+        }
+    }
+}

@@ -1,0 +1,37 @@
+public class CollectionPath : DeepLinkPath
+{
+    public CollectionPath() { }
+    public CollectionPath(string collectionKeyOrId)   { CollectionKeyOrId = collectionKeyOrId; }
+
+    public string CollectionKeyOrId { get; private set; }
+
+    public override void Follow(string origin)
+    {
+        // A bare "collection" link opens the song menu.
+        if (string.IsNullOrEmpty(CollectionKeyOrId))
+        {
+            SimpleMenuPageBase<SongMenuPage>.Show();
+        }
+        else
+        {
+            switch (CollectionKeyOrId)
+            {
+                // Only these keys open a collection, and "user" and "my" both show the user's
+                // songs.
+                case "user":
+                case "my":
+                    ShowCollection(JNRAcHf.MySongs, "My Songs");
+                    break;
+                case "history":
+                    ShowCollection(JNRAcHf.SongsHistory, "History");
+                    break;
+                case "discover":
+                    ShowCollection(JNRAcHf.TopSongs, "Discover", true);
+                    break;
+                case "favorites":
+                    ShowCollection(JNRAcHf.SongsFavorites, "Favorites");
+                    break;
+            }
+        }
+    }
+}

@@ -1,0 +1,367 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using BestHTTP;
+using Fab.SongPlayerV1;
+using Newtonsoft.Json;
+using P31Extensions;
+
+/// <summary>
+/// Every fetch reports failure by passing null to onCompleted rather than an empty list, so callers
+/// must handle null.
+/// </summary>
+public static class CollectionsApi {
+    
+    /// <summary>
+    /// These match the query parameter names that GetCollectionItems writes as literals.
+    /// </summary>
+    public static string KeyMaxLevel = "max_level";
+    public static string KeyMinLevel = "min_level";
+
+    /// <summary>
+    /// Group fetches go through their own requester. Items, user collections, create and search
+    /// share the second one. Smart items, update, delete, add and remove call Execute on the
+    /// request itself.
+    /// </summary>
+    private static QAJYaPe groupsRequester = new QAJYaPe();
+    private static QAJYaPe requester = new QAJYaPe();
+
+    /// <summary>
+    /// onCompleted is always invoked, so it must not be null.
+    /// </summary>
+    public static void GetCollectionGroups(FMEfSJe page, System.Action<List<BfFfcNe>> onCompleted) {
+        FcMAUWB request = new FcMAUWB("/content/{instrument}/collection/groups", HTTPMethods.Get, null, false);
+
+        request.fDVGBNA("instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument));
+        request.VTWTFDB("no_items", true);
+        // Sends the enum member name in lower case, e.g. FMEfSJe.MySongs becomes "mysongs", so
+        // renaming a member changes what the server receives.
+        request.VTWTFDB("page_ids", page.ToString().ToLower());
+
+        groupsRequester.Execute<CollectionGroupsResult>(request, delegate(bQZfdef<CollectionGroupsResult> response) {
+            OnCollectionGroupsReceived(response, onCompleted);
+        });
+    }
+
+    private static void OnCollectionGroupsReceived(bQZfdef<CollectionGroupsResult> response, System.Action<List<BfFfcNe>> onCompleted) {
+
+        if (!response.IsSuccess) {
+            Debug.LogError("Could not get song collection groups: " + response);
+            onCompleted(null);
+            return;
+        }
+
+        onCompleted(response.Data.Groups);
+    }
+
+
+    /// <summary>
+    /// minLevel 0 or less and maxLevel 15 or more mean no bound, and that filter is left out. E.g.
+    /// 0 and 15 send neither, while 3 and 10 send both.
+    /// </summary>
+    public static void GetCollectionItems(YGGFOMA collection, int skip, int count, int minLevel, int maxLevel, System.Action<List<JeXQQaB>> onCompleted) {
+        FcMAUWB request = new FcMAUWB("/content/collections/{collection_id}/items", HTTPMethods.Get, null, false);
+
+        request.fDVGBNA("collection_id", collection.Id);
+        request.VTWTFDB("skip", skip);
+        request.VTWTFDB("count", count);
+
+        if (minLevel > 0) {
+            request.VTWTFDB("min_level", minLevel);
+        }
+
+        if (maxLevel < 15) {
+            request.VTWTFDB("max_level", maxLevel);
+        }
+
+        requester.Execute<CollectionItemsResult>(request, delegate(bQZfdef<CollectionItemsResult> response) {
+            OnCollectionItemsReceived(response, collection, onCompleted);
+        });
+    }
+
+    /// <summary>
+    /// ToApiString throws for an unmapped algorithm before any request is built. The collection is
+    /// only used to tag the returned song items.
+    /// </summary>
+    public static void GetSmartCollectionItems(JNRAcHf algorithm, YGGFOMA collection, int skip, int count, Dictionary<string, object> extraParameters, System.Action<List<JeXQQaB>> onCompleted) {
+        FcMAUWB request = new FcMAUWB("/content/collections/smart/items", HTTPMethods.Post, null, false);
+
+        request.VTWTFDB("algorithm_id", ToApiString(algorithm));
+        request.VTWTFDB("instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument));
+        request.VTWTFDB("skip", skip);
+        request.VTWTFDB("count", count);
+
+        // Extra parameters are added after the fixed ones, with keys and values passed as given.
+        if (extraParameters != null) {
+            foreach (var parameter in extraParameters) {
+                request.VTWTFDB(parameter.Key, parameter.Value);
+            }
+        }
+
+        request.Execute<CollectionItemsResult>(delegate(bQZfdef<CollectionItemsResult> response) {
+            OnCollectionItemsReceived(response, collection, onCompleted);
+        });
+    }
+
+    /// <summary>
+    /// On success, Items may be null and is passed through as null.
+    /// </summary>
+    private static void OnCollectionItemsReceived(bQZfdef<CollectionItemsResult> response, YGGFOMA collection, System.Action<List<JeXQQaB>> onCompleted) {
+
+        if (!response.IsSuccess) {
+            Debug.LogError("Could not get collection items: " + response);
+            onCompleted(null);
+        } else {
+
+            if (response.Data.Items != null) {
+                foreach(var item in response.Data.Items) {
+                    // Only song items get the collection id stamped onto their details, so later
+                    // code can tell which collection the song was opened from. Song items are
+                    // expected to carry SongDetails.
+                    if (item.Type == WTNQEUf.Song) {
+						
+						item.SongDetails.CollectionId = collection.Id;
+                    }
+                }
+            }
+
+            onCompleted(response.Data.Items);
+
+        }
+    }
+
+    public static void GetUserCollections(System.Action<List<BEHAEDA>> onCompleted) {
+        FcMAUWB request = new FcMAUWB("/content/{instrument}/collections/my", HTTPMethods.Get, null, false);
+
+        request.fDVGBNA("instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument));
+        request.VTWTFDB("no_items", true);
+
+        requester.Execute<UserCollectionsResult>(request, delegate(bQZfdef<UserCollectionsResult> response) {
+            OnUserCollectionsReceived(response, onCompleted);
+        });
+    }
+
+    private static void OnUserCollectionsReceived(bQZfdef<UserCollectionsResult> response, System.Action<List<BEHAEDA>> onCompleted) {
+
+        if (!response.IsSuccess) {
+            Debug.LogError("Could not get user collections: " + response);
+            onCompleted(null);
+            return;
+        }
+
+        onCompleted(response.Data.Collections);
+    }
+
+    /// <summary>
+    /// The callback receives the new collection's id, or null on failure.
+    /// </summary>
+    public static void CreateCollection(YGGFOMA collection, System.Action<string> onCompleted) {
+        FcMAUWB request = new FcMAUWB("/content/{instrument}/collections", HTTPMethods.Post, null, false);
+
+        request.fDVGBNA("instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument));
+        request.VTWTFDB("title", collection.Title);
+        request.VTWTFDB("description", collection.Description);
+        request.VTWTFDB("public", collection.Public);
+
+        requester.Execute<CreateCollectionResult>(request, delegate(bQZfdef<CreateCollectionResult> response) {
+            OnCollectionCreated(response, onCompleted);
+        });
+    }
+
+    public static void UpdateCollection(YGGFOMA collection, System.Action<bool> onCompleted) {
+        FcMAUWB request = new FcMAUWB("/content/collections/{collection_id}", HTTPMethods.Put, null, false);
+
+        request.fDVGBNA("collection_id", collection.Id);
+        request.VTWTFDB("title", collection.Title);
+        request.VTWTFDB("description", collection.Description);
+        request.VTWTFDB("public", collection.Public);
+
+        request.Execute(delegate(ESeTfQB response) {
+            OnRequestCompleted(response, onCompleted);
+        });
+    }
+
+    public static void DeleteCollection(YGGFOMA collection, System.Action<bool> onCompleted) {
+        FcMAUWB request = new FcMAUWB("/content/collections/{collection_id}", HTTPMethods.Delete, null, false);
+
+        request.fDVGBNA("collection_id", collection.Id);
+
+        request.Execute(delegate(ESeTfQB response) {
+            OnRequestCompleted(response, onCompleted);
+        });
+    }
+
+    /// <summary>
+    /// Adds one song as a typed item DTO. Removal sends bare item id strings to the same path with
+    /// DELETE.
+    /// </summary>
+    public static void AddSongToCollection(YGGFOMA collection, TWbWBff song, System.Action<bool> onCompleted = null) {
+        FcMAUWB request = new FcMAUWB("/content/collections/{collection_id}/items", HTTPMethods.Put, null, false);
+
+        request.fDVGBNA("collection_id", collection.Id);
+        request.VTWTFDB("items", CreateItemDtos(song));
+
+        request.Execute(delegate(ESeTfQB response) {
+            OnRequestCompleted(response, onCompleted);
+        });
+    }
+
+    public static void RemoveItemsFromCollection(YGGFOMA collection, string[] itemIds, System.Action<bool> onCompleted = null) {
+        FcMAUWB request = new FcMAUWB("/content/collections/{collection_id}/items", HTTPMethods.Delete, null, false);
+
+        request.fDVGBNA("collection_id", collection.Id);
+        request.VTWTFDB("items", itemIds);
+
+        request.Execute(delegate(ESeTfQB response) {
+            OnRequestCompleted(response, onCompleted);
+        });
+    }
+
+    /// <summary>
+    /// Both branches check onCompleted, so a null callback is allowed here.
+    /// </summary>
+    private static void OnCollectionCreated(bQZfdef<CreateCollectionResult> response, System.Action<string> onCompleted = null) {
+
+        if (!response.IsSuccess) {
+            Debug.LogError("Could not make request: " + response);
+            if (onCompleted != null) {
+                onCompleted(null);
+            }
+        } else {
+            if (onCompleted != null) {
+                onCompleted(response.Data.CollectionId);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The callback gets the success flag, and may be null, which is why add and remove default it
+    /// to null.
+    /// </summary>
+    private static void OnRequestCompleted(ESeTfQB response, System.Action<bool> onCompleted) {
+
+        if (!response.IsSuccess) {
+            Debug.LogError("Could not make request: " + response);
+        }
+
+        if (onCompleted != null) {
+            onCompleted(response.IsSuccess);
+        }
+    }
+
+    /// <summary>
+    /// Serialises as a one-element array of {"type":"song","id":&lt;SongId&gt;}.
+    /// </summary>
+    private static CollectionItemDto[] CreateItemDtos(TWbWBff song) {
+        var dto = new CollectionItemDto();
+        dto.ItemType = "song";
+        dto.ItemId = song.SongId;
+        var arr = new[] { dto };
+        return arr;
+    }
+
+    /// <summary>
+    /// A null phrase throws at Trim before any request is made. Surrounding whitespace is never
+    /// sent.
+    /// </summary>
+    public static void SearchCollections(string phrase, int skip, int count, System.Action<CollectionSearchResults> onCompleted) {
+        FcMAUWB request = new FcMAUWB("/content/{instrument}/collections/search", HTTPMethods.Get, null, false);
+
+        request.fDVGBNA("instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument));
+        request.VTWTFDB("phrase", phrase.Trim());
+        request.VTWTFDB("skip", skip);
+        request.VTWTFDB("count", count);
+
+        requester.Execute<CollectionSearchResults>(request, delegate(bQZfdef<CollectionSearchResults> response) {
+            OnSearchResultsReceived(response, onCompleted);
+        });
+    }
+
+    private static void OnSearchResultsReceived(bQZfdef<CollectionSearchResults> response, System.Action<CollectionSearchResults> onCompleted) {
+
+        if (!response.IsSuccess) {
+            Debug.LogError("Could not get collections: " + response);
+            onCompleted(null);
+        } else {
+            onCompleted(response.Data);
+        }
+    }
+
+    /// <summary>
+    /// Each JNRAcHf value needs a case here, or smart-item requests for it throw
+    /// NotImplementedException.
+    /// </summary>
+    private static string ToApiString(this JNRAcHf algorithm) {
+
+        switch (algorithm) {
+            case JNRAcHf.HotSongs:
+                return "hot_songs";
+            case JNRAcHf.MySongs:
+                return "my_songs";
+            case JNRAcHf.SongsHistory:
+                return "songs_history";
+            case JNRAcHf.TopSongs:
+                return "top_songs";
+            case JNRAcHf.TrendingSongs:
+                return "trending_songs";
+            case JNRAcHf.SongsCompleted:
+                return "songs_completed";
+            case JNRAcHf.SongsUncompleted:
+                return "songs_uncompleted";
+            default:
+                throw new NotImplementedException("No API string defined for " + algorithm);
+        }
+    }
+
+    /// <summary>
+    /// Properties without JsonProperty rely on Json.NET's default case-insensitive name matching,
+    /// e.g. Groups reads "groups".
+    /// </summary>
+    public class CollectionGroupsResult {
+        public List<BfFfcNe> Groups { get; set; }
+
+    }
+
+    public class CollectionItemsResult {
+        public List<JeXQQaB> Items { get; set; }
+    }
+
+    public class CollectionSearchResults {
+
+        [JsonProperty("total_count")]
+        public int TotalCount { get; set; }
+
+        /// <summary>
+        /// The skip value to send for the next page of search results.
+        /// </summary>
+        [JsonProperty("next_skip")]
+        public int NextSkip { get; set; }
+
+        public List<BEHAEDA> Items { get; set; }
+
+    }
+
+    public class UserCollectionsResult {
+        public List<BEHAEDA> Collections { get; set; }
+    }
+
+    public class CreateCollectionResult {
+        /// <summary>
+        /// The server returns the new collection's id under "id".
+        /// </summary>
+        [JsonProperty("id")]
+        public string CollectionId { get; set; }
+    }
+
+    public class CollectionItemDto {
+        
+        public CollectionItemDto() {
+            
+        }
+
+        [JsonProperty("type")]
+        public string ItemType { get; set; }
+        [JsonProperty("id")]
+        public string ItemId { get; set; }
+    }
+}

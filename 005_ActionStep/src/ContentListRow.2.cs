@@ -1,0 +1,287 @@
+using System;
+using Cloud;
+using DG.Tweening;
+using UniRx;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// One list row for either a song or a lesson task. In edit mode it swaps the More button for a
+/// Delete button.
+/// </summary>
+public class ContentListRow : PagedListRow<IContentData>
+{
+    [SerializeField]
+    private GameObject MoreButton;
+    [SerializeField]
+    private GameObject DeleteButton;
+
+    public Text Title;
+    public Text Artist;
+    public Text UserName;
+    public GameObject UserNameContainer;
+    public AccumulatingLevelDisplayController Difficulty;
+    public GameObject BackingTrackTag;
+    public GameObject FreeTag;
+
+    public GameObject CapoTag;
+    public GameObject AltTag;
+    public PlayCountDisplay PlayCountDisplay;
+    public ColoredNumberDisplay ScoreDisplay;
+    public StarCountDisplay StarDisplay;
+    public RatingDisplay RatingDisplay;
+
+    private const float DeleteButtonTweenSize = 0.5f;
+    private const float DeleteButtonTweenDuration = 0.3f;
+
+    private DispatchingProperty<IContentData> contentDataProperty;
+    public IContentData ContentData
+    {
+        get { return contentDataProperty.Value; }
+    }
+
+    private bool isInEditMode;
+    public bool IsInEditMode
+    {
+        get { return isInEditMode; }
+        // Always reruns UpdateEditMode, even for the same value, so setting true again replays the
+        // punch tween.
+        set
+        {
+            isInEditMode = value;
+            UpdateEditMode();
+        }
+    }
+
+    private void Awake()
+    {
+        contentDataProperty = new DispatchingProperty<IContentData>(Populate);
+    }
+
+    private void OnDestroy()
+    {
+        contentDataProperty.Value = null;
+    }
+
+    public override void Initialize(IContentData value)
+    {
+        contentDataProperty.Value = value;
+        IsInEditMode = false;
+        Populate();
+    }
+
+    /// <summary>
+    /// Only SongData and Task are rendered; any other content type leaves the row as it was.
+    /// </summary>
+    private void Populate()
+    {
+        if (ContentData == null)
+        {
+            return;
+        }
+        if (ContentData is SongData)
+        {
+            PopulateSongData(ContentData as SongData);
+        }
+        else if (ContentData is Task)
+        {
+            PopulateTaskData(ContentData as Task);
+        }
+    }
+
+    private void PopulateSongData(SongData songData)
+    {
+        BackingTrackTag.SetActive(songData.ContainsAudio);
+        FreeTag.SetActive(SongDataManager.IsFreeSong(songData));
+        CapoTag.SetActive(songData.HasCapo());
+        AltTag.SetActive(songData.HasAlt());
+        Title.text = songData.Title;
+        Artist.text = songData.Artist;
+        UserName.text = songData.OwnerUserName;
+        RatingDisplay.Initialize(songData);
+
+        UserNameContainer.SetActive(!string.IsNullOrEmpty(songData.OwnerUserName));
+
+        // The larger of the two counts is shown. Example: simple 5, full 12 shows 12.
+        int plays = Math.Max(songData.SongMeta.SimplePlayCount, songData.SongMeta.PlayCount);
+
+        PlayCountDisplay.Value = plays;
+        // Negative levels are clamped to zero.
+        Difficulty.Reset(Math.Max(songData.Level, 0));
+
+        PopulateSongStars(songData);
+    }
+
+    private void PopulateSongStars(SongData songData)
+    {
+        StarDisplay.Populate(HighScoreService.GetBestStarCount(songData.SongId, songData.AuxData.PartCount));
+    }
+
+    private void PopulateSongScore(SongData songData)
+    {
+        ScoreDisplay.Value = 0;
+        string songId = songData.SongId;
+
+        LeaderboardService.GetSongRank(songId, null, (int currentScore) =>
+        {
+            // Unity's null check is true once the row is destroyed, so a late leaderboard reply
+            // does not touch a dead object.
+            if (this != null && songData.SongId == songId)
+            {
+                ScoreDisplay.Value = currentScore;
+            }
+        });
+    }
+
+    private void PopulateTaskData(Task task)
+    {
+        BackingTrackTag.SetActive(false);
+        FreeTag.SetActive(true);
+        CapoTag.SetActive(false);
+        AltTag.SetActive(false);
+        Title.text = task.Title;
+        Artist.gameObject.SetActive(false);
+        RatingDisplay.Initialize(task);
+        UserNameContainer.SetActive(false);
+
+        // For tasks, the play count slot shows the number of ratings.
+        PlayCountDisplay.Value = task.MetaData.RatingsCount.Value;
+
+        Difficulty.Reset(Math.Max(task.Level, 0));
+
+        // Tasks hide the artist, More button and stars; PopulateSongData does not turn these back
+        // on.
+        MoreButton.SetActive(false);
+        StarDisplay.gameObject.SetActive(false);
+    }
+
+    public void OnPlaySelected()
+    {
+        if (ContentData is SongData)
+        {
+            PlaySong(ContentData as SongData);
+        }
+        else if (ContentData is Task)
+        {
+            PlayTask(ContentData as Task);
+        }
+    }
+
+    private void PlaySong(SongData song)
+    {
+        bool isUnsupportedYouTubeSong = SongDataManager.IsUnsupportedYouTubeSong(song);
+        bool IsUserAllowedToPlaySong = SongDataManager.IsUserAllowedToPlaySong(song);
+
+        // The YouTube check wins over permission: an unsupported song shows the update popup even
+        // for an allowed user.
+        if (isUnsupportedYouTubeSong)
+        {
+            GenericUpdatePopup.ShowOnInfo();
+        }
+        else if (IsUserAllowedToPlaySong)
+        {
+            SongOverviewMenuPage.Show(song, "Song List");
+        }
+        else
+        {
+            CrossPromotion.ShowPopup(true);
+        }
+    }
+
+    private void PlayTask(Task task)
+    {
+        TaskMenuPage.Show(task);
+    }
+
+    public void OnMoreSelected()
+    {
+        Type CurrentType = ContentData.GetType();
+        // Exact type comparison, so subclasses of SongData get no popup, unlike the is checks in
+        // Populate.
+        if (CurrentType == typeof(SongData))
+        {
+            SongContextPopup.Show(ContentData as SongData);
+        }
+    }
+
+    public void OnDeleteSelected()
+    {
+        GenericChoicePopup.Show("Are you sure?", "Remove " + ContentData.Title + " from the collection?", new string[] { "Yes", "No" }, choiceIndex =>
+        {
+            switch (choiceIndex)
+            {
+                // Index 0 is "Yes"; any other choice does nothing.
+                case 0:
+                    DeleteSongFromCollection();
+                    break;
+                default:
+                    break;
+            }
+        });
+    }
+
+    public void OnRatingSelected()
+    {
+        Type CurrentType = ContentData.GetType();
+        if (CurrentType == typeof(SongData))
+        {
+            bool IsUserAllowedToPlaySong = SongDataManager.IsUserAllowedToPlaySong(ContentData as SongData);
+
+            if (IsUserAllowedToPlaySong)
+            {
+                RatingMenuPage.Show(ContentData as SongData, "SongList");
+            }
+            else
+            {
+                // A user not allowed to play is routed through OnPlaySelected, which shows the
+                // update popup or cross promotion instead of rating.
+                OnPlaySelected();
+            }
+        }
+    }
+
+    private void DeleteSongFromCollection()
+    {
+        Type CurrentType = ContentData.GetType();
+
+        if (CurrentType == typeof(SongData))
+        {
+            // Get collection
+            Collection collection = MenuPage<CollectionMenuPage>.Instance.CollectionListView.Collection;
+
+            // Get song id
+            SongData song = ContentData as SongData;
+            string[] songIds = { song.SongId };
+
+            // Remove song from song collection
+            CollectionService.RemoveSongsFromCollection(collection, songIds, OnSongRemovedFromCollection);
+        }
+    }
+
+    private void OnSongRemovedFromCollection(bool success)
+    {
+        if (!success)
+        {
+            // Show error
+            GenericErrorPopup.Show("Could not remove the song");
+            return;
+        }
+
+        // The row is only hidden, not destroyed, and the list is not reloaded.
+        gameObject.SetActive(false);
+    }
+
+    private void UpdateEditMode()
+    {
+        // More and Delete are never visible together.
+        MoreButton.SetActive(!isInEditMode);
+        DeleteButton.SetActive(isInEditMode);
+
+        if (isInEditMode)
+        {
+            // Punches x and y by up to 0.5 over 0.3 seconds with vibrato 10; z stays at 1 so the
+            // flat UI does not scale in depth.
+            DeleteButton.transform.DOPunchScale(new Vector3(DeleteButtonTweenSize, DeleteButtonTweenSize, 1f), DeleteButtonTweenDuration, 10);
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using UniRx;
+using Zenject;
+namespace ContentTest
+{
+	/// <summary>
+	/// Ticked every frame; it pushes the track's playback position into the static
+	/// ExerciseVisualizer only while updating is switched on.
+	/// </summary>
+	public class ExerciseVisualizerUpdater : ITickable 
+	{
+		private bool _shouldUpdateVisualizer;
+		private ExerciseAudioTrack _exerciseAudioTrack;
+
+		[Inject]
+		public void Initialize(ExerciseAudioTrack exerciseAudioTrack) 
+		{
+			_exerciseAudioTrack = exerciseAudioTrack;
+			ExerciseVisualizer.Initialize(new Progress<float>(_ => { })); // We don't care about the loading process
+		}
+
+		public void SetExerciseData(List<ExerciseAnnotation> exerciseAnnotations)
+		{
+			ExerciseVisualizer.SetExerciseData(exerciseAnnotations);
+		}
+
+		public void SetShouldUpdateVisualizer(bool enabled) 
+		{
+			_shouldUpdateVisualizer = enabled;
+		}
+
+		public void Tick() 
+		{
+			// This is false until SetShouldUpdateVisualizer(true) is called, so the visualizer
+			// stays still after injection.
+			if (_shouldUpdateVisualizer) 
+			{
+				ExerciseVisualizer.Update(_exerciseAudioTrack.CurrentPlaybackPosition);
+			}		
+		}
+	}
+}

@@ -1,0 +1,71 @@
+using System;
+using Syllabus;
+
+public static class CurrentState
+{
+    public static FXQSCCf CurrentSyllabus { get; private set; }
+    public static DBWBAAA CurrentMission { get; set; }
+
+    public static EGKTaBB CurrentTask
+    {
+        get => currentTask;
+        // The event fires on every assignment, including null or the same task.
+        set
+        {
+            currentTask = value;
+            // Copied to a local so an unsubscribe between the check and the call can't leave a
+            // null handler.
+            Action<EGKTaBB> handler = OnTaskChanged;
+            if (handler != null)
+            {
+                handler(value);
+            }
+        }
+    }
+
+    public static TWbWBff CurrentSong { get; set; }
+    private static EGKTaBB currentTask;
+
+    public static event Action<EGKTaBB> OnTaskChanged;
+
+    public static void SetSyllabus(FXQSCCf syllabus, bSGBNZf progress)
+    {
+        // The syllabus must be assigned first because ApplyProgress reads CurrentSyllabus.
+        CurrentState.CurrentSyllabus = syllabus;
+        CurrentState.ApplyProgress(progress);
+    }
+
+    /// <summary>
+    /// Does nothing unless both a syllabus and progress are present.
+    /// </summary>
+    public static void ApplyProgress(bSGBNZf progress)
+    {
+        var syllabus = CurrentState.CurrentSyllabus;
+        if (syllabus == null)
+        {
+            return;
+        }
+
+        if (progress == null)
+        {
+            return;
+        }
+
+        syllabus.fIBKBLf(progress);
+    }
+
+    public static void ClearMission()
+    {
+        CurrentState.CurrentMission = null;
+        // Also raises OnTaskChanged with null.
+        CurrentState.CurrentTask = null;
+    }
+
+    public static void ClearAll()
+    {
+        CurrentState.CurrentSyllabus = null;
+        CurrentState.CurrentMission = null;
+        CurrentState.CurrentTask = null;
+        CurrentState.CurrentSong = null;
+    }
+}

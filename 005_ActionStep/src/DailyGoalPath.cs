@@ -1,0 +1,7 @@
+public class DailyGoalPath : DeepLinkPath
+{
+    /// <summary>
+    /// Daily goal links land on the profile activity page.
+    /// </summary>
+    public override void Follow(string origin) => SimpleMenuPageBase<ProfileActivityMenuPage>.Show();
+}

@@ -1,0 +1,33 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public partial class DailyLessonPlaylistView : PooledListView<DailyLessonPlaylistRow, TaskBase>
+{
+    public void Populate(List<TaskBase> tasks)
+    {
+        Clear();
+        AddItems(tasks, false);
+        for (int i = 0; i < Items.Count; i++)
+        {
+            // Every row except the last gets a separator line.
+            Items[i].Line.SetActive(i < Items.Count - 1);
+        }
+    }
+
+    public IEnumerator HideItems(float delay = 0f, float interval = 0.1f)
+    {
+        yield return ShowItems(false, delay, interval);
+        // Waits out the last row's fade. With the defaults this is 0.5 - 0.1 = 0.4 s; an interval
+        // of 0.5 s or more adds no wait.
+        yield return new WaitForSeconds(Mathf.Max(0f, DailyLessonPlaylistRow.FadeDuration - interval));
+    }
+
+    protected override void ShowNoResults()
+    {
+    }
+
+    protected override void HideNoResults()
+    {
+    }
+}

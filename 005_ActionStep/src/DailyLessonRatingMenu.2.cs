@@ -1,0 +1,21 @@
+using UnityEngine;
+using static dNAJaNA;
+using static FRAUXFB;
+using static MenuPage<DailyLessonMenuPage>;
+
+public class DailyLessonRatingMenu : DailyLessonMenu
+{
+    public RatingForm RatingFormPrefab;
+
+    public DailyLessonRatingMenu() { }
+
+    public override void Initialize()
+    {
+        // Base setup runs first, because the form below is handed Blueprint and the shared page's
+        // ActionButton.
+        base.Initialize();
+
+        InstantiateAndPrepare(gameObject, RatingFormPrefab)
+            .Initialize(Blueprint, Instance.ActionButton, null, ZINHETB.WRRYUMA.Gold, ZINHETB.WRRYUMA.Gold, false);
+    }
+}

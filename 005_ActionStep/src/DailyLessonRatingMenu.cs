@@ -1,0 +1,19 @@
+using BririZa.Data.Growth;
+using Zenject;
+
+/// <summary>
+/// Hosts the rating form for the lesson blueprint. The form uses the page's shared action button.
+/// </summary>
+public class DailyLessonRatingMenu : DailyLessonMenu
+{
+	public RatingForm RatingFormPrefab;
+
+	public override void Initialize()
+	{
+		base.Initialize();
+
+		var ratingForm = ObjectEx.InstantiateAndPrepare(gameObject, RatingFormPrefab);
+
+		ratingForm.Initialize(DailyLessonManager.Blueprint, MenuPage<DailyLessonMenuPage>.Instance.ActionButton, null, UIColors.Palette.Gold, UIColors.Palette.Gold, false, false);
+	}
+}

@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using BestHTTP;
+using UniRx;
+using static dNAJaNA;
+
+/// <summary>
+/// Reports lesson start, lesson end and per-stage play time to the server, and totals the play time
+/// tracked in this session.
+/// </summary>
+public static class DailyLessonRuntimeTracker
+{
+    static DailyLessonRuntimeTracker()
+    {
+        // These subscriptions are made once, on first use of the class, and are never disposed.
+        LessonStart.Subscribe(OnLessonStarted);
+        LessonEnd.Subscribe(OnLessonEnded);
+        Reset();
+    }
+
+    public static TimeSpan CurrentSessionRuntime { get; private set; }
+
+    public static bool HasRuntimeInCurrentSession { get { return CurrentSessionRuntime > TimeSpan.Zero; } }
+
+    public static void Reset()
+    {
+        CurrentSessionRuntime = TimeSpan.Zero;
+    }
+
+    /// <summary>
+    /// LessonProgress.LastPlayTimeDelta must already hold the latest segment, because it is both
+    /// sent and added to the session total.
+    /// </summary>
+    public static void TrackProgress( fQUUPJf stage, DailyLessonMetrics metrics )
+    {
+        var request = CreateRequest("/profile/daily_lesson/track");
+        request.VTWTFDB("stage_key", stage.Key.ToString());
+        request.VTWTFDB("time_delta", stage.Progress.LastPlayTimeDelta.TotalSeconds);
+        request.VTWTFDB("metrics", metrics);
+
+        if (stage.Path.HasValue) { request.VTWTFDB("stage_path", (int)stage.Path.Value); }
+
+        // No callback is given, so the reply and any failure go unseen here. The local updates
+        // below run regardless.
+        request.Execute(null);
+
+        // This is zero only when the segment just played was the stage's first play time.
+        if (stage.Progress.Runtime.Value - stage.Progress.LastPlayTimeDelta == TimeSpan.Zero)
+        {
+            XObcHHe.TAJZbfB(stage.Key);
+        }
+
+        if (stage.IsCompleted.Value)
+        {
+            XObcHHe.UBQcZQB(stage.Key);
+        }
+
+        // Feeds HasRuntimeInCurrentSession, which the intro menu uses to decide on praise.
+        CurrentSessionRuntime +=  stage.Progress.LastPlayTimeDelta;
+
+        Debug.LogFormat("[DailyLessonProgressTracker] Tracked progress for Stage '{1}' (timeDelta={0})",
+            stage.Progress.LastPlayTimeDelta.TotalSeconds, stage.Key);
+    }
+
+    private static void TrackLessonStart( List<Dictionary<string, object>> stageProgress )
+    {
+        var request = CreateRequest("/profile/daily_lesson/start");
+        request.VTWTFDB("stages", stageProgress);
+
+        request.Execute(null);
+
+        Debug.Log("[DailyLessonProgressTracker] Tracked the start of the lesson.");
+
+        XObcHHe.eGYcbEf(Blueprint.ExpectedLength.Value);
+    }
+
+    private static void TrackLessonEnd()
+    {
+        var request = CreateRequest("/profile/daily_lesson/end");
+
+        request.Execute(null);
+
+        Debug.Log("[DailyLessonProgressTracker] Tracked the end of the lesson.");
+
+        XObcHHe.IFeNMGf(Blueprint.ExpectedLength.Value);
+    }
+
+    private static FcMAUWB CreateRequest( string endpoint )
+    {
+        return new FcMAUWB(endpoint, HTTPMethods.Post, null, false);
+    }
+
+    private static void OnLessonStarted(UniRx.Unit _)
+    {
+        var dailyLesson = Blueprint;
+        var stageProgressDictionaries = dailyLesson.XASRLOA();
+
+        TrackLessonStart(stageProgressDictionaries);
+    }
+
+    private static void OnLessonEnded(UniRx.Unit _)
+    {
+        TrackLessonEnd();
+    }
+}

@@ -1,0 +1,120 @@
+using System.Collections;
+using UniRx;
+using UniRx.Triggers;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Base for stage pages. T is the concrete page, so MenuPage&lt;T&gt;.Instance finds the open one.
+/// </summary>
+public abstract class DailyLessonStageMenuPage<T> : SimpleMenuPage<T> where T : DailyLessonStageMenuPage<T>
+{
+    public DailyLessonProgressDisplay ProgressDisplay;
+    public Button SkipButton;
+
+    protected DailyLessonStage stage;
+    protected System.IDisposable resumeSubscription;
+    protected System.IDisposable taskCompletionSubscription;
+    protected AsyncReactiveCommand skipCommand;
+
+    private DailyLessonBackground background;
+
+    public abstract void OnSkipClicked();
+
+    protected abstract void Feed();
+
+    protected abstract void Populate();
+
+    protected abstract void Refresh(bool animated);
+
+    protected abstract void EvalProgress(TaskBase task, TaskProgress progress);
+
+    protected override void Awake()
+    {
+        base.Awake();
+        stage = DailyLesson.CurrentStage;
+        background = Background.GetComponent<DailyLessonBackground>();
+        background.UpdateColor(stage.Color, false);
+        // Disabling the page pauses the stage, and the enable handler set in Start resumes it.
+        resumeSubscription = this.OnDisableAsObservable().Subscribe(_ => stage.Pause());
+        skipCommand = new AsyncReactiveCommand();
+        skipCommand.BindToOnClick(SkipButton, _ =>
+        {
+            OnSkipClicked();
+            // The 1.5 s timer keeps the command busy, so CanExecute stays false and further clicks
+            // are ignored until it ends.
+            return Observable.Timer(System.TimeSpan.FromSeconds(1.5)).AsUnitObservable();
+        });
+    }
+
+    protected virtual IEnumerator Start()
+    {
+        yield return new WaitForEndOfFrame();
+        Populate();
+        Refresh(false);
+        // Subscribed after the first enable has passed, so only later re-enables resume and
+        // refresh.
+        this.OnEnableAsObservable().Subscribe(_ =>
+        {
+            stage.Resume();
+            // A finished stage, or one waiting for a path choice, sends the user back to the
+            // lesson page.
+            if (stage.IsCompleted.Value || stage.RequiresPathSelection.Value)
+            {
+                ReturnToLesson();
+                return;
+            }
+            Refresh(true);
+        }).AddTo(this);
+    }
+
+    protected virtual void OnTaskStarted(TaskBase task)
+    {
+        // Only the most recently started task's progress is watched.
+        Disposable.SafeDispose(ref taskCompletionSubscription);
+        taskCompletionSubscription = DailyLesson.TaskRepository.GetProgress(task).HasChanged.Subscribe(progress =>
+        {
+            // Progress arriving once the stage is complete or needs a path is ignored.
+            if (!stage.IsCompleted.Value && !stage.RequiresPathSelection.Value)
+            {
+                EvalProgress(task, progress);
+            }
+        }).AddTo(this);
+        TaskContext.CurrentTask = task;
+        Mission mission = task.ParentMission;
+        if (mission != null)
+        {
+            TaskContext.CurrentMission = mission;
+            // Each mission id is recorded only once.
+            if (!DailyLesson.LessonMetrics.PlayedMissionIds.Contains(mission.Id))
+            {
+                DailyLesson.LessonMetrics.PlayedMissionIds.Add(mission.Id);
+            }
+        }
+        stage.StartTask(task);
+    }
+
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        TaskContext.Clear();
+    }
+
+    protected override void Close()
+    {
+        base.Close();
+        // Resume comes last so the stage ends up running even if closing disabled the page and
+        // fired the pause above. After disposal, later disables no longer pause it.
+        Disposable.SafeDispose(ref resumeSubscription);
+        stage.Resume();
+    }
+
+    private static void ReturnToLesson()
+    {
+        if (MenuPage<T>.Instance != null)
+        {
+            MenuPage<T>.Instance.Close();
+        }
+        DailyLessonMenuPage.Show();
+    }
+}

@@ -1,0 +1,79 @@
+using Content.Songs;
+using Content.TestAudio;
+using DSP.Config;
+using DSP.Evaluation;
+using DSP.Runtime;
+using Evaluation;
+using Evaluation.Input;
+using MusicRepresentations.Channels;
+using Retentions.Practice;
+using System;
+
+/// <summary>
+/// Shared inputs for all evaluators of one song play. Latest always holds the most recently
+/// constructed instance, or an empty one after startup or Reset.
+/// </summary>
+public class EvaluationInput
+{
+    public LoadedSongData LoadedSongData;
+    public int[] TimeSectionIds;
+    public bool StartInPracticeMode;
+    public bool StartInMasteryMode;
+    public bool UseGentleTimingTexts;
+    public bool ImportPreviewMode;
+    public bool NoteDurationVisualisationEnabled;
+    public bool IsBallBouncingBeforeSongDisabled;
+    public PlayMode PlayMode;
+    public GuitarTask Task;
+    public int TransposeSemitones;
+    public sbyte[] Tuning;
+    public AsyncScene[] Scenes = new AsyncScene[0];
+
+    public static EvaluationInput Latest { get; private set; }
+
+    /// <summary>
+    /// Latest is never null. It starts as an empty instance with an empty Scenes array.
+    /// </summary>
+    static EvaluationInput() {
+      Latest = new EvaluationInput();
+    }
+
+    private EvaluationInput() {
+    }
+
+    /// <summary>
+    /// This is all sort of common parameters needed by all the evaluators
+    /// </summary>
+    /// <param name="loadedSongData"></param>
+    /// <param name="scenes"></param>
+    /// <param name="tuning"></param>
+    public EvaluationInput(LoadedSongData loadedSongData, AsyncScene[] scenes, sbyte[] tuning = null) {
+        // Validation runs before any assignment. A rejected call therefore leaves Latest as it
+        // was.
+        if (loadedSongData == null) {
+            throw new ArgumentNullException("loadedSongData");
+        }
+
+        if (scenes == null) {
+            throw new ArgumentNullException("scenes");
+        }
+
+        LoadedSongData = loadedSongData;
+        Scenes = scenes;
+        // Captures the current task at construction. Later task changes do not update this
+        // instance.
+        Task = GuitarProfilesContext.CurrentTask;
+        // When no tuning is given, this falls back to the standard open strings of the current
+        // instrument.
+        Tuning = tuning ?? InstrumentEx.GetStandardOpenStringNotes(ProfileManager.CurrentInstrument);
+        // Latest is published last, so only a fully populated instance is exposed.
+        Latest = this;
+    }
+
+    /// <summary>
+    /// Replaces Latest with an empty instance rather than null, so readers never need a null check.
+    /// </summary>
+    public static void Reset() {
+        Latest = new EvaluationInput();
+    }
+}

@@ -1,0 +1,119 @@
+using System;
+using ChromaSources;
+using MusicScore;
+using UnityEngine;
+using UniRx;
+using Privaren.Networking;
+
+
+public static class ExerciseDataFetcher {
+    /// <summary>
+    /// Cache entries are keyed by song id, falling back to the parent song id.
+    /// </summary>
+    private static AsyncCache<TWbWBff, string, ExerciseData> cache =
+            new AsyncCache<TWbWBff, string, ExerciseData>(GetSongId, Load, true);
+
+    public static IObservable<ExerciseData> Fetch(TWbWBff exercise) {
+        // Always make sure we have Exercise loaded even if the caller doesn't subscribe.
+        cache.Get(exercise)
+            .CatchIgnore()
+            .Subscribe();
+
+        // Callers get the same cached load started by the call above.
+        return cache.Get(exercise);
+    }
+
+    /// <summary>
+    /// Exercises without their own SongId always return null here, even if a parent song id has
+    /// been loaded.
+    /// </summary>
+    public static ExerciseData GetIfLoaded(TWbWBff exercise) {
+        if (exercise.SongId == null) {
+            return null;
+        }
+        ExerciseData result;
+        cache.GetValueIfLoaded(exercise, out result);
+        return result;
+    }
+
+    public static void ClearAllExcept(TWbWBff exercise) {
+        cache.ClearExcept(exercise);
+    }
+
+    public static bool Remove(TWbWBff exercise) {
+        // Without a song id there can be no cache key, so nothing is removed.
+        if (exercise == null || GetSongId(exercise) == null) {
+            return false;
+        }
+        return cache.Remove(exercise);
+    }
+
+    public static void ClearAll() {
+        cache.Clear();
+    }
+
+    private static ExerciseData CreateGpExerciseData(TWbWBff exercise, byte[] data) {
+        PhoneGuitarTab.Tablature.GuitarPro.GpFile   guitarProFile = GuitarProFileTool.ImportGuitarProData(data);
+        return new GpExerciseData(exercise, guitarProFile);
+    }
+
+    private static ExerciseData CreateXmlExerciseData(TWbWBff exercise, byte[] data) {
+        byte[] array = Utilities.ExtractMusicXmlFromCompressedMxl(data);
+        var xmlDocument = PrivarenMusicXmlParser.GetXmlDocumentFromXmlBytes(array);
+        var score = PrivarenMusicXmlParser.GetScoreFromXmlDocument(xmlDocument);
+        // Tied-note references are built for every part, not just the selected one, so switching
+        // tracks later still has them.
+        using (var enumerator = score.Parts.GetEnumerator()) {
+            while (enumerator.MoveNext()) {
+                var current = enumerator.Current;
+                Utilities.CreateTiedNoteReferences(current);
+            }
+        }
+        return new XmlExerciseData(exercise, score);
+    }
+
+    /// <summary>
+    /// The format picks the parser: MXL goes to MusicXML, anything else to GuitarPro.
+    /// </summary>
+    private static IObservable<ExerciseData> Load(TWbWBff exercise) {
+        Func<TWbWBff, byte[], ExerciseData> createExerciseData = (exercise.EFType == TWbWBff.EdfLJbe.MXL) ? new Func<TWbWBff, byte[], ExerciseData>(CreateXmlExerciseData) : CreateGpExerciseData;
+
+        // Parsing runs on the thread pool and the result goes back to the main thread, so
+        // subscribers can touch Unity objects. Errors are logged and still passed on.
+        return HTTP.RequestBytes(GetExerciseUrl(exercise))
+            .ContinueWith(response =>
+                          Observable.Start(() => createExerciseData(exercise, response.Data),
+                                           Scheduler.ThreadPool))
+            .ObserveOnMainThread()
+            .DoOnError(exception => Debug.LogError("Failed to load Exercise Data: " + exception));
+    }
+
+    /// <summary>
+    /// The path is /songs/{format}/{songId} with the lowercased format name, e.g. /songs/mxl/123.
+    /// Syllabus version parameters are added to the query.
+    /// </summary>
+    private static Uri GetExerciseUrl(TWbWBff exercise) {
+        Uri result;
+        var url = Privaren.Networking.UrlBuilder.FromFormatWithBaseUrl(OQDIbYB.ApiAddress,
+                                               "/songs/{0}/{1}",
+                                               exercise.EFType.ToString().ToLower(),
+                                               GetSongId(exercise));
+        SillabusManager.AddSyllabusVersionParameters(url);
+        result = (Uri)url;
+        return result;
+    }
+
+    /// <summary>
+    /// Also used as the cache key; returns null for a null exercise.
+    /// </summary>
+    private static string GetSongId(TWbWBff exercise) {
+        string result;
+        if (exercise != null) {
+            result = exercise.SongId ?? exercise.ParentSongId;
+        }
+        else {
+            result = null;
+        }
+        return result;
+    }
+}

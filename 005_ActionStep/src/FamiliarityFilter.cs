@@ -1,0 +1,9 @@
+/// <summary>
+/// WarmUp is 0 and so is the default.
+/// </summary>
+public enum FamiliarityFilter
+{
+	WarmUp,
+	Learn,
+	Explore
+}

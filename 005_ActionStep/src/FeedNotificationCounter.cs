@@ -1,0 +1,35 @@
+using System;
+
+public class FeedNotificationCounter : NotificationCounter
+{
+	private FEWAFFA feedService;
+
+	public FeedNotificationCounter(Action action, FEWAFFA feedService)
+	{
+		Action = action;
+
+		this.feedService = feedService;
+		this.feedService.NotificationHandler.HATLfUe(RaiseNotificationCountChanged);
+	}
+
+	/// <summary>
+	/// Always false, whatever the count.
+	/// </summary>
+	public override bool ShouldShow
+	{
+		get
+		{
+			return false;
+		}
+	}
+
+	public Action Action { get; private set; }
+
+	/// <summary>
+	/// Read from the feed service on each call, not cached here.
+	/// </summary>
+	public override int GetNotificationCount()
+	{
+		return feedService.NotificationHandler.NotificationCount;
+	}
+}

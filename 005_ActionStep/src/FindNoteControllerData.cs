@@ -1,0 +1,7 @@
+/// <summary>
+/// Carries only a game type value and holds no other state.
+/// </summary>
+public class FindNoteControllerData
+{
+    public LRNSfFe GameType { get; set; }
+}

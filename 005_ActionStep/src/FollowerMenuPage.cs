@@ -1,0 +1,13 @@
+public class FollowerMenuPage : TopMenuPage<FollowerMenuPage>
+{
+    public FriendListView FriendListView;
+
+    protected override void Open()
+    {
+        base.Open();
+        // Shows the followers list; the string passed to bRVOJXA.MVGWWLe names the same list.
+        FriendListView.Show(SfRWHce.Followers);
+        bRVOJXA.MVGWWLe("Followers");
+        ZTLSOKe.FQHZfef();
+    }
+}

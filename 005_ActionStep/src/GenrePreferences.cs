@@ -1,0 +1,44 @@
+using System.Resources;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using UnityEngine;
+using UniRx;
+using Zenject;
+using Utilities;
+
+public static class GenrePreferences
+{
+    private const string GenreKeyPrefix = "Genre";
+    private const ULGIARe DefaultGenre = ULGIARe.None;
+    
+    public static ULGIARe Genre
+    {
+        get
+        {
+            var genre = DefaultGenre;
+
+            // The key is per instrument: the prefix plus the current instrument's display string.
+            var storedGenre = new XHTHcPf<ULGIARe>(GenreKeyPrefix + UFDFAKf.LegacyCurrentInstrument.DisplayString(), DefaultGenre);
+
+            if (storedGenre.IsSet)
+            {
+                genre = storedGenre.Value;
+            }
+
+            return genre;
+        }
+        set
+        {
+            var storedGenre = new XHTHcPf<ULGIARe>(GenreKeyPrefix + UFDFAKf.LegacyCurrentInstrument.DisplayString(), DefaultGenre);
+
+            // Once a genre is stored, assigning None is ignored, so None cannot clear an earlier
+            // choice.
+            if (storedGenre.IsSet && value == DefaultGenre)
+            {
+                return;
+            }
+
+            storedGenre.Value = value;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using SelfProgressionContent;
+
+public class GetHomeContentResponse
+{
+    public List<HomeContentRowData> Rows { get; set; }
+
+    /// <summary>
+    /// Starts with no rows, which is what the failure fallback returns.
+    /// </summary>
+    public GetHomeContentResponse()
+    {
+        Rows = new List<HomeContentRowData>();
+    }
+}

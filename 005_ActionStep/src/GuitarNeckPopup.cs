@@ -1,0 +1,6 @@
+/// <summary>
+/// Popup with no behaviour of its own; everything comes from SimpleMenuPage.
+/// </summary>
+public class GuitarNeckPopup : SimpleMenuPage<GuitarNeckPopup>
+{
+}

@@ -1,0 +1,57 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Picks the hand sprite for the colour-blind mode and mirrors it for left-handed play. Refreshed
+/// only on enable.
+/// </summary>
+public class HandImageChanger : MonoBehaviour
+{
+    public Image HandImage;
+
+    public Sprite DefaultHand;
+    public Sprite ProtanopiaHand;
+    public Sprite DeuteranopiaHand;
+    public Sprite TritanopiaHand;
+
+    /// <summary>
+    /// Start at the enum's default value and false. On first enable, nothing changes unless the
+    /// mode differs, so the inspector setup must match those defaults.
+    /// </summary>
+    private GameState.ColorBlindness prevColorBlindness;
+    private bool prevLeftHandedMode;
+
+    private void OnEnable()
+    {
+        if (GameState.ColorBlindnessMode != prevColorBlindness)
+        {
+            HandImage.sprite = SelectHand();
+            prevColorBlindness = GameState.ColorBlindnessMode;
+        }
+
+        if (GameState.LeftHandedMode.Value != prevLeftHandedMode)
+        {
+            // 180° about Y mirrors the image horizontally.
+            HandImage.rectTransform.localEulerAngles = GameState.LeftHandedMode.Value ? new Vector3(0f, 180f, 0f) : Vector3.zero;
+            prevLeftHandedMode = GameState.LeftHandedMode.Value;
+        }
+    }
+
+    private Sprite SelectHand()
+    {
+        switch (GameState.ColorBlindnessMode)
+        {
+            case GameState.ColorBlindness.Off:
+                return DefaultHand;
+            case GameState.ColorBlindness.Protanopia:
+                return ProtanopiaHand;
+            case GameState.ColorBlindness.Deuteranopia:
+                return DeuteranopiaHand;
+            case GameState.ColorBlindness.Tritanopia:
+                return TritanopiaHand;
+        }
+
+        // Any other mode falls back to the default hand.
+        return DefaultHand;
+    }
+}

@@ -1,0 +1,12 @@
+public interface ILyricsModeSwitcher
+{
+	/// <summary>
+	/// SwitchMode changes the mode that CurrentMode reports.
+	/// </summary>
+	void SwitchMode();
+
+	void ShowLyrics();
+
+	aOaOECf CurrentMode { get; }
+
+}

@@ -1,0 +1,7 @@
+public interface IReloadable
+{
+	/// <summary>
+	/// Implementations reload their state when asked to.
+	/// </summary>
+	void Reload();
+}

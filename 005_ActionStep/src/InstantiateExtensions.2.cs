@@ -1,0 +1,89 @@
+using UnityEngine;
+
+/// <summary>
+/// Every overload funnels into the Transform versions. The ones without activate pass false.
+/// </summary>
+public static class InstantiateExtensions
+{
+	public static GameObject InstantiateAndPrepare(this Transform parent, GameObject prefab, bool activate)
+	{
+		// The copy is made unparented, then moved under parent by PrepareInstance.
+		GameObject instance = Object.Instantiate<GameObject>(prefab);
+		PrepareInstance(instance, parent, activate);
+		return instance;
+	}
+
+	public static T InstantiateAndPrepare<T>(this Transform parent, T prefab, bool activate) where T : Component
+	{
+		T instance = Object.Instantiate<T>(prefab);
+		PrepareInstance(instance.gameObject, parent, activate);
+		return instance;
+	}
+
+	/// <summary>
+	/// Local position and scale are reset but rotation is kept. A null parent leaves the instance
+	/// at the scene root. With activate false the instance is not deactivated and keeps the
+	/// prefab's active state.
+	/// </summary>
+	public static void PrepareInstance(GameObject instance, Transform parent, bool activate)
+	{
+		instance.transform.SetParent(parent);
+		instance.transform.localScale = Vector3.one;
+		instance.transform.localPosition = Vector3.zero;
+		if(activate)
+			instance.SetActive(true);
+	}
+
+	public static GameObject InstantiateAndPrepare(this GameObject parent, GameObject prefab, bool activate)
+	{
+		return InstantiateAndPrepare(parent.transform, prefab, activate);
+	}
+
+	public static T InstantiateAndPrepare<T>(this GameObject parent, T prefab, bool activate) where T : Component
+	{
+		return InstantiateAndPrepare<T>(parent.transform, prefab, activate);
+	}
+
+	public static GameObject InstantiateAndPrepare(this Component parent, GameObject prefab, bool activate)
+	{
+		return InstantiateAndPrepare(parent.gameObject, prefab, activate);
+	}
+
+	public static T InstantiateAndPrepare<T>(this Component parent, T prefab, bool activate) where T : Component
+	{
+		return InstantiateAndPrepare<T>(parent.gameObject, prefab, activate);
+	}
+
+	/// <summary>
+	/// False keeps whatever active state the prefab had.
+	/// </summary>
+	public static GameObject InstantiateAndPrepare(this Transform parent, GameObject prefab)
+	{
+		return InstantiateAndPrepare(parent, prefab, false);
+	}
+
+	public static T InstantiateAndPrepare<T>(this Transform parent, T prefab) where T : Component
+	{
+		return InstantiateAndPrepare<T>(parent, prefab, false);
+	}
+
+	public static GameObject InstantiateAndPrepare(this GameObject parent, GameObject prefab)
+	{
+		return InstantiateAndPrepare(parent, prefab, false);
+	}
+
+	public static T InstantiateAndPrepare<T>(this GameObject parent, T prefab) where T : Component
+	{
+		return InstantiateAndPrepare<T>(parent, prefab, false);
+	}
+
+	public static GameObject InstantiateAndPrepare(this Component parent, GameObject prefab)
+	{
+		return InstantiateAndPrepare(parent, prefab, false);
+	}
+
+	public static T InstantiateAndPrepare<T>(this Component parent, T prefab) where T : Component
+	{
+		return InstantiateAndPrepare<T>(parent, prefab, false);
+	}
+}

@@ -1,0 +1,95 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Moves T between 0 and 1 over the fade durations in seconds. The event fires only on an actual
+/// state change.
+/// </summary>
+public class Interpolator : MonoBehaviour
+{
+    FWZGADe animationState;
+
+    #region Public Fields
+
+    public float FadeInDuration { get; set; }
+    public float FadeOutDuration { get; set; }
+
+    public FWZGADe AnimationState
+    {
+        get { return animationState; }
+        set
+        {
+            if (animationState != value)
+            {
+                animationState = value;
+
+                if (AnimationStateChanged != null)
+                    AnimationStateChanged(this, EventArgs.Empty);
+            }
+        }
+    }
+
+    public float T { get; private set; }
+
+    #endregion
+
+    public event EventHandler AnimationStateChanged;
+
+    public void Show()
+    {
+        if (AnimationState == FWZGADe.In)
+            return;
+
+        AnimationState = FWZGADe.Appearing;
+    }
+
+    public void Hide()
+    {
+        if (AnimationState == FWZGADe.Out)
+            return;
+
+        // An inactive object gets no Update, so Disappearing would never end. It jumps to Out
+        // instead.
+        if (gameObject.activeInHierarchy)
+            AnimationState = FWZGADe.Disappearing;
+        else
+        {
+            AnimationState = FWZGADe.Out;
+            T = 0;
+        }
+    }
+
+    void Update()
+    {
+        switch (AnimationState)
+        {
+            case FWZGADe.Appearing:
+                // A zero or negative duration completes in one frame and avoids dividing by zero.
+                if (FadeInDuration <= 0f)
+                    T = 1f;
+                else
+                    T += Time.smoothDeltaTime / FadeInDuration;
+
+                break;
+            case FWZGADe.Disappearing:
+                if (FadeOutDuration <= 0f)
+                    T = 0f;
+                else
+                    T -= Time.smoothDeltaTime / FadeOutDuration;
+
+                break;
+        }
+
+        // The state is set before T is clamped, so In listeners may still see T slightly above 1.
+        if (T >= 1)
+        {
+            AnimationState = FWZGADe.In;
+            T = 1f;
+        }
+        else if (T <= 0)
+        {
+            AnimationState = FWZGADe.Out;
+            T = 0f;
+        }
+    }
+}

@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public static class LabAnalytics
+{
+    public static void RecordLabOpen()
+    {
+        string selectedInput, selectedOutput;
+        // Without a platform audio manager, falls back to the devices selected in AudioEngine.
+        var platformSpecific = SingletonBehaviour<PlatformAudioManager>.Instance;
+        if (platformSpecific != null)
+        {
+            // Reports the last entry of each list. An empty list gives index -1 and throws
+            // ArgumentOutOfRangeException.
+            int lastIndex = platformSpecific.Inputs.Count - 1;
+            selectedInput = platformSpecific.Inputs[lastIndex].ToString();
+
+            lastIndex = platformSpecific.Outputs.Count - 1;
+            selectedOutput = platformSpecific.Outputs[lastIndex].ToString();
+        }
+        else
+        {
+            var aEngine = AudioEngine.Instance;
+            selectedInput = aEngine.SelectedInputDevice();
+            selectedOutput = aEngine.SelectedOutputDevice();
+        }
+
+        var LabParams = new Dictionary<string, object>
+        {
+            { "inputDevice", selectedInput},
+            { "outputDevice", selectedOutput}
+        };
+
+        AnalyticsWrapper.RecordCustomEvent("Instrument mixer opened", LabParams, true, false);
+    }
+
+    public static void RecordLabClose(int notesNumber, float timeSpent, bool fxEnabled, float gainValue, float volumeValue)
+    {
+        var LabParams = new Dictionary<string, object>
+        {
+            { "PresetChangesNum", notesNumber },
+            { "TimeSpent", Mathf.Round(timeSpent * 10f) / 10f },
+            { "EffectsEnabled", fxEnabled },
+            { "Gain", Mathf.Round(gainValue * 10f) / 10f },
+            { "Volume", Mathf.Round(volumeValue * 10f) / 10f }
+        };
+
+        AnalyticsWrapper.RecordCustomEvent("Instrument mixer closed", LabParams, true, false);
+    }
+
+    public static void RecordFeedbackLoop()
+    {
+        AnalyticsWrapper.RecordCustomEvent("Feedback loop detected", null, true, true);
+    }
+
+	public static void RecordEffectState(string presetName, bool newState)
+	{
+		var LabParams = new Dictionary<string, object>
+		{
+			{ "PresetName", presetName},
+			{ "State", newState}
+		};
+
+		AnalyticsWrapper.RecordCustomEvent("Effect state changed", LabParams, true, false);
+	}
+
+	public static void RecordFxOnSongStart(string presetName, bool newState)
+	{
+		var LabParams = new Dictionary<string, object>
+		{
+			{ "PresetName", presetName},
+			{ "State", newState}
+		};
+
+		AnalyticsWrapper.RecordCustomEvent("Effects on Song Start", LabParams, true, false);
+	}
+
+	public static void RecordFxOnSongEnd(string presetName, bool newState)
+	{
+		var LabParams = new Dictionary<string, object>
+		{
+			{ "PresetName", presetName},
+			{ "State", newState}
+		};
+
+		AnalyticsWrapper.RecordCustomEvent("Effects on Song End", LabParams, true, false);
+	}
+}

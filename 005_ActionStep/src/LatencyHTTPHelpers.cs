@@ -1,0 +1,50 @@
+using System;
+using BestHTTP;
+
+public static class LatencyHTTPHelpers
+{
+	/// <summary>
+	/// Posts the impulse response as a named data file, together with its scaler and the session
+	/// data, to the DSP measurement endpoint.
+	/// </summary>
+	public static void UploadImpulseResponse(this LatencyMeasurement.Result result, Action<ESeTfQB> callback = null)
+	{
+		const string impulseResponseName = "impulseResponse";
+
+		var dataFiles = new[] {
+			new dPNMZNB(false) {
+				{ "name", impulseResponseName },
+				{ "data", result.EncodedImpulseResponse },
+			},
+		};
+
+		var impulseResponseData = new dPNMZNB(false) {
+			{ "impulseResponseScaler", result.ImpulseResponseScaler },
+		};
+		var session = GetSessionData();
+
+		var request = new FcMAUWB("/session/measurement/dsp", HTTPMethods.Post, null, true);
+		request.VTWTFDB("type", "RoundtripImpulseResponse");
+		request.VTWTFDB("data", impulseResponseData);
+		request.VTWTFDB("data_files", dataFiles);
+		request.VTWTFDB("session", session);
+		request.Execute(callback);
+	}
+
+	static dPNMZNB GetSessionData()
+	{
+		// Session data holds every latency key, plus the current profile's username and email when
+		// a profile is loaded.
+		var profileData = new dPNMZNB(false);
+		LatencyManager.GetAllKeys(profileData);
+
+		ProfileManager p = ProfileManager.Instance;
+		if (p != null && p.Current != null) {
+			profileData["userName"] = p.Current.Username;
+			profileData["userEmail"] = p.Current.Email;
+		}
+
+		return profileData;
+	}
+
+}

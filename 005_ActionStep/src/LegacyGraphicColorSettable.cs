@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Sets the full RGBA of a UI Graphic.
+/// </summary>
+public class LegacyGraphicColorSettable : ColorSettable {
+	public Graphic graphic;
+	public LegacyGraphicColorSettable(Graphic newGraphic) {
+		graphic = newGraphic;
+	}
+	public void SetColor(Color newColor) {
+		graphic.color = newColor;
+	}
+}

@@ -1,0 +1,95 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Rotates the camera of MGP to change player's perspective to the current exercise.
+/// </summary>
+public class MGP3DCameraRotator : MonoBehaviour
+{
+    public event Action<float> OnMainGameplayCameraTiltChanged;
+
+    [SerializeField]
+    private Transform cameraTransform;
+
+    [SerializeField]
+    private Vector3 lookAtTarget;
+
+    [SerializeField]
+    private float distance;
+
+    float tiltAngleDegrees = 0;
+    /// <summary>
+    /// How much the camera is rotated around the X axis (i.e. how much the notes fly towards the player).
+    /// </summary>
+    public float TiltAngleDegrees
+    {
+        get { return tiltAngleDegrees; }
+        private set
+        {
+            // Fires only on an actual change, so reapplying the same notation raises no event.
+            if (value != tiltAngleDegrees)
+            {
+                tiltAngleDegrees = value;
+                if (OnMainGameplayCameraTiltChanged != null)
+                {
+                    OnMainGameplayCameraTiltChanged(tiltAngleDegrees);
+                }
+            }
+        }
+    }
+
+    void Awake()
+    {
+        if (cameraTransform == null)
+        {
+            cameraTransform = transform;
+        }
+        // Applied before subscribing, so the camera matches the current notation from the start.
+        SetCameraPosition();
+        NotationSettings.OnNotationChanged += SetCameraPosition;
+    }
+
+    private void OnDestroy()
+    {
+        NotationSettings.OnNotationChanged -= SetCameraPosition;
+    }
+
+    /// <summary>
+    /// Applies gameplay camera transformations according to the currently selected exercise.
+    /// </summary>
+    public void SetCameraPosition()
+    {
+        // Read from this GameObject even when cameraTransform points to another object.
+        Camera cam = GetComponent<Camera>();
+        // TabAndStaff uses a straight-down orthographic view at 90°. Other notations use a 45°
+        // perspective view.
+        if (NotationSettings.CurrentVisibleNotations == NotationSettings.VisibleNotations.TabAndStaff)
+        {
+            lookAtTarget = new Vector3(0, 0, 2.5f);
+            distance = 37;
+            TiltAngleDegrees = 90;
+            cam.orthographic = true;
+            cam.orthographicSize = 8;
+        }
+        else
+        {
+            lookAtTarget = new Vector3(0, 1, 1.5f);
+            distance = 35;
+            TiltAngleDegrees = 45;
+            cam.orthographic = false;
+        }
+
+        cameraTransform.localEulerAngles = new Vector3(tiltAngleDegrees, 0, 0);
+
+        float tiltAngleRadians = tiltAngleDegrees * Mathf.Deg2Rad;
+        // Places the camera on a circle of radius distance around lookAtTarget in the Y-Z plane.
+        // At 45° and 35 units, y and -z are about 24.7 before the target offset.
+        float cameraZ = Mathf.Cos(tiltAngleRadians) * distance;
+        float cameraY = Mathf.Sin(tiltAngleRadians) * distance;
+        // x keeps its current value, because both targets have x = 0.
+        Vector3 cameraPosition = cameraTransform.localPosition;
+        cameraPosition.y = cameraY;
+        cameraPosition.z = -cameraZ;
+        cameraTransform.localPosition = cameraPosition + lookAtTarget;
+    }
+}

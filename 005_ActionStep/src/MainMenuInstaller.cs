@@ -1,0 +1,37 @@
+using System;
+using Drasaren.Microphone;
+using Zenject;
+
+public class MainMenuInstaller : MonoInstaller<MainMenuInstaller>
+{
+        public override void InstallBindings()
+        {
+                Container.BindInterfacesAndSelfTo<AcMEHGf>().AsSingle();
+                Container.BindInterfacesAndSelfTo<fWQaNPB>().AsSingle();
+                Container.BindInterfacesTo<GbGdSIf>().AsSingle();
+                Container.BindInterfacesTo<RPGGNQf>().AsSingle();
+                Container.BindInterfacesTo<JSIcHSB>().AsSingle();
+                Container.BindInterfacesTo<EKXbXGe>().AsSingle();
+
+                Container.Bind<MicSignalFeeder>().AsSingle();
+                // Both AsSingle bindings share one instance, so the feeder disposed as IDisposable
+                // is the one injected elsewhere.
+                Container.Bind<IDisposable>().To<MicSignalFeeder>().AsSingle();
+
+                var exerciseTypeManager = new feABdDB();
+                // One instance serves both roles. Everyone gets it as ZbQGLMf, and only the two
+                // classes below get the concrete type.
+                Container.BindInstance<ZbQGLMf>(exerciseTypeManager).AsSingle();
+
+                Container.BindInstance<feABdDB>(exerciseTypeManager).WhenInjectedInto<MainGameplayController>();
+                Container.BindInstance<feABdDB>(exerciseTypeManager).WhenInjectedInto<TunerHistory>();
+
+                Container.BindInterfacesAndSelfTo<CDMBCBA>().AsSingle();
+                // NonLazy creates it at install even if nothing injects it.
+                Container.BindInterfacesAndSelfTo<JNEcEdf>().AsSingle().NonLazy();
+
+                // Built by hand because it needs AudioEngine.Instance.
+                var feedbackDetector = new FeedbackDetector(AudioEngine.Instance);
+                Container.BindInterfacesAndSelfTo<FeedbackDetector>().FromInstance(feedbackDetector);
+        }
+}

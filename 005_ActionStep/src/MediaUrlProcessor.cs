@@ -1,0 +1,145 @@
+using System.Text.RegularExpressions;
+using UnityEngine;
+
+public static class MediaUrlProcessor
+{
+	private const string YoutubeURLSearchPattern = @"youtu(?:\.be|be\.com)/(?:.*v(?:/|=)|(?:.*/)?)([a-zA-Z0-9-_]+)";
+
+	/// <summary>
+	/// Checks run in order and the first match wins. Host checks are substring tests on the whole
+	/// URL, query included. Unmatched URLs pass through unchanged as compressed audio.
+	/// </summary>
+	public static cVVJOVA ProcessUrl(string url)
+	{
+		cVVJOVA result = new cVVJOVA();
+		if (IsSoundCloudUrl(url))
+		{
+			result.AudioURL = url;
+			result.AudioUrlType = cVVJOVA.OeecQCf.SoundCloud;
+			result.DomainType = cVVJOVA.ZPKeQYA.SoundCloud;
+		}
+		else if (IsDropboxUrl(url))
+		{
+			result.AudioURL = GetDropboxDownloadUrl(url);
+			result.AudioUrlType = cVVJOVA.OeecQCf.CompressedAudioFile;
+			result.DomainType = cVVJOVA.ZPKeQYA.Dropbox;
+		}
+		else if (IsGoogleDriveUrl(url))
+		{
+			result.AudioURL = GetGoogleDriveDownloadUrl(url);
+			result.AudioUrlType = cVVJOVA.OeecQCf.CompressedAudioFile;
+			result.DomainType = cVVJOVA.ZPKeQYA.GoogleDrive;
+		}
+		else if (IsOneDriveUrl(url))
+		{
+			result.AudioURL = GetOneDriveDownloadUrl(url);
+			result.AudioUrlType = cVVJOVA.OeecQCf.CompressedAudioFile;
+			result.DomainType = cVVJOVA.ZPKeQYA.OneDrive;
+		}
+		else if (IsYouTubeUrl(url))
+		{
+			result.AudioURL = url;
+			result.AudioUrlType = cVVJOVA.OeecQCf.YouTube;
+			result.DomainType = cVVJOVA.ZPKeQYA.Unknown;
+		}
+		else
+		{
+			result.AudioURL = url;
+			result.AudioUrlType = cVVJOVA.OeecQCf.CompressedAudioFile;
+			result.DomainType = cVVJOVA.ZPKeQYA.Unknown;
+		}
+		return result;
+	}
+
+	public static string GetYouTubeVideoId(string youTubeUrl)
+	{
+		// Group 1 holds the id: "youtu.be/abc123" and "youtube.com/watch?v=abc123" both give
+		// "abc123". Returns an empty string when nothing matches.
+		Match match = new Regex(@"youtu(?:\.be|be\.com)/(?:.*v(?:/|=)|(?:.*/)?)([a-zA-Z0-9-_]+)").Match(youTubeUrl);
+		return match.Success ? match.Groups[1].Value : string.Empty;
+	}
+
+	private static bool IsSoundCloudUrl(string url)
+	{
+		return url.ToLower().Contains("soundcloud.com");
+	}
+
+	private static bool IsDropboxUrl(string url)
+	{
+		return url.ToLower().Contains("dropbox.com");
+	}
+
+	private static bool IsOneDriveUrl(string url)
+	{
+		return url.ToLower().Contains("onedrive.live.com");
+	}
+
+	private static bool IsGoogleDriveUrl(string url)
+	{
+		return url.ToLower().Contains("drive.google.com");
+	}
+
+	private static bool IsYouTubeUrl(string url)
+	{
+		return Regex.Match(url, @"youtu(?:\.be|be\.com)/(?:.*v(?:/|=)|(?:.*/)?)([a-zA-Z0-9-_]+)").Success;
+	}
+
+	private static string GetDropboxDownloadUrl(string url)
+	{
+		// The whole URL is lowercased, so mixed-case path or query parts change too.
+		return url.ToLower().Replace("dl=0", "dl=1");
+	}
+
+	private static string GetOneDriveDownloadUrl(string url)
+	{
+		// Also lowercases the whole URL before swapping "redir?" for "download?".
+		return url.ToLower().Replace("redir?", "download?");
+	}
+
+	private static string GetGoogleDriveDownloadUrl(string url)
+	{
+		string text = string.Empty;
+		if (url.Contains("?id="))
+		{
+			int num = url.IndexOf("?id=");
+			text = url.Substring(num + "?id=".Length);
+			if (text.IndexOf("&") > 0)
+			{
+				text = text.Substring(0, text.IndexOf("&"));
+			}
+		}
+		else
+		{
+			string text2 = "/file/d/";
+			int num2 = url.IndexOf(text2);
+			if (num2 != -1)
+			{
+				text = url.Substring(num2 + text2.Length);
+				int num3 = text.IndexOf("/");
+				if (num3 != -1)
+				{
+					text = text.Substring(0, num3);
+				}
+			}
+		}
+		if (!string.IsNullOrEmpty(text))
+		{
+			return "https://drive.google.com/uc?export=download&id=" + text;
+		}
+		return url;
+	}
+
+	public static string GetDomain(string url)
+	{
+		if (url != null)
+		{
+			Match match = Regex.Match(url, "^(?:https?:\\/\\/)?(?:[^@\\/\\n]+@)?(?:www\\.)?([^:\\/\\n]+)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+			if (!match.Success)
+			{
+				return "unknown";
+			}
+			return match.Value.ToLower();
+		}
+		return "unknown";
+	}
+}

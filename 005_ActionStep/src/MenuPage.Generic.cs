@@ -1,0 +1,85 @@
+using System;
+using UniRx;
+using UnityEngine;
+using Zenject;
+
+/// <summary>
+/// Keeps one live instance per page type T.
+/// </summary>
+public abstract class MenuPage<T> : MenuPage where T : MenuPage<T>
+{
+    /// <summary>
+    /// Static fields of a generic type exist once per T, so each page type has its own visibility
+    /// subject shared by all its instances.
+    /// </summary>
+    static readonly BehaviorSubject<bool> visible = new BehaviorSubject<bool>(false);
+    public static readonly ReadOnlyReactiveProperty<bool> Visible = new ReadOnlyReactiveProperty<bool>(visible);
+
+    protected MenuPage()
+        : base(visible)
+    { }
+
+    public static T Instance { get; private set; }
+
+    protected override void Awake()
+    {
+        base.Awake();
+        RegisterSingleton();
+    }
+
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        UnregisterSingleton();
+    }
+
+    void RegisterSingleton()
+    {
+        // A duplicate destroys itself. Its OnDestroy leaves the registered instance in place.
+        if (Instance != null)
+        {
+            Debug.LogError("Trying to register another " + typeof(T) + ", destroying the new instance gameobject. The existing instance is " + Instance, Instance);
+            Destroy(gameObject);
+            return;
+        }
+
+        Instance = this as T;
+    }
+
+    void UnregisterSingleton()
+    {
+        if (Instance == this)
+        {
+            Instance = null;
+        }
+
+        else if (Instance == null)
+        {
+            Debug.LogError("UnregisterSingleton" + " called for " + typeof(T) + ", instance unregistered already");
+        }
+    }
+
+    protected static void CreateInstance(Action<DiContainer> installMethod = null)
+    {
+        if(Instance == null)
+        {
+            T instance = SingletonBehaviour<MenuManager>.Instance.Instantiate<T>(installMethod);
+
+            // The check runs after instantiation, so the instance already exists when this throws.
+            if(installMethod != null && instance.DestroyWhenClosed == false)
+            {
+                throw new InvalidOperationException("DestroyWhenClosed must be true when using MenuPage DI");
+            }
+        }
+        else
+        {
+            // CloseFinished may have turned the canvas off on a kept instance.
+            Instance.ToggleCanvas(true);
+        }
+    }
+
+    public static bool IsTopmost()
+    {
+        return Instance != null && SingletonBehaviour<MenuManager>.Instance.TopmostPageTypeMatches(Instance);
+    }
+}

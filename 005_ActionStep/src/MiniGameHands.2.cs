@@ -1,0 +1,46 @@
+using UnityEngine;
+
+public class MiniGameHands : MonoBehaviour
+{
+    public UITexture left;
+    public UITexture right;
+
+    public Animation leftAnimation;
+    public Animation rightAnimation;
+
+    void Awake()
+    {
+        MiniGame_Keyboard.OnActivate_Left += ActivateLeft;
+        MiniGame_Keyboard.OnActivate_Right += ActivateRight;
+    }
+
+    void OnDestroy()
+    {
+        MiniGame_Keyboard.OnActivate_Left -= ActivateLeft;
+        MiniGame_Keyboard.OnActivate_Right -= ActivateRight;
+    }
+
+    void ActivateLeft()
+    {
+        // The active hand is fully opaque and the other is dimmed to 0.3.
+        SetAlpha(left, 1f);
+        SetAlpha(right, 0.3f);
+        leftAnimation.Play();
+    }
+
+    void ActivateRight()
+    {
+        SetAlpha(left, 0.3f);
+        SetAlpha(right, 1f);
+        rightAnimation.Play();
+    }
+
+    public static void SetAlpha(UITexture t, float a)
+    {
+        // Color is a struct, so it is copied, changed and assigned back. The alpha of t.color
+        // cannot be set in place.
+        Color tempColor = t.color;
+        tempColor.a = a;
+        t.color = tempColor;
+    }
+}

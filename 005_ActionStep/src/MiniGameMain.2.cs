@@ -1,0 +1,437 @@
+using UnityEngine;
+using System.Collections.Generic;
+using System.Collections;
+using System;
+using Drasaren.WelEvaluator;
+
+/// <summary>
+/// Scene singleton for a mini-game. It keeps static settings that other scripts read, and builds
+/// the managers that fit gameType.
+/// </summary>
+public class MiniGameMain : SingletonBehaviour<MiniGameMain> {
+
+	public GameObject menusGO;
+	public GameObject soundEffectsGO;
+	public GameObject synthGO;
+	public GameObject controllerLogicGO;
+    public GameObject lickLogicGO;
+    public GameObject bendLogicGO;
+    public UnityEngine.BoxCollider pauseButtonBox;
+
+    // UI
+    [HideInInspector] public MiniGameDescription descriptionText;
+	
+	// timer
+    public float timerPlayDuration;
+    public float timerTotalDuration;
+	
+	// view
+	public static MiniGame.RbaUXZB gameMode;
+	public static bool disableColorsForFingers;
+	public static bool mgpView;
+	public static bool mgpArrow;
+	public static bool sheetMiniGame;
+    public static MiniGame.fVfMWSB gameType = 0;
+    /// <summary>
+    /// Set only through GameplayGame, so that the change event fires.
+    /// </summary>
+    private static bool gameplayGame = false;
+
+
+    // settings
+    public static Instrument syllabus;
+    public static bool showInstrumentAndSheet = false;
+
+	// LISTS
+    [NonSerialized, HideInInspector] public List<MiniGame.QROeCAf> listOfTablatures = new List<MiniGame.QROeCAf>();
+    [NonSerialized, HideInInspector] public List<MiniGame.fTEZSAB> listOfSheets = new List<MiniGame.fTEZSAB>();
+    [NonSerialized, HideInInspector] public List<string> listOfNames = new List<string>();
+    [NonSerialized, HideInInspector] public List<string> listOfDisplayNames = new List<string>();
+    [NonSerialized, HideInInspector] public List<string> listOfSkip = new List<string>();
+    [NonSerialized, HideInInspector] public List<MiniGame.bTOdPUe> listOfRounds = new List<MiniGame.bTOdPUe>();
+    [NonSerialized, HideInInspector] public List<MiniGame.SHRNPKe> listOfLicks = new List<MiniGame.SHRNPKe>();
+    [NonSerialized, HideInInspector] public List<MiniGame.VLOXAVe> listOfQuiz = new List<MiniGame.VLOXAVe>();
+    [NonSerialized, HideInInspector] public Dictionary<string, object> bendGameParameters = new Dictionary<string, object>();
+    public MiniGame.CCWbPQf endScreenConditions = new MiniGame.CCWbPQf();
+
+    // QUIZ GAME
+    TextureDownloader textureDownloader;
+    GameObject textureDownloaderGo;
+    public Dictionary<string, Texture> listOfTexturesForQuiz;
+    AudioClipDownloader audioDownloader;
+    GameObject audioDownloaderGo;
+    public Dictionary<string, NativeAudioClip> listOfAudiosForQuiz;
+
+    // SETTINGS
+    public bool showPresentScreenInBeginning { get; set; }
+    public int amountOfChordsToPresentInBeggining { get; set; }
+	public bool unlimitedTime { get; private set; }
+    public bool showFakeChords { get; private set; }
+    public int timesToPlayInOnceAndPractice { get; set; }
+
+	public int maxSeconds { get; private set; }
+	public int plusSeconds { get; private set; }
+	public int minusSeconds { get; private set; }
+
+    public bool showDots { get; private set; }
+    public int showDotsAfterSec { get; private set; }
+
+    public int currentPart { get; set; }
+
+    // LOGIC
+    public MiniGameController miniGameController { get; private set; }
+    public MiniGameMenus miniGameMenus { get; private set; }
+    public MiniGameSoundEffects miniGameSoundEffects { get; private set; }
+    public string SongId { get; set; }
+
+    static public bool GameplayGame
+    {
+        get { return gameplayGame; }
+        set
+        {
+            // The event fires only on a real change, with a null sender because the property is
+            // static.
+            if (gameplayGame != value)
+            {
+                gameplayGame = value;
+                if (GameplayGameChanged != null)
+                {
+                    GameplayGameChanged(null, EventArgs.Empty);
+                }
+            }
+        }
+    }
+
+    static public event EventHandler GameplayGameChanged;
+
+    #region MonoBehaviour messages
+
+    void Awake()
+    {
+        RegisterSingleton();
+    }
+
+    void OnDestroy()
+    {
+        // The clips exist only in quiz games and are disposed here.
+        if (listOfAudiosForQuiz != null)
+        {
+            foreach (NativeAudioClip clip in listOfAudiosForQuiz.Values)
+            {
+                clip.Dispose();
+            }
+            listOfAudiosForQuiz = null;
+        }
+        UnregisterSingleton();
+    }
+
+	/// <summary>
+	/// The lists must be filled before this call, because their counts drive showFakeChords and the
+	/// presentation amount. OnEnter_MiniGame fires first, with the gameType already set.
+	/// </summary>
+	public void Init(MiniGameController controller, bool _unlimitedTime, bool _showPresentScreenInBeginning, int _amountOfChordsToPresentInBeggining, int _maxSeconds, int _plusSeconds, int _minusSeconds, int _showDotsAfterSec, bool _showInstrumentAndSheet, int _timesToPlayInOnceAndPractice, bool _disableColorsForFingers, bool _mgpView, bool _mgpArrow)
+    {
+        if (OnEnter_MiniGame != null)
+        {
+            OnEnter_MiniGame(gameType);
+        }
+        syllabus = ProfileManager.CurrentInstrument;
+
+		miniGameController = controller;
+		unlimitedTime = _unlimitedTime;
+		showPresentScreenInBeginning = _showPresentScreenInBeginning;
+		amountOfChordsToPresentInBeggining = _amountOfChordsToPresentInBeggining;
+        showInstrumentAndSheet = _showInstrumentAndSheet;
+        timesToPlayInOnceAndPractice = _timesToPlayInOnceAndPractice;
+        mgpView = _mgpView;
+        mgpArrow = _mgpArrow;
+
+        // mgpView always turns finger colours off, whatever was passed.
+        if (!mgpView)
+        {
+            disableColorsForFingers = _disableColorsForFingers;
+        }
+        else
+        {
+            disableColorsForFingers = true;
+        }
+
+        if (!sheetMiniGame)
+        {
+            // Any count mismatch between names and items turns fake chords on.
+            if (listOfTablatures.Count == listOfNames.Count)
+                showFakeChords = false;
+            else
+                showFakeChords = true;
+
+            // Raise first, then clamp. With one tablature and a request of 0, the amount becomes 2
+            // and then 1.
+            if (showPresentScreenInBeginning && amountOfChordsToPresentInBeggining < 2)
+                amountOfChordsToPresentInBeggining = 2;
+
+            if (amountOfChordsToPresentInBeggining > listOfTablatures.Count)
+                amountOfChordsToPresentInBeggining = listOfTablatures.Count;
+        }
+        else
+        {
+            if (listOfSheets.Count == listOfNames.Count)
+                showFakeChords = false;
+            else
+                showFakeChords = true;
+
+            if (showPresentScreenInBeginning && amountOfChordsToPresentInBeggining < 2)
+                amountOfChordsToPresentInBeggining = 2;
+
+            if (amountOfChordsToPresentInBeggining > listOfSheets.Count)
+                amountOfChordsToPresentInBeggining = listOfSheets.Count;
+        }
+
+		maxSeconds = _maxSeconds;
+		plusSeconds = _plusSeconds;
+		minusSeconds = _minusSeconds;
+
+        // Quiz always runs in Once mode. None forces a time limit and Practice removes it. Other
+        // modes keep the passed value.
+        if (gameType == MiniGame.fVfMWSB.Question_Quiz)
+            gameMode = MiniGame.RbaUXZB.Once;
+        if (gameMode == MiniGame.RbaUXZB.None)
+            unlimitedTime = false;
+        else if (gameMode == MiniGame.RbaUXZB.Practice)
+            unlimitedTime = true;
+
+        // Once presents every item, overriding the clamp above.
+        if (sheetMiniGame)
+        {
+            if (gameMode == MiniGame.RbaUXZB.Once)
+            {
+                amountOfChordsToPresentInBeggining = listOfSheets.Count;
+            }
+        }
+        else
+        {
+            if (gameMode == MiniGame.RbaUXZB.Once)
+            {
+                amountOfChordsToPresentInBeggining = listOfTablatures.Count;
+            }
+        }
+
+        // Runs after the mode rules, so Bend and Lick are always untimed with no presentation
+        // screen.
+        if (gameType == MiniGame.fVfMWSB.Bend_Play || gameType == MiniGame.fVfMWSB.Lick_Play)
+        {
+            GameplayGame = true;
+            showPresentScreenInBeginning = false;
+            unlimitedTime = true;
+        }
+
+        if (gameType == MiniGame.fVfMWSB.Chord_Play)
+        {
+            // 0 shows dots from the start. Any other value hides them until that many seconds have
+            // passed. Games other than chord play always show them.
+            if (_showDotsAfterSec == 0)
+            {
+                showDots = true;
+                showDotsAfterSec = 0;
+            }
+            else
+            {
+                showDots = false;
+                showDotsAfterSec = _showDotsAfterSec;
+            }
+		}
+        else
+        {
+            showDots = true;
+            showDotsAfterSec = 0;
+        }
+
+        GameObject obj = null;
+
+		// MENU - start
+		obj = Instantiate(menusGO) as GameObject;
+		obj.transform.parent = transform.parent;
+		obj.transform.localScale 	= Vector3.one;
+		obj.transform.localPosition	= Vector3.zero;
+
+		// Quiz never gets a synth. The controller and sound effects are created only after all
+		// downloads finish.
+		if(gameType == MiniGame.fVfMWSB.Question_Quiz)
+		{
+            GenericLoadingScreen.Show("Loading", string.Empty, false, null);
+            textureDownloaderGo = UtilityMethods.CreateGameObjectWithComponent<TextureDownloader>(null);
+            textureDownloader = textureDownloaderGo.GetComponent<TextureDownloader>();
+            listOfTexturesForQuiz = new Dictionary<string, Texture>();
+
+            audioDownloaderGo = UtilityMethods.CreateGameObjectWithComponent<AudioClipDownloader>(null);
+            audioDownloader = audioDownloaderGo.GetComponent<AudioClipDownloader>();
+            listOfAudiosForQuiz = new Dictionary<string, NativeAudioClip>();
+
+            StartCoroutine(LoadAssetsFromServerForQuizGame());
+		}
+        else if(gameType != MiniGame.fVfMWSB.Bend_Play && gameType != MiniGame.fVfMWSB.Lick_Play)
+		{
+			// MANAGER - synth
+			obj = Instantiate(synthGO) as GameObject;
+			obj.transform.parent = transform.parent;
+			
+			// MANAGER - sound effects
+			obj = Instantiate(soundEffectsGO) as GameObject;
+			obj.transform.parent = transform.parent;
+			
+            // LOGIC
+			obj = Instantiate(controllerLogicGO) as GameObject;
+            obj.transform.parent = transform;
+			obj.transform.localPosition = Vector3.zero;
+			obj.transform.localScale = Vector3.one;
+		}
+        else if (gameType == MiniGame.fVfMWSB.Lick_Play)
+        {
+            obj = Instantiate(lickLogicGO) as GameObject;
+            obj.transform.parent = transform;
+            obj.transform.localPosition = Vector3.zero;
+            obj.transform.localScale = Vector3.one;
+        }
+        else if (gameType == MiniGame.fVfMWSB.Bend_Play)
+        {
+            obj = Instantiate(bendLogicGO) as GameObject;
+            obj.transform.parent = transform;
+            obj.transform.localPosition = Vector3.zero;
+            obj.transform.localScale = Vector3.one;
+            // Only the bend prefab is activated explicitly.
+            obj.SetActive(true);
+        }
+
+        // Outside Practice, gameplay and chord-play games widen the pause collider to 3000×3000,
+        // centred at (1000, 1000).
+        if ((GameplayGame || gameType == MiniGame.fVfMWSB.Chord_Play) && gameMode != MiniGame.RbaUXZB.Practice)
+        {
+            pauseButtonBox.size = new Vector3(3000, 3000, 1);
+            pauseButtonBox.center = new Vector3(1000, 1000, 0);
+        }
+
+        // This runs after the mode-based timing rules, so setting None here does not change
+        // unlimitedTime.
+        if (!string.IsNullOrEmpty(SongId))
+        {
+            gameMode = MiniGame.RbaUXZB.None;
+            GameplayGame = true;
+            Song song = SingletonBehaviour<SongDataManager>.Instance.GetSong(SongId);
+
+            DffOQcB.FdDSJCB(song, false, false, new int[] { 0 }, false, false);
+            miniGameController.DisableWave();
+        }
+
+        // This is read after every override above. miniGameController must be non-null. Indexes
+        // 0–2 are the three stars and 3 is starG.
+        endScreenConditions.unlimitedTime = unlimitedTime;
+
+        endScreenConditions.star1_Conditions = miniGameController.GetStars(0);
+        endScreenConditions.star2_Conditions = miniGameController.GetStars(1);
+        endScreenConditions.star3_Conditions = miniGameController.GetStars(2);
+        endScreenConditions.starG_Conditions= miniGameController.GetStars(3);
+
+    }
+
+    /// <summary>
+    /// Downloads run one at a time, only for links on the two listed hosts. Dictionaries are keyed
+    /// by the link as written, so a repeated link is fetched once.
+    /// </summary>
+    IEnumerator LoadAssetsFromServerForQuizGame()
+    {
+        for (int i = 0; i < listOfQuiz.Count; i++)
+        {
+            if (listOfQuiz[i].questionLink.Contains("https://s3.amazonaws.com") || listOfQuiz[i].questionLink.Contains("cloudfront.net"))
+            {
+                // The duplicate check covers both dictionaries, because one link is stored as
+                // either a texture or a clip.
+                if (!listOfTexturesForQuiz.ContainsKey(listOfQuiz[i].questionLink) && !listOfAudiosForQuiz.ContainsKey(listOfQuiz[i].questionLink))
+                {
+                    if (listOfQuiz[i].questionLink.Contains(".jpg") || listOfQuiz[i].questionLink.Contains(".jpeg") || listOfQuiz[i].questionLink.Contains(".png"))
+                    {
+                        yield return StartCoroutine(textureDownloader.DownloadTextureFromURLForMiniGame(listOfQuiz[i].questionLink, 20f));
+                        listOfTexturesForQuiz.Add(listOfQuiz[i].questionLink, textureDownloader.DownloadedTexture);
+                    }
+                    else if (listOfQuiz[i].questionLink.Contains(".ogg") || listOfQuiz[i].questionLink.Contains(".mp3"))
+                    {
+                        // An .ogg link is fetched as .mp3 but stored under the original link, so
+                        // lookups use the quiz link.
+                        yield return StartCoroutine(audioDownloader.DownloadAudioClipFromURLForMiniGame(listOfQuiz[i].questionLink.Replace(".ogg", ".mp3"), 20f));
+                        listOfAudiosForQuiz.Add(listOfQuiz[i].questionLink, audioDownloader.Clip);
+                    }
+                    else if (listOfQuiz[i].questionLink.Contains(".wav"))
+                    {
+                        Debug.LogError("Wrong format for audio in mini-game;");
+                    }
+                }
+            }
+
+            for (int j = 0; j < listOfQuiz[i].answers.Count; j++)
+            {
+                // The double negation means the answer links to either host. Answers are always
+                // fetched as textures, with no extension check.
+                if (!(!listOfQuiz[i].answers[j].Contains("https://s3.amazonaws.com") && !listOfQuiz[i].answers[j].Contains("cloudfront.net")) && !listOfTexturesForQuiz.ContainsKey(listOfQuiz[i].answers[j]))
+                {
+                    yield return StartCoroutine(textureDownloader.DownloadTextureFromURLForMiniGame(listOfQuiz[i].answers[j], 20f));
+                    listOfTexturesForQuiz.Add(listOfQuiz[i].answers[j], textureDownloader.DownloadedTexture);
+                }
+            }
+        }
+        
+        // Created here, so the controller starts with complete dictionaries.
+        GameObject obj = null;
+
+        // LOGIC
+        obj = Instantiate(controllerLogicGO) as GameObject;
+        obj.transform.parent = transform;
+        obj.transform.localPosition = Vector3.zero;
+        obj.transform.localScale = Vector3.one;
+
+        // MANAGER - sound effects
+        obj = Instantiate(soundEffectsGO) as GameObject;
+        obj.transform.parent = transform.parent;
+        GenericLoadingScreen.Hide();
+    }
+
+    /// <summary>
+    /// Returns the live list, not a copy.
+    /// </summary>
+    public List<MiniGame.QROeCAf> GetListOfTablatures()
+    {
+        return listOfTablatures;
+    }
+
+    public List<MiniGame.fTEZSAB> GetListOfSheets()
+    {
+        return listOfSheets;
+    }
+
+    #endregion MonoBehaviour messages
+
+    #region Events
+
+    public delegate void ShowPauseMenuHandler();
+    public static event ShowPauseMenuHandler OnShow_PauseMenu;
+
+    public void PausePressed()
+    {
+        // Ignored while any menu is open, so pause menus do not stack.
+        if (MiniGameMenus.IsAnyMenuActive)
+        {
+            return;
+        }
+
+        if (OnShow_PauseMenu != null)
+        {
+            OnShow_PauseMenu();
+        }
+    }
+
+    #endregion
+
+    #region Delegates
+
+    public delegate void MiniGameEventHandler<T>(T value);
+    public static event MiniGameEventHandler<MiniGame.fVfMWSB> OnEnter_MiniGame;
+
+    #endregion
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class MiniGameShowFingerTutorial : MonoBehaviour
+{
+    public void ShowFingerColorsPopupPage()
+    {
+        // Opens the finger-colours popup; intended as a button handler.
+        SimpleMenuPageBase<FingerColorsPopup>.Show();
+    }
+}

@@ -1,0 +1,145 @@
+using UnityEngine;
+using UnityEngine.UI;
+using DG.Tweening;
+using System.Linq;
+using P31.Localization;
+
+public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
+{
+    ObservableProperty<Mission> missionProperty;
+
+    #region Public properties
+    public Mission Mission
+    {
+        get { return missionProperty.Value; }
+    }
+    #endregion Public properties
+
+    #region Lifecycle
+    protected override void Awake()
+    {
+        base.Awake();
+        // CompletionRateUpdated is passed as the property's handler. It reads
+        // Mission.CompletionRate.
+        missionProperty = new ObservableProperty<Mission>(CompletionRateUpdated);
+    }
+
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        missionProperty.Value = null;
+
+        // Clean up the task player UI if we are not going back to a singing task
+        GlobalGameState.RequestPlayerCleanup();
+    }
+
+    protected override void Open()
+    {
+        base.Open();
+        // Refresh must run first so Mission and the slides reflect GlobalGameState.CurrentMission.
+        Refresh();
+
+        // Setup the Mission asset to know about the current task index when animating
+        GlobalGameState.CurrentTask = Mission.GetTaskAtIndex(slides.CurrentPage);
+    }
+    #endregion Lifecycle
+
+    #region Public methods
+    public void GoToNextTaskToPlay(Task task)
+    {
+        // This is ignored unless the task is on the current slide. It also does nothing once every
+        // task is complete.
+        if(Mission.GetIndexOfTask(task) != slides.CurrentPage)
+        {
+            return;
+        }
+
+        int indexOfNextTaskToPlay = Mission.FirstIncompleteTaskIndex();
+        if (indexOfNextTaskToPlay < 0)
+        {
+            return;
+        }
+
+        slides.NavigateToPage(indexOfNextTaskToPlay, true);
+    }
+    #endregion Public methods
+
+    #region Utility methods
+    void Refresh()
+    {
+        // Rebuilds only when the current mission changed. Slides are cleared before the property
+        // changes.
+        if (Mission != GlobalGameState.CurrentMission)
+        {
+            slides.Clear();
+            missionProperty.Value = GlobalGameState.CurrentMission;
+
+			if (Mission == null) {
+				return;
+			}
+
+            UpdateUI();
+
+            U.Wait(this, 1, () =>
+            {
+                slides.NavigateToPage(Mission.FirstIncompleteTaskIndex(), false);
+            });
+        }
+    }
+
+    void UpdateUI()
+    {
+		if (Mission == null) {
+			return;
+		}
+
+        Populate(Mission.Tasks);
+
+        // The page index falls back to 0 when there is no current task or it is not in the
+        // mission.
+        int indexOfCurrentTask = GlobalGameState.CurrentMission != null && GlobalGameState.CurrentTask != null
+            ? GlobalGameState.CurrentMission.Tasks.IndexOf(GlobalGameState.CurrentTask)
+            : 0;
+
+        indexOfCurrentTask = indexOfCurrentTask == -1
+            ? 0
+            : indexOfCurrentTask;
+
+        slides.NavigateToPage(indexOfCurrentTask, false);
+
+        heading.text = Mission.Title.ToUpper();
+        CompletionRateUpdated();
+    }
+
+    void CompletionRateUpdated()
+    {
+        progressIndicator.SetProgressPercentage(Mission.CompletionRate);
+    }
+    #endregion Utility methods
+
+    #region Static methods
+    public static void Show(Mission mission)
+    {
+        // CurrentMission must be set before Show so Refresh in Open picks it up.
+        GlobalGameState.CurrentMission = mission;
+        AnalyticsHelper.UpdateMission(mission);
+        LocalSaveSystem.LastMissionClicked = mission.Id;
+
+        Show();
+    }
+
+    public static void Show(string missionId)
+    {
+        // An unknown id only logs a warning, and no page is shown.
+        Mission mission = GlobalGameState.CurrentSyllabus.GetMissionWithId(missionId);
+
+        if (mission == null)
+        {
+            Debug.LogWarningFormat("[MissionMenuPage] Couldn't get mission {0} from current Syllabus", missionId);
+            return;
+        }
+
+        Show(mission);
+    }
+    #endregion Static methods
+}

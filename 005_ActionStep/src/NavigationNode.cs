@@ -1,0 +1,59 @@
+using Assets.Scripts.MeasuringUnits;
+
+/// <summary>
+/// Base for navigation targets; Destination is fixed at construction, and each subclass passes its
+/// own HFJOWCA value.
+/// </summary>
+public class NavigationNode
+{
+    public NavigationNode(HFJOWCA destination)
+    {
+        Destination = destination;
+    }
+
+    public HFJOWCA Destination { get; private set; }
+}
+
+public class MissionNavigationNode : NavigationNode
+{
+    /// <summary>
+    /// The cast picks the two-string constructor, so a mission with no task has a null TaskId.
+    /// </summary>
+    public MissionNavigationNode(string missionId) : this( missionId, (string)null)
+	{
+    }
+
+    public MissionNavigationNode(string missionId, string taskId) : base(HFJOWCA.Mission)
+    {
+        MissionId = missionId;
+        TaskId = taskId;
+    }
+
+    public string MissionId { get; private set; }
+    public string TaskId { get; private set; }
+}
+
+public class ChallengeNavigationNode : NavigationNode
+{
+    /// <summary>
+    /// SongId is kept apart from the challenge and is not checked against it here.
+    /// </summary>
+    public ChallengeNavigationNode(TSTZZMB challenge, string songId) : base (HFJOWCA.Challenge)
+    {
+        Challenge = challenge;
+        SongId = songId;
+    }
+
+    public TSTZZMB Challenge { get; private set; }
+    public string SongId { get; private set; }
+}
+
+public class SongNavigationNode : NavigationNode
+{
+    public SongNavigationNode(TWbWBff song) : base(HFJOWCA.Song)
+    {
+        Song = song;
+    }
+
+    public TWbWBff Song { get; private set; }
+}

@@ -1,0 +1,27 @@
+using UniRx;
+using UnityEngine;
+
+public class OnboardingInstrumentMenuPage : SimpleMenuPage<OnboardingInstrumentMenuPage>
+{
+	private Instrument instrument;
+
+	public void SetInstrument(InstrumentToggle instrumentToggle)
+	{
+		instrument = instrumentToggle.value;
+		// The instrument switch waits for the push request to emit, and runs once for each emitted
+		// value.
+		NativeInterop.RequestPushNotifications(PushRequestStyle.Default, PushRequestOrigin.InstrumentSelection).Subscribe(delegate
+		{
+			OnInstrumentSet();
+		});
+	}
+
+	private void OnInstrumentSet()
+	{
+		OnboardingAnalytics.TrackInstrumentSet(instrument);
+		SingletonBehaviour<ProfileManager>.Instance.SwitchInstrument(instrument, delegate
+		{
+			AuthStartUpMenuPage.ShowNextAuthScreen();
+		});
+	}
+}

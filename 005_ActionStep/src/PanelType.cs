@@ -1,0 +1,8 @@
+public enum PanelType
+{
+	/// <summary>
+	/// DefaultPanel is 0.
+	/// </summary>
+	DefaultPanel,
+	DiscardPanel,
+}

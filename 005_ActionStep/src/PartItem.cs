@@ -1,0 +1,52 @@
+using Evaluation;
+using Newtonsoft.Json;
+using UniRx;
+using UnityEngine;
+using UnityEngine.UI;
+
+public abstract class PartItem<T> : MonoBehaviour
+{
+    public Text Label;
+    public SongStarView StarView;
+    public Image LockImage;
+    public Animation LockAnimation;
+    public Image Line;
+
+    private bool locked;
+
+    public T Item { get; private set; }
+    public int PartID { get; private set; }
+
+    protected void Populate(T item, int partId, int? stars, bool animate, float delay)
+    {
+        Item = item;
+        PartID = partId;
+        // A part with no star value is shown as locked.
+        locked = !stars.HasValue;
+
+        StarView.gameObject.SetActive(!locked);
+        LockImage.gameObject.SetActive(locked);
+        Label.color = locked ? UIColors.Grey6 : UIColors.White;
+
+        if (stars.HasValue)
+            StarView.SetStars(stars.Value, animate, delay);
+    }
+
+    public void OnClicked()
+    {
+        // Locked parts can still be played in development mode.
+        if (locked && !UserSettings.DevelopmentMode)
+        {
+            UISounds.Play(UISounds.Sound.BUTTON_CLICK_NOT_AVAILABLE, 1f, false);
+            
+            LockAnimation.Play();
+            return;
+        }
+        
+        // The outcome screen is hidden before the part starts playing.
+        EndScreenManagerSwitcher.HideOutcome();
+        Play();
+    }
+
+    protected abstract void Play();
+}

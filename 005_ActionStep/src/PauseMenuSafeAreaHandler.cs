@@ -1,0 +1,21 @@
+using UnityEngine;
+
+[RequireComponent(typeof(RectTransform))]
+public class PauseMenuSafeAreaHandler : SafeAreaHandler
+{
+    private RectTransform rectTransform;
+
+    /// <summary>
+    /// Grows the width by rect.xMin times 1334 and leaves the height unchanged.
+    /// </summary>
+    protected override void SetSafeArea(Rect rect)
+    {
+        if(rectTransform == null)
+        {
+            rectTransform = (RectTransform)transform;
+        }
+        rectTransform.sizeDelta = new Vector2(
+            rectTransform.sizeDelta.x +  rect.xMin * 1334,
+            rectTransform.sizeDelta.y);
+    }
+}

@@ -1,0 +1,135 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Holds the presets for one instrument, tracks the selected one and stores its levels in
+/// PlayerPrefs.
+/// </summary>
+public class PresetManager
+{
+	private GPYIaSe currentPresetEnum;
+	private AFJRDBA calibrationState;
+	
+	private Dictionary<int, AudioPreset> presets;
+
+	private KLOAIdB instrumentProvider;
+
+	public PresetManager(KLOAIdB instrumentProvider, Instrument instrument)
+	{
+		this.instrumentProvider = instrumentProvider;
+
+		// Vocal input has only the reverb preset; every other instrument gets the four guitar
+		// presets.
+		if (instrument == Instrument.Vocal) {
+			presets = new Dictionary<int, AudioPreset > ()
+			{ {(int)GPYIaSe.FeedthroughReverb, new TIaaWAf()} };
+		
+			CurrentPresetEnum = GPYIaSe.FeedthroughReverb;
+			AudioEffectsManager.InitVoiceEffects();
+			return;
+		}
+
+		presets = new Dictionary<int, AudioPreset > ()
+		{ 
+			{(int)GPYIaSe.Feedthrough, new BFRMPJe()}, 
+			{(int)GPYIaSe.Room, new YcJHGdA()}, 
+			{(int)GPYIaSe.Clean, new cFKXUKe()}, 
+			{(int)GPYIaSe.Distortion, new cBLbcLA()}
+		};
+
+		CurrentPresetEnum = GPYIaSe.Feedthrough;
+		AudioEffectsManager.InitGuitarEffects();		
+	}
+
+	public AudioPreset CurrentPreset { get; private set; }
+
+	public GPYIaSe CurrentPresetEnum
+	{
+		get { return currentPresetEnum; }
+
+		private set
+		{
+			// An enum value with no preset is ignored, so stepping past either end leaves the
+			// current preset in place.
+			if (presets.ContainsKey((int)value))
+			{
+				currentPresetEnum = value;
+				CurrentPreset = presets[(int)currentPresetEnum];
+			}
+		}
+	}
+
+	public void SetCalibrationState(AFJRDBA state)
+	{
+		calibrationState = state;
+		CurrentPreset.ApplyCalibrationState(state);
+	}
+
+	int NumberOfPresets
+	{
+		get { return presets.Count; }
+	}
+
+	public bool IsFirstPreset { get { return CurrentPresetEnum == GPYIaSe.Feedthrough; } }
+	/// <summary>
+	/// Assumes the guitar enum values run 0 to Count-1, in dictionary order.
+	/// </summary>
+	public bool IsLastPreset { get { return (int)CurrentPresetEnum == NumberOfPresets - 1; } }
+
+	public void SetInputMonitoring(bool enabled)
+	{
+		if (AudioEngine.Instance == null || !AudioEffectsManager.Initialized)
+		{
+			return;
+		}
+
+		AudioEngine.Instance.InputMonitoringEnabled = enabled;
+	}
+	
+	public void SaveCurrentPresetSettings()
+	{
+		PlayerPrefs.SetFloat(GetVolumeKey(), CurrentPreset.RelativeVolume);
+		PlayerPrefs.SetFloat(GetGainKey(), CurrentPreset.RelativeGain);
+	}
+
+	public void SelectPreset(GPYIaSe preset)
+	{
+		CurrentPresetEnum = preset;
+		CurrentPreset.SetPreset();
+	}
+
+	public void NextPreset()
+	{		
+		// Saved before the enum changes, because the keys are built from the current preset.
+		SaveCurrentPresetSettings();
+		CurrentPresetEnum = CurrentPresetEnum + 1;
+		// The new preset is switched to the remembered calibration state so it matches the one
+		// being left.
+		CurrentPreset.ApplyCalibrationState(calibrationState);
+		CurrentPreset.SetPreset();
+	}
+
+	public void PreviousPreset()
+	{		
+		SaveCurrentPresetSettings();
+		CurrentPresetEnum = CurrentPresetEnum - 1;
+		CurrentPreset.ApplyCalibrationState(calibrationState);
+		CurrentPreset.SetPreset();
+	}
+
+	public string GetGainKey()
+	{
+		return BuildPreferenceKey("_gain");
+	}
+
+	public string GetVolumeKey()
+	{
+		return BuildPreferenceKey("_volume");
+	}
+
+	string BuildPreferenceKey(string suffix)
+	{
+		// For example, an instrument shown as Guitar on Clean gives "guitarClean_gain".
+		return instrumentProvider.CurrentInstrument.DisplayString().ToLower() + CurrentPresetEnum + suffix;
+	}
+}

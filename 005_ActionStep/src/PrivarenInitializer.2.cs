@@ -1,0 +1,342 @@
+using System.Collections;
+using System.Collections.Generic;
+using Analysis;
+using Evaluation;
+using MusicRepresentations;
+using UnityEngine;
+
+/// <summary>
+/// Boots audio, MIDI, analytics and the app's managers, then shuts the audio engine down on quit.
+/// </summary>
+public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
+{
+    public string AppleId;
+    public string ProductId;
+
+    public float v1;
+    public float v2;
+
+    private bool abortStarting;
+    private ffFHCDf.cXMeOCB dependencyResults;
+    private bool audioStartupSucceeded;
+    private OZSYGCe monniHandler;
+
+    private bool shuttingDown;
+    private bool shutDownComplete;
+
+    /// <summary>
+    /// Static handlers are attached once per app domain and are never detached in OnDestroy.
+    /// </summary>
+    static PrivarenInitializer()
+    {
+        ProfileManager.InstrumentSwitched += SetupSynth;
+
+        LatencyManager.NewLatencyMetricsAvailable += FSDBFSf => SessionMetrics.QueueEvent("LatencyMetrics", new dPNMZNB(FSDBFSf));
+    }
+
+    public bool Initialized { get; private set; }
+
+    private void Awake()
+    {
+        UniRx.MainThreadDispatcher.Initialize();
+
+        QNddMHB.JBRROfA();
+
+        PlatformAudioManager manager = null;
+
+        Application.targetFrameRate = 60;
+        // Default to no screensaver
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
+
+        AndroidAudioManager manager2 = gameObject.AddComponent<AndroidAudioManager>();
+        manager = manager2;
+
+        Nanigans.Init(0);
+        Nanigans.AppLaunch("");
+
+        NativeWrapper.Init();
+
+        // This result gates audio initialization here and the handler start in SetupEnvironment.
+        this.dependencyResults = ffFHCDf.OYeWAQf();
+
+        if (this.dependencyResults.IsOk)
+        {
+            NativeLogging.Enable();
+
+            try
+            {
+                AudioEngine.Initialize(OQDIbYB.AudioEngineSettings);
+                gameObject.AddComponent<BackgroundTrackSynthesizer>();
+                gameObject.AddComponent<MidiInputFeeder>();
+
+                MidiDeviceManager.Init();
+                LatencyManager.Init(manager, TimeExtensions.SecondsToTimeSpan(2f)); // Wrapper latency in seconds
+
+                var engine = AudioEngine.Instance;
+                // Stays false on an exception, and also when the dependency check fails, since the
+                // block is skipped.
+                this.audioStartupSucceeded = engine != null && engine.OutputRunning;
+
+            }
+            catch (System.Exception exception)
+            {
+                UnityEngine.Debug.LogError("Audio initialization failed: " + exception);
+                this.audioStartupSucceeded = false;
+            }
+        }
+
+        // Set to true only near the end of Start, after the managers and the input and scoring
+        // handlers exist.
+        this.Initialized = false;
+
+        // Register AFTER Awake so that Instance does not return this instance!
+        base.RegisterSingleton();
+
+        // Created in Awake because video playback schedules its delays through the CoroutineRunner
+        // singleton.
+        DXDXQJB.CreateGameObjectWithComponent<CoroutineRunner>(this.transform);
+        SetupEnvironment();
+
+        OQDIbYB.BOMNHTB();
+
+        // Make sure this is initialized before any components load, to have most accurate logged session start time
+        DXDXQJB.CreateGameObjectWithComponent<SessionMetrics>(base.transform);
+
+        // This initializes ProfileManager.CurrentInstrument and
+        // ProfileManager.CurrentProfile if possible
+        DXDXQJB.CreateGameObjectWithComponent<ProfileManager>(this.transform);
+
+        // Removed again in OnDestroy so a destroyed instance is not called back.
+        AudioEngine.EngineStarted += OnEngineStarted;
+    }
+
+    private void OnEngineStarted()
+    {
+        // Saves the engine's current settings, which Awake passes to AudioEngine.Initialize on the
+        // next launch.
+        OQDIbYB.AudioEngineSettings = AudioEngine.Instance.GetSettingsString();
+    }
+
+    public void SetupEnvironment()
+    {
+        UnityEngine.Debug.Log("Setting up the environment");
+        this.monniHandler = new OZSYGCe(OQDIbYB.IsUsingProductionApi);
+
+        if (this.dependencyResults.IsOk)
+        {
+            this.monniHandler.CAJZMIB();
+        }
+    }
+
+    private void OnApplicationQuit()
+    {
+        // The first quit starts ShutDown and is cancelled. ShutDown waits a frame and calls Quit
+        // again. That second pass sees shutDownComplete and deinitializes the engine without
+        // starting another coroutine.
+        if (!this.shuttingDown)
+        {
+            base.StartCoroutine(ShutDown());
+        }
+
+        if (!this.shutDownComplete)
+        {
+            Application.CancelQuit();
+        }
+        else
+        {
+            AudioEngine.Deinitialize();
+        }
+    }
+
+    private IEnumerator ShutDown()
+    {
+        this.shuttingDown = true;
+
+        yield return new WaitForEndOfFrame();
+
+        this.shutDownComplete = true;
+
+        Application.Quit();
+    }
+
+    public IEnumerator Start()
+    {
+        InitialMenuPage.Show();
+
+        SREEPbf.GTBReTA();
+        JIYFZDe.ZURZAIe();
+
+        // Startup stops here with only the initial menu page shown.
+        if (!ffFHCDf.RVVVaef(this.dependencyResults))
+        {
+            yield break;
+        }
+
+        if (this.abortStarting)
+        {
+            SimpleMenuPage<AbortAppLoadingScreen>.Show();
+
+            yield break;
+        }
+
+        if (!audioStartupSucceeded)
+        {
+            GenericErrorPopup.Show("Privaren was unable to start its audio system. Please check that you have a microphone or instrument input set up, open the app settings, and select a working setup.", null);
+
+            SREEPbf.HQEOUBB("Unable to start audio system (non-fatal)");
+
+            // Waits until the user closes the audio warning before loading further.
+            while (InterpolatedMenuPage<GenericErrorPopup>.Visible)
+            {
+                yield return null;
+            }
+        }
+
+        if (PlatformDefines.IOS || PlatformDefines.Android)
+        {
+            yield return XdXXAWA.DbaWBGf();
+        }
+
+        RAYDUIA.RHcaDAA();
+
+        while (!RAYDUIA.Initialized)
+        {
+            yield return null;
+        }
+
+        DXDXQJB.CreateGameObjectWithComponent<SongDataManager>(transform);
+
+        LanleTor.VfNRIWf.CDRNcQA();
+        ExerciseSong song = LanleTor.VfNRIWf.ebCUGLA();
+        // The song takes the current inspector values. The fields are then replaced with new
+        // random values in [0, 1].
+        song.v1 = this.v1;
+        song.v2 = this.v2;
+        this.v1 = UnityEngine.Random.value;
+        this.v2 = UnityEngine.Random.value;
+
+        // Each yield spreads component creation across frames instead of one long frame.
+        yield return null;
+
+        DXDXQJB.CreateGameObjectWithComponent<MainGameplayController>(this.transform);
+
+        DXDXQJB.CreateGameObjectWithComponent<SillabusManager>(this.transform);
+        DXDXQJB.CreateGameObjectWithComponent<AssignmentsManager>(this.transform);
+        DXDXQJB.CreateGameObjectWithComponent<TeacherProfileManager>(this.transform);
+        DXDXQJB.CreateGameObjectWithComponent<TeachersManager>(this.transform);
+        DXDXQJB.CreateGameObjectWithComponent<PushNotificationsListener>(this.transform);
+
+        yield return null;
+
+        DXDXQJB.CreateGameObjectWithComponent<KeyboardInputHandler>(this.transform);
+
+        yield return null;
+
+        DXDXQJB.CreateGameObjectWithComponent<ScoringHandler>(this.transform);
+
+        SimpleMenuPage<AuthStartUpMenuPage>.Show();
+
+        yield return null;
+
+        DXDXQJB.CreateGameObjectWithComponent<MessageReceiver>(this.transform);
+        DXDXQJB.CreateGameObjectWithComponent<ScriptRunner>(this.transform);
+        DXDXQJB.CreateGameObjectWithComponent<NGUIAnchorUpdater>(this.transform);
+
+        DXDXQJB.CreateGameObjectWithComponent<PlaytimeManager>(this.transform);
+        DXDXQJB.CreateGameObjectWithComponent<TunerController>(this.transform);
+        DXDXQJB.CreateGameObjectWithComponent<RateGate>(this.transform);
+
+        AXQRCRA.ZeNQAdB();
+        ZONcTZf.NLNKBUB();
+        WdZWUQB.fTSbNUB();
+        RYYbPNf.BRTdOVB();
+        FEWAFFA.RbUcMaf();
+        JNEcEdf.QEAPNFA();
+        XGGIQZe.YFDMQHf();
+
+        // Set before LyricsLoader and cache clearing, so failures in those steps do not leave
+        // Initialized false.
+        this.Initialized = true;
+
+        yield return null;
+
+        DXDXQJB.CreateGameObjectWithComponent<LyricsLoader>(this.transform);
+
+        // A failure to clear the cache is only logged and does not stop startup.
+        try
+        {
+            HYFeNCe.SENQXSf();
+        }
+        catch (System.Exception exception)
+        {
+            Debug.LogWarning("Failed to clear old cache: " + exception);
+        }
+    }
+
+    void Update()
+    {
+        // Latency, MIDI and feedback tasks run only while an engine instance exists. Thread sync
+        // and object destruction run every frame.
+        if (AudioEngine.Instance != null)
+        {
+            LatencyManager.RunMainThreadTasks();
+
+            MidiDeviceManager.Update();
+
+            if (AudioEngine.Instance.InputMonitoringEnabled)
+            {
+                // This is well after synthesizer events.
+                FeedbackDetection.Update();
+            }
+        }
+
+        UnityThreadSynced.Update();
+        UnityObjectDestroyer.ManualUpdate();
+    }
+
+    private void OnDestroy()
+    {
+        AudioEngine.EngineStarted -= OnEngineStarted;
+
+        OFJGPBf.XXAdEFA();
+        GAVQdQA.CbaHbbA();
+        LanleTor.VfNRIWf.JNCFZKB();
+
+        monniHandler.DPWfRVA();
+
+        this.UnregisterSingleton();
+
+        FEWAFFA.XaERTBB();
+        RYYbPNf.EDLKUXe();
+    }
+
+    /// <summary>
+    /// The player synth is enabled only for Keys with MIDI support, and then only if automatic MIDI
+    /// is on.
+    /// </summary>
+    private static void SetupSynth(object sender, System.EventArgs e)
+    {
+        // synthesizer only for piano
+        if (ProfileManager.CurrentInstrument == Instrument.Keys)
+        {
+            if (MidiDeviceManager.SupportsMidi)
+            {
+                AudioEngine.Instance.SetUserSynthSoundfont(SynthFactory.SFZFilename("PianoSmall"), 70f);
+
+                AudioEngine.Instance.SetPlayerSynthSensitivity(OQDIbYB.LZRYEGf());
+                AudioEngine.Instance.SetPlayerSynthEnabled(OQDIbYB.IsAutomaticMidiEnabled);
+                AudioEngine.Instance.SynthesizerVolume = 2.5f;
+            }
+            else
+            {
+                // no midi connected to device - disable
+                AudioEngine.Instance.SetPlayerSynthEnabled(false);
+            }
+        }
+        else
+        {
+            // don't use player synthesizer for other instruments than keys
+            AudioEngine.Instance.SetPlayerSynthEnabled(false);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+public enum ProductTourTarget
+{
+	/// <summary>
+	/// Carousel is 0.
+	/// </summary>
+	Carousel,
+	Playlist,
+	Unit,
+}

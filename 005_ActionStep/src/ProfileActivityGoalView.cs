@@ -1,0 +1,110 @@
+using GbJBTBA;
+using MeacCOe;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using UniRx;
+using Zenject;
+
+public class ProfileActivityGoalView : MonoBehaviour
+{
+	public ProfileActivityGoalView() { }
+
+	[SerializeField]
+	private Text heading;
+
+	[SerializeField]
+	private Text bestLabel;
+
+	[SerializeField]
+	private GameObject activeDayBadge;
+
+	[SerializeField]
+	private ProfileActivityGoalDial dialPrefab;
+
+	private XebQBJe goalActivity;
+
+	private Dictionary<NEHWXKe, BGSRbcA> goalIndex;
+
+	private ProfileActivityGoalDial dialInstance;
+
+	private QXdEKSA catalog;
+
+	private YHFACHe onboardingAnnotation;
+
+	public void Initialize(XebQBJe hunk, Dictionary<NEHWXKe, BGSRbcA> activities)
+	{
+		goalActivity = hunk;
+		goalIndex = activities;
+		heading.text = "Today";
+		bestLabel.text = string.Format(
+			"Best: <b>{0}</b>",
+			JGLVWJB.baUQHAf(hunk.Type, hunk.Best) + JGLVWJB.aQbbVVB(hunk.Type));
+		activeDayBadge.SetActive(hunk.ActivityHunk.IsActive);
+		InitializeDial();
+		InitializeCatalog();
+
+		if (!OQDIbYB.WasDailyGoalCatalogAccessed)
+		{
+			Onboard();
+		}
+	}
+
+	private void InitializeDial()
+	{
+		// The dial is created once and re-initialized on later calls.
+		if (dialInstance == null)
+		{
+			dialInstance =
+				FRAUXFB.InstantiateAndPrepare(transform as RectTransform, dialPrefab, false, null);
+		}
+
+		dialInstance.Initialize(goalActivity, null, true, true);
+	}
+
+	private void InitializeCatalog()
+	{
+		// Initialize can run more than once, so the previous picker is disposed before a new one
+		// is bound to the same dial button.
+		Disposable.SafeDispose(ref catalog);
+		// The dial is reused across calls, so an existing button component is reused rather than
+		// stacking a second one.
+		var modalSource = dialInstance.gameObject.GetComponent<YUIButton>() ??
+			dialInstance.gameObject.AddComponent<YUIButton>();
+		modalSource.Customize(true, true, false);
+		catalog = new QXdEKSA(
+			goalIndex, Tuple.Create(goalActivity.Type, goalActivity.Target.Key), modalSource);
+	}
+
+	private void Onboard()
+	{
+		// Guards against a second hint when Initialize runs again before the picker has been
+		// closed.
+		if (onboardingAnnotation != null)
+		{
+			return;
+		}
+
+		onboardingAnnotation = JcLAeFe.QXQVBVf(
+			(RectTransform)dialInstance.transform,
+			string.Format(
+				"<b>NEW!</b> {0} the dial to customize your activity goal.",
+				PlatformDefines.Standalone ? "Click on" : "Tap"),
+			TVITZBB.Top,
+			0f,
+			FIFYPSf.ShowOnStart | FIFYPSf.PlayPointingAnimation,
+			null);
+		// Take(1) limits the handler to the first close, so the flag is set and the hint is
+		// disposed only once; AddTo ties the subscription to this view's lifetime.
+		catalog.Closing.Take(1).Subscribe(_ => {
+			OQDIbYB.WasDailyGoalCatalogAccessed = true;
+			Disposable.SafeDispose(ref onboardingAnnotation);
+		}).AddTo(this);
+	}
+
+	private void OnDestroy()
+	{
+		Disposable.SafeDispose(ref catalog);
+		Disposable.SafeDispose(ref onboardingAnnotation);
+	}
+}

@@ -1,0 +1,213 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UniRx;
+using Utilities;
+
+public static class PushNotificationsManager
+{
+    public const string GcmProjectNumber = "YOUR_GCM_PROJECT_NUMBER";
+
+    public static readonly TimeSpan TimeBeforeMediation = TimeSpan.FromSeconds(.25f);
+
+    static PushNotificationsManager()
+    {
+        // Re-reads the device setting whenever focus returns, because the user can change it in
+        // system settings outside the app.
+        Observable.EveryApplicationFocus().Subscribe(OnApplicationFocused);
+        
+        ArePushEnabled = new BoolReactiveProperty(ArePushEnabledOnDevice);
+    }
+    
+    /// <summary>
+    /// Queried live on every access. ArePushEnabled is the cached copy that subscribers watch.
+    /// </summary>
+    public static bool ArePushEnabledOnDevice => JePBRXA.AndroidActivityInstance.CallStatic<bool>("areNotificationsEnabled");
+
+    public static BoolReactiveProperty ArePushEnabled { get; private set; }
+
+    public static IObservable<bool> TryPromptPushNotifications(PKICHAA reason, JcZQHMf context = JcZQHMf.Any, bool ignoreConstraints = false)
+    {
+        if (!PlatformDefines.Mobile)
+        {
+            return Observable.Return(false);
+        }
+
+        // ignoreConstraints skips both this gate and the popup gate. The reason follow-up runs
+        // only when the result is true.
+        return ignoreConstraints || CanTryShowPrompt(reason, context)
+            ? PromptPushNotifications(reason, context, ignoreConstraints).Do(didEnable =>
+            {
+                if (didEnable)
+                {
+                    OnPushEnabledForReason(reason, context);
+                }
+            })
+            : Observable.Return(false);
+    }
+
+    public static IObservable<bool> PromptPushNotifications(PKICHAA reason, JcZQHMf context = JcZQHMf.Any, bool ignoreConstraints = false)
+    {
+        if (!PlatformDefines.Mobile)
+        {
+            return Observable.Return(false);
+        }
+
+        // If push is already enabled this yields true without prompting. A failed gate yields the
+        // cached value, which is false here.
+        if (ArePushEnabled.Value || (!ignoreConstraints && !CanPromptWhenPermissionPopupAppear(reason, context)))
+        {
+            // Return early if already enabled or I don't pass the necessary gates
+            return Observable.Return(ArePushEnabled.Value);
+        }
+
+        // When the popup is accepted, iOS push is prepared. After 0.25 s the cached flag is
+        // refreshed and enabling proceeds.
+        return JePBRXA.dcJCcQA(reason, context).Do(OnPermissionPopupResult)
+            .Delay(TimeBeforeMediation)
+            .ContinueWith(RefreshAndEnableIfAccepted);
+    }
+
+    public static void TogglePushNotifications()
+    {
+        if (!PlatformDefines.Mobile)
+        {
+            return;
+        }
+
+        var shouldBeEnabled = !ArePushEnabled.Value;
+
+        PrepareIOSPushIfEnabling(shouldBeEnabled);
+
+        // This call runs now, so its device check happens before any delay. Only the first result
+        // is used.
+        IObservable<bool> enablePushNotifications = EnablePushNotificationsIfNeeded(shouldBeEnabled).Take(1);
+
+        if (shouldBeEnabled)
+        {
+            // The delayed refresh is skipped only on iOS when IsFirstTimePushToggling is already
+            // true.
+            if (!PlatformDefines.IOS || !OQDIbYB.IsFirstTimePushToggling)
+            {
+                enablePushNotifications = enablePushNotifications.DelaySubscription(TimeBeforeMediation)
+                                                                 .DoOnSubscribe(RefreshPushEnabled);
+            }
+
+            OQDIbYB.IsFirstTimePushToggling = true;
+        }
+
+        // The result is discarded.
+        enablePushNotifications.Subscribe();
+    }
+
+    public static bool CanPromptWhenPermissionPopupAppear(PKICHAA reason, JcZQHMf context)
+    {
+        if (!PlatformDefines.Mobile || !JePBRXA.CanShowPermissionPopup)
+        {
+            return false;
+        }
+
+        switch (reason)
+        {
+            case PKICHAA.SecondLessonConsent:
+                // Allowed only on the syllabus loading page while the current lesson index is 1.
+                return context == JcZQHMf.SyllabusLoadingMenuPage &&
+                       LegacySingleton<GbGdSIf>.Instance.adsManager.CurrentLessonIndex == 1;
+
+            default:
+                return true;
+        }
+    }
+
+    private static bool CanTryShowPrompt(PKICHAA reason, JcZQHMf context)
+    {
+        switch (reason)
+        {
+            case PKICHAA.FreePlaytimeReminder:
+                if (!FEWAFFA.LSBBEFB("lesson_reminder") ||
+                    LegacySingleton<UFDFAKf>.Instance.Current.Subscription.SBMPDWA() ||
+                    (bool)LCTRNGA.QcfPVBA.OneLessonPay2Play)
+                {
+                    return false;
+                }
+
+                switch (context)
+                {
+                    case JcZQHMf.PremiumAd:
+                        // From a premium ad, this is allowed only while the next lesson is still
+                        // locked. Other contexts pass.
+                        return DateTime.UtcNow < LegacySingleton<GbGdSIf>.Instance.NextLessonAvailableUTC;
+                }
+
+                return true;
+
+            default:
+                return true;
+        }
+    }
+
+    private static IObservable<bool> EnablePushNotificationsIfNeeded(bool shouldBeEnabled)
+    {
+        // The platform is asked only when the device state differs. Otherwise the flag is reset
+        // and the current state is reported.
+        if (shouldBeEnabled != ArePushEnabledOnDevice)
+        {
+            return JePBRXA.WMAReKA(shouldBeEnabled);
+        }
+
+        OQDIbYB.IsFirstTimePushToggling = false;
+
+        return Observable.Return(ArePushEnabledOnDevice);
+    }
+
+    private static void OnPushEnabledForReason(PKICHAA reason, JcZQHMf context)
+    {
+        switch (reason)
+        {
+            case PKICHAA.FreePlaytimeReminder:
+                DaTLeZA.YXGcKMe(LegacySingleton<GbGdSIf>.Instance.NextLessonAvailableUTC);
+                break;
+            case PKICHAA.InstrumentReminder:
+                RHXOAGe.WYfXVNA();
+                break;
+        }
+    }
+
+    private static void PrepareIOSPushIfEnabling(bool isEnabling)
+    {
+        if (isEnabling && PlatformDefines.IOS)
+        {
+            XBVfYTf.fZSGDJB();
+        }
+    }
+
+    private static void OnApplicationFocused(bool hasFocus)
+    {
+        if (hasFocus)
+        {
+            ArePushEnabled.Value = ArePushEnabledOnDevice;
+        }
+    }
+
+    private static void OnPermissionPopupResult(bool isEnabling)
+    {
+        if (isEnabling)
+        {
+            PrepareIOSPushIfEnabling(true);
+        }
+    }
+
+    private static IObservable<bool> RefreshAndEnableIfAccepted(bool enable)
+    {
+        // Refreshed before enabling, so watchers see the device state even when the popup was
+        // declined.
+        ArePushEnabled.Value = ArePushEnabledOnDevice;
+
+        return enable ? EnablePushNotificationsIfNeeded(true) : Observable.Return(false);
+    }
+
+    private static void RefreshPushEnabled()
+    {
+        ArePushEnabled.Value = ArePushEnabledOnDevice;
+    }
+}

@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class QXdEKSA : KJQdOIB
+{
+    private static readonly HaIEQGB<ProfileActivityGoalCatalogSectionView> SectionPrefab = new HaIEQGB<ProfileActivityGoalCatalogSectionView>("ProfileActivityGoalCatalogSection");
+    private List<KeyValuePair<NEHWXKe, GbJBTBA.BGSRbcA>> goals;
+    private UniRx.Tuple<NEHWXKe, int> currentGoal;
+
+    public QXdEKSA(Dictionary<NEHWXKe, GbJBTBA.BGSRbcA> goals, UniRx.Tuple<NEHWXKe, int> currentGoal, Selectable anchor) :
+        base(new MeacCOe(anchor, null, MeacCOe.TVITZBB.Center, 0f))
+    {
+        // Copied into a list ordered by category key so sections appear in category order; the
+        // caller's dictionary order is not used.
+        this.goals = goals.OrderBy(GetCategory).ToList();
+        this.currentGoal = currentGoal;
+
+        // Subscribes to a static event, so every option view raises this handler; Dispose must
+        // unsubscribe or a closed popup keeps reacting and stays reachable.
+        ProfileActivityGoalCatalogOptionView.OptionSelected += OnOptionSelected;
+    }
+
+    public override void Dispose()
+    {
+        base.Dispose();
+
+        ProfileActivityGoalCatalogOptionView.OptionSelected -= OnOptionSelected;
+    }
+
+    protected override YUIFloatingBoxView CreateView()
+    {
+        var view = base.CreateView()
+            .SetContentLayout(AeRKQRf.Horizontal);
+
+        for (var i = 0; i < goals.Count; i++)
+        {
+            var entry = goals[i];
+            var section = Object.Instantiate(SectionPrefab.Reference);
+            // The last flag is true only for the final section, which the section view may style
+            // differently.
+            section.Initialize(entry.Value, currentGoal, i == goals.Count - 1);
+
+            view.AddContent(section.transform as RectTransform);
+        }
+
+        return view;
+    }
+
+    private void OnOptionSelected(int goalValue, NEHWXKe category)
+    {
+        if (LegacySingleton<UFDFAKf>.Instance.IsDummyProfile)
+        {
+            // For a dummy profile the goal is saved only in the callback after account creation,
+            // while the popup still closes at once.
+            CreateAccountMenuPage.Show(() => QNcTABe.OHUNMNe(category, goalValue));
+        }
+        else
+        {
+            QNcTABe.OHUNMNe(category, goalValue);
+        }
+
+        Close();
+    }
+
+    private static NEHWXKe GetCategory(KeyValuePair<NEHWXKe, GbJBTBA.BGSRbcA> pair)
+    {
+        return pair.Key;
+    }
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class RawImageExtensions
+{
+	public static void CropToFill(this RawImage rawImage)
+	{
+		CropToFill(rawImage, rawImage.rectTransform);
+	}
+
+	public static void CropToFill(this RawImage rawImage, RectTransform rectTransform)
+	{
+		// Only the vertical UV range changes. A 500x1000 texture in a 400x400 rect gives y 0.25
+		// and height 0.5, showing the middle half.
+		float num = (float)rawImage.texture.width / (float)rawImage.texture.height;
+		float num2 = rectTransform.rect.width / rectTransform.rect.height;
+		float num3 = rectTransform.rect.width / num - rectTransform.rect.height;
+		rawImage.uvRect = new Rect(0f, 0.5f * num * num3 / rectTransform.rect.width, 1f, num / num2);
+	}
+}

@@ -1,0 +1,102 @@
+using System.Collections;
+using UnityEngine;
+using DSP2;
+
+public class ResultMusicPlayer
+{
+    private Coroutine musicRoutine;
+
+    private Coroutine delayedSoundRoutine;
+
+    private NativeAudioClip introClip;
+
+    private NativeAudioClip loopClip;
+
+    private NativeAudioClip delayedClip;
+
+    public void PlaySuccessMusic()
+    {
+        PlayResultMusic(NGaSVFf.WOVOAbB.SES_SuccessSound, NGaSVFf.WOVOAbB.SES_SuccessLoop);
+    }
+
+    public void PlayFailMusic()
+    {
+        PlayResultMusic(NGaSVFf.WOVOAbB.SES_FailSound, NGaSVFf.WOVOAbB.SES_FailLoop, 0.6f);
+    }
+
+    public void PlayNormalMusic()
+    {
+        PlayResultMusic(NGaSVFf.WOVOAbB.SES_SuccessSound, NGaSVFf.WOVOAbB.SES_NormalLoop);
+    }
+
+    private void PlayResultMusic(NGaSVFf.WOVOAbB introSound, NGaSVFf.WOVOAbB loopSound, float loopStartFraction = 0.7f)
+    {
+        musicRoutine = CoroutineRunner.Instance.StartCoroutine(PlayMusicRoutine(introSound, loopSound, loopStartFraction));
+    }
+
+    private IEnumerator PlayMusicRoutine(NGaSVFf.WOVOAbB introSound, NGaSVFf.WOVOAbB loopSound, float loopStartFraction = 0.7f)
+    {
+        // While an advert is shown, nothing is loaded or played for this request.
+        if (InterpolatedMenuPage<AdvertisementMenuPage>.Visible)
+        {
+            yield break;
+        }
+        yield return new WaitForSeconds(0.1f);
+        AudioEngine instance = AudioEngine.Instance;
+        introClip = RRHKFWA.dUQAPKe(instance, introSound);
+        loopClip = RRHKFWA.dUQAPKe(instance, loopSound);
+        introClip.Play(1f, false);
+        // The loop starts at a fraction of the intro's length and overlaps its tail: a 4 s intro
+        // at the default 0.7 starts the loop at 2.8 s.
+        yield return new WaitForSeconds((float)introClip.Length.TotalSeconds * loopStartFraction);
+        loopClip.Play(1f, true);
+    }
+
+    public void PlayDelayedSound(NGaSVFf.WOVOAbB sound, float delay)
+    {
+        if (delayedClip != null)
+        {
+            // A delayed sound that is still playing wins, and the new request is dropped;
+            // otherwise the old clip is released before it is replaced.
+            if (delayedClip.IsPlaying)
+            {
+                return;
+            }
+
+            delayedClip.Dispose();
+        }
+
+        delayedClip = RRHKFWA.dUQAPKe(AudioEngine.Instance, sound);
+        delayedSoundRoutine = CoroutineRunner.Instance.StartCoroutine(DelayedSoundRoutine(delay));
+    }
+
+    private IEnumerator DelayedSoundRoutine(float delay)
+    {
+        yield return new WaitForSeconds(delay);
+        // The advert is checked again after the wait, since one may have opened in the meantime.
+        if (delayedClip != null && !InterpolatedMenuPage<AdvertisementMenuPage>.Visible)
+        {
+            delayedClip.Play();
+        }
+    }
+
+    public void Stop()
+    {
+        // Routines stop before disposal so that neither one touches a released clip.
+        if (musicRoutine != null)
+        {
+            CoroutineRunner.Instance.StopCoroutine(musicRoutine);
+            musicRoutine = null;
+        }
+
+        if (delayedSoundRoutine != null)
+        {
+            CoroutineRunner.Instance.StopCoroutine(delayedSoundRoutine);
+            delayedSoundRoutine = null;
+        }
+
+        NativeHelpers.SafeDispose(ref introClip);
+        NativeHelpers.SafeDispose(ref loopClip);
+        Disposable.SafeDispose(ref delayedClip);
+    }
+}

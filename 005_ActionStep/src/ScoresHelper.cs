@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using Edelweiss.DecoupledAudio.NativeInterop;
+using Fingerprinting;
+using JsonFx.Json;
+using RSG;
+using VideoStreaming;
+using Privaren;
+using Privaren.DSP;
+using BestHTTP;
+using UnityEngine;
+using Privaren.AudioAPI;
+using Velnelor.NativeInterop;
+using Privaren.Parsing;
+using MultiDevice;
+
+using IWelEvaluator = Drasaren.WelEvaluator.IWelEvaluator;
+using Exercise = Drasaren.WelEvaluator.Exercise;
+using IEvent = Drasaren.WelEvaluator.WelEvaluation.IEvent;
+using UniRx;
+using Privaren.Networking;
+
+public static class ScoresHelper
+{
+	static QAJYaPe requestExecutor = new QAJYaPe();
+
+	public static int LastHighscore { get; private set; }
+
+	/// <summary>
+	/// Send highscores to the API
+	/// </summary>
+	public static void SendScores(List<eDDDCRf> scores)
+	{
+		// Nothing is sent for an empty list or in development mode.
+		if (scores.Count == 0)
+		{
+			return;
+		}
+
+		if (OQDIbYB.DevelopmentMode)
+		{
+			return;
+		}
+
+		var request = new FcMAUWB("/scores/new", HTTPMethods.Post, null, true);
+		request.VTWTFDB("scores", scores);
+		request.Execute();
+	}
+
+	public static void SendPracticeModeStatistics(List<FTBDGaB> statistics)
+	{
+		if (statistics.Count == 0)
+		{
+			return;
+		}
+
+		// Unlike SendScores, this also posts in development mode.
+		var request = new FcMAUWB("/scores/practicemode_statistics", HTTPMethods.Post, null, true);
+		request.VTWTFDB("practicemode_statistics", statistics);
+		request.Execute();
+	}
+
+	class HighscoreEntry
+	{
+		public int Highscore { get; set; }  // field named Highscore is required by PrivarenAPI.
+	}
+
+	public static void FetchHighscore(string songId, int? songPartId, Action<int> callback)
+	{
+		var request = new FcMAUWB("/scores/high/me", HTTPMethods.Post, null, false);
+		request.VTWTFDB("songId", songId);
+		// A null songPartId sends null songPartIds rather than an empty array.
+		request.VTWTFDB("songPartIds", songPartId != null ? new[] { (int)songPartId } : null);
+		requestExecutor.Execute<List<HighscoreEntry>>(request, (response) => OnHighscoreFetched(response, callback));
+	}
+
+	/// <summary>
+	/// Both a failed request and an empty result report 0. LastHighscore is set before the callback
+	/// runs, so the callback can read it.
+	/// </summary>
+	static void OnHighscoreFetched(bQZfdef<List<HighscoreEntry>> response, Action<int> callback)
+	{
+		int highScore;
+		if (!response.IsSuccess)
+		{
+			UnityEngine.Debug.LogError("Failed to fetch highscore for song: " + response);
+			highScore = 0;
+		}
+		else if (response.Data.Count < 1)
+		{
+			highScore = 0;
+		}
+		else
+		{
+			// Only the first entry is used.
+			highScore = response.Data[0].Highscore;
+		}
+
+		LastHighscore = highScore;
+		callback(highScore);
+	}
+
+	public static void FetchScores(string songId, int[] songPartIds, int limit, Action<List<eDDDCRf>> callback)
+	{
+		var request = new FcMAUWB("/scores", HTTPMethods.Post, null, true);
+		request.VTWTFDB("songId", songId);
+		request.VTWTFDB("songPartIds", songPartIds);
+		request.VTWTFDB("limit", (limit));
+		request.Execute<List<eDDDCRf>>((response) => callback(response.Data));
+	}
+}

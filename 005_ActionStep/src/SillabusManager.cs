@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Loads the syllabus for the current instrument and reports the outcome through a static event.
+/// </summary>
+public class SillabusManager : SingletonBehaviour<SillabusManager>
+{
+	public delegate void YCQSYJA<T>(T value);
+
+	public const string MainSyllabusVersion = "main";
+
+	public const string MainSyllabusVersionDraft = "draft";
+
+	private VeOPTIf _sillabus;
+
+	private bool _loaded;
+
+	private bool _loading;
+
+	private string _syllabusVersion = "main";
+
+	public VeOPTIf Sillabus => _sillabus;
+
+	public string SyllabusVersion => _syllabusVersion;
+
+	public bool Loaded => _loaded;
+
+	public static event YCQSYJA<bool> OnSillabusLoadFinished;
+
+	public static void AddSyllabusVersionParameters(Privaren.Networking.UrlBuilder urlBuilder)
+	{
+		// The default version adds no parameter, so requests for it do not carry a version.
+		if (SingletonBehaviour<SillabusManager>.Instance != null && SingletonBehaviour<SillabusManager>.Instance._syllabusVersion != "main")
+		{
+			urlBuilder.AddParameter("ver", SingletonBehaviour<SillabusManager>.Instance._syllabusVersion);
+		}
+	}
+
+	private void Awake()
+	{
+		RegisterSingleton();
+		ProfileManager.InstrumentSwitched += HandleInstrumentSwitched;
+	}
+
+	private void OnDestroy()
+	{
+		UnregisterSingleton();
+		ProfileManager.InstrumentSwitched -= HandleInstrumentSwitched;
+	}
+
+	private void HandleInstrumentSwitched(object sender, EventArgs e)
+	{
+		_loaded = false;
+		// Data from the previous instrument is cleared, and the next call to AssertLoaded fetches
+		// again.
+		ResetLoadedData();
+	}
+
+	public void AssertLoaded()
+	{
+		if (ProfileManager.CurrentInstrument == Instrument.Unknown)
+		{
+			return;
+		}
+		// The loading flag stops a second request while one is already in flight.
+		if (!Loaded && !_loading)
+		{
+			_loading = true;
+			_syllabusVersion = "main";
+			FcMAUWB request = new FcMAUWB("/syllabus/{instrument}", BestHTTP.HTTPMethods.Post, null);
+			request.fDVGBNA("instrument", ProfileManager.CurrentInstrument.ApiString());
+			request.Execute(OnGetSillabusFinished);
+		}
+	}
+
+	public void LoadSpecificVersion(string version = "main")
+	{
+		// Switching versions is only allowed in development mode and is ignored while a load is
+		// running.
+		if (_loading || !OQDIbYB.DevelopmentMode)
+		{
+			return;
+		}
+		if (_loaded && _syllabusVersion == version)
+		{
+			return;
+		}
+		_loaded = false;
+		_loading = true;
+		FcMAUWB request = new FcMAUWB("/syllabus/{instrument}", BestHTTP.HTTPMethods.Post, null);
+		request.fDVGBNA("instrument", ProfileManager.CurrentInstrument.ApiString());
+		if (version != "main")
+		{
+			request.VTWTFDB("version", version);
+		}
+		// The version is set before the response arrives, so a failed request still leaves it
+		// reported.
+		_syllabusVersion = version;
+		ResetLoadedData();
+		request.Execute(OnGetSillabusFinished);
+	}
+
+	private void ResetLoadedData()
+	{
+		cYZcICe.KASDeDA();
+		YMKKWae.aWLKZaf();
+	}
+
+	private void OnGetSillabusFinished(ESeTfQB response)
+	{
+		if (!response.IsSuccess)
+		{
+			// After a failure the loading flag is still set, so later AssertLoaded calls do not
+			// issue a new request.
+			if (SillabusManager.OnSillabusLoadFinished != null)
+			{
+				SillabusManager.OnSillabusLoadFinished(false);
+			}
+		}
+		else
+		{
+			LoadSillabus(response.bZLdNfB());
+		}
+	}
+
+	private void LoadSillabus(Dictionary<string, object> data)
+	{
+		_loaded = false;
+		_sillabus = null;
+		try
+		{
+			_sillabus = VeOPTIf.cOWHCEf(ProfileManager.CurrentInstrument, data);
+			List<object> songs = MBNPBZe.Get<List<object>>(data, "songs", false);
+			if (songs == null)
+			{
+				UnityEngine.Debug.LogError("Invalid syllabus songs list from the server");
+				// When songs are missing, the method returns without raising the finished event,
+				// and the loaded flag stays false.
+				return;
+			}
+			SingletonBehaviour<SongDataManager>.Instance.ParseAndUpdateSyllabusSongs(songs);
+		}
+		catch (System.Exception ex)
+		{
+			UnityEngine.Debug.LogError(ex.ToString());
+			if (SillabusManager.OnSillabusLoadFinished != null)
+			{
+				SillabusManager.OnSillabusLoadFinished(false);
+			}
+			return;
+		}
+		// Saved progress is applied only once songs are parsed, before the syllabus is marked as
+		// loaded.
+		GAVQdQA.HYZcSNe(_sillabus, SingletonBehaviour<ProfileManager>.Instance.Current);
+		_loaded = true;
+		_loading = false;
+		if (SillabusManager.OnSillabusLoadFinished != null)
+		{
+			SillabusManager.OnSillabusLoadFinished(true);
+		}
+	}
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class SkillTestTaskUIBase : TaskUI
+{
+    public Image Icon;
+    public Fader Content;
+
+    protected override void Populate(bool force)
+    {
+        base.Populate(force);
+        Description.text = Task.Description;
+
+        Content.Show();
+
+        // Icon is optional; without it the card keeps its default colours.
+        if (Icon != null)
+        {
+            Color32 color = Task.IsLocked ? ColorPalette.Grey6 : ColorPalette.White;
+            ButtonAnimator.ChangeGraphicColor(Icon, color);
+        }
+    }
+}

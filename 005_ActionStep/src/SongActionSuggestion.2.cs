@@ -1,0 +1,186 @@
+using UnityEngine;
+using static NGaSVFf;
+
+/// <summary>
+/// Equality uses only Type and Label, so a Customize copy equals its original whatever its
+/// voiceover override or extras.
+/// </summary>
+public class SongActionSuggestion
+{
+	public struct SuggestionExtras
+	{
+		public DBWBAAA SkillTestMission;
+
+		public SuggestionExtras(DBWBAAA skillTestMission)
+		{
+			SkillTestMission = skillTestMission;
+		}
+	}
+
+	public static readonly SongActionSuggestion None = new SongActionSuggestion(LcAdCYe.None);
+
+	public static readonly SongActionSuggestion Continue = new SongActionSuggestion(LcAdCYe.Continue);
+
+	public static readonly SongActionSuggestion Play = new SongActionSuggestion(LcAdCYe.Play);
+
+	public static readonly SongActionSuggestion Practice = new SongActionSuggestion(LcAdCYe.Practice);
+
+	public static readonly SongActionSuggestion Master = new SongActionSuggestion(LcAdCYe.Master, "Learn by heart");
+
+	public static readonly SongActionSuggestion Troubleshoot = new SongActionSuggestion(LcAdCYe.Troubleshoot);
+
+	public static readonly SongActionSuggestion TakeSkillTest = new SongActionSuggestion(LcAdCYe.TakeSkillTest, "Take a skill test");
+
+	public static readonly SongActionSuggestion Record = new SongActionSuggestion(LcAdCYe.Record, "Record");
+
+	public static readonly SongActionSuggestion StopRecording = new SongActionSuggestion(LcAdCYe.StopRecording, "Stop recording");
+
+	public static readonly SongActionSuggestion Skip = new SongActionSuggestion(LcAdCYe.Skip, "Skip");
+
+	/// <summary>
+	/// PlayAgain and Perfect share type Play and differ only by Label, which VoiceoverClipId relies
+	/// on.
+	/// </summary>
+	public static readonly SongActionSuggestion PlayAgain = new SongActionSuggestion(LcAdCYe.Play, "Play again");
+
+	public static readonly SongActionSuggestion Perfect = new SongActionSuggestion(LcAdCYe.Play, "Perfect it");
+
+	/// <summary>
+	/// These Continue-typed entries differ only by Label.
+	/// </summary>
+	public static readonly SongActionSuggestion PlayNextPart = new SongActionSuggestion(LcAdCYe.Continue, "Next part");
+
+	public static readonly SongActionSuggestion ContinuePersonalizedLesson = new SongActionSuggestion(LcAdCYe.Continue, "Continue lesson");
+
+	public static readonly SongActionSuggestion FinishMission = new SongActionSuggestion(LcAdCYe.Continue, "Finish mission");
+
+	public static readonly SongActionSuggestion RecordAgain = new SongActionSuggestion(LcAdCYe.Record, "Record again");
+
+	private static readonly WOVOAbB[] RetryVoiceoverClips = new WOVOAbB[]
+	{
+		WOVOAbB.SES_DoBetter,
+		WOVOAbB.SES_TryAgain,
+	};
+
+	private WOVOAbB? voiceoverClipOverride;
+
+	public LcAdCYe Type
+	{
+		get;
+		private set;
+	}
+
+	public string Label
+	{
+		get;
+		private set;
+	}
+
+	public SuggestionExtras? Extras
+	{
+		get;
+		private set;
+	}
+
+	public WOVOAbB? VoiceoverClipId
+	{
+		get
+		{
+			// An override set through Customize wins over the type's default clip.
+			if (voiceoverClipOverride.HasValue)
+			{
+				return voiceoverClipOverride.Value;
+			}
+			switch (Type)
+			{
+				case LcAdCYe.Play:
+					if (this == PlayAgain)
+					{
+						// Picked anew on every read, so two reads can return different clips.
+						return RetryVoiceoverClips[Random.Range(0, RetryVoiceoverClips.Length)];
+					}
+					if (this == Perfect)
+					{
+						return WOVOAbB.SES_AlmostPerfect;
+					}
+					return null;
+				case LcAdCYe.Practice:
+					return WOVOAbB.SES_PlayParticeMode;
+				case LcAdCYe.Master:
+					return WOVOAbB.SES_LearnByHeart;
+				case LcAdCYe.TakeSkillTest:
+					return WOVOAbB.SES_TooEasy;
+				case LcAdCYe.Continue:
+					return WOVOAbB.SES_WellDone;
+				case LcAdCYe.Troubleshoot:
+					return WOVOAbB.SES_NoMic;
+				default:
+					return null;
+			}
+		}
+	}
+
+	/// <summary>
+	/// With no label given, the enum name is used.
+	/// </summary>
+	public SongActionSuggestion(LcAdCYe type)
+		: this(type, type.ToString())
+	{
+	}
+
+	public SongActionSuggestion(LcAdCYe type, string label, WOVOAbB? voiceoverClipId = null, SuggestionExtras? extras = null)
+	{
+		Type = type;
+		Label = label;
+		voiceoverClipOverride = voiceoverClipId;
+		Extras = extras;
+	}
+
+	/// <summary>
+	/// Copies only Type and Label. A null voiceoverClipId clears any override, so the copy falls
+	/// back to the type's default clip.
+	/// </summary>
+	public static SongActionSuggestion Customize(SongActionSuggestion suggestion, WOVOAbB? voiceoverClipId = null, SuggestionExtras? extras = null)
+	{
+		return new SongActionSuggestion(suggestion.Type, suggestion.Label, voiceoverClipId, extras);
+	}
+
+	public override bool Equals(object obj)
+	{
+		SongActionSuggestion other = obj as SongActionSuggestion;
+		if (other == null)
+		{
+			return false;
+		}
+		return other.Type == Type && other.Label == Label;
+	}
+
+	public override int GetHashCode()
+	{
+		return base.GetHashCode();
+	}
+
+	public static bool operator ==(SongActionSuggestion left, SongActionSuggestion right)
+	{
+		if (ReferenceEquals(left, right))
+		{
+			return true;
+		}
+		// The casts to object avoid calling this operator again.
+		if ((object)left == null || (object)right == null)
+		{
+			return false;
+		}
+		return left.Type == right.Type && left.Label == right.Label;
+	}
+
+	public static bool operator !=(SongActionSuggestion left, SongActionSuggestion right)
+	{
+		return !(left == right);
+	}
+
+	public override string ToString()
+	{
+		return string.Format("[SongActionSuggestion: Type={0}, Label={1}]", Type, Label);
+	}
+}

@@ -1,0 +1,39 @@
+using UniRx;
+
+public class SongEditorControls : MenuPage<SongEditorControls>
+{
+	public static void Show()
+	{
+		MenuPage<SongEditorControls>.CreateInstance( null );
+		MenuPage<SongEditorControls>.Instance.Open();
+	}
+
+	public static void Hide()
+	{
+		if( MenuPage<SongEditorControls>.Instance == null )
+		{
+			return;
+		}
+
+		MenuPage<SongEditorControls>.Instance.Close();
+	}
+
+	#region Event handles
+
+	public void OnSaveEditorSong()
+	{
+		var gameplayController = MainGameplayController.Instance;
+
+		// Gameplay is paused before the save page opens over it.
+		gameplayController.Pause( true, true );
+
+		SongSavePage.ShowForSong( gameplayController.SongAndScore, false, null );
+	}
+
+	public void OnBackFromSongEditor()
+	{
+		// Subscribing starts the exit; the result is ignored.
+		MainGameplayController.Instance.ExitMainGameplay().Subscribe();
+	}
+	#endregion
+}

@@ -1,0 +1,111 @@
+using System;
+using Evaluation;
+using Newtonsoft.Json;
+using UniRx;
+using UnityEngine;
+using UnityEngine.UI;
+using Zenject;
+
+public class SongOverviewAndEndMenuPage : AnimatedMenuPage<SongOverviewAndEndMenuPage>
+{
+	private static readonly YLog Log = new YLog("Song Overview and End Screen");
+
+	public enum DisplayMode
+	{
+		Overview, Outcome
+	}
+
+	[SerializeField] private Button primaryActionButton;
+	[SerializeField] private Button secondaryActionButton;
+	
+	private SongActionSuggestionBase suggestionManager;	
+	private PlaytimeManager playtimeManager;
+
+	private SongTaskData songTask;
+	private SongData songData;
+	private bool isSongTaskAndStartedIncomplete;
+
+	public DisplayMode Mode { get; private set; }
+
+	public static void ShowOverview(SongTaskData songTask)
+	{
+		// CreateInstance runs before Instance is used, so each static entry can be called with no
+		// page open.
+		CreateInstance();
+		Instance.ShowInstanceAsOverview(songTask);
+	}
+
+	public static void ShowOverview(SongData song, string source)
+	{
+		CreateInstance();
+		Instance.ShowInstanceAsOverview(song, source);
+	}
+
+	public static void ShowOutcome(SongData song, ExerciseData exercise, int? part)
+	{
+		CreateInstance();
+		Instance.ShowInstanceAsOutcome(song, exercise, part);
+	}
+
+	public static void Hide()
+	{
+		// Does nothing when no page has been created.
+		if (Instance == null) return;
+		Instance.Close();
+	}
+
+	[Inject]
+	public void InjectDependencies(PlaytimeManager playtimeManager)
+	{
+		this.playtimeManager = playtimeManager;
+	}
+
+	protected override void Open()
+	{
+		base.Open();
+
+		// Open reads suggestionManager, so every Show method sets it before calling Open.
+		var buttons = suggestionManager.GetSuggestions();
+		primaryActionButton.OnClickAsObservable().Subscribe(_ => DispatchAction(buttons.Item1)).AddTo(this);
+
+		// A None secondary hides its button and gets no click handler.
+		var shouldShowSecondaryButton = buttons.Item2.Type != SongActionType.None;
+		if (shouldShowSecondaryButton)
+		{
+			secondaryActionButton.OnClickAsObservable().Subscribe(_ => DispatchAction(buttons.Item2)).AddTo(this);
+		}
+		secondaryActionButton.gameObject.SetActive(shouldShowSecondaryButton);
+	}
+
+	private void ShowInstanceAsOverview(SongTaskData task)
+	{
+		songTask = task;
+		if (songTask != null)
+		{
+			// This flag is kept on the instance and later passed to the outcome suggestion.
+			isSongTaskAndStartedIncomplete = songTask.Completion < 1f;
+		}
+		ShowInstanceAsOverview(songTask.SongData, null);
+	}
+	private void ShowInstanceAsOverview(SongData song, string source)
+	{
+		Mode = DisplayMode.Overview;
+		songData = song;
+		suggestionManager = new SongOverviewActionSuggestion(song);
+		Open();
+	}
+	
+	private void ShowInstanceAsOutcome(SongData song, ExerciseData exercise, int? part)
+	{
+		Mode = DisplayMode.Outcome;
+		songData = song;
+		suggestionManager = new SongOutcomeActionSuggestion(playtimeManager.ShowFeedbackToUser.Value, ScoringHandler.Instance.CurrentSongRecords, ScoringHandler.Instance.CurrentSongCorrectNotesPercentage(), part, isSongTaskAndStartedIncomplete);
+		Open();
+	}
+
+	private void DispatchAction(SongActionSuggestion action)
+	{
+		// Dispatching only logs the chosen suggestion.
+		Debug.Log(action.ToString());
+	}
+}

@@ -1,0 +1,84 @@
+using System;
+using UniRx;
+using UnityEngine.SceneManagement;
+using Zenject;
+
+/// <summary>
+/// Reacts to BaEVace&lt;aPaZfXA&gt; notifications. OfType drops every other notification type.
+/// </summary>
+public class SubscriptionNotificationHandler {
+    private ZenjectSceneLoader sceneLoader;
+    private FEWAFFA notificationService;
+    private fWQaNPB premiumService;
+
+    public Action SubscribedCallBack;
+
+    public SubscriptionNotificationHandler(ZenjectSceneLoader sceneLoader, FEWAFFA notificationService, fWQaNPB premiumService) {
+        this.sceneLoader = sceneLoader;
+        this.notificationService = notificationService;
+        this.premiumService = premiumService;
+        this.notificationService.IncomingNotifications
+            .OfType<TBBJdDf, BaEVace<aPaZfXA>>()
+            .Subscribe(OnNotification);
+    }
+
+    private void OnNotification(BaEVace<aPaZfXA> notification) {
+        // Type is matched exactly. Unknown types skip straight to the profile reload below.
+        if (notification.Data.Type == "subscribed") {
+            // SubscribedCallBack fires at once. AXSYBfB(true) only runs after the purchased menu
+            // is closed.
+            PremiumPurchasedMenu.Show(OnPremiumPurchasedClosed);
+            if (SubscribedCallBack != null) {
+                SubscribedCallBack();
+            }
+        } else if (notification.Data.Type == "unsubscribed") {
+            if (LicensedPremiumMenuPage.LicensedContentPlansSupported()) {
+                // The scene is reloaded by name through the Zenject loader, and only when licensed
+                // content plans are supported.
+                ReloadActiveScene();
+            }
+        } else if (notification.Data.Type == "upgraded") {
+            ShowPlanUpgraded(null);
+        } else if (notification.Data.Type == "incident_cleared") {
+            FailedPaymentsNotificationPage.Hide();
+        }
+
+        // Runs for every notification, including unknown types.
+        SingletonBehaviour<ProfileManager>.Instance.ReloadProfile();
+
+        // Outside onboarding, an unset genre defaults to Rock when licensed songs are available.
+        if (!OPAcXae.InOnboardingMode && SongDataManager.IsLicensedSongFeatureAvailable() && UTJMMQf.Genre == default(ULGIARe)) {
+            UTJMMQf.Genre = ULGIARe.Rock;
+        }
+    }
+
+    public void ShowPlanUpgraded(Action callback = null) {
+        GenericChoicePopup.Show(string.Empty, "Plan upgraded successfully!", new[] { "OK" },
+            choice =>
+            {
+                // The profile is reloaded before navigating, and its result is ignored. A given
+                // callback takes priority. Otherwise the guided mission page reopens if it is in
+                // the stack, and the syllabus shows if not.
+                SingletonBehaviour<ProfileManager>.Instance.ReloadProfile((success, status) =>
+                {
+                    if (callback != null) {
+                        callback();
+                    } else if (SingletonBehaviour<MenuManager>.Instance.IsInStack(MenuPage<GuidedMissionMenuPage>.Instance)) {
+                        premiumService.AXSYBfB(true);
+                        GuidedMissionMenuPage.Show(MenuPage<GuidedMissionMenuPage>.Instance.Mission.Id, true);
+                    } else {
+                        TopMenuPage<SyllabusMenuPage>.Show();
+                    }
+                });
+            });
+    }
+
+    private void ReloadActiveScene() {
+        Scene activeScene = SceneManager.GetActiveScene();
+        sceneLoader.LoadScene(activeScene.name);
+    }
+
+    private void OnPremiumPurchasedClosed() {
+        premiumService.AXSYBfB(true);
+    }
+}

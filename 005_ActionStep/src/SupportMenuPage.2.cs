@@ -1,0 +1,57 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Top menu page with version info and outbound links. Each link handler sends its analytics event
+/// before Application.OpenURL runs.
+/// </summary>
+public class SupportMenuPage : TopMenuPage<SupportMenuPage> {
+    private const string SupportPageLink = "http://support.app.example";
+    private const string PrivarenForumLink = "https://app.example/phpbb3/index.php";
+    private const string FacebookPageLink = "https://facebook.com/exampleapp";
+    private const string TwitterPageLink = "https://twitter.com/exampleapp";
+
+    public Text versionLabel;
+
+    void Start() {
+        // The version label is filled once in Start, not on every Open.
+        versionLabel.text = EnvironmentInfo.GetEnvironmentInfoString();
+        AnalyticsManager.PageView("Support Menu Page", null);
+    }
+
+    protected override void Open() {
+        base.Open();
+        // This runs on every open, not only the first, passing "Support" to NewsManager.
+        NewsManager.UpdateNewsStatus("Support");
+    }
+
+    public void ShowSupportPage() {
+        AnalyticsManager.SendEvent("Support URL", null, SupportPageLink);
+        Application.OpenURL(SupportPageLink);
+    }
+
+    public void OpenPrivarenForum() {
+        AnalyticsManager.SendEvent("Forum URL", null, PrivarenForumLink);
+        Application.OpenURL(PrivarenForumLink);
+    }
+
+    public void OpenPrivarenFacebook() {
+        AnalyticsManager.SendEvent("Facebook URL", null, FacebookPageLink);
+        Application.OpenURL(FacebookPageLink);
+    }
+
+    public void OpenPrivarenTwitter() {
+        AnalyticsManager.SendEvent("Twitter URL", null, TwitterPageLink);
+        Application.OpenURL(TwitterPageLink);
+    }
+
+    public void ShowNewFeatures() {
+        AnalyticsManager.PageView("News Menu Manually", null);
+        NewsMenu.Show(false);
+    }
+
+    public void ShowLicenses() {
+        AnalyticsManager.PageView("Licenses", null);
+        SimpleMenuPage<LicenseMenuPage>.Show();
+    }
+}

@@ -1,0 +1,58 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Help page with version, support, forum and social links. Each public action records an event
+/// through JIYFZDe before it opens its link or page.
+/// </summary>
+public class SupportMenuPage : TopMenuPage<SupportMenuPage> {
+    public Text versionLabel;
+
+    private const string SupportPageLink = "http://support.privaren.example";
+    private const string PrivarenForumLink = "https://app.privaren.example/phpbb3/index.php";
+    private const string FacebookPageLink = "https://facebook.com/privaren";
+    private const string TwitterPageLink = "https://twitter.com/privaren";
+
+    private void Start() {
+        // The version label is set once in Start, so later Open calls do not refresh it.
+        versionLabel.text = eMAVPJB.OBUYePe();
+        JIYFZDe.dXJCEbf("Support Menu Page");
+    }
+
+    protected override void Open() {
+        base.Open();
+        bRVOJXA.OHeYAPe("Support");
+    }
+
+    public void ShowSupportPage() {
+        JIYFZDe.DDcbUGe("Support URL", null, SupportPageLink);
+        // Only the support link goes through IYTeMMB.LdXIKGB. The other links call
+        // Application.OpenURL directly.
+        IYTeMMB.LdXIKGB(SupportPageLink);
+    }
+
+    public void OpenPrivarenForum() {
+        JIYFZDe.DDcbUGe("Forum URL", null, PrivarenForumLink);
+        UnityEngine.Application.OpenURL(PrivarenForumLink);
+    }
+
+    public void OpenPrivarenFacebook() {
+        JIYFZDe.DDcbUGe("Facebook URL", null, FacebookPageLink);
+        UnityEngine.Application.OpenURL(FacebookPageLink);
+    }
+
+    public void OpenPrivarenTwitter() {
+        JIYFZDe.DDcbUGe("Twitter URL", null, TwitterPageLink);
+        UnityEngine.Application.OpenURL(TwitterPageLink);
+    }
+
+    public void ShowNewFeatures() {
+        JIYFZDe.dXJCEbf("News Menu Manually");
+        NewsMenuPage.Show(false);
+    }
+
+    public void ShowLicenses() {
+        JIYFZDe.dXJCEbf("Licenses");
+        SimpleMenuPage<LicenseMenuPage>.Show();
+    }
+}

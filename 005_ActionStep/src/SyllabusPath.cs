@@ -1,0 +1,33 @@
+public class SyllabusPath : InstrumentPath
+{
+    /// <summary>
+    /// "syllabus/&lt;instrument&gt;/mission/&lt;missionId&gt;" gives the arguments (instrument,
+    /// missionId).
+    /// </summary>
+    public SyllabusPath(string instrumentName) : base(instrumentName) { }
+    public SyllabusPath(string instrumentName, string missionId) : base(instrumentName) { MissionId = missionId; }
+    public SyllabusPath(string instrumentName, string missionId, string taskId) : this(instrumentName, missionId) { TaskId = taskId; }
+
+    public string MissionId { get; protected set; }
+    public string TaskId { get; protected set; }
+
+    public override void Follow(string origin)
+    {
+        if (string.IsNullOrEmpty(MissionId))
+        {
+            // If a switch starts, OnStartUpCompleted follows this path again once the new syllabus
+            // is up, and this branch then shows the page.
+            if (!SwitchInstrumentIfNeeded(Instrument))
+            {
+                SimpleMenuPageBase<SyllabusMenuPage>.Show();
+            }
+        }
+        else
+        {
+            if (!SwitchInstrumentIfNeeded(Instrument))
+            {
+                ShowMission(MissionId, TaskId);
+            }
+        }
+    }
+}

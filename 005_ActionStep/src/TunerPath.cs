@@ -1,0 +1,8 @@
+public class TunerPath : DeepLinkPath
+{
+    public override void Follow(string origin)
+    {
+        // Tells the tuner page it was opened from a deep link.
+        TunerMenuPage<TunerMenuPage>.Show(CTEKeIB.DeepLink);
+    }
+}

@@ -1,0 +1,55 @@
+using BestHTTP;
+using UnityEngine;
+using Instrument = MusicRepresentations.Instrument;
+
+public class ValidateDSPFiles
+{
+    private const string DSPDataFolder = "/DSPData/";
+
+    private const string PianoWeightsFile = "PianoWeights202.bin";
+
+    public static void SelectInstrument(Drasaren.WelEvaluator.WelEvaluator evaluator, Instrument instrument)
+    {
+        Instrument selectedInstrument = evaluator.SelectedInstrument;
+        // Reselecting the current instrument changes nothing and downloads nothing.
+        if (instrument == selectedInstrument)
+        {
+            return;
+        }
+        // Only piano with DNN evaluation needs weights; other instruments get null.
+        bool flag = instrument == Instrument.Piano && LCTRNGA.YAZKUWf.DNNEvaluationForPiano;
+        if (!flag)
+        {
+            LanleTor.VfNRIWf.ebCUGLA().GetWelEvaluator().SetEvaluatedInstrument(instrument, null, false);
+            return;
+        }
+        // Weights are already loaded, so the download is skipped.
+        if (evaluator.DNNEvaluatorExists())
+        {
+            LanleTor.VfNRIWf.ebCUGLA().GetWelEvaluator().SetEvaluatedInstrument(instrument, null, false);
+            return;
+        }
+        FcMAUWB request = new FcMAUWB(DSPDataFolder + PianoWeightsFile, HTTPMethods.Get, VWbSRGA.CloudFrontBaseUrl, true);
+        request.Execute(delegate (ESeTfQB response)
+        {
+            // The evaluator is fetched again when the download ends; if none exists, the result is
+            // dropped.
+            evaluator = LanleTor.VfNRIWf.ebCUGLA().GetWelEvaluator();
+            if (!(evaluator == null))
+            {
+                if (!response.IsSuccess)
+                {
+                    Debug.Log("Weight download failed: " + response);
+                    // A failed download still switches the instrument, just without weights.
+                    evaluator.SetEvaluatedInstrument(instrument, null, false);
+                }
+                else
+                {
+                    Debug.Log("Weight download Succeeded");
+                    byte[] rawResponse = response.RawResponse;
+                    evaluator.SetEvaluatedInstrument(instrument, rawResponse, false);
+                }
+            }
+        });
+    }
+}

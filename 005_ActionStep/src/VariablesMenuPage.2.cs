@@ -1,0 +1,28 @@
+using System.Linq;
+
+public class VariablesMenuPage : SimpleMenuPage<VariablesMenuPage>
+{
+	public VariableList VariableList;
+
+	protected override void Open()
+	{
+		base.Open();
+		VariableList.AddItems(
+			PersistentDataRetriever.AllVariables
+				.Where(VariableRow.CanEdit)
+				.OrderBy(k => k.Name)
+				.ToList(),
+			false);
+	}
+
+	public void OnResetClicked()
+	{
+		// This covers every variable, including types the list filters out.
+		foreach (var variable in PersistentDataRetriever.AllVariables)
+		{
+			variable.ClearValueOverride();
+		}
+
+		VariableList.UpdateFilter();
+	}
+}

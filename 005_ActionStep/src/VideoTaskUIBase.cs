@@ -1,0 +1,20 @@
+public class VideoTaskUIBase : TaskUI
+{
+	public UnityEngine.UI.Image Icon;
+
+	public Fader Content;
+
+	protected override void Populate(bool showLockedContent)
+	{
+		base.Populate(showLockedContent);
+		Description.text = Task.Description;
+		Content.Show();
+		if (Icon != null)
+		{
+			// Locked tasks get a grey icon and unlocked ones white; the icon is optional, so the
+			// null check lets prefabs omit it.
+			UnityEngine.Color32 color = ((!Task.IsLocked) ? UIColors.White : UIColors.Grey6);
+			ButtonAnimator.ChangeGraphicColor(Icon, color);
+		}
+	}
+}

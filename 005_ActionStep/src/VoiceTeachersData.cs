@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// One teacher card is built per entry, in list order.
+/// </summary>
+public class VoiceTeachersData : UfXTcHB
+{
+    public List<VoiceTeacherData> Teachers { get; set; }
+}

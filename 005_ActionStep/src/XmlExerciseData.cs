@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ChromaSources;
+using MusicScore;
+
+/// <summary>
+/// Exercise backed by a MusicXML score; sections and tuning are read from the selected part.
+/// </summary>
+public class XmlExerciseData : ExerciseData
+{
+    private readonly string fileName;
+
+    /// <summary>
+    /// fileName is used only to name the XML entry when repacking to MXL.
+    /// </summary>
+    public readonly Score MusicXmlScore;
+
+    public XmlExerciseData(TWbWBff exercise, Score score, string fileName = null) : base(exercise) {
+        MusicXmlScore = score;
+        this.fileName = fileName;
+        InitializeTimeSections(exercise);
+    }
+    
+    public XmlExerciseData(Score score, int exerciseTrackId, StrummingDisplayMode strummingDisplayMode = StrummingDisplayMode.Plain, AlignmentMetaData alignmentMetaData = null) : base(exerciseTrackId, strummingDisplayMode, alignmentMetaData) {
+        MusicXmlScore = score;
+        RefreshTimeSections();
+    }
+
+    public override int TrackCount {
+        get { return MusicXmlScore.Parts.Count; }
+    }
+
+    public override IScore ChromaSource {
+        get { return MusicXmlScore; }
+    }
+
+    /// <summary>
+    /// Reads the stave count from the first measure only; the part must have at least one measure.
+    /// </summary>
+    public override bool IsPossibleToSwitchStaves {
+        get { return MusicXmlScore.Parts[ExerciseTrackId].Measures[0].Attributes.Staves == 2; }
+    }
+
+    /// <summary>
+    /// A missing or non-numeric capo value leaves result at 0.
+    /// </summary>
+    public override int CapoHeight {
+        get {
+            int result = 0;
+            Int32.TryParse(MusicXmlScore.Parts[ExerciseTrackId].StaffDetails.Capo, out result);
+            return result;
+        }
+    }
+
+    public override string GetTrackName(int trackIndex) {
+        return MusicXmlScore.Parts[trackIndex].PartName.Value;
+    }
+
+    /// <summary>
+    /// MusicXML parts are never treated as drum tracks.
+    /// </summary>
+    public override bool IsDrumsTrack(int trackIndex) {
+        return false;
+    }
+
+    /// <summary>
+    /// With a staff tuning, the open strings are raised by the capo, e.g. open string 40 with capo
+    /// 2 gives 42. Without a tuning, the current instrument's standard notes are used and the capo
+    /// is not added.
+    /// </summary>
+    public override sbyte[] GetTuningNotes() {
+        Part part = MusicXmlScore.Parts[ExerciseTrackId];
+        if (part.StaffDetails.StaffTuning != null) {
+            int[] openStringMidiNotes = part.StaffDetails.OpenStringMidiNotes.ToArray();
+            if (!string.IsNullOrEmpty(part.StaffDetails.Capo)) {
+                // Unlike CapoHeight, Int32.Parse throws on a non-numeric capo value.
+                int capo = Int32.Parse(part.StaffDetails.Capo);
+                openStringMidiNotes = Array.ConvertAll(openStringMidiNotes, (Converter<int, int>)(arg => arg + capo));
+            }
+            return openStringMidiNotes.Select((Func<int, sbyte>)(arg => (sbyte)arg)).ToArray();
+        }
+        return ProfileManager.CurrentInstrument.GetStandardOpenStringNotes();
+    }
+
+    public override List<MusicScoreTimeSection> GetOriginalScoreTimeSections() {
+        if (AlignmentMetaDataInfo != null) {
+            return MusicScoreTimeSection.GetSections(
+                           MusicXmlScore.Parts[ExerciseTrackId].Measures.ToArray(),
+                           AlignmentMetaDataInfo.measureIndexes);
+        }
+        int[] array = MusicScoreTimeGrid.RolloutMeasureIndicesForMusicXml(MusicXmlScore);
+        return MusicScoreTimeSection.GetSections(MusicXmlScore.Parts[ExerciseTrackId].Measures.ToArray(), array);
+    }
+
+    public override void ProcessFingeringInformation() {
+        Utilities.CopyFingerInfoForNotesInPart(MusicXmlScore.Parts[ExerciseTrackId]);
+    }
+
+    /// <summary>
+    /// The audio offset is applied only when there is no alignment data.
+    /// </summary>
+    public override MusicScoreTimeGrid CreateTimeGrid(TimeSpan? audioOffset = null) {
+        MusicScoreTimeGrid musicScoreTimeGrid = new MusicScoreTimeGrid();
+        if (AlignmentMetaDataInfo == null) {
+            musicScoreTimeGrid.CreateTimeGridFromMusicXmlFile(MusicXmlScore);
+            musicScoreTimeGrid.OffsetAllAudioSyncPoints(audioOffset ?? TimeSpan.Zero);
+        }
+        else {
+            musicScoreTimeGrid.CreateTimeGridForMeasures(MusicXmlScore, AlignmentMetaDataInfo.measureIndexes, AlignmentMetaDataInfo.measureStartTimesInAudioSec);
+        }
+        return musicScoreTimeGrid;
+    }
+
+    /// <summary>
+    /// Rebuilds the file from the in-memory score rather than keeping the downloaded bytes; the
+    /// entry is named "content.xml" when no file name is given.
+    /// </summary>
+    public override byte[] GetFileData() {
+        var xmlDocument = ZSPLAWe.CJCQFef(MusicXmlScore);
+        var xmlContent    = ZSPLAWe.UeBZPUe(xmlDocument);
+        string xmlFileName = (!string.IsNullOrEmpty(fileName) ? (fileName + ".xml") : "content.xml");
+        return Utilities.CompressMusicXmlToMxl(xmlFileName, xmlContent);
+    }
+
+    /// <summary>
+    /// The mixdown holds the chosen sections in a single part, so its exercise track is 0.
+    /// </summary>
+    protected override ExerciseData MixDown(List<MusicScoreTimeSection> timeSections, List<int> trackIndices) {
+        Score newScore = MusicScoreTimeSection.MixdownTracksFromSections(MusicXmlScore, timeSections, trackIndices);
+        return new XmlExerciseData(newScore, 0, StrummingDisplayMode);
+    }
+}

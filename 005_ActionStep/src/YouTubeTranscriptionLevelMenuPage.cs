@@ -1,0 +1,306 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using UniRx;
+using YouTubeSettings;
+
+/// <summary>
+/// Menu page for picking how a video is transcribed. Each of the four buttons maps to a
+/// Transcription.Backings value, chosen from remote config, the profile's master level and the
+/// instrument. Undefined means the button does nothing.
+/// </summary>
+public class YouTubeTranscriptionLevelMenuPage : SimpleMenuPage<YouTubeTranscriptionLevelMenuPage> {
+
+    [SerializeField]
+    private GameObject chordButton;
+    [SerializeField]
+    private GameObject chordLine;
+    [SerializeField]
+    Text chordText;
+
+    [SerializeField]
+    private GameObject easyMelodyButton;
+    [SerializeField]
+    private GameObject easyMelodyLine;
+
+    [SerializeField]
+    private GameObject intermediateMelodyButton;
+    [SerializeField]
+    private GameObject intermediateMelodyLine;
+
+    [SerializeField]
+    private GameObject advancedMelodyButton;
+    [SerializeField]
+    private GameObject advancedMelodyLine;
+    [SerializeField]
+    Text advancedText;
+
+    private Transcription.Backings chordMode;
+    private Transcription.Backings easyMelodyMode;
+    private Transcription.Backings intermediateMelodyMode;
+    private Transcription.Backings advancedMelodyMode;
+    
+    
+
+    private YouTubeVideo youTubeVideo;
+
+    private const float FadeOutAlphaValue = 0.3f;
+    /// <summary>
+    /// The modes are rebuilt on every Show. A null video leaves every button inert, because the
+    /// click handler needs a video to import.
+    /// </summary>
+    public static void Show(YouTubeTranscriptionChoicesMode choicesMode, YouTubeVideo youTubeVideo = null) {
+        SimpleMenuPage<YouTubeTranscriptionLevelMenuPage>.Show();
+        
+        Instance.youTubeVideo = youTubeVideo;
+
+        SetupAvailableModesBasedOnUserLevelAndInstrument();
+    }
+
+    private static void SetupAvailableModesBasedOnUserLevelAndInstrument() {
+
+        //all modes set as undefined in the beginning
+        Instance.chordMode = Transcription.Backings.Undefined;
+        Instance.easyMelodyMode = Transcription.Backings.Undefined;
+        Instance.intermediateMelodyMode = Transcription.Backings.Undefined;
+        Instance.advancedMelodyMode = Transcription.Backings.Undefined;
+
+        switch ((YouTubeTranscriptionChoicesMode)RemoteConfig.Flags.YouTubeTranscriptionChoicesMode.Value)
+        {
+            // Any flag value outside the enum falls through to here, so an unknown remote value
+            // behaves like Default.
+            default:
+            case YouTubeTranscriptionChoicesMode.Default:
+
+                YLog.UnityLogger(YLog.Level.Debug, "Default");
+
+                Instance.chordMode = Transcription.Backings.Chords;
+                Instance.easyMelodyMode = Transcription.Backings.ChordBasedMelody;
+                // In Default all four slots get a mode, and nothing is hidden or grayed.
+                Instance.intermediateMelodyMode = Transcription.Backings.TransposedBass;
+                Instance.advancedMelodyMode = Transcription.Backings.Melody;
+
+                break;
+
+            case YouTubeTranscriptionChoicesMode.LevelDependentWithHideInActive:
+
+                YLog.UnityLogger(YLog.Level.Debug, "LevelDependentWithHideInActive");
+
+                Instance.chordMode = Transcription.Backings.Chords;
+                Instance.easyMelodyMode = Transcription.Backings.ChordBasedMelody;
+
+                // Master level 3 or lower locks the two upper slots. A level 3 learner gets two
+                // choices and a level 4 learner gets all four.
+                if (ProfileManager.Instance.Current.MasterLevel <= 3) {
+                    Instance.intermediateMelodyMode = Transcription.Backings.Undefined;
+                    Instance.advancedMelodyMode = Transcription.Backings.Undefined;
+                } else {
+                    Instance.intermediateMelodyMode = Transcription.Backings.TransposedBass;
+                    Instance.advancedMelodyMode = Transcription.Backings.Melody;
+                }
+
+                // Chord and easy are always defined here, so only the intermediate and advanced
+                // buttons and lines can disappear.
+                HideDisabledModes();
+
+                break;
+
+            case YouTubeTranscriptionChoicesMode.LevelDependentWithShowInActive:
+
+                YLog.UnityLogger(YLog.Level.Debug, "LevelDependentWithShowInActive");
+
+                Instance.chordMode = Transcription.Backings.Chords;
+                Instance.easyMelodyMode = Transcription.Backings.ChordBasedMelody;
+
+                if (ProfileManager.Instance.Current.MasterLevel <= 3)
+                {
+                    Instance.intermediateMelodyMode = Transcription.Backings.Undefined;
+                    Instance.advancedMelodyMode = Transcription.Backings.Undefined;
+                }
+                else
+                {
+                    Instance.intermediateMelodyMode = Transcription.Backings.TransposedBass;
+                    Instance.advancedMelodyMode = Transcription.Backings.Melody;
+                }
+
+                // Locked slots stay visible but faded. Their clicks still arrive, and
+                // HandleTranscriptionClick drops them as Undefined.
+                GrayOutDisabledModes();
+
+                break;
+        }
+
+        // Runs after either branch, so the instrument rules win over the level rules. It changes
+        // labels, modes and active state, but never colours.
+        HideInstrumentSpecifidModes();
+    }
+    /// <summary>
+    /// For bass the chord and advanced slots are relabelled as bass lines, and the advanced slot
+    /// plays Bass. The two middle slots are hidden.
+    /// </summary>
+    private static void HideInstrumentSpecifidModes() {
+        if(ProfileManager.CurrentInstrument == Instrument.Bass) {
+            Instance.chordText.text = "Bass line - Easy";
+            Instance.advancedText.text = "Bass line - Advanced";
+            Instance.advancedMelodyMode = Transcription.Backings.Bass;
+            Instance.easyMelodyButton.SetActive(false);
+            Instance.easyMelodyLine.SetActive(false);
+            Instance.intermediateMelodyButton.SetActive(false);
+            Instance.intermediateMelodyLine.SetActive(false);
+        }
+        if(ProfileManager.CurrentInstrument == Instrument.Ukulele) {
+            Instance.advancedMelodyButton.SetActive(false);
+            Instance.advancedMelodyLine.SetActive(false);
+        }
+    }
+
+    /// <summary>
+    /// Each button and its line follow the same mode.
+    /// </summary>
+    private static void HideDisabledModes() {
+        Instance.chordButton.SetActive(Instance.chordMode != Transcription.Backings.Undefined);
+        Instance.chordLine.SetActive(Instance.chordMode != Transcription.Backings.Undefined);
+
+        Instance.easyMelodyButton.SetActive(Instance.easyMelodyMode != Transcription.Backings.Undefined);
+        Instance.easyMelodyLine.SetActive(Instance.easyMelodyMode != Transcription.Backings.Undefined);
+
+        Instance.intermediateMelodyButton.SetActive(Instance.intermediateMelodyMode != Transcription.Backings.Undefined);
+        Instance.intermediateMelodyLine.SetActive(Instance.intermediateMelodyMode != Transcription.Backings.Undefined);
+
+        Instance.advancedMelodyButton.SetActive(Instance.advancedMelodyMode != Transcription.Backings.Undefined);
+        Instance.advancedMelodyLine.SetActive(Instance.advancedMelodyMode != Transcription.Backings.Undefined);
+    }
+
+    /// <summary>
+    /// Only colours change here; the faded objects stay active.
+    /// </summary>
+    private static void GrayOutDisabledModes() {
+
+        // Chords
+        if (Instance.chordMode == Transcription.Backings.Undefined) {
+            GrayOutObjectAndChildrenColors(Instance.chordButton);
+        }
+
+        // Easy Melody
+        if (Instance.easyMelodyMode == Transcription.Backings.Undefined) {
+            GrayOutObjectAndChildrenColors(Instance.easyMelodyButton);
+            GrayOutObjectAndChildrenColors(Instance.easyMelodyLine);
+        }
+
+        // Intermediate Melody
+        if (Instance.intermediateMelodyMode == Transcription.Backings.Undefined) {
+            GrayOutObjectAndChildrenColors(Instance.intermediateMelodyButton);
+            GrayOutObjectAndChildrenColors(Instance.intermediateMelodyLine);
+        }
+
+        // Advanced Melody
+        if (Instance.advancedMelodyMode == Transcription.Backings.Undefined) {
+            GrayOutObjectAndChildrenColors(Instance.advancedMelodyButton);
+            GrayOutObjectAndChildrenColors(Instance.advancedMelodyLine);
+        }
+    }
+
+    /// <summary>
+    /// Every Text and Image on the object and its children becomes its own grayscale at alpha 0.3.
+    /// Pure red (1,0,0,1) becomes (0.299,0.299,0.299,0.3). GetComponentsInChildren includes the
+    /// object itself, so root components are converted twice. The second pass leaves them
+    /// unchanged, because the grayscale of a gray is the same gray.
+    /// </summary>
+    public static void GrayOutObjectAndChildrenColors(GameObject gameObject) {
+        foreach (var text in gameObject.GetComponents<Text>()) {
+            float gray = text.color.grayscale;
+            text.color = new Color(gray, gray, gray, FadeOutAlphaValue);
+        }
+        foreach (var image in gameObject.GetComponents<Image>()) {
+            float gray = image.color.grayscale;
+            image.color = new Color(gray, gray, gray, FadeOutAlphaValue);
+        }
+        foreach (var text in gameObject.GetComponentsInChildren<Text>()) {
+            float gray = text.color.grayscale;
+            text.color = new Color(gray, gray, gray, FadeOutAlphaValue);
+        }
+        foreach (var image in gameObject.GetComponentsInChildren<Image>()) {
+            float gray = image.color.grayscale;
+            image.color = new Color(gray, gray, gray, FadeOutAlphaValue);
+        }
+    }
+
+    public void HandleChordTranscriptionClick() {
+        HandleTranscriptionClick(chordMode);
+    }
+
+    public void HandleEasyTranscriptionClick() {
+        HandleTranscriptionClick(easyMelodyMode);
+    }
+
+    public void HandleIntermediateTranscriptionClick() {
+        HandleTranscriptionClick(intermediateMelodyMode);
+    }
+
+    public void HandleAdvancedTranscriptionClick() {
+        HandleTranscriptionClick(advancedMelodyMode);
+    }
+
+    /// <summary>
+    /// Undefined slots ignore clicks.
+    /// </summary>
+    private void HandleTranscriptionClick(Transcription.Backings mode) {
+        if(mode == Transcription.Backings.Undefined) {
+            return;
+        }
+
+        if (youTubeVideo != null) {
+            
+            YouTubeAnalyticsController.SelectTranscriptionLevel(youTubeVideo.VideoId,youTubeVideo.Title);
+
+            // The transcription file name is derived from this watch URL.
+            ImportBackingTrack("https://www.youtube.com/watch?v=" + youTubeVideo.VideoId, mode);
+        }
+
+    }
+
+    private void ImportBackingTrack(string sourceHttpUrl, Transcription.Backings mode) {
+        var fileName = SongFile.GetTranscriptionSourceFileNameFromHttpUrl(sourceHttpUrl);
+
+        // wasImportSuccessful is not read. The page closes either way, and only continueToLooping
+        // decides the follow-up.
+        var onAfterImportCallback = new Action<bool, bool>((wasImportSuccessful, continueToLooping) => {
+            OnAfterImportCallback(continueToLooping);
+        });
+
+        Action<Transcription.TranscribeVideoOutput> onCompleteCallback = (transcribeVideoOutput) => {
+            // Tracking is told whether at least one event was transcribed.
+            transcribeVideoOutput.EditorScoreData.StartTracking(fileName, transcribeVideoOutput.TranscribedEventCount > 0, mode);
+            SongSavePage.ShowForSong(transcribeVideoOutput.EditorScoreData.SaveToSongFile(), true, onAfterImportCallback);
+        };
+        var transcription = YouTubeController.ProcessYoutubeUtility(fileName, mode, ProfileManager.CurrentInstrument, GenericWaitingScreen.StringProgressListener);
+        // Results are moved to the main thread because the callbacks touch UI. AddTo ties the
+        // subscription to this page's lifetime, and errors are routed to HandleException.
+        GenericWaitingScreen.ShowFor<Transcription.TranscribeVideoOutput>(transcription.ObserveOnMainThread(), onCompleteCallback, HandleException, "Importing backing track...", !PlatformDefines.Android, false).AddTo(this);
+    }
+
+    private void HandleException(Exception ex) {
+        var msg = "Failed to import backing track.";
+
+        // Only an AudioAnalysisException shows its message to the learner. Any other error is
+        // logged and shown with the generic text alone.
+        if (ex is YouTubeController.AudioAnalysisException) {
+            msg += "\n\n" + ex.Message;
+        } else {
+            Debug.LogWarning("Failed to import backing track, error = " + ex);
+        }
+
+        GenericErrorPopup.Show(msg, Close);
+    }
+
+    /// <summary>
+    /// The page closes before jumping to the song list.
+    /// </summary>
+    private void OnAfterImportCallback(bool continueToLooping = false) {
+        Close();
+
+        if(continueToLooping){
+            SongMenuPage.GoToMySongs(true);
+        }
+    }
+}

@@ -1,0 +1,388 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UniRx;
+using UnityEngine;
+using Random = UnityEngine.Random;
+
+public class DailyLessonTaskCompletion {
+	public DailyLessonTaskCompletion(EGKTaBB task, ISHNDTA stage) {
+		taskType = task.Type;
+
+		// Field initializers run before this body, so requiredStars is already 1; only a
+		// Learn-stage completion raises it to 2.
+		requiredStars = (stage == ISHNDTA.Learn) ? 2 : requiredStars;
+
+		CompletionRate = new ReactiveProperty<float>();
+		MinStars = new ReactiveProperty<int>();
+		StarCountPerPart = new Dictionary<int, int>();
+
+		HasChanged =
+			CompletionRate
+
+				.CombineLatest(
+					MinStars,
+					(rate, stars) => rate != CompletionRate.Value || stars != MinStars.Value)
+
+				.Select(changed => this);
+	}
+
+	readonly string taskType;
+	readonly int requiredStars = 1;
+
+	public ReactiveProperty<int> MinStars {
+		get;
+		private set;
+	}
+
+	public ReactiveProperty<float> CompletionRate {
+		get;
+		private set;
+	}
+
+	public Dictionary<int, int> StarCountPerPart {
+		get;
+		private set;
+	}
+
+	public IObservable<DailyLessonTaskCompletion> HasChanged {
+		get;
+		private set;
+	}
+
+	/// <summary>
+	/// Song tasks count as done when their weakest part reaches requiredStars; every other type
+	/// needs a full completion rate.
+	/// </summary>
+	public bool IsCompleted {
+		get {
+			switch (taskType) {
+				case "play_song":
+				case "practice_song": {
+					return MinStars.Value >= requiredStars;
+				}
+
+				default: {
+					return CompletionRate.Value >= 1f;
+				}
+			}
+		}
+	}
+
+	public bool IsUpdated {
+		get;
+		private set;
+	}
+
+	/// <summary>
+	/// Newer results overwrite the same part index. E.g. parts {0:3, 1:0, 2:1} give MinStars 0 and
+	/// CompletionRate 2/3. Min throws if no part has ever been recorded.
+	/// </summary>
+	public void Update(List<PLYYVOB> partResults) {
+		for (int b = 0; b < partResults.Count; b++) {
+			StarCountPerPart[partResults[b].SongPartIndex] = partResults[b].StarCount;
+		}
+
+		MinStars.Value = StarCountPerPart.Min(part => part.Value);
+		CompletionRate.Value = (float)StarCountPerPart.Count(part => part.Value > 0) / (float)StarCountPerPart.Count;
+
+		IsUpdated = true;
+	}
+
+	/// <summary>
+	/// Once per-part results exist, this whole-task rate is ignored.
+	/// </summary>
+	public void Update(float completionRate) {
+		if (StarCountPerPart.Count == 0) {
+			CompletionRate.Value = completionRate;
+		}
+	}
+
+	/// <summary>
+	/// Ignored once per-part results exist; otherwise MinStars only rises, e.g. 2 then 1 keeps 2.
+	/// </summary>
+	public void Update(int stars) {
+		if (StarCountPerPart.Count == 0) {
+			MinStars.Value = Mathf.Max(stars, MinStars.Value);
+		}
+	}
+
+	public override string ToString() {
+		return String.Format("[DailyLessonTaskCompletion: MinStars={0}, CompletionRate={1}, IsCompleted={2}]", MinStars.Value, CompletionRate.Value, IsCompleted);
+	}
+}
+
+public class DailyLessonTaskRepository {
+	public DailyLessonTaskRepository() {
+		stashes = new Dictionary<VbWaHIf, ZGdQJUA>();
+		IsReady = new ReactiveProperty<bool>();
+
+		// UsedSongIds is static and shared; each new repository starts with it empty.
+		ZGdQJUA.UsedSongIds.Clear();
+	}
+
+	public WLXYWIe? ChosenPath {
+		get;
+		set;
+	}
+
+	public ReactiveProperty<bool> IsReady {
+		get;
+		private set;
+	}
+
+	public string StartedTaskId {
+		get;
+		set;
+	}
+
+	Dictionary<string, DailyLessonTaskCompletion> completions = new Dictionary<string, DailyLessonTaskCompletion>();
+	Dictionary<VbWaHIf, ZGdQJUA> stashes;
+	Dictionary<ISHNDTA, EHcQdRe> playlists;
+	int loadedPlaylistCount;
+	bool isInitialized;
+
+	/// <summary>
+	/// Last clicked mission/riff Id (for priority).
+	/// </summary>
+	string lastClickedTaskId;
+
+	/// <summary>
+	/// Runs once. IsReady is true at once with no playlists, otherwise after all of them complete;
+	/// a playlist that errors is logged and never counted.
+	/// </summary>
+	public void Initialize() {
+		if (isInitialized) {
+			return;
+		}
+
+		isInitialized = true;
+
+		CreatePlaylists();
+
+		if (playlists.Count == 0) {
+			IsReady.Value = true;
+		}
+		else {
+			foreach (var playlist in playlists) {
+				playlist.Value.BTWefYA().Subscribe((unit) => { }, (error) => Debug.LogError(String.Format("[DailyLessonTaskRepository] Failed to load playlist for stage '{0}'. Reason: {1}", playlist.Key, error.Message)), () => {
+					loadedPlaylistCount++;
+					IsReady.Value = loadedPlaylistCount >= playlists.Count;
+				});
+			}
+		}
+	}
+
+	/// <summary>
+	/// Learn has no playlist; it has content only while GetNextPathTask finds a task.
+	/// </summary>
+	public bool HasContent(ISHNDTA stage) {
+		if (stage == ISHNDTA.Learn) {
+			return GetNextPathTask(false) != null;
+		}
+
+		return playlists.ContainsKey(stage) && playlists[stage].HasContent;
+	}
+
+	/// <summary>
+	/// Learn has no playlist, so it gets at most one path task regardless of count; other stages
+	/// without one get an empty list.
+	/// </summary>
+	public IList<EGKTaBB> GetTasks(ISHNDTA stage, int count) {
+		if (playlists.ContainsKey(stage)) {
+			return playlists[stage].dOEbYIf(count);
+		}
+
+		if (stage == ISHNDTA.Learn) {
+			var task = GetNextPathTask(true);
+
+			if (task != null) {
+				return new List<EGKTaBB>() { task };
+			}
+		}
+
+		return new List<EGKTaBB>();
+	}
+
+	public bool IsCompletionUpdated(EGKTaBB task) {
+		return GetCompletion(task).IsUpdated;
+	}
+
+	public DailyLessonTaskCompletion GetCompletion(EGKTaBB task) {
+		// Song tasks share one completion per song id; the stage is read only on first lookup,
+		// which fixes requiredStars for that key.
+		string key = (task is fNVXEbf) ? (task as fNVXEbf).SongData.SongId : task.Id;
+
+		if (!completions.ContainsKey(key)) {
+			completions.Add(key, new DailyLessonTaskCompletion(task, dNAJaNA.CurrentStage.Key));
+		}
+
+		return completions[key];
+	}
+
+	public string GetAnalyticsSource() {
+		return String.Format("DailyLesson-{0}", GetContentSourceForAnalytics(dNAJaNA.CurrentStage.Key));
+	}
+
+	string GetContentSourceForAnalytics(ISHNDTA stage) {
+		switch (stage) {
+			case ISHNDTA.Learn: {
+				return "Syllabus";
+			}
+
+			default: {
+				return playlists[stage].ContentSourceForAnalytics;
+			}
+		}
+	}
+
+	public IEnumerable<WLXYWIe> GetFinishedPaths() {
+		return fDWHaJB.VZcIeHA().Where(path => GetNextTask(path) == null);
+	}
+
+	static TDebafe[] GetFilters(ISHNDTA stage) {
+		switch (stage) {
+			case ISHNDTA.WarmUp: {
+				return new TDebafe[] {
+					new TDebafe(TDebafe.CRecYOA.NoUserRatingOrGreaterOrEqualThan, 4f)
+				};
+			}
+
+			default: {
+				return new TDebafe[0];
+			}
+		}
+	}
+
+	EGKTaBB GetNextPathTask(bool markAsClicked) {
+		return GetNextTask(ChosenPath ?? fDWHaJB.NHDJaBf(), markAsClicked);
+	}
+
+	EGKTaBB GetNextTask(WLXYWIe path, bool markAsClicked = false) {
+		var pathData = fDWHaJB.HTCSLZB(path);
+
+		var nextTask = (lastClickedTaskId == null) ?
+			(fDWHaJB.CXMCPZe(pathData, ZGdQJUA.UsedSongIds) ?? pathData.SbVbZCA(pathData.UdCfLfB())) :
+			((fDWHaJB.PeaNeWe(lastClickedTaskId) != path && pathData.UdCfLfB() != -1) ? pathData.Tasks[pathData.UdCfLfB()] : fDWHaJB.BLGGLTA(lastClickedTaskId, pathData.Category));
+
+		if (nextTask != null && markAsClicked) {
+			lastClickedTaskId = nextTask.Id;
+			OQDIbYB.LastMissionClicked = nextTask.ParentMission.Id;
+		}
+
+		if (nextTask is fNVXEbf) {
+			var songTask = (nextTask as fNVXEbf);
+
+			songTask.BCSWBEB(UTJMMQf.Genre);
+
+			// A song that already holds a completion is swapped for another path task when one is
+			// found.
+			if (completions.ContainsKey(songTask.SongId)) {
+				nextTask = GetNextPathTask(markAsClicked) ?? nextTask;
+			}
+		}
+
+		return nextTask;
+	}
+
+	void CreatePlaylists() {
+		playlists = new Dictionary<ISHNDTA, EHcQdRe>();
+
+		var stages = dNAJaNA.Blueprint.PlayableStageMap.Select(entry => entry.Key).Where(stage => stage != ISHNDTA.Learn);
+
+		foreach (var stage in stages) {
+			var stageBlueprint = dNAJaNA.Blueprint[stage];
+
+			playlists.Add(stage, new EHcQdRe(stage, GetContentStash(stage, stageBlueprint.Variant), stageBlueprint.PlaylistLength, GetFilters(stage)));
+		}
+	}
+
+	/// <summary>
+	/// A blueprint variant overrides the stage defaults; without one, only WarmUp and Explore have
+	/// stashes.
+	/// </summary>
+	ZGdQJUA GetContentStash(ISHNDTA stage, int? variant = null) {
+		if (variant != null) {
+			return GetContentStashForVariant(stage, variant.Value);
+		}
+
+		switch (stage) {
+			case ISHNDTA.WarmUp: {
+				return GetOrCreateStash(VbWaHIf.CompletedSongs, VbWaHIf.TopSongs);
+			}
+
+			case ISHNDTA.Explore: {
+				return GetOrCreateStash(VbWaHIf.MissingGoldStars, VbWaHIf.WeeklyChallengeSongs);
+			}
+
+			default: {
+				throw new NotImplementedException(String.Format("[DailyLessonTaskRepository] No content stash is defined for stage '{0}'", stage));
+			}
+		}
+	}
+
+	ZGdQJUA GetContentStashForVariant(ISHNDTA stage, int variant) {
+		if (stage == ISHNDTA.Explore) {
+			switch (variant) {
+				case 1: {
+					return GetOrCreateStash(VbWaHIf.PrivarenSongs);
+				}
+
+				case 2: {
+					return GetOrCreateStash(VbWaHIf.WeeklyChallengeSongs);
+				}
+
+				case 3: {
+					return GetOrCreateStash(VbWaHIf.UserGeneratedSongs);
+				}
+
+				case 4: {
+					return GetOrCreateStash(VbWaHIf.MissingGoldStars);
+				}
+
+				// Variant 0 and any unlisted variant fall back to TopSongs.
+				case 0:
+				default: {
+					return GetOrCreateStash(VbWaHIf.TopSongs);
+				}
+			}
+		}
+
+		throw new NotImplementedException(String.Format("[DailyLessonTaskRepository] No content stash is defined for stage '{0}' (with variant {1})", stage, variant));
+	}
+
+	/// <summary>
+	/// Stashes are cached per source, so the fallback is set only on first creation; later calls
+	/// with another fallback get the existing stash.
+	/// </summary>
+	ZGdQJUA GetOrCreateStash(VbWaHIf source, VbWaHIf? fallback = null) {
+		if (!stashes.ContainsKey(source)) {
+			ZGdQJUA stash;
+
+			switch (source) {
+				case VbWaHIf.UserGeneratedSongs: {
+					stash = new ZGdQJUA(source, 100, 2, 0, 4.5f);
+					break;
+				}
+
+				case VbWaHIf.MissingGoldStars: {
+					stash = new ZGdQJUA(source, 100, 2, 1, 3f);
+					break;
+				}
+
+				default: {
+					stash = new ZGdQJUA(source, 100, 2, 0, 3f);
+					break;
+				}
+			}
+			
+			if (fallback != null) {
+				stash.Fallback = GetOrCreateStash(fallback.Value);
+			}
+
+			stashes.Add(source, stash);
+		}
+
+		return stashes[source];
+	}
+}

@@ -1,0 +1,6 @@
+public interface IProcessor<TParameters> {
+    /// <summary>
+    /// Returns an int count; the data slice may be changed in place.
+    /// </summary>
+    int Process(ArraySlice data, TParameters parameters);
+}

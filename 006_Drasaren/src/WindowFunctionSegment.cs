@@ -1,0 +1,4 @@
+/// <summary>
+/// Picks the whole window or one half of it.
+/// </summary>
+public enum WindowFunctionSegment { FullWindow, FirstHalf, LatterHalf }

@@ -1,0 +1,4 @@
+/// <summary>
+/// Hanning and Hann are listed as separate values.
+/// </summary>
+public enum WindowFunctionType { Hamming, Hanning, Hann }

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using System.Linq;
+using System.Xml.Serialization;
+using MusicScore;
+using MusicXMLUtils.Structure;
+using PhoneGuitarTab.Tablature.GuitarPro;
+
+public static class StrummingDirectionLoader
+{
+    public enum DetectionMode
+    {
+        Basic,
+        Double,
+    }
+
+    public static StrummingDisplayMode? Override { get; set; } 
+
+    public static DetectionMode GetDetectionModeFromMeasureNotes(IEnumerable<MusicScore.Note> notes)
+    {
+        // A non-rest note off the half-beat grid, such as beat 1.25, means the measure uses finer
+        // subdivisions, so half beats become downstrokes.
+        if (notes.Where(x => !x.Rest).Any(x => x.ParentMeasure.TicksToBeats(x.OnsetTick) % 0.5 != 0))
+            return DetectionMode.Double;
+
+        return DetectionMode.Basic;
+    }
+
+    public static StrumDirection? GetStrumDirection(IList<MusicScore.Note> notes, DetectionMode mode, StrummingDisplayMode displayMode)
+    {
+        // A non-null global override replaces the caller's display mode.
+        displayMode = Override ?? displayMode;
+        // A single note is never treated as strummed.
+        if (notes.Count < 2 || displayMode == StrummingDisplayMode.Off)
+            return null;
+
+        // A power chord has exactly two distinct pitch classes a fourth or fifth apart, and it
+        // switches timing detection to half-beat resolution.
+        if(HasPowerChordStrumming(notes))
+            mode = DetectionMode.Double;
+
+        var firstNote = notes[0];
+        var noteStartBeat = firstNote.ParentMeasure.TicksToBeats(firstNote.OnsetTick);
+
+        switch (displayMode)
+        {
+            case StrummingDisplayMode.Parse:
+                return notes.ParseStrumDirection();
+            case StrummingDisplayMode.Detect:
+                return DetectStrumFromTiming(noteStartBeat, mode);
+            case StrummingDisplayMode.ParseAndDetect:
+                var strumDirection = notes.ParseStrumDirection();
+                return strumDirection ?? DetectStrumFromTiming(noteStartBeat, mode);
+            default:
+                throw new NotImplementedException("Unhandled StrummingDisplayMode");
+        }
+    }
+
+    static StrumDirection? ParseStrumDirection(this IEnumerable<MusicScore.Note> notes)
+    {
+        var technicals = notes
+            .SelectMany(x => x.XmlNote.GetTechnicals())
+            .SelectMany(x => x.ItemsElementName ?? new TechnicalItem[0])
+            .ToArray();
+
+        // If both bow marks appear, Down wins.
+        if (technicals.Any(x => x == TechnicalItem.DownBow))
+            return StrumDirection.Down;
+
+        if (technicals.Any(x => x == TechnicalItem.UpBow))
+            return StrumDirection.Up;
+
+        return null;
+    }
+
+    static StrumDirection DetectStrumFromTiming(float startBeat, DetectionMode mode)
+    {
+        // Basic mode plays only whole beats down, while Double also plays half beats down. Beat
+        // 1.5 is Up in Basic and Down in Double.
+        if (mode == DetectionMode.Basic && startBeat % 1 == 0 || 
+            (mode == DetectionMode.Double && startBeat % 0.5 == 0))
+            return StrumDirection.Down;
+
+        return StrumDirection.Up;
+    }
+
+    internal static bool HasPowerChordStrumming(IList<MusicScore.Note> notes)
+    {
+        var noteClasses = notes.Select(x => x.NotePitch.GetPitchClassIndex()).Distinct().ToArray();
+
+        if (noteClasses.Length != 2)
+            return false;
+
+        var difference = Math.Abs(noteClasses[0] - noteClasses[1]);
+
+        return difference == 5 || difference == 7;
+    }
+
+    internal static StrumDirection? ParseBeatDirection(Beat beat)
+    {
+        if(beat.Effects != null)
+        {
+            // A pick stroke mark takes precedence over stroke durations.
+            if (beat.Effects.PickStroke == PickStroke.Downward)
+                return StrumDirection.Down;
+
+            if (beat.Effects.PickStroke == PickStroke.Upward)
+                return StrumDirection.Up;
+
+            if (beat.Effects.DownStroke != Duration.Unknown)
+                return StrumDirection.Down;
+
+            if (beat.Effects.UpStroke != Duration.Unknown)
+                return StrumDirection.Up;
+        }
+
+        return null;
+    }
+}

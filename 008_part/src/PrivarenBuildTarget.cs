@@ -1,0 +1,38 @@
+/// <summary>
+/// The numbers are fixed; several obsolete names share -1, so they cannot be told apart by value.
+/// </summary>
+public enum PrivarenBuildTarget
+{
+	StandaloneOSXUniversal = 2,
+	StandaloneOSXIntel = 4,
+	StandaloneWindows = 5,
+	WebPlayer = 6,
+	WebPlayerStreamed = 7,
+	iOS = 9,
+	PS3 = 10,
+	XBOX360 = 11,
+	Android = 13,
+	StandaloneLinux = 17,
+	StandaloneWindows64 = 19,
+	WebGL = 20,
+	WSAPlayer = 21,
+	StandaloneLinux64 = 24,
+	StandaloneLinuxUniversal = 25,
+	WP8Player = 26,
+	StandaloneOSXIntel64 = 27,
+	BlackBerry = 28,
+	Tizen = 29,
+	PSP2 = 30,
+	PS4 = 31,
+	PSM = 32,
+	XboxOne = 33,
+	SamsungTV = 34,
+	N3DS = 35,
+	WiiU = 36,
+	tvOS = 37,
+	Switch = 38,
+	iPhone = -1,
+	BB10 = -1,
+	MetroPlayer = -1,
+	NoTarget = -2,
+}
