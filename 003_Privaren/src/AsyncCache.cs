@@ -228,7 +228,7 @@ public class AsyncCache<TSource, TKey, TValue> : IDisposable
                 {
                     observer.OnNext(Value);
                     observer.OnCompleted();
-                    return Disposable.Empty;
+                    return UniRx.Disposable.Empty;
                 }
 
                 if (subscription == null)

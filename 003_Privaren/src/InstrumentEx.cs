@@ -10,6 +10,7 @@ public enum Instrument
 	Bass,
 	Ukulele,
 	Voice,
+	SopranoUkulele,
 }
 
 public static class InstrumentEx

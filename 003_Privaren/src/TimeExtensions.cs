@@ -89,7 +89,7 @@ public static class TimeExtensions
     /// Accepts a TimeSpan-formatted string or any value convertible to double seconds; anything
     /// else, including unparsable input, yields null.
     /// </summary>
-    public static TimeSpan? InterpretAsTimeSpan(object obj)
+    public static TimeSpan? InterpretAsTimeSpan(this object obj)
     {
         if (obj == null)
         {

@@ -31,7 +31,7 @@ public struct TimeRange : IRange<TimeSpan>, IEquatable<TimeRange>
     public static TimeRange FromStartAndEnd(TimeSpan rangeStart, TimeSpan rangeEnd) => new TimeRange(rangeStart, rangeEnd);
     public static TimeRange FromStartAndDuration(TimeSpan rangeStart, TimeSpan rangeDuration) => new TimeRange(rangeStart, rangeStart + rangeDuration);
 
-    public bool Equals(TimeRange other) => Privaren.Utilities.Range.AreEqual(this, other);
+    public bool Equals(TimeRange other) => Privaren.Utilities.Range.AreEqual<TimeRange, TimeSpan>(this, other);
 
     /// <summary>
     /// A zero-length range gives 0 instead of dividing by zero. Example: for 10s-20s, position 15s

@@ -1,6 +1,6 @@
 using Analysis;
 using DSPBase;
-using MidiUtilities;
+using static MidiUtilities;
 using Drasaren.WelEvaluator;
 using LanleTor;
 using PhoneGuitarTab.Tablature.GuitarPro;

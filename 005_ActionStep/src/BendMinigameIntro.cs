@@ -1,5 +1,5 @@
 using UnityEngine;
-using MidiUtilities;
+using static MidiUtilities;
 using DSPBase;
 using System;
 

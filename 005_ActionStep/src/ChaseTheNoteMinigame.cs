@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
 using Evaluation;
-using MidiUtilities;
+using static MidiUtilities;
 using Drasaren.WelEvaluator;
 using UnityEngine;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using MidiUtilities;
+using static MidiUtilities;
 using Drasaren.Microphone;
 using Drasaren.Microphone.Unity;
 using Drasaren.WelEvaluator;

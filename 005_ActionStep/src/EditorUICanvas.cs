@@ -1377,7 +1377,7 @@ public class EditorUICanvas : MonoBehaviour
 					bool allSame = sessionResult.MusicScoreTab.TabMeasures.Select( measure => measure.Time ).All( timeSignature => timeSignature.Equals( initialTimeSignature ) );
 					if (allSame)
 					{
-						YLog.UnityLogger( Privaren.YLog.Level.DEBUG, "Updating changed (global) time signature to "+initialTimeSignature );
+						YLog.UnityLogger( YLog.Level.DEBUG, "Updating changed (global) time signature to "+initialTimeSignature );
 						tabEditorCanvas.ChangeTimeSignature(initialTimeSignature, false); // Do not propagate recursiveness to GUI model here as the timing model gets computed after this
 					}
 				}

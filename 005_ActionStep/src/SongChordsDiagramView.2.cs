@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MidiUtilities;
+using static MidiUtilities;
 using LanleTor;
 using UnityEngine;
 using UnityEngine.UI;

@@ -5,7 +5,7 @@ using Core;
 using DSP;
 using EvaluationUtilities;
 using Fretboard;
-using MidiUtilities;
+using static MidiUtilities;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MidiUtilities;
+using static MidiUtilities;
 using MusicScore;
 using UnityEngine;
 

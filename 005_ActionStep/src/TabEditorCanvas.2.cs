@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Drasaren;
 using Drasaren.WelEvaluator;
-using MidiUtilities;
+using static MidiUtilities;
 using MusicScore;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,5 +1,5 @@
 using System;
-using MidiUtilities;
+using static MidiUtilities;
 using Drasaren.Microphone;
 using Drasaren.WelEvaluator;
 using Privaren.Models;

@@ -1,5 +1,5 @@
 using Evaluation;
-using MidiUtilities;
+using static MidiUtilities;
 using Drasaren.WelEvaluator;
 using UnityEngine;
 

@@ -50,7 +50,7 @@ static class GpLyricsConverter
                 Beat beat = beats_in_measure[k];
                 // Ticks are counted at 96 per unit, and every tick conversion below uses the same
                 // resolution.
-                int ticks_in_note = GuitarProToMusicScoreConverter.GetBeatDuration(beat).ToTicks(96);
+                int ticks_in_note = GuitarProToMusicScoreConverter.ToNotationDuration(beat).ToTicks(96);
 
                 // Rests, and notes after the words run out, take no syllable but still advance the
                 // bar offset. Otherwise later notes would start too early.

@@ -21,7 +21,7 @@ public class MusicScoreTimeGrid
 		// one of them is rejected below.
 		if (measureIndices == null && startPositions == null) // means we need to take all measures
 		{
-			RolledOutMeasureIds = ReadonlyArray.ToReadonlyArray(((IxveRix.IScore)parsedScore).RolledOutMeasureIndices());
+			RolledOutMeasureIds = ReadonlyArray.ToReadonlyArray(((ChromaSources.IScore)parsedScore).RolledOutMeasureIndices());
 			InitializeFromScore(parsedScore);
 		}
 		else 

@@ -4,6 +4,7 @@ using System.Text;
 using MusicScore;
 using MusicXMLUtils.Structure;
 using DM = MusicXMLUtils.Structure.DegreeTypeValue;
+using Harmony = MusicXMLUtils.Structure.Harmony;
 
 /// <summary>
 /// Contains some extension methods created and used by the tools for MuseScore API

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MusicScore;
-using Utilities;
 
 public class TempoTrack
 {

@@ -97,7 +97,7 @@ namespace Privaren.Networking
 				BooleanDisposable cancellationToken = new BooleanDisposable();
 				HTTPRequest req = new HTTPRequest(
 					request.Uri,
-					request.Method,
+					(HTTPMethods)request.Method,
 					callbackFactory(observer, cancellationToken, requestTime)
 				) { Credentials = request.Credentials };
 
@@ -116,7 +116,7 @@ namespace Privaren.Networking
 
 				// Disposing first sets the flag so the callback ignores a late result, then aborts
 				// a request that has not finished.
-				return Disposable.FromAction(() => {
+				return global::Disposable.FromAction(() => {
 					cancellationToken.Dispose();
 					if (req.State < HTTPRequestStates.Finished) req.Abort();
 				});

@@ -7,6 +7,7 @@ namespace Privaren.Networking
     /// Immutable record of one request's timings and status; every field is set once in the
     /// constructor and hidden from the debugger view.
     /// </summary>
+    [Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
     public class LatencyData
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using PhoneGuitarTab.Tablature.GuitarPro.AddInfo;
+using static PhoneGuitarTab.Tablature.GuitarPro.AddInfo;
 using PhoneGuitarTab.Tablature.GuitarPro;
 
 namespace MusicRepresentations

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using PhoneGuitarTab.Tablature;
 using PhoneGuitarTab.Tablature.GuitarPro;
-using PhoneGuitarTab.Tablature.MusicXML;
 
 
 namespace MusicRepresentations

@@ -291,7 +291,7 @@ namespace MusicScore
         /// Every stem direction is set twice. The first pass handles each simultaneous group on its
         /// own, and the second makes all groups in a beamed run share one direction.
         /// </summary>
-        public static void GenerateBeamsAndStems(IEnumerable<Note> notesForCreatingBeams, int ticksPerBeamGrouping, Pitch middleStaffPitch)
+        public static void GenerateBeamsAndStems(this IEnumerable<MusicXMLUtils.Structure.Note> notesForCreatingBeams, int ticksPerBeamGrouping, Pitch middleStaffPitch)
         {
             /*Beam/Stem Rules:
              - Beams always match the direction of the stem
@@ -299,10 +299,10 @@ namespace MusicScore
              - Cannot start a Continue beam (except within a beam begin/end)
              */
 
-            List<List<Note>> beamableGroups = notesForCreatingBeams.GroupSimultaneous().ToList();
+            List<List<MusicXMLUtils.Structure.Note>> beamableGroups = notesForCreatingBeams.GroupSimultaneous().ToList();
             for (int i = 0; i < beamableGroups.Count; i++)
             {
-                List<Note> notes = beamableGroups[i];
+                List<MusicXMLUtils.Structure.Note> notes = beamableGroups[i];
                 List<Pitch> pitchedNotes = notes.Select(a => a.Pitch()).Where(b => b != null).ToList();
                 if (!pitchedNotes.Any())
                 {
@@ -323,7 +323,7 @@ namespace MusicScore
                 AssociateAllBeams(beamableGroups, intRange);
 
                 //Stems needs to happen _after_ the beams rules are created
-                List<Note> notesInRange = beamableGroups.GetRange(intRange.Start, intRange.Count).SelectMany(a => a).ToList();
+                List<MusicXMLUtils.Structure.Note> notesInRange = beamableGroups.GetRange(intRange.Start, intRange.Count).SelectMany(a => a).ToList();
                 List<Pitch> pitchInRange = notesInRange.Select(a => a.Pitch()).Where(b => b != null).ToList();
                 StemValue stemValue = (pitchInRange.ArePitchesAboveStaffCenterLine(middleStaffPitch)) ? StemValue.Down : StemValue.Up;
                 notesInRange.Where(n => n.Type.Value.MayHaveStem()).SetStemValue(stemValue);
@@ -334,7 +334,7 @@ namespace MusicScore
         /// Splits the groups into beamable runs. A run ends at any group that can't be beamed and
         /// at each beam-group tick boundary. A run of a single group is dropped.
         /// </summary>
-        static List<IntRange> GetConnectedRanges(List<List<Note>> beamableGroups, int ticksPerBeamGrouping)
+        static List<IntRange> GetConnectedRanges(List<List<MusicXMLUtils.Structure.Note>> beamableGroups, int ticksPerBeamGrouping)
         {
             List<IntRange> intRanges = new List<IntRange>();
             int? startIndex = null;
@@ -357,7 +357,7 @@ namespace MusicScore
             {
                 // The first note with a pitch or unpitched head decides whether the group can be
                 // beamed. A group of rests gives null and breaks the run.
-                Note note = beamableGroups[i].FirstOrDefault(x => x.Pitch() != null || x.Unpitched() != null);
+                MusicXMLUtils.Structure.Note note = beamableGroups[i].FirstOrDefault(x => x.Pitch() != null || x.Unpitched() != null);
                 bool mayBeBeamed = note != null && note.Type.Value.MayHaveBeam();
                 // The break is applied one iteration late, so the group whose duration crosses the
                 // boundary still closes the current run.
@@ -405,20 +405,20 @@ namespace MusicScore
         /// Two passes are needed: Associate reads the neighbors' beam counts, so every note in the
         /// range must have its beams created first.
         /// </summary>
-        static void AssociateAllBeams(List<List<Note>> beamableGroups, IntRange beamRange)
+        static void AssociateAllBeams(List<List<MusicXMLUtils.Structure.Note>> beamableGroups, IntRange beamRange)
         {
             beamRange.ForEachInRange(i =>
             {
                 // Only the first note of each group carries the beams.
-                Note note = beamableGroups[i].FirstOrDefault();
+                MusicXMLUtils.Structure.Note note = beamableGroups[i].FirstOrDefault();
                 note.CreateBeams(note.Type.Value.ExpectedBeamsCount());
             });
 
             beamRange.ForEachInRange(i =>
             {
-                Note note = beamableGroups[i].FirstOrDefault();
+                MusicXMLUtils.Structure.Note note = beamableGroups[i].FirstOrDefault();
 
-                Note prior = null;
+                MusicXMLUtils.Structure.Note prior = null;
                 // Neighbors outside the range are ignored, so the first and last groups get Begin,
                 // End or hook values only.
                 if (i - 1 >= beamRange.Start)
@@ -426,7 +426,7 @@ namespace MusicScore
                     prior = beamableGroups[i - 1].FirstOrDefault();
                 }
 
-                Note post = null;
+                MusicXMLUtils.Structure.Note post = null;
                 if (i + 1 < beamRange.End)
                 {
                     post = beamableGroups[i + 1].FirstOrDefault();

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using MidiUtilities;
+using static MidiUtilities;
 using MusicXMLUtils;
 using MusicXMLUtils.Structure;
 using PhoneGuitarTab.Tablature.GuitarPro;
@@ -237,7 +237,7 @@ namespace MusicScore
                         // and the voice number goes up by one.
                         if (accumulatedMeasureDuration == measureDuration)
                         {
-                            scorePartwisePartMeasure.Add(new Backup() { Duration = measureDuration });
+                            scorePartwisePartMeasure.Add(new MusicXMLUtils.Structure.Backup() { Duration = measureDuration });
                             accumulatedMeasureDuration -= measureDuration;
                             voice += 1;
                         }
@@ -337,7 +337,7 @@ namespace MusicScore
                             }
 
                             var technical = track.IsDrumsTrack ? null :
-                                CreateTechnical(i == 0 ? StrummingDirectionLoader.ToStrumDirection(gpBeat).ToTechnicalItem() : null,
+                                CreateTechnical(i == 0 ? StrummingDirectionLoader.ParseBeatDirection(gpBeat).ToTechnicalItem() : null,
                                                 gpNote,
                                                 stringAndFret,
                                                 slideOnTheFly[gpNote.StringIndex] ? tiedNotes[gpNote.StringIndex] : null);
@@ -457,7 +457,7 @@ namespace MusicScore
             return KindValue.Other;
         }
 
-        private static Harmony CreateHarmony(ChordDiagram chordDiagram)
+        private static MusicXMLUtils.Structure.Harmony CreateHarmony(ChordDiagram chordDiagram)
         {
             if (chordDiagram == null) return null;
             // Chord names can carry trailing NUL padding. That padding is trimmed before the name
@@ -468,7 +468,7 @@ namespace MusicScore
             // with text "O" and root E.
             if (chordName == "O")
             {
-                var result = new Harmony();
+                var result = new MusicXMLUtils.Structure.Harmony();
                 result.SetSingleRoot(new Root(Step.E, 0));
                 result.SetSingleKindValue(KindValue.Other);
                 result.Kind.Single().Text = "O";
@@ -483,7 +483,7 @@ namespace MusicScore
             // Chords that cannot be classified return no harmony at all, and are not written with
             // a guessed kind.
             if (kindValue == KindValue.None || kindValue == KindValue.Other) return null;
-            var harmony = new Harmony();
+            var harmony = new MusicXMLUtils.Structure.Harmony();
             harmony.SetSingleRoot(root);
             harmony.SetSingleKindValue(kindValue);
             harmony.SetSingleBass(StepAndAlter.CreateFrom(parsedChordName.Bass)?.ToBass());
@@ -711,7 +711,7 @@ namespace MusicScore
         {
             var track = gpFile.Body.Tracks[trackIndex];
             var gpTrackChannel = gpFile.Header.AdditionalInfo.MidiChannels[track.Channel];
-            var instrument = (MidiInstrument)gpTrackChannel.Instrument;
+            var instrument = (MidiUtilities.MidiInstrument)gpTrackChannel.Instrument;
             return MusicXmlFactory.CreateScorePart(track.Name,
                                                                        trackIndex + 1,
                                                                        instrument,

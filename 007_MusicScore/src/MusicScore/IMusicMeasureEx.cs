@@ -1,6 +1,5 @@
 using PhoneGuitarTab.Tablature;
 using PhoneGuitarTab.Tablature.GuitarPro;
-using PhoneGuitarTab.Tablature.MusicXML;
 
 
 namespace MusicScore

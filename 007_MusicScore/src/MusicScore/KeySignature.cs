@@ -59,7 +59,7 @@ namespace MusicScore
         /// </summary>
         public string GetKeySignatureRootNoteName()
         {
-            if (!String.IsNullOrEmpty(Mode) && Mode.ToLower() == "minor")
+            if (!string.IsNullOrEmpty(Mode) && Mode.ToLower() == "minor")
             {
                 switch (Fifths)
                 {

@@ -170,7 +170,7 @@ namespace MusicScore
                         // add text directions
                         var texts = dirTypes.GetTextDirections()
                             .Select(t => t?.Value?.TrimEnd('\r', '\n')) // trim trailing carriage return and linebreak chars
-                            .Where(t => !String.IsNullOrEmpty(t)) // remove null or empty strings
+                            .Where(t => !string.IsNullOrEmpty(t)) // remove null or empty strings
                             .ToList();
 
                         if (texts.Count > 0)

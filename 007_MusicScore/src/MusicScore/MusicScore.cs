@@ -633,6 +633,11 @@ namespace MusicScore
 			QuarterNotesPerMinute = (BeatsPerMinute * quarterNoteDurationTicks) / MasterDivisionsInQuarterNote;
 		}
 
+		public double SecondsPerQuarterNote
+		{
+			get { return 60.0 / QuarterNotesPerMinute; }
+		}
+
 		public double QuarterNotesPerSecond
 		{
 			get

@@ -22,7 +22,7 @@ namespace MusicScore {
 				}
 			}
 		}
-		public static IEnumerable<object> GetNotationItems( this Note  note )
+		public static IEnumerable<object> GetNotationItems( this MusicXMLUtils.Structure.Note  note )
 		{
 			if (note?.Notations == null) {
 				return Enumerable.Empty<object> ();
@@ -32,26 +32,26 @@ namespace MusicScore {
 				return note.Notations.SelectMany (n => n?.Items ?? new List<object> ());
 			}
 		}
-		public static IEnumerable<Technical> GetTechnicals( this Note  note )
+		public static IEnumerable<Technical> GetTechnicals( this MusicXMLUtils.Structure.Note  note )
 		{
 			return note.GetNotationItems ().OfType<Technical> ();
 		}
-		public static IEnumerable<MusicXMLUtils.Structure.Fingering> GetFingerings( this Note  note )
+		public static IEnumerable<MusicXMLUtils.Structure.Fingering> GetFingerings( this MusicXMLUtils.Structure.Note  note )
 		{
 			return note.GetTechnicals ().SelectMany(t => t.GetItems(TechnicalItem.Fingering)).OfType<MusicXMLUtils.Structure.Fingering>();
 		}
 
-		public static Connection HammerOn( this Note  note )
+		public static Connection HammerOn( this MusicXMLUtils.Structure.Note  note )
 		{
 			return note.Connect (TechnicalItem.HammerOn);
 		}
 
-		public static Connection PullOff( this Note  note )
+		public static Connection PullOff( this MusicXMLUtils.Structure.Note  note )
 		{
 			return note.Connect (TechnicalItem.PullOff);
 		}
 
-		private static Connection Connect( this Note  note , TechnicalItem item )
+		private static Connection Connect( this MusicXMLUtils.Structure.Note  note , TechnicalItem item )
 		{
 			return note.GetTechnicals ()
 				.SelectMany(t => t.GetItems(item))
@@ -60,22 +60,22 @@ namespace MusicScore {
 				.ToConnection ();
 		}
 
-		public static Connection Slide( this Note  note )
+		public static Connection Slide( this MusicXMLUtils.Structure.Note  note )
 		{
 			return note.GetNotationItems ().OfType<Slide> ().Select (s => s.Type).ToConnection ();
 		}
 
-		public static Grace Grace( this Note  note )
+		public static Grace Grace( this MusicXMLUtils.Structure.Note  note )
 		{
 			return note.GetItems (NoteItem.Grace).OfType<Grace> ().FirstOrDefault ();
 		}
 
-		public static IEnumerable<Bend> GetBends( this Note  note )
+		public static IEnumerable<MusicXMLUtils.Structure.Bend> GetBends( this MusicXMLUtils.Structure.Note  note )
 		{
-			return note.GetTechnicals ().SelectMany(t => t.GetItems(TechnicalItem.Bend)).OfType<Bend> ();
+			return note.GetTechnicals ().SelectMany(t => t.GetItems(TechnicalItem.Bend)).OfType<MusicXMLUtils.Structure.Bend> ();
 		}
 
-		public static Note AddTie( this Note  note , StartStop type )
+		public static MusicXMLUtils.Structure.Note AddTie( this MusicXMLUtils.Structure.Note  note , StartStop type )
 		{
 			note.AddItem (NoteItem.Tie, new MusicXMLUtils.Structure.Tie { Type = type });
 			// Writes both the tie element and the tied notation. Any type other than Start maps to
@@ -161,7 +161,7 @@ namespace MusicScore {
 			return (staff?.ToInt () ?? 1) - 1;
 		}
 
-		public static int StaffIndex( this Harmony h )
+		public static int StaffIndex( this MusicXMLUtils.Structure.Harmony h )
 		{
 			return h.Staff.ToStaffIndex ();
 		}
@@ -181,12 +181,12 @@ namespace MusicScore {
 			return key.Number.ToStaffIndex();
 		}
 
-		public static int StaffIndex( this Note  note )
+		public static int StaffIndex( this MusicXMLUtils.Structure.Note  note )
 		{
 			return note.Staff.ToStaffIndex ();
 		}
 
-		public static int Voice( this Note  note )
+		public static int Voice( this MusicXMLUtils.Structure.Note  note )
 		{
 			// Unlike the staff index, the voice stays 1-based and defaults to 1.
 			return note?.Voice?.ToInt () ?? 1;
@@ -205,7 +205,7 @@ namespace MusicScore {
 		/// </summary>
 		public static IEnumerable<int> AdvancingTicks( this ScorePartwisePartMeasure mes ) {
 			foreach (var item in mes.Items) {
-				var note = item as Note;
+				var note = item as MusicXMLUtils.Structure.Note;
 				if( note?.GetItems(NoteItem.Chord).Any() ?? false ) {
 					continue;
 				}
@@ -213,7 +213,7 @@ namespace MusicScore {
 			}
 		}
 
-		public static void SetNotationDuration (this Note note, NotationDuration duration) {
+		public static void SetNotationDuration (this MusicXMLUtils.Structure.Note note, NotationDuration duration) {
 			if(duration == null) {
 				throw new ArgumentException("duration");
 			}
@@ -229,7 +229,7 @@ namespace MusicScore {
 		/// <summary>
 		/// Always appends to the first notations element, creating it or its item list when absent.
 		/// </summary>
-		public static void AddNotationItem( this Note note , Object o ) {
+		public static void AddNotationItem( this MusicXMLUtils.Structure.Note note , Object o ) {
 			if( note.Notations == null ) {
 				note.Notations = new List<Notations> ();
 			}
@@ -261,7 +261,7 @@ namespace MusicScore {
 			return (int)NoteTypeValue.Quarter - (int)noteValue;
 		}
 
-		public static void CreateBeams( this Note  note , int beamCount )
+		public static void CreateBeams( this MusicXMLUtils.Structure.Note  note , int beamCount )
 		{
 			if (beamCount < 1) {
 				note.Beam = null;
@@ -272,7 +272,7 @@ namespace MusicScore {
 			note.Beam = Enumerable.Range (1, beamCount).Select (bi => new Beam { Number = bi.ToString () }).ToArray ();
 		}
 
-		public static int Duration( this Note  note )
+		public static int Duration( this MusicXMLUtils.Structure.Note  note )
 		{
 			var duration = note.GetItems (NoteItem.Duration).FirstOrDefault ();
 			if (duration == null) {
@@ -287,12 +287,12 @@ namespace MusicScore {
 			return (int)Convert.ToDecimal (duration);
 		}
 
-		public static Pitch Pitch( this Note  note )
+		public static Pitch Pitch( this MusicXMLUtils.Structure.Note  note )
 		{
 			return note.GetItems (NoteItem.Pitch).OfType<Pitch> ().FirstOrDefault ();
 		}
 
-		public static Unpitched Unpitched( this Note  note )
+		public static Unpitched Unpitched( this MusicXMLUtils.Structure.Note  note )
 		{
 			return note.GetItems (NoteItem.Unpitched).OfType<Unpitched> ().FirstOrDefault ();
 		}
@@ -305,7 +305,7 @@ namespace MusicScore {
 			return n1.DisplayStep == n2.DisplayStep && n1.DisplayOctave == n2.DisplayOctave;
 		}
 
-		private static bool PercussionEquals(this Note n1 , Note n2 )
+		private static bool PercussionEquals(this MusicXMLUtils.Structure.Note n1 , MusicXMLUtils.Structure.Note n2 )
 		{
 			if (n2 == null) {
 				return false;
@@ -320,7 +320,7 @@ namespace MusicScore {
 		/// the result is false. If neither is pitched, the comparison falls back to percussion
 		/// fields.
 		/// </summary>
-		public static bool PitchOrPercussionEquals(this Note n1,Note n2)
+		public static bool PitchOrPercussionEquals(this MusicXMLUtils.Structure.Note n1,MusicXMLUtils.Structure.Note n2)
 		{
 			var n1pitch = n1.Pitch ()?.GetRoundedMidiPitch ();
 			var n2pitch = n2.Pitch ()?.GetRoundedMidiPitch ();
@@ -330,7 +330,7 @@ namespace MusicScore {
 			return n1pitch == n2pitch;
 		}
 
-		public static Rest Rest( this Note  note )
+		public static Rest Rest( this MusicXMLUtils.Structure.Note  note )
 		{
 			return note.GetItems (NoteItem.Rest).OfType<Rest> ().FirstOrDefault ();
 		}
@@ -345,12 +345,12 @@ namespace MusicScore {
 			return new T[] { el };
 		}
 
-		public static IEnumerable<Tie> Ties( this Note note )
+		public static IEnumerable<Tie> Ties( this MusicXMLUtils.Structure.Note note )
 		{
 			return note.GetItems (NoteItem.Tie).OfType<MusicXMLUtils.Structure.Tie> ().Select (t => new Tie (t.Type));
 		}
 
-		public static  bool InChord( this Note note )
+		public static  bool InChord( this MusicXMLUtils.Structure.Note note )
 		{
 			return note.GetItems (NoteItem.Chord).Any();
 		}
@@ -362,9 +362,9 @@ namespace MusicScore {
 			// enum order.
 			return Utilities.NumberOfPitchSteps * octaveDiff + stepDiff;
 		}
-		public static IEnumerable<List<Note>> GroupSimultaneous( this IEnumerable<Note> notes )
+		public static IEnumerable<List<MusicXMLUtils.Structure.Note>> GroupSimultaneous( this IEnumerable<MusicXMLUtils.Structure.Note> notes )
 		{
-			List<Note> group = null;
+			List<MusicXMLUtils.Structure.Note> group = null;
 			foreach( var n in notes ) {
 				// A chord note with no open group starts a new group, so the first group never
 				// gets lost.
@@ -374,7 +374,7 @@ namespace MusicScore {
 					if( group != null ) {
 						yield return group;
 					}
-					group = new List<Note> { n };
+					group = new List<MusicXMLUtils.Structure.Note> { n };
 				}
 			}
 			if( group != null ) {
@@ -388,13 +388,13 @@ namespace MusicScore {
 			return pitches.Sum(p => p.StepDifferenceTo(middleLine)) >= 0;
 		}
 
-		public static void SetStemValue(this IEnumerable<Note> notes, StemValue value)
+		public static void SetStemValue(this IEnumerable<MusicXMLUtils.Structure.Note> notes, StemValue value)
 		{
 			foreach (var n in notes)
 				n.Stem = new Stem { Value = value };
 		}
 
-		public static int DotCount( this Note  n ) 
+		public static int DotCount( this MusicXMLUtils.Structure.Note  n ) 
 		{
 			return n?.Dot?.Length ?? 0;
 		}
@@ -420,7 +420,7 @@ namespace MusicScore {
 		}
 
 		// We get string number and fret number from notations of a note. 
-		public static StringAndFret GetStringAndFret(this Note  note)
+		public static StringAndFret GetStringAndFret(this MusicXMLUtils.Structure.Note  note)
 		{
 			var w = note.GetTechnicals()
 				.Select(GetStringAndFret)
@@ -572,13 +572,13 @@ namespace MusicScore {
 			foreach (var tempoEvent in tempoEvents) {
 				// At tick 0 a divisions attribute of TicksPerBeat is emitted first, so later
 				// OffsetTicks are read in those ticks.
-				if (tempoEvent.Tick == 0)
+				if (tempoEvent.OnsetTick == 0)
 					yield return new Attributes {
-						Divisions = (decimal)MusicConst.TicksPerBeat,
+						Divisions = (decimal)ScorePosition.TicksPerBeat,
 						DivisionsSpecified = true
 					};
-				yield return new Direction(tempoEvent.Value.ToDirectionType())
-					{ Staff = staff, OffsetTicks = tempoEvent.Tick };
+				yield return new Direction(tempoEvent.Item.ToDirectionType())
+					{ Staff = staff, OffsetTicks = tempoEvent.OnsetTick };
 			}
 		}
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using MidiUtilities;
+using static MidiUtilities;
 using MusicXMLUtils;
 using MusicXMLUtils.Structure;
 using MusicScore;
@@ -15,9 +15,9 @@ namespace MusicScore
 	/// </summary>
 	public static class MusicXmlFactory
 	{
-		public static Note CreatePitchedNote(Pitch pitch, int ticks, NotationDuration notation, bool chord, string voice = "1")
+		public static MusicXMLUtils.Structure.Note CreatePitchedNote(Pitch pitch, int ticks, NotationDuration notation, bool chord, string voice = "1")
 		{
-			Note note = new Note
+			MusicXMLUtils.Structure.Note note = new MusicXMLUtils.Structure.Note
 			{
 				Voice = voice,
 			};
@@ -73,9 +73,9 @@ namespace MusicScore
 			return hammerOnPullOff;
 		}
 
-		public static Note CreateRest(int ticks, NotationDuration notation, string voice = "1")
+		public static MusicXMLUtils.Structure.Note CreateRest(int ticks, NotationDuration notation, string voice = "1")
 		{
-			Note note = new Note
+			MusicXMLUtils.Structure.Note note = new MusicXMLUtils.Structure.Note
 			{
 				Voice = voice,
 			};
@@ -177,12 +177,12 @@ namespace MusicScore
 		/// midi and score instruments, so each drum note points at an instrument declared in that
 		/// part.
 		/// </summary>
-		public static Note CreatePercussionNote(MidiPercussion percussion, int ticks, NotationDuration notation, bool chord, string voice = "1")
+		public static MusicXMLUtils.Structure.Note CreatePercussionNote(MidiPercussion percussion, int ticks, NotationDuration notation, bool chord, string voice = "1")
 		{
-			Note note = new Note
+			MusicXMLUtils.Structure.Note note = new MusicXMLUtils.Structure.Note
 			{
 				Voice = voice,
-				Instrument = new Instrument
+				Instrument = new MusicXMLUtils.Structure.Instrument
 				{
 					Id = percussion.ToInstrumentId()
 				}
@@ -282,7 +282,7 @@ namespace MusicScore
                 StaffDetails = tuning == null
                     ? null
                     : tuning
-                        .ToStaffDetails()
+                        .ToStaffDetails(1)
                         .WrapToArray(),
                 Time = time
                     .CreateXmlTime()

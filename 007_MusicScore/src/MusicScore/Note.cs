@@ -9,7 +9,6 @@ namespace MusicScore
     using System.Runtime.Versioning;
     using System.Xml.Schema;
     using UnityEngine;
-    using Utilities;
 
     [Serializable]
     public class Note : MeasureTickable, IStaffIndexable

@@ -4,9 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using ChromaSources;
 using JetBrains.Annotations;
-using MusicRepresentations.PositionGrid;
 using MusicXMLUtils.Structure;
-using MusicScore.ChordRegionAnnotations;
 
 namespace MusicScore
 {

@@ -147,7 +147,7 @@ namespace MusicScore
         /// <param name="pitch">The pitch.</param>
         /// <returns>An <see cref="Accidental" /> object with the correct accidental
         /// symbol corresponding to the pitch's alter property.</returns>
-        public static Accidental GetAccidentalForPitch(Pitch pitch)
+        public static Accidental GetAccidentalForPitch(this Pitch pitch)
         {
             // Any fractional alter is truncated toward zero before matching, so 0.5 becomes 0 and
             // gives no accidental, and -1.5 becomes -1 and gives a flat.
@@ -289,7 +289,7 @@ namespace MusicScore
         /// </summary>
         /// <param name="ie">The ie.</param>
         /// <returns> string represenation of the given IEnumerable</returns>
-        public static string JoinIEnumerableToString(System.Collections.IEnumerable ie)
+        public static string JoinIEnumerableToString(this System.Collections.IEnumerable ie)
         {
             // A null collection gives the text "null". Otherwise every element is followed by one
             // space, including the last, and a null element throws when ToString is called on it.
@@ -359,7 +359,7 @@ namespace MusicScore
         /// </summary>
         /// <typeparam name="T"></typeparam>
         /// <param name="elements">The elements.</param>
-        public static void SortByOnsetTick<T>(List<T> elements) where T : MeasureTickable
+        public static void SortByOnsetTick<T>(this List<T> elements) where T : MeasureTickable
         {
 			// List.Sort is not a stable sort, so elements that share an onset tick may not keep
 			// their original relative order.
@@ -434,7 +434,7 @@ namespace MusicScore
         /// <param name="index">The index indice from which the iteration starts from notes list.</param>
         /// <param name="warnDuplicates">If set, notes that do not start after <paramref name="note"/> are skipped.</param>
         /// <returns>True if a corresponding element was found and data written into <paramref name="tie"/>; false otherwise (tie==null).</returns>
-        public static bool AddTiedNoteReferenceIfExists(Note note, Tie tie, IList<Note> notes, int index, bool warnDuplicates)
+        public static bool AddTiedNoteReferenceIfExists(this Note note, Tie tie, IList<Note> notes, int index, bool warnDuplicates)
         {
             for (int i = index; i < notes.Count; i++)
             {
@@ -668,7 +668,7 @@ namespace MusicScore
         /// <param name="note">The note.</param>
         /// <param name="divisions">Divisions/quarter that are in use. Must match with the notes metric.</param>
         /// <returns></returns>
-        public static int GetTiedNoteLenghtInTicksByGraphicalDurations(Note note, int divisions)
+        public static int GetTiedNoteLenghtInTicksByGraphicalDurations(this Note note, int divisions)
         {
             int ticks = note.GraphicDuration.ToTicks(divisions);
             while (note.Ties != null)
@@ -694,7 +694,7 @@ namespace MusicScore
         /// The allowed string value for each element type is at "chordTypeToStringRepresentation" method of FretBoardHarmony.cs. 
         /// </param>
         /// <returns>MusicXML string of given chord <paramref name="chordType" />.</returns>
-        public static string GetChordTypeString(KindValue chordType)
+        public static string GetChordTypeString(this KindValue chordType)
         {
             switch (chordType)
             {
@@ -769,7 +769,7 @@ namespace MusicScore
         /// </summary>
         /// <returns>The groups.</returns>
         /// <param name="measure">measure.</param>
-        public static List<List<MeasureTickable>> GetNoteAndHarmonyEventGroups(Measure measure)
+        public static List<List<MeasureTickable>> GetNoteAndHarmonyEventGroups(this Measure measure)
         {
             var notes = measure.MeasureElements.Where(x => x.IsNoteWithStringsAndFrets() || x is HarmonyEvent).ToList();
             // Only sounding notes that have string data and harmony events are kept. Rests and
@@ -784,7 +784,7 @@ namespace MusicScore
         /// <returns></returns>
         /// <remarks>Could be optimized: does not need to iterate all notes, but till we have assigned
         /// all possible strings.</remarks>
-		public static sbyte[] GetFrets(List<Note> notes)
+		public static sbyte[] GetFrets(this List<Note> notes)
         {
 			// The array length is the highest string index plus one. Strings that no note uses
 			// stay at -1. An empty list throws from Max, and a note without string data throws
@@ -834,6 +834,23 @@ namespace MusicScore
         /// </summary>
         /// <param name="part">The part.</param>
         /// <returns><c>true</c> if contains any chord diagram elements, <c>false</c> otherwise.</returns>
+        /// <summary>Parses a number written with a dot as decimal separator, whatever the current culture.</summary>
+        public static bool TryParseFloat(string text, out float value)
+        {
+            return float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value);
+        }
+
+        public static void LogWarning(string format, params object[] args)
+        {
+            Debug.LogWarning(string.Format(format, args));
+        }
+
+        /// <summary>The first tempo change of the first part, in measure order; null when the score has none.</summary>
+        public static MusicChangeEvent<Tempo> FindFirstTempoChange(Score score)
+        {
+            return score.Parts.Count == 0 ? null : score.Parts[0].Measures.SelectMany(measure => measure.TempoChanges).FirstOrDefault();
+        }
+
         public static bool AnyChordDiagramElementsInPart(Part part)
         {
             // The result is true if any measure has a harmony event, or if any region is an

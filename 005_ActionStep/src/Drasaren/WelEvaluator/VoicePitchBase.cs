@@ -2,7 +2,7 @@ using System;
 
 using UnityEngine;
 
-using MidiUtilities;
+using static MidiUtilities;
 using Drasaren.WelEvaluator;
 
 using Evaluation;
@@ -59,7 +59,7 @@ namespace Drasaren.WelEvaluator
             if (LowestMidiValue == HighestMidiValue)
             {
                 LowestMidiValue = 0;
-                HighestMidiValue = MidiUtilities.MidiUtilities.MaximumMidiNoteNumber;
+                HighestMidiValue = MidiUtilities.MaximumMidiNoteNumber;
             }
 
             // Integer division drops the half step: 48 and 73 give 60.

@@ -2,7 +2,7 @@ using System;
 using UniRx;
 using UnityEngine;
 
-using MidiUtilities;
+using static MidiUtilities;
 
 namespace Drasaren.WelEvaluator
 {

@@ -1,0 +1,11 @@
+// The game's kinds of annotated score regions (see ChordRegionAnnotations.AnnotationParser).
+namespace MusicScore
+{
+    public enum ScoreRegionType
+    {
+        ArpeggioArea,
+        ArpeggioAreaWithDiagram,
+        ClearArpeggioArea,
+        StrummingArea
+    }
+}

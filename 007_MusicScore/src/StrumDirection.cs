@@ -1,0 +1,7 @@
+// The game's strum directions of a chord.
+public enum StrumDirection
+{
+    Unknown,
+    Down,
+    Up
+}

@@ -1,0 +1,65 @@
+// Stands in for BestHTTP's HTTPManager (working replacement of the BestHTTP HTTP client).
+// Requests run on worker threads; what they have to tell the game (finished callbacks, progress,
+// WebSocket events) is queued here and run on the engine's main thread by HTTPUpdateDelegator,
+// a hidden MonoBehaviour, once a frame.
+using System;
+using System.Collections.Generic;
+
+namespace BestHTTP
+{
+    public static class HTTPManager
+    {
+        static readonly object locker = new object();
+        static readonly List<Action> pending = new List<Action>();
+
+        /// <summary>Default connect timeout of new requests.</summary>
+        public static TimeSpan ConnectTimeout = TimeSpan.FromSeconds(20);
+
+        /// <summary>Default whole-request timeout of new requests.</summary>
+        public static TimeSpan RequestTimeout = TimeSpan.FromSeconds(60);
+
+        /// <summary>Makes sure the main-thread runner exists (called on the main thread by Send/Open).</summary>
+        internal static void EnsureDispatcher()
+        {
+            HTTPUpdateDelegator.EnsureCreated();
+        }
+
+        /// <summary>Queues work for the main thread (the next frame).</summary>
+        internal static void Enqueue(Action action)
+        {
+            lock (locker)
+                pending.Add(action);
+        }
+
+        /// <summary>Runs what the worker threads queued; called by HTTPUpdateDelegator each frame.</summary>
+        public static void OnUpdate()
+        {
+            Action[] work;
+            lock (locker)
+            {
+                if (pending.Count == 0)
+                    return;
+                work = pending.ToArray();
+                pending.Clear();
+            }
+            foreach (var action in work)
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception e)
+                {
+                    UnityEngine.Debug.LogError(e);
+                }
+            }
+        }
+
+        /// <summary>Drops what is queued (for a fresh engine state).</summary>
+        public static void Reset()
+        {
+            lock (locker)
+                pending.Clear();
+        }
+    }
+}

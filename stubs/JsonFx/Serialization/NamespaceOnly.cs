@@ -1,0 +1,9 @@
+// Stands in for JsonFx (JsonFx.Serialization). The game's files only name the namespace (a using directive) and call
+// nothing from it, so nothing of the library is rebuilt: this internal type only makes the
+// namespace exist.
+namespace JsonFx.Serialization
+{
+    internal static class NamespaceOnly
+    {
+    }
+}

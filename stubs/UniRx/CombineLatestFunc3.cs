@@ -1,0 +1,5 @@
+// Stand-in for UniRx.CombineLatestFunc<T1, T2, T3, TR>: the selector of a 3-source CombineLatest.
+namespace UniRx
+{
+    public delegate TR CombineLatestFunc<in T1, in T2, in T3, out TR>(T1 arg1, T2 arg2, T3 arg3);
+}

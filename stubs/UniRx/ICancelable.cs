@@ -1,0 +1,10 @@
+// Stand-in for UniRx.ICancelable: a disposable that tells whether it was disposed.
+using System;
+
+namespace UniRx
+{
+    public interface ICancelable : IDisposable
+    {
+        bool IsDisposed { get; }
+    }
+}

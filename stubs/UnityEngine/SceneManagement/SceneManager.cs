@@ -1,0 +1,110 @@
+// Stand-in for UnityEngine.SceneManagement.SceneManager (the Unity engine's scene loading). Scenes are known by name
+// and by index (in the order they are first named); their content is not written, so loading one creates nothing.
+// A load happens at the start of the next frame: a single load destroys the objects of the scenes before (except
+// those kept with DontDestroyOnLoad), then sceneLoaded is raised.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine.SceneManagement
+{
+    public static class SceneManager
+    {
+        static readonly List<string> names = new List<string>();
+        static readonly List<string> loaded = new List<string>();
+        static string active;
+
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+
+        static int IndexOf(string name)
+        {
+            int i = names.IndexOf(name);
+            if (i >= 0) return i;
+            names.Add(name);
+            return names.Count - 1;
+        }
+
+        internal static bool IsLoaded(string name) { return loaded.Contains(name); }
+
+        /// <summary>Makes the named scene the active one at once, as the player does with its first scene.</summary>
+        internal static void Begin(string name)
+        {
+            IndexOf(name);
+            loaded.Clear();
+            loaded.Add(name);
+            active = name;
+            Raise(name, LoadSceneMode.Single);
+        }
+
+        static void Raise(string name, LoadSceneMode mode)
+        {
+            UnityAction<Scene, LoadSceneMode> handler = sceneLoaded;
+            if (handler != null) handler(new Scene(name, IndexOf(name)), mode);
+        }
+
+        public static Scene GetActiveScene()
+        {
+            return active == null ? new Scene(null, -1) : new Scene(active, IndexOf(active));
+        }
+
+        public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
+
+        public static void LoadScene(int sceneBuildIndex)
+        {
+            if (sceneBuildIndex < 0 || sceneBuildIndex >= names.Count)
+            {
+                Debug.LogError("Scene with build index " + sceneBuildIndex + " couldn't be loaded: it is not known");
+                return;
+            }
+            LoadScene(names[sceneBuildIndex], LoadSceneMode.Single);
+        }
+
+        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            Queue(sceneName, mode);
+        }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            bool done = false;
+            Queue(sceneName, mode, () => done = true);
+            AsyncOperation op = new AsyncOperation();
+            op.doneCheck = () => done;
+            EngineLoop.Track(op);
+            return op;
+        }
+
+        static void Queue(string sceneName, LoadSceneMode mode, Action after = null)
+        {
+            IndexOf(sceneName);
+            EngineLoop.beforeFrame += () =>
+            {
+                Load(sceneName, mode);
+                if (after != null) after();
+            };
+        }
+
+        static void Load(string sceneName, LoadSceneMode mode)
+        {
+            if (mode == LoadSceneMode.Single)
+            {
+                foreach (GameObject go in EngineLoop.AllGameObjects())
+                    if (!go.isDestroyed && !go.notInScene && ReferenceEquals(go.transform.parent, null) && !go.dontDestroyOnLoad)
+                        EngineLoop.DestroyNow(go);
+                loaded.Clear();
+                active = sceneName;
+            }
+            if (!loaded.Contains(sceneName)) loaded.Add(sceneName);
+            if (active == null) active = sceneName;
+            Raise(sceneName, mode);
+        }
+
+        internal static void ResetState()
+        {
+            names.Clear();
+            loaded.Clear();
+            active = null;
+            sceneLoaded = null;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for UnityEngine.Texture (the Unity engine's base of image assets): keeps size and sampling settings.
+namespace UnityEngine
+{
+    public class Texture : Object
+    {
+        protected int m_Width;
+        protected int m_Height;
+
+        public virtual int width { get { return m_Width; } set { m_Width = value; } }
+        public virtual int height { get { return m_Height; } set { m_Height = value; } }
+        public FilterMode filterMode { get; set; }
+        public TextureWrapMode wrapMode { get; set; }
+
+        public Texture() { filterMode = FilterMode.Bilinear; }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.VerticalWrapMode (the Unity engine's vertical text overflow).
+namespace UnityEngine
+{
+    public enum VerticalWrapMode
+    {
+        Truncate,
+        Overflow
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for Zenject's MonoInstaller<TDerived>: a MonoInstaller named after its own type.
+namespace Zenject
+{
+    public class MonoInstaller<TDerived> : MonoInstaller where TDerived : MonoInstaller<TDerived>
+    {
+    }
+}

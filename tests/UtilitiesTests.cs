@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using Privaren.Utilities;
+using Xunit;
+
+public class UtilitiesTests
+{
+    // Job 1: a tempo map from tempo segments, read both ways.
+    [Fact]
+    public void TempoMapRoundTripsTimeAndPositionAcrossTempoChanges()
+    {
+        // Beats 0-4 at 2 beats/s, then beat 4 onwards at 1 beat/s, starting at 10 s.
+        var map = TimePositionMap.CreateFrom(new List<double> { 0, 4 }, new[] { 2.0, 1.0 }, TimeSpan.FromSeconds(10));
+
+        Assert.Equal(2.0, map.GetPosition(TimeSpan.FromSeconds(11)), 9);
+        Assert.Equal(4.5, map.GetPosition(TimeSpan.FromSeconds(12.5)), 9);
+        Assert.Equal(2.0, map.SpeedAt(TimeSpan.FromSeconds(11)), 9);
+        Assert.Equal(1.0, map.SpeedAt(TimeSpan.FromSeconds(12.5)), 9);
+        foreach (var seconds in new[] { 10.0, 11.25, 12.0, 12.75 })
+        {
+            var time = TimeSpan.FromSeconds(seconds);
+            Assert.Equal(time.TotalSeconds, map.GetTime(map.GetPosition(time)).TotalSeconds, 6);
+        }
+    }
+
+    // The maps rest on strictly increasing key points.
+    [Fact]
+    public void TempoMapRejectsKeyTimesThatDoNotIncrease()
+    {
+        var times = new[] { TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1) };
+        Assert.Throws<ArgumentException>(() => new TimePositionMap(times, new[] { 0.0, 1.0 }));
+    }
+
+    [Fact]
+    public void TimeRangesIntersectAndUnite()
+    {
+        var a = TimeRange.FromStartAndEnd(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(5));
+        var b = TimeRange.FromStartAndDuration(TimeSpan.FromSeconds(3), TimeSpan.FromSeconds(4));
+        var far = TimeRange.FromStartAndEnd(TimeSpan.FromSeconds(9), TimeSpan.FromSeconds(10));
+
+        Assert.Equal(TimeRange.FromStartAndEnd(TimeSpan.FromSeconds(3), TimeSpan.FromSeconds(5)), a.Intersection(b));
+        Assert.Equal(TimeRange.FromStartAndEnd(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(7)), a.Union(b));
+        Assert.Null(a.Intersection(far));
+    }
+
+    // Job 2: similarity matrices of feature rows.
+    [Fact]
+    public void SimilarityMatricesCompareFeatureRows()
+    {
+        var rows = new[] { new[] { 1f, 0f }, new[] { 0f, 1f }, new[] { 2f, 0f } };
+
+        var self = Matrix.CalculateSelfSimilarityMatrix(rows);
+        Assert.Equal(1f, self[0, 2], 3);   // same direction
+        Assert.Equal(0.5f, self[0, 1], 3); // orthogonal
+        Assert.Equal(self[1, 0], self[0, 1]);
+
+        var cross = Matrix.CalculateCrossSimilarityMatrix(rows, rows, 1);
+        Assert.Equal(1f, cross[0, 0], 2);  // correlated windows
+        Assert.Equal(-1f, cross[0, 1], 2); // anti-correlated windows
+    }
+
+    // Job 3: tunings and instruments.
+    [Fact]
+    public void TuningsAreFoundByTheirNotes()
+    {
+        var standard = Tuning.GetStandardTuning(Instrument.Guitar);
+        Assert.Equal("Standard tuning", Tuning.GetName(standard.MidiNotes));
+        Assert.Equal("Drop D", Tuning.GetName(new sbyte[] { 64, 59, 55, 50, 45, 38 }));
+        Assert.Equal(new[] { 4, 3, 3, 3, 2, 2 }, standard.NoteOctaves);
+        Assert.Equal(329.63f, standard.Frequencies.First(), 1);
+        Assert.Equal(new[] { "E", "B", "G", "D", "A", "E" }, standard.NoteNames);
+
+        var unknown = Tuning.GetTuning(new sbyte[] { 43, 38, 33, 25 });
+        Assert.Equal(Instrument.Bass, unknown.Instrument);
+        Assert.Equal(string.Empty, unknown.Name);
+
+        Assert.Equal(MidiUtilities.MidiInstrument.Acoustic_Bass, Instrument.Bass.DefaultMidiInstrument());
+        Assert.Equal(Instrument.Ukulele, InstrumentEx.Parse("ukulele"));
+        Assert.Equal(Instrument.Unknown, InstrumentEx.Parse(""));
+    }
+
+    // Job 5: the interval tree that the tab score uses to find what sounds at a tick.
+    [Fact]
+    public void IntervalTreeFindsTheIntervalsHoldingATick()
+    {
+        var measures = new[] { (0, 480), (480, 960), (960, 1440) };
+        var tree = new IntervalTree.IntervalTree<int>(
+            measures.Select((m, i) => new IntervalTree.Interval<int>(m.Item1, m.Item2, m, i)));
+        var notes = new IntervalTree.IntervalTree<int>(new[]
+        {
+            new IntervalTree.Interval<int>(0, 960, "long", 0),
+            new IntervalTree.Interval<int>(240, 480, "short", 1),
+        });
+
+        Assert.Equal(new[] { 1 }, tree.Search(480).Select(i => i.Index)); // start inside, end not
+        Assert.Equal(new[] { 2 }, tree.Search(1000).Select(i => i.Index));
+        Assert.Empty(tree.Search(1440));
+        Assert.Equal(new object[] { "long", "short" }, notes.Search(300).Select(i => i.ObjectRef));
+        Assert.Equal(new object[] { "long" }, notes.Search(480).Select(i => i.ObjectRef));
+    }
+
+    [Fact]
+    public void ReferenceCountedDisposesTheTargetWithTheLastHandle()
+    {
+        var target = new CountingDisposable();
+        var first = ReferenceCounted.Create(target);
+        var second = first.Reference();
+
+        first.Dispose();
+        first.Dispose();
+        Assert.Equal(0, target.Disposals);
+        Assert.Throws<ObjectDisposedException>(() => first.Reference());
+
+        second.Dispose();
+        Assert.Equal(1, target.Disposals);
+    }
+
+    [Fact]
+    public void JsonConvertersReadTextAndNumbers()
+    {
+        var span = new TimeSpanJsonConverter();
+        Assert.Equal(TimeSpan.FromSeconds(90), JsonConvert.DeserializeObject<TimeSpan>("\"00:01:30\"", span));
+        Assert.Equal(TimeSpan.FromSeconds(1.5), JsonConvert.DeserializeObject<TimeSpan>("1.5", span));
+        Assert.Equal("\"00:01:30\"", JsonConvert.SerializeObject(TimeSpan.FromSeconds(90), span));
+        Assert.Throws<JsonSerializationException>(() => JsonConvert.DeserializeObject<TimeSpan>("\"soon\"", span));
+
+        Assert.Equal(3, JsonConvert.DeserializeObject<int>("2.6", new FloatToRoundedIntJsonConverter()));
+    }
+
+    sealed class CountingDisposable : IDisposable
+    {
+        public int Disposals;
+        public void Dispose() { Disposals++; }
+    }
+}
