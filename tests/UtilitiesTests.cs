@@ -1,10 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
 using Newtonsoft.Json;
 using Privaren.Utilities;
+using UniRx;
+using UnityEngine;
 using Xunit;
 
+// Some jobs run on the engine stand-in's frame loop and main thread: the class shares the "Engine" collection.
+[Collection("Engine")]
 public class UtilitiesTests
 {
     // Job 1: a tempo map from tempo segments, read both ways.
@@ -127,6 +135,150 @@ public class UtilitiesTests
         Assert.Throws<JsonSerializationException>(() => JsonConvert.DeserializeObject<TimeSpan>("\"soon\"", span));
 
         Assert.Equal(3, JsonConvert.DeserializeObject<int>("2.6", new FloatToRoundedIntJsonConverter()));
+    }
+
+    // Job 4: values queued on worker threads reach observers on the main thread, once a frame.
+    [Fact]
+    public void WorkerThreadEventsAreDeliveredOnTheMainThread()
+    {
+        EngineLoop.Reset();
+        MainThreadDispatcher.Initialize();
+        var seen = new List<string>();
+        using (var events = UnityThreadEvent.CreateForValueType<int>(4))
+        using (events.Subscribe(v => seen.Add(v + (MainThreadDispatcher.IsInMainThread ? " main" : " worker"))))
+        {
+            var worker = new Thread(() => { events.QueueEvent(1); events.QueueEvent(2); });
+            worker.Start();
+            worker.Join();
+            Assert.Empty(seen);
+
+            UnityThreadSynced.Update(); // what the game's initializer does every frame
+            Assert.Equal(new[] { "1 main", "2 main" }, seen);
+
+            events.QueueEvent(3); // queued on the main thread: delivered at once
+            Assert.Equal("3 main", seen.Last());
+        }
+        EngineLoop.Reset();
+    }
+
+    [Fact]
+    public void AsyncCacheSharesOneLoadPerKeyAndForgetsFailures()
+    {
+        var loads = 0;
+        var cache = new AsyncCache<string, string, int>(s => s.ToLowerInvariant(), s =>
+        {
+            loads++;
+            return s == "bad" ? Observable.Throw<int>(new IOException("no")) : Observable.Return(s.Length);
+        });
+
+        var values = new List<int>();
+        cache.Get("Song").Subscribe(values.Add);
+        cache.Get("SONG").Subscribe(values.Add);
+        Assert.Equal(new[] { 4, 4 }, values);
+        Assert.Equal(1, loads);
+
+        cache.Get("bad").Subscribe(_ => { }, _ => { });
+        cache.Get("bad").Subscribe(_ => { }, _ => { });
+        Assert.Equal(3, loads);
+    }
+
+    [Fact]
+    public void PlayerPrefsAreKeptUnderTheirObservedKey()
+    {
+        var profile = new BehaviorSubject<string>("ann");
+        var prefix = "p003.volume." + Guid.NewGuid().ToString("N");
+        using (var volume = new PlayerPref<float>(prefix, 0.5f, profile))
+        {
+            Assert.Equal(0.5f, volume.Value);
+            volume.Value = 0.8f;
+            Assert.Equal(0.8f, PlayerPrefs.GetFloat(prefix + "_ann"));
+
+            profile.OnNext("bob");
+            Assert.Equal(0.5f, volume.Value);
+            profile.OnNext("ann");
+            Assert.Equal(0.8f, (float)volume);
+        }
+    }
+
+    // Job 6: the Android helpers, answered by the engine's Android bridge as a desktop would.
+    [Fact]
+    public void AndroidHelpersFallBackWhereNoAndroidAnswers()
+    {
+        EngineLoop.Reset();
+        Assert.Null(AndroidSDK.Version());
+        Assert.True(AndroidMicrophonePermissions.HasPermission());
+        AndroidMicrophonePermissions.AskPermission();
+        Assert.Equal(RuntimePlatform.Android, PlatformDefines.Platform);
+
+        var go = new GameObject("fading");
+        UnityObjectDestroyer.Destroy(go, 1);
+        UnityObjectDestroyer.ManualUpdate();
+        EngineLoop.Step();
+        Assert.True(go != null);
+        UnityObjectDestroyer.ManualUpdate();
+        EngineLoop.Step();
+        Assert.True(go == null);
+        EngineLoop.Reset();
+    }
+
+    // Job 7 (the parts that need no native library): strings and handles handed to native code.
+    [Fact]
+    public void NativeStringsAndHandlesAreMarshalled()
+    {
+        var encoded = NativeString.Encode("añb");
+        Assert.Equal(0, encoded.Last());
+        var data = Marshal.AllocHGlobal(encoded.Length);
+        try
+        {
+            Marshal.Copy(encoded, 0, data, encoded.Length);
+            var handle = new NativeString.Handle { size = new UIntPtr((uint)encoded.Length), data = data, allocated = false };
+            Assert.Equal("añb", NativeString.Decode(handle));
+        }
+        finally
+        {
+            Marshal.FreeHGlobal(data);
+        }
+
+        var path = Path.GetTempFileName();
+        File.WriteAllBytes(path, new byte[10]);
+        NativeFileRegion.Handle region = path;
+        Assert.Equal(10UL, region.Size.ToUInt64());
+        File.Delete(path);
+
+        var held = new CountingDisposable();
+        var wrapper = new FakeNativeObject(held);
+        Assert.Equal(new UIntPtr(42), wrapper.NativeHandle);
+        wrapper.Dispose();
+        wrapper.Dispose();
+        Assert.Equal(1, wrapper.NativeDisposals);
+        Assert.Equal(1, held.Disposals);
+        Assert.Throws<ObjectDisposedException>(() => wrapper.NativeHandle);
+    }
+
+    // Worker threads made for native work register with the (Android) JNI through the main thread first.
+    [Fact]
+    public void RegisteredThreadsRunTheirWorkAfterRegistering()
+    {
+        EngineLoop.Reset();
+        MainThreadDispatcher.Initialize();
+        var ran = false;
+        var thread = JNIRegisteredThread.Make(() => ran = !MainThreadDispatcher.IsInMainThread);
+        thread.Start();
+        for (var i = 0; i < 500 && thread.IsAlive; i++)
+        {
+            EngineLoop.Step(); // the registration helper is made on the main thread
+            Thread.Sleep(2);
+        }
+        Assert.False(thread.IsAlive);
+        Assert.True(ran);
+        EngineLoop.Reset();
+    }
+
+    sealed class FakeNativeObject : NativeWrapper
+    {
+        public int NativeDisposals;
+        public FakeNativeObject(IDisposable held) : base(new UIntPtr(42), GCHandle.Alloc(held)) { }
+        protected override void NativeDispose() { NativeDisposals++; }
     }
 
     sealed class CountingDisposable : IDisposable

@@ -10,7 +10,6 @@ using UnityEngine.UI;
 using Zenject;
 using static ChordChart;
 using SongAndScore = SongAndScoreManager.SongAndScore;
-using YLog = Log;
 
 /// <summary>
 /// Chord chart screen. Score measures map to chord items through chordItems, which the patterns

@@ -161,7 +161,27 @@ public static class MidiUtilities
         VoiceOohs = Voice_Oohs,
         voice_oohs = Voice_Oohs,
         AcousticUkulele = Electric_Guitar_Ukulele_I,
-        Ukulele = Electric_Guitar_Ukulele_I
+        Ukulele = Electric_Guitar_Ukulele_I,
+        UKULELE = Electric_Guitar_Ukulele_I,
+        GUITAR = Acoustic_Guitar_Steel,
+        BASS = Electric_Bass_Finger,
+        PIANO = Acoustic_Grand_Piano,
+        GRAND_PIANO = Acoustic_Grand_Piano,
+        ACOUSTIC_BASS = Acoustic_Bass,
+        GUITAR_ACOUSTIC = Acoustic_Guitar_Nylon,
+        NylonGuitar = Acoustic_Guitar_Nylon,
+        AcousticNylonGuitar = Acoustic_Guitar_Nylon,
+        OverdrivenGuitar = Electric_Guitar_Overdrive,
+        FingeredBass = Electric_Bass_Finger,
+        SynthehStrings = Synth_Strings_1,
+        Organ = Drawbar_Organ,
+        Brass = Brass_Section,
+        SynthDrum = Synth_Drum,
+
+        /// <summary>
+        /// No program: no sound font answers it, so it plays nothing.
+        /// </summary>
+        Silence = -1
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using DG.Tweening;
+using UniRx;
 
 /// <summary>
 /// Interactable knob which can change various properties of Mixer.

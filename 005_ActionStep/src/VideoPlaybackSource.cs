@@ -257,7 +257,7 @@ public class VideoPlaybackSource : IPlaybackSource, IDisposable
         UnityEngine.Object.Destroy(videoLoadCheckPlayer.gameObject);
     }
 
-    IObservable<Unit> WaitForCondition(Func<bool> condition)
+    IObservable<UniRx.Unit> WaitForCondition(Func<bool> condition)
     {
         return Observable.FromMicroCoroutine(() => AsyncResult(condition));
     }

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using UniRx;
 
 /// <summary>
 /// Represents a YUIContextualMenuView UI element that is anchored to the equivalent menu button.

@@ -8,17 +8,10 @@ namespace BestHTTP
     public sealed class HTTPUpdateDelegator : MonoBehaviour
     {
         static HTTPUpdateDelegator instance;
-        // The thread that first sends a request (the engine's main thread) is the one that may make it.
-        static readonly int mainThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
 
-        /// <summary>Makes the delegator if it is missing; called by Send/Open on the main thread.</summary>
+        /// <summary>Makes the delegator if it is missing (or was destroyed, e.g. by an engine reset);
+        /// called by HTTPRequest.Send and WebSocket.Open, which the game calls on its main thread.</summary>
         internal static void EnsureCreated()
-        {
-            if (System.Threading.Thread.CurrentThread.ManagedThreadId == mainThreadId)
-                CreateIfNeeded();
-        }
-
-        static void CreateIfNeeded()
         {
             if (instance != null)
                 return;
@@ -33,10 +26,14 @@ namespace BestHTTP
             HTTPManager.OnUpdate();
         }
 
+        // Destroyed with the engine's objects (a reset or quit): what was queued for the old frames is dropped.
         void OnDestroy()
         {
             if (instance == this)
+            {
                 instance = null;
+                HTTPManager.Reset();
+            }
         }
     }
 }

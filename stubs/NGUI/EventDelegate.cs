@@ -1,11 +1,28 @@
 // Stand-in for NGUI's EventDelegate: a callback kept in a list of a widget (onClick, onChange, …) and run with the list.
 using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
 
 public class EventDelegate
 {
     public delegate void Callback();
 
+    // One argument of a delegate set by target and method name.
+    public class Parameter
+    {
+        public Object obj;
+        public object value;
+        public System.Type expectedType = typeof(void);
+
+        public Parameter() { }
+        public Parameter(Object obj) { this.obj = obj; }
+    }
+
     private Callback mCallback;
+    private MonoBehaviour mTarget;
+    private string mMethodName;
+    private MethodInfo mMethod;
+    private Parameter[] mParameters;
     public bool oneShot;
 
     public EventDelegate() { }
@@ -15,12 +32,46 @@ public class EventDelegate
         mCallback = call;
     }
 
-    public bool isValid { get { return mCallback != null; } }
+    // A delegate that calls the named method (any access level) of the target, with its parameters as arguments.
+    public EventDelegate(MonoBehaviour target, string methodName)
+    {
+        mTarget = target;
+        mMethodName = methodName;
+        if (target != null && methodName != null)
+            mMethod = target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+    }
+
+    public MonoBehaviour target { get { return mTarget; } }
+    public string methodName { get { return mMethodName; } }
+
+    public Parameter[] parameters
+    {
+        get
+        {
+            if (mParameters == null)
+            {
+                ParameterInfo[] infos = mMethod != null ? mMethod.GetParameters() : new ParameterInfo[0];
+                mParameters = new Parameter[infos.Length];
+                for (int i = 0; i < infos.Length; i++) mParameters[i] = new Parameter { expectedType = infos[i].ParameterType };
+            }
+            return mParameters;
+        }
+    }
+
+    public bool isValid { get { return mCallback != null || (mTarget != null && mMethod != null); } }
 
     public bool Execute()
     {
-        if (mCallback == null) return false;
-        mCallback();
+        if (mCallback != null)
+        {
+            mCallback();
+            return true;
+        }
+        if (mTarget == null || mMethod == null) return false;
+        Parameter[] ps = parameters;
+        var args = new object[ps.Length];
+        for (int i = 0; i < ps.Length; i++) args[i] = ps[i].value ?? ps[i].obj;
+        mMethod.Invoke(mTarget, args);
         return true;
     }
 

@@ -11,7 +11,7 @@ public class UISlider : MonoBehaviour
     public OnDragFinished onDragFinished;
 
     [SerializeField] private float mValue = 1f;
-    [SerializeField] private int numberOfSteps;
+    public int numberOfSteps;
 
     public float value
     {

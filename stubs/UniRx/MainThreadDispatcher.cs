@@ -39,9 +39,9 @@ namespace UniRx
             instance = go.AddComponent<MainThreadDispatcher>();
         }
 
-        // Before the dispatcher exists, the first thread that asks for it from outside another thread's work is taken
-        // as the main one; work posted from other threads waits until the dispatcher is made.
-        private static void EnsureOnMainThread()
+        // Before the dispatcher exists (at first, or after the engine was reset), the first thread that needs it is
+        // taken as the main one; work posted from other threads later waits until the dispatcher is made.
+        internal static void EnsureOnMainThread()
         {
             if (instance != null) return;
             if (mainThreadId == -1 || IsInMainThread) Initialize();
@@ -207,6 +207,7 @@ namespace UniRx
         {
             if (!ReferenceEquals(instance, this)) return;
             instance = null;
+            mainThreadId = -1;
             lock (queueGate) queue.Clear();
             lock (hookGate) { updateActions.Clear(); endOfFrameActions.Clear(); }
         }

@@ -14,7 +14,7 @@ namespace UnityEngine.UI
         public RectOffset padding { get { return m_Padding; } set { m_Padding = value; SetDirty(); } }
         public TextAnchor childAlignment { get { return m_ChildAlignment; } set { m_ChildAlignment = value; SetDirty(); } }
 
-        protected RectTransform rectTransform { get { return (RectTransform)transform; } }
+        protected RectTransform rectTransform { get { return transform as RectTransform; } }
 
         public virtual float minWidth { get { return m_MinWidth; } }
         public virtual float preferredWidth { get { return m_PreferredWidth; } }

@@ -3,6 +3,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public class RectMask2D : UIBehaviour
     {
         public RectTransform rectTransform { get { return transform as RectTransform; } }

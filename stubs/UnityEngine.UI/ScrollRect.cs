@@ -5,6 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
     {
         public enum MovementType { Unrestricted = 0, Elastic = 1, Clamped = 2 }
@@ -51,7 +52,7 @@ namespace UnityEngine.UI
 
         protected RectTransform viewRect
         {
-            get { return m_Viewport != null ? m_Viewport : (RectTransform)transform; }
+            get { return m_Viewport != null ? m_Viewport : transform as RectTransform; }
         }
 
         // The room the content has to move along an axis (content size less viewport size).
@@ -59,7 +60,7 @@ namespace UnityEngine.UI
         {
             if (m_Content == null) return 0f;
             Vector2 c = m_Content.rect.size;
-            Vector2 v = viewRect.rect.size;
+            Vector2 v = viewRect != null ? viewRect.rect.size : Vector2.zero;
             return axis == 0 ? c.x - v.x : c.y - v.y;
         }
 

@@ -17,6 +17,19 @@ namespace UnityEngine.UI
         [SerializeField] private int m_MaxSize = 40;
         [SerializeField] protected string m_Text = string.Empty;
 
+        private TextGenerator m_TextCache;
+
+        // The layout cache of the current text (see TextGenerator: all characters count as generated).
+        public TextGenerator cachedTextGenerator
+        {
+            get
+            {
+                if (m_TextCache == null) m_TextCache = new TextGenerator();
+                m_TextCache.Fill(m_Text);
+                return m_TextCache;
+            }
+        }
+
         public virtual string text
         {
             get { return m_Text; }

@@ -29,7 +29,6 @@ namespace UnityEngine
 
         public static string dataPath { get { return Folder("Data"); } }
         public static string streamingAssetsPath { get { return Folder("StreamingAssets"); } }
-        public static string persistentDataPath { get { return Folder("Persistent"); } }
         public static string temporaryCachePath { get { return Folder("Cache"); } }
 
         public static bool isPlaying { get { return true; } }

@@ -9,7 +9,7 @@ namespace UnityEngine
         bool completedRaised;
         Action<AsyncOperation> completedHandlers;
 
-        internal AsyncOperation() { allowSceneActivation = true; }
+        internal AsyncOperation() { }
 
         internal static AsyncOperation Done()
         {
@@ -29,8 +29,6 @@ namespace UnityEngine
         }
 
         public float progress { get { return isDone ? 1f : 0f; } }
-
-        public bool allowSceneActivation { get; set; }
 
         public event Action<AsyncOperation> completed
         {

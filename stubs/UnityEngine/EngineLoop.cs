@@ -11,9 +11,12 @@ namespace UnityEngine
 {
     public static class EngineLoop
     {
-        enum Msg { Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy, OnApplicationQuit, OnTransformParentChanged, OnTransformChildrenChanged }
+        enum Msg { Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy, OnApplicationQuit, OnRectTransformDimensionsChange, OnApplicationFocus, OnApplicationPause }
 
         static readonly string[] MsgNames = Enum.GetNames(typeof(Msg));
+        static readonly object[] NoArgs = null;
+        static readonly object[] FocusArgs = { true };       // OnApplicationFocus(true) as the player starts
+        static readonly object[] PauseArgs = { false };      // OnApplicationPause(false) as the player starts
         static readonly Dictionary<Type, MethodInfo[]> messageCache = new Dictionary<Type, MethodInfo[]>();
 
         static readonly List<GameObject> gameObjects = new List<GameObject>();
@@ -77,8 +80,12 @@ namespace UnityEngine
             if (Application.quitRequested) Quit();
         }
 
+        static bool quitSent;
+
         static void Quit()
         {
+            if (quitSent) return;
+            quitSent = true;
             foreach (MonoBehaviour b in behaviours.ToArray())
                 if (!b.isDestroyed) Send(b, Msg.OnApplicationQuit);
             PlayerPrefs.Save();
@@ -98,6 +105,7 @@ namespace UnityEngine
             destroyQueue.Clear();
             invokes.Clear();
             beforeFrame = null;
+            quitSent = false;
             frameTime = 1f / 60f;
             Time.Reset();
             Application.ResetState();
@@ -157,8 +165,9 @@ namespace UnityEngine
             for (int i = 0; i < MsgNames.Length; i++)
             {
                 MethodInfo m = null;
+                Type[] parameters = i >= (int)Msg.OnApplicationFocus ? new Type[] { typeof(bool) } : Type.EmptyTypes;
                 for (Type t = type; t != null && t != typeof(MonoBehaviour) && m == null; t = t.BaseType)
-                    m = t.GetMethod(MsgNames[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                    m = t.GetMethod(MsgNames[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, parameters, null);
                 methods[i] = m;
             }
             messageCache[type] = methods;
@@ -172,7 +181,7 @@ namespace UnityEngine
             object result;
             try
             {
-                result = m.Invoke(b, null);
+                result = m.Invoke(b, msg == Msg.OnApplicationFocus ? FocusArgs : msg == Msg.OnApplicationPause ? PauseArgs : NoArgs);
             }
             catch (TargetInvocationException e)
             {
@@ -266,20 +275,28 @@ namespace UnityEngine
         {
             DeactivateTree(t.owner);
             ActivateTree(t.owner);
-            foreach (GameObject go in Subtree(t.owner))
-                foreach (Component c in go.components.ToArray())
-                {
-                    MonoBehaviour b = c as MonoBehaviour;
-                    if (!ReferenceEquals(b, null) && b.awakeCalled) Send(b, Msg.OnTransformParentChanged);
-                }
-            foreach (Transform p in new Transform[] { oldParent, t.parentTransform })
+            RectTransform rt = t as RectTransform;
+            if (!ReferenceEquals(rt, null)) rt.NotifyIfResized(null);
+        }
+
+        /// <summary>Whether a behaviour of the object listens for OnRectTransformDimensionsChange.</summary>
+        internal static bool ListensForDimensions(GameObject go)
+        {
+            foreach (Component c in go.components)
             {
-                if (ReferenceEquals(p, null)) continue;
-                foreach (Component c in p.owner.components.ToArray())
-                {
-                    MonoBehaviour b = c as MonoBehaviour;
-                    if (!ReferenceEquals(b, null) && b.awakeCalled) Send(b, Msg.OnTransformChildrenChanged);
-                }
+                MonoBehaviour b = c as MonoBehaviour;
+                if (!ReferenceEquals(b, null) && MessagesOf(b.GetType())[(int)Msg.OnRectTransformDimensionsChange] != null) return true;
+            }
+            return false;
+        }
+
+        /// <summary>Sends OnRectTransformDimensionsChange to the behaviours of the object.</summary>
+        internal static void DimensionsChanged(GameObject go)
+        {
+            foreach (Component c in go.components.ToArray())
+            {
+                MonoBehaviour b = c as MonoBehaviour;
+                if (!ReferenceEquals(b, null) && b.enableCalled) Send(b, Msg.OnRectTransformDimensionsChange);
             }
         }
 
@@ -294,6 +311,9 @@ namespace UnityEngine
                     b.startQueued = false;
                     if (b.startCalled || b.isDestroyed || !b.isActiveAndEnabled) continue;
                     b.startCalled = true;
+                    Send(b, Msg.OnApplicationFocus);
+                    Send(b, Msg.OnApplicationPause);
+                    if (b.isDestroyed || !b.isActiveAndEnabled) continue;
                     Send(b, Msg.Start);
                 }
             }
@@ -417,7 +437,17 @@ namespace UnityEngine
             co.finished = true;
             co.stack.Clear();
             coroutines.Remove(co);
+            // whoever waits on it goes on in the same frame, as in the engine
+            foreach (Coroutine waiter in coroutines.ToArray())
+            {
+                if (waiter.finished || waiter.wait != Coroutine.Wait.OtherCoroutine || !ReferenceEquals(waiter.waitingFor, co)) continue;
+                if (waiter.lastStepFrame == Time.frameCount && !inCoroutinePhase) continue;
+                waiter.waitingFor = null;
+                Advance(waiter);
+            }
         }
+
+        static bool inCoroutinePhase;
 
         static void Advance(Coroutine co)
         {
@@ -466,6 +496,13 @@ namespace UnityEngine
         static void RunCoroutines(Coroutine.Wait phase)
         {
             if (coroutines.Count == 0) return;
+            inCoroutinePhase = true;
+            try { RunCoroutinesIn(phase); }
+            finally { inCoroutinePhase = false; }
+        }
+
+        static void RunCoroutinesIn(Coroutine.Wait phase)
+        {
             foreach (Coroutine co in coroutines.ToArray())
             {
                 if (co.finished) continue;
@@ -579,7 +616,7 @@ namespace UnityEngine
         /// </summary>
         public static void FillPlaceholders(Component target)
         {
-            Placeholders.Fill(target, 3);
+            Placeholders.Fill(target, Placeholders.Depth);
         }
 
         /// <summary>Makes the named scene the active, loaded one at once (the player's first scene) and raises
@@ -595,7 +632,20 @@ namespace UnityEngine
         /// </summary>
         public static Component CreateSceneObject(Type componentType)
         {
-            return Placeholders.NewObjectWith(componentType, componentType.Name, null, false, 3);
+            return Placeholders.NewObjectWith(componentType, componentType.Name, null, false, Placeholders.Depth);
+        }
+
+        /// <summary>
+        /// Adds a component to an existing GameObject as a scene would have it: its serialized engine-object fields
+        /// filled with placeholders before Awake/OnEnable run.
+        /// </summary>
+        public static Component AddSceneComponent(GameObject target, Type componentType)
+        {
+            Component c = target.AddComponentDeferred(componentType);
+            if (ReferenceEquals(c, null)) return null;
+            Placeholders.Fill(c, Placeholders.Depth);
+            ActivateTree(target);
+            return c;
         }
     }
 }

@@ -77,6 +77,17 @@ namespace UnityEngine
             }
         }
 
+        // active along the parents, an asset (prefab) counting as active, as GetComponent(s)In… see it
+        bool ActiveForSearch
+        {
+            get
+            {
+                for (Transform t = transformComponent; !ReferenceEquals(t, null); t = t.parentTransform)
+                    if (!t.owner.selfActive || t.owner.isDestroyed) return false;
+                return true;
+            }
+        }
+
         public void SetActive(bool value)
         {
             if (selfActive == value || isDestroyed) return;
@@ -193,7 +204,7 @@ namespace UnityEngine
 
         IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
+            if (!includeInactive && !ActiveForSearch) yield break;
             yield return this;
             foreach (Transform child in transformComponent.children.ToArray())
                 foreach (GameObject go in child.owner.SelfAndDescendants(includeInactive))
@@ -203,7 +214,7 @@ namespace UnityEngine
         IEnumerable<GameObject> SelfAndAncestors(bool includeInactive)
         {
             for (Transform t = transformComponent; !ReferenceEquals(t, null); t = t.parentTransform)
-                if (includeInactive || t.owner.activeInHierarchy) yield return t.owner;
+                if (includeInactive || t.owner.ActiveForSearch) yield return t.owner;
         }
 
         static IEnumerable<Component> Matching(IEnumerable<GameObject> objects, Type type)

@@ -56,8 +56,14 @@ namespace UnityEngine
                 HttpWebResponse response = e.Response as HttpWebResponse;
                 if (response != null)
                 {
-                    using (response) Read(response);
-                    Error = (int)response.StatusCode + " " + response.StatusDescription;
+                    try
+                    {
+                        Error = (int)response.StatusCode + " " + response.StatusDescription;
+                        Read(response);
+                    }
+                    catch (Exception) { }
+                    finally { response.Close(); }
+                    if (Error == null) Error = e.Message;
                 }
                 else Error = cancelled ? "Request aborted" : e.Message;
             }

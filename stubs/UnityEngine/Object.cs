@@ -29,9 +29,7 @@ namespace UnityEngine
 
         public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() { return instanceId; }
-
-        public override string ToString() { return name + " (" + GetType().FullName + ")"; }
+        public override string ToString() { return isDestroyed ? "null" : name + " (" + GetType().FullName + ")"; }
 
         public override bool Equals(object other)
         {

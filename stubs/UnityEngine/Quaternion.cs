@@ -64,7 +64,7 @@ namespace UnityEngine
         {
             degrees %= 360f;
             if (degrees < 0f) degrees += 360f;
-            return degrees;
+            return degrees + 0f; // no negative zero
         }
 
         public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }

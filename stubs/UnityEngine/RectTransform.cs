@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.RectTransform (the Unity engine's UI rectangle): anchors, pivot, anchored position and
 // size computed against the parent's rectangle as the engine does (no layout pass beyond that).
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -70,11 +71,11 @@ namespace UnityEngine
             base.TakeOver(old);
         }
 
-        public Vector2 anchorMin { get { return storedAnchorMin; } set { storedAnchorMin = value; } }
-        public Vector2 anchorMax { get { return storedAnchorMax; } set { storedAnchorMax = value; } }
-        public Vector2 pivot { get { return storedPivot; } set { storedPivot = value; } }
+        public Vector2 anchorMin { get { return storedAnchorMin; } set { Vector2 v = value; Resize(() => storedAnchorMin = v); } }
+        public Vector2 anchorMax { get { return storedAnchorMax; } set { Vector2 v = value; Resize(() => storedAnchorMax = v); } }
+        public Vector2 pivot { get { return storedPivot; } set { Vector2 v = value; Resize(() => storedPivot = v); } }
         public Vector2 anchoredPosition { get { return storedAnchoredPosition; } set { storedAnchoredPosition = value; } }
-        public Vector2 sizeDelta { get { return storedSizeDelta; } set { storedSizeDelta = value; } }
+        public Vector2 sizeDelta { get { return storedSizeDelta; } set { Vector2 v = value; Resize(() => storedSizeDelta = v); } }
 
         public Vector3 anchoredPosition3D
         {
@@ -89,13 +90,15 @@ namespace UnityEngine
                 return new Vector2(storedAnchoredPosition.x - storedSizeDelta.x * storedPivot.x,
                                    storedAnchoredPosition.y - storedSizeDelta.y * storedPivot.y);
             }
-            set
-            {
-                Vector2 change = new Vector2(value.x - offsetMin.x, value.y - offsetMin.y);
-                storedSizeDelta = new Vector2(storedSizeDelta.x - change.x, storedSizeDelta.y - change.y);
-                storedAnchoredPosition = new Vector2(storedAnchoredPosition.x + change.x * (1f - storedPivot.x),
-                                                     storedAnchoredPosition.y + change.y * (1f - storedPivot.y));
-            }
+            set { Vector2 v = value; Resize(() => SetOffsetMin(v)); }
+        }
+
+        void SetOffsetMin(Vector2 value)
+        {
+            Vector2 change = new Vector2(value.x - offsetMin.x, value.y - offsetMin.y);
+            storedSizeDelta = new Vector2(storedSizeDelta.x - change.x, storedSizeDelta.y - change.y);
+            storedAnchoredPosition = new Vector2(storedAnchoredPosition.x + change.x * (1f - storedPivot.x),
+                                                 storedAnchoredPosition.y + change.y * (1f - storedPivot.y));
         }
 
         public Vector2 offsetMax
@@ -105,14 +108,49 @@ namespace UnityEngine
                 return new Vector2(storedAnchoredPosition.x + storedSizeDelta.x * (1f - storedPivot.x),
                                    storedAnchoredPosition.y + storedSizeDelta.y * (1f - storedPivot.y));
             }
-            set
-            {
-                Vector2 change = new Vector2(value.x - offsetMax.x, value.y - offsetMax.y);
-                storedSizeDelta = new Vector2(storedSizeDelta.x + change.x, storedSizeDelta.y + change.y);
-                storedAnchoredPosition = new Vector2(storedAnchoredPosition.x + change.x * storedPivot.x,
-                                                     storedAnchoredPosition.y + change.y * storedPivot.y);
-            }
+            set { Vector2 v = value; Resize(() => SetOffsetMax(v)); }
         }
+
+        void SetOffsetMax(Vector2 value)
+        {
+            Vector2 change = new Vector2(value.x - offsetMax.x, value.y - offsetMax.y);
+            storedSizeDelta = new Vector2(storedSizeDelta.x + change.x, storedSizeDelta.y + change.y);
+            storedAnchoredPosition = new Vector2(storedAnchoredPosition.x + change.x * storedPivot.x,
+                                                 storedAnchoredPosition.y + change.y * storedPivot.y);
+        }
+
+        static int resizeDepth;
+
+        // Runs a change; each RectTransform of this subtree whose rect it changed gets OnRectTransformDimensionsChange
+        // (only those with a listener are watched). With no change given, all listeners of the subtree are told.
+        void Resize(Action change)
+        {
+            List<KeyValuePair<RectTransform, Rect>> watched = null;
+            if (resizeDepth < 8 && !ReferenceEquals(owner, null)) watched = Listeners(this, null);
+            if (change != null) change();
+            if (watched == null || watched.Count == 0) return;
+            resizeDepth++;
+            try
+            {
+                foreach (KeyValuePair<RectTransform, Rect> w in watched)
+                    if (change == null || w.Key.rect != w.Value) EngineLoop.DimensionsChanged(w.Key.owner);
+            }
+            finally { resizeDepth--; }
+        }
+
+        static List<KeyValuePair<RectTransform, Rect>> Listeners(Transform t, List<KeyValuePair<RectTransform, Rect>> list)
+        {
+            RectTransform rt = t as RectTransform;
+            if (!ReferenceEquals(rt, null) && EngineLoop.ListensForDimensions(rt.owner))
+            {
+                if (list == null) list = new List<KeyValuePair<RectTransform, Rect>>();
+                list.Add(new KeyValuePair<RectTransform, Rect>(rt, rt.rect));
+            }
+            foreach (Transform c in t.children) list = Listeners(c, list);
+            return list;
+        }
+
+        internal void NotifyIfResized(Action change) { Resize(change); }
 
         public Rect rect
         {
@@ -140,6 +178,11 @@ namespace UnityEngine
         }
 
         public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
+        {
+            Resize(() => SetInsetAndSize(edge, inset, size));
+        }
+
+        void SetInsetAndSize(Edge edge, float inset, float size)
         {
             int axis = (edge == Edge.Top || edge == Edge.Bottom) ? 1 : 0;
             bool fromEnd = edge == Edge.Top || edge == Edge.Right;

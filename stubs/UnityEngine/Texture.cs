@@ -6,8 +6,8 @@ namespace UnityEngine
         protected int m_Width;
         protected int m_Height;
 
-        public virtual int width { get { return m_Width; } set { m_Width = value; } }
-        public virtual int height { get { return m_Height; } set { m_Height = value; } }
+        public int width { get { return m_Width; } }
+        public int height { get { return m_Height; } }
         public FilterMode filterMode { get; set; }
         public TextureWrapMode wrapMode { get; set; }
 

@@ -1,7 +1,8 @@
 // Stand-in for Zenject's MonoKernel (with its Initializable/Tickable/Disposable managers): a MonoBehaviour on a
 // hidden GameObject of a context that calls the context's IInitializable.Initialize at Start, ITickable.Tick in
 // Update, ILateTickable.LateTick in LateUpdate, IFixedTickable.FixedTick in FixedUpdate and IDisposable.Dispose
-// when it is destroyed — each for the objects bound to that interface in the context's own container.
+// when it is destroyed or the application quits (then the newest context first, the ProjectContext last) — each for
+// the objects bound to that interface in the context's own container.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -10,6 +11,7 @@ namespace Zenject
 {
     public class ContextKernel : MonoBehaviour
     {
+        static readonly List<ContextKernel> live = new List<ContextKernel>();
         List<IInitializable> initializables = new List<IInitializable>();
         List<ITickable> tickables = new List<ITickable>();
         List<ILateTickable> lateTickables = new List<ILateTickable>();
@@ -26,6 +28,7 @@ namespace Zenject
             lateTickables = container.ResolveAllLocal<ILateTickable>();
             fixedTickables = container.ResolveAllLocal<IFixedTickable>();
             disposables = container.ResolveAllLocal<IDisposable>();
+            live.Add(this);
         }
 
         void Start()
@@ -34,7 +37,16 @@ namespace Zenject
                 return;
             initialized = true;
             foreach (var initializable in initializables)
-                initializable.Initialize();
+            {
+                try
+                {
+                    initializable.Initialize();
+                }
+                catch (Exception e)
+                {
+                    throw new ZenjectException("Error occurred while initializing IInitializable with type '" + initializable.GetType().FullName + "'", e);
+                }
+            }
         }
 
         void Update()
@@ -61,8 +73,21 @@ namespace Zenject
                 tickable.FixedTick();
         }
 
+        void OnApplicationQuit()
+        {
+            var kernels = live.ToArray();
+            for (int i = kernels.Length - 1; i >= 0; i--)
+                kernels[i].DisposeAll();
+        }
+
         void OnDestroy()
         {
+            DisposeAll();
+        }
+
+        void DisposeAll()
+        {
+            live.Remove(this);
             if (disposed)
                 return;
             disposed = true;

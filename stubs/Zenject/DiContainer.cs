@@ -595,44 +595,46 @@ namespace Zenject
             return InstantiatePrefab(prefab, parentTransform, null);
         }
 
-        /// <summary>Clones the prefab with the clone kept inactive until every MonoBehaviour in it is injected, so
-        /// Awake runs after injection. A missing (null) prefab gives a new blank GameObject.</summary>
+        /// <summary>Clones the prefab and injects every MonoBehaviour in the clone before it joins the scene, so its
+        /// Awake runs after injection; the prefab itself is not touched. A missing (null) prefab gives a blank
+        /// GameObject.</summary>
         public GameObject InstantiatePrefab(Object prefab, Transform parentTransform, IEnumerable<object> extraArgs)
         {
-            var clone = ClonePrefabInactive(prefab, parentTransform, null);
+            var clone = CloneUnderHolder(prefab, null);
             InjectGameObject(clone, extraArgs);
-            clone.SetActive(true);
+            ReleaseFromHolder(clone, parentTransform);
             return clone;
         }
 
-        /// <summary>The clone stays inactive; the caller injects and activates it.</summary>
-        internal GameObject ClonePrefabInactive(Object prefab, Transform parentTransform, string name)
+        /// <summary>The clone (or a new blank GameObject for a missing prefab) under a new inactive holder object,
+        /// so that nothing in it is awake yet; ReleaseFromHolder puts it in place.</summary>
+        internal GameObject CloneUnderHolder(Object prefab, string name)
         {
+            var holder = new GameObject("ZenjectInstantiateHolder");
+            holder.hideFlags = HideFlags.HideInHierarchy;
+            holder.SetActive(false);
             GameObject clone;
             var prefabObject = prefab as GameObject ?? (prefab is Component ? ((Component)prefab).gameObject : null);
             if (prefabObject == null)
             {
                 clone = new GameObject(name ?? "GameObject");
-                clone.SetActive(false);
-                if (parentTransform != null)
-                    clone.transform.SetParent(parentTransform, false);
-                return clone;
+                clone.transform.SetParent(holder.transform, false);
             }
-            bool wasActive = prefabObject.activeSelf;
-            if (wasActive)
-                prefabObject.SetActive(false);
-            try
+            else
             {
-                clone = parentTransform != null ? Object.Instantiate(prefabObject, parentTransform) : Object.Instantiate(prefabObject);
+                clone = Object.Instantiate(prefabObject, holder.transform);
+                if (name != null)
+                    clone.name = name;
             }
-            finally
-            {
-                if (wasActive)
-                    prefabObject.SetActive(true);
-            }
-            if (name != null)
-                clone.name = name;
             return clone;
+        }
+
+        /// <summary>Moves the clone under its parent (its Awake/OnEnable run now if it is active) and drops the holder.</summary>
+        internal static void ReleaseFromHolder(GameObject clone, Transform parentTransform)
+        {
+            var holder = clone.transform.parent.gameObject;
+            clone.transform.SetParent(parentTransform, false);
+            Object.DestroyImmediate(holder);
         }
 
         public T InstantiatePrefabForComponent<T>(Object prefab)
@@ -653,7 +655,7 @@ namespace Zenject
         /// <summary>A missing prefab gives a blank GameObject holding the component asked for.</summary>
         internal Component InstantiatePrefabForComponent(Type componentType, Object prefab, Transform parentTransform, IEnumerable<object> extraArgs, Action<object> store)
         {
-            var clone = ClonePrefabInactive(prefab, parentTransform, prefab == null ? componentType.Name : null);
+            var clone = CloneUnderHolder(prefab, prefab == null ? componentType.Name : null);
             var component = clone.GetComponentInChildren(componentType, true);
             if (component == null && prefab == null && !componentType.IsAbstract && !componentType.IsInterface)
             {
@@ -665,7 +667,7 @@ namespace Zenject
                 throw new ZenjectException("Could not find component '" + componentType.Name + "' in prefab '" + clone.name + "'.");
             store(component);
             InjectGameObject(clone, extraArgs);
-            clone.SetActive(true);
+            ReleaseFromHolder(clone, parentTransform);
             return component;
         }
 

@@ -22,12 +22,12 @@ namespace Zenject
         {
             info.Creator = (parentContainer, concrete, context, args, store) =>
             {
-                var clone = parentContainer.ClonePrefabInactive(prefab, info.ParentTransform, info.GameObjectName);
+                var clone = parentContainer.CloneUnderHolder(prefab, info.GameObjectName);
                 var gameObjectContext = clone.GetComponent<GameObjectContext>() ?? clone.AddComponent<GameObjectContext>();
                 var installer = clone.GetComponent<TInstaller>() ?? clone.AddComponent<TInstaller>();
                 gameObjectContext.AddMonoInstaller(installer);
                 gameObjectContext.Install(parentContainer, args);
-                clone.SetActive(true);
+                DiContainer.ReleaseFromHolder(clone, info.ParentTransform);
                 var obj = gameObjectContext.Container.Resolve(concrete);
                 store(obj);
                 return obj;

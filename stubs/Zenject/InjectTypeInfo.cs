@@ -55,7 +55,8 @@ namespace Zenject
                 Constructor = ChooseConstructor(type);
         }
 
-        /// <summary>The one marked [Inject]; else the only one; else the public one with the most parameters.</summary>
+        /// <summary>The one marked [Inject]; else the only one; else the only public one; else the one with the
+        /// fewest parameters.</summary>
         static ConstructorInfo ChooseConstructor(Type type)
         {
             var all = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
@@ -64,10 +65,10 @@ namespace Zenject
                 return marked;
             if (all.Length == 1)
                 return all[0];
-            var candidates = all.Where(c => c.IsPublic).ToArray();
-            if (candidates.Length == 0)
-                candidates = all;
-            return candidates.OrderByDescending(c => c.GetParameters().Length).FirstOrDefault();
+            var publicOnes = all.Where(c => c.IsPublic).ToArray();
+            if (publicOnes.Length == 1)
+                return publicOnes[0];
+            return (publicOnes.Length > 0 ? publicOnes : all).OrderBy(c => c.GetParameters().Length).FirstOrDefault();
         }
     }
 }

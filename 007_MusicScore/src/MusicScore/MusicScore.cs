@@ -14,7 +14,7 @@ namespace MusicScore
 	/// Adapts a MusicXML partwise score to the IScore interface, with one Part per XML part in
 	/// document order.
 	/// </summary>
-	public class Score : ChromaSources.IScore
+	public partial class Score : ChromaSources.IScore
 	{
 		private readonly MusicXMLUtils.ScorePartwise _xmlScorePartwise;
 		public readonly List<Part> Parts;

@@ -7,8 +7,10 @@ namespace MusicXMLUtils.Structure
     /// <summary>The &lt;bass&gt; of a slash chord.</summary>
     public class Bass
     {
+        /// <summary>An element without an alteration reads as alteration 0.</summary>
         public Bass()
         {
+            BassAlter = new BassAlter();
         }
 
         public Bass(Step step, decimal alter)
@@ -26,5 +28,13 @@ namespace MusicXMLUtils.Structure
 
         [XmlElement("bass-alter")]
         public BassAlter BassAlter { get; set; }
+
+        /// <summary>An alteration of 0 is left out of the document.</summary>
+        [XmlIgnore]
+        public bool BassAlterSpecified
+        {
+            get { return BassAlter != null && BassAlter.Value != 0m; }
+            set { }
+        }
     }
 }

@@ -7,8 +7,10 @@ namespace MusicXMLUtils.Structure
     /// <summary>The &lt;root&gt; of a harmony.</summary>
     public class Root
     {
+        /// <summary>An element without an alteration reads as alteration 0.</summary>
         public Root()
         {
+            RootAlter = new RootAlter();
         }
 
         public Root(Step step, decimal alter)
@@ -26,5 +28,13 @@ namespace MusicXMLUtils.Structure
 
         [XmlElement("root-alter")]
         public RootAlter RootAlter { get; set; }
+
+        /// <summary>An alteration of 0 is left out of the document.</summary>
+        [XmlIgnore]
+        public bool RootAlterSpecified
+        {
+            get { return RootAlter != null && RootAlter.Value != 0m; }
+            set { }
+        }
     }
 }

@@ -6,7 +6,7 @@ using MusicRepresentations;
 namespace PhoneGuitarTab.Tablature.GuitarPro
 {
     /// <summary>A Guitar Pro document: the header (song info, tempo, MIDI channels) and the body (tracks, measures, beats).</summary>
-    public class GpFile
+    public partial class GpFile
     {
         public GpFile()
         {

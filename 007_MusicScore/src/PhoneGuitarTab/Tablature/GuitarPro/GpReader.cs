@@ -38,7 +38,9 @@ namespace PhoneGuitarTab.Tablature.GuitarPro
             }
             using (var stream = new MemoryStream(data))
             {
-                return new GpReader(stream).ReadFile();
+                GpFile file = new GpReader(stream).ReadFile();
+                file.FileData = data;
+                return file;
             }
         }
 
