@@ -275,6 +275,40 @@ public class MusicScoreTests
         Assert.Equal("la lo li", third.CurrentPhraseChanges.Value.Highlighted.Trim());
     }
 
+    // Job 10: the tempo track and the music score grid place beats by tempo; alignment JSON moves the grid to the audio.
+    [Fact]
+    public void TempoTrackAndAlignedGridFollowTempo()
+    {
+        Score score = PrivarenMusicXmlParser.LoadMusicXml(TabMusicXmlBytes);
+        var measures = score.Parts[0].Measures.Cast<ITimeSignature>().ToList();
+
+        TempoTrack track = TempoTrack.CreateTempoTrack(measures, score.CreateTimeGrid(null));
+        var musicGrid = new MusicScoreTimeGrid(score);
+        const string json = "{\"alignerVersion\":\"0.2\",\"data\":{\"measureIndexes\":[0],\"measureStartTimesInAudioSec\":[0.5],\"alignmentConfidences\":[1.0]}}";
+        var alignment = (AlignmentMetaData)new AlignmentConverter().ReadJson(
+            new Newtonsoft.Json.JsonTextReader(new StringReader(json)), typeof(AlignmentMetaData), null, Newtonsoft.Json.JsonSerializer.CreateDefault());
+
+        int firstBeat = track.GetBeatIndex(TimeSpan.Zero);
+        Assert.Equal(new[] { 0.0, 0.6, 1.2, 1.8, 2.4 }, Enumerable.Range(firstBeat, 5).Select(i => Math.Round(track.BeatPositions[i].TotalSeconds, 6)).ToArray());
+        Assert.Equal(TimeSpan.FromSeconds(2.4), track.FindNearestAtMeasureStartTime(TimeSpan.FromSeconds(2.0)));
+        Assert.Equal(1.2, musicGrid.GetAudioTimeForMusicScoreTime(0, 2.0).TotalSeconds, 6);
+        Assert.Equal(1.7, score.CreateTimeGrid(alignment).FromScorePosition(0, 2).TotalSeconds, 6);
+    }
+
+    // Job 11: strum arrows are detected from the timing of a chord, parsed from bow marks, or switched off.
+    [Fact]
+    public void StrumDirectionIsDetectedParsedOrOff()
+    {
+        var notes = PrivarenMusicXmlParser.LoadMusicXml(TabMusicXmlBytes).Parts[0].Measures[0].Notes.Take(2).ToList();
+
+        var mode = StrummingDirectionLoader.GetDetectionModeFromMeasureNotes(notes);
+
+        Assert.Equal(StrummingDirectionLoader.DetectionMode.Basic, mode);
+        Assert.Equal(StrumDirection.Down, StrummingDirectionLoader.GetStrumDirection(notes, mode, StrummingDisplayMode.Detect));
+        Assert.Null(StrummingDirectionLoader.GetStrumDirection(notes, mode, StrummingDisplayMode.Parse));
+        Assert.Null(StrummingDirectionLoader.GetStrumDirection(notes, mode, StrummingDisplayMode.Off));
+    }
+
     /// <summary>Writes minimal Guitar Pro 5.00 documents: one six-string track, one 4/4 measure.</summary>
     static class Gp5Writer
     {

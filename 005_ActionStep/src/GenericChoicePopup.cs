@@ -43,7 +43,7 @@ public class GenericChoicePopup : GenericChoiceMenuPage<GenericChoicePopup>
 			                               {
 				                               o.OnError(e);
 			                               }
-			                               return Disposable.Empty;
+			                               return UniRx.Disposable.Empty;
 		                               });
 	}
 

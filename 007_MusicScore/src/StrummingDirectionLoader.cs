@@ -27,6 +27,24 @@ public static class StrummingDirectionLoader
         return DetectionMode.Basic;
     }
 
+    /// <summary>
+    /// The detection mode of a Guitar Pro measure: Double when a sounding beat starts off the
+    /// eighth-note grid (beat positions counted in quarter notes), Basic otherwise.
+    /// </summary>
+    public static DetectionMode GetDetectionMode(IEnumerable<Beat> beats)
+    {
+        const int ticksPerQuarter = 3360;
+        int onsetTicks = 0;
+        foreach (var beat in beats)
+        {
+            if (!beat.RestBit && !beat.EmptyBit && onsetTicks % (ticksPerQuarter / 2) != 0)
+                return DetectionMode.Double;
+            onsetTicks += GuitarProToMusicScoreConverter.ToNotationDuration(beat).ToTicks(ticksPerQuarter);
+        }
+
+        return DetectionMode.Basic;
+    }
+
     public static StrumDirection? GetStrumDirection(IList<MusicScore.Note> notes, DetectionMode mode, StrummingDisplayMode displayMode)
     {
         // A non-null global override replaces the caller's display mode.

@@ -22,6 +22,7 @@ namespace BestHTTP
         readonly List<BinaryField> binaryFields = new List<BinaryField>();
         readonly object locker = new object();
         HttpWebRequest webRequest;
+        Uri currentUri;
         int sendCount;
 
         sealed class BinaryField
@@ -63,7 +64,8 @@ namespace BestHTTP
         }
 
         public Uri Uri { get; set; }
-        public Uri CurrentUri { get { return Uri; } }
+        /// <summary>Where the answer came from: the last address of a redirect chain, else Uri.</summary>
+        public Uri CurrentUri { get { return currentUri ?? Uri; } }
         public HTTPMethods MethodType { get; set; }
         public bool IsKeepAlive { get; set; }
         public bool DisableCache { get; set; }
@@ -139,6 +141,7 @@ namespace BestHTTP
                 State = HTTPRequestStates.Processing;
                 Response = null;
                 Exception = null;
+                currentUri = null;
                 Downloaded = 0;
                 DownloadLength = 0;
             }
@@ -239,6 +242,7 @@ namespace BestHTTP
                         if (Ended(attempt))
                             return;
                         Response = response;
+                        currentUri = webResponse.ResponseUri;
                         State = HTTPRequestStates.Finished;
                         webRequest = null;
                     }

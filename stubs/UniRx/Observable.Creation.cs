@@ -89,17 +89,6 @@ namespace UniRx
             });
         }
 
-        public static IObservable<TEventArgs> FromEvent<TDelegate, TEventArgs>(Func<Action<TEventArgs>, TDelegate> conversion,
-            Action<TDelegate> addHandler, Action<TDelegate> removeHandler)
-        {
-            return Create<TEventArgs>(o =>
-            {
-                TDelegate handler = conversion(o.OnNext);
-                addHandler(handler);
-                return Disposable.Create(() => removeHandler(handler));
-            });
-        }
-
         // Waits for every source to complete, then gives the last value of each, in source order.
         public static IObservable<T[]> WhenAll<T>(params IObservable<T>[] sources)
         {
