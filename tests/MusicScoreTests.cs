@@ -114,6 +114,8 @@ public class MusicScoreTests
         Assert.Equal(new[] { 0, 1, 2 }, beats[0].Notes.Select(n => n.StringIndex).ToArray());
         Assert.Equal(PhoneGuitarTab.Tablature.GuitarPro.Duration.Half, beats[2].Duration);
         Assert.Equal(3, beats[2].Notes.Single().FretNumber);
+        Assert.Equal(new[] { true, true, true, false, false, false, false }, beats[0].Strings);
+        Assert.Equal(2f, beats[2].BeatDurationTo4thNotes());
     }
 
     // The reader's error paths: a bad header and an unknown version fail with the reader's texts.
@@ -245,6 +247,20 @@ public class MusicScoreTests
         Assert.Equal(new List<(int, int, int)> { (4, 0, 45), (3, 2, 52) }, NotesOf(score));
     }
 
+    // Job 7: the tab's measures are fitted to the length of the analysed audio (120 BPM, 4/4: 2 s a measure).
+    [Fact]
+    public void TabMeasuresFitAudioLength()
+    {
+        MusicScoreTab tab = MusicScoreTab.ConvertFromPart(MusicScore.Utilities.CreateDefaultEmptyScore(2).Parts[0]);
+        var grid = new MusicScoreTimeGrid(tab.ConvertToScore());
+
+        Assert.Equal(2, tab.RecalculateMeasureStartTicksForTabMeasureLength(TimeSpan.FromSeconds(7), grid));
+        Assert.Equal(4, tab.TabMeasures.Count);
+
+        tab.CleanupMeasuresPastAudioAnalysisLength(TimeSpan.FromSeconds(3), grid);
+        Assert.Equal(2, tab.TabMeasures.Count);
+    }
+
     // Job 9: the chord chart lists the section's measures with their chord symbols.
     [Fact]
     public void ChordChartListsSectionChords()
@@ -309,10 +325,25 @@ public class MusicScoreTests
         Assert.Null(StrummingDirectionLoader.GetStrumDirection(notes, mode, StrummingDisplayMode.Off));
     }
 
+    // Job 12's small ones: a Guitar Pro bend goes through MusicXML bends (BendFactory) and comes back; tunings compare by transposition.
+    [Fact]
+    public void BendSurvivesMusicXmlAndTuningsCompare()
+    {
+        GpFile file = GuitarProFileTool.ImportGuitarProData(Gp5Writer.SmallSong(bendLastNote: true));
+
+        Score score = PrivarenMusicXmlParser.LoadMusicXml(GuitarProToMusicScoreConverter.ConvertGuitarProToMusicScore(file).GetXmlBytes());
+
+        var bend = score.Parts[0].Measures[0].Notes.Last().Bend;
+        Assert.Equal(BendType.Bend, bend.Type);
+        Assert.Equal(100, bend.GetMaxBendPointValue());
+        Assert.Equal(-2, TuningChanger.GetSingleTuningTransposeSemitones(new[] { 64, 59, 55, 50, 45, 40 }, new[] { 62, 57, 53, 48, 43, 38 }));
+        Assert.Null(TuningChanger.GetSingleTuningTransposeSemitones(new[] { 64, 59, 55, 50, 45, 40 }, new[] { 64, 59, 55, 50, 45, 38 }));
+    }
+
     /// <summary>Writes minimal Guitar Pro 5.00 documents: one six-string track, one 4/4 measure.</summary>
     static class Gp5Writer
     {
-        public static byte[] SmallSong(bool withChordName = true, string lyrics = null)
+        public static byte[] SmallSong(bool withChordName = true, string lyrics = null, bool bendLastNote = false)
         {
             var stream = new MemoryStream();
             var w = new BinaryWriter(stream);
@@ -364,13 +395,13 @@ public class MusicScoreTests
             w.Write(3);
             Beat(w, 0, withChordName ? "Am" : null, withChordName ? new[] { (0, 0), (1, 1), (2, 2) } : new[] { (0, 0), (1, 1), (2, 2), (3, 2), (4, 0) });
             Beat(w, 0, null, new[] { (4, 0) });
-            Beat(w, -1, null, new[] { (5, 3) });
+            Beat(w, -1, null, new[] { (5, 3) }, bendLastNote);
             w.Write(0); // voice 2
             w.Write((byte)0); // line break
             return stream.ToArray();
         }
 
-        static void Beat(BinaryWriter w, sbyte duration, string chordName, (int stringIndex, int fret)[] notes)
+        static void Beat(BinaryWriter w, sbyte duration, string chordName, (int stringIndex, int fret)[] notes, bool bend = false)
         {
             w.Write((byte)(chordName != null ? 0x02 : 0x00));
             w.Write(duration);
@@ -388,10 +419,17 @@ public class MusicScoreTests
             w.Write(strings);
             foreach (var n in notes.OrderBy(n => n.stringIndex))
             {
-                w.Write((byte)0x20); // note type and fret
+                w.Write((byte)(bend ? 0x28 : 0x20)); // note type and fret (and effects)
                 w.Write((byte)1);
                 w.Write((sbyte)n.fret);
                 w.Write((byte)0);
+                if (bend)
+                {
+                    // a whole-tone bend reached half-way through the note and held
+                    w.Write((byte)0x01); w.Write((byte)0);
+                    w.Write((sbyte)1); w.Write(100); w.Write(3);
+                    foreach (var (position, value) in new[] { (0, 0), (30, 100), (60, 100) }) { w.Write(position); w.Write(value); w.Write((byte)0); }
+                }
             }
             w.Write((short)0);
         }

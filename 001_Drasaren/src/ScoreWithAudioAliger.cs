@@ -9,7 +9,6 @@ using LanleTor;
 
 using Drasaren.MeterTracker;
 using Drasaren.WelEvaluator;
-using Drasaren.MeterTracker.Onsets;
 
 public static class ScoreWithAudioAligner
 {
@@ -59,7 +58,7 @@ public static class ScoreWithAudioAligner
         /// The meter tracker's result drives both halfBeatTimes and the median measure interval. If
         /// it returns fewer than two measure times, GetMedian receives an empty array and throws.
         /// </summary>
-        public AudioMetaData(Result resultOnsetDetection, int sampleFreq, System.TimeSpan totalTime, IList<Chroma> audioChromaSec, int binStepsize, Drasaren.MeterTracker.MeterTracker.PriorData prior = null, string DEBUG_INFORMATION_ABOUT_THE_FOLDER_TO_BE_WRITTEN_INTO = null)
+        public AudioMetaData(Onsets.Result resultOnsetDetection, int sampleFreq, System.TimeSpan totalTime, IList<Chroma> audioChromaSec, int binStepsize, Drasaren.MeterTracker.MeterTracker.PriorData prior = null, string DEBUG_INFORMATION_ABOUT_THE_FOLDER_TO_BE_WRITTEN_INTO = null)
         {
             Drasaren.MeterTracker.MeterTracker meter;
             halfBeatTimes = ExtractHalfBeatTimes(null, resultOnsetDetection, sampleFreq, prior, out meter, DEBUG_INFORMATION_ABOUT_THE_FOLDER_TO_BE_WRITTEN_INTO);
@@ -219,7 +218,7 @@ public static class ScoreWithAudioAligner
     /// the meter tracker. The debug folder string is concatenated directly with file names, so it
     /// must end with a path separator.
     /// </summary>
-    private static float[] ExtractHalfBeatTimes(float[] chroma, Result resultOnsetDetection, int sampleFreq, Drasaren.MeterTracker.MeterTracker.PriorData priorDist, out Drasaren.MeterTracker.MeterTracker meterTracker, string DEBUG_INFORMATION_ABOUT_THE_FOLDER_TO_BE_WRITTEN_INTO = null)
+    private static float[] ExtractHalfBeatTimes(float[] chroma, Onsets.Result resultOnsetDetection, int sampleFreq, Drasaren.MeterTracker.MeterTracker.PriorData priorDist, out Drasaren.MeterTracker.MeterTracker meterTracker, string DEBUG_INFORMATION_ABOUT_THE_FOLDER_TO_BE_WRITTEN_INTO = null)
     {
         meterTracker = new Drasaren.MeterTracker.MeterTracker(sampleFreq);
         float[] halfBeatTimes = null;

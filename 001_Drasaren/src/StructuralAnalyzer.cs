@@ -95,8 +95,8 @@ public static class ScoreStructureAnalyzer
 		var windowLengthInTicks = memX / numWindows;
 		foreach ( var note in measureNotes )
 		{
-			var noteStartInTicks = (int)( note.StartInQuarterNotes * memY );
-			var noteDurationInTicks = (int)( note.DurationInQuarterNotes * memY );
+			var noteStartInTicks = (int)( note.Onset * memY );
+			var noteDurationInTicks = (int)( note.Duration * memY );
 			var noteEndInTicks = noteStartInTicks + noteDurationInTicks;
 
 			for ( int window = 0; window < numWindows; ++window )
@@ -125,8 +125,8 @@ public static class ScoreStructureAnalyzer
 				}
 			}
 
-			float chromaWeight = note.ChromaWeight;
-			int chromaBin = (int)( note.ChromaIndex );
+			float chromaWeight = note.Amplitude;
+			int chromaBin = (int)( note.PitchClass );
 			for ( int window = 0; window < numWindows; window++ )
 			{
 				// Bin index is pitch class plus 12 times the window, matching the layout of

@@ -11,6 +11,10 @@ public enum Instrument
 	Ukulele,
 	Voice,
 	SopranoUkulele,
+	LeadGuitar,
+	RhythmGuitar,
+	Any,
+	None,
 }
 
 public static class InstrumentEx

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using UniRx;
 using UnityEngine;
-using NativeInterop;
+
 
 public class AndroidAudioManager : PlatformAudioManager
 {

@@ -32,12 +32,12 @@ public class AsyncMixdownBuffer : RingBufferBase, IReadableBuffer
 		{
 			// Limited by free space for this writer and by the wrap point, so one call may write
 			// less than input.Count.
-			int dozSpace = owner.OObKUYB - AvailableSamples;
-			int removeSpace = owner.OObKUYB - writePosition;
+			int dozSpace = owner.capacity - AvailableSamples;
+			int removeSpace = owner.capacity - writePosition;
 			int count = Math.Min(input.Count, Math.Min(dozSpace, removeSpace));
 
 			// This will also just fail if something weird has happened
-			VectorAPI.ElementWiseAdd(input.Take(count), owner.fFaIADB.Slice(writePosition, count));
+			VectorAPI.ElementWiseAdd(input.Take(count), owner.data.Slice(writePosition, count));
 			// Any write can change the minimum, so the cached value is dropped.
 			owner.cachedReadCapacity = null;
 			AvailableSamples += count;
@@ -96,14 +96,14 @@ public class AsyncMixdownBuffer : RingBufferBase, IReadableBuffer
 	public ArraySlice GetReadRegion(int count)
 	{
 		// Stops at the wrap point; callers loop to read the rest.
-		var readCount = Math.Min(count, OObKUYB - readPosition);
-		return new ArraySlice(fFaIADB, readPosition, readCount);
+		var readCount = Math.Min(count, capacity - readPosition);
+		return new ArraySlice(data, readPosition, readCount);
 	}
 
 	public void CommitRead(int count)
 	{
 		// Zeroing read samples is required because writers add into the buffer.
-		Array.Clear(fFaIADB, readPosition, count);
+		Array.Clear(data, readPosition, count);
 		Advance(ref readPosition, count);
 		for (int i = 0; i < writers.Count; i++)
 		{

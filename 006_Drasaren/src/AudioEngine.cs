@@ -12,6 +12,14 @@ public class AudioEngine : NativeWrapper
 
     public static AudioEngine Instance { get; private set; }
 
+    /// <summary>
+    /// Creates the one engine if none exists yet, so Instance is set afterwards.
+    /// </summary>
+    public static AudioEngine EnsureInstance()
+    {
+        return Instance ?? new AudioEngine();
+    }
+
     public static readonly int SampleRate = AudioEngineSampleRate();
 
     [DllImport(DllName)]
@@ -127,7 +135,7 @@ public class AudioEngine : NativeWrapper
     static extern void AudioEngineRemoveMixdownConsumer(UIntPtr consumer);
     
     [DllImport(DllName)]
-    static extern void AudioEngineApplyOutputLimiterSettings(UIntPtr soundDriver, LimiterProcessor.Settings settings);
+    static extern void AudioEngineApplyOutputLimiterSettings(UIntPtr soundDriver, DynamicsSettings settings);
 
     public class BufferProducer : NativeWrapper
     {
@@ -284,21 +292,21 @@ public class AudioEngine : NativeWrapper
         // 10 ms release.
         AudioEngineApplyOutputLimiterSettings(
             NativeHandle,
-            new LimiterProcessor.Settings { thresholdDB = -0.1f, attackMs = 1f, releaseMs = 10f });
+            new DynamicsSettings { thresholdDB = -0.1f, attackMs = 1f, releaseMs = 10f });
 
         // Each state property is fed by a native observable, and its values are moved to the main
         // thread so subscribers can touch Unity objects. Until the first value arrives, HasValue
         // is false.
         inputState = new ReactiveProperty<AudioDeviceRunState>(
-          NativeObservable.ForJsonSerializable<AudioDeviceRunState>(AudioEngineInputState)
+          NativeObservable.ForJsonSerializable<AudioDeviceRunState>(callbacks => AudioEngineInputState(NativeHandle, callbacks))
             .ObserveOnMainThread());
 
         outputState = new ReactiveProperty<AudioDeviceRunState>(
-            NativeObservable.ForJsonSerializable<AudioDeviceRunState>(AudioEngineOutputState)
+            NativeObservable.ForJsonSerializable<AudioDeviceRunState>(callbacks => AudioEngineOutputState(NativeHandle, callbacks))
                 .ObserveOnMainThread());
 
         selectedDevices = new ReactiveProperty<AudioDeviceInfo>(
-            NativeObservable.ForJsonSerializable<AudioDeviceInfo>(AudioEngineSelectedDevices)
+            NativeObservable.ForJsonSerializable<AudioDeviceInfo>(callbacks => AudioEngineSelectedDevices(NativeHandle, callbacks))
                 .ObserveOnMainThread());
     }
 
@@ -472,7 +480,7 @@ public class AudioEngine : NativeWrapper
 
     public IObservable<AudioDeviceTypeInfo> GetDeviceTypes()
     {
-        return NativeObservable.ForJsonSerializable<AudioDeviceTypeInfo>(AudioEngineDeviceTypes)
+        return NativeObservable.ForJsonSerializable<AudioDeviceTypeInfo>(callbacks => AudioEngineDeviceTypes(NativeHandle, callbacks))
             .ObserveOnMainThread();
     }
     

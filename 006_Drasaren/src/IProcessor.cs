@@ -4,3 +4,9 @@ public interface IProcessor<TParameters> {
     /// </summary>
     int Process(ArraySlice data, TParameters parameters);
 }
+
+/// <summary>
+/// A processor that takes no parameters.
+/// </summary>
+public interface IProcessor : IProcessor<NoParameters> {
+}

@@ -4,7 +4,7 @@ using System;
 using Zenject;
 using System.Linq;
 using UniRx;
-using PrivarenNative;
+using static PrivarenNative;
 
 /// <summary>
 /// LatencyManager is responsible for

@@ -1,4 +1,4 @@
-using NativeInterop;
+
 using System;
 using System.Runtime.InteropServices;
 using UniRx;

@@ -29,8 +29,8 @@ internal class MultiReaderRingBuffer : RingBufferBase, IWritableBuffer
 		{
 			// Never crosses the end of the storage; a caller may get fewer than count and must
 			// read the rest from the start.
-			int length = ((count < owner.OObKUYB - readPosition) ? count : (owner.OObKUYB - readPosition));
-			return new ArraySlice(owner.fFaIADB, readPosition, length);
+			int length = ((count < owner.capacity - readPosition) ? count : (owner.capacity - readPosition));
+			return new ArraySlice(owner.data, readPosition, length);
 		}
 
 		public void CommitRead(int count)
@@ -40,6 +40,8 @@ internal class MultiReaderRingBuffer : RingBufferBase, IWritableBuffer
 			// Read counts changed, so the cached maximum is recomputed on next use.
 			owner.cachedMaxAvailable = null;
 		}
+
+		public int ReadCapacity => Available;
 
 		public int Available
 		{
@@ -91,7 +93,7 @@ internal class MultiReaderRingBuffer : RingBufferBase, IWritableBuffer
 	/// <summary>
 	/// Free space is limited by the slowest reader, the one with the most unread data.
 	/// </summary>
-	public int FreeSpace => OObKUYB - MaxAvailable;
+	public int WriteCapacity => capacity - MaxAvailable;
 
 	public MultiReaderRingBuffer(int capacity)
 		: base(capacity)
@@ -119,8 +121,8 @@ internal class MultiReaderRingBuffer : RingBufferBase, IWritableBuffer
 	public ArraySlice GetWriteRegion(int count)
 	{
 		// Like reads, writes stop at the end of storage and wrap on a later call.
-		int length = ((count < OObKUYB - writePosition) ? count : (OObKUYB - writePosition));
-		return new ArraySlice(fFaIADB, writePosition, length);
+		int length = ((count < capacity - writePosition) ? count : (capacity - writePosition));
+		return new ArraySlice(data, writePosition, length);
 	}
 
 	public void CommitWrite(int count)

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UniRx;
-using Utilities;
+
 using Privaren.Utilities;
 
 /// <summary>

@@ -21,7 +21,7 @@ internal class PhaseVocoder
 
 	private readonly FFTHandle fft;
 
-	private IZeXDAf output;
+	private ContinuousResampler output;
 
 	private readonly float[] spectrum;
 
@@ -31,7 +31,7 @@ internal class PhaseVocoder
 
 	private readonly float[] synthesisPhase;
 
-	private QGESJeA phaseProcessor;
+	private NoiseFilter phaseProcessor;
 
 	public int HopSize => hopSize;
 
@@ -45,7 +45,7 @@ internal class PhaseVocoder
 		window = new float[windowSize];
 		binPhaseAdvance = new float[binCount];
 		fft = FFTHandle.GetInstance(windowSize);
-		output = new IZeXDAf(outputCapacity, window, hopSize);
+		output = new ContinuousResampler(outputCapacity, window, hopSize);
 		spectrum = new float[windowSize];
 		previousSpectrum = new float[windowSize];
 		synthesisBuffer = new float[windowSize];
@@ -65,7 +65,7 @@ internal class PhaseVocoder
 		}
 		if (usePhaseProcessor)
 		{
-			phaseProcessor = new QGESJeA(binCount, hopSize, sampleRate);
+			phaseProcessor = new NoiseFilter(binCount, hopSize, sampleRate);
 		}
 	}
 
@@ -85,12 +85,12 @@ internal class PhaseVocoder
 		// Undoes the half swap done before the forward FFT, so the frame is centred again before
 		// overlap-add.
 		SwapHalves(synthesisBuffer);
-		output.EGdKYAf(synthesisBuffer);
+		output.ProcessFrame(synthesisBuffer);
 	}
 
 	public void Reset()
 	{
-		output.DZWUWVA();
+		output.Reset();
 		Array.Clear(previousSpectrum, 0, previousSpectrum.Length);
 		Array.Clear(spectrum, 0, spectrum.Length);
 		Array.Clear(synthesisPhase, 0, synthesisPhase.Length);
@@ -114,7 +114,7 @@ internal class PhaseVocoder
 		VectorAPI.CartesianToPolar(spectrum, startBin, count);
 		if (phaseProcessor != null)
 		{
-			phaseProcessor.OfZKYXB(spectrum, startBin, count, binCount);
+			phaseProcessor.Update(spectrum, startBin, count, binCount);
 		}
 	}
 
@@ -166,7 +166,7 @@ internal class PhaseVocoder
 		}
 		if (phaseProcessor != null && transposition >= 0)
 		{
-			phaseProcessor.EPOeUQf(spectrum, target, synthesisPhase, startBin, endBin);
+			phaseProcessor.ProcessTransients(spectrum, target, synthesisPhase, startBin, endBin);
 		}
 		// Bins outside startBin..endBin are zeroed so only the chosen band is resynthesized.
 		Array.Clear(target, 0, 2 * startBin);

@@ -23,6 +23,13 @@ public static class GuitarProFileTool
         return GpReader.Read(data);
     }
 
+    /// <summary>The length of a beat in quarter notes (dots and tuplets included).</summary>
+    public static float BeatDurationTo4thNotes(this Beat beat)
+    {
+        const int ticksPerQuarter = 3360;
+        return (float)MusicScore.GuitarProToMusicScoreConverter.ToNotationDuration(beat).ToTicks(ticksPerQuarter) / ticksPerQuarter;
+    }
+
     /// <summary>The beats of a track in one stored measure.</summary>
     public static List<Beat> GetBeatsFromMeasure(Body body, int trackIndex, int measureIndex)
     {

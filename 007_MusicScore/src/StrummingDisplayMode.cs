@@ -4,5 +4,6 @@ public enum StrummingDisplayMode
     Off,
     Parse,
     Detect,
-    ParseAndDetect
+    ParseAndDetect,
+    Normal
 }

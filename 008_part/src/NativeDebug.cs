@@ -10,7 +10,7 @@ public sealed class NativeDebug : RefcountedInitializer<NativeDebug>
 	
 	[DllImport("PrivarenDSP", CharSet = CharSet.Ansi)]
 	private static extern void SetManagedStackTraceDelegate(
-			[MarshalAs(UnmanagedType.FunctionPtr)] IntPtr nativeCallback);
+			IntPtr nativeCallback);
 
 	/// <summary>
 	/// Held in a static field so the delegate behind the function pointer is never collected while

@@ -9,9 +9,8 @@ public static class NativeFileRegion
 	{
 		public Handle(string filename, long offset, long size)
 		{
-			// The file name is stored as UTF-8 bytes with a trailing zero so native code can read
-			// it as a C string.
-			Filename = NativeString.Encode(filename);
+			// The file name goes to native code as a zero-terminated UTF-8 C string.
+			Filename = filename;
 			Offset = NativeWrapper.ToSizeT(offset);
 			Size = NativeWrapper.ToSizeT(size);
 		}
@@ -26,7 +25,8 @@ public static class NativeFileRegion
 			return new Handle(filename, 0, info.Length);
 		}
 
-		public byte[] Filename;
+		[MarshalAs(UnmanagedType.LPStr)]
+		public string Filename;
 		public UIntPtr Offset;
 		public UIntPtr Size;
 	};

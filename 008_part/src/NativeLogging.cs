@@ -12,9 +12,9 @@ public sealed class NativeLogging : RefcountedInitializer<NativeLogging>
 	
 	[DllImport("PrivarenDSP", CharSet = CharSet.Ansi)]
 	private static extern void SetUnityLoggingFunctions(
-			[MarshalAs(UnmanagedType.FunctionPtr)] IntPtr info,
-			[MarshalAs(UnmanagedType.FunctionPtr)] IntPtr warning,
-			[MarshalAs(UnmanagedType.FunctionPtr)] IntPtr error);
+			IntPtr info,
+			IntPtr warning,
+			IntPtr error);
 
 	/// <summary>
 	/// Static fields keep these delegates reachable, since native code holds only raw function

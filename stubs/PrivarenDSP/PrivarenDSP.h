@@ -10,6 +10,9 @@
 
 #define DSP_EXPORT __attribute__((visibility("default")))
 
+/* Helpers shared by the C files stay out of the exported names. */
+#pragma GCC visibility push(hidden)
+
 /* NativeString.Handle: Pack=1 { size_t size; data; unused; U1 allocated }. size counts the terminator. */
 typedef struct __attribute__((packed)) {
     size_t size;
@@ -47,13 +50,14 @@ void dsp_unlock(void);
 /* Strings. */
 NativeStringHandle dsp_string_make(const char *text);   /* heap copy, allocated = 1 */
 size_t dsp_string_pointer(const char *text);            /* heap handle holding a heap copy */
+size_t dsp_string_list_make(const char *const *items, int count);
 
 /* Disposables: what the observable subscriptions return; DisposableDestroy calls destroy. */
 typedef struct DspDisposable {
     void (*destroy)(struct DspDisposable *self);
 } DspDisposable;
 size_t dsp_disposable_noop(void);
-void DisposableDestroy(size_t disposable, int32_t wait);
+DSP_EXPORT void DisposableDestroy(size_t disposable, int32_t wait);
 
 /* Subscriptions: kinds of persistent native observables. */
 enum {
@@ -105,5 +109,7 @@ int dsp_wav_read_file(const char *path, size_t offset, size_t size, int rate, Ds
 void dsp_pcm_free(DspPcm *pcm);
 /* Advances a file that an engine producer plays (audio.c; call under the lock). */
 void dsp_audio_file_advance(void *file, int frames);
+
+#pragma GCC visibility pop
 
 #endif

@@ -93,22 +93,12 @@ DSP_EXPORT NativeStringHandle StringListItemAt(size_t listPtr, int32_t index)
     return handle;
 }
 
-/* ---- int list ---- */
+/* ---- int list (nothing in this stand-in returns one; the accessors work on any that would) ---- */
 
 typedef struct {
     int32_t count;
     int32_t *items;
 } DspIntList;
-
-size_t dsp_int_list_make(const int32_t *items, int count)
-{
-    DspIntList *list = calloc(1, sizeof *list);
-    list->count = count;
-    list->items = calloc(count > 0 ? count : 1, sizeof(int32_t));
-    if (count > 0)
-        memcpy(list->items, items, count * sizeof(int32_t));
-    return (size_t)list;
-}
 
 DSP_EXPORT void IntListDestroy(size_t listHandle)
 {

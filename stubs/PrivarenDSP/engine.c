@@ -684,8 +684,6 @@ DSP_EXPORT int32_t SyncedMeasurementIsDone(size_t handle)
 
 /* ---- MIDI: supported, but there are no devices and no events ---- */
 
-size_t dsp_string_list_make(const char *const *items, int count);
-
 DSP_EXPORT int32_t DeviceSupportsMidi(void) { return 1; }
 
 DSP_EXPORT size_t MidiDeviceObserverInit(void) { return dsp_disposable_noop(); }

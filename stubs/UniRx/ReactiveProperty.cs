@@ -24,6 +24,12 @@ namespace UniRx
             hasValue = true;
         }
 
+        // Follows the source observable, with no value until the source gives one.
+        public ReactiveProperty(IObservable<T> source)
+        {
+            sourceConnection = source.Subscribe(new SourceObserver(this));
+        }
+
         // ToReactiveProperty: follows the source (with no value until it gives one, unless an initial value is given).
         internal static ReactiveProperty<T> FromSource(IObservable<T> source, bool hasInitialValue, T initialValue)
         {

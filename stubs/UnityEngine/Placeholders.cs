@@ -1,7 +1,8 @@
 // Part of the Unity engine stand-in: blank placeholders for the art and prefabs that are not here (engine scenes
 // and prefabs are not written). A null prefab instantiated or a missing resource loaded becomes a blank GameObject
 // holding the component asked for; the serialized engine-object fields of what a scene or prefab would have
-// supplied get blank objects of their declared types, a few levels deep.
+// supplied get blank objects of their declared types, a few levels deep. Placeholder objects carry a RectTransform
+// (a Transform that is also a UI rectangle), since the scenes and prefabs of this game are mostly UI.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,13 +18,13 @@ namespace UnityEngine
         {
             if (type == null || type == typeof(Object) || type == typeof(GameObject))
             {
-                GameObject go = new GameObject("Placeholder");
+                GameObject go = new GameObject("Placeholder", false, true);
                 if (!ReferenceEquals(parent, null)) go.transform.SetParent(parent, false);
                 return go;
             }
             if (type == typeof(Transform) || type == typeof(RectTransform))
             {
-                GameObject go = new GameObject("Placeholder", false, type == typeof(RectTransform));
+                GameObject go = new GameObject("Placeholder", false, true);
                 if (!ReferenceEquals(parent, null)) go.transform.SetParent(parent, false);
                 return go.transform;
             }
@@ -48,8 +49,7 @@ namespace UnityEngine
         /// <summary>A GameObject holding a component of the type, its fields filled before Awake runs.</summary>
         internal static Component NewObjectWith(Type type, string name, Transform parent, bool asAsset, int depth)
         {
-            bool rect = !ReferenceEquals(parent, null) && parent is RectTransform;
-            GameObject go = new GameObject(name, true, rect);
+            GameObject go = new GameObject(name, true, true);
             if (!ReferenceEquals(parent, null)) go.transform.SetParent(parent, false);
             Component c = go.AddComponentDeferred(type);
             if (!ReferenceEquals(c, null) && depth > 0) FillObject(c, go.transform, depth);
@@ -61,9 +61,9 @@ namespace UnityEngine
             return c;
         }
 
-        internal static GameObject NewGameObject(string name, Transform parent, bool asAsset, bool rect)
+        internal static GameObject NewGameObject(string name, Transform parent, bool asAsset)
         {
-            GameObject go = new GameObject(name, true, rect);
+            GameObject go = new GameObject(name, true, true);
             if (!ReferenceEquals(parent, null)) go.transform.SetParent(parent, false);
             go.notInScene = asAsset;
             return go;
@@ -114,9 +114,8 @@ namespace UnityEngine
             if (type.IsAbstract || type.IsInterface || type == typeof(Object)) return null;
             bool prefab = LooksLikePrefab(name);
             Transform parent = prefab ? null : owner;
-            bool rect = type == typeof(RectTransform) || (!ReferenceEquals(owner, null) && owner is RectTransform);
-            if (type == typeof(GameObject)) return NewGameObject(name, parent, prefab, rect);
-            if (type == typeof(Transform) || type == typeof(RectTransform)) return NewGameObject(name, parent, prefab, rect).transform;
+            if (type == typeof(GameObject)) return NewGameObject(name, parent, prefab);
+            if (type == typeof(Transform) || type == typeof(RectTransform)) return NewGameObject(name, parent, prefab).transform;
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour)) return null;

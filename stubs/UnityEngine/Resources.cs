@@ -64,7 +64,7 @@ namespace UnityEngine
         {
             string name = Path.GetFileName(path);
             if (type == typeof(Object) || type == typeof(GameObject))
-                return Placeholders.NewGameObject(name, null, true, false);
+                return Placeholders.NewGameObject(name, null, true);
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (type.IsAbstract) return null;

@@ -64,6 +64,49 @@ namespace MusicScore
             }
         }
 
+        /// <summary>
+        /// Fits the measures to the analysed audio: recomputes the measure start ticks and appends
+        /// copies of the last measure until the measures reach the end of the audio on the time grid
+        /// (whose beats are quarter notes). Returns how many measures were appended.
+        /// </summary>
+        public int RecalculateMeasureStartTicksForTabMeasureLength(TimeSpan analysisLength, MusicScoreTimeGrid timeGrid)
+        {
+            UpdateMeasureStartTicks();
+            var added = 0;
+            while (TabMeasures.Count > 0 && added < 1000 &&
+                   timeGrid.GetAudioTimeForRolledOutBeatTime(TicksToQuarterNoteBeats(TabMeasures.Last().GetMeasureEndTick(TicksPerQuarter))) < analysisLength)
+            {
+                TabMeasures.Add(new TabMeasure(TabMeasures.Last().Time));
+                UpdateMeasureStartTicks();
+                added++;
+            }
+            return added;
+        }
+
+        /// <summary>
+        /// Removes the measures that start at or after the end of the analysed audio (keeping the
+        /// first measure), with the tab events and tempo changes in them; events reaching into the
+        /// removed measures are shortened.
+        /// </summary>
+        public void CleanupMeasuresPastAudioAnalysisLength(TimeSpan analysisLength, MusicScoreTimeGrid timeGrid)
+        {
+            UpdateMeasureStartTicks();
+            var firstPast = TabMeasures.FindIndex(measure =>
+                timeGrid.GetAudioTimeForRolledOutBeatTime(TicksToQuarterNoteBeats(measure.MeasureStartTick)) >= analysisLength);
+            if (firstPast <= 0)
+            {
+                return;
+            }
+            var cutTick = TabMeasures[firstPast].MeasureStartTick;
+            TabMeasures.RemoveRange(firstPast, TabMeasures.Count - firstPast);
+            TabEvents.RemoveAll(tabEvent => tabEvent.OnsetTick >= cutTick);
+            foreach (var tabEvent in TabEvents)
+            {
+                tabEvent.ShortenFromEnd(cutTick);
+            }
+            TempoChanges.RemoveAll(tempo => tempo.OnsetTick >= cutTick);
+        }
+
         public void Insert(TabEvent itemToInsert)
         {
             TabEvents.Add(itemToInsert);

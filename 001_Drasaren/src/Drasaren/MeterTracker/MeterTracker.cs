@@ -863,7 +863,7 @@ namespace Drasaren.MeterTracker
                                 bandBuffer[i] = channelData[i, m];
                             phaseResonator.Process(
                                 new ArraySlice(bandBuffer, 0, deltaio + 1),
-                                ref phaseOutput,
+                                out phaseOutput,
                                 phaseResonatorOutput,
                                 null);
                             phaseResonator.GetState(0, bandResonatorStates[m], false);
@@ -877,7 +877,7 @@ namespace Drasaren.MeterTracker
                             float backwardOutput = 0f;
                             phaseResonator.Process(
                                 new ArraySlice(bandBuffer, 0, deltain + 1),
-                                ref backwardOutput,
+                                out backwardOutput,
                                 phaseResonatorOutput,
                                 null);
                             phaseResonator.GetState(0, bandResonatorStates[m], true);
@@ -1553,7 +1553,7 @@ namespace Drasaren.MeterTracker
                 }
 
                 float inputEnergy = 0f;
-                bandResonators[band].Process(bandSamples, ref inputEnergy, resonatorOutput, resonatorEnergies);
+                bandResonators[band].Process(bandSamples, out inputEnergy, resonatorOutput, resonatorEnergies);
                 for (int n = 0; n < delayCount; n++)
                 {
                     // Adds decayed state from earlier windows, so each window sees the history

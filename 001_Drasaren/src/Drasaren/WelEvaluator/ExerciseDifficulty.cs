@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using MusicScore;
 using UnityEngine;
 using Drasaren.VectorToolsAPI;

@@ -84,8 +84,8 @@ namespace Drasaren.WelEvaluator
             // With four or more earlier pitches the range is mean ± 3 standard deviations;
             // otherwise 0..120 is used.
             if (prevPitches.Length > 3) {
-                lowLimit = prevPitches.average() - 3 * prevPitches.standardDeviation();
-                highLimit = prevPitches.average() + 3 * prevPitches.standardDeviation();
+                lowLimit = VectorAPI.average(prevPitches) - 3 * VectorAPI.standardDeviation(prevPitches);
+                highLimit = VectorAPI.average(prevPitches) + 3 * VectorAPI.standardDeviation(prevPitches);
             }
             else {
                 lowLimit = 0;

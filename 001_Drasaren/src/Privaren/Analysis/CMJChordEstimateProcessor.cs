@@ -6,7 +6,7 @@ namespace Privaren.Analysis
     /// Frames audio into blocks of FrameSize every FrameHop samples for the estimator, so every
     /// frame passes its size check.
     /// </summary>
-    public class CMJChordEstimateProcessor : FixedFrameSizeProcessor<float>
+    public class CMJChordEstimateProcessor : FixedFrameSizeProcessor
     {
         /// <summary>
         /// Initialize the CMJChordEstimateProcessor with the given CMJChordEstimator instance.
@@ -19,7 +19,7 @@ namespace Privaren.Analysis
         /// <summary>
         /// Process one frame of chord estimation.
         /// </summary>
-        protected override void ProcessFrame(ArraySlice<float> frame)
+        protected override void ProcessFrame(ArraySlice frame)
         {
             this.estimator.ProcessOneFrame(frame);
         }

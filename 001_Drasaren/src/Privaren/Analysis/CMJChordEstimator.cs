@@ -3,10 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using ArrayExtensions;
 using MusicXMLUtils.Structure;
 using Privaren;
-using static Drasaren.DSPUtilities.PhysicalFrequencyConversions;
 
 namespace Privaren.Analysis
 {
@@ -110,7 +108,7 @@ namespace Privaren.Analysis
         /// <summary>
         /// Process a frame of audio of the size Params.FrameSize. 
         /// </summary>
-        public void ProcessOneFrame(ArraySlice<float> frame)
+        public void ProcessOneFrame(ArraySlice frame)
         {
             // The frame size must match exactly; any other length throws before reaching native
             // code.

@@ -2,11 +2,9 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;
 using System.Reflection;
-using CMJChordEstimator;
 using MusicXMLUtils.Structure;
 using Newtonsoft.Json;
 using UnityEngine;
-using Utilities;
 
 namespace Privaren.Analysis
 {

@@ -102,8 +102,8 @@ namespace Privaren.Analysis
 				var info = RoughWaveformGetInfo( NativeHandle );
 				var samples = new float[info.NumSamples];
 				// The count and start index are passed in the order of the native signature, with
-				// count in the third slot.
-				if ( RoughWaveformGetWaveformSamples( NativeHandle, samples, UIntPtr.Zero, ToSizeT( samples.Length ) ) )
+				// count in the third slot: every sample, from index 0.
+				if ( RoughWaveformGetWaveformSamples( NativeHandle, samples, ToSizeT( samples.Length ), UIntPtr.Zero ) )
 					return new RoughWaveform( info.SampleRate, info.FrameSize, samples );
 				else
 					return null;
@@ -207,7 +207,7 @@ namespace Privaren.Analysis
 				for ( int frameIndex = 0; frameIndex < info.numFrames; ++frameIndex )
 				{
 					float[] chroma = new float[Drasaren.WelEvaluator.Chroma.Count];
-					ChromaDataGetFrame( NativeHandle, frameIndex, chroma, UIntPtr.Zero, ToSizeT( chroma.Length ) );
+					ChromaDataGetFrame( NativeHandle, frameIndex, chroma, ToSizeT( chroma.Length ), UIntPtr.Zero );
 					result.ChromaFrames.Add( chroma );
 				}
 

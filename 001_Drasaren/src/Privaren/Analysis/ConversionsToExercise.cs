@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using MusicScore;
 using MusicXMLUtils;
-using MusicXMLUtils.Extensions;
 using MusicXMLUtils.Structure;
 using Drasaren.MeterTracker;
-using Drasaren.MeterTracker.Onsets;
 using UnityEngine;
-using Logger = Utilities.Logger;
 
 namespace Privaren.Analysis
 {
@@ -21,7 +18,7 @@ namespace Privaren.Analysis
         /// <para>Estimates the measure phase and count subdivision from analysis of song tempo and chord estimates.</para>
         /// <para>Measure count subdivision is assumed to be either 4, 3, or 6.</para>
         /// </summary>
-        public static AudioAlignedMeasures EstimateMeasureAlignment(Result result, IList<TimeSpan> notePositions)
+        public static AudioAlignedMeasures EstimateMeasureAlignment(Onsets.Result result, IList<TimeSpan> notePositions)
         {
             // The tracker returns half-beat times; beats and then measures are picked as every Nth
             // entry from a phase offset.
@@ -117,7 +114,7 @@ namespace Privaren.Analysis
             return new PhaseEstimate(phase, phaseCount);
         }
 
-        private static List<TimeSpan> ExtractHalfBeatPositions(Result result)
+        private static List<TimeSpan> ExtractHalfBeatPositions(Onsets.Result result)
         {
             MeterTracker meterTracker = new MeterTracker(result.SampleRate);
             // The two null arguments, the 2, 3, 3 values and false are passed to the tracker

@@ -112,14 +112,14 @@ namespace Drasaren.WelEvaluator
             var returnValue = CrosstalkCancellerProcess(
                 NativeHandle,
                 micSlice.Data,
-                ToSizeT(micSlice.Offset),
                 ToSizeT(micSlice.Count),
+                ToSizeT(micSlice.Offset),
                 ctSlice.Data,
-                ToSizeT(ctSlice.Offset),
                 ToSizeT(ctSlice.Count),
+                ToSizeT(ctSlice.Offset),
                 outputDelaysSlice.Data,
-                ToSizeT(outputDelaysSlice.Offset),
-                ToSizeT(outputDelaysSlice.Count)
+                ToSizeT(outputDelaysSlice.Count),
+                ToSizeT(outputDelaysSlice.Offset)
             );
             return returnValue;
         }

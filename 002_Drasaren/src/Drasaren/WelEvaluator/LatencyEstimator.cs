@@ -121,8 +121,8 @@ public class LatencyEstimator : NativeWrapper
             reliabilityThreshold,
             estimateHalfLifeSeconds,
             configuration,
-            UIntPtr.Zero,
-            ToSizeT(configuration.Length)),
+            ToSizeT(configuration.Length),
+            UIntPtr.Zero),
             new System.Runtime.InteropServices.GCHandle[0])
     {
         // Needs a live native handle, which is why this runs in the body and not as a field

@@ -96,14 +96,14 @@ namespace Drasaren.DSPUtilities
         }
 
         private ChannelProcessor MakeProcessor(BandConfig bandConfig, int frameSizeForMax,
-            eBWaIFf resamplingBuffer, AsyncMixdownBuffer mixdownBuffer)
+            MultiReaderRingBuffer resamplingBuffer, AsyncMixdownBuffer mixdownBuffer)
         {
             var frameSize = CalculateFrameSizeForNeededSpectralDensity((int) _outputSamplingRate,
                 bandConfig.FrameSizeMs);
 
             // Hop is frame size over the band's denominator, e.g. 2048/8 = 256 for the low band.
             return new ChannelProcessor(_outputSamplingRate, frameSize, frameSize / bandConfig.HopDenominator,
-                frameSizeForMax, bandConfig.PhaseReset, resamplingBuffer.AXVONDA(), mixdownBuffer.GetWriter());
+                frameSizeForMax, bandConfig.PhaseReset, resamplingBuffer.CreateReader(), mixdownBuffer.GetWriter());
         }
 
         public void Reset()
@@ -223,22 +223,22 @@ namespace Drasaren.DSPUtilities
         private class InputChannelStretchingSource
         {
             public readonly AsyncMixdownBuffer MixdownBuffer;
-            public readonly eBWaIFf ResamplingBuffer;
+            public readonly MultiReaderRingBuffer ResamplingBuffer;
             private readonly IReadableBuffer _inputBufferRaw;
-            private readonly BYfRaIf _bufferStretcher;
+            private readonly OfflineResampler _bufferStretcher;
 
             public InputChannelStretchingSource(IReadableBuffer bufferRaw, int intermediaryBufferSize)
             {
                 _inputBufferRaw = bufferRaw;
-                ResamplingBuffer = new eBWaIFf(intermediaryBufferSize);
-                _bufferStretcher = new BYfRaIf(ResamplingBuffer);
+                ResamplingBuffer = new MultiReaderRingBuffer(intermediaryBufferSize);
+                _bufferStretcher = new OfflineResampler(ResamplingBuffer);
                 MixdownBuffer = new AsyncMixdownBuffer(intermediaryBufferSize);
             }
 
             public void Reset()
             {
                 MixdownBuffer.Clear();
-                ResamplingBuffer.MVBMDTf();
+                ResamplingBuffer.Clear();
                 _bufferStretcher.Reset();
             }
 
@@ -385,7 +385,7 @@ namespace Drasaren.DSPUtilities
 /// </summary>
 internal class SpectralTimeWarper : FixedFrameSizeProcessor
 {
-    private readonly PEEDWTf _vocoder;
+    private readonly PhaseVocoder _vocoder;
     private int _startBin;
     private int _endBin;
     private double _accumulatedOutput;
@@ -394,20 +394,20 @@ internal class SpectralTimeWarper : FixedFrameSizeProcessor
     public SpectralTimeWarper(double sampleRate, int frameSize, int hopSize, int historyFrames, bool phaseReset)
         : base(frameSize, frameSize)
     {
-        _vocoder = new PEEDWTf(sampleRate, frameSize, hopSize, historyFrames, phaseReset);
+        _vocoder = new PhaseVocoder(sampleRate, frameSize, hopSize, historyFrames, phaseReset);
         Reset();
     }
 
     public IReadableBuffer Output
     {
-        get { return _vocoder.AaFBZEB; }
+        get { return _vocoder.Output; }
     }
 
     public void Reset()
     {
         _startBin = 0;
         // By default all bins up to Nyquist are processed.
-        _endBin = UcFUGFe / 2;
+        _endBin = FrameSize / 2;
         _accumulatedOutput = 0;
         _skippedFrames = 0;
         _vocoder.Reset();
@@ -422,7 +422,7 @@ internal class SpectralTimeWarper : FixedFrameSizeProcessor
     {
         // Adds output credit in proportion to the speed ratio; one credit unit is one vocoder
         // output step.
-        AccumulateOutput(speedRatio * _vocoder.BIUZdJA);
+        AccumulateOutput(speedRatio * _vocoder.HopSize);
     }
 
 
@@ -441,13 +441,13 @@ internal class SpectralTimeWarper : FixedFrameSizeProcessor
         while (true)
         {
             double numerator = _accumulatedOutput;
-            double denominator = _vocoder.BIUZdJA;
+            double denominator = _vocoder.HopSize;
             double divisionResult = numerator / denominator;
 
             if (divisionResult >= 1d)
             {
-                _vocoder.BFHDTFe(input, _skippedFrames, _startBin, _endBin);
-                _accumulatedOutput -= _vocoder.BIUZdJA;
+                _vocoder.Process(input, _skippedFrames, _startBin, _endBin);
+                _accumulatedOutput -= _vocoder.HopSize;
                 // Set to -1 so the increment on the next skipped frame brings the count back to 0.
                 _skippedFrames = -1;
             } else

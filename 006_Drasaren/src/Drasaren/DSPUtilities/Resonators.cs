@@ -51,7 +51,7 @@ namespace Drasaren.DSPUtilities
 		}
 
 		[DllImport("PrivarenDSP")]
-		private static extern IntPtr ResonatorsInit(int[] periods, UIntPtr periodsOffset, UIntPtr periodsCount, float[] gains, UIntPtr gainsOffset, UIntPtr gainsCount, float decay);
+		private static extern UIntPtr ResonatorsInit(int[] periods, UIntPtr periodsOffset, UIntPtr periodsCount, float[] gains, UIntPtr gainsOffset, UIntPtr gainsCount, float decay);
 
 		[DllImport("PrivarenDSP")]
 		private static extern void ResonatorsDestroy(UIntPtr handle);

@@ -31,5 +31,49 @@ namespace MusicXMLUtils.Structure
         ThreeQuartersFlat,
         [XmlEnum("three-quarters-sharp")]
         ThreeQuartersSharp,
+        [XmlEnum("sharp-down")]
+        SharpDown,
+        [XmlEnum("sharp-up")]
+        SharpUp,
+        [XmlEnum("natural-down")]
+        NaturalDown,
+        [XmlEnum("natural-up")]
+        NaturalUp,
+        [XmlEnum("flat-down")]
+        FlatDown,
+        [XmlEnum("flat-up")]
+        FlatUp,
+        [XmlEnum("triple-sharp")]
+        TripleSharp,
+        [XmlEnum("triple-flat")]
+        TripleFlat,
+        [XmlEnum("slash-quarter-sharp")]
+        SlashQuarterSharp,
+        [XmlEnum("slash-sharp")]
+        SlashSharp,
+        [XmlEnum("slash-flat")]
+        SlashFlat,
+        [XmlEnum("double-slash-flat")]
+        DoubleSlashFlat,
+        [XmlEnum("sharp-1")]
+        Sharp1,
+        [XmlEnum("sharp-2")]
+        Sharp2,
+        [XmlEnum("sharp-3")]
+        Sharp3,
+        [XmlEnum("sharp-5")]
+        Sharp5,
+        [XmlEnum("flat-1")]
+        Flat1,
+        [XmlEnum("flat-2")]
+        Flat2,
+        [XmlEnum("flat-3")]
+        Flat3,
+        [XmlEnum("flat-4")]
+        Flat4,
+        [XmlEnum("sori")]
+        Sori,
+        [XmlEnum("koron")]
+        Koron,
     }
 }

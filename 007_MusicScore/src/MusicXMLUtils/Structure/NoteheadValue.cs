@@ -43,5 +43,21 @@ namespace MusicXMLUtils.Structure
         Rectangle,
         [XmlEnum("none")]
         None,
+        [XmlEnum("do")]
+        Do,
+        [XmlEnum("re")]
+        Re,
+        [XmlEnum("mi")]
+        Mi,
+        [XmlEnum("fa")]
+        Fa,
+        [XmlEnum("fa up")]
+        FaUp,
+        [XmlEnum("so")]
+        So,
+        [XmlEnum("la")]
+        La,
+        [XmlEnum("ti")]
+        Ti,
     }
 }

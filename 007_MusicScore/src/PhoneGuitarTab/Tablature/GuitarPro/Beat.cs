@@ -7,8 +7,12 @@ namespace PhoneGuitarTab.Tablature.GuitarPro
         public Beat()
         {
             Notes = new Note[0];
+            Strings = new bool[7];
             Duration = Duration.Quarter;
         }
+
+        /// <summary>Which of the seven strings (string 1 first) the beat strikes.</summary>
+        public bool[] Strings { get; set; }
 
         public Duration Duration { get; set; }
 

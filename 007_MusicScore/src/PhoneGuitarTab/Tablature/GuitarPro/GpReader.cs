@@ -443,6 +443,7 @@ namespace PhoneGuitarTab.Tablature.GuitarPro
                     Note note = ReadNote();
                     note.StringIndex = stringIndex;
                     notes.Add(note);
+                    beat.Strings[stringIndex] = true;
                 }
             }
             beat.Notes = notes.ToArray();

@@ -1,0 +1,5 @@
+/// <summary>
+/// A read-write buffer whose reads can also be rewound.
+/// </summary>
+public interface IReRWBuffer : IRWBuffer, IReReadableBuffer, IReWritableBuffer {
+}
