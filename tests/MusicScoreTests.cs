@@ -96,13 +96,16 @@ public class MusicScoreTests
         Assert.Equal("Intro", again.Parts[0].Measures[0].RehearsalMark);
     }
 
-    // Job 4: a Guitar Pro 5 stream is read into tracks, measures and beats.
-    [Fact]
-    public void GuitarPro5IsRead()
+    // Job 4: a Guitar Pro 5 stream (and the same song as GP4 and GP3) is read into tracks, measures and beats.
+    [Theory]
+    [InlineData(5)]
+    [InlineData(4)]
+    [InlineData(3)]
+    public void GuitarProIsRead(int version)
     {
-        GpFile file = GuitarProFileTool.ImportGuitarProData(Gp5Writer.SmallSong());
+        GpFile file = GuitarProFileTool.ImportGuitarProData(Gp5Writer.SmallSong(version: version));
 
-        Assert.Equal(5, file.Header.MajorVersion);
+        Assert.Equal(version, file.Header.MajorVersion);
         Assert.Equal("Test Song", file.Header.Tablature.Title);
         Assert.Equal(90, file.Header.AdditionalInfo.Tempo);
         Track track = file.Body.Tracks.Single();
@@ -325,7 +328,7 @@ public class MusicScoreTests
         Assert.Null(StrummingDirectionLoader.GetStrumDirection(notes, mode, StrummingDisplayMode.Off));
     }
 
-    // Job 12's small ones: a Guitar Pro bend goes through MusicXML bends (BendFactory) and comes back; tunings compare by transposition.
+    // Job 12's small ones: a Guitar Pro bend goes through MusicXML bends (BendFactory) and comes back; tunings compare by transposition; frets.
     [Fact]
     public void BendSurvivesMusicXmlAndTuningsCompare()
     {
@@ -338,74 +341,109 @@ public class MusicScoreTests
         Assert.Equal(100, bend.GetMaxBendPointValue());
         Assert.Equal(-2, TuningChanger.GetSingleTuningTransposeSemitones(new[] { 64, 59, 55, 50, 45, 40 }, new[] { 62, 57, 53, 48, 43, 38 }));
         Assert.Null(TuningChanger.GetSingleTuningTransposeSemitones(new[] { 64, 59, 55, 50, 45, 40 }, new[] { 64, 59, 55, 50, 45, 38 }));
+        Assert.False(new sbyte[] { 64, 59, 55, 50, 45, 40 }.IsNotesInAlternativeTuning(Instrument.Guitar));
+        Assert.True(new sbyte[] { 64, 59, 55, 50, 45, 38 }.IsNotesInAlternativeTuning(Instrument.Guitar));
+        IFrets frets = new TempFrets(new sbyte[] { -1, 3, 0, 2, -1, -1 });
+        Assert.Equal(1, frets.GetFirstActiveStringIndex());
+        Assert.Equal(3, frets.GetLastActiveStringIndex());
+        Assert.Equal((sbyte)0, frets.SmallestDefinedFret());
     }
 
-    /// <summary>Writes minimal Guitar Pro 5.00 documents: one six-string track, one 4/4 measure.</summary>
+    /// <summary>Writes minimal Guitar Pro documents (5.00, or 4.06/3.00): one six-string track, one 4/4 measure.</summary>
     static class Gp5Writer
     {
-        public static byte[] SmallSong(bool withChordName = true, string lyrics = null, bool bendLastNote = false)
+        public static byte[] SmallSong(bool withChordName = true, string lyrics = null, bool bendLastNote = false, int version = 5)
         {
             var stream = new MemoryStream();
             var w = new BinaryWriter(stream);
-            ByteSizeString(w, "FICHIER GUITAR PRO v5.00", 30);
-            foreach (var text in new[] { "Test Song", "", "Artist", "", "", "", "", "", "" })
+            bool gp5 = version == 5;
+            ByteSizeString(w, version == 5 ? "FICHIER GUITAR PRO v5.00" : version == 4 ? "FICHIER GUITAR PRO v4.06" : "FICHIER GUITAR PRO v3.00", 30);
+            foreach (var text in gp5 ? new[] { "Test Song", "", "Artist", "", "", "", "", "", "" } : new[] { "Test Song", "", "Artist", "", "", "", "", "" })
             {
                 IntByteSizeString(w, text);
             }
             w.Write(0); // notice lines
-            w.Write(lyrics != null ? 1 : 0); // lyrics track
-            for (int i = 0; i < 5; i++)
+            if (!gp5) w.Write((byte)0); // triplet feel
+            if (version >= 4)
             {
-                string line = i == 0 && lyrics != null ? lyrics : "";
-                w.Write(1);
-                w.Write(line.Length);
-                w.Write(Encoding.ASCII.GetBytes(line));
+                w.Write(lyrics != null ? 1 : 0); // lyrics track
+                for (int i = 0; i < 5; i++)
+                {
+                    string line = i == 0 && lyrics != null ? lyrics : "";
+                    w.Write(1);
+                    w.Write(line.Length);
+                    w.Write(Encoding.ASCII.GetBytes(line));
+                }
             }
-            for (int i = 0; i < 7; i++) w.Write(0); // page setup
-            w.Write((short)0);
-            for (int i = 0; i < 10; i++) IntByteSizeString(w, "");
-            IntByteSizeString(w, "Moderate");
+            if (gp5)
+            {
+                for (int i = 0; i < 7; i++) w.Write(0); // page setup
+                w.Write((short)0);
+                for (int i = 0; i < 10; i++) IntByteSizeString(w, "");
+                IntByteSizeString(w, "Moderate");
+            }
             w.Write(90); // tempo
-            w.Write((sbyte)0); // key
-            w.Write(0); // octave
+            if (gp5) { w.Write((sbyte)0); w.Write(0); } // key, octave
+            else { w.Write(0); if (version == 4) w.Write((sbyte)0); }
             for (int i = 0; i < 64; i++)
             {
                 w.Write(24); // nylon guitar
                 w.Write(new byte[] { 13, 8, 0, 0, 0, 0, 0, 0 });
             }
-            for (int i = 0; i < 19; i++) w.Write((short)-1); // directions
-            w.Write(0); // master reverb
+            if (gp5)
+            {
+                for (int i = 0; i < 19; i++) w.Write((short)-1); // directions
+                w.Write(0); // master reverb
+            }
             w.Write(1); // measures
             w.Write(1); // tracks
             // measure header: 4/4
             w.Write((byte)0x03); w.Write((sbyte)4); w.Write((sbyte)4);
-            w.Write(new byte[4]); // beam groups
-            w.Write((byte)0); // no alternative ending
-            w.Write((byte)0); // triplet feel
+            if (gp5)
+            {
+                w.Write(new byte[4]); // beam groups
+                w.Write((byte)0); // no alternative ending
+                w.Write((byte)0); // triplet feel
+            }
             // track
-            w.Write((byte)0); w.Write((byte)0);
+            if (gp5) w.Write((byte)0);
+            w.Write((byte)0);
             ByteSizeString(w, "Guitar", 40);
             w.Write(6);
             foreach (var note in new[] { 64, 59, 55, 50, 45, 40, 0 }) w.Write(note);
             w.Write(1); w.Write(1); w.Write(2); w.Write(24); w.Write(0);
             w.Write(new byte[] { 255, 0, 0, 0 });
-            w.Write(new byte[44]); // track display and sound settings
-            w.Write(new byte[2]);
+            if (gp5)
+            {
+                w.Write(new byte[44]); // track display and sound settings
+                w.Write(new byte[2]);
+            }
             // voice 1: Am chord (strings 1-3), A2 on string 5, G2 on string 6 (half note)
             w.Write(3);
-            Beat(w, 0, withChordName ? "Am" : null, withChordName ? new[] { (0, 0), (1, 1), (2, 2) } : new[] { (0, 0), (1, 1), (2, 2), (3, 2), (4, 0) });
-            Beat(w, 0, null, new[] { (4, 0) });
-            Beat(w, -1, null, new[] { (5, 3) }, bendLastNote);
-            w.Write(0); // voice 2
-            w.Write((byte)0); // line break
+            Beat(w, version, 0, withChordName ? "Am" : null, withChordName ? new[] { (0, 0), (1, 1), (2, 2) } : new[] { (0, 0), (1, 1), (2, 2), (3, 2), (4, 0) });
+            Beat(w, version, 0, null, new[] { (4, 0) });
+            Beat(w, version, -1, null, new[] { (5, 3) }, bendLastNote);
+            if (gp5)
+            {
+                w.Write(0); // voice 2
+                w.Write((byte)0); // line break
+            }
             return stream.ToArray();
         }
 
-        static void Beat(BinaryWriter w, sbyte duration, string chordName, (int stringIndex, int fret)[] notes, bool bend = false)
+        static void Beat(BinaryWriter w, int version, sbyte duration, string chordName, (int stringIndex, int fret)[] notes, bool bend = false)
         {
             w.Write((byte)(chordName != null ? 0x02 : 0x00));
             w.Write(duration);
-            if (chordName != null)
+            if (chordName != null && version < 5)
+            {
+                // old chord format: name, base fret, six frets
+                if (version == 3) w.Write(0); else w.Write((byte)0);
+                IntByteSizeString(w, chordName);
+                w.Write(1);
+                foreach (var fret in new[] { 0, 1, 2, 2, 0, -1 }) w.Write(fret);
+            }
+            else if (chordName != null)
             {
                 w.Write(new byte[17]);
                 ByteSizeString(w, chordName, 21);
@@ -422,7 +460,7 @@ public class MusicScoreTests
                 w.Write((byte)(bend ? 0x28 : 0x20)); // note type and fret (and effects)
                 w.Write((byte)1);
                 w.Write((sbyte)n.fret);
-                w.Write((byte)0);
+                if (version == 5) w.Write((byte)0);
                 if (bend)
                 {
                     // a whole-tone bend reached half-way through the note and held
@@ -431,7 +469,7 @@ public class MusicScoreTests
                     foreach (var (position, value) in new[] { (0, 0), (30, 100), (60, 100) }) { w.Write(position); w.Write(value); w.Write((byte)0); }
                 }
             }
-            w.Write((short)0);
+            if (version == 5) w.Write((short)0);
         }
 
         static void ByteSizeString(BinaryWriter w, string text, int size)

@@ -274,6 +274,61 @@ public class UtilitiesTests
         EngineLoop.Reset();
     }
 
+    // Job 7: native callbacks (here called by the test in place of a native subscription) become observable values.
+    [Fact]
+    public void NativeCallbacksBecomeObservableValues()
+    {
+        EngineLoop.Reset();
+        MainThreadDispatcher.Initialize();
+        var received = new List<string>();
+        var completed = false;
+        NativeObservable.ForString(callbacks =>
+        {
+            callbacks.OnNext(callbacks.ObserverId, NativeStringPointer("first"));
+            callbacks.OnNext(callbacks.ObserverId, NativeStringPointer("second"));
+            callbacks.OnCompleted(callbacks.ObserverId);
+            return UIntPtr.Zero; // no native subscription to destroy
+        }).Subscribe(received.Add, () => completed = true);
+        EngineLoop.Step(); // the finished subscription is released on the main thread
+        Assert.Equal(new[] { "first", "second" }, received);
+        Assert.True(completed);
+
+        AudioDeviceTypeInfo device = null;
+        NativeObservable.ForJsonSerializable<AudioDeviceTypeInfo>(callbacks =>
+        {
+            callbacks.OnNext(callbacks.ObserverId, NativeStringPointer("{\"Name\": \"ALSA\", \"InputDevices\": [\"mic\"]}"));
+            return UIntPtr.Zero;
+        }).Subscribe(d => device = d).Dispose();
+        Assert.Equal("ALSA", device.Name);
+        Assert.Equal(new[] { "mic" }, device.InputDevices);
+
+        Exception error = null;
+        NativeObservable.ForUnit(callbacks =>
+        {
+            callbacks.OnError(callbacks.ObserverId, NativeStringHandle("no device"));
+            return UIntPtr.Zero;
+        }).Subscribe(_ => { }, e => error = e);
+        EngineLoop.Step();
+        Assert.Equal("no device", error.Message);
+        EngineLoop.Reset();
+    }
+
+    // A string as native code hands it over: UTF-8 with its terminator, in memory the receiver frees.
+    static NativeString.Handle NativeStringHandle(string text)
+    {
+        var bytes = NativeString.Encode(text);
+        var data = Marshal.AllocHGlobal(bytes.Length);
+        Marshal.Copy(bytes, 0, data, bytes.Length);
+        return new NativeString.Handle { size = new UIntPtr((uint)bytes.Length), data = data, allocated = true };
+    }
+
+    static UIntPtr NativeStringPointer(string text)
+    {
+        var pointer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NativeString.Handle)));
+        Marshal.StructureToPtr(NativeStringHandle(text), pointer, false);
+        return new UIntPtr((ulong)pointer.ToInt64());
+    }
+
     sealed class FakeNativeObject : NativeWrapper
     {
         public int NativeDisposals;

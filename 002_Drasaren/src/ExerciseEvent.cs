@@ -13,7 +13,7 @@ public class ExerciseEvent : IFretsAndActions, IClienDataHolder, ITimed, IIntrus
 
     // Constructors
     ////////////////////////////////////////////////////////////////////////////
-    internal ExerciseEvent(InternalJsonObject jsonObject, ExerciseEvent previousEvent, bool makeCopiesOfArrayReferences)
+    internal ExerciseEvent(ExerciseEventBase jsonObject, ExerciseEvent previousEvent, bool makeCopiesOfArrayReferences)
     {
         ClientData = new ClientDataContainer(true, 4);
 
@@ -28,16 +28,16 @@ public class ExerciseEvent : IFretsAndActions, IClienDataHolder, ITimed, IIntrus
         // A type of none is replaced by one inferred from the frets and actions, so Type is never
         // left as none by this path unless the inference returns it.
         if (jsonObject.type == ExerciseEventType.none)
-            Type = jsonObject.GetGeneralEvaluationTypeFromFretsAndActions();
+            Type = jsonObject.ClassifyExerciseEventType();
         else
             Type = jsonObject.type;
 
         Time                = jsonObject.time;
         Name                = jsonObject.Name;
-        IsAutoPauseEvent    = jsonObject.annotations?.Any(el => el.IsAutoPauseAnnotation()) ?? false;
+        IsAutoPauseEvent    = jsonObject.Annotations?.Any(el => el.IsAutoPauseAnnotation()) ?? false;
         // FirstOrDefault yields null when no annotation has an onset, so GetOnsetAnnotation must
         // accept a null receiver, as an extension method can.
-        OnsetNotation       = jsonObject.annotations?.FirstOrDefault(annotation => annotation.HasOnsetAnnotation()).GetOnsetAnnotation();
+        OnsetNotation       = jsonObject.Annotations?.FirstOrDefault(annotation => annotation.HasOnsetAnnotation()).GetOnsetAnnotation();
         ChordStrumDirection = jsonObject.ChordStrumDirection;
 
         // Cloning leaves the JSON object's arrays usable; moving takes them over through ref, so
@@ -65,7 +65,7 @@ public class ExerciseEvent : IFretsAndActions, IClienDataHolder, ITimed, IIntrus
                 Expressions = ReadonlyArray.Move(ref jsonObject.expressions);
         }
 
-        Annotations = jsonObject.annotations?.ToReadonlyArray();
+        Annotations = jsonObject.Annotations?.ToReadonlyArray();
 
         // Linking happens at construction, so events must be built in time order, each given the
         // one before it.
@@ -85,8 +85,8 @@ public class ExerciseEvent : IFretsAndActions, IClienDataHolder, ITimed, IIntrus
     /// Sentinels sit one hour before and after zero with no duration and no neighbours, bounding
     /// any list of real events placed between them.
     /// </summary>
-    internal static readonly ExerciseEvent StartSentinel = new ExerciseEvent(new JsonEventObject() {time = TimeRange.FromStartAndDuration(TimeSpan.FromHours(-1), TimeSpan.Zero)}, null, default(bool));
-    internal static readonly ExerciseEvent EndSentinel = new ExerciseEvent(new JsonEventObject() {time = TimeRange.FromStartAndDuration(TimeSpan.FromHours(+1), TimeSpan.Zero)}, null, default(bool));
+    internal static readonly ExerciseEvent StartSentinel = new ExerciseEvent(new ExerciseEventNonFrets() {time = TimeRange.FromStartAndDuration(TimeSpan.FromHours(-1), TimeSpan.Zero)}, null, default(bool));
+    internal static readonly ExerciseEvent EndSentinel = new ExerciseEvent(new ExerciseEventNonFrets() {time = TimeRange.FromStartAndDuration(TimeSpan.FromHours(+1), TimeSpan.Zero)}, null, default(bool));
 
 	// IFretsAndActions
     ////////////////////////////////////////////////////////////////////////////

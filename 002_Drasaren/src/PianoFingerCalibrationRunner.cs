@@ -68,7 +68,7 @@ public class PianoFingerCalibrationRunner : System.IDisposable
         {
             // The evaluated set shrinks as notes are played, so each note has to succeed only
             // once.
-            m_notesNotCalibratedYet.Remove(args.CalibrableNoteId);
+            m_notesNotCalibratedYet.Remove(args.evaluatorEventIndex);
             m_WEval.SetEvaluatedStrings(m_notesNotCalibratedYet.ToArray());
             m_client.NotePlayedCorrectly(midiNote);
         }

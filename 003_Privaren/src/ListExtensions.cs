@@ -8,6 +8,11 @@ public static class ListExtensions
         ExactOrPrevious,
         Exact,
         ExactOrNext,
+        // the names the time searches (TimedSearch) use
+        SearchAfter = ExactOrNext,
+        SearchBefore = ExactOrPrevious,
+        Floor = ExactOrNext,
+        Lower = ExactOrPrevious,
     }
 
     public static int? IndexFromSearchResultAndStrategy<T>(this IList<T> list,

@@ -5,5 +5,15 @@ public enum UserInputType
 {
     None,
     Audio,
-    MIDI
+    MIDI,
+    Mono, // monophonic pitch tracking of the audio input
+    Poly, // polyphonic (per string) salience analysis of the audio input
+    TapOnce, // a single tap on the screen
+    mic = Audio,
+    microphone = Audio,
+    PitchDetection = Audio,
+    midi = MIDI,
+    MidiDetection = MIDI,
+    NONE = None,
+    MICROPHONE = Audio
 }

@@ -127,7 +127,7 @@ public abstract class AbstractSubscriptionsMenuPage<T> : AnimatedMenuPage<T> whe
 
         private bool CanSkipDevMode()
         {
-                return PlatformDefines.Editor || OQDIbYB.DevelopmentMode;
+                return PlatformDefines.Editor || PrivarenSettings.DevelopmentMode;
         }
 
         protected virtual void SetupAdMode(bool isInAdMode)

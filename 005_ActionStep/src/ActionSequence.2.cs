@@ -4,7 +4,7 @@ using UnityEngine;
 public class ActionSequence {
     private System.Collections.Generic.List<ActionStep.TQcfdCe> steps;
     public ActionSequence(System.Collections.Generic.Dictionary<string, object> data) {
-        steps = ParseSteps(MBNPBZe.Get<System.Collections.Generic.List<object>>(data, "steps", false, (System.Collections.Generic.List<object>)null));
+        steps = ParseSteps(ConversionHelper.Get<System.Collections.Generic.List<object>>(data, "steps", false, (System.Collections.Generic.List<object>)null));
     }
     /// <summary>
     /// Each mapped type needs a public constructor taking one Dictionary&lt;string, object&gt;,
@@ -16,7 +16,7 @@ public class ActionSequence {
         // A null list throws here. Steps that fail to parse are dropped, so a step's position in
         // the result can be lower than in the source data.
         foreach (object item in data) {
-            ActionStep.TQcfdCe step = ParseStep(MBNPBZe.Get<System.Collections.Generic.Dictionary<string, object>>(item, false, (System.Collections.Generic.Dictionary<string, object>)null));
+            ActionStep.TQcfdCe step = ParseStep(ConversionHelper.Get<System.Collections.Generic.Dictionary<string, object>>(item, false, (System.Collections.Generic.Dictionary<string, object>)null));
             if (step != null) {
                 result.Add(step);
             }
@@ -28,7 +28,7 @@ public class ActionSequence {
         // e.g. {"waitTime": {...}}. Any later keys are ignored, and an empty object yields null.
         foreach (KeyValuePair<string, object> entry in data) {
             object[] args = new object[1] {
-                MBNPBZe.Get<System.Collections.Generic.Dictionary<string, object>>(entry.Value, false, (System.Collections.Generic.Dictionary<string, object>)null)
+                ConversionHelper.Get<System.Collections.Generic.Dictionary<string, object>>(entry.Value, false, (System.Collections.Generic.Dictionary<string, object>)null)
             };
             // An unknown key is logged and only that step is skipped, rather than failing the
             // whole sequence.

@@ -172,9 +172,9 @@ public class AdContent
 	/// </summary>
 	public IObservable<AdContent> DownloadContentAssets()
 	{
-		System.Uri audioUri = OQDIbYB.JaSUKGA(AudioURL);
-		System.Uri bgUri = OQDIbYB.JaSUKGA(BackgroundImageURL);
-		System.Uri iconUri = OQDIbYB.JaSUKGA(IconImageURL);
+		System.Uri audioUri = PrivarenSettings.JaSUKGA(AudioURL);
+		System.Uri bgUri = PrivarenSettings.JaSUKGA(BackgroundImageURL);
+		System.Uri iconUri = PrivarenSettings.JaSUKGA(IconImageURL);
 		IObservable<Texture2D> observable = (!(bgUri != null)) ? Observable.Return<Texture2D>((Texture2D)null) : HTTP.DownloadImage(bgUri, (System.Action<BestHTTP.HTTPRequest>)null);
 		IObservable<Texture2D> observable2 = (!(iconUri != null)) ? Observable.Return<Texture2D>((Texture2D)null) : HTTP.DownloadImage(iconUri, (System.Action<BestHTTP.HTTPRequest>)null);
 		IObservable<ByteResponse> source = (!(audioUri != null)) ? Observable.Return<ByteResponse>(new ByteResponse(null, -1)) : HTTP.RequestBytes(audioUri, BestHTTP.HTTPMethods.Get, (System.Action<BestHTTP.HTTPRequest>)null);
@@ -219,12 +219,12 @@ public class AdContent
 		foreach (string key in AdIdDict.Keys)
 		{
 			Dictionary<string, object> dict = AdIdDict[key] as Dictionary<string, object>;
-			string title = MBNPBZe.Get<string>(dict, "title", false, null);
-			string body = MBNPBZe.Get<string>(dict, "body", false, null);
-			string ogg = MBNPBZe.Get<string>(dict, "ogg", false, null);
-			string bgImageURL = MBNPBZe.Get<string>(dict, "bgImageURL", true, null);
-			string iconImageURL = MBNPBZe.Get<string>(dict, "iconImageURL", false, null);
-			bool teacherButton = MBNPBZe.Get<bool>(dict, "teacherButton", false, false);
+			string title = ConversionHelper.Get<string>(dict, "title", false, null);
+			string body = ConversionHelper.Get<string>(dict, "body", false, null);
+			string ogg = ConversionHelper.Get<string>(dict, "ogg", false, null);
+			string bgImageURL = ConversionHelper.Get<string>(dict, "bgImageURL", true, null);
+			string iconImageURL = ConversionHelper.Get<string>(dict, "iconImageURL", false, null);
+			bool teacherButton = ConversionHelper.Get<bool>(dict, "teacherButton", false, false);
 			AdContent item = new AdContent(key, title, body, ogg, bgImageURL, iconImageURL, teacherButton);
 			list.Add(item);
 		}

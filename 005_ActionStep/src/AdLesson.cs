@@ -74,7 +74,7 @@ public class AdLesson
                 // Example: 2.5 minutes becomes 150 seconds. In development mode every gap is
                 // forced to 20 seconds whatever the spec says.
                 secondsBetweenAds[k] = Convert.ToSingle(minutesBetweenAds[k]) * secondsPerMinute;
-                if (OQDIbYB.DevelopmentMode)
+                if (PrivarenSettings.DevelopmentMode)
                 {
                     secondsBetweenAds[k] = 20;
                 }
@@ -87,7 +87,7 @@ public class AdLesson
 
             // Fractional hours are allowed. Example: 0.5 gives a 30-minute wait.
             lesson.TimeUntilNextLesson = TimeSpan.FromHours(Convert.ToSingle(lessonSpec["hoursUntilNextLesson"], CultureInfo.InvariantCulture));
-            if (OQDIbYB.DevelopmentMode)
+            if (PrivarenSettings.DevelopmentMode)
             {
                 // Development mode replaces the spec value entirely.
                 lesson.TimeUntilNextLesson = GbGdSIf.TimeUntilNextLessonDevMode;

@@ -31,14 +31,14 @@ public class AdLessonsManager : MZRFdPf, IDisposable
         _loader = new AdDefinitionsLoader(OnAdDefinitionsLoaded);
         ProfileManager.OnProfileLoadedFirstTime += OnProfileChanged;
         ProfileManager.OnProfileUpdated += OnProfileChanged;
-        OQDIbYB.OnDevelopmentModeChanged += OnDevelopmentModeChanged;
+        PrivarenSettings.OnDevelopmentModeChanged += OnDevelopmentModeChanged;
     }
 
     public void Dispose()
     {
         ProfileManager.OnProfileLoadedFirstTime -= OnProfileChanged;
         ProfileManager.OnProfileUpdated -= OnProfileChanged;
-        OQDIbYB.OnDevelopmentModeChanged -= OnDevelopmentModeChanged;
+        PrivarenSettings.OnDevelopmentModeChanged -= OnDevelopmentModeChanged;
         if (AdsDefinitions != null)
         {
             AdsDefinitions.Dispose();
@@ -89,9 +89,9 @@ public class AdLessonsManager : MZRFdPf, IDisposable
             // Clamped into range. With 3 lessons, 5 becomes 2 and -1 becomes 0. The stored lesson
             // number only ever rises here.
             CurrentLessonIndex = Mathf.Clamp(lessonIndex, 0, AdsDefinitions.Lessons.Count - 1);
-            if (OQDIbYB.CurrentLessonNumber < CurrentLessonIndex)
+            if (PrivarenSettings.CurrentLessonNumber < CurrentLessonIndex)
             {
-                OQDIbYB.CurrentLessonNumber = CurrentLessonIndex;
+                PrivarenSettings.CurrentLessonNumber = CurrentLessonIndex;
             }
         }
     }
@@ -107,9 +107,9 @@ public class AdLessonsManager : MZRFdPf, IDisposable
             _notifications.UpdateCurrentLessonStartDay();
         }
         // Caps the stored number at int.MaxValue - 1, so the increment cannot overflow.
-        if (OQDIbYB.CurrentLessonNumber < 2147483646)
+        if (PrivarenSettings.CurrentLessonNumber < 2147483646)
         {
-            OQDIbYB.CurrentLessonNumber++;
+            PrivarenSettings.CurrentLessonNumber++;
         }
     }
 

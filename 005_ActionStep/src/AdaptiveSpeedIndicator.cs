@@ -62,7 +62,7 @@ public class AdaptiveSpeedIndicator : MonoBehaviour
     {
         foreach(var lickSliderIcon in LickSliderIcons)
         {
-            lickSliderIcon.color = ColorPalette.White;
+            lickSliderIcon.color = Colors.White;
         }
     }
 

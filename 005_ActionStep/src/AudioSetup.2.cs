@@ -272,7 +272,7 @@ public class AudioSetup : MonoBehaviour
 			disabledButton.emptyGraphic.enabled = false;
 			disabledButton.button.interactable = false;
 			disabledButton.image.enabled = false;
-			disabledButton.text.color = UIColors.Grey6;
+			disabledButton.text.color = Colors.Grey6;
 		}
 	}
 

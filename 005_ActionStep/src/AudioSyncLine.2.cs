@@ -53,10 +53,10 @@ public class AudioSyncLine : MonoBehaviour
     {
         AddEventTriggers();
         // The inactive color is the midpoint between Grey6 and White.
-        deactiveColor = Color.Lerp(ThemeColors.Grey6, ThemeColors.White, 0.50f);
-        selectableColor = ThemeColors.Orange;
-        movableColor = ThemeColors.Accent.Purple;
-        activeTextColor = ThemeColors.White;
+        deactiveColor = Color.Lerp(Colors.Grey6, Colors.White, 0.50f);
+        selectableColor = Colors.Orange;
+        movableColor = Colors.Badges.Purple;
+        activeTextColor = Colors.White;
         SetDeactiveColorsAndTexts();
     }
 

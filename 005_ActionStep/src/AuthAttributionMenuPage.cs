@@ -81,7 +81,7 @@ public class AuthAttributionMenuPage : SimpleMenuPage<AuthAttributionMenuPage>
 		int num = this.options.Count((OptionButton option) => option.Selected);
 		// Only the colour changes. OnContinuePressed separately ignores presses when nothing is
 		// selected.
-		ButtonAnimator.ChangeGraphicColor(this.ContinueButtonImage, (num != 0) ? UIColors.Green : UIColors.Grey6);
+		ButtonAnimator.ChangeGraphicColor(this.ContinueButtonImage, (num != 0) ? Colors.Green : Colors.Grey6);
 	}
 
 	public void OnContinuePressed()

@@ -178,10 +178,10 @@ public class BackgroundManager : SingletonBehaviour<BackgroundManager>
 		// Only the noise texture and colors are set. The shader property names must match the
 		// materials' shader.
 		mat.SetTexture("_NoiseTex", noiseBackground);
-		mat.SetColor("_BaseColor", isGreen ? UIColors.Green : UIColors.Grey1);
+		mat.SetColor("_BaseColor", isGreen ? Colors.Green : Colors.Grey1);
 
 		// The cast gives both branches of the conditional the type Color.
-		mat.SetColor("_Color", isGreen ? GreenImageColor : (Color)UIColors.Grey4);
+		mat.SetColor("_Color", isGreen ? GreenImageColor : (Color)Colors.Grey4);
 		mat.SetColor("_NoiseColor", isGreen ? GreenNoiseColor : NoiseColor);
 	}
 }

@@ -18,7 +18,7 @@ public class BeatGridLine : MonoBehaviour
 	{
 		var meshRenderer = backgroundBlock.GetComponent<MeshRenderer>();
 		var texture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
-		texture.SetPixel(0, 0, AppColors.NonTransparentGridBlock);
+		texture.SetPixel(0, 0, Colors.Gameplay.NonTransparentGridBlock);
 		texture.Apply();
 		// Reading material gives this renderer its own copy, so the 1x1 flat-colour texture only
 		// affects this block.

@@ -306,7 +306,7 @@ public class BreakOutMenuPage : VoiceMinigame<BreakOutMenuPage>, IHaveGuide
     public void ToggleMagneticMovement()
     {
         Paddle.MagneticMovement = !Paddle.MagneticMovement;
-        MagnetButton.color = Paddle.MagneticMovement ? ColorPalette.Green : ColorPalette.Grey6;
+        MagnetButton.color = Paddle.MagneticMovement ? Colors.Green : Colors.Grey6;
     }
 
     private void BeginStartSequence()

@@ -25,7 +25,7 @@ public class CalibrationMaximumMeasurement : InputCalibration
 
 	private Vector2 scaleRange;
 
-	private Color currentColor = ThemeColors.Green;
+	private Color currentColor = Colors.Green;
 
 	private Color targetColor;
 
@@ -121,22 +121,22 @@ public class CalibrationMaximumMeasurement : InputCalibration
 		if (inputMaximumMeasurementProgress < measurementProgressRanges[1])
 		{
 			message = ((ProfileManager.CurrentInstrument == Instrument.BASS) ? "Pluck!" : "Strum!");
-			currentColor = ThemeColors.Green;
-			targetColor = ThemeColors.Green;
+			currentColor = Colors.Green;
+			targetColor = Colors.Green;
 		}
 		else if (inputMaximumMeasurementProgress >= measurementProgressRanges[1] && inputMaximumMeasurementProgress < measurementProgressRanges[2])
 		{
 			message = "Keep going!";
 			scaleRange = new Vector2(measurementProgressRanges[1], measurementProgressRanges[2]);
-			currentColor = ThemeColors.Green;
-			targetColor = ThemeColors.Orange;
+			currentColor = Colors.Green;
+			targetColor = Colors.Orange;
 		}
 		else if (inputMaximumMeasurementProgress >= measurementProgressRanges[2] && inputMaximumMeasurementProgress <= measurementProgressRanges[3])
 		{
 			message = "Yeah!";
 			scaleRange = new Vector2(measurementProgressRanges[2], measurementProgressRanges[3]);
-			currentColor = ThemeColors.Orange;
-			targetColor = ThemeColors.Red;
+			currentColor = Colors.Orange;
+			targetColor = Colors.Red;
 			// Wiggle strength is not lowered if progress falls back, until the next OnEnable.
 			wigglePositionDelta = 10f;
 		}
@@ -144,8 +144,8 @@ public class CalibrationMaximumMeasurement : InputCalibration
 		{
 			message = "Perfect!";
 			scaleRange = new Vector2(measurementProgressRanges[3], measurementProgressRanges[4]);
-			currentColor = ThemeColors.Red;
-			targetColor = ThemeColors.Red;
+			currentColor = Colors.Red;
+			targetColor = Colors.Red;
 			wigglePositionDelta = 15f;
 		}
 		else

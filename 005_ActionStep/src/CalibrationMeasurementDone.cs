@@ -18,7 +18,7 @@ public class CalibrationMeasurementDone : InputCalibration
 		ApplyInputLevels();
 
 		SetInstructionText(InstructionMessage, ProfileManager.CurrentInstrument + " calibrated!", Color.white, 0f, -140f, 55);
-		WaitingCircle.GetComponent<UnityEngine.UI.Image>().color = UIColors.Green;
+		WaitingCircle.GetComponent<UnityEngine.UI.Image>().color = Colors.Green;
 
 		ShowGameObject(WaitingCircle);
 		ShowGameObject(WaitingCircleCheckmark);

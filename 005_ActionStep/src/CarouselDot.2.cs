@@ -24,7 +24,7 @@ public class CarouselDot : Button
     /// </summary>
     public void SetCurrent(bool isCurrent)
     {
-        targetGraphic.color = isCurrent ? ZINHETB.Green : ZINHETB.Grey5;
+        targetGraphic.color = isCurrent ? Colors.Green : Colors.Grey5;
         interactable = !isCurrent;
         buttonAnimator.enabled = !isCurrent;
 

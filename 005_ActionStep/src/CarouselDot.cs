@@ -20,7 +20,7 @@ public class CarouselDot : Button
     /// </summary>
     public void SetCurrent(bool current)
     {
-        targetGraphic.color = current ? ZINHETB.Green : ZINHETB.Grey5;
+        targetGraphic.color = current ? Colors.Green : Colors.Grey5;
         interactable = !current;
         buttonAnimator.enabled = !current;
         transform.localScale = current ? buttonAnimator.hoverScale : Vector3.one;

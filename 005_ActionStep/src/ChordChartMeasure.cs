@@ -25,7 +25,7 @@ public class ChordChartMeasure : MonoBehaviour
             var lastItem = i > 0 ? chords[i - 1] : null;
 
             var chordName = string.Empty;
-            var color = ColorPalette.Grey5;
+            var color = Colors.Grey5;
             var showText = false;
 
             if (chordItem != null)

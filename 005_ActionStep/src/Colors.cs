@@ -17,6 +17,7 @@ public static class Colors
     public static readonly Color32 Grey6 = new Color32(84, 89, 97, 255);
     public static readonly Color32 Grey7 = new Color32(228, 233, 245, 255);
     public static readonly Color32 White = new Color32(255, 255, 255, 255);
+    public static readonly Color32 Clear = new Color32(0, 0, 0, 0);
 
     public static readonly Color32 Green = new Color32(111, 193, 62, 255);
     public static readonly Color32 Orange = new Color32(244, 150, 78, 255);

@@ -51,7 +51,7 @@ public static class Constants
 
     private static bool IsSingingTutorialOnImprovedRangeMethod()
     {
-        var calibrationPending = !OQDIbYB.IsFirstVoiceCalibrationDone;
+        var calibrationPending = !PrivarenSettings.IsFirstVoiceCalibrationDone;
         return calibrationPending && ProfileManager.CurrentInstrument == Instrument.Singing;
     }
 }

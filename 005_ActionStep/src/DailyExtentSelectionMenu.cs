@@ -71,7 +71,7 @@ public class DailyExtentSelectionMenu : DailyLessonChoiceMenu<DailyLessonExtent,
     private const string Headline = "How much time do you have today?";
     public override void Initialize()
     {
-        if (OQDIbYB.DevelopmentMode)
+        if (PrivarenSettings.DevelopmentMode)
         {
             // The one-minute tester option goes first, ahead of the regular catalogue.
             var options = new List<DailyLessonExtent> { new DailyLessonExtent(1, "Tester", false) };

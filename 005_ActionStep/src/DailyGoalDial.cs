@@ -61,19 +61,19 @@ public class DailyGoalDial : MonoBehaviour
 
         if (count > 0)
         {
-            Color color = UIColors.Green;
+            Color color = Colors.Green;
             CountLabel.color = color;
             BoldCircle.color = color;
             Knob.color = color;
-            outline.color = SmallSize ? UIColors.Grey5 : UIColors.Grey2;
-            knobIcon.color = UIColors.Grey2;
+            outline.color = SmallSize ? Colors.Grey5 : Colors.Grey2;
+            knobIcon.color = Colors.Grey2;
         }
         else
         {
-            Knob.color = SmallSize ? UIColors.Grey5 : UIColors.Grey2;
-            outline.color = SmallSize ? UIColors.Grey5 : UIColors.Grey2;
-            knobIcon.color = SmallSize ? UIColors.Grey2 : UIColors.White;            
-            CountLabel.color = UIColors.White;
+            Knob.color = SmallSize ? Colors.Grey5 : Colors.Grey2;
+            outline.color = SmallSize ? Colors.Grey5 : Colors.Grey2;
+            knobIcon.color = SmallSize ? Colors.Grey2 : Colors.White;            
+            CountLabel.color = Colors.White;
         }
 
         // Check how many more times goal has been reached

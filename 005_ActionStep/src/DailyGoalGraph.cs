@@ -83,7 +83,7 @@ public class DailyGoalGraph : BarGraphView<DailyGoalBar, DailyGoalLabel> {
 			graphLine.Label.BaBGbJA(1.0f / createdLines);
 
 			if (i == 1) {
-				graphLine.Label.color = ColorPalette.Green;
+				graphLine.Label.color = Colors.Green;
 			}
 		}
 	}

@@ -12,6 +12,6 @@ public class DailyGoalLabel : BarGraphLabel {
 	public void ShowHighlight (bool show) {
 		// The highlighted day uses the bold font and green; all others revert to normal and grey.
 		labelText.font = show ? boldFont : normalFont;
-		labelText.color = show ? ColorPalette.Green : ColorPalette.Grey6;
+		labelText.color = show ? Colors.Green : Colors.Grey6;
 	}
 }

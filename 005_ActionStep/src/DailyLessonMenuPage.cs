@@ -70,10 +70,10 @@ public class DailyLessonMenuPage : SimpleMenuPage<DailyLessonMenuPage>
             case DailyLessonState.Summary:
             case DailyLessonState.Rating:
             case DailyLessonState.ReminderScheduling:
-                return ColorPalette.Accent.Gold;
+                return Colors.Badges.Gold;
 
             default:
-                return ColorPalette.Green;
+                return Colors.Green;
         }
     }
 

@@ -16,6 +16,6 @@ public class DailyLessonRatingMenu : DailyLessonMenu
         base.Initialize();
 
         InstantiateAndPrepare(gameObject, RatingFormPrefab)
-            .Initialize(Blueprint, Instance.ActionButton, null, ZINHETB.WRRYUMA.Gold, ZINHETB.WRRYUMA.Gold, false);
+            .Initialize(Blueprint, Instance.ActionButton, null, Colors.Badges.Gold, Colors.Badges.Gold, false);
     }
 }

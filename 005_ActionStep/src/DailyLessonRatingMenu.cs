@@ -14,6 +14,6 @@ public class DailyLessonRatingMenu : DailyLessonMenu
 
 		var ratingForm = ObjectEx.InstantiateAndPrepare(gameObject, RatingFormPrefab);
 
-		ratingForm.Initialize(DailyLessonManager.Blueprint, MenuPage<DailyLessonMenuPage>.Instance.ActionButton, null, UIColors.Palette.Gold, UIColors.Palette.Gold, false, false);
+		ratingForm.Initialize(DailyLessonManager.Blueprint, MenuPage<DailyLessonMenuPage>.Instance.ActionButton, null, Colors.Badges.Gold, Colors.Badges.Gold, false, false);
 	}
 }

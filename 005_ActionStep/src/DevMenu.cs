@@ -56,8 +56,8 @@ using Zenject;
 
 			// Set again every frame, so these two buttons stay hidden in perfect-score cheat mode
 			// even after ToggleContent shows them.
-			showMenuButton.SetActive(!OQDIbYB.CheatModeWithPerfectScores);
-			variablesButton.SetActive(!OQDIbYB.CheatModeWithPerfectScores);
+			showMenuButton.SetActive(!PrivarenSettings.CheatModeWithPerfectScores);
+			variablesButton.SetActive(!PrivarenSettings.CheatModeWithPerfectScores);
 		}
 		
 		public void CloseMenu() {

@@ -8,10 +8,10 @@ public class DevMenuToggler2D : HiddenDevToggler {
 	public static void ToggleDevMenu()
 	{
 		// Flips development mode. Turning it on shows the dev menu; turning it off hides it.
-		OQDIbYB.DevelopmentMode = !OQDIbYB.DevelopmentMode;
+		PrivarenSettings.DevelopmentMode = !PrivarenSettings.DevelopmentMode;
 		
 		//handle device debugging
-		if (OQDIbYB.DevelopmentMode) {
+		if (PrivarenSettings.DevelopmentMode) {
 			JIYFZDe.IBGaQeA("Dev Mode Enabled", null, true, true);
 			SimpleMenuPage<DevMenu>.Show();
 		} else {

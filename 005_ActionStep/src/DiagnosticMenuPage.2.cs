@@ -77,8 +77,8 @@ public class DiagnosticMenuPage : AnimatedMenuPage<DiagnosticMenuPage>
         ContinueButton.gameObject.SetActive(false);
         Step1Icon.gameObject.SetActive(false);
         Step2Icon.gameObject.SetActive(false);
-        Step1Line.color = ZINHETB.Grey5;
-        Step2Line.color = ZINHETB.Grey5;
+        Step1Line.color = Colors.Grey5;
+        Step2Line.color = Colors.Grey5;
         // Fail tints the icon red, so the colour is restored before a new run.
         Step1Icon.color = Color.white;
         Step2Icon.color = Color.white;
@@ -139,7 +139,7 @@ public class DiagnosticMenuPage : AnimatedMenuPage<DiagnosticMenuPage>
         var image2 = step == DiagnosticStep.Internet ? Step1Line : Step2Line;
         image.sprite = OkIcon;
         image.gameObject.SetActive(true);
-        image2.color = ZINHETB.Green;
+        image2.color = Colors.Green;
         // A passed internet step chains straight into the service check. Only the second step
         // shows the final result.
         if (step == DiagnosticStep.Internet)
@@ -181,9 +181,9 @@ public class DiagnosticMenuPage : AnimatedMenuPage<DiagnosticMenuPage>
         var image2 = step == DiagnosticStep.Internet ? Step1Line : Step2Line;
         string message = step == DiagnosticStep.Internet ? InternetFail : YsFail;
         image.sprite = ErrorIcon;
-        image.color = ZINHETB.Red;
+        image.color = Colors.Red;
         image.gameObject.SetActive(true);
-        image2.color = ZINHETB.Red;
+        image2.color = Colors.Red;
         SetUI(message, false);
     }
 

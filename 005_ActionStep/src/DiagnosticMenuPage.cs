@@ -91,8 +91,8 @@ public class DiagnosticMenuPage : AnimatedMenuPage<DiagnosticMenuPage> {
 		Step1Icon.gameObject.SetActive(false);
 		Step2Icon.gameObject.SetActive(false);
 
-		Step1Line.color = ZINHETB.Grey5;
-		Step2Line.color = ZINHETB.Grey5;
+		Step1Line.color = Colors.Grey5;
+		Step2Line.color = Colors.Grey5;
 		Step1Icon.color = Color.white;
 		Step2Icon.color = Color.white;
 	}
@@ -152,7 +152,7 @@ public class DiagnosticMenuPage : AnimatedMenuPage<DiagnosticMenuPage> {
 
 		icon.sprite = OkIcon;
 		icon.gameObject.SetActive(true);
-		line.color = ZINHETB.Green;
+		line.color = Colors.Green;
 
 		if (service == Services.Internet) {
 			CheckPrivarenStatus();
@@ -198,10 +198,10 @@ public class DiagnosticMenuPage : AnimatedMenuPage<DiagnosticMenuPage> {
 		string message = (service == Services.Internet) ? InternetFail : YsFail;
 
 		icon.sprite = ErrorIcon;
-		icon.color = ZINHETB.Red;
+		icon.color = Colors.Red;
 		icon.gameObject.SetActive(true);
 
-		line.color = ZINHETB.Red;
+		line.color = Colors.Red;
 
 		SetUI(message, false);
 	}

@@ -94,7 +94,7 @@ public static class ExerciseDataFetcher {
     /// </summary>
     private static Uri GetExerciseUrl(TWbWBff exercise) {
         Uri result;
-        var url = Privaren.Networking.UrlBuilder.FromFormatWithBaseUrl(OQDIbYB.ApiAddress,
+        var url = Privaren.Networking.UrlBuilder.FromFormatWithBaseUrl(PrivarenSettings.ApiAddress,
                                                "/songs/{0}/{1}",
                                                exercise.EFType.ToString().ToLower(),
                                                GetSongId(exercise));

@@ -166,7 +166,7 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
       var rect = GetTemporalPosition(exerciseEvent.Time.Start, exerciseEvent.Time.End, range, texture.width);
       float firstPosition = verticalPosition(exercise, exerciseEvent, firstString);
       float lastPosition = verticalPosition(exercise, exerciseEvent, lastString);
-      if (OQDIbYB.MirroredMode)
+      if (PrivarenSettings.MirroredMode)
       {
         // Moves the bar down so its bottom sits at row 1, keeping its height.
         float offset = lastPosition - 1;
@@ -187,7 +187,7 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
           continue;
         var rect = GetTemporalPosition(exerciseEvent.Time.Start, exerciseEvent.Time.Start + exerciseEvent.DurationsPerNote[stringIndex], range, texture.width);
         //Reverse draw order if mirrored
-        if (!OQDIbYB.MirroredMode)
+        if (!PrivarenSettings.MirroredMode)
           rect.y = verticalPosition(exercise, exerciseEvent, stringIndex);
         else
           rect.y = verticalPosition(exercise, exerciseEvent, ProfileManager.CurrentInstrument.GetStringCount() - 1 - stringIndex);

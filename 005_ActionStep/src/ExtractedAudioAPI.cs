@@ -9,7 +9,7 @@ public static class ExtractedAudioAPI {
 	/// The video id is appended to the path as is.
 	/// </summary>
 	public static UniRx.IObservable<ObjectResponse<RfXaSSB>> GetYoutubeAudioData(string videoId) {
-		UrlBuilder builder = new UrlBuilder(OQDIbYB.ApiAddress, "/extracted_audio_data/youtube/" + videoId);
+		UrlBuilder builder = new UrlBuilder(PrivarenSettings.ApiAddress, "/extracted_audio_data/youtube/" + videoId);
 		return HTTP.RequestJson<RfXaSSB>(builder);
 	}
 }

@@ -238,7 +238,7 @@ public class FXQSCCf
 		this.StartUpMission = null;
 		try
 		{
-			this.StartUpMission = DBWBAAA.BHaRYHB(this.Missions, this, MBNPBZe.Get<Dictionary<string, object>>(data, "missions", false, null));
+			this.StartUpMission = DBWBAAA.BHaRYHB(this.Missions, this, ConversionHelper.Get<Dictionary<string, object>>(data, "missions", false, null));
 		}
 		catch (Exception ex)
 		{

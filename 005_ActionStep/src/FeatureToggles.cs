@@ -78,7 +78,7 @@ public static class FeatureToggles
     {
         // Cleared first so that keys from an earlier load don't survive a new list.
         FeatureToggles.Reset();
-        List<object> entries = MBNPBZe.Get<List<object>>(toggledFeaturesValue, true, default(List<object>));
+        List<object> entries = ConversionHelper.Get<List<object>>(toggledFeaturesValue, true, default(List<object>));
         if (entries == null)
         {
             return;
@@ -88,7 +88,7 @@ public static class FeatureToggles
         {
             // Entries that come back null are skipped; keys with no matching Feature are still
             // stored.
-            string featureKey = MBNPBZe.Get<string>(entry, true, default(string));
+            string featureKey = ConversionHelper.Get<string>(entry, true, default(string));
             if (featureKey == null)
             {
                 continue;

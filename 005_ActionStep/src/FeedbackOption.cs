@@ -23,7 +23,7 @@ public class FeedbackOption : OptionButton
 
 	public void Initialize(FeedbackOption.Reason key, string label)
 	{
-		this.Initialize(key, label, ZINHETB.Green);
+		this.Initialize(key, label, Colors.Green);
 	}
 
 	public void Initialize(FeedbackOption.Reason key, string label, Color color)

@@ -82,7 +82,7 @@ public class FreeTrialMenuPage : AbstractSubscriptionsMenuPage<FreeTrialMenuPage
     protected override void SetupAdMode(bool inAdMode)
     {
         base.SetupAdMode(inAdMode);
-        TitleLabel.color = inAdMode ? ZINHETB.White : ZINHETB.Green;
+        TitleLabel.color = inAdMode ? Colors.White : Colors.Green;
     }
 
     protected override void Populate()

@@ -216,7 +216,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 			{
 				eAVYUHf.feBdeBf(mission);
 			}
-			OQDIbYB.LastMissionClicked = mission.Id;
+			PrivarenSettings.LastMissionClicked = mission.Id;
 		}
 		missionProperty.Value = mission;
 
@@ -307,10 +307,10 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	{
 		LeftLockedText.gameObject.SetActive(false);
 
-		GoldTitleMedal.color = ZINHETB.White;
-		LeftMenuHeader.color = ZINHETB.White;
-		LeftMenuDescription.color = ZINHETB.White;
-		ProgressSliderFiller.color = ZINHETB.Green;
+		GoldTitleMedal.color = Colors.White;
+		LeftMenuHeader.color = Colors.White;
+		LeftMenuDescription.color = Colors.White;
+		ProgressSliderFiller.color = Colors.Green;
 
 		InitialTimeEstimate();
 
@@ -450,10 +450,10 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	private void ShowUnlockedUI() {
 		LeftLockedText.gameObject.SetActive(false);
 
-		GoldTitleMedal.color = ZINHETB.White;
-		LeftMenuHeader.color = ZINHETB.White;
-		LeftMenuDescription.color = ZINHETB.White;
-		ProgressSliderFiller.color = ZINHETB.Green;
+		GoldTitleMedal.color = Colors.White;
+		LeftMenuHeader.color = Colors.White;
+		LeftMenuDescription.color = Colors.White;
+		ProgressSliderFiller.color = Colors.Green;
 
 		LeftMenuDescription.text = Mission.Description;
 		LeftMenuHeader.text = Mission.Title.ToUpper();
@@ -479,9 +479,9 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		LeftMenuDescription.text = Mission.Description;
 
 		GoldTitleMedal.sprite = Lock;
-		GoldTitleMedal.color = ZINHETB.WRRYUMA.Locked;
-		LeftMenuHeader.color = ZINHETB.WRRYUMA.Locked;
-		LeftMenuDescription.color = ZINHETB.WRRYUMA.Locked;
+		GoldTitleMedal.color = Colors.Badges.Locked;
+		LeftMenuHeader.color = Colors.Badges.Locked;
+		LeftMenuDescription.color = Colors.Badges.Locked;
 
 		// Use the result of MZbGYJB, or the parent mission when that result is null.
 		DBWBAAA previousMission = Mission.MZbGYJB() ?? Mission.ParentMission;
@@ -540,15 +540,15 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 
 		PlayButton.gameObject.SetActive(false);
 		LeftMenuHeader.text = Mission.Title.ToUpper();
-		ProgressSliderFiller.color = ZINHETB.WRRYUMA.Gold;
+		ProgressSliderFiller.color = Colors.Badges.Gold;
 
 		float goldProgress = GetGoldProgress();
 		if (goldProgress < 1f)
 		{
 			GoldTitleMedal.gameObject.SetActive(false);
 
-			LeftMenuDescription.color = ZINHETB.White;
-			LeftMenuHeader.color = ZINHETB.White;
+			LeftMenuDescription.color = Colors.White;
+			LeftMenuHeader.color = Colors.White;
 			LeftMenuDescription.text = "Good job!\n\nYou have completed this mission. It’s time to improve your scores. Can you get all the gold stars?";
 
 			HintText.text = "Collect missing stars";
@@ -557,8 +557,8 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		{
 			GoldTitleMedal.sprite = GoldMedal;
 			GoldTitleMedal.gameObject.SetActive(true);
-			LeftMenuDescription.color = ZINHETB.WRRYUMA.Gold;
-			LeftMenuHeader.color = ZINHETB.WRRYUMA.Gold;
+			LeftMenuDescription.color = Colors.Badges.Gold;
+			LeftMenuHeader.color = Colors.Badges.Gold;
 
 			HintText.text = "Select a task to play";
 			CompleteMissionEmitter.gameObject.SetActive(true);
@@ -593,8 +593,8 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		for (int i = 0; i < Mission.Learnings.Count; i++)
 		{
 			MissionEndMenuPageItem missionEndMenuPageItem = FRAUXFB.InstantiateAndPrepare(LearningsContainer, LearningPrefab);
-			missionEndMenuPageItem.ImageBackground.color = isGold ? ZINHETB.WRRYUMA.Gold : ZINHETB.Green;
-			missionEndMenuPageItem.TextLabel.color = isGold ? ZINHETB.WRRYUMA.Gold : ZINHETB.White;
+			missionEndMenuPageItem.ImageBackground.color = isGold ? Colors.Badges.Gold : Colors.Green;
+			missionEndMenuPageItem.TextLabel.color = isGold ? Colors.Badges.Gold : Colors.White;
 			missionEndMenuPageItem.TextLabel.text = Mission.Learnings[i];
 			learningsList.Add(missionEndMenuPageItem);
 		}
@@ -635,17 +635,17 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 
 	private Color GetBackgroundColor() {
 		if (Mission.IsLocked) {
-			return ZINHETB.Grey4;
+			return Colors.Grey4;
 		}
 
 		Color target;
 		float rate;
 		if (menuState == GuidedMissionMenuState.PostFinishMenu) {
-			target = ZINHETB.WRRYUMA.Gold;
+			target = Colors.Badges.Gold;
 			rate = GetGoldProgress();
 		}
 		else {
-			target = ZINHETB.Green;
+			target = Colors.Green;
 			rate = Mission.CompletionRate;
 		}
 

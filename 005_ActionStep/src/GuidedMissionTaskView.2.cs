@@ -120,7 +120,7 @@ public class GuidedMissionTaskView : MonoBehaviour
         if (Task.Stars >= 3)
         {
             // Three stars give silver and four or more give gold. Under three, the star is hidden.
-            Star.color = Task.Stars == 3 ? ZINHETB.WRRYUMA.Silver : ZINHETB.WRRYUMA.Gold;
+            Star.color = Task.Stars == 3 ? Colors.Badges.Silver : Colors.Badges.Gold;
         }
 
         var songTask = Task as UeEXJCf;
@@ -171,7 +171,7 @@ public class GuidedMissionTaskView : MonoBehaviour
     public void OnClicked()
     {
         // Development mode lets locked tasks be played.
-        if (Task.IsLocked && !OQDIbYB.DevelopmentMode)
+        if (Task.IsLocked && !PrivarenSettings.DevelopmentMode)
         {
             fJCRaeA.AYKfAcA(fJCRaeA.baeQcUf.BUTTON_CLICK_NOT_AVAILABLE);
             return;

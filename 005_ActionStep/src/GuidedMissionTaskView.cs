@@ -110,7 +110,7 @@ public class GuidedMissionTaskView : MonoBehaviour
         canAnimateStar = !Star.gameObject.activeSelf;
 
         if (Task.Stars >= 3)
-            Star.color = Task.Stars == 3 ? ZINHETB.WRRYUMA.Silver : ZINHETB.WRRYUMA.Gold;
+            Star.color = Task.Stars == 3 ? Colors.Badges.Silver : Colors.Badges.Gold;
 
         fNVXEbf songTask = Task as fNVXEbf;
 
@@ -158,15 +158,15 @@ public class GuidedMissionTaskView : MonoBehaviour
 
     protected virtual void SetLocked()
     {
-        Title.color = Task.IsLocked ? ZINHETB.WRRYUMA.Locked : ZINHETB.White;
-        Icon.color = Task.IsLocked ? ZINHETB.WRRYUMA.Locked : ZINHETB.White;
-        FavoriteIcon.color = Task.IsLocked ? ZINHETB.WRRYUMA.Locked : ZINHETB.White;
+        Title.color = Task.IsLocked ? Colors.Badges.Locked : Colors.White;
+        Icon.color = Task.IsLocked ? Colors.Badges.Locked : Colors.White;
+        FavoriteIcon.color = Task.IsLocked ? Colors.Badges.Locked : Colors.White;
     }
 
     public void OnClicked()
     {
         // In development mode, locked tasks can still be started.
-        if (Task.IsLocked && !OQDIbYB.DevelopmentMode)
+        if (Task.IsLocked && !PrivarenSettings.DevelopmentMode)
         {
             fJCRaeA.AYKfAcA(fJCRaeA.baeQcUf.BUTTON_CLICK_NOT_AVAILABLE);
             return;

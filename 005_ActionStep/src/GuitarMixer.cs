@@ -69,7 +69,7 @@ public class GuitarMixer : MixerBase
 
         if (MixerConfiguration.Muted.Value)
         {
-            ColorizeControls(AppColors.Red);
+            ColorizeControls(Colors.Red);
         }
 
         if (MixerConfiguration.GuitarEffectsEnabled && !MixerConfiguration.InputCalibrated)
@@ -87,7 +87,7 @@ public class GuitarMixer : MixerBase
         // OnSliderChanged.
         MixerConfiguration.Muted.Subscribe(value =>
         {
-            if (value) ColorizeControls(AppColors.Red);
+            if (value) ColorizeControls(Colors.Red);
         }).AddTo(this);
 
         AdvancedOptionsButton.gameObject.SetActive(DebugMode);

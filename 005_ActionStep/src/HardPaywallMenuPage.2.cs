@@ -43,7 +43,7 @@ public class HardPaywallMenuPage : AnimatedMenuPage<HardPaywallMenuPage>
                 return false;
             }
 
-            if (OQDIbYB.CurrentLessonNumber > MaxLessonNumber)
+            if (PrivarenSettings.CurrentLessonNumber > MaxLessonNumber)
             {
                 return false;
             }

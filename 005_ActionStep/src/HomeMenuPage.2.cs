@@ -102,14 +102,14 @@ public class HomeMenuPage : TopMenuPage<HomeMenuPage>
         switch(model)
         {
         case DYfTQWf.Completed:
-            return ZINHETB.WRRYUMA.Gold;
+            return Colors.Badges.Gold;
         }
-        return ZINHETB.Green;
+        return Colors.Green;
     }
 
     private void Start()
     {
-        CoverImage.Populate(OQDIbYB.CloudFrontBaseUrl + "/home/cover_test.jpg");
+        CoverImage.Populate(PrivarenSettings.CloudFrontBaseUrl + "/home/cover_test.jpg");
 
         // Refresh runs only when the status actually changes.
         dNAJaNA.StatusCode

@@ -134,9 +134,9 @@ public class HomeMenuPage : TopMenuPage<HomeMenuPage>
 	{
 		if (status != UserLesson.Status.Completed)
 		{
-			return ThemeColors.Green;
+			return Colors.Green;
 		}
-		return ThemeColors.Highlight.Gold;
+		return Colors.Badges.Gold;
 	}
 
 	private void Start()

@@ -10,7 +10,7 @@ public static class InAppBrowserLauncher
             return;
         }
 
-        InAppBrowserLauncher.Open(url, ZINHETB.Grey1, ZINHETB.Green);
+        InAppBrowserLauncher.Open(url, Colors.Grey1, Colors.Green);
     }
 
     public static void Open(string url, Color toolbarColor, Color accentColor)

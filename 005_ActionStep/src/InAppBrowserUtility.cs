@@ -23,7 +23,7 @@ public static class InAppBrowserUtility
 
     public static void Open(string url)
     {
-        Open(url, UIColors.Grey1, UIColors.Green);
+        Open(url, Colors.Grey1, Colors.Green);
     }
 
     public static void Open(string url, Color backgroundColor, Color barColor)

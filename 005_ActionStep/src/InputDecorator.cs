@@ -32,7 +32,7 @@ public class InputDecorator : MonoBehaviour
                 Border.color = defaultColors[1];
                 break;
             case DecorationStyle.Error:
-                Border.color = ZINHETB.Red;
+                Border.color = Colors.Red;
                 break;
         }
         Style = style;

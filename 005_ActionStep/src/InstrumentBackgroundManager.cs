@@ -188,8 +188,8 @@ public class InstrumentBackgroundManager: System.IDisposable
         var material = green ? GreenBackground : BlackBackground;
 
         material.SetTexture("_NoiseTex", noiseTexture);
-        material.SetColor("_BaseColor", green ? UIColors.Green : UIColors.Grey1);
-        material.SetColor("_Color", green ? GreenTintColor : (Color)UIColors.Grey4);
+        material.SetColor("_BaseColor", green ? Colors.Green : Colors.Grey1);
+        material.SetColor("_Color", green ? GreenTintColor : (Color)Colors.Grey4);
         material.SetColor("_NoiseColor", green ? GreenNoiseColor : BlackNoiseColor);
     }
 }

@@ -52,7 +52,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, eHGUSLe, aQDMHRf,
 
         // React to profile updates. Expect the profile to be ready when we are constructed.
         UFDFAKf.OnProfileUpdated += OnProfileUpdated;
-        OQDIbYB.OnDevelopmentModeChanged += OnDevelopmentModeChanged;
+        PrivarenSettings.OnDevelopmentModeChanged += OnDevelopmentModeChanged;
 
         // True whenever the instrument is NoInstrument, whatever noFeedbackToUser holds. Value
         // stays false until both sources have emitted. DistinctUntilChanged makes
@@ -96,7 +96,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, eHGUSLe, aQDMHRf,
 
         // Development mode only shortens the wait, to at most 120 seconds. A saved wait of 3600 s
         // becomes 120 s; a wait of 60 s stays 60 s.
-        if (OQDIbYB.DevelopmentMode && this.SecondsUntilNextLessonAvailable > LessonAdSystem.TimeUntilNextLessonDevMode.TotalSeconds)
+        if (PrivarenSettings.DevelopmentMode && this.SecondsUntilNextLessonAvailable > LessonAdSystem.TimeUntilNextLessonDevMode.TotalSeconds)
         {
             this.NextLessonAvailableUTC = YIAGfMe.LSKHAeA().Add(LessonAdSystem.TimeUntilNextLessonDevMode);
             this.UpdateTimeToNextLesson();
@@ -178,7 +178,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, eHGUSLe, aQDMHRf,
 
         // Static events keep this instance reachable until these handlers are removed.
         UFDFAKf.OnProfileUpdated -= this.OnProfileUpdated;
-        OQDIbYB.OnDevelopmentModeChanged -= this.OnDevelopmentModeChanged;
+        PrivarenSettings.OnDevelopmentModeChanged -= this.OnDevelopmentModeChanged;
     }
 
     /// <summary>

@@ -28,7 +28,7 @@ public class LessonAdsModel : MZRFdPf, System.IDisposable
         adsContext = new CUcTORe(true, false);
         UFDFAKf.OnProfileLoadedFirstTime += OnProfileChanged;
         UFDFAKf.OnProfileUpdated += OnProfileChanged;
-        OQDIbYB.OnDevelopmentModeChanged += OnDevelopmentModeChanged;
+        PrivarenSettings.OnDevelopmentModeChanged += OnDevelopmentModeChanged;
     }
 
     public RLYaNTA AdsDefinitions
@@ -55,7 +55,7 @@ public class LessonAdsModel : MZRFdPf, System.IDisposable
     {
         UFDFAKf.OnProfileLoadedFirstTime -= new UFDFAKf.GaIZFVA<bSGBNZf>(this.OnProfileChanged);
         UFDFAKf.OnProfileUpdated -= new UFDFAKf.GaIZFVA<bSGBNZf>(this.OnProfileChanged);
-        OQDIbYB.OnDevelopmentModeChanged -= new System.Action<bool>(this.OnDevelopmentModeChanged);
+        PrivarenSettings.OnDevelopmentModeChanged -= new System.Action<bool>(this.OnDevelopmentModeChanged);
         if (this.AdsDefinitions != null)
         {
             this.AdsDefinitions.Dispose();
@@ -105,9 +105,9 @@ public class LessonAdsModel : MZRFdPf, System.IDisposable
         // The index is clamped to the lesson range, e.g. with 5 lessons, 7 becomes 4 and -1
         // becomes 0. CurrentLessonNumber is only ever raised here, never lowered.
         this.CurrentLessonIndex = UnityEngine.Mathf.Clamp(lessonIndex, 0, this.AdsDefinitions.Lessons.Count - 1);
-        if (OQDIbYB.CurrentLessonNumber < this.CurrentLessonIndex)
+        if (PrivarenSettings.CurrentLessonNumber < this.CurrentLessonIndex)
         {
-            OQDIbYB.CurrentLessonNumber = this.CurrentLessonIndex;
+            PrivarenSettings.CurrentLessonNumber = this.CurrentLessonIndex;
         }
     }
 
@@ -131,9 +131,9 @@ public class LessonAdsModel : MZRFdPf, System.IDisposable
         }
         // The counter stops at int.MaxValue - 1, so the increment cannot overflow. It increments
         // even when the index is already on the last lesson.
-        if (OQDIbYB.CurrentLessonNumber < 2147483646)
+        if (PrivarenSettings.CurrentLessonNumber < 2147483646)
         {
-            OQDIbYB.CurrentLessonNumber++;
+            PrivarenSettings.CurrentLessonNumber++;
         }
     }
 

@@ -32,19 +32,19 @@ public class LevelRange : MonoBehaviour
     /// </summary>
     public static Color32 GetLevelColor(int value)
     {
-        var color = UIColors.Green;
+        var color = Colors.Green;
 
         if (value < YellowThreshold)
         {
-            color = UIColors.Green;
+            color = Colors.Green;
         }
         else if (value < RedThreshold)
         {
-            color = UIColors.Orange;
+            color = Colors.Orange;
         }
         else
         {
-            color = UIColors.Red;
+            color = Colors.Red;
         }
         return (Color32)color;
     }

@@ -284,7 +284,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 		image.texture = texture;
 		// Reset to white first so the 0.75 adjustment starts from a fixed colour, not from
 		// whatever the image had.
-		image.color = ZINHETB.White;
+		image.color = Colors.White;
 		image.color = YAZaZGe.EOaLQXe(image.color, 0.75f);
 		// Two-plan portrait backgrounds pass true and scale from width; the one-plan landscape
 		// background scales from height.
@@ -409,7 +409,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 		{
 			premiumTypeLabel.text = "Current plan";
 		}
-		premiumTypeLabel.color = ((!product.Licensed) ? ZINHETB.White : ZINHETB.WRRYUMA.Gold);
+		premiumTypeLabel.color = ((!product.Licensed) ? Colors.White : Colors.Badges.Gold);
 		bullets.SetActive(!product.Licensed);
 		licensedBullets.SetActive(product.Licensed);
 		buyButton.SetActive(includeBackground);

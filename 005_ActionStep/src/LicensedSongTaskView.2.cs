@@ -80,7 +80,7 @@ public class LicensedSongTaskView : GuidedMissionTaskView
             if (!IsValidTexture(texture))
             {
                 UdHGaaA.eBUBUJB(imageUrl);
-                thumbnailImage.color = ZINHETB.Grey5;
+                thumbnailImage.color = Colors.Grey5;
                 placeholderImage.gameObject.SetActive(true);
             }
             else

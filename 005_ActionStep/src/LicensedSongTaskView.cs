@@ -75,7 +75,7 @@ public class LicensedSongTaskView : GuidedMissionTaskView
                 // A null or zero-sized texture shows a grey thumbnail with the placeholder.
                 UdHGaaA.eBUBUJB(url);
 
-                thumbnailImage.color = ZINHETB.Grey5;
+                thumbnailImage.color = Colors.Grey5;
                 placeholderImage.gameObject.SetActive(true);
             }
             else

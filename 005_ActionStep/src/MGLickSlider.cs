@@ -65,7 +65,7 @@ public class MGLickSlider : MonoBehaviour
         ResetIconColors();
 
         // Reset the color for the first icon.
-        LickSliderIcons[0].Icon.color = ZINHETB.WRRYUMA.Black;
+        LickSliderIcons[0].Icon.color = Colors.Badges.Black;
 
         // Reset all checkmarks.
         foreach (var icon in LickSliderIcons)
@@ -94,7 +94,7 @@ public class MGLickSlider : MonoBehaviour
     {
         foreach (var icon in LickSliderIcons)
         {
-            icon.Icon.color = ZINHETB.White;
+            icon.Icon.color = Colors.White;
         }
     }
     #endregion
@@ -153,25 +153,25 @@ public class MGLickSlider : MonoBehaviour
                 switch (amountOfStarsEarned)
                 {
                     case 0:
-                        LickSliderIcons[0].Icon.color = ZINHETB.WRRYUMA.Black;
+                        LickSliderIcons[0].Icon.color = Colors.Badges.Black;
                         break;
                     case 1:
                         LickSliderIcons[0].CheckMark.SetActive(true);
-                        LickSliderIcons[1].Icon.color = ZINHETB.WRRYUMA.Black;
+                        LickSliderIcons[1].Icon.color = Colors.Badges.Black;
                         break;
                     case 2:
                         LickSliderIcons[1].CheckMark.SetActive(true);
-                        LickSliderIcons[2].Icon.color = ZINHETB.WRRYUMA.Black;
+                        LickSliderIcons[2].Icon.color = Colors.Badges.Black;
                         break;
                     case 3:
                         LickSliderIcons[2].CheckMark.SetActive(true);
-                        LickSliderIcons[3].Icon.color = ZINHETB.WRRYUMA.Black;
+                        LickSliderIcons[3].Icon.color = Colors.Badges.Black;
                         break;
                     // No fifth icon exists, so four stars only ticks the last checkmark and keeps
                     // the last icon highlighted.
                     case 4:
                         LickSliderIcons[3].CheckMark.SetActive(true);
-                        LickSliderIcons[3].Icon.color = ZINHETB.WRRYUMA.Black;
+                        LickSliderIcons[3].Icon.color = Colors.Badges.Black;
                         break;
                 }
             }
@@ -202,19 +202,19 @@ public class MGLickSlider : MonoBehaviour
         {
             case 0:
                 currentSliderValue = DefaultSliderValue;
-                LickSliderIcons[0].Icon.color = ZINHETB.WRRYUMA.Black;
+                LickSliderIcons[0].Icon.color = Colors.Badges.Black;
                 break;
             case 1:
                 currentSliderValue = 0.351f;
-                LickSliderIcons[1].Icon.color = ZINHETB.WRRYUMA.Black;
+                LickSliderIcons[1].Icon.color = Colors.Badges.Black;
                 break;
             case 2:
                 currentSliderValue = 0.605f;
-                LickSliderIcons[2].Icon.color = ZINHETB.WRRYUMA.Black;
+                LickSliderIcons[2].Icon.color = Colors.Badges.Black;
                 break;
             case 3:
                 currentSliderValue = 0.86f;
-                LickSliderIcons[3].Icon.color = ZINHETB.WRRYUMA.Black;
+                LickSliderIcons[3].Icon.color = Colors.Badges.Black;
                 break;
         }
 

@@ -80,7 +80,7 @@ public abstract class MGPMBlocks : MonoBehaviour
     public bool ShouldUseNoteFilling()
     {
         // Note filling needs both the user setting and the gameplay configuration to be on.
-        return OQDIbYB.NoteDurationVisualization.Value && GameplayConfiguration.NoteDurationVisualisationEnabled;
+        return PrivarenSettings.NoteDurationVisualization.Value && GameplayConfiguration.NoteDurationVisualisationEnabled;
     }
 
     public void PrepareBallPositionInterpolator(bool useShortLeadIn, [NotNull] PlaybackTimeTo3DPositionMapper positionMapper)

@@ -34,7 +34,7 @@ public class MGStarsLogic : MonoBehaviour
         foreach (var starIcon in StarsList)
         {
             starIcon.StarIconFiller.fillAmount = 0.0f;
-            starIcon.StarIconFiller.color = AppColors.White;
+            starIcon.StarIconFiller.color = Colors.White;
         }
     }
 
@@ -51,7 +51,7 @@ public class MGStarsLogic : MonoBehaviour
     {
         foreach (var starIcon in StarsList)
         {
-            starIcon.StarIconFiller.color = AppColors.White;
+            starIcon.StarIconFiller.color = Colors.White;
             starIcon.StarIconFiller.fillAmount = 0;
         }
     }
@@ -99,7 +99,7 @@ public class MGStarsLogic : MonoBehaviour
                 {
                     FillIconStar(starIcon.StarIconFiller);
                     // Gold stays on the icons until ResetUI or SetStars sets them back to white.
-                    starIcon.StarIconFiller.color = AppColors.Rating.Gold;
+                    starIcon.StarIconFiller.color = Colors.Badges.Gold;
                     if (starsEarned == StarsSwitch.Stars3)
                         starIcon.StarIconAnimator.Play();
                 }

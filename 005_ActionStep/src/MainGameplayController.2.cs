@@ -509,7 +509,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             return;
         // During a skill test, practice mode can be toggled only on piano, unless in development
         // mode.
-        if (InSkillTest && ProfileManager.CurrentInstrument != Instrument.Piano && !OQDIbYB.DevelopmentMode)
+        if (InSkillTest && ProfileManager.CurrentInstrument != Instrument.Piano && !PrivarenSettings.DevelopmentMode)
             return;
         SetPracticeMode(!InPracticeMode);
     }
@@ -615,7 +615,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     private void HandleVideoKeyingSceneChange()
     {
-        if (InMainGamePlay && OQDIbYB.DevelopmentMode && Input.GetKeyDown(KeyCode.V))
+        if (InMainGamePlay && PrivarenSettings.DevelopmentMode && Input.GetKeyDown(KeyCode.V))
         {
             loadVideoKeyingBgScene = !loadVideoKeyingBgScene;
             string sceneToLoad, sceneToUnload;
@@ -732,7 +732,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     public bool UserRequestedRestart()
     {
-        if (InSkillTest && ProfileManager.CurrentInstrument != Instrument.Piano && !OQDIbYB.DevelopmentMode)
+        if (InSkillTest && ProfileManager.CurrentInstrument != Instrument.Piano && !PrivarenSettings.DevelopmentMode)
             return false;
         if (InTuner)
             return false;

@@ -415,7 +415,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
 	public void TogglePracticeMode() {
 		// Skill tests block practice mode except on piano or in development mode.
-		if ( !InMainGamePlay || MenuPage<SongEndMenuPage>.Visible.Value || InTuner || OnboardingSongController.InOnboardingMode || ( InSkillTest && ProfileManager.CurrentInstrument != Instrument.Piano && !OQDIbYB.DevelopmentMode)) {
+		if ( !InMainGamePlay || MenuPage<SongEndMenuPage>.Visible.Value || InTuner || OnboardingSongController.InOnboardingMode || ( InSkillTest && ProfileManager.CurrentInstrument != Instrument.Piano && !PrivarenSettings.DevelopmentMode)) {
 			return;
 		}
 
@@ -491,7 +491,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 	}
 
 	void HandleVideoKeyingSceneChange() {
-		if ( InMainGamePlay && OQDIbYB.DevelopmentMode && Input.GetKeyDown(KeyCode.V) ) {			
+		if ( InMainGamePlay && PrivarenSettings.DevelopmentMode && Input.GetKeyDown(KeyCode.V) ) {			
 			loadVideoKeyingBgScene = !loadVideoKeyingBgScene;
 			string toBeHiddenScene;
 			string toBeShownScene;
@@ -530,7 +530,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 	}
 
 	public void UserRequestedRestart() {
-		if ( InSkillTest && ProfileManager.CurrentInstrument != Instrument.Piano && !OQDIbYB.DevelopmentMode) {
+		if ( InSkillTest && ProfileManager.CurrentInstrument != Instrument.Piano && !PrivarenSettings.DevelopmentMode) {
 			// Restart is disabled for skill tests, but it's acceptable to call it in the background
 			return;
 		}

@@ -31,7 +31,7 @@ public class MainMenuInstaller : MonoInstaller<MainMenuInstaller>
                 Container.BindInterfacesAndSelfTo<JNEcEdf>().AsSingle().NonLazy();
 
                 // Built by hand because it needs AudioEngine.Instance.
-                var feedbackDetector = new FeedbackDetector(AudioEngine.Instance);
+                var feedbackDetector = new FeedbackDetector();
                 Container.BindInterfacesAndSelfTo<FeedbackDetector>().FromInstance(feedbackDetector);
         }
 }

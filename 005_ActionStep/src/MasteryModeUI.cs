@@ -122,7 +122,7 @@ public class MasteryModeUI : MenuPage<MasteryModeUI>
 	public void OnAutoButtonClicked()
 	{
 		MasteryModeManager.Auto.Value = !MasteryModeManager.Auto.Value;
-		Color color = MasteryModeManager.Auto.Value ? (Color)ColorPalette.Green : Color.white;
+		Color color = MasteryModeManager.Auto.Value ? (Color)Colors.Green : Color.white;
 		this.AutoButtonCircle.color = color;
 		this.AutoButtonText.color = color;
 
@@ -155,7 +155,7 @@ public class MasteryModeUI : MenuPage<MasteryModeUI>
 		// counts as the middle case.
 		float score = (float)correctEvents / (float)totalEvents;
 		string message = MessageNotAuto;
-		Color color = ColorPalette.Green;
+		Color color = Colors.Green;
 		if (MasteryModeManager.Auto.Value)
 		{
 			MasteryModeManager.Mastery level = MasteryModeManager.Level;
@@ -177,7 +177,7 @@ public class MasteryModeUI : MenuPage<MasteryModeUI>
 			else if (score > AutoUpRatio)
 			{
 				nextLevel = (MasteryModeManager.Mastery)(Math.Min((int)MasteryModeManager.Level + 1, 2));
-				color = ColorPalette.Green;
+				color = Colors.Green;
 				if ((int)level < 2)
 				{
 					message = MessageUp;

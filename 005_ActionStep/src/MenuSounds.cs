@@ -86,7 +86,7 @@ public static class MenuSounds
         }
 
         // The volume is scaled by the global setting: 0.5 * 0.8 gives 0.4.
-        clip.Play(volume * OQDIbYB.SoundEffectVolume, false, exclusive);
+        clip.Play(volume * PrivarenSettings.SoundEffectVolume, false, exclusive);
     }
 
     static AudioClips audioClips;

@@ -25,11 +25,11 @@ public class MiniGameTaskUI : TaskUI {
 		// Any other type keeps the play button hidden. A locked task is playable only in
 		// development mode.
 		bool isMinigameTask = Task.Type == "minigame" || Task.Type == "action";
-		bool taskAvailable = isMinigameTask && (!Task.IsLocked || OQDIbYB.DevelopmentMode);
+		bool taskAvailable = isMinigameTask && (!Task.IsLocked || PrivarenSettings.DevelopmentMode);
 		EnablePlayButton(taskAvailable);
 
 		if (Icon != null) {
-			Color32 dynaColor = Task.IsLocked ? ZINHETB.Grey6 : ZINHETB.White;
+			Color32 dynaColor = Task.IsLocked ? Colors.Grey6 : Colors.White;
 			ButtonAnimator.ChangeGraphicColor(Icon, dynaColor);
 		}
 	}

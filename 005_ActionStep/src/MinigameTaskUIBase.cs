@@ -45,7 +45,7 @@ public class MinigameTaskUIBase : TaskUI
         // With no stars earned the icon is shown; otherwise the progress parts replace it.
         bool showIcon = Task.Stars <= 0;
         MinigameIcon.gameObject.SetActive(showIcon);
-        Color32 color = Task.IsLocked ? ColorPalette.Grey6 : ColorPalette.White;
+        Color32 color = Task.IsLocked ? Colors.Grey6 : Colors.White;
         ButtonAnimator.ChangeGraphicColor(MinigameIcon, color);
 
         PartList.gameObject.SetActive(!showIcon);

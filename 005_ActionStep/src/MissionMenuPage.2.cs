@@ -123,7 +123,7 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
         // mission.
         GAVQdQA.CurrentMission = mission;
         eAVYUHf.feBdeBf(mission);
-        OQDIbYB.LastMissionClicked = mission.Id;
+        PrivarenSettings.LastMissionClicked = mission.Id;
         SimpleMenuPage<MissionMenuPage>.Show();
     }
 

@@ -94,24 +94,24 @@ public class MissionView : ClickableMissionViewBase {
                 if (Mission.Badge == USQNQJe.Gold) {
                     MedalGold.gameObject.SetActive(true);
                     MedalSilver.gameObject.SetActive(false);
-                    starColor = ZINHETB.WRRYUMA.Gold;
-                    bandColor = ZINHETB.WRRYUMA.Gold;
-                    checkmarkBadgeColor = ZINHETB.WRRYUMA.Gold;
-                    checkmarkIconColor = ZINHETB.WRRYUMA.Gold;
+                    starColor = Colors.Badges.Gold;
+                    bandColor = Colors.Badges.Gold;
+                    checkmarkBadgeColor = Colors.Badges.Gold;
+                    checkmarkIconColor = Colors.Badges.Gold;
                 } else if (Mission.Badge == USQNQJe.Silver) {
                     MedalGold.gameObject.SetActive(false);
                     MedalSilver.gameObject.SetActive(true);
-                    starColor = ZINHETB.WRRYUMA.Gold;
-                    bandColor = ZINHETB.WRRYUMA.Silver;
-                    checkmarkBadgeColor = ZINHETB.WRRYUMA.Silver;
-                    checkmarkIconColor = ZINHETB.WRRYUMA.Silver;
+                    starColor = Colors.Badges.Gold;
+                    bandColor = Colors.Badges.Silver;
+                    checkmarkBadgeColor = Colors.Badges.Silver;
+                    checkmarkIconColor = Colors.Badges.Silver;
                 } else {
                     // With no Gold or Silver badge, neither medal image is toggled. Only the
                     // colors change.
-                    starColor = ZINHETB.WRRYUMA.Silver;
-                    bandColor = ZINHETB.Green;
-                    checkmarkBadgeColor = ZINHETB.Grey7;
-                    checkmarkIconColor = ZINHETB.Green;
+                    starColor = Colors.Badges.Silver;
+                    bandColor = Colors.Green;
+                    checkmarkBadgeColor = Colors.Grey7;
+                    checkmarkIconColor = Colors.Green;
                 }
 
                 StarText.color = starColor;
@@ -146,7 +146,7 @@ public class MissionView : ClickableMissionViewBase {
         // mission is locked. Instrument.Any opens it only when unlocked.
         if (Mission.Level < GetMaximumLevelForGuidedMissions() || ProfileManager.CurrentInstrument == Instrument.Any && !Mission.IsLocked) {
             GuidedMissionMenuPage.Show(Mission);
-        } else if (Mission.IsLocked && !OQDIbYB.DevelopmentMode) {
+        } else if (Mission.IsLocked && !PrivarenSettings.DevelopmentMode) {
             // Play a sound effect so that everyone can hear the mission is locked
             fJCRaeA.AYKfAcA(fJCRaeA.baeQcUf.BUTTON_CLICK_NOT_AVAILABLE);
             LockedAnimation.Play();

@@ -284,7 +284,7 @@ public class MixerBase : MonoBehaviour
 
         inputCalibrationPanel.ShowPanel();
         ColorizeControls(graySolid);
-        ColorizeCalibrateButton(AppColors.Green);
+        ColorizeCalibrateButton(Colors.Green);
         hintBubble.SetActive(false);
         LockControls(true);
         CalibrationPanelOn = true;

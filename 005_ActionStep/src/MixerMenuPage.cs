@@ -201,7 +201,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
 
         if (configuration.Muted)
         {
-            ColorizeControls(AppColors.Red);
+            ColorizeControls(Colors.Red);
         }
 
         // Forces the first Update to apply the configuration and draw the knobs and preset label
@@ -628,7 +628,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
         {
             InputCalibrationPanel.ShowPanel();
             ColorizeControls(MixerMenuPage.GraySolid);
-            ColorizeCalibrateButton(AppColors.Green);
+            ColorizeCalibrateButton(Colors.Green);
             ShowHintBubble(false);
         }
         else

@@ -327,7 +327,7 @@ public class MixerPanelController : MonoBehaviour {
 
 	private void OnFeedbackDetected () {
 		// Feedback colors the controls red, mutes them and reports the detection.
-		MixerPanelUI.ColorizeControls(AppColors.Red);
+		MixerPanelUI.ColorizeControls(Colors.Red);
 		MixerPanelUI.Mute();
 		MixerAnalytics.FeedbackDetected();
 	}

@@ -677,7 +677,7 @@ public class MixerPanelUI : MonoBehaviour
 			bgCameraController.multiplierColorChanger.BeginFade (Color.gray);
 		} 
 		MixerPanel.SetActive (true);
-		PanelButtonCircle.color = AppColors.Green;
+		PanelButtonCircle.color = Colors.Green;
 		PanelButtonSpeaker.color = Color.black;
 		InputCalibrationPanel.ResetTweens();
 		calibrationPanelOn = false;
@@ -790,7 +790,7 @@ public class MixerPanelUI : MonoBehaviour
 		{
 			InputCalibrationPanel.ShowPanel();	
 			ColorizeControls(GraySolid);
-			ColorizeCalibrateButton (AppColors.Green);
+			ColorizeCalibrateButton (Colors.Green);
 			ShowHintBubble (false);
 		}
 		else

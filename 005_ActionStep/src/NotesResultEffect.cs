@@ -61,10 +61,10 @@ public class NotesResultEffect
 		this.clip = NGaSVFf.EaSdGBe( audioEngine, firstSound );
 		this.loopClip = NGaSVFf.EaSdGBe( audioEngine, secondSound );
 
-		this.clip.Play( OQDIbYB.SoundEffectVolume, false );
+		this.clip.Play( PrivarenSettings.SoundEffectVolume, false );
 		yield return new WaitForSeconds( ( float )this.clip.Length.TotalSeconds * firstSoundTimePercent );
 
-		this.loopClip.Play( OQDIbYB.SoundEffectVolume, true );
+		this.loopClip.Play( PrivarenSettings.SoundEffectVolume, true );
 	}
 
 	public void PlayFullCircleEffect( NGaSVFf.WOVOAbB sound, float delay, bool loop = false )
@@ -90,7 +90,7 @@ public class NotesResultEffect
 		// Ad visibility is checked again after the delay, so an ad opened in the meantime
 		// suppresses the sound.
 		if( this.effectClip != null && !MenuPage<AdvertisementMenuPage>.Visible.Value )
-			this.effectClip.Play( OQDIbYB.SoundEffectVolume, loop );
+			this.effectClip.Play( PrivarenSettings.SoundEffectVolume, loop );
 	}
 
 	public void StopAllSounds()

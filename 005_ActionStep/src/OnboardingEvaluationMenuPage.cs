@@ -77,17 +77,17 @@ public class OnboardingEvaluationMenuPage : AnimatedMenuPage<OnboardingEvaluatio
 		{
 			case Stage.Good:
 				TitleText.text = "Awesome!";
-				TitleText.color = UIColors.Green;
+				TitleText.color = Colors.Green;
 				ScreenRecorder.StartRecording(RecordingType.EvaluationScreen);
 				break;
 			case Stage.Average:
 				TitleText.text = "Well done!";
-				TitleText.color = UIColors.Green;
+				TitleText.color = Colors.Green;
 				ScreenRecorder.StartRecording(RecordingType.EvaluationRetake);
 				break;
 			case Stage.Bad:
 				TitleText.text = "Something went wrong?";
-				TitleText.color = UIColors.Orange;
+				TitleText.color = Colors.Orange;
 				ScreenRecorder.StartRecording(RecordingType.EvaluationError);
 				break;
 			default:

@@ -18,7 +18,7 @@ public class OnboardingTaskUI : TaskUI {
 
 		// Unlike the other panels there is no type check: any unlocked task, or any task in
 		// development mode, can be played.
-		bool taskAvailable = !Task.IsLocked || OQDIbYB.DevelopmentMode;
+		bool taskAvailable = !Task.IsLocked || PrivarenSettings.DevelopmentMode;
 		EnablePlayButton(taskAvailable);
 
         // Only the icon for the current instrument is shown. Keyboard uses the piano icon, and

@@ -28,7 +28,7 @@ public abstract class PartItem<T> : MonoBehaviour
         locked = !StarCount.HasValue;
         StarView.gameObject.SetActive(!locked);
         LockImage.gameObject.SetActive(locked);
-        Label.color = locked ? ZINHETB.Grey6 : ZINHETB.White;
+        Label.color = locked ? Colors.Grey6 : Colors.White;
         if (StarCount.HasValue) {
             StarView.SetStars(StarCount.Value, animate, animDelay);
         }
@@ -38,7 +38,7 @@ public abstract class PartItem<T> : MonoBehaviour
     {
         // Locked items play the not-available sound and the lock animation and never reach Play,
         // except in development mode.
-        if (locked && !OQDIbYB.DevelopmentMode) {
+        if (locked && !PrivarenSettings.DevelopmentMode) {
             fJCRaeA.AYKfAcA(fJCRaeA.baeQcUf.BUTTON_CLICK_NOT_AVAILABLE, 1f, false);
             LockAnimation.Play();
             return;

@@ -26,7 +26,7 @@ public abstract class PartItem<T> : MonoBehaviour
 
         StarView.gameObject.SetActive(!locked);
         LockImage.gameObject.SetActive(locked);
-        Label.color = locked ? UIColors.Grey6 : UIColors.White;
+        Label.color = locked ? Colors.Grey6 : Colors.White;
 
         if (stars.HasValue)
             StarView.SetStars(stars.Value, animate, delay);

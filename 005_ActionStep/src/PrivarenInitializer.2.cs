@@ -65,7 +65,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
 
             try
             {
-                AudioEngine.Initialize(OQDIbYB.AudioEngineSettings);
+                AudioEngine.Initialize(PrivarenSettings.AudioEngineSettings);
                 gameObject.AddComponent<BackgroundTrackSynthesizer>();
                 gameObject.AddComponent<MidiInputFeeder>();
 
@@ -97,7 +97,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
         DXDXQJB.CreateGameObjectWithComponent<CoroutineRunner>(this.transform);
         SetupEnvironment();
 
-        OQDIbYB.BOMNHTB();
+        PrivarenSettings.BOMNHTB();
 
         // Make sure this is initialized before any components load, to have most accurate logged session start time
         DXDXQJB.CreateGameObjectWithComponent<SessionMetrics>(base.transform);
@@ -114,13 +114,13 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
     {
         // Saves the engine's current settings, which Awake passes to AudioEngine.Initialize on the
         // next launch.
-        OQDIbYB.AudioEngineSettings = AudioEngine.Instance.GetSettingsString();
+        PrivarenSettings.AudioEngineSettings = AudioEngine.Instance.GetSettingsString();
     }
 
     public void SetupEnvironment()
     {
         UnityEngine.Debug.Log("Setting up the environment");
-        this.monniHandler = new OZSYGCe(OQDIbYB.IsUsingProductionApi);
+        this.monniHandler = new OZSYGCe(PrivarenSettings.IsUsingProductionApi);
 
         if (this.dependencyResults.IsOk)
         {
@@ -323,8 +323,8 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
             {
                 AudioEngine.Instance.SetUserSynthSoundfont(SynthFactory.SFZFilename("PianoSmall"), 70f);
 
-                AudioEngine.Instance.SetPlayerSynthSensitivity(OQDIbYB.LZRYEGf());
-                AudioEngine.Instance.SetPlayerSynthEnabled(OQDIbYB.IsAutomaticMidiEnabled);
+                AudioEngine.Instance.SetPlayerSynthSensitivity(PrivarenSettings.LZRYEGf());
+                AudioEngine.Instance.SetPlayerSynthEnabled(PrivarenSettings.IsAutomaticMidiEnabled);
                 AudioEngine.Instance.SynthesizerVolume = 2.5f;
             }
             else

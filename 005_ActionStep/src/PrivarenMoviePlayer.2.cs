@@ -62,7 +62,7 @@ public static class PrivarenMoviePlayer
 		AudioEngine audioEngine = AudioEngine.Instance;
 		// Captured once before playback so the re-enable after the video matches the disable, even
 		// if the MIDI setting changes meanwhile.
-		bool isIOSAndUsingMidiOutput = OQDIbYB.IsAutomaticMidiEnabled && PlatformDefines.IOS;
+		bool isIOSAndUsingMidiOutput = PrivarenSettings.IsAutomaticMidiEnabled && PlatformDefines.IOS;
 
 		// disable MIDI output before video playback on iOS
 		if (isIOSAndUsingMidiOutput)
@@ -119,7 +119,7 @@ public static class PrivarenMoviePlayer
 	{
 		// For example, route "lessons/intro.mp4" gives CloudFrontBaseUrl +
 		// "/TutorialVideos/intro.mp4".
-		return OQDIbYB.CloudFrontBaseUrl + VideoFolder + GetVideoName(route) + VideoExtension;
+		return PrivarenSettings.CloudFrontBaseUrl + VideoFolder + GetVideoName(route) + VideoExtension;
 	}
 
 	private static string GetVideoName(string route)

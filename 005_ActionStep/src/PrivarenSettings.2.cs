@@ -95,7 +95,7 @@ public class PrivarenSettings
     /// Starts at the build's configured API URL. Assigning ApiAddress at runtime also changes
     /// WebSiteAddress, WebSocketAddress and IsUsingProductionApi.
     /// </summary>
-    private static string _apiAddress = NKZPTbB.apiUrl;
+    private static string _apiAddress = ApiSettings.apiUrl;
 
     private static string ProductionApiAddress = "https://api.privaren.example";
 

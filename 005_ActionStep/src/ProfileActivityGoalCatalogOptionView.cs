@@ -50,8 +50,8 @@ public class ProfileActivityGoalCatalogOptionView : YUIAbstractButton {
 	}
 
 	private void DisplayAsSelected(bool isSelected) {
-		label.color = isSelected ? ZINHETB.Green : ZINHETB.White;
-		selectionFrame.color = isSelected ? ZINHETB.Green : ZINHETB.Clear;
+		label.color = isSelected ? Colors.Green : Colors.White;
+		selectionFrame.color = isSelected ? Colors.Green : Colors.Clear;
 	}
 
 	private void OnOptionSelected(int optionKey, NEHWXKe activityType) {

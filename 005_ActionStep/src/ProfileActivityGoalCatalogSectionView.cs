@@ -64,7 +64,7 @@ public class ProfileActivityGoalCatalogSectionView : MonoBehaviour {
 	}
 
 	private void DisplayAsSelected(bool isSelected) {
-		headingIcon.color = isSelected ? ZINHETB.Green : ZINHETB.White;
+		headingIcon.color = isSelected ? Colors.Green : Colors.White;
 	}
 	#endregion
 }

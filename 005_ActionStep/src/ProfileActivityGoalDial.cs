@@ -52,7 +52,7 @@ public class ProfileActivityGoalDial : GenericMetricDial {
 		goalActivity = activity;
 		shouldPlayBadgeSound = playBadgeSound;
 		metricIcon.sprite = metricIconSprites[(int)activity.Type];
-		metricIcon.color = activity.CurrentCountScaled > 0 ? ZINHETB.Green : ZINHETB.Grey6;
+		metricIcon.color = activity.CurrentCountScaled > 0 ? Colors.Green : Colors.Grey6;
 		SetTarget(activity.TargetScaled.Value, activity.Type);
 		SetValue(0f, false, true);
 		SetLabelColor(metricIcon.color);

@@ -44,7 +44,7 @@ public class ProfileActivityGoalView : MonoBehaviour
 		InitializeDial();
 		InitializeCatalog();
 
-		if (!OQDIbYB.WasDailyGoalCatalogAccessed)
+		if (!PrivarenSettings.WasDailyGoalCatalogAccessed)
 		{
 			Onboard();
 		}
@@ -97,7 +97,7 @@ public class ProfileActivityGoalView : MonoBehaviour
 		// Take(1) limits the handler to the first close, so the flag is set and the hint is
 		// disposed only once; AddTo ties the subscription to this view's lifetime.
 		catalog.Closing.Take(1).Subscribe(_ => {
-			OQDIbYB.WasDailyGoalCatalogAccessed = true;
+			PrivarenSettings.WasDailyGoalCatalogAccessed = true;
 			Disposable.SafeDispose(ref onboardingAnnotation);
 		}).AddTo(this);
 	}

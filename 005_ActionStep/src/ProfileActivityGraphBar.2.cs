@@ -11,7 +11,7 @@ public class ProfileActivityGraphBar : BarGraphBar
     {
         base.CustomizeFromData(barData);
         var activityData = (WdKJXRA)barData;
-        activityIndicator.color = activityData.IsActive ? ZINHETB.Green : ZINHETB.Grey6;
+        activityIndicator.color = activityData.IsActive ? Colors.Green : Colors.Grey6;
         TieAnnotation(activityAnnotationActiveArea, activityData.ActivityAnnotation);
     }
 }
@@ -27,7 +27,7 @@ public class WdKJXRA
     static WdKJXRA()
     {
         // GreenBoldTextFormat keeps its {0} slot: "<b><color=#hex>{0}</color></b>".
-        GreenColorHex = string.Format("#{0}", YAZaZGe.LOSSQJf(ZINHETB.Green));
+        GreenColorHex = string.Format("#{0}", YAZaZGe.LOSSQJf(Colors.Green));
         GreenTextFormat = "<color=" + GreenColorHex + ">{0}</color>";
         GreenBoldTextFormat = string.Format(BoldTextFormat, GreenTextFormat);
     }
@@ -37,7 +37,7 @@ public class WdKJXRA
     public WdKJXRA(GbJBTBA.MCVWdAf activity, string label)
     {
         this.activity = activity;
-        Color = activity.IsActive ? ZINHETB.Green : ZINHETB.Grey6;
+        Color = activity.IsActive ? Colors.Green : Colors.Grey6;
         // Labels of an ongoing week are bold white. Days of an ongoing week are white, and the
         // ongoing day is also bold. Other activity kinds keep the label as is and leave WeekNumber
         // at 0.

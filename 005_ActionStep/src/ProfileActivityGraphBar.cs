@@ -28,7 +28,7 @@ public class ProfileActivityGraphBar : BarGraphBar
 
 		var profileData = (WeekDayData) dataPoint;
 
-		activityIndicator.color = profileData.IsActive ? ColorPalette.Green : ColorPalette.Grey6;
+		activityIndicator.color = profileData.IsActive ? Colors.Green : Colors.Grey6;
 		activityIndicator.gameObject.SetActive(AppFeatures.Supported.ActiveWeeks);
 
 		TieAnnotation(activityAnnotationActiveArea, profileData.ActivityAnnotation);

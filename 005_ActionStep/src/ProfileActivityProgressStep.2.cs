@@ -8,6 +8,6 @@ public class ProfileActivityProgressStep : GenericDigitalProgressBarStep
     protected override void OnToggled(bool isOn, bool animated)
     {
         // Dot is green when on and grey when off, with no animation either way.
-        dotImage.color = isOn ? ZINHETB.Green : ZINHETB.Grey6;
+        dotImage.color = isOn ? Colors.Green : Colors.Grey6;
     }
 }

@@ -21,7 +21,7 @@ public class ProfileActivityProgressStep : GenericDigitalProgressBarStep
 	/// </summary>
 	protected override void OnToggled(bool isOn, bool isComplete)
 	{
-		dotImage.color = isOn ? ColorPalette.Green : ColorPalette.Grey6;
+		dotImage.color = isOn ? Colors.Green : Colors.Grey6;
 	}
 
 #endregion

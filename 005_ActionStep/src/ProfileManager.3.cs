@@ -684,9 +684,9 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		bSGBNZf result = null;
 		try
 		{
-			Dictionary<string, object> dictionary = MBNPBZe.Get<Dictionary<string, object>>(json, false);
+			Dictionary<string, object> dictionary = ConversionHelper.Get<Dictionary<string, object>>(json, false);
 			result = new bSGBNZf(dictionary);
-			StatsManager = new UMGDSRB(MBNPBZe.Get<Dictionary<string, object>>(dictionary, "stats", true));
+			StatsManager = new UMGDSRB(ConversionHelper.Get<Dictionary<string, object>>(dictionary, "stats", true));
 		}
 		catch (Exception ex)
 		{

@@ -14,7 +14,7 @@ public class ProjectInstaller : MonoInstaller<ProjectInstaller>
         Container.Bind<IDisposable>()
             .FromInstance(new NativeLogging());
 
-        Privaren.Networking.RequestStats.Initialize(AppConfiguration.ApiAddress);
+        Privaren.Networking.RequestStats.Initialize(ApiAddresses.ApiAddress);
 
         if (PlatformDefines.Android && !PlatformDefines.Editor)
         {

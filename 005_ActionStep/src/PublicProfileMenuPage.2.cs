@@ -213,7 +213,7 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
         {
             var btn = FRAUXFB.InstantiateAndPrepare(InstrumentSelector, InstrumentButtonPrefab, false, null);
             btn.SelectedColor = Color.white;
-            btn.UnselectedColor = ZINHETB.Grey5;
+            btn.UnselectedColor = Colors.Grey5;
             btn.Instrument = instrument;
             btn.Selected = false;
             btn.Callback = SelectInstrument;

@@ -87,13 +87,13 @@ public static class PushNotificationsManager
         {
             // The delayed refresh is skipped only on iOS when IsFirstTimePushToggling is already
             // true.
-            if (!PlatformDefines.IOS || !OQDIbYB.IsFirstTimePushToggling)
+            if (!PlatformDefines.IOS || !PrivarenSettings.IsFirstTimePushToggling)
             {
                 enablePushNotifications = enablePushNotifications.DelaySubscription(TimeBeforeMediation)
                                                                  .DoOnSubscribe(RefreshPushEnabled);
             }
 
-            OQDIbYB.IsFirstTimePushToggling = true;
+            PrivarenSettings.IsFirstTimePushToggling = true;
         }
 
         // The result is discarded.
@@ -155,7 +155,7 @@ public static class PushNotificationsManager
             return JePBRXA.WMAReKA(shouldBeEnabled);
         }
 
-        OQDIbYB.IsFirstTimePushToggling = false;
+        PrivarenSettings.IsFirstTimePushToggling = false;
 
         return Observable.Return(ArePushEnabledOnDevice);
     }

@@ -38,7 +38,7 @@ public static class ScoresHelper
 			return;
 		}
 
-		if (OQDIbYB.DevelopmentMode)
+		if (PrivarenSettings.DevelopmentMode)
 		{
 			return;
 		}

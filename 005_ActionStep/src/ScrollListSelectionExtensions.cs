@@ -97,7 +97,7 @@ public static class ScrollListSelectionExtensions {
 	                item.emptyGraphic.enabled = false;
 	                item.button.interactable = false;
 	                item.image.enabled = false;
-	                item.text.color = UIColors.Grey6;
+	                item.text.color = Colors.Grey6;
 	            }
 	        }
 	    }

@@ -92,7 +92,7 @@ public class ShopItem
 		{
 			properties.Add("Plan Clicked Source", source);
 		}
-		properties.Add("Plan Clicked Lesson", OQDIbYB.CurrentLessonNumber);
+		properties.Add("Plan Clicked Lesson", PrivarenSettings.CurrentLessonNumber);
 		properties.Add("Premium", SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.OJLFKWe());
 		JIYFZDe.IBGaQeA("Plan Clicked", properties, true, true);
 

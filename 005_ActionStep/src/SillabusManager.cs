@@ -79,7 +79,7 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 	{
 		// Switching versions is only allowed in development mode and is ignored while a load is
 		// running.
-		if (_loading || !OQDIbYB.DevelopmentMode)
+		if (_loading || !PrivarenSettings.DevelopmentMode)
 		{
 			return;
 		}
@@ -132,7 +132,7 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 		try
 		{
 			_sillabus = VeOPTIf.cOWHCEf(ProfileManager.CurrentInstrument, data);
-			List<object> songs = MBNPBZe.Get<List<object>>(data, "songs", false);
+			List<object> songs = ConversionHelper.Get<List<object>>(data, "songs", false);
 			if (songs == null)
 			{
 				UnityEngine.Debug.LogError("Invalid syllabus songs list from the server");

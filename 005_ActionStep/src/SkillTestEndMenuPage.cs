@@ -45,15 +45,15 @@ public class SkillTestEndMenuPage : AnimatedMenuPage<SkillTestEndMenuPage>
 		var failed = SingletonBehaviour<ScoringHandler>.Instance.PlayerFailedInSong();
 		if (!failed)
 		{
-			var showRedDotForSongs = OQDIbYB.ShowRedDotForSongs;
+			var showRedDotForSongs = PrivarenSettings.ShowRedDotForSongs;
 			if (!showRedDotForSongs.HasValue)
 			{
-				OQDIbYB.ShowRedDotForSongs = true;
+				PrivarenSettings.ShowRedDotForSongs = true;
 			}
-			var showRedDotForChallenges = OQDIbYB.ShowRedDotForChallenges;
+			var showRedDotForChallenges = PrivarenSettings.ShowRedDotForChallenges;
 			if (!showRedDotForChallenges.HasValue)
 			{
-				OQDIbYB.ShowRedDotForChallenges = true;
+				PrivarenSettings.ShowRedDotForChallenges = true;
 			}
 		}
 		RateGate.CalculateShouldBeShown();

@@ -15,11 +15,11 @@ public class SkillTestTaskUI : TaskUI {
 		// Only "skilltest" tasks can enable play. Locked ones can only be played in development
 		// mode.
 		bool isSkillTestTask = Task.Type == "skilltest";
-		bool taskAvailable = isSkillTestTask && (!Task.IsLocked || OQDIbYB.DevelopmentMode);
+		bool taskAvailable = isSkillTestTask && (!Task.IsLocked || PrivarenSettings.DevelopmentMode);
 		EnablePlayButton(taskAvailable);
 
 		if (Icon != null) {
-			Color32 dynaColor = Task.IsLocked ? ZINHETB.Grey6 : ZINHETB.White;
+			Color32 dynaColor = Task.IsLocked ? Colors.Grey6 : Colors.White;
 			ButtonAnimator.ChangeGraphicColor(Icon, dynaColor);
 		}
 	}

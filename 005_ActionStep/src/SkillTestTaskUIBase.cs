@@ -16,7 +16,7 @@ public class SkillTestTaskUIBase : TaskUI
         // Icon is optional; without it the card keeps its default colours.
         if (Icon != null)
         {
-            Color32 color = Task.IsLocked ? ColorPalette.Grey6 : ColorPalette.White;
+            Color32 color = Task.IsLocked ? Colors.Grey6 : Colors.White;
             ButtonAnimator.ChangeGraphicColor(Icon, color);
         }
     }

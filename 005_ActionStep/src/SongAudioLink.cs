@@ -78,7 +78,7 @@ public class SongAudioLink : IEquatable<SongAudioLink>
 
     public static SongAudioLink FromSongId(string songId)
     {
-        UrlBuilder urlBuilder = new UrlBuilder(OQDIbYB.ApiAddress, "/songs/audio/ogg/" + songId, null, null);
+        UrlBuilder urlBuilder = new UrlBuilder(PrivarenSettings.ApiAddress, "/songs/audio/ogg/" + songId, null, null);
         // Version parameters must be added before ToUri so they appear in the query.
         SillabusManager.AddSyllabusVersionParameters(urlBuilder);
         var result = new SongAudioLink();

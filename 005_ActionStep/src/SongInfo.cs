@@ -252,29 +252,29 @@ public class SongInfo : DNcWNNB, OAJCaUf {
 		if (alignmentData == null) {
 			return;
 		}
-		string version = MBNPBZe.Get<string>(alignmentData, "alignerVersion", true, null);
+		string version = ConversionHelper.Get<string>(alignmentData, "alignerVersion", true, null);
 		// Version 0.1 stores segments of rolled-out measures. Each segment's times are mapped to
 		// measure indexes through gpMeasureIndexesForRolledOutMeasures, starting at offset
 		// gpBegRolledOutMeasureIndex.
 		if (version == "0.1") {
-			Dictionary<string, object> data = MBNPBZe.Get<Dictionary<string, object>>(alignmentData, "data", true, null);
-			List<object> rolledOutMeasureIndexes = MBNPBZe.Get<List<object>>(data, "gpMeasureIndexesForRolledOutMeasures", false, null);
+			Dictionary<string, object> data = ConversionHelper.Get<Dictionary<string, object>>(alignmentData, "data", true, null);
+			List<object> rolledOutMeasureIndexes = ConversionHelper.Get<List<object>>(data, "gpMeasureIndexesForRolledOutMeasures", false, null);
 			List<int> measureIndexes = new List<int>();
 			List<float> startTimes = new List<float>();
 			List<float> confidences = new List<float>();
-			List<object> segments = MBNPBZe.Get<List<object>>(data, "alignedSegments", false, null);
+			List<object> segments = ConversionHelper.Get<List<object>>(data, "alignedSegments", false, null);
 			foreach (object item in segments) {
-				Dictionary<string, object> segment = MBNPBZe.Get<Dictionary<string, object>>(item, false, null);
-				float confidence = MBNPBZe.Get<float>(segment, "confidence", true, 0f);
-				int lengthMeasures = MBNPBZe.Get<int>(segment, "lengthMeasures", true, 0);
-				int beginIndex = MBNPBZe.Get<int>(segment, "gpBegRolledOutMeasureIndex", false, 0);
-				List<object> segmentTimes = MBNPBZe.Get<List<object>>(segment, "gpRolledOutMeasureTimesInAudioSec", false, null);
+				Dictionary<string, object> segment = ConversionHelper.Get<Dictionary<string, object>>(item, false, null);
+				float confidence = ConversionHelper.Get<float>(segment, "confidence", true, 0f);
+				int lengthMeasures = ConversionHelper.Get<int>(segment, "lengthMeasures", true, 0);
+				int beginIndex = ConversionHelper.Get<int>(segment, "gpBegRolledOutMeasureIndex", false, 0);
+				List<object> segmentTimes = ConversionHelper.Get<List<object>>(segment, "gpRolledOutMeasureTimesInAudioSec", false, null);
 				// segmentTimes needs at least lengthMeasures entries, and the index list must
 				// reach beginIndex + lengthMeasures - 1, or the indexer throws.
 				for (int i = 0; i < lengthMeasures; i++) {
-					float time = MBNPBZe.Get<float>(segmentTimes[i], false, 0f);
+					float time = ConversionHelper.Get<float>(segmentTimes[i], false, 0f);
 					int index = i + beginIndex;
-					int measureIndex = MBNPBZe.Get<int>(rolledOutMeasureIndexes[index], false, 0);
+					int measureIndex = ConversionHelper.Get<int>(rolledOutMeasureIndexes[index], false, 0);
 					// Keeps the three lists sorted by start time in step, whatever order the
 					// segments come in. With times [1.0, 3.0] and time 2.0, BinarySearch returns
 					// ~1, so the entry goes in at 1. An equal time goes in before the match it
@@ -291,10 +291,10 @@ public class SongInfo : DNcWNNB, OAJCaUf {
 			AlignmentMetaData alignmentMetaData = new AlignmentMetaData(measureIndexes.ToArray(), startTimes.ToArray(), confidences.ToArray());
 			AlignmentMetaDataInfo = alignmentMetaData;
 		} else if (version == "0.2") {
-			Dictionary<string, object> data = MBNPBZe.Get<Dictionary<string, object>>(alignmentData, "data", false, null);
-			List<object> startTimeList = MBNPBZe.Get<List<object>>(data, "measureStartTimesInAudioSec", false, null);
-			List<object> confidenceList = MBNPBZe.Get<List<object>>(data, "alignmentConfidences", false, null);
-			List<object> measureIndexList = MBNPBZe.Get<List<object>>(data, "measureIndexes", false, null);
+			Dictionary<string, object> data = ConversionHelper.Get<Dictionary<string, object>>(alignmentData, "data", false, null);
+			List<object> startTimeList = ConversionHelper.Get<List<object>>(data, "measureStartTimesInAudioSec", false, null);
+			List<object> confidenceList = ConversionHelper.Get<List<object>>(data, "alignmentConfidences", false, null);
+			List<object> measureIndexList = ConversionHelper.Get<List<object>>(data, "measureIndexes", false, null);
 			// Version 0.2 already holds parallel arrays and keeps their stored order. The count
 			// comes from the start times, so the other two lists must be at least as long.
 			int count = startTimeList.Count;
@@ -302,9 +302,9 @@ public class SongInfo : DNcWNNB, OAJCaUf {
 			float[] confidences = new float[count];
 			float[] startTimes = new float[count];
 			for (int j = 0; j < count; j++) {
-				measureIndexes[j] = MBNPBZe.Get<int>(measureIndexList[j], false, 0);
-				startTimes[j] = MBNPBZe.Get<float>(startTimeList[j], false, 0f);
-				confidences[j] = MBNPBZe.Get<float>(confidenceList[j], false, 0f);
+				measureIndexes[j] = ConversionHelper.Get<int>(measureIndexList[j], false, 0);
+				startTimes[j] = ConversionHelper.Get<float>(startTimeList[j], false, 0f);
+				confidences[j] = ConversionHelper.Get<float>(confidenceList[j], false, 0f);
 			}
 			AlignmentMetaData alignmentMetaData2 = new AlignmentMetaData(measureIndexes, startTimes, confidences);
 			AlignmentMetaDataInfo = alignmentMetaData2;

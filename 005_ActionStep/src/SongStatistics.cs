@@ -150,7 +150,7 @@ public class SongStatistics : MonoBehaviour
             .ToArray();
 
         // Colours are symmetric around the green centre bar.
-        var colors = new Color[] { ColorPalette.Accent.Orange1, ColorPalette.Accent.Gold, ColorPalette.Green, ColorPalette.Accent.Gold, ColorPalette.Accent.Orange1 };
+        var colors = new Color[] { Colors.Badges.Orange1, Colors.Badges.Gold, Colors.Green, Colors.Badges.Gold, Colors.Badges.Orange1 };
 
         TimingGraph.Plot01(eventCountsPerTimingRating.Select((eventCount, index) => new SongStatisticsGraphData(eventCount / (float)weigthScale, timingBars[index], colors[index], eventCount.ToString())).ToArray(), true, null, false);
     }

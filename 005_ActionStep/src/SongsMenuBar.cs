@@ -67,7 +67,7 @@ public class SongsMenuBar : CustomMenuBar
 	{
 		base.Awake();
 		Instance = this;
-		if (OQDIbYB.IsFirstTimeSongsEntry)
+		if (PrivarenSettings.IsFirstTimeSongsEntry)
 		{
 			isGuideShown = true;
 		}
@@ -243,7 +243,7 @@ public class SongsMenuBar : CustomMenuBar
 		list.Add(new YeOPKMA("Switch this toggle to \"My\" to see your songs, collections, favorites, and more.", songPageToggle.gameObject));
 		GuideMenuPage.Show(list);
 		// Cleared once shown, so first-time users see the tour only once.
-		OQDIbYB.IsFirstTimeSongsEntry = false;
+		PrivarenSettings.IsFirstTimeSongsEntry = false;
 	}
 
 	private void InsertPublicSongCountToPlaceholderText()

@@ -724,7 +724,7 @@ public class Staff : MonoBehaviour
 	    {
 		    this.loopRangeMarker = Instantiate(this.cursorLine, this.transform);
 		    this.loopRangeMarker.name = "LoopRangeMarker";
-		    this.loopRangeMarker.GetComponent<Graphic>().color = ColorPalette.Orange;
+		    this.loopRangeMarker.GetComponent<Graphic>().color = Colors.Orange;
 		    this.loopRangeMarker.SetAsLastSibling();
 	    }
 

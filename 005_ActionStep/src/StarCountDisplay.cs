@@ -28,7 +28,7 @@ public class StarCountDisplay : ColoredNumberDisplay {
         Text.text = string.Format("{0}/{1}", StarCount, StarTotal);
 
         if(goldStarMedal) {
-            Icon.color = UIColors.Palette.Gold;
+            Icon.color = Colors.Badges.Gold;
         } else {
             Icon.color = StarCount > 0 ? defaultColor : ColoredNumberDisplay.ZeroColor;
         }

@@ -253,10 +253,10 @@ public class StringButton : MonoBehaviour
 			backgroundFull.SetActive(true);
 			backgroundEmpty.SetActive(false);
 			letterText.color = Color.black;
-			imageFull.color = ZINHETB.Green;
+			imageFull.color = Colors.Green;
 			transform.localScale = new Vector3(1.2f, 1.2f, 1.2f);
 
-			arrowBackground.color = ZINHETB.Green;
+			arrowBackground.color = Colors.Green;
 			arrowText.color = Color.black;
 		}
 		else
@@ -268,7 +268,7 @@ public class StringButton : MonoBehaviour
 			transform.localScale = new Vector3(1.2f, 1.2f, 1.2f);
 
 			arrowBackground.color = Color.black;
-			arrowText.color = ZINHETB.Green;
+			arrowText.color = Colors.Green;
 		}
 
 		// The arrow stays hidden while the tuning tutorial page exists.
@@ -302,11 +302,11 @@ public class StringButton : MonoBehaviour
 
 		if (redString)
 		{
-			pegActive.GetComponent<UnityEngine.UI.Image>().color = ZINHETB.Red;
+			pegActive.GetComponent<UnityEngine.UI.Image>().color = Colors.Red;
 		}
 		else
 		{
-			pegActive.GetComponent<UnityEngine.UI.Image>().color = ZINHETB.Green;
+			pegActive.GetComponent<UnityEngine.UI.Image>().color = Colors.Green;
         }
         stringRedHighlight.SetActive(redString);
 

@@ -21,7 +21,7 @@ public abstract class StringObjects : MonoBehaviour
     protected GameObject GetString(int stringIndex)
     { 
         //Reverse string indices in mirrored mode
-        if (OQDIbYB.MirroredMode)
+        if (PrivarenSettings.MirroredMode)
         {
             // Mirrored mode flips the index using the instrument's string count. With 6 strings,
             // index 0 becomes 5.

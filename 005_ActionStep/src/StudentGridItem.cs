@@ -53,7 +53,7 @@ public class StudentGridItem : MonoBehaviour
 
     private void UpdateVisuals()
     {
-        Background.color = Selected ? AppColors.Green : AppColors.Grey6;
+        Background.color = Selected ? Colors.Green : Colors.Grey6;
         NameLabel.color = Selected ? Color.black : Color.white;
         //change buttons
         AddButton.SetActive(!Selected);

@@ -26,7 +26,7 @@ public class StudentInfoHeader : MonoBehaviour
             // A completion of 1 or more counts as done, so 0.99 still counts as unfinished.
             bool allDone = profile.Assignments.All(assignment => assignment.Completion >= 1f);
             AssignmentStatusText.text = allDone ? "All homework done" : "Unfinished homework";
-            AssignmentStatusText.color = allDone ? AppColors.Green : AppColors.Orange;
+            AssignmentStatusText.color = allDone ? Colors.Green : Colors.Orange;
         }
         else
         {

@@ -30,7 +30,7 @@ public class StudentMissionMenuPage : SimpleMenuPage<StudentMissionMenuPage>
         // Completion is a fraction, so 0.456 rounds to 46 and shows as "46%".
         this.ProgressText.text = Mathf.Round(mission.Completion * 100) + "%";
         // The checkmark is green only when Completion is 1 or more.
-        this.Checkmark.color = mission.Completion >= 1f ? ColorConstants.Green : ColorConstants.Grey5;
+        this.Checkmark.color = mission.Completion >= 1f ? Colors.Green : Colors.Grey5;
         foreach (var task in mission.Tasks)
         {
             StudentTaskRow row = PrefabFactory.InstantiateAndPrepare<StudentTaskRow>(

@@ -108,11 +108,11 @@ public class StudentMissionView : MonoBehaviour {
                     MedalGold.SetActive(true);
                     MedalSilver.SetActive(false);
 
-                    starTextColor = ColorConstants.Medal.Gold;
-                    starIconColor = ColorConstants.Medal.Gold;
-                    bandColor = ColorConstants.Medal.Gold;
-                    checkmarkBadgeColor = ColorConstants.Medal.Gold;                                                        
-                    checkmarkIconColor = ColorConstants.Medal.Gold;
+                    starTextColor = Colors.Badges.Gold;
+                    starIconColor = Colors.Badges.Gold;
+                    bandColor = Colors.Badges.Gold;
+                    checkmarkBadgeColor = Colors.Badges.Gold;                                                        
+                    checkmarkIconColor = Colors.Badges.Gold;
                 }
                 else if (mission.Badge == "silver") 
                 {
@@ -121,19 +121,19 @@ public class StudentMissionView : MonoBehaviour {
 
                     // Silver keeps gold star text and icon; only the band and checkmark turn
                     // silver.
-                    starTextColor = ColorConstants.Medal.Gold;
-                    starIconColor = ColorConstants.Medal.Gold;
-                    bandColor = ColorConstants.Medal.Silver;
-                    checkmarkBadgeColor = ColorConstants.Medal.Silver;                                                        
-                    checkmarkIconColor = ColorConstants.Medal.Silver;
+                    starTextColor = Colors.Badges.Gold;
+                    starIconColor = Colors.Badges.Gold;
+                    bandColor = Colors.Badges.Silver;
+                    checkmarkBadgeColor = Colors.Badges.Silver;                                                        
+                    checkmarkIconColor = Colors.Badges.Silver;
                 }
                 else 
                 {
-                    starTextColor = ColorConstants.Medal.Silver;
-                    starIconColor = ColorConstants.Medal.Silver;
-                    bandColor = ColorConstants.Green;
-                    checkmarkBadgeColor = ColorConstants.Grey7;
-                    checkmarkIconColor = ColorConstants.Green;
+                    starTextColor = Colors.Badges.Silver;
+                    starIconColor = Colors.Badges.Silver;
+                    bandColor = Colors.Green;
+                    checkmarkBadgeColor = Colors.Grey7;
+                    checkmarkIconColor = Colors.Green;
                 }
 
                 this.StarText.color = starTextColor;

@@ -13,7 +13,7 @@ public class StudentTaskRow : MonoBehaviour
 	public void Initialize(StudentMissionTask task)
 	{
         this.Title.text = task.Title;
-        this.Checkmark.color = task.Completion >= 1f ? ColorConstants.Green : ColorConstants.Grey5;
+        this.Checkmark.color = task.Completion >= 1f ? Colors.Green : Colors.Grey5;
 		
 		// Only show stars if there are any
         if (task.MaxStars > 0) {

@@ -163,7 +163,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
     {
         // Manual loading is available only in development mode and never while another load runs.
         // An already-loaded version is refetched only with force.
-        if (this.loading || !OQDIbYB.DevelopmentMode)
+        if (this.loading || !PrivarenSettings.DevelopmentMode)
         {
             return;
         }
@@ -262,9 +262,9 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
         {
             this.Syllabus = new FXQSCCf(this.profileManager.CurrentInstrument, data);
             // The version comes from the response and falls back to main when it is absent.
-            this.SyllabusVersion = MBNPBZe.Get<string>(data, "version", true, MainSyllabusVersion);
+            this.SyllabusVersion = ConversionHelper.Get<string>(data, "version", true, MainSyllabusVersion);
             this.currentlyLoadedSyllabus = this.SyllabusVersion;
-            List<object> songs = MBNPBZe.Get<List<object>>(data, "songs", false, null);
+            List<object> songs = ConversionHelper.Get<List<object>>(data, "songs", false, null);
             // Without a songs list the new syllabus object is kept, but Loaded stays false and no
             // finish event fires.
             if (songs == null)

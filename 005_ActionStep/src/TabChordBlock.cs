@@ -323,7 +323,7 @@ public class TabChordBlock : TabBlock
         }
         else if (!isEvaluationColor && isHiddenVisual)
         {
-            newColor = ColorPalette.Grey5; // Grey5 so the chords create a layer on top of the highway background of the same color
+            newColor = Colors.Grey5; // Grey5 so the chords create a layer on top of the highway background of the same color
         }
 
         // A new colour cancels any gradual fill in progress.

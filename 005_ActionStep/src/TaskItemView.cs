@@ -79,11 +79,11 @@ public class TaskItemView : PagedListRow<Task>
 		
 		if(Task.IsLocked)
 		{
-			this.Title.color = ThemeColors.Grey6;
+			this.Title.color = Colors.Grey6;
 		}
 		else
         {
-			this.Title.color = Task.HasGoldStars ? ThemeColors.Stars.Gold : ThemeColors.Green;
+			this.Title.color = Task.HasGoldStars ? Colors.Badges.Gold : Colors.Green;
         }
     }
 

@@ -59,10 +59,10 @@ public class TaskMenuPage : AnimatedMenuPage<TaskMenuPage> {
 
 	private void Populate() {
 		if(Task.IsLocked) {
-			Title.color = ZINHETB.Grey6;
+			Title.color = Colors.Grey6;
 		}else {
 			// Gold only at exactly 4 stars; every other unlocked task is green.
-			Title.color = Task.Stars == 4 ? ZINHETB.WRRYUMA.Gold : ZINHETB.Green;
+			Title.color = Task.Stars == 4 ? Colors.Badges.Gold : Colors.Green;
 		}
 	}
 

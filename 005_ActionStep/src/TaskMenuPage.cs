@@ -82,12 +82,12 @@ public class TaskMenuPage : AnimatedMenuPage<TaskMenuPage>
 		
 		if(Task.IsLocked)
 		{
-			this.Title.color = ThemeColors.Grey6;
+			this.Title.color = Colors.Grey6;
 		}
 		else
         {
 			// Gold only at exactly 4 stars. Any other count on an unlocked task is green.
-			this.Title.color = Task.Stars == 4 ? ThemeColors.Stars.Gold : ThemeColors.Green;
+			this.Title.color = Task.Stars == 4 ? Colors.Badges.Gold : Colors.Green;
         }
     }
 	

@@ -111,12 +111,12 @@ public abstract class TaskUI : MonoBehaviour {
 		
 		// Here "completed" means 4 stars, shown in gold; anything else is green.
 		bool taskCompleted = Task.Stars == 4;
-		Color32 dynaColor = taskCompleted ? ZINHETB.WRRYUMA.Gold : ZINHETB.Green;
+		Color32 dynaColor = taskCompleted ? Colors.Badges.Gold : Colors.Green;
 		ButtonAnimator.ChangeGraphicColor(buttonImage, dynaColor);
 	}
 
 	private void UpdateDescriptionColor() {
-		Description.color = Task.IsLocked ? ZINHETB.Grey6 : ZINHETB.White;
+		Description.color = Task.IsLocked ? Colors.Grey6 : Colors.White;
 	}
 
 	protected void EnablePlayButton(bool enable) {
@@ -194,7 +194,7 @@ public abstract class TaskUI : MonoBehaviour {
 		if(Task != null) {
 			// A locked task outside development mode only plays the lock animation; nothing is
 			// tracked or started.
-			if(Task.IsLocked && !OQDIbYB.DevelopmentMode) {
+			if(Task.IsLocked && !PrivarenSettings.DevelopmentMode) {
 				PlayLockAnimation();
 				return;
 			}

@@ -124,7 +124,7 @@ public class TrainingPlanMenuPage : AnimatedMenuPage<TrainingPlanMenuPage>
         // A star sound plays once each value reaches its target.
         valueSequence.AppendCallback(delegate()
         {
-            NGaSVFf.EaSdGBe(AudioEngine.Instance, NGaSVFf.WOVOAbB.Star).Play(OQDIbYB.SoundEffectVolume, false, false);
+            NGaSVFf.EaSdGBe(AudioEngine.Instance, NGaSVFf.WOVOAbB.Star).Play(PrivarenSettings.SoundEffectVolume, false, false);
         });
         valueSequence.AppendInterval(TimeValue);
         

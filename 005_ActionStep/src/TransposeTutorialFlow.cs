@@ -95,7 +95,7 @@ public class TransposeTutorialFlow
         RJAPdPf.NDBSCYf(VXOMTUe.TransposeTutorialFinished, gameplayController.Play, null);
 
         // Records a transposition of 0 for the loaded song's id.
-        OQDIbYB.PreviousSongTransposition =
+        PrivarenSettings.PreviousSongTransposition =
             new NUGLZBf.SbIBCYf(songDataProvider.LoadedSongData.Song.SongId, 0);
     }
 

@@ -523,7 +523,7 @@ public class TunerHistory : SingletonBehaviour<TunerHistory>
             }
             blingSoundPlayed = true;
             _soundStorage_[0].Play(1f, false, false);
-            letterDisplay.color = AppColors.Green;
+            letterDisplay.color = Colors.Green;
             letterOnDisplayAnimation.Play();
             tuningsAndInstruments.SameStringCompletedAndAnimate();
 
@@ -596,7 +596,7 @@ public class TunerHistory : SingletonBehaviour<TunerHistory>
                 // Reaches full red at |step| 0.4, since 0.4 * 2.5 = 1.
                 var colorDynamic = Mathf.Abs(step) * 2.5f;
                 colorDynamic = Mathf.Clamp(colorDynamic, 0f, 1f);
-                Color c = Color.Lerp(AppColors.Green, new Color32(214, 41, 2, 255), colorDynamic);
+                Color c = Color.Lerp(Colors.Green, new Color32(214, 41, 2, 255), colorDynamic);
                 // Maps ±2.2 notes onto columns 1 to 255 around column 128. For example, step 1.1
                 // gives 0.5 * 127 + 128 = 191.5, rounded to 192.
                 int pixel = Mathf.RoundToInt(((step / this.midiNotesToEachSide) * halfYInPixels) + halfY);
@@ -651,7 +651,7 @@ public class TunerHistory : SingletonBehaviour<TunerHistory>
 
                 // Color.Lerp clamps t, so the background stays white up to colorDynamic 0.2 and is
                 // fully red from 0.7.
-                needleBG.color = Color.Lerp(AppColors.White, new Color32(214, 41, 2, 255), (colorDynamic * 2f) - 0.4f);
+                needleBG.color = Color.Lerp(Colors.White, new Color32(214, 41, 2, 255), (colorDynamic * 2f) - 0.4f);
                 if(_freqDiff < -7) {
                     ActivateOffsetText(false);
                 } else if(_freqDiff > 7) {

@@ -24,7 +24,7 @@ public class VariableRow : PagedListRow<AeLeOce>
 		Name.text = Model.Name;
 		DefaultValue.text = Model.GetDefaultValueString();
 		ActualValue.text = Model.GetValueString();
-		ActualValue.textComponent.color = Model.IsOverridingValue ? ZINHETB.Green : ZINHETB.White;
+		ActualValue.textComponent.color = Model.IsOverridingValue ? Colors.Green : Colors.White;
 		ActualValue.gameObject.SetActive(!(Model is SNPVYfB<bool>));
 	}
 

@@ -59,7 +59,7 @@ public class VeOPTIf
 			{
 				// A malformed missions block is only logged, which leaves the root null and the id
 				// map possibly partly filled.
-				_rootMission = DBWBAAA.VCGbGQf(_missionsById, this, MBNPBZe.Get<Dictionary<string, object>>(data, "missions", false));
+				_rootMission = DBWBAAA.VCGbGQf(_missionsById, this, ConversionHelper.Get<Dictionary<string, object>>(data, "missions", false));
 			}
 			catch (System.Exception ex)
 			{

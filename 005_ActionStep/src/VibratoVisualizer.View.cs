@@ -49,7 +49,7 @@ public class VibratoVisualizer : AnimatedMenuPage<VibratoVisualizer>
         VibratoAnalyzer.OnActivityUpdate += HandleOnActivityUpdate;
 
         // The button colour mirrors the smoothing state and is set both here and on press.
-        SmoothingButton.color = this.SineWave.SmoothingEnabled ? ZINHETB.Green : ZINHETB.Grey6;
+        SmoothingButton.color = this.SineWave.SmoothingEnabled ? Colors.Green : Colors.Grey6;
 
         this.Open();
     }
@@ -96,6 +96,6 @@ public class VibratoVisualizer : AnimatedMenuPage<VibratoVisualizer>
     public void OnSmoothButtonPress()
     {
         this.SineWave.SmoothingEnabled = !this.SineWave.SmoothingEnabled;
-        SmoothingButton.color = this.SineWave.SmoothingEnabled ? ZINHETB.Green : ZINHETB.Grey6;
+        SmoothingButton.color = this.SineWave.SmoothingEnabled ? Colors.Green : Colors.Grey6;
     }
 }

@@ -42,7 +42,7 @@ public class VibratoVisualizer : AnimatedMenuPage<VibratoVisualizer>
         // from later showings would keep calling this page.
         VibratoAnalyzer.OnFrameReady += HandleOnFrameReady;
         VibratoAnalyzer.OnActivityUpdate += HandleOnActivityUpdate;
-        SmoothingButton.color = SineWave.SmoothingEnabled ? ZINHETB.Green : ZINHETB.Grey6;
+        SmoothingButton.color = SineWave.SmoothingEnabled ? Colors.Green : Colors.Grey6;
         
         Open();
     }
@@ -84,6 +84,6 @@ public class VibratoVisualizer : AnimatedMenuPage<VibratoVisualizer>
     public void OnSmoothButtonPress()
     {
         SineWave.SmoothingEnabled = !SineWave.SmoothingEnabled;
-        SmoothingButton.color = SineWave.SmoothingEnabled ? ZINHETB.Green : ZINHETB.Grey6;
+        SmoothingButton.color = SineWave.SmoothingEnabled ? Colors.Green : Colors.Grey6;
     }
 }

@@ -13,7 +13,7 @@ public class VideoTaskUIBase : TaskUI
 		{
 			// Locked tasks get a grey icon and unlocked ones white; the icon is optional, so the
 			// null check lets prefabs omit it.
-			UnityEngine.Color32 color = ((!Task.IsLocked) ? UIColors.White : UIColors.Grey6);
+			UnityEngine.Color32 color = ((!Task.IsLocked) ? Colors.White : Colors.Grey6);
 			ButtonAnimator.ChangeGraphicColor(Icon, color);
 		}
 	}

@@ -95,8 +95,8 @@ public class VocalTransposer : MonoBehaviour
     /// </summary>
     private void Start()
     {
-        userMaxNote = OQDIbYB.VoiceHighestMidiValue;
-        userMinNote = OQDIbYB.VoiceLowestMidiValue;
+        userMaxNote = PrivarenSettings.VoiceHighestMidiValue;
+        userMinNote = PrivarenSettings.VoiceLowestMidiValue;
         userMiddleNote = voiceNoteHelper.JOLJfVB(userMinNote, userMaxNote);
 
         exerciseMiddleNote = voiceNoteHelper.BMNXDSA();

@@ -760,7 +760,7 @@ public class WaveformVisualizer : MonoBehaviour
 
         waveformSnippetGo.GetComponent<RawImage>().texture = waveformSnippetTexture;
         // The texture holds alpha only, so this tint sets the snippet's colour.
-        waveformSnippetGo.GetComponent<RawImage>().color = AppColors.Palette.Purple;
+        waveformSnippetGo.GetComponent<RawImage>().color = Colors.Badges.Purple;
     }
 
     private bool HasWaveformSnippet()

@@ -46,7 +46,7 @@ public class WeekDayData : IBarGraphData
 	/// </summary>
 	static WeekDayData()
 	{
-		GreenColorHex = string.Format("#{0}", ((Color) ColorPalette.Green).ToHexString());
+		GreenColorHex = string.Format("#{0}", ((Color) Colors.Green).ToHexString());
 		GreenTextFormat = "<color=" + GreenColorHex + ">{0}</color>";
 		GreenBoldTextFormat = string.Format(BoldTextFormat, GreenTextFormat);
 	}
@@ -55,7 +55,7 @@ public class WeekDayData : IBarGraphData
 	{
 		this.unitActivity = unitActivity;
 		// Without ActiveWeeks support, every bar is green.
-		Color = unitActivity.IsActive || !AppFeatures.Supported.ActiveWeeks ? ColorPalette.Green : ColorPalette.Grey6;
+		Color = unitActivity.IsActive || !AppFeatures.Supported.ActiveWeeks ? Colors.Green : Colors.Grey6;
 
 		TypeHelpers.Match<ProfileActivityData.UnitActivity, ProfileActivityData.WeekActivity, ProfileActivityData.DayActivity>(unitActivity,
 			week =>

@@ -28,13 +28,13 @@ public class YLog
         ERROR = Error
     }
 
-    public readonly string Name;
-    public readonly Level MinimumLevel;
+    readonly string name;
+    readonly Level minimumLevel;
 
     public YLog(string name, Level minimumLevel = Level.Debug)
     {
-        Name = name;
-        MinimumLevel = minimumLevel;
+        this.name = name;
+        this.minimumLevel = minimumLevel;
     }
 
     public void ReleaseInfo(string format, params object[] args)
@@ -54,12 +54,12 @@ public class YLog
 
     void Write(Level level, string format, object[] args)
     {
-        if (level < MinimumLevel)
+        if (level < minimumLevel)
         {
             return;
         }
         var message = args == null || args.Length == 0 ? format : string.Format(format, args);
-        UnityLogger(level, "[" + Name + "] " + message);
+        UnityLogger(level, "[" + name + "] " + message);
     }
 
     /// <summary>

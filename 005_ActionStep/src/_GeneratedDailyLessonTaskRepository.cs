@@ -267,7 +267,7 @@ public class DailyLessonTaskRepository {
 
 		if (nextTask != null && markAsClicked) {
 			lastClickedTaskId = nextTask.Id;
-			OQDIbYB.LastMissionClicked = nextTask.ParentMission.Id;
+			PrivarenSettings.LastMissionClicked = nextTask.ParentMission.Id;
 		}
 
 		if (nextTask is fNVXEbf) {

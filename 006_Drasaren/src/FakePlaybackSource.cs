@@ -15,6 +15,20 @@ public class FakePlaybackSource : IPlaybackSource
     private readonly IDisposable _updateResource;
     private readonly Subject<TimeSpan> _playheadJumped;
 
+    /// <summary>
+    /// Starts paused at zero at normal speed; once a frame the playhead moves on while playing.
+    /// </summary>
+    public FakePlaybackSource()
+    {
+        PlaybackSpeed = 1;
+        sampleTime = DSPTime.Now;
+        _playheadJumped = new Subject<TimeSpan>();
+        PlayheadJumped = _playheadJumped;
+        var looped = new Subject<TimeSpan>();
+        Looped = looped;
+        _updateResource = Observable.EveryUpdate().Subscribe(_ => Update(looped));
+    }
+
     #region IPlaybackSource implementation
 
     TimeSpan timeSpan;

@@ -13,33 +13,6 @@ using Privaren.Utilities;
 
 #endregion
 
-#region Interfaces
-
-/// <summary>
-/// Generic playback source.
-/// </summary>
-public interface IPlaybackSource : IDisposable
-{
-    TimeRange? LoopRange { get; set; }
-    IObservable<TimeSpan> Looped { get; }
-    IObservable<TimeSpan> PlayheadJumped { get; }
-    void Play();
-    void Pause();
-    void SeekTo(TimeSpan timeSpan, bool notify = true);
-    void SetFilter(BiquadFilter filter);
-    TimeSpan Duration { get; }
-    PlaybackState PlaybackState { get; }
-    TimeSpan ConstantOutputLatency { get; }
-    bool Mute { get; set; }
-    float Volume { get; set; }
-
-    // Needed for half/double speed
-    double PlaybackSpeed { get; set; }
-
-    PlaybackPositionEstimate? LatestPositionEstimate { get; }
-}
-
-#endregion
 
 #region Classes
 
@@ -405,6 +378,8 @@ public class TimeStretchingFilePlaybackSource : IPlaybackSource
     {
         public int BeginFrame { get; private set; }
         public int EndFrame { get; private set; }
+        int IRange<int>.Start { get { return BeginFrame; } }
+        int IRange<int>.End { get { return EndFrame; } }
 
         public LoopFrameRange(int beginFrame, int endFrame)
         {

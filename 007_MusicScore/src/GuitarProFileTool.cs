@@ -60,6 +60,20 @@ public static class GuitarProFileTool
         return GetTuningNotes(file.Body.Tracks[trackIndex]);
     }
 
+    /// <summary>
+    /// True when the open-string notes (string 1 first, -1 for missing strings) differ from the
+    /// standard tuning of a tunable instrument; false for other instruments or no notes.
+    /// </summary>
+    public static bool IsNotesInAlternativeTuning(this sbyte[] tuningNotes, Instrument instrument)
+    {
+        if (tuningNotes == null || !instrument.IsTunable())
+        {
+            return false;
+        }
+        var standard = Tuning.GetStandardTuning(instrument).MidiNotes.Where(note => note >= 0);
+        return !tuningNotes.Where(note => note >= 0).SequenceEqual(standard);
+    }
+
     /// <summary>The chord name of a diagram without trailing padding, or null without a diagram.</summary>
     public static string GetChordNameFromDiagram(this ChordDiagram diagram)
     {

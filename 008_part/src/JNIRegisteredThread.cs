@@ -4,6 +4,15 @@ using UniRx;
 
 public static class JNIRegisteredThread
 {
+    /// <summary>
+    /// Called once on the main thread at start (Android device only): the dispatcher is made there,
+    /// so worker threads can tell the main thread apart and ask it for the registration helper.
+    /// </summary>
+    public static void Initialize()
+    {
+        MainThreadDispatcher.Initialize();
+    }
+
     public static Thread Make(ThreadStart threadStart)
     {
         // Off Android the caller's delegate is used directly; on Android the body runs inside an

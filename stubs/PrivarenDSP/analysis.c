@@ -1,6 +1,6 @@
 /* Stand-in for PrivarenDSP (the game's native audio library): the analysers. None of them detects
  * anything: onset envelopes are all zero (no onset; a stored envelope is read back as stored), chord estimation finds no chord, rough waveforms
- * and chroma read from files are empty, spectrum frames are zero, the crosstalk canceller leaves the
+ * and chroma read from files are empty, a stored spectrogram is read back as stored, the crosstalk canceller leaves the
  * microphone as it is, the latency estimator gives no estimate, the pitch tracker reports bin 0 and the
  * fingering estimator leaves every note's finger as it was given. Sizes, rates and settings are kept
  * and reported back as the wrappers read them. */
@@ -227,19 +227,97 @@ DSP_EXPORT int32_t ChromaDataGetFrame(size_t data, int32_t frameIndex, float *ch
     return 0; /* there are no frames */
 }
 
-/* ---- spectrum file (SpectrumFile): this library makes no spectrum files; frames read as zeros ---- */
+/* ---- spectrum file (SpectrumFile): a stored spectrogram read back as stored (no analysis) ----
+ * At the region's offset: int32 sample rate, int32 frame hop, int32 frames, int32 frames per chunk,
+ * int32 bins per frame, then frames x bins float32 values, frame after frame. */
 
-DSP_EXPORT void SpectrumFileDestroy(void *spectrumFile) { (void)spectrumFile; }
+typedef struct {
+    int32_t sampleRate, frameHop, numberOfFrames, framesPerChunk;
+} DspSpectrumInfo;
 
-DSP_EXPORT void SpectrumFileChunkReadFrame(void *chunk, int32_t frameIndex, double time, double *buffer,
-                                           intptr_t sliceOffset, intptr_t sliceCount)
+typedef struct {
+    DspSpectrumInfo info;
+    int32_t bins;
+    float *values;
+} DspSpectrumFile;
+
+typedef struct {
+    int32_t frames, bins;
+    float *values;
+} DspSpectrumChunk;
+
+DSP_EXPORT size_t SpectrumFileOpen(DspFileRegion region)
 {
-    (void)chunk; (void)frameIndex; (void)time;
-    if (buffer && sliceCount > 0)
-        memset(buffer + sliceOffset, 0, (size_t)sliceCount * sizeof(double));
+    FILE *file = region.filename ? fopen(region.filename, "rb") : NULL;
+    if (!file)
+        return 0;
+    DspSpectrumFile *spectrum = calloc(1, sizeof *spectrum);
+    int ok = fseek(file, (long)region.offset, SEEK_SET) == 0 && fread(&spectrum->info, sizeof spectrum->info, 1, file) == 1 &&
+             fread(&spectrum->bins, sizeof spectrum->bins, 1, file) == 1 && spectrum->info.numberOfFrames > 0 &&
+             spectrum->info.framesPerChunk > 0 && spectrum->bins > 0;
+    if (ok) {
+        size_t count = (size_t)spectrum->info.numberOfFrames * (size_t)spectrum->bins;
+        spectrum->values = malloc(count * sizeof(float));
+        ok = spectrum->values && fread(spectrum->values, sizeof(float), count, file) == count;
+    }
+    fclose(file);
+    if (!ok) {
+        free(spectrum->values);
+        free(spectrum);
+        return 0;
+    }
+    return (size_t)spectrum;
 }
 
-DSP_EXPORT void SpectrumFileReaderChunkDestroy(void *spectrumFileReaderChunk) { (void)spectrumFileReaderChunk; }
+DSP_EXPORT DspSpectrumInfo SpectrumFileGetInfo(size_t spectrumFile) { return ((DspSpectrumFile *)spectrumFile)->info; }
+
+/* A chunk holds framesPerChunk frames; frames past the end of the file read as zeros. */
+DSP_EXPORT size_t SpectrumFileReadChunk(size_t spectrumFile, int32_t chunkIndex)
+{
+    DspSpectrumFile *spectrum = (DspSpectrumFile *)spectrumFile;
+    DspSpectrumChunk *chunk = calloc(1, sizeof *chunk);
+    chunk->frames = spectrum->info.framesPerChunk;
+    chunk->bins = spectrum->bins;
+    chunk->values = calloc((size_t)chunk->frames * (size_t)chunk->bins, sizeof(float));
+    for (int32_t f = 0; f < chunk->frames; f++) {
+        int64_t frame = (int64_t)chunkIndex * chunk->frames + f;
+        if (frame >= 0 && frame < spectrum->info.numberOfFrames)
+            memcpy(chunk->values + (size_t)f * chunk->bins, spectrum->values + (size_t)frame * chunk->bins,
+                   (size_t)chunk->bins * sizeof(float));
+    }
+    return (size_t)chunk;
+}
+
+DSP_EXPORT void SpectrumFileDestroy(void *spectrumFile)
+{
+    DspSpectrumFile *spectrum = spectrumFile;
+    if (spectrum)
+        free(spectrum->values);
+    free(spectrum);
+}
+
+/* Copies the frame's bins into buffer[sliceOffset ...]; slots past the stored bins are zero. */
+DSP_EXPORT void SpectrumFileChunkReadFrame(void *chunk, int32_t frameIndex, double time, float *buffer,
+                                           intptr_t sliceOffset, intptr_t sliceCount)
+{
+    (void)time;
+    DspSpectrumChunk *c = chunk;
+    if (!buffer || sliceCount <= 0)
+        return;
+    memset(buffer + sliceOffset, 0, (size_t)sliceCount * sizeof(float));
+    if (!c || frameIndex < 0 || frameIndex >= c->frames)
+        return;
+    intptr_t count = sliceCount < c->bins ? sliceCount : c->bins;
+    memcpy(buffer + sliceOffset, c->values + (size_t)frameIndex * c->bins, (size_t)count * sizeof(float));
+}
+
+DSP_EXPORT void SpectrumFileReaderChunkDestroy(void *spectrumFileReaderChunk)
+{
+    DspSpectrumChunk *c = spectrumFileReaderChunk;
+    if (c)
+        free(c->values);
+    free(c);
+}
 
 /* ---- crosstalk canceller: nothing is cancelled ---- */
 

@@ -75,6 +75,7 @@ namespace UnityEngine
             internal MainModule(ParticleSystem system) { m_System = system; }
 
             public float startSize { get { return m_System.startSize; } set { m_System.startSize = value; } }
+            public float startLifetime { get { return m_System.startLifetime; } set { m_System.startLifetime = value; } }
             public Color startColor { get { return m_System.startColor; } set { m_System.startColor = value; } }
         }
 

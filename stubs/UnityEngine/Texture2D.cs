@@ -24,6 +24,13 @@ namespace UnityEngine
             m_Pixels = new Color32[m_Width * m_Height];
         }
 
+        // As in the engine, resizing gives new storage: the old pixels are not kept.
+        public bool Resize(int width, int height)
+        {
+            Allocate(width, height);
+            return true;
+        }
+
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
 

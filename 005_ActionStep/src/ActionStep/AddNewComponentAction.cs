@@ -12,8 +12,8 @@ namespace ActionStep
 	    
 	    public AddNewComponentAction (Dictionary<string, object> actionStepDefinition) : base(actionStepDefinition)
 	    {
-			objectName = DictionaryUtils.Get<string>(actionStepDefinition, "object", false, null);
-			componentName = DictionaryUtils.Get<string>(actionStepDefinition, "component", false, null);
+			objectName = ConversionHelper.Get<string>(actionStepDefinition, "object", false, null);
+			componentName = ConversionHelper.Get<string>(actionStepDefinition, "component", false, null);
 
 			// Same "UI" prefix rule as SetComponentParameterAction, but only the types in the
 			// switch below can be added.

@@ -13,7 +13,7 @@ namespace ActionStep
 		string objectName;
 		public ESMKAGe(Dictionary<string, object> parameters): base(parameters)
 		{
-			objectName = MBNPBZe.Get<string>(parameters, "name");
+			objectName = ConversionHelper.Get<string>(parameters, "name");
 		}
 
 		/// <summary>

@@ -18,10 +18,10 @@ namespace ActionStep
 
         public FDEYeJf(Dictionary<string, object> parameters) : base(parameters)
         {
-            objectName = MBNPBZe.Get<string>(parameters, "object");
-            componentName = MBNPBZe.Get<string>(parameters, "component");
-            propertyName = MBNPBZe.Get<string>(parameters, "param");
-            propertyValue = MBNPBZe.Get<string>(parameters, "value");
+            objectName = ConversionHelper.Get<string>(parameters, "object");
+            componentName = ConversionHelper.Get<string>(parameters, "component");
+            propertyName = ConversionHelper.Get<string>(parameters, "param");
+            propertyValue = ConversionHelper.Get<string>(parameters, "value");
 
             // Checked while the step is built, so a name not starting with "UI" fails at load
             // time, not mid-flow.

@@ -9,7 +9,7 @@ namespace ActionStep
 
         public GoToActionStep (Dictionary<string, object> actionStepDefinition) : base(actionStepDefinition)
         {
-            MenuName = DictionaryUtils.Get<string>(actionStepDefinition, "name", false, null);
+            MenuName = ConversionHelper.Get<string>(actionStepDefinition, "name", false, null);
         }
     
         public override IEnumerator Run (Database database = null)

@@ -11,8 +11,8 @@ namespace ActionStep
 
 	    public InstantiateAction (Dictionary<string, object> actionStepDefinition) : base(actionStepDefinition)
 	    {
-	        parentName = DictionaryUtils.Get<string>(actionStepDefinition, "parent", false, null);
-	        resourcesPath = DictionaryUtils.Get<string>(actionStepDefinition, "path", false, null);
+	        parentName = ConversionHelper.Get<string>(actionStepDefinition, "parent", false, null);
+	        resourcesPath = ConversionHelper.Get<string>(actionStepDefinition, "path", false, null);
 	    }
 
 		public override IEnumerator Run (Database database = null)

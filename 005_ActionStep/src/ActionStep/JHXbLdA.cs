@@ -17,10 +17,10 @@ namespace ActionStep
 
 		public JHXbLdA(Dictionary<string, object> parameters): base(parameters)
 		{
-			objectName = MBNPBZe.Get<string>(parameters, "name");
-			x = MBNPBZe.Get<float>(parameters, "x");
-			y = MBNPBZe.Get<float>(parameters, "y");
-			z = MBNPBZe.Get<float>(parameters, "z");
+			objectName = ConversionHelper.Get<string>(parameters, "name");
+			x = ConversionHelper.Get<float>(parameters, "x");
+			y = ConversionHelper.Get<float>(parameters, "y");
+			z = ConversionHelper.Get<float>(parameters, "z");
 		}
 		
 		/// <summary>

@@ -15,8 +15,8 @@ namespace ActionStep
 		
 		public LHQdJZB(Dictionary<string, object> parameters): base(parameters)
 		{
-			objectName = MBNPBZe.Get<string>(parameters, "object");
-			componentName = MBNPBZe.Get<string>(parameters, "component");
+			objectName = ConversionHelper.Get<string>(parameters, "object");
+			componentName = ConversionHelper.Get<string>(parameters, "component");
 			
 			// Checked while the step is built, so a name not starting with "UI" fails at load
 			// time, not mid-flow.

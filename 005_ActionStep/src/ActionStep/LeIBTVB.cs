@@ -15,9 +15,9 @@ namespace ActionStep
 		
 		public LeIBTVB(Dictionary<string, object> parameters): base(parameters)
 		{
-			menuName = MBNPBZe.Get<string>(parameters, "name");
+			menuName = ConversionHelper.Get<string>(parameters, "name");
 			// Only the exact string "true" opens the menu; any other value closes it.
-			open = (MBNPBZe.Get<string>(parameters, "state") == "true");
+			open = (ConversionHelper.Get<string>(parameters, "state") == "true");
 		}
 		
 		/// <summary>

@@ -11,10 +11,10 @@ namespace ActionStep
 
         public OpenCloseMenuStep (Dictionary<string, object> actionStepDefinition) : base(actionStepDefinition)
         {
-            menuName = DictionaryUtils.Get<string>(actionStepDefinition, "name", false, null);
+            menuName = ConversionHelper.Get<string>(actionStepDefinition, "name", false, null);
 			// Only the exact string "true" opens the menu; any other value or a missing key closes
 			// it.
-			open = ( DictionaryUtils.Get<string>(actionStepDefinition, "state", false, null) == "true" );
+			open = ( ConversionHelper.Get<string>(actionStepDefinition, "state", false, null) == "true" );
         }
 
 		/// <summary>

@@ -12,7 +12,7 @@ namespace ActionStep
 	{
 		public PWbVXBe(Dictionary<string, object> parameters): base(parameters)
 		{
-			Name = MBNPBZe.Get<string>(parameters, "name");
+			Name = ConversionHelper.Get<string>(parameters, "name");
 		}
 		
 		public string Name

@@ -15,8 +15,8 @@ namespace ActionStep
 
 		public PcKYSZe(Dictionary<string, object> parameters): base(parameters)
 		{
-			objectName = MBNPBZe.Get<string>(parameters, "name");
-			state = (MBNPBZe.Get<string>(parameters, "state") == "true");
+			objectName = ConversionHelper.Get<string>(parameters, "name");
+			state = (ConversionHelper.Get<string>(parameters, "state") == "true");
 		}
 		
 		/// <summary>

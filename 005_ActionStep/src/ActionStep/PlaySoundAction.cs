@@ -10,7 +10,7 @@ namespace ActionStep
 
 	    public PlaySoundAction (Dictionary<string, object> actionStepDefinition) : base(actionStepDefinition)
 	    {
-	        soundEnum = DictionaryUtils.Get<int>(actionStepDefinition, "sound", false, 0);
+	        soundEnum = ConversionHelper.Get<int>(actionStepDefinition, "sound", false, 0);
 	    }
 
 	    public override IEnumerator Run (Database database = null)

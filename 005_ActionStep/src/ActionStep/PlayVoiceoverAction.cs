@@ -18,7 +18,7 @@ namespace ActionStep
 	
 	    public PlayVoiceoverAction (Dictionary<string, object> actionStepDefinition) : base(actionStepDefinition)
 	    {
-	    	voiceoverName = DictionaryUtils.Get<string>(actionStepDefinition, "name", false, null);
+	    	voiceoverName = ConversionHelper.Get<string>(actionStepDefinition, "name", false, null);
 	    }
 
 		public override IEnumerator Run (Database database = null)

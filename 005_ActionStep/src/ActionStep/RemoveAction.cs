@@ -10,7 +10,7 @@ namespace ActionStep
 	    
 	    public RemoveAction (Dictionary<string, object> actionStepDefinition) : base(actionStepDefinition)
 	    {
-	        objectName = DictionaryUtils.Get<string>(actionStepDefinition, "name", false, null);
+	        objectName = ConversionHelper.Get<string>(actionStepDefinition, "name", false, null);
 	    }
 
 	    public override IEnumerator Run (Database database = null)

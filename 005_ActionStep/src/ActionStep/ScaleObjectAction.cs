@@ -13,10 +13,10 @@ namespace ActionStep
 	    
 	    public ScaleObjectAction (Dictionary<string, object> actionStepDefinition) : base(actionStepDefinition)
 	    {
-			objectName = DictionaryUtils.Get<string>(actionStepDefinition, "name", false, null);
-			x = DictionaryUtils.Get<float>(actionStepDefinition, "x", false, 0f);
-			y = DictionaryUtils.Get<float>(actionStepDefinition, "y", false, 0f);
-			z = DictionaryUtils.Get<float>(actionStepDefinition, "z", false, 0f);
+			objectName = ConversionHelper.Get<string>(actionStepDefinition, "name", false, null);
+			x = ConversionHelper.Get<float>(actionStepDefinition, "x", false, 0f);
+			y = ConversionHelper.Get<float>(actionStepDefinition, "y", false, 0f);
+			z = ConversionHelper.Get<float>(actionStepDefinition, "z", false, 0f);
 	    }
 
 		public override IEnumerator Run (Database database = null)

@@ -12,8 +12,8 @@ namespace ActionStep
 	    
 	    public SetActiveAction (Dictionary<string, object> actionStepDefinition) : base(actionStepDefinition)
 	    {
-			objectName = DictionaryUtils.Get<string>(actionStepDefinition, "name", false, null);
-			aActive = DictionaryUtils.Get<string>(actionStepDefinition, "state", false, null) == "true";
+			objectName = ConversionHelper.Get<string>(actionStepDefinition, "name", false, null);
+			aActive = ConversionHelper.Get<string>(actionStepDefinition, "state", false, null) == "true";
 	    }
 
 		/// <summary>

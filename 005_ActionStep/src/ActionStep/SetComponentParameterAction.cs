@@ -14,10 +14,10 @@ namespace ActionStep
 	    
 	    public SetComponentParameterAction (Dictionary<string, object> actionStepDefinition) : base(actionStepDefinition)
 	    {
-			objectName = DictionaryUtils.Get<string>(actionStepDefinition, "object", false, null);
-			componentName = DictionaryUtils.Get<string>(actionStepDefinition, "component", false, null);
-	        paramName = DictionaryUtils.Get<string>(actionStepDefinition, "param", false, null);
-	        paramValue = DictionaryUtils.Get<string>(actionStepDefinition, "value", false, null);
+			objectName = ConversionHelper.Get<string>(actionStepDefinition, "object", false, null);
+			componentName = ConversionHelper.Get<string>(actionStepDefinition, "component", false, null);
+	        paramName = ConversionHelper.Get<string>(actionStepDefinition, "param", false, null);
+	        paramValue = ConversionHelper.Get<string>(actionStepDefinition, "value", false, null);
 
 			// Only component names starting with "UI" are accepted. The check runs at
 			// construction, so a bad definition fails before any step runs.

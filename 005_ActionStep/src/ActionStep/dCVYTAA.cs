@@ -15,8 +15,8 @@ namespace ActionStep
 		
 		public dCVYTAA(Dictionary<string, object> parameters): base(parameters)
 		{
-			parentName = MBNPBZe.Get<string>(parameters, "parent");
-			prefabPath = MBNPBZe.Get<string>(parameters, "path");
+			parentName = ConversionHelper.Get<string>(parameters, "parent");
+			prefabPath = ConversionHelper.Get<string>(parameters, "path");
 		}
 		
 		/// <summary>

@@ -13,7 +13,7 @@ namespace ActionStep
 		string eventName;
 		public FDOUXTe(Dictionary<string, object> parameters): base(parameters)
 		{
-			eventName = MBNPBZe.Get<string>(parameters, "name");
+			eventName = ConversionHelper.Get<string>(parameters, "name");
 		}
 
 		/// <summary>

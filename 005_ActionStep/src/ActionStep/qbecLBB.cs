@@ -14,7 +14,7 @@ namespace ActionStep
 
 		public QbecLBB(Dictionary<string, object> parameters): base(parameters)
 		{
-			sound = MBNPBZe.Get<int>(parameters, "sound");
+			sound = ConversionHelper.Get<int>(parameters, "sound");
 		}
 		
 		/// <summary>

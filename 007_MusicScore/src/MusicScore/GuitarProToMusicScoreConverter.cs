@@ -556,7 +556,7 @@ namespace MusicScore
         /// <summary>
         /// Bend values are in 1/50 of a semitone. For example, a value of 100 gives 2 semitones.
         /// </summary>
-        public static float ConvertGpBendValueToSemitones(int value)
+        public static float ConvertGpBendValueToSemitones(this int value)
         {
             return 0.02f * value;
         }

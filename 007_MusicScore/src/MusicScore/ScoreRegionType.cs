@@ -6,6 +6,8 @@ namespace MusicScore
         ArpeggioArea,
         ArpeggioAreaWithDiagram,
         ClearArpeggioArea,
-        StrummingArea
+        StrummingArea,
+        ChordChart,
+        Strumming = StrummingArea
     }
 }

@@ -35,6 +35,19 @@ namespace MusicScore
             int fret = ((int)pitchClass + 240 - stringTunePitchClass ) % 12;
             return fret;
         }
+
+        /// <summary>
+        /// The MIDI notes of this pitch class from the one closest to startNote at or above it,
+        /// upwards to 127. Example: A from 38 gives 45, 57, 69, …
+        /// </summary>
+        public static IEnumerable<int> GetClosestMidiNotes(this PitchClass pitchClass, Int24 startNote)
+        {
+            int first = startNote + ((int)pitchClass - startNote % 12 + 12) % 12;
+            for (int note = first; note <= 127; note += 12)
+            {
+                yield return note;
+            }
+        }
     }
 
 	public static class Utilities

@@ -269,8 +269,8 @@ namespace Privaren.Analysis
                 {
                     // Only major (0) and minor (1) chord types are accepted; any other value
                     // throws while the results are being converted.
-                    case 0: return KindValue.major;
-                    case 1: return KindValue.minor;
+                    case 0: return KindValue.Major;
+                    case 1: return KindValue.Minor;
                     default: throw new ArgumentException("Unknown chord type index " + chordType);
                 }
             }

@@ -22,10 +22,9 @@ namespace Privaren.Analysis
 
 		protected override void ProcessFrame( ArraySlice frame )
 		{
-			// The index comes from the frame's own values, and the frame's offset is not added
-			// before reading Data.
+			// The index is relative to the frame, so the frame's offset is added before reading Data.
 			int i = VectorAPI.FindMaxValueIndex( frame );
-			float value = frame.Data[i];
+			float value = frame.Data[frame.Offset + i];
 			// Only the magnitude is reported, so a frame whose sample of largest value is -0.8
 			// gives 0.8.
 			float Abs = value > 0 ? value : -value;

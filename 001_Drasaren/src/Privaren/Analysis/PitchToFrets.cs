@@ -125,10 +125,10 @@ namespace Privaren.Analysis
         {
             // The search is centred on the tuning's open note minus the capo minus 2, so it only
             // considers octaves near the guitar's range.
-            foreach (int closestMidiNote in pitchClass.GetClosestMidiNotes(new Int24(PitchClass.GetMidiNumber((int)stringTuning.OpenMidiNote.Pitch, stringTuning.OpenMidiNote.Octave) -
+            foreach (int closestMidiNote in pitchClass.GetClosestMidiNotes(new Int24(stringTuning.MinOpenString -
                                                                                               stringTuning.Capo - 2)))
             {
-                for (int string_index = 0; string_index < stringTuning.StringCount; ++string_index)
+                for (int string_index = 0; string_index < stringTuning.OpenStringMidiNotes.Length; ++string_index)
                 {
                     int howManyHalfStepsBelow = stringTuning.OpenStringMidiNotes[string_index] + stringTuning.Capo;
                     int fret                  = closestMidiNote - howManyHalfStepsBelow;

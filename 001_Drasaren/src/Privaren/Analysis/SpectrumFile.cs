@@ -5,17 +5,17 @@ namespace Privaren.Analysis
 {
 	public partial class SpectrumFile : NativeWrapper
 		{
-		[DllImport(dllPath)] private static extern void SpectrumFileDestroy(IntPtr spectrumFile);
+		[DllImport(dllPath)] private static extern void SpectrumFileDestroy(UIntPtr spectrumFile);
 
 		/// <summary>
 		/// Frees the native spectrum file that NativeHandle points to.
 		/// </summary>
 		protected override void NativeDispose() { SpectrumFileDestroy(NativeHandle); }
 
-		public class Chunk : NativeWrapper
+		public partial class Chunk : NativeWrapper
 			{
-			[DllImport(dllPath)] private static extern void SpectrumFileChunkReadFrame(IntPtr chunk, Int32 frameIndex, Double time, Double[] buffer, IntPtr sliceOffset, IntPtr sliceCount);
-			[DllImport(dllPath)] private static extern void SpectrumFileReaderChunkDestroy(IntPtr spectrumFileReaderChunk);
+			[DllImport(dllPath)] private static extern void SpectrumFileChunkReadFrame(UIntPtr chunk, Int32 frameIndex, Double time, Single[] buffer, UIntPtr sliceOffset, UIntPtr sliceCount);
+			[DllImport(dllPath)] private static extern void SpectrumFileReaderChunkDestroy(UIntPtr spectrumFileReaderChunk);
 
 			protected override void NativeDispose() { SpectrumFileReaderChunkDestroy(NativeHandle); }
 

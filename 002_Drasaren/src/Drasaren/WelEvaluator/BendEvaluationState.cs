@@ -100,7 +100,7 @@ namespace Drasaren.WelEvaluator
             float eventTime = TimeExtensions.ToSeconds(PitchCurveDuration);
             float limitedEvalTime = Mathf.Min(
                 eventTime / playbackSpeed,
-                TimeExtensions.ToSeconds(EvaluatorState.singleNoteBendEvalWindow));
+                TimeExtensions.ToSeconds(EvaluationSettings.singleNoteBendEvalWindow));
 
             return Mathf.CeilToInt(limitedEvalTime / 
                 TimeExtensions.ToSeconds(PitchBufferDelta));
@@ -116,11 +116,11 @@ namespace Drasaren.WelEvaluator
             PitchBufferDelta = pitchBufferDelta;
         }
 
-        internal void UpdateAfterEvaluation(SinglePitchEvaluation evalResult)
+        internal void UpdateAfterEvaluation(ExpressionEvaluation evalResult)
         {
             AcceptedMilestones = evalResult.numAcceptedMilestones;
             LatestMeasuredPitchMIDI = evalResult.latestMeasuredPitchMIDI;
-            Evaluated = evalResult.evaluated;
+            Evaluated = evalResult.evaluationWasDone;
         }
 
         public void CloneTo(BendEvaluationState target)

@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using Drasaren.MusicRepresentations;
-using Drasaren.Utilities;
 using Drasaren.DSPUtilities;
 using Drasaren.VectorToolsAPI;
 
@@ -38,13 +36,13 @@ namespace Drasaren.WelEvaluator
 
         #region Bend state machine
 
-        private BendStateMachine[] masterDownMachines;
-        private BendStateMachine[] masterUpMachines;
+        private BendPatternInfo[] masterDownMachines;
+        private BendPatternInfo[] masterUpMachines;
 
         #endregion
 
         private int maxFrameCount;
-        private DecodingChunk[] decodingChunks;
+        private BendStateReference[] decodingChunks;
         private sbyte[] bestLags;
         private float[] partialScores;
         private sbyte[] backPointerStates;
@@ -90,10 +88,10 @@ namespace Drasaren.WelEvaluator
             this.evaluationMode = evaluationMode;
             this.maxExpressionDuration = maxExpressionDuration;
             int maxStateCount = CreateStateMachines();
-            decodingChunks = new DecodingChunk[maxStateCount];
+            decodingChunks = new BendStateReference[maxStateCount];
             for (int i = 0; i < maxStateCount; i++)
             {
-                decodingChunks[i] = new DecodingChunk();
+                decodingChunks[i] = new BendStateReference();
             }
             this.windowSize = windowSize;
             // Lags are stored with lagZero at index windowSize - 1. Example: windowSize 8 and
@@ -117,7 +115,7 @@ namespace Drasaren.WelEvaluator
             maxSals = new float[maxFrameCount];
             pathStates = new int[maxFrameCount];
             pathLags = new int[maxFrameCount];
-            BendEvaluationState.Allocate(maxFrameCount);
+            BendEvaluationState.UpdateMaxEvalBufferLength(maxFrameCount);
             bendEvaluationState = new BendEvaluationState();
         }
 
@@ -132,28 +130,28 @@ namespace Drasaren.WelEvaluator
             // The machine arrays are indexed by the numeric value of ExpressionType. Entries for
             // types that are not bends stay null.
             int bendTypesCount = Enum.GetValues(typeof(ExpressionType)).Length;
-            masterDownMachines = new BendStateMachine[bendTypesCount];
-            masterUpMachines = new BendStateMachine[bendTypesCount];
+            masterDownMachines = new BendPatternInfo[bendTypesCount];
+            masterUpMachines = new BendPatternInfo[bendTypesCount];
 
             // The result is the largest state count over all machines, so decodingChunks and the
             // DP buffers fit every bend type.
             int maxStateCountTmp = -1;
             for (int expressionType = 0; expressionType < bendTypesCount; expressionType++)
             {
-                var phantomExpression = new Expression((ExpressionType)(sbyte)expressionType, 0f);
+                var phantomExpression = new ExpressionEvaluation((ExpressionType)(sbyte)expressionType, 0f);
                 if (phantomExpression.type.IsBend())
                 {
                     // Down machines are used in performingExercise mode and up machines in
                     // bendTrainer mode. Both are stored as copies built from a temporary machine.
-                    var tmpMachine = new BendStateMachine((ExpressionType)(sbyte)expressionType, BendEvaluationMode.performingExercise);
-                    masterDownMachines[expressionType] = new BendStateMachine(tmpMachine, true);
+                    var tmpMachine = new BendPatternInfo((ExpressionType)(sbyte)expressionType, BendEvaluationMode.performingExercise);
+                    masterDownMachines[expressionType] = new BendPatternInfo(tmpMachine, true);
                     if (maxStateCountTmp < masterDownMachines[expressionType].stateCount)
                     {
                         maxStateCountTmp = masterDownMachines[expressionType].stateCount;
                     }
 
-                    tmpMachine = new BendStateMachine((ExpressionType)(sbyte)expressionType, BendEvaluationMode.bendTrainer); 
-                    masterUpMachines[expressionType] = new BendStateMachine(tmpMachine, true);
+                    tmpMachine = new BendPatternInfo((ExpressionType)(sbyte)expressionType, BendEvaluationMode.bendTrainer); 
+                    masterUpMachines[expressionType] = new BendPatternInfo(tmpMachine, true);
                     if (maxStateCountTmp < masterUpMachines[expressionType].stateCount)
                     {
                         maxStateCountTmp = masterUpMachines[expressionType].stateCount;
@@ -203,7 +201,7 @@ namespace Drasaren.WelEvaluator
                 Debug.LogWarning("Bend extentMIDI > maxBendExtentSemitones. Not evaluating at all.");
                 return;
             }
-            var scoreResultMaybe = singleNoteEvent.expressions[stringId].getScoreResult();
+            var scoreResultMaybe = singleNoteEvent.expressions[stringId].GetEvaluationResult();
             if (!scoreResultMaybe.HasValue)
             {
                 Debug.LogError("evaluateSingleNoteWithBend: expression should have been evaluated by now.");
@@ -255,12 +253,12 @@ namespace Drasaren.WelEvaluator
                 maxLag = welEvaluator.evaluationFrames[lastEvalFrameId].diffSals.Length - 1;
             }
             int success_dummy = 0;
-            SingleNoteEvaluator.singleNotePointsEval (out detectedPitchedNoteStartFrame, out xcorrCosDiffNoteOnsetMax, i, ExerciseEventType.singleNoteWithBend, evaluationMode, 
+            EvaluationFunctions.EvaluateEvent (out detectedPitchedNoteStartFrame, out xcorrCosDiffNoteOnsetMax, i, ExerciseEventType.singleNoteWithBend, evaluationMode, 
                 welEvaluator,
                 999,
                 out success_dummy, 
                 EvaluationSettings.notePointsEvalWindow,
-                SalienceBuffers.diffSals, 
+                PeakAndLevelFeature.diffSals, 
                 minLag, 
                 maxLag,
                 null);
@@ -275,7 +273,7 @@ namespace Drasaren.WelEvaluator
         /// The global maximum is updated from the first frames only.
         /// </summary>
         private float maxSalInFrame (int onsetFrame, int frame, int referenceFrames,
-            int expectedLag, EvaluationFrame[] frames, out int maxSalLag)
+            int expectedLag, SalienceFrame[] frames, out int maxSalLag)
         {
             // frames is a ring buffer. Frame offsets relative to the onset are wrapped by its
             // length.
@@ -345,8 +343,8 @@ namespace Drasaren.WelEvaluator
         /// Follows the back pointers from the given state and frame to the onset frame.
         /// Optionally stores the path and checks that every frame on it is close to the maximal sal.
         /// </summary>
-        private bool backtrack(int endState, int stateCount, int frame, int onsetFrame, EvaluationFrame[] frames,
-            int lagOffset, bool storePath, bool checkSals, BendStateMachine stateMachine = null)
+        private bool backtrack(int endState, int stateCount, int frame, int onsetFrame, SalienceFrame[] frames,
+            int lagOffset, bool storePath, bool checkSals, BendPatternInfo stateMachine = null)
         {
             bool allMatched = true;
             // bestLags holds one lag per state and frame, at index state + stateCount * frame.
@@ -405,8 +403,8 @@ namespace Drasaren.WelEvaluator
             return sal >= cubeRootThrFraction * maxSal;
         }
         private float updateStateScores (int stateMachineId, int currentFrameId,
-            int evaluationFrameId, int stateCount, BendStateMachine currentStateMachine,
-            DecodingChunk[] decodingChunks, EvaluationFrame[] frames, int lagOffset, float[] maxSals,
+            int evaluationFrameId, int stateCount, BendPatternInfo currentStateMachine,
+            BendStateReference[] decodingChunks, SalienceFrame[] frames, int lagOffset, float[] maxSals,
             out sbyte bestLag)
         {
             int minDiffLag = decodingChunks[stateMachineId].minLagId;
@@ -485,8 +483,8 @@ namespace Drasaren.WelEvaluator
             return appliedLogLike;
         }
 #endregion
-        private bool qualifiesForNoteOnset (IList<EvaluatorEvent> events, int eventId, int stringId, Expression expression, EvaluationMode evalMode,
-            int[] lags, EvaluationFrame[] frames, int currentFrameId, int lagOffset, float pointsBias, float pointsGain,
+        private bool qualifiesForNoteOnset (IList<EvaluatorEvent> events, int eventId, int stringId, ExpressionEvaluation expression, EvaluationMode evalMode,
+            int[] lags, SalienceFrame[] frames, int currentFrameId, int lagOffset, float pointsBias, float pointsGain,
             out ExpressionRejectReason rejectReason)
         {
             bool qualifies = true;
@@ -618,10 +616,10 @@ namespace Drasaren.WelEvaluator
             EvaluationMode evalMode, int expectedLag, float pointsBias, float pointsGain, WelEvaluator welEvaluator)
         {
             EvaluatorEvent welEvent = welEvaluator.events[eventId];
-            EvaluationFrame[] evaluationFrames = welEvaluator.evaluationFrames;
+            SalienceFrame[] evaluationFrames = welEvaluator.evaluationFrames;
             int lastEvalFrameId = welEvaluator.lastEvalFrameId;
             float[] pitchCurveMidi = bendEvaluationState.PitchCurveMidi;
-            bendEvaluationState.Setup(welEvent.Event, welEvent.Time.Duration,
+            bendEvaluationState.SetInfo(welEvent.Event, welEvent.Time.Duration,
                 TimeExtensions.FromSamplesAndRate(welEvaluator.recordedSamplesHistoryCount, (double)welEvaluator.sampleRate));
 
             switch (evalMode) {
@@ -629,12 +627,12 @@ namespace Drasaren.WelEvaluator
                 // During metering, nothing is done until the evaluated frames pass the onset time
                 // plus the tolerance.
                 if (evaluationFrames [lastEvalFrameId].timeStamp <= welEvent.OnsetTime + welEvaluator.evalTimeTolerance ||
-                    welEvent.expressions [stringId].isEvaluated) {
+                    welEvent.expressions [stringId].evaluationWasDone) {
                     return;
                 }
                 break;
             case EvaluationMode.waitForNote:
-                if (welEvent.expressions [stringId].isEvaluated) {
+                if (welEvent.expressions [stringId].evaluationWasDone) {
                     return;
                 }
                 break;
@@ -642,14 +640,14 @@ namespace Drasaren.WelEvaluator
                 Debug.LogError ("Invalid EvaluationMode.");
                 return;
             }
-            Expression bendExpression = welEvent.expressions [stringId];
+            ExpressionEvaluation bendExpression = welEvent.expressions [stringId];
             int eType = (sbyte)bendExpression.type;
             if (masterDownMachines [eType] == null) {
-                Debug.LogWarning ("Expression type is not a bend.");
+                Debug.LogWarning ("ExpressionEvaluation type is not a bend.");
                 return;
             }
             float extentMIDI = bendExpression.extentMIDI;
-            BendStateMachine masterMachine = null;
+            BendPatternInfo masterMachine = null;
             if (evaluationMode == BendEvaluationMode.performingExercise) {
                 masterMachine = masterDownMachines [eType];
             } else if (evaluationMode == BendEvaluationMode.bendTrainer) {
@@ -683,12 +681,12 @@ namespace Drasaren.WelEvaluator
                 bool bendTrainer = evalMode == EvaluationMode.waitForNote && welEvent.isBendTrainerEvent;
 
                 welEvent.resetEvaluation(bendTrainer);
-                bendExpression.singleNoteUnambiguousExpressionDurationInFrames = masterMachine.GetAnchorCount();
-                currentAnchorState = masterMachine.GetAnchorStateIndex(0);
+                bendExpression.singleNoteUnambiguousExpressionDurationInFrames = masterMachine.numMilestonesInPattern();
+                currentAnchorState = masterMachine.getStateIndexOfMilestone(0);
 
                 for (int state = 0; state < stateCount; state++)
                 {
-                    decodingChunks [state].updateDataAndUsageCounters (
+                    decodingChunks [state].CreateBendState (
                         masterMachine.bendStates [state], masterMachine.stateMinDurations [state], 
                         expectedLag, extentMIDI, 7, 
                         lagZero, lagRange,
@@ -739,7 +737,7 @@ namespace Drasaren.WelEvaluator
                 frameId = (bestMatch_NoteOnsetFrame + frame) % evaluationFrames.Length;
             }
 
-            int lastAnchorState = masterMachine.GetAnchorStateIndex(bendExpression.singleNoteUnambiguousExpressionDurationInFrames - 1);
+            int lastAnchorState = masterMachine.getStateIndexOfMilestone(bendExpression.singleNoteUnambiguousExpressionDurationInFrames - 1);
 
             int bestState = -1;
 
@@ -783,7 +781,7 @@ namespace Drasaren.WelEvaluator
                         if (foundMatch)
                         {
                             bendExpression.singleNoteAnchorPositionAlignedWithExpressionBeginningInMs++;
-                            currentAnchorState = masterMachine.GetAnchorStateIndex(bendExpression.singleNoteAnchorPositionAlignedWithExpressionBeginningInMs);
+                            currentAnchorState = masterMachine.getStateIndexOfMilestone(bendExpression.singleNoteAnchorPositionAlignedWithExpressionBeginningInMs);
                         }
                     }
                     // Remembers the last frame and state where a state at or beyond the release
@@ -948,7 +946,7 @@ namespace Drasaren.WelEvaluator
             int checkEndFrame = findExpressionEnd (expressionEndFrame, expressionEndThresh_Soft);
             checkEndFrame = Math.Max (lastAnchorFrame, checkEndFrame - expressionEndSafetyMargin);
 
-            int releaseStateIndex = includeBendGoalTail && masterMachine.bendStates [stateCount - 1] == BendStateType.bendGoalTail ?
+            int releaseStateIndex = includeBendGoalTail && masterMachine.bendStates [stateCount - 1] == BendPhase.bendGoalTail ?
                 masterMachine.numStatesBeforeCopyingWithoutTail : masterMachine.numStatesBeforeCopyingWithoutTail - 1;
             int releaseEndFrame;
             findStateFrameRange(releaseStateIndex, masterMachine, currentReleaseFrame, out ignored, out releaseEndFrame, false);
@@ -999,11 +997,11 @@ namespace Drasaren.WelEvaluator
                 int releaseGoalState = stateCount - 1;
                 // Searches backwards for the last releaseGoal state. When there is none, no
                 // duration check is made.
-                for (; releaseGoalState >= 0 && masterMachine.bendStates [releaseGoalState] != BendStateType.releaseGoal; releaseGoalState--)
+                for (; releaseGoalState >= 0 && masterMachine.bendStates [releaseGoalState] != BendPhase.releaseGoal; releaseGoalState--)
                 {
                 }
-                if (releaseGoalState >= 0 && masterMachine.bendStates [releaseGoalState] == BendStateType.releaseGoal &&
-                    !_dDCPLaf (releaseGoalDurationRequired, BendStateType.releaseGoal, 
+                if (releaseGoalState >= 0 && masterMachine.bendStates [releaseGoalState] == BendPhase.releaseGoal &&
+                    !_dDCPLaf (releaseGoalDurationRequired, BendPhase.releaseGoal, 
                         masterMachine, bestMatch_NoteOnsetFrame, expressionEndFrame, stateCount, lagOffset, evaluationFrames))
                 {
                     rejectUnsatisfactoryExpression(welEvaluator, welEvent, bendExpression, false, ExpressionRejectReason.releaseDurationTooShort);
@@ -1014,9 +1012,9 @@ namespace Drasaren.WelEvaluator
             rejectUnsatisfactoryExpression (welEvaluator, welEvent, bendExpression, true, ExpressionRejectReason.none);
         }
 
-        private bool _dDCPLaf (int requiredFrames, BendStateType goalState, 
-            BendStateMachine masterMachine, int onsetFrame, 
-            int lastFrame, int stateCount, int lagOffset, EvaluationFrame[] frames)
+        private bool _dDCPLaf (int requiredFrames, BendPhase goalState, 
+            BendPatternInfo masterMachine, int onsetFrame, 
+            int lastFrame, int stateCount, int lagOffset, SalienceFrame[] frames)
         {
             int stateSearched = 0;
             for (; stateSearched < stateCount &&
@@ -1058,7 +1056,7 @@ namespace Drasaren.WelEvaluator
             }
             return false;
         }
-        private int findStateFrameRange (int stateIdBeforeCopying, BendStateMachine masterMachine, int lastFrame, out int firstFrame, out int endFrame,
+        private int findStateFrameRange (int stateIdBeforeCopying, BendPatternInfo masterMachine, int lastFrame, out int firstFrame, out int endFrame,
             bool toBegin = true)
         {
             int stateCount = masterMachine.stateCount;
@@ -1116,7 +1114,7 @@ namespace Drasaren.WelEvaluator
         }
 
         private void rejectUnsatisfactoryExpression(WelEvaluator welEvaluator,
-            EvaluatorEvent welEvent, Expression expression, bool success, ExpressionRejectReason exExRejectReason)
+            EvaluatorEvent welEvent, ExpressionEvaluation expression, bool success, ExpressionRejectReason exExRejectReason)
         {
             float score = success ? 100f : 0f;
             if (success)
@@ -1125,14 +1123,14 @@ namespace Drasaren.WelEvaluator
             }
             // The reject reason is stored in the frame counter field as a byte.
             welEvent.framesRejectedSinceSearchingForBestMatch = (byte)exExRejectReason;
-            expression.setScoreResult (score, exExRejectReason);
+            expression.SetEvaluationResult (score, exExRejectReason);
             eventAccepted(welEvaluator, expression);
         }
-        private void eventAccepted(WelEvaluator welEvaluator, Expression expression)
+        private void eventAccepted(WelEvaluator welEvaluator, ExpressionEvaluation expression)
         {
             // The same state object is queued on every call, so the queue's consumer sees later
             // changes to it.
-            bendEvaluationState.SetExpression(expression);
+            bendEvaluationState.UpdateAfterEvaluation(expression);
             welEvaluator.eventQueue.QueueEvent (bendEvaluationState);
         }
     }

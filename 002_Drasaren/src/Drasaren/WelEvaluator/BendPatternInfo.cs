@@ -1,4 +1,3 @@
-using Chromazon.Evaluation;
 using UnityEngine;
 
 namespace Drasaren.WelEvaluator
@@ -19,7 +18,7 @@ namespace Drasaren.WelEvaluator
         /**
          * The bend state types that need to follow for this pattern, excluding the eventual bend goal tail.
          */
-        public BendState[] bendStates;
+        public BendPhase[] bendStates;
 
         /**
          * The minimal durations that need to be spent in the states corresponding to bendStates, in pack numbers.
@@ -59,10 +58,10 @@ namespace Drasaren.WelEvaluator
                 case ExpressionType.bend:
                 case ExpressionType.bendHold:
                     bendStates = new[] {
-                        BendState.bendStart,
-                        BendState.upTransition,
-                        BendState.bendGoal,
-                        BendState.bendGoalTail
+                        BendPhase.bendStart,
+                        BendPhase.upTransition,
+                        BendPhase.bendGoal,
+                        BendPhase.bendGoalTail
                     };
                     // Each duration lines up by index with bendStates; the two arrays must keep
                     // the same length.
@@ -72,11 +71,11 @@ namespace Drasaren.WelEvaluator
                 case ExpressionType.bendRelease:
                 case ExpressionType.bendHoldRelease:
                     bendStates = new[] {
-                        BendState.bendStart,
-                        BendState.upTransition,
-                        BendState.bendGoal,
-                        BendState.downTransition,
-                        BendState.releaseGoal
+                        BendPhase.bendStart,
+                        BendPhase.upTransition,
+                        BendPhase.bendGoal,
+                        BendPhase.downTransition,
+                        BendPhase.releaseGoal
                     };
                     stateMinDurations = new[] { 1, 2, 2, 1, 2 };
                     break;
@@ -85,23 +84,23 @@ namespace Drasaren.WelEvaluator
                 case ExpressionType.preBendHoldRelease:
                 case ExpressionType.preBend:
                     bendStates = new[] {
-                        BendState.preBendStart,
-                        BendState.downTransition,
-                        BendState.releaseGoal
+                        BendPhase.preBendStart,
+                        BendPhase.downTransition,
+                        BendPhase.releaseGoal
                     };
                     stateMinDurations = new[] { 2, 1, 4 };
                     break;
                 case ExpressionType.bendReleaseBendRelease:
                     bendStates = new[] {
-                        BendState.bendStart,
-                        BendState.upTransition,
-                        BendState.bendGoal,
-                        BendState.downTransition,
-                        BendState.releaseGoal,
-                        BendState.upTransition,
-                        BendState.bendGoal,
-                        BendState.downTransition,
-                        BendState.releaseGoal
+                        BendPhase.bendStart,
+                        BendPhase.upTransition,
+                        BendPhase.bendGoal,
+                        BendPhase.downTransition,
+                        BendPhase.releaseGoal,
+                        BendPhase.upTransition,
+                        BendPhase.bendGoal,
+                        BendPhase.downTransition,
+                        BendPhase.releaseGoal
                     };
                     stateMinDurations = new[] { 1, 2, 2, 1, 2, 2, 2, 1, 2 };
                     break;
@@ -158,7 +157,7 @@ namespace Drasaren.WelEvaluator
             // expanded states.
             numStatesBeforeCopyingWithoutTail = oldPattern.numStatesBeforeCopyingWithoutTail;
 
-            bendStates = new BendState[stateCount];
+            bendStates = new BendPhase[stateCount];
             stateMinDurations = new int[stateCount];
             bendStateIsEvaluationMilestone = new bool[stateCount];
             stateIndexBeforeCopying = new int[stateCount];
@@ -251,7 +250,7 @@ namespace Drasaren.WelEvaluator
         {
             int n = 0;
             // Returns bendStates.Length when the pattern has no bendGoalTail.
-            while (n < bendStates.Length && bendStates[n] != BendState.bendGoalTail)
+            while (n < bendStates.Length && bendStates[n] != BendPhase.bendGoalTail)
             {
                 n++;
             }

@@ -1,4 +1,3 @@
-using Chromazon.Evaluation;
 using UnityEngine;
 
 namespace Drasaren.WelEvaluator
@@ -41,14 +40,14 @@ namespace Drasaren.WelEvaluator
         /// Start, goal and release-goal states are milestones; the transitions and the goal tail
         /// are not.
         /// </summary>
-        public static bool ReferenceStateIsBendEvaluationMilestone(BendState state)
+        public static bool ReferenceStateIsBendEvaluationMilestone(BendPhase state)
         {
             switch (state)
             {
-                case BendState.bendStart:
-                case BendState.bendGoal:
-                case BendState.releaseGoal:
-                case BendState.preBendStart:
+                case BendPhase.bendStart:
+                case BendPhase.bendGoal:
+                case BendPhase.releaseGoal:
+                case BendPhase.preBendStart:
                     return true;
 
                 default:
@@ -60,7 +59,7 @@ namespace Drasaren.WelEvaluator
         /// Fills the lag window and the step limits for one state. Every bound is measured from
         /// startLagId and is in lag units, with lagsPerHalftone lags per halftone.
         /// </summary>
-        public void CreateBendState(BendState pattern, int nrOfFolds, int startLagId, float testTimeSlopeExtremum, int lagsPerHalftone, int maxBackwardLags, int maxForwardLags, int modelNrOfLags, int lagIdOffset, BendEvaluationMode bendEvaluationMode, EvaluationMode evaluationMode)
+        public void CreateBendState(BendPhase pattern, int nrOfFolds, int startLagId, float testTimeSlopeExtremum, int lagsPerHalftone, int maxBackwardLags, int maxForwardLags, int modelNrOfLags, int lagIdOffset, BendEvaluationMode bendEvaluationMode, EvaluationMode evaluationMode)
         {
             int minLagT1T2, maxLagT1T2;
             // A wide step limit that in practice leaves the step size within goal and start states
@@ -79,27 +78,27 @@ namespace Drasaren.WelEvaluator
 
             switch (pattern)
             {
-                case BendState.bendStart:
-                case BendState.releaseGoal:
+                case BendPhase.bendStart:
+                case BendPhase.releaseGoal:
                     minLagId = minLagStart;
                     maxLagId = maxLagStart;
                     minDiffLags = -maxDiffGoal;
                     maxDiffLags = maxDiffGoal;
                     break;
-                case BendState.bendGoal:
-                case BendState.preBendStart:
+                case BendPhase.bendGoal:
+                case BendPhase.preBendStart:
                     minLagId = minLagT1T2;
                     maxLagId = maxLagT1T2;
                     minDiffLags = -maxDiffGoal;
                     maxDiffLags = maxDiffGoal;
                     break;
-                case BendState.bendGoalTail:
+                case BendPhase.bendGoalTail:
                     minLagId = startLagId - maxBackwardLags;
                     maxLagId = startLagId + maxForwardLags;
                     minDiffLags = -maxDiffGoal;
                     maxDiffLags = maxDiffGoal;
                     break;
-                case BendState.upTransition:
+                case BendPhase.upTransition:
                     minLagId = minLagStart;
                     maxLagId = maxLagT1T2;
 
@@ -122,7 +121,7 @@ namespace Drasaren.WelEvaluator
                         maxDiffLags = 1;
                     }
                     break;
-                case BendState.downTransition:
+                case BendPhase.downTransition:
                     minLagId = minLagStart;
                     maxLagId = maxLagT1T2;
                     if (nrOfFolds == 1)

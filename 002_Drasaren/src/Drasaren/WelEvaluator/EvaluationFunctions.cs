@@ -13,10 +13,10 @@ namespace Drasaren.WelEvaluator
         /// the tolerance window or a nonzero attempt is below the limit; other paths return false
         /// and set frameIndex and value.
         /// </summary>
-        public static bool EvaluateEvent(out int frameIndex, out float value, int eventIndex, ExerciseEventType eventType, EvaluationMode mode, WelEvaluator evaluator, int attempt, out int frameShift, TimeSpan lookBackTime, PNfAKLB property, int propertyIndex = -1, float propertyParameter = -1f, int[] chordIndices = null)
+        public static bool EvaluateEvent(out int frameIndex, out float value, int eventIndex, ExerciseEventType eventType, EvaluationMode mode, WelEvaluator evaluator, int attempt, out int frameShift, TimeSpan lookBackTime, PeakAndLevelFeature property, int propertyIndex = -1, float propertyParameter = -1f, int[] chordIndices = null)
         {
-            RPVLOJB[] frames = evaluator.DfZCIAB;
-            int currentIndex = evaluator.DNJFIKf;
+            SalienceFrame[] frames = evaluator.evaluationFrames;
+            int currentIndex = evaluator.lastEvalFrameId;
             // The slot after the current one is the oldest frame in the ring buffer, so backward
             // and forward scans stop there.
             int stopIndex = (currentIndex + 1) % frames.Length;
@@ -38,17 +38,17 @@ namespace Drasaren.WelEvaluator
                 return result;
             }
             
-            TimeSpan earlyTolerance = SAZQDGB.SOMZcUe(evaluator.evalTimeTolerance, evaluator.HOIeOSA, eventIndex);
-            TimeSpan lateTolerance = SAZQDGB.MFCfdXA(evaluator.evalTimeTolerance, evaluator.HOIeOSA, eventIndex);
+            TimeSpan earlyTolerance = EvaluationSettings.EarlyTolerance(evaluator.evalTimeTolerance, evaluator.evaluatorEvents, eventIndex);
+            TimeSpan lateTolerance = EvaluationSettings.LateTolerance(evaluator.evalTimeTolerance, evaluator.evaluatorEvents, eventIndex);
             if (mode == EvaluationMode.synchronisedWithSong)
             {
-                value = FindFrameWithMaximumValueWithinTimeInterval(out frameIndex, currentIndex, stopIndex, evaluator.HOIeOSA[eventIndex].OnsetTime - earlyTolerance, evaluator.HOIeOSA[eventIndex].OnsetTime + lateTolerance, frames, property, propertyIndex, propertyParameter, chordIndices);
+                value = FindFrameWithMaximumValueWithinTimeInterval(out frameIndex, currentIndex, stopIndex, evaluator.evaluatorEvents[eventIndex].OnsetTime - earlyTolerance, evaluator.evaluatorEvents[eventIndex].OnsetTime + lateTolerance, frames, property, propertyIndex, propertyParameter, chordIndices);
             }
             else if ((mode == EvaluationMode.waitForNote) && (eventType != ExerciseEventType.singleNoteWithBend))
             {
                 // Steps back ODSUMKf frames around the ring; adding frames.Length keeps the modulo
                 // non-negative.
-                int startIndex = (currentIndex - evaluator.ODSUMKf + frames.Length) % frames.Length;
+                int startIndex = (currentIndex - evaluator.waitForNoteLookBackFrames + frames.Length) % frames.Length;
                 frameIndex = FindFirstFrameAfter(startIndex, stopIndex, frames[startIndex].timeStamp - lookBackTime, frames);
                 value = GetFrameDataProperty(property, frames, frameIndex, propertyIndex, propertyParameter, chordIndices);
                 int bestIndex;
@@ -58,7 +58,7 @@ namespace Drasaren.WelEvaluator
                 frameShift = (bestIndex - frameIndex + frames.Length) % frames.Length;
                 // The sqrtEpsilon margin keeps float noise from moving the chosen frame to an
                 // equal value.
-                if (((value < (bestValue - MathConstants.sqrtEpsilon))) && ((frameShift >= 0) && (frameShift <= evaluator.ODSUMKf)))
+                if (((value < (bestValue - MathConstants.sqrtEpsilon))) && ((frameShift >= 0) && (frameShift <= evaluator.waitForNoteLookBackFrames)))
                 {
                     frameIndex = bestIndex;
                     value = bestValue;
@@ -76,28 +76,28 @@ namespace Drasaren.WelEvaluator
             return result;
         }
 
-        public static float GetFrameDataProperty(PNfAKLB property, RPVLOJB[] frames, int frameIndex, int propertyIndex = -1, float propertyParameter = -1f, int[] chordIndices = null)
+        public static float GetFrameDataProperty(PeakAndLevelFeature property, SalienceFrame[] frames, int frameIndex, int propertyIndex = -1, float propertyParameter = -1f, int[] chordIndices = null)
         {
-            if (property == PNfAKLB.nDiffSals)
+            if (property == PeakAndLevelFeature.nDiffSals)
             {
                 return frames[frameIndex].nDiffSals[propertyIndex];
             }
-            if ((property == PNfAKLB.chordPunches) || (property == PNfAKLB.chordPunchesWithoutStrumSimultTolerance))
+            if ((property == PeakAndLevelFeature.chordPunches) || (property == PeakAndLevelFeature.chordPunchesWithoutStrumSimultTolerance))
             {
                 int parameter = (int)Math.Round(propertyParameter);
-                bool useStrumTolerance = property == PNfAKLB.chordPunches;
-                return AUXTOTB.edSRbEA(frames, frameIndex, parameter, chordIndices, propertyIndex, useStrumTolerance, false);
+                bool useStrumTolerance = property == PeakAndLevelFeature.chordPunches;
+                return ChordPunch.Measure(frames, frameIndex, parameter, chordIndices, propertyIndex, useStrumTolerance, false);
             }
-            if (property == PNfAKLB.onsetStrength)
+            if (property == PeakAndLevelFeature.onsetStrength)
             {
                 return frames[frameIndex].onsetStrength;
             }
-            if (property == PNfAKLB.diffSals)
+            if (property == PeakAndLevelFeature.diffSals)
             {
                 Debug.LogError("GetFrameDataProperty functionality to be defined for .diffSals field.");
                 return 0f;
             }
-            if (property == PNfAKLB.maxDiffSal)
+            if (property == PeakAndLevelFeature.maxDiffSal)
             {
                 return frames[frameIndex].maxDiffSal;
             }
@@ -110,11 +110,11 @@ namespace Drasaren.WelEvaluator
         /// at stopIndex or at a frame with BFZAHQf set; returns the earliest frame visited, or
         /// startIndex if none qualified.
         /// </summary>
-        public static int FindFirstFrameAfter(int startIndex, int stopIndex, TimeSpan earliestTime, RPVLOJB[] frames)
+        public static int FindFirstFrameAfter(int startIndex, int stopIndex, TimeSpan earliestTime, SalienceFrame[] frames)
         {
             int index = startIndex;
             int firstIndex = startIndex;
-            while ((frames[index].timeStamp >= earliestTime) && ((index != stopIndex) && (!frames[index].BFZAHQf)))
+            while ((frames[index].timeStamp >= earliestTime) && ((index != stopIndex) && (!frames[index].startsNewRecording)))
             {
                 firstIndex = index;
                 index--;
@@ -126,17 +126,17 @@ namespace Drasaren.WelEvaluator
             return firstIndex;
         }
 
-        private static TimeSpan GetFrameDuration(RPVLOJB[] frames, int frameIndex)
+        private static TimeSpan GetFrameDuration(SalienceFrame[] frames, int frameIndex)
         {
             int previousIndex = (frameIndex - 1 + frames.Length) % frames.Length;
             return (frames[frameIndex].timeStamp - frames[previousIndex].timeStamp);
         }
 
-        private static float GetSalienceChange(RPVLOJB[] frames, int frameIndex, int pitchIndex)
+        private static float GetSalienceChange(SalienceFrame[] frames, int frameIndex, int pitchIndex)
         {
             // Frames covering notePointsEvalWindow plus one; e.g. a 0.1 s window with 0.02 s
             // frames gives 6.
-            int count = 1 + Mathf.FloorToInt(SAZQDGB.notePointsEvalWindow.ToSeconds() / GetFrameDuration(frames, frameIndex).ToSeconds());
+            int count = 1 + Mathf.FloorToInt(EvaluationSettings.notePointsEvalWindow.ToSeconds() / GetFrameDuration(frames, frameIndex).ToSeconds());
             float followingSum = 0f;
             int index = frameIndex;
             for (int i = 0; i < count; i++)
@@ -174,12 +174,12 @@ namespace Drasaren.WelEvaluator
         /// returning the largest property value and its frame; ties keep the earlier frame.
         /// maxValue starts at the first frame's value, so the result is never below it.
         /// </summary>
-        public static float FindFrameWithMaximumValueWithinTimeInterval(out int maxFrameIndex, int startIndex, int stopIndex, TimeSpan startTime, TimeSpan endTime, RPVLOJB[] frames, PNfAKLB property, int propertyIndex = -1, float propertyParameter = -1f, int[] chordIndices = null)
+        public static float FindFrameWithMaximumValueWithinTimeInterval(out int maxFrameIndex, int startIndex, int stopIndex, TimeSpan startTime, TimeSpan endTime, SalienceFrame[] frames, PeakAndLevelFeature property, int propertyIndex = -1, float propertyParameter = -1f, int[] chordIndices = null)
         {
             int index = FindFirstFrameAfter(startIndex, stopIndex, startTime, frames);
             maxFrameIndex = index;
             float maxValue = -1f;
-            if (property == PNfAKLB.nDiffSals)
+            if (property == PeakAndLevelFeature.nDiffSals)
             {
                 maxValue = frames[index].nDiffSals[propertyIndex];
                 while ((frames[index].timeStamp <= endTime) && ((index != stopIndex)))
@@ -200,7 +200,7 @@ namespace Drasaren.WelEvaluator
                     }
                 }
             }
-            else if (property == PNfAKLB.nStepSals)
+            else if (property == PeakAndLevelFeature.nStepSals)
             {
                 maxValue = GetSalienceChange(frames, index, propertyIndex);
                 while ((frames[index].timeStamp <= endTime) && ((index != stopIndex)))
@@ -218,13 +218,13 @@ namespace Drasaren.WelEvaluator
                     }
                 }
             }
-            else if ((property == PNfAKLB.chordPunches) || (property == PNfAKLB.chordPunchesWithoutStrumSimultTolerance))
+            else if ((property == PeakAndLevelFeature.chordPunches) || (property == PeakAndLevelFeature.chordPunchesWithoutStrumSimultTolerance))
             {
-                bool useStrumTolerance = property == PNfAKLB.chordPunches;
-                maxValue = AUXTOTB.edSRbEA(frames, index, stopIndex, chordIndices, propertyIndex, useStrumTolerance, false);
+                bool useStrumTolerance = property == PeakAndLevelFeature.chordPunches;
+                maxValue = ChordPunch.Measure(frames, index, stopIndex, chordIndices, propertyIndex, useStrumTolerance, false);
                 while ((frames[index].timeStamp <= endTime) && (index != stopIndex))
                 {
-                    float current = AUXTOTB.edSRbEA(frames, index, stopIndex, chordIndices, propertyIndex, useStrumTolerance, false);
+                    float current = ChordPunch.Measure(frames, index, stopIndex, chordIndices, propertyIndex, useStrumTolerance, false);
                     if (maxValue < current)
                     {
                         maxValue = current;
@@ -237,7 +237,7 @@ namespace Drasaren.WelEvaluator
                     }
                 }
             }
-            else if (property == PNfAKLB.onsetStrength)
+            else if (property == PeakAndLevelFeature.onsetStrength)
             {
                 maxValue = frames[index].onsetStrength;
                 while (frames[index].timeStamp <= endTime && (index != stopIndex))
@@ -254,7 +254,7 @@ namespace Drasaren.WelEvaluator
                     }
                 }
             }
-            else if (property == PNfAKLB.maxDiffSal)
+            else if (property == PeakAndLevelFeature.maxDiffSal)
             {
                 maxValue = frames[index].maxDiffSal;
                 while (frames[index].timeStamp <= endTime && (index != stopIndex))
@@ -271,7 +271,7 @@ namespace Drasaren.WelEvaluator
                     }
                 }
             }
-            else if (property == PNfAKLB.diffSals)
+            else if (property == PeakAndLevelFeature.diffSals)
             {
                 int firstPitch = propertyIndex;
                 // For diffSals, propertyIndex and propertyParameter give an inclusive pitch range

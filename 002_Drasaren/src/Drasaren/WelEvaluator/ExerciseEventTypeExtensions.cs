@@ -9,5 +9,29 @@ namespace Drasaren.WelEvaluator
         {
             return eventType == ExerciseEventType.singleNote || eventType == ExerciseEventType.singleNoteWithBend;
         }
+
+        /// <summary>
+        /// Meta events mark regions, titles, texts and cues: nothing is played on them, so they get no
+        /// evaluation and no timing feedback.
+        /// </summary>
+        public static bool IsMetaEvent(this ExerciseEventType eventType)
+        {
+            switch (eventType)
+            {
+                case ExerciseEventType.Arpeggio:
+                case ExerciseEventType.ArpeggioWithDiagram:
+                case ExerciseEventType.ClearArpeggio:
+                case ExerciseEventType.Strumming:
+                case ExerciseEventType.ArpeggioRegion:
+                case ExerciseEventType.StrummingRegion:
+                case ExerciseEventType.StrummingPatternRegion:
+                case ExerciseEventType.TITLE:
+                case ExerciseEventType.TextEvent:
+                case ExerciseEventType.Cue:
+                    return true;
+                default:
+                    return false;
+            }
+        }
     }
 }

@@ -1,9 +1,3 @@
-using Midi = Drasaren.WelMusicRepresentations.Midi;
-using DSP = Drasaren.DSPBase;
-using Struct = Drasaren.WelMusicRepresentations.Structure;
-using Perf = Drasaren.WelMusicRepresentations.Performance;
-using SigCfg = Drasaren.WelMusicRepresentations.SignalConfig;
-using Learn = Drasaren.WelMusicRepresentations.Structure.Learning;
 using Eval = Drasaren.WelEvaluator;
 
 namespace Drasaren.WelEvaluator {
@@ -38,6 +32,16 @@ namespace Drasaren.WelEvaluator {
         /// </summary>
         internal float quarterTimePositionMinHint = -1f;
 
+        /// <summary>Milestones of the bend (start, goal, release goal) the played pitch reached.</summary>
+        internal int numAcceptedMilestones = 0;
+        /// <summary>The pitch (MIDI) last measured on the bend.</summary>
+        internal float latestMeasuredPitchMIDI = -1f;
+        /// <summary>The pitch (MIDI) where the played bend ended.</summary>
+        internal float finalPitchMidi = -1f;
+        /// <summary>Milestones the bend has (its anchors), and how many of them the played pitch has passed in order.</summary>
+        internal int singleNoteUnambiguousExpressionDurationInFrames = 0;
+        internal int singleNoteAnchorPositionAlignedWithExpressionBeginningInMs = 0;
+
         /// <summary>
         /// Defaults give a "none" expression with zero extent; Reset fills in the remaining state.
         /// </summary>
@@ -63,6 +67,11 @@ namespace Drasaren.WelEvaluator {
             this.attackingSampleState = 0;
             this.releasingSampleState = 0;
             this.quarterTimePositionMinHint = -1f;
+            this.numAcceptedMilestones = 0;
+            this.latestMeasuredPitchMIDI = -1f;
+            this.finalPitchMidi = -1f;
+            this.singleNoteUnambiguousExpressionDurationInFrames = 0;
+            this.singleNoteAnchorPositionAlignedWithExpressionBeginningInMs = 0;
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using Drasaren.DSPBase;
 using Eval = Drasaren.WelEvaluator;
 
 namespace Drasaren.WelEvaluator {

@@ -14,7 +14,7 @@ namespace Drasaren.WelEvaluator
     /// </summary>
     class HIXfEcB
     {
-        private List<GGPYYcf> bends;
+        private List<BendEvaluator> bends;
         /// <summary>
         /// Rounding ten times the value recovers the string, so string indices must stay 0..9.
         /// </summary>
@@ -37,7 +37,7 @@ namespace Drasaren.WelEvaluator
 
         void initBends(float tolerance, bool skipPreallocation)
         {
-            bends = new List<GGPYYcf>();
+            bends = new List<BendEvaluator>();
             bendOwners = new List<float>();
 
             if (skipPreallocation) return;
@@ -45,17 +45,17 @@ namespace Drasaren.WelEvaluator
             // Two trackers are created ahead so the first bends need no allocation.
             for (int pIdx = 0; pIdx < 2; pIdx++ )
             {
-                bends.Add(new GGPYYcf(
+                bends.Add(new BendEvaluator(
                                   7, 
                                   4,
                                   tolerance,
-                                  SAZQDGB.singleNoteBendEvalWindow,
+                                  EvaluationSettings.singleNoteBendEvalWindow,
                                   BendEvaluationMode.performingExercise));
                 bendOwners.Add(-1.0f);
             }
         }
 
-        public static bool XRDGALf(PLTaPAA[] expressions)
+        public static bool XRDGALf(ExpressionEvaluation[] expressions)
         {
             if (expressions == null) return true;
 
@@ -63,7 +63,7 @@ namespace Drasaren.WelEvaluator
             {
                 if (expressions[idx] != null)
                 {
-                    if (expressions[idx].BMdKXRf == false)
+                    if (expressions[idx].evaluationWasDone == false)
                         return false;
                 }
             }
@@ -75,36 +75,36 @@ namespace Drasaren.WelEvaluator
             // Slots are freed before scheduling so a stale owner cannot keep its tracker.
             if (bends == null) return;
 
-            IList<EvaluatorEvent> events = parent.HOIeOSA;
-            SAZQDGB scheduler = parent.eSdNQdA;
+            IList<EvaluatorEvent> events = parent.events;
+            ScoreState scheduler = parent.scoreState;
 
             releaseStaleBends(scheduler, evaluation_mode, events);
-            scheduler.XBCVYOf();
+            scheduler.ResetActiveEventIteration();
             int eventIdx;
-            while ((eventIdx=scheduler.OBPUDae()) != -1)
+            while ((eventIdx=scheduler.NextActiveEventIndex()) != -1)
             {
-                PLTaPAA[] expressions = events[eventIdx].QEebUEf;
+                ExpressionEvaluation[] expressions = events[eventIdx].expressions;
                 if (expressions == null)
                     continue;
 
                 int virtual_string_idx;
                 for (virtual_string_idx = 0; virtual_string_idx < nStrings; virtual_string_idx++)
                 {
-                    PLTaPAA expression = expressions[virtual_string_idx];
+                    ExpressionEvaluation expression = expressions[virtual_string_idx];
                     // In playingRecording, expressions already flagged by BMdKXRf are skipped.
-                    if (expression == null || evaluation_mode == EvaluationMode.playingRecording && expression.BMdKXRf)
+                    if (expression == null || evaluation_mode == EvaluationMode.playingRecording && expression.evaluationWasDone)
                         continue;
 
                     // Only bends on events with a single pitched string are tracked.
                     if (ExpressionTypeExtensions.IsBend(expression.type) && events[eventIdx].pitchedStringCount == 1)
                     {
-                        GGPYYcf bend = getOrAddBend(eventIdx, virtual_string_idx, evaluation_mode, expression, false);
+                        BendEvaluator bend = getOrAddBend(eventIdx, virtual_string_idx, evaluation_mode, expression, false);
                         if (bend != null)
                         {
-                            bool absolutePitchTrack = scheduler.LbbdfPB(eventIdx, events[eventIdx], evaluation_mode);
-                            int currentStringMidi = FretsAndActions.GetMidiOnString(events[eventIdx].FretsAndActions, parent.GdSFKIA, virtual_string_idx);
-                            bend.eDeaQXf(eventIdx, virtual_string_idx, absolutePitchTrack, evaluation_mode,
-                                    parent.FOPBSOf[currentStringMidi - parent.JXBYVVB],
+                            bool absolutePitchTrack = scheduler.ShouldFinishEvaluation(eventIdx, events[eventIdx], evaluation_mode);
+                            int currentStringMidi = FretsAndActions.GetMidiOnString(events[eventIdx].FretsAndActions, parent.tuning, virtual_string_idx);
+                            bend.EvaluateBend(eventIdx, virtual_string_idx, absolutePitchTrack, evaluation_mode,
+                                    parent.vFrequencyMases[currentStringMidi - parent.vMinMidi],
                                     tolerance_first_scalar, tolerance_second_scalar_mistuned,
                                     parent);
                         }
@@ -120,7 +120,7 @@ namespace Drasaren.WelEvaluator
         /// <summary>
         /// Frees bend slots whose owning event or string no longer qualifies.
         /// </summary>
-        private void releaseStaleBends(SAZQDGB scheduler, EvaluationMode evaluation_mode, IList<EvaluatorEvent> events)
+        private void releaseStaleBends(ScoreState scheduler, EvaluationMode evaluation_mode, IList<EvaluatorEvent> events)
         {
             for (int gIdx=0; gIdx < bends.Count; gIdx++)
             {
@@ -140,7 +140,7 @@ namespace Drasaren.WelEvaluator
                 else
                 {
                     EvaluatorEvent event_ = events[ownerEventIdx];
-                    if (!scheduler.CecOZOA(ownerEventIdx, evaluation_mode) ||
+                    if (!scheduler.IsScheduled(ownerEventIdx, evaluation_mode) ||
                         !FretsAndActions.StringHasPitch(event_.FretsAndActions, targetStringSlot))
                     {
                         bendOwners[gIdx] = -1;
@@ -174,7 +174,7 @@ namespace Drasaren.WelEvaluator
         /// <summary>
         /// Returns the bend tracker of the given event and string, claiming a free or new one when needed.
         /// </summary>
-        private GGPYYcf getOrAddBend(int select_from, int virtual_string_idx, EvaluationMode evaluation_mode, PLTaPAA expression, bool existingOnly = false)
+        private BendEvaluator getOrAddBend(int select_from, int virtual_string_idx, EvaluationMode evaluation_mode, ExpressionEvaluation expression, bool existingOnly = false)
         {
             if (bends == null)
             {
@@ -203,10 +203,10 @@ namespace Drasaren.WelEvaluator
                 if (bendOwners[gIdx] < 0)
                 {
                     bendOwners[gIdx] = lookup_val;
-                    bends[gIdx].UXLCBAf();
+                    bends[gIdx].InitGlobals();
                     if (evaluation_mode == EvaluationMode.waitForNote && expression != null)
                     {
-                        expression.AKXNdPe();
+                        expression.Reset();
                     }
                     return bends[gIdx];
                 }
@@ -214,21 +214,21 @@ namespace Drasaren.WelEvaluator
 
             // With no free slot the pool grows; bends and bendOwners must grow together to stay
             // parallel.
-            var gliss = new GGPYYcf(
+            var gliss = new BendEvaluator(
                                7, 
                                4,
                                tolerance,
-                               SAZQDGB.singleNoteBendEvalWindow,
+                               EvaluationSettings.singleNoteBendEvalWindow,
                                BendEvaluationMode.performingExercise);
 
             if (gliss != null)
             {
                 bends.Add(gliss);
                 bendOwners.Add(lookup_val);
-                gliss.UXLCBAf();
+                gliss.InitGlobals();
                 if (evaluation_mode == EvaluationMode.waitForNote && expression != null)
                 {
-                    expression.AKXNdPe();
+                    expression.Reset();
                 }
                 return gliss;
             }
@@ -244,8 +244,37 @@ namespace Drasaren.WelEvaluator
             {
                 for (int gIdx = 0; gIdx < bends.Count; gIdx++)
                 {
-                    bends[gIdx].EPBXLZB = ONUBLIf;
+                    bends[gIdx].evaluationMode = ONUBLIf;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Follows the bend on one string of one event (a single note with a bend): claims its
+        /// tracker and feeds it the frames that have come.
+        /// </summary>
+        public void evaluateSingleNoteWithBends(int select_from, int virtual_string_idx, EvaluationMode evaluation_mode,
+            ref int updateMarkupTime, WelEvaluator parent)
+        {
+            EvaluatorEvent event_ = parent.events[select_from];
+            ExpressionEvaluation expression = event_.expressions[virtual_string_idx];
+            BendEvaluator bend = getOrAddBend(select_from, virtual_string_idx, evaluation_mode, expression, false);
+            if (bend == null)
+                return;
+            bool finish = parent.scoreState.ShouldFinishEvaluation(select_from, event_, evaluation_mode);
+            int currentStringMidi = FretsAndActions.GetMidiOnString(event_.FretsAndActions, parent.tuning, virtual_string_idx);
+            bend.EvaluateBend(select_from, virtual_string_idx, finish, evaluation_mode,
+                parent.vFrequencyMases[currentStringMidi - parent.vMinMidi],
+                tolerance_first_scalar, tolerance_second_scalar_mistuned, parent);
+            var result = expression.GetEvaluationResult();
+            if (result.HasValue)
+            {
+                event_.resultPercent = result.Value.score;
+                event_.exEventRejectReason = result.Value.rejectReason == ExpressionRejectReason.none
+                    ? ExEventRejectReason.none : ExEventRejectReason.unClassified;
+                event_.reasonCode = (byte)event_.exEventRejectReason;
+                updateMarkupTime = 0;
+                MXOICAe(select_from);
             }
         }
     }

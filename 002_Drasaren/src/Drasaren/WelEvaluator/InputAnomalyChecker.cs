@@ -1,5 +1,4 @@
 using System;
-using Utilities.Diagnostics;
 
 namespace Drasaren.WelEvaluator
 {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Drasaren.ExerciseEvaluator;
 
 namespace Drasaren.WelEvaluator
 {
@@ -176,17 +175,17 @@ namespace Drasaren.WelEvaluator
             out float micLevelMinusNmicAtTimes, out bool gotPercError, int eventIdx, EvaluationMode mode,
             int oldMinPtEventIdx, out int idx, WelEvaluator evaluator)
         {
-            TPIdxInfo[] timePoints = evaluator.timePoints;
+            SalienceFrame[] timePoints = evaluator.timePoints;
             int endIdx = evaluator.endIdx;
             // This is the slot after the last written time point, with wrap-around. Both loops
             // stop there, so they never read past the newest data.
             int numTimeIdx = (endIdx + 1) % timePoints.Length;
 
             // RETURN: gotPercError
-            gotPercError = EventIndexFinder.GetEventIndex (out startIdx, out peakLoudness, eventIdx,
+            gotPercError = EvaluationFunctions.EvaluateEvent (out startIdx, out peakLoudness, eventIdx,
                 ExerciseEventType.percussive, mode, evaluator, oldMinPtEventIdx, out idx,
-                EvaluatorSettings.percussionPointsEvalWindow,
-                ExerciseAnalysisOutType.onsetStrength, -1, -1f, null);
+                EvaluationSettings.percussionPointsEvalWindow,
+                PeakAndLevelFeature.onsetStrength, -1, -1f, null);
 
 
             float maxLoudness = timePoints[startIdx].loudness;
@@ -200,7 +199,7 @@ namespace Drasaren.WelEvaluator
             // This walks the ring buffer from the onset. It stops at the end of the window, at the
             // slot after endIdx, or after 8 points, whichever comes first. The first 4 points feed
             // the peak and crosstalk share, and points 4 to 7 feed the decay minimum.
-            while (timePoints[tempStartIdx].timeStamp <= timePoints[startIdx].timeStamp + EvaluatorSettings.percussionPointsEvalWindow
+            while (timePoints[tempStartIdx].timeStamp <= timePoints[startIdx].timeStamp + EvaluationSettings.percussionPointsEvalWindow
                 && tempStartIdx != numTimeIdx
                 && numTimes < 8)
             {
@@ -264,7 +263,7 @@ namespace Drasaren.WelEvaluator
             tempStartIdx = startIdx;
             // Unlike the first loop, this one has no 8-point cap. Every point in the window and
             // before the end slot adds its saliences.
-            while (timePoints[tempStartIdx].timeStamp <= timePoints[startIdx].timeStamp + EvaluatorSettings.percussionPointsEvalWindow
+            while (timePoints[tempStartIdx].timeStamp <= timePoints[startIdx].timeStamp + EvaluationSettings.percussionPointsEvalWindow
                    && tempStartIdx != numTimeIdx)
             {
                 // Sum up noteSals overlapping to given percussion measurement

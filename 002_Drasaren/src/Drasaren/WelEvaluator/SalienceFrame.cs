@@ -28,7 +28,9 @@ namespace Drasaren.WelEvaluator
         public float loudness;
         public float onsetStrength;
         public int pitchCurveSalienceIndex;
-        public LbGVDSA devData;
+        /// <summary>The first frame after the input (re)started: searches back in time stop here.</summary>
+        public bool startsNewRecording;
+        public EvaluationFrameDevData devData;
 
         public SalienceFrame(int noteCount, int salienceBinCount, int criticalBandCount)
         {
@@ -65,6 +67,7 @@ namespace Drasaren.WelEvaluator
             loudness = 0f;
             onsetStrength = 0f;
             pitchCurveSalienceIndex = 0;
+            startsNewRecording = false;
         }
 
         void AllocateArrays(int noteCount,int salienceBinCount, int criticalBandCount)
@@ -114,11 +117,12 @@ namespace Drasaren.WelEvaluator
             target.loudness = loudness;
             target.onsetStrength = onsetStrength;
             target.pitchCurveSalienceIndex = pitchCurveSalienceIndex;
+            target.startsNewRecording = startsNewRecording;
             target.devData = null;
             if (devData != null)
             {
-                LbGVDSA copyDevData = new LbGVDSA();
-                devData.bBCefOe(copyDevData);
+                EvaluationFrameDevData copyDevData = new EvaluationFrameDevData();
+                devData.CopyTo(copyDevData);
                 target.devData = copyDevData;
             }
         }

@@ -6,11 +6,11 @@ namespace Drasaren.WelEvaluator
     /// </summary>
     class TypeOnlyEvaluatorEvent : EvaluatorEventBase
     {
-        internal readonly InternalJsonObject eventData;
+        internal readonly ExerciseEventBase eventData;
         
         internal TypeOnlyEvaluatorEvent(ExerciseEventType type) : base(null)
         {
-            eventData = new JsonEventObject {
+            eventData = new ExerciseEventNonFrets {
                         type = type, };
         }
 

@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
 using Drasaren.DSPUtilities;
-using Drasaren.MusicRepresentationsAPI;
-using Drasaren.Utilities;
-using Drasaren.Utilities.SystemExtensions;
 using Drasaren.VectorToolsAPI;
 using UnityEngine;
 using UniRx;
@@ -502,7 +499,7 @@ namespace Drasaren.WelEvaluator
             bool iterateDuration = false,
             bool skipActivityFeatures = false)
         {
-            EvaluationFrame[] evaluationFrames = evaluatorInstance.evaluationFrames;
+            SalienceFrame[] evaluationFrames = evaluatorInstance.evaluationFrames;
             int newestFrame = evaluatorInstance.analysisFrameInteger;
             int oldestFrame = (newestFrame + 1) % evaluationFrames.Length;
             // The target bin comes from vFrequencyMases, indexed by offset from vMinMidi.
@@ -707,7 +704,7 @@ namespace Drasaren.WelEvaluator
             bool computeActivity = true,
             bool computeAchievedGoodChoir = true)
         {
-            EvaluationFrame[] evaluationFrames = evaluatorInstance.evaluationFrames;
+            SalienceFrame[] evaluationFrames = evaluatorInstance.evaluationFrames;
             int frame = firstFrame;
             float weightedIndexSum = 0f;
             float salienceSum = 0f;
@@ -716,7 +713,7 @@ namespace Drasaren.WelEvaluator
             float relativeSalienceSum = 0f;
             while (true)
             {
-                EvaluationFrame evaluationFrame = evaluationFrames[frame];
+                SalienceFrame evaluationFrame = evaluationFrames[frame];
                 int pitchIndex = evaluationFrame.pitchCurveSalienceIndex;
                 // The pitch-curve bin for each frame is written by UpdateLatestPitchCurvePoints,
                 // so frames outside its recent window keep whatever bin was written last.
@@ -777,7 +774,7 @@ namespace Drasaren.WelEvaluator
 
         void UpdateLatestPitchCurvePoints(int? latestEventIndex, int evaluationFrame, WelEvaluator evaluatorInstance)
         {
-            EvaluationFrame[] evaluationFrames = evaluatorInstance.evaluationFrames;
+            SalienceFrame[] evaluationFrames = evaluatorInstance.evaluationFrames;
             int? eventIndex = FindEventAtTime(latestEventIndex, evaluationFrames[evaluationFrame].timeStamp, evaluatorInstance);
             _foundFeatures.targetMidi = !eventIndex.HasValue
                 ? (float?)null
@@ -815,7 +812,7 @@ namespace Drasaren.WelEvaluator
                 // Dev data is taken numberOfFramesForActivityEstimation frames back, where the
                 // median smoothing has a full right-hand window.
                 int devDataFrame = (evaluationFrame - numberOfFramesForActivityEstimation + evaluationFrames.Length) % evaluationFrames.Length;
-                EvaluationFrame frame = evaluationFrames[devDataFrame];
+                SalienceFrame frame = evaluationFrames[devDataFrame];
                 int pointIndex = _latestAnalysisFramesVoiced.Length - 1 - numberOfFramesForActivityEstimation;
                 frame.devData = frame.devData ?? new EvaluationFrameDevData();
                 frame.devData.pitchCurvePoint = new PitchCurvePoint(
@@ -1145,7 +1142,7 @@ namespace Drasaren.WelEvaluator
             // Ramp from 0 at 10% to 1 at 50% of the registered low salience threshold.
             float f0 = Mathf.Clamp01((core - v4) / Mathf.Max(v5 - v4, MathConstants.sqrtEpsilon));
 
-            EvaluationFrame evaluationFrame = vf.evaluationFrames[frame];
+            SalienceFrame evaluationFrame = vf.evaluationFrames[frame];
             // The candidate must reach 80% of the frame maximum and 1.33 times the frame mean to
             // start counting as dominant. It counts fully only when it is the frame maximum.
             float dominanceLow = Mathf.Max(0.8f * evaluationFrame.maxSal, 1.33f * evaluationFrame.meanSal);
@@ -1181,7 +1178,7 @@ namespace Drasaren.WelEvaluator
             int actualFrame = (vf.analysisFrameInteger - frame + vf.evaluationFrames.Length) % vf.evaluationFrames.Length;
             if (vf.storeDevData && actualFrame == numberOfFramesForActivityEstimation)
             {
-                EvaluationFrame devDataFrame = vf.evaluationFrames[frame];
+                SalienceFrame devDataFrame = vf.evaluationFrames[frame];
                 devDataFrame.devData = devDataFrame.devData ?? new EvaluationFrameDevData();
                 devDataFrame.devData.voiceActivityFeatures = new VoiceActivityFeatures(index, core, modified, noiseFloor,
                     vf.salienceLoThreshCurrentlyRegistered, devDataFrame.maxSal, devDataFrame.meanSal, peakRatio, salienceRatioThreshold);

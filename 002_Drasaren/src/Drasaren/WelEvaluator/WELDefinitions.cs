@@ -16,7 +16,10 @@ namespace Drasaren.WelEvaluator
     public enum EvaluationMode
     {
         performingExercise = 0,
-        waitForNote = 1
+        waitForNote = 1,
+        duringMetering = 2, // counting in: the song has not started yet
+        playingRecording = 3, // evaluating a recorded take, not live input
+        synchronisedWithSong = performingExercise
     }
 
     enum PeakAndLevelFeature

@@ -8,8 +8,8 @@ namespace Drasaren.DSPUtilities
     /// </summary>
     public static class FrequencyScale
     {
-        public const float ReferenceFrequency = 440f;
-        public const float ReferenceMidiNote = 69f;
+        const float ReferenceFrequency = 440f;
+        const float ReferenceMidiNote = 69f;
 
         /// <summary>
         /// 440 Hz gives 69, 880 Hz gives 81; the result is not rounded.

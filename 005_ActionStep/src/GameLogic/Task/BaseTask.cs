@@ -38,17 +38,17 @@ namespace GameLogic.Task {
         public BaseTask(Mission parentMission, string type, Dictionary<string, object> dict) {
             // A new task always starts locked, with zero completion and zero stars, whatever the
             // data says. Saved progress is applied later through SetProgress.
-            Id = DictionaryUtils.Get<string>(dict, "id", false, null);
+            Id = ConversionHelper.Get<string>(dict, "id", false, null);
             Type = type;
-            Title = DictionaryUtils.Get<string>(dict, "title", false, null);
-            Description = DictionaryUtils.Get<string>(dict, "text", false, null);
+            Title = ConversionHelper.Get<string>(dict, "title", false, null);
+            Description = ConversionHelper.Get<string>(dict, "text", false, null);
             ParentMission = parentMission;
             Completion = 0f;
             IsLocked = true;
             Stars = 0;
             // A missing or negative level falls back to the mission's level. Without a mission it
             // stays negative.
-            Level = DictionaryUtils.Get<int>(dict, "level", true, -1);
+            Level = ConversionHelper.Get<int>(dict, "level", true, -1);
             if (Level < 0 && parentMission != null) {
                 Level = parentMission.Level;
             }
@@ -95,7 +95,7 @@ namespace GameLogic.Task {
             string id = string.Empty;
             string title = string.Empty;
             try {
-                string type = DictionaryUtils.Get<string>(dict, "type", false, null);
+                string type = ConversionHelper.Get<string>(dict, "type", false, null);
                 // Every mapped class must have a constructor taking (Mission, string, Dictionary)
                 // in that order, or CreateInstance throws.
                 object[] constructorArguments = new object[] { parentMission, type, dict };
@@ -121,7 +121,7 @@ namespace GameLogic.Task {
             // Entries that fail to build are skipped. Onboarding tasks are dropped unless the
             // HideOnboardingTask toggle is disabled.
             foreach (object taskData in data) {
-                BaseTask task = Create(DictionaryUtils.Get<Dictionary<string, object>>(taskData, false, null), parentMission);
+                BaseTask task = Create(ConversionHelper.Get<Dictionary<string, object>>(taskData, false, null), parentMission);
                 if (task != null) {
                     if (FeatureToggles.HideOnboardingTask.IsDisabled || !(task is TaskOnboarding)) {
                         tasks.Add(task);

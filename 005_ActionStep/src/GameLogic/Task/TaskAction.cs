@@ -23,10 +23,10 @@ namespace GameLogic.Task {
         public TaskAction(Mission ParentMission, string type, System.Collections.Generic.Dictionary<string, object> dict) : base(ParentMission, type, dict) {
             // "song" is optional; without it SongId stays null.
             if (dict.ContainsKey("song")) {
-                SongId = DictionaryUtils.Get<string>(dict, "song");
+                SongId = ConversionHelper.Get<string>(dict, "song");
             }
             // The nested "script" dictionary is handed to ActionScript as it is.
-            Script = new ActionScript(DictionaryUtils.Get<System.Collections.Generic.Dictionary<string, object>>(dict, "script"));
+            Script = new ActionScript(ConversionHelper.Get<System.Collections.Generic.Dictionary<string, object>>(dict, "script"));
         }
     }
 }

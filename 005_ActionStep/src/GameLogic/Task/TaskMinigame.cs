@@ -18,16 +18,16 @@ namespace GameLogic.Task {
 		public TaskMinigame(Mission ParentMission, string type, System.Collections.Generic.Dictionary<string, object> dict) : base(ParentMission, type, dict) {
             // "gameData" is round-tripped through JSON twice. The first pass only reads GameType,
             // which selects the concrete class for the second pass.
-            GameData baseGameData = Newtonsoft.Json.JsonConvert.DeserializeObject<GameData>(Newtonsoft.Json.JsonConvert.SerializeObject(DictionaryUtils.Get<object>(dict, "gameData")));
+            GameData baseGameData = Newtonsoft.Json.JsonConvert.DeserializeObject<GameData>(Newtonsoft.Json.JsonConvert.SerializeObject(ConversionHelper.Get<object>(dict, "gameData")));
             ExerciseType gameType = baseGameData.GameType;
 
             switch (gameType) {
                 case ExerciseType.Puzzle:
-                    GameData = Newtonsoft.Json.JsonConvert.DeserializeObject<EarPuzzleGameData>(Newtonsoft.Json.JsonConvert.SerializeObject(DictionaryUtils.Get<object>(dict, "gameData")));
+                    GameData = Newtonsoft.Json.JsonConvert.DeserializeObject<EarPuzzleGameData>(Newtonsoft.Json.JsonConvert.SerializeObject(ConversionHelper.Get<object>(dict, "gameData")));
                     break;
 
                 case ExerciseType.FindNote:
-                    GameData = Newtonsoft.Json.JsonConvert.DeserializeObject<FindNoteGameData>(Newtonsoft.Json.JsonConvert.SerializeObject(DictionaryUtils.Get<object>(dict, "gameData")));
+                    GameData = Newtonsoft.Json.JsonConvert.DeserializeObject<FindNoteGameData>(Newtonsoft.Json.JsonConvert.SerializeObject(ConversionHelper.Get<object>(dict, "gameData")));
                     break;
 
                 // For any other game type the constructor returns here and GameData stays null.

@@ -19,16 +19,16 @@ namespace GameLogic.Task {
 		/// Constructor.
 		/// </summary>
 		public TaskPlaySong(Mission ParentMission, string type, Dictionary<string, object> dict) : base(ParentMission, type, dict) {
-			SongId = DictionaryUtils.Get<string>(dict, "song", false, null);
+			SongId = ConversionHelper.Get<string>(dict, "song", false, null);
 			// Any value other than "practice", including a missing one, gives Play.
-			string startMode = DictionaryUtils.Get<string>(dict, "startMode", true, "play");
+			string startMode = ConversionHelper.Get<string>(dict, "startMode", true, "play");
 			StartMode = startMode != "practice" ? StartModes.Play : StartModes.Practice;
 			// Only "normal" or a missing key enables timing texts.
-			TimingTextsAreEnabled = DictionaryUtils.Get<string>(dict, "timingTexts", true, "normal") == "normal";
+			TimingTextsAreEnabled = ConversionHelper.Get<string>(dict, "timingTexts", true, "normal") == "normal";
 			// These flags are integers in the data; any nonzero value means true.
-			ShowChordDiagrams = DictionaryUtils.Get<int>(dict, "chordDiagrams", true, 0) != 0;
-			IsBallBouncingBeforeSongDisabled = DictionaryUtils.Get<int>(dict, "disableBallBouncingBeforeSongStart", true, 0) != 0;
-			IsNoteDurationVisualisationEnabled = DictionaryUtils.Get<int>(dict, "enableNoteDurationVisualisation", true, 0) != 0;
+			ShowChordDiagrams = ConversionHelper.Get<int>(dict, "chordDiagrams", true, 0) != 0;
+			IsBallBouncingBeforeSongDisabled = ConversionHelper.Get<int>(dict, "disableBallBouncingBeforeSongStart", true, 0) != 0;
+			IsNoteDurationVisualisationEnabled = ConversionHelper.Get<int>(dict, "enableNoteDurationVisualisation", true, 0) != 0;
 		}
 
 		/// <summary>

@@ -13,8 +13,8 @@ namespace GameLogic.Task {
 		public TaskTutorialVideo(Mission ParentMission, string type, System.Collections.Generic.Dictionary<string, object> dict) : base(ParentMission, type, dict) {
 			// "source" is optional and defaults to an empty string; "url" is read with no default
 			// given.
-			Source = DictionaryUtils.Get<string>(dict, "source", true, string.Empty);
-			Url = DictionaryUtils.Get<string>(dict, "url");
+			Source = ConversionHelper.Get<string>(dict, "source", true, string.Empty);
+			Url = ConversionHelper.Get<string>(dict, "url");
 		}
 
 		/// <summary>

@@ -7,6 +7,12 @@ namespace MusicXMLUtils.Structure
 {
     public static class EnumHelpers
     {
+        /// <summary>The enum value of the given name; Enum.Parse's ArgumentException for an unknown name.</summary>
+        public static TEnum ParseEnum<TEnum>(this string value, bool ignoreCase = false) where TEnum : struct
+        {
+            return (TEnum)Enum.Parse(typeof(TEnum), value, ignoreCase);
+        }
+
         /// <summary>The name an enum value has in the document (its XmlEnum name, or its own name).</summary>
         public static string GetXmlEnumAttributeValueFromEnum<TEnum>(TEnum value) where TEnum : struct
         {

@@ -7,6 +7,15 @@ namespace MusicXMLUtils.Structure
     /// <summary>The &lt;kind&gt; of a harmony; text, when set, is how the kind is written.</summary>
     public class Kind
     {
+        public Kind()
+        {
+        }
+
+        public Kind(KindValue value)
+        {
+            Value = value;
+        }
+
         [XmlAttribute("text")]
         public string Text { get; set; }
 

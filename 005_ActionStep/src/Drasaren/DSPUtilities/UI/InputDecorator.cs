@@ -40,7 +40,7 @@ namespace Drasaren.DSPUtilities.UI
 
                 // Error only recolours the border; Fill keeps its current colour.
                 case EStyle.Error:
-                    Border.color = ColorPalette.Red;
+                    Border.color = Colors.Red;
                     break;
             }
 

@@ -1,0 +1,29 @@
+namespace Drasaren.WelEvaluator
+{
+    /// <summary>
+    /// Weights and thresholds of the single-note (and bend) scoring, one row a difficulty level
+    /// (row 0: the bends' strength), for six strings.
+    /// singleNotePars, 30 columns a microphone: [string] weight of the path salience, [6 + string]
+    /// weight of the mean salience, [12 + string] constant, [18 + string] weight of the neighbour
+    /// notes, [24 + string] limit of the neighbours. Points = the weighted sum, 0 to 100.
+    /// singleNoteThreshs: [string] least share of the mic level left after crosstalk, [6 + string]
+    /// least salience rise at the onset, [12 + string] least points.
+    /// </summary>
+    internal static class SingleNoteParameters
+    {
+        public static readonly float[,] singleNotePars = Rows(3, 30,
+            new[] { 100f, 0f, 0f, -20f, 1.5f });
+
+        public static readonly float[,] singleNoteThreshs = Rows(3, 18,
+            new[] { 0.3f, 0.2f, 50f });
+
+        static float[,] Rows(int levels, int columns, float[] valuePerBlockOfSix)
+        {
+            var table = new float[levels, columns];
+            for (int level = 0; level < levels; level++)
+                for (int column = 0; column < columns; column++)
+                    table[level, column] = valuePerBlockOfSix[column / 6];
+            return table;
+        }
+    }
+}

@@ -1,0 +1,394 @@
+using System;
+using System.Collections.Generic;
+using UniRx;
+using UnityEngine;
+
+namespace Drasaren.WelEvaluator
+{
+    /// <summary>
+    /// The evaluator core: holds the exercise's events (EvaluatorEvent, one an exercise event), the
+    /// ring buffer of analysis frames (SalienceFrame) and the MIDI presses, hands each active event to
+    /// the evaluator of its type (percussion, singing, bends) and tells its listeners which events
+    /// were evaluated, with their success and timing.
+    /// Frames and MIDI presses come from the input side (AddEvaluationFrame, AddMidiNote); Evaluate
+    /// runs the evaluators up to a time of the song.
+    /// </summary>
+    public class WelEvaluator : IExerciseEvaluationSource, IDisposable
+    {
+        /// <summary>Frames kept in the ring buffer (about 5 s at the default hop).</summary>
+        public const int FrameBufferLength = 512;
+        public const int DefaultHopSize = 441;
+        /// <summary>Notes of the salience analysis: MIDI 24 to 107, seven salience bins a semitone.</summary>
+        public const int NoteCount = 84;
+        public const int LowestNote = 24;
+        public const int BinsPerNote = 7;
+        public const int CriticalBandCount = 24;
+
+        /// <summary>In waitForNote mode a found single note is marked up only after this many frames.</summary>
+        public static int singleNoteSearchEndTime = 10;
+        /// <summary>Attempts in waitForNote mode after which a better value no longer replaces the first one.</summary>
+        public static int fXJENMe = 3;
+
+        public readonly float sampleRate;
+        public readonly int hopSize;
+
+        internal readonly SalienceFrame[] evaluationFrames;
+        /// <summary>Index of the newest frame in evaluationFrames; -1 while none has come.</summary>
+        internal int lastEvalFrameId = -1;
+        internal int analysisFrameInteger => lastEvalFrameId < 0 ? 0 : lastEvalFrameId;
+        internal SalienceFrame[] timePoints => evaluationFrames;
+        internal int endIdx => lastEvalFrameId < 0 ? 0 : lastEvalFrameId;
+        /// <summary>Samples analysed so far.</summary>
+        internal int recordedSamplesHistoryCount;
+
+        internal readonly List<EvaluatorEvent> events = new List<EvaluatorEvent>();
+        internal IList<EvaluatorEvent> evaluatorEvents => events;
+        internal IList<EvaluatorEvent> eventsOfScore => events;
+
+        /// <summary>How early or late a played event may come.</summary>
+        public TimeSpan evalTimeTolerance = TimeSpan.FromMilliseconds(150);
+
+        internal sbyte[] tuning = InstrumentEx.GetStandardOpenStringNotes(Instrument.Guitar);
+        internal sbyte[] vclefActual => tuning;
+        /// <summary>Lowest note and number of notes the singing evaluation knows.</summary>
+        internal int vMinMidi = LowestNote;
+        internal int vNumBanks = NoteCount;
+        internal int globalTaskIndex;
+        /// <summary>Frames searched back for a played note in waitForNote mode.</summary>
+        internal int waitForNoteLookBackFrames = 20;
+        internal bool storeDevData;
+        /// <summary>Frequency (Hz) of each salience bin, and the bin of each note from vMinMidi.</summary>
+        internal readonly float[] TimeFrequencyScale;
+        internal readonly int[] vFrequencyMases;
+        internal readonly NoiseFloorEstimator noiseFloorEstimator;
+        internal readonly ScoreState scoreState;
+        /// <summary>Singing and bend feedback, handed to the listeners on the main thread.</summary>
+        internal readonly UnityThreadEvent<VoiceEvaluationState> feedbackGuiManager =
+            UnityThreadEvent.CreateForReferenceType<VoiceEvaluationState>(8);
+        internal readonly UnityThreadEvent<BendEvaluationState> eventQueue =
+            UnityThreadEvent.CreateForReferenceType<BendEvaluationState>(8);
+        internal float salienceLoThreshCurrentlyRegistered = 0.05f;
+
+        public Instrument SelectedInstrument { get; private set; }
+        public Instrument CurrentInstrument => SelectedInstrument;
+        public UserInputType InputType = UserInputType.MIDI;
+        public bool PauseEvaluation { get; set; }
+        public TimeSpan CurrentLatencyCompensation { get; set; }
+
+        private List<EvaluatorEvent> stashedEvents;
+        private readonly List<MidiNoteEvent> midiBuffer = new List<MidiNoteEvent>();
+
+        private readonly MidiPercEvaluator percussionEvaluator = new MidiPercEvaluator();
+        private VoiceEvaluator voiceEvaluator;
+        /// <summary>Follows the bends of the events, several at once.</summary>
+        internal readonly HIXfEcB polyBendEvaluator;
+
+        private readonly Subject<EventSuccessAndTiming> eventEvaluatedSubject = new Subject<EventSuccessAndTiming>();
+        private readonly Subject<EventTiming> eventTimingSubject = new Subject<EventTiming>();
+        private readonly Subject<EvaluationResetArgs> eventsResetSubject = new Subject<EvaluationResetArgs>();
+        private readonly Subject<AutoPauseArgs> waitingSubject = new Subject<AutoPauseArgs>();
+        private readonly Subject<PianoCalibrationEvaluationArgs> singleNoteSubject = new Subject<PianoCalibrationEvaluationArgs>();
+
+        public WelEvaluator(float sampleRate)
+        {
+            this.sampleRate = sampleRate;
+            hopSize = DefaultHopSize;
+            evaluationFrames = new SalienceFrame[FrameBufferLength];
+            for (int i = 0; i < evaluationFrames.Length; i++)
+                evaluationFrames[i] = new SalienceFrame(NoteCount, NoteCount * BinsPerNote, CriticalBandCount);
+            SelectedInstrument = Instrument.Guitar;
+            TimeFrequencyScale = new float[NoteCount * BinsPerNote];
+            for (int bin = 0; bin < TimeFrequencyScale.Length; bin++)
+                TimeFrequencyScale[bin] = Drasaren.DSPUtilities.FrequencyScale.MidiNoteToHz(LowestNote + bin / (float)BinsPerNote);
+            vFrequencyMases = new int[NoteCount];
+            for (int note = 0; note < NoteCount; note++)
+                vFrequencyMases[note] = note * BinsPerNote;
+            noiseFloorEstimator = new NoiseFloorEstimator(TimeFrequencyScale.Length);
+            scoreState = new ScoreState(() => events.Count);
+            polyBendEvaluator = new HIXfEcB(false, hopSize / sampleRate, 0f, 1f);
+        }
+
+        public IObservable<EventSuccessAndTiming> EventEvaluated => eventEvaluatedSubject;
+        internal IObservable<EventSuccessAndTiming> eventEvaluated => eventEvaluatedSubject;
+        public IObservable<EventTiming> EventTimingEvaluated => eventTimingSubject;
+        public IObservable<EvaluationResetArgs> EventsReset => eventsResetSubject;
+        public IObservable<EvaluationResetArgs> AllEventsReset => eventsResetSubject;
+        public IObservable<AutoPauseArgs> WaitingForEventChanged => waitingSubject;
+        public IObservable<VoiceEvaluationState> VoiceEvaluationUpdated => feedbackGuiManager;
+        internal IObservable<VoiceEvaluationState> voiceEvaluationStateUpdated => feedbackGuiManager;
+        public IObservable<BendEvaluationState> BendEvaluationUpdated => eventQueue;
+        internal IObservable<PianoCalibrationEvaluationArgs> singleNoteEvaluated => singleNoteSubject;
+
+        #region events
+
+        /// <summary>Adds an event to evaluate; returns its index.</summary>
+        public int LoadExercise(ExerciseEvent exerciseEvent, int firstString = -1, int lastString = -1)
+        {
+            if (exerciseEvent == null)
+                return -1;
+            events.Add(new EvaluatorEvent(exerciseEvent));
+            return events.Count - 1;
+        }
+
+        public int BufferSingleMidiNote(ExerciseEvent exerciseEvent, int firstString, int lastString)
+        {
+            return LoadExercise(exerciseEvent, firstString, lastString);
+        }
+
+        public void clearExercise()
+        {
+            events.Clear();
+            scoreState.SetActiveEvents(null);
+            eventsResetSubject.OnNext(new EvaluationResetArgs(null));
+        }
+
+        /// <summary>Sets the events evaluated (indices into the events); null evaluates them all.</summary>
+        public void setActiveEventsForEvaluation(int[] eventIndices)
+        {
+            scoreState.SetActiveEvents(eventIndices);
+        }
+
+        public void SetEvaluatedStrings(int[] eventIndices)
+        {
+            setActiveEventsForEvaluation(eventIndices);
+        }
+
+        /// <summary>Keeps the song's events aside while another exercise (e.g. a calibration) runs.</summary>
+        public void EnterAlternativeExercise()
+        {
+            stashedEvents = new List<EvaluatorEvent>(events);
+            events.Clear();
+            scoreState.SetActiveEvents(null);
+        }
+
+        public void ExitAlternativeExercise()
+        {
+            events.Clear();
+            if (stashedEvents != null)
+                events.AddRange(stashedEvents);
+            stashedEvents = null;
+            scoreState.SetActiveEvents(null);
+        }
+
+        /// <summary>Forgets every result; with a tuning given, it becomes the open strings.</summary>
+        public void ResetEvaluationAndTuning(sbyte[] openStringMidiNotes)
+        {
+            if (openStringMidiNotes != null)
+                tuning = openStringMidiNotes;
+            foreach (var evaluatorEvent in events)
+                evaluatorEvent.Reset();
+            eventsResetSubject.OnNext(new EvaluationResetArgs(null));
+        }
+
+        public void SetOpenStringMidiNotes(IList<sbyte> openStringMidiNotes, int capo = -1)
+        {
+            var notes = new sbyte[openStringMidiNotes.Count];
+            openStringMidiNotes.CopyTo(notes, 0);
+            tuning = notes;
+        }
+
+        public sbyte[] GetOpenStringMidiNotes()
+        {
+            return tuning;
+        }
+
+        public void SetEvaluatedInstrument(Instrument instrument, object weights = null, bool resetTuning = true)
+        {
+            SelectedInstrument = instrument;
+            if (resetTuning)
+                tuning = InstrumentEx.GetStandardOpenStringNotes(instrument);
+        }
+
+        #endregion
+
+        #region input
+
+        /// <summary>
+        /// Takes the newest analysis frame into the ring buffer, follows the background level and,
+        /// when singing is evaluated, the sung pitch curve.
+        /// </summary>
+        internal void AddEvaluationFrame(SalienceFrame frame, EvaluationMode mode)
+        {
+            lastEvalFrameId = (lastEvalFrameId + 1) % evaluationFrames.Length;
+            frame.CopyTo(evaluationFrames[lastEvalFrameId]);
+            recordedSamplesHistoryCount += hopSize;
+            noiseFloorEstimator.Update(frame.sals);
+            if (SelectedInstrument == Instrument.Voice)
+            {
+                if (voiceEvaluator == null)
+                    voiceEvaluator = new VoiceEvaluator(this);
+                voiceEvaluator.CallUpdateEvaluatorFor(lastEvalFrameId, mode, this);
+            }
+        }
+
+        /// <summary>A MIDI key or pad pressed at the given input time.</summary>
+        public void AddMidiNote(TimeSpan time, byte midiNote, byte velocity)
+        {
+            midiBuffer.Add(new MidiNoteEvent(time - CurrentLatencyCompensation, midiNote, velocity, null));
+        }
+
+        public void ClearMidiBuffer()
+        {
+            midiBuffer.Clear();
+        }
+
+        /// <summary>
+        /// Finds the MIDI presses within the tolerance around an event's time that no other event has
+        /// taken: startIdx counts those at or before the time, endIdx those after it; times[0] gets
+        /// the nearest one, which the event takes (idx is its place in the buffer, -1 if none).
+        /// </summary>
+        internal void GetEventPressEvalIndexes(out int startIdx, out int endIdx, out int idx,
+            TimeSpan eventTime, TimeSpan[] times, EvaluatorEvent evaluatorEvent, EvaluationMode mode)
+        {
+            startIdx = 0;
+            endIdx = 0;
+            idx = -1;
+            TimeSpan earliest = eventTime - evalTimeTolerance;
+            TimeSpan latest = eventTime + evalTimeTolerance;
+            TimeSpan bestDistance = TimeSpan.MaxValue;
+            for (int i = 0; i < midiBuffer.Count; i++)
+            {
+                var press = midiBuffer[i];
+                if (press.Event != null && !ReferenceEquals(press.Event, evaluatorEvent))
+                    continue;
+                bool inWindow = mode == EvaluationMode.waitForNote
+                    ? press.TimeStamp >= earliest
+                    : press.TimeStamp >= earliest && press.TimeStamp <= latest;
+                if (!inWindow)
+                    continue;
+                if (press.TimeStamp <= eventTime)
+                    startIdx++;
+                else
+                    endIdx++;
+                TimeSpan distance = (press.TimeStamp - eventTime).Duration();
+                if (distance < bestDistance)
+                {
+                    bestDistance = distance;
+                    idx = i;
+                }
+            }
+            if (idx >= 0)
+            {
+                var taken = midiBuffer[idx];
+                taken.Event = evaluatorEvent;
+                midiBuffer[idx] = taken;
+                if (times != null && times.Length > 0)
+                    times[0] = taken.TimeStamp;
+            }
+        }
+
+        #endregion
+
+        #region evaluation
+
+        /// <summary>
+        /// Runs the evaluators on the active events that are not evaluated yet, up to the given song
+        /// time. An event is decided when its evaluator accepts it, or when its window (onset plus the
+        /// tolerance, or the note's length for singing) has passed; each decided event is told to the
+        /// listeners once.
+        /// </summary>
+        public void Evaluate(TimeSpan songTime, EvaluationMode mode)
+        {
+            if (PauseEvaluation)
+                return;
+            scoreState.currentTime = songTime;
+            scoreState.tolerance = evalTimeTolerance;
+            for (int i = 0; i < events.Count; i++)
+            {
+                if (!scoreState.IsActive(i))
+                    continue;
+                var evaluatorEvent = events[i];
+                if (evaluatorEvent.status != ExEventEvaluationStatus.notEvaluated || evaluatorEvent.Event == null)
+                    continue;
+                if (songTime < evaluatorEvent.OnsetTime - evalTimeTolerance)
+                    continue;
+                EvaluateEvent(i, songTime, mode);
+            }
+        }
+
+        private void EvaluateEvent(int i, TimeSpan songTime, EvaluationMode mode)
+        {
+            var evaluatorEvent = events[i];
+            bool windowPassed;
+            if (SelectedInstrument == Instrument.Voice)
+            {
+                if (voiceEvaluator == null || lastEvalFrameId < 0)
+                    return;
+                windowPassed = songTime > evaluatorEvent.OnsetTime + evalTimeTolerance
+                    + TimeExtensions.Min(evaluatorEvent.Duration, ScoreState.voiceNoteEvalWindowCap);
+                int feedbackStatus = -1;
+                evaluatorEvent.SetEvaluationInProgress(true);
+                voiceEvaluator.EvaluateNote(i, mode, UserInputType.microphone, ref feedbackStatus, this);
+                bool decided = !evaluatorEvent.evaluationInProgress;
+                if (!decided)
+                {
+                    evaluatorEvent.status = ExEventEvaluationStatus.notEvaluated;
+                    if (!windowPassed)
+                        return;
+                    evaluatorEvent.exEventRejectReason = ExEventRejectReason.micLevelAfterCrosstalk;
+                }
+                if (evaluatorEvent.pluckSuccess)
+                    evaluatorEvent.progress = evaluatorEvent.lastContinuousMatch;
+            }
+            else
+            {
+                windowPassed = songTime > evaluatorEvent.OnsetTime + evalTimeTolerance;
+                int oldMinPtEventIdx = 0;
+                if (evaluatorEvent.Type == ExerciseEventType.percussive)
+                    percussionEvaluator.Evaluate(i, mode, InputType, ref oldMinPtEventIdx, this);
+                else if (evaluatorEvent.Type == ExerciseEventType.singleNoteWithBend)
+                {
+                    if (lastEvalFrameId < 0)
+                        return;
+                    int updateMarkupTime = 0;
+                    BendEvaluator.EvaluateSingleNoteWithBend(i, mode, UserInputType.Poly, ref updateMarkupTime, this);
+                    var bend = evaluatorEvent.expressions[evaluatorEvent.getSingleNoteActiveStringId()];
+                    if (!bend.evaluationWasDone)
+                        return;
+                    if (evaluatorEvent.pluckSuccess)
+                        evaluatorEvent.progress = evaluatorEvent.detectedOnsetTime ?? evaluatorEvent.OnsetTime;
+                    windowPassed = true;
+                }
+                else
+                    return;
+                if (!evaluatorEvent.pluckSuccess && !windowPassed)
+                {
+                    evaluatorEvent.status = ExEventEvaluationStatus.notEvaluated;
+                    return;
+                }
+            }
+            evaluatorEvent.status = ExEventEvaluationStatus.evaluated;
+            PublishEvaluated(i, mode);
+        }
+
+        /// <summary>Tells the listeners the result and timing of an evaluated event.</summary>
+        internal void PublishEvaluated(int eventIndex, EvaluationMode mode)
+        {
+            var evaluatorEvent = events[eventIndex];
+            eventEvaluatedSubject.OnNext(new EventSuccessAndTiming(eventIndex, evaluatorEvent, tuning, mode));
+            eventTimingSubject.OnNext(new EventTiming(eventIndex, evaluatorEvent, mode));
+        }
+
+        /// <summary>
+        /// Share of a frame's salience that singing (or playing) of the given note must reach to count
+        /// as active: low notes need more, since the playback and the room leak more into them.
+        /// </summary>
+        internal static float SalienceRatioThresholdForMidi(float midi)
+        {
+            return Mathf.Clamp(0.6f - 0.005f * (midi - 48f), 0.3f, 0.6f);
+        }
+
+        #endregion
+
+        public void Dispose()
+        {
+            eventEvaluatedSubject.OnCompleted();
+            eventTimingSubject.OnCompleted();
+            eventsResetSubject.OnCompleted();
+            waitingSubject.OnCompleted();
+            feedbackGuiManager.Dispose();
+            eventQueue.Dispose();
+            singleNoteSubject.OnCompleted();
+        }
+    }
+}
