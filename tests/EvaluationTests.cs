@@ -115,4 +115,72 @@ public class EvaluationTests
         Assert.Equal(0f, sung.singingScore);
         Assert.Equal(ExEventRejectReason.tonality, sung.exEventRejectReason);
     }
+
+    // Job 6: the microphone clips when frames slammed against full scale come back 0.5 to 5 s
+    // apart; a single clipped frame after a long quiet is not yet clipping.
+    [Fact]
+    public void ClippingIsTheRepeatedPatternOfClippedFrames()
+    {
+        var checker = new InputAnomalyChecker(1000f);
+        var clipped = new float[500];
+        for (int i = 0; i < 100; i++)
+            clipped[i] = 1f;
+        var quiet = new float[500];
+
+        checker.CheckSignalForAnomalies(new ArraySlice(clipped));
+        Assert.False(checker.MicInputIsClipping);
+        checker.CheckSignalForAnomalies(new ArraySlice(quiet));
+        checker.CheckSignalForAnomalies(new ArraySlice(quiet));
+        checker.CheckSignalForAnomalies(new ArraySlice(clipped));
+        Assert.True(checker.MicInputIsClipping);
+        checker.CheckSignalForAnomalies(new ArraySlice(quiet));
+        Assert.False(checker.MicInputIsClipping);
+    }
+
+    // Job 6: a string's pitch offset is where the onsets' salience peaks gather, away from the
+    // expected centre; fewer than three onsets are no evidence.
+    [Fact]
+    public void OffsetLocatorFindsWhereTheOnsetsPeak()
+    {
+        var locator = new OffsetLocator(9, 6);
+        var noOffsets = new sbyte[6];
+        for (int onset = 0; onset < 3; onset++)
+        {
+            Assert.Equal(0f, locator.GetOffset(2, false, noOffsets));
+            locator.ClearInputBuffer();
+            locator.fineTuningInputBuffer[2 + 7] = 1f;
+            locator.AccumulateInputBuffer(2, 1f, true, 1f);
+        }
+        Assert.Equal(3f / 9f, locator.GetOffset(2, false, noOffsets), 4);
+        Assert.Equal(0f, locator.GetOffset(3, false, noOffsets));
+    }
+
+    class CalibrationClient : PianoFingerCalibrationRunner.IClient
+    {
+        public readonly List<string> Calls = new List<string>();
+        public void HighlightWrongKey(int midiNote) => Calls.Add("wrong " + midiNote);
+        public void RemoveWrongKeyHighlighting(int midiNote) => Calls.Add("unmark " + midiNote);
+        public void NotePlayedCorrectly(int midiNote) => Calls.Add("right " + midiNote);
+        public void CalibrationFinished() => Calls.Add("finished");
+    }
+
+    // Jobs 2 and 10: the piano calibration waits for each key from MIDI; a single note is right
+    // when its key comes, a wrong key is shown with its distance, and the run ends when every key
+    // was played.
+    [Fact]
+    public void PianoCalibrationTakesEachKeyAndShowsAWrongOne()
+    {
+        var evaluator = new WelEvaluator(44100f);
+        evaluator.SetEvaluatedInstrument(Instrument.Piano);
+        var client = new CalibrationClient();
+        using (new PianoFingerCalibrationRunner(evaluator, new[] { 60, 64 }, client))
+        {
+            foreach (var (seconds, key) in new[] { (2.0, 60), (3.0, 62), (4.0, 64) })
+            {
+                evaluator.AddMidiNote(TimeSpan.FromSeconds(seconds), (byte)key, 90);
+                evaluator.Evaluate(TimeSpan.FromSeconds(seconds), EvaluationMode.waitForNote);
+            }
+        }
+        Assert.Equal(new[] { "right 60", "wrong 62", "unmark 62", "right 64", "finished" }, client.Calls);
+    }
 }

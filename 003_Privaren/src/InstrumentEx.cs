@@ -15,6 +15,13 @@ public enum Instrument
 	RhythmGuitar,
 	Any,
 	None,
+	ElectricGuitar,
+	// the other spellings callers use
+	piano = Piano,
+	bass = Bass,
+	electricGuitar = ElectricGuitar,
+	Vocal = Voice,
+	Vocals = Voice,
 }
 
 public static class InstrumentEx

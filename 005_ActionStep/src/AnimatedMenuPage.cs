@@ -54,7 +54,7 @@ public class AnimatedMenuPage<T> : InterpolatedMenuPage<T>
     private void InterpolatedMenuPage_AnimationStateChanged(object sender, System.EventArgs e)
     {
         // The groups stay active while Appearing, In and Disappearing. Only Out deactivates them.
-        bool active = AnimationState != FWZGADe.Out;
+        bool active = AnimationState != FadeState.Out;
 
         if (Background != null)
             Background.gameObject.SetActive(active);
@@ -65,7 +65,7 @@ public class AnimatedMenuPage<T> : InterpolatedMenuPage<T>
             Buttons.gameObject.SetActive(active);
 
         // Content is inactive by now, so Hide moves its animator straight to Out.
-        if (AnimationState == FWZGADe.Out && ContentAnimator != null)
+        if (AnimationState == FadeState.Out && ContentAnimator != null)
             ContentAnimator.Hide();
     }
 

@@ -18,7 +18,7 @@ public abstract class AnimatorBase : MonoBehaviour
     /// <summary>
     /// Reports Out until Awake has created the interpolator.
     /// </summary>
-    public FWZGADe State { get { return interpolator == null ? FWZGADe.Out : interpolator.AnimationState; } }
+    public FadeState State { get { return interpolator == null ? FadeState.Out : interpolator.AnimationState; } }
 
     protected virtual void Awake()
     {
@@ -71,7 +71,7 @@ public abstract class AnimatorBase : MonoBehaviour
     {
         Animate(interpolator.T);
 
-        if(interpolator.AnimationState == FWZGADe.Out)
+        if(interpolator.AnimationState == FadeState.Out)
         {
             // The object deactivates itself once fully out. Show reactivates it.
             gameObject.SetActive(false);

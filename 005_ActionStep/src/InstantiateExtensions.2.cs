@@ -1,4 +1,5 @@
 using UnityEngine;
+using Zenject;
 
 /// <summary>
 /// Every overload funnels into the Transform versions. The ones without activate pass false.
@@ -85,5 +86,57 @@ public static class InstantiateExtensions
 	public static T InstantiateAndPrepare<T>(this Component parent, T prefab) where T : Component
 	{
 		return InstantiateAndPrepare<T>(parent, prefab, false);
+	}
+
+	// Callers that pass a container get the instance injected before it is prepared (and so
+	// before an activated instance runs Awake and OnEnable); a null container skips injection.
+	public static T InstantiateAndPrepare<T>(this Transform parent, T prefab, bool activate, DiContainer container) where T : Component
+	{
+		T instance = Object.Instantiate<T>(prefab);
+		if (container != null)
+			container.InjectGameObject(instance.gameObject);
+		PrepareInstance(instance.gameObject, parent, activate);
+		return instance;
+	}
+
+	public static T InstantiateAndPrepare<T>(this GameObject parent, T prefab, bool activate, DiContainer container) where T : Component
+	{
+		return InstantiateAndPrepare<T>(parent.transform, prefab, activate, container);
+	}
+
+	public static T InstantiateAndPrepare<T>(this Component parent, T prefab, bool activate, DiContainer container) where T : Component
+	{
+		return InstantiateAndPrepare<T>(parent.transform, prefab, activate, container);
+	}
+
+	public static GameObject InstantiatePrefab(this Transform parent, GameObject prefab, bool activate = false, DiContainer container = null)
+	{
+		GameObject instance = Object.Instantiate<GameObject>(prefab);
+		if (container != null)
+			container.InjectGameObject(instance);
+		PrepareInstance(instance, parent, activate);
+		return instance;
+	}
+
+	public static GameObject InstantiatePrefab(this Component parent, GameObject prefab, bool activate = false, DiContainer container = null)
+	{
+		return InstantiatePrefab(parent.transform, prefab, activate, container);
+	}
+
+	public static GameObject InstantiatePrefab(this GameObject parent, GameObject prefab, bool activate = false, DiContainer container = null)
+	{
+		return InstantiatePrefab(parent.transform, prefab, activate, container);
+	}
+
+	/// <summary>
+	/// For UI: parents the copy (keeping its world position only if asked) and resets its scale;
+	/// no injection, no activation.
+	/// </summary>
+	public static T InstantiateUGUI<T>(this Transform parent, T prefab, bool worldPositionStays = false) where T : Component
+	{
+		T instance = Object.Instantiate<T>(prefab);
+		instance.transform.SetParent(parent, worldPositionStays);
+		instance.transform.localScale = Vector3.one;
+		return instance;
 	}
 }

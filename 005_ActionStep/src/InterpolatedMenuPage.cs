@@ -19,7 +19,7 @@ public abstract class InterpolatedMenuPage<U> : MenuPage<U> where U : Interpolat
     public virtual float FadeInDuration { get { return 0.3f; } }
     public virtual float FadeOutDuration { get { return 0.1f; } }
 
-    public FWZGADe AnimationState { get { return interpolator.AnimationState; } }
+    public FadeState AnimationState { get { return interpolator.AnimationState; } }
 
     protected float T { get { return interpolator.T; } }
 
@@ -45,9 +45,9 @@ public abstract class InterpolatedMenuPage<U> : MenuPage<U> where U : Interpolat
         if (AnimationStateChanged != null)
             AnimationStateChanged(this, e);
 
-        if (AnimationState == FWZGADe.Out)
+        if (AnimationState == FadeState.Out)
             CloseFinished();
-        else if (AnimationState == FWZGADe.In)
+        else if (AnimationState == FadeState.In)
             OpenFinished();
     }
 
@@ -59,7 +59,7 @@ public abstract class InterpolatedMenuPage<U> : MenuPage<U> where U : Interpolat
         base.Open();
 
         // Already In means no state change will fire, so the open finishes here.
-        if (AnimationState == FWZGADe.In)
+        if (AnimationState == FadeState.In)
             OpenFinished();
 
         else
@@ -70,7 +70,7 @@ public abstract class InterpolatedMenuPage<U> : MenuPage<U> where U : Interpolat
     {
         base.Close();
 
-        if (AnimationState == FWZGADe.Out)
+        if (AnimationState == FadeState.Out)
             CloseFinished();
         else
             interpolator.Hide();

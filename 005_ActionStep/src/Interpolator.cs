@@ -7,14 +7,14 @@ using UnityEngine;
 /// </summary>
 public class Interpolator : MonoBehaviour
 {
-    FWZGADe animationState;
+    FadeState animationState;
 
     #region Public Fields
 
     public float FadeInDuration { get; set; }
     public float FadeOutDuration { get; set; }
 
-    public FWZGADe AnimationState
+    public FadeState AnimationState
     {
         get { return animationState; }
         set
@@ -37,24 +37,24 @@ public class Interpolator : MonoBehaviour
 
     public void Show()
     {
-        if (AnimationState == FWZGADe.In)
+        if (AnimationState == FadeState.In)
             return;
 
-        AnimationState = FWZGADe.Appearing;
+        AnimationState = FadeState.Appearing;
     }
 
     public void Hide()
     {
-        if (AnimationState == FWZGADe.Out)
+        if (AnimationState == FadeState.Out)
             return;
 
         // An inactive object gets no Update, so Disappearing would never end. It jumps to Out
         // instead.
         if (gameObject.activeInHierarchy)
-            AnimationState = FWZGADe.Disappearing;
+            AnimationState = FadeState.Disappearing;
         else
         {
-            AnimationState = FWZGADe.Out;
+            AnimationState = FadeState.Out;
             T = 0;
         }
     }
@@ -63,7 +63,7 @@ public class Interpolator : MonoBehaviour
     {
         switch (AnimationState)
         {
-            case FWZGADe.Appearing:
+            case FadeState.Appearing:
                 // A zero or negative duration completes in one frame and avoids dividing by zero.
                 if (FadeInDuration <= 0f)
                     T = 1f;
@@ -71,7 +71,7 @@ public class Interpolator : MonoBehaviour
                     T += Time.smoothDeltaTime / FadeInDuration;
 
                 break;
-            case FWZGADe.Disappearing:
+            case FadeState.Disappearing:
                 if (FadeOutDuration <= 0f)
                     T = 0f;
                 else
@@ -83,12 +83,12 @@ public class Interpolator : MonoBehaviour
         // The state is set before T is clamped, so In listeners may still see T slightly above 1.
         if (T >= 1)
         {
-            AnimationState = FWZGADe.In;
+            AnimationState = FadeState.In;
             T = 1f;
         }
         else if (T <= 0)
         {
-            AnimationState = FWZGADe.Out;
+            AnimationState = FadeState.Out;
             T = 0f;
         }
     }

@@ -27,7 +27,7 @@ public class TabbedMenuPage<T> : AnimatedMenuPage<T> where T : TabbedMenuPage<T>
     protected virtual IEnumerator ReloadCoroutine(Action showAction)
     {
         TabContent.Hide();
-        while (TabContent.AnimationState != FWZGADe.Out)
+        while (TabContent.AnimationState != FadeState.Out)
             yield return null;
         SwitchTabs(showAction);
         TabContent.Show();

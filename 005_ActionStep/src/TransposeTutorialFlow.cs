@@ -49,7 +49,7 @@ public class TransposeTutorialFlow
         // attached only then, so it does not appear on a page that is still animating.
         IObservable<Unit> observable = (from _ in Observable.EveryUpdate()
                 select PauseMenuPage.Instance.AnimationState into x
-                where x == FWZGADe.In
+                where x == FadeState.In
                 select x).Take(1).DoOnCompleted(ShowOpenTransposeMenuStep).AsSingleUnitObservable();
 
         observable.Take(1).Subscribe().AddTo(disposables);
@@ -81,7 +81,7 @@ public class TransposeTutorialFlow
     {
         IObservable<Unit> observable = (from _ in Observable.EveryUpdate()
                 select TransposeMenuPage.Instance.AnimationState into x
-                where x == FWZGADe.In
+                where x == FadeState.In
                 select x).Take(1).DoOnCompleted(ShowTransposeDownStep).AsSingleUnitObservable();
 
         observable.Take(1).Subscribe().AddTo(disposables);

@@ -190,6 +190,8 @@ namespace Drasaren.WelEvaluator
         public float onsetSalienceRatio;
         /// <summary>The event belongs to the bend trainer, which bends up from the note without a score.</summary>
         public bool isBendTrainerEvent;
+        /// <summary>How far (semitones) the strongest salience lay from the expected note when a recorded note failed.</summary>
+        public float pitchOffsetSemitones;
 
         internal ExpressionEvaluation[] expressions;
 
@@ -234,6 +236,7 @@ namespace Drasaren.WelEvaluator
             resultChanged = false;
             crosstalkFreeRmsRatio = 0f;
             onsetSalienceRatio = 0f;
+            pitchOffsetSemitones = 0f;
             singingTime = TimeSpan.Zero;
             extremumSungMidi = 0f;
             extremumActivity = 0f;

@@ -43,8 +43,8 @@ namespace Drasaren.WelEvaluator
         public void LdNOYZB(int select_from, EvaluationMode evaluation_mode, UserInputType userInputType,
                             bool suppress_strummed, ref int waitCounter, WelEvaluator parent)
         {
-            EvaluatorEvent event_ = parent.HOIeOSA[select_from];
-            event_.aeIYVXA(false);
+            EvaluatorEvent event_ = parent.events[select_from];
+            event_.SetEventProgress(false);
             int activeStringId = event_.getSingleNoteActiveStringId();
 
             if (activeStringId == -1)
@@ -78,20 +78,20 @@ namespace Drasaren.WelEvaluator
         public void bZUUPRe(int select_from, int virtual_string_idx, EvaluationMode evaluation_mode,
                             ref int waitCounter, WelEvaluator parent)
         {
-            EvaluatorEvent event_ = parent.HOIeOSA[select_from];
+            EvaluatorEvent event_ = parent.events[select_from];
 
-            parent.ZMSGFIB(out int fullSoundCount, out int noiseCount, out int fullSoundMidiPitch,
-                           event_.LHGLePe,
+            parent.GetEventMidiNoteCounts(out int fullSoundCount, out int noiseCount, out int fullSoundMidiPitch,
+                           event_.qualityByStringMaybe,
                            stringOnsetTimes, event_, evaluation_mode);
 
             if (evaluation_mode == EvaluationMode.playingRecording && fullSoundCount >= 1 && noiseCount == 0 ||
                 evaluation_mode == EvaluationMode.waitForNote && fullSoundCount >= 1) {
                 // A passing note takes the onset recorded for its own string, not a shared onset.
-                event_.FKBMdUf = stringOnsetTimes[virtual_string_idx];
-                event_.IGOaeQe = 100.0f;
-                event_.FWcAMKA = 0;
-                event_.LPTUZFf = ExEventRejectReason.none;
-                event_.MAYEWMf = 1.0f;
+                event_.detectedOnsetTime = stringOnsetTimes[virtual_string_idx];
+                event_.resultPercent = 100.0f;
+                event_.reasonCode = 0;
+                event_.exEventRejectReason = ExEventRejectReason.none;
+                event_.loudness = 1.0f;
                 waitCounter = 0;
             }
             else {
@@ -100,41 +100,41 @@ namespace Drasaren.WelEvaluator
                 // reject.
                 if (fullSoundCount == 0 && noiseCount == 0) {
                     rejectReason = ExEventRejectReason.punch;
-                    event_.IGOaeQe = 0.0f;
+                    event_.resultPercent = 0.0f;
                 }
                 else {
                     rejectReason = ExEventRejectReason.tonality;
-                    event_.IGOaeQe = 0.0f;
+                    event_.resultPercent = 0.0f;
                 }
-                event_.FWcAMKA = (byte) rejectReason;
-                event_.LPTUZFf = rejectReason;
+                event_.reasonCode = (byte) rejectReason;
+                event_.exEventRejectReason = rejectReason;
             }
 
             // The pitch offset is only set when noise was heard without any full sound; it is the
             // MIDI distance from the expected note, e.g. heard 62 against expected 64 gives -2.
             if (fullSoundCount > 0) {
-                event_.TSKPCPf = 0;
-                event_.cUVKVDe = 0.0f;
+                event_.pitchDeviationToNearest = 0;
+                event_.detectionConfidence = 0.0f;
             }
             else if (noiseCount == 0) {
-                event_.TSKPCPf = 0;
-                event_.cUVKVDe = 0.0f;
+                event_.pitchDeviationToNearest = 0;
+                event_.detectionConfidence = 0.0f;
             }
             else {
-                int stringMidi = FretsAndActions.GetMidiOnString(event_.FretsAndActions, parent.GdSFKIA, virtual_string_idx);
-                event_.TSKPCPf = (sbyte) (fullSoundMidiPitch - stringMidi);
-                event_.cUVKVDe = 1.0f;
+                int stringMidi = FretsAndActions.GetMidiOnString(event_.FretsAndActions, parent.tuning, virtual_string_idx);
+                event_.pitchDeviationToNearest = (sbyte) (fullSoundMidiPitch - stringMidi);
+                event_.detectionConfidence = 1.0f;
             }
 
             if (evaluation_mode == EvaluationMode.playingRecording) {
-                if (event_.IGOaeQe < 70.0f) {
+                if (event_.resultPercent < 70.0f) {
                     // The low four bits hold the reject reason and the high four bits the encoded
                     // pitch shift, so reject reasons must stay below 16.
-                    event_.FWcAMKA += (byte) (16 * HfMPCFA(event_.TSKPCPf));
+                    event_.reasonCode += (byte) (16 * HfMPCFA(event_.pitchDeviationToNearest));
                 }
             }
 
-            event_.LaCcWae(false);
+            event_.resultByActiveStringHaveChanged(false);
         }
 
         /// <summary>
@@ -144,56 +144,56 @@ namespace Drasaren.WelEvaluator
         private void evaluateFromAudio(int select_from, int virtual_string_idx, EvaluationMode evaluation_mode, bool suppress_strummed,
                                        ref int waitCounter, WelEvaluator parent)
         {
-            EvaluatorEvent event_ = parent.HOIeOSA[select_from];
-            RPVLOJB[] miceds = parent.DfZCIAB;
-            int nMicTotal = parent.DNJFIKf;
+            EvaluatorEvent event_ = parent.events[select_from];
+            SalienceFrame[] miceds = parent.evaluationFrames;
+            int nMicTotal = parent.lastEvalFrameId;
             // The frame ring buffer is read up to, but not including, the slot after the newest
             // frame.
             int nMicGtr = (nMicTotal + 1) % miceds.Length;
-            int lowestPitch = parent.JXBYVVB;
+            int lowestPitch = parent.vMinMidi;
 
-            sbyte currentStringPitch = FretsAndActions.GetMidiOnString(event_.FretsAndActions, parent.GdSFKIA, virtual_string_idx);
+            sbyte currentStringPitch = FretsAndActions.GetMidiOnString(event_.FretsAndActions, parent.tuning, virtual_string_idx);
 
             // number of notes
             int nNotes = miceds[0].noteSals.Length;
 
             // Strummed suppression selects the second row of the threshold and parameter tables.
             int level = suppress_strummed ? 1 : 0;
-            int fret = RYIMEIf.RRYcCLA(parent.SelectedInstrument, currentStringPitch, virtual_string_idx, event_.JIMDBTA, null);
+            int fret = SingleNoteParameters.StringColumn(parent.SelectedInstrument, currentStringPitch, virtual_string_idx, event_.safeMicID, null);
             // Threshold table layout per level: three blocks of nStrings entries indexed by fret;
             // first punch, second relative punch, third unused here.
-            float tolerance_1 = BHRRTBe * RYIMEIf.singleNoteThreshs[level, fret + nStrings*0];
-            float tolerance_2 = eIASDEB * RYIMEIf.singleNoteThreshs[level, fret + nStrings];
-            float tolerance_3 = RYIMEIf.singleNoteThreshs[level, fret + nStrings*2];
+            float tolerance_1 = BHRRTBe * SingleNoteParameters.singleNoteThreshs[level, fret + nStrings*0];
+            float tolerance_2 = eIASDEB * SingleNoteParameters.singleNoteThreshs[level, fret + nStrings];
+            float tolerance_3 = SingleNoteParameters.singleNoteThreshs[level, fret + nStrings*2];
 
             int startIdx;
             float onset;
             int anchorIdx;
-            bool isMistuned = PURPXQA.BNWbaRf(out startIdx, out onset,
+            bool isMistuned = EvaluationFunctions.EvaluateEvent(out startIdx, out onset,
                                               select_from, ExerciseEventType.singleNote, evaluation_mode, parent,
                                               waitCounter, out anchorIdx,
-                                              SAZQDGB.notePointsEvalWindow,
-                                              PNfAKLB.nDiffSals,
+                                              EvaluationSettings.notePointsEvalWindow,
+                                              PeakAndLevelFeature.nDiffSals,
                                               currentStringPitch - lowestPitch, tolerance_2, null);
 
-            int fretIdx = event_.JIMDBTA;
+            int fretIdx = event_.safeMicID;
             // Parameter table layout: for each fret index, a 30-wide stride holding five
             // nStrings-sized blocks (salience, mean, bias, neighbour weight, neighbour limit).
-            float salienceWeight = tolerance_first_scalar + tolerance_second_scalar_mistuned * RYIMEIf.singleNotePars[level, fret + 30*fretIdx];
-            float meanSalWeight = RYIMEIf.singleNotePars[level, fret + nStrings + 30*fretIdx];
-            float biasWeight = RYIMEIf.singleNotePars[level, fret + 2*nStrings + 30*fretIdx];
-            float neighbourWeight = RYIMEIf.singleNotePars[level, fret + 3*nStrings + 30*fretIdx];
-            float neighbourLimit = RYIMEIf.singleNotePars[level, fret + 4*nStrings + 30*fretIdx];
+            float salienceWeight = tolerance_first_scalar + tolerance_second_scalar_mistuned * SingleNoteParameters.singleNotePars[level, fret + 30*fretIdx];
+            float meanSalWeight = SingleNoteParameters.singleNotePars[level, fret + nStrings + 30*fretIdx];
+            float biasWeight = SingleNoteParameters.singleNotePars[level, fret + 2*nStrings + 30*fretIdx];
+            float neighbourWeight = SingleNoteParameters.singleNotePars[level, fret + 3*nStrings + 30*fretIdx];
+            float neighbourLimit = SingleNoteParameters.singleNotePars[level, fret + 4*nStrings + 30*fretIdx];
 
-            int n_traceControl = parent.ceXDEUB.fineTuningInputBuffer.Length;
-            parent.ceXDEUB.NTdCTOB();
+            int n_traceControl = parent.offsetLocator.fineTuningInputBuffer.Length;
+            parent.offsetLocator.ClearInputBuffer();
             float fineTuningMaxSal = 0.0f;
 
             // Fine-tuning data is only gathered in playingRecording for notes strictly inside the
             // note range, and only when neither this nor the previous event carries expressions,
             // so bends do not skew the tuning.
-            bool gatherFineTuning = currentStringPitch > lowestPitch && currentStringPitch < lowestPitch + nNotes - 1 && evaluation_mode == EvaluationMode.playingRecording && event_.QEebUEf == null &&
-                           (select_from == 0 || parent.HOIeOSA[select_from-1].QEebUEf == null);
+            bool gatherFineTuning = currentStringPitch > lowestPitch && currentStringPitch < lowestPitch + nNotes - 1 && evaluation_mode == EvaluationMode.playingRecording && event_.expressions == null &&
+                           (select_from == 0 || parent.events[select_from-1].expressions == null);
 
             float max_salience = 0.0f;
             float sum_noteSals = 0.0f;
@@ -214,16 +214,16 @@ namespace Drasaren.WelEvaluator
             int mIdx = startIdx;
             // Walks the ring buffer from startIdx, wrapping at the end, until the window ends or
             // the newest frame is passed.
-            while (miceds[mIdx].timeStamp <= miceds[startIdx].timeStamp + SAZQDGB.notePointsEvalWindow && mIdx != nMicGtr)
+            while (miceds[mIdx].timeStamp <= miceds[startIdx].timeStamp + EvaluationSettings.notePointsEvalWindow && mIdx != nMicGtr)
             {
                 if (gatherFineTuning)
                 {
                     // Centres a window of n_traceControl salience bins on the expected note's bin;
                     // an odd length keeps it symmetric.
-                    int stringIdx = parent.FOPBSOf[currentStringPitch - lowestPitch] - (n_traceControl - 1)/2;
+                    int stringIdx = parent.vFrequencyMases[currentStringPitch - lowestPitch] - (n_traceControl - 1)/2;
 
                     for (int n = 0; n < n_traceControl; n++)
-                        parent.ceXDEUB.fineTuningInputBuffer[n] += miceds[mIdx].sals[stringIdx+n];
+                        parent.offsetLocator.fineTuningInputBuffer[n] += miceds[mIdx].sals[stringIdx+n];
 
                     fineTuningMaxSal += miceds[mIdx].maxSal;
                 }
@@ -313,18 +313,18 @@ namespace Drasaren.WelEvaluator
             float punch = miceds[startIdx].nDiffSals[currentStringPitch-lowestPitch] / (miceds[nMicTotal].micStdCubeRoot+MathConstants.sqrtEpsilon);
             float punchRelative = miceds[startIdx].nDiffSals[currentStringPitch-lowestPitch] / (miceds[startIdx].maxDiffSal+MathConstants.sqrtEpsilon);
 
-            event_.HfWLZTA = 0.0f;
-            event_.ebEKBUB = sum_mics_crosstalk;
+            event_.pitchOffsetSemitones = 0.0f;
+            event_.micLevelAfterCrosstalk = sum_mics_crosstalk;
 
-            event_.LHGLePe[virtual_string_idx] = evaluationPointsScore;
+            event_.qualityByStringMaybe[virtual_string_idx] = evaluationPointsScore;
 
             int mainIdx = startIdx;
 
             // Also moves mainIdx to the frame used for pitch selection and writes the connection
             // score into the event.
-            int selectedPitch = selectPlayedPitch(ref event_.cUVKVDe, ref mainIdx, currentStringPitch, select_from,
+            int selectedPitch = selectPlayedPitch(ref event_.detectionConfidence, ref mainIdx, currentStringPitch, select_from,
                                                   miceds, evaluation_mode, parent);
-            event_.TSKPCPf = (sbyte) (selectedPitch - currentStringPitch);
+            event_.pitchDeviationToNearest = (sbyte) (selectedPitch - currentStringPitch);
 
             bool performing_punch_OK = punch > tolerance_1 && punchRelative > tolerance_2 && !isMistuned;
             bool performing_neighbour_OK = (
@@ -336,17 +336,17 @@ namespace Drasaren.WelEvaluator
             if (force_score_zero ||
                 (evaluationPointsScore >= 70.0f && performing_punch_OK &&
                  (performing_neighbour_OK || suppress_strummed) &&
-                 (avg_noteSal_crosstalk > WelEvaluator.SbUXDCe(currentStringPitch) &&
+                 (avg_noteSal_crosstalk > WelEvaluator.MinimumNoteSalienceAfterCrosstalk(currentStringPitch) &&
                   isAboveNoiseFloor(currentStringPitch - lowestPitch, sum_noteSals, evaluation_mode, parent) &&
-                  mistunedConnection(currentStringPitch == selectedPitch, event_.cUVKVDe, startIdx, select_from,
+                  mistunedConnection(currentStringPitch == selectedPitch, event_.detectionConfidence, startIdx, select_from,
                                      miceds, evaluation_mode, parent))))
             {
-                event_.FKBMdUf = miceds[startIdx].timeStamp;
-                event_.IGOaeQe = evaluationPointsScore;
-                event_.FWcAMKA = 0;
-                event_.LPTUZFf = ExEventRejectReason.none;
+                event_.detectedOnsetTime = miceds[startIdx].timeStamp;
+                event_.resultPercent = evaluationPointsScore;
+                event_.reasonCode = 0;
+                event_.exEventRejectReason = ExEventRejectReason.none;
 
-                event_.MAYEWMf = punchRelative;
+                event_.loudness = punchRelative;
 
                 // Only an onset found at anchor 0 resets the wait counter.
                 if (anchorIdx == 0)
@@ -357,7 +357,7 @@ namespace Drasaren.WelEvaluator
                 if (gatherFineTuning)
                 {
                     bool gatherAll = true;
-                    parent.ceXDEUB.YbeccXf(virtual_string_idx, fineTuningMaxSal, gatherAll, event_.ebEKBUB);
+                    parent.offsetLocator.AccumulateInputBuffer(virtual_string_idx, fineTuningMaxSal, gatherAll, event_.micLevelAfterCrosstalk);
                 }
             }
             else {
@@ -367,7 +367,7 @@ namespace Drasaren.WelEvaluator
                 // as unClassified.
                 if (!(punch > tolerance_1 && punchRelative > tolerance_2))
                     rejectReason = ExEventRejectReason.punch;
-                else if (!(avg_noteSal_crosstalk > WelEvaluator.SbUXDCe(currentStringPitch)))
+                else if (!(avg_noteSal_crosstalk > WelEvaluator.MinimumNoteSalienceAfterCrosstalk(currentStringPitch)))
                     rejectReason = ExEventRejectReason.micLevelAfterCrosstalk;
                 else if (!(evaluationPointsScore >= 70.0f))
                     rejectReason = ExEventRejectReason.tonality;
@@ -376,23 +376,23 @@ namespace Drasaren.WelEvaluator
                 else
                     rejectReason = ExEventRejectReason.unClassified;
 
-                event_.FWcAMKA = (byte)rejectReason;
-                event_.LPTUZFf = rejectReason;
+                event_.reasonCode = (byte)rejectReason;
+                event_.exEventRejectReason = rejectReason;
 
                 if (evaluation_mode == EvaluationMode.playingRecording)
                 {
-                    event_.FWcAMKA += (byte) (16 * HfMPCFA(event_.TSKPCPf));
+                    event_.reasonCode += (byte) (16 * HfMPCFA(event_.pitchDeviationToNearest));
 
-                    if (event_.QEebUEf == null && (select_from == 0 || parent.HOIeOSA[select_from - 1].QEebUEf == null))
+                    if (event_.expressions == null && (select_from == 0 || parent.events[select_from - 1].expressions == null))
                     {
                         // Offset of the strongest bin from the expected note's bin, in units of 7
                         // bins.
-                        event_.HfWLZTA = (miceds[mainIdx].maxSalId - parent.FOPBSOf[currentStringPitch - lowestPitch]) / 7.0f;
+                        event_.pitchOffsetSemitones = (miceds[mainIdx].maxSalId - parent.vFrequencyMases[currentStringPitch - lowestPitch]) / 7.0f;
                     }
                 }
             }
 
-            event_.LaCcWae(false);
+            event_.resultByActiveStringHaveChanged(false);
         }
 
         /// <summary>
@@ -400,7 +400,7 @@ namespace Drasaren.WelEvaluator
         /// </summary>
         private int selectPlayedPitch(ref float connectionScore, ref int mainIdx,
                                       sbyte currentStringPitch, int select_from,
-                                      RPVLOJB[] miceds, EvaluationMode evaluation_mode,
+                                      SalienceFrame[] miceds, EvaluationMode evaluation_mode,
                                       WelEvaluator parent,
                                       sbyte? anchorPitch = null)
         {
@@ -409,30 +409,30 @@ namespace Drasaren.WelEvaluator
                                                 miceds, evaluation_mode,
                                                 parent, anchorPitch);
 
-            int expectedNoteIdx = currentStringPitch - parent.JXBYVVB;
-            int playedNoteIdx = selectedPitch - parent.JXBYVVB;
-            connectionScore = GCbHWVA(currentStringPitch == selectedPitch, miceds[mainIdx].noteSals[expectedNoteIdx], parent.bGVJIbe[expectedNoteIdx], miceds[mainIdx].noteSals[playedNoteIdx], parent.bGVJIbe[playedNoteIdx], playedNoteIdx, parent);
+            int expectedNoteIdx = currentStringPitch - parent.vMinMidi;
+            int playedNoteIdx = selectedPitch - parent.vMinMidi;
+            connectionScore = GCbHWVA(currentStringPitch == selectedPitch, miceds[mainIdx].noteSals[expectedNoteIdx], parent.noteSalienceReference[expectedNoteIdx], miceds[mainIdx].noteSals[playedNoteIdx], parent.noteSalienceReference[playedNoteIdx], playedNoteIdx, parent);
             return selectedPitch;
         }
 
         private int findPlayedPitch(ref int mainIdx, int select_from,
-                                    RPVLOJB[] miceds, EvaluationMode evaluation_mode,
+                                    SalienceFrame[] miceds, EvaluationMode evaluation_mode,
                                     WelEvaluator parent, sbyte? anchorPitch = null)
         {
             // Select fullsound maximum during three following microphone probes
 
-            EvaluatorEvent event_ = parent.HOIeOSA[select_from];
+            EvaluatorEvent event_ = parent.events[select_from];
 
-            int nMicTotal = parent.DNJFIKf;
+            int nMicTotal = parent.lastEvalFrameId;
             int nMicGtr = (nMicTotal + 1) % miceds.Length;
             int nNotes = miceds[0].noteSals.Length;
 
             if (evaluation_mode == EvaluationMode.playingRecording)
             {
-                TimeSpan tol_past = SAZQDGB.SOMZcUe(parent.evalTimeTolerance, parent.HOIeOSA, select_from);
-                TimeSpan tol_future = SAZQDGB.MFCfdXA(parent.evalTimeTolerance, parent.HOIeOSA, select_from);
-                PURPXQA.IBAGKFe(out mainIdx, nMicTotal, nMicGtr, event_.OnsetTime - tol_past, event_.OnsetTime + tol_future,
-                                miceds, PNfAKLB.maxDiffSal, -1, -1.0f, null);
+                TimeSpan tol_past = EvaluationSettings.EarlyTolerance(parent.evalTimeTolerance, parent.events, select_from);
+                TimeSpan tol_future = EvaluationSettings.LateTolerance(parent.evalTimeTolerance, parent.events, select_from);
+                EvaluationFunctions.FindFrameWithMaximumValueWithinTimeInterval(out mainIdx, nMicTotal, nMicGtr, event_.OnsetTime - tol_past, event_.OnsetTime + tol_future,
+                                miceds, PeakAndLevelFeature.maxDiffSal, -1, -1.0f, null);
             }
 
             // Steps mainIdx up to three frames forward, stopping before the newest-frame boundary.
@@ -447,7 +447,7 @@ namespace Drasaren.WelEvaluator
             {
                 var slice = miceds[mainIdx].noteSals.Slice(0, nNotes);
                 int selectedNoteIdx = VectorAPI.FindMaxValueIndex(slice);
-                return selectedNoteIdx + parent.JXBYVVB;
+                return selectedNoteIdx + parent.vMinMidi;
             }
             else
                 return anchorPitch.Value;
@@ -463,20 +463,20 @@ namespace Drasaren.WelEvaluator
                 needed_salience_ratio *= (12 - noteIdx) / 12.0f;
             }
 
-            float[] noiseFloorEstimate = parent.ATbOEFA.noiseFloorEstimate;
-            float noise = parent.KPAZLIB(noiseFloorEstimate, noteIdx, 0);
+            float[] noiseFloorEstimate = parent.noiseFloorEstimator.noiseFloorEstimate;
+            float noise = parent.NoiseAtNote(noiseFloorEstimate, noteIdx, 0);
             return mean_noteSal / Mathf.Max(noise, MathConstants.sqrtEpsilon) > needed_salience_ratio;
         }
 
         private bool mistunedConnection(bool fullsound_max_is_current, float connectionScore, int startIdx, int select_from,
-                                        RPVLOJB[] miceds, EvaluationMode evaluation_mode, WelEvaluator parent)
+                                        SalienceFrame[] miceds, EvaluationMode evaluation_mode, WelEvaluator parent)
         {
-            EvaluatorEvent event_ = parent.HOIeOSA[select_from];
+            EvaluatorEvent event_ = parent.events[select_from];
             int virtual_string_idx = event_.getSingleNoteActiveStringId();
 
             // Only waitForNote, or electric guitar with KYKATMA zero on strings 0, 1 or 5, checks
             // the connection; otherwise it passes.
-            if (evaluation_mode == EvaluationMode.waitForNote || parent.SelectedInstrument == Instrument.electricGuitar && parent.KYKATMA == 0 &&
+            if (evaluation_mode == EvaluationMode.waitForNote || parent.SelectedInstrument == Instrument.electricGuitar && parent.electricGuitarInputMode == 0 &&
                 (virtual_string_idx == 0 || virtual_string_idx == 1 || virtual_string_idx == 5)) {
                 if (isOctaveConfusion(startIdx, select_from, miceds, evaluation_mode, parent)) {
                     return false;
@@ -491,18 +491,18 @@ namespace Drasaren.WelEvaluator
         /// Checks whether the same fret on the opposite outer string is heard clearly instead.
         /// </summary>
         private bool isOctaveConfusion(int startIdx, int select_from,
-                                       RPVLOJB[] miceds, EvaluationMode evaluation_mode, WelEvaluator parent)
+                                       SalienceFrame[] miceds, EvaluationMode evaluation_mode, WelEvaluator parent)
         {
-            EvaluatorEvent event_ = parent.HOIeOSA[select_from];
+            EvaluatorEvent event_ = parent.events[select_from];
             int virtual_string_idx = event_.getSingleNoteActiveStringId();
             if (parent.SelectedInstrument != Instrument.electricGuitar || (virtual_string_idx != 0 && virtual_string_idx != 5)) {
                 return false;
             }
-            sbyte expected_midi = FretsAndActions.GetMidiOnString(event_.FretsAndActions, parent.GdSFKIA, virtual_string_idx);
+            sbyte expected_midi = FretsAndActions.GetMidiOnString(event_.FretsAndActions, parent.tuning, virtual_string_idx);
             int other_string = virtual_string_idx == 0 ? 5 : 0;
             IFrets frets = event_.FretsAndActions;
             // Same fret on the opposite outer string, built from that string's tuning.
-            sbyte other_string_midi = (sbyte) (frets[virtual_string_idx] + parent.GdSFKIA[other_string]);
+            sbyte other_string_midi = (sbyte) (frets[virtual_string_idx] + parent.tuning[other_string]);
             float connectionScore = 0.0f;
             int mainIdx = startIdx;
             selectPlayedPitch(ref connectionScore, ref mainIdx, expected_midi, select_from, miceds, evaluation_mode, parent, anchorPitch: other_string_midi);
@@ -538,15 +538,15 @@ namespace Drasaren.WelEvaluator
                 return 1.0f;
             }
 
-            float[] noiseFloorEstimate = parent.ATbOEFA.noiseFloorEstimate;
-            float noise = parent.KPAZLIB(noiseFloorEstimate, maxNoteIdx, 0);
+            float[] noiseFloorEstimate = parent.noiseFloorEstimator.noiseFloorEstimate;
+            float noise = parent.NoiseAtNote(noiseFloorEstimate, maxNoteIdx, 0);
             if (maxNoteSal / (noise+MathConstants.sqrtEpsilon) <= 2.0f)
                 return 0.0f;
 
             float ratio = maxNoteSal/(nextToMaxNoteSal+MathConstants.sqrtEpsilon);
 
-            float numerator = WelEvaluator.dKSbaOA(counterNoteSal);
-            float denominator = WelEvaluator.dKSbaOA(maxNoteReference);
+            float numerator = WelEvaluator.CompressSalience(counterNoteSal);
+            float denominator = WelEvaluator.CompressSalience(maxNoteReference);
             // Corrects the ratio by the reference levels of both notes, dividing fully when the
             // played note's reference is larger and by the square root otherwise.
             if (denominator > numerator)

@@ -17,6 +17,12 @@ namespace Drasaren.WelEvaluator
         public static readonly float[,] singleNoteThreshs = Rows(3, 18,
             new[] { 0.3f, 0.2f, 50f });
 
+        /// <summary>The column of a string in the tables (the same for every instrument and note).</summary>
+        public static int StringColumn(Instrument instrument, sbyte midiNote, int stringIndex, int micId, object overrides)
+        {
+            return stringIndex;
+        }
+
         static float[,] Rows(int levels, int columns, float[] valuePerBlockOfSix)
         {
             var table = new float[levels, columns];

@@ -62,6 +62,12 @@ namespace Drasaren.WelEvaluator
         internal readonly int[] vFrequencyMases;
         internal readonly NoiseFloorEstimator noiseFloorEstimator;
         internal readonly ScoreState scoreState;
+        /// <summary>Evidence of a string's pitch offset, gathered from recorded notes.</summary>
+        internal readonly OffsetLocator offsetLocator = new OffsetLocator(9, 6);
+        /// <summary>The usual salience of each note: the peak, fading by half in about 5 s.</summary>
+        internal readonly float[] noteSalienceReference = new float[NoteCount];
+        /// <summary>How the electric guitar comes in: 0 through the microphone (the outer strings' octaves can be confused), 1 plugged in.</summary>
+        internal int electricGuitarInputMode;
         /// <summary>Singing and bend feedback, handed to the listeners on the main thread.</summary>
         internal readonly UnityThreadEvent<VoiceEvaluationState> feedbackGuiManager =
             UnityThreadEvent.CreateForReferenceType<VoiceEvaluationState>(8);
@@ -80,6 +86,7 @@ namespace Drasaren.WelEvaluator
 
         private readonly MidiPercEvaluator percussionEvaluator = new MidiPercEvaluator();
         private VoiceEvaluator voiceEvaluator;
+        private readonly OZRdJDA singleNoteEvaluator = new OZRdJDA(0f, 1f);
         /// <summary>Follows the bends of the events, several at once.</summary>
         internal readonly HIXfEcB polyBendEvaluator;
 
@@ -213,6 +220,9 @@ namespace Drasaren.WelEvaluator
             frame.CopyTo(evaluationFrames[lastEvalFrameId]);
             recordedSamplesHistoryCount += hopSize;
             noiseFloorEstimator.Update(frame.sals);
+            float fade = (float)Math.Pow(0.5, hopSize / sampleRate / 5.0);
+            for (int note = 0; note < noteSalienceReference.Length && note < frame.noteSals.Length; note++)
+                noteSalienceReference[note] = Math.Max(noteSalienceReference[note] * fade, frame.noteSals[note]);
             if (SelectedInstrument == Instrument.Voice)
             {
                 if (voiceEvaluator == null)
@@ -277,6 +287,51 @@ namespace Drasaren.WelEvaluator
             }
         }
 
+        /// <summary>
+        /// The MIDI notes played around an event (within the tolerance of its onset): those on the
+        /// event's pitched strings are full sounds (their string gets its onset time and full
+        /// quality), the others noise; fullSoundMidiPitch is the last full sound, or else the last noise.
+        /// </summary>
+        internal void GetEventMidiNoteCounts(out int fullSoundCount, out int noiseCount, out int fullSoundMidiPitch,
+            float[] qualityByString, TimeSpan[] stringOnsetTimes, EvaluatorEvent evaluatorEvent, EvaluationMode mode)
+        {
+            fullSoundCount = 0;
+            noiseCount = 0;
+            fullSoundMidiPitch = -1;
+            TimeSpan earliest = evaluatorEvent.OnsetTime - evalTimeTolerance;
+            TimeSpan latest = evaluatorEvent.OnsetTime + evalTimeTolerance;
+            int noisePitch = -1;
+            for (int i = 0; i < midiBuffer.Count; i++)
+            {
+                var press = midiBuffer[i];
+                if (press.TimeStamp < earliest || (mode != EvaluationMode.waitForNote && press.TimeStamp > latest))
+                    continue;
+                bool matched = false;
+                for (int s = 0; s < evaluatorEvent.Event.StringCount && s < tuning.Length; s++)
+                {
+                    if (!evaluatorEvent.FretsAndActions.StringHasPitch(s))
+                        continue;
+                    if (FretsAndActions.GetMidiOnString(evaluatorEvent.FretsAndActions, tuning, s) != press.MidiNote)
+                        continue;
+                    matched = true;
+                    stringOnsetTimes[s] = press.TimeStamp;
+                    qualityByString[s] = 100f;
+                }
+                if (matched)
+                {
+                    fullSoundCount++;
+                    fullSoundMidiPitch = press.MidiNote;
+                }
+                else
+                {
+                    noiseCount++;
+                    noisePitch = press.MidiNote;
+                }
+            }
+            if (fullSoundCount == 0)
+                fullSoundMidiPitch = noisePitch;
+        }
+
         #endregion
 
         #region evaluation
@@ -336,6 +391,24 @@ namespace Drasaren.WelEvaluator
                 int oldMinPtEventIdx = 0;
                 if (evaluatorEvent.Type == ExerciseEventType.percussive)
                     percussionEvaluator.Evaluate(i, mode, InputType, ref oldMinPtEventIdx, this);
+                else if (evaluatorEvent.Type == ExerciseEventType.singleNote)
+                {
+                    var input = InputType == UserInputType.MIDI ? UserInputType.MidiDetection : UserInputType.PitchDetection;
+                    if (input == UserInputType.PitchDetection && lastEvalFrameId < 0)
+                        return;
+                    int waitCounter = 0;
+                    singleNoteEvaluator.LdNOYZB(i, mode, input, false, ref waitCounter, this);
+                    bool heard = evaluatorEvent.pluckSuccess || evaluatorEvent.exEventRejectReason != ExEventRejectReason.punch;
+                    if (heard)
+                        singleNoteSubject.OnNext(new PianoCalibrationEvaluationArgs(i, evaluatorEvent, tuning));
+                    if (mode == EvaluationMode.waitForNote)
+                    {
+                        windowPassed = false;
+                        // a wrong note is told once; the player goes on trying
+                        if (!evaluatorEvent.pluckSuccess)
+                            midiBuffer.RemoveAll(press => press.TimeStamp <= songTime);
+                    }
+                }
                 else if (evaluatorEvent.Type == ExerciseEventType.singleNoteWithBend)
                 {
                     if (lastEvalFrameId < 0)
@@ -367,6 +440,27 @@ namespace Drasaren.WelEvaluator
             var evaluatorEvent = events[eventIndex];
             eventEvaluatedSubject.OnNext(new EventSuccessAndTiming(eventIndex, evaluatorEvent, tuning, mode));
             eventTimingSubject.OnNext(new EventTiming(eventIndex, evaluatorEvent, mode));
+        }
+
+        /// <summary>The background salience at a note (its lowest bin, moved by offset bins).</summary>
+        internal float NoiseAtNote(float[] noiseFloorEstimate, int noteIndex, int offset)
+        {
+            int bin = noteIndex * BinsPerNote + offset;
+            if (bin < 0 || bin >= noiseFloorEstimate.Length)
+                return 0f;
+            return noiseFloorEstimate[bin];
+        }
+
+        /// <summary>Least mean note salience, after crosstalk, of a played note: low notes need more.</summary>
+        internal static float MinimumNoteSalienceAfterCrosstalk(int midiNote)
+        {
+            return Mathf.Clamp(0.1f - 0.001f * (midiNote - 40), 0.02f, 0.1f);
+        }
+
+        /// <summary>Square-root compression of a salience, so that ratios of loud notes count less.</summary>
+        internal static float CompressSalience(float salience)
+        {
+            return Mathf.Sqrt(Mathf.Max(salience, MathConstants.sqrtEpsilon));
         }
 
         /// <summary>

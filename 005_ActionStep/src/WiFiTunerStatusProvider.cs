@@ -1,0 +1,7 @@
+/// <summary>
+/// The status of a tuner connected over Wi-Fi, one for the MainMenu scene; the kept files call
+/// none of its members yet.
+/// </summary>
+public class WiFiTunerStatusProvider
+{
+}
