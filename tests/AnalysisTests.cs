@@ -278,17 +278,18 @@ public class AnalysisTests : IDisposable
         Assert.True(alignment.alignmentConfidences.Take(16).All(c => c > 0));
     }
 
-    // Job 4 on the stand-in: onset envelopes are made frame by frame at the meter tracker's rate
-    // (two values a hop), with no onset in them; a frame of another size is refused.
+    // Job 4 on the stand-in: the processor frames audio for the onset envelope, made at the meter
+    // tracker's rate (two values a hop), with no onset in it; a frame of another size is refused.
     [Fact]
     public void OnsetEnvelopeIsMadeFrameByFrame()
     {
         using (var onsets = new Onsets(SampleRate, 36, 1024, 2))
         {
+            var processor = new OnsetsProcessor(onsets);
             var audio = new float[SampleRate];
-            int frames = 0;
-            for (int start = 0; start + onsets.FrameSz <= audio.Length; start += onsets.FrameHop, frames++)
-                onsets.ProcessOneFrame(new ArraySlice(audio, start, onsets.FrameSz), 0f, 0.01f);
+            for (int offset = 0; offset < audio.Length;)
+                offset += processor.Process(new ArraySlice(audio, offset), null);
+            int frames = (audio.Length - onsets.FrameSz) / onsets.FrameHop + 1;
 
             using (Onsets.Result result = onsets.ProcessAcrossTime())
             {
@@ -317,5 +318,85 @@ public class AnalysisTests : IDisposable
         Assert.Same(parameters, scene.GetComponent<ParameterOptimization>());
         Assert.Same(alignment, scene.GetComponent<AlignmentAndStructureOptimization>());
         Assert.Null(meter.infoGuiTextReference);
+    }
+    // Job 3: audio reduced to the peak of each frame, and the loudest frame of a time range read back.
+    [Fact]
+    public void RoughWaveformKeepsThePeakOfEachFrame()
+    {
+        var peaks = new List<float>();
+        var sampler = new RoughWaveformSampler(4, peaks.Add);
+        float[] audio = { 0.1f, 0.5f, -0.2f, 0.3f, 0.2f, 0.9f, 0.1f, 0f, 0.05f, 0.1f, 0.2f, 0.4f };
+        for (int offset = 0; offset < audio.Length;)
+            offset += sampler.Process(new ArraySlice(audio, offset), null);
+
+        var waveform = new RoughWaveform(4, 4, peaks.ToArray()); // a frame a second
+
+        Assert.Equal(new[] { 0.5f, 0.9f, 0.4f }, peaks);
+        Assert.Equal(0.9f, waveform.GetApproximateWaveformAmplitudeAtTime(TimeSpan.Zero, TimeSpan.FromSeconds(2)));
+        Assert.Equal(0.4f, waveform.GetApproximateWaveformAmplitudeAtTime(TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(2.2)));
+        Assert.Equal(0f, waveform.GetApproximateWaveformAmplitudeAtTime(TimeSpan.FromSeconds(5), TimeSpan.FromSeconds(6)));
+    }
+
+    // Job 2 through the processor: a second of A4 framed into chroma frames, each peaking at A.
+    [Fact]
+    public void ChromaProcessorFramesAudio()
+    {
+        var parameters = new Chroma.Parameters(SampleRate, 4096, 2048);
+        var data = new ChromaData(parameters);
+        var processor = new ChromaProcessor(new Chroma.Buffers(parameters), data.ChromaFrames.Add);
+        var audio = Enumerable.Range(0, SampleRate).Select(n => (float)Math.Sin(2 * Math.PI * 440 * n / SampleRate)).ToArray();
+        for (int offset = 0; offset < audio.Length;)
+            offset += processor.Process(new ArraySlice(audio, offset), null);
+
+        Assert.Equal((SampleRate - 4096) / 2048 + 1, data.ChromaFrames.Count);
+        Assert.All(data.ChromaFrames, c => Assert.Equal((int)PitchClass.A, Enumerable.Range(0, Chroma.Count).OrderByDescending(i => c[i]).First()));
+        Assert.Equal(data.ChromaFrames.Count * 2048.0 / SampleRate, data.Duration.TotalSeconds, 3);
+    }
+
+    // A spectrogram of 25 frames (10 a second, 4 bins, frame f bin b = 10 f + b) in chunks of 10,
+    // stored as the stand-in reads it back.
+    string SpectrumFileOf()
+    {
+        string path = Path.Combine(Path.GetTempPath(), "spectrum-" + Guid.NewGuid() + ".bin");
+        using (var writer = new BinaryWriter(File.Create(path)))
+        {
+            foreach (int header in new[] { 100, 10, 25, 10, 4 })
+                writer.Write(header);
+            for (int frame = 0; frame < 25; frame++)
+                for (int bin = 0; bin < 4; bin++)
+                    writer.Write(10f * frame + bin);
+        }
+        files.Add(path);
+        return path;
+    }
+
+    // Job 11: stored playback spectra are streamed: the chunks for a time and the threshold after it
+    // are loaded in the background, then frames are read from them; others are not there yet.
+    [Fact]
+    public void SpectrumPreloaderStreamsStoredFrames()
+    {
+        using (var preloader = new SpectrumFilePreloader(new SpectrumFile(SpectrumFileOf()), TimeSpan.FromSeconds(1)))
+        {
+            var frame = new float[4];
+            Assert.False(preloader.ReadFrame(TimeSpan.FromSeconds(0.5), 0, frame));
+
+            preloader.PreloadIfNecessary(TimeSpan.FromSeconds(0.5));
+            var waited = System.Diagnostics.Stopwatch.StartNew();
+            while (!preloader.ReadFrame(TimeSpan.FromSeconds(1.5), 0, frame) && waited.Elapsed < TimeSpan.FromSeconds(5))
+                System.Threading.Thread.Sleep(10);
+
+            Assert.Equal(new[] { 150f, 151f, 152f, 153f }, frame);
+            Assert.True(preloader.ReadFrame(TimeSpan.FromSeconds(0.3), 0, frame));
+            Assert.Equal(30f, frame[0]);
+            Assert.False(preloader.ReadFrame(TimeSpan.FromSeconds(2.2), 0, frame));
+            Assert.False(preloader.ReadFrame(TimeSpan.FromSeconds(10), 0, frame));
+        }
+    }
+
+    // Rule: a file that isn't there can't be opened.
+    [Fact]
+    public void MissingSpectrumFileIsRefused()
+    {
+        Assert.Throws<InvalidOperationException>(() => new SpectrumFile(new NativeFileRegion.Handle("/nonexistent/spectrum.bin", 0, 0)));
     }
 }

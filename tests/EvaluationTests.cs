@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Drasaren.WelEvaluator;
 using UniRx;
 using Xunit;
@@ -182,5 +183,152 @@ public class EvaluationTests
             }
         }
         Assert.Equal(new[] { "right 60", "wrong 62", "unmark 62", "right 64", "finished" }, client.Calls);
+    }
+
+    // Job 7: a three-string shape (a note and two notes two frets higher on the next strings) is
+    // fingered index, middle, little finger; a fingering already set is left alone.
+    [Fact]
+    public void ChordShapeGetsItsFingers()
+    {
+        PhoneGuitarTab.Tablature.GuitarPro.Note Note(int stringIndex, int fret) =>
+            new PhoneGuitarTab.Tablature.GuitarPro.Note { StringIndex = stringIndex, FretNumber = fret, FingeringLeftHand = PhoneGuitarTab.Tablature.GuitarPro.Fingering.Unknown };
+        var beat = new PhoneGuitarTab.Tablature.GuitarPro.Beat
+        {
+            Strings = new[] { false, false, true, true, true, false, false },
+            Notes = new[] { Note(2, 7), Note(3, 7), Note(4, 5) },
+        };
+        TabFingers.CreateChordFingerings(beat);
+        Assert.Equal(new[] { PhoneGuitarTab.Tablature.GuitarPro.Fingering.LittleFinger, PhoneGuitarTab.Tablature.GuitarPro.Fingering.MiddleFinger, PhoneGuitarTab.Tablature.GuitarPro.Fingering.Index },
+            beat.Notes.Select(n => n.FingeringLeftHand));
+
+        beat.Notes[0].FingeringLeftHand = PhoneGuitarTab.Tablature.GuitarPro.Fingering.RingFinger;
+        TabFingers.CreateChordFingerings(beat);
+        Assert.Equal(PhoneGuitarTab.Tablature.GuitarPro.Fingering.RingFinger, beat.Notes[0].FingeringLeftHand);
+    }
+
+    static StaticExercise Chord(string name, params sbyte[] frets)
+    {
+        var exercise = new StaticExercise { Name = name, frets = frets };
+        exercise.actions.Fill(ActionType.S);
+        return exercise;
+    }
+
+    // Job 8: the preprocessing pipeline passes each event through its steps in order: an unnamed
+    // chord with the same frets as the named one before it takes its name, and an event with no
+    // fretted string (not a meta event) is dropped.
+    [Fact]
+    public void PreprocessingNamesRepeatedChordsAndDropsEmptyEvents()
+    {
+        var pipeline = new EventPreprocessing.PreprocessorPipeline(new EventPreprocessing.NoteEventPreprocessor[]
+        {
+            new EventPreprocessing.BundleConsecutiveEventsWithSameFretsPreprocess(),
+            new EventPreprocessing.fECKSfA(),
+        });
+        var input = new[]
+        {
+            Chord("Am", -1, 1, 2, 2, 0, -1),
+            Chord("", -1, -1, -1, -1, -1, -1),
+            Chord("", -1, 1, 2, 2, 0, -1),
+        };
+        var output = input.SelectMany(pipeline.Process).Concat(pipeline.Flush()).ToList();
+        Assert.Equal(new[] { "Am", "Am" }, output.Select(e => e.Name));
+    }
+
+    // Job 1: a bend of two semitones on the G string (fret 7, MIDI 62), played as frames whose
+    // salience peak starts at the note and moves up by `reachedSemitones` (7 bins a semitone).
+    static (List<EventSuccessAndTiming> results, EvaluatorEvent bend) PlayBend(float reachedSemitones)
+    {
+        var evaluator = new WelEvaluator(44100f);
+        evaluator.SetOpenStringMidiNotes(new sbyte[] { 64, 59, 55, 50, 45, 40 });
+        var results = Listen(evaluator);
+        var exercise = new StaticExercise { time = TimeRange.FromStartAndDuration(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1)) };
+        exercise.frets[2] = 7;
+        exercise.actions.Fill(ActionType.S);
+        exercise.expressions = new ExerciseEvent.Expression[6];
+        exercise.expressions[2] = new ExerciseEvent.Expression(ExpressionType.bend, 2f);
+        evaluator.LoadExercise(exercise.GetEventData(null));
+        int noteBin = (62 - WelEvaluator.LowestNote) * WelEvaluator.BinsPerNote;
+        var frame = new SalienceFrame(WelEvaluator.NoteCount, WelEvaluator.NoteCount * WelEvaluator.BinsPerNote, WelEvaluator.CriticalBandCount);
+        for (int i = 0; i <= 120 && results.Count == 0; i++)
+        {
+            double t = 0.9 + 0.01 * i;
+            frame.Reset();
+            frame.timeStamp = TimeSpan.FromSeconds(t);
+            frame.rmsMicTotal = frame.rmsMicMinusCrosstalk = frame.micStdCubeRoot = 1f;
+            if (t >= 0.995 && t < 1.705)
+            {
+                double rise = Math.Min(1.0, Math.Max(0.0, (t - 1.1) / 0.2));
+                int bin = noteBin + (int)Math.Round(rise * reachedSemitones * WelEvaluator.BinsPerNote);
+                frame.sals[bin] = 1f;
+                frame.sals[bin - 1] = frame.sals[bin + 1] = 0.5f;
+                frame.maxSal = 1f;
+                frame.meanSal = 0.01f;
+                if (t < 1.005)
+                {
+                    frame.diffSals[bin] = 1f;
+                    frame.maxDiffSal = 1f;
+                    frame.onsetStrength = 10f;
+                }
+            }
+            evaluator.AddEvaluationFrame(frame, EvaluationMode.waitForNote);
+            evaluator.Evaluate(TimeSpan.FromSeconds(t), EvaluationMode.waitForNote);
+        }
+        return (results, evaluator.evaluatorEvents[0]);
+    }
+
+    [Fact]
+    public void BendReachingItsTargetPasses()
+    {
+        var (results, bend) = PlayBend(2f);
+        var result = Assert.Single(results);
+        Assert.Equal(ExpressionRejectReason.none, bend.expressions[2].GetEvaluationResult().Value.rejectReason);
+        Assert.True(result.Success);
+    }
+
+    // Stopping a semitone short never reaches the bend's goal.
+    [Fact]
+    public void BendStoppingShortFailsWithItsReason()
+    {
+        var (results, bend) = PlayBend(1f);
+        var result = Assert.Single(results);
+        Assert.False(result.Success);
+        Assert.Equal(ExpressionRejectReason.expressionEndNotReached, bend.expressions[2].GetEvaluationResult().Value.rejectReason);
+    }
+
+    class VoiceClient : VoiceExerciseRunner.IClient
+    {
+        public readonly List<EventSuccessAndTiming> Evaluated = new List<EventSuccessAndTiming>();
+        public void HandleVoiceEvaluationUpdate(VoiceEvaluationState state) { }
+        public void HandleEventEvaluated(EventSuccessAndTiming result) => Evaluated.Add(result);
+    }
+
+    // Job 10: the voice runner sets up one note to sing and hands its evaluation to the client;
+    // while paused nothing is evaluated. (The pitch tracker of the native stand-in hears no pitch,
+    // so the note, C4, is not met: the lowest bin is far outside the funnel.)
+    [Fact]
+    public void VoiceRunnerHandsTheSungNoteToItsClient()
+    {
+        var evaluator = new WelEvaluator(44100f);
+        evaluator.SetEvaluatedInstrument(Instrument.Voice);
+        var client = new VoiceClient();
+        using (var runner = new VoiceExerciseRunner(evaluator, client))
+        {
+            runner.SetupMidiNodeToDetect(60, 0.5f);
+            runner.PauseEvaluating();
+            var frame = new SalienceFrame(WelEvaluator.NoteCount, WelEvaluator.NoteCount * WelEvaluator.BinsPerNote, WelEvaluator.CriticalBandCount);
+            for (int i = 0; i <= 160; i++)
+            {
+                frame.timeStamp = TimeSpan.FromSeconds(0.01 * i);
+                evaluator.AddEvaluationFrame(frame, EvaluationMode.performingExercise);
+                evaluator.Evaluate(frame.timeStamp, EvaluationMode.performingExercise);
+            }
+            Assert.Empty(client.Evaluated);
+
+            runner.ResumeEvaluating();
+            evaluator.Evaluate(TimeSpan.FromSeconds(1.6), EvaluationMode.performingExercise);
+        }
+        var result = Assert.Single(client.Evaluated);
+        Assert.False(result.Success);
+        Assert.Equal(60, result.Event.Frets[0] + Instrument.Voice.GetStandardOpenStringNotes()[0]);
     }
 }

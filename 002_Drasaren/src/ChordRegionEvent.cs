@@ -3,9 +3,9 @@ using Drasaren.WelEvaluator;
 /// <summary>
 /// Copies the beat that opens the region and retypes it as the region's exercise type.
 /// </summary>
-internal class ChordRegionEvent : DZMQKcf
+internal class ChordRegionEvent : ExerciseEventBase
 {
-    public ChordRegionEvent(DZMQKcf sourceEvent, ExerciseEventType regionType)
+    public ChordRegionEvent(ExerciseEventBase sourceEvent, ExerciseEventType regionType)
         : base(sourceEvent)
     {
         type = regionType;

@@ -125,6 +125,21 @@ public class ExerciseEvent : IFretsAndActions, IClienDataHolder, ITimed, IIntrus
     #endregion
 
     /// <summary>
+    /// The score data of an event read from a Guitar Pro beat: the beat itself; Guitar Pro has no
+    /// MusicScore notes, so the note lists are empty.
+    /// </summary>
+    internal class GpScoreData : ExerciseEventBase.ScoreData
+    {
+        public readonly PhoneGuitarTab.Tablature.GuitarPro.Beat Beat;
+
+        public GpScoreData(PhoneGuitarTab.Tablature.GuitarPro.Beat beat)
+            : base(new List<Note>(), new List<Note>())
+        {
+            Beat = beat;
+        }
+    }
+
+    /// <summary>
     /// Default-constructed Expression has Type none, which is what makes Invalid and IsValid agree.
     /// </summary>
     public struct Expression

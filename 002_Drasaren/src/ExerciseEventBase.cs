@@ -45,6 +45,25 @@ internal abstract class ExerciseEventBase : IFretsAndActions
         ScoreReference = scoreData;
     }
 
+    /// <summary>
+    /// A copy of another event, its score reference shared; its arrays copied, or shared when
+    /// copyArrays is false.
+    /// </summary>
+    protected ExerciseEventBase(ExerciseEventBase source, bool copyArrays = true)
+    {
+        type = source.type;
+        time = source.time;
+        expressions = source.expressions == null || !copyArrays ? source.expressions : (Expression[])source.expressions.Clone();
+        durationsPerNote = copyArrays ? (TimeSpan[])source.durationsPerNote.Clone() : source.durationsPerNote;
+        frets = copyArrays ? (sbyte[])source.frets.Clone() : source.frets;
+        fingers = copyArrays ? (sbyte[])source.fingers.Clone() : source.fingers;
+        actions = copyArrays ? (ActionType[])source.actions.Clone() : source.actions;
+        Name = source.Name;
+        annotations = source.annotations == null ? null : new List<ExerciseAnnotation>(source.annotations);
+        ScoreReference = source.ScoreReference;
+        ChordStrumDirection = source.ChordStrumDirection;
+    }
+
     internal class ScoreData
     {
         public readonly ReadOnlyCollection<MusicScore.Note> Notes;

@@ -4,7 +4,7 @@ using Drasaren.WelEvaluator;
 using PhoneGuitarTab.Tablature.GuitarPro;
 using static GuitarProFileTool;
 
-internal class GpBeatEvent : DZMQKcf
+internal class GpBeatEvent : ExerciseEventBase
 {
     public readonly Tie[] Ties;
     public readonly float Duration4thNotes;
@@ -47,7 +47,7 @@ internal class GpBeatEvent : DZMQKcf
             {
                 // The expressions array is only created when at least one note carries a valid
                 // bend, so beats without bends keep null.
-                expressions = expressions ?? new ExerciseEvent.Expression[HAbGASe];
+                expressions = expressions ?? new ExerciseEvent.Expression[StringCount];
                 expressions[note.StringIndex] = expression;
             }
         }
@@ -81,7 +81,7 @@ internal class GpBeatEvent : DZMQKcf
         if (bend == null)
             return ExerciseEvent.Expression.Invalid;
 
-        float semitones = MusicScore.GuitarProToMusicScoreConverter.ConvertGPBendValueToSemitones(bend.Value);
+        float semitones = MusicScore.GuitarProToMusicScoreConverter.ConvertGpBendValueToSemitones(bend.Value);
         ExpressionType expressionType;
         switch (bend.Type)
         {

@@ -16,10 +16,10 @@ public static class GuitarProExerciseLoader
         EventData eventData = ScoreToEvaluatorEvents(gpFile, timeGrid, trackIndex, firstMeasureId, lastMeasureId,
                                                      strummingDisplayMode, annotations);
         evaluator.SetOpenStringMidiNotes(eventData.TuningNotes);
-        foreach (DZMQKcf item in eventData.Events)
+        foreach (ExerciseEventBase item in eventData.Events)
         {
             // Events of type NWSZVXe go to the first evaluator call, all others to the second.
-            TypeHelpers.Match<DZMQKcf, NWSZVXe>(item,
+            TypeHelpers.Match<ExerciseEventBase, NWSZVXe>(item,
                                                 strumEvt => evaluator.BOVSbLe(strumEvt.HIGfNcf()),
                                                 otherEvt => evaluator.ZXcACFf(otherEvt.HIGfNcf()));
         }
@@ -38,7 +38,7 @@ public static class GuitarProExerciseLoader
         sbyte[] tuningNotes = GuitarProFileTool.GetTuningNotes(track);
 
         // @formatter:off
-        SUaHBIe preprocessor = new SUaHBIe(new WGAGCPB[]
+        PreprocessorPipeline preprocessor = new PreprocessorPipeline(new NoteEventPreprocessor[]
         {
             new MZCbOFe(timeGrid), 
             new cRFIGfe(annotations), 
@@ -51,7 +51,7 @@ public static class GuitarProExerciseLoader
         });
         // @formatter:on
 
-        List<DZMQKcf> list = new List<DZMQKcf>();
+        List<ExerciseEventBase> list = new List<ExerciseEventBase>();
         for (int rolloutMeasureId = firstMeasureId; rolloutMeasureId <= lastMeasureId; rolloutMeasureId++)
         {
             int scoreMeasureId = timeGrid.GetScoreMeasureIdForRolloutMeasureId(rolloutMeasureId);
@@ -73,7 +73,7 @@ public static class GuitarProExerciseLoader
             {
                 Beat gpBeat = beats[i];
                 MZCbOFe.Context ctx = new MZCbOFe.Context(rolloutMeasureId, position);
-                VMIHYDB beatEvt = new VMIHYDB(gpBeat, i, ctx, detectionMode);
+                GpBeatEvent beatEvt = new GpBeatEvent(gpBeat, i, ctx, detectionMode);
                 list.AddRange(preprocessor.Process(beatEvt));
                 position += beatEvt.Duration4thNotes;
                 // Wraps the position once it reaches the measure length, e.g. 4.5 in a 4-beat
@@ -88,16 +88,16 @@ public static class GuitarProExerciseLoader
         // Flush releases events the preprocessor still holds after the last measure.
         list.AddRange(preprocessor.Flush());
         // GpBeats holds only the beat events that came out of the pipeline, in output order.
-        return new EventData(tuningNotes, Enumerable.Select(Enumerable.OfType<VMIHYDB>(list), GetGpBeat).ToList(), list);
+        return new EventData(tuningNotes, Enumerable.Select(Enumerable.OfType<GpBeatEvent>(list), GetGpBeat).ToList(), list);
     }
 
     public static void GetFretsAndActions(Beat beat, sbyte[] frets = null, ActionType[] actions = null,
                                           int[] fingers = null, sbyte[] notes = null)
     {
-        VMIHYDB.MaVfVJB(beat, frets, actions, fingers, notes);
+        GpBeatEvent.MaVfVJB(beat, frets, actions, fingers, notes);
     }
 
-    private static Beat GetGpBeat(VMIHYDB beatEvt)
+    private static Beat GetGpBeat(GpBeatEvent beatEvt)
     {
         return beatEvt.GpBeat;
     }
@@ -106,9 +106,9 @@ public static class GuitarProExerciseLoader
     {
         public readonly List<Beat> GpBeats;
         public readonly sbyte[] TuningNotes;
-        internal readonly List<DZMQKcf> Events;
+        internal readonly List<ExerciseEventBase> Events;
 
-        internal EventData(sbyte[] tuningNotes, List<Beat> gpBeats, List<DZMQKcf> events)
+        internal EventData(sbyte[] tuningNotes, List<Beat> gpBeats, List<ExerciseEventBase> events)
         {
             TuningNotes = tuningNotes;
             GpBeats = gpBeats;

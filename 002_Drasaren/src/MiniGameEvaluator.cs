@@ -207,7 +207,7 @@ public class MiniGameEvaluator : IDisposable
         for (var i = 0; i < 6; ++i)
         {
             // Every string the exercise uses must reach 70, and so must the total.
-            if (fretsAndActions[i] != -1 && stringLevels.Levels[i] < 70f)
+            if (((IFrets)fretsAndActions)[i] != -1 && stringLevels.Levels[i] < 70f)
                     return false;
         }
         return stringLevels.TotalLevel >= 70f;

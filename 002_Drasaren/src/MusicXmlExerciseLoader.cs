@@ -31,7 +31,7 @@ public static class MusicXmlExerciseLoader
         EventData eventData = ScoreToEvaluatorEvents(score, timeGrid, partIndex, firstMeasureId, lastMeasureId,
                                                      evaluator.SelectedInstrument, staff, annotations);
         evaluator.SetOpenStringMidiNotes(eventData.TuningNotes);
-        foreach (DZMQKcf item in eventData.Events)
+        foreach (ExerciseEventBase item in eventData.Events)
         {
             evaluator.ZXcACFf(item.HIGfNcf());
         }
@@ -54,11 +54,11 @@ public static class MusicXmlExerciseLoader
         // A part counts as fretted only when its staff details give open string notes.
         bool frettedInstrument = part.StaffDetails.OpenStringMidiNotes != null;
         // @formatter:off
-        CVEMcNe.NonFrettedContext ctx = frettedInstrument 
+        StandardHarmonyMusicScoreExerciseEvent.NonFrettedContext ctx = frettedInstrument 
                                       ? null 
-                                      : new CVEMcNe.NonFrettedContext(tuningNotes, handsForStavesBasedOnClefs);
+                                      : new StandardHarmonyMusicScoreExerciseEvent.NonFrettedContext(tuningNotes, handsForStavesBasedOnClefs);
         
-        SUaHBIe preprocessor = new SUaHBIe(new WGAGCPB[]
+        PreprocessorPipeline preprocessor = new PreprocessorPipeline(new NoteEventPreprocessor[]
         {
             new LimitChordsToFourFingersTransform(frettedInstrument), 
             new OTeXRNf(instrument), 
@@ -66,7 +66,7 @@ public static class MusicXmlExerciseLoader
         // @formatter:on
 
         List<List<MusicScore.Note>> noteGroups = new List<List<MusicScore.Note>>();
-        List<DZMQKcf> list = new List<DZMQKcf>();
+        List<ExerciseEventBase> list = new List<ExerciseEventBase>();
         for (int i = firstMeasureId; i <= lastMeasureId; i++)
         {
             int scoreMeasureId = timeGrid.GetScoreMeasureIdForRolloutMeasureId(i);
@@ -86,14 +86,14 @@ public static class MusicXmlExerciseLoader
             var chordsInMeasure = measure.GetElements<MusicScore.HarmonyEvent>();
             // Each measure gets its own fretted context built from the harmony events of that
             // measure.
-            CVEMcNe.FrettedContext ctx2 = new CVEMcNe.FrettedContext(chordsInMeasure);
-            IEnumerable<CVEMcNe> enumerable = source.Select(noteGroup => ctx != null
-                                                                            ? new CVEMcNe(noteGroup, ctx)
-                                                                            : new CVEMcNe(noteGroup, ctx2));
+            StandardHarmonyMusicScoreExerciseEvent.FrettedContext ctx2 = new StandardHarmonyMusicScoreExerciseEvent.FrettedContext(chordsInMeasure);
+            IEnumerable<StandardHarmonyMusicScoreExerciseEvent> enumerable = source.Select(noteGroup => ctx != null
+                                                                            ? new StandardHarmonyMusicScoreExerciseEvent(noteGroup, ctx)
+                                                                            : new StandardHarmonyMusicScoreExerciseEvent(noteGroup, ctx2));
 
-            IEnumerable<DZMQKcf> source2 =
+            IEnumerable<ExerciseEventBase> source2 =
                 enumerable.SelectMany(preprocessor.Process).Concat(preprocessor.Flush());
-            foreach (CVEMcNe c in source2)
+            foreach (StandardHarmonyMusicScoreExerciseEvent c in source2)
             {
                 // Annotations from each event are appended to the caller's list, which is
                 // therefore changed in place.
@@ -190,9 +190,9 @@ public static class MusicXmlExerciseLoader
     {
         public readonly List<List<MusicScore.Note>> NoteGroups;
         public readonly sbyte[] TuningNotes;
-        internal readonly List<DZMQKcf> Events;
+        internal readonly List<ExerciseEventBase> Events;
 
-        internal EventData(sbyte[] tuningNotes, List<List<MusicScore.Note>> noteGroups, List<DZMQKcf> events)
+        internal EventData(sbyte[] tuningNotes, List<List<MusicScore.Note>> noteGroups, List<ExerciseEventBase> events)
         {
             TuningNotes = tuningNotes;
             NoteGroups = noteGroups;

@@ -16,6 +16,9 @@ public enum Instrument
 	Any,
 	None,
 	ElectricGuitar,
+	Cello,
+	Drums,
+	AcousticGuitar,
 	// the other spellings callers use
 	piano = Piano,
 	bass = Bass,

@@ -29,13 +29,13 @@ public class AdDefinitionsLoader
         // Passes both the variant-specific remote path and the plain Definitions path for the same
         // instrument.
         FDYfGLB download = new FDYfGLB(filename, filename2, HTTPMethods.Get, VWbSRGA.CloudFrontBaseUrl);
-        download.Execute(delegate(ESeTfQB request)
+        download.Execute(delegate(ApiResponse request)
         {
             OnDownloadFinished(request, instrument);
         });
     }
 
-    private void OnDownloadFinished(ESeTfQB request, Instrument instrument)
+    private void OnDownloadFinished(ApiResponse request, Instrument instrument)
     {
         if (request.IsSuccess)
         {

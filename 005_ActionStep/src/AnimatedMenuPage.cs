@@ -88,9 +88,9 @@ public class AnimatedMenuPage<T> : InterpolatedMenuPage<T>
     protected virtual void Update()
     {
         if (Background != null)
-            PWSHfDB.LJdOFIA(Background, this.T * 5f);
+            CanvasGroupHelper.SetAlpha(Background, this.T * 5f);
 
         if (Buttons != null)
-            PWSHfDB.LJdOFIA(Buttons, this.T * 2f);
+            CanvasGroupHelper.SetAlpha(Buttons, this.T * 2f);
     }
 }

@@ -77,7 +77,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 	{
 		while (true)
 		{
-			FcMAUWB request = new FcMAUWB("/assignments", HTTPMethods.Post);
+			ApiRequest request = new ApiRequest("/assignments", HTTPMethods.Post);
 			request.Execute<AssignmentsResponse>(OnFetchAssignmentsFinished);
 			// Stamped when the request is sent, not when the response arrives, and also when it
 			// later fails.
@@ -88,7 +88,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 		}
 	}
 
-	public void OnFetchAssignmentsFinished(bQZfdef<AssignmentsResponse> response)
+	public void OnFetchAssignmentsFinished(ApiResponse<AssignmentsResponse> response)
 	{
 		if (!response.IsSuccess)
 		{
@@ -181,7 +181,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 		}
 		else if (assignment.QIWSVCe() == "Song")
 		{
-			TWbWBff song = SingletonBehaviour<SongDataManager>.Instance.GetSong(text);
+			Song song = SingletonBehaviour<SongDataManager>.Instance.GetSong(text);
 			if (song != null)
 			{
 				SongDetailsMenuBase<SongOverviewMenuPage>.Show(song, "Assignment");
@@ -190,7 +190,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 			// The song is not cached, so it is loaded with a modal waiting screen; a null result
 			// just closes the screen.
 			GenericWaitingScreen.StartWaiting(base.gameObject, "Loading song...", isModal: true);
-			QcBKSCe.PSeSPOe(text, delegate(TWbWBff loadedSong)
+			QcBKSCe.PSeSPOe(text, delegate(Song loadedSong)
 			{
 				GenericWaitingScreen.StopWaiting(base.gameObject);
 				if (loadedSong != null)

@@ -91,7 +91,7 @@ public class AssignmentsManager : cRCGEfA, IDisposable
         // which runs on every profile update, starts it again.
         while (LegacySingleton<UFDFAKf>.Instance.Current != null && LegacySingleton<UFDFAKf>.Instance.Current.IsStudent)
         {
-            FcMAUWB request = new FcMAUWB("/assignments", HTTPMethods.Post, null, false);
+            ApiRequest request = new ApiRequest("/assignments", HTTPMethods.Post, null, false);
             // The response arrives asynchronously. The next request goes out after 300 seconds
             // whether or not this one has returned.
             request.Execute<AssignmentsResponse>(OnAssignmentsFetched);
@@ -99,7 +99,7 @@ public class AssignmentsManager : cRCGEfA, IDisposable
         }
     }
 
-    public void OnAssignmentsFetched(bQZfdef<AssignmentsResponse> response)
+    public void OnAssignmentsFetched(ApiResponse<AssignmentsResponse> response)
     {
         // On failure, the previous list and id index are kept.
         if (!response.IsSuccess)
@@ -207,14 +207,14 @@ public class AssignmentsManager : cRCGEfA, IDisposable
         {
             // A song already in the syllabus opens directly. Otherwise it is loaded behind a
             // waiting screen.
-            TWbWBff song = SingletonBehaviour<SongDataManager>.Instance.GetSyllabusSong(contentId);
+            Song song = SingletonBehaviour<SongDataManager>.Instance.GetSyllabusSong(contentId);
             if (song != null)
             {
                 QeCeIMB.RcFTKdB(song, "Assignment", false);
                 return;
             }
             GenericWaitingScreen.StartWaiting(this, "Loading song...", false, null);
-            QcBKSCe.PSeSPOe(contentId, delegate (TWbWBff loadedSong)
+            QcBKSCe.PSeSPOe(contentId, delegate (Song loadedSong)
             {
                 // The waiting screen is stopped before either outcome.
                 GenericWaitingScreen.StopWaiting(this);

@@ -101,7 +101,7 @@ public class AssignmentsManager : cRCGEfA, System.IDisposable
     {
         while (true)
         {
-            FcMAUWB request = new FcMAUWB("/assignments", BestHTTP.HTTPMethods.Post);
+            ApiRequest request = new ApiRequest("/assignments", BestHTTP.HTTPMethods.Post);
             // Sends at the top of each pass, then waits 300 seconds. Only RefreshAssignments stops
             // the loop.
             request.Execute<AssignmentsResponse>(OnAssignmentsFetched);
@@ -111,7 +111,7 @@ public class AssignmentsManager : cRCGEfA, System.IDisposable
     }
 
     ///<summary>Callback from web service</summary>
-    public void OnAssignmentsFetched(bQZfdef<AssignmentsResponse> response)
+    public void OnAssignmentsFetched(ApiResponse<AssignmentsResponse> response)
     {
         if (!response.IsSuccess)
         {
@@ -272,7 +272,7 @@ public class AssignmentsManager : cRCGEfA, System.IDisposable
         return assignment.Completion < 1.0f;
     }
 
-    private void OnOnlineSongLoaded(TWbWBff song)
+    private void OnOnlineSongLoaded(Song song)
     {
         GenericWaitingScreen.StopWaiting(this);
         if (song != null)

@@ -176,12 +176,12 @@ public class BarEditItem : MonoBehaviour
     private void AddEventTriggers()
     {
         // Add pointer event triggers to detect short or long clicks
-        UiHelper.AddEventTrigger(gameObject, EventTriggerType.PointerDown, HandleOnPointerDown);
-        UiHelper.AddEventTrigger(gameObject, EventTriggerType.PointerUp, HandleOnPointerUp);
+        EventTriggerHelper.AddEventTrigger(gameObject, EventTriggerType.PointerDown, HandleOnPointerDown);
+        EventTriggerHelper.AddEventTrigger(gameObject, EventTriggerType.PointerUp, HandleOnPointerUp);
 
         // Add drag event triggers
-        UiHelper.AddEventTrigger(gameObject, EventTriggerType.BeginDrag, HandleOnBeginDrag);
-        UiHelper.AddEventTrigger(gameObject, EventTriggerType.EndDrag, HandleOnEndDrag);
+        EventTriggerHelper.AddEventTrigger(gameObject, EventTriggerType.BeginDrag, HandleOnBeginDrag);
+        EventTriggerHelper.AddEventTrigger(gameObject, EventTriggerType.EndDrag, HandleOnEndDrag);
     }
 
     private void TriggerShortClick()

@@ -42,11 +42,11 @@ public class BarGraphView<T, U> : MonoBehaviour
 	}
 
 	protected U CreateLabel() {
-		return GameObjectUtility.InstantiateAndPrepare(GraphLabelProto.transform.parent, GraphLabelProto, true);
+		return InstantiateExtensions.InstantiateAndPrepare(GraphLabelProto.transform.parent, GraphLabelProto, true);
 	}
 
 	protected T CreateBar() {
-		return GameObjectUtility.InstantiateAndPrepare(GraphBarProto.transform.parent, GraphBarProto, true);
+		return InstantiateExtensions.InstantiateAndPrepare(GraphBarProto.transform.parent, GraphBarProto, true);
 	}
 
 	/// <summary>

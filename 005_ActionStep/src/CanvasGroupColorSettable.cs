@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Uses only the alpha, applied to the whole group. RGB is ignored.
 /// </summary>
-public class CanvasGroupColorSettable : ColorSettable {
+public class CanvasGroupColorSettable : IColorSettable {
     public CanvasGroup canvasGroup;
     public CanvasGroupColorSettable(CanvasGroup cg) {
         canvasGroup = cg;

@@ -54,7 +54,7 @@ public static class CasperHelper
 		{
 			return false;
 		}
-		TWbWBff loadedSongData = SingletonBehaviour<MainGameplayController>.Instance.LoadedSongData;
+		Song loadedSongData = SingletonBehaviour<MainGameplayController>.Instance.LoadedSongData;
 		// The match is by SongId only. With no loaded song, the result is false.
 		return !(loadedSongData == null) && songTask.SongId == loadedSongData.SongId;
 	}

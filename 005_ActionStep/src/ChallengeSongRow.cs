@@ -2,9 +2,9 @@ using UnityEngine.UI;
 using UnityEngine;
 
 
-public class ChallengeSongRow : PagedListRow<TWbWBff>
+public class ChallengeSongRow : PagedListRow<Song>
 {
-    public TWbWBff SongData { get; private set; }
+    public Song SongData { get; private set; }
     public Text Title;
     public Text Artist;
     public AccumulatingLevelDisplayController Difficulty;
@@ -14,13 +14,13 @@ public class ChallengeSongRow : PagedListRow<TWbWBff>
     /// <summary>
     /// The separator is set even when the song is unchanged.
     /// </summary>
-    public void Initialize(TWbWBff song, bool showLine)
+    public void Initialize(Song song, bool showLine)
     {
         Line.SetActive(showLine);
         Initialize(song);
     }
 
-    public override void Initialize(TWbWBff song)
+    public override void Initialize(Song song)
     {
         // The same song is not repopulated.
         if (SongData == song)

@@ -242,7 +242,7 @@ public class ChordPropertyButton : MonoBehaviour
     private void AddEventTriggers()
     {
         // Add pointer click trigger to handle selection
-		UiHelper.AddEventTrigger(gameObject, UnityEngine.EventSystems.EventTriggerType.PointerClick, HandleOnClick);
+		EventTriggerHelper.AddEventTrigger(gameObject, UnityEngine.EventSystems.EventTriggerType.PointerClick, HandleOnClick);
     }
 
 

@@ -30,20 +30,20 @@ public static class CollectionsApi {
     /// onCompleted is always invoked, so it must not be null.
     /// </summary>
     public static void GetCollectionGroups(FMEfSJe page, System.Action<List<BfFfcNe>> onCompleted) {
-        FcMAUWB request = new FcMAUWB("/content/{instrument}/collection/groups", HTTPMethods.Get, null, false);
+        ApiRequest request = new ApiRequest("/content/{instrument}/collection/groups", HTTPMethods.Get, null, false);
 
-        request.fDVGBNA("instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument));
-        request.VTWTFDB("no_items", true);
+        request.AddUrlSegment("instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument));
+        request.AddParameter("no_items", true);
         // Sends the enum member name in lower case, e.g. FMEfSJe.MySongs becomes "mysongs", so
         // renaming a member changes what the server receives.
-        request.VTWTFDB("page_ids", page.ToString().ToLower());
+        request.AddParameter("page_ids", page.ToString().ToLower());
 
-        groupsRequester.Execute<CollectionGroupsResult>(request, delegate(bQZfdef<CollectionGroupsResult> response) {
+        groupsRequester.Execute<CollectionGroupsResult>(request, delegate(ApiResponse<CollectionGroupsResult> response) {
             OnCollectionGroupsReceived(response, onCompleted);
         });
     }
 
-    private static void OnCollectionGroupsReceived(bQZfdef<CollectionGroupsResult> response, System.Action<List<BfFfcNe>> onCompleted) {
+    private static void OnCollectionGroupsReceived(ApiResponse<CollectionGroupsResult> response, System.Action<List<BfFfcNe>> onCompleted) {
 
         if (!response.IsSuccess) {
             Debug.LogError("Could not get song collection groups: " + response);
@@ -60,21 +60,21 @@ public static class CollectionsApi {
     /// 0 and 15 send neither, while 3 and 10 send both.
     /// </summary>
     public static void GetCollectionItems(YGGFOMA collection, int skip, int count, int minLevel, int maxLevel, System.Action<List<JeXQQaB>> onCompleted) {
-        FcMAUWB request = new FcMAUWB("/content/collections/{collection_id}/items", HTTPMethods.Get, null, false);
+        ApiRequest request = new ApiRequest("/content/collections/{collection_id}/items", HTTPMethods.Get, null, false);
 
-        request.fDVGBNA("collection_id", collection.Id);
-        request.VTWTFDB("skip", skip);
-        request.VTWTFDB("count", count);
+        request.AddUrlSegment("collection_id", collection.Id);
+        request.AddParameter("skip", skip);
+        request.AddParameter("count", count);
 
         if (minLevel > 0) {
-            request.VTWTFDB("min_level", minLevel);
+            request.AddParameter("min_level", minLevel);
         }
 
         if (maxLevel < 15) {
-            request.VTWTFDB("max_level", maxLevel);
+            request.AddParameter("max_level", maxLevel);
         }
 
-        requester.Execute<CollectionItemsResult>(request, delegate(bQZfdef<CollectionItemsResult> response) {
+        requester.Execute<CollectionItemsResult>(request, delegate(ApiResponse<CollectionItemsResult> response) {
             OnCollectionItemsReceived(response, collection, onCompleted);
         });
     }
@@ -84,21 +84,21 @@ public static class CollectionsApi {
     /// only used to tag the returned song items.
     /// </summary>
     public static void GetSmartCollectionItems(JNRAcHf algorithm, YGGFOMA collection, int skip, int count, Dictionary<string, object> extraParameters, System.Action<List<JeXQQaB>> onCompleted) {
-        FcMAUWB request = new FcMAUWB("/content/collections/smart/items", HTTPMethods.Post, null, false);
+        ApiRequest request = new ApiRequest("/content/collections/smart/items", HTTPMethods.Post, null, false);
 
-        request.VTWTFDB("algorithm_id", ToApiString(algorithm));
-        request.VTWTFDB("instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument));
-        request.VTWTFDB("skip", skip);
-        request.VTWTFDB("count", count);
+        request.AddParameter("algorithm_id", ToApiString(algorithm));
+        request.AddParameter("instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument));
+        request.AddParameter("skip", skip);
+        request.AddParameter("count", count);
 
         // Extra parameters are added after the fixed ones, with keys and values passed as given.
         if (extraParameters != null) {
             foreach (var parameter in extraParameters) {
-                request.VTWTFDB(parameter.Key, parameter.Value);
+                request.AddParameter(parameter.Key, parameter.Value);
             }
         }
 
-        request.Execute<CollectionItemsResult>(delegate(bQZfdef<CollectionItemsResult> response) {
+        request.Execute<CollectionItemsResult>(delegate(ApiResponse<CollectionItemsResult> response) {
             OnCollectionItemsReceived(response, collection, onCompleted);
         });
     }
@@ -106,7 +106,7 @@ public static class CollectionsApi {
     /// <summary>
     /// On success, Items may be null and is passed through as null.
     /// </summary>
-    private static void OnCollectionItemsReceived(bQZfdef<CollectionItemsResult> response, YGGFOMA collection, System.Action<List<JeXQQaB>> onCompleted) {
+    private static void OnCollectionItemsReceived(ApiResponse<CollectionItemsResult> response, YGGFOMA collection, System.Action<List<JeXQQaB>> onCompleted) {
 
         if (!response.IsSuccess) {
             Debug.LogError("Could not get collection items: " + response);
@@ -131,17 +131,17 @@ public static class CollectionsApi {
     }
 
     public static void GetUserCollections(System.Action<List<BEHAEDA>> onCompleted) {
-        FcMAUWB request = new FcMAUWB("/content/{instrument}/collections/my", HTTPMethods.Get, null, false);
+        ApiRequest request = new ApiRequest("/content/{instrument}/collections/my", HTTPMethods.Get, null, false);
 
-        request.fDVGBNA("instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument));
-        request.VTWTFDB("no_items", true);
+        request.AddUrlSegment("instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument));
+        request.AddParameter("no_items", true);
 
-        requester.Execute<UserCollectionsResult>(request, delegate(bQZfdef<UserCollectionsResult> response) {
+        requester.Execute<UserCollectionsResult>(request, delegate(ApiResponse<UserCollectionsResult> response) {
             OnUserCollectionsReceived(response, onCompleted);
         });
     }
 
-    private static void OnUserCollectionsReceived(bQZfdef<UserCollectionsResult> response, System.Action<List<BEHAEDA>> onCompleted) {
+    private static void OnUserCollectionsReceived(ApiResponse<UserCollectionsResult> response, System.Action<List<BEHAEDA>> onCompleted) {
 
         if (!response.IsSuccess) {
             Debug.LogError("Could not get user collections: " + response);
@@ -156,37 +156,37 @@ public static class CollectionsApi {
     /// The callback receives the new collection's id, or null on failure.
     /// </summary>
     public static void CreateCollection(YGGFOMA collection, System.Action<string> onCompleted) {
-        FcMAUWB request = new FcMAUWB("/content/{instrument}/collections", HTTPMethods.Post, null, false);
+        ApiRequest request = new ApiRequest("/content/{instrument}/collections", HTTPMethods.Post, null, false);
 
-        request.fDVGBNA("instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument));
-        request.VTWTFDB("title", collection.Title);
-        request.VTWTFDB("description", collection.Description);
-        request.VTWTFDB("public", collection.Public);
+        request.AddUrlSegment("instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument));
+        request.AddParameter("title", collection.Title);
+        request.AddParameter("description", collection.Description);
+        request.AddParameter("public", collection.Public);
 
-        requester.Execute<CreateCollectionResult>(request, delegate(bQZfdef<CreateCollectionResult> response) {
+        requester.Execute<CreateCollectionResult>(request, delegate(ApiResponse<CreateCollectionResult> response) {
             OnCollectionCreated(response, onCompleted);
         });
     }
 
     public static void UpdateCollection(YGGFOMA collection, System.Action<bool> onCompleted) {
-        FcMAUWB request = new FcMAUWB("/content/collections/{collection_id}", HTTPMethods.Put, null, false);
+        ApiRequest request = new ApiRequest("/content/collections/{collection_id}", HTTPMethods.Put, null, false);
 
-        request.fDVGBNA("collection_id", collection.Id);
-        request.VTWTFDB("title", collection.Title);
-        request.VTWTFDB("description", collection.Description);
-        request.VTWTFDB("public", collection.Public);
+        request.AddUrlSegment("collection_id", collection.Id);
+        request.AddParameter("title", collection.Title);
+        request.AddParameter("description", collection.Description);
+        request.AddParameter("public", collection.Public);
 
-        request.Execute(delegate(ESeTfQB response) {
+        request.Execute(delegate(ApiResponse response) {
             OnRequestCompleted(response, onCompleted);
         });
     }
 
     public static void DeleteCollection(YGGFOMA collection, System.Action<bool> onCompleted) {
-        FcMAUWB request = new FcMAUWB("/content/collections/{collection_id}", HTTPMethods.Delete, null, false);
+        ApiRequest request = new ApiRequest("/content/collections/{collection_id}", HTTPMethods.Delete, null, false);
 
-        request.fDVGBNA("collection_id", collection.Id);
+        request.AddUrlSegment("collection_id", collection.Id);
 
-        request.Execute(delegate(ESeTfQB response) {
+        request.Execute(delegate(ApiResponse response) {
             OnRequestCompleted(response, onCompleted);
         });
     }
@@ -195,24 +195,24 @@ public static class CollectionsApi {
     /// Adds one song as a typed item DTO. Removal sends bare item id strings to the same path with
     /// DELETE.
     /// </summary>
-    public static void AddSongToCollection(YGGFOMA collection, TWbWBff song, System.Action<bool> onCompleted = null) {
-        FcMAUWB request = new FcMAUWB("/content/collections/{collection_id}/items", HTTPMethods.Put, null, false);
+    public static void AddSongToCollection(YGGFOMA collection, Song song, System.Action<bool> onCompleted = null) {
+        ApiRequest request = new ApiRequest("/content/collections/{collection_id}/items", HTTPMethods.Put, null, false);
 
-        request.fDVGBNA("collection_id", collection.Id);
-        request.VTWTFDB("items", CreateItemDtos(song));
+        request.AddUrlSegment("collection_id", collection.Id);
+        request.AddParameter("items", CreateItemDtos(song));
 
-        request.Execute(delegate(ESeTfQB response) {
+        request.Execute(delegate(ApiResponse response) {
             OnRequestCompleted(response, onCompleted);
         });
     }
 
     public static void RemoveItemsFromCollection(YGGFOMA collection, string[] itemIds, System.Action<bool> onCompleted = null) {
-        FcMAUWB request = new FcMAUWB("/content/collections/{collection_id}/items", HTTPMethods.Delete, null, false);
+        ApiRequest request = new ApiRequest("/content/collections/{collection_id}/items", HTTPMethods.Delete, null, false);
 
-        request.fDVGBNA("collection_id", collection.Id);
-        request.VTWTFDB("items", itemIds);
+        request.AddUrlSegment("collection_id", collection.Id);
+        request.AddParameter("items", itemIds);
 
-        request.Execute(delegate(ESeTfQB response) {
+        request.Execute(delegate(ApiResponse response) {
             OnRequestCompleted(response, onCompleted);
         });
     }
@@ -220,7 +220,7 @@ public static class CollectionsApi {
     /// <summary>
     /// Both branches check onCompleted, so a null callback is allowed here.
     /// </summary>
-    private static void OnCollectionCreated(bQZfdef<CreateCollectionResult> response, System.Action<string> onCompleted = null) {
+    private static void OnCollectionCreated(ApiResponse<CreateCollectionResult> response, System.Action<string> onCompleted = null) {
 
         if (!response.IsSuccess) {
             Debug.LogError("Could not make request: " + response);
@@ -238,7 +238,7 @@ public static class CollectionsApi {
     /// The callback gets the success flag, and may be null, which is why add and remove default it
     /// to null.
     /// </summary>
-    private static void OnRequestCompleted(ESeTfQB response, System.Action<bool> onCompleted) {
+    private static void OnRequestCompleted(ApiResponse response, System.Action<bool> onCompleted) {
 
         if (!response.IsSuccess) {
             Debug.LogError("Could not make request: " + response);
@@ -252,7 +252,7 @@ public static class CollectionsApi {
     /// <summary>
     /// Serialises as a one-element array of {"type":"song","id":&lt;SongId&gt;}.
     /// </summary>
-    private static CollectionItemDto[] CreateItemDtos(TWbWBff song) {
+    private static CollectionItemDto[] CreateItemDtos(Song song) {
         var dto = new CollectionItemDto();
         dto.ItemType = "song";
         dto.ItemId = song.SongId;
@@ -265,19 +265,19 @@ public static class CollectionsApi {
     /// sent.
     /// </summary>
     public static void SearchCollections(string phrase, int skip, int count, System.Action<CollectionSearchResults> onCompleted) {
-        FcMAUWB request = new FcMAUWB("/content/{instrument}/collections/search", HTTPMethods.Get, null, false);
+        ApiRequest request = new ApiRequest("/content/{instrument}/collections/search", HTTPMethods.Get, null, false);
 
-        request.fDVGBNA("instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument));
-        request.VTWTFDB("phrase", phrase.Trim());
-        request.VTWTFDB("skip", skip);
-        request.VTWTFDB("count", count);
+        request.AddUrlSegment("instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument));
+        request.AddParameter("phrase", phrase.Trim());
+        request.AddParameter("skip", skip);
+        request.AddParameter("count", count);
 
-        requester.Execute<CollectionSearchResults>(request, delegate(bQZfdef<CollectionSearchResults> response) {
+        requester.Execute<CollectionSearchResults>(request, delegate(ApiResponse<CollectionSearchResults> response) {
             OnSearchResultsReceived(response, onCompleted);
         });
     }
 
-    private static void OnSearchResultsReceived(bQZfdef<CollectionSearchResults> response, System.Action<CollectionSearchResults> onCompleted) {
+    private static void OnSearchResultsReceived(ApiResponse<CollectionSearchResults> response, System.Action<CollectionSearchResults> onCompleted) {
 
         if (!response.IsSuccess) {
             Debug.LogError("Could not get collections: " + response);

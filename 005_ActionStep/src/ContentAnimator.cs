@@ -62,7 +62,7 @@ public class ContentAnimator : MonoBehaviour
 
     protected virtual void Update()
     {
-        PWSHfDB.LJdOFIA(Content, Interpolator.T * 2f);
+        CanvasGroupHelper.SetAlpha(Content, Interpolator.T * 2f);
 
         if (contentRectTransform != null)
             contentRectTransform.anchoredPosition = Drasaren.DSPUtilities.Interpolation.Hermite(outPosition, outTangent, inPosition, Vector2.zero, Interpolator.T);

@@ -225,7 +225,7 @@ public static class ContentApi
         urlBuilder.Execute(response => HandleUpdateCollectionResult(response, successCallback));
     }
 
-    public static void AddCollectionItem(Collection collection, SongItem item, Action<bool> successCallback = null)
+    public static void AddCollectionItem(Collection collection, Song item, Action<bool> successCallback = null)
     {
         UrlBuilder urlBuilder = new UrlBuilder("/content/collections/{collection_id}/items", HTTPMethods.Put);
         urlBuilder.AddPath("collection_id", collection.Id);
@@ -274,7 +274,7 @@ public static class ContentApi
             successCallback(response.IsSuccess);
     }
 
-    private static ItemArray[] CreateCollectionItemArray(SongItem item)
+    private static ItemArray[] CreateCollectionItemArray(Song item)
     {
         var entry = new ItemArray();
         entry.ItemType = "song";

@@ -4,13 +4,13 @@ using UnityEngine.UI;
 
 public static class ContextualMenuExtensions
 {
-    public static YUIContextualMenu<TKey> BindContextualMenu<TKey>(this Selectable @this, System.Collections.Generic.List<ContextualAction<TKey>> Actions, MeacCOe.TVITZBB AnchorPos = MeacCOe.TVITZBB.Top, float Offset = 0)
+    public static YUIContextualMenu<TKey> BindContextualMenu<TKey>(this Selectable @this, System.Collections.Generic.List<ContextualAction<TKey>> Actions, YUIFloatingBoxAnchor.Side AnchorPos = YUIFloatingBoxAnchor.Side.Top, float Offset = 0)
     {
         // A null parent makes the floating box use a modal for dismissal.
-        return new YUIContextualMenu<TKey>(Actions, new MeacCOe(@this, null, AnchorPos, Offset));
+        return new YUIContextualMenu<TKey>(Actions, new YUIFloatingBoxAnchor(@this, null, AnchorPos, Offset));
     }
 
-    public static JfYVYFe CreateRichLabelDialog(this Selectable @this, AXaBIBf label, System.Collections.Generic.List<COcPRfe> Actions, MeacCOe.TVITZBB AnchorPos = MeacCOe.TVITZBB.Top, float Offset = 0)
+    public static JfYVYFe CreateRichLabelDialog(this Selectable @this, AXaBIBf label, System.Collections.Generic.List<COcPRfe> Actions, YUIFloatingBoxAnchor.Side AnchorPos = YUIFloatingBoxAnchor.Side.Top, float Offset = 0)
     {
         return CreateRichLabelDialog(@this, label, null, Actions, AnchorPos, Offset);
     }
@@ -18,7 +18,7 @@ public static class ContextualMenuExtensions
     /// <summary>
     /// The overload without a model forwards to the one below with a null model.
     /// </summary>
-    public static JfYVYFe SingleMenuRichLabelDialog(this Selectable @this, TWbWBff label, System.Collections.Generic.List<COcPRfe> Actions, MeacCOe.TVITZBB AnchorPos = MeacCOe.TVITZBB.Top, float Offset = 0)
+    public static JfYVYFe SingleMenuRichLabelDialog(this Selectable @this, Song label, System.Collections.Generic.List<COcPRfe> Actions, YUIFloatingBoxAnchor.Side AnchorPos = YUIFloatingBoxAnchor.Side.Top, float Offset = 0)
     {
         return SingleMenuRichLabelDialog(@this, label, null, Actions, AnchorPos, Offset);
     }
@@ -26,13 +26,13 @@ public static class ContextualMenuExtensions
     /// <summary>
     /// These overloads pass the model through; the shorter ones pass null for it.
     /// </summary>
-    public static JfYVYFe CreateRichLabelDialog(this Selectable @this, AXaBIBf label, Privaren.Models.UeEXJCf model, System.Collections.Generic.List<COcPRfe> Actions, MeacCOe.TVITZBB AnchorPos = MeacCOe.TVITZBB.Top, float Offset = 0)
+    public static JfYVYFe CreateRichLabelDialog(this Selectable @this, AXaBIBf label, Privaren.Models.UeEXJCf model, System.Collections.Generic.List<COcPRfe> Actions, YUIFloatingBoxAnchor.Side AnchorPos = YUIFloatingBoxAnchor.Side.Top, float Offset = 0)
     {
-        return new JfYVYFe(label, model, Actions, new MeacCOe(@this, null, AnchorPos, Offset));
+        return new JfYVYFe(label, model, Actions, new YUIFloatingBoxAnchor(@this, null, AnchorPos, Offset));
     }
 
-    public static JfYVYFe SingleMenuRichLabelDialog(this Selectable @this, TWbWBff label, Privaren.Models.UeEXJCf model, System.Collections.Generic.List<COcPRfe> Actions, MeacCOe.TVITZBB AnchorPos = MeacCOe.TVITZBB.Top, float Offset = 0)
+    public static JfYVYFe SingleMenuRichLabelDialog(this Selectable @this, Song label, Privaren.Models.UeEXJCf model, System.Collections.Generic.List<COcPRfe> Actions, YUIFloatingBoxAnchor.Side AnchorPos = YUIFloatingBoxAnchor.Side.Top, float Offset = 0)
     {
-        return new JfYVYFe(label, model, Actions, new MeacCOe(@this, null, AnchorPos, Offset));
+        return new JfYVYFe(label, model, Actions, new YUIFloatingBoxAnchor(@this, null, AnchorPos, Offset));
     }
 }

@@ -23,7 +23,7 @@ public static class CurrentState
         }
     }
 
-    public static TWbWBff CurrentSong { get; set; }
+    public static Song CurrentSong { get; set; }
     private static EGKTaBB currentTask;
 
     public static event Action<EGKTaBB> OnTaskChanged;

@@ -20,7 +20,7 @@ public abstract class DailyLessonChoiceMenu<TModel, TView> : DailyLessonMenu whe
         var candidateil = default(TView);
 
         foreach (var option in options) {
-            var optionObj = PrefabUtils.InstantiateAndPrepare(OptionsWrapper, ChoiceToggleButtonPrefab);
+            var optionObj = InstantiateExtensions.InstantiateAndPrepare(OptionsWrapper, ChoiceToggleButtonPrefab);
             optionObj.Initialize(option, DailyLessonMenuPage.CurrentStateColor, OnOptionClicked);
 
             // With no initial selection nothing is focused. If several options match, the last one

@@ -43,7 +43,7 @@ public class DailyLessonProgressDisplay : MonoBehaviour
             {
                 continue;
             }
-            GenericProgressBar bar = PrefabUtils.InstantiateAndPrepare<GenericProgressBar>(gameObject, ProgressBarPrefab, false, null);
+            GenericProgressBar bar = InstantiateExtensions.InstantiateAndPrepare<GenericProgressBar>(gameObject, ProgressBarPrefab, false, null);
             StageBlueprint stageBlueprint = blueprint;
             DailyLessonStage stage = DailyLesson.Stages.Find(s => s.Key == stageBlueprint.Key);
             // Missing or completed stages are drawn full, in white, with a frame shaded from the

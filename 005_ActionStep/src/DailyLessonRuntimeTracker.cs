@@ -35,11 +35,11 @@ public static class DailyLessonRuntimeTracker
     public static void TrackProgress( fQUUPJf stage, DailyLessonMetrics metrics )
     {
         var request = CreateRequest("/profile/daily_lesson/track");
-        request.VTWTFDB("stage_key", stage.Key.ToString());
-        request.VTWTFDB("time_delta", stage.Progress.LastPlayTimeDelta.TotalSeconds);
-        request.VTWTFDB("metrics", metrics);
+        request.AddParameter("stage_key", stage.Key.ToString());
+        request.AddParameter("time_delta", stage.Progress.LastPlayTimeDelta.TotalSeconds);
+        request.AddParameter("metrics", metrics);
 
-        if (stage.Path.HasValue) { request.VTWTFDB("stage_path", (int)stage.Path.Value); }
+        if (stage.Path.HasValue) { request.AddParameter("stage_path", (int)stage.Path.Value); }
 
         // No callback is given, so the reply and any failure go unseen here. The local updates
         // below run regardless.
@@ -66,7 +66,7 @@ public static class DailyLessonRuntimeTracker
     private static void TrackLessonStart( List<Dictionary<string, object>> stageProgress )
     {
         var request = CreateRequest("/profile/daily_lesson/start");
-        request.VTWTFDB("stages", stageProgress);
+        request.AddParameter("stages", stageProgress);
 
         request.Execute(null);
 
@@ -86,9 +86,9 @@ public static class DailyLessonRuntimeTracker
         XObcHHe.IFeNMGf(Blueprint.ExpectedLength.Value);
     }
 
-    private static FcMAUWB CreateRequest( string endpoint )
+    private static ApiRequest CreateRequest( string endpoint )
     {
-        return new FcMAUWB(endpoint, HTTPMethods.Post, null, false);
+        return new ApiRequest(endpoint, HTTPMethods.Post, null, false);
     }
 
     private static void OnLessonStarted(UniRx.Unit _)

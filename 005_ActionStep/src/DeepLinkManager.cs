@@ -148,7 +148,7 @@ public static class DeepLinkManager
         QcBKSCe.PSeSPOe(segments[1], OnSongLoaded);
     }
 
-    private static void OnSongLoaded(TWbWBff song)
+    private static void OnSongLoaded(Song song)
     {
         // Songs that are not public are ignored without any message.
         if (!song.PublicSong)
@@ -575,7 +575,7 @@ public static class DeepLinkManager
         }
     }
 
-    private static void ShowSongOverview(TWbWBff song, string source, float delay = 0.25f)
+    private static void ShowSongOverview(Song song, string source, float delay = 0.25f)
     {
         ATWfbaA.PUWXUFf(SingletonBehaviour<CoroutineRunner>.Instance, delay, () =>
         {
@@ -597,7 +597,7 @@ public static class DeepLinkManager
     {
         // Upper-cases the first letter to match the enum member name, e.g. "guitar" becomes
         // "Guitar". An unknown name falls back to Instrument.None, which means no switch.
-        return SwitchInstrumentIfNeeded(IdCFFFf.ToEnum(char.ToUpper(instrumentName[0]) + instrumentName.Substring(1), Instrument.None), onSwitch);
+        return SwitchInstrumentIfNeeded(StringExtensions.ToEnum(char.ToUpper(instrumentName[0]) + instrumentName.Substring(1), Instrument.None), onSwitch);
     }
 
     private static bool SwitchInstrumentIfNeeded(Instrument instrument, Action onSwitch = null)

@@ -94,7 +94,7 @@ public abstract class DeepLinkPath
         }
     }
 
-    private static void PlaySong(TWbWBff song, string entrancePoint)
+    private static void PlaySong(Song song, string entrancePoint)
     {
         QeCeIMB.RcFTKdB(song, entrancePoint);
     }
@@ -163,12 +163,12 @@ public abstract class DeepLinkPath
         }
     }
 
-    protected virtual void OnGetSongFinished(TWbWBff song)
+    protected virtual void OnGetSongFinished(Song song)
     {
         TryPlaySong(song, "Deep Link");
     }
 
-    protected void TryPlaySong(TWbWBff song, string entrancePoint)
+    protected void TryPlaySong(Song song, string entrancePoint)
     {
         // Private songs are refused before any instrument switch is started.
         if (!song.PublicSong)

@@ -131,16 +131,16 @@ using Zenject;
 				return false;
 			}
 
-			FcMAUWB api = new FcMAUWB("/profile/syllabus/switch", HTTPMethods.Post, null, true);
+			ApiRequest api = new ApiRequest("/profile/syllabus/switch", HTTPMethods.Post, null, true);
 
-			api.VTWTFDB("syllabus", instrument.SelectedItem.ToLower());
+			api.AddParameter("syllabus", instrument.SelectedItem.ToLower());
 
 			api.Execute(OnSyllabusSwitchCompleted);
 
 			return true;
 		}
 
-		void OnSyllabusSwitchCompleted(ESeTfQB response) {
+		void OnSyllabusSwitchCompleted(ApiResponse response) {
 			if (response.IsSuccess == false) {
 				GenericErrorPopup.Show("Could not change the instrument.", null);
 				return;
@@ -164,15 +164,15 @@ using Zenject;
 		public void TestNotifications() {
 			Debug.LogWarning("Testing notifications!");
 
-			FcMAUWB api = new FcMAUWB("/notifications/test", HTTPMethods.Post, null, true);
+			ApiRequest api = new ApiRequest("/notifications/test", HTTPMethods.Post, null, true);
 
-			api.VTWTFDB("tags", string.Empty);
-			api.VTWTFDB("push_id", string.Empty);
-			api.VTWTFDB("headline", "This is a test notification.");
+			api.AddParameter("tags", string.Empty);
+			api.AddParameter("push_id", string.Empty);
+			api.AddParameter("headline", "This is a test notification.");
 			api.Execute(OnSendTestNotificationsFinished);
 		}
 
-		void OnSendTestNotificationsFinished(ESeTfQB response) {
+		void OnSendTestNotificationsFinished(ApiResponse response) {
 			if (response.IsSuccess == false) {
 				Debug.LogWarning("Test notification call failed! " + response);
 				return;
@@ -224,11 +224,11 @@ using Zenject;
             }
 
 			Dictionary<string, object> midasSessionInformation = XEGKMJe.ZcXRCfA();
-			FcMAUWB api = new FcMAUWB("/session/measurement/dsp", HTTPMethods.Post, null, true);
-			api.VTWTFDB("type", "RecordedPerformance");
-			api.VTWTFDB("data", recordedData);
-			api.VTWTFDB("data_files", expectedNotesAudioData);
-			api.VTWTFDB("session", midasSessionInformation);
+			ApiRequest api = new ApiRequest("/session/measurement/dsp", HTTPMethods.Post, null, true);
+			api.AddParameter("type", "RecordedPerformance");
+			api.AddParameter("data", recordedData);
+			api.AddParameter("data_files", expectedNotesAudioData);
+			api.AddParameter("session", midasSessionInformation);
 			api.Execute(OnSendMeasurementDataFinished);
 		}
 
@@ -246,7 +246,7 @@ using Zenject;
 		/// Shared by the latency and performance uploads. The stash is cleared only on the
 		/// performance path, and on failure too, so a failed upload discards the recording.
 		/// </summary>
-		void OnSendMeasurementDataFinished(ESeTfQB response) {
+		void OnSendMeasurementDataFinished(ApiResponse response) {
 			if (response.IsSuccess == false) {
 				Debug.LogWarning("Sending impulse response data to back-end server reported error: " + response);
 			}
@@ -293,21 +293,21 @@ using Zenject;
 				FillCurrentSyllabusVersionToUI();
 				
 			} else {
-				FcMAUWB api = new FcMAUWB("/syllabus/{syllabus_name}/versions", HTTPMethods.Get, null, true);
+				ApiRequest api = new ApiRequest("/syllabus/{syllabus_name}/versions", HTTPMethods.Get, null, true);
 
-				api.fDVGBNA("syllabus_name", currentInstrument.ApiString());
+				api.AddUrlSegment("syllabus_name", currentInstrument.ApiString());
 
 				api.Execute(OnGetSyllabusVersionsFinished);
 			}
 		}
 
-		void OnGetSyllabusVersionsFinished(ESeTfQB response) {
+		void OnGetSyllabusVersionsFinished(ApiResponse response) {
 			// On failure the combo keeps its previous items.
 			if (response.IsSuccess == false) {
 				return;
 			}
 			
-			object versionsListObj = response.bZLdNfB()["versions"];
+			object versionsListObj = response.DataAsDictionary()["versions"];
 			List<object> versionsList = versionsListObj.Get<List<object>>();
 			
 			List<string> versionSet = GetDefaultSyllabusVersions();

@@ -6,7 +6,7 @@ public class EarPuzzleConnectionIcon : MonoBehaviour
   public GameObject LessThanIndicator;
   public GameObject EqualIndicator;
 
-  public void Initialize(Connection newValue)
+  public void Initialize(EarPuzzleConnectionType newValue)
   {
     // Reset all three so that exactly one shows, or none for any other value.
     GreaterThanIndicator.SetActive(false);
@@ -14,14 +14,14 @@ public class EarPuzzleConnectionIcon : MonoBehaviour
     EqualIndicator.SetActive(false);
     switch (newValue)
     {
-      case Connection.GreaterThan:
+      case EarPuzzleConnectionType.GreaterThan:
         GreaterThanIndicator.SetActive(true);
         break;
       // MinorThan uses the less-than indicator.
-      case Connection.MinorThan:
+      case EarPuzzleConnectionType.MinorThan:
         LessThanIndicator.SetActive(true);
         break;
-      case Connection.Equal:
+      case EarPuzzleConnectionType.Equal:
         EqualIndicator.SetActive(true);
         break;
       default:

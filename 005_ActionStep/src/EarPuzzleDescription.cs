@@ -26,13 +26,13 @@ public class EarPuzzleDescription : MonoBehaviour
       {
         // [+] maps to MinorThan and [-] to GreaterThan.
         case "[+]":
-          MakeIcon(Connection.MinorThan);
+          MakeIcon(EarPuzzleConnectionType.MinorThan);
           break;
         case "[-]":
-          MakeIcon(Connection.GreaterThan);
+          MakeIcon(EarPuzzleConnectionType.GreaterThan);
           break;
         case "[=]":
-          MakeIcon(Connection.Equal);
+          MakeIcon(EarPuzzleConnectionType.Equal);
           break;
         // Empty pieces, as when the text starts with a token, still get a text instance.
         default:
@@ -44,7 +44,7 @@ public class EarPuzzleDescription : MonoBehaviour
     }
   }
 
-  private void MakeIcon(Connection newValue)
+  private void MakeIcon(EarPuzzleConnectionType newValue)
   {
     var icon = gameObject.InstantiateAndPrepare(IconModel, true, null);
     icon.transform.localScale = new Vector3(IconScale, IconScale, 1);

@@ -22,19 +22,19 @@ public class EarPuzzleFeedback : MonoBehaviour
     CanvasGroup.alpha = 0;
   }
 
-  public void Show(Connection next)
+  public void Show(EarPuzzleConnectionType next)
   {
     Icon.Initialize(next);
     // Unknown values return here, so the icon changes but the text and fade do not.
     switch (next)
     {
-      case Connection.GreaterThan:
+      case EarPuzzleConnectionType.GreaterThan:
         Text2.text = ", notes must go <i>down</i> in pitch";
         break;
-      case Connection.MinorThan:
+      case EarPuzzleConnectionType.MinorThan:
         Text2.text = ", notes must go <i>up</i> in pitch";
         break;
-      case Connection.Equal:
+      case EarPuzzleConnectionType.Equal:
         Text2.text = ", notes must keep the <i>same</i> pitch";
         break;
       default:

@@ -16,7 +16,7 @@ using Drasaren.WelEvaluator;
 /// This class encapsulates relatively expensive time grid calculations. So do not generate it repeatedly (e.g. during Update / UpdateFixed).
 public class EditableExercise
 {
-    public readonly TWbWBff OriginalSong;
+    public readonly Song OriginalSong;
     public           MusicScoreTimeGrid   TimeGrid;
     
     public readonly List<int> EventsInPartsUponEntry; // readonly, because, this is intended to encapsulated the state upon entry... - DO NOT modify after constructor.
@@ -25,7 +25,7 @@ public class EditableExercise
     /// Building sections and the time grid here makes every construction expensive. A null
     /// alignment falls back to the song's alignment.
     /// </summary>
-    EditableExercise(TWbWBff song, Score score, AlignmentMetaData alignmentMetaData = null, List<int> eventsInPartsUponEntry = null)
+    EditableExercise(Song song, Score score, AlignmentMetaData alignmentMetaData = null, List<int> eventsInPartsUponEntry = null)
     {
         OriginalSong = song;
         Score = score;
@@ -55,8 +55,8 @@ public class EditableExercise
     // The instrument (without score).
     public static EditableExercise CreateNew(Instrument instrument)
     {
-        var song = TWbWBff.dTXVXUe(instrument);
-        song.EFType = TWbWBff.EdfLJbe.MXL;
+        var song = Song.dTXVXUe(instrument);
+        song.EFType = Song.EditableFormatType.MXL;
         var score = MusicScore.Utilities.CreateDefaultEmptyScore(4, 96, instrument);
         
         return new EditableExercise(song, score);
@@ -65,8 +65,8 @@ public class EditableExercise
     // For assignment-exercises:
     public static EditableExercise CreateForAssignment(Score score, int exerciseTrackId, Instrument instrument, float level)
     {
-        var mus = TWbWBff.dTXVXUe(instrument);
-        mus.EFType = TWbWBff.EdfLJbe.MXL;
+        var mus = Song.dTXVXUe(instrument);
+        mus.EFType = Song.EditableFormatType.MXL;
         mus.ExerciseTrackId = exerciseTrackId;
         // The cast truncates toward zero, so a level of 3.9 is stored as 3.
         mus.Level = (int) level;
@@ -130,7 +130,7 @@ public class EditableExercise
         this.OriginalSong.ExerciseTrackId = 0;
         var part = Score.Parts[0];
 
-        this.OriginalSong.EFType = TWbWBff.EdfLJbe.MXL;
+        this.OriginalSong.EFType = Song.EditableFormatType.MXL;
         this.OriginalSong.AlignmentMetaDataInfo = AlignmentMetaDataInfo;
 
         // The transcription state carries over if either flag was set or it is forced. Only the
@@ -149,7 +149,7 @@ public class EditableExercise
         // Counts measures with a non-empty rehearsal mark. For example, marks on 3 of 40 measures
         // give a PartCount of 3.
         int p = part.Measures.Count(measure => !string.IsNullOrEmpty(measure.RehearsalMark));
-        this.OriginalSong.AuxData = new TWbWBff.JCMTCFB { PartCount = p};
+        this.OriginalSong.AuxData = new Song.SongAuxData { PartCount = p};
 
         this.OriginalSong.SongAudioLink = audioLink;
         // A link without an audio URL is marked Unsupported, which makes ContainsAudio false.

@@ -7,7 +7,7 @@ using MusicRepresentations;
 using Mathf = UnityEngine.Mathf;
 
 public class EditableSong {
-    public readonly TWbWBff OriginalSong;
+    public readonly Song OriginalSong;
     public readonly List<int> EventsInPartsUponEntry;       // used for detecting changes to measures
     public MusicScoreTimeGrid TimeGrid;
 
@@ -19,7 +19,7 @@ public class EditableSong {
     public bool IsOwnSong { get { return OriginalSong != null && OriginalSong.CurrentUserIsOwner; } }
     public bool IsCommunityEditedSong { get { return OriginalSong != null && ! OriginalSong.CurrentUserIsOwner; } }
 
-    private EditableSong( TWbWBff song,  IScore score,  AlignmentMetaData alignmentMetaData = null,
+    private EditableSong( Song song,  IScore score,  AlignmentMetaData alignmentMetaData = null,
                  List<int> eventsInPartsUponEntry = null ) {
         OriginalSong = song;
         // A Score passes through and a GpFile is converted; any other format throws
@@ -40,8 +40,8 @@ public class EditableSong {
     }
 
     public static EditableSong CreateEmpty( Instrument  instrument ) {
-         var aa = TWbWBff.dRXbaVf();
-        aa.EFType = TWbWBff.EdfLJbe.MXL;
+         var aa = Song.CreateEmptyUserSong();
+        aa.EFType = Song.EditableFormatType.MXL;
          Score bb;
         
         var gg = instrument;
@@ -50,8 +50,8 @@ public class EditableSong {
     }
     
     public static EditableSong CreateForExercise( IScore score,  int exerciseTrackId,  float level ) {
-         var aa = TWbWBff.dRXbaVf();
-        aa.EFType = TWbWBff.EdfLJbe.MXL;
+         var aa = Song.CreateEmptyUserSong();
+        aa.EFType = Song.EditableFormatType.MXL;
         aa.ExerciseTrackId = exerciseTrackId;
         aa.Level = (int)level;
         
@@ -108,7 +108,7 @@ public class EditableSong {
         OriginalSong.ExerciseTrackId = 0;               // only the track at index 0 is saved
         var pb = Score.Parts[0];
 
-        OriginalSong.EFType = TWbWBff.EdfLJbe.MXL;
+        OriginalSong.EFType = Song.EditableFormatType.MXL;
         OriginalSong.AlignmentMetaDataInfo = AlignmentMetaDataInfo;
         
         // Reads the existing transcription flags before SongMeta is replaced below, so a song once
@@ -124,7 +124,7 @@ public class EditableSong {
                                           )
         };
 
-        OriginalSong.AuxData = new TWbWBff.JCMTCFB {
+        OriginalSong.AuxData = new Song.SongAuxData {
             PartCount = pb.Measures.Count( HasRehearsalMark )
         };
         

@@ -831,9 +831,9 @@ public class EditorUICanvas : MonoBehaviour
 
     void AddEventTriggers()
     {
-        UIUtils.AddEventTrigger(backToGameModeButton.gameObject, EventTriggerType.PointerUp, ExitEditorButtonPressed);
-        UIUtils.AddEventTrigger(saveSongButton.gameObject, EventTriggerType.PointerUp, SaveEditorSongPressed);
-        UIUtils.AddEventTrigger(backingTrackHelperButton.gameObject, EventTriggerType.PointerClick, HandleOnBackingTrackHelperClick);
+        EventTriggerHelper.AddEventTrigger(backToGameModeButton.gameObject, EventTriggerType.PointerUp, ExitEditorButtonPressed);
+        EventTriggerHelper.AddEventTrigger(saveSongButton.gameObject, EventTriggerType.PointerUp, SaveEditorSongPressed);
+        EventTriggerHelper.AddEventTrigger(backingTrackHelperButton.gameObject, EventTriggerType.PointerClick, HandleOnBackingTrackHelperClick);
         EditorTabEvent.EditorTabEventModified += HandleEditorTabEventModified;
         TabEditorCanvas.BarsModified += HandleBarsModified;
     }

@@ -98,12 +98,12 @@ public class EvaluationEventsState
 		return noteEvent.GetSingleNoteMidiValue(openStringValues).Value;
 	}
 
-	public void FindExtremumMidiValues(out ValueRange<int> numbers)
+	public void FindExtremumMidiValues(out Range<int> numbers)
 	{
 		sbyte[] tuning = exerciseData.TuningNotes;
 		// Starts as an empty, inverted range; negative MIDI values are skipped, and if none remain
 		// the upper bound stays below the lower and the result is null.
-		numbers = new ValueRange<int>(128, 0);
+		numbers = new Range<int>(128, 0);
 		foreach (ExerciseEvent e in exerciseData.EnumerateEvents())
 		{
 			sbyte midiValue = e.GetSingleNoteMidiValue(tuning).Value;

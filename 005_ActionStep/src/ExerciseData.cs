@@ -79,7 +79,7 @@ public abstract class ExerciseData
         TimeSections = GetOriginalScoreTimeSections();
     }
 
-    protected ExerciseData(TWbWBff exercise) {
+    protected ExerciseData(Song exercise) {
         ExerciseTrackId      = exercise.ExerciseTrackId;
         StrummingDisplayMode = exercise.StrummingDisplayMode;
         AlignmentMetaDataInfo  = exercise.AlignmentMetaDataInfo;
@@ -95,7 +95,7 @@ public abstract class ExerciseData
     /// Subclass constructors must call this after their score field is set, since rebuilding
     /// sections reads the score.
     /// </summary>
-    protected void InitializeTimeSections(TWbWBff exercise) {
+    protected void InitializeTimeSections(Song exercise) {
         RefreshTimeSections();
         // A skill test is played as one section spanning the first to the last measure; this needs
         // at least one section or the index access throws.
@@ -111,9 +111,9 @@ public abstract class ExerciseData
         // Reports the section count to the server only when it differs from the stored value, then
         // updates the local copy so it is not sent again. The request result is not awaited.
         if (exercise.SongId != null && exercise.AuxData.PartCount != TimeSections.Count) {
-            FcMAUWB request = new FcMAUWB("/songs/{songId}/auxdata", HTTPMethods.Post);
-            request.fDVGBNA("songId", exercise.SongId);
-            request.VTWTFDB("part_count", TimeSections.Count);
+            ApiRequest request = new ApiRequest("/songs/{songId}/auxdata", HTTPMethods.Post);
+            request.AddUrlSegment("songId", exercise.SongId);
+            request.AddParameter("part_count", TimeSections.Count);
             request.Execute(null);
             exercise.AuxData.PartCount = TimeSections.Count;
         }

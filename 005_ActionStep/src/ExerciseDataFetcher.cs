@@ -10,10 +10,10 @@ public static class ExerciseDataFetcher {
     /// <summary>
     /// Cache entries are keyed by song id, falling back to the parent song id.
     /// </summary>
-    private static AsyncCache<TWbWBff, string, ExerciseData> cache =
-            new AsyncCache<TWbWBff, string, ExerciseData>(GetSongId, Load, true);
+    private static AsyncCache<Song, string, ExerciseData> cache =
+            new AsyncCache<Song, string, ExerciseData>(GetSongId, Load, true);
 
-    public static IObservable<ExerciseData> Fetch(TWbWBff exercise) {
+    public static IObservable<ExerciseData> Fetch(Song exercise) {
         // Always make sure we have Exercise loaded even if the caller doesn't subscribe.
         cache.Get(exercise)
             .CatchIgnore()
@@ -27,7 +27,7 @@ public static class ExerciseDataFetcher {
     /// Exercises without their own SongId always return null here, even if a parent song id has
     /// been loaded.
     /// </summary>
-    public static ExerciseData GetIfLoaded(TWbWBff exercise) {
+    public static ExerciseData GetIfLoaded(Song exercise) {
         if (exercise.SongId == null) {
             return null;
         }
@@ -36,11 +36,11 @@ public static class ExerciseDataFetcher {
         return result;
     }
 
-    public static void ClearAllExcept(TWbWBff exercise) {
+    public static void ClearAllExcept(Song exercise) {
         cache.ClearExcept(exercise);
     }
 
-    public static bool Remove(TWbWBff exercise) {
+    public static bool Remove(Song exercise) {
         // Without a song id there can be no cache key, so nothing is removed.
         if (exercise == null || GetSongId(exercise) == null) {
             return false;
@@ -52,12 +52,12 @@ public static class ExerciseDataFetcher {
         cache.Clear();
     }
 
-    private static ExerciseData CreateGpExerciseData(TWbWBff exercise, byte[] data) {
+    private static ExerciseData CreateGpExerciseData(Song exercise, byte[] data) {
         PhoneGuitarTab.Tablature.GuitarPro.GpFile   guitarProFile = GuitarProFileTool.ImportGuitarProData(data);
         return new GpExerciseData(exercise, guitarProFile);
     }
 
-    private static ExerciseData CreateXmlExerciseData(TWbWBff exercise, byte[] data) {
+    private static ExerciseData CreateXmlExerciseData(Song exercise, byte[] data) {
         byte[] array = Utilities.ExtractMusicXmlFromCompressedMxl(data);
         var xmlDocument = PrivarenMusicXmlParser.GetXmlDocumentFromXmlBytes(array);
         var score = PrivarenMusicXmlParser.GetScoreFromXmlDocument(xmlDocument);
@@ -75,8 +75,8 @@ public static class ExerciseDataFetcher {
     /// <summary>
     /// The format picks the parser: MXL goes to MusicXML, anything else to GuitarPro.
     /// </summary>
-    private static IObservable<ExerciseData> Load(TWbWBff exercise) {
-        Func<TWbWBff, byte[], ExerciseData> createExerciseData = (exercise.EFType == TWbWBff.EdfLJbe.MXL) ? new Func<TWbWBff, byte[], ExerciseData>(CreateXmlExerciseData) : CreateGpExerciseData;
+    private static IObservable<ExerciseData> Load(Song exercise) {
+        Func<Song, byte[], ExerciseData> createExerciseData = (exercise.EFType == Song.EditableFormatType.MXL) ? new Func<Song, byte[], ExerciseData>(CreateXmlExerciseData) : CreateGpExerciseData;
 
         // Parsing runs on the thread pool and the result goes back to the main thread, so
         // subscribers can touch Unity objects. Errors are logged and still passed on.
@@ -92,7 +92,7 @@ public static class ExerciseDataFetcher {
     /// The path is /songs/{format}/{songId} with the lowercased format name, e.g. /songs/mxl/123.
     /// Syllabus version parameters are added to the query.
     /// </summary>
-    private static Uri GetExerciseUrl(TWbWBff exercise) {
+    private static Uri GetExerciseUrl(Song exercise) {
         Uri result;
         var url = Privaren.Networking.UrlBuilder.FromFormatWithBaseUrl(PrivarenSettings.ApiAddress,
                                                "/songs/{0}/{1}",
@@ -106,7 +106,7 @@ public static class ExerciseDataFetcher {
     /// <summary>
     /// Also used as the cache key; returns null for a null exercise.
     /// </summary>
-    private static string GetSongId(TWbWBff exercise) {
+    private static string GetSongId(Song exercise) {
         string result;
         if (exercise != null) {
             result = exercise.SongId ?? exercise.ParentSongId;

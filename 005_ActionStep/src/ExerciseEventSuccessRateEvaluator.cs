@@ -11,7 +11,7 @@ using Privaren.Utilities;
 /// Collects one 1-or-0 result per event lying wholly inside EvaluationRange and reports their mean
 /// once the range has passed.
 /// </summary>
-public class ExerciseEventSuccessRateEvaluator : IXQZETB {
+public class ExerciseEventSuccessRateEvaluator : IEvaluationTask {
 	public ExerciseEventSuccessRateEvaluator (TimeRange evaluationRange, Action<float> onEvaluationResult) {
 		EvaluationRange = evaluationRange;
 		OnEvaluationResult = onEvaluationResult;
@@ -23,7 +23,7 @@ public class ExerciseEventSuccessRateEvaluator : IXQZETB {
 	private bool resultReported;
 	private readonly HashSet<ExerciseEvent> evaluatedEvents = new HashSet<ExerciseEvent>();
 	private readonly List<float> results = new List<float>(20);
-	private readonly CompositeDisposable subscriptions = new CompositeDisposable();
+	private readonly UniRx.CompositeDisposable subscriptions = new UniRx.CompositeDisposable();
 	~ExerciseEventSuccessRateEvaluator () {
 		subscriptions.Clear();
 	}

@@ -16,7 +16,7 @@ public class ExerciseSong : MonoBehaviour
     private IObserver<UserInputType> userInputTypeOverride;
 
     [Inject]
-    public void Construct([InjectOptional] IObserver<UserInputType> userInputTypeOverride)
+    public void Construct(IObserver<UserInputType> userInputTypeOverride)
     {
         this.userInputTypeOverride = userInputTypeOverride;
     }

@@ -82,11 +82,11 @@ public class FailedPaymentsNotificationPage : AnimatedMenuPage<FailedPaymentsNot
 
     public static void ShowPaymentUpdatePage()
     {
-        FcMAUWB request = new FcMAUWB(SubscriptionEndpoint, BestHTTP.HTTPMethods.Get, null, true);
+        ApiRequest request = new ApiRequest(SubscriptionEndpoint, BestHTTP.HTTPMethods.Get, null, true);
         request.Execute<SubscriptionInfo>(OnSubscriptionFetchedForPaymentUpdatePage);
     }
 
-    public static void OnSubscriptionFetchedForPaymentUpdatePage(bQZfdef<SubscriptionInfo> result)
+    public static void OnSubscriptionFetchedForPaymentUpdatePage(ApiResponse<SubscriptionInfo> result)
     {
         // result.Data is read only on success. A failed fetch falls back to the card flow.
         bool isPaypal = result.IsSuccess && result.Data.PaymentMethod == "paypal";
@@ -138,7 +138,7 @@ public class FailedPaymentsNotificationPage : AnimatedMenuPage<FailedPaymentsNot
         Message.text = string.Empty;
         Button.text = string.Empty;
         CloseButton.text = string.Empty;
-        FcMAUWB request = new FcMAUWB(SubscriptionEndpoint, BestHTTP.HTTPMethods.Get, null, true);
+        ApiRequest request = new ApiRequest(SubscriptionEndpoint, BestHTTP.HTTPMethods.Get, null, true);
         request.Execute<SubscriptionInfo>(FinishedFetchingSubscriptionInfo);
     }
 
@@ -150,7 +150,7 @@ public class FailedPaymentsNotificationPage : AnimatedMenuPage<FailedPaymentsNot
         return string.IsNullOrEmpty(PaymentIncident) || PaymentIncident == "minor";
     }
 
-    private void FinishedFetchingSubscriptionInfo(bQZfdef<SubscriptionInfo> result)
+    private void FinishedFetchingSubscriptionInfo(ApiResponse<SubscriptionInfo> result)
     {
         bool isMinorIncident = IsMinorIncident();
         // Any failed fetch or non-PayPal method uses the card wording.
@@ -195,11 +195,11 @@ public class FailedPaymentsNotificationPage : AnimatedMenuPage<FailedPaymentsNot
     {
         // The path from GetInstrumentBackgroundURL has no host; the CloudFront base URL is passed
         // alongside it.
-        FcMAUWB request = new FcMAUWB(GetInstrumentBackgroundURL(), BestHTTP.HTTPMethods.Get, VWbSRGA.CloudFrontBaseUrl + "/", false);
+        ApiRequest request = new ApiRequest(GetInstrumentBackgroundURL(), BestHTTP.HTTPMethods.Get, VWbSRGA.CloudFrontBaseUrl + "/", false);
         request.Execute(SetupDownloadedBackground);
     }
 
-    private void SetupDownloadedBackground(ESeTfQB result)
+    private void SetupDownloadedBackground(ApiResponse result)
     {
         if (result.IsSuccess)
         {

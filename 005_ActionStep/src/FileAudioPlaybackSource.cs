@@ -142,6 +142,6 @@ public class FileAudioPlaybackSource : IDisposable, IPlaybackSource
 
         // Paused takes precedence. Finished is reported only while not paused and at the end of
         // the file.
-        this.PlaybackState = fileProducer.Paused ? PlaybackState.Paused : audioFile.IsAtEnd ? PlaybackState.Finished : PlaybackState.Playing;
+        this.PlaybackState = fileProducer.Paused ? PlaybackState.Paused : audioFile.IsAtEnd ? PlaybackState.ReachedEnd : PlaybackState.Playing;
     }
 }

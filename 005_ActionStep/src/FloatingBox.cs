@@ -38,11 +38,11 @@ public abstract class FloatingBox<T> : IDisposable where T : YUIFloatingBoxView
     /// A container that holds the target this floating box will focus on as well as positioning, sizing, offset, arrow
     /// size parameters.
     /// </summary>
-    protected MeacCOe anchor;
+    protected YUIFloatingBoxAnchor anchor;
 
     private bool doesUseModal;
 
-    protected FloatingBox(MeacCOe anchor)
+    protected FloatingBox(YUIFloatingBoxAnchor anchor)
     {
         this.anchor = anchor;
         
@@ -104,7 +104,7 @@ public abstract class FloatingBox<T> : IDisposable where T : YUIFloatingBoxView
     /// Instantiates a floating box.
     /// </summary>
     /// <returns>The floating box.</returns>
-    protected T CreateView(HaIEQGB<T> prototype)
+    protected T CreateView(GameObjectPrototype<T> prototype)
     {
         return YUIFloatingBoxView.Create(prototype, anchor);
     }

@@ -8,15 +8,15 @@ public static class GenresService
 	public static void GetGenres(Instrument instrument, Action<GenresResponse> onComplete)
 	{
 		QAJYaPe client = new QAJYaPe();
-		FcMAUWB request = new FcMAUWB("/genres/" + instrument.ApiString(), HTTPMethods.Get, null, false);
+		ApiRequest request = new ApiRequest("/genres/" + instrument.ApiString(), HTTPMethods.Get, null, false);
 		client.Execute<GenresResponse>(request, response => HandleResponse(response, onComplete));
 	}
 
-	private static void HandleResponse(bQZfdef<GenresResponse> response, Action<GenresResponse> onComplete)
+	private static void HandleResponse(ApiResponse<GenresResponse> response, Action<GenresResponse> onComplete)
 	{
 		if (!response.IsSuccess)
 		{
-			response.OWNQaRA("Could not get genres");
+			response.LogIfNoOcurred("Could not get genres");
 			// On failure the callback still runs, once, with null, so callers must handle null
 			// instead of waiting.
 			onComplete(null);

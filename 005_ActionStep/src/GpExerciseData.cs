@@ -15,7 +15,7 @@ public class GpExerciseData : ExerciseData
 
     public readonly GpFile GuitarProFile;
 
-    public GpExerciseData(TWbWBff exercise, GpFile guitarProFile) : base(exercise) {
+    public GpExerciseData(Song exercise, GpFile guitarProFile) : base(exercise) {
         GuitarProFile = guitarProFile;
         InitializeTimeSections(exercise);
     }
@@ -23,7 +23,7 @@ public class GpExerciseData : ExerciseData
     /// <summary>
     /// Keeps the original bytes so GetFileData can return them unchanged.
     /// </summary>
-    public GpExerciseData(TWbWBff exercise, byte[] data) : this(exercise, GuitarProFileTool.ImportGuitarProData(data)) {
+    public GpExerciseData(Song exercise, byte[] data) : this(exercise, GuitarProFileTool.ImportGuitarProData(data)) {
         fileData = data;
     }
 

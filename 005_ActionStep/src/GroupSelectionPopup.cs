@@ -44,7 +44,7 @@ public class GroupSelectionPopup : MonoBehaviour
 
     private void AddEventTriggers()
     {
-        copyButton.gameObject.AddTriggerListener(EventTriggerType.PointerClick,
+        copyButton.gameObject.AddEventTrigger(EventTriggerType.PointerClick,
                                                  HandleCopyButtonClick);
     }
 

@@ -49,7 +49,7 @@ public class GuideStepsContent : MonoBehaviour
 		this.steps = steps;
 		this.stepIndex = 0;
 
-		PWSHfDB.LJdOFIA(blockerCanvasGroup, 0f);
+		CanvasGroupHelper.SetAlpha(blockerCanvasGroup, 0f);
 		guidePopup.Hide(immediately: true);
 	}
 
@@ -78,7 +78,7 @@ public class GuideStepsContent : MonoBehaviour
 
 	private void SetBlockersToHighlight (GameObject target)
 	{
-		PWSHfDB.LJdOFIA(blockerCanvasGroup, 1f);
+		CanvasGroupHelper.SetAlpha(blockerCanvasGroup, 1f);
 
 		var rect = target.GetComponent<RectTransform>();
 		var worldCorners = new Vector3[4];

@@ -696,7 +696,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		learningsList.Clear();
 		for (int i = 0; i < Mission.Learnings.Count; i++)
 		{
-			MissionEndMenuPageItem missionEndMenuPageItem = PrefabInstantiator.InstantiateAndPrepare(LearningsContainer, LearningPrefab, false, null);
+			MissionEndMenuPageItem missionEndMenuPageItem = InstantiateExtensions.InstantiateAndPrepare(LearningsContainer, LearningPrefab, false, null);
 			missionEndMenuPageItem.ImageBackground.color = ((!goldLearnings) ? ColorManager.Green : ColorManager.Status.Gold);
 			missionEndMenuPageItem.TextLabel.color = ((!goldLearnings) ? ColorManager.White : ColorManager.Status.Gold);
 			missionEndMenuPageItem.TextLabel.text = Mission.Learnings[i];
@@ -893,7 +893,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 				flag = songTask.IsLicensedContentIncluded;
 				songTask.ApplyGenreImages(GameManager.Genre);
 			}
-			prefab = ((!flag) ? PrefabInstantiator.InstantiateAndPrepare(RightContentContainer, GuidedMissionTaskViewPrefab, false, null) : PrefabInstantiator.InstantiateAndPrepare(RightContentContainer, LicensedSongTaskViewPrefab, false, null));
+			prefab = ((!flag) ? InstantiateExtensions.InstantiateAndPrepare(RightContentContainer, GuidedMissionTaskViewPrefab, false, null) : InstantiateExtensions.InstantiateAndPrepare(RightContentContainer, LicensedSongTaskViewPrefab, false, null));
 			taskList.Add(prefab);
 			taskList[i].Initialize(taskDatas[i]);
 		}

@@ -12,7 +12,7 @@ public interface IRecordingService
 	bool ShouldDisplayRecordingInstructions { get; }
 	bool ShouldDisplayEndRecordingPopup { get; }
 	bJSTcff Session { get; }
-	bool ShouldDisplayRecordOptionForSong(TWbWBff song);
+	bool ShouldDisplayRecordOptionForSong(Song song);
 	/// <summary>
 	/// The session passed in is the one exposed through Session.
 	/// </summary>

@@ -53,7 +53,7 @@ public class IVSongSelectionEvent : InteractiveVideoMenuPage.InteractiveVideoEve
 	{
 		// The list must exist before MoveContainer runs, because the move fades the list's
 		// CanvasGroup.
-		_instantiatedPooledListView = PrefabUtils.InstantiateAndPrepare<InteractiveVideoSongPooledListView>(menuPage.Content, menuPage.SongPooledListViewPrefab);
+		_instantiatedPooledListView = InstantiateExtensions.InstantiateAndPrepare<InteractiveVideoSongPooledListView>(menuPage.Content, menuPage.SongPooledListViewPrefab);
 		_instantiatedPooledListView.AddItems(DisplayedSongData);
 
 		MoveContainer(menuPage, PlaceSongListMove, null);

@@ -84,7 +84,7 @@ public class IVSpectrogramEvent : InteractiveVideoMenuPage.InteractiveVideoEvent
 		widgetArea.gameObject.SetActive(true);
 
 		//Instantiate spectrogram
-		_spectrogram = PrefabUtils.InstantiateAndPrepare<InteractiveVideoSpectrogram>(widgetArea, menuPage.SpectrogramPrefab);
+		_spectrogram = InstantiateExtensions.InstantiateAndPrepare<InteractiveVideoSpectrogram>(widgetArea, menuPage.SpectrogramPrefab);
 		if (_spectrogram != null)
 		{
 			_spectrogram.Initialize(menuPage.Wel, SweepDuration);

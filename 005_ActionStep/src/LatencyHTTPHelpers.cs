@@ -7,7 +7,7 @@ public static class LatencyHTTPHelpers
 	/// Posts the impulse response as a named data file, together with its scaler and the session
 	/// data, to the DSP measurement endpoint.
 	/// </summary>
-	public static void UploadImpulseResponse(this LatencyMeasurement.Result result, Action<ESeTfQB> callback = null)
+	public static void UploadImpulseResponse(this LatencyMeasurement.Result result, Action<ApiResponse> callback = null)
 	{
 		const string impulseResponseName = "impulseResponse";
 
@@ -23,11 +23,11 @@ public static class LatencyHTTPHelpers
 		};
 		var session = GetSessionData();
 
-		var request = new FcMAUWB("/session/measurement/dsp", HTTPMethods.Post, null, true);
-		request.VTWTFDB("type", "RoundtripImpulseResponse");
-		request.VTWTFDB("data", impulseResponseData);
-		request.VTWTFDB("data_files", dataFiles);
-		request.VTWTFDB("session", session);
+		var request = new ApiRequest("/session/measurement/dsp", HTTPMethods.Post, null, true);
+		request.AddParameter("type", "RoundtripImpulseResponse");
+		request.AddParameter("data", impulseResponseData);
+		request.AddParameter("data_files", dataFiles);
+		request.AddParameter("session", session);
 		request.Execute(callback);
 	}
 

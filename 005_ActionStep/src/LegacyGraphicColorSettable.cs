@@ -4,7 +4,7 @@ using UnityEngine.UI;
 /// <summary>
 /// Sets the full RGBA of a UI Graphic.
 /// </summary>
-public class LegacyGraphicColorSettable : ColorSettable {
+public class LegacyGraphicColorSettable : IColorSettable {
 	public Graphic graphic;
 	public LegacyGraphicColorSettable(Graphic newGraphic) {
 		graphic = newGraphic;

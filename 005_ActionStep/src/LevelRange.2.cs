@@ -19,7 +19,7 @@ public class LevelRange : MonoBehaviour
             // Builds one label per level, 0 through MaxLevel inclusive: 16 labels.
             for (var i = 0; i <= MaxLevel; i++)
             {
-                var level = UIPrefabUtility.InstantiateAndPrepare(this, LevelPrefab);
+                var level = InstantiateExtensions.InstantiateAndPrepare(this, LevelPrefab);
                 level.text = i.ToString();
                 level.color = GetLevelColor(i);
                 level.gameObject.SetActive(true);

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using TWbWBff;
+using static Song;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

@@ -46,7 +46,7 @@ public class LicensedSongTaskView : GuidedMissionTaskView
         faderObject.SetActive(Task.IsLocked);
     }
 
-    private void DownloadThumbnailImage(TWbWBff songData)
+    private void DownloadThumbnailImage(Song songData)
     {
         // Thumbnail source order: explicit URL, then the default for non-user songs, then a genre
         // image from tags, then Rock.

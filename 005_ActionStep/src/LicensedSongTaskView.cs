@@ -20,7 +20,7 @@ public class LicensedSongTaskView : GuidedMissionTaskView
         base.Populate();
 
         fNVXEbf songTask = (fNVXEbf)Task;
-        TWbWBff songData = songTask.SongData;
+        Song songData = songTask.SongData;
 
         Title.text = songData.Title;
         artistLabel.text = songData.SongMeta.IsLicensed
@@ -38,7 +38,7 @@ public class LicensedSongTaskView : GuidedMissionTaskView
         faderObject.SetActive(Task.IsLocked);
     }
 
-    private void DownloadThumbnailImage(TWbWBff songData)
+    private void DownloadThumbnailImage(Song songData)
     {
         string url;
 

@@ -18,7 +18,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
     private IDisposable recordingHandle;
 
     public BackgroundTrackSynthesizer TrackSynthesizers { get; private set; }
-    public TWbWBff LoadedSongData { get; private set; }
+    public Song LoadedSongData { get; private set; }
     public KVMdIaf LoadedExerciseData { get; private set; }
     public int[] LoadedPartIds { get; private set; }
     private AsyncScene[] scenes;
@@ -907,7 +907,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     private void SetSongData(IfVURaB songData, int[] partIds)
     {
-        TWbWBff song = songData.Song;
+        Song song = songData.Song;
         KVMdIaf exerciseData = songData.Exercise;
         ReferenceCounted<YeKfeYB> backingTrack = songData.BackingTrack;
 
@@ -1133,7 +1133,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
     }
     #endregion
 
-    public static event Action<TWbWBff, KVMdIaf> OnExerciseDataLoaded;
+    public static event Action<Song, KVMdIaf> OnExerciseDataLoaded;
 
     private void FireSongDataEvents()
     {

@@ -8,9 +8,9 @@ public class MainMenuInstaller : MonoInstaller<MainMenuInstaller>
         {
                 Container.BindInterfacesAndSelfTo<AcMEHGf>().AsSingle();
                 Container.BindInterfacesAndSelfTo<fWQaNPB>().AsSingle();
-                Container.BindInterfacesTo<GbGdSIf>().AsSingle();
+                Container.BindInterfacesTo<AdLessonController>().AsSingle();
                 Container.BindInterfacesTo<RPGGNQf>().AsSingle();
-                Container.BindInterfacesTo<JSIcHSB>().AsSingle();
+                Container.BindInterfacesTo<NotationManager>().AsSingle();
                 Container.BindInterfacesTo<EKXbXGe>().AsSingle();
 
                 Container.Bind<MicSignalFeeder>().AsSingle();

@@ -1,5 +1,5 @@
 using System;
-using TWbWBff;
+using static Song;
 using UniRx;
 
 public static class MasteryMode

@@ -19,7 +19,7 @@ public class MenuExpandableButton : MenuButtonBase<OnClickMenuExpandableButtonAc
         // One child button per action, all sharing this button's Highlight.
         foreach (var action in ButtonAction.Actions)
         {
-            var curButton = PrefabUtils.InstantiateAndPrepare(ButtonContainer, ButtonPrefab);
+            var curButton = InstantiateExtensions.InstantiateAndPrepare(ButtonContainer, ButtonPrefab);
             curButton.Initialize(Highlight, action);
 
             buttons.Add(curButton);

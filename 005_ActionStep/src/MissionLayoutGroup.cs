@@ -29,13 +29,13 @@ public class MissionLayoutGroup : TreeLayoutGroup<Mission>
         MissionViewBase view;
 
         if (node.IsCategoryPlaceholder) {
-            view = ViewUtility.InstantiateAndPrepare(layent, CategoryPrefab);
+            view = InstantiateExtensions.InstantiateAndPrepare(layent, CategoryPrefab);
         } else if (node.IsSkillTestPlaceholder) {
-            view = ViewUtility.InstantiateAndPrepare(layent, PlaceholderPrefab);
+            view = InstantiateExtensions.InstantiateAndPrepare(layent, PlaceholderPrefab);
         } else if (node.IsSkillTest) {
-            view = ViewUtility.InstantiateAndPrepare(layent, SkillTestPrefab);
+            view = InstantiateExtensions.InstantiateAndPrepare(layent, SkillTestPrefab);
         } else {
-            view = ViewUtility.InstantiateAndPrepare(layent, MissionPrefab);
+            view = InstantiateExtensions.InstantiateAndPrepare(layent, MissionPrefab);
         }
 
         view.Initialize(node);
@@ -46,7 +46,7 @@ public class MissionLayoutGroup : TreeLayoutGroup<Mission>
     {
         // Lines sit under ConnectorRoot, outside the depth rows, so the base Clean does not
         // destroy them. They are tracked in lines for that.
-        ConnectorLine line = ViewUtility.InstantiateAndPrepare(ConnectorRoot, LinePrefab);
+        ConnectorLine line = InstantiateExtensions.InstantiateAndPrepare(ConnectorRoot, LinePrefab);
         line.Connect(o, parent);
         lines.Add(line);
     }

@@ -1,6 +1,5 @@
 using System;
 using JetBrains.Annotations;
-using ThreeEyedGames;
 using UniRx;
 
 // This class takes a NativeAudioFile and makes it satisfy the IPlaybackSource interface.
@@ -113,8 +112,8 @@ public class NativeAudioFilePlaybackSource : IDisposable, IPlaybackSource
         {
             positionEstimate = new PlaybackPositionEstimate(playheadTime, DSPTime.Now);
         }
-        // Paused takes precedence over Finished, so a paused file at its end reports Paused.
+        // Paused takes precedence over ReachedEnd, so a paused file at its end reports Paused.
         PlaybackState = producer.Paused ? PlaybackState.Paused :
-                        audioFile.IsAtEnd ? PlaybackState.Finished : PlaybackState.Playing;
+                        audioFile.IsAtEnd ? PlaybackState.ReachedEnd : PlaybackState.Playing;
     }
 }

@@ -50,10 +50,10 @@ public class ChallengeNavigationNode : NavigationNode
 
 public class SongNavigationNode : NavigationNode
 {
-    public SongNavigationNode(TWbWBff song) : base(HFJOWCA.Song)
+    public SongNavigationNode(Song song) : base(HFJOWCA.Song)
     {
         Song = song;
     }
 
-    public TWbWBff Song { get; private set; }
+    public Song Song { get; private set; }
 }

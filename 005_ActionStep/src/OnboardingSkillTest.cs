@@ -11,9 +11,9 @@ public class OnboardingSkillTest
 {
     private const int MaxRestarts = 3;
 
-    private TWbWBff leadSongData;
+    private Song leadSongData;
 
-    private TWbWBff rhythmSongData;
+    private Song rhythmSongData;
 
     private IfVURaB leadSong;
 
@@ -112,7 +112,7 @@ public class OnboardingSkillTest
         bool flag = this.leadSongData == null;
         if (flag)
         {
-            yield return this.DownloadSongData("lead", this.LeadLevel, delegate (TWbWBff songData)
+            yield return this.DownloadSongData("lead", this.LeadLevel, delegate (Song songData)
             {
                 this.leadSongData = songData;
             });
@@ -126,7 +126,7 @@ public class OnboardingSkillTest
         bool flag3 = this.rhythmSongData == null;
         if (flag3)
         {
-            yield return this.DownloadSongData("rhythm", this.RhythmLevel, delegate (TWbWBff songData)
+            yield return this.DownloadSongData("rhythm", this.RhythmLevel, delegate (Song songData)
             {
                 this.rhythmSongData = songData;
             });
@@ -173,11 +173,11 @@ public class OnboardingSkillTest
     /// Turns the callback-based download into a coroutine by polling a flag every frame. A null
     /// result counts as failure.
     /// </summary>
-    private IEnumerator DownloadSongData(string category, int level, Action<TWbWBff> callback)
+    private IEnumerator DownloadSongData(string category, int level, Action<Song> callback)
     {
         bool done = false;
-        TWbWBff result = null;
-        QcBKSCe.QUCVdbe(category, level, delegate (TWbWBff data)
+        Song result = null;
+        QcBKSCe.QUCVdbe(category, level, delegate (Song data)
         {
             done = true;
             result = data;
@@ -199,7 +199,7 @@ public class OnboardingSkillTest
         yield break;
     }
 
-    private IEnumerator DecodeSong(TWbWBff songData, Action<IfVURaB> callback)
+    private IEnumerator DecodeSong(Song songData, Action<IfVURaB> callback)
     {
         GenericLoadingScreen.Show("Preparing a " + songData.Category.ToLower() + " song for you...", "Loading songs", false);
         var asyncSongDecoder = Either.SelectRight<cVVJOVA.aDbWJWf, IfVURaB>(DffOQcB.AQYOCAA(songData, delegate (DffOQcB.cAYaTXA stage, float progress)
@@ -261,7 +261,7 @@ public class OnboardingSkillTest
         }
     }
 
-    private IEnumerator StartSongRoutine(TWbWBff songData, IfVURaB song)
+    private IEnumerator StartSongRoutine(Song songData, IfVURaB song)
     {
         string text = songData.Category.ToUpper();
         GetReadyMenuPage.Show(this.leadStarted ? 2 : 1, text);

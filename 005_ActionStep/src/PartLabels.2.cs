@@ -37,7 +37,7 @@ public class PartLabels : MonoBehaviour {
 		}
 	}
 
-	private void HandleExerciseDataLoaded(TWbWBff songData, KVMdIaf score) {
+	private void HandleExerciseDataLoaded(Song songData, KVMdIaf score) {
 		this.UpdateLabels(score.TimeSections, SingletonBehaviour<MainGameplayController>.Instance.TimeGrid, this.timeToPositionMapper);
 	}
 

@@ -67,9 +67,9 @@ public class PasteSelectionPopup : MonoBehaviour
 
     private void AddEventTriggers()
     {
-        pasteButton.gameObject.AddTriggerListener(EventTriggerType.PointerClick,
+        pasteButton.gameObject.AddEventTrigger(EventTriggerType.PointerClick,
                                                   HandlePasteButtonPointerClick);
-        backgroundImage.gameObject.AddTriggerListener(EventTriggerType.PointerClick,
+        backgroundImage.gameObject.AddEventTrigger(EventTriggerType.PointerClick,
                                                       HandleBackgroundImagePointerClick);
     }
 }

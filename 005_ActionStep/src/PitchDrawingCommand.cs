@@ -29,7 +29,7 @@ public class PitchDrawingCommand : InteractiveVideoMenuPage.ICommand
             return;
 
         RectTransform contentHolder = page.Content.transform as RectTransform;
-        pitchDrawer = Utility.InstantiateUGUI(contentHolder, page.PitchDrawerPrefab, false);
+        pitchDrawer = InstantiateExtensions.InstantiateUGUI(contentHolder, page.PitchDrawerPrefab, false);
         
         if (pitchDrawer != null)
         {

@@ -59,7 +59,7 @@ public class PlaybackController : MonoBehaviour
 
     public event PauseEventHandler PauseEvent;
 
-    public TWbWBff Song
+    public Song Song
     {
         get { return songAndScore.Song; }
     }

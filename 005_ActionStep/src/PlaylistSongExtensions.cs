@@ -6,7 +6,7 @@ using UnityEngine;
 public static class PlaylistSongExtensions
 {
     // ReSharper restore CheckNamespace
-    public static void Play(this TWbWBff playlistSong, int? instrumentIndex = null,
+    public static void Play(this Song playlistSong, int? instrumentIndex = null,
                             bool useCommonMix = false, bool restartAutolearnMode = false, bool isFreeplayMode = false)
     {
         dNAJaNA.QNTAIOf();
@@ -55,15 +55,15 @@ public static class PlaylistSongExtensions
                         });
     }
     
-    public static void ToggleFavorite(this TWbWBff playlistSong)
+    public static void ToggleFavorite(this Song playlistSong)
     {
-        FcMAUWB request = new FcMAUWB("/songs/{songId}/favorite/{requestMethodName}", HTTPMethods.Post, null, false);
-        request.fDVGBNA("songId", playlistSong.SongId);
+        ApiRequest request = new ApiRequest("/songs/{songId}/favorite/{requestMethodName}", HTTPMethods.Post, null, false);
+        request.AddUrlSegment("songId", playlistSong.SongId);
         // The path segment follows the current local flag: a favourite gets "remove", any other
         // song gets "add".
-        request.fDVGBNA("requestMethodName", playlistSong.IsFavoriteSong ? "remove" : "add");
+        request.AddUrlSegment("requestMethodName", playlistSong.IsFavoriteSong ? "remove" : "add");
         // A null callback means the response, success or failure, is never handled here.
-        request.Execute((Action<ESeTfQB>)null);
+        request.Execute((Action<ApiResponse>)null);
 
         // Update and notify directly, without waiting for the response
         SingletonBehaviour<SongDataManager>.Instance.SetFavoriteSongStatus(playlistSong, !playlistSong.IsFavoriteSong);

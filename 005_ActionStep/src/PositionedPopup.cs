@@ -238,6 +238,6 @@ public abstract class PositionedPopup : MonoBehaviour
     {
         // A click on the root object counts as a background tap. Subclasses override
         // HandleBackgroundClick to report their results before closing.
-        gameObject.AddTriggerListener(EventTriggerType.PointerClick, HandleBackgroundClick);
+        gameObject.AddEventTrigger(EventTriggerType.PointerClick, HandleBackgroundClick);
     }
 }

@@ -322,7 +322,7 @@ public class PrivarenSettings
     public static float GetMidiSensitivityValue()
     {
         // High is passed as the fallback for a stored string that does not name a member.
-        PrivarenSettings.MidiSensitivity enumString = IdCFFFf.ToEnum<PrivarenSettings.MidiSensitivity>(PrivarenSettings.GetMidiSensitivity(), PrivarenSettings.MidiSensitivity.High);
+        PrivarenSettings.MidiSensitivity enumString = StringExtensions.ToEnum<PrivarenSettings.MidiSensitivity>(PrivarenSettings.GetMidiSensitivity(), PrivarenSettings.MidiSensitivity.High);
         return PrivarenSettings.midiSensitivities[enumString];
     }
 

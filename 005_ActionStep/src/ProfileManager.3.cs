@@ -187,7 +187,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	/// <param name="callback">
 	/// Action to be performed upon server response.
 	/// </param>
-	public void LogIn(string email, string password, Action<ESeTfQB> callback)
+	public void LogIn(string email, string password, Action<ApiResponse> callback)
 	{
 		LoadProfile(email, password, callback);
 	}
@@ -270,9 +270,9 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	/// <param name="callback">
 	/// Action to be performed upon server response.
 	/// </param>
-	public void ResetPassword(string email, string code, string password, Action<ESeTfQB> callback)
+	public void ResetPassword(string email, string code, string password, Action<ApiResponse> callback)
 	{
-		cQXMWAA.OFXHYfA(email, code, password, delegate(ESeTfQB response)
+		cQXMWAA.OFXHYfA(email, code, password, delegate(ApiResponse response)
 		{
 			if (response.IsSuccess)
 			{
@@ -323,7 +323,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	{
 		if (success)
 		{
-			LoadProfile(null, null, delegate(ESeTfQB response)
+			LoadProfile(null, null, delegate(ApiResponse response)
 			{
 				if (callback != null)
 				{
@@ -389,7 +389,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		}
 	}
 
-	private void OnLoginAsResponse(ESeTfQB response)
+	private void OnLoginAsResponse(ApiResponse response)
 	{
 		if (MenuPage<DevMenu>.Instance != null)
 		{
@@ -412,7 +412,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	{
 		GenericWaitingScreen.StopWaiting();
 
-		FcMAUWB.LIMHeZe();
+		ApiRequest.LIMHeZe();
 
 		if (reloadScene)
 		{
@@ -420,9 +420,9 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		}
 	}
 
-	private void LoadProfile(string email = null, string password = null, System.Action<ESeTfQB> callback = null)
+	private void LoadProfile(string email = null, string password = null, System.Action<ApiResponse> callback = null)
 	{
-		FcMAUWB request = new FcMAUWB("/profile", HTTPMethods.Post, null, true);
+		ApiRequest request = new ApiRequest("/profile", HTTPMethods.Post, null, true);
 		// Basic credentials are attached only when both email and password are non-empty;
 		// otherwise the request relies on the existing session.
 		if (!string.IsNullOrEmpty(email) && !string.IsNullOrEmpty(password))
@@ -433,13 +433,13 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		TimeZone currentTimeZone = TimeZone.CurrentTimeZone;
 		// Login tracking is requested only when no profile is loaded yet, so reloads of the same
 		// session do not count as logins.
-		request.VTWTFDB("track_login", (object)!HasProfile());
+		request.AddParameter("track_login", (object)!HasProfile());
 		// The offset is sent in TimeSpan text form, for example "-05:00:00"; "n/a" when no time
 		// zone is available.
-		request.VTWTFDB("utc_offset", (object)((currentTimeZone != null) ? currentTimeZone.GetUtcOffset(DateTime.Now).ToString() : "n/a"));
+		request.AddParameter("utc_offset", (object)((currentTimeZone != null) ? currentTimeZone.GetUtcOffset(DateTime.Now).ToString() : "n/a"));
 
 		cQXMWAA.cFPPTcf(request);
-		requestQueue.IbRWJcA(request, delegate(ESeTfQB response)
+		requestQueue.IbRWJcA(request, delegate(ApiResponse response)
 		{
 			OnProfileLoaded(response, callback);
 		});
@@ -543,10 +543,10 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 			syllabusData["songs"] = Current.CurrentSyllabusData.aWOVGfe("songs");
 		}
 		syllabusData["levels"] = Current.CurrentSyllabusData.aWOVGfe("levels");
-		FcMAUWB request = new FcMAUWB("/profile/update/progress", HTTPMethods.Post, null, true);
+		ApiRequest request = new ApiRequest("/profile/update/progress", HTTPMethods.Post, null, true);
 		foreach (KeyValuePair<string, object> item2 in syllabusData)
 		{
-			request.VTWTFDB(item2.Key, item2.Value);
+			request.AddParameter(item2.Key, item2.Value);
 		}
 		request.Execute(OnProgressSaved);
 	}
@@ -566,19 +566,19 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	/// <param name="callback">
 	/// Action to be performed upon server response.
 	/// </param>
-	public void SaveDummyProfile(string email, string username, string password, System.Action<ESeTfQB> callback)
+	public void SaveDummyProfile(string email, string username, string password, System.Action<ApiResponse> callback)
 	{
-		FcMAUWB request = new FcMAUWB("/profile/updatedummy", HTTPMethods.Post, null, true);
-		request.VTWTFDB("password", password);
-		request.VTWTFDB("username", username);
-		request.VTWTFDB("email", email);
-		request.Execute(delegate(ESeTfQB response)
+		ApiRequest request = new ApiRequest("/profile/updatedummy", HTTPMethods.Post, null, true);
+		request.AddParameter("password", password);
+		request.AddParameter("username", username);
+		request.AddParameter("email", email);
+		request.Execute(delegate(ApiResponse response)
 		{
 			OnDummyProfileSaved(response, callback);
 		});
 	}
 
-	private void OnDummyProfileSaved(ESeTfQB response, System.Action<ESeTfQB> callback)
+	private void OnDummyProfileSaved(ApiResponse response, System.Action<ApiResponse> callback)
 	{
 		if (!response.IsSuccess)
 		{
@@ -640,14 +640,14 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		}
 	}
 
-	private void OnProfileLoaded(ESeTfQB response, System.Action<ESeTfQB> callback)
+	private void OnProfileLoaded(ApiResponse response, System.Action<ApiResponse> callback)
 	{
 		if (response.IsSuccess)
 		{
 			// Captured before SetProfile replaces Current, so the login analytics events fire only
 			// when no profile was loaded before.
 			bool flag = !HasProfile();
-			Dictionary<string, object> dictionary = response.bZLdNfB();
+			Dictionary<string, object> dictionary = response.DataAsDictionary();
 			bSGBNZf profile = ParseProfile(dictionary);
 			if (flag)
 			{
@@ -695,7 +695,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		return result;
 	}
 
-	private void OnProgressSaved(ESeTfQB response)
+	private void OnProgressSaved(ApiResponse response)
 	{
 		// Cleared before the queued check so the follow-up SaveProfile call is not itself queued
 		// again. The retry always uses UpdateProgress, whatever mode the first call used.
@@ -722,13 +722,13 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	/// </summary>
 	public void SaveReminderSettings()
 	{
-		FcMAUWB request = new FcMAUWB("/profile/settings/daily_reminder", HTTPMethods.Post, null, true);
-		request.VTWTFDB("days", Current.Settings.dailyReminderDays);
-		request.VTWTFDB("enabled", Current.Settings.dailyReminderEnabled);
+		ApiRequest request = new ApiRequest("/profile/settings/daily_reminder", HTTPMethods.Post, null, true);
+		request.AddParameter("days", Current.Settings.dailyReminderDays);
+		request.AddParameter("enabled", Current.Settings.dailyReminderEnabled);
 		request.Execute(OnReminderSettingsSaved);
 	}
 
-	private void OnReminderSettingsSaved(ESeTfQB response)
+	private void OnReminderSettingsSaved(ApiResponse response)
 	{
 		if (response.IsSuccess)
 		{
@@ -749,7 +749,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	/// </param>
 	public void ReloadProfile(Action<bool, int> callback = null)
 	{
-		LoadProfile(null, null, delegate(ESeTfQB response)
+		LoadProfile(null, null, delegate(ApiResponse response)
 		{
 			if (callback != null)
 			{
@@ -808,12 +808,12 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 			default:
 				return;
 		}
-		FcMAUWB request = new FcMAUWB("/profile/claims-teacher", HTTPMethods.Post, null, true);
-		request.VTWTFDB("answer", text);
+		ApiRequest request = new ApiRequest("/profile/claims-teacher", HTTPMethods.Post, null, true);
+		request.AddParameter("answer", text);
 		request.Execute(OnClaimsTeacherResponse);
 	}
 
-	public void OnClaimsTeacherResponse(ESeTfQB response)
+	public void OnClaimsTeacherResponse(ApiResponse response)
 	{
 		if (!response.IsSuccess)
 		{
@@ -842,9 +842,9 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 			return;
 		}
 		GenericWaitingScreen.StartWaiting(this, "Loading...");
-		FcMAUWB request = new FcMAUWB("/profile/syllabus/switch", HTTPMethods.Post, null, true);
-		request.VTWTFDB("syllabus", InstrumentEx.ApiString(instrument));
-		request.Execute(delegate(ESeTfQB response)
+		ApiRequest request = new ApiRequest("/profile/syllabus/switch", HTTPMethods.Post, null, true);
+		request.AddParameter("syllabus", InstrumentEx.ApiString(instrument));
+		request.Execute(delegate(ApiResponse response)
 		{
 			if (!response.IsSuccess)
 			{
@@ -900,8 +900,8 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 			return;
 		}
 
-		FcMAUWB request = new FcMAUWB("/profile/onboarding", HTTPMethods.Post, null, true);
-		request.VTWTFDB("syllabus", InstrumentEx.ApiString(LegacyCurrentInstrument));
+		ApiRequest request = new ApiRequest("/profile/onboarding", HTTPMethods.Post, null, true);
+		request.AddParameter("syllabus", InstrumentEx.ApiString(LegacyCurrentInstrument));
 		request.Execute(null);
 
 		// Update the Profile client-side information:
@@ -993,7 +993,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 			}
 			else
 			{
-				LoadProfile(null, null, delegate(ESeTfQB response)
+				LoadProfile(null, null, delegate(ApiResponse response)
 				{
 					if (callback != null)
 					{

@@ -155,7 +155,8 @@ public class ProfileStats
 		PracticeTime,
 		NotesCorrectlyPlayed,
 		TotalPlayTime,
-		ChordsCorrectlyPlayed
+		ChordsCorrectlyPlayed,
+		NotesAndChordsSuccessfullyPlayed
 	}
 
 	private static NumberFormatInfo NumberFormat = new NumberFormatInfo

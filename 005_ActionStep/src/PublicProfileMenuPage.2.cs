@@ -109,17 +109,17 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
             Open();
             // The user id goes in the path. Youtube-linked entries are excluded only when the
             // status reports YouTubeContent as false.
-            var profileReq = new FcMAUWB(string.Format("/profile/{0}", userId), BestHTTP.HTTPMethods.Get, null, true);
+            var profileReq = new ApiRequest(string.Format("/profile/{0}", userId), BestHTTP.HTTPMethods.Get, null, true);
             // Exclude youtube profiles if required
             if (!status.YouTubeContent)
             {
-                profileReq.VTWTFDB("exclude_link_type", "youtube");
+                profileReq.AddParameter("exclude_link_type", "youtube");
             }
             profileReq.Execute<YAQXUZe>(OnProfileFetched);
         });
     }
 
-    private void OnProfileFetched(bQZfdef<YAQXUZe> r)
+    private void OnProfileFetched(ApiResponse<YAQXUZe> r)
     {
         // Unity's overloaded == treats a destroyed component as null; the page may have been
         // closed before the response arrived.
@@ -241,7 +241,7 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
     /// <summary>
     /// Null counts as empty. Only songs for the current instrument count.
     /// </summary>
-    private bool SongListNonEmpty(List<TWbWBff> songList)
+    private bool SongListNonEmpty(List<Song> songList)
     {
         return songList != null && songList.Count(x => x.Instrument == currentInstrument) > 0;
     }
@@ -310,7 +310,7 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
     /// <summary>
     /// Only songs for the current instrument are passed, and the list is rebuilt on every call.
     /// </summary>
-    private void ShowSongList(IEnumerable<TWbWBff> songs)
+    private void ShowSongList(IEnumerable<Song> songs)
     {
         CurrentTab = SongList.gameObject;
         CurrentTab.SetActive(true);

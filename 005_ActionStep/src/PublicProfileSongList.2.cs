@@ -8,7 +8,7 @@ public class PublicProfileSongList : PooledListView<ContentListRow,
     /// <summary>
     /// Replaces any previous songs. Rows are flagged only after AddItems has created them.
     /// </summary>
-    public void Initialize(IEnumerable<TWbWBff> songs)
+    public void Initialize(IEnumerable<Song> songs)
     {
         Clear();
         AddItems(songs.Cast<DNcWNNB>().ToList(), false);

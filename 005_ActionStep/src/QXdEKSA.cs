@@ -5,12 +5,12 @@ using UnityEngine.UI;
 
 public class QXdEKSA : KJQdOIB
 {
-    private static readonly HaIEQGB<ProfileActivityGoalCatalogSectionView> SectionPrefab = new HaIEQGB<ProfileActivityGoalCatalogSectionView>("ProfileActivityGoalCatalogSection");
+    private static readonly GameObjectPrototype<ProfileActivityGoalCatalogSectionView> SectionPrefab = new GameObjectPrototype<ProfileActivityGoalCatalogSectionView>("ProfileActivityGoalCatalogSection");
     private List<KeyValuePair<NEHWXKe, GbJBTBA.BGSRbcA>> goals;
     private UniRx.Tuple<NEHWXKe, int> currentGoal;
 
     public QXdEKSA(Dictionary<NEHWXKe, GbJBTBA.BGSRbcA> goals, UniRx.Tuple<NEHWXKe, int> currentGoal, Selectable anchor) :
-        base(new MeacCOe(anchor, null, MeacCOe.TVITZBB.Center, 0f))
+        base(new YUIFloatingBoxAnchor(anchor, null, YUIFloatingBoxAnchor.Side.Center, 0f))
     {
         // Copied into a list ordered by category key so sections appear in category order; the
         // caller's dictionary order is not used.

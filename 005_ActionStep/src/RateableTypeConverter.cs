@@ -13,20 +13,20 @@ public static class RateableTypeConverter
 
 	private const string DailyLessonKey = "daily_lesson";
 
-	public static UfNfEVA GetRateableType(this OAJCaUf rateable)
+	public static UfNfEVA GetRateableType(this IRateable rateable)
 	{
 		// A rateable that is none of the four known kinds throws NotSupportedException through
 		// UnknownType.
-		return rateable.Match<UfNfEVA, OAJCaUf, TWbWBff, DBWBAAA, EGKTaBB, ETcBXEe>(new Func<TWbWBff, UfNfEVA>(RateableTypeConverter.SongType), new Func<DBWBAAA, UfNfEVA>(RateableTypeConverter.MissionType), new Func<EGKTaBB, UfNfEVA>(RateableTypeConverter.TaskType), new Func<ETcBXEe, UfNfEVA>(RateableTypeConverter.DailyLessonType), new Func<OAJCaUf, UfNfEVA>(RateableTypeConverter.UnknownType));
+		return rateable.Match<UfNfEVA, IRateable, Song, DBWBAAA, EGKTaBB, ETcBXEe>(new Func<Song, UfNfEVA>(RateableTypeConverter.SongType), new Func<DBWBAAA, UfNfEVA>(RateableTypeConverter.MissionType), new Func<EGKTaBB, UfNfEVA>(RateableTypeConverter.TaskType), new Func<ETcBXEe, UfNfEVA>(RateableTypeConverter.DailyLessonType), new Func<IRateable, UfNfEVA>(RateableTypeConverter.UnknownType));
 	}
 
-	public static string GetRatingKey(this OAJCaUf rateable)
+	public static string GetRatingKey(this IRateable rateable)
 	{
 		// Only songs get a key that separates syllabus songs ("song_syllabus" versus "song"). The
 		// popup stores its daily stamp per key, so the two are tracked apart.
-		if (rateable is TWbWBff)
+		if (rateable is Song)
 		{
-			return "song" + ((!((TWbWBff)rateable).IsFromSyllabus) ? string.Empty : "_syllabus");
+			return "song" + ((!((Song)rateable).IsFromSyllabus) ? string.Empty : "_syllabus");
 		}
 		return rateable.GetRateableType().ToApiString();
 	}
@@ -81,7 +81,7 @@ public static class RateableTypeConverter
 		return type == UfNfEVA.DailyLesson;
 	}
 
-	private static UfNfEVA SongType(TWbWBff song)
+	private static UfNfEVA SongType(Song song)
 	{
 		return UfNfEVA.Song;
 	}
@@ -101,7 +101,7 @@ public static class RateableTypeConverter
 		return UfNfEVA.DailyLesson;
 	}
 
-	private static UfNfEVA UnknownType(OAJCaUf rateable)
+	private static UfNfEVA UnknownType(IRateable rateable)
 	{
 		throw new NotSupportedException();
 	}

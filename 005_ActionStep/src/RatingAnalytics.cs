@@ -8,9 +8,9 @@ public static class RatingAnalytics
 	/// Daily lessons and any other rateable not matched by the three handlers reach the fallback
 	/// and only produce a debug log.
 	/// </summary>
-	public static void SendClicked(OAJCaUf rateable, string source)
+	public static void SendClicked(IRateable rateable, string source)
 	{
-		rateable.Match(delegate(TWbWBff song)
+		rateable.Match(delegate(Song song)
 		{
 			JIYFZDe.IBGaQeA("Rating Clicked", new Dictionary<string, object>
 			{
@@ -105,23 +105,23 @@ public static class RatingAnalytics
 					Mathf.Round(task.MetaData.AverageRating.Value * 10f) / 10f
 				}
 			}, true, false);
-		}, new Action<OAJCaUf>(RatingAnalytics.LogClickedUnsupported));
+		}, new Action<IRateable>(RatingAnalytics.LogClickedUnsupported));
 	}
 
 	/// <summary>
 	/// Cancels are sent only for songs, missions and tasks. Daily lessons get just the debug log.
 	/// </summary>
-	public static void SendCancelled(OAJCaUf rateable)
+	public static void SendCancelled(IRateable rateable)
 	{
-		rateable.Match(new Action<TWbWBff>(RatingAnalytics.SendSongCancelled), new Action<DBWBAAA>(RatingAnalytics.SendMissionCancelled), new Action<EGKTaBB>(RatingAnalytics.SendTaskCancelled), new Action<OAJCaUf>(RatingAnalytics.LogCancelledUnsupported));
+		rateable.Match(new Action<Song>(RatingAnalytics.SendSongCancelled), new Action<DBWBAAA>(RatingAnalytics.SendMissionCancelled), new Action<EGKTaBB>(RatingAnalytics.SendTaskCancelled), new Action<IRateable>(RatingAnalytics.LogCancelledUnsupported));
 	}
 
 	/// <summary>
 	/// Submissions cover all four kinds, and only a rateable outside them falls through to the log.
 	/// </summary>
-	public static void SendSubmitted(OAJCaUf rateable, int stars, string comments)
+	public static void SendSubmitted(IRateable rateable, int stars, string comments)
 	{
-		rateable.Match(delegate(TWbWBff song)
+		rateable.Match(delegate(Song song)
 		{
 			JIYFZDe.IBGaQeA("Rating Submitted", new Dictionary<string, object>
 			{
@@ -198,14 +198,14 @@ public static class RatingAnalytics
 					(int)lesson.ExpectedLength.Value.TotalMinutes
 				}
 			}, true, true);
-		}, new Action<OAJCaUf>(RatingAnalytics.LogSubmittedUnsupported));
+		}, new Action<IRateable>(RatingAnalytics.LogSubmittedUnsupported));
 	}
 
 	/// <summary>
 	/// GetRateableType throws for kinds outside the four known ones, so this log can only name a
 	/// known kind.
 	/// </summary>
-	private static void LogClickedUnsupported(OAJCaUf rateable)
+	private static void LogClickedUnsupported(IRateable rateable)
 	{
 		Debug.LogFormat("[RatingAnalytics] Unable to send 'clicked' event for rateable type '{0}'", new object[]
 		{
@@ -213,7 +213,7 @@ public static class RatingAnalytics
 		});
 	}
 
-	private static void SendSongCancelled(TWbWBff song)
+	private static void SendSongCancelled(Song song)
 	{
 		JIYFZDe.IBGaQeA("Rating Cancelled", null, true, true);
 	}
@@ -228,7 +228,7 @@ public static class RatingAnalytics
 		JIYFZDe.IBGaQeA("Task Rating Cancelled", null, true, false);
 	}
 
-	private static void LogCancelledUnsupported(OAJCaUf rateable)
+	private static void LogCancelledUnsupported(IRateable rateable)
 	{
 		Debug.LogFormat("[RatingAnalytics] Unable to send 'cancelled' event for rateable type '{0}'", new object[]
 		{
@@ -236,7 +236,7 @@ public static class RatingAnalytics
 		});
 	}
 
-	private static void LogSubmittedUnsupported(OAJCaUf rateable)
+	private static void LogSubmittedUnsupported(IRateable rateable)
 	{
 		Debug.LogFormat("[RatingAnalytics] Unable to send 'submitted' event for rateable type '{0}'", new object[]
 		{

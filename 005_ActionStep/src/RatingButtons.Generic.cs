@@ -4,7 +4,7 @@ using DG.Tweening;
 using UniRx;
 using UnityEngine;
 
-public abstract class RatingButtons<T> : MonoBehaviour where T : class, OAJCaUf
+public abstract class RatingButtons<T> : MonoBehaviour where T : class, IRateable
 {
 	private const float ButtonAddSpeed = 0.05f;
 

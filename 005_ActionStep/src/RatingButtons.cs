@@ -6,6 +6,6 @@ using UnityEngine;
 /// This concrete subclass exists because Unity cannot add an open generic MonoBehaviour as a
 /// component.
 /// </summary>
-public class RatingButtons : RatingButtons<OAJCaUf>
+public class RatingButtons : RatingButtons<IRateable>
 {
 }

@@ -4,7 +4,7 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 
-public abstract class RatingDisplay<T> : MonoBehaviour where T : class, OAJCaUf
+public abstract class RatingDisplay<T> : MonoBehaviour where T : class, IRateable
 {
 	private const float TextTweenDelay = 0.4f;
 

@@ -7,6 +7,6 @@ using UnityEngine.UI;
 /// This concrete subclass exists because Unity cannot add an open generic MonoBehaviour as a
 /// component.
 /// </summary>
-public class RatingDisplay : RatingDisplay<OAJCaUf>
+public class RatingDisplay : RatingDisplay<IRateable>
 {
 }

@@ -9,19 +9,19 @@ public static class RatingPopupController
 
 	private const string LatestRatingDayKeyPrefix = "LatestRatingDay_";
 
-	public static bool TryShowForSong(TWbWBff song, string source, Action onDone = null)
+	public static bool TryShowForSong(Song song, string source, Action onDone = null)
 	{
 		return RatingPopupController.TryShow(song, source, onDone, RatingPopupController.ShouldAskForRating(song));
 	}
 
-	private static bool ShouldAskForRating(TWbWBff song)
+	private static bool ShouldAskForRating(Song song)
 	{
 		// Ask only non-owners, only while the song has fewer than 20 ratings (50 for syllabus
 		// songs), and only when AXQRCRA.HOUAcNe gives 0.
 		return (!song.CurrentUserIsOwner && song.SongMeta.RatingsCount.Value < ((!song.IsFromSyllabus) ? 20f : 50f) && AXQRCRA.HOUAcNe(song) == 0);
 	}
 
-	private static bool TryShow(OAJCaUf rateable, string source = null, Action onDone = null, bool shouldShow = true)
+	private static bool TryShow(IRateable rateable, string source = null, Action onDone = null, bool shouldShow = true)
 	{
 		string text = rateable.GetRatingKey();
 

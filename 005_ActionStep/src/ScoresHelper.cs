@@ -43,8 +43,8 @@ public static class ScoresHelper
 			return;
 		}
 
-		var request = new FcMAUWB("/scores/new", HTTPMethods.Post, null, true);
-		request.VTWTFDB("scores", scores);
+		var request = new ApiRequest("/scores/new", HTTPMethods.Post, null, true);
+		request.AddParameter("scores", scores);
 		request.Execute();
 	}
 
@@ -56,8 +56,8 @@ public static class ScoresHelper
 		}
 
 		// Unlike SendScores, this also posts in development mode.
-		var request = new FcMAUWB("/scores/practicemode_statistics", HTTPMethods.Post, null, true);
-		request.VTWTFDB("practicemode_statistics", statistics);
+		var request = new ApiRequest("/scores/practicemode_statistics", HTTPMethods.Post, null, true);
+		request.AddParameter("practicemode_statistics", statistics);
 		request.Execute();
 	}
 
@@ -68,10 +68,10 @@ public static class ScoresHelper
 
 	public static void FetchHighscore(string songId, int? songPartId, Action<int> callback)
 	{
-		var request = new FcMAUWB("/scores/high/me", HTTPMethods.Post, null, false);
-		request.VTWTFDB("songId", songId);
+		var request = new ApiRequest("/scores/high/me", HTTPMethods.Post, null, false);
+		request.AddParameter("songId", songId);
 		// A null songPartId sends null songPartIds rather than an empty array.
-		request.VTWTFDB("songPartIds", songPartId != null ? new[] { (int)songPartId } : null);
+		request.AddParameter("songPartIds", songPartId != null ? new[] { (int)songPartId } : null);
 		requestExecutor.Execute<List<HighscoreEntry>>(request, (response) => OnHighscoreFetched(response, callback));
 	}
 
@@ -79,7 +79,7 @@ public static class ScoresHelper
 	/// Both a failed request and an empty result report 0. LastHighscore is set before the callback
 	/// runs, so the callback can read it.
 	/// </summary>
-	static void OnHighscoreFetched(bQZfdef<List<HighscoreEntry>> response, Action<int> callback)
+	static void OnHighscoreFetched(ApiResponse<List<HighscoreEntry>> response, Action<int> callback)
 	{
 		int highScore;
 		if (!response.IsSuccess)
@@ -103,10 +103,10 @@ public static class ScoresHelper
 
 	public static void FetchScores(string songId, int[] songPartIds, int limit, Action<List<eDDDCRf>> callback)
 	{
-		var request = new FcMAUWB("/scores", HTTPMethods.Post, null, true);
-		request.VTWTFDB("songId", songId);
-		request.VTWTFDB("songPartIds", songPartIds);
-		request.VTWTFDB("limit", (limit));
+		var request = new ApiRequest("/scores", HTTPMethods.Post, null, true);
+		request.AddParameter("songId", songId);
+		request.AddParameter("songPartIds", songPartIds);
+		request.AddParameter("limit", (limit));
 		request.Execute<List<eDDDCRf>>((response) => callback(response.Data));
 	}
 }

@@ -365,7 +365,7 @@ public class ScrollList : MonoBehaviour, IEventSystemHandler, IBeginDragHandler,
                 // offset after about one second.
                 transitionStatus = transitionStatus + Time.smoothDeltaTime;
                 currentPosition = Mathf.Lerp(scrollRect.content.localPosition.x, offset, transitionStatus);
-                scrollRect.content.JustSetLocalPositionX(currentPosition);
+                scrollRect.content.SetLocalPositionX(currentPosition);
                 yield return null;
             }
         }

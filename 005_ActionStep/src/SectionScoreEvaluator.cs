@@ -7,13 +7,13 @@ using System.Collections.Generic;
 /// Scores events lying wholly inside the range as 1 or 0. After playback passes the end, it reports
 /// their average once.
 /// </summary>
-public class SectionScoreEvaluator : IXQZETB
+public class SectionScoreEvaluator : IEvaluationTask
 {
     private const float MaxScore = 1f;
     private bool resultReported;
     private readonly HashSet<ExerciseEvent> evaluatedEvents = new HashSet<ExerciseEvent>();
     private readonly List<float> scores = new List<float>(20);
-    private readonly CompositeDisposable subscriptions = new CompositeDisposable();
+    private readonly UniRx.CompositeDisposable subscriptions = new UniRx.CompositeDisposable();
     
     public SectionScoreEvaluator(TimeRange evaluationRange, Action<float> onEvaluationResult)
     {

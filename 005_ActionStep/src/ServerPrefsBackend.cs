@@ -5,23 +5,23 @@ public class ServerPrefsBackend : eedHcBA
 {
 	public void SaveProfilePrefs(Dictionary<string, object> preferences)
 	{
-		FcMAUWB api = new FcMAUWB(
+		ApiRequest api = new ApiRequest(
 			"/profile/preferences",
 			HTTPMethods.Post,
 			null, 
 			true);
 		
-		api.VTWTFDB("preferences", preferences);
+		api.AddParameter("preferences", preferences);
 
 		// Failures are only reported; nothing retries and local values stay.
 		api.Execute(OnPrefsSaved);
 	}
 
-	private static void OnPrefsSaved(ESeTfQB response)
+	private static void OnPrefsSaved(ApiResponse response)
 	{
 		if (!response.IsSuccess)
 		{
-			response.OWNQaRA(string.Format("Error when posting ProfilePrefs: {0}", response));
+			response.LogIfNoOcurred(string.Format("Error when posting ProfilePrefs: {0}", response));
 		}
 	}
 }

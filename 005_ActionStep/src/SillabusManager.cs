@@ -69,8 +69,8 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 		{
 			_loading = true;
 			_syllabusVersion = "main";
-			FcMAUWB request = new FcMAUWB("/syllabus/{instrument}", BestHTTP.HTTPMethods.Post, null);
-			request.fDVGBNA("instrument", ProfileManager.CurrentInstrument.ApiString());
+			ApiRequest request = new ApiRequest("/syllabus/{instrument}", BestHTTP.HTTPMethods.Post, null);
+			request.AddUrlSegment("instrument", ProfileManager.CurrentInstrument.ApiString());
 			request.Execute(OnGetSillabusFinished);
 		}
 	}
@@ -89,11 +89,11 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 		}
 		_loaded = false;
 		_loading = true;
-		FcMAUWB request = new FcMAUWB("/syllabus/{instrument}", BestHTTP.HTTPMethods.Post, null);
-		request.fDVGBNA("instrument", ProfileManager.CurrentInstrument.ApiString());
+		ApiRequest request = new ApiRequest("/syllabus/{instrument}", BestHTTP.HTTPMethods.Post, null);
+		request.AddUrlSegment("instrument", ProfileManager.CurrentInstrument.ApiString());
 		if (version != "main")
 		{
-			request.VTWTFDB("version", version);
+			request.AddParameter("version", version);
 		}
 		// The version is set before the response arrives, so a failed request still leaves it
 		// reported.
@@ -108,7 +108,7 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 		YMKKWae.aWLKZaf();
 	}
 
-	private void OnGetSillabusFinished(ESeTfQB response)
+	private void OnGetSillabusFinished(ApiResponse response)
 	{
 		if (!response.IsSuccess)
 		{
@@ -121,7 +121,7 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 		}
 		else
 		{
-			LoadSillabus(response.bZLdNfB());
+			LoadSillabus(response.DataAsDictionary());
 		}
 	}
 

@@ -35,7 +35,7 @@ public abstract class SnappingScrollView<TModel, TView> : SnappingScrollView<TVi
         // rebound, so a reused view shows its current item.
         while (ItemViews.Count < ItemCount)
         {
-            ItemViews.Add(Utility.InstantiateAndPrepare(ScrollRect.content, ItemPrefab));
+            ItemViews.Add(InstantiateExtensions.InstantiateAndPrepare(ScrollRect.content, ItemPrefab));
         }
         while (ItemCount < ItemViews.Count)
         {

@@ -325,7 +325,7 @@ public class CarouselDots
 
     private void CreateDot(Action<int> onClick)
     {
-        CarouselDot dot = Utility.InstantiateAndPrepare(root, prefab);
+        CarouselDot dot = InstantiateExtensions.InstantiateAndPrepare(root, prefab);
         dot.Index = dots.Count;
         // The lambda captures the dot itself, so Index is read when the click happens.
         dot.onClick.AddListener(() => onClick(dot.Index));

@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
-using ScoreAlignment;
 
 public class Song : ITutorialSong, ISongInfo, IRateable
 {
@@ -77,6 +76,11 @@ public class Song : ITutorialSong, ISongInfo, IRateable
     /// Original song id
     /// </summary>
     [JsonProperty("parent_song")] public string ParentSongId { get; set; }
+
+    /// <summary>
+    /// Title of the song
+    /// </summary>
+    [JsonProperty("title")] public string Title { get; set; }
 
     /// <summary>
     /// Artist of the song
@@ -316,35 +320,35 @@ public class Song : ITutorialSong, ISongInfo, IRateable
             return;
         }
 
-        string alignerVersion = MiniJSON.Get<string> (xmlInfo, "alignerVersion", true);
+        string alignerVersion = ConversionHelper.Get<string> (xmlInfo, "alignerVersion", true);
 
         if (alignerVersion == "0.1")
         {
-            Dictionary<string, object> data = MiniJSON.Get<Dictionary<string, object>>(xmlInfo, "data", true);
-            List<object> gpMeasureIndexesForAllMeasures = MiniJSON.Get<List<object>>(data, "gpMeasureIndexesForRolledOutMeasures", false);
+            Dictionary<string, object> data = ConversionHelper.Get<Dictionary<string, object>>(xmlInfo, "data", true);
+            List<object> gpMeasureIndexesForAllMeasures = ConversionHelper.Get<List<object>>(data, "gpMeasureIndexesForRolledOutMeasures", false);
             List<int> measureIndexes = new List<int>();
             List<float> measureSongTimesInSec = new List<float>();
             List<float> alignmentConfidences = new List<float>();
-            List<object> alignedSegments = MiniJSON.Get<List<object>>(data, "alignedSegments", false);
+            List<object> alignedSegments = ConversionHelper.Get<List<object>>(data, "alignedSegments", false);
 
             // Each measure is inserted at its sorted position by audio time, so segments can
             // arrive in any order. The three lists stay parallel and ascending by time.
             foreach (object alignedSegmentObj in alignedSegments)
             {
-                Dictionary<string, object> alignedSegment = MiniJSON.Get<Dictionary<string, object>>(alignedSegmentObj);
-                float confidence = MiniJSON.Get<float> (alignedSegment, "confidence", true);
-                int lengthMeasures = MiniJSON.Get<int> (alignedSegment, "lengthMeasures", true);
-                int gpBegMeasureIndex = MiniJSON.Get<int> (alignedSegment, "gpBegRolledOutMeasureIndex", false);
-                List<object> gpMeasureTimesInAudioSec = MiniJSON.Get<List<object>>(alignedSegment, "gpRolledOutMeasureTimesInAudioSec", false);
+                Dictionary<string, object> alignedSegment = ConversionHelper.Get<Dictionary<string, object>>(alignedSegmentObj);
+                float confidence = ConversionHelper.Get<float> (alignedSegment, "confidence", true);
+                int lengthMeasures = ConversionHelper.Get<int> (alignedSegment, "lengthMeasures", true);
+                int gpBegMeasureIndex = ConversionHelper.Get<int> (alignedSegment, "gpBegRolledOutMeasureIndex", false);
+                List<object> gpMeasureTimesInAudioSec = ConversionHelper.Get<List<object>>(alignedSegment, "gpRolledOutMeasureTimesInAudioSec", false);
 
                 for (int measureNumber = 0; measureNumber < lengthMeasures; ++measureNumber)
                 {
                     // gpMeasureTimesInAudioSec needs at least lengthMeasures entries.
-                    float measureTime = MiniJSON.Get<float>(gpMeasureTimesInAudioSec[measureNumber]);
+                    float measureTime = ConversionHelper.Get<float>(gpMeasureTimesInAudioSec[measureNumber]);
                     // The segment start offsets into the rolled-out index table. A segment
                     // starting at 8 with 4 measures reads entries 8 to 11.
                     int measureIndexInDataIndexes = measureNumber + gpBegMeasureIndex;
-                    int measureIndex = MiniJSON.Get<int>(gpMeasureIndexesForAllMeasures[measureIndexInDataIndexes]);
+                    int measureIndex = ConversionHelper.Get<int>(gpMeasureIndexesForAllMeasures[measureIndexInDataIndexes]);
 
                     // Example: with times 2.0 and 5.0 stored, 3.5 is not found, so BinarySearch
                     // returns ~1 and the complement gives index 1. An equal time returns the index
@@ -364,10 +368,10 @@ public class Song : ITutorialSong, ISongInfo, IRateable
         }
         else if (alignerVersion == "0.2")
         {
-            Dictionary<string, object> data = MiniJSON.Get<Dictionary<string, object>>(xmlInfo, "data", false);
-            List<object> measureTimesFromServer = MiniJSON.Get<List<object>>(data, "measureStartTimesInAudioSec", false);
-            List<object> alignmentConfidencesFromServer = MiniJSON.Get<List<object>>(data, "alignmentConfidences", false);
-            List<object> measureIndexesFromServer = MiniJSON.Get<List<object>>(data, "measureIndexes", false);
+            Dictionary<string, object> data = ConversionHelper.Get<Dictionary<string, object>>(xmlInfo, "data", false);
+            List<object> measureTimesFromServer = ConversionHelper.Get<List<object>>(data, "measureStartTimesInAudioSec", false);
+            List<object> alignmentConfidencesFromServer = ConversionHelper.Get<List<object>>(data, "alignmentConfidences", false);
+            List<object> measureIndexesFromServer = ConversionHelper.Get<List<object>>(data, "measureIndexes", false);
             List<float> measureTimes = new List<float>();
             List<int> measureIndexes = new List<int>();
             List<float> alignmentConfidences = new List<float>();
@@ -377,9 +381,9 @@ public class Song : ITutorialSong, ISongInfo, IRateable
             int numAlignments = measureTimesFromServer.Count;
             for (int i = 0; i < numAlignments; i++)
             {
-                int measureIndex = MiniJSON.Get<int>(measureIndexesFromServer[i]);
-                float measureTime = MiniJSON.Get<float>(measureTimesFromServer[i]);
-                float alignmentConfidence = MiniJSON.Get<float>(alignmentConfidencesFromServer[i]);
+                int measureIndex = ConversionHelper.Get<int>(measureIndexesFromServer[i]);
+                float measureTime = ConversionHelper.Get<float>(measureTimesFromServer[i]);
+                float alignmentConfidence = ConversionHelper.Get<float>(alignmentConfidencesFromServer[i]);
                 measureIndexes.Add(measureIndex);
                 measureTimes.Add(measureTime);
                 alignmentConfidences.Add(alignmentConfidence);

@@ -8,12 +8,12 @@ using MusicRepresentations;
 using MusicScore;
 
 /// <summary>
-/// Parsed score plus song settings copied at construction. Later edits to the SongItem do not
+/// Parsed score plus song settings copied at construction. Later edits to the Song do not
 /// change these fields.
 /// </summary>
 public class SongData
 {
-	public readonly SongItem Song;
+	public readonly Song Song;
 	public readonly Score Score;
 	public readonly IGpLyrics GpLyrics;
 	public readonly int ExerciseTrackId;
@@ -30,7 +30,7 @@ public class SongData
 	/// </summary>
 	private bool chordChartDataLoaded = false;
 
-	public SongData(SongItem song, Score score, IGpLyrics gpLyrics = null) {
+	public SongData(Song song, Score score, IGpLyrics gpLyrics = null) {
 		Song = song;
 		GpLyrics = gpLyrics;
 		Score = score;
@@ -55,7 +55,7 @@ public class SongData
 	/// <summary>
 	/// Same conversion as SongDataCache.FromGuitarPro but without the client-side fingering pass.
 	/// </summary>
-	public static SongData FromGpFile(SongItem song, PhoneGuitarTab.Tablature.GuitarPro.GpFile gpFile) {
+	public static SongData FromGpFile(Song song, PhoneGuitarTab.Tablature.GuitarPro.GpFile gpFile) {
 		// Convert into Music Score
 		var score = GuitarProToMusicScoreConverter.ConvertGuitarProToMusicScore(gpFile);
 

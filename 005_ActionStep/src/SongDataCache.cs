@@ -19,9 +19,9 @@ public static class SongDataCache {
 	/// </summary>
 	private static readonly IScheduler ParseScheduler = PlatformDefines.StandaloneOSX || PlatformDefines.Editor? (IScheduler)new Privaren.Utilities.SingleThreadedScheduler() : Scheduler.ThreadPool;
 		
-	private static AsyncCache<SongItem, string, SongData> Cache = new AsyncCache<SongItem, string, SongData>(GetCacheKey, LoadFromServer, true);
+	private static AsyncCache<Song, string, SongData> Cache = new AsyncCache<Song, string, SongData>(GetCacheKey, LoadFromServer, true);
 
-	public static IObservable<SongData> Load(SongItem song, IProgress<float> progress = null)
+	public static IObservable<SongData> Load(Song song, IProgress<float> progress = null)
 	{
 		// subscribe to dispose when errors happen 
 		Cache.Get(song, progress).CatchIgnore().Subscribe();
@@ -29,7 +29,7 @@ public static class SongDataCache {
 		return Cache.Get(song, progress);
 	}
 
-	public static SongData GetIfLoaded(SongItem song) {
+	public static SongData GetIfLoaded(Song song) {
 
 		// check for null
 		if (song.SongId == null) {
@@ -41,11 +41,11 @@ public static class SongDataCache {
 		return songData;
 	}
 		
-	public static void ClearExcept(SongItem song) {
+	public static void ClearExcept(Song song) {
 		Cache.ClearExcept(song);
 	}
 
-	public static bool Remove(SongItem song) {
+	public static bool Remove(Song song) {
 		if (song == null || GetCacheKey(song) == null) {
 			return false;
 		}
@@ -56,7 +56,7 @@ public static class SongDataCache {
 		Cache.Clear();
 	}
 
-	public static SongData FromGuitarPro(SongItem song, byte[] bytes) {
+	public static SongData FromGuitarPro(Song song, byte[] bytes) {
 
 		GpFile gpFile = GuitarProFileTool.ImportGuitarProData(bytes);
 
@@ -73,22 +73,22 @@ public static class SongDataCache {
 		return new SongData (song, score, global::GpLyrics.Make(gpFile));
 	}
 
-	public static SongData FromCompressedMusicXml(SongItem song, byte[] bytes) {
+	public static SongData FromCompressedMusicXml(Song song, byte[] bytes) {
 		// Create time sections
 		MusicScore.Score score = MusicScore.PrivarenMusicXmlParser.LoadCompressedMusicXml(bytes);
 		return new SongData (song, score);
 	}
 
-	public static SongData FromMusicXml(SongItem song, byte[] bytes) {
+	public static SongData FromMusicXml(Song song, byte[] bytes) {
 		// Create time sections
 		MusicScore.Score score = MusicScore.PrivarenMusicXmlParser.LoadMusicXml(bytes);
 		return new SongData (song, score);
 	}
 
-	private static IObservable<SongData> LoadFromServer(SongItem song, IProgress<float> progress) {
+	private static IObservable<SongData> LoadFromServer(Song song, IProgress<float> progress) {
 		// Only MXL is read as compressed MusicXML. Every other format goes to the Guitar Pro
 		// parser.
-		var parse = song.EFType == SongItem.ScoreFormat.MXL ? (Func <SongItem, byte[], SongData>)FromCompressedMusicXml : (Func <SongItem, byte[], SongData>)FromGuitarPro;
+		var parse = song.EFType == Song.EditableFormatType.MXL ? (Func <Song, byte[], SongData>)FromCompressedMusicXml : (Func <Song, byte[], SongData>)FromGuitarPro;
 
 		return HTTP
 			.RequestBytes(new BasicRequest(BuildSongUrl(song)), progress)
@@ -99,7 +99,7 @@ public static class SongDataCache {
 			.DoOnError(LogLoadError);
 	}
 
-	private static Uri BuildSongUrl(SongItem song)
+	private static Uri BuildSongUrl(Song song)
 	{
 		// Gives /songs/<format in lower case>/<cache key>, for example /songs/mxl/<key>.
 		UrlBuilder url = UrlBuilder.FromFormatWithBaseUrl(ServerAddresses.ApiAddress, "/songs/{0}/{1}", song.EFType.ToString().ToLower(), GetCacheKey(song));
@@ -109,7 +109,7 @@ public static class SongDataCache {
 		return (Uri)url;
 	}
 
-	private static string GetCacheKey(SongItem song) {
+	private static string GetCacheKey(Song song) {
 		return song == null? null : song.SongId ?? song.ParentSongId;
 	}
 

@@ -2,13 +2,11 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 using Newtonsoft.Json.Linq;
-using Song = TWbWBff;
-using SongType = TWbWBff.XSbRcfB;
-using EditorFileType = TWbWBff.EdfLJbe;
-using PublicAvailability = TWbWBff.PPbVaJe;
+using SongType = Song.SongType;
+using EditorFileType = Song.EditableFormatType;
+using PublicAvailability = Song.AvailabilityType;
 using AudioUrlType = cVVJOVA.OeecQCf;
 using Profile = bSGBNZf;
-using AppSettings = PrivarenSettings;
 using StageInfo = dNAJaNA;
 using CategoryNames = AGCFNPe;
 using FavoriteSongsApi = QcBKSCe;
@@ -172,7 +170,7 @@ public class SongDataManager : SingletonBehaviour<SongDataManager>
     {
         // Development mode, or an unlicensed song while a stage runs, is allowed before any
         // profile or subscription check.
-        if (AppSettings.DevelopmentMode || (StageInfo.IsStageRunning && !song.SongMeta.IsLicensed))
+        if (PrivarenSettings.DevelopmentMode || (StageInfo.IsStageRunning && !song.SongMeta.IsLicensed))
         {
             return true;
         }

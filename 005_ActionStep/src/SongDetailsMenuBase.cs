@@ -27,11 +27,11 @@ public abstract class SongDetailsMenuBase<T> : TabbedMenuPage<T>
 
 	#region Properties
 
-	public TWbWBff SongData { get; private set; }
+	public Song SongData { get; private set; }
 	public bool OpenedFromPublicProfile { get; set; }
 	#endregion
 
-	public static void Show( TWbWBff songData, string windowId )
+	public static void Show( Song songData, string windowId )
 	{
 		// The instance must exist before it is used on the next line.
 		MenuPage<T>.CreateInstance( null );
@@ -39,7 +39,7 @@ public abstract class SongDetailsMenuBase<T> : TabbedMenuPage<T>
 
 		aWZHcff.OPUaFOe( songData, windowId );
 	}
-	protected virtual void ShowInstance( TWbWBff songData )
+	protected virtual void ShowInstance( Song songData )
 	{
 		// Reset on every show, so a value left over from an earlier opening never carries into
 		// this one.
@@ -60,7 +60,7 @@ public abstract class SongDetailsMenuBase<T> : TabbedMenuPage<T>
 
 	#region Implementation
 
-	private void Populate( TWbWBff songData )
+	private void Populate( Song songData )
 	{
 		this.SongData = songData;
 

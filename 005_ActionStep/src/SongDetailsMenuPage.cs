@@ -6,7 +6,7 @@ public class SongDetailsMenuPage : SongDetailsMenuBase<SongDetailsMenuPage>
 	/// The button bar is rebuilt on every show because the tab set depends on the current
 	/// instrument.
 	/// </summary>
-	protected override void ShowInstance( TWbWBff songData )
+	protected override void ShowInstance( Song songData )
 	{
 		base.ShowInstance( songData );
 

@@ -167,7 +167,7 @@ public class SongEndActionSuggester : SongActionSuggester
 		return SongActionSuggestion.None;
 	}
 
-	private static DBWBAAA GetSkillTestMission(TWbWBff song)
+	private static DBWBAAA GetSkillTestMission(Song song)
 	{
 		DBWBAAA currentMission = GAVQdQA.CurrentMission;
 		if (currentMission == null)

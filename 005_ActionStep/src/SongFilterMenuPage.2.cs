@@ -116,7 +116,7 @@ public class SongFilterMenuPage : SimpleMenuPage<SongFilterMenuPage>
 
     private void AddOptionToList(List<FilterOptionButton> list, Transform root, string label, Type option, Action<Type, bool> callback)
     {
-        var filterOptionButton = UIPrefabUtility.InstantiateAndPrepare(root, optionPrefab);
+        var filterOptionButton = InstantiateExtensions.InstantiateAndPrepare(root, optionPrefab);
 
         filterOptionButton.Label = label;
         filterOptionButton.Option = option;

@@ -37,11 +37,11 @@ public class SongFilterPanel : AnimatorBase
 
     void SongLevelFilter_ValuesChanged(object sender, EventArgs e)
     {
-        this.FilteredSongListView.SetLevelFilter(SongLevelFilter.MinValue, SongLevelFilter.MaxValue);
+        this.FilteredSongListView.SetLevelFilter((int)SongLevelFilter.MinValue, (int)SongLevelFilter.MaxValue);
 
         if (SongsMenuBar.Instance != null)
         {
-            SongsMenuBar.Instance.FilterButtonHighlight.Highlight(LevelRange.IsFilterEnabled(SongLevelFilter.MinValue, SongLevelFilter.MaxValue));
+            SongsMenuBar.Instance.FilterButtonHighlight.Highlight(LevelRange.IsFilterEnabled((int)SongLevelFilter.MinValue, (int)SongLevelFilter.MaxValue));
         }
     }
 

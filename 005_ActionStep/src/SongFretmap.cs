@@ -33,7 +33,7 @@ public class SongFretmap : MonoBehaviour
 
 	#region Properties
 
-	public TWbWBff SongData
+	public Song SongData
 	{
 		get;
 		private set;
@@ -42,7 +42,7 @@ public class SongFretmap : MonoBehaviour
 
 	#region Public methods
 
-	public void Initialize( TWbWBff songData )
+	public void Initialize( Song songData )
 	{
 		this.SongData = songData;
 

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using UnityEngine;
-public class SongInfo : DNcWNNB, OAJCaUf {
+public class SongInfo : DNcWNNB, IRateable {
     public class AuxiliaryData {
         public AuxiliaryData() { }
         [JsonProperty("part_count")]
@@ -46,9 +46,9 @@ public class SongInfo : DNcWNNB, OAJCaUf {
 		EnsureAudioLink();
 	}
 
-	string OAJCaUf.RateableId => SongId;
+	string IRateable.RateableId => SongId;
 
-	CeCeMae OAJCaUf.MetaData => SongMeta;
+	CeCeMae IRateable.MetaData => SongMeta;
 
 	[JsonProperty("_id")]
 	public string SongId {

@@ -62,7 +62,7 @@ public class SongListView : FilteredSongListView {
 		base.Awake ();
 
 		// Created here, so ShouldShowCollections is true from Awake on.
-		collectionsListInstance = PrefabInstantiator.InstantiateAndPrepare<CollectionsList> (ScrollRect.content, collectionsListPrefab);
+		collectionsListInstance = InstantiateExtensions.InstantiateAndPrepare<CollectionsList> (ScrollRect.content, collectionsListPrefab);
 		collectionsListInstance.gameObject.SetActive (ShouldShowCollections);
 	}
 
@@ -243,7 +243,7 @@ public class SongListView : FilteredSongListView {
 
 	private void UpdateResultCountRow (int songCount, int collectionCount) {
 		if (countRowInstance == null)
-			countRowInstance = PrefabInstantiator.InstantiateAndPrepare<SongListResultCountRow> (ScrollRect.content, countRowPrefab);
+			countRowInstance = InstantiateExtensions.InstantiateAndPrepare<SongListResultCountRow> (ScrollRect.content, countRowPrefab);
 
 		countRowInstance.gameObject.SetActive (true);
 		// Keeps the count row as the first child of the scroll content.
@@ -260,7 +260,7 @@ public class SongListView : FilteredSongListView {
 	private void UpdateSongListHeader (bool update) {
 		if (songListHeader == null) {
 			// Parented beside the collections list, not inside the scroll content directly.
-			songListHeader = PrefabInstantiator.InstantiateAndPrepare<SongListHeader> (collectionsListInstance.transform.parent, songListHeaderPrefab);
+			songListHeader = InstantiateExtensions.InstantiateAndPrepare<SongListHeader> (collectionsListInstance.transform.parent, songListHeaderPrefab);
 		}
 
 		if (!update) {

@@ -5,7 +5,6 @@ using BestHTTP;
 using Privaren.Networking;
 using Privaren.Analysis;
 using System.Collections.Generic;
-using Song = TWbWBff;
 using LoadedSongData = IfVURaB;
 using SongSessionData = IFYHZRe;
 using ExerciseFileData = AXaBIBf;

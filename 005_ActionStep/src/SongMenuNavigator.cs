@@ -27,7 +27,7 @@ public static class SongMenuNavigator
 		}
 	}
 
-	public static void ShowSongOverview(TWbWBff song, string source, bool openedFromPublicProfile = false)
+	public static void ShowSongOverview(Song song, string source, bool openedFromPublicProfile = false)
 	{
 		if (ShouldUseNewScreen)
 		{
@@ -41,7 +41,7 @@ public static class SongMenuNavigator
 		}
 	}
 
-	public static void TryShowSongOverview(TWbWBff song, string source, string unlockButtonText, fWQaNPB lockedSongHandler, bool openedFromPublicProfile = false)
+	public static void TryShowSongOverview(Song song, string source, string unlockButtonText, fWQaNPB lockedSongHandler, bool openedFromPublicProfile = false)
 	{
 		bool flag = SongDataManager.IsUserAllowedToPlaySong(song);
 		if (flag)
@@ -68,7 +68,7 @@ public static class SongMenuNavigator
 		}
 	}
 
-	public static void ShowSongEnd(TWbWBff song, ExerciseData exercise, XAVcfFB playResult)
+	public static void ShowSongEnd(Song song, ExerciseData exercise, XAVcfFB playResult)
 	{
 		// Guided-lesson plays in unit mode get no end screen here.
 		if (playResult.WasStartedFromGuidedLesson && (bool)LCTRNGA.SOGMWUA.GuidedLessonUnitMode)

@@ -504,7 +504,7 @@ public class SongOverviewAndEndMenuPage : AnimatedMenuPage<SongOverviewAndEndMen
     UniRx.IObservable<SongAndScore> InitializeOverview() {
         return Observable.Defer(() => {
             if (songOverviewInstance == null) {
-                songOverviewInstance = PrefabInstantiator.InstantiateAndPrepare<SongOverviewBase>(Content, overviewPrefab);
+                songOverviewInstance = InstantiateExtensions.InstantiateAndPrepare<SongOverviewBase>(Content, overviewPrefab);
             }
 
             var type = Mode == PageMode.Overview ? SongOverviewBase.UniqueScreenId.TaskGeneratedOverviewScreen : SongOverviewBase.UniqueScreenId.TaskGeneratedOutcomeScreen;
@@ -620,7 +620,7 @@ public class SongOverviewAndEndMenuPage : AnimatedMenuPage<SongOverviewAndEndMen
                 // The dial appears 0.3 s after the record animations, e.g. 2.8 s with 3 records.
                 stateDisposables.Add(Observable.Timer(AnimationWaitTime + TimeSpan.FromSeconds(0.3f)).Subscribe(_ => {
                     if (activityGoalDialInstance == null) {
-                        activityGoalDialInstance = PrefabInstantiator.InstantiateAndPrepare<ProfileActivityGoalDial>(activityGoalDialWrapper, activityGoalDialPrefab);
+                        activityGoalDialInstance = InstantiateExtensions.InstantiateAndPrepare<ProfileActivityGoalDial>(activityGoalDialWrapper, activityGoalDialPrefab);
                     }
 
                     activityGoalDialInstance.Initialize(progress, OnDailyGoalDialClicked);
@@ -689,7 +689,7 @@ public class SongOverviewAndEndMenuPage : AnimatedMenuPage<SongOverviewAndEndMen
 
     void InitializeScoreWidget( int highscore ) {
         if (scoreWidgetInstance == null) {
-            scoreWidgetInstance = PrefabInstantiator.InstantiateAndPrepare<ScoreWidget>(widgetsLayout, scoreWidgetPrefab);
+            scoreWidgetInstance = InstantiateExtensions.InstantiateAndPrepare<ScoreWidget>(widgetsLayout, scoreWidgetPrefab);
         }
 
         scoreWidgetInstance.Initialize(Score, highscore, AnimationWaitTime);
@@ -697,7 +697,7 @@ public class SongOverviewAndEndMenuPage : AnimatedMenuPage<SongOverviewAndEndMen
 
     void InitializeLeaderboardWidget( List<string> userIds ) {
         if (leaderboardWidgetInstance == null) {
-            leaderboardWidgetInstance = PrefabInstantiator.InstantiateAndPrepare<LeaderboardWidget>(widgetsLayout, leaderboardWidgetPrefab);
+            leaderboardWidgetInstance = InstantiateExtensions.InstantiateAndPrepare<LeaderboardWidget>(widgetsLayout, leaderboardWidgetPrefab);
             // Keeps the leaderboard ahead of the score widget in the layout.
             leaderboardWidgetInstance.transform.SetAsFirstSibling();
         }

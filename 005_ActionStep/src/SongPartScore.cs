@@ -10,7 +10,7 @@ public class SongPartScore : PartScoreBase {
 	private TimingHistogram timingRecord = null;
 	private const float PartiallyCorrectEventWeight = 0.5f;
 
-	public SongPartScore(SongItem song, int songPartIndex, int score, int eventsInPart, DateTime playedAt, bool finished, int[]timing, int? fullyCorrectEvents = null)
+	public SongPartScore(Song song, int songPartIndex, int score, int eventsInPart, DateTime playedAt, bool finished, int[]timing, int? fullyCorrectEvents = null)
 		: this(song.SongId, songPartIndex, score, eventsInPart, (int)playedAt.Subtract(new DateTime(1970, 1, 1)).TotalSeconds, finished, timing, fullyCorrectEvents)
 	{
 		PartCount = song.AuxData.PartCount;

@@ -17,7 +17,7 @@ public class SongPath : DeepLinkPath
 
     public string SongIdOrFilter { get; private set; }
 
-    public TWbWBff Song { get; private set; }
+    public Song Song { get; private set; }
 
     public override void Follow(string origin)
     {
@@ -41,7 +41,7 @@ public class SongPath : DeepLinkPath
         }
     }
 
-    protected override void OnGetSongFinished(TWbWBff song)
+    protected override void OnGetSongFinished(Song song)
     {
         TryPlaySong(song, entrancePoint);
 

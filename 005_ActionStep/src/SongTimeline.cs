@@ -58,13 +58,13 @@ public class SongTimeline : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
         // but only if playback is not started. Otherwise a started track drives the slider.
         if (seekingEnabled && timeSliderPressed)
         {
-            if (exerciseAudioTrack.PlaybackState != PlaybackState.Started)
+            if (exerciseAudioTrack.PlaybackState != PlaybackState.Playing)
                 SetSongPositionBySlider();
         }
         else
         {
             // A paused or stopped track leaves the slider at the value last set.
-            if (exerciseAudioTrack.PlaybackState == PlaybackState.Started)
+            if (exerciseAudioTrack.PlaybackState == PlaybackState.Playing)
                 slider.value = TimeToSliderValue(exerciseAudioTrack.CurrentPlaybackPosition);
         }
     }

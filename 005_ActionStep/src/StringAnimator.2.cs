@@ -46,7 +46,7 @@ public class StringAnimator : MonoBehaviour, IEventSystemHandler, IPointerEnterH
 	{
 		animating = false;
 		stringImage.color = initialColor;
-		stringImage.rectTransform.SetLocalYPosition(initialYPos);
+		stringImage.rectTransform.SetLocalPositionY(initialYPos);
 	}
 
 	public void Initialize(StringController stringController)
@@ -74,14 +74,14 @@ public class StringAnimator : MonoBehaviour, IEventSystemHandler, IPointerEnterH
 	public void StopAnimations()
 	{
 		animating = false;
-		stringImage.rectTransform.SetLocalYPosition(0f);
+		stringImage.rectTransform.SetLocalPositionY(0f);
 
 		if (playRoutine != null)
 		{
 			StopCoroutine(playRoutine);
 		}
 
-		stringImage.rectTransform.SetLocalYPosition(initialYPos);
+		stringImage.rectTransform.SetLocalPositionY(initialYPos);
 	}
 	#endregion
 
@@ -136,13 +136,13 @@ public class StringAnimator : MonoBehaviour, IEventSystemHandler, IPointerEnterH
 			// about 0.046 of its start.
 			divisor = divisor * 0.95f;
 			
-			stringImage.rectTransform.SetLocalYPosition(startingPosition + position);
+			stringImage.rectTransform.SetLocalPositionY(startingPosition + position);
 			
 			t += Time.deltaTime;
 			yield return null;
 		}
 
-		stringImage.rectTransform.SetLocalYPosition(startingPosition);
+		stringImage.rectTransform.SetLocalPositionY(startingPosition);
 		animating = false;
 	}
 

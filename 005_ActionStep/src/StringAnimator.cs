@@ -35,7 +35,7 @@ public class StringAnimator : MonoBehaviour, IPointerEnterHandler, IPointerExitH
     {
         animating = false;
         stringImage.color = initialColor;
-        stringImage.rectTransform.SetLocalYPosition(initialYPos);
+        stringImage.rectTransform.SetLocalPositionY(initialYPos);
     }
 
     public void Initialize(StringController stringController)
@@ -52,14 +52,14 @@ public class StringAnimator : MonoBehaviour, IPointerEnterHandler, IPointerExitH
     public void StopAnimations()
     {
         animating = false;
-        stringImage.rectTransform.SetLocalYPosition(0.0f);
+        stringImage.rectTransform.SetLocalPositionY(0.0f);
 
         if (playRoutine != null)
         {
             StopCoroutine(playRoutine);
         }
 
-        stringImage.rectTransform.SetLocalYPosition(initialYPos);
+        stringImage.rectTransform.SetLocalPositionY(initialYPos);
     }
 
     private void PlayString()
@@ -112,14 +112,14 @@ public class StringAnimator : MonoBehaviour, IPointerEnterHandler, IPointerExitH
             // is about 0.05 of the start.
             frequencyCoefficient = frequencyCoefficient * 0.95f;
 
-            stringImage.rectTransform.SetLocalYPosition(initialPos + yPos);
+            stringImage.rectTransform.SetLocalPositionY(initialPos + yPos);
 
             timer = timer + Time.deltaTime;
             yield return null;
         }
 
         // Return exactly to rest, whatever the last frame's offset was.
-        stringImage.rectTransform.SetLocalYPosition(initialPos);
+        stringImage.rectTransform.SetLocalPositionY(initialPos);
         animating = false;
     }
 

@@ -22,7 +22,7 @@ public class StudentInstrumentSelector : MonoBehaviour
 
         foreach (var instrument in instance.Instruments)
         {
-            var button = PrefabUtils.InstantiateAndPrepare<StudentInstrumentButton>(gameObject, InstrumentButtonPrefab);
+            var button = InstantiateExtensions.InstantiateAndPrepare<StudentInstrumentButton>(gameObject, InstrumentButtonPrefab);
             button.Instrument = instrument;
             button.Callback = SelectInstrument;
             button.Selected = button.Instrument == instance.CurrentInstrument;

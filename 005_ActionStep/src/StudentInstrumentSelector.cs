@@ -27,7 +27,7 @@ public class StudentInstrumentSelector : MonoBehaviour
 
         foreach (Instrument instrument in profile.Instruments)
         {
-            StudentInstrumentButton button = PrefabFactory.InstantiateAndPrepare<StudentInstrumentButton>(
+            StudentInstrumentButton button = InstantiateExtensions.InstantiateAndPrepare<StudentInstrumentButton>(
                 this.gameObject, 
                 this.InstrumentButtonPrefab,
                 false,

@@ -98,7 +98,7 @@ public class StudentInviteForm : SimpleMenuPage<StudentInviteForm>
             // instruments the student does not already have.
             if ((this.profile != null && !this.profile.Instruments.Contains(instrument)) || this.profile == null)
             {
-                StudentInviteFormInstrument button = PrefabFactory.InstantiateAndPrepare<StudentInviteFormInstrument>(
+                StudentInviteFormInstrument button = InstantiateExtensions.InstantiateAndPrepare<StudentInviteFormInstrument>(
                     this.InstrumentSelector, 
                     this.InstrumentModel,
                     false,

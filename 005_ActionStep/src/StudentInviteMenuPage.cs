@@ -61,7 +61,7 @@ public class StudentInviteMenuPage : SimpleMenuPage<StudentInviteMenuPage>
 
         foreach (string username in usernames)
         {
-            StudentSearchListItem item = PrefabFactory.InstantiateAndPrepare<StudentSearchListItem>(this.ListObject, this.ItemPrefab, false, null);
+            StudentSearchListItem item = InstantiateExtensions.InstantiateAndPrepare<StudentSearchListItem>(this.ListObject, this.ItemPrefab, false, null);
             item.Initialize(username);
         }
     }

@@ -65,7 +65,7 @@ public class StudentListItem : MonoBehaviour {
 
         foreach (Instrument instrument in this.Profile.Instruments)
         {
-            Image icon = PrefabFactory.InstantiateAndPrepare<Image>(this.InstrumentsGroup, this.InstrumentIconPrefab, false, null);
+            Image icon = InstantiateExtensions.InstantiateAndPrepare<Image>(this.InstrumentsGroup, this.InstrumentIconPrefab, false, null);
             icon.sprite = SingletonBehaviour<InstrumentIconMap>.Instance.GetIcon(instrument);
         }
     }

@@ -33,7 +33,7 @@ public class StudentMissionMenuPage : SimpleMenuPage<StudentMissionMenuPage>
         this.Checkmark.color = mission.Completion >= 1f ? Colors.Green : Colors.Grey5;
         foreach (var task in mission.Tasks)
         {
-            StudentTaskRow row = PrefabFactory.InstantiateAndPrepare<StudentTaskRow>(
+            StudentTaskRow row = InstantiateExtensions.InstantiateAndPrepare<StudentTaskRow>(
                 this.ContentLayoutGroup, 
                 this.TaskPrefab,
                 false,

@@ -144,7 +144,7 @@ public class StudentSyllabusMenuPage : SimpleMenuPage<StudentSyllabusMenuPage>
 
         foreach (var assignment in this.Profile.Assignments)
         {
-            AssignmentItem item = PrefabFactory.InstantiateAndPrepare<AssignmentItem>(
+            AssignmentItem item = InstantiateExtensions.InstantiateAndPrepare<AssignmentItem>(
                 this.AssignmentsContent, 
                 this.AssignmentItemPrefab,
                 false,

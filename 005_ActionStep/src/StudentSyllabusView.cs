@@ -87,7 +87,7 @@ public class StudentSyllabusView : MonoBehaviour
 
             foreach (var mission in missionRow)
             {
-                StudentMissionView view = PrefabFactory.InstantiateAndPrepare<StudentMissionView>(
+                StudentMissionView view = InstantiateExtensions.InstantiateAndPrepare<StudentMissionView>(
                     go, 
                     this.MissionPrefab,
                     false,
@@ -103,7 +103,7 @@ public class StudentSyllabusView : MonoBehaviour
 
     private void Connect(GameObject left, GameObject right)
     {
-        ConnectorLine line = PrefabFactory.InstantiateAndPrepare<ConnectorLine>(this.ConnectorRoot, this.LinePrefab, false, null);
+        ConnectorLine line = InstantiateExtensions.InstantiateAndPrepare<ConnectorLine>(this.ConnectorRoot, this.LinePrefab, false, null);
         line.Connect(left, right);
         this.lines.Add(line);
     }

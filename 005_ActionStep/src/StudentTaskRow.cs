@@ -29,7 +29,7 @@ public class StudentTaskRow : MonoBehaviour
             int i = 1;
             foreach(var part in task.Parts) 
             {
-                StudentPartItem partItem = PrefabFactory.InstantiateAndPrepare<StudentPartItem>(
+                StudentPartItem partItem = InstantiateExtensions.InstantiateAndPrepare<StudentPartItem>(
                     this.PartsLayoutGroup, 
                     this.PartItemPrefab,
                     false,

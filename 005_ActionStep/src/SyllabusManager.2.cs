@@ -175,18 +175,18 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
         this.currentlyLoadedSyllabus = null;
         this.loading = true;
         this.manuallyLoadedSyllabus = true;
-        FcMAUWB request = new FcMAUWB("/syllabus/{instrument}", HTTPMethods.Post, null, true);
-        request.fDVGBNA("instrument", InstrumentEx.ApiString(this.profileManager.CurrentInstrument));
+        ApiRequest request = new ApiRequest("/syllabus/{instrument}", HTTPMethods.Post, null, true);
+        request.AddUrlSegment("instrument", InstrumentEx.ApiString(this.profileManager.CurrentInstrument));
         if (version != SyllabusManager.MainSyllabusVersion)
         {
-            request.VTWTFDB("version", version);
+            request.AddParameter("version", version);
         }
         // State is cleared and the version recorded before the request, so SyllabusVersion already
         // shows the requested version while loading.
         this.ResetLoadedData();
         this.SyllabusVersion = version;
         this.currentlyLoadedSyllabus = version;
-        request.Execute(new Action<ESeTfQB>(this.OnGetSyllabusFinished));
+        request.Execute(new Action<ApiResponse>(this.OnGetSyllabusFinished));
     }
 
 
@@ -195,12 +195,12 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
         this.loading = true;
         this.manuallyLoadedSyllabus = false;
         this.ResetLoadedData();
-        FcMAUWB request = new FcMAUWB("/syllabus/{instrument}", HTTPMethods.Post, null, true);
-        request.fDVGBNA("instrument", InstrumentEx.ApiString(this.profileManager.CurrentInstrument));
+        ApiRequest request = new ApiRequest("/syllabus/{instrument}", HTTPMethods.Post, null, true);
+        request.AddUrlSegment("instrument", InstrumentEx.ApiString(this.profileManager.CurrentInstrument));
         // The version is always sent, without default_to_main, so the server gets no fallback
         // instruction.
-        request.VTWTFDB("version", version);
-        request.Execute(new Action<ESeTfQB>(this.OnGetSyllabusFinished));
+        request.AddParameter("version", version);
+        request.Execute(new Action<ApiResponse>(this.OnGetSyllabusFinished));
     }
 
     public void ReloadCurrentVersion()
@@ -218,16 +218,16 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
     {
         this.loading = true;
         this.manuallyLoadedSyllabus = false;
-        FcMAUWB request = new FcMAUWB("/syllabus/{instrument}", HTTPMethods.Post, null, true);
-        request.fDVGBNA("instrument", InstrumentEx.ApiString(this.profileManager.CurrentInstrument));
+        ApiRequest request = new ApiRequest("/syllabus/{instrument}", HTTPMethods.Post, null, true);
+        request.AddUrlSegment("instrument", InstrumentEx.ApiString(this.profileManager.CurrentInstrument));
         if (this.defaultSyllabusVersion != SyllabusManager.MainSyllabusVersion)
         {
-            request.VTWTFDB("version", this.defaultSyllabusVersion);
+            request.AddParameter("version", this.defaultSyllabusVersion);
             // Asks the server to fall back to main when the requested default version is
             // unavailable.
-            request.VTWTFDB("default_to_main", true);
+            request.AddParameter("default_to_main", true);
         }
-        request.Execute(new Action<ESeTfQB>(this.OnGetSyllabusFinished));
+        request.Execute(new Action<ApiResponse>(this.OnGetSyllabusFinished));
     }
 
     private void ResetLoadedData()
@@ -236,12 +236,12 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
         LaVJbff.VPWfcJf();
     }
 
-    private void OnGetSyllabusFinished(ESeTfQB response)
+    private void OnGetSyllabusFinished(ApiResponse response)
     {
         // Listeners get false on a failed request, and Syllabus keeps its previous value.
         if (!response.IsSuccess)
         {
-            response.OWNQaRA("Syllabus load failed");
+            response.LogIfNoOcurred("Syllabus load failed");
             if (SyllabusManager.OnSyllabusLoadFinished != null)
             {
                 SyllabusManager.OnSyllabusLoadFinished(false);
@@ -249,7 +249,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
         }
         else
         {
-            this.LoadSyllabus(response.bZLdNfB());
+            this.LoadSyllabus(response.DataAsDictionary());
         }
     }
 

@@ -65,19 +65,19 @@ public class TeacherManager : cRCGEfA, IDisposable
 
 	public void AcceptInvitation(string invitationId)
 	{
-		FcMAUWB request = new FcMAUWB("/invite/" + invitationId, HTTPMethods.Get);
+		ApiRequest request = new ApiRequest("/invite/" + invitationId, HTTPMethods.Get);
 		request.Execute(OnInvitationAccepted);
 	}
 
 	public void RefuseInvitation(string invitationId)
 	{
-		FcMAUWB request = new FcMAUWB("/invite/" + invitationId, HTTPMethods.Delete);
+		ApiRequest request = new ApiRequest("/invite/" + invitationId, HTTPMethods.Delete);
 		request.Execute(OnInvitationRefused);
 	}
 
 	public void RevokeTeacher(TeacherInfo teacher)
 	{
-		FcMAUWB request = new FcMAUWB("/teacher/" + teacher.TeacherId, HTTPMethods.Delete);
+		ApiRequest request = new ApiRequest("/teacher/" + teacher.TeacherId, HTTPMethods.Delete);
 		request.Execute(OnTeacherRevoked);
 	}
 
@@ -115,11 +115,11 @@ public class TeacherManager : cRCGEfA, IDisposable
 
 	private void FetchTeachers()
 	{
-		FcMAUWB request = new FcMAUWB("/teachers", HTTPMethods.Get, null, false);
+		ApiRequest request = new ApiRequest("/teachers", HTTPMethods.Get, null, false);
 		request.Execute<TeachersResponse>(OnTeachersFetched);
 	}
 
-	private void OnTeachersFetched(bQZfdef<TeachersResponse> response)
+	private void OnTeachersFetched(ApiResponse<TeachersResponse> response)
 	{
 		if (response.IsSuccess)
 		{
@@ -147,7 +147,7 @@ public class TeacherManager : cRCGEfA, IDisposable
 		FetchTeachers();
 	}
 
-	private void OnInvitationAccepted(ESeTfQB response)
+	private void OnInvitationAccepted(ApiResponse response)
 	{
 		if (response.IsSuccess)
 		{
@@ -161,7 +161,7 @@ public class TeacherManager : cRCGEfA, IDisposable
 		}
 	}
 
-	private void OnInvitationRefused(ESeTfQB response)
+	private void OnInvitationRefused(ApiResponse response)
 	{
 		if (response.IsSuccess)
 		{
@@ -174,7 +174,7 @@ public class TeacherManager : cRCGEfA, IDisposable
 		}
 	}
 
-	private void OnTeacherRevoked(ESeTfQB response)
+	private void OnTeacherRevoked(ApiResponse response)
 	{
 		if (response.IsSuccess)
 		{

@@ -42,7 +42,7 @@ public class TeachersList : MonoBehaviour
 		{
 			foreach (Teacher teacher in TeachersManager.Instance.Teachers)
 			{
-				TeacherRow teacherRow = GameObjectUtility.InstantiateAndPrepare(ExpandedContent, TeacherRowPrefab);
+				TeacherRow teacherRow = InstantiateExtensions.InstantiateAndPrepare(ExpandedContent, TeacherRowPrefab);
 				teacherRow.Init(teacher);
 			}
 		}

@@ -46,19 +46,19 @@ public class TeachersManager : cRCGEfA, IDisposable
 
     public void AcceptInvitation(string invitationId)
     {
-        FcMAUWB request = new FcMAUWB("/invite/" + invitationId, BestHTTP.HTTPMethods.Get, null, true);
+        ApiRequest request = new ApiRequest("/invite/" + invitationId, BestHTTP.HTTPMethods.Get, null, true);
         request.Execute(OnInvitationAccepted);
     }
 
     public void RefuseInvitation(string invitationId)
     {
-        FcMAUWB request = new FcMAUWB("/invite/" + invitationId, BestHTTP.HTTPMethods.Delete, null, true);
+        ApiRequest request = new ApiRequest("/invite/" + invitationId, BestHTTP.HTTPMethods.Delete, null, true);
         request.Execute(OnInvitationRefused);
     }
 
     public void RevokeTeacher(YNECHIe teacher)
     {
-        FcMAUWB request = new FcMAUWB("/teacher/" + teacher.TeacherId, BestHTTP.HTTPMethods.Delete, null, true);
+        ApiRequest request = new ApiRequest("/teacher/" + teacher.TeacherId, BestHTTP.HTTPMethods.Delete, null, true);
         request.Execute(OnTeacherRevoked);
     }
 
@@ -94,7 +94,7 @@ public class TeachersManager : cRCGEfA, IDisposable
 
     private void FetchTeachers()
     {
-        FcMAUWB request = new FcMAUWB("/teachers", BestHTTP.HTTPMethods.Get, null, false);
+        ApiRequest request = new ApiRequest("/teachers", BestHTTP.HTTPMethods.Get, null, false);
         request.Execute<TeachersResponse>(OnTeachersFetched);
     }
 
@@ -103,7 +103,7 @@ public class TeachersManager : cRCGEfA, IDisposable
         public List<YNECHIe> Teachers { get; set; }
     }
 
-    private void OnTeachersFetched(bQZfdef<TeachersResponse> response)
+    private void OnTeachersFetched(ApiResponse<TeachersResponse> response)
     {
         if (!response.IsSuccess)
         {
@@ -137,7 +137,7 @@ public class TeachersManager : cRCGEfA, IDisposable
         FetchTeachers();
     }
 
-    private void OnInvitationAccepted(ESeTfQB response)
+    private void OnInvitationAccepted(ApiResponse response)
     {
         if (!response.IsSuccess)
         {
@@ -151,7 +151,7 @@ public class TeachersManager : cRCGEfA, IDisposable
         QKaYDJe.YIEQWKe(PKICHAA.EduNotifications, JcZQHMf.TeacherInvite, false).Subscribe(IgnoreNotificationResult);
     }
 
-    private void OnInvitationRefused(ESeTfQB response)
+    private void OnInvitationRefused(ApiResponse response)
     {
         if (!response.IsSuccess)
         {
@@ -163,7 +163,7 @@ public class TeachersManager : cRCGEfA, IDisposable
         ReloadTeachers();
     }
 
-    private void OnTeacherRevoked(ESeTfQB response)
+    private void OnTeacherRevoked(ApiResponse response)
     {
         if (!response.IsSuccess)
         {

@@ -108,15 +108,15 @@ public class TimeSignaturePopup : PositionedPopup
         // end, while denominator buttons forward drag only.
         foreach (TimeSignatureButton nominatorButton in nominatorButtons)
         {
-            nominatorButton.gameObject.AddTriggerListener(EventTriggerType.PointerClick, HandleNominatorClick);
-            nominatorButton.gameObject.AddTriggerListener(EventTriggerType.BeginDrag, HandleButtonBeginDrag);
-            nominatorButton.gameObject.AddTriggerListener(EventTriggerType.Drag, HandleButtonDrag);
-            nominatorButton.gameObject.AddTriggerListener(EventTriggerType.EndDrag, HandleButtonEndDrag);
+            nominatorButton.gameObject.AddEventTrigger(EventTriggerType.PointerClick, HandleNominatorClick);
+            nominatorButton.gameObject.AddEventTrigger(EventTriggerType.BeginDrag, HandleButtonBeginDrag);
+            nominatorButton.gameObject.AddEventTrigger(EventTriggerType.Drag, HandleButtonDrag);
+            nominatorButton.gameObject.AddEventTrigger(EventTriggerType.EndDrag, HandleButtonEndDrag);
         }
         foreach (TimeSignatureButton denominatorButton in denominatorButtons)
         {
-            denominatorButton.gameObject.AddTriggerListener(EventTriggerType.PointerClick, HandleDenominatorClick);
-            denominatorButton.gameObject.AddTriggerListener(EventTriggerType.Drag, HandleButtonDrag);
+            denominatorButton.gameObject.AddEventTrigger(EventTriggerType.PointerClick, HandleDenominatorClick);
+            denominatorButton.gameObject.AddEventTrigger(EventTriggerType.Drag, HandleButtonDrag);
         }
     }
 

@@ -46,21 +46,21 @@ public abstract class TreeLayoutGroup<T> : MonoBehaviour where T : TreeNode<T>
             int depth = current.Node.GetDepth();
 
             if (current.Parent == null) {
-                HorizontalLayoutGroup nHorizontalGroup = ViewUtility.InstantiateAndPrepare(LayoutRoot, HorizontalLayoutPrefab);
+                HorizontalLayoutGroup nHorizontalGroup = InstantiateExtensions.InstantiateAndPrepare(LayoutRoot, HorizontalLayoutPrefab);
                 DepthGoups.Add(depth, nHorizontalGroup);
-                current.Layout = ViewUtility.InstantiateAndPrepare(nHorizontalGroup, VerticalLayoutPrefab);
+                current.Layout = InstantiateExtensions.InstantiateAndPrepare(nHorizontalGroup, VerticalLayoutPrefab);
             } else if (depth != current.Parent.Node.GetDepth()) {   // if it is a new depth
                 HorizontalLayoutGroup nextHorizontalGroup;
 
                 if (!DepthGoups.TryGetValue(depth, out nextHorizontalGroup)) {
                     // if layout doesn't exist yet
-                    nextHorizontalGroup = ViewUtility.InstantiateAndPrepare(
+                    nextHorizontalGroup = InstantiateExtensions.InstantiateAndPrepare(
                         current.Parent.Layout.transform.parent.parent, HorizontalLayoutPrefab);
                     DepthGoups.Add(depth, nextHorizontalGroup);
                 }
 
                 // add new vertical layout group as child to horizontal layout group of the next depth
-                current.Layout = ViewUtility.InstantiateAndPrepare(nextHorizontalGroup, VerticalLayoutPrefab);
+                current.Layout = InstantiateExtensions.InstantiateAndPrepare(nextHorizontalGroup, VerticalLayoutPrefab);
             } else {
                 // Same depth as the parent, so the view stacks in the parent's column.
                 current.Layout = current.Parent.Layout;

@@ -29,8 +29,8 @@ public class ValidateDSPFiles
             LanleTor.VfNRIWf.ebCUGLA().GetWelEvaluator().SetEvaluatedInstrument(instrument, null, false);
             return;
         }
-        FcMAUWB request = new FcMAUWB(DSPDataFolder + PianoWeightsFile, HTTPMethods.Get, VWbSRGA.CloudFrontBaseUrl, true);
-        request.Execute(delegate (ESeTfQB response)
+        ApiRequest request = new ApiRequest(DSPDataFolder + PianoWeightsFile, HTTPMethods.Get, VWbSRGA.CloudFrontBaseUrl, true);
+        request.Execute(delegate (ApiResponse response)
         {
             // The evaluator is fetched again when the download ends; if none exists, the result is
             // dropped.

@@ -152,7 +152,7 @@ public class VideoEditorOptionsEventMenuPage : AnimatedMenuPage<VideoEditorOptio
 
     private void InstantiateButton(ButtonData buttonData, bool add = true)
     {
-        var buttonObject = PrefabInstantiator.InstantiateAndPrepare<Button>(
+        var buttonObject = InstantiateExtensions.InstantiateAndPrepare<Button>(
             buttonsPanel, buttonData.Filled ? optionFilledButtonPrefab : optionOutlineButtonPrefab);
         buttonObject.GetComponentInChildren<Text>().text = buttonData.Name;
 

@@ -277,7 +277,7 @@ public class VoiceBlocks : MGPMBlocks, Privaren.Utilities.TimedRangeCursor<Exerc
 		fromPool.NoteFillingEnabled = NoteFillingEnabled;
 		Transform transform = fromPool.transform;
 		transform.parent = BlocksParent;
-		transform.SetLocalYPosition(0f);
+		transform.SetLocalPositionY(0f);
 		transform.SetLocalZPosition(0f);
 		int midiNoteBase = voiceNoteHelper.GetMidiNoteBase(exerciseEvent);
 		float noteVerticalPosition = voiceCameraController.GetNoteVerticalPosition(midiNoteBase);

@@ -136,7 +136,7 @@ public class VoiceBlocks : MGPMBlocks
 		{
 			return;
 		}
-		VideoPlayer videoPlayer = PrefabInstantiator.InstantiateAndPrepare<VideoPlayer>(voiceCameraController.Camera, videoPlayerPrefab);
+		VideoPlayer videoPlayer = InstantiateExtensions.InstantiateAndPrepare<VideoPlayer>(voiceCameraController.Camera, videoPlayerPrefab);
 		// As a child of the camera, the video sits 50 units ahead of it. This scale holds until
 		// the first status arrives.
 		videoPlayer.transform.localPosition = new Vector3(0f, 0f, 50f);

@@ -58,7 +58,7 @@ public class VoiceNoteOnset : MonoBehaviour
                         case OnsetNotationType.Glottal:
                                 AssignOnset(glottal);
                                 break;
-                        case OnsetNotationType.Aspirate:
+                        case OnsetNotationType.Asperate:
                                 AssignOnset(asperate);
                                 break;
                         case OnsetNotationType.Smooth:

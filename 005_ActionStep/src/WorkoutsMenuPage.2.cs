@@ -18,7 +18,7 @@ public class WorkoutsMenuPage : TopMenuPage<WorkoutsMenuPage>
         // The collections list is instantiated once and reused on every later opening.
         if (collectionsListInstance == null)
         {
-            collectionsListInstance = PrefabUtils.InstantiateAndPrepare(ScrollContent, CollectionsListPrefab);
+            collectionsListInstance = InstantiateExtensions.InstantiateAndPrepare(ScrollContent, CollectionsListPrefab);
         }
 
         // The loading indicator stays on until the load callback runs; the no-content view appears

@@ -18,7 +18,7 @@ public class WorkoutsMenuPage : TopMenuPage<WorkoutsMenuPage>
         if (collectionsListInstance == null)
         {
             // The list is created once and reused on later opens.
-            collectionsListInstance = PrefabInstantiator.InstantiateAndPrepare(ScrollContent, CollectionsListPrefab);
+            collectionsListInstance = InstantiateExtensions.InstantiateAndPrepare(ScrollContent, CollectionsListPrefab);
         }
 
         // Get collections list

@@ -16,7 +16,7 @@ public class XmlExerciseData : ExerciseData
     /// </summary>
     public readonly Score MusicXmlScore;
 
-    public XmlExerciseData(TWbWBff exercise, Score score, string fileName = null) : base(exercise) {
+    public XmlExerciseData(Song exercise, Score score, string fileName = null) : base(exercise) {
         MusicXmlScore = score;
         this.fileName = fileName;
         InitializeTimeSections(exercise);

@@ -21,7 +21,7 @@ public class YUIBubbleBoxView : YUIFloatingBoxView
     private Image[] arrowImages;
 
     // needs to be instantiated for layout to work
-    private static readonly HaIEQGB<YUIBubbleBoxView> prototype = new HaIEQGB<YUIBubbleBoxView>("YUIBubbleBox");
+    private static readonly GameObjectPrototype<YUIBubbleBoxView> prototype = new GameObjectPrototype<YUIBubbleBoxView>("YUIBubbleBox");
 
     /// <inheritdoc />
     protected override float ArrowPaddingScaled => 27f * Canvas.scaleFactor;
@@ -45,9 +45,9 @@ public class YUIBubbleBoxView : YUIFloatingBoxView
     /// </summary>
     /// <param name="anchor">Container with the target to anchor the bubble box to as well as parameters to aid in the position, offset, size, and arrow size.</param>
     /// <returns>The newly created bubble box instance.</returns>
-    public static YUIBubbleBoxView Create(MeacCOe anchor)
+    public static YUIBubbleBoxView Create(YUIFloatingBoxAnchor anchor)
     {
-        return Create<YUIBubbleBoxView>(prototype, anchor, FIFYPSf.None);
+        return Create<YUIBubbleBoxView>(prototype, anchor, YUIFloatingBoxOptions.None);
     }
 
     /// <inheritdoc />

@@ -31,19 +31,19 @@ public class YUIContextualMenu<TKey> : BXDCDRf<YUIContextualMenuView>
 
     private Dictionary<TKey, ContextualAction<TKey>> actionIndex;
 
-    public YUIContextualMenu(List<ContextualAction<TKey>> actions, MeacCOe anchor) : this(anchor)
+    public YUIContextualMenu(List<ContextualAction<TKey>> actions, YUIFloatingBoxAnchor anchor) : this(anchor)
     {
         this.actions = actions;
     }
 
-    public YUIContextualMenu(Func<List<ContextualAction<TKey>>> actionFactory, MeacCOe anchor) : this(anchor)
+    public YUIContextualMenu(Func<List<ContextualAction<TKey>>> actionFactory, YUIFloatingBoxAnchor anchor) : this(anchor)
     {
         // A null factory is replaced by one returning null, so Actions stays null rather than
         // throwing.
         this.actionFactory = actionFactory ?? (() => null);
     }
 
-    public YUIContextualMenu(MeacCOe anchor) : base(anchor)
+    public YUIContextualMenu(YUIFloatingBoxAnchor anchor) : base(anchor)
     {
         // Completion unlocks the action; a key missing from the index throws here.
         Disposables.Add(keyCompletionSubject.Subscribe(key => ActionIndex[key].OnCompleted()));

@@ -9,7 +9,7 @@ using UniRx;
 public sealed class YUIContextualMenuView : YUIBubbleBoxView
 {
     // needs to be instantiated for layout to work
-    private static readonly HaIEQGB<YUIContextualMenuView> prototype = new HaIEQGB<YUIContextualMenuView>("YUIContextualMenu");
+    private static readonly GameObjectPrototype<YUIContextualMenuView> prototype = new GameObjectPrototype<YUIContextualMenuView>("YUIContextualMenu");
 
     /// <summary>
     /// An individual action in the contextual menu.
@@ -33,7 +33,7 @@ public sealed class YUIContextualMenuView : YUIBubbleBoxView
     /// <param name="actions">The actions the menu holds.</param>
     /// <param name="anchor">Container with the target to anchor the YUIContextualMenuView to
     /// as well as parameters that aid in positioning.</param>
-    public static YUIContextualMenuView Create<TKey>(List<ContextualAction<TKey>> actions, MeacCOe anchor, IObserver<TKey> selectionObserver)
+    public static YUIContextualMenuView Create<TKey>(List<ContextualAction<TKey>> actions, YUIFloatingBoxAnchor anchor, IObserver<TKey> selectionObserver)
     {
         var contextualMenuView = Instantiate(prototype, anchor);
         contextualMenuView.Setup(actions, selectionObserver);

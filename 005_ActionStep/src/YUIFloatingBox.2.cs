@@ -12,9 +12,9 @@ public class YUIFloatingBox : FloatingBox<YUIFloatingBoxView>
     /// <summary>
     /// Needs to be instantiated for animations to work.
     /// </summary>
-    private static readonly HaIEQGB<YUIFloatingBoxView> prototype = new HaIEQGB<YUIFloatingBoxView>("YUIFloatingBox");
+    private static readonly GameObjectPrototype<YUIFloatingBoxView> prototype = new GameObjectPrototype<YUIFloatingBoxView>("YUIFloatingBox");
 
-    protected YUIFloatingBox(MeacCOe anchor) : base(anchor)
+    protected YUIFloatingBox(YUIFloatingBoxAnchor anchor) : base(anchor)
     {
         
     }

@@ -17,7 +17,7 @@ public class YUIFloatingBoxView : YUIAbstractFloatingBox
     protected RectTransform contentTransform;
 
     // needs to be instantiated for layout to work
-    private static readonly HaIEQGB<YUIFloatingBoxView> prototype = new HaIEQGB<YUIFloatingBoxView>("YUIFloatingBox");
+    private static readonly GameObjectPrototype<YUIFloatingBoxView> prototype = new GameObjectPrototype<YUIFloatingBoxView>("YUIFloatingBox");
 
     protected virtual Color Color
     {
@@ -36,9 +36,9 @@ public class YUIFloatingBoxView : YUIAbstractFloatingBox
     /// </summary>
     /// <param name="anchor">Container with the target to anchor the floating box to as well as parameters to aid in the position, offset, size, and arrow size.</param>
     /// <returns>The newly created floating box instance.</returns>
-    public static YUIFloatingBoxView Create(MeacCOe anchor)
+    public static YUIFloatingBoxView Create(YUIFloatingBoxAnchor anchor)
     {
-        return Create(prototype, anchor, options: FIFYPSf.None);
+        return Create(prototype, anchor, options: YUIFloatingBoxOptions.None);
     }
 
     /// <summary>
@@ -48,7 +48,7 @@ public class YUIFloatingBoxView : YUIAbstractFloatingBox
     /// <param name="anchor">Container with the target to anchor the floating box to as well as parameters to aid in the position, offset, size, and arrow size.</param>
     /// <param name="options">How to behave as content is added.</param>
     /// <returns>The newly created floating box instance.</returns>
-    public static T Create<T>(HaIEQGB<T> prototype, MeacCOe anchor, FIFYPSf options = FIFYPSf.None) where T : YUIFloatingBoxView
+    public static T Create<T>(GameObjectPrototype<T> prototype, YUIFloatingBoxAnchor anchor, YUIFloatingBoxOptions options = YUIFloatingBoxOptions.None) where T : YUIFloatingBoxView
     {
         var view = Instantiate(prototype, anchor, options);
         view.Setup();
@@ -84,7 +84,7 @@ public class YUIFloatingBoxView : YUIAbstractFloatingBox
         return this;
     }
 
-    protected static T Instantiate<T>(HaIEQGB<T> prototype, MeacCOe anchor, FIFYPSf options = FIFYPSf.None) where T : YUIFloatingBoxView
+    protected static T Instantiate<T>(GameObjectPrototype<T> prototype, YUIFloatingBoxAnchor anchor, YUIFloatingBoxOptions options = YUIFloatingBoxOptions.None) where T : YUIFloatingBoxView
     {
         // The view is created under the given parent or the default one, and the options are
         // stored after Initialize.

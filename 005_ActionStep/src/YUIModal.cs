@@ -43,7 +43,7 @@ public sealed class YUIModal : YUIAbstractButton
 
 	public static YUIModal Display(RectTransform parent, Action onClick, Color backgroundColor, float baseAlpha)
 	{
-		YUIModal mYUIModal = PrefabInstantiator.InstantiateAndPrepare(parent, Prototype);
+		YUIModal mYUIModal = InstantiateExtensions.InstantiateAndPrepare(parent, Prototype);
 		mYUIModal.name = "[YUIModal]";
 		// The overlay is a plain tap catcher, so button feedback (punch, highlight, click sound)
 		// is turned off.

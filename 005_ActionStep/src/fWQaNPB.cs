@@ -278,19 +278,19 @@ public class fWQaNPB
 				planIds.Add(cJHcUGA.OVSMKXA(licensedPlanType, false, true));
 			}
 
-			var plansRequest = new FcMAUWB("/payment/plans/ids", HTTPMethods.Post);
-			plansRequest.VTWTFDB("plans", planIds);
-			plansRequest.Execute<KHVJFQB>(delegate(bQZfdef<KHVJFQB> response)
+			var plansRequest = new ApiRequest("/payment/plans/ids", HTTPMethods.Post);
+			plansRequest.AddParameter("plans", planIds);
+			plansRequest.Execute<KHVJFQB>(delegate(ApiResponse<KHVJFQB> response)
 			{
 				ApplyPlans(planIds, response);
 			});
 		}
 		else
 		{
-			var subscriptionRequest = new FcMAUWB("/users/profile/subscription");
+			var subscriptionRequest = new ApiRequest("/users/profile/subscription");
 			if (LicensedPremiumMenuPage.LicensedContentPlansSupported())
 			{
-				subscriptionRequest.VTWTFDB("licensed", true);
+				subscriptionRequest.AddParameter("licensed", true);
 			}
 
 			subscriptionRequest.Execute<EdFYQLB>(OnSubscriptionFetched);
@@ -302,7 +302,7 @@ public class fWQaNPB
 	/// So the current plan gets index -1 and sorts first. Upgradable ["a","b"] with a reply of [b,
 	/// cur, a] gives cur, a, b.
 	/// </summary>
-	private void OnSubscriptionFetched(bQZfdef<EdFYQLB> response)
+	private void OnSubscriptionFetched(ApiResponse<EdFYQLB> response)
 	{
 		var item = CurrentPlanId;
 		var list = new List<string>
@@ -315,10 +315,10 @@ public class fWQaNPB
 			list.AddRange(response.Data.UpgradablePlans);
 		}
 
-		var plansRequest = new FcMAUWB("/payment/plans/ids", HTTPMethods.Post);
-		plansRequest.VTWTFDB("plans", list);
-		plansRequest.VTWTFDB("upgrade", true);
-		plansRequest.Execute<KHVJFQB>(delegate(bQZfdef<KHVJFQB> pricesResponse)
+		var plansRequest = new ApiRequest("/payment/plans/ids", HTTPMethods.Post);
+		plansRequest.AddParameter("plans", list);
+		plansRequest.AddParameter("upgrade", true);
+		plansRequest.Execute<KHVJFQB>(delegate(ApiResponse<KHVJFQB> pricesResponse)
 		{
 			ApplyPlans(response.Data.UpgradablePlans, pricesResponse);
 		});
@@ -329,11 +329,11 @@ public class fWQaNPB
 	/// and ProductsUpdated is not raised. Any id missing from planIds gets -1, and OrderBy is
 	/// stable, so such ids come first in server order.
 	/// </summary>
-	private void ApplyPlans(List<string> planIds, bQZfdef<KHVJFQB> response)
+	private void ApplyPlans(List<string> planIds, ApiResponse<KHVJFQB> response)
 	{
 		if (!response.IsSuccess)
 		{
-			response.OWNQaRA("Failed fetching plan prices");
+			response.LogIfNoOcurred("Failed fetching plan prices");
 			return;
 		}
 

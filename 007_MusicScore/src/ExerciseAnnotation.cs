@@ -69,6 +69,14 @@ public struct ExerciseAnnotation
         return string.Format("[{0}] {1}", Time, Annotation);
     }
 
+    /// <summary>The annotations of a text of lines (a Guitar Pro beat's text); none for no text.</summary>
+    public static IEnumerable<ExerciseAnnotation> Parse(string text, TimeSpan timeOffset)
+    {
+        return string.IsNullOrEmpty(text)
+            ? new ExerciseAnnotation[0]
+            : Parse(text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries), timeOffset);
+    }
+
     public static IEnumerable<ExerciseAnnotation> Parse(IEnumerable<string> lines, TimeSpan timeOffset)
     {
         // Annotation Format: "TIME_MINUTE_IN_DECIMAL ANNOTATION"

@@ -153,4 +153,26 @@ public static class GuitarProFileTool
             }
         }
     }
+
+    /// <summary>
+    /// The strings a beat plays (one slot a string, from the highest): its frets (-1 where no
+    /// note), actions (M for a dead note, S otherwise), ties (Close on a note tied to the one
+    /// before; a beat does not know what the next beat ties) and left-hand fingers (-1 where none).
+    /// Any array may be null.
+    /// </summary>
+    public static void GetFretsAndActions(this Beat beat, sbyte[] frets, ActionType[] actions, Tie[] ties, sbyte[] fingers)
+    {
+        if (frets != null) for (int i = 0; i < frets.Length; i++) frets[i] = -1;
+        if (ties != null) for (int i = 0; i < ties.Length; i++) ties[i] = Tie.None;
+        if (fingers != null) for (int i = 0; i < fingers.Length; i++) fingers[i] = -1;
+        foreach (var note in beat.Notes)
+        {
+            int s = note.StringIndex;
+            if (frets != null && s < frets.Length) frets[s] = (sbyte)note.FretNumber;
+            if (actions != null && s < actions.Length) actions[s] = note.IsDeadNote ? ActionType.M : ActionType.S;
+            if (ties != null && s < ties.Length) ties[s] = note.IsTieNote ? Tie.Close : Tie.None;
+            if (fingers != null && s < fingers.Length && note.FingeringLeftHand >= Fingering.Thumb && note.FingeringLeftHand <= Fingering.LittleFinger)
+                fingers[s] = (sbyte)note.FingeringLeftHand;
+        }
+    }
 }

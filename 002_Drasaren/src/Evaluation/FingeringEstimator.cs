@@ -71,7 +71,7 @@ namespace Evaluation
 		/// and writes the result back into it.
 		/// </summary>
 		/// <param name="musicScoreData">Evaluated music score data</param>
-		public void ExecuteFingeringSolver (List<EvaluatableScoreData> musicScoreData)
+		public void ExecuteFingeringSolver (List<ExerciseEventBase> musicScoreData)
 		{
 					
 			// The order is required: the native bag is cleared, filled, solved and only then
@@ -88,7 +88,7 @@ namespace Evaluation
 		/// Add the evaluated music score data into the fingering estimator for computation.
 		/// </summary>
 		/// <param name="scoreSections">Evaluated music score data</param>
-		private void AddMusicScoreDataIntoFingeringEstimator(List<EvaluatableScoreData> scoreSections)
+		private void AddMusicScoreDataIntoFingeringEstimator(List<ExerciseEventBase> scoreSections)
 		{
 			note n;
 			// One struct is reused for every note. Fields never assigned here (legato, slide, bend
@@ -104,7 +104,7 @@ namespace Evaluation
 
 			DetermineNumberOfStaves (scoreSections);
 
-			foreach (EvaluatableScoreData scoreSection in scoreSections)
+			foreach (ExerciseEventBase scoreSection in scoreSections)
 			{
 				AddScoreSectionNotes(scoreSection, ref n, ref newNoteId, ref startRightHand, ref startLeftHand);
 			}
@@ -118,7 +118,7 @@ namespace Evaluation
 		/// <param name="newNoteId">Identifier of the next added note</param>
 		/// <param name="startRightHand">Start pointer of the right hand</param>
 		/// <param name="startLeftHand">Start pointer of the left hand</param>
-		private void AddScoreSectionNotes(EvaluatableScoreData scoreSection, ref note n, ref int newNoteId, ref int startRightHand, ref int startLeftHand)
+		private void AddScoreSectionNotes(ExerciseEventBase scoreSection, ref note n, ref int newNoteId, ref int startRightHand, ref int startLeftHand)
 		{
 			TimeSpan[] durationsPerNote = scoreSection.durationsPerNote;
 			float sectionStartInSec = (float)scoreSection.time.Start.TotalSeconds;
@@ -176,7 +176,7 @@ namespace Evaluation
 		/// Determines the number of staves in the whole score and the share of notes
 		/// at or above middle C (midi pitch 60).
 		/// </summary>
-		private void DetermineNumberOfStaves (List<EvaluatableScoreData> scores)
+		private void DetermineNumberOfStaves (List<ExerciseEventBase> scores)
 		{
 			m_uniqueStaffNumber = 1;
 			m_upperStaffLowThreshold = 0f;
@@ -184,9 +184,9 @@ namespace Evaluation
 			int totalNumberOfNotes = 0;
 			int highPitchCount = 0;
 			
-			foreach (EvaluatableScoreData scoreSection in scores)
+			foreach (ExerciseEventBase scoreSection in scores)
 			{
-				EvaluatableScoreData.ScoreData scoreData = scoreSection.ScoreReference;
+				ExerciseEventBase.ScoreData scoreData = scoreSection.ScoreReference;
 				ReadOnlyCollection<MusicScore.Note> notelist = scoreData.AllNotes;
 				// previousStaff restarts at 0 for every section, and the first note of each
 				// section is never compared, so only a staff change inside a section is counted.
@@ -267,12 +267,12 @@ namespace Evaluation
 		/// Writes the finger assignments into the evaluated music score data.
 		/// </summary>
 		/// <param name="scores">Music score data</param>
-		private void WriteFingerAssignmentsIntoMusicScoreData(List<EvaluatableScoreData> scores)
+		private void WriteFingerAssignmentsIntoMusicScoreData(List<ExerciseEventBase> scores)
 		{
 			int initialIndexToNoteId = 1;
 			for (int sectionIndex = 0; sectionIndex < scores.Count; sectionIndex++)
 			{
-				EvaluatableScoreData scoreSection = scores[sectionIndex];
+				ExerciseEventBase scoreSection = scores[sectionIndex];
                 WriteFingerAsssignmentsIntoMusicScoreSection(scoreSection.ScoreReference, ref scoreSection, ref initialIndexToNoteId);
 			}
 		}
@@ -283,7 +283,7 @@ namespace Evaluation
 		/// <param name="scoreData">Score of the section</param>
 		/// <param name="scoreSection">Music score data</param>
 		/// <param name="initialIndexToNoteId">Initial index to note identifier</param>
-		private void WriteFingerAsssignmentsIntoMusicScoreSection(EvaluatableScoreData.ScoreData scoreData, ref EvaluatableScoreData scoreSection, ref int initialIndexToNoteId)
+		private void WriteFingerAsssignmentsIntoMusicScoreSection(ExerciseEventBase.ScoreData scoreData, ref ExerciseEventBase scoreSection, ref int initialIndexToNoteId)
 		{
 			// This traversal must skip exactly the notes that AddScoreSectionNotes skipped and in
 			// the same order; otherwise initialIndexToNoteId points at the estimate of a different

@@ -4,9 +4,9 @@ namespace EventPreprocessing
 {
     internal abstract class BaseNoteEventPreprocessor : NoteEventPreprocessor
     {
-        public abstract NoteEvent ProcessOne(NoteEvent nextEvent);
+        public abstract ExerciseEventBase ProcessOne(ExerciseEventBase nextEvent);
 
-        public IEnumerable<NoteEvent> Process(NoteEvent nextEvent)
+        public IEnumerable<ExerciseEventBase> Process(ExerciseEventBase nextEvent)
         {
             // Because of the iterator, ProcessOne runs only when the result is enumerated, and it
             // runs again on each enumeration.
@@ -14,7 +14,7 @@ namespace EventPreprocessing
             yield return result; // May return null
         }
 
-        public IEnumerable<NoteEvent> Flush()
+        public IEnumerable<ExerciseEventBase> Flush()
         {
             yield break;
         }

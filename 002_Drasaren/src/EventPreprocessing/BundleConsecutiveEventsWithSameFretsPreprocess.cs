@@ -6,7 +6,7 @@ namespace EventPreprocessing
     /// Fills in a missing chord name from the most recent event that has any fretted string, when
     /// the frets match exactly. Events must be processed in time order.
     /// </summary>
-    class BundleConsecutiveEventsWithSameFretsPreprocess : BasePreprocessor
+    class BundleConsecutiveEventsWithSameFretsPreprocess : BaseNoteEventPreprocessor
     {
         private ExerciseEventBase _latestWithChordName;
 

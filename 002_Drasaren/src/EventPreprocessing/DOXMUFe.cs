@@ -2,13 +2,13 @@ using System.Collections.Generic;
 
 namespace EventPreprocessing
 {
-  abstract class DOXMUFe<TEvent> : WGAGCPB
-    where TEvent : DZMQKcf
+  abstract class DOXMUFe<TEvent> : NoteEventPreprocessor
+    where TEvent : ExerciseEventBase
   {
-    public abstract IEnumerable<DZMQKcf> Process(TEvent inputEvent);
-    public abstract IEnumerable<DZMQKcf> Flush();
+    public abstract IEnumerable<ExerciseEventBase> Process(TEvent inputEvent);
+    public abstract IEnumerable<ExerciseEventBase> Flush();
 
-    public IEnumerable<DZMQKcf> Process(DZMQKcf inputEvent)
+    public IEnumerable<ExerciseEventBase> Process(ExerciseEventBase inputEvent)
     {
       // Any input that is not a TEvent triggers Flush instead, so a foreign event releases
       // everything buffered.

@@ -2,15 +2,15 @@ using System.Collections.Generic;
 
 namespace EventPreprocessing
 {
-    internal abstract class GenericCommandPreprocessor<TEvent> : NoteEventPreprocessor where TEvent : NoteEvent
+    internal abstract class GenericCommandPreprocessor<TEvent> : NoteEventPreprocessor where TEvent : ExerciseEventBase
     {
-        public abstract NoteEvent ProcessOne(TEvent nextEvent);
+        public abstract ExerciseEventBase ProcessOne(TEvent nextEvent);
 
         /// <summary>
         /// Events that are not TEvent are dropped, not passed on. A matching event yields exactly
         /// one result, which may be null.
         /// </summary>
-        public IEnumerable<NoteEvent> Process(NoteEvent nextEvent)
+        public IEnumerable<ExerciseEventBase> Process(ExerciseEventBase nextEvent)
         {
             var specificEvent = nextEvent as TEvent;
             if (specificEvent != null)
@@ -20,7 +20,7 @@ namespace EventPreprocessing
             }
         }
 
-        public IEnumerable<NoteEvent> Flush()
+        public IEnumerable<ExerciseEventBase> Flush()
         {
             yield break;
         }

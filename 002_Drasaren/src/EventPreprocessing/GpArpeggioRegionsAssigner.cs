@@ -19,7 +19,7 @@ namespace EventPreprocessing
         /// </summary>
         private readonly bool autoChordRegions;
 
-        private readonly List<DZMQKcf> processedEvents = new List<DZMQKcf>();
+        private readonly List<ExerciseEventBase> processedEvents = new List<ExerciseEventBase>();
 
         private ChordRegionEvent arpeggioRegion;
         private ChordRegionEvent strummingRegion;
@@ -34,7 +34,7 @@ namespace EventPreprocessing
         /// starts the next emits the finished region first. Only one region can close per beat, and
         /// strumming takes precedence.
         /// </summary>
-        public override IEnumerable<DZMQKcf> Process(GpBeatEvent beatEvent)
+        public override IEnumerable<ExerciseEventBase> Process(GpBeatEvent beatEvent)
         {
             // A strumming end marker closes only the strumming region; every other end type closes
             // the arpeggio region.
@@ -139,11 +139,11 @@ namespace EventPreprocessing
                 processedEvents.Add(evalEvent);
             }
 
-            foreach (DZMQKcf evalEvent in processedEvents)
+            foreach (ExerciseEventBase evalEvent in processedEvents)
                 yield return evalEvent;
         }
 
-        public override IEnumerable<DZMQKcf> Flush()
+        public override IEnumerable<ExerciseEventBase> Flush()
         {
             if (arpeggioRegion != null) // Might happen with missing end annotation
             {
@@ -168,7 +168,7 @@ namespace EventPreprocessing
             return beatEvent.EventIndexInMeasure == 0 && !beatEvent.Ties.Any(IsHammerOrPull);
         }
 
-        private static void MergeInto(ChordRegionEvent regionEvent, DZMQKcf evalEvent)
+        private static void MergeInto(ChordRegionEvent regionEvent, ExerciseEventBase evalEvent)
         {
             // The region's time is widened to cover the merged event.
             regionEvent.time = regionEvent.time.Union(evalEvent.time, false);
@@ -179,13 +179,13 @@ namespace EventPreprocessing
             MergeDefined(regionEvent.actions, evalEvent.actions, ActionType.Invalid);
         }
 
-        private static bool HasSameFrets(ChordRegionEvent regionEvent, [CanBeNull] DZMQKcf evalEvent)
+        private static bool HasSameFrets(ChordRegionEvent regionEvent, [CanBeNull] ExerciseEventBase evalEvent)
         {
             // A null event never matches, so the strumming region is dropped.
             if (evalEvent == null)
                 return false;
 
-            for (var stringIndex = 0; stringIndex < regionEvent.HAbGASe; stringIndex++)
+            for (var stringIndex = 0; stringIndex < regionEvent.StringCount; stringIndex++)
             {
                 var regionHasPitch = regionEvent.StringHasPitch(stringIndex);
                 var eventHasPitch = evalEvent.StringHasPitch(stringIndex);

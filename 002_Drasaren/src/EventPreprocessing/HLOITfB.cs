@@ -2,11 +2,11 @@ using System.Collections.Generic;
 
 namespace EventPreprocessing
 {
-  class HLOITfB : DOXMUFe<VMIHYDB>
+  class HLOITfB : DOXMUFe<GpBeatEvent>
   {
     private readonly Queue<PendingEvent> pendingEvents = new Queue<PendingEvent>();
 
-    public override IEnumerable<DZMQKcf> Process(VMIHYDB eventBuilder)
+    public override IEnumerable<ExerciseEventBase> Process(GpBeatEvent eventBuilder)
     {
       // Each incoming event may close ties of any still-pending event, so all of them are checked,
       // not just the last.
@@ -24,13 +24,13 @@ namespace EventPreprocessing
       pendingEvents.Enqueue(new PendingEvent(eventBuilder));
     }
 
-    public override IEnumerable<DZMQKcf> Flush()
+    public override IEnumerable<ExerciseEventBase> Flush()
     {
       while (pendingEvents.Count > 0)
         yield return pendingEvents.Dequeue().EventBuilder;
     }
 
-    private static bool UpdateDuration(VMIHYDB previous, VMIHYDB next)
+    private static bool UpdateDuration(GpBeatEvent previous, GpBeatEvent next)
     {
       bool updated = false;
       for (int index = 0; index < previous.frets.Length; ++index)
@@ -48,9 +48,9 @@ namespace EventPreprocessing
 
     private class PendingEvent
     {
-      public readonly VMIHYDB EventBuilder;
+      public readonly GpBeatEvent EventBuilder;
 
-      public PendingEvent(VMIHYDB eventBuilder)
+      public PendingEvent(GpBeatEvent eventBuilder)
       {
         EventBuilder = eventBuilder;
       }

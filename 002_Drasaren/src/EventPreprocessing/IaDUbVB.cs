@@ -4,13 +4,13 @@ using System.Linq;
 
 namespace EventPreprocessing
 {
-  class IaDUbVB : DOXMUFe<VMIHYDB>
+  class IaDUbVB : DOXMUFe<GpBeatEvent>
   {
-    private VMIHYDB pendingChord;
+    private GpBeatEvent pendingChord;
 
     public static readonly YLog Log = new YLog("FullyTiedNotePreprocessor", YLog.Level.Info);
 
-    public override IEnumerable<DZMQKcf> Process(VMIHYDB eventBuilder)
+    public override IEnumerable<ExerciseEventBase> Process(GpBeatEvent eventBuilder)
     {
       if (pendingChord != null)
       {
@@ -35,20 +35,20 @@ namespace EventPreprocessing
       }
     }
 
-    public override IEnumerable<DZMQKcf> Flush()
+    public override IEnumerable<ExerciseEventBase> Flush()
     {
       if (pendingChord != null)
         yield return pendingChord;
       pendingChord = null;
     }
 
-    private static bool AreCotiguousChords(VMIHYDB previous, VMIHYDB next)
+    private static bool AreCotiguousChords(GpBeatEvent previous, GpBeatEvent next)
     {
       // Both events must report EHIKXbA; otherwise they are never merged.
-      if (!previous.EHIKXbA || !next.EHIKXbA)
+      if (!previous.HasNotes || !next.HasNotes)
         return false;
 
-      for (int index = 0; index < previous.HAbGASe; ++index)
+      for (int index = 0; index < previous.StringCount; ++index)
       {
         bool hasFret = previous.frets[index] != -1;
         bool isTiedFromPrevious = next.Ties[index] == GuitarProFileTool.Tie.Close;
@@ -61,24 +61,24 @@ namespace EventPreprocessing
       return true;
     }
 
-    private static void MergeChords(VMIHYDB previous, VMIHYDB next)
+    private static void MergeChords(GpBeatEvent previous, GpBeatEvent next)
     {
       previous.time = previous.time.Union(next.time, false);
 
       // Annotations are combined, with the earlier event's list receiving the later ones.
-      if (previous.KBGLNXe == null)
-        previous.KBGLNXe = next.KBGLNXe;
-      else if (next.KBGLNXe != null)
-        previous.KBGLNXe.AddRange(next.KBGLNXe);
+      if (previous.Annotations == null)
+        previous.Annotations = next.Annotations;
+      else if (next.Annotations != null)
+        previous.Annotations.AddRange(next.Annotations);
 
       // The earlier event's values win; the later ones only fill gaps.
-      previous.BKBQINB = previous.BKBQINB ?? next.BKBQINB;
-      previous.GIRSYbB = previous.GIRSYbB ?? next.GIRSYbB;
+      previous.expressions = previous.expressions ?? next.expressions;
+      previous.ChordStrumDirection = previous.ChordStrumDirection ?? next.ChordStrumDirection;
     }
 
-    private static void SetTiedNoteEventUntied(VMIHYDB chord)
+    private static void SetTiedNoteEventUntied(GpBeatEvent chord)
     {
-      for (int index = 0; index < chord.HAbGASe; ++index)
+      for (int index = 0; index < chord.StringCount; ++index)
       {
         if (chord.Ties[index] == GuitarProFileTool.Tie.Close)
         {

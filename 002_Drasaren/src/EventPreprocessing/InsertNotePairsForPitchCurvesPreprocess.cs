@@ -8,7 +8,7 @@ namespace EventPreprocessing
     /// Shapes sung-pitch tolerance funnels only for the vocal instrument; other instruments pass
     /// through unchanged.
     /// </summary>
-    class InsertNotePairsForPitchCurvesPreprocess : BasePreprocessor<StandardHarmonyMusicScoreExerciseEvent>
+    class InsertNotePairsForPitchCurvesPreprocess : GenericCommandPreprocessor<StandardHarmonyMusicScoreExerciseEvent>
     {
         readonly Instrument _instrument;
         MusicScore.Note prevNote;

@@ -2,7 +2,7 @@ using MusicScore;
 
 namespace EventPreprocessing
 {
-  class JZbYQOf : GXfcBNe<CVEMcNe>
+  class JZbYQOf : GenericCommandPreprocessor<StandardHarmonyMusicScoreExerciseEvent>
   {
     private readonly Instrument instrument;
     private int?[] leftHandPitches = new int?[5];
@@ -13,7 +13,7 @@ namespace EventPreprocessing
       this.instrument = instrument;
     }
 
-    public override DZMQKcf ProcessOne(CVEMcNe eventBuilder)
+    public override ExerciseEventBase ProcessOne(StandardHarmonyMusicScoreExerciseEvent eventBuilder)
     {
       // Only piano events with notes are given hand and hand-change marks; others pass unchanged.
       if (eventBuilder.Notes.Count <= 0 

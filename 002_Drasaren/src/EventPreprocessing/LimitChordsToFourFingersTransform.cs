@@ -10,17 +10,17 @@ namespace EventPreprocessing
     /// Chords get their fingerings from the tablature fingering generator. A single fretted note that follows
     /// another single fretted note gets the previous finger shifted by the fret distance, clamped to 1..4.
     /// </summary>
-    internal class LimitChordsToFourFingersTransform : GXfcBNe<CVEMcNe>
+    internal class LimitChordsToFourFingersTransform : GenericCommandPreprocessor<StandardHarmonyMusicScoreExerciseEvent>
     {
         private readonly bool _isFrettedInstrument;
-        private CVEMcNe _lastEvt;
+        private StandardHarmonyMusicScoreExerciseEvent _lastEvt;
 
         public LimitChordsToFourFingersTransform(bool isFrettedInstrument)
         {
             _isFrettedInstrument = isFrettedInstrument;
         }
 
-        public override DZMQKcf ProcessOne(CVEMcNe anEvt)
+        public override ExerciseEventBase ProcessOne(StandardHarmonyMusicScoreExerciseEvent anEvt)
         {
             if (_isFrettedInstrument)
             {
@@ -52,7 +52,7 @@ namespace EventPreprocessing
         /// <param name="evt"></param>
         /// <param name="prevEvt"></param>
         /// <returns>The number of fretted strings.</returns>
-        internal static int LimitFingerCount(DZMQKcf evt, DZMQKcf prevEvt)
+        internal static int LimitFingerCount(ExerciseEventBase evt, ExerciseEventBase prevEvt)
         {
             // Retrieve activated strings, frets and fingers
             int stringCnt = 0;
@@ -130,7 +130,7 @@ namespace EventPreprocessing
             return stringCnt;
         }
 
-        internal static void ConvertChordIntoSingleVoice(DZMQKcf anEvt)
+        internal static void ConvertChordIntoSingleVoice(ExerciseEventBase anEvt)
         {
             Beat beat = new Beat();
 

@@ -2,7 +2,7 @@ using System;
 
 namespace EventPreprocessing
 {
-  class MZCbOFe : GXfcBNe<VMIHYDB>
+  class MZCbOFe : GenericCommandPreprocessor<GpBeatEvent>
   {
     private readonly MusicScoreTimeGrid timeGrid;
 
@@ -11,7 +11,7 @@ namespace EventPreprocessing
       this.timeGrid = timeGrid;
     }
 
-    public override DZMQKcf ProcessOne(VMIHYDB eventBuilder)
+    public override ExerciseEventBase ProcessOne(GpBeatEvent eventBuilder)
     {
       Context timingContext = eventBuilder.TimingContext;
       // Timing must be attached earlier in the pipeline; without it the event cannot be placed in

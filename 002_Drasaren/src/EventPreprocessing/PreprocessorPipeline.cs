@@ -12,7 +12,7 @@ namespace EventPreprocessing
             this.preprocessors = preprocessors;
         }
 
-        public IEnumerable<NoteEvent> Process(NoteEvent nextEvent)
+        public IEnumerable<ExerciseEventBase> Process(ExerciseEventBase nextEvent)
         {
             // Each event flows through the stages in array order, and each stage can expand or
             // drop it before the next stage sees it.
@@ -20,12 +20,12 @@ namespace EventPreprocessing
                 (events, processor) => events.SelectMany(processor.Process));
         }
 
-        public IEnumerable<NoteEvent> Flush()
+        public IEnumerable<ExerciseEventBase> Flush()
         {
             // Flushing stage k pushes its pending events through every stage after it, so nothing
             // buffered early is lost. All of this is lazy and runs only when the result is
             // enumerated.
-            return preprocessors.Aggregate(Enumerable.Empty<NoteEvent>(),
+            return preprocessors.Aggregate(Enumerable.Empty<ExerciseEventBase>(),
                 (events, processor) => events.SelectMany(processor.Process).Concat(processor.Flush()));
         }
     }

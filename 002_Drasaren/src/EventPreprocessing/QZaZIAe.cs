@@ -2,7 +2,7 @@ using System;
 
 namespace EventPreprocessing
 {
-  class QZaZIAe : GXfcBNe<VMIHYDB>
+  class QZaZIAe : GenericCommandPreprocessor<GpBeatEvent>
   { 
     private readonly StrummingDisplayMode displayMode;
     private readonly sbyte[] stringValues;
@@ -13,7 +13,7 @@ namespace EventPreprocessing
       this.stringValues = stringValues;
     }
 
-    public override DZMQKcf ProcessOne(VMIHYDB eventBuilder)
+    public override ExerciseEventBase ProcessOne(GpBeatEvent eventBuilder)
     {
       MZCbOFe.Context timingContext = eventBuilder.TimingContext;
       if (timingContext == null)

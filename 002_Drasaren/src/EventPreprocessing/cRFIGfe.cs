@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace EventPreprocessing
 {
-  class cRFIGfe : GXfcBNe<VMIHYDB>
+  class cRFIGfe : GenericCommandPreprocessor<GpBeatEvent>
   {
     private readonly List<ExerciseAnnotation> collectedAnnotations;
 
@@ -12,14 +12,14 @@ namespace EventPreprocessing
       this.collectedAnnotations = collectedAnnotations;
     }
 
-    public override DZMQKcf ProcessOne(VMIHYDB eventBuilder)
+    public override ExerciseEventBase ProcessOne(GpBeatEvent eventBuilder)
     {
       // Annotations are parsed from the beat text and anchored at this event's start, so timing
       // must already be set on the builder before this step runs.
-      eventBuilder.KBGLNXe = ExerciseAnnotation.Parse(eventBuilder.GpBeat.Text, eventBuilder.time.Start).ToList();
+      eventBuilder.Annotations = ExerciseAnnotation.Parse(eventBuilder.GpBeat.Text, eventBuilder.time.Start).ToList();
       // A null list means annotations are only attached to the event and not gathered.
       if (collectedAnnotations != null)
-        collectedAnnotations.AddRange(eventBuilder.KBGLNXe);
+        collectedAnnotations.AddRange(eventBuilder.Annotations);
       return eventBuilder;
     }
   }

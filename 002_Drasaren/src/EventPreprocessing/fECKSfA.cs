@@ -3,9 +3,9 @@ using System.Linq;
 
 namespace EventPreprocessing
 {
-  class fECKSfA : WGAGCPB
+  class fECKSfA : NoteEventPreprocessor
   {
-    public IEnumerable<DZMQKcf> Process(DZMQKcf inputEvent)
+    public IEnumerable<ExerciseEventBase> Process(ExerciseEventBase inputEvent)
     {
       // Events with every fret at -1 are dropped unless they are meta events, which pass through
       // without notes.
@@ -13,7 +13,7 @@ namespace EventPreprocessing
         yield return inputEvent;
     }
 
-    public IEnumerable<DZMQKcf> Flush()
+    public IEnumerable<ExerciseEventBase> Flush()
     {
       yield break;
     }

@@ -8,6 +8,12 @@ namespace MusicScore
         Index,
         MiddleFinger,
         RingFinger,
-        LittleFinger
+        LittleFinger,
+        Tied, // a tied note: keeps the finger of the note it continues
+        // the names the fingering estimation uses
+        Undefined = NoFinger,
+        Middle = MiddleFinger,
+        Ring = RingFinger,
+        Pinkie = LittleFinger
     }
 }

@@ -719,7 +719,7 @@ namespace MusicScore
                                                                        gpTrackChannel.Balance);
         }
 
-        public static GpFingering? MusicScoreFingeringToGpFingering(Fingering fingering)
+        public static GpFingering? MusicScoreFingeringToGpFingering(this Fingering fingering)
         {
             switch (fingering)
             {

@@ -123,8 +123,8 @@ namespace Privaren.Analysis
             StringTuning stringTuning,
             int maximumFret = 22)
         {
-            // The search is centred on the tuning's open note minus the capo minus 2, so it only
-            // considers octaves near the guitar's range.
+            // The search starts at the tuning's lowest open note minus the capo minus 2, so it only
+            // considers octaves in the guitar's range.
             foreach (int closestMidiNote in pitchClass.GetClosestMidiNotes(new Int24(stringTuning.MinOpenString -
                                                                                               stringTuning.Capo - 2)))
             {

@@ -111,6 +111,30 @@ namespace Drasaren.WelEvaluator
             return (float)Math.Sqrt(re * re + im * im);
         }
 
+        /// <summary>
+        /// The magnitude spectrum (SpectrumBinSize bins) of a playback frame, into spectrum: of the
+        /// left channel, or of the mean of both when a right channel is given.
+        /// </summary>
+        public void CalculateSpectrumForPlayFrame(ArraySlice left, ArraySlice right, float[] spectrum)
+        {
+            int length = left.Count;
+            int bins = Math.Min(spectrum.Length, length / 2 + 1);
+            for (int k = 0; k < bins; k++)
+            {
+                double re = 0, im = 0;
+                for (int n = 0; n < length; n++)
+                {
+                    double sample = left.Data[left.Offset + n];
+                    if (right.Count > n)
+                        sample = 0.5 * (sample + right.Data[right.Offset + n]);
+                    double angle = 2 * Math.PI * k * n / length;
+                    re += sample * Math.Cos(angle);
+                    im -= sample * Math.Sin(angle);
+                }
+                spectrum[k] = (float)Math.Sqrt(re * re + im * im);
+            }
+        }
+
         public float getLoudnessEstimate()
         {
             return loudness;

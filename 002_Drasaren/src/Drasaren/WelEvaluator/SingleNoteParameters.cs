@@ -6,8 +6,9 @@ namespace Drasaren.WelEvaluator
     /// singleNotePars, 30 columns a microphone: [string] weight of the path salience, [6 + string]
     /// weight of the mean salience, [12 + string] constant, [18 + string] weight of the neighbour
     /// notes, [24 + string] limit of the neighbours. Points = the weighted sum, 0 to 100.
-    /// singleNoteThreshs: [string] least share of the mic level left after crosstalk, [6 + string]
-    /// least salience rise at the onset, [12 + string] least points.
+    /// singleNoteThreshs: [string] least onset rise against the mic level (punch), [6 + string]
+    /// least onset rise against the frame's strongest rise (relative punch), [12 + string] least
+    /// share of the mic level left after crosstalk. The pass mark of the points is 70.
     /// </summary>
     internal static class SingleNoteParameters
     {
@@ -15,7 +16,7 @@ namespace Drasaren.WelEvaluator
             new[] { 100f, 0f, 0f, -20f, 1.5f });
 
         public static readonly float[,] singleNoteThreshs = Rows(3, 18,
-            new[] { 0.3f, 0.2f, 50f });
+            new[] { 0.3f, 0.2f, 0.3f });
 
         /// <summary>The column of a string in the tables (the same for every instrument and note).</summary>
         public static int StringColumn(Instrument instrument, sbyte midiNote, int stringIndex, int micId, object overrides)

@@ -95,6 +95,8 @@ namespace Drasaren.WelEvaluator
         private readonly Subject<EvaluationResetArgs> eventsResetSubject = new Subject<EvaluationResetArgs>();
         private readonly Subject<AutoPauseArgs> waitingSubject = new Subject<AutoPauseArgs>();
         private readonly Subject<PianoCalibrationEvaluationArgs> singleNoteSubject = new Subject<PianoCalibrationEvaluationArgs>();
+        private readonly Subject<KeyedList<int, EvaluatedStringLevels>> stringLevelsSubject = new Subject<KeyedList<int, EvaluatedStringLevels>>();
+        private readonly Subject<float> totalSuccessSubject = new Subject<float>();
 
         public WelEvaluator(float sampleRate)
         {
@@ -125,6 +127,10 @@ namespace Drasaren.WelEvaluator
         internal IObservable<VoiceEvaluationState> voiceEvaluationStateUpdated => feedbackGuiManager;
         public IObservable<BendEvaluationState> BendEvaluationUpdated => eventQueue;
         internal IObservable<PianoCalibrationEvaluationArgs> singleNoteEvaluated => singleNoteSubject;
+        /// <summary>On every frame, how strongly each active event's strings sound (keyed by the event's index).</summary>
+        public IObservable<KeyedList<int, EvaluatedStringLevels>> ExerciseatedStringLevels => stringLevelsSubject;
+        /// <summary>On every frame, the total level (0 to 100) of the first event.</summary>
+        public IObservable<float> TotalSuccess => totalSuccessSubject;
 
         #region events
 
@@ -229,6 +235,48 @@ namespace Drasaren.WelEvaluator
                     voiceEvaluator = new VoiceEvaluator(this);
                 voiceEvaluator.CallUpdateEvaluatorFor(lastEvalFrameId, mode, this);
             }
+            MeasureStringLevels(evaluationFrames[lastEvalFrameId]);
+        }
+
+        /// <summary>
+        /// The level of each pitched string of the active events: its note's salience against the
+        /// frame's strongest note, 0 to 100; an event's total level is that of its weakest string.
+        /// </summary>
+        private void MeasureStringLevels(SalienceFrame frame)
+        {
+            float strongest = MathConstants.sqrtEpsilon;
+            foreach (float salience in frame.noteSals)
+                strongest = Math.Max(strongest, salience);
+            var levels = new KeyedList<int, EvaluatedStringLevels>();
+            scoreState.ResetActiveEventIteration();
+            int index;
+            while ((index = scoreState.NextActiveEventIndex()) != -1)
+            {
+                var evaluatorEvent = events[index];
+                if (evaluatorEvent.Event == null)
+                    continue;
+                float total = 100f;
+                bool anyString = false;
+                for (int s = 0; s < evaluatorEvent.normalizedStringLevels.Length; s++)
+                {
+                    evaluatorEvent.normalizedStringLevels[s] = 0f;
+                    if (s >= evaluatorEvent.Event.StringCount || s >= tuning.Length || !evaluatorEvent.FretsAndActions.StringHasPitch(s))
+                        continue;
+                    int note = FretsAndActions.GetMidiOnString(evaluatorEvent.FretsAndActions, tuning, s) - vMinMidi;
+                    float level = note >= 0 && note < frame.noteSals.Length ? 100f * frame.noteSals[note] / strongest : 0f;
+                    evaluatorEvent.normalizedStringLevels[s] = level;
+                    total = Math.Min(total, level);
+                    anyString = true;
+                }
+                evaluatorEvent.totalLevel = anyString ? total : 0f;
+                var stringLevels = new EvaluatedStringLevels();
+                stringLevels.UpdateFrom(index, evaluatorEvent);
+                levels.Update(index, stringLevels);
+            }
+            EvaluatedStringLevels first;
+            if (levels.TryGetValue(0, out first))
+                totalSuccessSubject.OnNext(first.TotalLevel);
+            stringLevelsSubject.OnNext(levels);
         }
 
         /// <summary>A MIDI key or pad pressed at the given input time.</summary>
@@ -418,6 +466,14 @@ namespace Drasaren.WelEvaluator
                     var bend = evaluatorEvent.expressions[evaluatorEvent.getSingleNoteActiveStringId()];
                     if (!bend.evaluationWasDone)
                         return;
+                    // waiting for the note: no note yet is no result; the bend is followed again from the next onset
+                    if (mode == EvaluationMode.waitForNote &&
+                        bend.GetEvaluationResult().Value.rejectReason == ExpressionRejectReason.noteOnsetNotFound)
+                    {
+                        bend.Reset();
+                        evaluatorEvent.status = ExEventEvaluationStatus.notEvaluated;
+                        return;
+                    }
                     if (evaluatorEvent.pluckSuccess)
                         evaluatorEvent.progress = evaluatorEvent.detectedOnsetTime ?? evaluatorEvent.OnsetTime;
                     windowPassed = true;
@@ -483,6 +539,8 @@ namespace Drasaren.WelEvaluator
             feedbackGuiManager.Dispose();
             eventQueue.Dispose();
             singleNoteSubject.OnCompleted();
+            stringLevelsSubject.OnCompleted();
+            totalSuccessSubject.OnCompleted();
         }
     }
 }

@@ -98,7 +98,7 @@ namespace Drasaren.WelEvaluator
 
         private ChaseVoiceNoteIndicator GetIndicatorFromPrefab(ChaseVoiceNoteIndicator prefab)
         {
-            var instance = PrefabFactory.InstantiateAndPrepare(SuccessIndicatorsParent, prefab);
+            var instance = InstantiateExtensions.InstantiateAndPrepare(SuccessIndicatorsParent, prefab);
             // Pooled instances start inactive. SpawnFromPool activates them and
             // ReturnIndicatorToPool deactivates them again.
             instance.gameObject.SetActive(false);

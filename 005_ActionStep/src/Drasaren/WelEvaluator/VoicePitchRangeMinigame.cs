@@ -41,7 +41,7 @@ namespace Drasaren.WelEvaluator
 			// Sets for assumed pitches
 			VoiceEvaluator.PitchCurveTranspositionSemitones = 0;
 
-            voiceRangeVisualizer = PrefabFactory.InstantiateAndPrepare(this, voiceRangeVisualizerPrefab);
+            voiceRangeVisualizer = InstantiateExtensions.InstantiateAndPrepare(this, voiceRangeVisualizerPrefab);
             // The visualizer reports the final range through CalibrationCompleted.
             voiceRangeVisualizer.ResetUI(CalibrationCompleted);
         }

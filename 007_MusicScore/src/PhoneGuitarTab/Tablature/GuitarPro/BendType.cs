@@ -15,6 +15,14 @@ namespace PhoneGuitarTab.Tablature.GuitarPro
         ReleaseUp,
         InvertedDip,
         Return,
-        ReleaseDown
+        ReleaseDown,
+        BendAndHold, // bent up and held to the note's end
+        PreBendHoldRelease, // bent before the strike, held, then released
+        // the names the exercise loaders use
+        BendAndRelease = BendRelease,
+        ContinuousBend = BendReleaseBend,
+        PreBendAndHold = Prebend,
+        PreBendAndRelease = PrebendRelease,
+        PreBendRelease = PrebendRelease
     }
 }

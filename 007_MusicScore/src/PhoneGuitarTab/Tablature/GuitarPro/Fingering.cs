@@ -10,6 +10,13 @@ namespace PhoneGuitarTab.Tablature.GuitarPro
         Index = 1,
         MiddleFinger = 2,
         RingFinger = 3,
-        LittleFinger = 4
+        LittleFinger = 4,
+        Tied = 5, // a tied note: keeps the finger of the note it continues
+        // the names the fingering estimation (TabFingers) uses
+        Undefined = NoFinger,
+        Minimum = Index,
+        MinimumPinky = Index,
+        Middle = MiddleFinger,
+        MaximumPinky = LittleFinger
     }
 }

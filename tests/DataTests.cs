@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using Xunit;
+
+// Data models of part 005 as the game reads them from the server's JSON.
+public class DataTests
+{
+    // The profile's "stats" block as the server sends it: numbers as floats, one entry an instrument.
+    const string StatsJson = @"{
+        ""guitar"": { ""play_time"": 90061.0, ""practice_time"": 59.0, ""notes_green"": 1234567.0, ""tasks_completed"": 3.0,
+                      ""song_stars_gained"": { ""silver"": 2.0, ""gold"": 1.0 } },
+        ""piano"":  { ""play_time"": 39.0, ""practice_time"": 1.0, ""notes_green"": 3.0, ""tasks_completed"": 2.0,
+                      ""song_stars_gained"": { ""silver"": 1.0, ""gold"": 4.0 } }
+    }";
+
+    [Fact]
+    public void ProfileStatsScreenShowsEachInstrumentAndTheTotals()
+    {
+        var stats = new ProfileStats();
+        stats.Load((Dictionary<string, object>)MiniJSON.Json.Deserialize(StatsJson));
+
+        var guitar = stats[Instrument.Guitar];
+        Assert.Equal("25:01:01", guitar.FormattedStats[ProfileStats.StatType.PlayTime]);
+        Assert.Equal("1 234 567", guitar.FormattedStats[ProfileStats.StatType.NotesCorrectlyPlayed]);
+        Assert.Equal("25:02:00", guitar.FormattedStats[ProfileStats.StatType.TotalPlayTime]);
+
+        Assert.Equal(90100, stats.Global.PlayTime);
+        Assert.Equal(5, stats.Global.TasksCompleted);
+        Assert.Equal(3, stats.Global.SongStarsGained.Silver);
+        Assert.Equal(5, stats.Global.SongStarsGained.Gold);
+        Assert.Equal("25:01:40", stats.Global.FormattedStats[ProfileStats.StatType.PlayTime]);
+    }
+
+    [Fact]
+    public void AnInstrumentWithoutStatsShowsZeroes()
+    {
+        var stats = new ProfileStats();
+        stats.Load(null);
+
+        Assert.Equal("00:00:00", stats[Instrument.Bass].FormattedStats[ProfileStats.StatType.PlayTime]);
+        Assert.Equal("0", stats.Global.FormattedStats[ProfileStats.StatType.NotesCorrectlyPlayed]);
+    }
+}
