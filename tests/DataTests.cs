@@ -39,4 +39,21 @@ public class DataTests
         Assert.Equal("00:00:00", stats[Instrument.Bass].FormattedStats[ProfileStats.StatType.PlayTime]);
         Assert.Equal("0", stats.Global.FormattedStats[ProfileStats.StatType.NotesCorrectlyPlayed]);
     }
+
+    [Fact]
+    public void ASongsRatingIsReadFromTheServersMetaSection()
+    {
+        var song = (Dictionary<string, object>)MiniJSON.Json.Deserialize(
+            @"{ ""_id"": ""s1"", ""meta"": { ""avgRating"": 4.25, ""ratingsCount"": 12.0 } }");
+        var fromDictionary = new RatingMeta(song);
+        Assert.Equal(4.25f, fromDictionary.AverageRating.Value);
+        Assert.Equal(12, fromDictionary.RatingsCount.Value);
+
+        // Json.NET fills the private fields; the observable values are rebuilt after deserialising.
+        var fromJson = Newtonsoft.Json.JsonConvert.DeserializeObject<RatingMeta>(@"{ ""avgRating"": 3.5, ""ratingsCount"": 2 }");
+        Assert.Equal(3.5f, fromJson.AverageRating.Value);
+        Assert.Equal(2, fromJson.RatingsCount.Value);
+
+        Assert.Equal(0f, new RatingMeta(new Dictionary<string, object>()).AverageRating.Value);
+    }
 }

@@ -331,4 +331,72 @@ public class EvaluationTests
         Assert.False(result.Success);
         Assert.Equal(60, result.Event.Frets[0] + Instrument.Voice.GetStandardOpenStringNotes()[0]);
     }
+
+    // Job 9: in a strumming region the strums are judged together: a wrong strum followed by the
+    // right one is carried by it, since the region takes the best chroma of its strums so far.
+    [Fact]
+    public void StrummingRegionIsCarriedByTheMatchingStrum()
+    {
+        var evaluator = new WelEvaluator(44100f);
+        var results = Listen(evaluator);
+        foreach (double seconds in new[] { 1.0, 1.5, 2.0 })
+        {
+            var strum = Chord("Am", -1, 1, 2, 2, 0, -1);
+            strum.time = TimeRange.FromStartAndDuration(TimeSpan.FromSeconds(seconds), TimeSpan.FromSeconds(0.5));
+            evaluator.LoadExercise(strum.GetEventData(null));
+        }
+        var region = (ScoreStrummingRegionEvaluationData)ScoreRegionEvaluationData.Create(
+            MusicScore.ScoreRegion.ForChordChartData("Am", TimeRange.FromStartAndDuration(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2))),
+            evaluator.evaluatorEvents);
+        var helper = new ChordChartEvaluator.StrummingAreaHelper(evaluator, EvaluationMode.performingExercise);
+        float[] target = { 1, 0, 1, 0, 0, 0 };
+        float[][] played = { new float[] { 0, 1, 0, 0, 0, 0 }, target };
+        for (int i = 0; i < 2; i++)
+        {
+            var strum = evaluator.evaluatorEvents[i];
+            Array.Copy(target, strum.TargetChroma, 6);
+            Array.Copy(played[i], strum.Chroma, 6);
+            strum.status = ExEventEvaluationStatus.timingEvaluated;
+            region.AddResultAndCheckSuccess(strum, helper);
+            if (i == 0)
+                Assert.Empty(results);
+        }
+        Assert.Equal(2, results.Count);
+        Assert.All(results, result => Assert.True(result.Success));
+        Assert.Equal(ExEventEvaluationStatus.notEvaluated, evaluator.evaluatorEvents[2].status);
+    }
+
+    class MiniGameClient : MiniGameEvaluator.IClient
+    {
+        public int Successes;
+        public readonly List<float> TotalsShown = new List<float>();
+        public bool ShouldEvaluate() => true;
+        public void OnSuccess() => Successes++;
+        public void UpdateStringLevels(EvaluatedStringLevels levels, bool correctTotal) => TotalsShown.Add(levels.TotalLevel);
+    }
+
+    // Job 10: a mini game's chord succeeds when every string of it sounds (as strongly as the
+    // frame's strongest note); with a string missing its levels are shown instead.
+    [Fact]
+    public void MiniGameChordSucceedsWhenEveryStringSounds()
+    {
+        var evaluator = new WelEvaluator(44100f);
+        var client = new MiniGameClient();
+        sbyte[] em = { 0, 0, 0, 2, 2, 0 };
+        using (var game = new MiniGameEvaluator(evaluator, Instrument.Guitar, 0.5f, Observable.Return(UserInputType.TapOnce), client))
+        {
+            game.LoadFretData(em, "Em");
+            var frame = new SalienceFrame(WelEvaluator.NoteCount, WelEvaluator.NoteCount * WelEvaluator.BinsPerNote, WelEvaluator.CriticalBandCount);
+            int[] chordNotes = { 64, 59, 55, 52, 47, 40 };
+            foreach (int note in chordNotes.Skip(1))
+                frame.noteSals[note - WelEvaluator.LowestNote] = 1f;
+            evaluator.AddEvaluationFrame(frame, EvaluationMode.performingExercise);
+            Assert.Equal(0, client.Successes);
+            Assert.Equal(new[] { 0f }, client.TotalsShown);
+
+            frame.noteSals[64 - WelEvaluator.LowestNote] = 1f;
+            evaluator.AddEvaluationFrame(frame, EvaluationMode.performingExercise);
+            Assert.Equal(1, client.Successes);
+        }
+    }
 }

@@ -28,6 +28,15 @@ public static class Disposable
     }
 
     /// <summary>
+    /// Disposes the old instance and keeps the given one (which the caller made already).
+    /// </summary>
+    public static void SafeAssign<T>(ref T object_, T value) where T: class, IDisposable
+    {
+        SafeDispose(ref object_);
+        object_ = value;
+    }
+
+    /// <summary>
     /// Elements are not null-checked; a null element throws and leaves the array reference
     /// unchanged.
     /// </summary>

@@ -135,12 +135,12 @@ public class ApiRequest
   }
 
 
-  public virtual void Execute<T>(Action<JsonResponse<T>> callback)
+  public virtual void Execute<T>(Action<ApiResponse<T>> callback)
   {
     OnRequestFinishedDelegate onRequestFinishedCallback = (req, resp) =>  {
       RequestStats.CalculateNetworkStats(Request, RequestTime);
 
-      var apiResponse = new JsonResponse<T>(this);
+      var apiResponse = new ApiResponse<T>(this);
       if (callback != null) {
         callback(apiResponse);
       }

@@ -15,11 +15,11 @@ public class ApiRequestQueue
     request.Execute(resp => OnExecuteFinisned(resp, callback));
   }
 
-  public void Execute<T>(ApiRequest request, Action<JsonResponse<T>> callback)
+  public void Execute<T>(ApiRequest request, Action<ApiResponse<T>> callback)
   {
     SetPendingRequest(request);
     request.Execute(
-        (JsonResponse<T> resp) => OnExecuteFinished(resp, callback)
+        (ApiResponse<T> resp) => OnExecuteFinished(resp, callback)
     );
   }
 
@@ -39,7 +39,7 @@ public class ApiRequestQueue
     }
   }
 
-  private void OnExecuteFinished<T>(JsonResponse<T> response, Action<JsonResponse<T>> callback)
+  private void OnExecuteFinished<T>(ApiResponse<T> response, Action<ApiResponse<T>> callback)
   {
     // Responses from a replaced or cleared request are ignored, so their callbacks never run.
     if (pendingRequest != response.ApiRequest) {

@@ -13,12 +13,12 @@ public class ApiSong : SongInfo, IRateable
 	}
 	
 	[JsonIgnore] 
-	RatingMetaData IRateable.MetaData
+	RatingMeta IRateable.MetaData
 	{
 		get
 		{
 			// A new metadata object is built on each read, so changes to it aren't kept.
-			var metaData = new RatingMetaData();
+			var metaData = new RatingMeta();
 			metaData.AverageRating.Value = this.AverageRating;
 			return metaData;
 		}

@@ -40,7 +40,7 @@ public abstract class BarGraph<T, U> : MonoBehaviour
 	[SerializeField]
 	private GraphAnnotation annotation;
 
-	private Pooler<U> scaleMarkPool;
+	private Pool<U> scaleMarkPool;
 	private List<U> scaleMarkList;
 
 	private float maxValue = 1f;
@@ -165,7 +165,7 @@ public abstract class BarGraph<T, U> : MonoBehaviour
 	/// <param name="pool">The pool to pick components from.</param>
 	/// <param name="list">The list where the primed components should be put.</param>
 	/// <param name="count">The amount of components that should be picked.</param>
-	protected static void PickFromPool<W>(ref Pooler<W> pool, ref List<W> list, int count = 1)
+	protected static void PickFromPool<W>(ref Pool<W> pool, ref List<W> list, int count = 1)
 		where W : GraphComponent
 	{
 		if (pool == null || list == null)
@@ -189,7 +189,7 @@ public abstract class BarGraph<T, U> : MonoBehaviour
 	/// </summary>
 	/// <param name="pool">Pool to return to.</param>
 	/// <param name="list">List of components to put back.</param>
-	protected static void PutAllBackIntoPool<W>(ref Pooler<W> pool, ref List<W> list)
+	protected static void PutAllBackIntoPool<W>(ref Pool<W> pool, ref List<W> list)
 		where W : GraphComponent
 	{
 		if (pool == null || list == null)
@@ -220,7 +220,7 @@ public abstract class BarGraph<T, U> : MonoBehaviour
 
 		if (shouldDisplayScale)
 		{
-			scaleMarkPool = new Pooler<U>(CreateScaleMark, 0, 0);
+			scaleMarkPool = new Pool<U>(CreateScaleMark, 0, 0);
 			scaleMarkList = new List<U>();
 		}
 
@@ -324,7 +324,7 @@ public abstract class BarGraph<T, U> : MonoBehaviour
 	protected T CreateBar()
 	{
 		// The new bar is parented next to the prototype so that it shares the same layout group.
-		var bar = UIPrefabs.InstantiateUGUI((RectTransform)barPrototype.transform.parent, barPrototype, false);
+		var bar = InstantiateExtensions.InstantiateUGUI((RectTransform)barPrototype.transform.parent, barPrototype, false);
 		bar.Initialize(maxBarLength.Value);
 		return bar;
 	}
@@ -335,7 +335,7 @@ public abstract class BarGraph<T, U> : MonoBehaviour
 	/// <returns>A scale mark.</returns>
 	protected U CreateScaleMark()
 	{
-		return UIPrefabs.InstantiateUGUI((RectTransform)scaleMarkPrototype.transform.parent, scaleMarkPrototype, false);
+		return InstantiateExtensions.InstantiateUGUI((RectTransform)scaleMarkPrototype.transform.parent, scaleMarkPrototype, false);
 	}
 
 	private void PopulateScale(IList<float> scale)

@@ -17,7 +17,7 @@ public class CalibrationCountdown : InputCalibration
 
 	private void Awake()
 	{
-		tickSoundClip = AudioEngine.Instance.CreateClip(AudioEngineExtensions.SFX.ButtonClick);
+		tickSoundClip = AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.ButtonClick);
 	}
 
 	private void OnDestroy()

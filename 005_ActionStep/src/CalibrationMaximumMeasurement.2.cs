@@ -45,7 +45,7 @@ public class CalibrationMaximumMeasurement : InputCalibration
 
     void Awake()
     {
-        BlingSoundClip = AudioEngine.Instance.GetSoundClip(NativeAudio.eSound.TunerBlink);
+        BlingSoundClip = AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.TunerBlink);
     }
 
     void OnEnable()

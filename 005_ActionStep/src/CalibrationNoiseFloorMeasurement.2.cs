@@ -16,7 +16,7 @@ public class CalibrationNoiseFloorMeasurement : InputCalibration
 
     void Awake()
     {
-        BlingSoundClip = AudioEngine.Instance.GetSoundClip(NativeAudio.eSound.TunerBlink);
+        BlingSoundClip = AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.TunerBlink);
     }
 
     /// <summary>

@@ -10,7 +10,7 @@ public class CalibrationNoiseFloorMeasurement : InputCalibration
 
 	void Awake()
 	{
-		BlingSoundClip = AudioEngine.Instance.AudioClipFromSoundType(AudioData.SoundTypes.TunerBlink);
+		BlingSoundClip = AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.TunerBlink);
 	}
 
 	void OnDestroy()

@@ -23,8 +23,8 @@ public static class CollectionsApi {
     /// share the second one. Smart items, update, delete, add and remove call Execute on the
     /// request itself.
     /// </summary>
-    private static QAJYaPe groupsRequester = new QAJYaPe();
-    private static QAJYaPe requester = new QAJYaPe();
+    private static ApiRequestQueue groupsRequester = new ApiRequestQueue();
+    private static ApiRequestQueue requester = new ApiRequestQueue();
 
     /// <summary>
     /// onCompleted is always invoked, so it must not be null.

@@ -10,13 +10,13 @@ public abstract class ContextualAction
     /// </summary>
     protected readonly ReactiveProperty<bool> isLocked = new ReactiveProperty<bool>();
 
-    protected ContextualAction(eMNFWCe IconB, string LabelB)
+    protected ContextualAction(ContextualActionIcon IconB, string LabelB)
     {
         this.IconKey = IconB;
         this.Label = LabelB;
     }
 
-    public eMNFWCe IconKey { get; protected set; }
+    public ContextualActionIcon IconKey { get; protected set; }
 
     public string Label { get; protected set; }
 

@@ -6,7 +6,7 @@ public class ContextualAction<TKey> : ContextualAction
 
     private TogglingHelper togglingHelper;
 
-    public ContextualAction(TKey key, System.Action<IObserver<Unit>> action, eMNFWCe iconKey, string label) : base(iconKey, label)
+    public ContextualAction(TKey key, System.Action<IObserver<Unit>> action, ContextualActionIcon iconKey, string label) : base(iconKey, label)
     {
         this.action = action;
         this.Key = key;
@@ -51,7 +51,7 @@ public class ContextualAction<TKey> : ContextualAction
         this.isLocked.Value = false;
     }
 
-    public ContextualAction<TKey> ToggleTo(TKey KeyB, System.Action<IObserver<Unit>> ActionB, eMNFWCe IconB, string LabelB, System.Func<bool> EvalFunc, bool EvalMatch)
+    public ContextualAction<TKey> ToggleTo(TKey KeyB, System.Action<IObserver<Unit>> ActionB, ContextualActionIcon IconB, string LabelB, System.Func<bool> EvalFunc, bool EvalMatch)
     {
         // The original image captures the current key, action, icon and label, so ToggleTo must be
         // called after construction and before any toggling.
@@ -96,7 +96,7 @@ public class ContextualAction<TKey> : ContextualAction
 
         public class ActionImage
         {
-            public ActionImage(TKey key, System.Action<IObserver<Unit>> action, eMNFWCe iconKey, string label)
+            public ActionImage(TKey key, System.Action<IObserver<Unit>> action, ContextualActionIcon iconKey, string label)
             {
                 this.Key = key;
                 this.Action = action;
@@ -108,7 +108,7 @@ public class ContextualAction<TKey> : ContextualAction
 
             public System.Action<IObserver<Unit>> Action { get; private set; }
 
-            public eMNFWCe IconKey { get; private set; }
+            public ContextualActionIcon IconKey { get; private set; }
 
             public string Label { get; private set; }
         }

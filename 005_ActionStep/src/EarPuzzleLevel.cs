@@ -649,7 +649,7 @@ public class EarPuzzleLevel : MonoBehaviour
             // Random.value is in [0, 1], so the voiceover plays on about one completion in five.
             if (UnityEngine.Random.value <= ChanceForGreatVoiceover)
             {
-                AudioEngine.Instance.GetSoundEffect(AudioClips.VoiceOver_Great).Play(
+                AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.VoiceOver_Great).Play(
                     GameSettings.SoundEffectVolume);
             }
 
@@ -660,7 +660,7 @@ public class EarPuzzleLevel : MonoBehaviour
         // on the next tick, so goals in later frames play it again.
         if(!goalSFXPlayedThisFrame)
         {
-            AudioEngine.Instance.GetSoundEffect(AudioClips.GenericSuccess).Play(
+            AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.GenericSuccess).Play(
                 GameSettings.SoundEffectVolume);
 
             goalSFXPlayedThisFrame = true;

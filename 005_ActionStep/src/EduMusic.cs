@@ -26,13 +26,13 @@ public class EduSong : SongInfo, IRateable
     string IRateable.RateableId => null;
 
     [JsonIgnore]
-    RatingMetaData IRateable.MetaData
+    RatingMeta IRateable.MetaData
     {
-        // Builds a new RatingMetaData on each access and fills in only the average rating. Changes
+        // Builds a new RatingMeta on each access and fills in only the average rating. Changes
         // made to the returned object do not flow back to the song.
         get
         {
-            var meta = new RatingMetaData();
+            var meta = new RatingMeta();
             meta.AverageRating.Value = this.AverageRating;
             return meta;
         }

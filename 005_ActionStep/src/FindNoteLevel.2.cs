@@ -378,11 +378,11 @@ public class FindNoteLevel : MonoBehaviour
 			
 			if (wholeExersizeComplete)
 			{
-				AudioEngine.Instance.PlayVODircetly(AudioVODirectly.AudioSetName.VoiceOver_Great).Play(1f, false, false);
+				AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.VoiceOver_Great).Play(1f, false, false);
 			}
 			else
 			{
-				AudioEngine.Instance.PlayVODircetly(AudioVODirectly.AudioSetName.GenericSuccess).Play(1f, false, false);
+				AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.GenericSuccess).Play(1f, false, false);
 			}
 			
 			// The transition waits 1 s so the hint and voice-over can play while the state stays

@@ -7,7 +7,7 @@ public static class GenresService
 {
 	public static void GetGenres(Instrument instrument, Action<GenresResponse> onComplete)
 	{
-		QAJYaPe client = new QAJYaPe();
+		ApiRequestQueue client = new ApiRequestQueue();
 		ApiRequest request = new ApiRequest("/genres/" + instrument.ApiString(), HTTPMethods.Get, null, false);
 		client.Execute<GenresResponse>(request, response => HandleResponse(response, onComplete));
 	}

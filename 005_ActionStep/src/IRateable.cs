@@ -5,5 +5,5 @@
 public interface IRateable
 {
     string RateableId { get; }
-    RatingMetaData MetaData { get; }
+    RatingMeta MetaData { get; }
 }

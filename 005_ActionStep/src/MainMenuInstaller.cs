@@ -18,13 +18,13 @@ public class MainMenuInstaller : MonoInstaller<MainMenuInstaller>
                 // is the one injected elsewhere.
                 Container.Bind<IDisposable>().To<MicSignalFeeder>().AsSingle();
 
-                var exerciseTypeManager = new feABdDB();
+                var exerciseTypeManager = new GameplayServices();
                 // One instance serves both roles. Everyone gets it as ZbQGLMf, and only the two
                 // classes below get the concrete type.
-                Container.BindInstance<ZbQGLMf>(exerciseTypeManager).AsSingle();
+                Container.BindInstance<IGameplayServices>(exerciseTypeManager).AsSingle();
 
-                Container.BindInstance<feABdDB>(exerciseTypeManager).WhenInjectedInto<MainGameplayController>();
-                Container.BindInstance<feABdDB>(exerciseTypeManager).WhenInjectedInto<TunerHistory>();
+                Container.BindInstance<GameplayServices>(exerciseTypeManager).WhenInjectedInto<MainGameplayController>();
+                Container.BindInstance<GameplayServices>(exerciseTypeManager).WhenInjectedInto<TunerHistory>();
 
                 Container.BindInterfacesAndSelfTo<CDMBCBA>().AsSingle();
                 // NonLazy creates it at install even if nothing injects it.

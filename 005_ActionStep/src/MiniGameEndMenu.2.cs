@@ -97,9 +97,9 @@ public class MiniGameEndMenu : MonoBehaviour
     {
         AudioEngine audioEngine = AudioEngine.Instance;
 
-        this.wellClip = audioEngine.CreateAudioClip (AudioEngine.SoundType.SES_WellDone);
-        this.timeClip = audioEngine.CreateAudioClip (AudioEngine.SoundType.SES_KeepOnPracticing);
-        this.failClip = audioEngine.CreateAudioClip (AudioEngine.SoundType.SES_TryAgain);
+        this.wellClip = audioEngine.LoadSoundClip (SoundClips.ClipId.SES_WellDone);
+        this.timeClip = audioEngine.LoadSoundClip (SoundClips.ClipId.SES_KeepOnPracticing);
+        this.failClip = audioEngine.LoadSoundClip (SoundClips.ClipId.SES_TryAgain);
 
         root.SetActive (false);
 

@@ -12,8 +12,8 @@ public class MiniGameSoundEffects : MonoBehaviour
 		// success and fail must sit at those positions.
 		clips = new NativeAudioClip[]
 		{
-			audioEngine.GetAudioClip(GenericSounds.UiFx.GenericSuccess),
-			audioEngine.GetAudioClip(GenericSounds.UiFx.GenericFail),
+			audioEngine.LoadSoundClip(SoundClips.ClipId.GenericSuccess),
+			audioEngine.LoadSoundClip(SoundClips.ClipId.GenericFail),
 		};
 		MiniGameGeneralLogic.OnEffectsPlay += Play;
 	}

@@ -7,7 +7,7 @@ using UnityEngine;
 /// Song details read from the "meta" section of server song data, with a subset written back out by
 /// ToDictionary.
 /// </summary>
-public class NowPlayingData : ConfigurationData
+public class NowPlayingData : RatingMeta
 {
 	public NowPlayingData()
 	{

@@ -39,10 +39,10 @@ public class OverrideCacheControlFetchBeforeFetchCondition : ApiRequest
     );
   }
 
-  public override void Execute<T>(Action<JsonResponse<T>> callback)
+  public override void Execute<T>(Action<ApiResponse<T>> callback)
   {
     base.Execute(
-      (JsonResponse<T> resp) => {
+      (ApiResponse<T> resp) => {
                       if (!resp.IsSuccess) {
                         Regenerate();
                         base.Execute(callback);

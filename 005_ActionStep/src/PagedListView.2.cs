@@ -324,7 +324,7 @@ public abstract class PagedListView<TView, TModel> : MonoBehaviour where TView :
     private IEnumerator ReloadCoroutine()
     {
         ContentAnimator.Hide();
-        while (ContentAnimator.AnimationState != ContentAnimator.State.Idle)
+        while (ContentAnimator.AnimationState != FadeState.Out)
         {
             yield return null;
         }

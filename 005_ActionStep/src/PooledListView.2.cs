@@ -8,7 +8,7 @@ public abstract class PooledListView<TView, TModel> : MonoBehaviour
 where TView : PooledListRow<TModel>
 {
 	protected List<TView> Items { get; private set; }
-	protected CZEGTdB<TView> ItemPool { get; private set; }
+	protected Pool<TView> ItemPool { get; private set; }
 
 	[Inject]
 	public void InjectDependencies(DiContainer dContainer)
@@ -29,7 +29,7 @@ where TView : PooledListRow<TModel>
 	protected virtual void Awake()
 	{
 		Items = new List<TView>();
-		ItemPool = new CZEGTdB<TView>(CreateRow, 0, 0);
+		ItemPool = new Pool<TView>(CreateRow, 0, 0);
 	}
 
 	private TView CreateRow()

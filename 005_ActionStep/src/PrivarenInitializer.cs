@@ -115,7 +115,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
         {
             try
             {
-                bool requireCalibrationAudioDeviceTest = PlatformDefines.IOS && MicrophonePermission.Permission != MicrophonePermission.State.Granted;
+                bool requireCalibrationAudioDeviceTest = PlatformDefines.IOS && MicrophonePermission.Permission != MicrophonePermission.PermissionState.Granted;
                 AudioEngine.Initialize(LocalSettings.AudioEngineSettings, requireCalibrationAudioDeviceTest)
                     .Subscribe(_ =>
                         {
@@ -144,7 +144,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
         RegisterSingleton();
 
         //DSP starts to initialize LanleTor - singleton creation requires coroutinerunner to exist already
-        transform.CreateGameObjectWithComponent<CoroutineRunner>();
+        ComponentExtensions.CreateGameObjectWithComponent<CoroutineRunner>(transform);
 
         // This must follow CheckDependencies, because the connection is only opened when the
         // results are ok.
@@ -162,7 +162,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
             AudioEngine.Instance.InputState,
             AudioEngine.Instance.OutputState
         ).Where(
-            state => !state.Running && state.ChangeReason == AudioDeviceRunState.StateChangeReason.WatchdogStopped
+            state => !state.Running && state.ChangeReason == AudioDeviceRunState.StateChangeReason.Watchdog
         ).Subscribe(_ =>
             {
                 // Input and output can both report a watchdog stop. While an earlier restart is
@@ -260,7 +260,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
                 yield return new WaitUntil(() => DspStarter.Started);
 
                 // NOTE: SongDataManager MUST BE CREATED BEFORE LanleTor, IT IS USED IN DSP.Awake() initialization
-                transform.CreateGameObjectWithComponent<SongDataManager>();
+                ComponentExtensions.CreateGameObjectWithComponent<SongDataManager>(transform);
 
                 LanleTor.Instance.Initialize(diContainer);
 
@@ -283,26 +283,26 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
                 diContainer.InstantiateComponentOnNewGameObject<TunerController>("TunerController").gameObject.
                 transform.parent = this.transform;
 
-                transform.CreateGameObjectWithComponent<SyllabusManager>();
+                ComponentExtensions.CreateGameObjectWithComponent<SyllabusManager>(transform);
                 yield return null;
 
-                transform.CreateGameObjectWithComponent<KeyboardInputHandler>();
+                ComponentExtensions.CreateGameObjectWithComponent<KeyboardInputHandler>(transform);
                 yield return null;
 
-                transform.CreateGameObjectWithComponent<ScoringHandler>();
+                ComponentExtensions.CreateGameObjectWithComponent<ScoringHandler>(transform);
 
                 AuthStartUpMenuPage.Show();
                 yield return null;
 
-                transform.CreateGameObjectWithComponent<ScriptRunner>();
+                ComponentExtensions.CreateGameObjectWithComponent<ScriptRunner>(transform);
 
-                transform.CreateGameObjectWithComponent<NGUIAnchorUpdater>();
+                ComponentExtensions.CreateGameObjectWithComponent<NGUIAnchorUpdater>(transform);
 
                 // NOTE: MixerController MUST BE CREATED AFTER LanleTor AND SongDataManager, BECAUSE MixerController USES BOTH
                 diContainer.InstantiateComponentOnNewGameObject<MixerController>("MixerController").gameObject.
                 transform.parent = this.transform;
 
-                transform.CreateGameObjectWithComponent<RateGate>();
+                ComponentExtensions.CreateGameObjectWithComponent<RateGate>(transform);
 
                 ScoreSender.Initialize();
                 ProgressSync.Initialize();
@@ -315,7 +315,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
                 Initialized = true;
                 yield return null;
 
-                transform.CreateGameObjectWithComponent<LyricsLoader>();
+                ComponentExtensions.CreateGameObjectWithComponent<LyricsLoader>(transform);
             }
         }
     }

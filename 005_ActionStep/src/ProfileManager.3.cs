@@ -26,7 +26,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	public static readonly UniRx.IObservable<Instrument> ProfileInstrument = profileInstrumentSubject.AsObservable();
 	public static readonly UniRx.IObservable<string> ProfileId = profileIdSubject;
 	public bool ShouldShowFailedPaymentPopUp;
-	private QAJYaPe requestQueue = new QAJYaPe();
+	private ApiRequestQueue requestQueue = new ApiRequestQueue();
 	[System.NonSerialized]
 	private bool isSaving;
 	private bool isSaveQueued;
@@ -172,7 +172,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	{
 		GenericWaitingScreen.StopWaiting(this);
 		cQXMWAA.cTSLZfe();
-		requestQueue.HReLaNe();
+		requestQueue.Clear();
 	}
 
 	/// <summary>
@@ -439,7 +439,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		request.AddParameter("utc_offset", (object)((currentTimeZone != null) ? currentTimeZone.GetUtcOffset(DateTime.Now).ToString() : "n/a"));
 
 		cQXMWAA.cFPPTcf(request);
-		requestQueue.IbRWJcA(request, delegate(ApiResponse response)
+		requestQueue.Execute(request, delegate(ApiResponse response)
 		{
 			OnProfileLoaded(response, callback);
 		});

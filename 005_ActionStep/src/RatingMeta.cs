@@ -26,15 +26,15 @@ public class RatingMeta
     {
         if (dict.ContainsKey("meta"))
         {
-            var meta = Caster.Get<Dictionary<string, object>>(dict, "meta", false, null);
+            var meta = ConversionHelper.Get<Dictionary<string, object>>(dict, "meta", false, null);
 
             if (meta.ContainsKey("avgRating"))
             {
-                averageRating = Caster.Get<float>(meta, "avgRating", false, 0);
+                averageRating = ConversionHelper.Get<float>(meta, "avgRating", false, 0);
             }
             if (meta.ContainsKey("ratingsCount"))
             {
-                ratingsCount = Caster.Get<int>(meta, "ratingsCount", false, 0);
+                ratingsCount = ConversionHelper.Get<int>(meta, "ratingsCount", false, 0);
             }
         }
 

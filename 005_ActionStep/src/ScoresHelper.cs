@@ -23,7 +23,7 @@ using Privaren.Networking;
 
 public static class ScoresHelper
 {
-	static QAJYaPe requestExecutor = new QAJYaPe();
+	static ApiRequestQueue requestExecutor = new ApiRequestQueue();
 
 	public static int LastHighscore { get; private set; }
 

@@ -2,14 +2,14 @@ using System.Collections.Generic;
 
 public abstract class SimpleBarGraph<T, U> : BarGraph<T, U> where T : BarGraphBar where U : BarGraphScaleMark
 {
-	private CZEGTdB<T> barPool;
+	private Pool<T> barPool;
 
 	private List<T> barList;
 
 	protected override void Initialize(bool resetLayout)
 	{
 		base.Initialize(resetLayout);
-		barPool = new CZEGTdB<T>(CreateBar, 0, 0);
+		barPool = new Pool<T>(CreateBar, 0, 0);
 		barList = new List<T>();
 	}
 

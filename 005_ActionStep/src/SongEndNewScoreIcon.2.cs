@@ -25,7 +25,7 @@ public class SongEndNewScoreIcon : MonoBehaviour
 	{
 		base.transform.localScale = Vector3.zero;
 		yield return new WaitForSeconds(delay);
-		AudioEngine.Instance.GetCue(AUDIO.Effects.SES_Highscore).Play();
+		AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.SES_Highscore).Play();
 		float timer = 0f;
 		while (timer < 1f)
 		{

@@ -58,8 +58,8 @@ public class SongFilterPanel : AnimatorBase
     {
         switch (State)
         {
-            case AppearanceState.Appearing:
-            case AppearanceState.In:
+            case FadeState.Appearing:
+            case FadeState.In:
                 Hide();
                 break;
             default:

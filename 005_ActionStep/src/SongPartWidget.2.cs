@@ -129,7 +129,7 @@ public class SongPartWidget : MonoBehaviour
         }
 
         var a = AudioEngine.Instance;
-        _starSoundsStorage_ = new[] { a.LoadSoundEffect(AudioEngine.SfxNames.Star), a.LoadSoundEffect(AudioEngine.SfxNames.Star), a.LoadSoundEffect(AudioEngine.SfxNames.Star) };
+        _starSoundsStorage_ = new[] { a.LoadSoundClip(SoundClips.ClipId.Star), a.LoadSoundClip(SoundClips.ClipId.Star), a.LoadSoundClip(SoundClips.ClipId.Star) };
     }
 
     public void SetPartLabel(string label)

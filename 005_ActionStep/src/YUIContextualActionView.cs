@@ -24,11 +24,11 @@ public class YUIContextualActionView : YUIAbstractButton
     /// <summary>
     /// Used to get the icon sprite based off of the contextual action's icon key.
     /// </summary>
-    private Func<eMNFWCe, Sprite> iconFactory;
+    private Func<ContextualActionIcon, Sprite> iconFactory;
 
     private Action selectionHandler;
 
-    public void Initialize<TKey>(ContextualAction<TKey> contextualAction, Func<eMNFWCe, Sprite> iconFactory, IObserver<TKey> SelelectionObserver)
+    public void Initialize<TKey>(ContextualAction<TKey> contextualAction, Func<ContextualActionIcon, Sprite> iconFactory, IObserver<TKey> SelelectionObserver)
     {
         var selectionObserver = SelelectionObserver;
         this.contextualAction = contextualAction;

@@ -60,7 +60,7 @@ public sealed class YUIContextualMenuView : YUIBubbleBoxView
         Setup();
     }
 
-    private Sprite GetSpriteForIconKey(eMNFWCe iconKey)
+    private Sprite GetSpriteForIconKey(ContextualActionIcon iconKey)
     {
       var predicateIconInfo = this.actionIcons.Find(x => x.Key == iconKey);
       // Icon keys with no matching entry give a null sprite rather than an error.
@@ -82,7 +82,7 @@ public sealed class YUIContextualMenuView : YUIBubbleBoxView
     private class ActionIconInfo
     {
         [SerializeField]
-        private eMNFWCe key;
+        private ContextualActionIcon key;
 
         [SerializeField]
         private Sprite sprite;
@@ -91,7 +91,7 @@ public sealed class YUIContextualMenuView : YUIBubbleBoxView
         /// References the key of this action. If this action is toggleable both sides of the toggle
         /// should be included as separate entries.
         /// </summary>
-        public eMNFWCe Key => key;
+        public ContextualActionIcon Key => key;
 
         /// <summary>
         /// The sprite associated with the action defined by the Key

@@ -54,6 +54,9 @@ public class MidiInputFeeder : LegacySingleton<MidiInputFeeder>, IDisposable, IT
 
 	public IObservable<NativeMidiEvent> MidiEvent { get { return midiEventSubject; } }
 
+	/// <summary>The same events as MidiEvent, for listeners that attach a handler.</summary>
+	public event Action<NativeMidiEvent> NewMidiEvent;
+
 	public bool HasReceivedNoteOns { get; private set; }
 
 	public override void Dispose()
@@ -82,6 +85,8 @@ public class MidiInputFeeder : LegacySingleton<MidiInputFeeder>, IDisposable, IT
 					HasReceivedNoteOns = true;
 				
 				this.midiEventSubject.OnNext( midiEvent );
+				if ( NewMidiEvent != null )
+					NewMidiEvent( midiEvent );
 			}
 		}
 	}

@@ -115,6 +115,50 @@ public static class StrummingDirectionLoader
         return difference == 5 || difference == 7;
     }
 
+    /// <summary>
+    /// The strum direction of a Guitar Pro beat, written into the actions of its struck strings
+    /// (Down or Up), as GetStrumDirection decides it for score notes: from the beat's pick stroke,
+    /// or from its position (in quarter notes) in the measure; a power chord is timed by half beats.
+    /// A single note, or display mode Off, leaves the actions as they are.
+    /// </summary>
+    public static void GetStrummingDirection(sbyte[] openStringNotes, Beat beat, ActionType[] actions, float beatPosition4thNotes,
+        DetectionMode mode, StrummingDisplayMode displayMode)
+    {
+        displayMode = Override ?? displayMode;
+        if (beat.Notes.Length < 2 || displayMode == StrummingDisplayMode.Off)
+            return;
+
+        var pitchClasses = beat.Notes.Where(n => n.StringIndex < openStringNotes.Length)
+            .Select(n => (openStringNotes[n.StringIndex] + n.FretNumber) % 12).Distinct().ToArray();
+        if (pitchClasses.Length == 2)
+        {
+            int difference = Math.Abs(pitchClasses[0] - pitchClasses[1]);
+            if (difference == 5 || difference == 7)
+                mode = DetectionMode.Double;
+        }
+
+        StrumDirection? direction;
+        switch (displayMode)
+        {
+            case StrummingDisplayMode.Parse:
+                direction = ParseBeatDirection(beat);
+                break;
+            case StrummingDisplayMode.Detect:
+                direction = DetectStrumFromTiming(beatPosition4thNotes, mode);
+                break;
+            case StrummingDisplayMode.ParseAndDetect:
+                direction = ParseBeatDirection(beat) ?? DetectStrumFromTiming(beatPosition4thNotes, mode);
+                break;
+            default:
+                throw new NotImplementedException("Unhandled StrummingDisplayMode");
+        }
+        if (!direction.HasValue)
+            return;
+        for (int s = 0; s < actions.Length; s++)
+            if (actions[s] == ActionType.S)
+                actions[s] = direction.Value == StrumDirection.Down ? ActionType.Down : ActionType.Up;
+    }
+
     internal static StrumDirection? ParseBeatDirection(Beat beat)
     {
         if(beat.Effects != null)

@@ -42,7 +42,7 @@ public class ActiveInstrument : Zenject.ITickable, System.IDisposable
     float micRms;
     Drasaren.WelEvaluator.WelEvaluator evaluator;
     readonly UniRx.CompositeDisposable disposables = new UniRx.CompositeDisposable();
-    public ActiveInstrument(ZbQGLMf gameplay)
+    public ActiveInstrument(IGameplayServices gameplay)
     {
         lastTimeHeardSignal = UnityEngine.Time.realtimeSinceStartup;
         lastClippingTime = -1;

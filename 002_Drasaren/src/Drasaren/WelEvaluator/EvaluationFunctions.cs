@@ -63,7 +63,7 @@ namespace Drasaren.WelEvaluator
                     frameIndex = bestIndex;
                     value = bestValue;
                 }
-                result = ((value < (bestValue - MathConstants.sqrtEpsilon) || ((mode == EvaluationMode.waitForNote) && (attempt != 0) && (attempt < WelEvaluator.fXJENMe))));
+                result = ((value < (bestValue - MathConstants.sqrtEpsilon) || ((mode == EvaluationMode.waitForNote) && (attempt != 0) && (attempt < WelEvaluator.waitForNoteMaxAttempts))));
             }
             else if ((mode == EvaluationMode.waitForNote) && (eventType == ExerciseEventType.singleNoteWithBend))
             {

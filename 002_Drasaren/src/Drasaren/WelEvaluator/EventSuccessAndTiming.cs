@@ -18,14 +18,19 @@ namespace Drasaren.WelEvaluator
             None = 0,
             HigherInPitch = 1,
             LowerInPitch = 2,
-            Opposite = 3
+            Opposite = 3,
+            NoEvent = 4, // no played note to interpret
+            WrongInstrument = 5, // what was heard is not the instrument's
+            Fine = None
         }
 
         public enum WrongFretType
         {
             None = 0,
             HigherInPitch = 1,
-            LowerInPitch = 2
+            LowerInPitch = 2,
+            NoEvent = 3, // no played note to interpret
+            Fine = None
         }
         #endregion
 
@@ -35,6 +40,9 @@ namespace Drasaren.WelEvaluator
         /// </summary>
         public static bool CheatModeEnabled = false;
         internal readonly int evaluatorEventIndex;
+
+        /// <summary>The index of the evaluated event among the evaluator's events.</summary>
+        public int EventId => evaluatorEventIndex;
 
         public readonly ExerciseEvent Event;
 

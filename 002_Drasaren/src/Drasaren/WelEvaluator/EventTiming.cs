@@ -11,6 +11,9 @@ namespace Drasaren.WelEvaluator
     {
         internal readonly int evaluatorEventIndex;
 
+        /// <summary>The index of the evaluated event among the evaluator's events.</summary>
+        public int EventId => evaluatorEventIndex;
+
         public readonly ExerciseEvent Event;
 
         public readonly TimeSpan? TimingOffset;

@@ -27,7 +27,7 @@ namespace Drasaren.WelEvaluator
         /// <summary>In waitForNote mode a found single note is marked up only after this many frames.</summary>
         public static int singleNoteSearchEndTime = 10;
         /// <summary>Attempts in waitForNote mode after which a better value no longer replaces the first one.</summary>
-        public static int fXJENMe = 3;
+        public static int waitForNoteMaxAttempts = 3;
 
         public readonly float sampleRate;
         public readonly int hopSize;
@@ -94,9 +94,14 @@ namespace Drasaren.WelEvaluator
         private readonly Subject<EventTiming> eventTimingSubject = new Subject<EventTiming>();
         private readonly Subject<EvaluationResetArgs> eventsResetSubject = new Subject<EvaluationResetArgs>();
         private readonly Subject<AutoPauseArgs> waitingSubject = new Subject<AutoPauseArgs>();
+        private readonly Subject<EventSuccessAndTiming> wrongWhileWaitingSubject = new Subject<EventSuccessAndTiming>();
         private readonly Subject<PianoCalibrationEvaluationArgs> singleNoteSubject = new Subject<PianoCalibrationEvaluationArgs>();
         private readonly Subject<KeyedList<int, EvaluatedStringLevels>> stringLevelsSubject = new Subject<KeyedList<int, EvaluatedStringLevels>>();
         private readonly Subject<float> totalSuccessSubject = new Subject<float>();
+        private readonly Subject<float> rmsMinusCrosstalkSubject = new Subject<float>();
+        private readonly Subject<float> averageRmsSubject = new Subject<float>();
+        private readonly Subject<bool> playbackDominatesSubject = new Subject<bool>();
+        private float averageRmsMicTotal;
 
         public WelEvaluator(float sampleRate)
         {
@@ -123,6 +128,8 @@ namespace Drasaren.WelEvaluator
         public IObservable<EvaluationResetArgs> EventsReset => eventsResetSubject;
         public IObservable<EvaluationResetArgs> AllEventsReset => eventsResetSubject;
         public IObservable<AutoPauseArgs> WaitingForEventChanged => waitingSubject;
+        /// <summary>While waiting for an event (waitForNote), each wrong attempt at it; the event stays waited for.</summary>
+        public IObservable<EventSuccessAndTiming> AutopauseWrongEventEvaluated => wrongWhileWaitingSubject;
         public IObservable<VoiceEvaluationState> VoiceEvaluationUpdated => feedbackGuiManager;
         internal IObservable<VoiceEvaluationState> voiceEvaluationStateUpdated => feedbackGuiManager;
         public IObservable<BendEvaluationState> BendEvaluationUpdated => eventQueue;
@@ -131,6 +138,17 @@ namespace Drasaren.WelEvaluator
         public IObservable<KeyedList<int, EvaluatedStringLevels>> ExerciseatedStringLevels => stringLevelsSubject;
         /// <summary>On every frame, the total level (0 to 100) of the first event.</summary>
         public IObservable<float> TotalSuccess => totalSuccessSubject;
+        /// <summary>On every frame: the mic level left after the playback's crosstalk is taken out.</summary>
+        public IObservable<float> RmsMicMinusCrosstalk => rmsMinusCrosstalkSubject;
+        /// <summary>On every frame: the mic level, averaged over about a second.</summary>
+        public IObservable<float> GameplayAverageRmsMicTotal => averageRmsSubject;
+        /// <summary>On every frame: whether most of what the mic hears is the playback (less than a quarter left after crosstalk).</summary>
+        public IObservable<bool> GamePlaybackDominatesMicSignal => playbackDominatesSubject;
+
+        public ExerciseEvent ExerciseEventAt(int eventIndex)
+        {
+            return events[eventIndex].Event;
+        }
 
         #region events
 
@@ -236,6 +254,11 @@ namespace Drasaren.WelEvaluator
                 voiceEvaluator.CallUpdateEvaluatorFor(lastEvalFrameId, mode, this);
             }
             MeasureStringLevels(evaluationFrames[lastEvalFrameId]);
+            float averaging = 1f - (float)Math.Pow(0.5, hopSize / sampleRate);
+            averageRmsMicTotal += averaging * (frame.rmsMicTotal - averageRmsMicTotal);
+            rmsMinusCrosstalkSubject.OnNext(frame.rmsMicMinusCrosstalk);
+            averageRmsSubject.OnNext(averageRmsMicTotal);
+            playbackDominatesSubject.OnNext(frame.rmsMicTotal > 0f && frame.rmsMicMinusCrosstalk < 0.25f * frame.rmsMicTotal);
         }
 
         /// <summary>
@@ -454,7 +477,11 @@ namespace Drasaren.WelEvaluator
                         windowPassed = false;
                         // a wrong note is told once; the player goes on trying
                         if (!evaluatorEvent.pluckSuccess)
+                        {
+                            if (heard)
+                                wrongWhileWaitingSubject.OnNext(new EventSuccessAndTiming(i, evaluatorEvent, tuning, mode));
                             midiBuffer.RemoveAll(press => press.TimeStamp <= songTime);
+                        }
                     }
                 }
                 else if (evaluatorEvent.Type == ExerciseEventType.singleNoteWithBend)
@@ -536,11 +563,15 @@ namespace Drasaren.WelEvaluator
             eventTimingSubject.OnCompleted();
             eventsResetSubject.OnCompleted();
             waitingSubject.OnCompleted();
+            wrongWhileWaitingSubject.OnCompleted();
             feedbackGuiManager.Dispose();
             eventQueue.Dispose();
             singleNoteSubject.OnCompleted();
             stringLevelsSubject.OnCompleted();
             totalSuccessSubject.OnCompleted();
+            rmsMinusCrosstalkSubject.OnCompleted();
+            averageRmsSubject.OnCompleted();
+            playbackDominatesSubject.OnCompleted();
         }
     }
 }

@@ -136,7 +136,7 @@ namespace Drasaren.WelEvaluator
             var noteValue = Mathf.RoundToInt(floatNoteValue);
 
             // The calibrator sees every valid pitch, including ones below the activity threshold.
-            calibrator.AddPitch(noteValue, salience, activity);
+            calibrator.AddPitchValue(noteValue, salience, activity);
 
             var isAccepted = activity > ActivityThreshold;
 
