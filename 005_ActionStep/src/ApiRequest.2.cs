@@ -70,7 +70,7 @@ public class ApiRequest
 		this.method = method;
 		if (baseUrl == null)
 		{
-			BaseUrl = ApiConfig.ApiAddress;
+			BaseUrl = ApiAddresses.ApiAddress;
 		}
 		else
 		{

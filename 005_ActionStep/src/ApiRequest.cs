@@ -45,7 +45,7 @@ public class ApiRequest
 
     if (baseUrl == null)
     {
-      BaseUrl = AccountManager.ApiAddress;
+      BaseUrl = ApiAddresses.ApiAddress;
     }
     else
     {

@@ -47,7 +47,7 @@ public class ApiResponse {
 
         // A 403 from our own API logs the user out; a 403 from any other host is just a failed
         // response.
-        if (ApiRequest.Request.CurrentUri.ToString().StartsWith(ServerConfig.ApiAddress) && Status == 403) {
+        if (ApiRequest.Request.CurrentUri.ToString().StartsWith(ApiAddresses.ApiAddress) && Status == 403) {
             SingletonBehaviour<ProfileManager>.Instance.Logout(true);
         }
     }

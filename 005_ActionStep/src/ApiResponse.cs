@@ -36,14 +36,14 @@ public class ApiResponse
 
 		// Any 403 from the game API turns off development mode and logs out; having a profile only
 		// decides whether the error is logged. A 403 from other hosts is left alone.
-		if (uri.StartsWith (ApiConfig.ApiAddress) && Status == 403)
+		if (uri.StartsWith (ApiAddresses.ApiAddress) && Status == 403)
 		{
 			if (SingletonBehaviour<ProfileManager>.Instance.HasProfile ())
 			{
 				Debug.LogErrorFormat ("Received 403 status for logged user at uri: {0}. Dummy: {1}", ApiRequest.Request.CurrentUri, SingletonBehaviour<ProfileManager>.Instance.IsDummyProfile);
 			}
 
-			Settings.DevelopmentMode = false;
+			PrivarenSettings.DevelopmentMode = false;
 
 			SingletonBehaviour<ProfileManager>.Instance.Logout (true);
 		}

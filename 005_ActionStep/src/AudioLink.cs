@@ -129,7 +129,7 @@ public class AudioLink : IEquatable<AudioLink>
 	/// </summary>
 	private static AudioLink CreateApiAudioLink(string path)
 	{
-		UrlBuilder urlBuilder = new UrlBuilder(BackendSettings.ApiAddress, path);
+		UrlBuilder urlBuilder = new UrlBuilder(ApiAddresses.ApiAddress, path);
 		SyllabusManager.AddSyllabusVersionParameters(urlBuilder);
 		return new AudioLink
 		{

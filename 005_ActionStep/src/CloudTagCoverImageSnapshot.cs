@@ -39,14 +39,14 @@ public static class CloudTagCoverImageSnapshot
 
 	public static string GetPrivarenSongTagCoverImageUrl()
 	{
-		return string.Format("{0}/tag-cover-images/tag_privaren_song.png", VWbSRGA.CloudFrontBaseUrl);
+		return string.Format("{0}/tag-cover-images/tag_privaren_song.png", ApiAddresses.CloudFrontBaseUrl);
 	}
 
 	public static string GetGenreTagCoverImageUrl(GenreTag Tag)
 	{
 		// The enum name is lowercased, e.g. GenreTag.Rock gives
 		// "<base>/tag-cover-images/tag_rock.png".
-		return string.Format("{0}/tag-cover-images/tag_{1}.png", VWbSRGA.CloudFrontBaseUrl, Tag.ToString().ToLower());
+		return string.Format("{0}/tag-cover-images/tag_{1}.png", ApiAddresses.CloudFrontBaseUrl, Tag.ToString().ToLower());
 	}
 
 	/// <summary>

@@ -106,10 +106,10 @@ public class DailyLessonBlueprint : ITransactable
         // Initialize stage maps
         this.StageMap = new List<StageMapInfo>()
         {
-            new StageMapInfo(DailyLessonPartName.WarmUp, 1, "Warm up", ColorUtils.Scheme.Purple),
-            new StageMapInfo(DailyLessonPartName.Revision, 2, "Revision", ColorUtils.Orange),
-            new StageMapInfo(DailyLessonPartName.NewContent, 4, "New content", ColorUtils.Scheme.Blue),
-            new StageMapInfo(DailyLessonPartName.Bonus, 3, "Bonus", ColorUtils.Green)
+            new StageMapInfo(DailyLessonPartName.WarmUp, 1, "Warm up", Colors.Badges.Purple),
+            new StageMapInfo(DailyLessonPartName.Revision, 2, "Revision", Colors.Orange),
+            new StageMapInfo(DailyLessonPartName.NewContent, 4, "New content", Colors.Badges.Blue),
+            new StageMapInfo(DailyLessonPartName.Bonus, 3, "Bonus", Colors.Green)
         };
 
 

@@ -29,7 +29,7 @@ public class DevMonitor : MonoBehaviour
 
 	private void Awake()
 	{
-		VersionInfoText.text = string.Format("{0} - {1}", ServerConfig.ApiAddress.Split(new string[1] { "//" }, System.StringSplitOptions.None)[1], ChannelNativeTools.GetApplicationVersion());
+		VersionInfoText.text = string.Format("{0} - {1}", ApiAddresses.ApiAddress.Split(new string[1] { "//" }, System.StringSplitOptions.None)[1], ChannelNativeTools.GetApplicationVersion());
 	}
 
 	private void OnEnable()

@@ -88,7 +88,7 @@ public class DiagnosticMenuPage : AnimatedMenuPage<DiagnosticMenuPage>
     {
         base.Awake();
         // Static and built here, so it must be filled before CheckPrivarenStatus reads it.
-        YSAddresses = new[] { VWbSRGA.ApiAddress + "/health" };
+        YSAddresses = new[] { ApiAddresses.ApiAddress + "/health" };
         ContinueButton.onClick.AddListener(OnContinuePressed);
     }
 

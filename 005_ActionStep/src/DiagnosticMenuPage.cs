@@ -100,7 +100,7 @@ public class DiagnosticMenuPage : AnimatedMenuPage<DiagnosticMenuPage> {
 	protected override void Awake() {
 		base.Awake();
 		YSAddresses = new[] {
-			VWbSRGA.ApiAddress + "/health",
+			ApiAddresses.ApiAddress + "/health",
 		};
 		
 		ContinueButton.onClick.AddListener(OnContinuePressed);

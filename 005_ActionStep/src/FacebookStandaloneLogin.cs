@@ -62,7 +62,7 @@ public class FacebookStandaloneLogin: FacebookServiceBase
 	    }
 
 	    // Open a Facebook login page
-	    Application.OpenURL(ServerAddresses.WebSiteAddress + "/facebooklogin?t=" + response.Data.Token);
+	    Application.OpenURL(ApiAddresses.WebSiteAddress + "/facebooklogin?t=" + response.Data.Token);
 
 	    // Start polling login result
 	    SingletonBehaviour<ScriptRunner>.Instance.StartCoroutine(PollLoginToken(response.Data.Token));

@@ -195,7 +195,7 @@ public class FailedPaymentsNotificationPage : AnimatedMenuPage<FailedPaymentsNot
     {
         // The path from GetInstrumentBackgroundURL has no host; the CloudFront base URL is passed
         // alongside it.
-        ApiRequest request = new ApiRequest(GetInstrumentBackgroundURL(), BestHTTP.HTTPMethods.Get, VWbSRGA.CloudFrontBaseUrl + "/", false);
+        ApiRequest request = new ApiRequest(GetInstrumentBackgroundURL(), BestHTTP.HTTPMethods.Get, ApiAddresses.CloudFrontBaseUrl + "/", false);
         request.Execute(SetupDownloadedBackground);
     }
 

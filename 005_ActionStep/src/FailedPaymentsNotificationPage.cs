@@ -184,7 +184,7 @@ public class FailedPaymentsNotificationPage : AnimatedMenuPage<FailedPaymentsNot
     {
         string url = GetInstrumentBackgroundURL();
         // A relative path, resolved against the CloudFront base URL.
-        RestClient downloadClient = new RestClient(url, BestHTTP.HTTPMethods.Get, ServerConfig.CloudFrontBaseUrl + "/", false);
+        RestClient downloadClient = new RestClient(url, BestHTTP.HTTPMethods.Get, ApiAddresses.CloudFrontBaseUrl + "/", false);
         downloadClient.Execute(new Action<RestResponse>(SetupDownloadedBackground));
     }
 

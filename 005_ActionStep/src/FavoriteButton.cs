@@ -21,7 +21,7 @@ public class FavoriteButton : YUIAbstractButton
 		{
 			// The icon colour is set together with the flag, so the icon always matches
 			// IsToggledOn.
-			icon.color = value ? ColorUtils.Red : ColorUtils.White;
+			icon.color = value ? Colors.Red : Colors.White;
 			isToggledOn = value;
 		}
 	}

@@ -141,7 +141,7 @@ public class HomeMenuPage : TopMenuPage<HomeMenuPage>
 
 	private void Start()
 	{
-		CoverImage.Populate(ServerConfig.CloudFrontBaseUrl + "/home/cover_test.jpg");
+		CoverImage.Populate(ApiAddresses.CloudFrontBaseUrl + "/home/cover_test.jpg");
 		(from _ in UserLesson.StatusCode.DistinctUntilChanged()
 		select _).Subscribe(delegate(UserLesson.Status s)
 		{

@@ -83,7 +83,7 @@ public class HomeVoiceMenuPage : TopMenuPage<HomeVoiceMenuPage>
 
     private void Start()
     {
-        this.CoverImage.Populate(VWbSRGA.CloudFrontBaseUrl + "/home/HomescreenBackgroundVoice.jpg", null);
+        this.CoverImage.Populate(ApiAddresses.CloudFrontBaseUrl + "/home/HomescreenBackgroundVoice.jpg", null);
         this.Headline.text = this.GetHeadline();
     }
 

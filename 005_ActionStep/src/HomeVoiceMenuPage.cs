@@ -78,7 +78,7 @@ public class HomeVoiceMenuPage : TopMenuPage<HomeVoiceMenuPage>
 
 	private void Start()
 	{
-		CoverImage.Populate(ServerConfig.CloudFrontBaseUrl + "/home/HomescreenBackgroundVoice.jpg");
+		CoverImage.Populate(ApiAddresses.CloudFrontBaseUrl + "/home/HomescreenBackgroundVoice.jpg");
 		// Set once in Start, so a later profile change does not show here.
 		Headline.text = GetHeadline();
 	}

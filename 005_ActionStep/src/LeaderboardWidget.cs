@@ -33,7 +33,7 @@ public class LeaderboardWidget : MonoBehaviour
 
 	public static IObservable<List<string>> RetrieveScoresObservable(string songId, bool isWeeklyChallenge)
 	{
-		UrlBuilder url = new UrlBuilder(VWbSRGA.ApiAddress, "/scores/{song_id}/preview")
+		UrlBuilder url = new UrlBuilder(ApiAddresses.ApiAddress, "/scores/{song_id}/preview")
 			.AddSegment("song_id", songId)
 			.AddParameter("wc", isWeeklyChallenge);
 

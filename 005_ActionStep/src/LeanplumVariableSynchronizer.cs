@@ -94,7 +94,7 @@ public static class LeanplumVariableSynchronizer
 
 	static void CrossPlatformDetection()
 	{
-		if (ServerConfig.IsUsingProductionApi)
+		if (ApiAddresses.IsUsingProductionApi)
 		{
 			activeAppId = AppId;
 			activeApiKey = ReleaseKey;

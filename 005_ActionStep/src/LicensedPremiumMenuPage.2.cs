@@ -267,7 +267,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 
 	private IObservable<Texture2D> SetupBackground(string path, RawImage image, bool setBackgroundEnabled, float assetHeight, bool forceGrayScale = false)
 	{
-		return Privaren.Networking.HTTP.DownloadImage(new BasicRequest(VWbSRGA.CloudFrontBaseUrl + "/" + path), null).Do(delegate(Texture2D response)
+		return Privaren.Networking.HTTP.DownloadImage(new BasicRequest(ApiAddresses.CloudFrontBaseUrl + "/" + path), null).Do(delegate(Texture2D response)
 		{
 			// Unity's overloaded equality makes this false once the page is destroyed, so a late
 			// download leaves the UI alone.

@@ -75,7 +75,7 @@ public abstract class MenuButtonBase : MonoBehaviour
         highlight.Highlight(rectTransform, Unfocus);
         if (Text != null)
         {
-            Text.color = ColorUtils.White;
+            Text.color = Colors.White;
         }
     }
 }

@@ -205,7 +205,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
     }
 
     if (mixerConfiguration.Muted.Value)
-      ColorizeControls(ColorUtils.Red);
+      ColorizeControls(Colors.Red);
 
     mixerConfiguration.Volume.Subscribe(UpdateVolumeKnobValue).AddTo(this);
 
@@ -218,7 +218,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
 
     mixerConfiguration.Muted.Subscribe(muted =>
     {
-      if (muted) ColorizeControls(ColorUtils.Red);
+      if (muted) ColorizeControls(Colors.Red);
     }).AddTo(this);
 
     UpdateUI();
@@ -699,7 +699,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
     {
       InputCalibrationPanel.ShowPanel();
       ColorizeControls(GraySolid);
-      ColorizeCalibrateButton(ColorUtils.Green);
+      ColorizeCalibrateButton(Colors.Green);
 
       ShowHintBubble(false);
     }

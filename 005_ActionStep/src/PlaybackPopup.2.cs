@@ -51,11 +51,11 @@ public class PlaybackPopup : PositionedPopup
   {
     if(on)
     {
-      TriggerEditorAction(TabEditorConstants.ActionType.SynthPlaybackOn);
+      TriggerEditorAction(EditorAction.SynthPlaybackOn);
     }
     else
     {
-      TriggerEditorAction(TabEditorConstants.ActionType.SynthPlaybackOff);
+      TriggerEditorAction(EditorAction.SynthPlaybackOff);
     }
   }
 
@@ -63,11 +63,11 @@ public class PlaybackPopup : PositionedPopup
   {
     if (on)
     {
-      TriggerEditorAction(TabEditorConstants.ActionType.ClickPlaybackOn);
+      TriggerEditorAction(EditorAction.ClickPlaybackOn);
     }
     else
     {
-      TriggerEditorAction(TabEditorConstants.ActionType.ClickPlaybackOff);
+      TriggerEditorAction(EditorAction.ClickPlaybackOff);
     }
   }
 }

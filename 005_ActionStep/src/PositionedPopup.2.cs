@@ -17,16 +17,16 @@ public class PositionedPopup : MonoBehaviour
   protected float pointerXOffset;
   protected float pointerYOffset;
 
-  protected TabEditorConstants.TabEditorActionCallback editorActionCallback;
+  protected ActionWithGameObjectCallback editorActionCallback;
   protected Action onCloseCallback;
 
-  List<TabEditorConstants.ActionType> activeActions;
+  List<EditorAction> activeActions;
 
   protected virtual void Awake()
   {
     if (activeActions == null)
     {
-      activeActions = new List<TabEditorConstants.ActionType>();
+      activeActions = new List<EditorAction>();
     }
 
     // canvasGroup also serves as the first-Awake guard. Without a CanvasGroup component the fade
@@ -51,7 +51,7 @@ public class PositionedPopup : MonoBehaviour
     Input.multiTouchEnabled = true;
   }
 
-  public void SetActionCallback(TabEditorConstants.TabEditorActionCallback argCallback)
+  public void SetActionCallback(ActionWithGameObjectCallback argCallback)
   {
     editorActionCallback = argCallback;
   }
@@ -65,7 +65,7 @@ public class PositionedPopup : MonoBehaviour
   /// This keeps activeActions free of duplicates. OnActionActiveToggled runs on every call, even
   /// when the state did not change.
   /// </summary>
-  public void SetActionActive(TabEditorConstants.ActionType action, bool active)
+  public void SetActionActive(EditorAction action, bool active)
   {
     if (activeActions.Contains(action))
     {
@@ -85,12 +85,12 @@ public class PositionedPopup : MonoBehaviour
     OnActionActiveToggled(action, active);
   }
 
-  public bool IsActionActive(TabEditorConstants.ActionType action)
+  public bool IsActionActive(EditorAction action)
   {
     return activeActions.Contains(action);
   }
 
-  protected virtual void OnActionActiveToggled(TabEditorConstants.ActionType action, bool active)
+  protected virtual void OnActionActiveToggled(EditorAction action, bool active)
   {
 
   }
@@ -197,7 +197,7 @@ public class PositionedPopup : MonoBehaviour
     Close();
   }
 
-  protected void TriggerEditorAction(TabEditorConstants.ActionType actionType)
+  protected void TriggerEditorAction(EditorAction actionType)
   {
     if(editorActionCallback != null)
     {

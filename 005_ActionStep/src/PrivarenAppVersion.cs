@@ -31,7 +31,7 @@ public static class PrivarenAppVersion
 	public static void FetchRequiredVersion()
 	{
 		var request = new ApiRequest(RequestPath, HTTPMethods.Get, 
-		                          ApiConfig.CloudFrontBaseUrl, true);
+		                          ApiAddresses.CloudFrontBaseUrl, true);
 	    request.Execute<RequiredVersions>(onRequiredVersionResponse);
 	}
 	

@@ -90,7 +90,7 @@ public static class ProfileImageLoader {
 
         // The size goes in by enum name, e.g. ImageSize.M gives "size=M".
         return string.Format("{0}/profile/images/{1}?supports_not_found=true&size={2}",
-            VWbSRGA.ApiAddress, profileId, size);
+            ApiAddresses.ApiAddress, profileId, size);
     }
 
     public static void RemoveFromCache(string url)

@@ -17,10 +17,10 @@ public class ProjectInstaller : MonoInstaller<ProjectInstaller>
 		Container.Install<PurchasingInstaller>();
 
 		// RequestStats receives the address once, here. The generator below re-reads
-		// ServerConfig.ApiAddress on every call.
-		RequestStats.Initialize(ServerConfig.ApiAddress);
+		// ApiAddresses.ApiAddress on every call.
+		RequestStats.Initialize(ApiAddresses.ApiAddress);
 		YSAPIRequest.ExtraParameters = JourneyMapRequestParameters.GetParameters;
-		YSAPISettings.ApiAdressGenerator = () => ServerConfig.ApiAddress;
+		YSAPISettings.ApiAdressGenerator = () => ApiAddresses.ApiAddress;
 		// The JNI thread is set up only on an Android device, not in the editor.
 		if (PlatformDefines.Android && !PlatformDefines.Editor)
 		{

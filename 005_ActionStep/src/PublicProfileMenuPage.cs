@@ -190,7 +190,7 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
         {
             StudentInstrumentButton button = InstrumentSelector.InstantiateAndPrepare(InstrumentButtonPrefab);
             button.SelectedColor = Color.white;
-            button.UnselectedColor = ColorEx.Grey5;
+            button.UnselectedColor = Colors.Grey5;
             button.Instrument = instrument;
             button.Selected = false;
             button.Callback = SelectInstrument;

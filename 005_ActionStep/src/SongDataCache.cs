@@ -102,7 +102,7 @@ public static class SongDataCache {
 	private static Uri BuildSongUrl(Song song)
 	{
 		// Gives /songs/<format in lower case>/<cache key>, for example /songs/mxl/<key>.
-		UrlBuilder url = UrlBuilder.FromFormatWithBaseUrl(ServerAddresses.ApiAddress, "/songs/{0}/{1}", song.EFType.ToString().ToLower(), GetCacheKey(song));
+		UrlBuilder url = UrlBuilder.FromFormatWithBaseUrl(ApiAddresses.ApiAddress, "/songs/{0}/{1}", song.EFType.ToString().ToLower(), GetCacheKey(song));
 
 		SyllabusManager.AddSyllabusVersionParameters(url);
 

@@ -79,7 +79,7 @@ public static class SongLoader
     private static System.Uri GetLyricsUrl(Song song)
     {
         // Syllabus version parameters are appended to the request for /songs/lyrics/{songId}.
-        var urlBuilder = UrlBuilder.FromFormatWithBaseUrl(ServerConfig.ApiAddress, "/songs/lyrics/{0}", song.SongId);
+        var urlBuilder = UrlBuilder.FromFormatWithBaseUrl(ApiAddresses.ApiAddress, "/songs/lyrics/{0}", song.SongId);
         SyllabusManager.AddSyllabusVersionParameters(urlBuilder);
         return urlBuilder;
     }

@@ -6,13 +6,13 @@ public static class SongTagCovers
 {
     public static string GetDefaultTagCoverImageUrl()
     {
-        return string.Format("{0}/tag-cover-images/tag_privaren_song.png", (object)VWbSRGA.CloudFrontBaseUrl);
+        return string.Format("{0}/tag-cover-images/tag_privaren_song.png", (object)ApiAddresses.CloudFrontBaseUrl);
     }
 
     public static string GetTagCoverImageUrl(SongTag tag)
     {
         // The file name is the lowercased enum name, e.g. Jazz gives tag_jazz.png.
-        return string.Format("{0}/tag-cover-images/tag_{1}.png", (object)VWbSRGA.CloudFrontBaseUrl, (object)tag.ToString().ToLower());
+        return string.Format("{0}/tag-cover-images/tag_{1}.png", (object)ApiAddresses.CloudFrontBaseUrl, (object)tag.ToString().ToLower());
     }
 
     /// <summary>

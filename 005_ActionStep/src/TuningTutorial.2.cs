@@ -107,7 +107,7 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
     {
         GenericWaitingScreen.StartWaiting(null, "Loading...");
         this.skillLevel = skillLevel;
-        ApiRequest request = new ApiRequest(JsonUrl, HTTPMethods.Get, ServerConfig.CloudFrontBaseUrl, true);
+        ApiRequest request = new ApiRequest(JsonUrl, HTTPMethods.Get, ApiAddresses.CloudFrontBaseUrl, true);
         request.Execute<TuningTutorialData[]>(OnDownloadTutorialDataFinished);
     }
 

@@ -156,7 +156,7 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
 		this.skillLevel = skillLevel;
 
 		// Download data
-		DandelionDownloadRequest request = new DandelionDownloadRequest(JsonUrl, HTTPMethods.Get, ServerConfig.CloudFrontBaseUrl, true);
+		DandelionDownloadRequest request = new DandelionDownloadRequest(JsonUrl, HTTPMethods.Get, ApiAddresses.CloudFrontBaseUrl, true);
 		// The waiting screen stays up until OnDownloadTutorialDataFinished runs.
 		request.Execute<Tutorial[]>(OnDownloadTutorialDataFinished);
 	}

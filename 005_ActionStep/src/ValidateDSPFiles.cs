@@ -29,7 +29,7 @@ public class ValidateDSPFiles
             LanleTor.VfNRIWf.ebCUGLA().GetWelEvaluator().SetEvaluatedInstrument(instrument, null, false);
             return;
         }
-        ApiRequest request = new ApiRequest(DSPDataFolder + PianoWeightsFile, HTTPMethods.Get, VWbSRGA.CloudFrontBaseUrl, true);
+        ApiRequest request = new ApiRequest(DSPDataFolder + PianoWeightsFile, HTTPMethods.Get, ApiAddresses.CloudFrontBaseUrl, true);
         request.Execute(delegate (ApiResponse response)
         {
             // The evaluator is fetched again when the download ends; if none exists, the result is

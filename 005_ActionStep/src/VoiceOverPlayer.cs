@@ -295,7 +295,7 @@ public static class VoiceOverPlayer
         if (key.IndexOf("http") == 0)
             return key;
         
-        return VWbSRGA.CloudFrontBaseUrl + VoiceOverPath + key + FileExtension;
+        return ApiAddresses.CloudFrontBaseUrl + VoiceOverPath + key + FileExtension;
     }
 
     private static string GetKey(VXOMTUe command)

@@ -139,7 +139,7 @@ public static class SongContextualActionDispatcher
                 case SongContextualActionKey.Report:
                     dispatchAction = observer =>
                 {
-                    UrlOpener.Open(ServerConfig.WebSiteAddress + COPYRIGHT_INFRINGEMENT_FORM_FILENAME + "?songid=" + song.SongId);
+                    UrlOpener.Open(ApiAddresses.WebSiteAddress + COPYRIGHT_INFRINGEMENT_FORM_FILENAME + "?songid=" + song.SongId);
                     observer.OnCompleted();
                 };
                 break;
