@@ -56,4 +56,27 @@ public class DataTests
 
         Assert.Equal(0f, new RatingMeta(new Dictionary<string, object>()).AverageRating.Value);
     }
+
+    [Fact]
+    public void ASongsMetaSectionGivesTuningCapoAndLicence()
+    {
+        var song = (Dictionary<string, object>)MiniJSON.Json.Deserialize(@"{ ""_id"": ""s1"", ""meta"": {
+            ""tuning"": [64, 59, 55, 50, 45, 38], ""capo"": 2.0, ""playCount"": 7.0, ""isTranscribed"": true,
+            ""isLicensed"": true, ""avgRating"": 4.5 } }");
+        var meta = new NowPlayingData(song);
+
+        Assert.Equal(new sbyte[] { 64, 59, 55, 50, 45, 38 }, meta.Tuning);
+        Assert.Equal(2, meta.Capo);
+        Assert.Equal(7, meta.PlayCount);
+        Assert.True(meta.IsTranscribed);
+        Assert.False(meta.IsMelodyTranscribed);
+        Assert.True(meta.IsLicensed);
+        Assert.Equal(4.5f, meta.AverageRating.Value);
+        Assert.Null(meta.PitchRange);
+
+        var written = meta.ToDictionary();
+        Assert.Equal(2, written["capo"]);
+        Assert.Equal(true, written["isTranscribed"]);
+        Assert.False(written.Contains("ratingsCount"));
+    }
 }

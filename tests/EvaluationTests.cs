@@ -234,6 +234,68 @@ public class EvaluationTests
         Assert.Equal(new[] { "Am", "Am" }, output.Select(e => e.Name));
     }
 
+    // Job 8: a TAB score (120 bpm, section "Intro") turned into exercise events by the loader: the A minor
+    // chord symbol names the chord, a chord and a note follow each other in time, the rest gives no event,
+    // and the chord's fretted strings are fingered.
+    const string ScoreForExercise = @"<?xml version=""1.0"" encoding=""UTF-8""?>
+<score-partwise version=""3.0"">
+  <part-list><score-part id=""P1""><part-name>Guitar</part-name></score-part></part-list>
+  <part id=""P1"">
+    <measure number=""1"">
+      <attributes>
+        <divisions>1</divisions>
+        <time><beats>4</beats><beat-type>4</beat-type></time>
+        <clef><sign>TAB</sign><line>5</line></clef>
+        <staff-details>
+          <staff-lines>6</staff-lines>
+          <staff-tuning line=""1""><tuning-step>E</tuning-step><tuning-octave>2</tuning-octave></staff-tuning>
+          <staff-tuning line=""2""><tuning-step>A</tuning-step><tuning-octave>2</tuning-octave></staff-tuning>
+          <staff-tuning line=""3""><tuning-step>D</tuning-step><tuning-octave>3</tuning-octave></staff-tuning>
+          <staff-tuning line=""4""><tuning-step>G</tuning-step><tuning-octave>3</tuning-octave></staff-tuning>
+          <staff-tuning line=""5""><tuning-step>B</tuning-step><tuning-octave>3</tuning-octave></staff-tuning>
+          <staff-tuning line=""6""><tuning-step>E</tuning-step><tuning-octave>4</tuning-octave></staff-tuning>
+        </staff-details>
+      </attributes>
+      <direction><direction-type><rehearsal>Intro</rehearsal></direction-type></direction>
+      <direction><direction-type><metronome><beat-unit>quarter</beat-unit><per-minute>120</per-minute></metronome></direction-type></direction>
+      <harmony><root><root-step>A</root-step></root><kind>minor</kind></harmony>
+      <note><pitch><step>A</step><octave>2</octave></pitch><duration>1</duration><voice>1</voice><type>quarter</type>
+        <notations><technical><string>5</string><fret>0</fret></technical></notations></note>
+      <note><chord/><pitch><step>E</step><octave>3</octave></pitch><duration>1</duration><voice>1</voice><type>quarter</type>
+        <notations><technical><string>4</string><fret>2</fret></technical></notations></note>
+      <note><chord/><pitch><step>A</step><octave>3</octave></pitch><duration>1</duration><voice>1</voice><type>quarter</type>
+        <notations><technical><string>3</string><fret>2</fret></technical></notations></note>
+      <note><pitch><step>C</step><octave>4</octave></pitch><duration>1</duration><voice>1</voice><type>quarter</type>
+        <notations><technical><string>2</string><fret>1</fret></technical></notations></note>
+      <note><rest/><duration>2</duration><voice>1</voice><type>half</type></note>
+    </measure>
+  </part>
+</score-partwise>";
+
+    [Fact]
+    public void ScoreIsTurnedIntoExerciseEvents()
+    {
+        var score = MusicScore.PrivarenMusicXmlParser.LoadMusicXml(System.Text.Encoding.UTF8.GetBytes(ScoreForExercise));
+
+        ExerciseData exercise = ExerciseLoader.ScoreToExerciseEvents(
+            new ExerciseLoader.Args(score, null, 0, Instrument.Guitar, StrummingDisplayMode.Off));
+
+        Assert.Equal(new sbyte[] { 64, 59, 55, 50, 45, 40 }, exercise.TuningNotes);
+        Assert.Equal(2, exercise.ReadOnlyEvents.Count);
+        ExerciseEvent chord = exercise[0], note = exercise[1];
+        Assert.Equal(ExerciseEventType.chord, chord.Type);
+        Assert.Equal("Am", chord.Name);
+        Assert.Equal(new sbyte[] { -1, -1, 2, 2, 0, -1 }, chord.Frets.ToArray());
+        Assert.All(new[] { 2, 3 }, s => Assert.InRange(chord.Fingers[s], 1, 4));
+        Assert.Equal(TimeSpan.Zero, chord.Onset);
+        Assert.Equal(ExerciseEventType.singleNote, note.Type);
+        Assert.Equal(new sbyte[] { -1, 1, -1, -1, -1, -1 }, note.Frets.ToArray());
+        Assert.Equal(TimeSpan.FromSeconds(0.5), note.Onset);
+        Assert.Same(note, chord.NextEvent);
+        Assert.Equal("Intro", exercise.PartsInfo.Single().TimeSection.SectionId);
+        Assert.Equal(2, exercise.PartsInfo.Single().EventCount);
+    }
+
     // Job 1: a bend of two semitones on the G string (fret 7, MIDI 62), played as frames whose
     // salience peak starts at the note and moves up by `reachedSemitones` (7 bins a semitone).
     static (List<EventSuccessAndTiming> results, EvaluatorEvent bend) PlayBend(float reachedSemitones)

@@ -9,8 +9,6 @@ using MusicScore;
 
 using UnityEngine;
 
-using Privaren.DSP.Base;
-using Privaren.Stem.Scored;
 using Privaren.Utilities;
 
 public class ExerciseData

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Utilities;
 using MusicScore;
 using Evaluation;
 
@@ -159,11 +158,11 @@ public static partial class ExerciseLoader
 
 		var startHands = MusicScore.Utilities.DetermineHandsForStavesBasedOnClefs(measures[0].StartClefs);
 
-		var nonFrettedContext = !segmentSoundFile ? new ChordBuilder.NonFrettedContext(stringTuning, startHands) : null;
+		var nonFrettedContext = !segmentSoundFile ? new StandardHarmonyMusicScoreExerciseEvent.NonFrettedContext(stringTuning, startHands) : null;
 		var eventFixer           = CreateEventPreprocessing(segmentSoundFile, args.Instrument);
 		// Events are read lazily per measure, so only measures inside loaded sections are ever
 		// processed.
-		Func<int, IEnumerable<ScoreEvent>> sourceEvents = (measureIndex) => 
+		Func<int, IEnumerable<ExerciseEventBase>> sourceEvents = (measureIndex) => 
 			GetScoreEvent(measures, grid, eventFixer, args.StrummingMode, annotations, nonFrettedContext, args.StaffOverride, measureIndex);
 
 		var playableRegionTimeRanges = new List<TimeRange>();
@@ -204,15 +203,15 @@ public static partial class ExerciseLoader
 	}
 
 	static List<ExerciseEvent> ScoreEventToExerciseEvents(Args args, 
-		Func<int, IEnumerable<ScoreEvent>> sourceEvents, 
-		EventPreprocessing.Preprocessor eventFixer,
+		Func<int, IEnumerable<ExerciseEventBase>> sourceEvents, 
+		EventPreprocessing.NoteEventPreprocessor eventFixer,
 		List<MusicScoreTimeSection> timeSections,
 		ScoreTimeGrid grid,
 		IEnumerable<int> sectionsToLoad,
 		List<TimeRange> playableRegionTimeRanges)
 	{
 		// Load part-by-part
-		var rawEvents = new List<ScoreEvent>();
+		var rawEvents = new List<ExerciseEventBase>();
 
 		// Each section's playable range runs from the start of its first measure to the start of
 		// the measure after its last. For example, measures 4 to 7 give the range from measure 4
@@ -246,7 +245,7 @@ public static partial class ExerciseLoader
 		ExerciseEvent previousEvent = null;
 		// Each event is converted with the previously converted one, so conversion depends on the
 		// order of rawEvents; ToList forces the conversion to run once, right here.
-		var exerciseAnnotations = rawEvents.Select(scoreEvent => previousEvent = scoreEvent.ToExerciseEvent(previousEvent)).ToList();
+		var exerciseAnnotations = rawEvents.Select(scoreEvent => previousEvent = scoreEvent.WithName(previousEvent)).ToList();
 
 		return exerciseAnnotations;
 	}
@@ -255,9 +254,9 @@ public static partial class ExerciseLoader
 	/// The chain runs the fret-hand sharing fix before chord validation whatever the arguments are;
 	/// neither parameter changes what is built.
 	/// </summary>
-	static EventPreprocessing.Preprocessor CreateEventPreprocessing(bool soundAnnotationsCalculated, Instrument instrument)
+	static EventPreprocessing.NoteEventPreprocessor CreateEventPreprocessing(bool soundAnnotationsCalculated, Instrument instrument)
 	{
-		return new EventPreprocessing.PreprocessingChain( new EventPreprocessing.Preprocessor[]
+		return new EventPreprocessing.PreprocessorPipeline( new EventPreprocessing.NoteEventPreprocessor[]
 		{
  			new EventPreprocessing.FretHandSharingFix(instrument),
  			new EventPreprocessing.ValidateAndFixChords(),

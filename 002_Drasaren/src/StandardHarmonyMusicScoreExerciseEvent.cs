@@ -54,6 +54,7 @@ internal class StandardHarmonyMusicScoreExerciseEvent : ExerciseEventBase
 
         /*Annotations:*/
         this.Annotations = musicScore
+            .Where(x => x.Directions != null)
             .SelectMany(x => ExerciseAnnotation.Parse(x.Directions, time.Start))
             .ToList();
 

@@ -19,6 +19,8 @@ public enum Instrument
 	Cello,
 	Drums,
 	AcousticGuitar,
+	AcousticBass,
+	ElectricBass,
 	// the other spellings callers use
 	piano = Piano,
 	bass = Bass,

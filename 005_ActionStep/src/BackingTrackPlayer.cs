@@ -82,7 +82,7 @@ public class BackingTrackPlayer : MonoBehaviour, IBackingTrackPlayer
 
     public virtual PlaybackState PlaybackState
     {
-        get { return playbackSource != null ? playbackSource.PlaybackState : PlaybackState.Unknown; }
+        get { return playbackSource != null ? playbackSource.PlaybackState : PlaybackState.NotLoaded; }
     }
 
     public virtual TimeSpan LoopStartTime

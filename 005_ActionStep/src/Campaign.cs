@@ -131,8 +131,8 @@ public class Campaign {
 		public void OnDeserialized(System.Runtime.Serialization.StreamingContext context) {
 			// Runs after Json.NET fills the object, so missing color codes fall back to fixed
 			// defaults. An instance built any other way keeps default(Color32) for both colors.
-			AccentColor = ColorUtils.ColorFromHexCodeColor(AccentColorCode ?? "#545961");
-			BackgroundColor = ColorUtils.ColorFromHexCodeColor(BackgroundColorCode ?? "#0D0E0F");
+			AccentColor = ColorExtensions.ToColor(AccentColorCode ?? "#545961");
+			BackgroundColor = ColorExtensions.ToColor(BackgroundColorCode ?? "#0D0E0F");
 		}
 	}
 }

@@ -15,6 +15,12 @@ public static class ColorExtensions
 		return Color.Lerp(color, value > 0 ? Color.white : Color.black, Mathf.Abs(value));
 	}
 
+	public static Color WithAlpha(this Color color, float alpha)
+	{
+		color.a = alpha;
+		return color;
+	}
+
 	public static Color32 ToColor(this string str)
 	{
 		if (str.StartsWith("#"))

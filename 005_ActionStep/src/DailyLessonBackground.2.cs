@@ -56,7 +56,7 @@ public class DailyLessonBackground : UnityEngine.UI.Image
         Initialize();
 
         // We require a light background color since the DailyLessonBackground uses an overlay shader
-        newColor = ColorUtils.Shade(newColor, -0.3f);
+        newColor = ColorExtensions.ToHighlightColor(newColor, -0.3f);
 
         if (animate == true)
         {

@@ -52,7 +52,7 @@ public class DailyLessonProgressDisplay : MonoBehaviour
             Color barColor = isOpen ? blueprint.Color : Color.white;
             Color frameColor = isOpen
                 ? (blueprint.Key == currentStage.Key ? Color.white : new Color(1f, 1f, 1f, MinBarOpacity))
-                : ColorUtils.Shade(currentStage.Color, -0.6f);
+                : ColorExtensions.ToHighlightColor(currentStage.Color, -0.6f);
             float progress = isOpen ? stage.Progress.Completion.Value : 1f;
             bar.Initialize(blueprint.Title, barColor, frameColor, progress, BarFrameBaseOpacity, false);
             bar.Opacity = blueprint.Key != currentStage.Key ? MinBarOpacity : 1f;

@@ -46,10 +46,10 @@ public class ExerciseAudioTrack : BackingTrackPlayer
             /// Don't get the playback state from the playbacksource (audio engine) if we used step mode seeking, because in that case the
             /// audio engine is actually playing to let the user sing while interne song hasn't moved.
             /// So we need to estimate that the song is really paused in this state
-            var underlyingState = playbackSource != null ? playbackSource.PlaybackState : PlaybackState.Unknown;
+            var underlyingState = playbackSource != null ? playbackSource.PlaybackState : PlaybackState.NotLoaded;
             // In step mode the engine may be rendering while the song counts as paused, so this
             // pair is reported as Paused.
-            if (underlyingState == PlaybackState.Stepping && pauseState == ExerciseAudioPauseState.StepModePause)
+            if (underlyingState == PlaybackState.PausedForStepMode && pauseState == ExerciseAudioPauseState.StepModePause)
             {
                 return PlaybackState.Paused;   // Currently stepping while paused, only one frame will get rendered.
             }

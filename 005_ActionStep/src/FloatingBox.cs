@@ -149,7 +149,7 @@ public abstract class FloatingBox<T> : IDisposable where T : YUIFloatingBoxView
         {
             if (view != null)
             {
-                view.Show();
+                view.Show(true);
             }
             else
             {
@@ -171,7 +171,7 @@ public abstract class FloatingBox<T> : IDisposable where T : YUIFloatingBoxView
                         modal.Parent((RectTransform)view.transform);
                     }
 
-                    view.Show();
+                    view.Show(true);
                 });
             }
         }

@@ -70,7 +70,7 @@ public abstract class PartList<TView, TModel> : MonoBehaviour where TView : Part
             partItems.RemoveAt(i);
         }
         for (int i = partItems.Count; i < count; i++)
-            partItems.Add(UIFactory.InstantiateAndPrepare<TView>(scrollRect.Content, PartItemPrefab));
+            partItems.Add(InstantiateExtensions.InstantiateAndPrepare<TView>(scrollRect.Content, PartItemPrefab));
     }
 
     private bool PopulatePartItem(TView item, int partIndex, bool locked, bool endScreen)

@@ -2,55 +2,20 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
-using UIManagement;
 using UnityEngine;
 using UniRx;
 using Zenject;
 
-using Audio;
-using Audio2;
-using GameStateManagement;
-using Multiplayer;
-using Networking;
-using Progress;
-using ScriptManagement;
-using Songs;
-using UIManagement.CoreWidgets;
-using UIManagement.Pages.Analysis;
-using UIManagement.Pages.AuthStartup;
-using UIManagement.Pages.DebugUi;
-using UIManagement.Pages.Gameplay;
-using UIManagement.Pages.ResultsPage;
-using UIManagement.Pages.SelfPacedMenu;
-using UIManagement.Pages.ScalesPage;
-using UIManagement.Pages.SpEvaluation;
-using UIManagement.Pages.RequirementsScreen;
 
-using Utils;
-using YsLogger;
-using YsLogger.Appenders;
 
 
 // indirect users
-using Media = Songs.Media;
-using Easing = Easings.Easing;
 
 #pragma warning disable 0168
 
 // only direct and shared users
 
-using Cloud;
-using Surveys;
-using Network;
 using Evaluation;
-using Numeric;
-using Players;
-using SignalProcessing;
-using Inject;
-using ErrorHandling;
-using AuthHandling;
-using NativeAnalyticsCs;
-using UI;
 
 /// <summary>
 /// This script contains the main startup logic.
@@ -75,7 +40,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
     //null = still waiting for results
     private bool? audioStartupSucceeded = null;
 
-    private DependencyChecker.Results dependencyResults;
+    private DependencyChecker.DependencyCheckResult dependencyResults;
 
     private MonniHandler monniHandler;
 
@@ -116,7 +81,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
             try
             {
                 bool requireCalibrationAudioDeviceTest = PlatformDefines.IOS && MicrophonePermission.Permission != MicrophonePermission.PermissionState.Granted;
-                AudioEngine.Initialize(LocalSettings.AudioEngineSettings, requireCalibrationAudioDeviceTest)
+                AudioEngine.EnsureInstance().Initialize(LocalSettings.AudioEngineSettings, requireCalibrationAudioDeviceTest)
                     .Subscribe(_ =>
                         {
                             // AudioEngine initialized successfully, AudioEngine.Instance is non-null.
@@ -128,7 +93,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
                             // [PLAY-1838] Audio engine might fail to initialize, we need to handle it.
                             audioStartupSucceeded = false;
                         });
-                gameObject.AddComponent<MidiInputFeeder>();
+                new MidiInputFeeder();
                 AudioEngine aeInstance = AudioEngine.Instance;
             }
             catch (Exception exn)
@@ -224,7 +189,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
             PushNotifications.Initialize();
 
         // Nothing below runs unless HandleResults accepts the dependency check.
-        if (DependencyChecker.HandleResults(dependencyResults))
+        if (DependencyChecker.HandleCheckResult(dependencyResults))
         {
             if (abortStarting)
             {
@@ -334,7 +299,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
     private void OnApplicationResume()
     {
         // Sleep prevention is reapplied one second after resuming.
-        this.WaitAndExecute(1.0f, () => { Screen.sleepTimeout = -1; });
+        this.SafelyStartDelayedCoroutine(1.0f, () => { Screen.sleepTimeout = -1; });
     }
 
     // Using the old fashioned Unity Update method here to keep it in the Unity MainThread
@@ -375,7 +340,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
         if (applicationIsShuttingDown)
         {
             SimpleAudio.StopAll(true);
-            AudioEngine.Deinitialize();
+            AudioEngine.Instance?.Dispose();
             AudioPlugins.Shutdown();
             AudioEffectsManager.Uninitialize();
             ControllerSetup.Shutdown();

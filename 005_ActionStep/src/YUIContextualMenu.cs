@@ -11,7 +11,7 @@ using System;
 /// Defines a UI control that will open to reveal a list of actions to complete, once closed all actions can be
 /// iterated through and triggered simultaneously.
 /// </summary>
-public class YUIContextualMenu<TKey> : BXDCDRf<YUIContextualMenuView>
+public class YUIContextualMenu<TKey> : FloatingBox<YUIContextualMenuView>
 {
     private static readonly YLog Log = new YLog("YUIContextualMenu", YLog.Level.Warning);
 

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// <summary>
 /// Generic floating box creator class that also holds the box color.
 /// </summary>
-public abstract class YUIFloatingBox<T> : YUIFloatingBoxBase<T> where T : YUIFloatingBoxView
+public abstract class YUIFloatingBox<T> : FloatingBox<T> where T : YUIFloatingBoxView
 {
     protected YUIFloatingBox(YUIFloatingBoxAnchor newAnchor) : base(newAnchor)
     {

@@ -91,7 +91,7 @@ public class YUIFloatingBoxView : YUIAbstractFloatingBox
         var instance =
             anchor.ParentOrDefault.InstantiateAndPrepare<T>(
                 prototype.Reference);
-        instance.Initialize(anchor, options);
+        instance.Initialize(anchor, options, 0f);
         instance.options = options;
         return instance;
     }

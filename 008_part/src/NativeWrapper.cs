@@ -85,6 +85,12 @@ public abstract class NativeWrapper : CriticalFinalizerObject, IDisposable
 	/// <summary>
 	/// Negative values wrap to huge sizes when cast to ulong.
 	/// </summary>
+	/// <summary>
+	/// Called once at app start, before any wrapper is made: native code calls back on worker
+	/// threads, which need the main thread's dispatcher (and on Android their registration).
+	/// </summary>
+	public static void Init() { JNIRegisteredThread.Initialize(); }
+
 	public static UIntPtr ToSizeT(int x) { return new UIntPtr((ulong)x); }
 	public static UIntPtr ToSizeT(long x) { return new UIntPtr((ulong)x); }
 	

@@ -173,6 +173,14 @@ namespace UnityEngine
             return null;
         }
 
+        // By type name, as Unity's GetComponent(string): the first live component whose class is named so.
+        public Component GetComponent(string type)
+        {
+            foreach (Component c in components)
+                if (c.GetType().Name == type && !c.isDestroyed) return c;
+            return null;
+        }
+
         public T GetComponent<T>()
         {
             foreach (Component c in components)

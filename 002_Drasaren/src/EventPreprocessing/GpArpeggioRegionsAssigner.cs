@@ -122,7 +122,7 @@ namespace EventPreprocessing
             if (!beatEvent.HasNotes)
             {
                 if (arpeggioRegion != null)
-                    arpeggioRegion.ContainedEventExpressions.Add(beatEvent.Expressions);
+                    arpeggioRegion.ContainedEventExpressions.Add(beatEvent.expressions);
                 yield break;
             }
 
@@ -132,7 +132,7 @@ namespace EventPreprocessing
             foreach (var evalEvent in EventPreprocessor.DefaultChain.Process(beatEvent))
             {
                 if (arpeggioRegion != null)
-                    arpeggioRegion.ContainedEventExpressions.Add(evalEvent.Expressions);
+                    arpeggioRegion.ContainedEventExpressions.Add(evalEvent.expressions);
                 else if (strummingRegion != null && !HasSameFrets(strummingRegion, evalEvent))
                     strummingRegion = null;
 

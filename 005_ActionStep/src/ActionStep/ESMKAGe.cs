@@ -8,7 +8,7 @@ namespace ActionStep
 	/// <summary>
 	/// RemoveGameObject action step.
 	/// </summary>
-	public class ESMKAGe: TQcfdCe
+	public class ESMKAGe: ActionStep
 	{
 		string objectName;
 		public ESMKAGe(Dictionary<string, object> parameters): base(parameters)

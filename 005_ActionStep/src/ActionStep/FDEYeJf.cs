@@ -9,7 +9,7 @@ namespace ActionStep
     /// <summary>
     /// SetcomponentParameter action step.
     /// </summary>
-    public class FDEYeJf : TQcfdCe
+    public class FDEYeJf : ActionStep
     {
         string objectName;
         string componentName;

@@ -8,7 +8,7 @@ namespace ActionStep
 	/// <summary>
 	/// ScaleObject action step.
 	/// </summary>
-	public class JHXbLdA: TQcfdCe
+	public class JHXbLdA: ActionStep
 	{
 		string objectName;
 		float x;

@@ -8,7 +8,7 @@ namespace ActionStep
 	/// <summary>
 	/// AddNewComponent action step.
 	/// </summary>
-	public class LHQdJZB: TQcfdCe
+	public class LHQdJZB: ActionStep
 	{
 		string objectName;
 		string componentName;

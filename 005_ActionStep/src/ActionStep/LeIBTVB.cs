@@ -8,7 +8,7 @@ namespace ActionStep
 	/// <summary>
 	/// OpenMenu action step.
 	/// </summary>
-	public class LeIBTVB: TQcfdCe
+	public class LeIBTVB: ActionStep
 	{
 		string menuName;
 		bool open;

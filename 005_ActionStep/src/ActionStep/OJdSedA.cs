@@ -8,7 +8,7 @@ namespace ActionStep
 	/// <summary>
 	/// MoveObject action step.
 	/// </summary>
-	public class OJdSedA: TQcfdCe
+	public class OJdSedA: ActionStep
 	{
 		string objectName;
 		float x;

@@ -8,7 +8,7 @@ namespace ActionStep
 	/// <summary>
 	/// SetObjectState action step.
 	/// </summary>
-	public class PcKYSZe: TQcfdCe
+	public class PcKYSZe: ActionStep
 	{
 		string objectName;
 		bool state;

@@ -8,7 +8,7 @@ namespace ActionStep
 	/// <summary>
 	/// InstantiatePrefab action step.
 	/// </summary>
-	public class dCVYTAA: TQcfdCe
+	public class dCVYTAA: ActionStep
 	{
 		string parentName;
 		string prefabPath;

@@ -8,7 +8,7 @@ namespace ActionStep
 	/// <summary>
 	/// GoTo action step.
 	/// </summary>
-	public class FDOUXTe: TQcfdCe
+	public class FDOUXTe: ActionStep
 	{
 		string eventName;
 		public FDOUXTe(Dictionary<string, object> parameters): base(parameters)

@@ -46,9 +46,9 @@ namespace VirtualMaestro
         {
             this.awakeTime = Time.realtimeSinceStartup;
 
-            this.GuitarContainer.SetActive(profileManager.CurrentInstrument == Instrument.Guitar);
-            this.BassContainer.SetActive(profileManager.CurrentInstrument == Instrument.Bass);
-            this.UkeContainer.SetActive(profileManager.CurrentInstrument == Instrument.Ukulele);
+            this.GuitarContainer.SetActive(ProfileManager.CurrentInstrument == Instrument.Guitar);
+            this.BassContainer.SetActive(ProfileManager.CurrentInstrument == Instrument.Bass);
+            this.UkeContainer.SetActive(ProfileManager.CurrentInstrument == Instrument.Ukulele);
 
             // Ukulele is the fallback when neither guitar nor bass is active.
             var currentContainer = GuitarContainer.activeSelf ? GuitarContainer : BassContainer.activeSelf ? BassContainer : UkeContainer;

@@ -65,7 +65,7 @@ namespace VirtualMaestro
             this.awakeTime = Time.realtimeSinceStartup;
             // Includes inactive children, since the mic slider may be disabled.
             this.PitchSlider = this.GetComponentInChildren<Slider>(true); // Including inactives (Mic is the one disabled)
-            if (profileManager.CurrentInstrument == Instrument.Piano) FretMeterLabel.text = FretMeterLabel.text.Replace("fret", "key");
+            if (ProfileManager.CurrentInstrument == Instrument.Piano) FretMeterLabel.text = FretMeterLabel.text.Replace("fret", "key");
         }
 
         private void OnEnable()

@@ -30,6 +30,14 @@ namespace MusicScore
         [NonSerialized]
         public object EvaluatorData;
 
+        /// <summary>Which hand plays the note on a piano (set by the exercise preprocessing).</summary>
+        public enum PianoHand { Left, Right }
+
+        public PianoHand PianoHandInUsed { get; set; }
+
+        /// <summary>Whether the hand has to move to a new position for this note (shown with the note).</summary>
+        public bool ShowNoteHandChange { get; set; }
+
         public readonly Grace Grace;
 
         public readonly bool Chord;

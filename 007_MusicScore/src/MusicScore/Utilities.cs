@@ -508,7 +508,7 @@ namespace MusicScore
 	    /// <param name="staffStartIndex">Staff start index.</param>
 	    /// <param name="staffEndIndex">Staff end index.</param>
 	    /// <param name="scoreTimeGrid">Time grid for fast querying of score events.</param>
-	    public static void CalculateMeasureTickableTimesInSeconds(Part part, int staffStartIndex, int staffEndIndex, ScoreTimeGrid scoreTimeGrid)
+	    public static void CalculateMeasureTickableTimesInSeconds(this Part part, int staffStartIndex, int staffEndIndex, ScoreTimeGrid scoreTimeGrid)
 		{
             for (int i = staffStartIndex; i <= staffEndIndex; i++)
             {

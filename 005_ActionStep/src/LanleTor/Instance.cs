@@ -1,0 +1,48 @@
+using UnityEngine;
+using Zenject;
+
+namespace LanleTor
+{
+    /// <summary>
+    /// The DSP side of the app as one object: Initialize hands it the scene's container once the
+    /// DSP has started; the songs it makes come from that container (so they are injected) and are
+    /// kept until Shutdown destroys them.
+    /// </summary>
+    public static class Instance
+    {
+        private static DiContainer container;
+        private static ExerciseSong testSong;
+
+        public static bool Initialized
+        {
+            get { return container != null; }
+        }
+
+        public static void Initialize(DiContainer diContainer)
+        {
+            container = diContainer;
+        }
+
+        /// <summary>
+        /// The song the start plays first as a test of the DSP side: made once, then the same one.
+        /// </summary>
+        public static ExerciseSong CreateTestSong()
+        {
+            if (testSong == null)
+            {
+                testSong = container.InstantiateComponentOnNewGameObject<ExerciseSong>("TestSong");
+            }
+            return testSong;
+        }
+
+        public static void Shutdown()
+        {
+            if (testSong != null)
+            {
+                Object.Destroy(testSong.gameObject);
+                testSong = null;
+            }
+            container = null;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+/// <summary>
+/// The app's in-game notifications; started once the start sequence has made the gameplay and scoring objects.
+/// Initialize may be called more than once; the kept files call nothing else yet.
+/// </summary>
+public static class NotificationCenter
+{
+    public static bool Initialized { get; private set; }
+
+    public static void Initialize()
+    {
+        Initialized = true;
+    }
+}

@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// Collects the metrics of one app session. Events may be queued from any thread (the audio
+/// engine reports latency metrics from its own); they are handed to the analytics tracker on the
+/// main thread, in order, at the next frame.
+/// </summary>
+public class SessionMetrics : SingletonBehaviour<SessionMetrics>
+{
+    private static readonly Queue<KeyValuePair<string, EventParameters>> queuedEvents = new Queue<KeyValuePair<string, EventParameters>>();
+
+    public static void QueueEvent(string eventName, EventParameters parameters = null)
+    {
+        lock (queuedEvents)
+        {
+            queuedEvents.Enqueue(new KeyValuePair<string, EventParameters>(eventName, parameters));
+        }
+    }
+
+    private void Awake()
+    {
+        RegisterSingleton();
+    }
+
+    private void Update()
+    {
+        while (true)
+        {
+            KeyValuePair<string, EventParameters> queued;
+            lock (queuedEvents)
+            {
+                if (queuedEvents.Count == 0)
+                {
+                    return;
+                }
+                queued = queuedEvents.Dequeue();
+            }
+            AnalyticsTracker.TrackEvent(queued.Key, queued.Value != null ? queued.Value.ToDictionary() : null, isPartOfSession: true, eventRestricted: false);
+        }
+    }
+
+    private void OnDestroy()
+    {
+        UnregisterSingleton();
+    }
+}
