@@ -399,4 +399,51 @@ public class AnalysisTests : IDisposable
     {
         Assert.Throws<InvalidOperationException>(() => new SpectrumFile(new NativeFileRegion.Handle("/nonexistent/spectrum.bin", 0, 0)));
     }
+    // Eight 4/4 measures at the given tempo: notesPerBeat notes a beat, each a chord of chordSize
+    // notes stacked in thirds from a rising scale.
+    static Score PianoScore(int bpm, int notesPerBeat, int chordSize)
+    {
+        string[] steps = { "C", "D", "E", "F", "G", "A", "B" };
+        string type = notesPerBeat == 1 ? "quarter" : notesPerBeat == 2 ? "eighth" : "16th";
+        var xml = new StringBuilder(@"<?xml version=""1.0"" encoding=""UTF-8""?>
+<score-partwise version=""3.0""><part-list><score-part id=""P1""><part-name>Piano</part-name></score-part></part-list><part id=""P1"">");
+        int note = 0;
+        for (int m = 0; m < 8; m++)
+        {
+            xml.Append($"<measure number=\"{m + 1}\">");
+            if (m == 0)
+                xml.Append($"<attributes><divisions>{notesPerBeat}</divisions><key><fifths>0</fifths></key><time><beats>4</beats><beat-type>4</beat-type></time><clef><sign>G</sign><line>2</line></clef></attributes>" +
+                           $"<direction><direction-type><metronome><beat-unit>quarter</beat-unit><per-minute>{bpm}</per-minute></metronome></direction-type><sound tempo=\"{bpm}\"/></direction>");
+            for (int n = 0; n < 4 * notesPerBeat; n++, note++)
+                for (int c = 0; c < chordSize; c++)
+                {
+                    int degree = (note * 3) % 14 + 2 * c;
+                    xml.Append($"<note>{(c > 0 ? "<chord/>" : "")}<pitch><step>{steps[degree % 7]}</step><octave>{4 + degree / 7}</octave></pitch><duration>1</duration><voice>1</voice><type>{type}</type></note>");
+                }
+            xml.Append("</measure>");
+        }
+        xml.Append("</part></score-partwise>");
+        return PrivarenMusicXmlParser.LoadMusicXml(Encoding.UTF8.GetBytes(xml.ToString()));
+    }
+
+    static float PianoDifficulty(Score score) =>
+        ExerciseDifficulty.GetExerciseDifficulty(ExerciseLoader.ScoreToExerciseEvents(new ExerciseLoader.Args(score, null, 0, Instrument.Piano, StrummingDisplayMode.Off)));
+
+    // Job 9 and its rule: difficulty grows with faster, denser exercises.
+    [Fact]
+    public void DifficultyGrowsWithFasterDenserExercises()
+    {
+        float slow = PianoDifficulty(PianoScore(60, 1, 1));
+        float fast = PianoDifficulty(PianoScore(160, 2, 3));
+
+        Assert.True(slow > 0);
+        Assert.True(fast > slow, $"fast {fast} <= slow {slow}");
+    }
+
+    // Rule: an instrument without a difficulty model is refused.
+    [Fact]
+    public void DifficultyOfAVoiceExerciseIsNotImplemented()
+    {
+        Assert.Throws<NotImplementedException>(() => ExerciseDifficulty.GetExerciseDifficulty(new List<ExerciseEvent>(), Instrument.Voice, new sbyte[0]));
+    }
 }

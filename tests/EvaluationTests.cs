@@ -95,7 +95,7 @@ public class EvaluationTests
             evaluator.AddEvaluationFrame(frame, EvaluationMode.performingExercise);
         }
         int feedback = -1;
-        new VoiceEvaluator(evaluator).EvaluateNote(0, EvaluationMode.performingExercise, UserInputType.microphone, ref feedback, evaluator);
+        new VoiceEvaluator(evaluator).EvaluateNote(0, EvaluationMode.performingExercise, UserInputType.Audio, ref feedback, evaluator);
         return evaluator;
     }
 

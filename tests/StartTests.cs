@@ -26,7 +26,7 @@ public class StartTests : IDisposable
         DiContainer scene = chain.SceneContext.Container;
         var seen = new List<UserInputType>();
         scene.Resolve<UniRx.IObservable<UserInputType>>().Subscribe(seen.Add);
-        Assert.Equal(new[] { UserInputType.NONE }, seen);
+        Assert.Equal(new[] { UserInputType.None }, seen);
         Assert.Contains("ProjectContext: installing ProjectInstaller", log);
     }
 

@@ -75,6 +75,23 @@ internal class GpBeatEvent : ExerciseEventBase
             RegionEnd = ExerciseEventType.Strumming;
     }
 
+    /// <summary>
+    /// The strings of a beat (one slot a string, from the highest): frets (-1 where no note), actions,
+    /// left-hand fingers (-1 where none) and notes (1 where the beat strikes the string, 0 where not).
+    /// Any array may be null.
+    /// </summary>
+    internal static void MaVfVJB(Beat beat, sbyte[] frets, ActionType[] actions, int[] fingers, sbyte[] notes)
+    {
+        sbyte[] leftFingers = fingers == null ? null : new sbyte[fingers.Length];
+        beat.GetFretsAndActions(frets, actions, null, leftFingers);
+        if (fingers != null)
+            for (int i = 0; i < fingers.Length; i++)
+                fingers[i] = leftFingers[i];
+        if (notes != null)
+            for (int i = 0; i < notes.Length; i++)
+                notes[i] = (sbyte)(i < beat.Strings.Length && beat.Strings[i] ? 1 : 0);
+    }
+
     internal static ExerciseEvent.Expression ToExpression([CanBeNull] Bend bend)
     {
         // A missing bend gives Invalid, which the constructor skips.

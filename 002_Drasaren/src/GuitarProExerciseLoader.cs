@@ -18,10 +18,10 @@ public static class GuitarProExerciseLoader
         evaluator.SetOpenStringMidiNotes(eventData.TuningNotes);
         foreach (ExerciseEventBase item in eventData.Events)
         {
-            // Events of type NWSZVXe go to the first evaluator call, all others to the second.
-            TypeHelpers.Match<ExerciseEventBase, NWSZVXe>(item,
-                                                strumEvt => evaluator.BOVSbLe(strumEvt.HIGfNcf()),
-                                                otherEvt => evaluator.ZXcACFf(otherEvt.HIGfNcf()));
+            // Events of type ChordRegionEvent go to the first evaluator call, all others to the second.
+            TypeHelpers.Match<ExerciseEventBase, ChordRegionEvent>(item,
+                                                strumEvt => evaluator.BOVSbLe(strumEvt.WithName(null)),
+                                                otherEvt => evaluator.LoadExercise(otherEvt.WithName(null)));
         }
 
         // Called once after every event has been handed to the evaluator.
@@ -46,8 +46,8 @@ public static class GuitarProExerciseLoader
             new IaDUbVB(), 
             new HLOITfB(), 
             new fECKSfA(), 
-            new ROOQPXB(), 
-            new ZdOZcaf(false), 
+            new BundleConsecutiveEventsWithSameFretsPreprocess(), 
+            new GpArpeggioRegionsAssigner(false), 
         });
         // @formatter:on
 

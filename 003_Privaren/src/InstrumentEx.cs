@@ -21,12 +21,6 @@ public enum Instrument
 	AcousticGuitar,
 	AcousticBass,
 	ElectricBass,
-	// the other spellings callers use
-	piano = Piano,
-	bass = Bass,
-	electricGuitar = ElectricGuitar,
-	Vocal = Voice,
-	Vocals = Voice,
 }
 
 public static class InstrumentEx

@@ -8,12 +8,5 @@ public enum UserInputType
     MIDI,
     Mono, // monophonic pitch tracking of the audio input
     Poly, // polyphonic (per string) salience analysis of the audio input
-    TapOnce, // a single tap on the screen
-    mic = Audio,
-    microphone = Audio,
-    PitchDetection = Audio,
-    midi = MIDI,
-    MidiDetection = MIDI,
-    NONE = None,
-    MICROPHONE = Audio
+    TapOnce // a single tap on the screen
 }

@@ -130,7 +130,7 @@ public class ContentListRow : PagedListRow<IContentData> {
 		// Shows the larger of the two counts, e.g. SimplePlayCount 40 and PlayCount 120 displays
 		// 120.
 		PlayCountDisplay.Value = Math.Max(songData.SongMeta.SimplePlayCount, songData.SongMeta.PlayCount);
-		if (ProfileManager.CurrentInstrument == Instrument.Vocals) {
+		if (ProfileManager.CurrentInstrument == Instrument.Voice) {
 			Difficulty.Hide();
 		} else {
 			Difficulty.gameObject.SetActive(true);
@@ -169,7 +169,7 @@ public class ContentListRow : PagedListRow<IContentData> {
 		}
 		OwnerButton.gameObject.SetActive(false);
 		PlayCountDisplay.gameObject.SetActive(false);
-		if (ProfileManager.CurrentInstrument == Instrument.Vocals) {
+		if (ProfileManager.CurrentInstrument == Instrument.Voice) {
 			Difficulty.Hide();
 		} else {
 			Difficulty.gameObject.SetActive(true);
@@ -203,7 +203,7 @@ public class ContentListRow : PagedListRow<IContentData> {
 		if (RatingDisplay != null) {
 			RatingDisplay.gameObject.SetActive(false);
 		}
-		if (ProfileManager.CurrentInstrument == Instrument.Vocals) {
+		if (ProfileManager.CurrentInstrument == Instrument.Voice) {
 			Difficulty.Hide();
 		} else {
 			Difficulty.gameObject.SetActive(true);

@@ -229,7 +229,7 @@ public class EditorTopBar : MonoBehaviour
 		// Melody transcription needs both the automatic controls and the melody flag.
 		backingTrackPopup.SetActionEnabled(UIUtilities.EditorAction.TranscribeMelody, automaticControlsEnabled && isMelodyTranscriptionEnabled);
 		// The melody row is shown only for guitar and vocals.
-		backingTrackPopup.SetMelodyTranscriptionVisible(ProfileManager.CurrentInstrument == Instrument.Guitar || ProfileManager.CurrentInstrument == Instrument.Vocals);
+		backingTrackPopup.SetMelodyTranscriptionVisible(ProfileManager.CurrentInstrument == Instrument.Guitar || ProfileManager.CurrentInstrument == Instrument.Voice);
 		backingTrackPopup.SetOnCloseCallback(OnBackingTrackPopupClosed);
 		ShowButtonAsActive(backingTrackOptionsButton, true);
 	}

@@ -158,7 +158,7 @@ public class InstrumentBackgroundManager: System.IDisposable
                 return UkuleleBackgroundName;
             case Instrument.Bass:
                 return BassBackgroundName;
-            case Instrument.Vocal:
+            case Instrument.Voice:
                 return VoiceBackgroundName;
             // Any instrument not listed, including new enum values, falls back to the generic
             // background.

@@ -559,7 +559,7 @@ public class MenuManager : SingletonBehaviour<MenuManager>
             return;
         }
 
-        if (MiniGameMain.MiniGameType != MiniGame.None && SingletonBehaviour<MiniGameMain>.Instance.gameObject.activeInHierarchy) {
+        if (MiniGameMain.gameType != MiniGame.Content.None && SingletonBehaviour<MiniGameMain>.Instance.gameObject.activeInHierarchy) {
             return;
         }
 

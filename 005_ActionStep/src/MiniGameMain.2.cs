@@ -26,12 +26,12 @@ public class MiniGameMain : SingletonBehaviour<MiniGameMain> {
     public float timerTotalDuration;
 	
 	// view
-	public static MiniGame.RbaUXZB gameMode;
+	public static MiniGame.GameMode gameMode;
 	public static bool disableColorsForFingers;
 	public static bool mgpView;
 	public static bool mgpArrow;
 	public static bool sheetMiniGame;
-    public static MiniGame.fVfMWSB gameType = 0;
+    public static MiniGame.Content gameType = 0;
     /// <summary>
     /// Set only through GameplayGame, so that the change event fires.
     /// </summary>
@@ -192,24 +192,24 @@ public class MiniGameMain : SingletonBehaviour<MiniGameMain> {
 
         // Quiz always runs in Once mode. None forces a time limit and Practice removes it. Other
         // modes keep the passed value.
-        if (gameType == MiniGame.fVfMWSB.Question_Quiz)
-            gameMode = MiniGame.RbaUXZB.Once;
-        if (gameMode == MiniGame.RbaUXZB.None)
+        if (gameType == MiniGame.Content.Question_Quiz)
+            gameMode = MiniGame.GameMode.Once;
+        if (gameMode == MiniGame.GameMode.None)
             unlimitedTime = false;
-        else if (gameMode == MiniGame.RbaUXZB.Practice)
+        else if (gameMode == MiniGame.GameMode.Practice)
             unlimitedTime = true;
 
         // Once presents every item, overriding the clamp above.
         if (sheetMiniGame)
         {
-            if (gameMode == MiniGame.RbaUXZB.Once)
+            if (gameMode == MiniGame.GameMode.Once)
             {
                 amountOfChordsToPresentInBeggining = listOfSheets.Count;
             }
         }
         else
         {
-            if (gameMode == MiniGame.RbaUXZB.Once)
+            if (gameMode == MiniGame.GameMode.Once)
             {
                 amountOfChordsToPresentInBeggining = listOfTablatures.Count;
             }
@@ -217,14 +217,14 @@ public class MiniGameMain : SingletonBehaviour<MiniGameMain> {
 
         // Runs after the mode rules, so Bend and Lick are always untimed with no presentation
         // screen.
-        if (gameType == MiniGame.fVfMWSB.Bend_Play || gameType == MiniGame.fVfMWSB.Lick_Play)
+        if (gameType == MiniGame.Content.Bend_Play || gameType == MiniGame.Content.Lick_Play)
         {
             GameplayGame = true;
             showPresentScreenInBeginning = false;
             unlimitedTime = true;
         }
 
-        if (gameType == MiniGame.fVfMWSB.Chord_Play)
+        if (gameType == MiniGame.Content.Chord_Play)
         {
             // 0 shows dots from the start. Any other value hides them until that many seconds have
             // passed. Games other than chord play always show them.
@@ -255,7 +255,7 @@ public class MiniGameMain : SingletonBehaviour<MiniGameMain> {
 
 		// Quiz never gets a synth. The controller and sound effects are created only after all
 		// downloads finish.
-		if(gameType == MiniGame.fVfMWSB.Question_Quiz)
+		if(gameType == MiniGame.Content.Question_Quiz)
 		{
             GenericLoadingScreen.Show("Loading", string.Empty, false, null);
             textureDownloaderGo = UtilityMethods.CreateGameObjectWithComponent<TextureDownloader>(null);
@@ -268,7 +268,7 @@ public class MiniGameMain : SingletonBehaviour<MiniGameMain> {
 
             StartCoroutine(LoadAssetsFromServerForQuizGame());
 		}
-        else if(gameType != MiniGame.fVfMWSB.Bend_Play && gameType != MiniGame.fVfMWSB.Lick_Play)
+        else if(gameType != MiniGame.Content.Bend_Play && gameType != MiniGame.Content.Lick_Play)
 		{
 			// MANAGER - synth
 			obj = Instantiate(synthGO) as GameObject;
@@ -284,14 +284,14 @@ public class MiniGameMain : SingletonBehaviour<MiniGameMain> {
 			obj.transform.localPosition = Vector3.zero;
 			obj.transform.localScale = Vector3.one;
 		}
-        else if (gameType == MiniGame.fVfMWSB.Lick_Play)
+        else if (gameType == MiniGame.Content.Lick_Play)
         {
             obj = Instantiate(lickLogicGO) as GameObject;
             obj.transform.parent = transform;
             obj.transform.localPosition = Vector3.zero;
             obj.transform.localScale = Vector3.one;
         }
-        else if (gameType == MiniGame.fVfMWSB.Bend_Play)
+        else if (gameType == MiniGame.Content.Bend_Play)
         {
             obj = Instantiate(bendLogicGO) as GameObject;
             obj.transform.parent = transform;
@@ -303,7 +303,7 @@ public class MiniGameMain : SingletonBehaviour<MiniGameMain> {
 
         // Outside Practice, gameplay and chord-play games widen the pause collider to 3000×3000,
         // centred at (1000, 1000).
-        if ((GameplayGame || gameType == MiniGame.fVfMWSB.Chord_Play) && gameMode != MiniGame.RbaUXZB.Practice)
+        if ((GameplayGame || gameType == MiniGame.Content.Chord_Play) && gameMode != MiniGame.GameMode.Practice)
         {
             pauseButtonBox.size = new Vector3(3000, 3000, 1);
             pauseButtonBox.center = new Vector3(1000, 1000, 0);
@@ -313,7 +313,7 @@ public class MiniGameMain : SingletonBehaviour<MiniGameMain> {
         // unlimitedTime.
         if (!string.IsNullOrEmpty(SongId))
         {
-            gameMode = MiniGame.RbaUXZB.None;
+            gameMode = MiniGame.GameMode.None;
             GameplayGame = true;
             Song song = SingletonBehaviour<SongDataManager>.Instance.GetSong(SongId);
 
@@ -431,7 +431,7 @@ public class MiniGameMain : SingletonBehaviour<MiniGameMain> {
     #region Delegates
 
     public delegate void MiniGameEventHandler<T>(T value);
-    public static event MiniGameEventHandler<MiniGame.fVfMWSB> OnEnter_MiniGame;
+    public static event MiniGameEventHandler<MiniGame.Content> OnEnter_MiniGame;
 
     #endregion
 }

@@ -79,7 +79,7 @@ public class MiniGameNextButton : MonoBehaviour
 		{
 			label.text = "PLAY IT ON YOUR GUITAR";
 		}	
-		else if(MiniGameMain.syllabus == Instrument.piano)
+		else if(MiniGameMain.syllabus == Instrument.Piano)
 		{
 			label.text = "PLAY IT ON YOUR PIANO";
 		}
@@ -87,7 +87,7 @@ public class MiniGameNextButton : MonoBehaviour
 		{
 			label.text = "PLAY IT ON YOUR UKULELE";
 		}	
-		else if(MiniGameMain.syllabus == Instrument.bass)
+		else if(MiniGameMain.syllabus == Instrument.Bass)
 		{
 			label.text = "PLAY IT ON YOUR BASS";
 		}

@@ -49,7 +49,7 @@ public class MiniGameRecord : MonoBehaviour
 			{
 				diagram = transform.Find("../" + MiniGame.pathTop + "/Fretboard_Ukulele(Clone)").GetComponent<MiniGame_Fretboard>();
 			}
-			else if(MiniGameMain.syllabus == Instrument.bass)
+			else if(MiniGameMain.syllabus == Instrument.Bass)
 			{
 				diagram = transform.Find("../" + MiniGame.pathTop + "/Fretboard_Bass(Clone)").GetComponent<MiniGame_Fretboard>();
 			}

@@ -46,7 +46,7 @@ public class MiniGameScore : MonoBehaviour
 	{
 		Init();
 
-		if(MiniGameMain.syllabus == Instrument.piano && MiniGameMain.gameType == MiniGame.Types.Lick_Play)
+		if(MiniGameMain.syllabus == Instrument.Piano && MiniGameMain.gameType == MiniGame.Types.Lick_Play)
 		{
 			scoreText.fontSize = 70;
 			if(boldFont != null)
@@ -76,12 +76,12 @@ public class MiniGameScore : MonoBehaviour
 			switch (MiniGameMain.syllabus)
 			{
 				case Instrument.guitar:
-				case Instrument.bass:
+				case Instrument.Bass:
 				case Instrument.ukulele:
 					icon.spriteName = "IconChordDiagrams";
 					break;
 					
-				case Instrument.piano:
+				case Instrument.Piano:
 					icon.spriteName = "iconPianoChord";
 					break;
 

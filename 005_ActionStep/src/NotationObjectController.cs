@@ -239,7 +239,7 @@ public class NotationObjectController : MonoBehaviour
             GameObject newStringObject = Instantiate(stringLinePrefab);
             TabStringLine tsl = newStringObject.GetComponent<TabStringLine>();
             tsl.InjectDependencies(coordsToStringIndexMapper, musicScoreTab, IsTabEditable, PruneAndRenderEditorTabEvents,
-                ProfileManager.CurrentInstrument != Instrument.Vocal);
+                ProfileManager.CurrentInstrument != Instrument.Voice);
             newStringObject.name = stringLinePrefab.name + i;
             newStringObject.transform.SetParent(stringLineRootTransform);
             newStringObject.transform.localScale = Vector3.one;

@@ -84,7 +84,7 @@ public class PartSynthPlayer : NotePlayer, IDisposable
       case Instrument.Voice:
         if (voiceType.HasValue)
           return SynthFactory.MidiInstrumentForVoice(voiceType.Value);
-        return MidiUtilities.MidiInstrument.Vocal;
+        return MidiUtilities.MidiInstrument.Voice;
       default:
         return MidiUtilities.MidiInstrument.AcousticGrandPiano;
     }

@@ -242,13 +242,13 @@ public class PauseMenuPage : InterpolatedMenuPage<PauseMenuPage>
         // mixer.
         var enableMixerButton
             = MixerController.Instance.enabled
-              && ProfileManager.CurrentInstrument != Instrument.Vocals
+              && ProfileManager.CurrentInstrument != Instrument.Voice
               && (!PlatformDefines.Mobile
                   || MixerController.MobileDeviceHasExternalInput() || hasMidiDevice);
 
         MixerButton.SetActive(enableMixerButton);
 
-        if (ProfileManager.CurrentInstrument == Instrument.Vocals)
+        if (ProfileManager.CurrentInstrument == Instrument.Voice)
         {
             CurrentNotationButton.gameObject.SetActive(false);
             LyricsButton.SetActive(true);

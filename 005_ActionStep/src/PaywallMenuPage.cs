@@ -127,7 +127,7 @@ public class PaywallMenuPage : AnimatedMenuPage<PaywallMenuPage>
 			"ukuleleAd02.jpg"
 		},
 		{
-			Instrument.Vocals.ApiString(),
+			Instrument.Voice.ApiString(),
 			"VoiceAd01.jpg"
 		},
 		{

@@ -20,7 +20,7 @@ public class PresetManager
 
 		// Vocal input has only the reverb preset; every other instrument gets the four guitar
 		// presets.
-		if (instrument == Instrument.Vocal) {
+		if (instrument == Instrument.Voice) {
 			presets = new Dictionary<int, AudioPreset > ()
 			{ {(int)GPYIaSe.FeedthroughReverb, new TIaaWAf()} };
 		

@@ -44,8 +44,8 @@ public class ProjectInstaller : MonoInstaller<ProjectInstaller>
 
         midiFeaturesService.MidiEnabled.DistinctUntilChanged().Subscribe(enableMidi => SetupSynth(playerSynth, enableMidi));
 
-        var userInputType = new BehaviorSubject<UserInputType>(UserInputType.NONE);
-        var internalUserInputType = new BehaviorSubject<UserInputType>(UserInputType.NONE);
+        var userInputType = new BehaviorSubject<UserInputType>(UserInputType.None);
+        var internalUserInputType = new BehaviorSubject<UserInputType>(UserInputType.None);
 
         // The instance must exist before AudioEngine.Instance is read below.
         AudioEngine.EnsureInstance();
@@ -54,12 +54,12 @@ public class ProjectInstaller : MonoInstaller<ProjectInstaller>
         var combinedInputType = Observable.CombineLatest(
             midiFeaturesService.MidiEnabled,
             AudioEngine.Instance.InputState.Select(state => state.Running),
-            (midiEnabled, microphoneRunning) => midiEnabled ? UserInputType.MIDI : (microphoneRunning ? UserInputType.MICROPHONE : UserInputType.NONE));
+            (midiEnabled, microphoneRunning) => midiEnabled ? UserInputType.MIDI : (microphoneRunning ? UserInputType.Audio : UserInputType.None));
         // The internal MICROPHONE value overrides only while some input is active. A NONE from the
         // combined stream always gives NONE; combined MIDI with internal MICROPHONE gives
         // MICROPHONE.
         Observable.CombineLatest(combinedInputType, internalUserInputType,
-            (combinedType, internalType) => combinedType == UserInputType.NONE ? UserInputType.NONE : (internalType == UserInputType.MICROPHONE ? internalType : combinedType))
+            (combinedType, internalType) => combinedType == UserInputType.None ? UserInputType.None : (internalType == UserInputType.Audio ? internalType : combinedType))
             .DistinctUntilChanged().Subscribe(userInputType);
 
         Container.BindInstance<UniRx.IObservable<UserInputType>>(userInputType);

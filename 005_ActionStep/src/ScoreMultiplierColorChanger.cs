@@ -116,7 +116,7 @@ public class ScoreMultiplierColorChanger : MonoBehaviour
 	public static void SetBackgroundColors()
 	{
 		ScoreMultiplierColorChanger.BackgroundColorsMode value;
-		if (!ScoreMultiplierColorChanger.colorBlindness.TryGetValue(OptionsManager.ColorBlindnessMode, out value) || ProfileManager.CurrentInstrument == Instrument.Vocals)
+		if (!ScoreMultiplierColorChanger.colorBlindness.TryGetValue(OptionsManager.ColorBlindnessMode, out value) || ProfileManager.CurrentInstrument == Instrument.Voice)
 		{
 			ScoreMultiplierColorChanger.colorBlindness.TryGetValue(OptionsManager.ColorBlindnessModes.Off, out value);
 		}
@@ -164,7 +164,7 @@ public class ScoreMultiplierColorChanger : MonoBehaviour
 			this.UpdateColor();
 		}).AddTo(this);
 		// Vocals never follow the multiplier, so no listener is hooked up for them.
-		if (SingletonBehaviour<CoroutineRunner>.Instance != null && ProfileManager.CurrentInstrument != Instrument.Vocals)
+		if (SingletonBehaviour<CoroutineRunner>.Instance != null && ProfileManager.CurrentInstrument != Instrument.Voice)
 		{
 			SingletonBehaviour<CoroutineRunner>.Instance.StartCoroutine(this.HookUpScoreMultiplierChangeListener());
 		}
@@ -267,7 +267,7 @@ public class ScoreMultiplierColorChanger : MonoBehaviour
 		{
 			return ScoreMultiplierColorChanger.backgroundColors.SheetMusicBackgroundColor;
 		}
-		if (ProfileManager.CurrentInstrument == Instrument.Vocals)
+		if (ProfileManager.CurrentInstrument == Instrument.Voice)
 		{
 			// Index 3 needs no clamp because SetBackgroundColors always gives vocals the
 			// five-colour Off palette.

@@ -221,7 +221,7 @@ public class ScoreSynthPlayer : NotePlayer, IDisposable
             {
                 return MidiUtilities.MidiInstrument.Percussion;
             }
-            case Instrument.Vocal:
+            case Instrument.Voice:
             {
                 return MidiUtilities.MidiInstrument.SynthVoice;
             }

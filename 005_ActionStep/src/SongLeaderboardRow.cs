@@ -89,7 +89,7 @@ public class SongLeaderboardRow : PagedListRow<LeaderboardRequest.Highscore> {
             accumulatedExp = Highscore.User.Levels.AccumulatedExperience();
         }
         // Temp hide bandlevel on vocals
-        if (ProfileManager.CurrentInstrument == Instrument.Vocals) {
+        if (ProfileManager.CurrentInstrument == Instrument.Voice) {
             // The level is still reset after being hidden.
             Level.Hide();
         }

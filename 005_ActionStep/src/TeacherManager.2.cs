@@ -309,7 +309,7 @@ public class TeacherManager : BaseManager, IDisposable, IInitializable
 
 	public static readonly Instrument[] AvailableInstruments =
 	{
-		Instrument.Drums, Instrument.Guitar, Instrument.Bass, Instrument.Vocals
+		Instrument.Drums, Instrument.Guitar, Instrument.Bass, Instrument.Voice
 	};
 
 	private static object _waitHandle = new object();

@@ -9,7 +9,7 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 	public static readonly Instrument[] AvailableInstruments = new Instrument[4]
 	{
 		Instrument.guitar,
-		Instrument.bass,
+		Instrument.Bass,
 		Instrument.drums,
 		Instrument.keyboard
 	};

@@ -116,7 +116,7 @@ public static class VariableDeclarations
 						return GuidedMissionUkuleleUpToLevel.Value;
 					case Instrument.Bass:
 						return GuidedMissionBassUpToLevel.Value;
-					case Instrument.Vocals:
+					case Instrument.Voice:
 						return 15;
 					default:
 						return -1;

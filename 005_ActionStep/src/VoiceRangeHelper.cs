@@ -17,7 +17,7 @@ public static class VoiceRangeHelper
     private static bool IsFirstTimeOnboarding()
     {
         return !UserPreferences.IsFirstVoiceCalibrationDone.Value &&
-                 (BandRoleCursors.LegacyCurrentInstrument == Instrument.Vocals);
+                 (BandRoleCursors.LegacyCurrentInstrument == Instrument.Voice);
     }
 
     public static void Show(Action<bool> onRangeSpecified)

@@ -59,7 +59,7 @@ public static class YUIAnnotationExtensions
             // transparent raycast area, so it can receive pointer events.
             selectable = cObject.gameObject.AddComponent<Button>();
             selectable.transition = Selectable.Transition.None;
-            selectable.SetNavigation(Navigation.Mode.None);
+            selectable.SetNavigationMode(Navigation.Mode.None);
             YUIAnnotationExtensions.CreateRaycastArea(cObject);
         }
         return selectable.AnnotateOnHover(text, anchor, offset, options, groupTag);

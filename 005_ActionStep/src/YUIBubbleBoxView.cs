@@ -60,7 +60,7 @@ public class YUIBubbleBoxView : YUIFloatingBoxView
 
         // Only the arrow whose index matches the content side stays active, so the arrows array
         // must hold exactly four entries in Top, Right, Bottom, Left order.
-        var activeArrowIndex = (int)JcLAeFe.NaEYXXf(anchor.AnchorOfContent);
+        var activeArrowIndex = (int)YUIAnnotationExtensions.Invert(anchor.AnchorOfContent);
         for (var i = 0; i < 4; i++)
         {
             arrows[i].gameObject.SetActive(i == activeArrowIndex);
@@ -75,7 +75,7 @@ public class YUIBubbleBoxView : YUIFloatingBoxView
         // The active arrow is moved by the box size times the sign, which undoes the base shift
         // for the arrow so it keeps pointing at the target. For example, a 200 wide box at scale 2
         // with sign x of 1 moves the arrow by 400.
-        var activeArrow = arrows[(int)JcLAeFe.NaEYXXf(anchor.AnchorOfContent)];
+        var activeArrow = arrows[(int)YUIAnnotationExtensions.Invert(anchor.AnchorOfContent)];
         activeArrow.position += Vector3.Scale(selfRectTransform.rect.size * Canvas.scaleFactor, sign);
     }
 }

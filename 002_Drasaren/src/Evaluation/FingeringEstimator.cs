@@ -404,7 +404,7 @@ namespace Evaluation
 				// Piano annotations are shifted up by one, e.g. 0 becomes 1; negative values
 				// become -1.
 				return fingerEstimate < 0 ? -1 : fingerEstimate + 1;
-			case Instrument.Vocals:
+			case Instrument.Voice:
 			case Instrument.Cello:
 				Debug.LogError ("Unsupported instrument for fingering estimation");
 				return -2;

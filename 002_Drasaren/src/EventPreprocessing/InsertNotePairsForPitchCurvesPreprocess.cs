@@ -20,7 +20,7 @@ namespace EventPreprocessing
 
         public override ExerciseEventBase ProcessOne(StandardHarmonyMusicScoreExerciseEvent evt)
         {
-            if (_instrument != Instrument.Vocal)
+            if (_instrument != Instrument.Voice)
                 return evt;
 
             // An event with no notes clears prevNote, so a funnel is never bent across a rest.

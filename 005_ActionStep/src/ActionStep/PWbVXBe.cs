@@ -8,7 +8,7 @@ namespace ActionStep
 	/// <summary>
 	/// PlayVoiceover action step.
 	/// </summary>
-	public class PWbVXBe: TQcfdCe
+	public class PWbVXBe: ActionStep
 	{
 		public PWbVXBe(Dictionary<string, object> parameters): base(parameters)
 		{

@@ -8,7 +8,7 @@ namespace ActionStep
 	/// <summary>
 	/// PlaySound action step.
 	/// </summary>
-	public class QbecLBB: TQcfdCe
+	public class QbecLBB: ActionStep
 	{
 		int sound;
 

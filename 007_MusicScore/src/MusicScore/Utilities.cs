@@ -52,6 +52,12 @@ namespace MusicScore
 
 	public static class Utilities
 	{
+		/// <summary>A measure's length in quarter notes, e.g. 3 for 3/4 and 3.5 for 7/8.</summary>
+		public static float GetMeasureDurationIn4thNoteBeats(ITimeSignature measure)
+		{
+			return measure.Numerator * 4f / measure.Denominator;
+		}
+
 		/// <summary>
 		/// The number of step-literals available in pitch nomenclature.
 		/// </summary>

@@ -39,10 +39,10 @@ namespace Drasaren.WelEvaluator
             EvaluatorEvent evaluatorEvent = evaluator.evaluatorEvents [eventIdx];
             evaluatorEvent.SetEventProgress (false);
 
-            if (userInputType == UserInputType.midi)
+            if (userInputType == UserInputType.MIDI)
             {
                 MidiPercEvalInputTypeMidi (eventIdx, mode, ref oldMinPtEventIdx, evaluator);
-            } else if (userInputType == UserInputType.mic)
+            } else if (userInputType == UserInputType.Audio)
             {
                 EvaluateMicInputType2 (eventIdx, mode, ref oldMinPtEventIdx, evaluator);
             } else

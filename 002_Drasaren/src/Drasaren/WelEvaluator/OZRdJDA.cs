@@ -53,16 +53,16 @@ namespace Drasaren.WelEvaluator
                 return;
             }
 
-            if (userInputType == UserInputType.PitchDetection)
+            if (userInputType == UserInputType.Audio)
             {
-                if (parent.SelectedInstrument == Instrument.piano)
+                if (parent.SelectedInstrument == Instrument.Piano)
                 {
                     Debug.LogError("Entering fretted note evaluation with piano");
                     return;
                 }
                 evaluateFromAudio(select_from, activeStringId, evaluation_mode, suppress_strummed, ref waitCounter, parent);
             }
-            else if (userInputType == UserInputType.MidiDetection)
+            else if (userInputType == UserInputType.MIDI)
             {
                 bZUUPRe(select_from, activeStringId, evaluation_mode, ref waitCounter, parent);
             }
@@ -248,7 +248,7 @@ namespace Drasaren.WelEvaluator
                     sum_neighbour12 += miceds[mIdx].noteSals[currentStringPitch+2-lowestPitch] * inverseMax;
                 // Only bass checks the fourth and fifth neighbours, where harmonics of adjacent
                 // strings land.
-                if (parent.SelectedInstrument == Instrument.bass) {
+                if (parent.SelectedInstrument == Instrument.Bass) {
                     if (currentStringPitch - 5 - lowestPitch >= 0)
                         sum_neighbour4Max += miceds[mIdx].noteSals[currentStringPitch-5-lowestPitch] * inverseMax;
                     if (currentStringPitch + 5 - lowestPitch < nNotes)
@@ -476,7 +476,7 @@ namespace Drasaren.WelEvaluator
 
             // Only waitForNote, or electric guitar with KYKATMA zero on strings 0, 1 or 5, checks
             // the connection; otherwise it passes.
-            if (evaluation_mode == EvaluationMode.waitForNote || parent.SelectedInstrument == Instrument.electricGuitar && parent.electricGuitarInputMode == 0 &&
+            if (evaluation_mode == EvaluationMode.waitForNote || parent.SelectedInstrument == Instrument.ElectricGuitar && parent.electricGuitarInputMode == 0 &&
                 (virtual_string_idx == 0 || virtual_string_idx == 1 || virtual_string_idx == 5)) {
                 if (isOctaveConfusion(startIdx, select_from, miceds, evaluation_mode, parent)) {
                     return false;
@@ -495,7 +495,7 @@ namespace Drasaren.WelEvaluator
         {
             EvaluatorEvent event_ = parent.events[select_from];
             int virtual_string_idx = event_.getSingleNoteActiveStringId();
-            if (parent.SelectedInstrument != Instrument.electricGuitar || (virtual_string_idx != 0 && virtual_string_idx != 5)) {
+            if (parent.SelectedInstrument != Instrument.ElectricGuitar || (virtual_string_idx != 0 && virtual_string_idx != 5)) {
                 return false;
             }
             sbyte expected_midi = FretsAndActions.GetMidiOnString(event_.FretsAndActions, parent.tuning, virtual_string_idx);

@@ -144,7 +144,7 @@ namespace Drasaren.WelEvaluator
             // EstimateSungMidi reads when a new target appears.
             HandleChangeOfTarget(exerciseEvaluationTimeInFrames, evaluationMode, evaluatorInstance);
 
-            if (userInputType == UserInputType.microphone) {
+            if (userInputType == UserInputType.Audio) {
                 EvaluateNoteWithMic(exerciseEvaluationTimeInFrames, evaluationMode, ref feedbackStatusOfEvent, evaluatorInstance);
             }
             else {

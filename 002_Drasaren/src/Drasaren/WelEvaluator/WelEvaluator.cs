@@ -161,6 +161,34 @@ namespace Drasaren.WelEvaluator
             return events.Count - 1;
         }
 
+        private int lastRegionIndex = -1;
+
+        /// <summary>
+        /// Loads a chord region event (arpeggio or strumming). The loader hands a region on again with
+        /// each beat that adds to it: a region of the same type and start as the one loaded last replaces
+        /// it. Returns its index.
+        /// </summary>
+        public int BOVSbLe(ExerciseEvent regionEvent)
+        {
+            if (regionEvent == null)
+                return -1;
+            if (lastRegionIndex >= 0 && lastRegionIndex < events.Count && events[lastRegionIndex].Type == regionEvent.Type
+                && events[lastRegionIndex].OnsetTime == regionEvent.Onset)
+            {
+                events[lastRegionIndex] = new EvaluatorEvent(regionEvent);
+                return lastRegionIndex;
+            }
+            lastRegionIndex = LoadExercise(regionEvent);
+            return lastRegionIndex;
+        }
+
+        /// <summary>Ends loading an exercise: every loaded event is evaluated.</summary>
+        public void ebXfeOf()
+        {
+            lastRegionIndex = -1;
+            scoreState.SetActiveEvents(null);
+        }
+
         public int BufferSingleMidiNote(ExerciseEvent exerciseEvent, int firstString, int lastString)
         {
             return LoadExercise(exerciseEvent, firstString, lastString);
@@ -444,7 +472,7 @@ namespace Drasaren.WelEvaluator
                     + TimeExtensions.Min(evaluatorEvent.Duration, ScoreState.voiceNoteEvalWindowCap);
                 int feedbackStatus = -1;
                 evaluatorEvent.SetEvaluationInProgress(true);
-                voiceEvaluator.EvaluateNote(i, mode, UserInputType.microphone, ref feedbackStatus, this);
+                voiceEvaluator.EvaluateNote(i, mode, UserInputType.Audio, ref feedbackStatus, this);
                 bool decided = !evaluatorEvent.evaluationInProgress;
                 if (!decided)
                 {
@@ -464,8 +492,8 @@ namespace Drasaren.WelEvaluator
                     percussionEvaluator.Evaluate(i, mode, InputType, ref oldMinPtEventIdx, this);
                 else if (evaluatorEvent.Type == ExerciseEventType.singleNote)
                 {
-                    var input = InputType == UserInputType.MIDI ? UserInputType.MidiDetection : UserInputType.PitchDetection;
-                    if (input == UserInputType.PitchDetection && lastEvalFrameId < 0)
+                    var input = InputType == UserInputType.MIDI ? UserInputType.MIDI : UserInputType.Audio;
+                    if (input == UserInputType.Audio && lastEvalFrameId < 0)
                         return;
                     int waitCounter = 0;
                     singleNoteEvaluator.LdNOYZB(i, mode, input, false, ref waitCounter, this);

@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace ActionStep.Mission
 {
-    public class CompleteTaskStep : TQcfdCe
+    public class CompleteTaskStep : ActionStep
     {
         public CompleteTaskStep(Dictionary<string, object> args) : base(args)
         {
