@@ -446,4 +446,56 @@ public class AnalysisTests : IDisposable
     {
         Assert.Throws<NotImplementedException>(() => ExerciseDifficulty.GetExerciseDifficulty(new List<ExerciseEvent>(), Instrument.Voice, new sbyte[0]));
     }
+
+    // Eight 4/4 measures of TAB in standard tuning at the given tempo: notesPerBeat single notes a
+    // beat, walking over the (string, fret) positions given.
+    static Score TabScore(int bpm, int notesPerBeat, params (int stringNumber, int fret)[] walk)
+    {
+        int[] open = { 0, 64, 59, 55, 50, 45, 40 }; // by MusicXML string number, 1 = high E
+        string[] names = { "C", "C#", "D", "D#", "E", "F", "F#", "G", "G#", "A", "A#", "B" };
+        string type = notesPerBeat == 1 ? "quarter" : notesPerBeat == 2 ? "eighth" : "16th";
+        var xml = new StringBuilder(@"<?xml version=""1.0"" encoding=""UTF-8""?>
+<score-partwise version=""3.0""><part-list><score-part id=""P1""><part-name>Guitar</part-name></score-part></part-list><part id=""P1"">");
+        int note = 0;
+        for (int m = 0; m < 8; m++)
+        {
+            xml.Append($"<measure number=\"{m + 1}\">");
+            if (m == 0)
+            {
+                xml.Append($"<attributes><divisions>{notesPerBeat}</divisions><key><fifths>0</fifths></key><time><beats>4</beats><beat-type>4</beat-type></time><clef><sign>TAB</sign><line>5</line></clef><staff-details><staff-lines>6</staff-lines>");
+                for (int line = 1; line <= 6; line++)
+                {
+                    int midi = open[7 - line];
+                    xml.Append($"<staff-tuning line=\"{line}\"><tuning-step>{names[midi % 12]}</tuning-step><tuning-octave>{midi / 12 - 1}</tuning-octave></staff-tuning>");
+                }
+                xml.Append($"</staff-details></attributes><direction><direction-type><metronome><beat-unit>quarter</beat-unit><per-minute>{bpm}</per-minute></metronome></direction-type><sound tempo=\"{bpm}\"/></direction>");
+            }
+            for (int n = 0; n < 4 * notesPerBeat; n++, note++)
+            {
+                var (stringNumber, fret) = walk[note % walk.Length];
+                int midi = open[stringNumber] + fret;
+                string step = names[midi % 12];
+                xml.Append($"<note><pitch><step>{step[0]}</step>{(step.Length > 1 ? "<alter>1</alter>" : "")}<octave>{midi / 12 - 1}</octave></pitch><duration>1</duration><voice>1</voice><type>{type}</type>" +
+                           $"<notations><technical><string>{stringNumber}</string><fret>{fret}</fret></technical></notations></note>");
+            }
+            xml.Append("</measure>");
+        }
+        xml.Append("</part></score-partwise>");
+        return PrivarenMusicXmlParser.LoadMusicXml(Encoding.UTF8.GetBytes(xml.ToString()));
+    }
+
+    // Job 9 on the guitar's feature extractor: a fast walk with wide shifts is harder than a slow
+    // one in first position.
+    [Fact]
+    public void GuitarDifficultyGrowsWithFasterWiderPlaying()
+    {
+        Func<Score, float> difficulty = score => ExerciseDifficulty.GetExerciseDifficulty(
+            ExerciseLoader.ScoreToExerciseEvents(new ExerciseLoader.Args(score, null, 0, Instrument.LeadGuitar, StrummingDisplayMode.Off)));
+
+        float slow = difficulty(TabScore(60, 1, (5, 0), (5, 2), (4, 0), (4, 2)));
+        float fast = difficulty(TabScore(160, 2, (6, 3), (3, 12), (5, 7), (1, 15)));
+
+        Assert.True(slow > 0);
+        Assert.True(fast > slow, $"fast {fast} <= slow {slow}");
+    }
 }

@@ -296,6 +296,47 @@ public class EvaluationTests
         Assert.Equal(2, exercise.PartsInfo.Single().EventCount);
     }
 
+    // Job 8: a Guitar Pro track (120 bpm, standard tuning) loaded into the evaluator: a two-string chord
+    // and a note, the rest between them gives no event, and the chord that repeats the named chord's frets
+    // takes its name; each event is timed by the grid.
+    static PhoneGuitarTab.Tablature.GuitarPro.Beat GpBeat(PhoneGuitarTab.Tablature.GuitarPro.Duration duration, string chordName, params (int stringIndex, int fret)[] notes)
+    {
+        var beat = new PhoneGuitarTab.Tablature.GuitarPro.Beat { Duration = duration, RestBit = notes.Length == 0 };
+        beat.Notes = notes.Select(n => new PhoneGuitarTab.Tablature.GuitarPro.Note { StringIndex = n.stringIndex, FretNumber = n.fret }).ToArray();
+        foreach (var n in notes) beat.Strings[n.stringIndex] = true;
+        if (chordName != null) beat.ChordDiagram = new PhoneGuitarTab.Tablature.GuitarPro.ChordDiagram { Name = chordName };
+        return beat;
+    }
+
+    [Fact]
+    public void GuitarProTrackIsLoadedAsExerciseEvents()
+    {
+        var quarter = PhoneGuitarTab.Tablature.GuitarPro.Duration.Quarter;
+        var file = new PhoneGuitarTab.Tablature.GuitarPro.GpFile();
+        file.Header.AdditionalInfo.Tempo = 120;
+        file.Header.AdditionalInfo.MidiChannels[0] = new PhoneGuitarTab.Tablature.GuitarPro.MidiChannel { Instrument = 25, Volume = 13 };
+        file.Body.Tracks = new[] { new PhoneGuitarTab.Tablature.GuitarPro.Track { Name = "Guitar", StringNumber = 6, StringTuning = new[] { 64, 59, 55, 50, 45, 40, 0 } } };
+        file.Body.Measures = new[] { new PhoneGuitarTab.Tablature.GuitarPro.Measure() };
+        file.Body.MeasureTrackPairs = new[] { new PhoneGuitarTab.Tablature.GuitarPro.MeasureTrackPair { Beats = new List<PhoneGuitarTab.Tablature.GuitarPro.Beat>
+        {
+            GpBeat(quarter, "E5", (4, 2), (5, 0)),
+            GpBeat(quarter, null),
+            GpBeat(quarter, null, (4, 2), (5, 0)),
+            GpBeat(quarter, null, (4, 3)),
+        } } };
+        var evaluator = new WelEvaluator(44100f);
+
+        var beats = GuitarProExerciseLoader.LoadGuitarProTrackToEvaluator(evaluator, file, file.CreateTimeGrid(null), 0, 0, 0, StrummingDisplayMode.Off);
+
+        Assert.Equal(3, beats.Count);
+        Assert.Equal(new sbyte[] { 64, 59, 55, 50, 45, 40 }, evaluator.GetOpenStringMidiNotes());
+        var events = evaluator.evaluatorEvents.Select(e => e.Event).ToList();
+        Assert.Equal(new[] { ExerciseEventType.chord, ExerciseEventType.chord, ExerciseEventType.singleNote }, events.Select(e => e.Type));
+        Assert.Equal(new[] { "E5", "E5", null }, events.Select(e => e.Name));
+        Assert.Equal(new[] { 0.0, 1.0, 1.5 }, events.Select(e => e.Onset.TotalSeconds));
+        Assert.Equal(new sbyte[] { -1, -1, -1, -1, 3, -1 }, events[2].Frets.ToArray());
+    }
+
     // Job 1: a bend of two semitones on the G string (fret 7, MIDI 62), played as frames whose
     // salience peak starts at the note and moves up by `reachedSemitones` (7 bins a semitone).
     static (List<EventSuccessAndTiming> results, EvaluatorEvent bend) PlayBend(float reachedSemitones)

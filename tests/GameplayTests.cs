@@ -1,5 +1,6 @@
 using System;
 using Drasaren.WelEvaluator;
+using UniRx;
 using UnityEngine;
 using Xunit;
 
@@ -87,5 +88,57 @@ public class GameplayTests
         section.Update(TimeSpan.FromSeconds(5.1));
         section.Update(TimeSpan.FromSeconds(6));
         Assert.Equal(new[] { 1f }, results);
+    }
+    const string ThreeNotes = @"<?xml version=""1.0"" encoding=""UTF-8""?>
+<score-partwise version=""3.0"">
+  <part-list><score-part id=""P1""><part-name>Guitar</part-name></score-part></part-list>
+  <part id=""P1"">
+    <measure number=""1"">
+      <attributes>
+        <divisions>1</divisions>
+        <time><beats>4</beats><beat-type>4</beat-type></time>
+        <clef><sign>TAB</sign><line>5</line></clef>
+        <staff-details>
+          <staff-lines>6</staff-lines>
+          <staff-tuning line=""1""><tuning-step>E</tuning-step><tuning-octave>2</tuning-octave></staff-tuning>
+          <staff-tuning line=""2""><tuning-step>A</tuning-step><tuning-octave>2</tuning-octave></staff-tuning>
+          <staff-tuning line=""3""><tuning-step>D</tuning-step><tuning-octave>3</tuning-octave></staff-tuning>
+          <staff-tuning line=""4""><tuning-step>G</tuning-step><tuning-octave>3</tuning-octave></staff-tuning>
+          <staff-tuning line=""5""><tuning-step>B</tuning-step><tuning-octave>3</tuning-octave></staff-tuning>
+          <staff-tuning line=""6""><tuning-step>E</tuning-step><tuning-octave>4</tuning-octave></staff-tuning>
+        </staff-details>
+      </attributes>
+      <note><pitch><step>C</step><octave>4</octave></pitch><duration>1</duration><voice>1</voice><type>quarter</type>
+        <notations><technical><string>2</string><fret>1</fret></technical></notations></note>
+      <note><pitch><step>E</step><octave>4</octave></pitch><duration>1</duration><voice>1</voice><type>quarter</type>
+        <notations><technical><string>1</string><fret>0</fret></technical></notations></note>
+      <note><pitch><step>D</step><octave>4</octave></pitch><duration>1</duration><voice>1</voice><type>quarter</type>
+        <notations><technical><string>2</string><fret>3</fret></technical></notations></note>
+      <note><rest/><duration>1</duration><voice>1</voice><type>quarter</type></note>
+    </measure>
+  </part>
+</score-partwise>";
+
+    // Job: when the exercise being played changes, its centre note (the median of its notes, C4 E4 D4
+    // -> D4) is published for the views to centre on; the note range is C4 to E4.
+    [Fact]
+    public void NewExercisePublishesItsMedianNote()
+    {
+        var score = MusicScore.PrivarenMusicXmlParser.LoadMusicXml(System.Text.Encoding.UTF8.GetBytes(ThreeNotes));
+        var exercise = ExerciseLoader.ScoreToExerciseEvents(new ExerciseLoader.Args(score, null, 0, Instrument.Guitar, StrummingDisplayMode.Off));
+        var evaluator = new WelEvaluator(44100f);
+        evaluator.SetOpenStringMidiNotes(exercise.TuningNotes);
+        var centres = new System.Collections.Generic.List<int?>();
+        using (EvaluationEventsState.CenterNoteChanged.Subscribe(centres.Add))
+        {
+            var exerciseChanges = new Subject<ExerciseData>();
+            var state = new EvaluationEventsState(exerciseChanges, evaluator);
+            exerciseChanges.OnNext(exercise);
+
+            Assert.Equal(new int?[] { 62 }, centres);
+            int min = 0, max = 0;
+            state.GetMinAndMaxNoteValues(ref min, ref max);
+            Assert.Equal((60, 64), (min, max));
+        }
     }
 }

@@ -163,7 +163,7 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
         profileRequest.Cancel();
     }
 
-    public void LogIn(string email, string pass, System.Action<RequestStatus> onFinish)
+    public void LogIn(string email, string pass, System.Action<ApiResponse> onFinish)
     {
         LoadProfile(email, pass, onFinish);
     }
@@ -243,7 +243,7 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
         OAuthManager.AdminLoginAsUser(email, OnLoginAsUserFinished);
     }
 
-    public void SignupWithUserPass(string email, string username, string password, Action<RequestStatus> onFinish)
+    public void SignupWithUserPass(string email, string username, string password, Action<ApiResponse> onFinish)
     {
         OAuthManager.Signup(email, username, password, result =>
         {
@@ -332,7 +332,7 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
         }
     }
 
-    private void OnLoginAsUserFinished(RequestStatus response)
+    private void OnLoginAsUserFinished(ApiResponse response)
     {
         //Close dev menu when finished
         if (MenuPage<DevMenu>.Instance != null)
@@ -369,7 +369,7 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
     /// <summary>
     /// Loads the profile from the server
     /// </summary>
-    private void LoadProfile(string email = null, string pass = null, Action<RequestStatus> onFinish = null)
+    private void LoadProfile(string email = null, string pass = null, Action<ApiResponse> onFinish = null)
     {
         ApiRequest request = new ApiRequest("/profile", HTTPMethods.Post, null, true);
 
@@ -378,11 +378,11 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
         {
             // true only for the first load, when no profile is held yet. Reloads after linking,
             // switching or updates send false.
-            request.Set("track_login", true);
+            request.AddParameter("track_login", true);
         }
         else
         {
-            request.Set("track_login", false);
+            request.AddParameter("track_login", false);
         }
 
         // Basic credentials are attached only when both email and password are non-empty.
@@ -394,7 +394,7 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
         TimeZone localZone = TimeZone.CurrentTimeZone;
         // TimeSpan text such as "-05:00:00" or "01:00:00", or "n/a" when no local zone is
         // available.
-        request.Set("utc_offset", localZone != null ? localZone.GetUtcOffset(DateTime.Now).ToString() : "n/a");
+        request.AddParameter("utc_offset", localZone != null ? localZone.GetUtcOffset(DateTime.Now).ToString() : "n/a");
 
         OAuthManager.SignRequest(request);
 
@@ -445,7 +445,7 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
     private void SaveProfileHelper(ProfileSaveMode saveMode = ProfileSaveMode.UpdateProgress,
                                    List<Task> completedStandAloneTasks = null)
     {
-        SyllabusData syllabus = Syllabi.CurrentSyllabus;
+        Syllabus syllabus = Syllabi.CurrentSyllabus;
         if (syllabus == null)
         {
             Debug.LogWarning("Cannot save profile - no syllabus selected");
@@ -525,7 +525,7 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
         // Every top-level entry of the syllabus data becomes its own request field.
         foreach (KeyValuePair<string, object> pair in data)
         {
-            request.Set(pair.Key, pair.Value);
+            request.AddParameter(pair.Key, pair.Value);
         }
         request.Execute(OnSaveProgressCompleted);
     }
@@ -537,16 +537,16 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
     /// <param name="username"></param>
     /// <param name="password"></param>
     /// <param name="onFinish"></param>
-    public void UpdateDummyProfile(string email, string username, string password, Action<RequestStatus> onFinish)
+    public void UpdateDummyProfile(string email, string username, string password, Action<ApiResponse> onFinish)
     {
         ApiRequest request = new ApiRequest("/profile/updatedummy", HTTPMethods.Post, null, true);
-        request.Set("password", password);
-        request.Set("username", username);
-        request.Set("email", email);
+        request.AddParameter("password", password);
+        request.AddParameter("username", username);
+        request.AddParameter("email", email);
         request.Execute((info) => OnUpdateDummyFinish(info, onFinish));
     }
 
-    private void OnUpdateDummyFinish(RequestStatus response, Action<RequestStatus> onFinish)
+    private void OnUpdateDummyFinish(ApiResponse response, Action<ApiResponse> onFinish)
     {
         if (!response.IsSuccess)
         {
@@ -600,14 +600,14 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
 
     // This is called when attempting to login using the credentials given by user
 
-    void OnProfileLoaded(RequestStatus response, Action<RequestStatus> onFinish)
+    void OnProfileLoaded(ApiResponse response, Action<ApiResponse> onFinish)
     {
         if (response.IsSuccess)
         {
             // Read before SetCurrentProfile, which assigns the profile and makes HasProfile true.
             // Read any later, both first-time branches below would be skipped.
             bool initiallyLoaded = !this.HasProfile();
-            Dictionary<string, object> profileDict = response.GetJson();
+            Dictionary<string, object> profileDict = response.DataAsDictionary();
             Profile value = ParseProfile(profileDict);
 
             if (initiallyLoaded)
@@ -662,10 +662,10 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
         Profile profile = null;
         try
         {
-            Dictionary<string, object> json = JsonUtil.Get<Dictionary<string, object>>(profileData, false, null);
+            Dictionary<string, object> json = ConversionHelper.Get<Dictionary<string, object>>(profileData, false, null);
             profile = new Profile(json);
 
-            StatsManager = new ProfileStats(JsonUtil.Get<Dictionary<string, object>>(json, "stats", true, null));
+            StatsManager = new ProfileStats(ConversionHelper.Get<Dictionary<string, object>>(json, "stats", true, null));
             ServerConfig.Load(json);
         }
         catch (Exception e)
@@ -680,7 +680,7 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
     /// Called when profile save to /profile/update/progress fails or succeeds
     /// </summary>
     /// <param name="response"></param>
-    private void OnSaveProgressCompleted(RequestStatus response)
+    private void OnSaveProgressCompleted(ApiResponse response)
     {
         // Cleared on failure as well as success, so a failed request never blocks later saves. The
         // queued rerun happens either way.
@@ -709,12 +709,12 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
     public void SaveReminder()
     {
         ApiRequest request = new ApiRequest("/profile/settings/daily_reminder", HTTPMethods.Post, null, true);
-        request.Set("days", Current.Settings.dailyReminderDays);
-        request.Set("enabled", Current.Settings.dailyReminderEnabled);
+        request.AddParameter("days", Current.Settings.dailyReminderDays);
+        request.AddParameter("enabled", Current.Settings.dailyReminderEnabled);
         request.Execute(OnSaveReminderCompleted);
     }
 
-    private void OnSaveReminderCompleted(RequestStatus response)
+    private void OnSaveReminderCompleted(ApiResponse response)
     {
         if (response.IsSuccess)
         {
@@ -765,11 +765,11 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
         }
 
         ApiRequest request = new ApiRequest("/profile/claims-teacher", HTTPMethods.Post, null, true);
-        request.Set("answer", valueStr);
+        request.AddParameter("answer", valueStr);
         request.Execute(ClaimedTeacherFinished);
     }
 
-    public void ClaimedTeacherFinished(RequestStatus response)
+    public void ClaimedTeacherFinished(ApiResponse response)
     {
         if (!response.IsSuccess)
             Debug.LogError("Failed to call /profile/claims-teacher: " + response);
@@ -792,7 +792,7 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
         GenericWaitingScreen.StartWaiting(this.gameObject, "Loading...");
 
         ApiRequest request = new ApiRequest("/profile/syllabus/switch", HTTPMethods.Post, null, true);
-        request.Set("syllabus", InstrumentEx.ApiString(instrument));
+        request.AddParameter("syllabus", InstrumentEx.ApiString(instrument));
         request.Execute(
             response =>
             {
@@ -838,7 +838,7 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
         }
 
         ApiRequest request = new ApiRequest("/profile/onboarding", HTTPMethods.Post, null, true);
-        request.Set("syllabus", InstrumentEx.ApiString(CurrentInstrument));
+        request.AddParameter("syllabus", InstrumentEx.ApiString(CurrentInstrument));
         // Fire-and-forget. The local onboarding flag and the welcome task are updated whatever the
         // server answers.
         request.Execute(null);
