@@ -79,4 +79,41 @@ public class DataTests
         Assert.Equal(true, written["isTranscribed"]);
         Assert.False(written.Contains("ratingsCount"));
     }
+    // The profile the game builds from the server's /profile answer (parsed by MiniJSON, as ProfileManager does).
+    [Fact]
+    public void TheSignedInProfileIsReadFromTheServersProfileAnswer()
+    {
+        var json = (Dictionary<string, object>)MiniJSON.Json.Deserialize(@"{
+            ""_id"": ""u1"", ""group"": ""b"", ""dummy"": true, ""last_used_instrument"": ""piano"",
+            ""claims_teacher"": { ""answer"": ""ignored"" },
+            ""settings"": { ""daily_reminder"": { ""enabled"": true, ""days"": [1, 3] } },
+            ""onboarding_completed"": { ""guitar"": true, ""bass"": false },
+            ""currentSyllabusData"": { ""syllabus"": ""piano"", ""levels"": { ""rhythm"": 2.0 } } }");
+
+        var profile = new Profile(json);
+
+        Assert.Equal("u1", profile.Id);
+        Assert.True(profile.IsDummyUser);
+        Assert.False(profile.IsAdmin);
+        Assert.Equal(Instrument.Piano, profile.LastUsedInstrument);
+        Assert.Equal(Profile.ClaimsTeacherResult.Ignored, profile.IsTeacher);
+        Assert.Equal(new[] { 1, 3 }, profile.Settings.dailyReminderDays);
+        Assert.True(profile.IsOnboardingCompleted(Instrument.Guitar));
+        Assert.False(profile.IsOnboardingCompleted(Instrument.Bass));
+        Assert.Equal("piano", profile.CurrentSyllabusData.GetPrimitive("syllabus"));
+        Assert.Null(profile.CurrentSyllabusData.GetPrimitive("tasks"));
+    }
+
+    // A profile without the optional sections: no teacher answer yet, reminder off, nothing onboarded.
+    [Fact]
+    public void AProfileWithoutOptionalSectionsAsksAndHasNoOnboarding()
+    {
+        var profile = new Profile(new Dictionary<string, object> { { "_id", "u2" } });
+
+        Assert.Equal(Profile.ClaimsTeacherResult.Ask, profile.IsTeacher);
+        Assert.False(profile.Settings.dailyReminderEnabled);
+        Assert.False(profile.IsOnboardingCompleted(Instrument.Guitar));
+        profile.AddOnboarding(Instrument.Guitar);
+        Assert.True(profile.IsOnboardingCompleted(Instrument.Guitar));
+    }
 }

@@ -337,6 +337,34 @@ public class EvaluationTests
         Assert.Equal(new sbyte[] { -1, -1, -1, -1, 3, -1 }, events[2].Frets.ToArray());
     }
 
+    // Job 8: a chord chart (A minor on beats 1-2, E on beats 3-4 of the score's measure) becomes one chord
+    // event a beat, half a beat long and chained in order, and one region a chord named by its shape.
+    [Fact]
+    public void ChordChartIsTurnedIntoExerciseEvents()
+    {
+        var score = MusicScore.PrivarenMusicXmlParser.LoadMusicXml(System.Text.Encoding.UTF8.GetBytes(ScoreForExercise));
+        var chart = new List<ChordChart.SongPartData>
+        {
+            new ChordChart.SongPartData("Intro", new List<ChordChart.MeasureData>
+            {
+                new ChordChart.MeasureData(0, new List<ChordChart.ChordData>
+                {
+                    new ChordChart.ChordData("Am", 0, new sbyte[] { 0, 1, 2, 2, 0, -1 }),
+                    new ChordChart.ChordData("E", 2, new sbyte[] { 0, 0, 1, 2, 2, 0 }),
+                }, 4, 4),
+            }),
+        };
+
+        ExerciseData exercise = ChordChartToExercise.Convert(chart, score, 0, score.CreateTimeGrid(null), null, Instrument.Guitar, 0);
+
+        Assert.Equal(new[] { 0.0, 0.5, 1.0, 1.5 }, exercise.ReadOnlyEvents.Select(e => e.Onset.TotalSeconds));
+        Assert.All(exercise.ReadOnlyEvents, e => Assert.Equal(TimeSpan.FromSeconds(0.25), e.Time.Duration));
+        Assert.Equal(new sbyte[] { 0, 0, 1, 2, 2, 0 }, exercise[2].Frets.ToArray());
+        Assert.Same(exercise[3], exercise[2].NextEvent);
+        Assert.Equal(new[] { 0.0, 1.0 }, exercise.ScoreRegions.Select(r => r.Time.Start.TotalSeconds));
+        Assert.Equal(new[] { "Am", "E" }, exercise.ReadOnlyEvents.Where((e, i) => i % 2 == 0).Select(e => e.Name));
+    }
+
     // Job 1: a bend of two semitones on the G string (fret 7, MIDI 62), played as frames whose
     // salience peak starts at the note and moves up by `reachedSemitones` (7 bins a semitone).
     static (List<EventSuccessAndTiming> results, EvaluatorEvent bend) PlayBend(float reachedSemitones)

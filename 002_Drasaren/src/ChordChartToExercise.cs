@@ -29,10 +29,10 @@ public static class ChordChartToExercise
         foreach (var sectionIndex in sectionIds)
         {
             var msSection = msSectionsUnpadded[sectionIndex];
-            var start = scoreTimeGrid.FromScorePosition(msSection.FirstMeasureIndex);
+            var start = scoreTimeGrid.FromScorePosition(msSection.FirstMeasureIndex, 0);
             // End is the start of the measure after the last one, so consecutive sections share
             // their boundary time.
-            var end = scoreTimeGrid.FromScorePosition(msSection.LastMeasureIndex + 1);
+            var end = scoreTimeGrid.FromScorePosition(msSection.LastMeasureIndex + 1, 0);
             sectionTimeRanges.Add(TimeRange.FromStartAndEnd(start, end));
         }
 

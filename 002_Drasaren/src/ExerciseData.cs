@@ -49,7 +49,7 @@ public class ExerciseData
         [NotNull] List<MusicScoreTimeSection> timeSections,
         [NotNull] List<TimeRange> partsTimeRange,
         [CanBeNull] List<ScoreRegion> scoreRegions,
-        [CanBeNull] int? staff,
+        [CanBeNull] int? staff = null,
         [CanBeNull] IGpLyrics gpLyrics = null)
     {
         Score = score;

@@ -7,10 +7,6 @@ using UniRx;
 using Zenject;
 
 
-
-
-// indirect users
-
 #pragma warning disable 0168
 
 // only direct and shared users

@@ -880,10 +880,10 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
     {
         // Every cached size of the current user's image is dropped before the event fires, so
         // listeners fetch the new image.
-        foreach (ProfileImageCache.ImageSize type in Enum.GetValues(typeof(ProfileImageCache.ImageSize)).Cast<ProfileImageCache.ImageSize>())
+        foreach (ProfileImageLoader.ImageSize type in Enum.GetValues(typeof(ProfileImageLoader.ImageSize)).Cast<ProfileImageLoader.ImageSize>())
         {
             // removing old cache on change of user profile
-            ProfileImageCache.RemoveFromCache(ProfileImageCache.GetCacheKey(Current.Id, type));
+            ProfileImageLoader.RemoveFromCache(ProfileImageLoader.GetProfileImageUrl(Current.Id, type));
         }
 
         if (ProfileManager.OnProfileImageUpdated != null)
