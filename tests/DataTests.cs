@@ -116,4 +116,18 @@ public class DataTests
         profile.AddOnboarding(Instrument.Guitar);
         Assert.True(profile.IsOnboardingCompleted(Instrument.Guitar));
     }
+    // Saved task progress in the profile's syllabus data, as /profile/update/progress sends it (completion as invariant text).
+    [Fact]
+    public void SavedTaskProgressIsReadFromTheProfilesSyllabusData()
+    {
+        var profile = new Profile((Dictionary<string, object>)MiniJSON.Json.Deserialize(@"{ ""_id"": ""u3"",
+            ""currentSyllabusData"": { ""unlockAllContent"": true, ""tasks"": { ""t1"": { ""completion"": ""0.5"", ""stars"": ""2"" } } } }"));
+
+        DictionaryData task = profile.CurrentSyllabusData.GetChild("tasks").GetChild("t1");
+
+        Assert.Equal(0.5f, task.GetFloat("completion", 0f));
+        Assert.Equal(2, task.GetInt("stars", 0));
+        Assert.True(profile.CurrentSyllabusData.GetBool("unlockAllContent", false));
+        Assert.Null(profile.CurrentSyllabusData.GetChild("songs"));
+    }
 }

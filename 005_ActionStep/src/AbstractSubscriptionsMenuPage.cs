@@ -26,7 +26,7 @@ public abstract class AbstractSubscriptionsMenuPage<T> : AnimatedMenuPage<T> whe
         public GameObject BillingDetailsButton;
         public AdvertisementBackground AdvertisementBackground;
 
-        protected GBLPAUe adContent;
+        protected AdContent adContent;
         protected bool onboardingMode;
         protected string source;
         protected int? lessonIndex;
@@ -46,7 +46,7 @@ public abstract class AbstractSubscriptionsMenuPage<T> : AnimatedMenuPage<T> whe
         // MenuPage Actions START
         //=====================================================================
 
-        protected void ShowInstance(GBLPAUe adContent, bool onboardingMode, int? lessonIndex, int? adIndex, string source)
+        protected void ShowInstance(AdContent adContent, bool onboardingMode, int? lessonIndex, int? adIndex, string source)
         {
                 // Open runs before the fields below are assigned.
                 Open();

@@ -9,7 +9,7 @@ public class AdDefinitions : IDisposable
     public AdDefinitions()
     {
         AdSets = new Dictionary<string, List<string>>();
-        Ads = new List<GBLPAUe>();
+        Ads = new List<AdContent>();
         Lessons = new List<AdLesson>();
     }
 
@@ -17,7 +17,7 @@ public class AdDefinitions : IDisposable
     public Dictionary<string, List<string>> AdSets { get; set; }
 
     /// <summary>A list of ad definitions.</summary>
-    public List<GBLPAUe> Ads { get; set; }
+    public List<AdContent> Ads { get; set; }
 
     /// <summary>A list of lessons</summary>
     public List<AdLesson> Lessons { get; set; }
@@ -29,7 +29,7 @@ public class AdDefinitions : IDisposable
     {
         foreach (var ad in Ads)
         {
-            ad.DHEJOCB();
+            ad.UnloadAssets();
         }
         Ads.Clear();
     }

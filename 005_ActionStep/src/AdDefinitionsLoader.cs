@@ -91,7 +91,7 @@ public class AdDefinitionsLoader
         }
         // "adDefinitions" is read with the indexer, so it is required. "adSets" and "lessons" are
         // read with Get.
-        _definitions.Ads = GBLPAUe.QVbdJbf(dictionary["adDefinitions"] as Dictionary<string, object>);
+        _definitions.Ads = AdContent.CreateAllAdContentsFromDictionary(dictionary["adDefinitions"] as Dictionary<string, object>);
         Dictionary<string, object> dictionary2 = dictionary.Get("adSets", fallbackValue: default(Dictionary<string, object>));
         _definitions.AdSets = new Dictionary<string, List<string>>();
         foreach (string key in dictionary2.Keys)
@@ -120,12 +120,12 @@ public class AdDefinitionsLoader
             }
             for (int i = 0; i < list.Count; i++)
             {
-                GBLPAUe ad = AdLessonsManager.FindAd(list[i], _definitions.Ads);
+                AdContent ad = AdLessonsManager.FindAd(list[i], _definitions.Ads);
                 if (ad == null)
                 {
                     Debug.LogError("AdSet " + key + " refers to ad " + list[i] + " but it is not defined");
                 }
-                else if (!ad.IDQVFMe())
+                else if (!ad.CheckIfLoadable())
                 {
                     Debug.LogError("AdSet " + key + " ad " + list[i] + " is missing defined content.");
                 }

@@ -118,7 +118,7 @@ public class AdLessonsManager : MZRFdPf, IDisposable
     /// The int Range excludes its max, so each id is equally likely. Returns null when the picked
     /// id matches no ad.
     /// </summary>
-    public GBLPAUe GetRandomAd()
+    public AdContent GetRandomAd()
     {
         AdLesson currentLesson = GetCurrentLesson();
         string key = currentLesson.GetCurrentAdSet();
@@ -137,7 +137,7 @@ public class AdLessonsManager : MZRFdPf, IDisposable
     /// <summary>
     /// Linear search. The first ad with a matching id wins, or null if none match.
     /// </summary>
-    public static GBLPAUe FindAd(string adId, System.Collections.Generic.List<GBLPAUe> ads)
+    public static AdContent FindAd(string adId, System.Collections.Generic.List<AdContent> ads)
     {
         for (int i = 0; i < ads.Count; i++)
         {
@@ -160,12 +160,12 @@ public class AdLessonsManager : MZRFdPf, IDisposable
         return GetOnboardingAd() != null;
     }
 
-    public GBLPAUe GetOnboardingAd()
+    public AdContent GetOnboardingAd()
     {
         return AdsDefinitions.Ads.Find(IsOnboardingAd);
     }
 
-    private static bool IsOnboardingAd(GBLPAUe ad)
+    private static bool IsOnboardingAd(AdContent ad)
     {
         return ad.AdId == OnboardingAdId;
     }

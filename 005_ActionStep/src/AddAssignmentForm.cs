@@ -26,7 +26,7 @@ public class AddAssignmentForm : SimpleMenuPage<AddAssignmentForm>
     public AssignmentFormMissionRow MissionRowPrefab;
     public AssignmentFormSongRow SongRowPrefab;
 
-    private StudentProfile profile;
+    private Student profile;
     private GameObject[] currentObjects;
     private List<AssignmentFormMissionRow> currentMissions;
     private List<AssignmentFormSongRow> currentSongs;
@@ -46,7 +46,7 @@ public class AddAssignmentForm : SimpleMenuPage<AddAssignmentForm>
     public static readonly int[] SongTimesChoices = new[] { 1, 3, 5, 10 };
     public static readonly int[] StarsChoices = new[] { 50, 100, 200, 500 };
 
-    public static void Show(StudentProfile profile)
+    public static void Show(Student profile)
     {
         SimpleMenuPage<AddAssignmentForm>.Show();
         // Show() must run first so that Instance exists before Initialize is called on it.
@@ -60,7 +60,7 @@ public class AddAssignmentForm : SimpleMenuPage<AddAssignmentForm>
         SubmitButton.gameObject.SetActive(ValidateInput());
     }
 
-    private void Initialize(StudentProfile profile)
+    private void Initialize(Student profile)
     {
         // Unity's overloaded == treats a destroyed object as null, so a page that has already been
         // destroyed returns here.
@@ -104,7 +104,7 @@ public class AddAssignmentForm : SimpleMenuPage<AddAssignmentForm>
         WebServices.OnStudentProfileUpdated -= OnStudentProfileUpdated;
     }
 
-    private void OnStudentProfileUpdated(StudentProfile profile)
+    private void OnStudentProfileUpdated(Student profile)
     {
         // Updates for other students are ignored. this.profile is always set by then, because
         // Initialize assigns it before subscribing.

@@ -42,9 +42,9 @@ public class AuthAddEmailMenuPage : SimpleMenuPage<AuthAddEmailMenuPage>
 	{
 		if (this.FormValidation.ValidateInput(global::FormValidation.ValidationType.ValidEmail, true, "You have to enter a valid email address", false, false))
 		{
-			WebApiRequest webApiRequest = new WebApiRequest("/profile/update", HTTPMethods.Post, null, true);
-			webApiRequest.AddFormField("email", this.InputEmail.text);
-			webApiRequest.Execute(new Action<WebApiResponse>(this.PostAddEmailFinished));
+			ApiRequest webApiRequest = new ApiRequest("/profile/update", HTTPMethods.Post, null, true);
+			webApiRequest.AddParameter("email", this.InputEmail.text);
+			webApiRequest.Execute(new Action<ApiResponse>(this.PostAddEmailFinished));
 			// The label depends on whether the shop page exists, matching the success branch that
 			// hands off to the shop.
 			string label = (!(MenuPage<ShopMenuPage>.Instance != null)) ? "Creating profile..." : "Saving profile...";
@@ -65,7 +65,7 @@ public class AuthAddEmailMenuPage : SimpleMenuPage<AuthAddEmailMenuPage>
 		}
 	}
 
-	private void PostAddEmailFinished(WebApiResponse response)
+	private void PostAddEmailFinished(ApiResponse response)
 	{
 		GenericWaitingScreen.StopWaiting(null);
 		if (response.IsSuccess)

@@ -28,13 +28,13 @@ public class AuthForgotPassMenuPage : AnimatedMenuPage<AuthForgotPassMenuPage>
 		{
 			GenericWaitingScreen.StartWaiting(null, "Sending email...", false, null);
 			AnalyticsManager.LogResetPassAttempt();
-			WebApiRequest webApiRequest = new WebApiRequest("/profile/password/reset/init", HTTPMethods.Post, null, true);
-			webApiRequest.AddFormField("email", this.InputEmail.text);
-			webApiRequest.Execute(new Action<WebApiResponse>(this.OnResetPasswordFinished));
+			ApiRequest webApiRequest = new ApiRequest("/profile/password/reset/init", HTTPMethods.Post, null, true);
+			webApiRequest.AddParameter("email", this.InputEmail.text);
+			webApiRequest.Execute(new Action<ApiResponse>(this.OnResetPasswordFinished));
 		}
 	}
 
-	private void OnResetPasswordFinished(WebApiResponse response)
+	private void OnResetPasswordFinished(ApiResponse response)
 	{
 		GenericWaitingScreen.StopWaiting(base.gameObject);
 		string result;

@@ -44,11 +44,11 @@ public class AuthLogInMenuPage : SimpleMenuPage<AuthLogInMenuPage>
 		if (this.FormValidation.ValidateInput(global::FormValidation.ValidationType.ValidPassword, true, "Please enter your password", false, false))
 		{
 			GenericWaitingScreen.StartWaiting(null, "Signing in...", false, null);
-			SingletonBehaviour<ProfileManager>.Instance.LogIn(this.InputEmailUsername.text.Trim(), this.InputPassword.text, new Action<WebApiResponse>(this.OnLoginFinished));
+			SingletonBehaviour<ProfileManager>.Instance.LogIn(this.InputEmailUsername.text.Trim(), this.InputPassword.text, new Action<ApiResponse>(this.OnLoginFinished));
 		}
 	}
 
-	private void OnLoginFinished(WebApiResponse response)
+	private void OnLoginFinished(ApiResponse response)
 	{
 		// The response can arrive after the page was destroyed. Unity's overloaded == treats a
 		// destroyed object as null, so nothing is touched.
@@ -88,7 +88,7 @@ public class AuthLogInMenuPage : SimpleMenuPage<AuthLogInMenuPage>
 		this.InputEmailUsername.GetComponent<NativeEditHider>().ForceVisibility(true);
 	}
 
-	private void HandleAuthenticationResponse(WebApiResponse response)
+	private void HandleAuthenticationResponse(ApiResponse response)
 	{
 		switch (response.Status)
 		{

@@ -39,16 +39,16 @@ public class AuthSetUsernameMenuPage : SimpleMenuPage<AuthSetUsernameMenuPage>
 
 	private void PostChangeUsername()
 	{
-		WebApiRequest webApiRequest = new WebApiRequest("/profile/update", HTTPMethods.Post, null, true);
+		ApiRequest webApiRequest = new ApiRequest("/profile/update", HTTPMethods.Post, null, true);
 		// The onlyUsername flag accompanies the username; this screen sends no other profile
 		// fields.
-		webApiRequest.AddFormField("onlyUsername", 1);
-		webApiRequest.AddFormField("username", this.InputUsername.text);
-		webApiRequest.Execute(new Action<WebApiResponse>(this.PostChangeUsernameFinished));
+		webApiRequest.AddParameter("onlyUsername", 1);
+		webApiRequest.AddParameter("username", this.InputUsername.text);
+		webApiRequest.Execute(new Action<ApiResponse>(this.PostChangeUsernameFinished));
 		GenericWaitingScreen.StartWaiting(null, "Creating profile...", false, null);
 	}
 
-	private void PostChangeUsernameFinished(WebApiResponse response)
+	private void PostChangeUsernameFinished(ApiResponse response)
 	{
 		GenericWaitingScreen.StopWaiting(null);
 		if (response.IsSuccess)

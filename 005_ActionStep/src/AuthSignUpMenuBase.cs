@@ -91,16 +91,16 @@ public class AuthSignUpMenuBase<T> : AnimatedMenuPage<T> where T : AuthSignUpMen
 		if (SingletonBehaviour<ProfileManager>.Instance.Current != null)
 		{
 			this.state = AuthSignUpMenuBase<T>.SignUpState.Update;
-			SingletonBehaviour<ProfileManager>.Instance.UpdateDummyProfile(this.EmailInput.text.Trim(), this.UsernameInput.text.Trim(), this.PasswordInput.text, new Action<WebApiResponse>(this.OnLoginOrSignup));
+			SingletonBehaviour<ProfileManager>.Instance.UpdateDummyProfile(this.EmailInput.text.Trim(), this.UsernameInput.text.Trim(), this.PasswordInput.text, new Action<ApiResponse>(this.OnLoginOrSignup));
 		}
 		else
 		{
 			this.state = AuthSignUpMenuBase<T>.SignUpState.Login;
-			SingletonBehaviour<ProfileManager>.Instance.LogIn(this.EmailInput.text.Trim(), this.PasswordInput.text, new Action<WebApiResponse>(this.OnLoginOrSignup));
+			SingletonBehaviour<ProfileManager>.Instance.LogIn(this.EmailInput.text.Trim(), this.PasswordInput.text, new Action<ApiResponse>(this.OnLoginOrSignup));
 		}
 	}
 
-	protected virtual void OnLoginOrSignup(WebApiResponse response)
+	protected virtual void OnLoginOrSignup(ApiResponse response)
 	{
 		if (!response.IsSuccess)
 		{
@@ -141,7 +141,7 @@ public class AuthSignUpMenuBase<T> : AnimatedMenuPage<T> where T : AuthSignUpMen
 		this.PasswordInput.GetComponent<NativeEditHider>().ForceVisibility(true);
 	}
 
-	protected void HandleAuthenticationResponse(WebApiResponse response)
+	protected void HandleAuthenticationResponse(ApiResponse response)
 	{
 		GenericWaitingScreen.StopWaiting(null);
 		// An aborted request stops the spinner and shows nothing.
@@ -185,7 +185,7 @@ public class AuthSignUpMenuBase<T> : AnimatedMenuPage<T> where T : AuthSignUpMen
 		// instead of retrying.
 		if (this.state == AuthSignUpMenuBase<T>.SignUpState.Login)
 		{
-			SingletonBehaviour<ProfileManager>.Instance.SignupWithUserPass(this.EmailInput.text.Trim(), this.UsernameInput.text.Trim(), this.PasswordInput.text, new Action<WebApiResponse>(this.OnLoginOrSignup));
+			SingletonBehaviour<ProfileManager>.Instance.SignupWithUserPass(this.EmailInput.text.Trim(), this.UsernameInput.text.Trim(), this.PasswordInput.text, new Action<ApiResponse>(this.OnLoginOrSignup));
 			this.state = AuthSignUpMenuBase<T>.SignUpState.Signup;
 			// The spinner was stopped at the top of this method, so it is restarted for the signup
 			// request.

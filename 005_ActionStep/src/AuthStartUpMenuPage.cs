@@ -169,7 +169,7 @@ public class AuthStartUpMenuPage : SimpleMenuPage<AuthStartUpMenuPage>
 
 	public void OnFacebookLogInButtonClick()
 	{
-		ProfileManager.Instance.LoginWithProvider(BackendUserAuthProvider.Provider.Facebook, OnLogin);
+		ProfileManager.Instance.LoginWithProvider(Networking.OAuthManager.AccessProvider.Facebook, OnLogin);
 	}
 
 	public void OnLogInButtonClick()
@@ -186,7 +186,7 @@ public class AuthStartUpMenuPage : SimpleMenuPage<AuthStartUpMenuPage>
 
 	public void OnPlayNowButtonClick()
 	{
-		ProfileManager.Instance.LoginWithProvider(BackendUserAuthProvider.Provider.Device, OnLogin);
+		ProfileManager.Instance.LoginWithProvider(Networking.OAuthManager.AccessProvider.Device, OnLogin);
 	}
 
 	public override void OnBackPressed()

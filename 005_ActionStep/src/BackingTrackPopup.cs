@@ -122,7 +122,7 @@ public class BackingTrackPopup : PositionedPopup
         noteText.DOFade(1, TextFadeTime);
         noteText.text = note;
 
-        this.PerformDelayedAction(PopupAutoCloseTime, Close);
+        this.DelayedCall(PopupAutoCloseTime, Close);
     }
 
     protected override void OnActionEnabledToggled(EditorAction action, bool value)
@@ -151,11 +151,11 @@ public class BackingTrackPopup : PositionedPopup
 
     private void AddBackingTrackEventTriggers()
     {
-        autoSyncButton.gameObject.OnEventTrigger(EventTriggerType.PointerClick, OnAutoAlignClick);
-        manualSyncButton.gameObject.OnEventTrigger(EventTriggerType.PointerClick, OnManualSyncButtonClick);
-        editBackingTrackButton.gameObject.OnEventTrigger(EventTriggerType.PointerClick, OnEditBackingTrackClick);
-        transcribeChordsButton.gameObject.OnEventTrigger(EventTriggerType.PointerClick, OnTranscribeChordsClick);
-        transcribeMelodyButton.gameObject.OnEventTrigger(EventTriggerType.PointerClick, OnTranscribeMelodyClick);
+        autoSyncButton.gameObject.AddEventTrigger(EventTriggerType.PointerClick, OnAutoAlignClick);
+        manualSyncButton.gameObject.AddEventTrigger(EventTriggerType.PointerClick, OnManualSyncButtonClick);
+        editBackingTrackButton.gameObject.AddEventTrigger(EventTriggerType.PointerClick, OnEditBackingTrackClick);
+        transcribeChordsButton.gameObject.AddEventTrigger(EventTriggerType.PointerClick, OnTranscribeChordsClick);
+        transcribeMelodyButton.gameObject.AddEventTrigger(EventTriggerType.PointerClick, OnTranscribeMelodyClick);
     }
 
     private IEnumerator SetUpSyncSwitchDelayed()

@@ -282,7 +282,7 @@ public class BarEditController : MonoBehaviour
                 // The end bar goes through SelectItem, so it is added last and becomes the active
                 // item with popups. By the time it runs, every bar in between is already in
                 // selectedItems, so the remove popup counts the whole range.
-                this.ExecuteAfter(delay, () => SelectItem(selectionUpToItem, true));
+                this.DelayedCall(delay, () => SelectItem(selectionUpToItem, true));
             }
             else
             {
@@ -290,7 +290,7 @@ public class BarEditController : MonoBehaviour
                 // complete before any animation finishes.
                 selectedItems.Add(item);
                 // item is declared inside the loop, so each delayed call colors its own bar.
-                this.ExecuteAfter(delay, () => item.SetColor(selectedColor, true, ColorAnimateTime));
+                this.DelayedCall(delay, () => item.SetColor(selectedColor, true, ColorAnimateTime));
 
                 if (delay < MaxColorAnimateTime)
                 {

@@ -135,10 +135,10 @@ public class BarEditItem : MonoBehaviour {
   #region Custom methods
 
   void AddEventTriggers() {
-    this.gameObject.SetEventTrigger(EventTriggerType.PointerDown, HandleOnPointerDown);
-    this.gameObject.SetEventTrigger(EventTriggerType.PointerUp, HandleOnPointerUp);
-    this.gameObject.SetEventTrigger(EventTriggerType.BeginDrag, HandleOnBeginDrag);
-    this.gameObject.SetEventTrigger(EventTriggerType.EndDrag, HandleOnEndDrag);
+    this.gameObject.AddEventTrigger(EventTriggerType.PointerDown, HandleOnPointerDown);
+    this.gameObject.AddEventTrigger(EventTriggerType.PointerUp, HandleOnPointerUp);
+    this.gameObject.AddEventTrigger(EventTriggerType.BeginDrag, HandleOnBeginDrag);
+    this.gameObject.AddEventTrigger(EventTriggerType.EndDrag, HandleOnEndDrag);
   }
 
   void TriggerShortClick() {

@@ -59,7 +59,7 @@ public class BarsPopup : PositionedPopup {
     ShortcutExtensions46.DOFade(this.noteText, 1f, TextFadeTime);
     this.noteText.text = note;
 
-    this.ExecuteAfter(PopupAutoCloseTime, () => {
+    this.DelayedCall(PopupAutoCloseTime, () => {
       Close();
     });
   }

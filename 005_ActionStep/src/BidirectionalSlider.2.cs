@@ -123,7 +123,7 @@ public class BidirectionalSlider : MonoBehaviour
     private void Awake()
     {
         pauseHandlersList = new List<RectTransform>();
-        this.handlerWidth = this.leftHandler.GetWidth() * leftHandler.localScale.x;
+        this.handlerWidth = this.leftHandler.GetSizeDeltaX() * leftHandler.localScale.x;
         this.leftMarginStart = this.leftStartPoint.position.x;
         this.LeftLimit = this.leftHandler.position.x;
         // The right limit stays 1.3 handle widths clear of the right handle. handlerWidth must be

@@ -45,14 +45,14 @@ public class BreakOutBall : MonoBehaviour
 
     private Rigidbody2D body;
     
-    private Dictionary<ObjectNames,string> objectNames;
+    private Dictionary<GameObjectType,string> objectNames;
     
     private Vector3 bottomLeftCorner;
     private Vector3 topRightCorner;
     private bool adjustingBallDirection;
     private float ballSize;
 
-    public void Initialize(Dictionary<ObjectNames, string> objectNames)
+    public void Initialize(Dictionary<GameObjectType, string> objectNames)
     {
         body = GetComponent<Rigidbody2D>();
         this.objectNames = objectNames;
@@ -140,7 +140,7 @@ public class BreakOutBall : MonoBehaviour
     /// </summary>
     public void FadeIn()
     {
-        ballImage.color.NewAlpha(0);
+        ballImage.color.WithAlpha(0);
         gameObject.SetActive(true);
         instructionText.gameObject.SetActive(false);
         ballImage.DOFade(1f, FadeTime).SetEase(Ease.InCubic);
@@ -218,7 +218,7 @@ public class BreakOutBall : MonoBehaviour
             RaycastHit2D hit = Physics2D.Raycast(myTransform.position, body.velocity);
             if (hit.collider != null && hit.collider.CompareTag("RaycastDetection"))
             {
-                OnBallInstruction?.Invoke(hit.point.y, hit.collider.name != objectNames[ObjectNames.LeftWall]);
+                OnBallInstruction?.Invoke(hit.point.y, hit.collider.name != objectNames[GameObjectType.LeftWall]);
             }
         }
         else
@@ -308,7 +308,7 @@ public class BreakOutBall : MonoBehaviour
     private void HandleBlockCollision(Collision2D collision)
     {
         // Depends on the name that BreakOutBlocks gives to every spawned block.
-        if (collision.gameObject.name != objectNames[ObjectNames.Block]) return;
+        if (collision.gameObject.name != objectNames[GameObjectType.Block]) return;
 
         SfxPool.Play(SfxPool.Sfx.OK_BLING, 0.8f, false);
         OnBlockHit?.Invoke(collision.gameObject.GetComponent<BreakOutBlock>());
@@ -316,7 +316,7 @@ public class BreakOutBall : MonoBehaviour
 
     private void HandlePaddleCollision(Collider2D collision)
     {
-        if (collision.gameObject.name != objectNames[ObjectNames.Paddle]) return;
+        if (collision.gameObject.name != objectNames[GameObjectType.Paddle]) return;
 
         SfxPool.Play(SfxPool.Sfx.BUTTON_CLICK, 1f, false);
             
@@ -348,12 +348,12 @@ public class BreakOutBall : MonoBehaviour
     {
         Vector2 v = body.velocity;
         // The left wall does not reflect the ball. It raises the out-of-screen event instead.
-        v.x = (collision.name == objectNames[ObjectNames.RightWall]) ? -v.x : v.x;
+        v.x = (collision.name == objectNames[GameObjectType.RightWall]) ? -v.x : v.x;
         v.x = Mathf.Abs(v.x) < MinStartVelocity ? MinStartVelocity * Mathf.Sign(v.x) : v.x;
-        v.y = (collision.name == objectNames[ObjectNames.TopWall] || collision.name == objectNames[ObjectNames.BottomWall]) ? -v.y : v.y;
+        v.y = (collision.name == objectNames[GameObjectType.TopWall] || collision.name == objectNames[GameObjectType.BottomWall]) ? -v.y : v.y;
         body.velocity = v;
             
-        if (collision.name == objectNames[ObjectNames.LeftWall])
+        if (collision.name == objectNames[GameObjectType.LeftWall])
         {
             OnBallOutOfScreen?.Invoke();
                     

@@ -18,8 +18,8 @@ public class BreakOutBlock : MonoBehaviour
 
 	public void SetSize(Vector2 size)
 	{
-		rectTransform.SetWidth(size.x);
-		rectTransform.SetHeight(size.y);
+		rectTransform.SetSizeDeltaX(size.x);
+		rectTransform.SetSizeDeltaY(size.y);
 		// The collider size follows the drawn size, so hits match what is visible.
 		boxCollider2D.size = size;
 	}

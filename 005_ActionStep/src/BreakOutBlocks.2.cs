@@ -53,9 +53,9 @@ public class BreakOutBlocks : MonoBehaviour
         blocksList = new List<BreakOutBlock>();
     }
 
-    public void AddObjectNameToDictionary(ref Dictionary<ObjectNames,string> objectNames)
+    public void AddObjectNameToDictionary(ref Dictionary<GameObjectType,string> objectNames)
     {
-        objectNames.Add(ObjectNames.Block, BlockName);
+        objectNames.Add(GameObjectType.Block, BlockName);
     }
     
     public int GetBlockCount() => blocksList.Count;

@@ -16,7 +16,7 @@ public class BreakOutNoteLabel : MonoBehaviour
 
     public void SetPosition(float y)
     {
-        TransformExtensions.SetAnchoredPositionY(RectTransform, y);
+        UIRectTransformUtility.SetAnchoredPositionY(RectTransform, y);
     }
 
     public void SetTextColor(Color color)

@@ -36,7 +36,7 @@ public class ChordChartChordDiagrams : MonoBehaviour
         ShowChords(string.Empty, string.Empty);
 
         rootCanvasGroup.alpha = 0;
-        RectTransformHelper.SetHeight(rectTransform, 0);
+        UIRectTransformUtility.SetSizeDeltaY(rectTransform, 0);
 
         // The scroll area's top offset follows the panel height, which starts at 0.
         scrollRect.offsetMax = new Vector2(scrollRect.offsetMax.x, 0);
@@ -131,10 +131,10 @@ public class ChordChartChordDiagrams : MonoBehaviour
 
     private Tweener Expand(float value)
     {
-        return DOTween.To(() => RectTransformHelper.GetHeight(rectTransform),
+        return DOTween.To(() => UIRectTransformUtility.GetSizeDeltaY(rectTransform),
                           _ =>
                           {
-                              RectTransformHelper.SetHeight(rectTransform, _);
+                              UIRectTransformUtility.SetSizeDeltaY(rectTransform, _);
                               // Height 240 gives offsetMax.y -240, keeping the scroll area below
                               // the panel.
                               scrollRect.offsetMax = new Vector2(scrollRect.offsetMax.x, -_);

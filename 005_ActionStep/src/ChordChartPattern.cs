@@ -50,7 +50,7 @@ public class ChordChartPattern : MonoBehaviour
 			}
 		}
 		List<MeasureData> list = new List<MeasureData>();
-		GameObject row = rowsRoot.InstantiateGameObject(rowPrefab);
+		GameObject row = rowsRoot.InstantiateAndPrepare(rowPrefab);
 		for (int i = 0; i < patternData.Measures.Length; i++)
 		{
 			ChordChartMeasure chordChartMeasure = row.InstantiateAndPrepare(measurePrefab);
@@ -68,7 +68,7 @@ public class ChordChartPattern : MonoBehaviour
 			// end.
 			if (ChordChartMenuPage.IsRowComplete(list) && i < patternData.Measures.Length - 1)
 			{
-				row = rowsRoot.InstantiateGameObject(rowPrefab);
+				row = rowsRoot.InstantiateAndPrepare(rowPrefab);
 				list.Clear();
 			}
 		}

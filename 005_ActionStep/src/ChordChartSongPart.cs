@@ -84,7 +84,7 @@ public class ChordChartSongPart : MonoBehaviour
     private void CreatePattern(PatternData pattern)
     {
         // Each pattern is added under patternsRoot in the order FindPatterns returned them.
-        ChordChartPattern chordChartPattern = FRAUXFB.InstantiateAndPrepare<ChordChartPattern>(patternsRoot, patternPrefab, false, null);
+        ChordChartPattern chordChartPattern = InstantiateExtensions.InstantiateAndPrepare<ChordChartPattern>(patternsRoot, patternPrefab, false, null);
         chordChartPattern.Populate(pattern, chordItems, this);
     }
 }

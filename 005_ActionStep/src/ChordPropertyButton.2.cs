@@ -174,7 +174,7 @@ public class ChordPropertyButton : MonoBehaviour {
   }
 
   void AddEventTriggers() {
-    gameObject.SetEventTrigger(EventTriggerType.PointerClick, HandleOnClick);
+    gameObject.AddEventTrigger(EventTriggerType.PointerClick, HandleOnClick);
   }
 
   public enum ButtonType {

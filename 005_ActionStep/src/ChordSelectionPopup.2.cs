@@ -153,7 +153,7 @@ public class ChordSelectionPopup : PropertySelectionPopup {
   #region Custom methods
 
   void AddEventTriggers() {
-    gameObject.SetEventTrigger(UnityEngine.EventSystems.EventTriggerType.PointerClick, HandleBackgroundClick);
+    gameObject.AddEventTrigger(UnityEngine.EventSystems.EventTriggerType.PointerClick, HandleBackgroundClick);
   }
 
   void AddUkuleleNoteSelectionButtons() {

@@ -58,8 +58,8 @@ public class ClassroomMenuPage : TopMenuPage<ClassroomMenuPage>
 		// This is a full rebuild: every row is destroyed and recreated from the current profiles.
 		this.Clear ();
 
-		foreach (StudentProfile profile in StudentManager.StudentProfiles.Values) {
-			StudentListItem instance = UnityObjectUtils.InstantiateAndPrepare<StudentListItem> (this.StudentList, this.StudentListItemPrefab, true);
+		foreach (Student profile in StudentManager.StudentProfiles.Values) {
+			StudentListItem instance = InstantiateExtensions.InstantiateAndPrepare<StudentListItem> (this.StudentList, this.StudentListItemPrefab, true);
 			instance.Init (profile);
 			this.studentItems.Add (instance);
 		}
@@ -68,12 +68,12 @@ public class ClassroomMenuPage : TopMenuPage<ClassroomMenuPage>
 		this.ApplyFilter ();
 	}
 
-	private void UpdateSingleStudent (StudentProfile profile)
+	private void UpdateSingleStudent (Student profile)
 	{
 		// Rows are matched by UserId. A student without a row gets a new one.
 		StudentListItem instance = this.studentItems.Find (item => item.Profile.UserId == profile.UserId);
 		if (instance == null) {
-			instance = UnityObjectUtils.InstantiateAndPrepare<StudentListItem> (this.StudentList, this.StudentListItemPrefab, true);
+			instance = InstantiateExtensions.InstantiateAndPrepare<StudentListItem> (this.StudentList, this.StudentListItemPrefab, true);
 			this.studentItems.Add (instance);
 		}
 

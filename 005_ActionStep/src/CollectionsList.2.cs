@@ -94,7 +94,7 @@ public class CollectionsList : MonoBehaviour {
 
         //Always return the existing instance if there is one
         if (this.searchResultGridInstance == null) {
-            searchResultGridInstance = FRAUXFB.InstantiateAndPrepare<CollectionGrid>(this, collectionGridSmallPrefab);
+            searchResultGridInstance = InstantiateExtensions.InstantiateAndPrepare<CollectionGrid>(this, collectionGridSmallPrefab);
             // Sibling index 0 keeps the search grid above the group grids.
             this.searchResultGridInstance.transform.SetSiblingIndex(0);
             this.searchResultGridInstance.name = "SearchResult" + this.searchResultGridInstance.name;
@@ -159,21 +159,21 @@ public class CollectionsList : MonoBehaviour {
 
                 switch (result.DisplayType) {
                     case dHZOdGe.Large: {
-                            var featured = FRAUXFB.InstantiateAndPrepare<CollectionFeatured>(this, this.collectionGridLargePrefab);
+                            var featured = InstantiateExtensions.InstantiateAndPrepare<CollectionFeatured>(this, this.collectionGridLargePrefab);
                             // A large group shows only its first collection as a banner.
                             featured.Populate(result.Collections[0].Details);
                         }
                         break;
                         
                     case dHZOdGe.Medium: {
-                            var grid = FRAUXFB.InstantiateAndPrepare<CollectionGrid>(this, this.collectionGridMediumPrefab);
+                            var grid = InstantiateExtensions.InstantiateAndPrepare<CollectionGrid>(this, this.collectionGridMediumPrefab);
                             // Passes false only on the MySongs page.
                             grid.Populate(result, page != FMEfSJe.MySongs);
                             break;
                         }
 
                     case dHZOdGe.Small: {
-                            var grid = FRAUXFB.InstantiateAndPrepare<CollectionGrid>(this, this.collectionGridSmallPrefab);
+                            var grid = InstantiateExtensions.InstantiateAndPrepare<CollectionGrid>(this, this.collectionGridSmallPrefab);
                             grid.Populate(result, page != FMEfSJe.MySongs);
                             break;
                         }
@@ -208,7 +208,7 @@ public class CollectionsList : MonoBehaviour {
                 this.HasLoadedCollections = true;
             }
 
-            var grid = FRAUXFB.InstantiateAndPrepare<CollectionGrid>(this, this.collectionGridSmallPrefab);
+            var grid = InstantiateExtensions.InstantiateAndPrepare<CollectionGrid>(this, this.collectionGridSmallPrefab);
             grid.name = "User" + grid.name;
             grid.Populate(this.userCollectionGroup, true);
             this.loaded = true;
@@ -234,7 +234,7 @@ public class CollectionsList : MonoBehaviour {
 
         //Create the grid for the search results
         if (this.searchResultGridInstance == null) {
-            searchResultGridInstance = FRAUXFB.InstantiateAndPrepare<CollectionGrid>(this, collectionGridSmallPrefab);
+            searchResultGridInstance = InstantiateExtensions.InstantiateAndPrepare<CollectionGrid>(this, collectionGridSmallPrefab);
             this.searchResultGridInstance.transform.SetSiblingIndex(0);
             this.searchResultGridInstance.name = "SearchPreview" + this.searchResultGridInstance.name;
         }

@@ -48,6 +48,6 @@ public class ConnectorLine : MonoBehaviour {
         // The length is converted to local space so parent scaling does not distort the height.
         Vector3 localOffset = rectTransform.InverseTransformVector(diff);
 
-        rectTransform.SetHeight(localOffset.magnitude);
+        rectTransform.SetSizeDeltaY(localOffset.magnitude);
     }
 }

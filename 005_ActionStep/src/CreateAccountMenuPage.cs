@@ -31,7 +31,7 @@ public class CreateAccountMenuPage : AuthSignUpMenuBase<CreateAccountMenuPage>
 
 	public void FacebookButtonClicked()
 	{
-		ProfileManager.Instance.LinkProvider(BackendUserAuthProvider.Provider.Facebook, OnLinkComplete);
+		ProfileManager.Instance.LinkProvider(Networking.OAuthManager.AccessProvider.Facebook, OnLinkComplete);
 	}
 
 	void OnLinkComplete(bool success, int errorCode)

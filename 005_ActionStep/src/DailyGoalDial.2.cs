@@ -173,7 +173,7 @@ public class DailyGoalDial : MonoBehaviour
 
 
 
-			Color color = (current < MaxFillAmount ? ColorHelper.Palette.Gold : ColorHelper.Green);
+			Color color = (current < MaxFillAmount ? Colors.Badges.Gold : Colors.Green);
 
 
 
@@ -197,7 +197,7 @@ public class DailyGoalDial : MonoBehaviour
 
 			{
 
-				Color32 c = (current < MaxFillAmount ? Color.white : ColorHelper.Palette.Green1);
+				Color32 c = (current < MaxFillAmount ? Color.white : Colors.Badges.Green1);
 
 				c.a = 40;
 
@@ -218,7 +218,7 @@ public class DailyGoalDial : MonoBehaviour
 
 
 
-			float boldCircleWidth = BoldCircle.rectTransform.SafeWidth() * 0.5f - (SmallSize ? SmallBoldCircleThickness : BoldCircleThickness);
+			float boldCircleWidth = BoldCircle.rectTransform.Width() * 0.5f - (SmallSize ? SmallBoldCircleThickness : BoldCircleThickness);
 
 			// At fill 0 the star sits below the centre; at 0.25 it is on the left.
 			float starAngle = -(current + 0.25f) * Mathf.PI * 2.0f; 

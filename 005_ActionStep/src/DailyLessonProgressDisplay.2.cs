@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using DG.Tweening;
 using UniRx;
 using static dNAJaNA;
-using static FRAUXFB;
+using static InstantiateExtensions;
 using static YAZaZGe;
 
 [RequireComponent(typeof(CanvasGroup))]

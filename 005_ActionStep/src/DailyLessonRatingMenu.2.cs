@@ -1,6 +1,6 @@
 using UnityEngine;
 using static dNAJaNA;
-using static FRAUXFB;
+using static InstantiateExtensions;
 using static MenuPage<DailyLessonMenuPage>;
 
 public class DailyLessonRatingMenu : DailyLessonMenu

@@ -31,4 +31,39 @@ public class DictionaryData : Dictionary<string, object>
         object value;
         return TryGetValue(key, out value) ? value : null;
     }
+
+    /// <summary>The nested dictionary under the key (e.g. one task's progress), or null when there is none.</summary>
+    public DictionaryData GetChild(string key)
+    {
+        object value = GetPrimitive(key);
+        DictionaryData child = value as DictionaryData;
+        if (child != null || !(value is IDictionary<string, object>))
+        {
+            return child;
+        }
+
+        child = new DictionaryData(PartOfProfile);
+        foreach (var pair in (IDictionary<string, object>)value)
+        {
+            child[pair.Key] = pair.Value;
+        }
+        return child;
+    }
+
+    /// <summary>The value under the key as a flag; the default when it is missing or no flag.</summary>
+    public bool GetBool(string key, bool defaultValue)
+    {
+        return ConversionHelper.Get(this, key, true, defaultValue);
+    }
+
+    /// <summary>The value under the key as a number (numbers are also sent as invariant text, e.g. "0.5").</summary>
+    public float GetFloat(string key, float defaultValue)
+    {
+        return ConversionHelper.Get(this, key, true, defaultValue);
+    }
+
+    public int GetInt(string key, int defaultValue)
+    {
+        return ConversionHelper.Get(this, key, true, defaultValue);
+    }
 }

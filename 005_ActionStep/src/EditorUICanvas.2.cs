@@ -204,7 +204,7 @@ public class EditorUICanvas : MonoBehaviour
         CreateTimeline();
         // The timeline and pinch gestures start after 0.5 s. Pinch gestures are registered only on
         // mobile, matching their removal in OnDestroy.
-        this.PerformActionAfterDelay(0.5f, () =>
+        this.DelayedCall(0.5f, () =>
         {
             songTimeline.gameObject.SetActive(true);
 
@@ -821,7 +821,7 @@ public class EditorUICanvas : MonoBehaviour
         // refresh.
         if (scoreExportPending) return;
         scoreExportPending = true;
-        this.PerformActionAfterDelay(scoreExportDelay, () =>
+        this.DelayedCall(scoreExportDelay, () =>
         {
             // Cleared before refreshing, so an edit made during the refresh schedules a new one.
             scoreExportPending = false;

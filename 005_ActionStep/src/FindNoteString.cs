@@ -89,7 +89,7 @@ public class FindNoteString : FindNoteComponent, IPointerDownHandler, IPointerUp
 
     private FindNoteStringDivision InstantiateDivision()
     {
-        return FRAUXFB.InstantiateAndPrepare(this.DivisionContainer, this.DivisionPrefab);
+        return InstantiateExtensions.InstantiateAndPrepare(this.DivisionContainer, this.DivisionPrefab);
     }
 
     public void ShowHint(FindNoteStringHint.FRYVLIf h)

@@ -9,7 +9,7 @@ public static class GuideStepsPresenter
 {
 	public static IObservable<Unit> ShowSteps (MenuPage page, List<GuideStep> steps)
 	{
-		var guideStepsContent = FRAUXFB.InstantiateAndPrepare<GuideStepsContent>(page, SingletonBehaviour<MenuManager>.Instance.GuideStepsContent);
+		var guideStepsContent = InstantiateExtensions.InstantiateAndPrepare<GuideStepsContent>(page, SingletonBehaviour<MenuManager>.Instance.GuideStepsContent);
 		var rectTransform = guideStepsContent.GetComponent<RectTransform>();
 
 		// Zero offsets make the overlay's edges match its anchors.

@@ -592,7 +592,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 
 		for (int i = 0; i < Mission.Learnings.Count; i++)
 		{
-			MissionEndMenuPageItem missionEndMenuPageItem = FRAUXFB.InstantiateAndPrepare(LearningsContainer, LearningPrefab);
+			MissionEndMenuPageItem missionEndMenuPageItem = InstantiateExtensions.InstantiateAndPrepare(LearningsContainer, LearningPrefab);
 			missionEndMenuPageItem.ImageBackground.color = isGold ? Colors.Badges.Gold : Colors.Green;
 			missionEndMenuPageItem.TextLabel.color = isGold ? Colors.Badges.Gold : Colors.White;
 			missionEndMenuPageItem.TextLabel.text = Mission.Learnings[i];
@@ -760,7 +760,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 					songObject.BCSWBEB(UTJMMQf.Genre);
 				}
 
-				guidedMissionTaskView = flag ? FRAUXFB.InstantiateAndPrepare(RightContentContainer, LicensedSongTaskViewPrefab) : FRAUXFB.InstantiateAndPrepare(RightContentContainer, GuidedMissionTaskViewPrefab);
+				guidedMissionTaskView = flag ? InstantiateExtensions.InstantiateAndPrepare(RightContentContainer, LicensedSongTaskViewPrefab) : InstantiateExtensions.InstantiateAndPrepare(RightContentContainer, GuidedMissionTaskViewPrefab);
 
 				taskList.Add(guidedMissionTaskView);
 				taskList[i].Initialize(tasks[i]);

@@ -54,7 +54,7 @@ public class HomeMenuPage : TopMenuPage<HomeMenuPage>
         {
             // Icons are indexed by the enum value, so SmartLinkIcons needs an entry for each icon
             // used.
-            FRAUXFB.InstantiateAndPrepare<HomeSmartLinkView>(LinksWrapper, SmartLinkPrefab).Initialize(model, SmartLinkIcons[(int) model.Icon]);
+            InstantiateExtensions.InstantiateAndPrepare<HomeSmartLinkView>(LinksWrapper, SmartLinkPrefab).Initialize(model, SmartLinkIcons[(int) model.Icon]);
         }
 
         // register button on click event

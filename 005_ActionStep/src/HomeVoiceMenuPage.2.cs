@@ -47,7 +47,7 @@ public class HomeVoiceMenuPage : TopMenuPage<HomeVoiceMenuPage>
         HomeVoiceMenuPage.SharedCommandCanExecute = new UniRx.ReactiveProperty<bool>(true);
         foreach (VSVFLfA link in smartLinks)
         {
-            FRAUXFB.InstantiateAndPrepare<HomeSmartLinkView>(this.LinksWrapper, this.SmartLinkPrefab, false, null).Initialize(link, this.SmartLinkIcons[(int)link.Icon], HomeVoiceMenuPage.SharedCommandCanExecute, null);
+            InstantiateExtensions.InstantiateAndPrepare<HomeSmartLinkView>(this.LinksWrapper, this.SmartLinkPrefab, false, null).Initialize(link, this.SmartLinkIcons[(int)link.Icon], HomeVoiceMenuPage.SharedCommandCanExecute, null);
         }
         // Pads the row with empty spacers up to four slots. Three links add one spacer, so the row
         // keeps a four-slot layout.
@@ -56,7 +56,7 @@ public class HomeVoiceMenuPage : TopMenuPage<HomeVoiceMenuPage>
         {
             for (int num = 0; num < count; num++)
             {
-                FRAUXFB.InstantiateAndPrepare<RectTransform>(this.LinksWrapper, this.EmptyButtonSpacePrefab, false, null);
+                InstantiateExtensions.InstantiateAndPrepare<RectTransform>(this.LinksWrapper, this.EmptyButtonSpacePrefab, false, null);
             }
         }
         // The wrapper width is slots/4 of its parent. With 4 slots anchorMax.x = 1.0. With 6 slots

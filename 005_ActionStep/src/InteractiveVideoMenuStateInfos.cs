@@ -334,7 +334,7 @@ public class InteractiveVideoSongSelectionMenuState : InteractiveVideoMenuPage.I
         if (rt == null) return;
 
         // The list view must exist before ShowSlidableListView, which fades its CanvasGroup.
-        _songPooledListView = FRAUXFB.InstantiateUGUI<InteractiveVideoSongPooledListView>(rt, ctrl.SongPooledListViewPrefab, false);
+        _songPooledListView = InstantiateExtensions.InstantiateUGUI<InteractiveVideoSongPooledListView>(rt, ctrl.SongPooledListViewPrefab, false);
         _songPooledListView.AddItems(DisplayedSongData, false);
 
         // A negative value pulls the player's right edge in and fades the list in. A value of 0 or
@@ -483,7 +483,7 @@ public class InteractiveVideoSpectrogramState : InteractiveVideoMenuPage.IMenuSt
         targetTransform.gameObject.SetActive(true);
 
         // make spectrogram with properties
-        _spectrogram = FRAUXFB.InstantiateUGUI<InteractiveVideoSpectrogram>(targetTransform, ctrl.SpectrogramPrefab, false);
+        _spectrogram = InstantiateExtensions.InstantiateUGUI<InteractiveVideoSpectrogram>(targetTransform, ctrl.SpectrogramPrefab, false);
         if(_spectrogram != null)
         {
             _spectrogram.Initialize(ctrl.Wel, SweepDuration);

@@ -378,7 +378,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, eHGUSLe, aQDMHRf,
         }
 
         // NoAdsPay2Play users get the paywall ad; everyone else gets a random one.
-        GBLPAUe ad = this.profileManager.NoAdsPay2Play ? this.adsManager.GetPaywallAd() : this.adsManager.GetRandomAd();
+        AdContent ad = this.profileManager.NoAdsPay2Play ? this.adsManager.GetPaywallAd() : this.adsManager.GetRandomAd();
         this.ShowAdvertisement(ad, onCompleted);
         
         this.ProceedToNextAd();
@@ -407,7 +407,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, eHGUSLe, aQDMHRf,
     /// </summary>
     /// <param name="ad">Advertisement to be shown.</param>
     /// <param name="onCompleted">On completed.</param>
-    private void ShowAdvertisement(GBLPAUe ad = null, System.Action onCompleted = null)
+    private void ShowAdvertisement(AdContent ad = null, System.Action onCompleted = null)
     {
         var currentLesson = this.adsManager.GetCurrentLesson();
         int adAppearanceIndex = currentLesson.Scheduler.CurrentAdIndex;

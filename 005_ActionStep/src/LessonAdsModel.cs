@@ -141,7 +141,7 @@ public class LessonAdsModel : MZRFdPf, System.IDisposable
     /// Picks uniformly from the ad set keyed by the current lesson, since Random.Range's int
     /// maximum is exclusive. Lessons must be available and the key must exist in AdSets.
     /// </summary>
-    public GBLPAUe GetRandomAd()
+    public AdContent GetRandomAd()
     {
         FdDNYQB currentLesson = this.GetCurrentLesson();
         string key = currentLesson.ALZGcAe();
@@ -150,18 +150,18 @@ public class LessonAdsModel : MZRFdPf, System.IDisposable
         return this.GetAdById(adId);
     }
 
-    public GBLPAUe GetPaywallAd()
+    public AdContent GetPaywallAd()
     {
         return this.GetAdById("HardwallAd1");
     }
 
-    public GBLPAUe GetAdById(string adId)
+    public AdContent GetAdById(string adId)
     {
         // Returns null when no ad has the id.
-        return this.AdsDefinitions.Ads.FirstOrDefault((GBLPAUe ad) => ad.AdId == adId);
+        return this.AdsDefinitions.Ads.FirstOrDefault((AdContent ad) => ad.AdId == adId);
     }
 
-     public GBLPAUe GetOnboardingAd()
+     public AdContent GetOnboardingAd()
      {
          return GetAdById("OnboardingAd");
      }

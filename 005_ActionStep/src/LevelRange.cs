@@ -33,11 +33,11 @@ public class LevelRange : MonoBehaviour
 	/// </summary>
 	public static Color32 GetLevelColor(int level) {
 		if (level < YellowThreshold) {
-			return ColorExtensions.Green;
+			return Colors.Green;
 		} else if (level < RedThreshold) {
-			return ColorExtensions.Orange;
+			return Colors.Orange;
 		} else {
-			return ColorExtensions.Red;
+			return Colors.Red;
 		}
 	}
 

@@ -133,7 +133,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 	/// Pending background downloads from a previous page are cancelled before the new instance is
 	/// built. Both Unlock and UnlockFromMission count as unlock mode.
 	/// </summary>
-	public static void Show(Action<bool> callback, GBLPAUe source = null, int? lessonIndex = null, int? adIndex = null, string adId = null, GKORHYe upgradeMode = GKORHYe.Default)
+	public static void Show(Action<bool> callback, AdContent source = null, int? lessonIndex = null, int? adIndex = null, string adId = null, GKORHYe upgradeMode = GKORHYe.Default)
 	{
 		if(imageRequestHandle != null)
 		{

@@ -287,7 +287,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
         target.texture = texture;
         target.color = Colors.White;
         // Artwork is drawn white at 75% opacity.
-        target.color = target.color.SetA(0.75f);
+        target.color = target.color.WithAlpha(0.75f);
         target.GetComponent<AspectRatioFitter>().aspectMode = aUseAspectFitter ? AspectRatioFitter.AspectMode.WidthControlsHeight : AspectRatioFitter.AspectMode.HeightControlsWidth;
         // Width over height. For example, a 1200x1600 texture gives 0.75.
         target.GetComponent<AspectRatioFitter>().aspectRatio = (float)(texture.width) / (float)texture.height;

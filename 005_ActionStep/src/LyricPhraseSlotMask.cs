@@ -57,7 +57,7 @@ public class LyricPhraseSlotMask : MonoBehaviour
     {
         // progress is a fraction of the text width. For example, 0.5 of 300 gives 150. The
         // timestamp uses real time, so it ignores the time scale.
-        rect.SetWidth(textRect.Width() * progress);
+        rect.SetSizeDeltaX(textRect.Width() * progress);
         LastUpdateTimeStamp = UnityEngine.Time.realtimeSinceStartup;
     }
 

@@ -28,6 +28,6 @@ public class LyricsPhraseProgressBar : MonoBehaviour
 
     public void SetWidth(float width)
     {
-        rectTransform.SetWidth(width);
+        rectTransform.SetSizeDeltaX(width);
     }
 }

@@ -71,7 +71,7 @@ public class MGLickSlider : MonoBehaviour
     {
         foreach (MGLickSliderIcon lickSlider in LickSliderIcons)
         {
-            lickSlider.Icon.color = ColorHEX.White;
+            lickSlider.Icon.color = Colors.White;
         }
     }
 

@@ -28,7 +28,7 @@ public class MassAssignmentForm : SimpleMenuPage<MassAssignmentForm>
     private SongData songData;
     private Instrument selectedInstrument;
     
-    private HashSet<StudentProfile> selectedStudents = new HashSet<StudentProfile>();
+    private HashSet<Student> selectedStudents = new HashSet<Student>();
     private List<StudentGridItem> studentItems = new List<StudentGridItem>();
     private List<StudentInstrumentButton> instrumentButtons = new List<StudentInstrumentButton>();
     
@@ -150,7 +150,7 @@ public class MassAssignmentForm : SimpleMenuPage<MassAssignmentForm>
     /// instrument switch drops the teacher's picks, and Initialize always receives false.
     /// updatedProfile is not used.
     /// </summary>
-    private void UpdateStudentList(StudentProfile updatedProfile)
+    private void UpdateStudentList(Student updatedProfile)
     {
         foreach (Transform child in StudentGrid.transform)
         {
@@ -173,7 +173,7 @@ public class MassAssignmentForm : SimpleMenuPage<MassAssignmentForm>
         Instrument instrument = songData != null ? songData.Instrument : selectedInstrument;
         var students = profiles.Where(profile => profile.Instruments.Contains(instrument)).ToList();
         
-        foreach (StudentProfile profile in students.OrderBy(student => student.Name))
+        foreach (Student profile in students.OrderBy(student => student.Name))
         {
             StudentGridItem gridItem = StudentGrid.InstantiateAndPrepare(StudentItemPrefab, true);
             gridItem.Initialize(profile, selectedStudents.Contains(profile));
@@ -267,7 +267,7 @@ public class MassAssignmentForm : SimpleMenuPage<MassAssignmentForm>
         // stars.
         int times = int.Parse(Selector.SelectedItem);
         // One assignment request is sent per selected student.
-        foreach (StudentProfile profile in selectedStudents)
+        foreach (Student profile in selectedStudents)
         {
             if (songData != null)
             {

@@ -29,7 +29,7 @@ public class MassAssignmentForm : SimpleMenuPage<MassAssignmentForm>
 	private SongData songData;
 	private Instrument selectedInstrument;
 
-	private HashSet<StudentProfile> selectedStudents = new HashSet<StudentProfile>();
+	private HashSet<Student> selectedStudents = new HashSet<Student>();
 	private List<StudentGridItem> studentItems = new List<StudentGridItem>();
 	private List<StudentInstrumentButton> instrumentButtons = new List<StudentInstrumentButton>();
 
@@ -149,7 +149,7 @@ public class MassAssignmentForm : SimpleMenuPage<MassAssignmentForm>
 	/// Every rebuild clears the selection, so a profile update, a fetch or an instrument change
 	/// un-ticks everyone. New items therefore always start unselected.
 	/// </summary>
-	private void UpdateStudentList(StudentProfile selectedProfile)
+	private void UpdateStudentList(Student selectedProfile)
 	{
 		// Remove all the old stud things first
 		foreach (Transform child in StudentGrid.transform)

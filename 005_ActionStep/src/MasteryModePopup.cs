@@ -77,7 +77,7 @@ public class MasteryModePopup : MonoBehaviour
 		var corners = new Vector3[4];
 		RectTransform rectTransform = this.transform as RectTransform;
 		// Stays visible while Overlaps reports true, then hides at once.
-		while (RectTransformHelper.Overlaps(rectTransform, ref worldCorners, ref corners, 0))
+		while (UIRectTransformUtility.IsInCameraView(rectTransform, ref worldCorners, ref corners, 0))
 		{
 			yield return null;
 		}

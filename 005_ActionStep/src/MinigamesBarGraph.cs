@@ -18,7 +18,7 @@ public class MinigamesBarGraph : MonoBehaviour
         BarImage.enabled = value > 0;
         if (!resize)
         {
-            BarImage.rectTransform.SetHeight(value * barMaxheight);
+            BarImage.rectTransform.SetSizeDeltaY(value * barMaxheight);
         }
         else if (value > 0)
         {
@@ -28,7 +28,7 @@ public class MinigamesBarGraph : MonoBehaviour
 
     public void Awake()
     {
-        barMaxheight = BarImage.rectTransform.GetHeight();
+        barMaxheight = BarImage.rectTransform.GetSizeDeltaY();
     }
 
     private IEnumerator ScrollRoutine(float startHeight, float targetHeight)

@@ -21,16 +21,16 @@ public class MissionLayoutGroup : TreeLayoutGroup<DBWBAAA> {
 		MissionViewBase prefab;
 		
 		if (node.IsCategoryPlaceholder) {
-			prefab = FRAUXFB.InstantiateAndPrepare(layout, CategoryPrefab);
+			prefab = InstantiateExtensions.InstantiateAndPrepare(layout, CategoryPrefab);
 		}
 		else if (node.IsSkillTestPlaceholder) {
-			prefab = FRAUXFB.InstantiateAndPrepare(layout, PlaceholderPrefab);
+			prefab = InstantiateExtensions.InstantiateAndPrepare(layout, PlaceholderPrefab);
 		}
 		else if (node.IsSkillTest) {
-			prefab = FRAUXFB.InstantiateAndPrepare(layout, SkillTestPrefab);
+			prefab = InstantiateExtensions.InstantiateAndPrepare(layout, SkillTestPrefab);
 		}
 		else {
-			prefab = FRAUXFB.InstantiateAndPrepare(layout, MissionPrefab);
+			prefab = InstantiateExtensions.InstantiateAndPrepare(layout, MissionPrefab);
 		}
 		
 		prefab.Initialize(node);
@@ -38,7 +38,7 @@ public class MissionLayoutGroup : TreeLayoutGroup<DBWBAAA> {
 	}
 	
 	protected override void Connect (GameObject source, GameObject target) {
-		ConnectorLine line = FRAUXFB.InstantiateAndPrepare(ConnectorRoot, LinePrefab);
+		ConnectorLine line = InstantiateExtensions.InstantiateAndPrepare(ConnectorRoot, LinePrefab);
 		line.Connect(source, target);
 		lines.Add(line);
 	}

@@ -81,7 +81,7 @@ public abstract class PagedListView<TView, TModel> : MonoBehaviour where TView :
         if (this == null) { return; }
         // Display is deferred by 0.05 seconds; the destroyed check runs now, not when the delayed
         // call fires.
-        this.ExecuteAfterSeconds(0.05f, () => DoShowItems(items, remainingItemCount));
+        this.DelayedCall(0.05f, () => DoShowItems(items, remainingItemCount));
     }
 
     public void AppendItemsToBeginning(List<TModel> items)
@@ -188,7 +188,7 @@ public abstract class PagedListView<TView, TModel> : MonoBehaviour where TView :
             {
                 if (loadingInstance == null)
                 {
-                    loadingInstance = ScrollRect.content.Instantiate(LoadingRowPrefab);
+                    loadingInstance = ScrollRect.content.InstantiateAndPrepare(LoadingRowPrefab);
                 }
                 loadingInstance.SetActive(true);
                 loadingInstance.transform.SetAsLastSibling();

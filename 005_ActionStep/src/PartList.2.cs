@@ -152,7 +152,7 @@ public abstract class PartList<TView, TModel> : MonoBehaviour where TView : Part
             partItems.RemoveAt(lastIndex);
         }
         for (var i = partItems.Count; i < count; i++) {
-            partItems.Add(FRAUXFB.InstantiateAndPrepare(scrollRect.Content, PartItemPrefab));
+            partItems.Add(InstantiateExtensions.InstantiateAndPrepare(scrollRect.Content, PartItemPrefab));
         }
     }
 

@@ -9,7 +9,7 @@ public class PauseMenuTrigger : MonoBehaviour
   private void OnEnable()
   {
     // Clicks are ignored for 0.5 s after every enable, so an early tap does not toggle pause.
-    DelayedExecution.Execute( this, 0.5f, () => acceptClicks = true );
+    MonoBehaviourCoroutineExtensions.DelayedCall( this, 0.5f, () => acceptClicks = true );
   }
 
   private void OnDisable()

@@ -34,7 +34,7 @@ where TView : PooledListRow<TModel>
 
 	private TView CreateRow()
 	{
-		return FRAUXFB.InstantiateAndPrepare(ScrollRect.content, RowPrefab, false, diContainer);
+		return InstantiateExtensions.InstantiateAndPrepare(ScrollRect.content, RowPrefab, false, diContainer);
 	}
 
 	protected virtual void Clear()

@@ -20,7 +20,7 @@ public class PopupInfo : MonoBehaviour
     public class PopupInfoParameters
     {
         public string PopupLabel = String.Empty;
-        public Color32 PopupColor = Colors.Colors.Green;
+        public Color32 PopupColor = Colors.Green;
         
         public float AnimationTime = 0.5f;
         public float TimeVisible = 5f;

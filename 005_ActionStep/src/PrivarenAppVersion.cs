@@ -41,7 +41,7 @@ public static class PrivarenAppVersion
 		if (rsp.IsSuccess == false)
 	    {
 	        // Failures retry every second with no limit on attempts.
-	        CoroutineExtensions.InvokeDelayed(SingletonBehaviour<CoroutineRunner>.Instance, 1.0f, FetchRequiredVersion);
+	        CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, 1.0f, FetchRequiredVersion);
 	        return;
 	    }
 	    
@@ -55,7 +55,7 @@ public static class PrivarenAppVersion
 	    
 	    // A missing entry for this platform is treated like a failed request and retried.
 	    if (string.IsNullOrEmpty(requiredVersion)) {
-	        CoroutineExtensions.InvokeDelayed(SingletonBehaviour<CoroutineRunner>.Instance, 1.0f, FetchRequiredVersion);
+	        CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, 1.0f, FetchRequiredVersion);
 	        return;
 	    }
 

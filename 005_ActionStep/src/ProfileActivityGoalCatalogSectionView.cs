@@ -31,7 +31,7 @@ public class ProfileActivityGoalCatalogSectionView : MonoBehaviour {
 		foreach (var item in target) {
 			// Matching needs both the type and the key, since keys may repeat across sections.
 			bool isSelected = isSelectedType && item.Key == selectedOption.Item2;
-			FRAUXFB.InstantiateAndPrepare(this, optionPrefab).Initialize(
+			InstantiateExtensions.InstantiateAndPrepare(this, optionPrefab).Initialize(
 				item.Key,
 				item.Value,
 				goal.Type,

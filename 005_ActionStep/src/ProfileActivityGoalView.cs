@@ -56,7 +56,7 @@ public class ProfileActivityGoalView : MonoBehaviour
 		if (dialInstance == null)
 		{
 			dialInstance =
-				FRAUXFB.InstantiateAndPrepare(transform as RectTransform, dialPrefab, false, null);
+				InstantiateExtensions.InstantiateAndPrepare(transform as RectTransform, dialPrefab, false, null);
 		}
 
 		dialInstance.Initialize(goalActivity, null, true, true);

@@ -34,7 +34,7 @@ public class ProfileActivityMenuPage : TopMenuPage<ProfileActivityMenuPage> {
 		// The view is created only on the first open; later opens reuse it.
 		if (activityViewInstance != null)
 			return;
-		activityViewInstance = FRAUXFB.InstantiateAndPrepare( Content, activityViewPrefab, false, null );
+		activityViewInstance = InstantiateExtensions.InstantiateAndPrepare( Content, activityViewPrefab, false, null );
 		activityViewInstance.Initialize(ShownFrom);
 
 		// (Removes the badge on the Home screen menu button for notification.)

@@ -665,7 +665,8 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
             Dictionary<string, object> json = ConversionHelper.Get<Dictionary<string, object>>(profileData, false, null);
             profile = new Profile(json);
 
-            StatsManager = new ProfileStats(ConversionHelper.Get<Dictionary<string, object>>(json, "stats", true, null));
+            StatsManager = new ProfileStats();
+            StatsManager.Load(ConversionHelper.Get<Dictionary<string, object>>(json, "stats", true, null));
             ServerConfig.Load(json);
         }
         catch (Exception e)

@@ -180,12 +180,12 @@ public class ProfileSettingsMenuPage : TopMenuPage<ProfileSettingsMenuPage>
 
 	public void LinkToFacebook()
 	{
-		SingletonBehaviour<ProfileManager>.Instance.LinkProvider(BearerRequestProviderInfo.Provider.Facebook, (success, statusCode) => { });
+		SingletonBehaviour<ProfileManager>.Instance.LinkProvider(Networking.OAuthManager.AccessProvider.Facebook, (success, statusCode) => { });
 	}
 
 	public void UnlinkFromFacebook()
 	{
-		SingletonBehaviour<ProfileManager>.Instance.UnlinkProvider(BearerRequestProviderInfo.Provider.Facebook, (success, statusCode) => { });
+		SingletonBehaviour<ProfileManager>.Instance.UnlinkProvider(Networking.OAuthManager.AccessProvider.Facebook, (success, statusCode) => { });
 	}
 
     public void OnSetProfilePrivate(bool isPrivate)

@@ -211,7 +211,7 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
 
         foreach (var instrument in instruments)
         {
-            var btn = FRAUXFB.InstantiateAndPrepare(InstrumentSelector, InstrumentButtonPrefab, false, null);
+            var btn = InstantiateExtensions.InstantiateAndPrepare(InstrumentSelector, InstrumentButtonPrefab, false, null);
             btn.SelectedColor = Color.white;
             btn.UnselectedColor = Colors.Grey5;
             btn.Instrument = instrument;
@@ -296,7 +296,7 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
     {
         if (statsInstance == null)
         {
-            statsInstance = FRAUXFB.InstantiateAndPrepare(Content, StatsTabPrefab, false, null);
+            statsInstance = InstantiateExtensions.InstantiateAndPrepare(Content, StatsTabPrefab, false, null);
             statsInstance.transform.SetAsFirstSibling();
             statsInstance.OnFollowToggled += OnFollowToggled;
         }

@@ -119,7 +119,7 @@ public class SearchInputField : MonoBehaviour
     {       
         // Runs 0.1 s after editing ends and reads the phrase then. It is skipped while the filter
         // page is visible.
-        this.InvokeDelayed(SearchPhraseUpdateDelay, () =>
+        this.DelayedCall(SearchPhraseUpdateDelay, () =>
         {
             if (MenuPage<SongFilterMenuPage>.Visible.Value)
             {

@@ -128,7 +128,7 @@ public abstract class SnappingScrollView<TView> : MonoBehaviour,
             this.dots = new Dots(this.DotRoot, this.DotPrefab);
 
         // Update does nothing until one tick has passed, so positions are read only after layout.
-        WaitForTicks.Do(this, 1, () => this.isLayoutReady = true);
+        MonoBehaviourCoroutineExtensions.DelayedCallFrames(this, 1, () => this.isLayoutReady = true);
     }
 
     public void OnLeftClicked()
@@ -149,7 +149,7 @@ public abstract class SnappingScrollView<TView> : MonoBehaviour,
         if (!smooth)
         {
             // A jump without animation waits one tick so it uses the laid-out item positions.
-            WaitForTicks.Do(this, 1, () =>
+            MonoBehaviourCoroutineExtensions.DelayedCallFrames(this, 1, () =>
             {
                 this.ScrollRect.content.anchoredPosition = new Vector2(
                     this.GetTargetPositionX(),

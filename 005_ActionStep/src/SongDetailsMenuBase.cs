@@ -95,7 +95,7 @@ public abstract class SongDetailsMenuBase<T> : TabbedMenuPage<T>
 		{
 			// Each tab is created on its first show and then reused. Initialize runs every time,
 			// so the tab follows the current SongData.
-			this.chordsInstance = FRAUXFB.InstantiateAndPrepare( this.TabContent.gameObject, this.ChordsPrefab );
+			this.chordsInstance = InstantiateExtensions.InstantiateAndPrepare( this.TabContent.gameObject, this.ChordsPrefab );
 		}
 
 		this.chordsInstance.Initialize( this.SongData );
@@ -107,7 +107,7 @@ public abstract class SongDetailsMenuBase<T> : TabbedMenuPage<T>
 	{
 		if( this.fretmapInstance == null )
 		{
-			this.fretmapInstance = FRAUXFB.InstantiateAndPrepare( this.TabContent.gameObject, this.FretmapPrefab );
+			this.fretmapInstance = InstantiateExtensions.InstantiateAndPrepare( this.TabContent.gameObject, this.FretmapPrefab );
 		}
 
 		this.fretmapInstance.Initialize( this.SongData );
@@ -119,7 +119,7 @@ public abstract class SongDetailsMenuBase<T> : TabbedMenuPage<T>
 	{
 		if( this.leaderboardInstance == null )
 		{
-			this.leaderboardInstance = FRAUXFB.InstantiateAndPrepare( this.TabContent.gameObject, this.LeaderboardPrefab );
+			this.leaderboardInstance = InstantiateExtensions.InstantiateAndPrepare( this.TabContent.gameObject, this.LeaderboardPrefab );
 		}
 
 		this.leaderboardInstance.Initialize( this.SongData, selectedLeaderboardType );

@@ -27,7 +27,7 @@ public class SongPageToggle : UnityEngine.MonoBehaviour
         leftButtonPosition = new UnityEngine.Vector2(SelectedGraphicOffset, 0);
         // Right stop is the selected graphic's own width, read once in Start, so a later resize of
         // that graphic does not move it.
-        rightButtonPosition = new UnityEngine.Vector2(RectTransformHelper.GetWidth(selectedGraphic.GetComponent<RectTransform>()), 0);
+        rightButtonPosition = new UnityEngine.Vector2(UIRectTransformUtility.GetSizeDeltaX(selectedGraphic.GetComponent<RectTransform>()), 0);
 
         UpdateButton();
     }

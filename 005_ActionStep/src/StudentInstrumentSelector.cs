@@ -4,12 +4,12 @@ public class StudentInstrumentSelector : MonoBehaviour
 {
     public StudentInstrumentButton InstrumentButtonPrefab;
 
-    private StudentProfile profile;
+    private Student profile;
 
     /// <summary>
     /// Initializes the StudentInstrumentSelector.
     /// </summary>
-    public void Init(StudentProfile profile) {
+    public void Init(Student profile) {
         // check whether has not been destroyed to avoid errors
         if (this == null)
         {

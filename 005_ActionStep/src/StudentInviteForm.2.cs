@@ -12,7 +12,7 @@ public class StudentInviteForm : SimpleMenuPage<StudentInviteForm>
 	public Button SubmitButton;
 
 	private string username;
-	private StudentProfile profile;
+	private Student profile;
 	private List<StudentInviteFormInstrument> InstrumentButtons;
 
 	public static void Show(string username)
@@ -21,13 +21,13 @@ public class StudentInviteForm : SimpleMenuPage<StudentInviteForm>
 		Instance.Initialize(username);
 	}
 	
-	public static void Show(StudentProfile profile)
+	public static void Show(Student profile)
 	{
 		Show();
 		Instance.Initialize(profile.Username, profile);
 	}
 
-	public void Initialize(string username, StudentProfile profile = null)
+	public void Initialize(string username, Student profile = null)
 	{
 		this.username = username;
 		this.profile = profile;

@@ -15,7 +15,7 @@ public class StudentInviteForm : SimpleMenuPage<StudentInviteForm>
     public Button SubmitButton;
 
     private string username;
-    private StudentProfile profile;
+    private Student profile;
     private List<StudentInviteFormInstrument> InstrumentButtons;
     
     /// <summary>
@@ -32,7 +32,7 @@ public class StudentInviteForm : SimpleMenuPage<StudentInviteForm>
     /// Show the Student Invite Form for the given profile.
     /// </summary>
     /// <param name="profile">The profile of the student.</param>
-    public static void Show(StudentProfile profile)
+    public static void Show(Student profile)
     {
         SimpleMenuPage<StudentInviteForm>.Show();
         MenuPage<StudentInviteForm>.Instance.Initialize(profile.Username, profile);
@@ -41,7 +41,7 @@ public class StudentInviteForm : SimpleMenuPage<StudentInviteForm>
     /// <summary>
     /// Performs all setup for the page.
     /// </summary>
-    public void Initialize(string username, StudentProfile profile = null)
+    public void Initialize(string username, Student profile = null)
     {
         this.username = username;
         this.profile = profile;

@@ -13,13 +13,13 @@ public class StudentListItem : MonoBehaviour
 	public Sprite[] ContextMenuIcons;
 	public InputField NameEditor;
 
-	public StudentProfile Profile
+	public Student Profile
 	{
 		get;
 		private set;
 	}
 
-	public void Init(StudentProfile profile)
+	public void Init(Student profile)
 	{
 		Profile = profile;
 		InfoHeader.Initialize(profile);

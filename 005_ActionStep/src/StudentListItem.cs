@@ -9,7 +9,7 @@ using UnityEngine.UI;
 /// </summary>
 public class StudentListItem : MonoBehaviour {
 
-    public StudentProfile Profile { get; private set; }
+    public Student Profile { get; private set; }
     public StudentInfoHeader InfoHeader;
     public GameObject InstrumentsGroup;
     public Image InstrumentIconPrefab;
@@ -17,7 +17,7 @@ public class StudentListItem : MonoBehaviour {
     public Sprite[] ContextMenuIcons;
     public InputField NameEditor;
 
-    public void Init(StudentProfile profile) {
+    public void Init(Student profile) {
         this.Profile = profile;
         this.InfoHeader.Initialize(profile);
         this.InitializeInstruments();

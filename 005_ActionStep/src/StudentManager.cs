@@ -13,19 +13,19 @@ public static class StudentManager {
 	private static object waitScope = new object();
 	public static event Action OnProfileUpdated;
 	public static event Action OnStudentsFetched;
-	public static event Action<StudentProfile> OnStudentProfileUpdated;
+	public static event Action<Student> OnStudentProfileUpdated;
 
 	public static NotificationsManager notificationsManager;
 	private static IDisposable notificationsSubscription;
 
-	public static Dictionary<string, StudentProfile> StudentProfiles { get; private set; }
+	public static Dictionary<string, Student> StudentProfiles { get; private set; }
 
 	public static void Init() {
 		ProfileManager.OnProfileUpdated += OnCurrentProfileUpdated;
 		// Init dereferences notificationsManager, so it must be assigned first. StudentProfiles is
 		// also null until Init runs.
 		notificationsSubscription = notificationsManager.IncomingNotifications.Where(_ => _.Type == Notification.NotificationType.News).Subscribe(OnReceivedInviteNotification);
-		StudentProfiles = new Dictionary<string, StudentProfile>();
+		StudentProfiles = new Dictionary<string, Student>();
 	}
 
 	public static void Deinit() {
@@ -78,7 +78,7 @@ public static class StudentManager {
 		if (OnStudentsFetched != null) OnStudentsFetched();
 	}
 
-	public static void GetStudentProfile(string studentId, bool isManual = false, Action<StudentProfile> callback = null) {
+	public static void GetStudentProfile(string studentId, bool isManual = false, Action<Student> callback = null) {
 		if (!IsTeacher) return;
 
 		if (isManual) GenericWaitingScreen.StartWaiting(waitScope, "Loading student's progression...");
@@ -87,10 +87,10 @@ public static class StudentManager {
 			IncludesToken = true
 		};
 		req.AddQuery("progression", "prelinked");
-		req.Execute<StudentProfile>(result => OnStudentProfileReceived(result, callback));
+		req.Execute<Student>(result => OnStudentProfileReceived(result, callback));
 	}
 
-	private static void OnStudentProfileReceived(Result<StudentProfile> result, Action<StudentProfile> callback = null) {
+	private static void OnStudentProfileReceived(Result<Student> result, Action<Student> callback = null) {
 		// StopWaiting runs first on every outcome, so a failed request still closes the waiting
 		// screen.
 		GenericWaitingScreen.StopWaiting(waitScope);
@@ -108,7 +108,7 @@ public static class StudentManager {
 
 	public static readonly Instrument[] AvailableInstruments = new[] { Instrument.Guitar, Instrument.Ukulele, Instrument.Bass, Instrument.Sax };
 
-	public static void SetCurrentInstrument(StudentProfile student, Instrument instrument) {
+	public static void SetCurrentInstrument(Student student, Instrument instrument) {
 		GenericWaitingScreen.StartWaiting(waitScope, "Loading student's progression...");
 		var req = new RestRequest("/student/{uid}/instrument?progression=prelinked") {
 			Method = HTTPMethods.Post,
@@ -118,30 +118,30 @@ public static class StudentManager {
 		req.AddQuery("instrument", instrument.ApiString());
 		// The response is a full profile, so it goes through the shared handler to update the
 		// cache and notify listeners.
-		req.Execute<StudentProfile>(result => OnStudentProfileReceived(result));
+		req.Execute<Student>(result => OnStudentProfileReceived(result));
 	}
 
-	public static void AwardStars(StudentProfile student, int numStars, string comment, Instrument instrument)
+	public static void AwardStars(Student student, int numStars, string comment, Instrument instrument)
 		=> AddAssignment(student, req => {
 			req.AddQuery("kind", "collect_stars");
 			req.AddQuery("stars", numStars);
 			req.AddQuery("instrument", instrument.ApiString());
 		}, comment);
-	public static void AssignMasterMission(StudentProfile student, MasterMissionEntry mission, string comment = null)
+	public static void AssignMasterMission(Student student, MasterMissionEntry mission, string comment = null)
 		=> AddAssignment(student, req => {
 			req.AddQuery("kind", "master_mission");
 			req.AddQuery("mission_category", mission.Category);
 			req.AddQuery("mission_id", mission.Id);
 			req.AddQuery("instrument", student.CurrentInstrument.ApiString());
 		}, comment);
-	public static void AssignSong(StudentProfile student, string songId, int playCount, string comment = null)
+	public static void AssignSong(Student student, string songId, int playCount, string comment = null)
 		=> AddAssignment(student, req => {
 			req.AddQuery("kind", "play_song");
 			req.AddQuery("times", playCount);
 			req.AddQuery("song_id", songId);
 		}, comment);
 
-	private static void AddAssignment(StudentProfile student, Action<RestRequest> addAssignmentType, string comment = null) {
+	private static void AddAssignment(Student student, Action<RestRequest> addAssignmentType, string comment = null) {
 		var req = new RestRequest("/student/{uid}/assignment") {
 			Method = HTTPMethods.Post,
 			IncludesToken = true
@@ -166,7 +166,7 @@ public static class StudentManager {
 		});
 	}
 
-	public static void DeleteAssignment(StudentProfile student, string assignmentId) {
+	public static void DeleteAssignment(Student student, string assignmentId) {
 		var req = new RestRequest("/student/{uid}/assignments/{assignment_id}") {
 			Method = HTTPMethods.Post,
 			IncludesToken = true
@@ -185,7 +185,7 @@ public static class StudentManager {
 		});
 	}
 
-	public static void SearchSongsForStudent(StudentProfile student, string query, Action<List<FeedItem>> callback) {
+	public static void SearchSongsForStudent(Student student, string query, Action<List<FeedItem>> callback) {
 		var req = new RestRequest("/student/{uid}/songs") {
 			Method = HTTPMethods.Get,
 			IncludesToken = true
@@ -238,7 +238,7 @@ public static class StudentManager {
 		});
 	}
 
-	public static void RemoveStudent(StudentProfile student) {
+	public static void RemoveStudent(Student student) {
 		var req = new RestRequest("/student/{uid}") {
 			Method = HTTPMethods.Delete,
 			IncludesToken = true
@@ -257,7 +257,7 @@ public static class StudentManager {
 		});
 	}
 
-	public static void RenameStudent(StudentProfile student, string newName) {
+	public static void RenameStudent(Student student, string newName) {
 		var req = new RestRequest("/student/{uid}/name") {
 			Method = HTTPMethods.Post,
 			IncludesToken = true

@@ -17,19 +17,19 @@ public class StudentSyllabusMenuPage : SimpleMenuPage<StudentSyllabusMenuPage>
 	public InstrumentBackground InstrumentBackgroundScript;
 	public StudentSyllabusView Syllabus;
 
-	public StudentProfile Profile
+	public Student Profile
 	{
 		get;
 		private set;
 	}
 
-	public static void Show(StudentProfile profile)
+	public static void Show(Student profile)
 	{
 		Show();
 		Instance.Initialize(profile);
 	}
 	
-	void Initialize(StudentProfile profile)
+	void Initialize(Student profile)
 	{
 		// Showing the same profile again keeps the current tabs and state. It also avoids
 		// registering a second update handler for that profile.
@@ -122,7 +122,7 @@ public class StudentSyllabusMenuPage : SimpleMenuPage<StudentSyllabusMenuPage>
 		}
 	}
 	
-	void OnStudentProfileUpdated(StudentProfile profile)
+	void OnStudentProfileUpdated(Student profile)
 	{
 		// Updates for other students are ignored.
 		if (profile.UserId != Profile.UserId)

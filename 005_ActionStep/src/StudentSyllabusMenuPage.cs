@@ -19,7 +19,7 @@ public class StudentSyllabusMenuPage : SimpleMenuPage<StudentSyllabusMenuPage>
     public InstrumentBackground InstrumentBackgroundScript;
     public StudentSyllabusView Syllabus;
     
-    public StudentProfile Profile { get; private set; }
+    public Student Profile { get; private set; }
 
     /// <summary>
     /// Shows the menu page for the given profile.
@@ -28,7 +28,7 @@ public class StudentSyllabusMenuPage : SimpleMenuPage<StudentSyllabusMenuPage>
     /// </summary>
     /// <param name="profile">The student profile for which this page will be.</param>
     /// <param name="chosenIndex">Which content to show: 0 = syllabus, 1 = assignments</param>
-    public static void Show(StudentProfile profile, int? chosenIndex = null)
+    public static void Show(Student profile, int? chosenIndex = null)
     {
         SimpleMenuPage<StudentSyllabusMenuPage>.Show();
         MenuPage<StudentSyllabusMenuPage>.Instance.Initialize(profile, chosenIndex);
@@ -48,7 +48,7 @@ public class StudentSyllabusMenuPage : SimpleMenuPage<StudentSyllabusMenuPage>
         base.OnDestroy();
     }
 
-    private void Initialize(StudentProfile profile, int? chosenIndex)
+    private void Initialize(Student profile, int? chosenIndex)
     {
         // The popup can be re-initialized
         if (this.Profile == profile)
@@ -155,7 +155,7 @@ public class StudentSyllabusMenuPage : SimpleMenuPage<StudentSyllabusMenuPage>
         }
     }
 
-    private void OnStudentProfileUpdated(StudentProfile profile)
+    private void OnStudentProfileUpdated(Student profile)
     {
         // Updates for other students are ignored. Profile must already be set by Initialize before
         // the first update arrives.

@@ -25,7 +25,7 @@ public class StudentSyllabusView : MonoBehaviour
 	/// <summary>
 	/// Lines are spawned last because each line needs the views at both of its ends.
 	/// </summary>
-	public void Initialize(StudentProfile profile)
+	public void Initialize(Student profile)
 	{
 		Clear();
 		// Depth-first walk where the row index is the depth from the root. A mission listed under

@@ -24,7 +24,7 @@ public class StudentSyllabusView : MonoBehaviour
 
     public bool IsInitialized { get; private set; }
 
-    public void Initialize(StudentProfile profile)
+    public void Initialize(Student profile)
     {
         this.Clear();
         // The root is depth 0 and each child goes one row below its parent. For example, a root

@@ -27,7 +27,7 @@ public class StudentWeekDiagram : MonoBehaviour
 		minimumHeight = bar.rectTransform.VisualHeight();
 	}
 
-	public void Init(StudentProfile profile)
+	public void Init(Student profile)
 	{
 		// Each entry is one day. Days needs at least as many slots as ActiveTime has entries.
 		for (int i = 0; i < profile.ActiveTime.Count; i++)

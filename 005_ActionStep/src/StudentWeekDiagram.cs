@@ -26,7 +26,7 @@ public class StudentWeekDiagram : MonoBehaviour
         this.minimumHeight = image.rectTransform.GetMinHeight();
     }
     
-    public void Init(StudentProfile profile) 
+    public void Init(Student profile) 
     {
         for (int i = 0; i < profile.ActiveTime.Count; ++i) 
         {

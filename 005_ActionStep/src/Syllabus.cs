@@ -28,7 +28,7 @@ public class Syllabus
         // A parse failure is only logged, which leaves StartUpMission null.
         try
         {
-            StartUpMission = Mission.ParseMissions(Missions, this, Optional.Get<Dictionary<string, object>>(data, "missions"));
+            StartUpMission = Mission.ParseMissions(Missions, this, ConversionHelper.Get<Dictionary<string, object>>(data, "missions"));
         }
         catch (Exception e)
         {
@@ -67,7 +67,7 @@ public class Syllabus
                 skillTestCategoriesByLevel[mission.Level - 1].Add(mission.Category);
         }
 
-        ProfileData tasksData = null;
+        DictionaryData tasksData = null;
         if (profile != null)
         {
             profile.RefreshSyllabusData();
@@ -77,7 +77,7 @@ public class Syllabus
 
         // With no profile or no stored tasks, every task reads as having no progress.
         if (tasksData == null)
-            tasksData = new ProfileData(false);
+            tasksData = new DictionaryData(false);
 
         LoadMissionProgress(StartUpMission, tasksData, true);
 
@@ -94,7 +94,7 @@ public class Syllabus
     /// after it stay locked unless unlockAllContent is set. A mission whose StartState is
     /// "Unlocked" reopens the chain.
     /// </summary>
-    private void LoadMissionProgress(Mission mission, ProfileData tasksData, bool unlocked)
+    private void LoadMissionProgress(Mission mission, DictionaryData tasksData, bool unlocked)
     {
         if (mission.StartState == "Unlocked")
             unlocked = true;
@@ -109,7 +109,7 @@ public class Syllabus
             }
             else if (tasksData.ContainsKey(task.Id))
             {
-                ProfileData taskData = tasksData.GetChild(task.Id);
+                DictionaryData taskData = tasksData.GetChild(task.Id);
                 float completion = taskData.GetFloat("completion", 0f);
                 int stars = taskData.GetInt("stars", 0);
 

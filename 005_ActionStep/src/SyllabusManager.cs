@@ -186,9 +186,9 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
             Syllabus = new Syllabus(ProfileManager.CurrentInstrument, syllabusDict);
 
             // The version named in the reply is kept, or main when the reply has none.
-            SyllabusVersion = Optional.Get(syllabusDict, "version", true, MainSyllabusVersion);
+            SyllabusVersion = ConversionHelper.Get(syllabusDict, "version", true, MainSyllabusVersion);
 
-            var songs = Optional.Get<List<object>>(syllabusDict, "songs");
+            var songs = ConversionHelper.Get<List<object>>(syllabusDict, "songs");
 
             if (songs == null)
             {

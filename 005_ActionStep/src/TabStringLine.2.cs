@@ -184,10 +184,10 @@ public class TabStringLine : MonoBehaviour
 
     private void AddEventTriggers()
     {
-        UxGameUtils.TriggerCallbackSetter(gameObject, EventTriggerType.Drag, HandleOnDrag);
-        UxGameUtils.TriggerCallbackSetter(gameObject, EventTriggerType.BeginDrag, HandleBeginDrag);
-        UxGameUtils.TriggerCallbackSetter(gameObject, EventTriggerType.PointerUp, HandlePointerUp);
-        UxGameUtils.TriggerCallbackSetter(gameObject, EventTriggerType.PointerDown, HandlePointerDown);
+        EventTriggerHelper.AddEventTrigger(gameObject, EventTriggerType.Drag, HandleOnDrag);
+        EventTriggerHelper.AddEventTrigger(gameObject, EventTriggerType.BeginDrag, HandleBeginDrag);
+        EventTriggerHelper.AddEventTrigger(gameObject, EventTriggerType.PointerUp, HandlePointerUp);
+        EventTriggerHelper.AddEventTrigger(gameObject, EventTriggerType.PointerDown, HandlePointerDown);
     }
 
     private void CreateMinimumLengthNote(BaseEventData data)

@@ -24,22 +24,22 @@ public class Task : Rateable, IProfileProperty
     public Task(Mission parentMission, string type, Dictionary<string, object> data) : this(parentMission, type)
     {
         // Load common stuff
-        Id = Optional.Get<string>(data, "id");
-        Title = Optional.Get<string>(data, "title");
-        Description = Optional.Get<string>(data, "text");
-        Estimate = Optional.Get<int>(data, "estimate", true, 0);
-        GoldEstimate = Optional.Get<int>(data, "gold_estimate", true, 0);
+        Id = ConversionHelper.Get<string>(data, "id");
+        Title = ConversionHelper.Get<string>(data, "title");
+        Description = ConversionHelper.Get<string>(data, "text");
+        Estimate = ConversionHelper.Get<int>(data, "estimate", true, 0);
+        GoldEstimate = ConversionHelper.Get<int>(data, "gold_estimate", true, 0);
 
         // Level -1 means the task takes its mission's level. A standalone task without a level
         // keeps -1.
-        Level = Optional.Get<int>(data, "level", true, -1);
+        Level = ConversionHelper.Get<int>(data, "level", true, -1);
         MetaData = new TaskMetaData(data);
         if (Level < 0 && parentMission != null)
         {
             Level = parentMission.Level;
         }
 
-        RecommendedNotation = Optional.Get<int>(data, "notation", true, -1);
+        RecommendedNotation = ConversionHelper.Get<int>(data, "notation", true, -1);
     }
 
     public string Id { get; protected set; }
@@ -104,9 +104,9 @@ public class Task : Rateable, IProfileProperty
         string taskTitle = string.Empty;
         try
         {
-            object[] paramList = { parentMission, Optional.Get<string>(data, "type"), data };
+            object[] paramList = { parentMission, ConversionHelper.Get<string>(data, "type"), data };
 
-            string type = Optional.Get<string>(data, "type");
+            string type = ConversionHelper.Get<string>(data, "type");
             // A missing type makes ContainsKey throw, and the catch below then returns null.
             if (!TasksType.ContainsKey(type))
             {
@@ -131,7 +131,7 @@ public class Task : Rateable, IProfileProperty
     {
         foreach (var taskData in data)
         {
-            var task = ParseTask(Optional.Get<Dictionary<string, object>>(taskData), mission);
+            var task = ParseTask(ConversionHelper.Get<Dictionary<string, object>>(taskData), mission);
             if (task == null)
                 continue;
 

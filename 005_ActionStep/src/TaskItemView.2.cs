@@ -79,7 +79,7 @@ public class TaskItemView : PagedListRow<EGKTaBB> {
 		// The panel is instantiated only for the first task. Later tasks reuse it whatever their
 		// type.
 		if(TaskUI == null) {
-			TaskUI = FRAUXFB.InstantiateAndPrepare<TaskUI>(Content, taskPrefab);
+			TaskUI = InstantiateExtensions.InstantiateAndPrepare<TaskUI>(Content, taskPrefab);
 			PrepareTab(TaskUI);
 		}
 

@@ -87,7 +87,7 @@ public class TaskMenuPage : AnimatedMenuPage<TaskMenuPage> {
 		}
 		// One panel per page. Later tasks reuse it even if their type maps to another prefab.
 		if(TaskUI == null) {
-			TaskUI = FRAUXFB.InstantiateAndPrepare<TaskUI>(Content.transform, taskPrefab);
+			TaskUI = InstantiateExtensions.InstantiateAndPrepare<TaskUI>(Content.transform, taskPrefab);
 			PrepareTab(TaskUI);
 		}
 

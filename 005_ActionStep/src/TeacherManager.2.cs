@@ -12,13 +12,13 @@ using Zenject;
 /// </summary>
 public class TeacherManager : BaseManager, IDisposable, IInitializable
 {
-	public static Dictionary<string, StudentProfile> StudentProfiles { get; private set; }
+	public static Dictionary<string, Student> StudentProfiles { get; private set; }
 
 	public static event Action OnProfileUpdated;
 
 	public static event Action OnStudentsFetched;
 
-	public static event Action<StudentProfile> OnStudentProfileUpdated;
+	public static event Action<Student> OnStudentProfileUpdated;
 
 	public void Initialize()
 	{
@@ -26,7 +26,7 @@ public class TeacherManager : BaseManager, IDisposable, IInitializable
 		_notificationsSubscriptor =
 			notificationsManager.IncomingNotifications.Where(IsNewsNotification).Subscribe(HandleNewsNotification);
 
-		StudentProfiles = new Dictionary<string, StudentProfile>();
+		StudentProfiles = new Dictionary<string, Student>();
 	}
 
 	public void Dispose()
@@ -85,7 +85,7 @@ public class TeacherManager : BaseManager, IDisposable, IInitializable
 		if (OnStudentsFetched != null) OnStudentsFetched();
 	}
 
-	public void GetStudentProfile(string studentId, bool showWaiting = false, Action<StudentProfile> callback = null)
+	public void GetStudentProfile(string studentId, bool showWaiting = false, Action<Student> callback = null)
 	{
 		if (!IsTeacher) return;
 		if (showWaiting)
@@ -93,11 +93,11 @@ public class TeacherManager : BaseManager, IDisposable, IInitializable
 
 		var request = new RestAPIRequest($"/student/{studentId}", HTTPMethods.Get, useTrailingSlash: true);
 		request.Arg("progression", "prelinked");
-		request.Execute<StudentProfile>(result => HandleGetStudentProfileResult(result, callback));
+		request.Execute<Student>(result => HandleGetStudentProfileResult(result, callback));
 	}
 
-	private static void HandleGetStudentProfileResult(IRestResult<StudentProfile> result,
-		[CanBeNull] Action<StudentProfile> callback = null)
+	private static void HandleGetStudentProfileResult(IRestResult<Student> result,
+		[CanBeNull] Action<Student> callback = null)
 	{
 		GenericWaitingScreen.StopWaiting(_waitHandle);
 		// The callback runs before the success check, so it is also called on failure with
@@ -117,7 +117,7 @@ public class TeacherManager : BaseManager, IDisposable, IInitializable
 		if (OnStudentProfileUpdated != null) OnStudentProfileUpdated(studentProfile);
 	}
 
-	public void DeleteAssignment(StudentProfile student, string assignmentId)
+	public void DeleteAssignment(Student student, string assignmentId)
 	{
 		var request = new RestAPIRequest($"/student/{{uid}}/assignments/{{assignment_id}}",
 			HTTPMethods.Post, useTrailingSlash: true);
@@ -138,7 +138,7 @@ public class TeacherManager : BaseManager, IDisposable, IInitializable
 		});
 	}
 
-	public void ChangeStudentInstrument(StudentProfile student, Instrument instrument)
+	public void ChangeStudentInstrument(Student student, Instrument instrument)
 	{
 		GenericWaitingScreen.StartWaiting(_waitHandle, "Loading student's progression...");
 		var request = new RestAPIRequest($"/student/{{uid}}/instrument?progression=prelinked",
@@ -148,10 +148,10 @@ public class TeacherManager : BaseManager, IDisposable, IInitializable
 		// The response is the updated profile, so it goes through the same handler and replaces
 		// the cached entry without a second request. That handler also stops the waiting screen
 		// started above, on success or failure.
-		request.Execute<StudentProfile>(result => HandleGetStudentProfileResult(result));
+		request.Execute<Student>(result => HandleGetStudentProfileResult(result));
 	}
 
-	public void AddStarsAssignment(StudentProfile student, int stars, string instructorNotes, Instrument instrument)
+	public void AddStarsAssignment(Student student, int stars, string instructorNotes, Instrument instrument)
 	{
 		AddAssignment(student, request =>
 		{
@@ -161,7 +161,7 @@ public class TeacherManager : BaseManager, IDisposable, IInitializable
 		}, instructorNotes);
 	}
 
-	public void AddMissionAssignment(StudentProfile student, MasterMission mission, [CanBeNull] string instructorNotes = null)
+	public void AddMissionAssignment(Student student, MasterMission mission, [CanBeNull] string instructorNotes = null)
 	{
 		AddAssignment(student, request =>
 		{
@@ -174,7 +174,7 @@ public class TeacherManager : BaseManager, IDisposable, IInitializable
 		}, instructorNotes);
 	}
 
-	public void AddSongAssignment(StudentProfile student, string songId, int times, [CanBeNull] string instructorNotes = null)
+	public void AddSongAssignment(Student student, string songId, int times, [CanBeNull] string instructorNotes = null)
 	{
 		AddAssignment(student, request =>
 		{
@@ -184,7 +184,7 @@ public class TeacherManager : BaseManager, IDisposable, IInitializable
 		}, instructorNotes);
 	}
 
-	private void AddAssignment(StudentProfile student, Action<RestAPIRequest> argsUpdater, string instructorNotes = null)
+	private void AddAssignment(Student student, Action<RestAPIRequest> argsUpdater, string instructorNotes = null)
 	{
 		var request = new RestAPIRequest($"/student/{{uid}}/assignment", HTTPMethods.Post,
 			useTrailingSlash: true);
@@ -215,7 +215,7 @@ public class TeacherManager : BaseManager, IDisposable, IInitializable
 		});
 	}
 
-	public static void SearchForSongs(StudentProfile student, string query, Action<List<PerformedSong>> callback)
+	public static void SearchForSongs(Student student, string query, Action<List<PerformedSong>> callback)
 	{
 		var request = new RestAPIRequest($"/student/{{uid}}/songs", HTTPMethods.Get,
 			useTrailingSlash: true);
@@ -270,7 +270,7 @@ public class TeacherManager : BaseManager, IDisposable, IInitializable
 		});
 	}
 
-	public static void RemoveStudent(StudentProfile profile)
+	public static void RemoveStudent(Student profile)
 	{
 		var request = new RestAPIRequest($"/student/{{uid}}", HTTPMethods.Delete,
 			useTrailingSlash: true);
@@ -290,7 +290,7 @@ public class TeacherManager : BaseManager, IDisposable, IInitializable
 		});
 	}
 
-	public void RenameStudent(StudentProfile profile, string newName)
+	public void RenameStudent(Student profile, string newName)
 	{
 		var request = new RestAPIRequest($"/student/{{uid}}/name", HTTPMethods.Post, useTrailingSlash: true);
 		request.UrlArg("uid", profile.UserId);

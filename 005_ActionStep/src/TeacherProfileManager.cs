@@ -14,7 +14,7 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 		Instrument.keyboard
 	};
 
-	public Dictionary<string, StudentProfile> StudentProfiles
+	public Dictionary<string, Student> StudentProfiles
 	{
 		get;
 		private set;
@@ -50,7 +50,7 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 
 	public event Action OnStudentsFetched;
 
-	public event Action<StudentProfile> OnStudentProfileUpdated;
+	public event Action<Student> OnStudentProfileUpdated;
 
 	public void Awake()
 	{
@@ -109,8 +109,8 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 		}
 		// A new dictionary replaces the cache only on success; on failure StudentProfiles stays
 		// null, so a later call retries.
-		StudentProfiles = new Dictionary<string, StudentProfile>();
-		foreach (StudentProfile student in response.Data.Students)
+		StudentProfiles = new Dictionary<string, Student>();
+		foreach (Student student in response.Data.Students)
 		{
 			// Duplicate user ids keep the last entry instead of throwing.
 			StudentProfiles[student.UserId] = student;
@@ -121,7 +121,7 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 		}
 	}
 
-	public void GetStudentProfile(string userId, bool withWaiting = false, Action<StudentProfile> complete = null)
+	public void GetStudentProfile(string userId, bool withWaiting = false, Action<Student> complete = null)
 	{
 		if (IsTeacher)
 		{
@@ -131,14 +131,14 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 			}
 			MetronomeHTTPRequest metronomeHTTPRequest = new MetronomeHTTPRequest("/student/" + userId, HTTPMethods.Get, null, true);
 			metronomeHTTPRequest.SetParameter("progression", "prelinked");
-			metronomeHTTPRequest.Execute<StudentProfile>(delegate(MetronomeHTTPRequestResponse<StudentProfile> rep)
+			metronomeHTTPRequest.Execute<Student>(delegate(MetronomeHTTPRequestResponse<Student> rep)
 			{
 				OnGetStudentProfileFinished(rep, complete);
 			});
 		}
 	}
 
-	private void OnGetStudentProfileFinished(MetronomeHTTPRequestResponse<StudentProfile> response, Action<StudentProfile> complete = null)
+	private void OnGetStudentProfileFinished(MetronomeHTTPRequestResponse<Student> response, Action<Student> complete = null)
 	{
 		GenericWaitingScreen.StopWaiting(base.gameObject);
 		if (complete != null)
@@ -153,7 +153,7 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 		}
 		else
 		{
-			StudentProfile data = response.Data;
+			Student data = response.Data;
 			// StudentProfiles is null until GetStudents succeeds and after any profile update or
 			// news notification, so this line throws if a profile response lands in such a window.
 			StudentProfiles[data.UserId] = data;
@@ -164,7 +164,7 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 		}
 	}
 
-	public void DeleteAssignment(StudentProfile profile, string assignmentId)
+	public void DeleteAssignment(Student profile, string assignmentId)
 	{
 		// Removal goes through POST with remove=true rather than an HTTP DELETE.
 		MetronomeHTTPRequest metronomeHTTPRequest = new MetronomeHTTPRequest("/student/{uid}/assignments/{assignment_id}", HTTPMethods.Post, null, true);
@@ -186,7 +186,7 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 		});
 	}
 
-	public void ChangeStudentInstrument(StudentProfile profile, Instrument instrument)
+	public void ChangeStudentInstrument(Student profile, Instrument instrument)
 	{
 		// Always shows the waiting screen; OnGetStudentProfileFinished stops it when the response
 		// arrives.
@@ -196,13 +196,13 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 		MetronomeHTTPRequest metronomeHTTPRequest = new MetronomeHTTPRequest("/student/{uid}/instrument?progression=prelinked", HTTPMethods.Post, null, true);
 		metronomeHTTPRequest.SetUrlParameter("uid", profile.UserId);
 		metronomeHTTPRequest.SetParameter("instrument", instrument.ApiString());
-		metronomeHTTPRequest.Execute<StudentProfile>(delegate(MetronomeHTTPRequestResponse<StudentProfile> response)
+		metronomeHTTPRequest.Execute<Student>(delegate(MetronomeHTTPRequestResponse<Student> response)
 		{
 			OnGetStudentProfileFinished(response);
 		});
 	}
 
-	public void AddStarsAssignment(StudentProfile profile, int stars, string notes, Instrument? instrument = default(Instrument?))
+	public void AddStarsAssignment(Student profile, int stars, string notes, Instrument? instrument = default(Instrument?))
 	{
 		AddAssignment(profile, delegate(MetronomeHTTPRequest request)
 		{
@@ -215,7 +215,7 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 		}, notes);
 	}
 
-	public void AddMissionAssignment(StudentProfile profile, Mission mission, string notes = null)
+	public void AddMissionAssignment(Student profile, Mission mission, string notes = null)
 	{
 		AddAssignment(profile, delegate(MetronomeHTTPRequest r)
 		{
@@ -225,7 +225,7 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 		}, notes);
 	}
 
-	public void AddSongAssignment(StudentProfile profile, string songId, int times, string notes = null)
+	public void AddSongAssignment(Student profile, string songId, int times, string notes = null)
 	{
 		AddAssignment(profile, delegate(MetronomeHTTPRequest r)
 		{
@@ -239,7 +239,7 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 	/// setParams adds the kind-specific fields; notes are sent only when non-empty, and on success
 	/// the student profile is refetched so the new assignment shows up.
 	/// </summary>
-	private void AddAssignment(StudentProfile profile, Action<MetronomeHTTPRequest> setParams, string notes = null)
+	private void AddAssignment(Student profile, Action<MetronomeHTTPRequest> setParams, string notes = null)
 	{
 		MetronomeHTTPRequest metronomeHTTPRequest = new MetronomeHTTPRequest("/student/{uid}/assignment", HTTPMethods.Post, null, true);
 		metronomeHTTPRequest.SetUrlParameter("uid", profile.UserId);
@@ -264,7 +264,7 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 	/// <summary>
 	/// Static: it touches no cached state, and complete is not called on failure.
 	/// </summary>
-	public static void SearchSongs(StudentProfile student, string query, Action<List<SongData>> complete)
+	public static void SearchSongs(Student student, string query, Action<List<SongData>> complete)
 	{
 		MetronomeHTTPRequest metronomeHTTPRequest = new MetronomeHTTPRequest("/student/{uid}/songs", HTTPMethods.Get, null, true);
 		metronomeHTTPRequest.SetUrlParameter("uid", student.UserId);
@@ -321,7 +321,7 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 		});
 	}
 
-	public void RemoveStudent(StudentProfile profile)
+	public void RemoveStudent(Student profile)
 	{
 		MetronomeHTTPRequest metronomeHTTPRequest = new MetronomeHTTPRequest("/student/{uid}", HTTPMethods.Delete, null, true);
 		metronomeHTTPRequest.SetUrlParameter("uid", profile.UserId);
@@ -344,7 +344,7 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 		});
 	}
 
-	public void RenameStudent(StudentProfile profile, string newName)
+	public void RenameStudent(Student profile, string newName)
 	{
 		MetronomeHTTPRequest metronomeHTTPRequest = new MetronomeHTTPRequest("/student/{uid}/name", HTTPMethods.Post, null, true);
 		metronomeHTTPRequest.SetUrlParameter("uid", profile.UserId);

@@ -95,7 +95,7 @@ public class TempoPopup : MonoBehaviour
 
     private void AddEventTriggers()
     {
-        UxGameUtils.AddEventTriggerAction(outsideClickDetector, EventTriggerType.PointerClick, HandleOutsideOnClick);
+        EventTriggerHelper.AddEventTrigger(outsideClickDetector, EventTriggerType.PointerClick, HandleOutsideOnClick);
     }
 
     // Event Handlers

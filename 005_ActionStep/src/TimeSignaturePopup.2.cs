@@ -80,22 +80,22 @@ public class TimeSignaturePopup : MonoBehaviour
     // Private Methods
     private void AddEventTriggers()
     {
-        UxGameUtils.AddEventTriggerAction(outsideClickDetector, EventTriggerType.PointerClick, HandleOutsideOnClick);
+        EventTriggerHelper.AddEventTrigger(outsideClickDetector, EventTriggerType.PointerClick, HandleOutsideOnClick);
 
         // The EventTrigger on each button takes the drag events, so they are forwarded to the
         // enclosing ScrollRect to keep the list scrollable while dragging over a button.
         foreach (Transform child in nominatorButtons.transform)
         {
-            UxGameUtils.TriggerCallbackSetter(child.gameObject, EventTriggerType.PointerClick, HandleNominatorClick);
-            UxGameUtils.TriggerCallbackSetter(child.gameObject, EventTriggerType.BeginDrag, HandleButtonBeginDrag);
-            UxGameUtils.TriggerCallbackSetter(child.gameObject, EventTriggerType.Drag, HandleButtonDrag);
-            UxGameUtils.TriggerCallbackSetter(child.gameObject, EventTriggerType.EndDrag, HandleButtonEndDrag);
+            EventTriggerHelper.AddEventTrigger(child.gameObject, EventTriggerType.PointerClick, HandleNominatorClick);
+            EventTriggerHelper.AddEventTrigger(child.gameObject, EventTriggerType.BeginDrag, HandleButtonBeginDrag);
+            EventTriggerHelper.AddEventTrigger(child.gameObject, EventTriggerType.Drag, HandleButtonDrag);
+            EventTriggerHelper.AddEventTrigger(child.gameObject, EventTriggerType.EndDrag, HandleButtonEndDrag);
         }
 
         foreach (Transform child in denominatorButtons.transform)
         {
-            UxGameUtils.TriggerCallbackSetter(child.gameObject, EventTriggerType.PointerClick, HandleDenominatorClick);
-            UxGameUtils.TriggerCallbackSetter(child.gameObject, EventTriggerType.Drag, HandleButtonDrag);
+            EventTriggerHelper.AddEventTrigger(child.gameObject, EventTriggerType.PointerClick, HandleDenominatorClick);
+            EventTriggerHelper.AddEventTrigger(child.gameObject, EventTriggerType.Drag, HandleButtonDrag);
         }
     }
 

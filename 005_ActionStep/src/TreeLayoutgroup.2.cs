@@ -48,12 +48,12 @@ public abstract class TreeLayoutGroup<T> : MonoBehaviour where T : YPBUfIe<T> {
 			
 			if (wrapper.Parent == null) {
 				// populate root layout
-				HorizontalLayoutGroup rootLayout = FRAUXFB.InstantiateAndPrepare(LayoutRoot, HorizontalLayoutPrefab);
+				HorizontalLayoutGroup rootLayout = InstantiateExtensions.InstantiateAndPrepare(LayoutRoot, HorizontalLayoutPrefab);
 				// Dictionary.Add throws on a repeated depth; Clean has just emptied DepthGoups, so
 				// the root's entry is the first.
 				DepthGoups.Add(depth, rootLayout);
 				
-				wrapper.Layout = FRAUXFB.InstantiateAndPrepare(rootLayout, VerticalLayoutPrefab);
+				wrapper.Layout = InstantiateExtensions.InstantiateAndPrepare(rootLayout, VerticalLayoutPrefab);
 			}
 			else {
 				if (depth != wrapper.Parent.Node.GetDepth()) {
@@ -61,11 +61,11 @@ public abstract class TreeLayoutGroup<T> : MonoBehaviour where T : YPBUfIe<T> {
 					if (!DepthGoups.TryGetValue(depth, out depthLayout)) {
 						// Column, then row, then LayoutRoot: the new row becomes a sibling of the
 						// existing rows. Rows appear in the order their depths are first met.
-						depthLayout = FRAUXFB.InstantiateAndPrepare(wrapper.Parent.Layout.transform.parent.parent, HorizontalLayoutPrefab);
+						depthLayout = InstantiateExtensions.InstantiateAndPrepare(wrapper.Parent.Layout.transform.parent.parent, HorizontalLayoutPrefab);
 						DepthGoups.Add(depth, depthLayout);
 					}
 					
-					wrapper.Layout = FRAUXFB.InstantiateAndPrepare(depthLayout, VerticalLayoutPrefab);
+					wrapper.Layout = InstantiateExtensions.InstantiateAndPrepare(depthLayout, VerticalLayoutPrefab);
 				}
 				else {
 					wrapper.Layout = wrapper.Parent.Layout;

@@ -202,7 +202,7 @@ public class BreakOutEditorMenuPage : AnimatedMenuPage<BreakOutEditorMenuPage>
 
     public void OnCreateStepPressed()
     {
-        var step = FRAUXFB.InstantiateAndPrepare<BreakOutStep>(content, breakOutStepPrefab);
+        var step = InstantiateExtensions.InstantiateAndPrepare<BreakOutStep>(content, breakOutStepPrefab);
         step.Initialize(startReference, RemoveStep);
         // The value and its view are appended together so the two lists keep matching indices.
         data.Steps.Add(startReference);

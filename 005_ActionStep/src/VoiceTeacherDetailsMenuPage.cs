@@ -39,7 +39,7 @@ public class VoiceTeacherDetailsMenuPage : AnimatedMenuPage<VoiceTeacherDetailsM
     private void ShowInstance(VoiceTeacherData teacherData, Action<bool> onTeacherSelected)
     {
         if (uiVideoPlayer == null)
-            uiVideoPlayer = FRAUXFB.InstantiateUGUI<UIVideoPlayer>(videoArea, uiVideoPlayerPrefab, false);
+            uiVideoPlayer = InstantiateExtensions.InstantiateUGUI<UIVideoPlayer>(videoArea, uiVideoPlayerPrefab, false);
 
         Open();
         

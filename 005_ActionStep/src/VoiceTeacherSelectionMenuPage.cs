@@ -70,7 +70,7 @@ public class VoiceTeacherSelectionMenuPage : AnimatedMenuPage<VoiceTeacherSelect
             var teacherData = teachersData.Teachers[i];
 
             // One card per teacher. The grid layout places them.
-            VoiceTeacherButton teacherButton = FRAUXFB.InstantiateUGUI(gridLayoutRectTransform, voiceTeacherButtonPrefab, false);
+            VoiceTeacherButton teacherButton = InstantiateExtensions.InstantiateUGUI(gridLayoutRectTransform, voiceTeacherButtonPrefab, false);
             
             teacherButton.Populate(teacherData);
             

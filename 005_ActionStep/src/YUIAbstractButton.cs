@@ -286,11 +286,11 @@ public abstract class YUIAbstractButton : Selectable,
 		imageColorPair.Key.color = isHighlighting ?
 		                           Color.Lerp(
 			                           imageColorPair.Value,
-			                           imageColorPair.Value.Brighter(0.1f),
+			                           imageColorPair.Value.ToHighlightColor(0.1f),
 			                           lerpAmount
 		                           ) :
 		                           Color.Lerp(
-			                           imageColorPair.Value.Brighter(0.1f),
+			                           imageColorPair.Value.ToHighlightColor(0.1f),
 			                           imageColorPair.Value,
 			                           lerpAmount
 		                           );

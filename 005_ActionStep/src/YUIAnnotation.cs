@@ -32,7 +32,7 @@ public sealed class YUIAnnotation : YUIFloatingBox<YUIAnnotationView>
         this.text = text;
         this.options = newOptions;
         this.annotationTag = groupTag;
-        this.color = Colors.Blue;
+        this.color = Colors.Badges.Blue;
         if (this.options.HasOption(YUIFloatingBoxOptions.ShowOnStart))
         {
             // Shows the box on the target's first Update, so the target's layout exists by then.
