@@ -246,16 +246,7 @@ public class EvaluationTests
         <divisions>1</divisions>
         <time><beats>4</beats><beat-type>4</beat-type></time>
         <clef><sign>TAB</sign><line>5</line></clef>
-        <staff-details>
-          <staff-lines>6</staff-lines>
-          <staff-tuning line=""1""><tuning-step>E</tuning-step><tuning-octave>2</tuning-octave></staff-tuning>
-          <staff-tuning line=""2""><tuning-step>A</tuning-step><tuning-octave>2</tuning-octave></staff-tuning>
-          <staff-tuning line=""3""><tuning-step>D</tuning-step><tuning-octave>3</tuning-octave></staff-tuning>
-          <staff-tuning line=""4""><tuning-step>G</tuning-step><tuning-octave>3</tuning-octave></staff-tuning>
-          <staff-tuning line=""5""><tuning-step>B</tuning-step><tuning-octave>3</tuning-octave></staff-tuning>
-          <staff-tuning line=""6""><tuning-step>E</tuning-step><tuning-octave>4</tuning-octave></staff-tuning>
-        </staff-details>
-      </attributes>
+" + TestScores.StandardTuningTabStaff + @"      </attributes>
       <direction><direction-type><rehearsal>Intro</rehearsal></direction-type></direction>
       <direction><direction-type><metronome><beat-unit>quarter</beat-unit><per-minute>120</per-minute></metronome></direction-type></direction>
       <harmony><root><root-step>A</root-step></root><kind>minor</kind></harmony>
