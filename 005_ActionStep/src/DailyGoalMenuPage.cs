@@ -21,6 +21,6 @@ public class DailyGoalMenuPage : TopMenuPage<DailyGoalMenuPage>
         }
 
         activityViewInstance = ((RectTransform)Content.transform).InstantiateUGUI(activityViewPrefab);
-        activityViewInstance.Initialize();
+        activityViewInstance.Initialize(null);
     }
 }

@@ -28,7 +28,7 @@ public class GenericMessageBox : AnimatedMenuPage<GenericMessageBox>
     /// </summary>
     protected override void Close()
     {
-        if (!Visible)
+        if (!Visible.Value)
             return;
 
         base.Close();

@@ -46,7 +46,7 @@ public class InitialMenuPage : InterpolatedMenuPage<InitialMenuPage>
 
 	private static void CleanUpStaticVariables()
 	{
-		Utils.FirstSession = false;
+		RegistrationAnalytics.FirstSession = false;
 		AuthAttributionMenuPage.Attributed = false;
 	}
 

@@ -24,8 +24,8 @@ public class OnboardingSkillsMenuPage : AnimatedMenuPage<OnboardingSkillsMenuPag
 	protected override void Open()
 	{
 		base.Open();
-		// ExperienceLevel is triggered only after PlayAnimationAndNotify with 0.75 calls back.
-		AnimationUtil.PlayAnimationAndNotify(this, 0.75f, delegate
+		// ExperienceLevel is triggered only after DelayedCall with 0.75 calls back.
+		MonoBehaviourCoroutineExtensions.DelayedCall(this, 0.75f, delegate
 		{
 			AnalyticsOnboardingStep.Trigger(OnboardingStep.ExperienceLevel, null);
 		});

@@ -58,11 +58,11 @@ public class SpectrogramMenuPage : AnimatedMenuPage<SpectrogramMenuPage> {
 
   public static void Show(WelEvaluator welEvaluator) {
     // Binds the given evaluator into the page container so that Initialize receives it.
-    var instance = MenuPage<SpectrogramMenuPage>.CreateInstance(container => {
+    MenuPage<SpectrogramMenuPage>.CreateInstance(container => {
       container.BindInstance(welEvaluator).AsSingle();
     });
 
-    instance.ShowInstance();
+    Instance.ShowInstance();
   }
 
   private void ShowInstance() {

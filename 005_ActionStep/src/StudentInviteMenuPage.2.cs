@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using SpiceTools;
 
 public class StudentInviteMenuPage : SimpleMenuPage<StudentInviteMenuPage>
 {

@@ -26,7 +26,8 @@ public class VoiceTeacherDetailsMenuPage : AnimatedMenuPage<VoiceTeacherDetailsM
 
     public static void Show(VoiceTeacher teacher, Action<bool> onTeacherSelected)
     {
-        CreateInstance().ShowInstance(teacher, onTeacherSelected);
+        CreateInstance();
+        Instance.ShowInstance(teacher, onTeacherSelected);
     }
     
     private void ShowInstance(VoiceTeacher teacher, Action<bool> onTeacherSelected)

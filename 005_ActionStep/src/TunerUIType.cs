@@ -1,0 +1,7 @@
+/// <summary>
+/// How the tuner page is opened; its name is passed on as the page's opening source.
+/// </summary>
+public enum TunerUIType
+{
+	Onboarding
+}
