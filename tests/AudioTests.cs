@@ -477,6 +477,43 @@ public class AudioTests : IDisposable
         Assert.InRange(found, delay - 2, delay);
     }
 
+    // Issue 10, job 5: the crosstalk aligner stores playback in its ring and, for each microphone frame, takes the
+    // playback heard then (the mic time less the round-trip latency) as the play frame's spectrum.
+    [Fact]
+    public void CrosstalkAlignerReadsThePlaybackHeardAtTheMicTime()
+    {
+        StartedEngine();
+        LatencyManager.Init(null, TimeSpan.FromSeconds(2));
+        LatencyManager.ResetEstimation();
+        const int rate = 1000, frame = 64;
+        var aligner = new Drasaren.WelEvaluator.CrosstalkDataAligner(rate, frame, frame / 2 + 1);
+        var salience = new Drasaren.WelEvaluator.Salience(rate, frame);
+        var writeTime = TimeSpan.FromSeconds(10);
+        // half a second at bin 8 (125 Hz), then half a second at bin 16 (250 Hz)
+        aligner.StorePlaybackData(new Drasaren.WelEvaluator.CrosstalkDataAligner.PlaybackData(writeTime - TimeSpan.FromSeconds(0.5), new[] { Sine(125, rate, 500) }, 500, null));
+        aligner.StorePlaybackData(new Drasaren.WelEvaluator.CrosstalkDataAligner.PlaybackData(writeTime, new[] { Sine(250, rate, 500) }, 500, null));
+
+        Func<TimeSpan, int> peakBinHeardAt = micTime =>
+        {
+            var basis = new float[frame / 2 + 1];
+            aligner.ProcessMicFrame(basis, salience, new float[frame / 2 + 1].Slice(), micTime, 1f);
+            return VectorAPI.FindMaxValueIndex(basis.Slice());
+        };
+        peakBinHeardAt(writeTime); // the estimator (no estimate here) leaves the measured latency in use
+        var latency = LatencyManager.RoundTripLatencyPreferringEstimate;
+
+        Assert.Equal(16, peakBinHeardAt(writeTime + latency));
+        Assert.Equal(8, peakBinHeardAt(writeTime + latency - TimeSpan.FromSeconds(0.6)));
+        Assert.Equal(16, peakBinHeardAt(writeTime + latency + TimeSpan.FromSeconds(1))); // not yet played: the newest
+        Assert.True(LatencyManager.PlaybackAudibleInMic);
+
+        // Rule: once the level left after cancellation stays high, the microphone hears more than the playback.
+        aligner.UpdateAverageMicLevelAfterCrosstalk(1f, 1e6f);
+        peakBinHeardAt(writeTime + latency);
+        Assert.False(LatencyManager.PlaybackAudibleInMic);
+        aligner.Dispose();
+    }
+
     // Job 10: a stored measurement for the current devices becomes the round-trip latency.
     [Fact]
     public void StoredLatencyMeasurementBecomesTheRoundTripLatency()

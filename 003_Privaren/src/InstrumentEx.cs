@@ -21,6 +21,7 @@ public enum Instrument
 	AcousticGuitar,
 	AcousticBass,
 	ElectricBass,
+	Violin,
 }
 
 public static class InstrumentEx

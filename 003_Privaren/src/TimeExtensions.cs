@@ -75,12 +75,12 @@ public static class TimeExtensions
         return (int)Math.Round(timeSpan.TotalSeconds * samplingRate);
 	}
 
-	public static TimeSpan Min(TimeSpan left, TimeSpan right)
+	public static TimeSpan Min(this TimeSpan left, TimeSpan right)
 	{
 		return left <= right ? left : right;
 	}
 
-	public static TimeSpan Max(TimeSpan left, TimeSpan right)
+	public static TimeSpan Max(this TimeSpan left, TimeSpan right)
 	{
 		return left >= right ? left : right;
 	}

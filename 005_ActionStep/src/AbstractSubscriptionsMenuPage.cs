@@ -70,7 +70,7 @@ public abstract class AbstractSubscriptionsMenuPage<T> : AnimatedMenuPage<T> whe
                 var guid = adContent != null ? adContent.AdId : null;
                 ShopMenuPage<ShopMenuPage>.AddTrackingData(trackingData, source, lessonIndex, adIndex, guid);
 
-                JIYFZDe.IBGaQeA("Shop Entered", trackingData, true, true);
+                Analytics.TrackEvent("Shop Entered", trackingData, true, true);
         }
 
         public static void Hide()
@@ -178,7 +178,7 @@ public abstract class AbstractSubscriptionsMenuPage<T> : AnimatedMenuPage<T> whe
                         PopulateItems();
                         // Only this path shows billing details. Items that arrive through
                         // ProductsUpdated leave the button hidden.
-                        BillingDetailsButton.SetActive(PlatformDefines.IOS || LCTRNGA.QcfPVBA.YearlyM);
+                        BillingDetailsButton.SetActive(PlatformDefines.IOS || VariableDeclarations.Revenue.YearlyM);
                 }
         }
 

@@ -100,12 +100,12 @@ public class ActivityData {
     }
 
     public class DayActivity : ActivityData.ActivityHunk {
-        private readonly Dictionary<NEHWXKe, ActivityData.DailyGoalProgress> goalProgress;
+        private readonly Dictionary<ActivityType, ActivityData.DailyGoalProgress> goalProgress;
 
         private int? indexInWeek;
 
         public DayActivity() {
-            this.goalProgress = new Dictionary<NEHWXKe, ActivityData.DailyGoalProgress>();
+            this.goalProgress = new Dictionary<ActivityType, ActivityData.DailyGoalProgress>();
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ public class ActivityData {
         public override bool IsActive {
             get {
                 try {
-                    foreach (NEHWXKe type in Enum.GetValues(typeof(NEHWXKe))) {
+                    foreach (ActivityType type in Enum.GetValues(typeof(ActivityType))) {
                         int? target = ActivityData.GetActivityTarget(type);
                         if (target == null) {
                             continue;
@@ -161,7 +161,7 @@ public class ActivityData {
         /// object per type is created on first use and then reused, so its notification baseline is
         /// kept between calls.
         /// </summary>
-        public ActivityData.DailyGoalProgress GetGoalProgress(NEHWXKe type) {
+        public ActivityData.DailyGoalProgress GetGoalProgress(ActivityType type) {
             if (!ActivityData.DailyGoals.ContainsKey(type)) {
                 return null;
             }
@@ -215,22 +215,22 @@ public class ActivityData {
         /// <summary>
         /// NotesAndChords can only be read, as a sum. Assigning it, or any unlisted type, throws.
         /// </summary>
-        public int this[NEHWXKe type] {
+        public int this[ActivityType type] {
             get {
                 switch (type) {
-                case NEHWXKe.Stars:
+                case ActivityType.Stars:
                     return StarCount;
 
-                case NEHWXKe.Time:
+                case ActivityType.Time:
                     return Seconds;
 
-                case NEHWXKe.Notes:
+                case ActivityType.Notes:
                     return NoteCount;
 
-                case NEHWXKe.Chords:
+                case ActivityType.Chords:
                     return ChordCount;
 
-                case NEHWXKe.NotesAndChords:
+                case ActivityType.NotesAndChords:
                     return NoteCount + ChordCount;
 
                 default: 
@@ -239,19 +239,19 @@ public class ActivityData {
             }
             set {
                 switch (type) {
-                case NEHWXKe.Stars:
+                case ActivityType.Stars:
                     StarCount = value;
                     break;
 
-                case NEHWXKe.Time:
+                case ActivityType.Time:
                     Seconds = value;
                     break;
 
-                case NEHWXKe.Notes:
+                case ActivityType.Notes:
                     NoteCount = value;
                     break;
 
-                case NEHWXKe.Chords:
+                case ActivityType.Chords:
                     ChordCount = value;
                     break;
                 default:
@@ -264,9 +264,9 @@ public class ActivityData {
         /// Time is given in whole minutes rounded up, so 61 seconds gives 2. Other types are
         /// returned unchanged.
         /// </summary>
-        public float GetScaledValue(NEHWXKe type) {
+        public float GetScaledValue(ActivityType type) {
             switch (type) {
-            case NEHWXKe.Time:
+            case ActivityType.Time:
                 return (float) Math.Ceiling(TimeSpan.FromSeconds(this.Seconds).TotalMinutes);
             
             default: 
@@ -296,7 +296,7 @@ public class ActivityData {
         private ActivityData.ActivityHunk activity;
         private int lastTimesReached;
 
-        public DailyGoalProgress(NEHWXKe type, ActivityData.DailyGoal goal, ActivityData.ActivityHunk activity) {
+        public DailyGoalProgress(ActivityType type, ActivityData.DailyGoal goal, ActivityData.ActivityHunk activity) {
             this.activity = activity;
             this.Goal = goal;
             this.Type = type;
@@ -307,7 +307,7 @@ public class ActivityData {
 
         public ActivityData.DailyGoal Goal { get; private set; }
 
-        public NEHWXKe Type { get; private set; }
+        public ActivityType Type { get; private set; }
 
         public int CurrentCount {
             get { return this.activity[this.Type]; }
@@ -327,7 +327,7 @@ public class ActivityData {
         public int TargetScaled {
             get {
                 switch (this.Type) {
-                case NEHWXKe.Time:
+                case ActivityType.Time:
                     return (int) TimeSpan.FromSeconds(this.Goal.Target).TotalMinutes;
 
                 default: 
@@ -381,12 +381,12 @@ public class ActivityData {
     }
 
     [JsonProperty("daily_goals")]
-    public static Dictionary<NEHWXKe, ActivityData.DailyGoal> DailyGoals {
+    public static Dictionary<ActivityType, ActivityData.DailyGoal> DailyGoals {
         get; private set;
     }
 
     [JsonProperty("activity_targets")]
-    public static Dictionary<NEHWXKe, int> ActivityTargets {
+    public static Dictionary<ActivityType, int> ActivityTargets {
         get; private set;
     }
 
@@ -460,7 +460,7 @@ public class ActivityData {
         get { return DateTime.Now.Date != this.loadedDate; }
     }
     
-    public static int? GetActivityTarget(NEHWXKe type) {
+    public static int? GetActivityTarget(ActivityType type) {
         return ActivityTargets.ContainsKey(type) ? (int?) ActivityTargets[type] : null;
     }
 
@@ -483,12 +483,12 @@ public class ActivityData {
     /// Negative amounts count as zero. Each amount is added to both today and this week. Types the
     /// setter rejects are skipped without error.
     /// </summary>
-    public void AddProgress(params UniRx.Tuple<NEHWXKe, int>[] progress) {
+    public void AddProgress(params UniRx.Tuple<ActivityType, int>[] progress) {
         ActivityData.DayActivity activityToday = this.TodayActivity;
         ActivityData.WeekActivity activityThisWeek = this.ThisWeekActivity;
         bool wasAlreadyActive = activityThisWeek.IsActive;
 
-        foreach (UniRx.Tuple<NEHWXKe, int> entry in progress) {
+        foreach (UniRx.Tuple<ActivityType, int> entry in progress) {
             try {
                 int additionalValue = Math.Max(0, entry.Item2);
                 activityToday[entry.Item1] += additionalValue;

@@ -30,7 +30,7 @@ public static class AdDefinitionsPaths
                 }
                 return "Definitions/LicensedContent/";
             }
-            if (RAYDUIA.WeeklyPlan.IsEnabled)
+            if (FeatureToggles.WeeklyPlan.IsEnabled)
             {
                 return "Definitions/WeeklyPlanExperiments/";
             }
@@ -38,7 +38,7 @@ public static class AdDefinitionsPaths
             {
                 // Only a 30-day iOS trial gets its own folder. Any other duration shares the
                 // standalone folder.
-                if (LCTRNGA.QcfPVBA.IosPlansFreeTrialDuration.Value == 30)
+                if (VariableDeclarations.Revenue.IosPlansFreeTrialDuration.Value == 30)
                 {
                     return "Definitions/FreeTrialExperiments/";
                 }

@@ -45,7 +45,7 @@ public class AdLessonsManager : MZRFdPf, IDisposable
         }
     }
 
-    private void OnProfileChanged(bSGBNZf profile)
+    private void OnProfileChanged(Profile profile)
     {
         // Reloads only when the instrument changes. Other profile updates keep the loaded
         // definitions.

@@ -108,7 +108,7 @@ public class AddressReachabilityCheck : ConnectivityCheck {
 		}
 
 		// The next attempt is scheduled after RetryDelay rather than sent at once.
-		ATWfbaA.PUWXUFf(SingletonBehaviour<CoroutineRunner>.Instance, RetryDelay, () => Run());
+		CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, RetryDelay, () => Run());
 	}
 
 	// This is used for internet check so we just go checking a bunch of addresses
@@ -141,6 +141,6 @@ public class AddressReachabilityCheck : ConnectivityCheck {
 			OnReRun(false);
 		}
 
-		ATWfbaA.PUWXUFf(SingletonBehaviour<CoroutineRunner>.Instance, RetryDelay, () => Run());
+		CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, RetryDelay, () => Run());
 	}
 }

@@ -31,10 +31,10 @@ public class AdvertisementUI : AdvertisementBackground
     /// </summary>
     private bool isFirstAd;
 
-    private ShopManager shopManager;
+    private fWQaNPB shopManager;
 
     [Inject]
-    public void Initialize(ShopManager shopManager_)
+    public void Initialize(fWQaNPB shopManager_)
     {
         shopManager = shopManager_;
     }

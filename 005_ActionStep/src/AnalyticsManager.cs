@@ -10,9 +10,21 @@ public static class AnalyticsManager
 {
 	public static bool FirstSession { get; set; }
 
+	/// <summary>An event with its attributes, to both outlets.</summary>
+	public static void Track(string eventName, Dictionary<string, object> attributes)
+	{
+		AnalyticsService.LogEvent(eventName, attributes, true, true);
+	}
+
+	/// <summary>A change of screen with its attributes.</summary>
+	public static void TrackScreenChange(string screenName, Dictionary<string, object> attributes)
+	{
+		AnalyticsService.LogScreen(screenName, attributes);
+	}
+
 	public static void LogPrivarenLaunched()
 	{
-		bool isFirstTimePlay = AppState.IsFirstTimePlay;
+		bool isFirstTimePlay = PrivarenSettings.IsFirstTimePlay;
 		// The same event is logged twice with opposite flag pairs. The first carries the attribute
 		// as a bool and the second as its string form ("True"/"False"), so keep both calls in
 		// step.
@@ -27,7 +39,7 @@ public static class AnalyticsManager
 		{
 			{
 				"Privaren Launched First Time",
-				AppState.IsFirstTimePlay.ToString()
+				PrivarenSettings.IsFirstTimePlay.ToString()
 			}
 		}, false, true);
 	}
@@ -66,12 +78,12 @@ public static class AnalyticsManager
 		string value = string.Empty;
 		// The tests attribute names a feature only when exactly one feature is enabled. With none
 		// or several enabled it is sent as an empty string.
-		List<FeatureTestManager.FeatureData> list = (from feature in FeatureTestManager.AllFeatures.Values
-		where FeatureTestManager.IsFeatureEnabled(feature)
-		select feature).ToList<FeatureTestManager.FeatureData>();
+		List<FeatureToggles.Feature> list = (from feature in FeatureToggles.AllFeatures.Values
+		where feature.IsEnabled
+		select feature).ToList<FeatureToggles.Feature>();
 		if (list.Count == 1)
 		{
-			value = list.First<FeatureTestManager.FeatureData>().Key;
+			value = list.First<FeatureToggles.Feature>().Key;
 		}
 		AnalyticsService.LogEvent("Start Up Menu Opened", new Dictionary<string, object>
 		{
@@ -136,6 +148,21 @@ public static class AnalyticsManager
 		};
 		AnalyticsService.LogEvent("Signup Menu Opened", customAttributes, false, true);
 		AnalyticsService.LogScreen("Signup Menu", null);
+	}
+
+	/// <summary>
+	/// A new account was made; method says how ("signup" through the form, "link" through a
+	/// linked provider).
+	/// </summary>
+	public static void RecordSignupSuccessful(string method)
+	{
+		AnalyticsService.LogEvent("Signup Successful", new Dictionary<string, object>
+		{
+			{
+				"Signup Method",
+				method
+			}
+		}, true, true);
 	}
 
 	public static void LogScreenDummyProfilePromptOpen(string method)

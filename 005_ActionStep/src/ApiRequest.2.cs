@@ -201,6 +201,14 @@ public class ApiRequest
 		}
 	}
 
+	/// <summary>
+	/// Sends again the requests held back while signing out. Execute sends each request at once and
+	/// holds none back, so there is nothing to send.
+	/// </summary>
+	public static void ResendBufferedRequests()
+	{
+	}
+
 	public static void ClearCookies()
 	{
 		BestHTTP.Cookies.CookieJar.Clear();

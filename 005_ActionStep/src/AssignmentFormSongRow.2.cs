@@ -23,10 +23,10 @@ public class AssignmentFormSongRow : MonoBehaviour
 		this.Song = song;
 		Title.text = song.Title;
 		Artist.text = song.Artist;
-		UserName.text = song.OwnerUsername;
+		UserName.text = song.OwnerUserName;
 
 		// The username row is hidden when the song has no owner name.
-		this.UserNameContainer.SetActive (!string.IsNullOrEmpty(song.OwnerUsername));
+		this.UserNameContainer.SetActive (!string.IsNullOrEmpty(song.OwnerUserName));
 
 		PlayCount.text = song.PlayCount.ToString();
 		// Negative levels display as 0, e.g. -1 shows as 0.

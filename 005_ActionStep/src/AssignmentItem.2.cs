@@ -146,7 +146,7 @@ public class AssignmentItem
             UpdateText();
 
             // ensure only a single item is expanded at any given time
-            if (value && AssignmentsMenuPage.Visible)
+            if (value && AssignmentsMenuPage.Visible.Value)
             {
                 MenuPage<AssignmentsMenuPage>.Instance
                     .AssignmentsListView.SignalExpanded(this);

@@ -50,7 +50,7 @@ public class AssignmentListView
         if (SingletonBehaviour<AssignmentsManager>.Instance.Assignments != null)
         {
             this.loaded = true;
-            ShowItems(SingletonBehaviour<AssignmentsManager>.Instance.Assignments);
+            ShowItems(SingletonBehaviour<AssignmentsManager>.Instance.Assignments, false);
         }
     }
 

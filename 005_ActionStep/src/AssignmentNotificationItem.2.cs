@@ -1,8 +1,8 @@
-public class AssignmentNotificationItem : NotificationItem<AddedAssignmentData>
+public class AssignmentNotificationItem : NotificationItem<AssignmentData>
 {
     private const string BaseHeadline = "<b>New assignment</b>";
 
-    private AssignmentModel assignment;
+    private Assignment assignment;
 
     /// <summary>
     /// Looked up before base.Populate, which builds the headline from the assignment title;

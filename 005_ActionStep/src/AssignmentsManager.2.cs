@@ -12,12 +12,12 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 		public AssignmentsResponse()
 		{
 		}
-		public List<XOIfWUA> Assignments { get; set; }
+		public List<Assignment> Assignments { get; set; }
 	}
 
 	private const int refreshDelay = 300;
 
-	public List<XOIfWUA> Assignments { get; private set; }
+	public List<Assignment> Assignments { get; private set; }
 
 	public float LastUpdate => lastUpdate;
 
@@ -31,7 +31,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 			}
 			// Completion below 1 counts as unfinished, so three assignments at 0.5, 1 and 0 give a
 			// count of 2.
-			return Assignments.Count((XOIfWUA assignment) => assignment.Completion < 1f);
+			return Assignments.Count((Assignment assignment) => assignment.Completion < 1f);
 		}
 	}
 
@@ -61,7 +61,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 
 	public void TryFetchAssignments()
 	{
-		if (SingletonBehaviour<ProfileManager>.Instance.LoggedIn())
+		if (SingletonBehaviour<ProfileManager>.Instance.HasProfile())
 		{
 			// Stopping the old loop before starting a new one keeps a single five-minute poll
 			// running per login.
@@ -126,7 +126,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 		}
 		for (int i = 0; i < Assignments.Count; i++)
 		{
-			string text = Assignments[i].LTKNSde();
+			string text = Assignments[i].GetLinkMissionId();
 			if (text == null)
 			{
 				continue;
@@ -144,7 +144,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 	/// A profile change locks and clears the old student's assignments before refetching, so
 	/// nothing of theirs shows while the request is in flight.
 	/// </summary>
-	private void ProfileManager_OnProfileUpdated(bSGBNZf profile)
+	private void ProfileManager_OnProfileUpdated(Profile profile)
 	{
 		UnlockMissions(isUnlocked: false);
 		Assignments = null;
@@ -161,7 +161,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 		UnlockMissions(isUnlocked: true);
 	}
 
-	public void NavigateToAssignmentTarget(XOIfWUA assignment)
+	public void NavigateToAssignmentTarget(Assignment assignment)
 	{
 		if (!assignment.CanLink)
 		{
@@ -174,12 +174,12 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 			SwitchInstrument(assignment);
 			return;
 		}
-		string text = assignment.ReQNMLf();
-		if (assignment.QIWSVCe() == "Mission")
+		string text = assignment.GetLinkId();
+		if (assignment.GetLinkType() == "Mission")
 		{
 			MissionMenuPage.Show(text);
 		}
-		else if (assignment.QIWSVCe() == "Song")
+		else if (assignment.GetLinkType() == "Song")
 		{
 			Song song = SingletonBehaviour<SongDataManager>.Instance.GetSong(text);
 			if (song != null)
@@ -190,7 +190,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 			// The song is not cached, so it is loaded with a modal waiting screen; a null result
 			// just closes the screen.
 			GenericWaitingScreen.StartWaiting(base.gameObject, "Loading song...", isModal: true);
-			QcBKSCe.PSeSPOe(text, delegate(Song loadedSong)
+			YmApiDataModelsQueries.Song(text, delegate(Song loadedSong)
 			{
 				GenericWaitingScreen.StopWaiting(base.gameObject);
 				if (loadedSong != null)
@@ -201,7 +201,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 		}
 	}
 
-	private void SwitchInstrument(XOIfWUA assignment)
+	private void SwitchInstrument(Assignment assignment)
 	{
 		GameObject gameObject = DXDXQJB.CreateGameObjectWithComponent<AssignmentInstrumentSwitch>();
 		AssignmentInstrumentSwitch component = gameObject.GetComponent<AssignmentInstrumentSwitch>();
@@ -209,7 +209,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 		SingletonBehaviour<ProfileManager>.Instance.SwitchInstrument(assignment.Instrument);
 	}
 
-	public XOIfWUA GetAssignment(string id)
+	public Assignment GetAssignment(string id)
 	{
 		if (assignmentDictionary.ContainsKey(id))
 		{

@@ -62,13 +62,13 @@ public class AssignmentsManager : cRCGEfA, IDisposable
     public AssignmentsManager()
     {
         instance = this;
-        UFDFAKf.OnProfileUpdated += OnProfileUpdated;
+        ProfileManager.OnProfileUpdated += OnProfileUpdated;
         SyllabusManager.OnSyllabusLoadFinished += OnSyllabusLoadFinished;
     }
 
     public void Dispose()
     {
-        UFDFAKf.OnProfileUpdated -= OnProfileUpdated;
+        ProfileManager.OnProfileUpdated -= OnProfileUpdated;
         SyllabusManager.OnSyllabusLoadFinished -= OnSyllabusLoadFinished;
         instance = null;
     }
@@ -89,7 +89,7 @@ public class AssignmentsManager : cRCGEfA, IDisposable
     {
         // The loop ends once there is no profile or it is not a student. Only StartRefreshing,
         // which runs on every profile update, starts it again.
-        while (LegacySingleton<UFDFAKf>.Instance.Current != null && LegacySingleton<UFDFAKf>.Instance.Current.IsStudent)
+        while (SingletonBehaviour<ProfileManager>.Instance.Current != null && SingletonBehaviour<ProfileManager>.Instance.Current.IsStudent)
         {
             ApiRequest request = new ApiRequest("/assignments", HTTPMethods.Post, null, false);
             // The response arrives asynchronously. The next request goes out after 300 seconds
@@ -158,7 +158,7 @@ public class AssignmentsManager : cRCGEfA, IDisposable
     /// The list is dropped and fetched again at once for the new profile. Old flags are cleared
     /// first while the list is still set.
     /// </summary>
-    private void OnProfileUpdated(bSGBNZf profile)
+    private void OnProfileUpdated(Profile profile)
     {
         SetSyllabusTopicsAssigned(false);
         Assignments = null;
@@ -181,7 +181,7 @@ public class AssignmentsManager : cRCGEfA, IDisposable
             return;
         }
 
-        if (UFDFAKf.LegacyCurrentInstrument != assignment.Instrument)
+        if (ProfileManager.CurrentInstrument != assignment.Instrument)
         {
             // A true result means the paywall is shown, and the switch then waits for its
             // callback.
@@ -214,7 +214,7 @@ public class AssignmentsManager : cRCGEfA, IDisposable
                 return;
             }
             GenericWaitingScreen.StartWaiting(this, "Loading song...", false, null);
-            QcBKSCe.PSeSPOe(contentId, delegate (Song loadedSong)
+            YmApiDataModelsQueries.Song(contentId, delegate (Song loadedSong)
             {
                 // The waiting screen is stopped before either outcome.
                 GenericWaitingScreen.StopWaiting(this);
@@ -235,7 +235,7 @@ public class AssignmentsManager : cRCGEfA, IDisposable
         GameObject gameObject = DXDXQJB.CreateGameObjectWithComponent<AssignmentInstrumentSwitch>(null);
         var component = gameObject.GetComponent<AssignmentInstrumentSwitch>();
         component.Assignment = assignment;
-        LegacySingleton<UFDFAKf>.Instance.SwitchInstrument(assignment.Instrument, null);
+        SingletonBehaviour<ProfileManager>.Instance.SwitchInstrument(assignment.Instrument, null);
     }
 
     public XOIfWUA GetAssignment(string assignmentId)

@@ -164,7 +164,7 @@ public class AssignmentsManager : cRCGEfA, System.IDisposable
         }
     }
 
-    private void OnProfileUpdated(bSGBNZf profile)
+    private void OnProfileUpdated(Profile profile)
     {
         // Throw away any assignments from the previous profile
         SetMissionLinksEnabled(false);
@@ -217,7 +217,7 @@ public class AssignmentsManager : cRCGEfA, System.IDisposable
                 GenericWaitingScreen.StartWaiting(this, "Loading song...");
                 // The waiting screen is keyed to this manager and is stopped in
                 // OnOnlineSongLoaded.
-                QcBKSCe.PSeSPOe(linkId, OnOnlineSongLoaded);
+                YmApiDataModelsQueries.Song(linkId, OnOnlineSongLoaded);
             }
         }
     }

@@ -8,7 +8,7 @@ public class AssignmentsPath : DeepLinkPath
     public override void Follow(string origin)
     {
         // Only students get the assignments page, and other profiles get nothing.
-        if (!LegacySingleton<UFDFAKf>.Instance.Current.IsStudent) return;
+        if (!SingletonBehaviour<ProfileManager>.Instance.Current.IsStudent) return;
 
         SimpleMenuPageBase<AssignmentsMenuPage>.Show();
     }

@@ -71,9 +71,9 @@ public class AudioCalibration : AnimatedMenuPage<AudioCalibration>
 		var active = false;
 		switch (LatencyMeasurement.CheckDeviceState())
 		{
-			// Unknown states are handled like Nothing.
+			// Unknown states are handled like ReadyToMeasure.
 			default:
-			case LatencyMeasurement.DeviceState.Nothing:
+			case LatencyMeasurement.DeviceState.ReadyToMeasure:
 				active = true;
 				// The first frame without headphones records the time, so the button waits at
 				// least a second after unplugging.
@@ -88,7 +88,7 @@ public class AudioCalibration : AnimatedMenuPage<AudioCalibration>
 					Message.text = ReadyToCalibrate;
 				}
 				break;
-			case LatencyMeasurement.DeviceState.HeadphonesPlugged:
+			case LatencyMeasurement.DeviceState.PeripheralPluggedIn:
 				Message.text = UnplugHeadphones;
 				headphonesPlugged = true;
 				break;
@@ -98,8 +98,8 @@ public class AudioCalibration : AnimatedMenuPage<AudioCalibration>
 			case LatencyMeasurement.DeviceState.VolumeTooHigh:
 				Message.text = VolumeTooHigh;
 				break;
-			// Scanning keeps the message, but active stays false, so the button gets hidden.
-			case LatencyMeasurement.DeviceState.Scanning:
+			// NotInitialized keeps the message, but active stays false, so the button gets hidden.
+			case LatencyMeasurement.DeviceState.NotInitialized:
 				break;
 		}
 
@@ -114,9 +114,9 @@ public class AudioCalibration : AnimatedMenuPage<AudioCalibration>
 		sessionParameters.measurementSuccessful = true;
 		LatencyMeasurement.StoreResultsForSettings(AudioEngine.Instance, result);
 		// Send result to server
-		if (InfoGatherer.Instance.ImpulseResponseSending)
+		if ((bool)VariableDeclarations.Dsp.ImpulseResponseSending)
 		{
-			NetworkManager.SendLatency(result, null);
+			result.UploadImpulseResponse(null);
 		}
 		CloseWithCallback(false);
 	}
@@ -128,7 +128,7 @@ public class AudioCalibration : AnimatedMenuPage<AudioCalibration>
 		if (e is TimeoutException)
 		{
 			Debug.LogError("Calibration has timed out.");
-			GoogleAnalyticsManager.SendEvent("Calibration Timeout");
+			Analytics.SendEvent("Calibration Timeout", null);
 			// After a timeout the audio engine is paused for 500 ms and resumed before any popup
 			// appears.
 			o = AudioEngine.Instance.Pause().Delay(TimeSpan.FromMilliseconds(500)).ContinueWith(_ => AudioEngine.Instance.Resume());
@@ -152,7 +152,7 @@ public class AudioCalibration : AnimatedMenuPage<AudioCalibration>
 	{
 		var measurementObservable = LatencyMeasurement.MeasureLatency(AudioEngine.Instance);
 		GenericWaitingScreen.ShowFor(measurementObservable, OnMeasurementDone, OnMeasurementError,
-			"Calibrating… this can take a while.", displayNetworkError:false, hasProgress:false);
+			"Calibrating… this can take a while.");
 	}
 
 	class SessionParameters

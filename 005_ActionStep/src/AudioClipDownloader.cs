@@ -107,7 +107,7 @@ public class AudioClipDownloader : MonoBehaviour
         if (Clip != null)
         {
             // In a Question_Quiz game the clip is not disposed, only dropped from this component.
-            if(MiniGameMain.gameType != MiniGame.E_GAMETYPE.Question_Quiz)
+            if(MiniGameMain.gameType != MiniGame.Content.Question_Quiz)
             {
                 Clip.Dispose();
             }

@@ -1,4 +1,3 @@
-using DspDevelopment.Unity;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -57,7 +56,7 @@ public class AudioSetup : MonoBehaviour
     private bool applyingChanges;
 
     private MidiDeviceManager midiDeviceManager;
-    private MidiStatus midiStatus;
+    private MidiAvailability midiStatus;
     #endregion
 
     #region Constructors
@@ -93,7 +92,7 @@ public class AudioSetup : MonoBehaviour
         ScrollList list, GameObject listObject, IListState state,
         IList<IObservable<bool>> activeStates, bool manualApply = true)
     {
-        CompositeDisposable disposables = new CompositeDisposable();
+        UniRx.CompositeDisposable disposables = new UniRx.CompositeDisposable();
 
         if (state is IDisposable disposeState)
         {
@@ -128,10 +127,10 @@ public class AudioSetup : MonoBehaviour
 
     private IDisposable SetUpBufferSizes(AudioEngine audioEngine, IList<IObservable<bool>> activeStates)
     {
-        CompositeDisposable disposables = new CompositeDisposable();
+        UniRx.CompositeDisposable disposables = new UniRx.CompositeDisposable();
 
         // Replay(1) gives the slider and the visibility stream the same latest option group.
-        IObservable<SliderStates.OptionGroup<int>> bufferSizeOptions = BufferSizeState(audioEngine).Replay(1).RefCount();
+        IObservable<SliderSelectionExtensions.State<int>> bufferSizeOptions = BufferSizeState(audioEngine).Replay(1).RefCount();
 
         IObservable<int> bufferSizeSelection = 
             bufferSizeSlider.SelectionFromStates(bufferSizeOptions).Publish().RefCount();
@@ -158,7 +157,7 @@ public class AudioSetup : MonoBehaviour
         // Sample emits nothing if the slider has not moved since the previous release.
         bufferSizeSelection.Sample(releaseSlider).Subscribe(x =>
         {
-            ApplySetting(audioEngine.Start(bufferSize: x));
+            ApplySetting(audioEngine.Start(null, bufferSize: x, reusePreviouslyUsedInput: true));
         }).AddTo(disposables);
 
         // The buffer-size row is shown only when the device offers more than one size.
@@ -207,7 +206,7 @@ public class AudioSetup : MonoBehaviour
             new[] { "OK" }, null, false);
     }
 
-    private static IObservable<SliderStates.OptionGroup<int>> BufferSizeState(AudioEngine audioEngine)
+    private static IObservable<SliderSelectionExtensions.State<int>> BufferSizeState(AudioEngine audioEngine)
     {
         IObservable<List<int>> options = audioEngine.SelectedDevices
             .Select(info => info.BufferSizes.OrderBy(x => x).ToList());
@@ -217,7 +216,7 @@ public class AudioSetup : MonoBehaviour
 
         // Emits nothing until the engine has run at least once and a device is selected.
         return currentBufferSize.CombineLatest(options, (selection, buffers) =>
-          new SliderStates.OptionGroup<int>(selection, buffers));
+          new SliderSelectionExtensions.State<int>(selection, buffers));
     }
 
     private void Awake()
@@ -236,7 +235,7 @@ public class AudioSetup : MonoBehaviour
     /// Start uses midiStatus and midiDeviceManager, so injection has to happen before Start runs.
     /// </summary>
     [Inject]
-    private void Initialize(MidiDeviceManager midiDeviceManager, MidiStatus midiStatus)
+    private void Initialize(MidiDeviceManager midiDeviceManager, MidiAvailability midiStatus)
     {
         this.midiDeviceManager = midiDeviceManager;
         this.midiStatus = midiStatus;
@@ -291,10 +290,10 @@ public class AudioSetup : MonoBehaviour
 
         // The slider shows the square root of the stored value divided by 0.95, so a stored 0.95
         // puts the slider at 1.0.
-        volumeMasterSlider.value = Mathf.Sqrt(AudioUserSettings.MasterVolume / 0.95f);
+        volumeMasterSlider.value = Mathf.Sqrt(PrivarenSettings.volumeMaster / 0.95f);
 
         // The slider is on a square-root scale: a stored 0.25 shows as 0.5.
-        volumeSoundEffectSlider.value = Mathf.Sqrt(AudioUserSettings.SoundEffectVolume);
+        volumeSoundEffectSlider.value = Mathf.Sqrt(PrivarenSettings.SoundEffectVolume);
 
         // Calibration is shown only when latency can be measured, and this also counts towards the
         // expand button.
@@ -367,14 +366,14 @@ public class AudioSetup : MonoBehaviour
         value *= value;
         // Only the master volume is written to PlayerPrefs here.
         PlayerPrefs.SetFloat("volumeMaster", value);
-        AudioUserSettings.MasterVolume = value;
+        PrivarenSettings.volumeMaster = value;
     }
 
     public void OnSoundEffectVolumeChanged()
     {
         float value = volumeSoundEffectSlider.value;
         value *= value;
-        AudioUserSettings.SoundEffectVolume = value;
+        PrivarenSettings.SoundEffectVolume = value;
     }
 
     #endregion
@@ -388,9 +387,9 @@ public class AudioSetup : MonoBehaviour
     private static void ResetUserInputCalibration()
     {
         // Gain 1 and noise floor 0 are the neutral values, so a new device starts uncalibrated.
-        AudioUserSettings.LastCalibratedDevice = string.Empty;
-        AudioUserSettings.UserInputGain = 1.0f;
-        AudioUserSettings.UserInputNoiseFloor = 0.0f;
+        PrivarenSettings.LastCalibratedDevice = string.Empty;
+        PrivarenSettings.UserInputGain = 1.0f;
+        PrivarenSettings.UserInputNoiseFloor = 0.0f;
     }
     #endregion
 
@@ -403,7 +402,7 @@ public class AudioSetup : MonoBehaviour
     {
         IObservable<bool> Active { get; }
 
-        IObservable<ScrollListStates.OptionGroup> State { get; }
+        IObservable<ScrollListSelectionExtensions.State> State { get; }
 
         IObservable<Unit> ApplySelection(string selection);
     }
@@ -426,7 +425,7 @@ public class AudioSetup : MonoBehaviour
                 audioEngine.GetDeviceTypes()
                     .Where(deviceType => deviceType.InputDevices.Count > 0)
                             .ToList(),
-                    (selectedDevice, allDevices) => new ScrollListStates.OptionGroup(
+                    (selectedDevice, allDevices) => new ScrollListSelectionExtensions.State(
                         selectedDevice.DeviceType,
                         allDevices
                             .Select(device => device.Name)
@@ -454,7 +453,7 @@ public class AudioSetup : MonoBehaviour
                     audioEngine.SelectDevices(driverType.Name, driverType.DefaultInputDevice, driverType.DefaultOutputDevice).WithLatestFrom(
                         audioEngine.SelectedDevices, (_, device) => device)
                         .ContinueWith(selectedDeviceInfo =>
-                            audioEngine.Start(inputDeviceName: selectedDeviceInfo.Inputs.First())
+                            audioEngine.Start(inputName: selectedDeviceInfo.Inputs.First())
                                 .AsUnitObservable()));
         }
 
@@ -463,7 +462,7 @@ public class AudioSetup : MonoBehaviour
         /// </summary>
         public IObservable<bool> Active => State.Select(state => state.Options.Count > 1 || state.SelectedItem == null);
 
-        public IObservable<ScrollListStates.OptionGroup> State { get; private set; }
+        public IObservable<ScrollListSelectionExtensions.State> State { get; private set; }
 
         #endregion
     }
@@ -476,12 +475,12 @@ public class AudioSetup : MonoBehaviour
         #region Private Fields
         protected readonly AudioEngine audioEngine;
         protected readonly MidiDeviceManager midiDeviceManager;
-        protected readonly MidiStatus midiStatus;
+        protected readonly MidiAvailability midiStatus;
         #endregion
 
         #region Constructors and Destructors
 
-        protected ZeroAudioInputState(AudioEngine audioEngine, MidiDeviceManager midiDeviceManager, MidiStatus midiStatus) {
+        protected ZeroAudioInputState(AudioEngine audioEngine, MidiDeviceManager midiDeviceManager, MidiAvailability midiStatus) {
             this.audioEngine = audioEngine;
             this.midiDeviceManager = midiDeviceManager;
             this.midiStatus = midiStatus;
@@ -496,7 +495,7 @@ public class AudioSetup : MonoBehaviour
             // completes at once, leaving the engine untouched.
             if (selectedDeviceType == MidiInputString)
             {
-                midiStatus.SetMidiInputUsed(true);
+                midiStatus.SetMidiAllowed(true);
                 AudioSetup.OnInputDeviceChanged();
                 return Observable.Return(Unit.Default);
             }
@@ -505,7 +504,7 @@ public class AudioSetup : MonoBehaviour
                 // Switching to an audio input turns MIDI off and drops the stored input
                 // calibration before the device changes. OnInputDeviceChanged fires only if the
                 // switch produces a value.
-                midiStatus.SetMidiInputUsed(false);
+                midiStatus.SetMidiAllowed(false);
                 AudioSetup.ResetUserInputCalibration();
                 return ApplyAudioInputSelection(selectedDeviceType).Do(_ =>
                 {
@@ -525,9 +524,9 @@ public class AudioSetup : MonoBehaviour
         /// </summary>
         public IObservable<bool> Active => Observable.Return(true);
         
-        protected abstract IObservable<ScrollListStates.OptionGroup> AudioState { get; }
+        protected abstract IObservable<ScrollListSelectionExtensions.State> AudioState { get; }
         
-        public IObservable<ScrollListStates.OptionGroup> State
+        public IObservable<ScrollListSelectionExtensions.State> State
         {
             get
             {
@@ -546,7 +545,7 @@ public class AudioSetup : MonoBehaviour
                 return instrumentSupportsMidi
                     .CombineLatest(deviceConnected, AudioState, midiStatus.MidiEnabled,
                     (compatibleWithMidi, deviceIsConnected, currentSelection, midiSelected) =>
-                    new ScrollListStates.OptionGroup(
+                    new ScrollListSelectionExtensions.State(
                         midiSelected ? MidiInputString : currentSelection.SelectedItem,
                         compatibleWithMidi && deviceIsConnected ? currentSelection.Options.Concat(MidiInputString.ToEnumerable()).ToList() : currentSelection.Options,
                         compatibleWithMidi && !deviceIsConnected ? new[] { noMidiDeviceText } : null
@@ -559,7 +558,7 @@ public class AudioSetup : MonoBehaviour
 
     private class AudioInputState : ZeroAudioInputState
     {
-        public AudioInputState(AudioEngine audioEngine, MidiDeviceManager midiDeviceManager, MidiStatus midiStatus,
+        public AudioInputState(AudioEngine audioEngine, MidiDeviceManager midiDeviceManager, MidiAvailability midiStatus,
             IObservable<string> driverObservable)
             : base(audioEngine, midiDeviceManager, midiStatus)
         {
@@ -588,7 +587,7 @@ public class AudioSetup : MonoBehaviour
                             audioEngine.Start(selectedDeviceInfo.Inputs.First())));
         }
 
-        protected override IObservable<ScrollListStates.OptionGroup> AudioState
+        protected override IObservable<ScrollListSelectionExtensions.State> AudioState
         {
             get
             {
@@ -610,7 +609,7 @@ public class AudioSetup : MonoBehaviour
                         // if the driver state doesn't match the selected driver, it's not the focused driver any more
                         string selection = current.DeviceType == driverState ? current.InputDevice : null;
 
-                        return new ScrollListStates.OptionGroup(selection, inputDevices);
+                        return new ScrollListSelectionExtensions.State(selection, inputDevices);
                     }).DistinctUntilChanged();
             }
         }
@@ -624,7 +623,7 @@ public class AudioSetup : MonoBehaviour
 
         #region Constructors
 
-        public AndroidAudioInputState(AudioEngine audioEngine, MidiDeviceManager midiDeviceManager, MidiStatus midiStatus,
+        public AndroidAudioInputState(AudioEngine audioEngine, MidiDeviceManager midiDeviceManager, MidiAvailability midiStatus,
             PlatformAudioManager audioManager)
                 : base(audioEngine, midiDeviceManager, midiStatus)
         {
@@ -646,7 +645,7 @@ public class AudioSetup : MonoBehaviour
         /// Android lists only the first input port, as a one-item list. StartWith fills the list
         /// before the first InputsChanged event.
         /// </summary>
-        protected override IObservable<ScrollListStates.OptionGroup> AudioState => 
+        protected override IObservable<ScrollListSelectionExtensions.State> AudioState => 
             Observable.FromEvent<List<PlatformAudioManager.InputPortType>>(
                 handler => audioManager.InputsChanged += handler,
                 handler => audioManager.InputsChanged -= handler)
@@ -658,7 +657,7 @@ public class AudioSetup : MonoBehaviour
                 {
                     firstInputPortName
                 };
-                return new ScrollListStates.OptionGroup(firstInputPortName, inputPorts);
+                return new ScrollListSelectionExtensions.State(firstInputPortName, inputPorts);
             });
         #endregion
     }
@@ -671,7 +670,7 @@ public class AudioSetup : MonoBehaviour
 
         #region Constructors
 
-        public IOSAudioInputState(AudioEngine audioEngine, MidiDeviceManager midiDeviceManager, MidiStatus midiStatus,
+        public IOSAudioInputState(AudioEngine audioEngine, MidiDeviceManager midiDeviceManager, MidiAvailability midiStatus,
             iosAudioManager audioManager)
                 : base(audioEngine, midiDeviceManager, midiStatus)
         {
@@ -689,11 +688,11 @@ public class AudioSetup : MonoBehaviour
         /// <summary>
         /// Emits only after IOSetup has reported both the current input and the available inputs.
         /// </summary>
-        protected override IObservable<ScrollListStates.OptionGroup> AudioState => 
+        protected override IObservable<ScrollListSelectionExtensions.State> AudioState => 
             Observable.CombineLatest(
             iosAudioManager.IOSetup.Input, 
             iosAudioManager.IOSetup.AvailableInputs, 
-            (selectedInput, availableInputs) => new ScrollListStates.OptionGroup(
+            (selectedInput, availableInputs) => new ScrollListSelectionExtensions.State(
                 selectedInput, new List<string>(availableInputs)));
         #endregion
 
@@ -728,9 +727,9 @@ public class AudioSetup : MonoBehaviour
         /// </summary>
         public IObservable<bool> Active => State.Select(state => state.Options.Count > 1 || state.SelectedItem == null);
 
-        public IObservable<ScrollListStates.OptionGroup> State => 
+        public IObservable<ScrollListSelectionExtensions.State> State => 
             audioEngine.InputState.CombineLatest(audioEngine.SelectedDevices,
-            (runningDevice, selectedDevice) => new ScrollListStates.OptionGroup(
+            (runningDevice, selectedDevice) => new ScrollListSelectionExtensions.State(
                 runningDevice.FirstSelectedInputChannelName(selectedDevice),
                 selectedDevice.Inputs));
         #endregion
@@ -739,17 +738,17 @@ public class AudioSetup : MonoBehaviour
     private class MidiSensitivityState : IListState
     {
         #region Private Fields
-        private readonly MidiStatus midiStatus;
+        private readonly MidiAvailability midiStatus;
         private readonly List<string> OPTION_NAMES_LIST;
         #endregion
 
         #region Constructors
 
-        public MidiSensitivityState(MidiStatus midiStatus) {
+        public MidiSensitivityState(MidiAvailability midiStatus) {
             this.midiStatus = midiStatus;
             // Options are the sensitivity keys as strings, and SetMidiSensitivity receives that
             // same string.
-            OPTION_NAMES_LIST = AudioUserSettings.MidiSensitivities.Keys
+            OPTION_NAMES_LIST = PrivarenSettings.midiSensitivities.Keys
                 .Select(key => key.ToString())
                 .ToList();
         }
@@ -762,7 +761,7 @@ public class AudioSetup : MonoBehaviour
             // The sensitivity changes only when ApplySetting subscribes.
             return Observable.Return(Unit.Default).Do(_ => 
             {
-                AudioUserSettings.SetMidiSensitivity(selectedOption);
+                PrivarenSettings.SetMidiSensitivity(selectedOption);
             });
         }
 
@@ -770,8 +769,8 @@ public class AudioSetup : MonoBehaviour
         /// Shown only while MIDI is enabled.
         /// </summary>
         public IObservable<bool> Active => midiStatus.MidiEnabled;
-        public IObservable<ScrollListStates.OptionGroup> State => 
-            Observable.Return(new ScrollListStates.OptionGroup(AudioUserSettings.CurrentMidiSensitivity(), OPTION_NAMES_LIST));
+        public IObservable<ScrollListSelectionExtensions.State> State => 
+            Observable.Return(new ScrollListSelectionExtensions.State(PrivarenSettings.GetMidiSensitivity(), OPTION_NAMES_LIST));
         #endregion
     }
     #endregion

@@ -40,7 +40,7 @@ public class AuthAddEmailMenuPage : SimpleMenuPage<AuthAddEmailMenuPage>
 
 	public void OnEmailAddButtonClicked()
 	{
-		if (this.FormValidation.ValidateInput(global::FormValidation.ValidationType.ValidEmail, true, "You have to enter a valid email address", false, false))
+		if (this.FormValidation.ValidateInput(global::FormValidation.Validation.ValidEmail, true, "You have to enter a valid email address", false, false))
 		{
 			ApiRequest webApiRequest = new ApiRequest("/profile/update", HTTPMethods.Post, null, true);
 			webApiRequest.AddParameter("email", this.InputEmail.text);

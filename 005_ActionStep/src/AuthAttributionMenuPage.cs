@@ -42,7 +42,7 @@ public class AuthAttributionMenuPage : SimpleMenuPage<AuthAttributionMenuPage>
 		IEnumerable<string> enumerable = AuthAttributionMenuPage.Options.Union(AuthAttributionMenuPage.FixedOptions);
 		foreach (string text in enumerable)
 		{
-			OptionButton optionButton = PrefabPlacementHelper.InstantiateAndPrepare<OptionButton>(this.OptionRoot, this.OptionButtonPrefab, false, null);
+			OptionButton optionButton = InstantiateExtensions.InstantiateAndPrepare<OptionButton>(this.OptionRoot, this.OptionButtonPrefab, false, null);
 			optionButton.Label = text;
 			optionButton.OnSelected += this.OnOptionSelected;
 			this.options.Add(optionButton);

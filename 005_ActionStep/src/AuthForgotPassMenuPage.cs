@@ -24,7 +24,7 @@ public class AuthForgotPassMenuPage : AnimatedMenuPage<AuthForgotPassMenuPage>
 
 	public void OnResetPasswordClick()
 	{
-		if (this.FormValidation.ValidateInput(global::FormValidation.ValidationType.ValidEmail, true, "You have to enter a valid email", false, false))
+		if (this.FormValidation.ValidateInput(global::FormValidation.Validation.ValidEmail, true, "You have to enter a valid email", false, false))
 		{
 			GenericWaitingScreen.StartWaiting(null, "Sending email...", false, null);
 			AnalyticsManager.LogResetPassAttempt();

@@ -41,7 +41,7 @@ public class AuthLogInMenuPage : SimpleMenuPage<AuthLogInMenuPage>
 		// The shared validator must be pointed at the password field before validating it, because
 		// other error paths retarget it.
 		this.FormValidation.field = this.InputPassword.InputField;
-		if (this.FormValidation.ValidateInput(global::FormValidation.ValidationType.ValidPassword, true, "Please enter your password", false, false))
+		if (this.FormValidation.ValidateInput(global::FormValidation.Validation.ValidPassword, true, "Please enter your password", false, false))
 		{
 			GenericWaitingScreen.StartWaiting(null, "Signing in...", false, null);
 			SingletonBehaviour<ProfileManager>.Instance.LogIn(this.InputEmailUsername.text.Trim(), this.InputPassword.text, new Action<ApiResponse>(this.OnLoginFinished));
@@ -71,7 +71,7 @@ public class AuthLogInMenuPage : SimpleMenuPage<AuthLogInMenuPage>
 	{
 		// The reset page is prefilled only when the identifier is a valid email. A username is not
 		// passed on.
-		if (global::FormValidation.ValidateInput(this.InputEmailUsername.InputField, global::FormValidation.ValidationType.ValidEmail, false, string.Empty))
+		if (global::FormValidation.ValidateInput(this.InputEmailUsername.InputField, global::FormValidation.Validation.ValidEmail, false, string.Empty))
 		{
 			AuthForgotPassMenuPage.Show(this.InputEmailUsername.text.Trim());
 		}

@@ -17,11 +17,11 @@ public class AuthSetUsernameMenuPage : SimpleMenuPage<AuthSetUsernameMenuPage>
 
 	public void OnSetUsernameButtonClicked()
 	{
-		if (this.FormValidation.ValidateInput(global::FormValidation.ValidationType.ValidUsername, true, "You have to enter a valid username (no @ allowed)", false, false))
+		if (this.FormValidation.ValidateInput(global::FormValidation.Validation.ValidUsername, true, "You have to enter a valid username (no @ allowed)", false, false))
 		{
 			// Availability is checked before posting. The server can still answer 409 if the name
 			// is taken in between.
-			DatabaseWrapper.CheckUsernameAvailability(this.InputUsername.text, new Action<bool>(this.OnUsernameAvailabilityChecked));
+			ProfileAvailability.CheckUsername(this.InputUsername.text, new Action<bool>(this.OnUsernameAvailabilityChecked));
 		}
 	}
 

@@ -66,7 +66,7 @@ public class AuthSignUpMenuBase<T> : AnimatedMenuPage<T> where T : AuthSignUpMen
 	protected bool ValidateEmailInput()
 	{
 		string nonValidMessage = string.Format("You have to enter a valid email address", new object[0]);
-		return this.EmailValidation.ValidateInput(FormValidation.ValidationType.ValidEmail, true, nonValidMessage, true, true);
+		return this.EmailValidation.ValidateInput(FormValidation.Validation.ValidEmail, true, nonValidMessage, true, true);
 	}
 
 	protected bool ValidatePasswordInput()
@@ -74,13 +74,13 @@ public class AuthSignUpMenuBase<T> : AnimatedMenuPage<T> where T : AuthSignUpMen
 		// These numbers only format the message; changing 4 or 32 does not change what the
 		// validation types accept.
 		string nonValidMessage = string.Format("You have to enter a valid password (at least {0} characters)", 4);
-		return this.PasswordValidation.ValidateInput(FormValidation.ValidationType.ValidNewPassword, true, nonValidMessage, true, true);
+		return this.PasswordValidation.ValidateInput(FormValidation.Validation.ValidNewPassword, true, nonValidMessage, true, true);
 	}
 
 	protected bool ValidateUsernameInput()
 	{
 		string nonValidMessage = string.Format("You have to enter a valid username (max {0} characters, no @)", 32);
-		return this.UsernameValidation.ValidateInput(FormValidation.ValidationType.ValidUsername, true, nonValidMessage, true, true);
+		return this.UsernameValidation.ValidateInput(FormValidation.Validation.ValidUsername, true, nonValidMessage, true, true);
 	}
 
 	protected void SignUp()

@@ -33,12 +33,12 @@ public class AuthStartUpMenuPage : SimpleMenuPage<AuthStartUpMenuPage>
 	{
 		base.Awake();
 
-		ProfileManager.IsFirstTimePlay = false;
+		PrivarenSettings.IsFirstTimePlay = false;
 
-		PlayNowButton.SetActive(Configurations.DelayedSignup);
-		SignupButton.SetActive(!Configurations.DelayedSignup);
+		PlayNowButton.SetActive(VariableDeclarations.Activation.DelayedSignup);
+		SignupButton.SetActive(!VariableDeclarations.Activation.DelayedSignup);
 
-		if (Configurations.VoiceModeAllowed && PlatformDefines.VoicePlatforms)
+		if (VariableDeclarations.Voice.AllowAccess && PlatformDefines.VoicePlatforms)
 		{
 			carouselText1.text = CarouselTextForVoice;
 		}
@@ -52,7 +52,7 @@ public class AuthStartUpMenuPage : SimpleMenuPage<AuthStartUpMenuPage>
 		}
 		else
 		{
-			audioClip = Sound.Play(AudioEngine.Instance, Sound.Names.StartJingle);
+			audioClip = AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.StartJingle);
 			audioClip.Play();
 			audioClipPlayed = true;
 		}
@@ -92,7 +92,7 @@ public class AuthStartUpMenuPage : SimpleMenuPage<AuthStartUpMenuPage>
 
 	void TryLoginUser()
 	{
-		var userCookies = CookieJar.Get(new Uri(Server.ApiAddress));
+		var userCookies = CookieJar.Get(new Uri(ApiAddresses.ApiAddress));
 		// Any cookie for the API address counts as a stored credential. A null or empty jar shows
 		// the carousel.
 		bool hasCredential = userCookies != null && userCookies.Count > 0;
@@ -118,7 +118,7 @@ public class AuthStartUpMenuPage : SimpleMenuPage<AuthStartUpMenuPage>
         video.transform.SetParent(transform, false);
         // Index 0 puts the video behind the page's other children.
         video.transform.SetSiblingIndex(0);
-        AnalyticsManager.RecordStartUpSessionStarted();
+        AnalyticsManager.LogScreenStartUpMenuOpen();
 	}
 
 	void OnLogin(bool success, int errorCode)
@@ -153,17 +153,17 @@ public class AuthStartUpMenuPage : SimpleMenuPage<AuthStartUpMenuPage>
 		{
 			AuthSetUsernameMenuPage.Show();
 		}
-		else if (AnalyticsManager.FirstSession && !AuthAttributionMenuPage.Attributed && Configurations.AttributionQuestion)
+		else if (AnalyticsManager.FirstSession && !AuthAttributionMenuPage.Attributed && VariableDeclarations.Misc.AttributionQuestion)
 		{
 			AuthAttributionMenuPage.Show();
 		}
-		else if (ProfileManager.CurrentInstrument == ProfileManager.Instrument.None)
+		else if (ProfileManager.CurrentInstrument == Instrument.None)
 		{
 			OnboardingInstrumentMenuPage.Show();
 		}
 		else
 		{
-			OnboardingManager.StartOnboarding();
+			OnboardingManager.Play();
 		}
 	}
 
@@ -174,13 +174,13 @@ public class AuthStartUpMenuPage : SimpleMenuPage<AuthStartUpMenuPage>
 
 	public void OnLogInButtonClick()
 	{
-		AnalyticsManager.RecordLoginMenu();
+		AnalyticsManager.LogScreenLoginMenuOpen();
 		AuthLogInMenuPage.Show();
 	}
 
 	public void OnCreateAccountButtonClick()
 	{
-		AnalyticsManager.RecordSignupMenu("Start");
+		AnalyticsManager.LogScreenSignupMenuOpen("Start");
 		AuthSignUpMenuPage.Show(ShowNextAuthScreen);
 	}
 

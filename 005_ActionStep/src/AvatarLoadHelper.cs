@@ -79,6 +79,6 @@ public static class AvatarLoadHelper
             // A null or empty id falls back to the current profile.
             profileId = ProfileManager.Instance.Current.Id;
         }
-        return PrivarenInfo.ApiAddress + "/profile/images/" + profileId + "?supports_not_found=true";
+        return ApiAddresses.ApiAddress + "/profile/images/" + profileId + "?supports_not_found=true";
     }
 }

@@ -102,7 +102,7 @@ public class BackgroundManager : SingletonBehaviour<BackgroundManager>
         ProfileManager.InstrumentSwitched += ProfileManager_InstrumentSwitched;
         // Called once by hand to apply the profile's current instrument at startup instead of
         // waiting for a switch.
-        ProfileManager_InstrumentSwitched(this, EventArgs.Empty);
+        ProfileManager_InstrumentSwitched();
     }
 
 	void OnDestroy()
@@ -112,7 +112,7 @@ public class BackgroundManager : SingletonBehaviour<BackgroundManager>
         ProfileManager.InstrumentSwitched -= ProfileManager_InstrumentSwitched;
     }
 
-    public void ProfileManager_InstrumentSwitched(object sender, EventArgs e)
+    public void ProfileManager_InstrumentSwitched()
     {
         CurrentBackground = LoadInstrumentBackground(ProfileManager.CurrentInstrument);
     }

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using DSPBase;
 
 public class BarGraphView<T, U> : MonoBehaviour
 	where T : BarGraphBar

@@ -1,4 +1,4 @@
-public class BeatenHighScoreNotificationItem : ChallengeNotificationItem<BeatenHighScoreNotificationData>
+public class BeatenHighScoreNotificationItem : ChallengeNotificationItem<HighscoreBeatenData>
 {
     protected override void Populate()
     {
@@ -11,6 +11,6 @@ public class BeatenHighScoreNotificationItem : ChallengeNotificationItem<BeatenH
         SimpleMenuPage<NotificationMenuPage>.Hide();
         // Without a challenge ID this links to the song alone, e.g. song/42 instead of
         // challenge/7/song/42.
-        DSPApp.LoadURL(Notification.Data.ChallengeId != null ? string.Format("challenge/{0}/song/{1}", Notification.Data.ChallengeId, Notification.Data.SongId) : string.Format("song/{0}", Notification.Data.SongId), UrlLoadingContext.InternalNotification);
+        DeepLinkManager.Open(Notification.Data.ChallengeId != null ? string.Format("challenge/{0}/song/{1}", Notification.Data.ChallengeId, Notification.Data.SongId) : string.Format("song/{0}", Notification.Data.SongId), FKRBeUf.InternalNotification);
     }
 }

@@ -22,7 +22,7 @@ public class BendMinigame : MonoBehaviour
     public static event ControllerEventHandler OnNextNote;
 
     public static event ControllerEventHandler OnShowEndScreen;
-    public static event MiniGameLickLogic.UpdatePresentText<MiniGame.UpdatePresentTextArguments> OnShowPresent_Text;
+    public static event MiniGameLickLogic.UpdatePresentText<MiniGame.TutorialInfo> OnShowPresent_Text;
 
     private readonly CompositeDisposable evaluationSubscriptions = new CompositeDisposable();
 
@@ -167,7 +167,7 @@ public class BendMinigame : MonoBehaviour
 
         if (OnShowPresent_Text != null)
         {
-            OnShowPresent_Text(new MiniGame.UpdatePresentTextArguments(IntroScreenTitleText, IntroScreenDescriptionText, null));
+            OnShowPresent_Text(new MiniGame.TutorialInfo(IntroScreenTitleText, IntroScreenDescriptionText, null));
         }
 
         exerciseSong.ResetExerciseEvaluation();

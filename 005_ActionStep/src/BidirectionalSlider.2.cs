@@ -186,7 +186,7 @@ public class BidirectionalSlider : MonoBehaviour
             this.fillArea.SetActive(!renderOnlyInitialHandle);
     }
 
-    public void SetupSlider(TimeSpan startTime, TimeSpan endtime, List<TimeSpan> pauseTimes)
+    public void SetupSlider(TimeSpan startTime, TimeSpan endtime, List<TimeSpan> pauseTimes = null)
     {
         this.SetSliderStartTime(startTime);
         var distanceTimeSpan = endtime - startTime;

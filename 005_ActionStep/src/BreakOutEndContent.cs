@@ -12,7 +12,7 @@ public class BreakOutEndContent : MonoBehaviour
     [SerializeField]
     private Text descriptionLabel;
 
-    public void Initialize(MinigameTask task, BreakOutStatistics stats)
+    public void Initialize(MinigameTask task, BreakOutResult stats)
     {
         // With zero stars the star view is hidden, not shown empty.
         bool showStarView = stats.Stars > 0;

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// NumRows of zero selects the built-in first level. Steps is passed on to GetNoteRange as an
 /// array.
 /// </summary>
-public class BreakOutGameData : MinigameGameData {
+public class BreakOutGameData : MinigameTaskBase {
   public int NumRows { get; set; }
   public int NumCols { get; set; }
   public IntervalRange VoiceRangeFrom { get; set; }

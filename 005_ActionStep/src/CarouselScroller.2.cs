@@ -16,14 +16,14 @@ public class CarouselScroller : AutoScrollingSnappingScrollView
 		base.Awake();
 		// The scene's default items are replaced only if at least one slide has entries. Otherwise
 		// they stay.
-		if (LCTRNGA.UCVDdYB.CarouselData.Values.Any(slide => slide.Value.Count > 0))
+		if (VariableDeclarations.Activation.CarouselData.Values.Any(slide => slide.Value.Count > 0))
 		{
 			foreach (var itemView in ItemViews)
 			{
 				Destroy(itemView.gameObject);
 			}
 			ItemViews.Clear();
-			InstantiateSlides(LCTRNGA.UCVDdYB.CarouselData);
+			InstantiateSlides(VariableDeclarations.Activation.CarouselData);
 		}
 	}
 

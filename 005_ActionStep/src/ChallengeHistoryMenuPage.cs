@@ -13,7 +13,7 @@ public class ChallengeHistoryMenuPage : TopMenuPage<ChallengeHistoryMenuPage>
         base.Close();
 
         // Waits 1 s after closing. If the page was reopened in that time, its banners are kept.
-        CoroutineRunner.Instance.WaitThen(1f, () =>
+        CoroutineRunner.Instance.SafelyStartDelayedCoroutine(1f, () =>
         {
             if (Visible.Value == false)
             {

@@ -1,5 +1,5 @@
 public class ChallengeNotificationItem<T> : NotificationItemWithAction<T>
-where T : ChallengeGenericData
+where T : ChallengeData
 {
     protected override void Populate()
     {
@@ -12,6 +12,6 @@ where T : ChallengeGenericData
     protected override void ReactToButtonClick()
     {
         SimpleMenuPage<NotificationMenuPage>.Hide();
-        DSPApp.LoadURL(string.Format("challenge/{0}", Notification.Data.ChallengeId), UrlLoadingContext.InternalNotification);
+        DeepLinkManager.Open(string.Format("challenge/{0}", Notification.Data.ChallengeId), FKRBeUf.InternalNotification);
     }
 }

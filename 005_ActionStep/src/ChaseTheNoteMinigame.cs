@@ -50,8 +50,8 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
     private ISynth synth;
     private ISynth sustainedSynth;
 
-    private ObjectPool<ChaseVoiceNoteIndicator> singleNoteSuccessIndicatorPool;
-    private ObjectPool<ChaseVoiceNoteIndicator> melodySuccessIndicatorPool;
+    private Pool<ChaseVoiceNoteIndicator> singleNoteSuccessIndicatorPool;
+    private Pool<ChaseVoiceNoteIndicator> melodySuccessIndicatorPool;
 
     private bool activityIsAccepted;
     private float lastEvaluationTime = -1f;
@@ -94,13 +94,13 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         return indicator;
     }
 
-    private ChaseVoiceNoteIndicator SpawnFromPool (ObjectPool<ChaseVoiceNoteIndicator> pool) {
+    private ChaseVoiceNoteIndicator SpawnFromPool (Pool<ChaseVoiceNoteIndicator> pool) {
         var indicator = pool.Get ();
         indicator.gameObject.SetActive (true);
         return indicator;
     }
 
-    private void ReturnIndicatorToPool (ChaseVoiceNoteIndicator indicator, ObjectPool<ChaseVoiceNoteIndicator> pool) {
+    private void ReturnIndicatorToPool (ChaseVoiceNoteIndicator indicator, Pool<ChaseVoiceNoteIndicator> pool) {
         indicator.gameObject.SetActive (false);
         pool.Return (indicator);
     }
@@ -118,8 +118,8 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
 
         const int newInstancesOnExhaust = 0;
 
-        singleNoteSuccessIndicatorPool = new ObjectPool<ChaseVoiceNoteIndicator> (GetSingleNoteSuccessIndicator, initialPoolCapacity, newInstancesOnExhaust);
-        melodySuccessIndicatorPool = new ObjectPool<ChaseVoiceNoteIndicator> (GetMelodySuccessIndicator, 1, newInstancesOnExhaust);
+        singleNoteSuccessIndicatorPool = new Pool<ChaseVoiceNoteIndicator> (GetSingleNoteSuccessIndicator, initialPoolCapacity, newInstancesOnExhaust);
+        melodySuccessIndicatorPool = new Pool<ChaseVoiceNoteIndicator> (GetMelodySuccessIndicator, 1, newInstancesOnExhaust);
 
         GoToStep (0);
     }
@@ -256,7 +256,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
 
         int nextIndex = waitForMidiIndex + 1;
         var currentStep = data.Steps[currentStepIndex];
-        ObjectPool<ChaseVoiceNoteIndicator> pool;
+        Pool<ChaseVoiceNoteIndicator> pool;
 
         // We need to hold the indicator in closure, because the variable changes
         // before we need the element when the indicator animation ends.

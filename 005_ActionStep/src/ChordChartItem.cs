@@ -45,7 +45,7 @@ public class ChordChartItem : MonoBehaviour, IPointerClickHandler
 
     public void OnPointerClick(PointerEventData eventData)
     {
-        UISounds.PlaySound(UISounds.SoundType.BUTTON_CLICK, 1, false);
+        MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK, 1, false);
         // Seeks playback to this item's measure and beat index.
         ParentPattern.ParentPart.MenuPage.SeekToPosition(measure, beat, this);
     }

@@ -31,7 +31,7 @@ public class ChordChartMeasure : MonoBehaviour
             if (chordItem != null)
             {
                 chordName = chordItem.Name;
-                color = ChordColors.GetChordColor(chordItem.Name);
+                color = ColorHandler.GetChordPitchColor(chordItem.Name);
                 // The label appears only where the chord changes: C, C, G labels the first C and
                 // the G. A chord after an empty slot is labelled again.
                 showText = lastItem == null || chordItem.Name != lastItem.Name;

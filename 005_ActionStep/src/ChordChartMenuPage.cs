@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
 using static ChordChart;
-using SongAndScore = SongAndScoreManager.SongAndScore;
+using SongAndScore = SongData;
 
 /// <summary>
 /// Chord chart screen. Score measures map to chord items through chordItems, which the patterns

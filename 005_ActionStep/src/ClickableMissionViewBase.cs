@@ -21,7 +21,7 @@ public class ClickableMissionViewBase : MissionViewBase {
 
     protected override void Populate(bool animate) { }
 
-    public override void Initialize(DBWBAAA mission) {
+    public override void Initialize(Mission mission) {
         base.Initialize(mission);
         // OnDestroy unsubscribes from whichever mission is current at that time.
         Mission.FocusEvent += Mission_FocusEvent;

@@ -52,7 +52,7 @@ public class CollectionContextPopup : AnimatedMenuPage<CollectionContextPopup>
         // The popup closes before the request. SelectedCollection is still set when the result
         // arrives.
         Close();
-        PrivarenApi.DeleteCollection(SelectedCollection, OnCollectionDeleted);
+        CollectionsApi.DeleteCollection(SelectedCollection, OnCollectionDeleted);
     }
 
     private void OnCollectionDeleted(bool success)

@@ -21,10 +21,10 @@ public class CollectionDetails
     [JsonProperty("owner_username")]
     public string OwnerUsername { get; set; }
     [JsonProperty("owner_data")]
-    public PrivarenApi.UserSearchResult OwnerData { get; set; }
+    public PublicUserInfo OwnerData { get; set; }
 
     public bool Public { get; set; }
-    public PrivarenApi.Origin Origin { get; set; }
+    public LineageType Origin { get; set; }
     [JsonProperty("thumb_image")]
     public string ThumbUrl { get; set; }
     [JsonProperty("cover_image")]
@@ -34,7 +34,7 @@ public class CollectionDetails
     [JsonProperty("show_title")]
     public bool ShowTitle { get; set; }
     [JsonProperty("type")]
-    public PrivarenApi.CollectionType CollectionType { get; set; }
+    public CollectionType CollectionType { get; set; }
     [JsonProperty("link_target")]
     public string LinkTarget { get; set; }
     [JsonProperty("reference_id")]

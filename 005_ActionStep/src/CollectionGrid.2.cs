@@ -13,7 +13,7 @@ public class CollectionGrid : MonoBehaviour
     [SerializeField] private CollectionGridItem newCollectionItemPrefab;
     [SerializeField] private CollectionGridItem linkItemPrefab;
 
-    private ContentCollection selectedCollection;
+    private CollectionDetails selectedCollection;
 
     public CollectionGroup CollectionGroup { get; private set; }
     public bool IsSelectionGrid { get; private set; }
@@ -107,7 +107,7 @@ public class CollectionGrid : MonoBehaviour
     public void AddLink(string title, Action onClick)
     {
         var item = AddLinkItem(onClick);
-        item.text.text = title;
+        item.Label = title;
     }
 
     /// <summary>
@@ -115,7 +115,7 @@ public class CollectionGrid : MonoBehaviour
     /// replaces it. Items are matched by Id, and the page is told even when the selection becomes
     /// null.
     /// </summary>
-    public void SelectCollection(ContentCollection collection)
+    public void SelectCollection(CollectionDetails collection)
     {
         if (selectedCollection == null)
         {
@@ -146,7 +146,7 @@ public class CollectionGrid : MonoBehaviour
         SelectCollectionPage.Instance.OnConfirmClick();
     }
 
-    private CollectionGridItem AddCollectionItem(ContentCollectionEntry collection)
+    private CollectionGridItem AddCollectionItem(CollectionEntry collection)
     {
         var item = content.InstantiateAndPrepare(collectionItemPrefab);
         item.ParentGrid = this;

@@ -41,7 +41,7 @@ public class CollectionGridItem : PagedListRow<CollectionEntry>
     {
         var details = item.Details;
 
-        var size = CollectionImageSize.Small;
+        var size = CollectionSize.Small;
         var showTitle = false;
         if (!string.IsNullOrEmpty(details.ReferenceId))
         {
@@ -55,7 +55,7 @@ public class CollectionGridItem : PagedListRow<CollectionEntry>
         }
 
         // Small tiles use the thumbnail URL; any other display size uses the featured image.
-        var imageUrl = size == CollectionImageSize.Small
+        var imageUrl = size == CollectionSize.Small
             ? details.ThumbUrl
             : details.FeaturedUrl;
 
@@ -152,7 +152,7 @@ public class CollectionGridItem : PagedListRow<CollectionEntry>
         }
     }
 
-    void DeepLinkCallback(CollectionData collection)
+    void DeepLinkCallback(CollectionDetails collection)
     {
         DeepLinkManager.ProcessDeepLink(collection.LinkTarget, DeepLinkSource.None);
     }

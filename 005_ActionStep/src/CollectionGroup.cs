@@ -16,7 +16,7 @@ public class CollectionGroup
 	public List<PageReference> Pages { get; set; }
 
 	[JsonProperty("display_type")]
-	public CollectionImageSize DisplayType { get; set; }
+	public CollectionSize DisplayType { get; set; }
 
 	public List<CollectionEntry> Collections { get; set; }
 }

@@ -54,7 +54,7 @@ public class CollectionGroupListView : PagedListView<CollectionGridItem, Collect
         }
 
         base.ShowMore();
-        CollectionApi.SearchCollections(SearchPhrase, nextSkip, SearchPageSize, ShowMoreFinished);
+        CollectionsApi.SearchCollections(SearchPhrase, nextSkip, SearchPageSize, ShowMoreFinished);
     }
 
     /// <summary>
@@ -68,7 +68,7 @@ public class CollectionGroupListView : PagedListView<CollectionGridItem, Collect
     {
     }
 
-    void ShowMoreFinished(CollectionApi.SearchResult result)
+    void ShowMoreFinished(CollectionsApi.CollectionSearchResults result)
     {
         if (result == null)
         {

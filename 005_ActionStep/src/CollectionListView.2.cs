@@ -41,17 +41,17 @@ public class CollectionListView : FilteredSongListView
                 if (Collection.Id != null)
                 {
                     // Items.Count is the skip offset, so each page follows what is already shown.
-                    SearchService.InvokeCollectionVerboseSearch(Collection, Items.Count, PageSize, MinLevel, MaxLevel, ShowMoreFinished);
+                    CollectionsApi.GetCollectionItems(Collection, Items.Count, PageSize, MinLevel, MaxLevel, ShowMoreFinished);
                 }
                 else
                 {
                     // Algorithm-built collections have no Id, so the level range goes into the
                     // query dictionary instead.
                     Dictionary<string,object> dictionary = new Dictionary<string,object>();
-                    dictionary.Add(SearchService.KeyMinLevel, MinLevel);
-                    dictionary.Add(SearchService.KeyMaxLevel, MaxLevel);
+                    dictionary.Add(CollectionsApi.KeyMinLevel, MinLevel);
+                    dictionary.Add(CollectionsApi.KeyMaxLevel, MaxLevel);
                     Dictionary<string,object> query = dictionary;
-                    SearchService.InvokeGenericCollectionVerboseSearch(algorithm, Collection, Items.Count, PageSize, query, ShowMoreFinished);
+                    CollectionsApi.GetSmartCollectionItems(algorithm, Collection, Items.Count, PageSize, query, ShowMoreFinished);
                 }
             }
             else

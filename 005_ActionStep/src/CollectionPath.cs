@@ -20,16 +20,16 @@ public class CollectionPath : DeepLinkPath
                 // songs.
                 case "user":
                 case "my":
-                    ShowCollection(JNRAcHf.MySongs, "My Songs");
+                    ShowCollection(CollectionAlgorithm.MySongs, "My Songs");
                     break;
                 case "history":
-                    ShowCollection(JNRAcHf.SongsHistory, "History");
+                    ShowCollection(CollectionAlgorithm.SongsHistory, "History");
                     break;
                 case "discover":
-                    ShowCollection(JNRAcHf.TopSongs, "Discover", true);
+                    ShowCollection(CollectionAlgorithm.TopSongs, "Discover", true);
                     break;
                 case "favorites":
-                    ShowCollection(JNRAcHf.SongsFavorites, "Favorites");
+                    ShowCollection(CollectionAlgorithm.SongsFavorites, "Favorites");
                     break;
             }
         }

@@ -5,4 +5,5 @@ public enum CollectionSize
 {
     Small,
     Medium,
+    Large,
 }

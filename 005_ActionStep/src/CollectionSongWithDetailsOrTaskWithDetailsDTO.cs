@@ -17,7 +17,7 @@ public class CollectionSongWithDetailsOrTaskWithDetailsDTO
     public ItemType Type { get; set; }
 
     [JsonProperty("details")]
-    public SongDetails SongDetails { get; set; }
+    public Song SongDetails { get; set; }
     
     [JsonProperty("task_details")]
     public Dictionary<string, object> TaskDetails { get; set; }

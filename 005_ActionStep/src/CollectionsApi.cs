@@ -29,12 +29,12 @@ public static class CollectionsApi {
     /// <summary>
     /// onCompleted is always invoked, so it must not be null.
     /// </summary>
-    public static void GetCollectionGroups(FMEfSJe page, System.Action<List<BfFfcNe>> onCompleted) {
+    public static void GetCollectionGroups(SongPageType page, System.Action<List<CollectionGroup>> onCompleted) {
         ApiRequest request = new ApiRequest("/content/{instrument}/collection/groups", HTTPMethods.Get, null, false);
 
         request.AddUrlSegment("instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument));
         request.AddParameter("no_items", true);
-        // Sends the enum member name in lower case, e.g. FMEfSJe.MySongs becomes "mysongs", so
+        // Sends the enum member name in lower case, e.g. SongPageType.MySongs becomes "mysongs", so
         // renaming a member changes what the server receives.
         request.AddParameter("page_ids", page.ToString().ToLower());
 
@@ -43,7 +43,7 @@ public static class CollectionsApi {
         });
     }
 
-    private static void OnCollectionGroupsReceived(ApiResponse<CollectionGroupsResult> response, System.Action<List<BfFfcNe>> onCompleted) {
+    private static void OnCollectionGroupsReceived(ApiResponse<CollectionGroupsResult> response, System.Action<List<CollectionGroup>> onCompleted) {
 
         if (!response.IsSuccess) {
             Debug.LogError("Could not get song collection groups: " + response);
@@ -59,7 +59,7 @@ public static class CollectionsApi {
     /// minLevel 0 or less and maxLevel 15 or more mean no bound, and that filter is left out. E.g.
     /// 0 and 15 send neither, while 3 and 10 send both.
     /// </summary>
-    public static void GetCollectionItems(YGGFOMA collection, int skip, int count, int minLevel, int maxLevel, System.Action<List<JeXQQaB>> onCompleted) {
+    public static void GetCollectionItems(CollectionDetails collection, int skip, int count, int minLevel, int maxLevel, System.Action<List<CollectionSongWithDetailsOrTaskWithDetailsDTO>> onCompleted) {
         ApiRequest request = new ApiRequest("/content/collections/{collection_id}/items", HTTPMethods.Get, null, false);
 
         request.AddUrlSegment("collection_id", collection.Id);
@@ -83,7 +83,7 @@ public static class CollectionsApi {
     /// ToApiString throws for an unmapped algorithm before any request is built. The collection is
     /// only used to tag the returned song items.
     /// </summary>
-    public static void GetSmartCollectionItems(JNRAcHf algorithm, YGGFOMA collection, int skip, int count, Dictionary<string, object> extraParameters, System.Action<List<JeXQQaB>> onCompleted) {
+    public static void GetSmartCollectionItems(CollectionAlgorithm algorithm, CollectionDetails collection, int skip, int count, Dictionary<string, object> extraParameters, System.Action<List<CollectionSongWithDetailsOrTaskWithDetailsDTO>> onCompleted) {
         ApiRequest request = new ApiRequest("/content/collections/smart/items", HTTPMethods.Post, null, false);
 
         request.AddParameter("algorithm_id", ToApiString(algorithm));
@@ -106,7 +106,7 @@ public static class CollectionsApi {
     /// <summary>
     /// On success, Items may be null and is passed through as null.
     /// </summary>
-    private static void OnCollectionItemsReceived(ApiResponse<CollectionItemsResult> response, YGGFOMA collection, System.Action<List<JeXQQaB>> onCompleted) {
+    private static void OnCollectionItemsReceived(ApiResponse<CollectionItemsResult> response, CollectionDetails collection, System.Action<List<CollectionSongWithDetailsOrTaskWithDetailsDTO>> onCompleted) {
 
         if (!response.IsSuccess) {
             Debug.LogError("Could not get collection items: " + response);
@@ -118,7 +118,7 @@ public static class CollectionsApi {
                     // Only song items get the collection id stamped onto their details, so later
                     // code can tell which collection the song was opened from. Song items are
                     // expected to carry SongDetails.
-                    if (item.Type == WTNQEUf.Song) {
+                    if (item.Type == CollectionSongWithDetailsOrTaskWithDetailsDTO.ItemType.Song) {
 						
 						item.SongDetails.CollectionId = collection.Id;
                     }
@@ -130,7 +130,7 @@ public static class CollectionsApi {
         }
     }
 
-    public static void GetUserCollections(System.Action<List<BEHAEDA>> onCompleted) {
+    public static void GetUserCollections(System.Action<List<CollectionEntry>> onCompleted) {
         ApiRequest request = new ApiRequest("/content/{instrument}/collections/my", HTTPMethods.Get, null, false);
 
         request.AddUrlSegment("instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument));
@@ -141,7 +141,7 @@ public static class CollectionsApi {
         });
     }
 
-    private static void OnUserCollectionsReceived(ApiResponse<UserCollectionsResult> response, System.Action<List<BEHAEDA>> onCompleted) {
+    private static void OnUserCollectionsReceived(ApiResponse<UserCollectionsResult> response, System.Action<List<CollectionEntry>> onCompleted) {
 
         if (!response.IsSuccess) {
             Debug.LogError("Could not get user collections: " + response);
@@ -155,7 +155,7 @@ public static class CollectionsApi {
     /// <summary>
     /// The callback receives the new collection's id, or null on failure.
     /// </summary>
-    public static void CreateCollection(YGGFOMA collection, System.Action<string> onCompleted) {
+    public static void CreateCollection(CollectionDetails collection, System.Action<string> onCompleted) {
         ApiRequest request = new ApiRequest("/content/{instrument}/collections", HTTPMethods.Post, null, false);
 
         request.AddUrlSegment("instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument));
@@ -168,7 +168,7 @@ public static class CollectionsApi {
         });
     }
 
-    public static void UpdateCollection(YGGFOMA collection, System.Action<bool> onCompleted) {
+    public static void UpdateCollection(CollectionDetails collection, System.Action<bool> onCompleted) {
         ApiRequest request = new ApiRequest("/content/collections/{collection_id}", HTTPMethods.Put, null, false);
 
         request.AddUrlSegment("collection_id", collection.Id);
@@ -181,7 +181,7 @@ public static class CollectionsApi {
         });
     }
 
-    public static void DeleteCollection(YGGFOMA collection, System.Action<bool> onCompleted) {
+    public static void DeleteCollection(CollectionDetails collection, System.Action<bool> onCompleted) {
         ApiRequest request = new ApiRequest("/content/collections/{collection_id}", HTTPMethods.Delete, null, false);
 
         request.AddUrlSegment("collection_id", collection.Id);
@@ -195,7 +195,7 @@ public static class CollectionsApi {
     /// Adds one song as a typed item DTO. Removal sends bare item id strings to the same path with
     /// DELETE.
     /// </summary>
-    public static void AddSongToCollection(YGGFOMA collection, Song song, System.Action<bool> onCompleted = null) {
+    public static void AddSongToCollection(CollectionDetails collection, Song song, System.Action<bool> onCompleted = null) {
         ApiRequest request = new ApiRequest("/content/collections/{collection_id}/items", HTTPMethods.Put, null, false);
 
         request.AddUrlSegment("collection_id", collection.Id);
@@ -206,7 +206,7 @@ public static class CollectionsApi {
         });
     }
 
-    public static void RemoveItemsFromCollection(YGGFOMA collection, string[] itemIds, System.Action<bool> onCompleted = null) {
+    public static void RemoveItemsFromCollection(CollectionDetails collection, string[] itemIds, System.Action<bool> onCompleted = null) {
         ApiRequest request = new ApiRequest("/content/collections/{collection_id}/items", HTTPMethods.Delete, null, false);
 
         request.AddUrlSegment("collection_id", collection.Id);
@@ -288,25 +288,25 @@ public static class CollectionsApi {
     }
 
     /// <summary>
-    /// Each JNRAcHf value needs a case here, or smart-item requests for it throw
+    /// Each CollectionAlgorithm value needs a case here, or smart-item requests for it throw
     /// NotImplementedException.
     /// </summary>
-    private static string ToApiString(this JNRAcHf algorithm) {
+    private static string ToApiString(this CollectionAlgorithm algorithm) {
 
         switch (algorithm) {
-            case JNRAcHf.HotSongs:
+            case CollectionAlgorithm.HotSongs:
                 return "hot_songs";
-            case JNRAcHf.MySongs:
+            case CollectionAlgorithm.MySongs:
                 return "my_songs";
-            case JNRAcHf.SongsHistory:
+            case CollectionAlgorithm.SongsHistory:
                 return "songs_history";
-            case JNRAcHf.TopSongs:
+            case CollectionAlgorithm.TopSongs:
                 return "top_songs";
-            case JNRAcHf.TrendingSongs:
+            case CollectionAlgorithm.TrendingSongs:
                 return "trending_songs";
-            case JNRAcHf.SongsCompleted:
+            case CollectionAlgorithm.SongsCompleted:
                 return "songs_completed";
-            case JNRAcHf.SongsUncompleted:
+            case CollectionAlgorithm.SongsUncompleted:
                 return "songs_uncompleted";
             default:
                 throw new NotImplementedException("No API string defined for " + algorithm);
@@ -318,12 +318,12 @@ public static class CollectionsApi {
     /// e.g. Groups reads "groups".
     /// </summary>
     public class CollectionGroupsResult {
-        public List<BfFfcNe> Groups { get; set; }
+        public List<CollectionGroup> Groups { get; set; }
 
     }
 
     public class CollectionItemsResult {
-        public List<JeXQQaB> Items { get; set; }
+        public List<CollectionSongWithDetailsOrTaskWithDetailsDTO> Items { get; set; }
     }
 
     public class CollectionSearchResults {
@@ -337,12 +337,12 @@ public static class CollectionsApi {
         [JsonProperty("next_skip")]
         public int NextSkip { get; set; }
 
-        public List<BEHAEDA> Items { get; set; }
+        public List<CollectionEntry> Items { get; set; }
 
     }
 
     public class UserCollectionsResult {
-        public List<BEHAEDA> Collections { get; set; }
+        public List<CollectionEntry> Collections { get; set; }
     }
 
     public class CreateCollectionResult {

@@ -21,22 +21,22 @@ public class CollectionsList : MonoBehaviour {
     public CollectionFeatured collectionGridLargePrefab;
 
     //Container for user collections
-    private BfFfcNe userCollectionGroup;
+    private CollectionGroup userCollectionGroup;
 
     //Container for search results
-    private BfFfcNe searchResultCollectionGroup;
+    private CollectionGroup searchResultCollectionGroup;
     private CollectionGrid searchResultGridInstance;
 
     //State
     private bool loaded;
-    private FMEfSJe currentPage;
+    private SongPageType currentPage;
     public bool HasLoadedCollections { get; private set; }
 
     /// <summary>
     /// Loading the page already shown reports true without fetching. Otherwise onCompleted is
     /// always invoked, so it must be non-null.
     /// </summary>
-    public void Load(FMEfSJe page, System.Action<bool> onCompleted) {
+    public void Load(SongPageType page, System.Action<bool> onCompleted) {
         if (this.loaded && this.currentPage == page) {
             if (onCompleted != null) onCompleted(true);
             return;
@@ -48,7 +48,7 @@ public class CollectionsList : MonoBehaviour {
         CollectionsApi.GetCollectionGroups(page, (groups) => PopulateCollectionGroups(groups, page, onCompleted));
     }
 
-    public void ShowCollectionSearchPreview(List<BEHAEDA> collections) {
+    public void ShowCollectionSearchPreview(List<CollectionEntry> collections) {
         this.Clear();
 
         // Null or empty input leaves the list cleared, with HasLoadedCollections false.
@@ -59,7 +59,7 @@ public class CollectionsList : MonoBehaviour {
         StartCoroutine(PopulateCoroutine(collections));
     }
 
-    private IEnumerator PopulateCoroutine(List<BEHAEDA> collections, System.Action<bool> onCompleted = null) {
+    private IEnumerator PopulateCoroutine(List<CollectionEntry> collections, System.Action<bool> onCompleted = null) {
         // Waits one frame because Unity defers Destroy to the end of the frame. After that, a
         // search grid destroyed by Clear compares equal to null and is recreated, not reused.
         yield return null;
@@ -123,22 +123,22 @@ public class CollectionsList : MonoBehaviour {
 
     private void Awake() {
         if (userCollectionGroup == null) {
-            userCollectionGroup = new BfFfcNe();
+            userCollectionGroup = new CollectionGroup();
             userCollectionGroup.Title = "My Collections";
-            userCollectionGroup.Collections = new List<BEHAEDA>();
+            userCollectionGroup.Collections = new List<CollectionEntry>();
         }
 
         if (searchResultCollectionGroup == null) {
-            searchResultCollectionGroup = new BfFfcNe();
+            searchResultCollectionGroup = new CollectionGroup();
             searchResultCollectionGroup.Title = "Collections";
-            searchResultCollectionGroup.Collections = new List<BEHAEDA>();
+            searchResultCollectionGroup.Collections = new List<CollectionEntry>();
         }
     }
 
     /// <summary>
     /// Empty groups are skipped. HasLoadedCollections becomes true once any group has collections.
     /// </summary>
-    private void PopulateCollectionGroups(List<BfFfcNe> groups, FMEfSJe page, System.Action<bool> onCompleted) {
+    private void PopulateCollectionGroups(List<CollectionGroup> groups, SongPageType page, System.Action<bool> onCompleted) {
         //If any group is loaded, return true
         this.HasLoadedCollections = false;
 
@@ -168,13 +168,13 @@ public class CollectionsList : MonoBehaviour {
                     case dHZOdGe.Medium: {
                             var grid = InstantiateExtensions.InstantiateAndPrepare<CollectionGrid>(this, this.collectionGridMediumPrefab);
                             // Passes false only on the MySongs page.
-                            grid.Populate(result, page != FMEfSJe.MySongs);
+                            grid.Populate(result, page != SongPageType.MySongs);
                             break;
                         }
 
                     case dHZOdGe.Small: {
                             var grid = InstantiateExtensions.InstantiateAndPrepare<CollectionGrid>(this, this.collectionGridSmallPrefab);
-                            grid.Populate(result, page != FMEfSJe.MySongs);
+                            grid.Populate(result, page != SongPageType.MySongs);
                             break;
                         }
                 }
@@ -185,7 +185,7 @@ public class CollectionsList : MonoBehaviour {
             this.currentPage = page;
 
             //Retrieve the user's collections.
-            if (page == FMEfSJe.MySongs) {
+            if (page == SongPageType.MySongs) {
                 CollectionsApi.GetUserCollections(collections => PopulateUserCollections(collections, onCompleted));
             }
             else {
@@ -198,7 +198,7 @@ public class CollectionsList : MonoBehaviour {
     /// <summary>
     /// On success the user grid is always created and true reported, even with no collections.
     /// </summary>
-    private void PopulateUserCollections(List<BEHAEDA> collections, System.Action<bool> onCompleted) {
+    private void PopulateUserCollections(List<CollectionEntry> collections, System.Action<bool> onCompleted) {
         if (collections == null) {
             onCompleted(false);
         } else {
@@ -216,7 +216,7 @@ public class CollectionsList : MonoBehaviour {
         }
     }
 
-    private void PopulateSearchPreviewCollections(List<BEHAEDA> collections, System.Action<bool> onCompleted) {
+    private void PopulateSearchPreviewCollections(List<CollectionEntry> collections, System.Action<bool> onCompleted) {
         if (collections == null) {
             return;
         }

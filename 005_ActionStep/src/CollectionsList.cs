@@ -57,7 +57,7 @@ public class CollectionsList : MonoBehaviour
 		                     e => callback(false)).AddTo(requestDisposable);
 	}
 
-	public void ShowCollectionSearchPreview(List<CollectionOverview> collections)
+	public void ShowCollectionSearchPreview(List<CollectionEntry> collections)
 	{
 		Clear();
 		if (collections != null && collections.Count > 0)
@@ -67,7 +67,7 @@ public class CollectionsList : MonoBehaviour
 		}
 	}
 
-	IEnumerator PopulateCoroutine(List<CollectionOverview> collections, Action<bool> callback = null)
+	IEnumerator PopulateCoroutine(List<CollectionEntry> collections, Action<bool> callback = null)
 	{
 		// Destroy in Clear takes effect only after the current frame's update. Populating after
 		// the end of the frame keeps the old grids out of the new layout and the lookups. The
@@ -162,14 +162,14 @@ public class CollectionsList : MonoBehaviour
 		{
 			userCollectionGroup = new CollectionGroup();
 			userCollectionGroup.Title = "My Collections";
-			userCollectionGroup.Collections = new List<CollectionOverview>();
+			userCollectionGroup.Collections = new List<CollectionEntry>();
 		}
 
 		if(searchResultCollectionGroup == null)
 		{
 			searchResultCollectionGroup = new CollectionGroup();
 			searchResultCollectionGroup.Title = "COLLECTIONS";
-			searchResultCollectionGroup.Collections = new List<CollectionOverview>();
+			searchResultCollectionGroup.Collections = new List<CollectionEntry>();
 		}
 	}
 
@@ -201,7 +201,7 @@ public class CollectionsList : MonoBehaviour
             HasLoadedCollections = true;
 			switch(group.DisplayType)
 			{
-				case CollectionDisplayType.Large:
+				case CollectionSize.Large:
 				{
 					var featured = this.InstantiateAndPrepare(collectionGridLargePrefab);
                     // The large display shows only the first collection of the group.
@@ -209,14 +209,14 @@ public class CollectionsList : MonoBehaviour
 				}
 				break;
 
-				case CollectionDisplayType.Medium:
+				case CollectionSize.Medium:
 				{
 					var grid = this.InstantiateAndPrepare(collectionGridMediumPrefab);
 					grid.Populate(group, page != SearchMenuPage.Page.MySongs, false);
 				}
 				break;
 
-				case CollectionDisplayType.Small:
+				case CollectionSize.Small:
 				{
 					var grid = this.InstantiateAndPrepare(collectionGridSmallPrefab);
 					grid.Populate(group, page != SearchMenuPage.Page.MySongs, false);
@@ -240,7 +240,7 @@ public class CollectionsList : MonoBehaviour
         }
 	}
 
-	void PopulateUserCollections(List<CollectionOverview> collections, Action<bool> callback)
+	void PopulateUserCollections(List<CollectionEntry> collections, Action<bool> callback)
 	{
 		if(collections == null)
 		{
@@ -264,7 +264,7 @@ public class CollectionsList : MonoBehaviour
 		callback(true);
 	}
 
-	void PopulateSearchPreviewCollections(List<CollectionOverview> collections, Action<bool> callback)
+	void PopulateSearchPreviewCollections(List<CollectionEntry> collections, Action<bool> callback)
     {
 		if(collections == null)
 		{

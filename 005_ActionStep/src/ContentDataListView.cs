@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public class ContentDataListView : PooledListView<ContentListRow, ContentData>
+public class ContentDataListView : PooledListView<ContentListRow, IContentData>
 {
 	public Text NoDataText;
 

@@ -34,7 +34,7 @@ public class ContentListRow : PagedListRow<IContentData>
     private const float DeleteButtonTweenSize = 0.5f;
     private const float DeleteButtonTweenDuration = 0.3f;
 
-    private DispatchingProperty<IContentData> contentDataProperty;
+    private ObservedProperty<IContentData> contentDataProperty;
     public IContentData ContentData
     {
         get { return contentDataProperty.Value; }
@@ -55,7 +55,7 @@ public class ContentListRow : PagedListRow<IContentData>
 
     private void Awake()
     {
-        contentDataProperty = new DispatchingProperty<IContentData>(Populate);
+        contentDataProperty = new ObservedProperty<IContentData>(Populate);
     }
 
     private void OnDestroy()
@@ -247,14 +247,14 @@ public class ContentListRow : PagedListRow<IContentData>
         if (CurrentType == typeof(SongData))
         {
             // Get collection
-            Collection collection = MenuPage<CollectionMenuPage>.Instance.CollectionListView.Collection;
+            CollectionDetails collection = MenuPage<CollectionMenuPage>.Instance.CollectionListView.Collection;
 
             // Get song id
             SongData song = ContentData as SongData;
             string[] songIds = { song.SongId };
 
             // Remove song from song collection
-            CollectionService.RemoveSongsFromCollection(collection, songIds, OnSongRemovedFromCollection);
+            CollectionsApi.RemoveItemsFromCollection(collection, songIds, OnSongRemovedFromCollection);
         }
     }
 

@@ -60,7 +60,7 @@ public class CreateAccountMenuPage : AuthSignUpMenuBase<CreateAccountMenuPage>
 		}
 	}
 
-	protected override void OnLoginOrSignup(Result result)
+	protected override void OnLoginOrSignup(ApiResponse result)
 	{
 		if (!result.IsSuccess)
 		{

@@ -28,7 +28,7 @@ public static class CurrentState
 
     public static event Action<EGKTaBB> OnTaskChanged;
 
-    public static void SetSyllabus(FXQSCCf syllabus, bSGBNZf progress)
+    public static void SetSyllabus(FXQSCCf syllabus, Profile progress)
     {
         // The syllabus must be assigned first because ApplyProgress reads CurrentSyllabus.
         CurrentState.CurrentSyllabus = syllabus;
@@ -38,7 +38,7 @@ public static class CurrentState
     /// <summary>
     /// Does nothing unless both a syllabus and progress are present.
     /// </summary>
-    public static void ApplyProgress(bSGBNZf progress)
+    public static void ApplyProgress(Profile progress)
     {
         var syllabus = CurrentState.CurrentSyllabus;
         if (syllabus == null)

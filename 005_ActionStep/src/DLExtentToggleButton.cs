@@ -15,10 +15,10 @@ public class DLExtentToggleButton : DLChoiceButton<DLExtent>
 	public Text Name;
 	public GameObject LockedRoot;
 
-	private ShopManager shopManager;
+	private fWQaNPB shopManager;
 
 	[Inject]
-	public void InjectDependencies(ShopManager shopManager)
+	public void InjectDependencies(fWQaNPB shopManager)
 	{
 		this.shopManager = shopManager;
 	}

@@ -61,7 +61,7 @@ public class DailyLessonExtentToggleButton : DailyLessonOptionToggleButton<Daily
         }
 
         base.OnClicked();
-        JIYFZDe.WAPYVTA("Daily Lesson Length " + Model.Value,
+        Analytics.TrackEvent("Daily Lesson Length " + Model.Value,
             new Dictionary<string, string> {{"Source", "Daily Lesson Time Selection"}}, true, true);
     }
 }

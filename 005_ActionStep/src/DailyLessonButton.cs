@@ -19,7 +19,7 @@ public class DailyLessonButton : MonoBehaviour {
     Button mainActionButton;
 
     Action mainAction;
-    ShopManager shopManager;
+    fWQaNPB shopManager;
     PlaytimeManager playtimeManager;
     LessonState lessonState;
     RevenueController revenueController;
@@ -28,7 +28,7 @@ public class DailyLessonButton : MonoBehaviour {
 
 	[Inject]
     public void InjectDependencies(
-        ShopManager shopManager,
+        fWQaNPB shopManager,
         ProfileManager profileManager,
         PlaytimeManager playtimeManager,
         RevenueController revenueController,

@@ -7,7 +7,7 @@ public class DailyLessonPath : DeepLinkPath
     {
         ShowHome();
 
-        if (LCTRNGA.FOHePKe.DailyLesson)
+        if (VariableDeclarations.Retention.DailyLesson)
         {
             // Only the first visibility value within two seconds counts, and false skips the
             // lesson.

@@ -8,7 +8,7 @@ public class DailyLessonPathSelectionMenu : DailyLessonChoiceMenu<caFMbaf, Daily
 
     public override void Initialize()
     {
-    	var options = fDWHaJB.MQRXPHA(new WLXYWIe[] { WLXYWIe.Knowledge, }).Select( v => new caFMbaf( (int)v, AGCFNPe.ZTPFHbA(v.ToString()) )).ToList();
+    	var options = fDWHaJB.MQRXPHA(new WLXYWIe[] { WLXYWIe.Knowledge, }).Select( v => new caFMbaf( (int)v, StringFormatter.GetCategoryName(v.ToString()) )).ToList();
         // Null when no option's Value matches fDWHaJB.TaVJXZB(), so Initialize then receives a
         // null default.
         var defaultOption = options.FirstOrDefault(v => v.Value == (int)fDWHaJB.TaVJXZB());

@@ -13,7 +13,7 @@ public class DailyLessonPlaylist
 
     private readonly int length;
     private readonly SongStash stash;
-    private readonly List<TaskBase> tasks;
+    private readonly List<Task> tasks;
     private readonly SongFilter[] filters;
 
     public DailyLessonPlaylist(DailyLessonStageKey stageKey, SongStash stash, params SongFilter[] filters)
@@ -25,7 +25,7 @@ public class DailyLessonPlaylist
     {
         this.stash = stash;
         this.length = length;
-        tasks = new List<TaskBase>();
+        tasks = new List<Task>();
         this.filters = filters;
         StageKey = stageKey;
     }
@@ -52,11 +52,11 @@ public class DailyLessonPlaylist
         return stash.Load().DoOnCompleted(OnStashLoaded);
     }
 
-    public IList<TaskBase> TakeTasks(int count)
+    public IList<Task> TakeTasks(int count)
     {
         // Take can return fewer than asked, so only what was taken is removed. With 3 left and
         // count 5, 3 are returned and RemoveRange stays in range.
-        List<TaskBase> taken = tasks.Take(count).ToList();
+        List<Task> taken = tasks.Take(count).ToList();
         tasks.RemoveRange(0, taken.Count);
         return taken;
     }

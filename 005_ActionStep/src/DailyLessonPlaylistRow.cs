@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// One playlist row for a song task, faded in and out through its CanvasGroup.
 /// </summary>
 [RequireComponent(typeof(CanvasGroup))]
-public class DailyLessonPlaylistRow : PagedListRow<TaskBase>
+public class DailyLessonPlaylistRow : PagedListRow<Task>
 {
     public const float FadeDuration = 0.5f;
 
@@ -24,19 +24,19 @@ public class DailyLessonPlaylistRow : PagedListRow<TaskBase>
     public CanvasGroup CanvasGroup;
     public GameObject Line;
 
-    private TaskBase task;
+    private Task task;
     private ObservedProperty<SongData> contentDataProperty;
     private Tweener fadeTweener;
 
-    public static event Action<TaskBase> PlayStartedEvent;
+    public static event Action<Task> PlayStartedEvent;
 
-    public override void Initialize(TaskBase newTask)
+    public override void Initialize(Task newTask)
     {
         task = newTask;
         // Populate is the property's callback. The explicit call below also covers non-song tasks,
         // which never set the value.
         contentDataProperty = new ObservedProperty<SongData>(Populate);
-        TypeHelpers.Match<TaskBase, SongTask>(task,
+        TypeHelpers.Match<Task, SongTask>(task,
             songTask => { contentDataProperty.Value = songTask.SongData; },
             otherTask => { });
         Populate();
@@ -44,7 +44,7 @@ public class DailyLessonPlaylistRow : PagedListRow<TaskBase>
 
     public void OnPlaySelected()
     {
-        TypeHelpers.Match<TaskBase, SongTask>(task,
+        TypeHelpers.Match<Task, SongTask>(task,
             songTask => { SongLauncher.Play(songTask, SongPlayMode.Normal, null, false, null); },
             otherTask => { Debug.LogWarning("[DailyLessonPlaylistRow] There's no logic defined to play this Task type."); });
         // Raised for every task type, even when nothing was launched.
@@ -62,7 +62,7 @@ public class DailyLessonPlaylistRow : PagedListRow<TaskBase>
         {
             return;
         }
-        TypeHelpers.Match<TaskBase, SongTask>(task,
+        TypeHelpers.Match<Task, SongTask>(task,
             songTask =>
             {
                 SongData song = songTask.SongData;

@@ -2,9 +2,9 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-public partial class DailyLessonPlaylistView : PooledListView<DailyLessonPlaylistRow, TaskBase>
+public partial class DailyLessonPlaylistView : PooledListView<DailyLessonPlaylistRow, Task>
 {
-    public void Populate(List<TaskBase> tasks)
+    public void Populate(List<Task> tasks)
     {
         Clear();
         AddItems(tasks, false);

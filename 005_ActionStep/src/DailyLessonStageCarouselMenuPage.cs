@@ -63,7 +63,7 @@ public class DailyLessonStageCarouselMenuPage : DailyLessonStageMenuPage<DailyLe
         }
     }
 
-    protected override void EvalProgress(TaskBase task, TaskProgress progress)
+    protected override void EvalProgress(Task task, TaskProgress progress)
     {
         if (!progress.IsCompleted)
         {

@@ -27,7 +27,7 @@ public abstract class DailyLessonStageMenuPage<T> : SimpleMenuPage<T> where T : 
 
     protected abstract void Refresh(bool animated);
 
-    protected abstract void EvalProgress(TaskBase task, TaskProgress progress);
+    protected abstract void EvalProgress(Task task, TaskProgress progress);
 
     protected override void Awake()
     {
@@ -68,7 +68,7 @@ public abstract class DailyLessonStageMenuPage<T> : SimpleMenuPage<T> where T : 
         }).AddTo(this);
     }
 
-    protected virtual void OnTaskStarted(TaskBase task)
+    protected virtual void OnTaskStarted(Task task)
     {
         // Only the most recently started task's progress is watched.
         Disposable.SafeDispose(ref taskCompletionSubscription);

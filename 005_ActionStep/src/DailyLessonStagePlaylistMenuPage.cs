@@ -59,7 +59,7 @@ public class DailyLessonStagePlaylistMenuPage : DailyLessonStageMenuPage<DailyLe
 
 	protected override void Refresh(bool animate) {}
 
-	protected override void EvalProgress(EGKTaBB task, DailyLessonTaskCompletion completion) {
+	protected override void EvalProgress(Task task, DailyLessonTaskCompletion completion) {
 		// Any unfinished task returns here; only a fully completed stage gets a fresh set.
 		if (stage.Tasks.Any(stageTask => !dNAJaNA.TaskRepository.GetCompletion(stageTask).IsCompleted)) {
 			return;

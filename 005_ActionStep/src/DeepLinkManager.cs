@@ -145,7 +145,7 @@ public static class DeepLinkManager
 
     private static void OpenSong(string[] segments)
     {
-        QcBKSCe.PSeSPOe(segments[1], OnSongLoaded);
+        YmApiDataModelsQueries.Song(segments[1], OnSongLoaded);
     }
 
     private static void OnSongLoaded(Song song)
@@ -194,23 +194,23 @@ public static class DeepLinkManager
                     case "user":
                     case "my":
                     {
-                        ShowCollection(JNRAcHf.MySongs, "My Songs");
+                        ShowCollection(CollectionAlgorithm.MySongs, "My Songs");
                         break;
                     }
                     // Open player's history collection
                     case "history":
                     {
-                        ShowCollection(JNRAcHf.SongsHistory, "History");
+                        ShowCollection(CollectionAlgorithm.SongsHistory, "History");
                         break;
                     }
                     case "discover":
                     {
-                        ShowCollection(JNRAcHf.TopSongs, "Discover", true);
+                        ShowCollection(CollectionAlgorithm.TopSongs, "Discover", true);
                         break;
                     }
                     case "favorites":
                     {
-                        SongMenuPage.Show(FMEfSJe.MySongs);
+                        SongMenuPage.Show(SongPageType.MySongs);
                         break;
                     }
                 }
@@ -219,12 +219,12 @@ public static class DeepLinkManager
         }
     }
 
-    private static void ShowCollection(JNRAcHf collectionType, string title, bool discoverMode = false)
+    private static void ShowCollection(CollectionAlgorithm collectionType, string title, bool discoverMode = false)
     {
-        SongMenuPage.Show(FMEfSJe.Home);
+        SongMenuPage.Show(SongPageType.Home);
         // The song menu is shown first. The collection page opens after a 0.5 second delay so that
         // it lands on top of it.
-        ATWfbaA.PUWXUFf(SingletonBehaviour<CoroutineRunner>.Instance, 0.5f, () =>
+        CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, 0.5f, () =>
         {
             CollectionMenuPage.Show(collectionType, title, discoverMode);
         });
@@ -346,7 +346,7 @@ public static class DeepLinkManager
             {
                 // Delayed so the assignments section is opened after the student syllabus page is
                 // shown.
-                ATWfbaA.PUWXUFf(SingletonBehaviour<CoroutineRunner>.Instance, 0.5f, MenuPage<StudentSyllabusMenuPage>.Instance.ShowAssignments);
+                CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, 0.5f, MenuPage<StudentSyllabusMenuPage>.Instance.ShowAssignments);
                 break;
             }
         }
@@ -376,7 +376,7 @@ public static class DeepLinkManager
         // With a song id the loading screen stays up until OnSongLoaded hides it.
         if (songId != null)
         {
-            QcBKSCe.PSeSPOe(songId, OnSongLoaded);
+            YmApiDataModelsQueries.Song(songId, OnSongLoaded);
         }
         else
         {
@@ -577,7 +577,7 @@ public static class DeepLinkManager
 
     private static void ShowSongOverview(Song song, string source, float delay = 0.25f)
     {
-        ATWfbaA.PUWXUFf(SingletonBehaviour<CoroutineRunner>.Instance, delay, () =>
+        CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, delay, () =>
         {
             SongDetailsMenuBase<SongOverviewMenuPage>.Show(song, source);
         });
@@ -588,7 +588,7 @@ public static class DeepLinkManager
         // Skipped when the syllabus menu is already visible, so it is not shown twice.
         if (!InterpolatedMenuPage<SyllabusMenuPage>.Visible)
         {
-            ATWfbaA.PUWXUFf(SingletonBehaviour<CoroutineRunner>.Instance, 0.5f, TopMenuPage<SyllabusMenuPage>.Show);
+            CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, 0.5f, TopMenuPage<SyllabusMenuPage>.Show);
         }
     }
 
@@ -678,7 +678,7 @@ public static class DeepLinkManager
 
     private static void ShowMission(string missionId, string taskId = null, float delay = 0.25f)
     {
-        ATWfbaA.PUWXUFf(SingletonBehaviour<CoroutineRunner>.Instance, delay, () =>
+        CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, delay, () =>
         {
             MissionMenuPage.Show(missionId);
         });

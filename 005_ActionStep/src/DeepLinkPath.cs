@@ -56,13 +56,13 @@ public abstract class DeepLinkPath
     protected static void ShowHome()
     {
         // With the daily lesson flag off, home falls back to the syllabus page.
-        if (LCTRNGA.FOHePKe.DailyLesson)
+        if (VariableDeclarations.Retention.DailyLesson)
         {
-            if (UFDFAKf.LegacyCurrentInstrument == Instrument.Turing)
+            if (ProfileManager.CurrentInstrument == Instrument.Turing)
             {
                 SimpleMenuPageBase<HomeVoiceMenuPage>.Show();
             }
-            else if (LCTRNGA.SOGMWUA.NewHomeScreen)
+            else if (VariableDeclarations.Engagement.NewHomeScreen)
             {
                 SimpleMenuPageBase<NewHomeMenuPage>.Show();
             }
@@ -84,7 +84,7 @@ public abstract class DeepLinkPath
 
     protected static void ShowMission(string missionId, string taskId = null)
     {
-        if (UFDFAKf.LegacyCurrentInstrument == Instrument.Turing)
+        if (ProfileManager.CurrentInstrument == Instrument.Turing)
         {
             GuidedMissionMenuPage.Show(missionId);
         }
@@ -99,12 +99,12 @@ public abstract class DeepLinkPath
         QeCeIMB.RcFTKdB(song, entrancePoint);
     }
 
-    protected static void ShowCollection(JNRAcHf collectionType, string title, bool isDiscover = false)
+    protected static void ShowCollection(CollectionAlgorithm collectionType, string title, bool isDiscover = false)
     {
         // Turing skips the song menu, and other instruments open it before the collection page.
-        if (UFDFAKf.LegacyCurrentInstrument != Instrument.Turing)
+        if (ProfileManager.CurrentInstrument != Instrument.Turing)
         {
-            SongMenuPage.Show(FMEfSJe.Home);
+            SongMenuPage.Show(SongPageType.Home);
         }
 
         CollectionMenuPage.Show(collectionType, title, isDiscover);
@@ -131,7 +131,7 @@ public abstract class DeepLinkPath
             GenericLoadingScreen.Show("Loading content...", string.Empty, false, null);
         }
 
-        QcBKSCe.PSeSPOe(songId, song =>
+        YmApiDataModelsQueries.Song(songId, song =>
         {
             GenericLoadingScreen.Hide();
             // A null song only closes the loading screen.
@@ -191,7 +191,7 @@ public abstract class DeepLinkPath
     {
         // Returns false when no switch is needed, and Custom never triggers one. True means the
         // caller must stop and wait to be resumed.
-        if (instrument == UFDFAKf.LegacyCurrentInstrument || instrument == Instrument.Custom) return false;
+        if (instrument == ProfileManager.CurrentInstrument || instrument == Instrument.Custom) return false;
 
         pendingPath = this;
         // Removing before adding keeps this instance subscribed only once.
@@ -199,7 +199,7 @@ public abstract class DeepLinkPath
         SyllabusLoadingMenuPage.StartUpCompletedEvent += OnStartUpCompleted;
 
         // The handler is attached first so it is in place whenever the startup event fires.
-        LegacySingleton<UFDFAKf>.Instance.SwitchInstrument(instrument);
+        SingletonBehaviour<ProfileManager>.Instance.SwitchInstrument(instrument);
 
         return true;
     }

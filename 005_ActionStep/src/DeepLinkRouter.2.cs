@@ -97,7 +97,7 @@ public static class DeepLinkRouter
     {
         // This is checked every frame, and SyllabusManager may not exist yet, so it is
         // null-checked before Loaded.
-        yield return new WaitUntil(() => !string.IsNullOrEmpty(UFDFAKf.CurrentProfileId) 
+        yield return new WaitUntil(() => !string.IsNullOrEmpty(ProfileManager.CurrentProfileId) 
                                          && SingletonBehaviour<SyllabusManager>.Instance != null && SingletonBehaviour<SyllabusManager>.Instance.Loaded);
 
         observer.OnNext(true);

@@ -29,7 +29,7 @@ public class DeliveryVoiceTrainerMenuPage : AnimatedMenuPage<DeliveryVoiceTraine
 
     private Vector2 scoreBufferLabelOriginalPosition;
 
-    private Task task;
+    private MinigameTask task;
     private IDisposable recordingHandle;
     private Drasaren.WelEvaluator.WelEvaluator wel;
 
@@ -43,7 +43,7 @@ public class DeliveryVoiceTrainerMenuPage : AnimatedMenuPage<DeliveryVoiceTraine
         this.wel = wel;
     }
 
-    public static void Show(Task task)
+    public static void Show(MinigameTask task)
     {
         // Only one instance can be shown at a time.
         if (Visible.Value)
@@ -55,7 +55,7 @@ public class DeliveryVoiceTrainerMenuPage : AnimatedMenuPage<DeliveryVoiceTraine
         instance.ShowInstance(task);
     }
 
-    private void ShowInstance(Task task)
+    private void ShowInstance(MinigameTask task)
     {
         this.task = task;
 

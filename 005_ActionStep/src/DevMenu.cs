@@ -83,7 +83,7 @@ using Zenject;
 
 		public void ShowVideoContentCreator()
 		{
-			if ((bool)LCTRNGA.MJTXTGA.AllowAccess)
+			if ((bool)VariableDeclarations.Voice.AllowAccess)
             {
                 if (ProfileManager.Instance.Current == null || !ProfileManager.Instance.Current.IsAdmin)
                 {

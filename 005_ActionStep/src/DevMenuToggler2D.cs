@@ -12,7 +12,7 @@ public class DevMenuToggler2D : HiddenDevToggler {
 		
 		//handle device debugging
 		if (PrivarenSettings.DevelopmentMode) {
-			JIYFZDe.IBGaQeA("Dev Mode Enabled", null, true, true);
+			Analytics.TrackEvent("Dev Mode Enabled", null, true, true);
 			SimpleMenuPage<DevMenu>.Show();
 		} else {
             SimpleMenuPage<DevMenu>.Hide();

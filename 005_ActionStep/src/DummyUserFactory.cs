@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// </summary>
 public class DummyUserFactory
 {
-    public static bSGBNZf CreateDummyUserData()
+    public static Profile CreateDummyUserData()
     {
         var userData = new Dictionary<string, object>
         {
@@ -22,7 +22,7 @@ public class DummyUserFactory
             {"signup_time", "2017-06-29T07:47:12Z"}
         };
         
-        return new bSGBNZf(userData);
+        return new Profile(userData);
     
     }
 }

@@ -109,7 +109,7 @@ public class EarPuzzleConnection : EarPuzzleComponent
 
         // The line is placed through CoroutineRunner's Delay instead of right away, while the
         // other setup below runs now.
-        CoroutineRunner.Instance.Delay(1, UpdateConnectionPosition);
+        CoroutineRunner.Instance.SafelyStartDelayedCoroutine(1, UpdateConnectionPosition);
 
         UpdateConnectionLineProgress(0.0f);
 
@@ -233,7 +233,7 @@ public class EarPuzzleConnection : EarPuzzleComponent
         
         // An empty target slot is also marked Incorrect when the check fails.
         if (targetSlot != null)
-            targetSlot.SlotState = isSuccessful ? EarPuzzleSlot.SlotStatus.Correct : EarPuzzleSlot.SlotStatus.Incorrect;
+            targetSlot.SlotState = isSuccessful ? EarPuzzleSlot.SlotStatus.Success : EarPuzzleSlot.SlotStatus.Error;
 
         if (isSuccessful)
             ConditionState = ConditionStateType.Success;

@@ -42,7 +42,7 @@ public class EarPuzzleGoal : EarPuzzleNode
         var state = puzzleLevel.GameFSM.ActiveState;
         // After a reset the goal stays lit only while the level's active state is Complete, so a
         // finished level keeps its goal lit.
-        setColors( state == EarPuzzleLevel.TaskState.Complete && state != null );
+        setColors( state == EarPuzzleLevel.GameState.Complete && state != null );
     }
 
 

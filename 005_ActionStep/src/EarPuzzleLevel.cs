@@ -75,7 +75,7 @@ public class EarPuzzleLevel : MonoBehaviour
 
     private IEnumerator levelAnimationRoutine;
 
-    private ObjectPool<GlowWaveEffect> notePlayEffectPool;
+    private Pool<GlowWaveEffect> notePlayEffectPool;
     private List<GlowWaveEffect> playingEffects;
 
     private int numberOfTries;
@@ -86,7 +86,7 @@ public class EarPuzzleLevel : MonoBehaviour
 
     private bool goalSFXPlayedThisFrame;
 
-    private IEarPuzzleLevelData levelData;
+    private EarPuzzleLevelData levelData;
 
     private List<EarPuzzleNode> activeNodes;
     private List<EarPuzzleConnection> activeConnections;
@@ -100,7 +100,7 @@ public class EarPuzzleLevel : MonoBehaviour
 
     public EarPuzzleLevelState LevelState;
 
-    public void SetData(IEarPuzzleLevelData data, List<EarPuzzleNote> notes, List<EarPuzzleConnection> connections, List<EarPuzzleNode> nodes)
+    public void SetData(EarPuzzleLevelData data, List<EarPuzzleNote> notes, List<EarPuzzleConnection> connections, List<EarPuzzleNode> nodes)
     {
         this.notes = notes;
         this.connections = connections;
@@ -171,7 +171,7 @@ public class EarPuzzleLevel : MonoBehaviour
         //Redone knowing that the note animations now have their own timers
         PlayStartupNoteAnimations();
 
-        notePlayEffectPool = new ObjectPool<GlowWaveEffect>(CreateNotePlayEffect, 0, 0);
+        notePlayEffectPool = new Pool<GlowWaveEffect>(CreateNotePlayEffect, 0, 0);
         playingEffects = new List<GlowWaveEffect>();
 
         // The puzzle completes when goalsReached reaches this count of EarPuzzleGoal nodes.
@@ -181,7 +181,7 @@ public class EarPuzzleLevel : MonoBehaviour
         UpdateTriesText();
         // This runs on the next tick rather than now. It needs an EarPuzzleStart node, or
         // startNode is null.
-        this.NextTick(SetupTriesTextPosition);
+        this.SafelyStartDelayedCoroutine(1, SetupTriesTextPosition);
 
         GameFSM = new FiniteStateMachine<GameState, GameEvent>();
 
@@ -296,7 +296,7 @@ public class EarPuzzleLevel : MonoBehaviour
 
         EarPuzzleStart startingNode = nodes.OfType<EarPuzzleStart>().FirstOrDefault();
 
-        startingNode.State = EarPuzzleStart.NodeState.Idle;
+        startingNode.State = EarPuzzleStart.ButtonState.Idle;
     }
 
     void OnGamePlayingState()
@@ -318,7 +318,7 @@ public class EarPuzzleLevel : MonoBehaviour
             return;
         }
 
-        startingNode.State = EarPuzzleStart.NodeState.Pressed;
+        startingNode.State = EarPuzzleStart.ButtonState.Pressed;
 
         activeNodes.Add(startingNode);
 
@@ -328,7 +328,7 @@ public class EarPuzzleLevel : MonoBehaviour
     void OnGameCompleteState()
     {
         EarPuzzleStart startingNode = nodes.OfType<EarPuzzleStart>().FirstOrDefault();
-        startingNode.State = EarPuzzleStart.NodeState.Pressed;
+        startingNode.State = EarPuzzleStart.ButtonState.Pressed;
 
         MenuPage<EarPuzzleMenuPage>.Instance.LevelWasCompleted();
     }
@@ -650,7 +650,7 @@ public class EarPuzzleLevel : MonoBehaviour
             if (UnityEngine.Random.value <= ChanceForGreatVoiceover)
             {
                 AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.VoiceOver_Great).Play(
-                    GameSettings.SoundEffectVolume);
+                    PrivarenSettings.SoundEffectVolume);
             }
 
             GameFSM.DoTransition(GameEvent.PuzzleComplete);
@@ -661,10 +661,10 @@ public class EarPuzzleLevel : MonoBehaviour
         if(!goalSFXPlayedThisFrame)
         {
             AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.GenericSuccess).Play(
-                GameSettings.SoundEffectVolume);
+                PrivarenSettings.SoundEffectVolume);
 
             goalSFXPlayedThisFrame = true;
-            this.NextTick(() =>
+            this.SafelyStartDelayedCoroutine(1, () =>
             {
                 goalSFXPlayedThisFrame = false;
             });

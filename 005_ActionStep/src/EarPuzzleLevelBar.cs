@@ -7,7 +7,7 @@ public class EarPuzzleLevelBar : MonoBehaviour
     public EarPuzzleLevelIcon LevelIndicatorPrefab;
     public RectTransform LevelIndicatorContainer;
 
-    private SimplePool<EarPuzzleLevelIcon> levelIndicatorPool;
+    private Pool<EarPuzzleLevelIcon> levelIndicatorPool;
     private List<EarPuzzleLevelIcon> levelIndicators;
     private bool showActiveLevel;
 
@@ -23,7 +23,7 @@ public class EarPuzzleLevelBar : MonoBehaviour
 
         if (levelIndicatorPool == null)
         {
-            levelIndicatorPool = new SimplePool<EarPuzzleLevelIcon>(InstantiateLevelIcon);
+            levelIndicatorPool = new Pool<EarPuzzleLevelIcon>(InstantiateLevelIcon);
         }
 
         levelIndicators = new List<EarPuzzleLevelIcon>();

@@ -85,37 +85,37 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 	/// <summary>
 	/// The Data Task.
 	/// </summary>
-	private Task task;
+	private MinigameTask task;
 
 	/// <summary>
 	/// The level pool.
 	/// </summary>
-	private ObjectPool<EarPuzzleLevel> levelPool;
+	private Pool<EarPuzzleLevel> levelPool;
 
 	/// <summary>
 	/// The note pool.
 	/// </summary>
-	private ObjectPool<EarPuzzleNote> notePool;
+	private Pool<EarPuzzleNote> notePool;
 
 	/// <summary>
 	/// The goal pool.
 	/// </summary>
-	private ObjectPool<EarPuzzleGoal> goalPool;
+	private Pool<EarPuzzleGoal> goalPool;
 
 	/// <summary>
 	/// The connection pool.
 	/// </summary>
-	private ObjectPool<EarPuzzleConnection> connectionPool;
+	private Pool<EarPuzzleConnection> connectionPool;
 
 	/// <summary>
 	/// The slot pool.
 	/// </summary>
-	private ObjectPool<EarPuzzleSlot> slotPool;
+	private Pool<EarPuzzleSlot> slotPool;
 
 	/// <summary>
 	/// The start pool.
 	/// </summary>
-	private ObjectPool<EarPuzzleStart> startPool;
+	private Pool<EarPuzzleStart> startPool;
 
     /// <summary>
     /// The current index inside the puzzle levels.
@@ -148,7 +148,7 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
         {
             if (PuzzleLevels != null)
             {
-                return PuzzleLevels.Count(level => level.LevelState == PuzzleLevelComplement.LevelState.Completed);
+                return PuzzleLevels.Count(level => level.LevelState == EarPuzzleLevelState.Completed);
             }
 
             return 0;
@@ -160,7 +160,7 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
     /// </summary>
     /// <param name="puzzleTask">The task of the lesson.</param>
     /// <param name="levelIndex">The nullable level index.</param>
-    public static void Show(Task puzzleTask, int? levelIndex = null)
+    public static void Show(MinigameTask puzzleTask, int? levelIndex = null)
 	{
 		// Creates the instance before the next line uses it.
 		MenuPage<EarPuzzleMenuPage>.CreateInstance();
@@ -172,7 +172,7 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
     /// </summary>
     /// <param name="puzzleTask">The task.</param>
     /// <param name="levelIndex">The nullable level index.</param>
-    private void ShowInstance(Task puzzleTask, int? levelIndex = null)
+    private void ShowInstance(MinigameTask puzzleTask, int? levelIndex = null)
 	{
 		Open();
 		task = puzzleTask;
@@ -181,15 +181,15 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 		// not reused.
 		InitializeData();
 
-		EaPuzzleTaskData data;
+		EarPuzzleTaskData data;
 		if (TestLocally)
 		{
-			data = JsonConvert.DeserializeObject<EaPuzzleTaskData>(DataExample);
+			data = JsonConvert.DeserializeObject<EarPuzzleTaskData>(DataExample);
 		}
 		else
 		{
-            // Null when GameData is not EaPuzzleTaskData.
-            data = task.GameData as EaPuzzleTaskData;
+            // Null when GameData is not EarPuzzleTaskData.
+            data = task.GameData as EarPuzzleTaskData;
 		}
 
 		CreateLevels(data);
@@ -221,25 +221,25 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 	private void InitializeData()
 	{
 		PuzzleLevels = new List<EarPuzzleLevel>();
-		levelPool = new ObjectPool<EarPuzzleLevel>(InstantiateLevel);
-		notePool = new ObjectPool<EarPuzzleNote>(InstantiateNote);
-		goalPool = new ObjectPool<EarPuzzleGoal>(InstantiateGoal);
-		connectionPool = new ObjectPool<EarPuzzleConnection>(InstantiateConnection);
-		slotPool = new ObjectPool<EarPuzzleSlot>(InstantiateSlot);
-		startPool = new ObjectPool<EarPuzzleStart>(InstantiateStart);
+		levelPool = new Pool<EarPuzzleLevel>(InstantiateLevel);
+		notePool = new Pool<EarPuzzleNote>(InstantiateNote);
+		goalPool = new Pool<EarPuzzleGoal>(InstantiateGoal);
+		connectionPool = new Pool<EarPuzzleConnection>(InstantiateConnection);
+		slotPool = new Pool<EarPuzzleSlot>(InstantiateSlot);
+		startPool = new Pool<EarPuzzleStart>(InstantiateStart);
 	}
 
 	/// <summary>
 	/// Creates the levels.
 	/// </summary>
 	/// <param name="puzzleData">Puzzle data.</param>
-	private void CreateLevels(EaPuzzleTaskData puzzleData)
+	private void CreateLevels(EarPuzzleTaskData puzzleData)
 	{
 		EarPuzzleLevel puzzleLevel;
 		// Gives one state per level of the task's own data, even when testing locally, so
 		// puzzleData must have the same number of levels. Throws when that count exceeds
 		// MaxLevels.
-		var states = FloatToLevelState(task.Completion, (task.GameData as EaPuzzleTaskData).Levels.Count);
+		var states = FloatToLevelState(task.Completion, (task.GameData as EarPuzzleTaskData).Levels.Count);
 
 		for (var level = 0; level < puzzleData.Levels.Count; level++)
 		{
@@ -255,13 +255,13 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 				// the level.
 				switch (node.Type)
 				{
-					case EarPuzzleNode.NodeType.Start:
+					case EarPuzzleNodeType.Start:
 						puzzleNode = startPool.Get();
 						break;
-					case EarPuzzleNode.NodeType.Slot:
+					case EarPuzzleNodeType.Slot:
 						puzzleNode = slotPool.Get();
 						break;
-					case EarPuzzleNode.NodeType.Goal:
+					case EarPuzzleNodeType.Goal:
 						puzzleNode = goalPool.Get();
 						break;
 				}
@@ -345,9 +345,9 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 
 		// Combining with the loaded progress saves a level as completed if either source has it
 		// completed, so saving never clears a completion.
-		var combinedLevelStates = CombineStates(PuzzleLevels, FloatToLevelState(task.Completion, (task.GameData as EaPuzzleTaskData).Levels.Count));
+		var combinedLevelStates = CombineStates(PuzzleLevels, FloatToLevelState(task.Completion, (task.GameData as EarPuzzleTaskData).Levels.Count));
 		var floatToSave = LevelStateToFloat(combinedLevelStates);
-		task.SaveProgress(floatToSave, true, true);
+		task.SetCompletion(floatToSave, true, true);
 	}
 
 	/// <summary>
@@ -357,19 +357,19 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 	/// <param name="levelStates">Level states.</param>
 	/// <param name="loaded">Loaded states.</param>
 
-	private List<PuzzleLevelComplement.LevelState> CombineStates(List<EarPuzzleLevel> levelStates, List<PuzzleLevelComplement.LevelState> loaded)
+	private List<EarPuzzleLevelState> CombineStates(List<EarPuzzleLevel> levelStates, List<EarPuzzleLevelState> loaded)
 	{
 		if (levelStates.Count != loaded.Count)
 		{
 			return null;
 		}
 
-		List<PuzzleLevelComplement.LevelState> combined = new List<PuzzleLevelComplement.LevelState>();
+		List<EarPuzzleLevelState> combined = new List<EarPuzzleLevelState>();
 
 		for (int i = 0; i < levelStates.Count; i++)
 		{
 			// Only Completed survives in the save, so every other state is folded into Played.
-			var comp = levelStates[i].LevelState == PuzzleLevelComplement.LevelState.Completed || loaded[i] == PuzzleLevelComplement.LevelState.Completed ? PuzzleLevelComplement.LevelState.Completed : PuzzleLevelComplement.LevelState.Played;
+			var comp = levelStates[i].LevelState == EarPuzzleLevelState.Completed || loaded[i] == EarPuzzleLevelState.Completed ? EarPuzzleLevelState.Completed : EarPuzzleLevelState.Played;
 			combined.Add(comp);
 		}
 
@@ -389,9 +389,9 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 
 		// Marks the level being left as Played unless it is completed. This must run before
 		// CurrentLevelIndex changes below.
-		if (PuzzleLevels[CurrentLevelIndex].LevelState != PuzzleLevelComplement.LevelState.Completed)
+		if (PuzzleLevels[CurrentLevelIndex].LevelState != EarPuzzleLevelState.Completed)
 		{
-			PuzzleLevels[CurrentLevelIndex].LevelState = PuzzleLevelComplement.LevelState.Played;
+			PuzzleLevels[CurrentLevelIndex].LevelState = EarPuzzleLevelState.Played;
 		}
 
 		// If this happens then the player has completed the last level of this puzzle.
@@ -407,9 +407,9 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 			Header.text = PuzzleLevels[CurrentLevelIndex].LevelName;
 
 			// The newly shown level counts as Played, so its icon leaves the Unplayed look.
-			if (PuzzleLevels[CurrentLevelIndex].LevelState != PuzzleLevelComplement.LevelState.Completed)
+			if (PuzzleLevels[CurrentLevelIndex].LevelState != EarPuzzleLevelState.Completed)
 			{
-				PuzzleLevels[CurrentLevelIndex].LevelState = PuzzleLevelComplement.LevelState.Played;
+				PuzzleLevels[CurrentLevelIndex].LevelState = EarPuzzleLevelState.Played;
 			}
 		}
 
@@ -429,14 +429,14 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 
 		foreach (var level in PuzzleLevels)
 		{
-			noCompleteds = noCompleteds || level.LevelState == PuzzleLevelComplement.LevelState.Unplayed;
+			noCompleteds = noCompleteds || level.LevelState == EarPuzzleLevelState.Unplayed;
 		}
 
 		// Completed levels are skipped only when not forced and some level is still Unplayed. The
 		// result can equal PuzzleLevels.Count, which ShowLevel treats as the end.
 		if (noCompleteds && !forceShow)
 		{
-			while (index < PuzzleLevels.Count && PuzzleLevels[index].LevelState == PuzzleLevelComplement.LevelState.Completed)
+			while (index < PuzzleLevels.Count && PuzzleLevels[index].LevelState == EarPuzzleLevelState.Completed)
 			{
 				index++;
 			}
@@ -517,10 +517,10 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 	public void LevelWasCompleted()
 	{
 		// Requires a shown level, since ActiveLevel is null otherwise.
-		ActiveLevel.LevelState = PuzzleLevelComplement.LevelState.Completed;
+		ActiveLevel.LevelState = EarPuzzleLevelState.Completed;
 		// Waits TransitionTimeBetweenLevels seconds, then advances like the skip button, passing
 		// over completed levels.
-		CoroutineUtility.DelayedCall(this, TransitionTimeBetweenLevels, NextLevelClicked);
+		CoroutineExtensions.SafelyStartDelayedCoroutine(this, TransitionTimeBetweenLevels, NextLevelClicked);
 	}
 
 	/// <summary>
@@ -561,7 +561,7 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 	/// </summary>
 	/// <returns>The float value of the list.</returns>
 	/// <param name="levelStates">List of LevelStates.</param>
-	public static float LevelStateToFloat(List<PuzzleLevelComplement.LevelState> levelStates)
+	public static float LevelStateToFloat(List<EarPuzzleLevelState> levelStates)
 	{
 		// Each level needs its own bit below 2^MaxLevels.
 		if (levelStates.Count > MaxLevels)
@@ -574,7 +574,7 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 
 		for (int i = 0; i < levelStates.Count; i++)
 		{
-			bool isComplete = levelStates[i] == PuzzleLevelComplement.LevelState.Completed;
+			bool isComplete = levelStates[i] == EarPuzzleLevelState.Completed;
 			allCompleted = allCompleted && isComplete;
 			// Bit i is set for completed level i, so levels 0 and 2 completed gives 1 + 4 = 5.
 			number += (isComplete ? 1 : 0) * (1 << (i & 31));
@@ -592,21 +592,21 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 	/// <returns>List of LevelStates.</returns>
 	/// <param name="percentage">Percentage value inside the float.</param>
 	/// <param name="levelCount">Level count.</param>
-	public static List<PuzzleLevelComplement.LevelState> FloatToLevelState(float percentage, int levelCount)
+	public static List<EarPuzzleLevelState> FloatToLevelState(float percentage, int levelCount)
 	{
 		if (levelCount > MaxLevels)
 		{
 			throw new ArgumentOutOfRangeException("levelCount", "can't have more than " + MaxLevels + " levels");
 		}
 
-		List<PuzzleLevelComplement.LevelState> states = new List<PuzzleLevelComplement.LevelState>();
+		List<EarPuzzleLevelState> states = new List<EarPuzzleLevelState>();
 
 		// A value of 1 or more means every level is completed, whatever the bits.
 		if (percentage >= 1.0f)
 		{
 			for (int i = 0; i < levelCount; i++)
 			{
-				states.Add(PuzzleLevelComplement.LevelState.Completed);
+				states.Add(EarPuzzleLevelState.Completed);
 			}
 		}
 		else
@@ -618,7 +618,7 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 			{
 				// Shift binds tighter than &, so this tests bit i.
 				bool comp = (number & 1 << i) > 0;
-				states.Add(comp ? PuzzleLevelComplement.LevelState.Completed : PuzzleLevelComplement.LevelState.Played);
+				states.Add(comp ? EarPuzzleLevelState.Completed : EarPuzzleLevelState.Played);
 			}
 
 			// Going from the back. As long as the states are played, set them as unplayed. Once hitting a completed, stop.
@@ -626,11 +626,11 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 			{
 				// With value 5 and four levels the result is Completed, Played, Completed,
 				// Unplayed. With no bits set, every level is Unplayed.
-				if (states[i] == PuzzleLevelComplement.LevelState.Played)
+				if (states[i] == EarPuzzleLevelState.Played)
 				{
-					states[i] = PuzzleLevelComplement.LevelState.Unplayed;
+					states[i] = EarPuzzleLevelState.Unplayed;
 				}
-				else if (states[i] == PuzzleLevelComplement.LevelState.Completed)
+				else if (states[i] == EarPuzzleLevelState.Completed)
 				{
 					break;
 				}

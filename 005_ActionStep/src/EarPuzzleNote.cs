@@ -71,7 +71,7 @@ public class EarPuzzleNote : EarPuzzleComponent
     {
         // Only an idle note in an idle puzzle can start a drag, but the pitch below plays on every
         // press.
-        if (State == NoteState.Idle && puzzleLevel.GameFSM.ActiveState == EarPuzzleLevel.PuzzleState.Idle)
+        if (State == NoteState.Idle && puzzleLevel.GameFSM.ActiveState == EarPuzzleLevel.GameState.Idle)
         {
             State = NoteState.Pressed;
             EarPuzzleSlot.SourcePuzzleSlot = ActiveSlot;

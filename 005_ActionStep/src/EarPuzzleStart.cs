@@ -81,7 +81,7 @@ public class EarPuzzleStart : EarPuzzleNode, IPointerDownHandler
         base.Reset();
 
         // The button stays down after a reset once the puzzle is complete.
-        if (puzzleLevel.GameFSM.ActiveState == EarPuzzleLevel.PuzzleState.Complete)
+        if (puzzleLevel.GameFSM.ActiveState == EarPuzzleLevel.GameState.Complete)
         {
             State = ButtonState.Pressed;
         }

@@ -19,10 +19,10 @@ public class EditCollectionPage : SimpleMenuPage<EditCollectionPage>
     /// </summary>
     private static readonly string[] ReservedWords = new string[] { "privaren" };
 
-    private Collection collection;
+    private CollectionDetails collection;
     private SongData songData;
 
-    public static void Show(Collection collection, SongData songData = null)
+    public static void Show(CollectionDetails collection, SongData songData = null)
     {
         CreateInstance();
         Instance.ShowInstance(collection, songData);
@@ -47,7 +47,7 @@ public class EditCollectionPage : SimpleMenuPage<EditCollectionPage>
         Close();
     }
 
-    private void ShowInstance(Collection collection, SongData songData)
+    private void ShowInstance(CollectionDetails collection, SongData songData)
     {
         Open();
         this.collection = collection;
@@ -157,7 +157,7 @@ public class EditCollectionPage : SimpleMenuPage<EditCollectionPage>
 
         if (collection == null)
         {
-            collection = new Collection();
+            collection = new CollectionDetails();
         }
 
         collection.Title = nameInput.text;
@@ -169,11 +169,11 @@ public class EditCollectionPage : SimpleMenuPage<EditCollectionPage>
         if (IsInUpdateMode())
         {
             updating = true;
-            CollectionService.UpdateCollection(collection, OnCollectionUpdatedDone);
+            CollectionsApi.UpdateCollection(collection, OnCollectionUpdatedDone);
         }
         else
         {
-            CollectionService.CreateCollection(collection, OnCollectionSaved);
+            CollectionsApi.CreateCollection(collection, OnCollectionSaved);
         }
 
         // Sending to Analytics..
@@ -202,7 +202,7 @@ public class EditCollectionPage : SimpleMenuPage<EditCollectionPage>
                 // The new id must be set before adding the song, so the add targets the collection
                 // just created.
                 collection.Id = resultId;
-                CollectionService.AddSongToCollection(collection, songData, OnSongAddedToNewCollection);
+                CollectionsApi.AddSongToCollection(collection, songData, OnSongAddedToNewCollection);
             }
             else
             {

@@ -124,7 +124,7 @@ public class EditableExercise
         CreateTimeGrid();
     }
 
-    public void UpdateSongMetaData(cVVJOVA audioLink, bool forceTranscribed, VLaZXce.bJGADfB transcriptionType)
+    public void UpdateSongMetaData(SongAudioLink audioLink, bool forceTranscribed, VLaZXce.bJGADfB transcriptionType)
     {
         // Metadata is built from part 0 only, so the track id is reset to match.
         this.OriginalSong.ExerciseTrackId = 0;
@@ -137,7 +137,7 @@ public class EditableExercise
         // flag matching transcriptionType ends up set.
         bool convert  = this.OriginalSong.SongMeta.IsChordsTranscribed || this.OriginalSong.SongMeta.IsMelodyTranscribed || forceTranscribed;
         var  tuning   = part.StringTuning;
-        this.OriginalSong.SongMeta = new OTQLHSf
+        this.OriginalSong.SongMeta = new SongSongMeta
         {
             Tuning = tuning.GetOldFormat(),
             Capo     = tuning.Capo,
@@ -155,9 +155,9 @@ public class EditableExercise
         // A link without an audio URL is marked Unsupported, which makes ContainsAudio false.
         if (this.OriginalSong.SongAudioLink != null && this.OriginalSong.SongAudioLink.AudioURL == null)
         {
-            this.OriginalSong.SongAudioLink.AudioUrlType = cVVJOVA.OeecQCf.Unsupported;
+            this.OriginalSong.SongAudioLink.AudioUrlType = SongAudioLink.AudioLinkType.Unsupported;
         }
-        this.OriginalSong.ContainsAudio   = this.OriginalSong.SongAudioLink != null && this.OriginalSong.SongAudioLink.AudioUrlType != cVVJOVA.OeecQCf.Unsupported;
+        this.OriginalSong.ContainsAudio   = this.OriginalSong.SongAudioLink != null && this.OriginalSong.SongAudioLink.AudioUrlType != SongAudioLink.AudioLinkType.Unsupported;
 
         try
         {
@@ -169,7 +169,7 @@ public class EditableExercise
         catch (NotImplementedException)
         {
             // Instruments without an estimator still save, with the fixed not-calculated level.
-            YLog.UnityLogger(YLog.Level.Warning, "Difficulty estimation not implemented for " + UFDFAKf.LegacyCurrentInstrument);
+            YLog.UnityLogger(YLog.Level.Warning, "Difficulty estimation not implemented for " + ProfileManager.CurrentInstrument);
             this.OriginalSong.Level = (int) MfGXDPe.NotCalculatedDifficultyEstimate;
         }
     }

@@ -104,7 +104,7 @@ public class EditableSong {
         UpdateTimeGrid();
     }
 
-    public void PrepareForSaving( cVVJOVA  audioLink,  bool  isTranscribedNow, VLaZXce.bJGADfB  transcriptionType ) {
+    public void PrepareForSaving( SongAudioLink  audioLink,  bool  isTranscribedNow, VLaZXce.bJGADfB  transcriptionType ) {
         OriginalSong.ExerciseTrackId = 0;               // only the track at index 0 is saved
         var pb = Score.Parts[0];
 
@@ -114,7 +114,7 @@ public class EditableSong {
         // Reads the existing transcription flags before SongMeta is replaced below, so a song once
         // marked transcribed keeps that status.
         bool isTranscribed = OriginalSong.SongMeta.IsChordsTranscribed || OriginalSong.SongMeta.IsMelodyTranscribed || isTranscribedNow;
-        OriginalSong.SongMeta = new OTQLHSf {
+        OriginalSong.SongMeta = new SongSongMeta {
             Tuning = pb.StaffDetails.OpenStringMidiNotes.Select( ToSbyte ).ToArray(),
             Capo = pb.StaffDetails.Capo != null ? int.Parse( Score.Parts.First().StaffDetails.Capo ) : 0,
             IsChordsTranscribed = isTranscribed && transcriptionType == VLaZXce.bJGADfB.Chords,
@@ -132,9 +132,9 @@ public class EditableSong {
         
         // A link without a URL is marked Unsupported, so ContainsAudio below becomes false.
         if (OriginalSong.SongAudioLink != null  &&  OriginalSong.SongAudioLink.AudioURL == null) {
-            OriginalSong.SongAudioLink.AudioUrlType = cVVJOVA.OeecQCf.Unsupported;
+            OriginalSong.SongAudioLink.AudioUrlType = SongAudioLink.AudioLinkType.Unsupported;
         }
-        OriginalSong.ContainsAudio = OriginalSong.SongAudioLink != null  &&  OriginalSong.SongAudioLink.AudioUrlType != cVVJOVA.OeecQCf.Unsupported;
+        OriginalSong.ContainsAudio = OriginalSong.SongAudioLink != null  &&  OriginalSong.SongAudioLink.AudioUrlType != SongAudioLink.AudioLinkType.Unsupported;
 
         // Only NotImplementedException falls back to the placeholder level; other exceptions
         // propagate.

@@ -95,7 +95,7 @@ public class EvaluatedPlaybackController : PlaybackController
 
         if (!exerciseLoadedToEvaluator)
         {
-            ExerciseData exerciseData = ChordChartToExercise.Convert(songPartsData, songAndScore.Score, songAndScore.ExerciseTrackId, timeGrid, songAndScore.AlignmentMetaDataInfo, (int)LCTRNGA.FOHePKe.ChordChartEvaluationMode);
+            ExerciseData exerciseData = ChordChartToExercise.Convert(songPartsData, songAndScore.Score, songAndScore.ExerciseTrackId, timeGrid, songAndScore.AlignmentMetaDataInfo, (int)VariableDeclarations.Retention.ChordChartEvaluationMode);
             exerciseSong.LoadExercise(exerciseData);
             exerciseSong.GetWelEvaluator().SetOpenStringMidiNotes(exerciseData.TuningNotes);
             exerciseSong.ApplyTimingThresholdsBasedOnSongLevel(1);
@@ -111,7 +111,7 @@ public class EvaluatedPlaybackController : PlaybackController
         }
 
 		// Evaluation stays paused when ChordChartEvaluationMode is None.
-		exerciseSong.GetWelEvaluator().PauseEvaluation =  LCTRNGA.FOHePKe.ChordChartEvaluationMode == OIMkiHa.None;
+		exerciseSong.GetWelEvaluator().PauseEvaluation =  VariableDeclarations.Retention.ChordChartEvaluationMode == OIMkiHa.None;
         exerciseSong.Play();
     }
 

@@ -16,7 +16,7 @@ public static class ExerciseFromAudioObservable
     public static FEWAFFA notificationsManager;
     
     public static UniRx.IObservable<VLaZXce.KCTGLFA> CreateExercise(
-        cVVJOVA song,
+        SongAudioLink song,
         VLaZXce.bJGADfB settings,
         Instrument instrument,
         UniRx.IProgress<string> progress = null)

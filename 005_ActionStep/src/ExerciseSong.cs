@@ -1,3 +1,5 @@
+using System;
+using Drasaren.WelEvaluator;
 using UniRx;
 using UnityEngine;
 using Zenject;
@@ -8,7 +10,7 @@ using Zenject;
 /// only it, the writer side of the user's input type: while this song needs the microphone it can
 /// push MICROPHONE there, which then wins over MIDI for as long as some input is active.
 /// </summary>
-public class ExerciseSong : MonoBehaviour
+public partial class ExerciseSong : MonoBehaviour
 {
     public float v1;
     public float v2;
@@ -19,5 +21,165 @@ public class ExerciseSong : MonoBehaviour
     public void Construct(IObserver<UserInputType> userInputTypeOverride)
     {
         this.userInputTypeOverride = userInputTypeOverride;
+    }
+
+    /// <summary>The song whose evaluator is ready, and those waiting for one.</summary>
+    private static ExerciseSong initializedSong;
+    private static event Action<ExerciseSong, WelEvaluator> songAndEvaluatorInitialized;
+
+    private WelEvaluator welEvaluator;
+    private ExerciseData exercise;
+    private bool exerciseStepMode;
+    private TimeSpan evaluatedSongTime;
+
+    /// <summary>
+    /// Runs the action with the song and its evaluator: now if they are ready, otherwise once
+    /// they are.
+    /// </summary>
+    public static void DoWithSongAndEvaluatorWhenInitialized(Action<ExerciseSong, WelEvaluator> action)
+    {
+        if (initializedSong != null)
+        {
+            action(initializedSong, initializedSong.welEvaluator);
+            return;
+        }
+        songAndEvaluatorInitialized += action;
+    }
+
+    private void Awake()
+    {
+        welEvaluator = new WelEvaluator(AudioEngine.SampleRate);
+        initializedSong = this;
+        var waiting = songAndEvaluatorInitialized;
+        songAndEvaluatorInitialized = null;
+        if (waiting != null)
+        {
+            waiting(this, welEvaluator);
+        }
+    }
+
+    private void OnDestroy()
+    {
+        if (initializedSong == this)
+        {
+            initializedSong = null;
+        }
+        welEvaluator.Dispose();
+    }
+
+    public WelEvaluator GetWelEvaluator()
+    {
+        return welEvaluator;
+    }
+
+    /// <summary>The input the evaluator listens to (microphone or MIDI).</summary>
+    public UserInputType InputType
+    {
+        get { return welEvaluator.InputType; }
+    }
+
+    /// <summary>The events of the loaded exercise, in order.</summary>
+    public ExerciseEvent this[int eventIndex]
+    {
+        get { return exercise[eventIndex]; }
+    }
+
+    public int GetExerciseEventCount()
+    {
+        return exercise == null ? 0 : exercise.ReadOnlyEvents.Count;
+    }
+
+    public bool IsValidEventIndex(int eventIndex)
+    {
+        return eventIndex >= 0 && eventIndex < GetExerciseEventCount();
+    }
+
+    /// <summary>Hands every event of the exercise to the evaluator, replacing what it had.</summary>
+    public void LoadExercise(ExerciseData exerciseData)
+    {
+        exercise = exerciseData;
+        welEvaluator.clearExercise();
+        if (exerciseData != null)
+        {
+            foreach (var exerciseEvent in exerciseData.ReadOnlyEvents)
+            {
+                welEvaluator.LoadExercise(exerciseEvent);
+            }
+        }
+        welEvaluator.ebXfeOf();
+    }
+
+    /// <summary>Only the given events are evaluated; null evaluates them all.</summary>
+    public void SetEventIdsToEvaluate(int[] eventIds)
+    {
+        welEvaluator.setActiveEventsForEvaluation(eventIds);
+    }
+
+    /// <summary>Forgets what was evaluated, so every event is played again from the start.</summary>
+    public void ResetExerciseEvaluation()
+    {
+        welEvaluator.ResetEvaluationAndTuning(welEvaluator.GetOpenStringMidiNotes());
+        evaluatedSongTime = TimeSpan.Zero;
+    }
+
+    /// <summary>In step mode the song waits at each event until the user plays it.</summary>
+    public void SetExerciseStepMode(bool stepMode)
+    {
+        exerciseStepMode = stepMode;
+    }
+
+    public bool GetExerciseStepMode()
+    {
+        return exerciseStepMode;
+    }
+
+    /// <summary>
+    /// Easier songs allow more time around each onset: the window is 200 ms at level 1 and narrows
+    /// by 10 ms a level down to 100 ms.
+    /// </summary>
+    public void ApplyTimingThresholdsBasedOnSongLevel(int level)
+    {
+        int milliseconds = Mathf.Clamp(200 - 10 * (level - 1), 100, 200);
+        welEvaluator.evalTimeTolerance = TimeSpan.FromMilliseconds(milliseconds);
+    }
+
+    /// <summary>How a timing offset is graded (negative offsets are early).</summary>
+    public GradeBitTimings GetTiming(TimeSpan timingOffset, ExerciseEventType eventType)
+    {
+        return ScoringHandler.GradeTiming(timingOffset);
+    }
+
+    /// <summary>Evaluates the input up to the given song time.</summary>
+    public void EvaluateUntil(TimeSpan songTime)
+    {
+        evaluatedSongTime = songTime;
+        welEvaluator.Evaluate(songTime, exerciseStepMode ? EvaluationMode.waitForNote : EvaluationMode.performingExercise);
+    }
+
+    /// <summary>The last event that has ended by the evaluated song time, or -1.</summary>
+    public int GetLastEndedEventIndex()
+    {
+        int last = -1;
+        for (int i = 0; i < GetExerciseEventCount(); i++)
+        {
+            if (exercise[i].Time.End <= evaluatedSongTime)
+            {
+                last = i;
+            }
+        }
+        return last;
+    }
+
+    /// <summary>The first event that starts at or after the evaluated song time, or -1.</summary>
+    public int GetNextStartingEventIndex()
+    {
+        for (int i = 0; i < GetExerciseEventCount(); i++)
+        {
+            if (exercise[i].Onset >= evaluatedSongTime)
+            {
+                return i;
+            }
+        }
+        return -1;
     }
 }

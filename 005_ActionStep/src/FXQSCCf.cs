@@ -21,7 +21,7 @@ public class FXQSCCf
 	/// Saving is blocked while progress is rebuilt and re-enabled only after the reset event has
 	/// fired.
 	/// </summary>
-	public void fIBKBLf(bSGBNZf profile)
+	public void fIBKBLf(Profile profile)
 	{
 		if (profile != null)
 		{
@@ -83,7 +83,7 @@ public class FXQSCCf
 			// These tasks are always unlocked. Their completion is 1 or 0 depending on TJaMFUf.
 			if (task is ZFZXbYB)
 			{
-				task.YXVZJNe((!LegacySingleton<UFDFAKf>.Instance.TJaMFUf()) ? 0f : 1f, 0, true);
+				task.YXVZJNe((!SingletonBehaviour<ProfileManager>.Instance.TJaMFUf()) ? 0f : 1f, 0, true);
 				unlocked = true;
 			}
 			else if (taskData.ContainsKey(task.Id))
@@ -127,7 +127,7 @@ public class FXQSCCf
 
 	public void MYKNOEB(NEIHZHe task)
 	{
-		bSGBNZf current = LegacySingleton<UFDFAKf>.Instance.Current;
+		Profile current = SingletonBehaviour<ProfileManager>.Instance.Current;
 		DBWBAAA parentMission = task.ParentMission;
 		if (current == null || parentMission.IsLocked)
 		{
@@ -163,7 +163,7 @@ public class FXQSCCf
 		}
 	}
 
-	private void UnlockBasicSkills(bSGBNZf profile)
+	private void UnlockBasicSkills(Profile profile)
 	{
 		if (profile != null)
 		{

@@ -77,7 +77,7 @@ public class FailedPaymentsNotificationPage : AnimatedMenuPage<FailedPaymentsNot
     {
         // Any non-empty incident value triggers the page; its severity is judged separately in
         // IsMinorIncident.
-        return !string.IsNullOrEmpty(LegacySingleton<UFDFAKf>.Instance.Current.Subscription.PaymentIncident);
+        return !string.IsNullOrEmpty(SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.PaymentIncident);
     }
 
     public static void ShowPaymentUpdatePage()
@@ -145,7 +145,7 @@ public class FailedPaymentsNotificationPage : AnimatedMenuPage<FailedPaymentsNot
     private bool IsMinorIncident()
     {
         
-        string PaymentIncident = LegacySingleton<UFDFAKf>.Instance.Current.Subscription.PaymentIncident;
+        string PaymentIncident = SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.PaymentIncident;
         // Null, empty and "minor" are treated as minor; any other value is severe.
         return string.IsNullOrEmpty(PaymentIncident) || PaymentIncident == "minor";
     }
@@ -223,7 +223,7 @@ public class FailedPaymentsNotificationPage : AnimatedMenuPage<FailedPaymentsNot
 
     private string GetInstrumentBackgroundURL()
     {
-        switch (UFDFAKf.LegacyCurrentInstrument)
+        switch (ProfileManager.CurrentInstrument)
         {
             case Instrument.Piano:
                 return "Premium/Images/PianoAd02.jpg";
@@ -239,7 +239,7 @@ public class FailedPaymentsNotificationPage : AnimatedMenuPage<FailedPaymentsNot
     {
         // isPaypal is only set once a subscription reply has arrived on this page.
         OpenPaymentUpdatePage(isPaypal);
-        JIYFZDe.ITcBXHe("Payment Incident Pop Up Edit Payment", GetTrackData(), true, false);
+        Analytics.TrackEvent("Payment Incident Pop Up Edit Payment", GetTrackData(), true, false);
     }
 
     private Dictionary<string, object> GetTrackData()

@@ -5,11 +5,11 @@ using UniRx;
 
 public class FavoriteSongsProvider : HomeContentProvider, IDisposable
 {
-    public ReactiveCollection<TrackSongDetails> Songs { get; private set; }
+    public ReactiveCollection<Song> Songs { get; private set; }
 
-    public FavoriteSongsProvider(IEnumerable<TrackSongDetails> songs)
+    public FavoriteSongsProvider(IEnumerable<Song> songs)
     {
-        Songs = new ReactiveCollection<TrackSongDetails>(songs);
+        Songs = new ReactiveCollection<Song>(songs);
 
         FavoriteSongs.FavoriteToggled += OnFavoriteToggled;
     }
@@ -23,7 +23,7 @@ public class FavoriteSongsProvider : HomeContentProvider, IDisposable
     /// A toggle to favourite adds the song only if it is absent. Any toggle of a song already
     /// present removes it, which includes a song that is still a favourite.
     /// </summary>
-    private void OnFavoriteToggled(TrackSongDetails songDetails)
+    private void OnFavoriteToggled(Song songDetails)
     {
         var foundSong = Songs.FirstOrDefault(song => song.SongId == songDetails.SongId);
         if (songDetails.IsFavoriteSong && foundSong == null)

@@ -49,6 +49,13 @@ public static class FeatureToggles
     public const string ToggledFeaturesProfileKey = "disabled_features";
     public static readonly Feature WeeklyPlan = new Feature("weekly_plan", true);
     public static readonly Feature BlockAfterOnboarding = new Feature("block_after_onboarding", true);
+    public static readonly Feature DailyGoal = new Feature("daily_goal", false);
+    public static readonly Feature TeacherDashboard = new Feature("teacher_dashboard", true);
+    public static readonly Feature DailyLesson = new Feature("enable_daily_lesson", true);
+    public static readonly Feature HomeWorkouts = new Feature("home_workouts_tab", false);
+    public static readonly Feature NoteDurationVisualisationOnGuitar = new Feature("note_duration_visualisation_guitar", true);
+    public static readonly Feature NoteDurationVisualisationOnPiano = new Feature("note_duration_visualisation_piano", true);
+    public static readonly Feature TermsOfServiceScreen = new Feature("terms_of_service_screen", true);
 
     public static bool IsFeatureToggled(Feature feature)
     {

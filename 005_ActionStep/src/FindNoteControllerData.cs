@@ -3,5 +3,5 @@
 /// </summary>
 public class FindNoteControllerData
 {
-    public LRNSfFe GameType { get; set; }
+    public MinigameType GameType { get; set; }
 }

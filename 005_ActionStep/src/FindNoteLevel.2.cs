@@ -49,7 +49,7 @@ public class FindNoteLevel : MonoBehaviour
 	// ------------------------------------------
 	
 	// Tutorial Level data
-	private AmpTuneTask gameData;
+	private FindNoteLevelData gameData;
 	
 	// ---------------
 	// Components
@@ -75,7 +75,7 @@ public class FindNoteLevel : MonoBehaviour
 	
 	public FiniteStateMachine<CurrentState, Action> GameFSM;
 	
-	private FencedPool<GlowWaveEffect> notePlayEffectPool;
+	private Pool<GlowWaveEffect> notePlayEffectPool;
 	
 	private List<GlowWaveEffect> playingEffects;
 	
@@ -96,11 +96,11 @@ public class FindNoteLevel : MonoBehaviour
 	{
 		get
 		{
-			bool inTutorial = OptionsManager.IsFirstTimePlayFindNoteMinigame;
+			bool inTutorial = PrivarenSettings.IsFirstTimePlayFindNoteMinigame;
 			if ( inTutorial && NotesBeforeTimerStartsDuringTutorial <= NotesFound )
 			{
 				inTutorial = false;
-				OptionsManager.IsFirstTimePlayFindNoteMinigame = false;
+				PrivarenSettings.IsFirstTimePlayFindNoteMinigame = false;
 			}
 			
 			return inTutorial;
@@ -139,7 +139,7 @@ public class FindNoteLevel : MonoBehaviour
 		}
 	}
 	
-	public void Initialize( AmpTuneTask data, System.Action callback )
+	public void Initialize( FindNoteLevelData data, System.Action callback )
 	{
 		this.gameData = data;
 		this.LevelName = data.Title;
@@ -238,7 +238,7 @@ public class FindNoteLevel : MonoBehaviour
 		
 		// Effects are created on demand through CreateNotePlayEffect and reused after
 		// ReturnWaveEffect.
-		this.notePlayEffectPool = new FencedPool<GlowWaveEffect>( this.CreateNotePlayEffect, 0, 0 );
+		this.notePlayEffectPool = new Pool<GlowWaveEffect>( this.CreateNotePlayEffect, 0, 0 );
 		
 		this.playingEffects = new List<GlowWaveEffect>();
 		
@@ -331,7 +331,7 @@ public class FindNoteLevel : MonoBehaviour
 		// pause or a wrong pick.
 		if ( !this.dragTutorialShown )
 		{
-			this.NoteString.ShowHint( FindNoteStringHint.Hint.Tutorial );
+			this.NoteString.ShowHint( FindNoteStringHint.HintType.Tutorial );
 			this.dragTutorialShown = true;
 		}
 	}
@@ -342,7 +342,7 @@ public class FindNoteLevel : MonoBehaviour
 		
 		if ( !this.IsTutorialMode )
 		{
-			this.Speaker.PauseCountDown( true, extraTime: 0.25f );
+			this.Speaker.PauseCountDown( true, elapsedTimeOffset: 0.25f );
 		}
 	}
 	
@@ -362,18 +362,18 @@ public class FindNoteLevel : MonoBehaviour
 			
 			if ( this.countdownOver )
 			{
-				this.Statistics.AddValue( FindNoteStatistics.ResultType.Late );
-				this.NoteString.ShowHint( FindNoteStringHint.Hint.Late );
+				this.Statistics.AddValue( FindNoteStatistics.NoteResult.Late );
+				this.NoteString.ShowHint( FindNoteStringHint.HintType.Late );
 			}
 			else if ( this.attempts < 1 )
 			{
-				this.Statistics.AddValue( FindNoteStatistics.ResultType.Perfect );
-				this.NoteString.ShowHint( FindNoteStringHint.Hint.Perfect );
+				this.Statistics.AddValue( FindNoteStatistics.NoteResult.Perfect );
+				this.NoteString.ShowHint( FindNoteStringHint.HintType.Perfect );
 			}
 			else
 			{
-				this.Statistics.AddValue( FindNoteStatistics.ResultType.Correct );
-				this.NoteString.ShowHint( FindNoteStringHint.Hint.Nice );
+				this.Statistics.AddValue( FindNoteStatistics.NoteResult.Correct );
+				this.NoteString.ShowHint( FindNoteStringHint.HintType.Nice );
 			}
 			
 			if (wholeExersizeComplete)
@@ -389,13 +389,13 @@ public class FindNoteLevel : MonoBehaviour
 			// at Rating.
 			if ( wholeExersizeComplete )
 			{
-				SGUtils.AddCallback( this, 1.0f, () => {
+				CoroutineExtensions.SafelyStartDelayedCoroutine( this, 1.0f, () => {
 					this.GameFSM.DoTransition(Action.PlayerFoundAllNotes);
 				} );
 			}
 			else
 			{
-				SGUtils.AddCallback( this, 1.0f, () => {
+				CoroutineExtensions.SafelyStartDelayedCoroutine( this, 1.0f, () => {
 					this.GameFSM.DoTransition(Action.PlayerFoundNote);
 				} );
 			}
@@ -409,37 +409,37 @@ public class FindNoteLevel : MonoBehaviour
 		}
 		else
 		{
-			this.Statistics.AddValue( FindNoteStatistics.ResultType.Wrong );
+			this.Statistics.AddValue( FindNoteStatistics.NoteResult.Wrong );
 			// Any wrong pick makes a later correct pick for this target count as Correct, not
 			// Perfect.
 			this.attempts++;
 			
 			if ( !this.IsTutorialMode )
 			{
-				this.Speaker.PauseCountDown( true, extraTime: 0.25f );
+				this.Speaker.PauseCountDown( true, elapsedTimeOffset: 0.25f );
 			}
 			
 			// Staggered steps: back to FindingNote at 0.15 s, replay the target at 0.25 s, then
 			// the hint and countdown resume at 0.3 s.
-			SGUtils.AddCallback( this, 0.15f, () => {
+			CoroutineExtensions.SafelyStartDelayedCoroutine( this, 0.15f, () => {
 				this.GameFSM.DoTransition(Action.PlayerFoundWrongNote);
 			} );
 			
-			SGUtils.AddCallback( this, 0.25f, () => {
+			CoroutineExtensions.SafelyStartDelayedCoroutine( this, 0.25f, () => {
 				this.PlayMidiNote( this.TargetPitch, this.Speaker.transform.position, this.Speaker.BGImage.color, AnswerPlayDuration, 1.0f, true );
 				this.Speaker.StartPlayAnimation();
 			} );
 			
-			SGUtils.AddCallback( this, 0.3f, () => {
+			CoroutineExtensions.SafelyStartDelayedCoroutine( this, 0.3f, () => {
 				// This branch only runs for a wrong pick, so the pitches are never equal here. A
 				// pick above the target hints Lower.
 				if ( this.lastPitchPicked > TargetPitch )
 				{
-					this.NoteString.ShowHint( FindNoteStringHint.Hint.Lower );
+					this.NoteString.ShowHint( FindNoteStringHint.HintType.Lower );
 				}
 				else
 				{
-					this.NoteString.ShowHint( FindNoteStringHint.Hint.Higher );
+					this.NoteString.ShowHint( FindNoteStringHint.HintType.Higher );
 				}
 				
 				if ( !this.IsTutorialMode )
@@ -458,7 +458,7 @@ public class FindNoteLevel : MonoBehaviour
 	{
 		if ( this.onFinishedCallback != null )
 		{
-			SGUtils.AddCallback( this, 1.0f, () => {
+			CoroutineExtensions.SafelyStartDelayedCoroutine( this, 1.0f, () => {
 				this.onFinishedCallback();
 			} );
 		}
@@ -468,7 +468,7 @@ public class FindNoteLevel : MonoBehaviour
 	
 	private GlowWaveEffect CreateNotePlayEffect()
 	{
-		GlowWaveEffect newNotePlayEffect = UIPrefabManager.InstantiateAndPrepare(this.EffectContainer, this.NoteEffectPrefab);
+		GlowWaveEffect newNotePlayEffect = InstantiateExtensions.InstantiateAndPrepare(this.EffectContainer, this.NoteEffectPrefab);
 		
 		return newNotePlayEffect;
 	}

@@ -13,7 +13,7 @@ using System.Collections.Generic;
 /// 	"FixedIntervalJumps" : false
 /// }
 /// </summary>
-public class FindNoteLevelData : MinigameData
+public class FindNoteLevelData : MinigameTaskBase
 {
 	// The title shown on the banner at the top of the screen
 	// in the scale preview and the note finding sessions

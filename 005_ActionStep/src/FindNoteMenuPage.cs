@@ -54,14 +54,14 @@ public class FindNoteMenuPage : AnimatedMenuPage<FindNoteMenuPage>
 	{
 		// Both the back button and a finished level go through this path, so the result is always
 		// reported after 0.3 s.
-		this.Delayed(0.3f, SaveAndExit);
+		this.SafelyStartDelayedCoroutine(0.3f, SaveAndExit);
 	}
 
 	void SaveAndExit()
 	{
 		if (TestLocally == false) {
 			// Completion is a ratio, e.g. 2 of 3 notes gives about 0.67.
-			task.CompleteTask((float)Level.NotesFound / (float)Level.TotalNotesNeeded, Level.StarCount, true, true, false);
+			task.SetTaskStatus((float)Level.NotesFound / (float)Level.TotalNotesNeeded, Level.StarCount, true, true, false);
 			MinigameEndMenuPage.Show(task);
 		}
 

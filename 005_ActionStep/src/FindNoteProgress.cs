@@ -80,11 +80,11 @@ public class FindNoteProgress : FindNoteComponent
 			// Others switch sprite at once, so each star animates only once.
 			if ( starNoteCount == notesFound )
 			{
-				SGUtils.AddCallback( this, FindNoteProgress.WaitTimeBeforeStarAnimation, ()=>
+				CoroutineExtensions.SafelyStartDelayedCoroutine( this, FindNoteProgress.WaitTimeBeforeStarAnimation, ()=>
 				{
 					star.sprite = this.FullStar;
 					
-					AudioEngine.Instance.PlayVODircetly(AudioVODirectly.AudioSetName.Star).Play(1f, false, false);
+					AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.Star).Play(1f, false, false);
 					star.GetComponent<Animation>().Play();
 				} );
 			}

@@ -14,7 +14,7 @@ public class FindNoteString : FindNoteComponent, IPointerDownHandler, IPointerUp
 	public RectTransform DivisionContainer;
 	public FindNoteStringDivision DivisionPrefab;
 
-    private CZEGTdB<FindNoteStringDivision> divisionPool;
+    private Pool<FindNoteStringDivision> divisionPool;
     private List<FindNoteStringDivision> divisionList;
 
     int pitchIndex= -1;
@@ -56,7 +56,7 @@ public class FindNoteString : FindNoteComponent, IPointerDownHandler, IPointerUp
 		{
 			var state = level.GameFSM.ActiveState;
 			// A note can only be chosen while the level's active state is FindingNote.
-			return state == FindNoteLevel.ddEGeEe.FindingNote && state != null;
+			return state == FindNoteLevel.CurrentState.FindingNote && state != null;
 		}
 	}
 
@@ -68,7 +68,7 @@ public class FindNoteString : FindNoteComponent, IPointerDownHandler, IPointerUp
         this.scalePreviewFinishedCallback = scalePreviewFinishedCallback;
 
 		// The pool builds divisions under DivisionContainer through InstantiateDivision.
-		this.divisionPool = new CZEGTdB<FindNoteStringDivision>(InstantiateDivision, 0, 0);
+		this.divisionPool = new Pool<FindNoteStringDivision>(InstantiateDivision, 0, 0);
 		this.divisionList = new List<FindNoteStringDivision>();
 
 		// Order matters. CreateStringDivisions places divisions using minX and fretWidth from
@@ -78,7 +78,7 @@ public class FindNoteString : FindNoteComponent, IPointerDownHandler, IPointerUp
         UpdateNoteIndicatorPosition(true);
 
         NoteIndicator.gameObject.SetActive(false);
-        StringHint.ShowHint(FindNoteStringHint.FRYVLIf.Hide, Vector3.zero);
+        StringHint.ShowHint(FindNoteStringHint.HintType.Hide, Vector3.zero);
         this.State = StringState.Idle;
 	}
 
@@ -92,7 +92,7 @@ public class FindNoteString : FindNoteComponent, IPointerDownHandler, IPointerUp
         return InstantiateExtensions.InstantiateAndPrepare(this.DivisionContainer, this.DivisionPrefab);
     }
 
-    public void ShowHint(FindNoteStringHint.FRYVLIf h)
+    public void ShowHint(FindNoteStringHint.HintType h)
 	{
 		// pitchIndex must point into divisionList. It is -1 until Initialize forces it to 0.
 		var pos = this.divisionList[this.pitchIndex].GetComponent<RectTransform>().position;
@@ -113,13 +113,13 @@ public class FindNoteString : FindNoteComponent, IPointerDownHandler, IPointerUp
 
 	public void HideHint()
 	{
-        StringHint.ShowHint(FindNoteStringHint.FRYVLIf.Hide, Vector3.zero);
+        StringHint.ShowHint(FindNoteStringHint.HintType.Hide, Vector3.zero);
         foreach (FindNoteStringDivision nse in this.divisionList)
 		{
-            nse.State = FindNoteStringDivision.SLNLRNf.Idle;
+            nse.State = FindNoteStringDivision.StringDivisionState.Idle;
         }
         // After the hint clears, the currently selected division is highlighted as Playing again.
-        this.divisionList[this.pitchIndex].State = FindNoteStringDivision.SLNLRNf.Playing;
+        this.divisionList[this.pitchIndex].State = FindNoteStringDivision.StringDivisionState.Playing;
 	}
 
     public void PlayScalePreview()
@@ -170,11 +170,11 @@ public class FindNoteString : FindNoteComponent, IPointerDownHandler, IPointerUp
 	{
 		foreach (FindNoteStringDivision nse in this.divisionList)
 		{
-			nse.State = FindNoteStringDivision.SLNLRNf.Idle;
+			nse.State = FindNoteStringDivision.StringDivisionState.Idle;
 		}
 		// Marks the chosen division CorrectBG or WrongBG by comparing its pitch with the target
 		// before the level is told.
-		this.divisionList[this.pitchIndex].State = (level.TargetPitch == this.noteList[this.pitchIndex]) ? FindNoteStringDivision.SLNLRNf.CorrectBG : FindNoteStringDivision.SLNLRNf.WrongBG;
+		this.divisionList[this.pitchIndex].State = (level.TargetPitch == this.noteList[this.pitchIndex]) ? FindNoteStringDivision.StringDivisionState.SelectedRight : FindNoteStringDivision.StringDivisionState.SelectedWrong;
 		level.NoteChosen(this.noteList[this.pitchIndex]);
 	}
 
@@ -186,7 +186,7 @@ public class FindNoteString : FindNoteComponent, IPointerDownHandler, IPointerUp
             UpdateNoteIndicatorPosition();
         }
 
-		NoteIndicator.SetEnabled(level.GameFSM.ActiveState == FindNoteLevel.ddEGeEe.FindingNote && level.GameFSM.ActiveState != null);
+		NoteIndicator.SetEnabled(level.GameFSM.ActiveState == FindNoteLevel.CurrentState.FindingNote && level.GameFSM.ActiveState != null);
 	}
 
     private void UpdateNoteIndicatorPosition(bool forceUpdate = false)
@@ -200,7 +200,7 @@ public class FindNoteString : FindNoteComponent, IPointerDownHandler, IPointerUp
 
             foreach (FindNoteStringDivision nse in this.divisionList)
             {
-                nse.State = FindNoteStringDivision.SLNLRNf.Idle;
+                nse.State = FindNoteStringDivision.StringDivisionState.Idle;
             }
         }
         else
@@ -227,9 +227,9 @@ public class FindNoteString : FindNoteComponent, IPointerDownHandler, IPointerUp
             
             foreach (FindNoteStringDivision nse in this.divisionList)
             {
-                nse.State = FindNoteStringDivision.SLNLRNf.Idle;
+                nse.State = FindNoteStringDivision.StringDivisionState.Idle;
             }
-            this.divisionList[this.pitchIndex].State = FindNoteStringDivision.SLNLRNf.Playing;
+            this.divisionList[this.pitchIndex].State = FindNoteStringDivision.StringDivisionState.Playing;
         }
     }
 
@@ -289,8 +289,8 @@ public class FindNoteString : FindNoteComponent, IPointerDownHandler, IPointerUp
             // apart. Seven notes take about 0.5 + 7 × 0.35 = 2.95s.
             level.PlayMidiNote(noteList[nextIndex], Vector3.zero, Color.white, 1f, 1f, false);
 
-            this.divisionList.ForEach(d => d.State = FindNoteStringDivision.SLNLRNf.Idle);
-            this.divisionList[nextIndex].State = FindNoteStringDivision.SLNLRNf.Playing;
+            this.divisionList.ForEach(d => d.State = FindNoteStringDivision.StringDivisionState.Idle);
+            this.divisionList[nextIndex].State = FindNoteStringDivision.StringDivisionState.Playing;
 
             Vector3 position = NoteIndicator.GetComponent<RectTransform>().position;
             position.x = this.divisionList[nextIndex].transform.position.x;

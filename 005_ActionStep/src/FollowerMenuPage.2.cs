@@ -12,7 +12,7 @@ public class FollowerMenuPage : TopMenuPage<FollowerMenuPage> {
     protected override void Open() {
         // Shows followers after the base page opens and logs one screen view per open.
         base.Open();
-        FriendListView.Show(FriendListViewMode.Followers);
+        FriendListView.Show(FriendListType.Followers);
         AnalyticsHelper.MenuScreenViewed("Followers");
     }
 }

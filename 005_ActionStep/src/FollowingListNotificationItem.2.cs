@@ -1,10 +1,10 @@
-public class FollowingListNotificationItem : NotificationItemWithAction<FollowingListNotificationData>
+public class FollowingListNotificationItem : NotificationItemWithAction<FollowingListData>
 {
     /// <summary>
     /// Navigates through the app's internal URL routing to the following list.
     /// </summary>
     protected override void ReactToButtonClick()
     {
-        DSPApp.LoadURL("following", UrlLoadingContext.InternalNotification);
+        DeepLinkManager.Open("following", FKRBeUf.InternalNotification);
     }
 }

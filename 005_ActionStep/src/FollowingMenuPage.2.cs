@@ -12,7 +12,7 @@ public class FollowingMenuPage : TopMenuPage<FollowingMenuPage> {
     protected override void Open() {
         // Shows followed users after the base page opens and logs one screen view per open.
         base.Open();
-        FriendListView.Show(FriendListViewMode.Following);
+        FriendListView.Show(FriendListType.Following);
         AnalyticsHelper.MenuScreenViewed("Following");
     }
 }

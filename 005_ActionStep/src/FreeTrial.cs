@@ -14,8 +14,8 @@ public class FreeTrial
     /// The remote duration is used only on iOS with the trial enabled. Everywhere else it is 7
     /// days.
     /// </summary>
-    [UsedImplicitly] public static int FreeTrialLength => LCTRNGA.QcfPVBA.FreeTrialEnabled && PlatformDefines.IOS 
-        ? LCTRNGA.QcfPVBA.IosPlansFreeTrialDuration.Value 
+    [UsedImplicitly] public static int FreeTrialLength => VariableDeclarations.Revenue.FreeTrialEnabled && PlatformDefines.IOS 
+        ? VariableDeclarations.Revenue.IosPlansFreeTrialDuration.Value 
         : DefaultFreeTrialLengthInDays;
     
     /// <summary>
@@ -37,14 +37,14 @@ public class FreeTrial
             return false;
         }
 
-        return LCTRNGA.QcfPVBA.FreeTrialEnabled;
+        return VariableDeclarations.Revenue.FreeTrialEnabled;
     }
 
     public static bool ProfileHadFreeTrial()
     {
         // Returns true only when the profile neither had a trial nor was eligible. It needs a
         // loaded profile.
-        bool userHasFreeTrialBefore = ProfileManager.Instance.Current.Subscription.HadFreeTrial;
+        bool userHasFreeTrialBefore = ProfileManager.Instance.Current.Subscription.FreeTrialStarted;
         bool userWasFreeTrialEligible = ProfileManager.Instance.Current.Subscription.WasFreeTrialEligible();
         return !userHasFreeTrialBefore && !userWasFreeTrialEligible;
     }

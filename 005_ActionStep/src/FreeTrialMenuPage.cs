@@ -41,10 +41,10 @@ public class FreeTrialMenuPage : AbstractSubscriptionsMenuPage<FreeTrialMenuPage
 
     private FreeTrial freeTrial;
 
-    private ShopManager shopManager;
+    private fWQaNPB shopManager;
 
     [Zenject.InjectAttribute]
-    public void Initialize(ShopManager shopManager, FreeTrial freeTrial)
+    public void Initialize(fWQaNPB shopManager, FreeTrial freeTrial)
     {
         this.shopManager = shopManager;
         this.freeTrial = freeTrial;
@@ -68,7 +68,7 @@ public class FreeTrialMenuPage : AbstractSubscriptionsMenuPage<FreeTrialMenuPage
             MenuPage<FreeTrialMenuPage>.Instance.ShowInstance(content, showMonthlyOption, source, adIndex, headline);
 
             // Don't mention Voice for platforms without Voice access
-            if (PlatformDefines.VoicePlatforms && LCTRNGA.MJTXTGA.AllowAccess)
+            if (PlatformDefines.VoicePlatforms && VariableDeclarations.Voice.AllowAccess)
             {
                 MenuPage<FreeTrialMenuPage>.Instance.AllInstrumentsLabel.text =  AllInstrumentsTextForVoice;
             }
@@ -122,7 +122,7 @@ public class FreeTrialMenuPage : AbstractSubscriptionsMenuPage<FreeTrialMenuPage
             return false;
         }
 
-        string pattern = LCTRNGA.QcfPVBA.YearlyM ? YearlyMonthlyPriceFormat : YearlyPriceFormat;
+        string pattern = VariableDeclarations.Revenue.YearlyM ? YearlyMonthlyPriceFormat : YearlyPriceFormat;
 
         // Slot 1 is the single-instrument plan and slot 3 the all-instruments plan.
         // OnSubscribeClicked and ShowPaymentInfoPage use the same slots.
@@ -162,7 +162,7 @@ public class FreeTrialMenuPage : AbstractSubscriptionsMenuPage<FreeTrialMenuPage
     {
         ContentAnimator.Hide();
 
-        while (ContentAnimator.AnimationState != AnimationState.Hidden)
+        while (ContentAnimator.AnimationState != FadeState.Out)
         {
             yield return null;
         }

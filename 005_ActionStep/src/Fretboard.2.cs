@@ -1,4 +1,3 @@
-using DSPBase;
 using Evaluation.Util;
 using Methods;
 using Drasaren;

@@ -1,4 +1,4 @@
-public class FriendLevelUpNotificationItem : NotificationItemWithAvatar<FriendHasLeveledUpData>
+public class FriendLevelUpNotificationItem : NotificationItemWithAvatar<FriendLevelUpData>
 {
     protected override void Populate()
     {

@@ -84,7 +84,7 @@ public class GameSettingsMenuPage : TopMenuPage<GameSettingsMenuPage>
     void SetResolution(string resolution)
     {
         // Only the size changes; the current fullscreen state is kept.
-        UserSettings.SetResolution(resolution, UserSettings.CurrentFullscreen);
+        PrivarenSettings.SetResolution(resolution, PrivarenSettings.CurrentFullscreen);
         resolutionLabel.text = resolution;
     }
 
@@ -96,14 +96,14 @@ public class GameSettingsMenuPage : TopMenuPage<GameSettingsMenuPage>
             // repeated key.
             var options = new System.Collections.Generic.Dictionary<string, System.Action>();
 
-            foreach (var resolution in UserSettings.GetResolutions())
+            foreach (var resolution in PrivarenSettings.GetAvailableResolutions())
             {
                 // Each entry's action applies the resolution string it was built from.
                 options.Add(resolution, () => SetResolution(resolution));
             }
 
-            resolutionList.PopulateList(options, UserSettings.CurrentResolution);
-            resolutionLabel.text = UserSettings.CurrentResolution;
+            resolutionList.PopulateList(options, PrivarenSettings.CurrentResolution);
+            resolutionLabel.text = PrivarenSettings.CurrentResolution;
         }
         else
         {
@@ -114,19 +114,19 @@ public class GameSettingsMenuPage : TopMenuPage<GameSettingsMenuPage>
 
     public void ToggleFullscreen(bool isOn)
     {
-        UserSettings.SetResolution(UserSettings.CurrentResolution, isOn);
+        PrivarenSettings.SetResolution(PrivarenSettings.CurrentResolution, isOn);
     }
 
     public void ToggleDurationVisualization(bool isOn)
     {
-        UserSettings.SetNoteDurationVisualization(isOn);
+        PrivarenSettings.SetNoteDurationVisualization(isOn);
     }
 
     void UpdateFullscreenSwitch()
     {
         if (PlatformDefines.Standalone)
         {
-            fullscreenSwitch.Value = UserSettings.CurrentFullscreen;
+            fullscreenSwitch.Value = PrivarenSettings.CurrentFullscreen;
         }
         else
         {
@@ -138,14 +138,14 @@ public class GameSettingsMenuPage : TopMenuPage<GameSettingsMenuPage>
     {
         // The row is hidden when the flag for the current instrument is off; every instrument
         // other than Keys uses the guitar flag.
-        if (ProfileManager.CurrentInstrument == Instrument.Keys && !FeatureFlags.NoteDurationVisualisationOnPiano.IsEnabled ||
-            ProfileManager.CurrentInstrument != Instrument.Keys && !FeatureFlags.NoteDurationVisualisationOnGuitar.IsEnabled)
+        if (ProfileManager.CurrentInstrument == Instrument.Piano && !FeatureToggles.NoteDurationVisualisationOnPiano.IsEnabled ||
+            ProfileManager.CurrentInstrument != Instrument.Piano && !FeatureToggles.NoteDurationVisualisationOnGuitar.IsEnabled)
         {
             noteDurationVisualisationRow.SetActive(false);
         }
         else
         {
-            noteDurationVisualisationSwitch.Value = UserSettings.CurrentNoteDurationVisualization;
+            noteDurationVisualisationSwitch.Value = PrivarenSettings.CurrentNoteDurationVisualization;
         }
     }
 }

@@ -21,7 +21,7 @@ public class GameplayStatusNotifierController : MonoBehaviour
     [Inject]
     void Initialize(
         MidiDeviceManager _midiDeviceManager,
-        InstrumentRepository _instrumentRepository,
+        MidiAvailability _instrumentRepository,
         FeedbackDetector _feedbackDetector
         )
     {

@@ -147,7 +147,7 @@ public class GameplayStatusNotifierUI : MonoBehaviour
 
 	public void SetMidiEventReceived()
 	{
-		if (ProfileManager.CurrentInstrument == Instrument.Keyboard)
+		if (ProfileManager.CurrentInstrument == Instrument.Piano)
 		{
 			midiNotePlayed = true;
 		}
@@ -625,7 +625,7 @@ public class GameplayStatusNotifierUI : MonoBehaviour
         var ampSimulatorVolume = playerAudioLevel.AmpSimulatorVolume();
 
         var micInputVolumeLowWhileTuned = ampSimulatorVolume > 0f && ampSimulatorVolume < 0.9f && canDetectMicInput &&
-            (ProfileManager.CurrentInstrument == Instrument.Electric_Guitar ||
+            (ProfileManager.CurrentInstrument == Instrument.ElectricGuitar ||
              ProfileManager.CurrentInstrument == Instrument.Ukulele) &&
             playerAudioLevel.LastTunedInputMicLowLevelTime() > Time.realtimeSinceStartup - 20 * 60f &&
             (mobileUsingBuiltInMic ?? false) &&

@@ -13,7 +13,7 @@ public class GenericChoiceMenuPage<T> : InterpolatedMenuPage<T> where T : Generi
 	public void OnButtonClicked(int buttonNumber)
 	{
 		// Ignores clicks once the page is hidden, so the callback runs at most once per click.
-		if (!Visible) return;
+		if (!Visible.Value) return;
 		
 		// The page is closed before the callback runs.
 		Close();

@@ -60,7 +60,7 @@ public class GenericContextPopup : AnimatedMenuPage<GenericContextPopup>
 
     public void OnButtonClicked(int selectedIndex)
     {
-        if (!Visible)
+        if (!Visible.Value)
             return;
 
         if (callback != null)
@@ -79,7 +79,7 @@ public class GenericContextPopup : AnimatedMenuPage<GenericContextPopup>
     /// </summary>
     protected override void Close()
     {
-        if (!Visible)
+        if (!Visible.Value)
             return;
 
         base.Close();

@@ -18,7 +18,7 @@ public static class GenrePreferences
             var genre = DefaultGenre;
 
             // The key is per instrument: the prefix plus the current instrument's display string.
-            var storedGenre = new XHTHcPf<ULGIARe>(GenreKeyPrefix + UFDFAKf.LegacyCurrentInstrument.DisplayString(), DefaultGenre);
+            var storedGenre = new XHTHcPf<ULGIARe>(GenreKeyPrefix + ProfileManager.CurrentInstrument.DisplayString(), DefaultGenre);
 
             if (storedGenre.IsSet)
             {
@@ -29,7 +29,7 @@ public static class GenrePreferences
         }
         set
         {
-            var storedGenre = new XHTHcPf<ULGIARe>(GenreKeyPrefix + UFDFAKf.LegacyCurrentInstrument.DisplayString(), DefaultGenre);
+            var storedGenre = new XHTHcPf<ULGIARe>(GenreKeyPrefix + ProfileManager.CurrentInstrument.DisplayString(), DefaultGenre);
 
             // Once a genre is stored, assigning None is ignored, so None cannot clear an earlier
             // choice.

@@ -96,7 +96,7 @@ public class GtrStringObjects : MonoBehaviour
         var renderer = Instantiate(GetStringPrefab(stringIndex));
         // Assigning material gives each string its own instance, so SetGuitarStringColor affects
         // only one string.
-        renderer.material = ProfileManager.CurrentInstrument == Instrument.BASS ? stringBassMaterial : stringMaterial;
+        renderer.material = ProfileManager.CurrentInstrument == Instrument.Bass ? stringBassMaterial : stringMaterial;
         return renderer.gameObject;
     }
 
@@ -106,11 +106,11 @@ public class GtrStringObjects : MonoBehaviour
     /// </summary>
     MeshRenderer GetStringPrefab(Int32 stringIndex)
     {
-        if (ProfileManager.CurrentInstrument == Instrument.BASS)
+        if (ProfileManager.CurrentInstrument == Instrument.Bass)
         {
             return bassStringPrototype;
         }
-        else if (ProfileManager.CurrentInstrument == Instrument.UKULELE)
+        else if (ProfileManager.CurrentInstrument == Instrument.Ukulele)
         {
             return trebleStringPrototype;
         }
@@ -123,12 +123,12 @@ public class GtrStringObjects : MonoBehaviour
 
     float GetStringThickness(Int32 stringIndex)
     {
-        if (ProfileManager.CurrentInstrument == Instrument.BASS)
+        if (ProfileManager.CurrentInstrument == Instrument.Bass)
         {
             // Bass thickness is 0.2 + 0.03 × index. For example, index 3 gives 0.29.
             return 0.2f + 0.03f * stringIndex;
         }
-        else if (ProfileManager.CurrentInstrument == Instrument.UKULELE)
+        else if (ProfileManager.CurrentInstrument == Instrument.Ukulele)
         {
             if(stringIndex == 3)
             {

@@ -89,9 +89,9 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	private const float HighlightTaskSize = 1.4f;
 	private const float HighlightTaskDuration = 1f;
 
-	DQbXAJA<DBWBAAA> missionProperty;
+	DirtyProperty<Mission> missionProperty;
 
-	public DBWBAAA Mission 
+	public Mission Mission 
 	{ 
 		get { return missionProperty.Value; } 
 	}
@@ -101,7 +101,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	protected override void Awake() {
 		base.Awake();
 
-		missionProperty = new DQbXAJA<DBWBAAA>(UpdateUI);
+		missionProperty = new DirtyProperty<Mission>(UpdateUI);
 	}
 
 	protected override void Close() {
@@ -162,13 +162,13 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		sounds.AORbWIf();
 	}
 
-	public static void Show(DBWBAAA mission, bool autoPlay = false) {
+	public static void Show(Mission mission, bool autoPlay = false) {
 		CreateInstance();
 		Instance.ShowInstance(mission, autoPlay);
 	}
 
 	public static void Show(string missionId, bool autoPlay = false) {
-		DBWBAAA mission = GAVQdQA.CurrentSyllabus.YGedSHA(missionId);
+		Mission mission = GAVQdQA.CurrentSyllabus.YGedSHA(missionId);
 
 		if (mission == null) {
 			Debug.LogWarningFormat("[GuidedMissionMenuPage] Couldn't get mission {0} from current Syllabus", missionId);
@@ -207,7 +207,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		}
 	}
 
-	void ShowInstance(DBWBAAA mission, bool autoPlay = false) { 
+	void ShowInstance(Mission mission, bool autoPlay = false) { 
 		if (!mission.IsLocked)
 		{
 			GAVQdQA.CurrentMission = mission;
@@ -367,7 +367,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 
 	private void UpdateCurrentTaskIndicator() {
 		if (GAVQdQA.CurrentTask != null) {
-			EGKTaBB task = GAVQdQA.CurrentTask;
+			Task task = GAVQdQA.CurrentTask;
 			int num = Mission.ZIYGLGB(task);
 			if (!Mission.NeMKIZA(task) && Mission.IsDirectLaunchEnabled && TaskRecentlyCompleted) {
 				highlightNextTaskAnimation = HighlightAndMoveToNextTask(num);
@@ -397,7 +397,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 
 			// Advances from the current task index, not from taskIndex.
 			int num = Mission.ZIYGLGB(GAVQdQA.CurrentTask) + 1;
-			EGKTaBB task = Mission.SbVbZCA(num);
+			Task task = Mission.SbVbZCA(num);
 			GAVQdQA.CurrentTask = task;
 			MMLEUcB.bSQUVaA(GAVQdQA.CurrentTask);
 			
@@ -484,9 +484,9 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		LeftMenuDescription.color = Colors.Badges.Locked;
 
 		// Use the result of MZbGYJB, or the parent mission when that result is null.
-		DBWBAAA previousMission = Mission.MZbGYJB() ?? Mission.ParentMission;
+		Mission previousMission = Mission.MZbGYJB() ?? Mission.ParentMission;
 
-		if (previousMission.MissionType == MissionType.Mission)
+		if (previousMission.MissionType == MissionType.Regular)
 		{
 			PlayButtonText.text = "Play previous mission";
 			LeftLockedText.text = "Mission is locked. You can unlock it by completing a previous mission";
@@ -619,7 +619,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	private float GetGoldProgress() {
 		float num = 0f;
 		float num2 = 0f;
-		foreach (EGKTaBB task in Mission.Tasks) {
+		foreach (Task task in Mission.Tasks) {
 			if (task.Type == "play_song") {
 				if (task.Stars == 4) {
 					num += 1f;
@@ -706,7 +706,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		{
 			// Closing in FinishMission state also opens the rating page.
 			Close();
-			DBWBAAA nextMissionToPlay = Mission.NextMissionToPlay;
+			Mission nextMissionToPlay = Mission.NextMissionToPlay;
 			if (nextMissionToPlay != null)
 			{
 				nextMissionToPlay.WVIAdXA(false);
@@ -715,7 +715,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		}
 
 		if (Mission.IsLocked) {
-			DBWBAAA previousMission = Mission.MZbGYJB() ?? Mission.ParentMission;
+			Mission previousMission = Mission.MZbGYJB() ?? Mission.ParentMission;
 			// Forces InitPage to run again for the mission shown next.
 			menuHasBeenInitialized = false;
 			// Lower-level guided missions reopen in this page. Skill tests and missions at or
@@ -737,7 +737,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		taskList[num].Play(VdBEDIB.MainGameplay);
 	}
 
-	private void Populate(List<EGKTaBB> tasks) {
+	private void Populate(List<Task> tasks) {
 		// Views are rebuilt only when the task count or genre changes. Otherwise the existing
 		// views are kept as they are.
 		if (taskList.Count != tasks.Count || activeGenre != UTJMMQf.Genre) {

@@ -184,7 +184,7 @@ public class GuidedMissionTaskView : MonoBehaviour
     {
         // Only a non-back close that still lacks licensed content leads to genre selection. Any
         // other close does nothing.
-        if (!backClicked && !UFDFAKf.Instance.Current.Subscription.LicensedContent)
+        if (!backClicked && !SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.LicensedContent)
         {
             GoToSongSelection();
         }
@@ -201,7 +201,7 @@ public class GuidedMissionTaskView : MonoBehaviour
 
         // Back with a subscription now active plays the task. Back without one reopens the premium
         // window. Any other close goes to genre selection.
-        if (backClicked && UFDFAKf.Instance.Current.Subscription.LicensedContent)
+        if (backClicked && SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.LicensedContent)
         {
             PlayTask();
         }
@@ -228,7 +228,7 @@ public class GuidedMissionTaskView : MonoBehaviour
             ((UeEXJCf)Task).RJDTMDe(genre.Value);
 
             // Genre None needs no licensed content and plays at once.
-            if (genre != ULGIARe.None && !UFDFAKf.Instance.Current.Subscription.LicensedContent)
+            if (genre != ULGIARe.None && !SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.LicensedContent)
             {
                 LicensedPremiumMenuPage.Show(OnPremiumWindowCloseAfterSongSelection, analyticsReason: "LicensedSongInSongSelection", analyticsSource: GKORHYe.UnlockFromMission);
             }
@@ -243,7 +243,7 @@ public class GuidedMissionTaskView : MonoBehaviour
     {
         string subscriptionFlow;
 
-        VKfRGPf subscription = UFDFAKf.Instance.Current.Subscription;
+        VKfRGPf subscription = SingletonBehaviour<ProfileManager>.Instance.Current.Subscription;
         if (subscription.KQCfYaf())
         {
             subscriptionFlow = "Upgrade";
@@ -329,7 +329,7 @@ public class GuidedMissionTaskView : MonoBehaviour
 
         // Only song tasks with licensed content that are not marked free are checked.
         var needToPremiumCheck = songTask != null && songTask.IsLicensedContentIncluded && !songTask.IsFreeSongTask;
-        if (needToPremiumCheck && songTask.SongData.SongMeta.IsLicensed && !UFDFAKf.Instance.Current.Subscription.LicensedContent)
+        if (needToPremiumCheck && songTask.SongData.SongMeta.IsLicensed && !SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.LicensedContent)
         {
             LicensedPremiumMenuPage.Show(OnPremiumWindowCloseAfterMission, analyticsReason: "LicensedSongInMission", analyticsSource: GKORHYe.UnlockFromMission);
             // This click starts nothing; the window's close handler picks the next step.

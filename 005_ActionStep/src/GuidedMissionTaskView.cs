@@ -30,13 +30,13 @@ public class GuidedMissionTaskView : MonoBehaviour
     public AnimateOnEnable StarAnimation;
     public ButtonAnimator ButtonAnimator;
 
-    private DQbXAJA<EGKTaBB> taskProperty;
+    private DirtyProperty<Task> taskProperty;
 
-    public EGKTaBB Task { get { return taskProperty.Value; } }
+    public Task Task { get { return taskProperty.Value; } }
 
     private void Awake()
     {
-        taskProperty = new DQbXAJA<EGKTaBB>(Populate);
+        taskProperty = new DirtyProperty<Task>(Populate);
     }
 
     private void OnEnable()
@@ -82,7 +82,7 @@ public class GuidedMissionTaskView : MonoBehaviour
         taskProperty.Value = null;
     }
 
-    public void Initialize(EGKTaBB task)
+    public void Initialize(Task task)
     {
         taskProperty.Value = task;
         Populate();

@@ -66,7 +66,7 @@ public class GuitarStringLighter : MonoBehaviour
         if (!isActiveAndEnabled)
             return;
 
-        if (PlaytimeManager.Instance.NoFeedbackToUser)
+        if (LessonAdSystem.Instance.NoFeedbackToUser)
             return;
 
         // If there is a bass score, ignore warnings for reading from wrong instrument track (because that can happen normally).

@@ -15,7 +15,7 @@ public class HardPaywallMenuPage : AnimatedMenuPage<HardPaywallMenuPage>
     /// </summary>
     public static void Show()
     {
-        if (RAYDUIA.WeeklyPlan.IsEnabled)
+        if (FeatureToggles.WeeklyPlan.IsEnabled)
         {
             WeeklyFreeTrialMenuPage.Show();
             return;
@@ -36,7 +36,7 @@ public class HardPaywallMenuPage : AnimatedMenuPage<HardPaywallMenuPage>
             return false;
         }
 
-        if (RAYDUIA.WeeklyPlan.IsDisabled)
+        if (FeatureToggles.WeeklyPlan.IsDisabled)
         {
             if (!AcMEHGf.FreeTrialExperiments)
             {

@@ -37,33 +37,33 @@ public class HomeContentItem : MonoBehaviour
     [SerializeField]
     private GameObject premiumPlusIcon;
 
-    public CollectionItem CollectionItem { get; private set; }
+    public HomeContentRowItem CollectionItem { get; private set; }
 
-    private HomeContentRow.ItemSelectEvent selectionHandler;
+    private HomeContentRow.ItemSelectedHandler selectionHandler;
 
-    private NewHomeMenuPage.ItemType itemType;
+    private NewHomeMenuPage.ContentType itemType;
 
-    private NewHomeMenuPage.ItemId itemId;
-    private ShopManager shopManager;
+    private NewHomeMenuPage.ContentIdentifier itemId;
+    private fWQaNPB shopManager;
 
     [Inject]
-    public void Initialize(ShopManager shopManager) {
+    public void Initialize(fWQaNPB shopManager) {
         this.shopManager = shopManager;
     }
 
-    public void Populate(CollectionItem item, HomeContentRow.ItemSelectEvent selectionHandler)
+    public void Populate(HomeContentRowItem item, HomeContentRow.ItemSelectedHandler selectionHandler)
     {
         CollectionItem = item;
         this.selectionHandler = selectionHandler;
         switch (item.Type)
         {
-            case CollectionItem.ItemType.Song:
+            case HomeContentRowItem.ContentType.Song:
                 PopulateSong(item.SongDetails);
-                itemType = NewHomeMenuPage.ItemType.Song;
+                itemType = NewHomeMenuPage.ContentType.Song;
                 // Song items assume SongDetails is non-null here.
-                itemId = new NewHomeMenuPage.ItemId(songId: item.SongDetails.SongId);
+                itemId = new NewHomeMenuPage.ContentIdentifier(songId: item.SongDetails.SongId);
                 break;
-            case CollectionItem.ItemType.Task:
+            case HomeContentRowItem.ContentType.Task:
                 var taskDetails = CompleteTaskDetails.FromTaskData(item.TaskDetails);
                 PopulateTask(taskDetails);
                 // PopulateTask has already destroyed this object when details are null; returning
@@ -71,8 +71,8 @@ public class HomeContentItem : MonoBehaviour
                 if(taskDetails == null) {
                     return;
                 }
-                itemType = NewHomeMenuPage.ItemType.Task;
-                itemId = new NewHomeMenuPage.ItemId(
+                itemType = NewHomeMenuPage.ContentType.Task;
+                itemId = new NewHomeMenuPage.ContentIdentifier(
                     songId: item.SongDetails != null ? item.SongDetails.SongId : null,//we have song idnumber for song missions
                     taskId: taskDetails.Id,
                     missionId: taskDetails.ParentMission != null ? taskDetails.ParentMission.Id : null); //can be null for song play

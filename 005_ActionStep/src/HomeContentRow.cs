@@ -5,8 +5,8 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
-using EventArgs = UniRx.CollectionAddEvent<TrackSongDetails>;
-using RemoveArgs = UniRx.CollectionRemoveEvent<TrackSongDetails>;
+using EventArgs = UniRx.CollectionAddEvent<Song>;
+using RemoveArgs = UniRx.CollectionRemoveEvent<Song>;
 
 #pragma warning disable 0649
 /// <summary>
@@ -96,7 +96,7 @@ public class HomeContentRow : MonoBehaviour
     /// </summary>
     /// <param name="detailsData"></param>
     /// <param name="index">Index to be inserted to. 0 to add to the beginning of the list.</param>
-    private void AddSong(TrackSongDetails detailsData, int? index = null)
+    private void AddSong(Song detailsData, int? index = null)
     {
         var data = new HomeContentRowItem();
         data.Type = HomeContentRowItem.ContentType.Song;

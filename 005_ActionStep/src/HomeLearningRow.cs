@@ -37,11 +37,11 @@ public class HomeLearningRow : MonoBehaviour
             categories.Add(SelfProgressionCategory.Start);
         }
 
-        if (MainGameInformation.LegacyCurrentInstrument == Instrument.DRUMS)
+        if (MainGameInformation.LegacyCurrentInstrument == Instrument.Drums)
         {
             categories.Add(SelfProgressionCategory.Lead);
         }
-        else if (MainGameInformation.LegacyCurrentInstrument == Instrument.BASS)
+        else if (MainGameInformation.LegacyCurrentInstrument == Instrument.Bass)
         {
             categories.Add(SelfProgressionCategory.Knowledge);
         }
@@ -61,7 +61,7 @@ public class HomeLearningRow : MonoBehaviour
         }
 
         // Move rhythm Category on drums to first if possible
-        if (MainGameInformation.LegacyCurrentInstrument == Instrument.DRUMS)
+        if (MainGameInformation.LegacyCurrentInstrument == Instrument.Drums)
         {
             var rhythmMission = missions.FirstOrDefault(e => e.Category == SelfProgressionCategory.Rhythm.ToString());
             if (rhythmMission != null)

@@ -34,10 +34,10 @@ public class HomeMenuPage : TopMenuPage<HomeMenuPage>
 
     private static List<HomeSmartLinkModel> smartLinks = new List<HomeSmartLinkModel>()
     {
-        new HomeSmartLinkModel("Discover songs\nfor your level", "collection/discover", ZVOcWRB.Discover),
-        new HomeSmartLinkModel("Continue your\ncurrent mission", "mission/current", ZVOcWRB.Play),
-        new HomeSmartLinkModel("Play your\nfavorite songs", "collection/favorites", ZVOcWRB.Favorite),
-        new HomeSmartLinkModel("Go to your\nsong history", "collection/history", ZVOcWRB.History)
+        new HomeSmartLinkModel("Discover songs\nfor your level", "collection/discover", IconName.Discover),
+        new HomeSmartLinkModel("Continue your\ncurrent mission", "mission/current", IconName.Play),
+        new HomeSmartLinkModel("Play your\nfavorite songs", "collection/favorites", IconName.Favorite),
+        new HomeSmartLinkModel("Go to your\nsong history", "collection/history", IconName.History)
     };
 
     public static UniRx.ReactiveProperty<bool> SharedCommandCanExecute { get; private set; }
@@ -65,7 +65,7 @@ public class HomeMenuPage : TopMenuPage<HomeMenuPage>
                 mainAction();
             }
 
-            JIYFZDe.WAPYVTA(MainActionText.text, new Dictionary<string, string>{ { "Source", "Home Screen" } }, true, true);
+            Analytics.TrackEvent(MainActionText.text, new Dictionary<string, string>{ { "Source", "Home Screen" } }, true, true);
             // While this timer runs the shared flag is false, so the main button and all smart
             // links stay disabled for one second after a tap.
             return Observable.Timer(TimeSpan.FromSeconds(1)).AsUnitObservable();
@@ -81,27 +81,27 @@ public class HomeMenuPage : TopMenuPage<HomeMenuPage>
     /// <summary>
     /// Available, Ongoing and any unknown status all get the greeting.
     /// </summary>
-    private static string GetHeadlineForStatus(DYfTQWf status)
+    private static string GetHeadlineForStatus(DailyLessonStatusCode status)
     {
         switch (status)
         {
-            case DYfTQWf.Completed:
+            case DailyLessonStatusCode.Completed:
                 return "Well done!\nYou’ve completed your daily lesson.";
 
-            case DYfTQWf.Available:
-            case DYfTQWf.Ongoing:
+            case DailyLessonStatusCode.Available:
+            case DailyLessonStatusCode.Ongoing:
             default:
                 return string.Format("Hi {0}!\nHere’s your personalized lesson for today.", SingletonBehaviour<ProfileManager>.Instance.Current.DisplayName);
         }
     }
 
-    private static Color GetAccentForStatus(DYfTQWf status)
+    private static Color GetAccentForStatus(DailyLessonStatusCode status)
     {
         // Only Completed uses gold; every other status is green.
         var model = status;
         switch(model)
         {
-        case DYfTQWf.Completed:
+        case DailyLessonStatusCode.Completed:
             return Colors.Badges.Gold;
         }
         return Colors.Green;
@@ -112,13 +112,13 @@ public class HomeMenuPage : TopMenuPage<HomeMenuPage>
         CoverImage.Populate(PrivarenSettings.CloudFrontBaseUrl + "/home/cover_test.jpg");
 
         // Refresh runs only when the status actually changes.
-        dNAJaNA.StatusCode
+        DailyLesson.StatusCode
             .DistinctUntilChanged()
             .Subscribe(Refresh)
             .AddTo(this);
     }
 
-    private void Refresh(DYfTQWf status)
+    private void Refresh(DailyLessonStatusCode status)
     {
         // Hidden on every refresh. Only the Completed branch with no lesson left brings it back,
         // through the countdown.
@@ -128,18 +128,18 @@ public class HomeMenuPage : TopMenuPage<HomeMenuPage>
 
         switch (status)
         {
-            case DYfTQWf.Available:
+            case DailyLessonStatusCode.Available:
                 MainActionText.text = "Start your daily lesson";
                 mainAction = DailyLessonMenuPage.Show;
                 break;
-            case DYfTQWf.Completed:
+            case DailyLessonStatusCode.Completed:
                 MainActionText.text = "Take another lesson now";
 
                 mainAction = () =>
                 {
-                    if(dNAJaNA.CanUserPlayAnotherLesson)
+                    if(DailyLesson.CanUserPlayAnotherLesson)
                     {
-                        dNAJaNA.eBDbcGe(null);
+                        DailyLesson.Reload(null);
                         DailyLessonMenuPage.Show();
                     }
                     else
@@ -149,12 +149,12 @@ public class HomeMenuPage : TopMenuPage<HomeMenuPage>
                 };
 
                 // The countdown runs only when another lesson is not allowed yet.
-                if(!dNAJaNA.CanUserPlayAnotherLesson)
+                if(!DailyLesson.CanUserPlayAnotherLesson)
                 {
                     countdown = Observable.FromCoroutine(CountDownForNextLesson).Subscribe().AddTo(this);
                 }
                 break;
-            case DYfTQWf.Ongoing:
+            case DailyLessonStatusCode.Ongoing:
                 MainActionText.text = "Continue your daily lesson";
                 mainAction = DailyLessonMenuPage.Show;
                 break;
@@ -168,7 +168,7 @@ public class HomeMenuPage : TopMenuPage<HomeMenuPage>
     private IEnumerator CountDownForNextLesson()
     {
         UpcomingLessonAnnotation.gameObject.SetActive(true);
-        var timeSpan = dNAJaNA.TimeLeftForNextLesson;
+        var timeSpan = DailyLesson.TimeLeftForNextLesson;
         while(timeSpan > TimeSpan.Zero)
         {
             string formattedString = String.Format("NEXT LESSON AVAILABLE IN <b>{0:D2}:{1:D2}:{2:D2}</b>", timeSpan.Days * 24 + timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
@@ -183,7 +183,7 @@ public class HomeMenuPage : TopMenuPage<HomeMenuPage>
 
 public class HomeSmartLinkModel
 {
-    public HomeSmartLinkModel(string label, string deepLink, ZVOcWRB icon)
+    public HomeSmartLinkModel(string label, string deepLink, IconName icon)
     {
         Label = label;
         DeepLink = deepLink;
@@ -194,5 +194,5 @@ public class HomeSmartLinkModel
 
     public string DeepLink { get; private set; }
 
-    public ZVOcWRB Icon { get; private set; }
+    public IconName Icon { get; private set; }
 }

@@ -26,7 +26,7 @@ public class HomeSmartLinkView : UnityEngine.MonoBehaviour
         {
             XdUHcZA.eBCZDDe(linkModel.DeepLink, FKRBeUf.None);
             // Newlines become spaces so the event name is a single line.
-            JIYFZDe.WAPYVTA(linkModel.Label.Replace("\n", " "), new Dictionary<string, string>{ { "Source", "Home Screen Suggestions" } }, true, true);
+            Analytics.TrackEvent(linkModel.Label.Replace("\n", " "), new Dictionary<string, string>{ { "Source", "Home Screen Suggestions" } }, true, true);
             return Observable.Timer(TimeSpan.FromSeconds(1)).AsUnitObservable();
         });
     }

@@ -51,7 +51,7 @@ public class HomeSmartLinkView : MonoBehaviour
 
 	private void ActionButtonClicked()
 	{
-		DeepLinkDispatcher.Dispatch(model.DeepLink);
+		DeepLinkManager.Open(model.DeepLink);
 		AnalyticsForwarder.SendButtonPressEvent(model.Label.Replace("\n", " "), new Dictionary<string, object>
 		{
 			{ "Source", "Home Screen Suggestions" }

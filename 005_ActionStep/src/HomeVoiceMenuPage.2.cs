@@ -45,7 +45,7 @@ public class HomeVoiceMenuPage : TopMenuPage<HomeVoiceMenuPage>
         // One flag is shared by the main button and every smart link, so a press on any of them
         // blocks all of them together.
         HomeVoiceMenuPage.SharedCommandCanExecute = new UniRx.ReactiveProperty<bool>(true);
-        foreach (VSVFLfA link in smartLinks)
+        foreach (HomeSmartLinkData link in smartLinks)
         {
             InstantiateExtensions.InstantiateAndPrepare<HomeSmartLinkView>(this.LinksWrapper, this.SmartLinkPrefab, false, null).Initialize(link, this.SmartLinkIcons[(int)link.Icon], HomeVoiceMenuPage.SharedCommandCanExecute, null);
         }
@@ -66,7 +66,7 @@ public class HomeVoiceMenuPage : TopMenuPage<HomeVoiceMenuPage>
         this.LinksWrapper.anchorMax = new Vector2((float)num2 / 4f + num3, this.LinksWrapper.anchorMax.y);
         this.MainActionButton.BindToOnClick(HomeVoiceMenuPage.SharedCommandCanExecute, unit =>
         {
-            JIYFZDe.ITcBXHe(this.MainActionText.text, new Dictionary<string, object> { { "Source", "Home Screen" } }, true, true);
+            Analytics.TrackEvent(this.MainActionText.text, new Dictionary<string, object> { { "Source", "Home Screen" } }, true, true);
             // The shared flag stays false while this one-second timer runs, so the shortcuts
             // cannot fire twice in a row.
             return Observable.Timer(TimeSpan.FromSeconds(1d)).AsUnitObservable();
@@ -92,10 +92,10 @@ public class HomeVoiceMenuPage : TopMenuPage<HomeVoiceMenuPage>
         XbdLfaf.GHQQQGB("mission/current", FKRBeUf.None);
     }
 
-    private static List<VSVFLfA> smartLinks = new List<VSVFLfA>
+    private static List<HomeSmartLinkData> smartLinks = new List<HomeSmartLinkData>
     {
-        new VSVFLfA("Discover songs\nin your range", string.Format("songs/{0}{1}", "voice", "Discover"), ZVOcWRB.Play, false),
-        new VSVFLfA("Sing your\nfavorites", "collection/favorites", ZVOcWRB.Favorite, true),
-        new VSVFLfA("Go to your\nsong history", "collection/history", ZVOcWRB.History, false)
+        new HomeSmartLinkData("Discover songs\nin your range", string.Format("songs/{0}{1}", "voice", "Discover"), IconName.Play, false),
+        new HomeSmartLinkData("Sing your\nfavorites", "collection/favorites", IconName.Favorite, true),
+        new HomeSmartLinkData("Go to your\nsong history", "collection/history", IconName.History, false)
     };
 }

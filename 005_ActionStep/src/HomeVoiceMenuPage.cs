@@ -44,7 +44,7 @@ public class HomeVoiceMenuPage : TopMenuPage<HomeVoiceMenuPage>
 		foreach (HomeSmartLinkData smartLink in smartLinks)
 		{
 			// All icons are tinted white here, unlike the home page.
-			GameObjectUtils.InstantiateAndPrepare(LinksWrapper, SmartLinkPrefab).Initialize(smartLink, SmartLinkIcons[(int)smartLink.Icon], SharedCommandCanExecute, Color.white);
+			InstantiateExtensions.InstantiateAndPrepare(LinksWrapper, SmartLinkPrefab).Initialize(smartLink, SmartLinkIcons[(int)smartLink.Icon], SharedCommandCanExecute, Color.white);
 		}
 		// Pads to four slots so each link keeps the same width. Three links give one spacer.
 		int num = 4 - smartLinks.Count;
@@ -52,7 +52,7 @@ public class HomeVoiceMenuPage : TopMenuPage<HomeVoiceMenuPage>
 		{
 			for (int i = 0; i < num; i++)
 			{
-				GameObjectUtils.InstantiateAndPrepare(LinksWrapper, EmptyButtonSpacePrefab);
+				InstantiateExtensions.InstantiateAndPrepare(LinksWrapper, EmptyButtonSpacePrefab);
 			}
 		}
 		// Below four links this is 4, so anchorMax.x = 4/4 + 0 = 1.
@@ -85,6 +85,6 @@ public class HomeVoiceMenuPage : TopMenuPage<HomeVoiceMenuPage>
 
 	public void OnStartLessonPressed()
 	{
-		DeepLinkDispatcher.Dispatch("mission/current");
+		DeepLinkManager.Open("mission/current");
 	}
 }

@@ -47,12 +47,12 @@ public abstract class InputCalibration : MonoBehaviour
 		// Scales the measured maximum up to 1. For example, a maximum of 0.25 gives a gain of 4.
 		float inputGain = 1f / MaxInputLevel;
 
-        UserSettings.LastCalibratedDevice = AudioEngine.Instance.SelectedInputDevice();
-        UserSettings.UserInputGain = inputGain;
-        UserSettings.UserInputNoiseFloor = MinInputLevel;
+        PrivarenSettings.LastCalibratedDevice = AudioEngine.Instance.SelectedInputDevice();
+        PrivarenSettings.UserInputGain = inputGain;
+        PrivarenSettings.UserInputNoiseFloor = MinInputLevel;
 
-        AnalyticsWrapper.RecordCustomEvent("calibration input maximum", null, true, false);
-        AnalyticsWrapper.RecordCustomEvent("calibration input minimum", null, true, false);
+        Analytics.TrackEvent("calibration input maximum", null, true, false);
+        Analytics.TrackEvent("calibration input minimum", null, true, false);
 
         AudioEffectsManager.SetInputGain(inputGain);
         AudioEffectsManager.SetNoiseFloor(MinInputLevel);

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using DSPBase;
 using UnityEngine;
 using Zenject;
 

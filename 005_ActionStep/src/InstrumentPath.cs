@@ -13,7 +13,7 @@ public class InstrumentPath : DeepLinkPath
     public InstrumentPath()
     {
         // Without a name the current instrument is used, so following does nothing.
-        Instrument = UFDFAKf.LegacyCurrentInstrument;
+        Instrument = ProfileManager.CurrentInstrument;
     }
 
     public Instrument Instrument { get; protected set; }

@@ -29,6 +29,6 @@ public static class InteractiveVideoAnalytics {
         parameters["Video Length"] = playbackData.videoLength;
         parameters["Video Name"] = videoName;
 
-        JIYFZDe.IBGaQeA("Interactive Video Played", parameters, true, false);
+        Analytics.TrackEvent("Interactive Video Played", parameters, true, false);
     }
 }

@@ -79,7 +79,7 @@ public class InteractiveVideoEditorMenuPage : AnimatedMenuPage<InteractiveVideoE
     /// <summary>
     /// Only editor errors are shown. The message text and the buffer time are not used.
     /// </summary>
-    public void ConnectionError(string message, float responseBufferTime, bool isEditor)
+    public void ConnectionError(string message, System.TimeSpan? responseBufferTime, bool isEditor)
     {
         if (isEditor == true)
         {
@@ -122,7 +122,7 @@ public class InteractiveVideoEditorMenuPage : AnimatedMenuPage<InteractiveVideoE
         }
         string json = System.IO.File.ReadAllText(filePath);
         // Replaces the whole lesson with the file's contents.
-        editorDataHandler.VideoTaskData = JsonConvert.DeserializeObject<InteractiveVideoTask>(json);
+        editorDataHandler.VideoTaskData = JsonConvert.DeserializeObject<InteractiveVideoMetaData>(json);
         VideoSelectionMenuPage.Show(editorDataHandler, ConnectionError);
     }
 

@@ -43,6 +43,6 @@ public class InteractiveVideosService
     /// </summary>
     public static void defaultPlaySound()
     {
-        SoundManager.TryPlayCircularSound(SFXType.BUTTON_CLICK_NOT_AVAILABLE, 0.8f);
+        MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK_NOT_AVAILABLE, 0.8f);
     }
 }

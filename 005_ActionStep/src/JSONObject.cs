@@ -13,7 +13,7 @@ public class JSONObject : UnityEngine.Object
     public JSONObject(string json)
     {
         // m_dict is null when the top level of the JSON text is not an object.
-        m_dict = MiniJSON.Deserialize(json) as Dictionary<string, object>;
+        m_dict = MiniJSON_Min.MiniJSON.Deserialize(json) as Dictionary<string, object>;
     }
 
     public JSONObject(Dictionary<string, object> dict)
@@ -37,7 +37,7 @@ public class JSONObject : UnityEngine.Object
 
     public string ToJson()
     {
-        string s = MiniJSON.Serialize(m_dict);
+        string s = MiniJSON_Min.MiniJSON.Serialize(m_dict);
         return s;
     }
 

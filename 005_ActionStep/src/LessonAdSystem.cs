@@ -51,7 +51,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, eHGUSLe, aQDMHRf,
         this.purchasedLessonsApi = purchasedLessonsApi;
 
         // React to profile updates. Expect the profile to be ready when we are constructed.
-        UFDFAKf.OnProfileUpdated += OnProfileUpdated;
+        ProfileManager.OnProfileUpdated += OnProfileUpdated;
         PrivarenSettings.OnDevelopmentModeChanged += OnDevelopmentModeChanged;
 
         // True whenever the instrument is NoInstrument, whatever noFeedbackToUser holds. Value
@@ -59,7 +59,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, eHGUSLe, aQDMHRf,
         // OnShowFeedbackChanged run once per real change. Tick and SetShowFeedbackToUser read this
         // property, so it must exist before they run.
         this.ShowFeedbackToUser = this.noFeedbackToUser
-            .CombineLatest(UFDFAKf.ProfileInstrument, (noFeedback, instrument) => instrument == Instrument.NoInstrument || !noFeedback)
+            .CombineLatest(ProfileManager.ProfileInstrument, (noFeedback, instrument) => instrument == Instrument.NoInstrument || !noFeedback)
             .DistinctUntilChanged()
             .Do(this.OnShowFeedbackChanged)
             .ToReadOnlyReactiveProperty();
@@ -69,7 +69,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, eHGUSLe, aQDMHRf,
     /// Recompute next lesson time.
     /// </summary>
     /// <param name="profile">Profile.</param>
-    private void OnProfileUpdated(bSGBNZf profile)
+    private void OnProfileUpdated(Profile profile)
     {
         // Updates are ignored until there is a current profile and an instrument.
         if (this.profileManager == null || this.profileManager.Current == null)
@@ -89,7 +89,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, eHGUSLe, aQDMHRf,
     /// Updates state based on the profile.
     /// </summary>
     /// <param name="profile">Profile.</param>
-    private void UpdateState(bSGBNZf profile)
+    private void UpdateState(Profile profile)
     {
         this.NextLessonAvailableUTC = LessonAdSystem.GetNextLessonAvailableUTC(profile);
         this.UpdateTimeToNextLesson();
@@ -177,7 +177,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, eHGUSLe, aQDMHRf,
         base.Dispose();
 
         // Static events keep this instance reachable until these handlers are removed.
-        UFDFAKf.OnProfileUpdated -= this.OnProfileUpdated;
+        ProfileManager.OnProfileUpdated -= this.OnProfileUpdated;
         PrivarenSettings.OnDevelopmentModeChanged -= this.OnDevelopmentModeChanged;
     }
 
@@ -331,7 +331,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, eHGUSLe, aQDMHRf,
         // Both indices are written before the single save below, so they persist together.
         syllabusData[LessonAdSystem.CurrentLessonIndexKey] = this.adsManager.CurrentLessonIndex;
         syllabusData[LessonAdSystem.CurrentAdIndexKey]     = this.adsManager.GetCurrentLesson().Scheduler.CurrentAdIndex;
-        this.profileManager.SaveProfile(UFDFAKf.VEFBEUB.UpdateProgress);
+        this.profileManager.SaveProfile(ProfileManager.ProfileSaveMode.UpdateProgress);
     }
 
     /// <summary>
@@ -399,7 +399,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, eHGUSLe, aQDMHRf,
         profile.CurrentSyllabusData[LessonAdSystem.CurrentAdIndexKey] = currentScheduler.CurrentAdIndex;
 
         // Save profile immediately to prevent losing the ad progress.
-        LegacySingleton<UFDFAKf>.Instance.SaveProfile(UFDFAKf.VEFBEUB.UpdateProgress);
+        SingletonBehaviour<ProfileManager>.Instance.SaveProfile(ProfileManager.ProfileSaveMode.UpdateProgress);
     }
 
     /// <summary>
@@ -449,7 +449,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, eHGUSLe, aQDMHRf,
     /// Sets the next lesson available to an update future time.
     /// </summary>
     /// <param name="secondsUntilNextLesson">Seconds until next lesson.</param>
-    private void SetNextLessonAvailableToday(float secondsUntilNextLesson, bSGBNZf profile)
+    private void SetNextLessonAvailableToday(float secondsUntilNextLesson, Profile profile)
     {
         // Sets the time in memory and in syllabus data but does not save the profile;
         // ProceedToNextAd saves right after.
@@ -463,7 +463,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, eHGUSLe, aQDMHRf,
     /// </summary>
     /// <param name="nextLessonAvailableUTC">Next lesson available UTC.</param>
     /// <param name="profile">Profile.</param>
-    public static void SetNextLessonAvailableUTC(DateTime nextLessonAvailableUTC, bSGBNZf profile)
+    public static void SetNextLessonAvailableUTC(DateTime nextLessonAvailableUTC, Profile profile)
     {
         // Only writes the formatted string into syllabus data; saving is up to the caller.
         var nextUTCStr = YIAGfMe.LeJTWRA(nextLessonAvailableUTC);
@@ -475,7 +475,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, eHGUSLe, aQDMHRf,
     /// </summary>
     /// <returns>The next lesson available UTC.</returns>
     /// <param name="profile">Profile.</param>
-    public static DateTime GetNextLessonAvailableUTC(bSGBNZf profile)
+    public static DateTime GetNextLessonAvailableUTC(Profile profile)
     {
         DateTime parsedDateTime;
 

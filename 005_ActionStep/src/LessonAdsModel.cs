@@ -26,8 +26,8 @@ public class LessonAdsModel : MZRFdPf, System.IDisposable
         this.lessonProgress = lessonProgress;
         this.userSettings = userSettings;
         adsContext = new CUcTORe(true, false);
-        UFDFAKf.OnProfileLoadedFirstTime += OnProfileChanged;
-        UFDFAKf.OnProfileUpdated += OnProfileChanged;
+        ProfileManager.OnProfileLoadedFirstTime += OnProfileChanged;
+        ProfileManager.OnProfileUpdated += OnProfileChanged;
         PrivarenSettings.OnDevelopmentModeChanged += OnDevelopmentModeChanged;
     }
 
@@ -53,8 +53,8 @@ public class LessonAdsModel : MZRFdPf, System.IDisposable
 
     public void Dispose()
     {
-        UFDFAKf.OnProfileLoadedFirstTime -= new UFDFAKf.GaIZFVA<bSGBNZf>(this.OnProfileChanged);
-        UFDFAKf.OnProfileUpdated -= new UFDFAKf.GaIZFVA<bSGBNZf>(this.OnProfileChanged);
+        ProfileManager.OnProfileLoadedFirstTime -= new ProfileManager.ProfileEventHandler<Profile>(this.OnProfileChanged);
+        ProfileManager.OnProfileUpdated -= new ProfileManager.ProfileEventHandler<Profile>(this.OnProfileChanged);
         PrivarenSettings.OnDevelopmentModeChanged -= new System.Action<bool>(this.OnDevelopmentModeChanged);
         if (this.AdsDefinitions != null)
         {
@@ -62,7 +62,7 @@ public class LessonAdsModel : MZRFdPf, System.IDisposable
         }
     }
 
-    private void OnProfileChanged(bSGBNZf profile)
+    private void OnProfileChanged(Profile profile)
     {
         // Definitions and context are rebuilt only when the instrument changes. Profile updates
         // with the same instrument leave them as they are.

@@ -154,12 +154,12 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 	/// </summary>
 	public static bool LicensedContentPlansSupported()
 	{
-		bSGBNZf subscription = ((!(LegacySingleton<UFDFAKf>.Instance != null)) ? null : LegacySingleton<UFDFAKf>.Instance.Current);
+		Profile subscription = ((!(SingletonBehaviour<ProfileManager>.Instance != null)) ? null : SingletonBehaviour<ProfileManager>.Instance.Current);
 		if (subscription == null || subscription.Subscription == null)
 		{
 			return false;
 		}
-		string text = InstrumentEx.ApiString(UFDFAKf.LegacyCurrentInstrument);
+		string text = InstrumentEx.ApiString(ProfileManager.CurrentInstrument);
 		// When OJLFKWe is false, the current instrument is used in place of the subscribed one, so
 		// the comparison below passes.
 		string text2 = ((!subscription.Subscription.OJLFKWe()) ? text : subscription.Subscription.SubscribedInstrument);
@@ -167,11 +167,11 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 		{
 			return false;
 		}
-		if (!LCTRNGA.FOHePKe.LicensedSongs.Value)
+		if (!VariableDeclarations.Retention.LicensedSongs.Value)
 		{
 			return false;
 		}
-		foreach (string value in LCTRNGA.QcfPVBA.LicensedContentInstruments.Value.Values)
+		foreach (string value in VariableDeclarations.Revenue.LicensedContentInstruments.Value.Values)
 		{
 			if (text2.Equals(value))
 			{
@@ -543,7 +543,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 	{
 		VKfRGPf subscription = profileManager.Current.Subscription;
 		bool flag = subscription.Plan != null && cJHcUGA.GKPAZGA(subscription.Plan.Id);
-		return LCTRNGA.QcfPVBA.YearlyM && !flag;
+		return VariableDeclarations.Revenue.YearlyM && !flag;
 	}
 
 	protected override void OnDestroy()

@@ -69,7 +69,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
     /// before the instance is created again.
     /// </summary>
     private static IDisposable imageRequestHandle;
-    private ShopManager shopManager;
+    private fWQaNPB shopManager;
 
     private LicensedPremiumMenuPage.Mode mode;
     private bool freeTrial = false;
@@ -78,13 +78,13 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
     private bool onePlanView = false;
     private bool showingOtherPlans = true;
     private System.Action<bool> callback;
-    private Product leftProduct;
-    private Product rightProduct;
-    private Product singleViewProduct;
-    private List<Product> products;
+    private ShopItem leftProduct;
+    private ShopItem rightProduct;
+    private ShopItem singleViewProduct;
+    private List<ShopItem> products;
     private bool isUnlock;
 
-    public static void Show(System.Action<bool> aCallback, Beats.BeatSet beatSet = null, int? lessonIndex = null, int? adIndex = null, string source = null, LicensedPremiumMenuPage.Mode mode = LicensedPremiumMenuPage.Mode.DEFAULT)
+    public static void Show(System.Action<bool> aCallback, AdContent beatSet = null, int? lessonIndex = null, int? adIndex = null, string source = null, LicensedPremiumMenuPage.Mode mode = LicensedPremiumMenuPage.Mode.DEFAULT)
     {
         // Stop pending downloads from the previous showing before a new one begins.
         if (imageRequestHandle != null)
@@ -104,7 +104,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
     }
 
     [Inject]
-    public void InjectDependencies(ShopManager aShopManager)
+    public void InjectDependencies(fWQaNPB aShopManager)
     {
         shopManager = aShopManager;
     }
@@ -126,7 +126,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
             return false;
         }
 
-        if (!currentProfile.Subscription.LicensedContent && currentProfile.Subscription.isSubscribed() && !currentProfile.Subscription.isUpgrade())
+        if (!currentProfile.Subscription.LicensedContent && currentProfile.Subscription.IsSubscriptionActive() && !currentProfile.Subscription.IsUpgradableSubscription())
         {
             return false;
         }
@@ -135,7 +135,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
         {
             // Subscribed users are judged by their subscribed instrument, others by the app's
             // current instrument.
-            currentInstrumentApiString = currentProfile.Subscription.isSubscribed() ?
+            currentInstrumentApiString = currentProfile.Subscription.IsSubscriptionActive() ?
                                          currentProfile.Subscription.SubscribedInstrument : currentAppInstrumentApiString;
         }
         else
@@ -149,11 +149,11 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
             return false;
         }
 
-        bool isLicensedSongs = RemoteConfiguration.Instance.LicensedSongs.Value;
+        bool isLicensedSongs = VariableDeclarations.Retention.LicensedSongs.Value;
 
         if (isLicensedSongs)
         {
-            foreach (string instrument in RemoteConfiguration.Instance.LicensedContentInstruments.Value.Values)
+            foreach (string instrument in VariableDeclarations.Revenue.LicensedContentInstruments.Value.Values)
             {
                 if (currentInstrumentApiString.Equals(instrument))
                 {
@@ -173,9 +173,9 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
         Instance.TitleLabel.gameObject.SetActive(true);
 
         Subscription subscription = ProfileManager.Instance.Current.Subscription;
-        upgrade = subscription.isUpgrade();
+        upgrade = subscription.IsUpgradableSubscription();
         // A free trial is offered only to users who never had one and are not upgrading.
-        freeTrial = !subscription.HadFreeTrial && !upgrade;
+        freeTrial = !subscription.FreeTrialStarted && !upgrade;
         instrumentLabel = ProfileManager.CurrentInstrument.DisplayString().ToLower();
 
         // Blacklisted IDs are dropped first, so every index used below refers to this filtered
@@ -231,7 +231,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 
         // Requires a licensed yearly plan in products. Find returns null otherwise, and the lines
         // below dereference it.
-        singleViewProduct = products.Find(aProduct => { return aProduct.Licensed && aProduct.ID.isYearly(); });
+        singleViewProduct = products.Find(aProduct => { return aProduct.Licensed && SubscriptionProductInfo.IsYearly(aProduct.ID); });
 
         OnboardingText.text = upgrade ? "Learn your favorite songs by upgrading to Premium+ subscription" : "Learn popular songs without limits and distractions with Premium+";
         OnboardingCurrency.text = singleViewProduct.Currency;
@@ -240,18 +240,18 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
         // shows the full charge, e.g. "USD 59.99 charged every year".
         if (YearlyMonthlyAvailable())
         {
-            OnboardingBillingDescription.text = singleViewProduct.ID.isYearly() ? "Yearly plan, paid monthly" : "Charged monthly, cancel anytime";
+            OnboardingBillingDescription.text = SubscriptionProductInfo.IsYearly(singleViewProduct.ID) ? "Yearly plan, paid monthly" : "Charged monthly, cancel anytime";
         }
         else
         {
-            OnboardingBillingDescription.text = string.Format("{0} {1} charged every {2}", singleViewProduct.Currency, singleViewProduct.TotalAmount, singleViewProduct.ID.isYearly() ? "year" : "month");
+            OnboardingBillingDescription.text = string.Format("{0} {1} charged every {2}", singleViewProduct.Currency, singleViewProduct.TotalAmount, SubscriptionProductInfo.IsYearly(singleViewProduct.ID) ? "year" : "month");
         }
 
         if (upgrade)
         {
             Subscription currentSubscription = ProfileManager.Instance.Current.Subscription;
             // The free-trial upgrade wording is never used for iOS subscriptions.
-            var isFree = currentSubscription.OnFreeTrial && currentSubscription.SubscriptionType != Subscription.SubscriptionTypes.IosSubscription;
+            var isFree = currentSubscription.OnFreeTrial && currentSubscription.SubscriptionType != Subscription.SubscriptionKind.IosSubscription;
             OnboardingBuyButtonText.text = isFree ? "Upgrade your free trial" : "Upgrade";
         }
         else
@@ -271,7 +271,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 
         // The texture is applied only if the page still exists. Unity's overloaded equality makes
         // this null once the object is destroyed.
-        return HTTP.DownloadImage(new Uri(Config.CloudFrontBaseUrl + "/" + aBackgroundURL), null).Do(
+        return HTTP.DownloadImage(new BasicRequest(ApiAddresses.CloudFrontBaseUrl + "/" + aBackgroundURL), null).Do(
             (texture) =>
             {
                 if (this != null)
@@ -383,7 +383,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
         return toReturn;
     }
 
-    private void FillLeftPlan(Product aProduct, bool isTrial = true)
+    private void FillLeftPlan(ShopItem aProduct, bool isTrial = true)
     {
         leftProduct = aProduct;
         Debug.Log("left " + leftProduct.ID);
@@ -391,7 +391,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
                 LeftPriceLabel, LeftBuyButton, LeftBuyButtonText, LeftBillingDescription, LeftBullets, LeftLicensedBullets, isTrial);
     }
 
-    private void FillRightPlan(Product aProduct, bool isTrial = true)
+    private void FillRightPlan(ShopItem aProduct, bool isTrial = true)
     {
         rightProduct = aProduct;
         Debug.Log("right " + rightProduct.ID);
@@ -403,7 +403,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
     /// isTrial false marks the user's current plan: the label reads "Current plan" and the buy
     /// button is hidden.
     /// </summary>
-    private void FillPlan(Product aProduct, Text premiumTypeLabel, Text planNameLabel, Text currencyLabel, Text priceLabel, GameObject buyButton,
+    private void FillPlan(ShopItem aProduct, Text premiumTypeLabel, Text planNameLabel, Text currencyLabel, Text priceLabel, GameObject buyButton,
                           Text buyButtonText, Text billingDescription, GameObject bullets, GameObject licensedBullets, bool isTrial)
     {
         currencyLabel.text = aProduct.Currency;
@@ -416,7 +416,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
         {
             premiumTypeLabel.text = "Current plan";
         }
-        premiumTypeLabel.color = aProduct.Licensed ? Colors.Gold : Colors.White;
+        premiumTypeLabel.color = aProduct.Licensed ? Colors.Badges.Gold : Colors.White;
 
         bullets.SetActive(!aProduct.Licensed);
         licensedBullets.SetActive(aProduct.Licensed);
@@ -430,13 +430,13 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
         {
             Subscription currentSubscription = ProfileManager.Instance.Current.Subscription;
             // Users already on a yearly plan are not told that yearly saves 50%.
-            if (upgrade && currentSubscription.Plan.Id.isYearly())
+            if (upgrade && SubscriptionProductInfo.IsYearly(currentSubscription.Plan.Id))
             {
-                planNameLabel.text = aProduct.ID.isYearly() ? "yearly plan" : "monthly plan";
+                planNameLabel.text = SubscriptionProductInfo.IsYearly(aProduct.ID) ? "yearly plan" : "monthly plan";
             }
             else
             {
-                planNameLabel.text = aProduct.ID.isYearly() ? "yearly plan, save 50%!" : "monthly plan";
+                planNameLabel.text = SubscriptionProductInfo.IsYearly(aProduct.ID) ? "yearly plan, save 50%!" : "monthly plan";
             }
         }
 
@@ -451,11 +451,11 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
         
         if (YearlyMonthlyAvailable())
         {
-            billingDescription.text = aProduct.ID.isYearly() ? "Yearly plan, paid monthly" : "Charged monthly, cancel anytime";
+            billingDescription.text = SubscriptionProductInfo.IsYearly(aProduct.ID) ? "Yearly plan, paid monthly" : "Charged monthly, cancel anytime";
         }
         else
         {
-            billingDescription.text = string.Format("{0} {1} charged every {2}", aProduct.Currency, aProduct.TotalAmount, aProduct.ID.isYearly() ? "year" : "month");
+            billingDescription.text = string.Format("{0} {1} charged every {2}", aProduct.Currency, aProduct.TotalAmount, SubscriptionProductInfo.IsYearly(aProduct.ID) ? "year" : "month");
         }
     }
 
@@ -483,17 +483,17 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 
     public void SinglePageSubscribe()
     {
-        singleViewProduct.Purchase(source, freeTrial, null, lessonIndex, adIndex, adContent != null ? adContent.AdId : null);
+        singleViewProduct.Buy(source, freeTrial, null, lessonIndex, adIndex, adContent != null ? adContent.AdId : null);
     }
 
     public void LeftSubscribe()
     {
-        leftProduct.Purchase(source, freeTrial, OnSuccess, lessonIndex, adIndex, adContent != null ? adContent.AdId : null);
+        leftProduct.Buy(source, freeTrial, OnSuccess, lessonIndex, adIndex, adContent != null ? adContent.AdId : null);
     }
 
     public void RightSubscribe()
     {
-        rightProduct.Purchase(source, freeTrial, OnSuccess, lessonIndex, adIndex, adContent != null ? adContent.AdId : null);
+        rightProduct.Buy(source, freeTrial, OnSuccess, lessonIndex, adIndex, adContent != null ? adContent.AdId : null);
     }
 
     /// <summary>
@@ -545,10 +545,10 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
     {
         Subscription currentSubscription = ProfileManager.Instance.Current.Subscription;
         // Plan may be null for users without a plan.
-        bool isUserSubscribedToYearlyMonthly = currentSubscription.Plan != null && currentSubscription.Plan.Id.isYearlyMonthly();
+        bool isUserSubscribedToYearlyMonthly = currentSubscription.Plan != null && SubscriptionProductInfo.IsYearlyBilledMonthly(currentSubscription.Plan.Id);
 
         // Offered only when remote config enables it and the user is not already on such a plan.
-        return RemoteConfiguration.Instance.YearlyM && !isUserSubscribedToYearlyMonthly;
+        return VariableDeclarations.Revenue.YearlyM && !isUserSubscribedToYearlyMonthly;
     }
 
     override protected void OnDestroy()

@@ -112,7 +112,7 @@ public abstract class MGPMBlocks : MonoBehaviour
         // Lead-in bounces stay at the first event's depth, so the ball only moves along x before
         // play starts.
         float ballStartingZ = GetFirstEventZPosition();
-        float ballStartingY = UFDFAKf.LegacyCurrentInstrument == Instrument.Drums
+        float ballStartingY = ProfileManager.CurrentInstrument == Instrument.Drums
             ? BallRadius
             : BeatGridObjects.BlocksTopYPosition + BallRadius;
         // The 0.1 s margin keeps a lead-in bounce from landing on, or just before, the first

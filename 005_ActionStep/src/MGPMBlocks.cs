@@ -23,7 +23,7 @@ public class MGPMBlocks : MonoBehaviour
 
     public WelEvaluator Wel;
     public BackingTrackState BackingTrackState;
-    public PlaytimeManager PlaytimeManager;
+    public eHGUSLe PlaytimeManager;
 
     public Transform LoopRangeMarkersTransform;
     public MGP3DCameraRotator CameraTilter;

@@ -91,7 +91,7 @@ public class MainGamePlayScoreUI : MonoBehaviour
         // controller must exist when this is enabled.
         HandleOnPlayStatusChanged(MainGameplayController.Instance.PlaybackState);
         MainGameplayController.OnPlayStatusChanged += HandleOnPlayStatusChanged;
-        PlaytimeManager.OnNoUserFeedbackChanged += HandleOnNoUserFeedbackChanged;
+        LessonAdSystem.OnNoUserFeedbackChanged += HandleOnNoUserFeedbackChanged;
 
         // Editor songs get no high-score lookup.
         if (MainGameplayController.Instance == null ||
@@ -132,15 +132,15 @@ public class MainGamePlayScoreUI : MonoBehaviour
     private void OnDisable()
     {
         MainGameplayController.OnPlayStatusChanged -= HandleOnPlayStatusChanged;
-        PlaytimeManager.OnNoUserFeedbackChanged -= HandleOnNoUserFeedbackChanged;
+        LessonAdSystem.OnNoUserFeedbackChanged -= HandleOnNoUserFeedbackChanged;
     }
     
     private void HandleOnPlayStatusChanged(PlaybackState playbackState)
     {
-        bool showUserFeedback = !PlaytimeManager.Instance.NoFeedbackToUser;
+        bool showUserFeedback = !LessonAdSystem.Instance.NoFeedbackToUser;
         // The multiplier shows only while counting with feedback on; the score labels follow the
         // feedback setting alone.
-        bool showMultiplier = playbackState == PlaybackState.Counting && showUserFeedback;
+        bool showMultiplier = playbackState == PlaybackState.Playing && showUserFeedback;
         
         multiplier.SetActive(showMultiplier);
         scoreLabels.SetActive(showUserFeedback);

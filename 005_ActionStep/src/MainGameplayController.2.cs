@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using DSPBase;
 using Drasaren.WelEvaluator;
 using UnityEngine;
 using UnityEngine.UI;
@@ -92,7 +91,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             return allScenesShown.Do(_ =>
             {
                 SingletonBehaviour<CoroutineRunner>.Instance.StartCoroutine(StartMainGameplay());
-                if (!OPAcXae.InOnboardingMode && !MiniGameMain.GameplayGame)
+                if (!OnboardingManager.InOnboardingMode && !MiniGameMain.GameplayGame)
                 {
                     // ExitMainGameplay removes this handler again.
                     SingletonBehaviour<MidiInputFeeder>.Instance.NewMidiEvent += HandleMidiTransportControls;
@@ -211,13 +210,13 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             case 0x62:
                 if (InPracticeMode)
                 {
-                    LanleTor.VfNRIWf.NPdeUAA().SkipBackward();
+                    LanleTor.Instance.GetExerciseAudioTrack().SkipBackward();
                 }
                 break;
             case 0x63:
                 if (InPracticeMode)
                 {
-                    LanleTor.VfNRIWf.NPdeUAA().SkipForward();
+                    LanleTor.Instance.GetExerciseAudioTrack().SkipForward();
                 }
                 break;
         }
@@ -225,7 +224,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     private IEnumerator StartMainGameplay()
     {
-        var micSignalFeeder = LanleTor.VfNRIWf.cZXdXKB();
+        var micSignalFeeder = LanleTor.Instance.GetFeeder();
         // The recording is requested only while no handle is held. ExitMainGameplay disposes the
         // handle, so repeated starts do not stack requests.
         if (recordingHandle == null && micSignalFeeder != null)
@@ -238,8 +237,8 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
         var tunerWasInvolved = false;
 
-        var exerciseSong = LanleTor.VfNRIWf.ebCUGLA();
-        var track = LanleTor.VfNRIWf.NPdeUAA();
+        var exerciseSong = LanleTor.Instance.GetExerciseSong();
+        var track = LanleTor.Instance.GetExerciseAudioTrack();
         if (track != null)
         {
             // Transposition is reset to zero on every start so a transposition chosen for an
@@ -434,7 +433,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         }
 
         // Onboarding always shows the practice controls, whatever the practice flag.
-        if (InPracticeMode || OPAcXae.InOnboardingMode)
+        if (InPracticeMode || OnboardingManager.InOnboardingMode)
         {
             if (!PrivarenMenuManager.IsMenuOpen("PracticeModeControlsUI"))
                 PrivarenMenuManager.OpenMenu("PracticeModeControlsUI");
@@ -493,7 +492,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         // this does nothing.
         if (InPracticeMode)
         {
-            LanleTor.VfNRIWf.NPdeUAA().SetPlaybackSpeed(1.0f);
+            LanleTor.Instance.GetExerciseAudioTrack().SetPlaybackSpeed(1.0f);
         }
     }
 
@@ -505,7 +504,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             return;
         if (InTuner)
             return;
-        if (OPAcXae.InOnboardingMode)
+        if (OnboardingManager.InOnboardingMode)
             return;
         // During a skill test, practice mode can be toggled only on piano, unless in development
         // mode.
@@ -516,7 +515,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     public bool IsPlaying()
     {
-        return DSPBase.LanleTor.VfNRIWf.WKQZWSA();
+        return LanleTor.Instance.IsPlaying();
     }
 
     private bool isTunerOpenFromSongEndScreen;
@@ -533,7 +532,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
         // The shared audio track is subscribed to, cleared and set to normal speed before any song
         // is loaded.
-        var audioTrack = DSPBase.LanleTor.VfNRIWf.NPdeUAA();
+        var audioTrack = LanleTor.Instance.GetExerciseAudioTrack();
         audioTrack.PlaybackStatusChanged += OnPlaybackStatusChanged;
         audioTrack.ClearAllAudioData();
         audioTrack.SetPlaybackSpeed(1.0f);
@@ -591,7 +590,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             audioManager.DeviceUnplugged -= HandleDeviceUnplugged;
         }
 
-        var audioTrack = LanleTor.VfNRIWf.NPdeUAA();
+        var audioTrack = LanleTor.Instance.GetExerciseAudioTrack();
         if (audioTrack != null)
         {
             audioTrack.PlaybackStatusChanged -= OnPlaybackStatusChanged;
@@ -649,11 +648,11 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
     {
         HandleVideoKeyingSceneChange();
 
-        var audioTrack = DSPBase.LanleTor.VfNRIWf.NPdeUAA();
+        var audioTrack = LanleTor.Instance.GetExerciseAudioTrack();
         if (IsPlaying())
         {
             var timeSpan = audioTrack.CurrentPlaybackPosition;
-            var timedRangeEnd = DSPBase.LanleTor.VfNRIWf.ebCUGLA().PlaybackRange.End;
+            var timedRangeEnd = LanleTor.Instance.GetExerciseSong().PlaybackRange.End;
 
             // Let's check if we should wrap around
             if (timeSpan > timedRangeEnd)
@@ -678,7 +677,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
                 }
                 else
                 {
-                    if (OPAcXae.InOnboardingMode)
+                    if (OnboardingManager.InOnboardingMode)
                     {
                         Stop();
                         // This branch can be reached on later frames too, so the flag loads the
@@ -686,7 +685,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
                         if (!loadingNextSong)
                         {
                             loadingNextSong = true;
-                            OPAcXae.OnboardingSongs.EKAdWcA();
+                            OnboardingManager.OnboardingSongs.EKAdWcA();
                         }
                     }
                     else
@@ -716,7 +715,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             return;
         // In exercise step mode, the pause menu's visibility, not IsPlaying, decides the toggle
         // direction.
-        if (DSPBase.LanleTor.VfNRIWf.ebCUGLA().GetExerciseStepMode())
+        if (LanleTor.Instance.GetExerciseSong().GetExerciseStepMode())
         {
             if (InterpolatedMenuPage<PauseMenuPage>.Visible)
                 Play();
@@ -736,7 +735,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             return false;
         if (InTuner)
             return false;
-        if (OPAcXae.InOnboardingMode)
+        if (OnboardingManager.InOnboardingMode)
             return false;
 
         if (MiniGameMain.GameplayGame)
@@ -754,7 +753,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         // Restart if anything below throws.
         needsRestart = true;
 
-        var evaluator = DSPBase.LanleTor.VfNRIWf.ebCUGLA().GetWelEvaluator();
+        var evaluator = LanleTor.Instance.GetExerciseSong().GetWelEvaluator();
         if (evaluator != null && LoadedSongData != null)
         {
             var profileManager = SingletonBehaviour<ProfileManager>.Instance;
@@ -772,11 +771,11 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
                 ChordReminder.ListenToEvaluation(evaluator);
             }
 
-            SingletonBehaviour<ScoringHandler>.Instance.StartTrackingPracticeModeStatistics(LoadedSongData.SongId, DSPBase.LanleTor.VfNRIWf.ebCUGLA(),
-                                                                                        DSPBase.LanleTor.VfNRIWf.ebCUGLA().GetExerciseAudioTrack());
+            SingletonBehaviour<ScoringHandler>.Instance.StartTrackingPracticeModeStatistics(LoadedSongData.SongId, LanleTor.Instance.GetExerciseSong(),
+                                                                                        LanleTor.Instance.GetExerciseSong().GetExerciseAudioTrack());
         }
 
-        DSPBase.LanleTor.VfNRIWf.ebCUGLA().StartSong();
+        LanleTor.Instance.GetExerciseSong().StartSong();
         UpdateBackgroundColor();
         PauseMenuPage.Hide();
         CloseSongEndScreen();
@@ -796,7 +795,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         }
         else
         {
-            DSPBase.LanleTor.VfNRIWf.NPdeUAA().StartSong(true);
+            LanleTor.Instance.GetExerciseAudioTrack().StartSong(true);
             UpdateBackgroundColor();
             PauseMenuPage.Hide();
             UpdateBackgroundColor();
@@ -805,7 +804,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     public void Pause(bool showPauseMenu = true)
     {
-        DSPBase.LanleTor.VfNRIWf.NPdeUAA().PauseSong(false);
+        LanleTor.Instance.GetExerciseAudioTrack().PauseSong(false);
         Debug.Log("Calling System.GC.Collect() on pause");
         System.GC.Collect();
 
@@ -819,7 +818,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
     public void Stop()
     {
         // Stops by pausing the track without showing the pause menu.
-        DSPBase.LanleTor.VfNRIWf.NPdeUAA().PauseSong(false);
+        LanleTor.Instance.GetExerciseAudioTrack().PauseSong(false);
 
         if (OnSongStopped != null)
         {
@@ -838,10 +837,10 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     public void ClearSongData()
     {
-        var audioTrack = DSPBase.LanleTor.VfNRIWf.NPdeUAA();
+        var audioTrack = LanleTor.Instance.GetExerciseAudioTrack();
         audioTrack.ClearAllAudioData();
         TrackSynthesizers.DestroyTrackPlayers();
-        var exerciseSong = DSPBase.LanleTor.VfNRIWf.ebCUGLA();
+        var exerciseSong = LanleTor.Instance.GetExerciseSong();
         exerciseSong.ClearExerciseDefinitions();
 
         LoadedSongData = null;
@@ -857,7 +856,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     private void LoadExerciseToEvaluator(KVMdIaf exerciseData, int[] partIds, int? staffIndex = null, bool changeLoopTimes = true)
     {
-        var exerciseSong = DSPBase.LanleTor.VfNRIWf.ebCUGLA();
+        var exerciseSong = LanleTor.Instance.GetExerciseSong();
 
         // A null part list selects every time section of the exercise.
         LoadedPartIds = partIds ?? exerciseData.AllTimeSectionIndices;
@@ -891,7 +890,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         // false and keeps them.
         if (changeLoopTimes)
         {
-            var audioTrack = DSPBase.LanleTor.VfNRIWf.NPdeUAA();
+            var audioTrack = LanleTor.Instance.GetExerciseAudioTrack();
             audioTrack.LoopStartTime = exerciseSong.PlaybackRange.Start;
             audioTrack.LoopEndTime = exerciseSong.PlaybackRange.End;
         }
@@ -943,15 +942,15 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         TrackSynthesizers.LoadExerciseData(exerciseData, TimeGrid);
         TrackSynthesizers.PlaybackBackgroundTracks(!song.ContainsAudio);
 
-        var audioTrack = DSPBase.LanleTor.VfNRIWf.NPdeUAA();
+        var audioTrack = LanleTor.Instance.GetExerciseAudioTrack();
         audioTrack.SetAudioSource(backingTrack);
 
         LoadedStaffIndex = null;
         LoadExerciseToEvaluator(exerciseData, partIds, LoadedStaffIndex);
 
-        DSPBase.LanleTor.VfNRIWf.ebCUGLA().ApplyTimingThresholdsBasedOnSongLevel(song.Level);
+        LanleTor.Instance.GetExerciseSong().ApplyTimingThresholdsBasedOnSongLevel(song.Level);
 
-        DSPBase.LanleTor.VfNRIWf.ebCUGLA().SetCrosstalkData(songData.CrosstalkData);
+        LanleTor.Instance.GetExerciseSong().SetCrosstalkData(songData.CrosstalkData);
 
         needsRestart = true;
 
@@ -1040,7 +1039,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     private void SetEvaluatorForCurrentSyllabusInstrument()
     {
-        EYKRIUA.FNPOQeA(LanleTor.VfNRIWf.ebCUGLA().GetWelEvaluator(), ProfileManager.CurrentInstrument);
+        EYKRIUA.FNPOQeA(LanleTor.Instance.GetExerciseSong().GetWelEvaluator(), ProfileManager.CurrentInstrument);
     }
 
     private void ShowSheetMusic(bool show)
@@ -1053,7 +1052,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     public static void UnloadExerciseAudioTrack()
     {
-        var audioTrack = DSPBase.LanleTor.VfNRIWf.NPdeUAA();
+        var audioTrack = LanleTor.Instance.GetExerciseAudioTrack();
 
         audioTrack.SetAudioSource(null);
     }
@@ -1080,7 +1079,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         {
             Disposable.SafeDispose(ref loadedBackingTrackBackingField);
             Disposable.SafeDispose(ref IFYHZRe.Latest.SongData);
-            var audioTrack = DSPBase.LanleTor.VfNRIWf.NPdeUAA();
+            var audioTrack = LanleTor.Instance.GetExerciseAudioTrack();
             if (audioTrack != null)
                 audioTrack.ClearAllAudioData();
             cYZcICe.KASDeDA();
@@ -1090,7 +1089,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         {
             PrivarenMenuManager.SendMenuNavigatorFSMEvent(menuNavigatorEvent);
         }
-        else if (!OPAcXae.InOnboardingMode && !MiniGameMain.GameplayGame)
+        else if (!OnboardingManager.InOnboardingMode && !MiniGameMain.GameplayGame)
         {
             PrivarenMenuManager.SendMenuNavigatorFSMEvent("GoToNothing");
         }
@@ -1113,7 +1112,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         SetPracticeMode(false, false);
         Stop();
 
-        SingletonBehaviour<ScoringHandler>.Instance.StopTrackingPracticeModeStatistics(DSPBase.LanleTor.VfNRIWf.NPdeUAA());
+        SingletonBehaviour<ScoringHandler>.Instance.StopTrackingPracticeModeStatistics(LanleTor.Instance.GetExerciseAudioTrack());
 
         if (OnExitMainGameplay != null)
             OnExitMainGameplay();

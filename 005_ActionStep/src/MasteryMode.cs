@@ -43,7 +43,7 @@ public static class MasteryMode
 
 	public static bool IsAvailable(AXaBIBf context)
 	{
-		return LCTRNGA.FOHePKe.MasteryMode && (UFDFAKf.LegacyCurrentInstrument == Instrument.CannedBass || UFDFAKf.LegacyCurrentInstrument == Instrument.CannedGuitar) && context != null && context.Song.Type != XSbRcfB.PrivarenUserSong && context.Song.Level > 0 && ASdaaPf.cMYLaKf(context).Count == 0;
+		return VariableDeclarations.Retention.MasteryMode && (ProfileManager.CurrentInstrument == Instrument.CannedBass || ProfileManager.CurrentInstrument == Instrument.CannedGuitar) && context != null && context.Song.Type != XSbRcfB.PrivarenUserSong && context.Song.Level > 0 && ASdaaPf.cMYLaKf(context).Count == 0;
 	}
 
 }

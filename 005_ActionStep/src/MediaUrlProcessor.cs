@@ -9,44 +9,44 @@ public static class MediaUrlProcessor
 	/// Checks run in order and the first match wins. Host checks are substring tests on the whole
 	/// URL, query included. Unmatched URLs pass through unchanged as compressed audio.
 	/// </summary>
-	public static cVVJOVA ProcessUrl(string url)
+	public static SongAudioLink ProcessUrl(string url)
 	{
-		cVVJOVA result = new cVVJOVA();
+		SongAudioLink result = new SongAudioLink();
 		if (IsSoundCloudUrl(url))
 		{
 			result.AudioURL = url;
-			result.AudioUrlType = cVVJOVA.OeecQCf.SoundCloud;
-			result.DomainType = cVVJOVA.ZPKeQYA.SoundCloud;
+			result.AudioUrlType = SongAudioLink.AudioLinkType.SoundCloud;
+			result.DomainType = SongAudioLink.AudioDomainType.SoundCloud;
 		}
 		else if (IsDropboxUrl(url))
 		{
 			result.AudioURL = GetDropboxDownloadUrl(url);
-			result.AudioUrlType = cVVJOVA.OeecQCf.CompressedAudioFile;
-			result.DomainType = cVVJOVA.ZPKeQYA.Dropbox;
+			result.AudioUrlType = SongAudioLink.AudioLinkType.CompressedAudioFile;
+			result.DomainType = SongAudioLink.AudioDomainType.Dropbox;
 		}
 		else if (IsGoogleDriveUrl(url))
 		{
 			result.AudioURL = GetGoogleDriveDownloadUrl(url);
-			result.AudioUrlType = cVVJOVA.OeecQCf.CompressedAudioFile;
-			result.DomainType = cVVJOVA.ZPKeQYA.GoogleDrive;
+			result.AudioUrlType = SongAudioLink.AudioLinkType.CompressedAudioFile;
+			result.DomainType = SongAudioLink.AudioDomainType.GoogleDrive;
 		}
 		else if (IsOneDriveUrl(url))
 		{
 			result.AudioURL = GetOneDriveDownloadUrl(url);
-			result.AudioUrlType = cVVJOVA.OeecQCf.CompressedAudioFile;
-			result.DomainType = cVVJOVA.ZPKeQYA.OneDrive;
+			result.AudioUrlType = SongAudioLink.AudioLinkType.CompressedAudioFile;
+			result.DomainType = SongAudioLink.AudioDomainType.OneDrive;
 		}
 		else if (IsYouTubeUrl(url))
 		{
 			result.AudioURL = url;
-			result.AudioUrlType = cVVJOVA.OeecQCf.YouTube;
-			result.DomainType = cVVJOVA.ZPKeQYA.Unknown;
+			result.AudioUrlType = SongAudioLink.AudioLinkType.YouTube;
+			result.DomainType = SongAudioLink.AudioDomainType.Unknown;
 		}
 		else
 		{
 			result.AudioURL = url;
-			result.AudioUrlType = cVVJOVA.OeecQCf.CompressedAudioFile;
-			result.DomainType = cVVJOVA.ZPKeQYA.Unknown;
+			result.AudioUrlType = SongAudioLink.AudioLinkType.CompressedAudioFile;
+			result.DomainType = SongAudioLink.AudioDomainType.Unknown;
 		}
 		return result;
 	}

@@ -180,7 +180,7 @@ public class MenuBar : MenuPage<MenuBar>
         // on calling into a destroyed bar.
         ProfileManager.OnProfileLoadedFirstTime += UpdateProfile;
         ProfileManager.OnProfileUpdated += UpdateProfile;
-        OasisHttp.CurrentMasterLevelChanged += UpdateLevel;
+        LevelUp.CurrentMasterLevelChanged += UpdateLevel;
     }
 
     protected override void OnDestroy()
@@ -189,7 +189,7 @@ public class MenuBar : MenuPage<MenuBar>
 
         ProfileManager.OnProfileLoadedFirstTime -= UpdateProfile;
         ProfileManager.OnProfileUpdated -= UpdateProfile;
-        OasisHttp.CurrentMasterLevelChanged -= UpdateLevel;
+        LevelUp.CurrentMasterLevelChanged -= UpdateLevel;
     }
 
     void Start()
@@ -203,10 +203,10 @@ public class MenuBar : MenuPage<MenuBar>
 
         // The daily-goal dot is a one-shot flag. Show it once, then clear the flag so it does not
         // reappear.
-        if (DailyGoalSettings.ShowRedDotForDailyGoal)
+        if (PrivarenSettings.ShowRedDotForDailyGoal)
         {
             TopMenuPage<DailyGoalMenuPage>.NotificationHandler.NotificationCount = 1;
-            DailyGoalSettings.ShowRedDotForDailyGoal = false;
+            PrivarenSettings.ShowRedDotForDailyGoal = false;
         }
     }
 
@@ -229,7 +229,7 @@ public class MenuBar : MenuPage<MenuBar>
 
     private void UpdateLevel()
     {
-        ProfileLevel.Reset(OasisHttp.CurrentMasterLevel);
+        ProfileLevel.Reset(LevelUp.CurrentMasterLevel);
     }
 
     private void UpdatePremiumUser()
@@ -237,7 +237,7 @@ public class MenuBar : MenuPage<MenuBar>
         // Free users get the free upgrade button. Premium users get the badge, and also the
         // premium upgrade button while on a trial.
         bool isPremium = ProfileManager.Instance.Current.IsPremium();
-        bool isTrial = ProfileManager.Instance.Current.IsTrial();
+        bool isTrial = ProfileManager.Instance.Current.Subscription.OnFreeTrial;
 
         PremiumBadge.gameObject.SetActive(isPremium);
         UpgradeButtonFree.gameObject.SetActive(!isPremium);
@@ -260,7 +260,7 @@ public class MenuBar : MenuPage<MenuBar>
         // Same key that UpdatePremiumUser reads; 1 marks the dot as seen for this profile.
         PlayerPrefs.SetInt("PremiumUserBadgeRedDotShown_" + ProfileManager.Instance.Current.Id, 1);
 
-        ProfilePremiumMenu.Show(false, null);
+        ShopMenuPage<ShopMenuPage>.Show(false, null);
     }
 
     /// <summary>
@@ -279,7 +279,7 @@ public class MenuBar : MenuPage<MenuBar>
     public void ShowTuner()
     {
         // The tuner opens only when permission is granted; a denial does nothing.
-        DataGathering.CheckPracticeCollectionPermission(allowed =>
+        MicrophonePermissions.AskPermissionsFromUser(allowed =>
         {
             if (allowed)
             {

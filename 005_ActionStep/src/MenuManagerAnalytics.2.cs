@@ -36,7 +36,7 @@ public class MenuManagerAnalytics : MonoBehaviour {
         if (text == "MenuBar") {
             return;
         }
-        if (InterpolatedMenuPage<WelcomeBackScreen>.Visible) {
+        if (InterpolatedMenuPage<WelcomeBackScreen>.Visible.Value) {
             return;
         }
         MenuManagerAnalytics.previousScreen = text;

@@ -59,7 +59,7 @@ public abstract class MenuPage<T> : MenuPage where T : MenuPage<T>
         }
     }
 
-    protected static void CreateInstance(Action<DiContainer> installMethod = null)
+    protected static T CreateInstance(Action<DiContainer> installMethod = null)
     {
         if(Instance == null)
         {
@@ -76,6 +76,7 @@ public abstract class MenuPage<T> : MenuPage where T : MenuPage<T>
             // CloseFinished may have turned the canvas off on a kept instance.
             Instance.ToggleCanvas(true);
         }
+        return Instance;
     }
 
     public static bool IsTopmost()

@@ -13,14 +13,14 @@ public class MidiAvailability
 	static readonly bool PlatformSupportsMidi = MidiDeviceManager.SupportsMidi;
 	static readonly List<Instrument> InstrumentsWithMidi = new List<Instrument> { Instrument.Piano };
 
-	readonly BehaviorSubject<bool> instrumentSupportsMidi = new BehaviorSubject<bool>(InstrumentsWithMidi.Contains(UFDFAKf.LegacyCurrentInstrument));
+	readonly BehaviorSubject<bool> instrumentSupportsMidi = new BehaviorSubject<bool>(InstrumentsWithMidi.Contains(ProfileManager.CurrentInstrument));
 	readonly BehaviorSubject<bool> isNotVoiceMuted = new BehaviorSubject<bool>(true);
 
 	public readonly BehaviorSubject<bool> midiEnabled = new BehaviorSubject<bool>(false);
 
 	public MidiAvailability(MidiDeviceManager midiDeviceManager)
 	{
-		UFDFAKf.ProfileInstrument.Select(instrument => InstrumentsWithMidi.Contains(instrument)).DistinctUntilChanged().Subscribe(instrumentSupportsMidi);
+		ProfileManager.ProfileInstrument.Select(instrument => InstrumentsWithMidi.Contains(instrument)).DistinctUntilChanged().Subscribe(instrumentSupportsMidi);
 
 		Observable.CombineLatest(
 				InstrumentSupportsMidi,

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DB;
 using UniRx;
 
 public class MidiAvailability

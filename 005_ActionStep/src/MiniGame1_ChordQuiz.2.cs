@@ -17,24 +17,24 @@ public class MiniGame1_ChordQuiz : MonoBehaviour
     /// </summary>
     /// <param name="delay">Delay in Seconds</param>
     /// <param name="tabToPlay">Tablature To Play</param>
-    public delegate void SynthPlayDelay_Tablature(float delay, MiniGame.Tablature tabToPlay);
+    public delegate void SynthPlayDelay_Tablature(float delay, MiniGame.ChordShape tabToPlay);
 
     /// <summary>
     /// Delegate for playing a synth with delay, but with sheet music (for Mode 4)
     /// </summary>
     /// <param name="delay">Delay in Seconds</param>
     /// <param name="sheetToPlay">Sheet To Play</param>
-    public delegate void SynthPlayDelay_Sheet(float delay, MiniGame.Sheet sheetToPlay);
+    public delegate void SynthPlayDelay_Sheet(float delay, MiniGame.SheetNotes sheetToPlay);
 
     /// <summary>
     /// Event for launching the playing of a synth with no delay.
     /// </summary>
-    public static event SynthPlay<MiniGame.Tablature> OnPlaySynth_Tablature;
+    public static event SynthPlay<MiniGame.ChordShape> OnPlaySynth_Tablature;
 
     /// <summary>
     /// Event for launching the playing of a synth with no delay, but with sheet music (for Mode 4).
     /// </summary>
-    public static event SynthPlay<MiniGame.Sheet> OnPlaySynth_Sheet;
+    public static event SynthPlay<MiniGame.SheetNotes> OnPlaySynth_Sheet;
 
     /// <summary>
     /// Event for launching the playing of a synth with delay.
@@ -74,12 +74,12 @@ public class MiniGame1_ChordQuiz : MonoBehaviour
     /// <summary>
     /// Event for changing the tablature.
     /// </summary>
-    public static event ChangeTablature<MiniGame.Tablature> OnChangeTablature;
+    public static event ChangeTablature<MiniGame.ChordShape> OnChangeTablature;
 
     /// <summary>
     /// Event for changing the sheet - For Mode 4.
     /// </summary>
-    public static event ChangeTablature<MiniGame.Sheet> OnChangeSheet;
+    public static event ChangeTablature<MiniGame.SheetNotes> OnChangeSheet;
 
     /// <summary>
     /// Delegate for changing the buttons.
@@ -89,7 +89,7 @@ public class MiniGame1_ChordQuiz : MonoBehaviour
     /// <summary>
     /// Event for changing the buttons.
     /// </summary>
-    public static event ChangeButtons<MiniGame.ChordButtons> OnChangeButtons;
+    public static event ChangeButtons<MiniGame.ChordNameChoice> OnChangeButtons;
 
     /// <summary>
     /// Buttons at the bottom of the screen where the user selects the chord.
@@ -227,13 +227,13 @@ public class MiniGame1_ChordQuiz : MonoBehaviour
         {
             // Round mode labels the buttons with chord names, and every other mode uses display
             // names.
-            if (MiniGameMain.gameMode != MiniGame.modeChordQuiz.Round)
+            if (MiniGameMain.gameMode != MiniGame.GameMode.Round)
             {
-                OnChangeButtons(new MiniGame.ChordButtons(miniGameNewChord.CurrentTablature.displayName, miniGameGeneralLogic.GetListOfUniqueDisplayNamesValue()));
+                OnChangeButtons(new MiniGame.ChordNameChoice(miniGameNewChord.CurrentTablature.displayName, miniGameGeneralLogic.GetListOfUniqueDisplayNamesValue()));
             }
             else
             {
-                OnChangeButtons(new MiniGame.ChordButtons(miniGameNewChord.CurrentTablature.name, miniGameGeneralLogic.GetListOfUniqueNamesValue()));
+                OnChangeButtons(new MiniGame.ChordNameChoice(miniGameNewChord.CurrentTablature.name, miniGameGeneralLogic.GetListOfUniqueNamesValue()));
             }
         }
         
@@ -259,13 +259,13 @@ public class MiniGame1_ChordQuiz : MonoBehaviour
 
         if (OnChangeButtons != null)
         {
-            if (MiniGameMain.gameMode != MiniGame.modeChordQuiz.Round)
+            if (MiniGameMain.gameMode != MiniGame.GameMode.Round)
             {
-                OnChangeButtons(new MiniGame.ChordButtons(miniGameNewChord.CurrentSheet.displayName, miniGameGeneralLogic.GetListOfUniqueDisplayNamesValue()));
+                OnChangeButtons(new MiniGame.ChordNameChoice(miniGameNewChord.CurrentSheet.displayName, miniGameGeneralLogic.GetListOfUniqueDisplayNamesValue()));
             }
             else
             {
-                OnChangeButtons(new MiniGame.ChordButtons(miniGameNewChord.CurrentSheet.name, miniGameGeneralLogic.GetListOfUniqueNamesValue()));
+                OnChangeButtons(new MiniGame.ChordNameChoice(miniGameNewChord.CurrentSheet.name, miniGameGeneralLogic.GetListOfUniqueNamesValue()));
             }
         }
 

@@ -11,7 +11,7 @@ public class MiniGame2_TapChord : MonoBehaviour {
   public static event AnswerHandler OnWrongAnswer;
   public static event AnswerHandler OnCorrectCircle;
   public delegate void ValueHandler<T> (T value);
-  public static event ValueHandler<MiniGame.QROeCAf> OnChangeTablature;
+  public static event ValueHandler<MiniGame.ChordShape> OnChangeTablature;
 
   private MiniGameGeneralLogic miniGameGeneralLogic;
   private MiniGameNewChord miniGameNewChord;
@@ -77,7 +77,7 @@ public class MiniGame2_TapChord : MonoBehaviour {
   private void WrongAnswer() {
     // Only Once mode puts the missed chord back into the pool, and it does so before listeners
     // hear of the miss.
-    if (MiniGameMain.gameMode == MiniGame.RbaUXZB.Once)
+    if (MiniGameMain.gameMode == MiniGame.GameMode.Once)
       miniGameNewChord.AddCurrentTablature(); // add this chord again, until you get it
 
     if (OnWrongAnswer != null)

@@ -10,17 +10,17 @@ public class MiniGame3_EarTrainer : MonoBehaviour {
   public static event AnswerHandler OnWrongAnswer;
   public static event AnswerHandler OnCorrectCircle;
   public delegate void ChangeHandler<T> ( T value);
-  public static event ChangeHandler<MiniGame.QROeCAf> OnChangeTablature;
-  public static event ChangeHandler<MiniGame.fTEZSAB> OnChangeSheet;
+  public static event ChangeHandler<MiniGame.ChordShape> OnChangeTablature;
+  public static event ChangeHandler<MiniGame.SheetNotes> OnChangeSheet;
   public delegate void ButtonsHandler<T> (T value);
-  public static event ButtonsHandler<MiniGame.JGZaHAB> OnChangeButtons;
-  public delegate void PlaySynthDelayTablatureHandler ( float delay, MiniGame.QROeCAf tablature );
+  public static event ButtonsHandler<MiniGame.ChordNameChoice> OnChangeButtons;
+  public delegate void PlaySynthDelayTablatureHandler ( float delay, MiniGame.ChordShape tablature );
   public static event PlaySynthDelayTablatureHandler OnPlaySynthDelay_Tablature;
-  public delegate void PlaySynthDelaySheetHandler ( float delay, MiniGame.fTEZSAB sheet );
+  public delegate void PlaySynthDelaySheetHandler ( float delay, MiniGame.SheetNotes sheet );
   public static event PlaySynthDelaySheetHandler OnPlaySynthDelay_Sheet;
   public delegate void PlaySynthHandler<T> (T value);
-  public static event PlaySynthHandler<MiniGame.QROeCAf> OnPlaySynth_Tablature;
-  public static event PlaySynthHandler<MiniGame.fTEZSAB> OnPlaySynth_Sheet;
+  public static event PlaySynthHandler<MiniGame.ChordShape> OnPlaySynth_Tablature;
+  public static event PlaySynthHandler<MiniGame.SheetNotes> OnPlaySynth_Sheet;
 
   public GameObject buttonsGO;
 
@@ -113,11 +113,11 @@ public class MiniGame3_EarTrainer : MonoBehaviour {
     if (OnChangeButtons != null) {
       // Round mode names the correct button and the option list by name, and other modes use
       // displayName. Both must come from the same field, or no button would match the answer.
-      if ( MiniGameMain.gameMode != MiniGame.RbaUXZB.Round) {
-        OnChangeButtons( new MiniGame.JGZaHAB( miniGameNewChord.CurrentTablature.displayName,
+      if ( MiniGameMain.gameMode != MiniGame.GameMode.Round) {
+        OnChangeButtons( new MiniGame.ChordNameChoice( miniGameNewChord.CurrentTablature.displayName,
                                       miniGameGeneralLogic.GetListOfUniqueDisplayNamesValue()));
       } else {
-        OnChangeButtons( new MiniGame.JGZaHAB( miniGameNewChord.CurrentTablature.name,
+        OnChangeButtons( new MiniGame.ChordNameChoice( miniGameNewChord.CurrentTablature.name,
                                           miniGameGeneralLogic.GetListOfUniqueNamesValue()));
       }
     }
@@ -139,11 +139,11 @@ public class MiniGame3_EarTrainer : MonoBehaviour {
       OnChangeSheet( miniGameNewChord.CurrentSheet);
 
     if (OnChangeButtons != null) {
-      if ( MiniGameMain.gameMode != MiniGame.RbaUXZB.Round) {
-        OnChangeButtons( new MiniGame.JGZaHAB( miniGameNewChord.CurrentSheet.displayName,
+      if ( MiniGameMain.gameMode != MiniGame.GameMode.Round) {
+        OnChangeButtons( new MiniGame.ChordNameChoice( miniGameNewChord.CurrentSheet.displayName,
             miniGameGeneralLogic.GetListOfUniqueDisplayNamesValue()));
       } else {
-        OnChangeButtons( new MiniGame.JGZaHAB( miniGameNewChord.CurrentSheet.name,
+        OnChangeButtons( new MiniGame.ChordNameChoice( miniGameNewChord.CurrentSheet.name,
             miniGameGeneralLogic.GetListOfUniqueNamesValue()));
       }
     }

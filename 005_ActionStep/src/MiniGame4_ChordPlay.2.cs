@@ -9,11 +9,11 @@ public class MiniGame4_ChordPlay : MonoBehaviour {
   public static event AnswerHandler OnCorrectAnswer;
   public static event AnswerHandler OnCorrectCircle;
   public delegate void ChangeHandler<T> (T value);
-  public static event ChangeHandler<MiniGame.QROeCAf> OnChangeTablature;
-  public static event ChangeHandler<MiniGame.fTEZSAB> OnChangeSheet;
+  public static event ChangeHandler<MiniGame.ChordShape> OnChangeTablature;
+  public static event ChangeHandler<MiniGame.SheetNotes> OnChangeSheet;
   public delegate void EvaluatorHandler<T> (T value);
-  public static event EvaluatorHandler<MiniGame.QROeCAf> OnChangeEvaluator_Tablature;
-  public static event EvaluatorHandler<MiniGame.fTEZSAB> OnChangeEvaluator_Sheet;
+  public static event EvaluatorHandler<MiniGame.ChordShape> OnChangeEvaluator_Tablature;
+  public static event EvaluatorHandler<MiniGame.SheetNotes> OnChangeEvaluator_Sheet;
   public static event AnswerHandler OnStartEvaluatingNewChord;
 
   public GameObject tipGO;
@@ -71,7 +71,7 @@ public class MiniGame4_ChordPlay : MonoBehaviour {
     go.transform.localPosition = Vector3.zero;
 
     // Practice mode gets a next-chord button at y 200, and other modes get a tip at y 220 instead.
-    if(MiniGameMain.gameMode == MiniGame.RbaUXZB.Practice) {
+    if(MiniGameMain.gameMode == MiniGame.GameMode.Practice) {
       // go to next chord button
       go = Instantiate(nextButtonGO);
       go.transform.parent = transform.Find( "../" + MiniGame.pathBottom).transform;
@@ -108,7 +108,7 @@ public class MiniGame4_ChordPlay : MonoBehaviour {
       OnCorrectAnswer();
 
     // In Practice mode a correct answer is still reported, but it adds no circle.
-    if (MiniGameMain.gameMode != MiniGame.RbaUXZB.Practice)
+    if (MiniGameMain.gameMode != MiniGame.GameMode.Practice)
       if( OnCorrectCircle != null)
         OnCorrectCircle();
   }

@@ -19,7 +19,7 @@ public class MiniGame4_ChordPlay : MonoBehaviour
 
     private GameObject micLevelClone;
 
-    private MidiStatus midiStatus;
+    private MidiAvailability midiStatus;
 
     #region "Fields"
 
@@ -59,7 +59,7 @@ public class MiniGame4_ChordPlay : MonoBehaviour
     /// Init.
     /// </summary>
     [Inject]
-    public void Initialize(DiContainer container, MidiStatus midiStatus)
+    public void Initialize(DiContainer container, MidiAvailability midiStatus)
     {
         diContainer = container;
         this.midiStatus = midiStatus;

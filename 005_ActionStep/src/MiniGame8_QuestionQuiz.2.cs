@@ -11,10 +11,10 @@ public class MiniGame8_QuestionQuiz : MonoBehaviour {
   public static event AnswerHandler OnCorrectAnswer;
   public static event AnswerHandler OnWrongAnswer;
   public static event AnswerHandler OnCorrectCircle;
-  public delegate void DiagramHandler (MiniGame.VLOXAVe quiz);
+  public delegate void DiagramHandler (MiniGame.QuizQuestion quiz);
   public static event DiagramHandler OnChangeDiagram;
   public delegate void ButtonsHandler<T> (T value);
-  public static event ButtonsHandler<MiniGame.VLOXAVe> OnChangeButtons;
+  public static event ButtonsHandler<MiniGame.QuizQuestion> OnChangeButtons;
 
   public GameObject buttonsGO;
   public GameObject descriptionGO;
@@ -24,8 +24,8 @@ public class MiniGame8_QuestionQuiz : MonoBehaviour {
   /// </summary>
   private bool isNewGame;
   private System.Random rnd = new System.Random();
-  private List<MiniGame.VLOXAVe> tempQuiz = new List<MiniGame.VLOXAVe>();
-  private MiniGame.VLOXAVe currentQuiz;
+  private List<MiniGame.QuizQuestion> tempQuiz = new List<MiniGame.QuizQuestion>();
+  private MiniGame.QuizQuestion currentQuiz;
 
   private void Awake()
   {
@@ -98,7 +98,7 @@ public class MiniGame8_QuestionQuiz : MonoBehaviour {
   /// </summary>
   private void GenerateNewQuiz() {
     switch (MiniGameMain.gameMode) {
-    case MiniGame.RbaUXZB.Once:
+    case MiniGame.GameMode.Once:
       // The first call of a level refills the pool from the level's questions. Later calls drop
       // the question just shown, so each entry is asked once per level. Remove drops only one
       // matching entry, so a question listed twice can come up twice.
@@ -116,7 +116,7 @@ public class MiniGame8_QuestionQuiz : MonoBehaviour {
       else {
         // Once the pool is empty, currentQuiz becomes an all-empty question and no event fires, so
         // the display keeps the last question.
-        currentQuiz = new MiniGame.VLOXAVe( string.Empty, string.Empty, string.Empty,
+        currentQuiz = new MiniGame.QuizQuestion( string.Empty, string.Empty, string.Empty,
                                    string.Empty, string.Empty, string.Empty, string.Empty);
         return; // if there's no more quiz, return;
       }

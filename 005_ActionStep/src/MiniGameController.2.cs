@@ -54,7 +54,7 @@ public class MiniGameController : MonoBehaviour
         MiniGameMenus.IsEndMenu = false;
         MiniGameMenus.IsPauseMenu = false;
         MiniGameMenus.IsPresentMenu = false;
-        MiniGameMain.gameType = MiniGame.GameType.None;
+        MiniGameMain.gameType = MiniGame.Content.None;
     }
 
     void Start()
@@ -87,7 +87,7 @@ public class MiniGameController : MonoBehaviour
     {
         // The int is cast without a range check. A mode string other than the four below leaves
         // gameMode unchanged.
-        MiniGameMain.gameType = (MiniGame.GameType)type;
+        MiniGameMain.gameType = (MiniGame.Content)type;
 
         switch (mode)
         {
@@ -118,17 +118,17 @@ public class MiniGameController : MonoBehaviour
         miniGameMain.bendGameParameters = _bendGameParameters;
     }
 
-    public void AddLicks(List<MiniGame.LickData> data)
+    public void AddLicks(List<MiniGame.SpeedExercise> data)
     {
         miniGameMain.listOfLicks.AddRange(data);
     }
 
-    public void AddQuiz(List<MiniGame.QuizData> data)
+    public void AddQuiz(List<MiniGame.QuizQuestion> data)
     {
         miniGameMain.listOfQuiz.AddRange(data);
     }
 
-    public void AddTablature(MiniGame.TablatureData data)
+    public void AddTablature(MiniGame.ChordShape data)
     {
         // listOfNames and listOfDisplayNames are filled in step with each other, one entry per
         // item, so index i refers to the same item in both.
@@ -137,29 +137,29 @@ public class MiniGameController : MonoBehaviour
         miniGameMain.listOfDisplayNames.Add(data.displayName);
     }
 
-    public void AddTablature(List<MiniGame.TablatureData> data)
+    public void AddTablature(List<MiniGame.ChordShape> data)
     {
         miniGameMain.listOfTablatures.AddRange(data);
 
-        foreach (MiniGame.TablatureData t in data)
+        foreach (MiniGame.ChordShape t in data)
         {
             miniGameMain.listOfNames.Add(t.name);
             miniGameMain.listOfDisplayNames.Add(t.displayName);
         }
     }
 
-    public void AddSheet(MiniGame.SheetData data)
+    public void AddSheet(MiniGame.SheetNotes data)
     {
         miniGameMain.listOfSheets.Add(data);
         miniGameMain.listOfNames.Add(data.name);
         miniGameMain.listOfDisplayNames.Add(data.displayName);
     }
 
-    public void AddSheet(List<MiniGame.SheetData> data)
+    public void AddSheet(List<MiniGame.SheetNotes> data)
     {
         miniGameMain.listOfSheets.AddRange(data);
 
-        foreach (MiniGame.SheetData t in data)
+        foreach (MiniGame.SheetNotes t in data)
         {
             miniGameMain.listOfNames.Add(t.name);
             miniGameMain.listOfDisplayNames.Add(t.displayName);
@@ -184,7 +184,7 @@ public class MiniGameController : MonoBehaviour
         miniGameMain.listOfSkip.AddRange(str);
     }
 
-    public void AddRounds(List<MiniGame.Round> data)
+    public void AddRounds(List<MiniGame.ChordLesson> data)
     {
         miniGameMain.listOfRounds.AddRange(data);
     }
@@ -217,7 +217,7 @@ public class MiniGameController : MonoBehaviour
         // Cleared first so that a task that is not a LessonTask does not keep the previous song
         // id.
         miniGameMain.SongId = string.Empty;
-        MissionTask task = MissionManager.CurrentTask;
+        Task task = MissionManager.CurrentTask;
         if (task == null)
         {
             // With no current task, the current mission's active objective task is used and stored
@@ -267,7 +267,7 @@ public class MiniGameController : MonoBehaviour
 
     void EndGame()
     {
-        if (MiniGameMain.gameType == MiniGame.GameType.Bend_Play)
+        if (MiniGameMain.gameType == MiniGame.Content.Bend_Play)
         {
             DeinitializeBendGame();
         }
@@ -277,7 +277,7 @@ public class MiniGameController : MonoBehaviour
         miniGameMain = SingletonBehaviour<MiniGameMain>.Instance;
 
         // star -1 means no rating and 0 means failed. Bend_Play is never rated.
-        if (MiniGameMain.gameType == MiniGame.GameType.Bend_Play)
+        if (MiniGameMain.gameType == MiniGame.Content.Bend_Play)
         {
             star = -1;
         }
@@ -315,7 +315,7 @@ public class MiniGameController : MonoBehaviour
                 star = -1;
             }
         }
-        else if (MiniGameMain.gameMode == MiniGame.GameMode.Once && MiniGameMain.gameType != MiniGame.GameType.Chord_Play) //Chord play doenst have stars
+        else if (MiniGameMain.gameMode == MiniGame.GameMode.Once && MiniGameMain.gameType != MiniGame.Content.Chord_Play) //Chord play doenst have stars
         {
             // Running out of limited time gives 0 stars however few answers were wrong.
             if (!miniGameMain.endScreenConditions.unlimitedTime && miniGameMain.endScreenConditions.currentTime <= 0 && stars.Count > 0)
@@ -372,7 +372,7 @@ public class MiniGameController : MonoBehaviour
                 star = 0;
             }
         }
-        else if (MiniGameMain.gameType == MiniGame.GameType.Lick_Play)
+        else if (MiniGameMain.gameType == MiniGame.Content.Lick_Play)
         {
             for (int i = 0; i < miniGameMain.listOfLicks.Count; i++)
             {
@@ -397,7 +397,7 @@ public class MiniGameController : MonoBehaviour
         // changes stars.
         if (star != 0)
         {
-            MissionTask lessonTask;
+            Task lessonTask;
             if ((lessonTask = MissionManager.CurrentTask) != null)
             {
                 // The first completion adds progress. After that, only a better star count is
@@ -451,7 +451,7 @@ public class MiniGameController : MonoBehaviour
 
         // Quiz textures are Unity objects and must be destroyed explicitly. The audio clips are
         // disposed. Both collections are cleared so that no freed entries remain.
-        if (MiniGameMain.gameType == MiniGame.GameType.Question_Quiz)
+        if (MiniGameMain.gameType == MiniGame.Content.Question_Quiz)
         {
             //destroy texture
 
@@ -477,6 +477,6 @@ public class MiniGameController : MonoBehaviour
         }
 
         // gameType is reset last, because the quiz cleanup above reads it.
-        MiniGameMain.gameType = MiniGame.GameType.None;
+        MiniGameMain.gameType = MiniGame.Content.None;
     }
 }

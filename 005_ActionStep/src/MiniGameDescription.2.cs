@@ -26,7 +26,7 @@ public class MiniGameDescription : MonoBehaviour
         MiniGameButtons.OnButtons_ShowDescription -= SetText;
     }
 
-    public void SetText(MiniGame.ChooseMsg msg)
+    public void SetText(MiniGame.QuestionInfo msg)
     {
         // The object is activated before the animation is played, because an inactive object
         // cannot play it.

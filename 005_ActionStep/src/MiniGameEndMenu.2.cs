@@ -83,7 +83,7 @@ public class MiniGameEndMenu : MonoBehaviour
     /// <summary>
     /// Replaced with the current game's conditions each time the screen is shown.
     /// </summary>
-    private MiniGame.MiniGameEndScreenConditions endScreen = new MiniGame.MiniGameEndScreenConditions ();
+    private MiniGame.GameState endScreen = new MiniGame.GameState ();
 
     #endregion Variables
 
@@ -148,7 +148,7 @@ public class MiniGameEndMenu : MonoBehaviour
         {
             // On guitar lick play the piano keys are hidden while this screen is up, unless the
             // present menu is open.
-            if (MiniGameMain.gameType == MiniGame.GameType.Lick_Play && MiniGameMenus.IsPresentMenu == false)
+            if (MiniGameMain.gameType == MiniGame.Content.Lick_Play && MiniGameMenus.IsPresentMenu == false)
             {
                 PianoKeysUI.ShowPianoKeys (!_isVisible);
             }
@@ -173,7 +173,7 @@ public class MiniGameEndMenu : MonoBehaviour
         // Branch order matters. Bend comes before gameplay games, and Question_Quiz comes before
         // the mode checks. Once combined with Chord_Play falls through to the rounds layout. The
         // reachedEnd branches run only for modes other than Round, Once, Practice and Default.
-        if (MiniGameMain.gameType == MiniGame.GameType.Bend_Play) {
+        if (MiniGameMain.gameType == MiniGame.Content.Bend_Play) {
 
             EndScreen_BendMiniGame ();
             
@@ -183,11 +183,11 @@ public class MiniGameEndMenu : MonoBehaviour
         {
             EndScreen_GameplayMiniGame ();
         }
-        else if (MiniGameMain.gameType == MiniGame.GameType.Question_Quiz)
+        else if (MiniGameMain.gameType == MiniGame.Content.Question_Quiz)
         {
             EndScreen_OnceAndNotChordPlayMiniGame ();
 
-        }else if (MiniGameMain.gameMode == MiniGame.GameMode.Once && MiniGameMain.gameType != MiniGame.GameType.Chord_Play) {
+        }else if (MiniGameMain.gameMode == MiniGame.GameMode.Once && MiniGameMain.gameType != MiniGame.Content.Chord_Play) {
             EndScreen_OnceAndNotChordPlayMiniGame ();
 
         }
@@ -197,7 +197,7 @@ public class MiniGameEndMenu : MonoBehaviour
             EndScreen_RoundsMiniGame ();
 
         }
-        else if (MiniGameMain.gameMode == MiniGame.GameMode.Default) {
+        else if (MiniGameMain.gameMode == MiniGame.GameMode.Combo) {
             EndScreen_Combo_MiniGame ();
 
         }

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-using MiniGame;
+using static MiniGame;
 
 /// <summary>
 /// Central controller of a mini-game. It builds the views for the chosen game type, listens to the
@@ -25,10 +25,10 @@ public class MiniGameGeneralLogic : MonoBehaviour {
     public static event GameAction OnNewQuiz;
     public static event ScreenAction OnShowEndScreen;
     public static event ScreenAction OnShowPresent_Empty;
-    public static event PresentAction<TQRSRWA> OnShowPresent_Text;
-    public static event PresentAction<List<QROeCAf>> OnShowPresent_Tablature;
-	public static event PresentAction<List<fTEZSAB>> OnShowPresent_Sheet;
-	public static event ValueAction<LHOVbEB> OnEffectsPlay;
+    public static event PresentAction<MiniGame.TutorialInfo> OnShowPresent_Text;
+    public static event PresentAction<List<MiniGame.ChordShape>> OnShowPresent_Tablature;
+	public static event PresentAction<List<MiniGame.SheetNotes>> OnShowPresent_Sheet;
+	public static event ValueAction<MiniGame.AudioCue> OnEffectsPlay;
     public static event ValueAction<int> OnSetMaxScore;
     public delegate void ScreenAction();
     public delegate void PresentAction<T>(T value);
@@ -84,7 +84,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
         // In Practice the next button counts as a correct answer in place of the chord-play
         // result. OnDestroy must use the same test so that it removes the handler this method
         // added.
-        if (MiniGameMain.gameMode != RbaUXZB.Practice)
+        if (MiniGameMain.gameMode != MiniGame.GameMode.Practice)
         {
             MiniGame4_ChordPlay.OnCorrectAnswer += CorrectAnswer;
         }
@@ -117,7 +117,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
         MiniGame3_EarTrainer.OnCorrectAnswer -= CorrectAnswer;
         MiniGame3_EarTrainer.OnWrongAnswer -= WrongAnswer;
 
-        if (MiniGameMain.gameMode != RbaUXZB.Practice)
+        if (MiniGameMain.gameMode != MiniGame.GameMode.Practice)
         {
             MiniGame4_ChordPlay.OnCorrectAnswer -= CorrectAnswer;
         }
@@ -172,7 +172,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 			tempGO.GetComponent<MiniGameTimer> ().Init (miniGameMain.maxSeconds, miniGameMain.plusSeconds, miniGameMain.minusSeconds);
 		}
 
-		if (MiniGameMain.gameMode == RbaUXZB.Combo) {
+		if (MiniGameMain.gameMode == MiniGame.GameMode.Combo) {
 			Instantiator (comboGO, MiniGame.pathRight, Vector3.zero);
 		} else if (MiniGameMain.mgpArrow) {
 			Instantiator (arrowMGPGO, MiniGame.pathRight, Vector3.zero);
@@ -184,7 +184,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
         }
 
         switch (MiniGameMain.gameType) {
-		case fVfMWSB.Chord_Quiz:
+		case MiniGame.Content.Chord_Quiz:
 			// A sheet view takes priority over the instrument; Piano uses the keyboard and hands
 			// views.
 			if (!MiniGameMain.sheetMiniGame && MiniGameMain.syllabus != Instrument.Piano) {
@@ -216,7 +216,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 
 			break;
 		// Only Guitar, Ukulele and Bass have a tap view.
-		case fVfMWSB.Chord_Tap:
+		case MiniGame.Content.Chord_Tap:
 			if (MiniGameMain.syllabus == Instrument.Guitar) {
 				tempGO = Instantiator (centerTapGuitarGO, MiniGame.pathTop, new Vector3 (0, -650f, 0));
 			} else if (MiniGameMain.syllabus == Instrument.Ukulele) {
@@ -229,7 +229,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 			tempGO.GetComponent<MiniGame2_TapChord> ().Init (this);
 
 			break;
-		case fVfMWSB.Chord_Hearing:
+		case MiniGame.Content.Chord_Hearing:
 
 			tempGO = Instantiator (centerSpeakerGO, MiniGame.pathTop, new Vector3 (0, -650f, 0));
 
@@ -237,7 +237,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 			tempGO.GetComponent<MiniGame3_EarTrainer> ().Init (this);
 
 			break;
-		case fVfMWSB.Chord_Play:
+		case MiniGame.Content.Chord_Play:
 			// Showing both instrument and sheet uses the sheet view.
 			if (!MiniGameMain.sheetMiniGame && !MiniGameMain.showInstrumentAndSheet && MiniGameMain.syllabus != Instrument.Piano) {
 				if (MiniGameMain.syllabus == Instrument.Guitar) {
@@ -272,7 +272,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 			tempGO.GetComponent<MiniGame4_ChordPlay> ().Init (this);
 
 			break;
-        case fVfMWSB.Question_Quiz:
+        case MiniGame.Content.Question_Quiz:
 
             tempGO = Instantiator(centerQuizGO, MiniGame.pathTop, new Vector3(0, -650f, 0));
 
@@ -308,12 +308,12 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 
         // Combo sets no maximum here, and Round sets it for each round when the round is
         // presented. In Once and Practice a count below 1 means "play the whole list".
-        if (MiniGameMain.gameType == fVfMWSB.Question_Quiz)
+        if (MiniGameMain.gameType == MiniGame.Content.Question_Quiz)
         { //QUIZ
             if (OnSetMaxScore != null)
                 OnSetMaxScore(miniGameMain.listOfQuiz.Count);
         }
-        else if (MiniGameMain.gameMode == RbaUXZB.Once || MiniGameMain.gameMode == RbaUXZB.Practice)
+        else if (MiniGameMain.gameMode == MiniGame.GameMode.Once || MiniGameMain.gameMode == MiniGame.GameMode.Practice)
         { //ALL OTHER
             if (OnSetMaxScore != null) {
                 if (!MiniGameMain.sheetMiniGame && MiniGameMain.syllabus != Instrument.Piano) {
@@ -348,7 +348,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
                 amountOfChordPresentedAlready = miniGameMain.listOfSheets.Count;
             }
         }
-        else if (MiniGameMain.gameMode == RbaUXZB.Combo)
+        else if (MiniGameMain.gameMode == MiniGame.GameMode.Combo)
         {
             // NewLevel increments this counter before presenting. Starting at N-1 makes the first
             // level present exactly N chords. For example, 3 to present starts the counter at 2,
@@ -361,7 +361,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 
 	void NewChord(){
 		switch (MiniGameMain.gameMode) {
-		case RbaUXZB.Combo:
+		case MiniGame.GameMode.Combo:
 
             if (miniGameMain.showPresentScreenInBeginning) {
 
@@ -393,8 +393,8 @@ public class MiniGameGeneralLogic : MonoBehaviour {
                 }
 			}
 			break;
-		case RbaUXZB.Practice:
-		case RbaUXZB.Once:
+		case MiniGame.GameMode.Practice:
+		case MiniGame.GameMode.Once:
 			// With a present screen, the first call sets up the counter and starts level 0. Later
 			// calls end the game once the goal is met: the list length when no count is set,
 			// otherwise the count.
@@ -424,7 +424,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
                         return;
                     }
 				}
-			} else if (MiniGameMain.gameType == fVfMWSB.Question_Quiz) {
+			} else if (MiniGameMain.gameType == MiniGame.Content.Question_Quiz) {
 				if (amountOfCorrectAnswers >= GetListOfQuizParameter().Count) {
 					miniGameMain.endScreenConditions.reachedEnd = true;
 					StartCoroutine(WaitBeforeEnd());
@@ -463,7 +463,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
                 }
             }
             break;
-		case RbaUXZB.Round:
+		case MiniGame.GameMode.Round:
 			if (level == -1) {
 				NewLevel ();
 				return;
@@ -487,7 +487,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 		}
 
         // The new item event always matches the view chosen in Init.
-        if (MiniGameMain.gameType == fVfMWSB.Question_Quiz)
+        if (MiniGameMain.gameType == MiniGame.Content.Question_Quiz)
         {
             if (OnNewQuiz != null)
                 OnNewQuiz();
@@ -515,7 +515,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 			OnNewLevel ();
 
 		switch (MiniGameMain.gameMode) {
-		case RbaUXZB.Combo:
+		case MiniGame.GameMode.Combo:
 			// The Contains check keeps the first occurrence and its order; ["C","G","C"] becomes
 			// ["C","G"].
 			listOfUniqueNames.Clear ();
@@ -526,7 +526,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 
 			// Display names are rebuilt only for the quiz and hearing types; other types keep the
 			// previous contents.
-			if (MiniGameMain.gameType == fVfMWSB.Chord_Quiz || MiniGameMain.gameType == fVfMWSB.Chord_Hearing) {
+			if (MiniGameMain.gameType == MiniGame.Content.Chord_Quiz || MiniGameMain.gameType == MiniGame.Content.Chord_Hearing) {
 				listOfUniqueDisplayNames.Clear ();
 				foreach (string word in miniGameMain.listOfDisplayNames) {
 					if (!listOfUniqueDisplayNames.Contains (word))
@@ -550,7 +550,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 						// after a delay.
 						if (amountOfCorrectAnswers == 0 && amountOfWrongAnswers == 0 && level == 0) {
 							if (!MiniGameMain.sheetMiniGame && MiniGameMain.syllabus != Instrument.Piano) {
-								List<QROeCAf> list = new List<QROeCAf>();
+								List<MiniGame.ChordShape> list = new List<MiniGame.ChordShape>();
 								list.AddRange (miniGameMain.listOfTablatures);
 								list.RemoveRange (amountOfChordPresentedAlready, miniGameMain.listOfTablatures.Count - amountOfChordPresentedAlready);
 
@@ -558,21 +558,21 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 								for(int i = 0; i < miniGameMain.listOfSkip.Count; i++){
 									list.Remove (
 										list.Find(
-											delegate(QROeCAf bk) { return bk.name == miniGameMain.listOfSkip[i]; }
+											delegate(MiniGame.ChordShape bk) { return bk.name == miniGameMain.listOfSkip[i]; }
 										)
 									);
 								}
 
 								OnShowPresent_Tablature (list);
 							} else {
-								List<fTEZSAB> list = new List<fTEZSAB>();
+								List<MiniGame.SheetNotes> list = new List<MiniGame.SheetNotes>();
 								list.AddRange (miniGameMain.listOfSheets);
 								list.RemoveRange (amountOfChordPresentedAlready, miniGameMain.listOfSheets.Count - amountOfChordPresentedAlready);
 
 								for(int i = 0; i < miniGameMain.listOfSkip.Count; i++){
 									list.Remove (
 										list.Find(
-											delegate(fTEZSAB bk) { return bk.name == miniGameMain.listOfSkip[i]; }
+											delegate(MiniGame.SheetNotes bk) { return bk.name == miniGameMain.listOfSkip[i]; }
 										)
 									);
 								}
@@ -595,15 +595,15 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 				}
 			}
 			break;
-		case RbaUXZB.Practice:
-		case RbaUXZB.Once:
+		case MiniGame.GameMode.Practice:
+		case MiniGame.GameMode.Once:
 			listOfUniqueNames.Clear ();
 			foreach (string word in miniGameMain.listOfNames) {
 				if (!listOfUniqueNames.Contains (word))
 					listOfUniqueNames.Add (word);
 			}
 
-			if (MiniGameMain.gameType == fVfMWSB.Chord_Quiz || MiniGameMain.gameType == fVfMWSB.Chord_Hearing) {
+			if (MiniGameMain.gameType == MiniGame.Content.Chord_Quiz || MiniGameMain.gameType == MiniGame.Content.Chord_Hearing) {
 				listOfUniqueDisplayNames.Clear ();
 				foreach (string word in miniGameMain.listOfDisplayNames) {
 					if (!listOfUniqueDisplayNames.Contains (word))
@@ -617,26 +617,26 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 				if (OnShowPresent_Tablature != null || OnShowPresent_Sheet != null) {
 					if (amountOfCorrectAnswers == 0 && amountOfWrongAnswers == 0 && level == 0) {
 						if (!MiniGameMain.sheetMiniGame && MiniGameMain.syllabus != Instrument.Piano) {
-							List<QROeCAf> list = new List<QROeCAf>();
+							List<MiniGame.ChordShape> list = new List<MiniGame.ChordShape>();
 							list.AddRange (miniGameMain.listOfTablatures);
 
 							for(int i = 0; i < miniGameMain.listOfSkip.Count; i++){
 								list.Remove (
 									list.Find(
-										delegate(QROeCAf bk) { return bk.name == miniGameMain.listOfSkip[i]; }
+										delegate(MiniGame.ChordShape bk) { return bk.name == miniGameMain.listOfSkip[i]; }
 									)
 								);
 							}
 
 							OnShowPresent_Tablature (list);
 						} else {
-							List<fTEZSAB> list = new List<fTEZSAB>();
+							List<MiniGame.SheetNotes> list = new List<MiniGame.SheetNotes>();
 							list.AddRange (miniGameMain.listOfSheets);
 
 							for(int i = 0; i < miniGameMain.listOfSkip.Count; i++){
 								list.Remove (
 									list.Find(
-										delegate(fTEZSAB bk) { return bk.name == miniGameMain.listOfSkip[i]; }
+										delegate(MiniGame.SheetNotes bk) { return bk.name == miniGameMain.listOfSkip[i]; }
 									)
 								);
 							}
@@ -650,7 +650,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 				}
 			}
 			break;
-		case RbaUXZB.Round:
+		case MiniGame.GameMode.Round:
 			// The correct-answer count restarts for each round, because round goals compare
 			// against it.
 			amountOfCorrectAnswers = 0;
@@ -682,7 +682,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 	IEnumerator WaitBeforePresent_Combo(){
 		yield return new WaitForSeconds (0.75f);
 		if (!MiniGameMain.sheetMiniGame && MiniGameMain.syllabus != Instrument.Piano) {
-			List<QROeCAf> list = new List<QROeCAf> ();
+			List<MiniGame.ChordShape> list = new List<MiniGame.ChordShape> ();
 			// The index is count-1 because NewLevel has just incremented the counter to include
 			// the chord being introduced.
 			list.Add(miniGameMain.listOfTablatures [amountOfChordPresentedAlready-1]);
@@ -690,7 +690,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 			for(int i = 0; i < miniGameMain.listOfSkip.Count; i++){
 				list.Remove (
 					list.Find(
-						delegate(QROeCAf bk) { return bk.name == miniGameMain.listOfSkip[i]; }
+						delegate(MiniGame.ChordShape bk) { return bk.name == miniGameMain.listOfSkip[i]; }
 					)
 				);
 			}
@@ -698,13 +698,13 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 			if (OnShowPresent_Tablature != null)
 				OnShowPresent_Tablature (list);
 		} else {
-			List<fTEZSAB> list = new List<fTEZSAB> ();
+			List<MiniGame.SheetNotes> list = new List<MiniGame.SheetNotes> ();
 			list.Add(miniGameMain.listOfSheets [amountOfChordPresentedAlready-1]);
 
 			for(int i = 0; i < miniGameMain.listOfSkip.Count; i++){
 				list.Remove (
 					list.Find(
-						delegate(fTEZSAB bk) { return bk.name == miniGameMain.listOfSkip[i]; }
+						delegate(MiniGame.SheetNotes bk) { return bk.name == miniGameMain.listOfSkip[i]; }
 					)
 				);
 			}
@@ -720,14 +720,14 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 
         if (!MiniGameMain.sheetMiniGame && MiniGameMain.syllabus != Instrument.Piano)
         {
-            List<QROeCAf> list = new List<QROeCAf>();
+            List<MiniGame.ChordShape> list = new List<MiniGame.ChordShape>();
             list.Add(miniGameMain.listOfTablatures[amountOfChordPresentedAlready]);
 
             for (int i = 0; i < miniGameMain.listOfSkip.Count; i++)
             {
                 list.Remove(
                     list.Find(
-                        delegate (QROeCAf bk)
+                        delegate (MiniGame.ChordShape bk)
                         { return bk.name == miniGameMain.listOfSkip[i]; }
                     )
                 );
@@ -738,14 +738,14 @@ public class MiniGameGeneralLogic : MonoBehaviour {
         }
         else
         {
-            List<fTEZSAB> list = new List<fTEZSAB>();
+            List<MiniGame.SheetNotes> list = new List<MiniGame.SheetNotes>();
             list.Add(miniGameMain.listOfSheets[amountOfChordPresentedAlready]);
 
             for (int i = 0; i < miniGameMain.listOfSkip.Count; i++)
             {
                 list.Remove(
                     list.Find(
-                        delegate (fTEZSAB bk)
+                        delegate (MiniGame.SheetNotes bk)
                         { return bk.name == miniGameMain.listOfSkip[i]; }
                     )
                 );
@@ -775,7 +775,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 		}
 
 		if (OnShowPresent_Text != null)
-            OnShowPresent_Text (new TQRSRWA (miniGameMain.listOfRounds [level].title, miniGameMain.listOfRounds [level].text,
+            OnShowPresent_Text (new MiniGame.TutorialInfo (miniGameMain.listOfRounds [level].title, miniGameMain.listOfRounds [level].text,
 			    miniGameMain.listOfRounds [level].videoLink));
 
 		if (OnShowPresent_Empty != null)
@@ -811,7 +811,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
         amountOfCorrectAnswersInRow++;
 
         // correctAnswers is written in every mode but Once, and wrongAnswers only in Once.
-        if (MiniGameMain.gameMode != RbaUXZB.Once)
+        if (MiniGameMain.gameMode != MiniGame.GameMode.Once)
             MiniGameMain.Instance.endScreenConditions.correctAnswers = amountOfCorrectAnswers;
 
         if (OnScore_Add != null)
@@ -820,10 +820,10 @@ public class MiniGameGeneralLogic : MonoBehaviour {
             OnCombo_Add();
 
         // Chord_Tap plays no correct-answer effect here.
-        if (MiniGameMain.gameType != fVfMWSB.Chord_Tap) {
+        if (MiniGameMain.gameType != MiniGame.Content.Chord_Tap) {
 
             if (OnEffectsPlay != null)
-                OnEffectsPlay(new LHOVbEB(RODbJCB.CorrectAnswer, 0));
+                OnEffectsPlay(new MiniGame.AudioCue(MiniGame.AudioFile.CorrectAnswer, 0));
 		}
 
 		// A correct answer moves on at once. A wrong one moves on only in Chord_Tap, one second
@@ -836,7 +836,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
         amountOfWrongAnswers++;
         amountOfCorrectAnswersInRow = 0;
 
-        if (MiniGameMain.gameMode == RbaUXZB.Once)
+        if (MiniGameMain.gameMode == MiniGame.GameMode.Once)
             MiniGameMain.Instance.endScreenConditions.wrongAnswers = amountOfWrongAnswers;
 
         if (OnCombo_Reset != null)
@@ -845,9 +845,9 @@ public class MiniGameGeneralLogic : MonoBehaviour {
             OnTimer_Decrease();
 
         if (OnEffectsPlay != null)
-            OnEffectsPlay(new LHOVbEB(RODbJCB.WrongAnswer, 0));
+            OnEffectsPlay(new MiniGame.AudioCue(MiniGame.AudioFile.WrongAnswer, 0));
 
-        if (MiniGameMain.gameType == fVfMWSB.Chord_Tap)
+        if (MiniGameMain.gameType == MiniGame.Content.Chord_Tap)
             StartCoroutine(NewChordInSec());
     }
 
@@ -867,9 +867,9 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 	/// tablatures and 3 presented it returns the first 3. Other modes return the shared list
 	/// itself.
 	/// </summary>
-	public List<QROeCAf> GetListOfTablaturesParameter (){
-		if (MiniGameMain.gameMode == RbaUXZB.Combo) {
-			List<QROeCAf> list = new List<QROeCAf> ();
+	public List<MiniGame.ChordShape> GetListOfTablaturesParameter (){
+		if (MiniGameMain.gameMode == MiniGame.GameMode.Combo) {
+			List<MiniGame.ChordShape> list = new List<MiniGame.ChordShape> ();
 			list.AddRange (miniGameMain.listOfTablatures);
 			list.RemoveRange (amountOfChordPresentedAlready, miniGameMain.listOfTablatures.Count - amountOfChordPresentedAlready);
 
@@ -882,9 +882,9 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 	/// <summary>
 	/// Same rule as the tablature getter: a trimmed copy in Combo, the shared list otherwise.
 	/// </summary>
-	public List<fTEZSAB> GetListOfSheetsParameter (){
-		if (MiniGameMain.gameMode == RbaUXZB.Combo) {
-			List<fTEZSAB> list = new List<fTEZSAB> ();
+	public List<MiniGame.SheetNotes> GetListOfSheetsParameter (){
+		if (MiniGameMain.gameMode == MiniGame.GameMode.Combo) {
+			List<MiniGame.SheetNotes> list = new List<MiniGame.SheetNotes> ();
 			list.AddRange (miniGameMain.listOfSheets);
 			list.RemoveRange (amountOfChordPresentedAlready, miniGameMain.listOfSheets.Count - amountOfChordPresentedAlready);
 
@@ -898,11 +898,11 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 		return miniGameMain.listOfNames;
 	}
 
-	public List<bTOdPUe> GetListOfRoundsParameter (){
+	public List<MiniGame.ChordLesson> GetListOfRoundsParameter (){
 		return miniGameMain.listOfRounds;
     }
 
-    public List<VLOXAVe> GetListOfQuizParameter() {
+    public List<MiniGame.QuizQuestion> GetListOfQuizParameter() {
         return miniGameMain.listOfQuiz;
     }
 

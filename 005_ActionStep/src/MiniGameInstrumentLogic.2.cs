@@ -11,12 +11,12 @@ using UnityEngine;
 /// </summary>
 public class MiniGameInstrumentLogic : MonoBehaviour, MiniGameEvaluator.IClient
 {
-    private MiniGame.QROeCAf currentTablature;
+    private MiniGame.ChordShape currentTablature;
     private ExerciseSong exerSong;
     private MiniGameEvaluator evaluator;
     private MiniGameRecord miniGameRecord;
     private bool evaluate;
-    private MiniGame.fTEZSAB currentSheet;
+    private MiniGame.SheetNotes currentSheet;
     private WelEvaluator welObject;
 
     #region MonoBehaviour
@@ -72,7 +72,7 @@ public class MiniGameInstrumentLogic : MonoBehaviour, MiniGameEvaluator.IClient
             var instrument = MiniGameMain.syllabus;
             // Keyboard divides by 20 and the other instruments by 10, so Keyboard gets a threshold
             // no higher than the string instruments.
-            var micThreshold = MiniGame.redMicValue / (instrument == Instrument.Keyboard ? 20 : 10);
+            var micThreshold = MiniGame.redMicValue / (instrument == Instrument.Piano ? 20 : 10);
             evaluator = new MiniGameEvaluator(welObject, instrument, micThreshold, exerSong.InputType, this);
         }
     }
@@ -95,7 +95,7 @@ public class MiniGameInstrumentLogic : MonoBehaviour, MiniGameEvaluator.IClient
     /// </summary>
     public void OnSuccess()
     {
-        if (MiniGameMain.gameMode != MiniGame.RbaUXZB.Practice)
+        if (MiniGameMain.gameMode != MiniGame.GameMode.Practice)
         {
             currentTablature.name = string.Empty;
             currentSheet.name = string.Empty;
@@ -150,12 +150,12 @@ public class MiniGameInstrumentLogic : MonoBehaviour, MiniGameEvaluator.IClient
 
     #region Events
 
-    private void SetNewTablatureToRecord(MiniGame.QROeCAf tablature)
+    private void SetNewTablatureToRecord(MiniGame.ChordShape tablature)
     {
         currentTablature = tablature;
     }
 
-    private void SetNewSheetToRecord(MiniGame.fTEZSAB sheet)
+    private void SetNewSheetToRecord(MiniGame.SheetNotes sheet)
     {
         currentSheet = sheet;
     }
@@ -166,7 +166,7 @@ public class MiniGameInstrumentLogic : MonoBehaviour, MiniGameEvaluator.IClient
         // modes. Other instruments load nothing, but evaluation still resumes.
         if(MiniGameMain.sheetMiniGame
            || MiniGameMain.showInstrumentAndSheet
-           || MiniGameMain.syllabus == Instrument.Keyboard)
+           || MiniGameMain.syllabus == Instrument.Piano)
         {
             StartRecording_NewSheet();
         }
@@ -192,7 +192,7 @@ public class MiniGameInstrumentLogic : MonoBehaviour, MiniGameEvaluator.IClient
     /// </summary>
     private void PauseEvaluatingAfterCorrectAnswer()
     {
-        if (MiniGameMain.gameMode != MiniGame.RbaUXZB.Practice)
+        if (MiniGameMain.gameMode != MiniGame.GameMode.Practice)
         {
             evaluate = false;
         }
@@ -249,7 +249,7 @@ public class MiniGameInstrumentLogic : MonoBehaviour, MiniGameEvaluator.IClient
         }
         // Called with Keyboard for every sheet, even on string instruments, and before
         // LoadMidiData.
-        welObject.FNPOQeA(Instrument.Keyboard);
+        welObject.FNPOQeA(Instrument.Piano);
         var array = evaluator.LoadMidiData(ary, currentSheet.name);
         exerSong.SetEventIdsToEvaluate(array);
     }

@@ -10,7 +10,7 @@ public class MiniGameLickLogic : MonoBehaviour
     #region events
 
     public delegate void ValueDelegate<T>(T value);
-    public static event ValueDelegate<MiniGame.FbRHaUA> OnSetStarts;
+    public static event ValueDelegate<MiniGame.StarThresholds> OnSetStarts;
 
     public static event ValueDelegate<int> OnSetProgress;
 
@@ -30,7 +30,7 @@ public class MiniGameLickLogic : MonoBehaviour
 
     public delegate void PresentDelegate<T>(T value);
 
-    public static event PresentDelegate<MiniGame.TQRSRWA> OnShowPresent_Text;
+    public static event PresentDelegate<MiniGame.TutorialInfo> OnShowPresent_Text;
 
     #endregion
 
@@ -115,7 +115,7 @@ public class MiniGameLickLogic : MonoBehaviour
         //Score
         go = Object.Instantiate(scoreGO) as UnityEngine.GameObject;
 
-        if (MiniGameMain.syllabus == Instrument.PIANO)
+        if (MiniGameMain.syllabus == Instrument.Piano)
         {
             go.transform.parent = transform.Find(MiniGame.pathRightTop).transform;
             go.transform.localPosition = new Vector3(-550f, -15f);
@@ -136,7 +136,7 @@ public class MiniGameLickLogic : MonoBehaviour
         // star bar is shifted left.
         float swipe = Screen.width / (Screen.height * 1.0f);
 
-        if (swipe > 1.3f && swipe < 1.35f && MiniGameMain.syllabus == Instrument.PIANO)
+        if (swipe > 1.3f && swipe < 1.35f && MiniGameMain.syllabus == Instrument.Piano)
         {
             go.transform.parent = transform.Find(MiniGame.pathTop + "/Root").transform;
             go.transform.localPosition = new Vector3(-220f, 0f);
@@ -150,7 +150,7 @@ public class MiniGameLickLogic : MonoBehaviour
         go.transform.localScale = Vector3.one;
 
         //Hand & MicLevel
-        if (MiniGameMain.syllabus != Instrument.PIANO)
+        if (MiniGameMain.syllabus != Instrument.Piano)
         {
             go = Object.Instantiate(micLevelGO) as UnityEngine.GameObject;
             go.transform.parent = transform.Find(MiniGame.pathLeft).transform;
@@ -304,9 +304,9 @@ public class MiniGameLickLogic : MonoBehaviour
             PauseGameplay();//Pause game while showing text
             if (OnShowPresent_Text != null)
             {
-                OnShowPresent_Text(new MiniGame.TQRSRWA(GetLick(level).title, GetLick(level).text, GetLick(level).video));
+                OnShowPresent_Text(new MiniGame.TutorialInfo(GetLick(level).title, GetLick(level).text, GetLick(level).video));
             }
-            if (MiniGameMain.syllabus == Instrument.PIANO && MiniGameMain.gameType == MiniGame.fVfMWSB.Lick_Play)
+            if (MiniGameMain.syllabus == Instrument.Piano && MiniGameMain.gameType == MiniGame.Content.Lick_Play)
             {
                 PianoKeysUI.ShowPianoKeys(false);
             }
@@ -584,7 +584,7 @@ public class MiniGameLickLogic : MonoBehaviour
 
         if (OnSetStarts != null)
         {
-            OnSetStarts(new MiniGame.FbRHaUA(starSpeed0, starSpeed1, starSpeed2, starSpeed3, GetLick(level).min, GetLick(level).max));
+            OnSetStarts(new MiniGame.StarThresholds(starSpeed0, starSpeed1, starSpeed2, starSpeed3, GetLick(level).min, GetLick(level).max));
         }
 
         // The forced progress event sets the bar directly to the reset speed, while SetProgressBar
@@ -607,7 +607,7 @@ public class MiniGameLickLogic : MonoBehaviour
 
     #region getter
 
-    private MiniGame.SHRNPKe GetLick(int index)
+    private MiniGame.SpeedExercise GetLick(int index)
     {
         return MiniGameMain.Instance.listOfLicks[index];
     }

@@ -43,16 +43,16 @@ public class MiniGameMain : SingletonBehaviour<MiniGameMain> {
     public static bool showInstrumentAndSheet = false;
 
 	// LISTS
-    [NonSerialized, HideInInspector] public List<MiniGame.QROeCAf> listOfTablatures = new List<MiniGame.QROeCAf>();
-    [NonSerialized, HideInInspector] public List<MiniGame.fTEZSAB> listOfSheets = new List<MiniGame.fTEZSAB>();
+    [NonSerialized, HideInInspector] public List<MiniGame.ChordShape> listOfTablatures = new List<MiniGame.ChordShape>();
+    [NonSerialized, HideInInspector] public List<MiniGame.SheetNotes> listOfSheets = new List<MiniGame.SheetNotes>();
     [NonSerialized, HideInInspector] public List<string> listOfNames = new List<string>();
     [NonSerialized, HideInInspector] public List<string> listOfDisplayNames = new List<string>();
     [NonSerialized, HideInInspector] public List<string> listOfSkip = new List<string>();
-    [NonSerialized, HideInInspector] public List<MiniGame.bTOdPUe> listOfRounds = new List<MiniGame.bTOdPUe>();
-    [NonSerialized, HideInInspector] public List<MiniGame.SHRNPKe> listOfLicks = new List<MiniGame.SHRNPKe>();
-    [NonSerialized, HideInInspector] public List<MiniGame.VLOXAVe> listOfQuiz = new List<MiniGame.VLOXAVe>();
+    [NonSerialized, HideInInspector] public List<MiniGame.ChordLesson> listOfRounds = new List<MiniGame.ChordLesson>();
+    [NonSerialized, HideInInspector] public List<MiniGame.SpeedExercise> listOfLicks = new List<MiniGame.SpeedExercise>();
+    [NonSerialized, HideInInspector] public List<MiniGame.QuizQuestion> listOfQuiz = new List<MiniGame.QuizQuestion>();
     [NonSerialized, HideInInspector] public Dictionary<string, object> bendGameParameters = new Dictionary<string, object>();
-    public MiniGame.CCWbPQf endScreenConditions = new MiniGame.CCWbPQf();
+    public MiniGame.GameState endScreenConditions = new MiniGame.GameState();
 
     // QUIZ GAME
     TextureDownloader textureDownloader;
@@ -395,12 +395,12 @@ public class MiniGameMain : SingletonBehaviour<MiniGameMain> {
     /// <summary>
     /// Returns the live list, not a copy.
     /// </summary>
-    public List<MiniGame.QROeCAf> GetListOfTablatures()
+    public List<MiniGame.ChordShape> GetListOfTablatures()
     {
         return listOfTablatures;
     }
 
-    public List<MiniGame.fTEZSAB> GetListOfSheets()
+    public List<MiniGame.SheetNotes> GetListOfSheets()
     {
         return listOfSheets;
     }

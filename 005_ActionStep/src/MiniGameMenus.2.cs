@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using MusicPlayer;
 /// <summary>
 /// Instantiates the pause, present and end menus under root and keeps static flags for which menus
 /// are open.

@@ -16,9 +16,9 @@ public class MiniGamePresentMenu : MonoBehaviour
 
 	public static event OnPresentScreenHide OnHidePresentScreen;
 
-	public static event IsPresentScreenFinished<MiniGame.MiniGame_TablatureClass> OnPresentTablature;
+	public static event IsPresentScreenFinished<MiniGame.ChordShape> OnPresentTablature;
 
-	public static event IsPresentScreenFinished<MiniGame.MiniGame_SheetClass> OnPresentSheet;
+	public static event IsPresentScreenFinished<MiniGame.SheetNotes> OnPresentSheet;
 
 	private void Awake()
 	{
@@ -49,7 +49,7 @@ public class MiniGamePresentMenu : MonoBehaviour
 		{
 			if (MiniGameMain.syllabus != Instrument.Piano)
 			{
-				if (MiniGameMain.gameType == MiniGame.MiniGame_Type.Chord_Quiz || MiniGameMain.gameType == MiniGame.MiniGame_Type.Chord_Play)
+				if (MiniGameMain.gameType == MiniGame.Content.Chord_Quiz || MiniGameMain.gameType == MiniGame.Content.Chord_Play)
 				{
 					this.Instantiator(this.handGO, this.handRoot, 1f, new Vector3(-120f, 120f, 0f));
 				}
@@ -105,7 +105,7 @@ public class MiniGamePresentMenu : MonoBehaviour
 		MiniGameMenus.IsPresentMenu = false;
 		// Undoes what Present(text) did for piano Lick_Play: it shows the keys again, recalibrates
 		// them and resumes gameplay.
-		if (MiniGameMain.syllabus == Instrument.Piano && MiniGameMain.gameType == MiniGame.MiniGame_Type.Lick_Play)
+		if (MiniGameMain.syllabus == Instrument.Piano && MiniGameMain.gameType == MiniGame.Content.Lick_Play)
 		{
 			PianoKeysUI.ShowPianoKeys(true);
 			SingletonBehaviour<PianoKeysLighter>.Instance.CalibrateForMiniGame();
@@ -120,7 +120,7 @@ public class MiniGamePresentMenu : MonoBehaviour
 		}
 	}
 
-	private void Show(List<MiniGame.MiniGame_TablatureClass> _list)
+	private void Show(List<MiniGame.ChordShape> _list)
 	{
 		MiniGameMenus.IsPresentMenu = true;
 		// Show does not reset currentIndex. It starts at 0 only because Hide resets it after the
@@ -130,7 +130,7 @@ public class MiniGamePresentMenu : MonoBehaviour
 		this.ProcessPresentScreenClick();
 	}
 
-	private void Show(List<MiniGame.MiniGame_SheetClass> _list)
+	private void Show(List<MiniGame.SheetNotes> _list)
 	{
 		MiniGameMenus.IsPresentMenu = true;
 		this.sheets.Clear();
@@ -138,7 +138,7 @@ public class MiniGamePresentMenu : MonoBehaviour
 		this.ProcessPresentScreenClick();
 	}
 
-	private void Show(MiniGame.MiniGame_TextClass _text)
+	private void Show(MiniGame.TutorialInfo _text)
 	{
 		MiniGameMenus.IsPresentMenu = true;
 		this.Present(_text);
@@ -182,7 +182,7 @@ public class MiniGamePresentMenu : MonoBehaviour
 		gameObject.transform.localPosition = _center;
 	}
 
-	private void Present(MiniGame.MiniGame_TablatureClass t)
+	private void Present(MiniGame.ChordShape t)
 	{
 		// An item with an empty name shows nothing, but the caller still advances currentIndex, so
 		// that item is skipped.
@@ -212,16 +212,16 @@ public class MiniGamePresentMenu : MonoBehaviour
 		this.continueButtonGO.SetActive(false);
 		this.videoButton.SetActive(false);
 		base.StartCoroutine(this.AllowToPress());
-		MiniGame.MiniGame_Type miniGame_Type = MiniGameMain.gameType;
+		MiniGame.Content miniGame_Type = MiniGameMain.gameType;
 
-		if (miniGame_Type != MiniGame.MiniGame_Type.Chord_Quiz)
+		if (miniGame_Type != MiniGame.Content.Chord_Quiz)
 		{
-			if (miniGame_Type != MiniGame.MiniGame_Type.Chord_Play)
+			if (miniGame_Type != MiniGame.Content.Chord_Play)
 			{
 				// Tap games build their instrument without setting isPresentScreen.
-				if (miniGame_Type != MiniGame.MiniGame_Type.Chord_Tap && miniGame_Type != MiniGame.MiniGame_Type.Scale_Tap)
+				if (miniGame_Type != MiniGame.Content.Chord_Tap && miniGame_Type != MiniGame.Content.Scale_Tap)
 				{
-					if (miniGame_Type == MiniGame.MiniGame_Type.Chord_Hearing)
+					if (miniGame_Type == MiniGame.Content.Chord_Hearing)
 					{
 						this.Instantiator(this.speakerGO, 1f, new Vector3(0f, -150f, 0f));
 						this.centerPart.GetComponent<MiniGame_Speaker>().isPresentScreen = true;
@@ -347,7 +347,7 @@ public class MiniGamePresentMenu : MonoBehaviour
 		this.newChordAnimator.PlayAppear();
 	}
 
-	private IEnumerator PresentNew(MiniGame.MiniGame_TablatureClass t)
+	private IEnumerator PresentNew(MiniGame.ChordShape t)
 	{
 		// The two frame waits give objects created or activated this frame time to run their Start
 		// before listeners draw into them.
@@ -358,24 +358,24 @@ public class MiniGamePresentMenu : MonoBehaviour
 			MiniGamePresentMenu.OnPresentTablature(t);
 		}
 		// Chord_Tap shows the item silently. Other modes ask listeners to play it after 0.5 s.
-		if (MiniGameMain.gameType != MiniGame.MiniGame_Type.Chord_Tap && MiniGamePresentMenu.OnPlaySynthDelay_Tablature != null)
+		if (MiniGameMain.gameType != MiniGame.Content.Chord_Tap && MiniGamePresentMenu.OnPlaySynthDelay_Tablature != null)
 		{
 			MiniGamePresentMenu.OnPlaySynthDelay_Tablature(0.5f, t);
 		}
 		yield break;
 	}
 
-	public void Present(MiniGame.MiniGame_TextClass t)
+	public void Present(MiniGame.TutorialInfo t)
 	{
 		// Hides the piano keys under the text panel. Hide shows them again.
-		if (MiniGameMain.syllabus == Instrument.Piano && MiniGameMain.gameType == MiniGame.MiniGame_Type.Lick_Play)
+		if (MiniGameMain.syllabus == Instrument.Piano && MiniGameMain.gameType == MiniGame.Content.Lick_Play)
 		{
 			PianoKeysUI.ShowPianoKeys(false);
 		}
 		this.titleText.transform.parent.gameObject.SetActive(false);
 		// Round mode and Lick_Play show title, text and an optional video button. Bend_Play shows
 		// the bend panel. Any other mode shows the screen with no center part.
-		if (MiniGameMain.gameMode == MiniGame.MiniGame_Mode.Round)
+		if (MiniGameMain.gameMode == MiniGame.GameMode.Round)
 		{
 			this.Instantiator(this.textGO, 1f, Vector3.zero);
 			this.centerPart.GetComponent<MiniGameTextPresent>().Set(t.title, t.text);
@@ -389,7 +389,7 @@ public class MiniGamePresentMenu : MonoBehaviour
 				this.videoButton.SetActive(false);
 			}
 		}
-		else if (MiniGameMain.gameType == MiniGame.MiniGame_Type.Lick_Play)
+		else if (MiniGameMain.gameType == MiniGame.Content.Lick_Play)
 		{
 			this.Instantiator(this.textGO, 1f, Vector3.zero);
 			this.centerPart.GetComponent<MiniGameTextPresent>().Set(t.title, t.text);
@@ -403,7 +403,7 @@ public class MiniGamePresentMenu : MonoBehaviour
 				this.videoButton.SetActive(false);
 			}
 		}
-		else if (MiniGameMain.gameType == MiniGame.MiniGame_Type.Bend_Play)
+		else if (MiniGameMain.gameType == MiniGame.Content.Bend_Play)
 		{
 			this.Instantiator(this.bendGO, 1f, Vector3.zero);
 			this.videoButton.SetActive(false);
@@ -421,7 +421,7 @@ public class MiniGamePresentMenu : MonoBehaviour
 		this.newChordAnimator.PlayAppear();
 	}
 
-	private void Present(MiniGame.MiniGame_SheetClass s)
+	private void Present(MiniGame.SheetNotes s)
 	{
 		if (s.name == string.Empty)
 		{
@@ -440,12 +440,12 @@ public class MiniGamePresentMenu : MonoBehaviour
 		this.continueButtonGO.SetActive(false);
 		this.videoButton.SetActive(false);
 		base.StartCoroutine(this.AllowToPress());
-		MiniGame.MiniGame_Type miniGame_Type = MiniGameMain.gameType;
-		if (miniGame_Type != MiniGame.MiniGame_Type.Chord_Quiz)
+		MiniGame.Content miniGame_Type = MiniGameMain.gameType;
+		if (miniGame_Type != MiniGame.Content.Chord_Quiz)
 		{
-			if (miniGame_Type != MiniGame.MiniGame_Type.Chord_Play)
+			if (miniGame_Type != MiniGame.Content.Chord_Play)
 			{
-				if (miniGame_Type == MiniGame.MiniGame_Type.Chord_Hearing)
+				if (miniGame_Type == MiniGame.Content.Chord_Hearing)
 				{
 					this.Instantiator(this.speakerGO, 1f, new Vector3(0f, -150f, 0f));
 					this.centerPart.GetComponent<MiniGame_Speaker>().isPresentScreen = true;
@@ -523,7 +523,7 @@ public class MiniGamePresentMenu : MonoBehaviour
 		this.newChordAnimator.PlayAppear();
 	}
 
-	private IEnumerator PresentNew(MiniGame.MiniGame_SheetClass s)
+	private IEnumerator PresentNew(MiniGame.SheetNotes s)
 	{
 		yield return new WaitForEndOfFrame();
 		yield return new WaitForEndOfFrame();
@@ -533,7 +533,7 @@ public class MiniGamePresentMenu : MonoBehaviour
 		}
 		// This is skipped when instrument and sheet are both shown, matching the tablature path so
 		// sound is not played twice.
-		if (MiniGameMain.gameType != MiniGame.MiniGame_Type.Chord_Tap && !MiniGameMain.showInstrumentAndSheet && MiniGamePresentMenu.OnPlaySynthDelay_Sheet != null)
+		if (MiniGameMain.gameType != MiniGame.Content.Chord_Tap && !MiniGameMain.showInstrumentAndSheet && MiniGamePresentMenu.OnPlaySynthDelay_Sheet != null)
 		{
 			MiniGamePresentMenu.OnPlaySynthDelay_Sheet(0.5f, s);
 		}
@@ -588,15 +588,15 @@ public class MiniGamePresentMenu : MonoBehaviour
 
 	private int currentIndex;
 
-	private List<MiniGame.MiniGame_TablatureClass> tablatures = new List<MiniGame.MiniGame_TablatureClass>();
+	private List<MiniGame.ChordShape> tablatures = new List<MiniGame.ChordShape>();
 
-	private List<MiniGame.MiniGame_SheetClass> sheets = new List<MiniGame.MiniGame_SheetClass>();
+	private List<MiniGame.SheetNotes> sheets = new List<MiniGame.SheetNotes>();
 
 	public delegate void IsPresentScreenFinished<T>(T item);
 
-	public delegate void PlaySynthDelay_Sheet(float delay, MiniGame.MiniGame_SheetClass sheet);
+	public delegate void PlaySynthDelay_Sheet(float delay, MiniGame.SheetNotes sheet);
 
-	public delegate void PlaySynthDelay_Tablature(float delay, MiniGame.MiniGame_TablatureClass tablature);
+	public delegate void PlaySynthDelay_Tablature(float delay, MiniGame.ChordShape tablature);
 
 	public delegate void OnPresentScreenHide();
 }

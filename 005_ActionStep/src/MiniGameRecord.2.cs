@@ -23,7 +23,7 @@ public class MiniGameRecord : MonoBehaviour
 	{
 		miniGameMain = MiniGameMain.Instance;
 		
-		if(MiniGameMain.gameType == MiniGame.Types.Chord_Play)
+		if(MiniGameMain.gameType == MiniGame.Content.Chord_Play)
 		{
 			miniGameInstrumentLogic = gameObject.AddMissingComponent<MiniGameInstrumentLogic>();
 			// Must run before Init, since it fills the exerSong and welObject that Init receives.
@@ -38,14 +38,14 @@ public class MiniGameRecord : MonoBehaviour
 		// in mgpView.
 		if(!MiniGameMain.sheetMiniGame && !MiniGameMain.showInstrumentAndSheet)
 		{
-			if(MiniGameMain.syllabus == Instrument.guitar)
+			if(MiniGameMain.syllabus == Instrument.Guitar)
 			{
 				if(!MiniGameMain.mgpView)
 					diagram = transform.Find("../" + MiniGame.pathTop + "/Fretboard_Guitar(Clone)").GetComponent<MiniGame_Fretboard>();
 				else
 					diagram = null;
 			}			
-			else if(MiniGameMain.syllabus == Instrument.ukulele)
+			else if(MiniGameMain.syllabus == Instrument.Ukulele)
 			{
 				diagram = transform.Find("../" + MiniGame.pathTop + "/Fretboard_Ukulele(Clone)").GetComponent<MiniGame_Fretboard>();
 			}

@@ -31,10 +31,10 @@ public class MiniGameSoundEffects : MonoBehaviour
 		clips = null;
 	}
 
-	public void Play (MiniGame.AudioSettings sound)
+	public void Play (MiniGame.AudioCue sound)
 	{
 		// Validation
-		if(sound.audioFile == MiniGame.SoundsFilesEffects.CorrectAnswer || sound.audioFile == MiniGame.SoundsFilesEffects.WrongAnswer)
+		if(sound.audioFile == MiniGame.AudioFile.CorrectAnswer || sound.audioFile == MiniGame.AudioFile.WrongAnswer)
 		{
 			clips[(int)sound.audioFile].PlayDelayed(System.TimeSpan.FromSeconds(sound.delay), 1f, false, false);
 		}

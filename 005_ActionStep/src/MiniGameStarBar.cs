@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using MiniGame;
+using static MiniGame;
 
 public class MiniGameStarBar : MonoBehaviour {
 
@@ -13,7 +13,7 @@ public class MiniGameStarBar : MonoBehaviour {
 
     private float stepValue;
 
-    private StarsBar starsBar;
+    private MiniGame.StarThresholds starsBar;
 
     void Awake () {
         MiniGameLickLogic.OnSetStarts += SetStars;
@@ -28,7 +28,7 @@ public class MiniGameStarBar : MonoBehaviour {
         MiniGameLickLogic.OnSetProgress -= SetValue;
     }
 
-    void SetStars (StarsBar _starsBar) {
+    void SetStars (MiniGame.StarThresholds _starsBar) {
         starsBar = _starsBar;
         //3 stars + golden star
         int starVal = 0;

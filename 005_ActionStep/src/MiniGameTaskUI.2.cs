@@ -74,7 +74,7 @@ public class MiniGameTaskUI : TaskUI {
 		
 		// The script starts after 0.3 s. The back button is re-enabled after 1 s, whether or not
 		// the script has finished.
-		ATWfbaA.PUWXUFf(SingletonBehaviour<CoroutineRunner>.Instance,
+		CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance,
 			TimeBeforeGenericLoading, 
 			() => {
 				ScriptRunner scriptRunner = SingletonBehaviour<ScriptRunner>.Instance;
@@ -90,7 +90,7 @@ public class MiniGameTaskUI : TaskUI {
 		);
 		
 		// re-enable back button to avoid disallow exiting application in some unpredictable scenario
-		ATWfbaA.PUWXUFf(SingletonBehaviour<CoroutineRunner>.Instance,
+		CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance,
 			TimeBeforeLoadingMinigame, 
 			() => { SingletonBehaviour<MenuManager>.Instance.BackButtonDisabled = false; }
 		);

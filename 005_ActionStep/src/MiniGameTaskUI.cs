@@ -24,7 +24,7 @@ public class MiniGameTaskUI : TaskUI
 
         // MiniGameTask is null when Task is not a MinigameTask, and then the plain description is
         // shown.
-        if (MiniGameTask != null && MiniGameTask.GameType == MinigameType.EarPuzzle) {
+        if (MiniGameTask != null && MiniGameTask.GameType == MinigameType.Puzzle) {
             Description.gameObject.SetActive(false);
             PuzzleDescription.gameObject.SetActive(true);
             PuzzleDescription.Initialize(Task.Description);

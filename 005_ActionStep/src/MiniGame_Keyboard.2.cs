@@ -22,7 +22,7 @@ public class MiniGame_Keyboard : MonoBehaviour {
 
 	public Animation diagramAnimation;
 
-	private MiniGame.Chord currentSheet;
+	private MiniGame.SheetNotes currentSheet;
 
 	/// <summary>
 	/// Static events outlive this object, so every handler added here is removed in Start or
@@ -112,7 +112,7 @@ public class MiniGame_Keyboard : MonoBehaviour {
 	
 	}
 
-	private void Present(MiniGame.Chord sheet){
+	private void Present(MiniGame.SheetNotes sheet){
 		// An inactive present screen ignores the sheet and keeps its previous drawing.
 		if(isPresentScreen && !gameObject.activeSelf)
 			return;
@@ -121,7 +121,7 @@ public class MiniGame_Keyboard : MonoBehaviour {
 		if(chordNameRoot != null){
 			// On the game screen the chord name is hidden in Chord_Quiz; a name of a single space
 			// hides it everywhere.
-			if(MiniGameMain.gameType != MiniGame.GameType.Chord_Quiz || isPresentScreen){
+			if(MiniGameMain.gameType != MiniGame.Content.Chord_Quiz || isPresentScreen){
 				if(sheet.name == " "){
 					chordNameRoot.SetActive(false);
 				}else{
@@ -265,7 +265,7 @@ public class MiniGame_Keyboard : MonoBehaviour {
 	/// The keys are redrawn later, when OnChangeChord calls ChangeChord, which presents the sheet
 	/// stored here.
 	/// </summary>
-	private void ChangeAnimation(MiniGame.Chord sheet){
+	private void ChangeAnimation(MiniGame.SheetNotes sheet){
 		currentSheet = sheet;
 		StartCoroutine(AnimationChecker("Change"));
 	}

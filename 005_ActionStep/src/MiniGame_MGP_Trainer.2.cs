@@ -16,7 +16,7 @@ public class MiniGame_MGP_Trainer : MonoBehaviour {
 	public Animation[] dotAnimations;
 	public MiniGameAnimationCaller miniGameAnimationCaller;
 
-	private MiniGame.Tablature currentTablature;
+	private MiniGame.ChordShape currentTablature;
 	
 	/// <summary>
 	/// Handlers on static events are removed again in OnDestroy.
@@ -68,7 +68,7 @@ public class MiniGame_MGP_Trainer : MonoBehaviour {
 	private void WrongAnimation(){
 	}
 
-	private void ChangeAnimation(MiniGame.Tablature tablature){
+	private void ChangeAnimation(MiniGame.ChordShape tablature){
 		currentTablature = tablature;		
 		StartCoroutine(NewChord());
 	}
@@ -87,11 +87,11 @@ public class MiniGame_MGP_Trainer : MonoBehaviour {
 
 	private void ForceEmptyChord(){
 		// All six strings at -1 and a name of a single space hide every dot and the chord name.
-		currentTablature = new MiniGame.Tablature(" ", " ", 0, new List<int> {-1,-1,-1,-1,-1,-1}, false, false);
+		currentTablature = new MiniGame.ChordShape(" ", " ", 0, new List<int> {-1,-1,-1,-1,-1,-1}, false, false);
 		Present(currentTablature);
 	}
 
-	private void Present(MiniGame.Tablature tablature){
+	private void Present(MiniGame.ChordShape tablature){
 		if(isPresentScreen && !gameObject.activeSelf)
 			return;
 

@@ -20,7 +20,7 @@ public class MiniGame_Quiz : MonoBehaviour {
     private int maxWidth;
     private int maxHeight;
 
-    private VXeNaPB.VLOXAVe currentQuiz;
+    private MiniGame.QuizQuestion currentQuiz;
 
     private bool animate;
 
@@ -115,7 +115,7 @@ public class MiniGame_Quiz : MonoBehaviour {
     /// still falls through to the answer check. Extensions are matched anywhere in the string, not
     /// only at the end. The answers array needs at least one entry.
     /// </summary>
-    public void Present(VXeNaPB.VLOXAVe current)
+    public void Present(MiniGame.QuizQuestion current)
 	{
         textQuestion.gameObject.SetActive(true);
         imageQuestionGO.transform.parent.gameObject.SetActive(true);
@@ -252,7 +252,7 @@ public class MiniGame_Quiz : MonoBehaviour {
         StartCoroutine(AnimationChecker("Shake"));
     }
 
-    public void ChangeAnimation(VXeNaPB.VLOXAVe next)
+    public void ChangeAnimation(MiniGame.QuizQuestion next)
     {
         currentQuiz = next;
         StartCoroutine(AnimationChecker("Change"));

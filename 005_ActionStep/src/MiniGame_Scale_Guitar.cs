@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
-using MiniGame;
+using static MiniGame;
 
 public class MiniGame_Scale_Guitar : MonoBehaviour {
 	public UILabel chordName;
@@ -19,13 +19,13 @@ public class MiniGame_Scale_Guitar : MonoBehaviour {
 	private int fretStarting;
 	private int [] stringsSwiped = new int[6];
 	private int [] dotsPressed = new int[6];
-	private ScaleTablature rightTablature;
-	private ScaleTablature tapTablature;
+	private MiniGame.ChordShape rightTablature;
+	private MiniGame.ChordShape tapTablature;
 	private static Dictionary<string, int> QUALITY_TO_INT;
     private static Dictionary<string, int> KEY_TO_INT;
 	
 	void Start () {
-		tapTablature = new ScaleTablature(string.Empty, string.Empty, 0, new List<int>() {-1, -1, -1, -1, -1, -1}, false, false);
+		tapTablature = new MiniGame.ChordShape(string.Empty, string.Empty, 0, new List<int>() {-1, -1, -1, -1, -1, -1}, false, false);
 		mainCamera = GameObject.Find("Root/UI Root/Camera").GetComponent<Camera>();
 		
 		for (int i = 0; i < 6; i++) {
@@ -41,7 +41,7 @@ public class MiniGame_Scale_Guitar : MonoBehaviour {
 	}
 	
 	public void Present(object chord) {
-		ScaleTablature tab = (ScaleTablature)chord;
+		MiniGame.ChordShape tab = (MiniGame.ChordShape)chord;
 		
 		if (chordName != null) {
 			chordName.text = tab.displayName;
@@ -69,7 +69,7 @@ public class MiniGame_Scale_Guitar : MonoBehaviour {
 	}
 	
 	void FixedUpdate() {
-		if (MiniGameMain.gameType != MiniGameType.Scale_Tap || MiniGameMenus.IsAnyMenuActive) {
+		if (MiniGameMain.gameType != MiniGame.Content.Scale_Tap || MiniGameMenus.IsAnyMenuActive) {
 			return;
 		}
 		

@@ -1,4 +1,4 @@
-using MiniGame;
+using static MiniGame;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -23,7 +23,7 @@ public class MiniGame_Sheet : MonoBehaviour {
 	public Animation[] noteAnimations;
 	public Animation diagramAnimation;
 
-	SheetChord currentSheet;
+	MiniGame.SheetNotes currentSheet;
 
 	bool showDotsAnyway;
 	float showDotsAfterSec;
@@ -101,7 +101,7 @@ public class MiniGame_Sheet : MonoBehaviour {
 		clef[1].SetActive(false);
 	}
 
-	void Present(SheetChord sheet) {
+	void Present(MiniGame.SheetNotes sheet) {
 		if (isPresentScreen) {
 			// An inactive present screen ignores the menu, so it never moves notes or starts
 			// coroutines while hidden.
@@ -111,7 +111,7 @@ public class MiniGame_Sheet : MonoBehaviour {
 		currentSheet = sheet;
 
 		if (chordNameRoot != null)
-			if (MiniGameMain.gameType != GameType.Chord_Quiz || isPresentScreen) {
+			if (MiniGameMain.gameType != MiniGame.Content.Chord_Quiz || isPresentScreen) {
 				// A display name of a single space hides the label.
 				if (sheet.displayName == " ") {
 					chordNameRoot.SetActive(false);
@@ -296,7 +296,7 @@ public class MiniGame_Sheet : MonoBehaviour {
 		StartCoroutine (AnimationChecker ("Shake"));
 	}
 
-	void ChangeAnimation(SheetChord sheet) {
+	void ChangeAnimation(MiniGame.SheetNotes sheet) {
 		currentSheet = sheet;
 		StartCoroutine (AnimationChecker ("Change"));
 	}

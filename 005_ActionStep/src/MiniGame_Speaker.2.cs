@@ -1,4 +1,4 @@
-using MiniGame;
+using static MiniGame;
 using System.Collections;
 using UnityEngine;
 
@@ -11,8 +11,8 @@ public class MiniGame_Speaker : MonoBehaviour {
 	/// <summary>
 	/// These events are static, so one subscriber receives plays from every speaker instance.
 	/// </summary>
-	public static event MiniGame_Speaker.TempEvent<TablatureChord> OnPlaySynth_Tablature;
-	public static event MiniGame_Speaker.TempEvent<SheetChord> OnPlaySynth_Sheet;
+	public static event MiniGame_Speaker.TempEvent<MiniGame.ChordShape> OnPlaySynth_Tablature;
+	public static event MiniGame_Speaker.TempEvent<MiniGame.SheetNotes> OnPlaySynth_Sheet;
 
 	public static event MiniGame_Speaker.TablatureDelayTempEvent OnPlaySynthDelay_Tablature;
 	public static event MiniGame_Speaker.SheetDelayTempEvent OnPlaySynthDelay_Sheet;
@@ -27,8 +27,8 @@ public class MiniGame_Speaker : MonoBehaviour {
 	public Animation diagramAnimation;
 	public Animation waveAnimation;
 
-	TablatureChord currentTablature;
-	SheetChord currentSheet;
+	MiniGame.ChordShape currentTablature;
+	MiniGame.SheetNotes currentSheet;
 
 	float waitForWaveAnimation = 0.5f;
     private float showDotsAfterSec;
@@ -76,13 +76,13 @@ public class MiniGame_Speaker : MonoBehaviour {
 	/// <summary>
 	/// Sets the label text without changing chordNameRoot visibility.
 	/// </summary>
-	void Present(TablatureChord tablature) {
+	void Present(MiniGame.ChordShape tablature) {
 		chordName.text = tablature.displayName;
 		currentTablature = tablature;
 		StartCoroutine (StartWaveAnimation ());
 	}
 
-	void Present(SheetChord sheet) {
+	void Present(MiniGame.SheetNotes sheet) {
 		// Only the present screen writes the sheet's name; elsewhere the name root is hidden.
 		if (!isPresentScreen)
 			chordNameRoot.SetActive(false);
@@ -108,12 +108,12 @@ public class MiniGame_Speaker : MonoBehaviour {
 
 	}
 
-	void ChangeAnimation(TablatureChord tablature) {
+	void ChangeAnimation(MiniGame.ChordShape tablature) {
 		currentTablature = tablature;
 		StartCoroutine (AnimationChecker ("Change"));
 	}
 
-	void ChangeAnimation(SheetChord sheet) {
+	void ChangeAnimation(MiniGame.SheetNotes sheet) {
 		currentSheet = sheet;
 		StartCoroutine (AnimationChecker ("Change"));
 	}
@@ -154,8 +154,8 @@ public class MiniGame_Speaker : MonoBehaviour {
 		// The wave plays even when no synth handler is attached.
 		waveAnimation.Play("WaveExplode");
 	}
-    public delegate void TablatureDelayTempEvent(float time, TablatureChord tr);
-	public delegate void SheetDelayTempEvent(float time, SheetChord sh);
+    public delegate void TablatureDelayTempEvent(float time, MiniGame.ChordShape tr);
+	public delegate void SheetDelayTempEvent(float time, MiniGame.SheetNotes sh);
 
 	public delegate void TempEvent<T>(T t);
 }

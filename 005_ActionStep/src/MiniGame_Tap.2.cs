@@ -12,7 +12,7 @@ public class MiniGame_Tap : MonoBehaviour
     /// Delegate for playing a synth
     /// </summary>
     /// <param name="tabToPlay">Tablature to play</param>
-    public delegate void SynthPlay(MiniGame.Tablature tabToPlay);
+    public delegate void SynthPlay(MiniGame.ChordShape tabToPlay);
     /// <summary>
     /// Event for launching the playing of a synth
     /// </summary>
@@ -129,12 +129,12 @@ public class MiniGame_Tap : MonoBehaviour
     /// <summary>
     /// Tablature that needs to be played on the guitar.
     /// </summary>
-    private MiniGame.Tablature rightTablature;
+    private MiniGame.ChordShape rightTablature;
 
     /// <summary>
     /// Tablature that the user has generated on the guitar.
     /// </summary>
-    private MiniGame.Tablature tapTablature;
+    private MiniGame.ChordShape tapTablature;
 
     /// <summary>
     /// Awake is called when the script instance is being loaded.
@@ -144,7 +144,7 @@ public class MiniGame_Tap : MonoBehaviour
         mainCamera = GameObject.Find("Root/UI Root/Camera").GetComponent<Camera>();
         // Every string starts at -1, which this class treats as a string that is not played. The
         // six entries match the six rows of colliders, stringsSwiped and dotsPressed.
-        tapTablature = new MiniGame.Tablature(string.Empty, string.Empty, 0, new List<int> { -1, -1, -1, -1, -1, -1 }, false, false);
+        tapTablature = new MiniGame.ChordShape(string.Empty, string.Empty, 0, new List<int> { -1, -1, -1, -1, -1, -1 }, false, false);
 
         // Each string j has four colliders named 0 to 3 under Colliders/j. The collider array is
         // fixed at 6 by 4, so dotsGO must not hold more than six entries.
@@ -215,7 +215,7 @@ public class MiniGame_Tap : MonoBehaviour
     private void Update()
     {
         // No touch is recorded outside the tap mode or while any menu is open.
-        if (MiniGameMain.gameType != MiniGame.gameMode.Chord_Tap || MiniGameMenus.IsAnyMenuActive)
+        if (MiniGameMain.gameType != MiniGame.Content.Chord_Tap || MiniGameMenus.IsAnyMenuActive)
         {
             return;
         }
@@ -402,7 +402,7 @@ public class MiniGame_Tap : MonoBehaviour
     /// Method that presents the tablature on the present screen.
     /// </summary>
     /// <param name="myTablature">Tablature to present.</param>
-    public void Present(MiniGame.Tablature myTablature)
+    public void Present(MiniGame.ChordShape myTablature)
     {
         // Resets all six strings to white, open and without a dot, then sizes the colliders from
         // the target chord.
@@ -600,7 +600,7 @@ public class MiniGame_Tap : MonoBehaviour
         List<int> tempChord = new List<int> { -1, -1, -1, -1, -1, -1 };
         tempChord[stringNumber] = noteFret;
 
-        MiniGame.Tablature dotToPlay = new MiniGame.Tablature("  ", "  ", firstFret, tempChord, false, false);
+        MiniGame.ChordShape dotToPlay = new MiniGame.ChordShape("  ", "  ", firstFret, tempChord, false, false);
 
         if (OnPlaySynth != null)
         {
@@ -767,7 +767,7 @@ public class MiniGame_Tap : MonoBehaviour
     /// Method for calling the change animation when a new tablature is generated.
     /// </summary>
     /// <param name="myTablature">New Tablature</param>
-    private void ChangeAnimation(MiniGame.Tablature myTablature)
+    private void ChangeAnimation(MiniGame.ChordShape myTablature)
     {
         // The new target is stored before the Change clip starts. ChangeChord later draws whatever
         // is stored here.

@@ -28,7 +28,7 @@ public class MinigameEndMenuPage : AnimatedMenuPage<MinigameEndMenuPage>
     /// </summary>
     private void OnDisable()
     {
-        endScreenSounds.StopAmbience();
+        endScreenSounds.Reset();
     }
 
     public static void Show(MinigameTask task)
@@ -66,29 +66,29 @@ public class MinigameEndMenuPage : AnimatedMenuPage<MinigameEndMenuPage>
         RectTransform contentParent = Content.GetComponent<RectTransform>();
         switch (task.GameType)
         {
-            case Minigames.GameType.Puzzle:
+            case MinigameType.Puzzle:
                 var earPuzzleEndContent = contentParent.InstantiateUGUI<EarPuzzleEndContent>(EarPuzzleEndContentPrefab, false);
                 earPuzzleEndContent.Initialize(task);
                 contentMenu = earPuzzleEndContent.gameObject;
                 break;
-            case Minigames.GameType.FindNote:
+            case MinigameType.FindNote:
                 var findNoteEndContent = contentParent.InstantiateUGUI<FindNoteEndContent>(FindNoteEndContentPrefab, false);
                 findNoteEndContent.Initialize(task);
                 contentMenu = findNoteEndContent.gameObject;
                 break;
-            case Minigames.GameType.ChaseVoiceNote:
+            case MinigameType.ChaseVoiceNote:
                 var chaseVoiceNoteEndContent = contentParent.InstantiateUGUI<ChaseVoiceNoteEndContent>(ChaseVoiceNoteEndContentPrefab, false);
                 contentMenu = chaseVoiceNoteEndContent.gameObject;
                 break;
-            case Minigames.GameType.ShieldVoiceTrainer:
+            case MinigameType.ShieldVoiceTrainer:
                 var shieldVoiceTrainerEndContent = contentParent.InstantiateUGUI<ShieldVoiceTrainerEndContent>(ShieldVoiceTrainerEndContentPrefab, false);
                 contentMenu = shieldVoiceTrainerEndContent.gameObject;
                 break;
-            case Minigames.GameType.DeliveryVoiceTrainer:
+            case MinigameType.DeliveryVoiceTrainer:
                 var deliveryVoiceTrainerEndContent = contentParent.InstantiateUGUI<DeliveryVoiceTrainerEndContent>(DeliveryVoiceTrainerEndContentPrefab, false);
                 contentMenu = deliveryVoiceTrainerEndContent.gameObject;
                 break;
-            case Minigames.GameType.VoiceBreakOut:
+            case MinigameType.VoiceBreakOut:
                 var breakOutEndContent = contentParent.InstantiateUGUI<BreakOutEndContent>(BreakOutEndContentPrefab, false);
                 contentMenu = breakOutEndContent.gameObject;
                 break;
@@ -103,7 +103,7 @@ public class MinigameEndMenuPage : AnimatedMenuPage<MinigameEndMenuPage>
         // The fanfare plays only for completed tasks.
         if (task.IsCompleted)
         {
-            endScreenSounds.PlayFanfare();
+            endScreenSounds.PlaySuccessSounds();
         }
     }
 

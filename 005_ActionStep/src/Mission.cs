@@ -29,31 +29,31 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
     public Mission(Syllabus syllabus, string id, Dictionary<string, object> data)
     {
         Syllabus = syllabus;
-        unlockIds = DictionaryReader.Get<List<object>>(data, "unlocks", false, null);
+        unlockIds = ConversionHelper.Get<List<object>>(data, "unlocks", false, null);
         Id = id;
-        Category = DictionaryReader.Get<string>(data, "category", false, null);
-        Description = DictionaryReader.Get<string>(data, "description", false, null);
-        Learnings = ParseLearnings(DictionaryReader.Get<string>(data, "learnings", true, null));
-        Level = DictionaryReader.Get<int>(data, "level", false, 0);
-        Title = DictionaryReader.Get<string>(data, "title", false, null);
-        StartState = DictionaryReader.Get<string>(data, "startState", false, null);
-        MissionType = EnumHelpers.ParseEnumOrDefault<MissionType>(DictionaryReader.Get<string>(data, "missionType", true, "regular"), true);
-        Tasks = new List<MissionTask>();
+        Category = ConversionHelper.Get<string>(data, "category", false, null);
+        Description = ConversionHelper.Get<string>(data, "description", false, null);
+        Learnings = ParseLearnings(ConversionHelper.Get<string>(data, "learnings", true, null));
+        Level = ConversionHelper.Get<int>(data, "level", false, 0);
+        Title = ConversionHelper.Get<string>(data, "title", false, null);
+        StartState = ConversionHelper.Get<string>(data, "startState", false, null);
+        MissionType = EnumHelpers.ParseEnumOrDefault<MissionType>(ConversionHelper.Get<string>(data, "missionType", true, "regular"), true);
+        Tasks = new List<Task>();
         Badge = MissionBadge.None;
         CompletionRate = 0f;
 
-        string coverImageUrl = DictionaryReader.Get<string>(data, "coverImg", true, string.Empty);
+        string coverImageUrl = ConversionHelper.Get<string>(data, "coverImg", true, string.Empty);
         if (!string.IsNullOrEmpty(coverImageUrl))
         {
             CoverImage = new CoverImageInfo(string.Empty, coverImageUrl);
         }
 
-        object alternativeCoverImages = DictionaryReader.Get<object>(data, "alternative_cover_images", true, null);
+        object alternativeCoverImages = ConversionHelper.Get<object>(data, "alternative_cover_images", true, null);
         // Serializing and deserializing again turns the loosely typed config value into typed
         // CoverImageInfo entries. A missing key yields null, so AlternateCoverImages may be null.
         AlternateCoverImages = JsonConvert.DeserializeObject<List<CoverImageInfo>>(JsonConvert.SerializeObject(alternativeCoverImages));
 
-        MissionTask.ParseTasks(this, Tasks, DictionaryReader.Get<List<object>>(data, "tasks", false, null));
+        Task.ParseTasks(this, Tasks, ConversionHelper.Get<List<object>>(data, "tasks", false, null));
         PreliminaryUnlocked = false;
         // Opening task 0 can cascade: a task that is already completed runs its completion again,
         // which opens the next task and possibly the child missions.
@@ -62,7 +62,7 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
             UnlockTask(0);
         }
         MetaData = new MissionMetaData(data);
-        IsDirectLaunchEnabled = DictionaryReader.Get<bool>(data, "direct_launch", true, false);
+        IsDirectLaunchEnabled = ConversionHelper.Get<bool>(data, "direct_launch", true, false);
     }
 
     public Syllabus Syllabus { get; private set; }
@@ -94,7 +94,7 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
 
     public MissionType MissionType { get; private set; }
 
-    public List<MissionTask> Tasks { get; private set; }
+    public List<Task> Tasks { get; private set; }
 
     public float CompletionRate { get; private set; }
 
@@ -122,7 +122,7 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
             {
                 return StartState == LockedState;
             }
-            MissionTask firstTask = GetTask(0);
+            Task firstTask = GetTask(0);
             if (firstTask != null)
             {
                 return firstTask.IsLocked;
@@ -176,6 +176,8 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
     [JsonProperty("meta")]
     public MissionMetaData MetaData { get; set; }
 
+    RatingMeta IRateable.MetaData { get { return MetaData; } }
+
     string IRateable.RateableId
     {
         get { return Id; }
@@ -191,8 +193,8 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
             {
                 // The mission is assigned before its tasks are registered. If registration throws,
                 // the mission is still kept, with only some of its tasks registered.
-                mission = new Mission(syllabus, entry.Key, DictionaryReader.Get<Dictionary<string, object>>(entry.Value, false, null));
-                foreach (MissionTask task in mission.Tasks)
+                mission = new Mission(syllabus, entry.Key, ConversionHelper.Get<Dictionary<string, object>>(entry.Value, false, null));
+                foreach (Task task in mission.Tasks)
                 {
                     syllabus.Tasks.Add(task.Id, task);
                 }
@@ -288,14 +290,14 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
         return children;
     }
 
-    public bool IsLastTask(MissionTask task)
+    public bool IsLastTask(Task task)
     {
         // For a task not in this mission, IndexOf gives -1, so this is true only when Tasks is
         // empty.
         return Tasks.Count == IndexOfTask(task) + 1;
     }
 
-    public void OnTaskCompleted(MissionTask task, bool notify)
+    public void OnTaskCompleted(Task task, bool notify)
     {
         if (notify)
         {
@@ -335,7 +337,7 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
         }
     }
 
-    public void OnTaskChanged(MissionTask task)
+    public void OnTaskChanged(Task task)
     {
         NotifyPropertyChanged();
     }
@@ -353,7 +355,7 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
         }
     }
 
-    public CoverImageInfo GetCoverImage(MusicGenre genre = MusicGenre.None)
+    public CoverImageInfo GetCoverImage(Genre genre = Genre.None)
     {
         if (AlternateCoverImages == null)
         {
@@ -361,7 +363,7 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
         }
         // SingleOrDefault throws if two alternatives share a genre, so the config must list at
         // most one per genre.
-        CoverImageInfo image = AlternateCoverImages.SingleOrDefault(alternative => alternative.Genre == GenreConverter.ToName(genre));
+        CoverImageInfo image = AlternateCoverImages.SingleOrDefault(alternative => alternative.Genre == GenreConverter.GenreToString(genre));
         if (image != null)
         {
             return image;
@@ -374,7 +376,7 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
         Syllabus.MarkCategoryLevelReached(Level, Category);
     }
 
-    private void UnlockNext(MissionTask task)
+    private void UnlockNext(Task task)
     {
         // A locked task never advances progress. Completing the last task opens the first task of
         // every child mission.
@@ -405,7 +407,7 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
 
     private void UnlockTask(int index)
     {
-        MissionTask task = GetTask(index);
+        Task task = GetTask(index);
         if (task != null)
         {
             task.Unlock();
@@ -432,7 +434,7 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
         // Starting at 4 means a mission with no song tasks gets Gold. Example: song stars 4 and 3
         // give Silver. Any song below 3 gives None. Non-song tasks only need completion.
         int lowestStars = 4;
-        foreach (MissionTask task in Tasks)
+        foreach (Task task in Tasks)
         {
             if (!task.IsCompleted)
             {
@@ -487,7 +489,7 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
         maxStars = 0;
         earnedStars = 0;
         bonusStars = 0;
-        foreach (MissionTask task in Tasks)
+        foreach (Task task in Tasks)
         {
             SongTask songTask = task as SongTask;
             if (songTask == null)
@@ -609,9 +611,9 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
         return depth / 2;
     }
 
-    public MissionTask GetTask(int index)
+    public Task GetTask(int index)
     {
-        MissionTask task = null;
+        Task task = null;
         if (Tasks.Count > index && index >= 0)
         {
             task = Tasks[index];
@@ -619,7 +621,7 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
         return task;
     }
 
-    public int IndexOfTask(MissionTask task)
+    public int IndexOfTask(Task task)
     {
         return Tasks.IndexOf(task);
     }

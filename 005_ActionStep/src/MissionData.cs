@@ -8,18 +8,18 @@ public static class MissionData {
     /// log event when mission is started
     /// </summary>
     /// <param name="mission"> Mission </param>
-    public static void LogMissionStarted(DBWBAAA mission)
+    public static void LogMissionStarted(Mission mission)
     {
         // Each event is sent twice, with different flags and with "id" versus "mission_id" as the
         // key. Keep both calls in step when adding properties. The mission must not be null.
-        JIYFZDe.IBGaQeA("Mission Started", new Dictionary<string, object>
+        Analytics.TrackEvent("Mission Started", new Dictionary<string, object>
             {
                 {"name", mission.Title},
                 {"id", mission.Id},
                 {"Mission Started Skill Test", mission.IsSkillTest}
             }, false);
 
-        JIYFZDe.IBGaQeA("Mission Started", new Dictionary<string, object>
+        Analytics.TrackEvent("Mission Started", new Dictionary<string, object>
             {
                 {"name", mission.Title},
                 {"mission_id", mission.Id},
@@ -31,17 +31,17 @@ public static class MissionData {
     /// log event when mission is finished
     /// </summary>
     /// <param name="mission"> Mission </param>
-    public static void LogMissionFinished(DBWBAAA mission)
+    public static void LogMissionFinished(Mission mission)
     {
         // Same pair of calls as for a started mission. Keep the keys and flags matching.
-        JIYFZDe.IBGaQeA("Mission Finished", new Dictionary<string, object>
+        Analytics.TrackEvent("Mission Finished", new Dictionary<string, object>
             {
                 {"name", mission.Title},
                 {"id", mission.Id},
                 {"Mission Finished Skill Test", mission.IsSkillTest}
             }, false);
 
-        JIYFZDe.IBGaQeA("Mission Finished", new Dictionary<string, object>
+        Analytics.TrackEvent("Mission Finished", new Dictionary<string, object>
             {
                 {"name", mission.Title},
                 {"mission_id", mission.Id},
@@ -52,7 +52,7 @@ public static class MissionData {
     /// <summary>
     /// Logs event when user uses a suggestion to start skill test for locked mission
     /// </summary>
-    public static void LogSkillTestSuggested(DBWBAAA lockedMission, DBWBAAA skillTest, bool accepted)
+    public static void LogSkillTestSuggested(Mission lockedMission, Mission skillTest, bool accepted)
     {
         // "User Response" is true only when "Yes" was chosen.
         var eventProperties = new Dictionary<string, object>
@@ -65,6 +65,6 @@ public static class MissionData {
         };
 
         // Sent once, using the overload without the extra flags.
-        JIYFZDe.IBGaQeA("Skill Test Suggested", eventProperties);
+        Analytics.TrackEvent("Skill Test Suggested", eventProperties);
     }
 }

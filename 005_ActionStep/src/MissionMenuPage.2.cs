@@ -81,7 +81,7 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
             };
             // UpdateUI has already moved to the current task's page. This deferred call then
             // moves, without animation, to the page given by UdCfLfB.
-            ATWfbaA.NOHJCKB(this, 1, requestRefreshWhenReady);
+            CoroutineExtensions.SafelyStartDelayedCoroutine(this, 1, requestRefreshWhenReady);
         }
     }
 

@@ -158,7 +158,7 @@ public class MissionView : ClickableMissionViewBase {
 
     private void SuggestUnlockingSkillTest() {
         // Search for the skill test that may unlock the requested locked mission
-        DBWBAAA skillTest = Mission.MZbGYJB();
+        Mission skillTest = Mission.MZbGYJB();
 
         // No popup is shown when no skill test is found or the mission has no tasks.
         if (skillTest == null || Mission.Tasks.Count == 0) {

@@ -1,16 +1,16 @@
 /// <summary>
-/// A row bound to one DBWBAAA. Initialize repopulates without animation, while the DQbXAJA callback
+/// A row bound to one Mission. Initialize repopulates without animation, while the DirtyProperty callback
 /// repopulates with animation.
 /// </summary>
-public abstract class MissionViewBase : PagedListRow<DBWBAAA> {
-    private DQbXAJA<DBWBAAA> missionProperty;
+public abstract class MissionViewBase : PagedListRow<Mission> {
+    private DirtyProperty<Mission> missionProperty;
 
-    public DBWBAAA Mission {
+    public Mission Mission {
         get { return missionProperty.Value; }
     }
 
     protected virtual void Awake() {
-        missionProperty = new DQbXAJA<DBWBAAA>(() => {
+        missionProperty = new DirtyProperty<Mission>(() => {
             Populate(true);
         });
     }
@@ -20,7 +20,7 @@ public abstract class MissionViewBase : PagedListRow<DBWBAAA> {
         missionProperty.Value = null;
     }
 
-    public override void Initialize(DBWBAAA mission) {
+    public override void Initialize(Mission mission) {
         missionProperty.Value = mission;
         Populate(false);
     }

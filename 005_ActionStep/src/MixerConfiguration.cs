@@ -24,7 +24,7 @@ public class MixerConfiguration : IMixerConfiguration
     private string GainKey;
     private string PresetKey;
     private bool userAdjustedPreset;
-    private readonly CompositeDisposable disposables = new CompositeDisposable();
+    private readonly UniRx.CompositeDisposable disposables = new UniRx.CompositeDisposable();
     private readonly PlayerPref<bool> muteOnFeedback = new PlayerPref<bool>("MuteOnFeedback", true);
 
     public MixerConfiguration(
@@ -109,14 +109,14 @@ public class MixerConfiguration : IMixerConfiguration
     {
         get
         {
-            return profileManager.CurrentInstrument == Instrument.Synth ||
-                   GuitarCalibration.HasCalibratedInput;
+            return ProfileManager.CurrentInstrument == Instrument.Piano ||
+                   PrivarenSettings.HasCalibratedInput;
         }
     }
 
     public bool IsForSynthesizedInstrument
     {
-        get { return profileManager.CurrentInstrument == Instrument.Synth; }
+        get { return ProfileManager.CurrentInstrument == Instrument.Piano; }
     }
 
     /// <summary>
@@ -125,7 +125,7 @@ public class MixerConfiguration : IMixerConfiguration
     /// </summary>
     public void SetInstrumentString()
     {
-        string instrumentName = InstrumentEx.DisplayString(profileManager.CurrentInstrument);
+        string instrumentName = InstrumentEx.DisplayString(ProfileManager.CurrentInstrument);
         VolumeKey = instrumentName.ToLower() + VolumeNameSnippet;
         GainKey = instrumentName.ToLower() + GainNameSnippet;
         PresetKey = instrumentName.ToLower() + PresetNameSnippet;
@@ -163,7 +163,7 @@ public class MixerConfiguration : IMixerConfiguration
 
         if (EffectPresetController == null)
         {
-            EffectPresetController = new EffectPresetController(profileManager, Instrument.Mic);
+            EffectPresetController = new EffectPresetController(profileManager, Instrument.Voice);
 
             Volume.Value = EffectPresetController.CurrentPreset.RelativeVolume;
             Gain.Value = EffectPresetController.CurrentPreset.RelativeGain;
@@ -220,7 +220,7 @@ public class MixerConfiguration : IMixerConfiguration
     {
         if (EffectPresetController != null && userAdjustedPreset)
         {
-            EffectPresetController.CurrentPreset.AdjustHighPass(HpFreq.Value);
+            EffectPresetController.CurrentPreset.AdjustHighpass(HpFreq.Value);
         }
     }
 
@@ -228,7 +228,7 @@ public class MixerConfiguration : IMixerConfiguration
     {
         if (EffectPresetController != null && userAdjustedPreset)
         {
-            EffectPresetController.CurrentPreset.AdjustLowPass(LpFreq.Value);
+            EffectPresetController.CurrentPreset.AdjustLowpass(LpFreq.Value);
         }
     }
 
@@ -268,7 +268,7 @@ public class MixerConfiguration : IMixerConfiguration
         {
             if (InputCalibrated)
             {
-                EffectPresetController.SetCalibratedIfNecessary(AmplifierType.Calibrated);
+                EffectPresetController.SetCalibratedIfNecessary(Calibration.Calibrated);
             }
             else
             {
@@ -279,7 +279,7 @@ public class MixerConfiguration : IMixerConfiguration
                     MenuPage<MixerMenuPage>.Instance.SuggestInputCalibration();
                 }
 
-                EffectPresetController.SetCalibratedIfNecessary(AmplifierType.Default);
+                EffectPresetController.SetCalibratedIfNecessary(Calibration.Default);
             }
 
             // Repeated enable calls are ignored while effects are on, so saved levels reload only
@@ -337,9 +337,9 @@ public class MixerConfiguration : IMixerConfiguration
     /// </summary>
     public void LoadPresetUserSettings(bool revertPreset = false)
     {
-        if (profileManager.CurrentInstrument == Instrument.Synth)
+        if (ProfileManager.CurrentInstrument == Instrument.Piano)
         {
-            VolumeKey = InstrumentEx.DisplayString(profileManager.CurrentInstrument).ToLower() + VolumeNameSnippet;
+            VolumeKey = InstrumentEx.DisplayString(ProfileManager.CurrentInstrument).ToLower() + VolumeNameSnippet;
         }
         else
         {
@@ -366,7 +366,7 @@ public class MixerConfiguration : IMixerConfiguration
     {
         // Non-synth instruments store only the preset name here and then reset the controller's
         // settings, without writing volume or gain. Synth stores its volume.
-        if (profileManager.CurrentInstrument != Instrument.Synth)
+        if (ProfileManager.CurrentInstrument != Instrument.Piano)
         {
             PlayerPrefs.SetString(PresetKey, EffectPresetController.CurrentPresetEnum.ToString());
             EffectPresetController.ResetSettingsToDefaults();
@@ -403,8 +403,8 @@ public class MixerConfiguration : IMixerConfiguration
         // Without calibration, input passes at unity gain with no noise floor.
         if (InputCalibrated)
         {
-            AudioEffectsManager.SetInputGain(GuitarCalibration.UserInputGain);
-            AudioEffectsManager.SetNoiseFloor(GuitarCalibration.UserInputNoiseFloor);
+            AudioEffectsManager.SetInputGain(PrivarenSettings.UserInputGain);
+            AudioEffectsManager.SetNoiseFloor(PrivarenSettings.UserInputNoiseFloor);
         }
         else
         {

@@ -1,4 +1,4 @@
-public class NewFollowerNotificationItem : NotificationItemWithAvatar<NewFollowerData>
+public class NewFollowerNotificationItem : NotificationItemWithAvatar<FollowedBackData>
 {
     protected override void Populate()
     {

@@ -1,4 +1,4 @@
 /// <summary>
 /// Uses only base behaviour: server headline, timestamp and red dot.
 /// </summary>
-public class NewsNotificationItem : NotificationItem<AtlassianNotification> {}
+public class NewsNotificationItem : NotificationItem<NewsData> {}

@@ -230,7 +230,7 @@ public class NotationManager : INotationSettings, IDisposable, INotationProvider
         }
     }
 
-    private void HandleTaskChanged(MissionTask task)
+    private void HandleTaskChanged(Task task)
     {
         if (task == null || task.RecommendedNotation < 0)
         {

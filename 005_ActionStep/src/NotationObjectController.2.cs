@@ -80,8 +80,8 @@ public class NotationObjectController : MonoBehaviour
   private List<TabEvent> alreadyRenderedTabEvents;
   private List<TabMeasure> tabMeasuresWhichShouldBeRendered;
   private List<TabMeasure> alreadyRenderedTabMeasures;
-  private CoordinateConverterXTicks coordsToExerciseTimeConverter;
-  private CoordinateConverterYString coordsToStringIndexMapper;
+  private CoordsToExerciseTimeConverter coordsToExerciseTimeConverter;
+  private CoordsToStringIndexMapper coordsToStringIndexMapper;
   private TabCameraPositioner tabCameraPositioner;
   private MusicScoreTab musicScoreTab;
   // Action to call when reposition of marker needs to be invoked
@@ -106,8 +106,8 @@ public class NotationObjectController : MonoBehaviour
   /// <summary>
   /// This must be called before any rendering. Awake wires only the pool.
   /// </summary>
-  public void InjectDependencies(CoordinateConverterXTicks coordsToExerciseTimeConverter,
-    CoordinateConverterYString coordsToStringIndexMapper, TabCameraPositioner tabCameraPositioner,
+  public void InjectDependencies(CoordsToExerciseTimeConverter coordsToExerciseTimeConverter,
+    CoordsToStringIndexMapper coordsToStringIndexMapper, TabCameraPositioner tabCameraPositioner,
     MusicScoreTab musicScoreTab, Action waveformRepositionCallback)
   {
     this.coordsToExerciseTimeConverter = coordsToExerciseTimeConverter;
@@ -277,7 +277,7 @@ public class NotationObjectController : MonoBehaviour
     }
   }
 
-  private void RenderGridLine(int tick, TabMeasure tabMeasure, CoordinateConverterXTicks coordsToExerciseTimeConverter,
+  private void RenderGridLine(int tick, TabMeasure tabMeasure, CoordsToExerciseTimeConverter coordsToExerciseTimeConverter,
     string nameExtension = "", int ExtensionNumber = 0, bool isAnimated = false)
   {
     var GridLine = editorObjectPool.GetGridLineFromPool();
@@ -1308,7 +1308,7 @@ public class NotationObjectController : MonoBehaviour
   }
 
   public TabBackgroundLine CreateMeasureLine(int tick, int durationInTicks,
-    CoordinateConverterXTicks coordsToExerciseTimeConverter, TabMeasure tabMeasure,
+    CoordsToExerciseTimeConverter coordsToExerciseTimeConverter, TabMeasure tabMeasure,
     string nameExtension = "", bool isAnimated = false)
   {
     var instance = editorObjectPool.GetMeasureLineFromPool();

@@ -72,7 +72,7 @@ public class NoteTimingTextsRunner : MonoBehaviour
         return GetTextForTimingCategory(timingCategory, showSimplifiedTexts);
     }
 
-    private static string GetTextForTimingCategory(TimingCategory timingCategory, bool showSimplifiedTexts)
+    private static string GetTextForTimingCategory(GradeBitTimings timingCategory, bool showSimplifiedTexts)
     {
         // Simplified mode shows slightly off notes as "Great" and clearly off ones as "Good".
         // Perfect and any other category fall through to the full switch.
@@ -80,26 +80,26 @@ public class NoteTimingTextsRunner : MonoBehaviour
         {
             switch (timingCategory)
             {
-                case TimingCategory.BitEarly:
-                case TimingCategory.BitLate:
+                case GradeBitTimings.BitEarly:
+                case GradeBitTimings.BitLate:
                     return "Great";
-                case TimingCategory.Early:
-                case TimingCategory.Late:
+                case GradeBitTimings.Early:
+                case GradeBitTimings.Late:
                     return "Good";
             }
         }
 
         switch (timingCategory)
         {
-            case TimingCategory.Early:
+            case GradeBitTimings.Early:
                 return "Early";
-            case TimingCategory.BitEarly:
+            case GradeBitTimings.BitEarly:
                 return "A bit early";
-            case TimingCategory.Perfect:
+            case GradeBitTimings.Perfect:
                 return "Perfect!";
-            case TimingCategory.BitLate:
+            case GradeBitTimings.BitLate:
                 return "A bit late";
-            case TimingCategory.Late:
+            case GradeBitTimings.Late:
                 return "Late";
             // Other categories show no text.
             default:

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-public static class NotificationAnalytics
+public static partial class NotificationAnalytics
 {
 	/// <summary>
 	/// Called for every reminder type, including types that schedule nothing.

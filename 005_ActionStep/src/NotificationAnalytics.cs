@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 
-public static class NotificationAnalytics 
+public static partial class NotificationAnalytics
 {
     private const string GameCategory = "Game";
     private const string AccessedEvent = "Internal Notifications Accessed";

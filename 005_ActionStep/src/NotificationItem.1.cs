@@ -8,10 +8,10 @@ using System.Linq;
 /// </summary>
 public abstract class NotificationItem : PagedListRow<Notification> {}
 
-public abstract class NotificationItem<T> : NotificationItem where T : AtlassianNotification {
+public abstract class NotificationItem<T> : NotificationItem where T : NewsData {
     private const int InlineTimestampFontSize = 20;
 
-    public Notification<T> Notification { get; private set; }
+    public DataNotification<T> Notification { get; private set; }
     
     public GameObject RedDot;
     public Text Headline;
@@ -28,12 +28,12 @@ public abstract class NotificationItem<T> : NotificationItem where T : Atlassian
     /// </summary>
     public override void Initialize(Notification item) {}
     
-    public void Initialize(Notification<T> item) {
+    public void Initialize(DataNotification<T> item) {
         Notification = item;
 
         // A null Read marks an unseen notification; binding the row queues its read event.
         if (!item.Read.HasValue) {
-            NotificationEventHandler.QueueForOnReadEvent(item);
+            NotificationAnalytics.QueueForOnReadEvent(item);
         }
         
         Populate();
@@ -73,7 +73,7 @@ public abstract class NotificationItem<T> : NotificationItem where T : Atlassian
     public virtual void OnClick() {
         // Marked read before the click event is sent and the menu is hidden.
         MarkAsRead();
-        NotificationEventHandler.SendOnClickedEvent(Notification);
+        NotificationAnalytics.SendOnClickedEvent(Notification);
         SimpleMenuPage<NotificationMenuPage>.Hide();
     }
 
@@ -90,7 +90,7 @@ public abstract class NotificationItem<T> : NotificationItem where T : Atlassian
     }
 
     protected void MarkAsRead() {
-        notificationsManager.SetAsRead(Notification);
+        notificationsManager.MarkAsRead(Notification);
         ShowAsRead();
     }
     
@@ -99,6 +99,6 @@ public abstract class NotificationItem<T> : NotificationItem where T : Atlassian
     }
 
     protected virtual void ShowAsStale() {
-        Headline.color = PrivarenStyle.Grey6;
+        Headline.color = Colors.Grey6;
     }
 }

@@ -1,6 +1,6 @@
 using UnityEngine.UI;
 
-public abstract class NotificationItemWithAction<T> : NotificationItemWithAvatar<T> where T : AtlassianNotification {
+public abstract class NotificationItemWithAction<T> : NotificationItemWithAvatar<T> where T : NewsData {
 	public Button ActionButton;
 
 	/// <summary>
@@ -9,7 +9,7 @@ public abstract class NotificationItemWithAction<T> : NotificationItemWithAvatar
 	/// </summary>
 	public void OnActionButtonClicked() {
 		MarkAsRead();
-		NotificationEventHandler.SendOnClickedEvent(Notification);
+		NotificationAnalytics.SendOnClickedEvent(Notification);
 		ReactToButtonClick();
 	}
 

@@ -1,7 +1,7 @@
 using UnityEngine.UI;
 
 public abstract class NotificationItemWithChoice<T> : NotificationItem<T>
-	where T : AtlassianNotification {
+	where T : NewsData {
     public Button AcceptButton;
     public Button RefuseButton;
 

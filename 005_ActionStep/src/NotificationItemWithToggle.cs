@@ -1,6 +1,6 @@
 using UnityEngine.UI;
 
-public abstract class NotificationItemWithToggle<T> : NotificationItem<T> where T : AtlassianNotification {
+public abstract class NotificationItemWithToggle<T> : NotificationItem<T> where T : NewsData {
 	public Button ToggleButtonOn;
 	public Button ToggleButtonOff;
 

@@ -5,7 +5,7 @@ using Zenject;
 /// Pages through notificationsManager.News and builds one item per entry from the prefab that
 /// matches its model type.
 /// </summary>
-public class NotificationListView : PagedListView<NotificationItem, P31LocalNotifications.PendingNotificationModel> {
+public class NotificationListView : PagedListView<NotificationItem, Notification> {
 
     public Fader NoNotifications;
 
@@ -25,7 +25,7 @@ public class NotificationListView : PagedListView<NotificationItem, P31LocalNoti
     private int nextSkip;
 
     private DiContainer diContainer;
-    private P31LocalNotifications notificationsManager;
+    private NotificationsManager notificationsManager;
     /// <summary>
     /// Holds "teacherId_instrument" keys for invitations already turned into items, in the order
     /// the list builds them.
@@ -33,7 +33,7 @@ public class NotificationListView : PagedListView<NotificationItem, P31LocalNoti
     private HashSet<string> teachersInInvites = new HashSet<string>();
 
     [Inject]
-    public void Initialize(DiContainer diContainer, P31LocalNotifications notificationsManager) {
+    public void Initialize(DiContainer diContainer, NotificationsManager notificationsManager) {
         this.diContainer = diContainer;
         this.notificationsManager = notificationsManager;
     }
@@ -63,56 +63,56 @@ public class NotificationListView : PagedListView<NotificationItem, P31LocalNoti
         base.Reload();
     }
 
-    protected override NotificationItem GetItem(P31LocalNotifications.PendingNotificationModel data) {
-        if(data is P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.AssignmentAvailable>) {
-            string assignmentId = ((P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.AssignmentAvailable>)data).Data.AssignmentId;
+    protected override NotificationItem GetItem(Notification data) {
+        if(data is DataNotification<AssignmentData>) {
+            string assignmentId = ((DataNotification<AssignmentData>)data).Data.AssignmentId;
             // Assignments with no progress record produce no item: null is returned instead.
-            if(AssignmentManager.Instance.GetAssignmentProgress(assignmentId) == null) {
+            if(AssignmentsManager.Instance.GetAssignment(assignmentId) == null) {
                 return null;
             }
 
             var item = ScrollRect.content.InstantiateAndPrepare(AssignmentNotificationItemPrefab, false, diContainer);
-            item.Initialize((P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.AssignmentAvailable>)data);
+            item.Initialize((DataNotification<AssignmentData>)data);
             return item;
-        } else if(data is P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.TeacherInvitation>) {
+        } else if(data is DataNotification<TeacherInvitationData>) {
 
             // The first invitation met for a teacher and instrument counts as the current one, so
             // the order of News decides which invitation looks rejected.
             var item = ScrollRect.content.InstantiateAndPrepare(TeacherInvitationNotificationItemPrefab, false, diContainer);
-            P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.TeacherInvitation> invitationData
-                = (P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.TeacherInvitation>)data;
+            DataNotification<TeacherInvitationData> invitationData
+                = (DataNotification<TeacherInvitationData>)data;
 
             // a teacher and instrument already seen in an earlier invitation means this one was rejected or removed
             item.WasRejectedOrRemoved = !teachersInInvites.Add(invitationData.Data.TeacherId + "_" + invitationData.Data.Instrument.ApiString());
             item.Initialize(invitationData);
             return item;
-        } else if(data is P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.NewsNotification>) {
+        } else if(data is DataNotification<NewsData>) {
             var item = ScrollRect.content.InstantiateAndPrepare(NewsNotificationItemPrefab, false, diContainer);
-            item.Initialize((P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.NewsNotification>)data);
+            item.Initialize((DataNotification<NewsData>)data);
             return item;
-        } else if(data is P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.NewFollowerNotification>) {
+        } else if(data is DataNotification<FollowedBackData>) {
             var item = ScrollRect.content.InstantiateAndPrepare(NewFollowerNotificationItemPrefab, false, diContainer);
-            item.Initialize((P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.NewFollowerNotification>)data);
+            item.Initialize((DataNotification<FollowedBackData>)data);
             return item;
-        } else if(data is P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.FriendLevelUpNotification>) {
+        } else if(data is DataNotification<FriendLevelUpData>) {
             var item = ScrollRect.content.InstantiateAndPrepare(FriendLevelUpNotificationItemPrefab, false, diContainer);
-            item.Initialize((P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.FriendLevelUpNotification>)data);
+            item.Initialize((DataNotification<FriendLevelUpData>)data);
             return item;
-        } else if(data is P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.BeatenHighScoreNotification>) {
+        } else if(data is DataNotification<HighscoreBeatenData>) {
             var item = ScrollRect.content.InstantiateAndPrepare(BeatenHighScoreNotificationItemPrefab, false, diContainer);
-            item.Initialize((P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.BeatenHighScoreNotification>)data);
+            item.Initialize((DataNotification<HighscoreBeatenData>)data);
             return item;
-        } else if(data is P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.PlayChallengeNotification>) {
+        } else if(data is DataNotification<ChallengeData>) {
             var item = ScrollRect.content.InstantiateAndPrepare(PlayChallengeNotificationItemPrefab, false, diContainer);
-            item.Initialize((P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.PlayChallengeNotification>)data);
+            item.Initialize((DataNotification<ChallengeData>)data);
             return item;
-        } else if(data is P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.FollowingListNotification>) {
+        } else if(data is DataNotification<FollowingListData>) {
             var item = ScrollRect.content.InstantiateAndPrepare(FollowingListNotificationItemPrefab, false, diContainer);
-            item.Initialize((P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.FollowingListNotification>)data);
+            item.Initialize((DataNotification<FollowingListData>)data);
             return item;
-        } else if(data is P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.PaymentErrorNotification>) {
+        } else if(data is DataNotification<PaymentErrorData>) {
             var item = ScrollRect.content.InstantiateAndPrepare(PaymentErrorNotificationItemPrefab, false, diContainer);
-            item.Initialize((P31LocalNotifications.PendingNotificationModel<P31LocalNotificationTypes.PaymentErrorNotification>)data);
+            item.Initialize((DataNotification<PaymentErrorData>)data);
             return item;
         }
         // A model type not handled above throws. A new notification type needs its own branch here

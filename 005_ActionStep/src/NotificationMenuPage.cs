@@ -11,10 +11,10 @@ public class NotificationMenuPage : SimpleMenuPage<NotificationMenuPage> {
     public Text NotifNumber;
     public NotificationListView NotificationListView;
 
-    private P31LocalNotifications notificationsManager;
+    private NotificationsManager notificationsManager;
 
     [Inject]
-    public void Initialize(P31LocalNotifications notificationsManager) {
+    public void Initialize(NotificationsManager notificationsManager) {
         this.notificationsManager = notificationsManager;
     }
 
@@ -29,7 +29,7 @@ public class NotificationMenuPage : SimpleMenuPage<NotificationMenuPage> {
 
         // If notifications are already loaded, the list is filled now; otherwise the handler waits
         // for NotificationsReady and then unsubscribes itself, so the list fills only once.
-        if(notificationsManager.CurrentState == P31LocalNotifications.State.Ready) {
+        if(notificationsManager.CurrentState == NotificationsManager.State.Ready) {
             NotificationsManager_NotificationsReady();
         } else {
             notificationsManager.NotificationsReady += NotificationsManager_NotificationsReady;
@@ -40,10 +40,10 @@ public class NotificationMenuPage : SimpleMenuPage<NotificationMenuPage> {
         // disposes the subscription when the page's GameObject is destroyed, not on Close.
         notificationsManager.IncomingNotifications
             .Where(
-                item => item.Type == P31LocalNotifications.PendingNotificationModel.LocalNotificationType.News
+                item => item.Type == Notification.NotificationType.News
             )
             .Subscribe(NotificationsManager_ReceivedNotification).AddTo(this);
-        AnalyticsManager.LogNotificationsOpened();
+        NotificationAnalytics.SendAccessedEvent();
     }
 
     protected override void Close() {
@@ -68,14 +68,14 @@ public class NotificationMenuPage : SimpleMenuPage<NotificationMenuPage> {
         NotifNumber.text = unreadCount.ToString();
     }
 
-    private void NotificationsManager_ReceivedNotification(P31LocalNotifications.PendingNotificationModel notification) {
-        NotificationListView.AddItems(new System.Collections.Generic.List<P31LocalNotifications.PendingNotificationModel>() { notification }, true);
+    private void NotificationsManager_ReceivedNotification(Notification notification) {
+        NotificationListView.AppendItemsToBeginning(new System.Collections.Generic.List<Notification>() { notification });
     }
 
     public override void OnBackPressed() {
         // Leaving with back marks all news as read before the close is logged.
-        notificationsManager.MarkNewsAsRead();
-        AnalyticsManager.LogNotificationsClosed();
+        notificationsManager.MarkAllNewsAsRead();
+        NotificationAnalytics.SendPendingEvents();
         base.OnBackPressed();
     }
 }

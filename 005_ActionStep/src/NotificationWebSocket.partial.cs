@@ -48,7 +48,7 @@ public class NotificationWebSocket : System.IDisposable
         pauseSubscription = Observable.EveryApplicationPause().Subscribe(OnApplicationPause);
     }
 
-    public event Action<NotificationModel> OnNewNotification;
+    public event Action<Notification> OnNewNotification;
     
     public void Dispose()
     {
@@ -76,10 +76,10 @@ public class NotificationWebSocket : System.IDisposable
 
     private void OnMessageReceived(BestHTTP.WebSocket.WebSocket WebSocketInstance, string Message)
     {
-        NotificationModel notification;
+        Notification notification;
         try
         {
-            notification = JsonConvert.DeserializeObject<NotificationModel>(Message);
+            notification = JsonConvert.DeserializeObject<Notification>(Message);
         }
         catch (Exception exception)
         {
@@ -177,7 +177,7 @@ public class NotificationWebSocket : System.IDisposable
         websocket = null;
     }
 
-    private void OnProfileLoadedFirstTime(UserProfile Profile)
+    private void OnProfileLoadedFirstTime(Profile Profile)
     {
         CloseSocket();
         CannotUseWebscokets = !(bool)FeatureFlags.Current.WebSockets;

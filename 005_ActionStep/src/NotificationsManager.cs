@@ -35,25 +35,25 @@ public class NotificationsManager : System.IDisposable
 	/// routed.
 	/// </summary>
 	private DateTime? mostRecentNotificationCreated;
-	private TeacherService teacherDependency;
-	private AssignmentService assignmentDependency;
+	private TeachersManager teacherDependency;
+	private AssignmentsManager assignmentDependency;
 	private State currentState;
-	private Subject<NotificationModel> incomingNotificationsSubject;
+	private Subject<Notification> incomingNotificationsSubject;
 	private IDisposable pauseSubscription;
 
 	/// <summary>
 	/// Holds one entry per DependencyId value, filled in Initialize.
 	/// </summary>
-	private Dictionary<Dependency.DependencyId, Dependency> dependencies = new Dictionary<Dependency.DependencyId, Dependency>();
-	private List<NotificationModel> notifications = new List<NotificationModel>();
+	private Dictionary<ZQDCOZe.KfLEJNA, Dependency> dependencies = new Dictionary<ZQDCOZe.KfLEJNA, Dependency>();
+	private List<Notification> notifications = new List<Notification>();
 
 	public event Action NotificationsReady;
 
 	public event Action UnreadNewsCountChanged;
 
-	public UniRx.IObservable<NotificationModel> IncomingNotifications { get; private set; }
+	public UniRx.IObservable<Notification> IncomingNotifications { get; private set; }
 
-	public List<NotificationModel> News => notifications.Where(notification => notification.Type == NotificationModel.NotificationType.News).ToList();
+	public List<Notification> News => notifications.Where(notification => notification.Type == Notification.NotificationType.News).ToList();
 
 	public NotificationHandler NotificationHandler = new NotificationHandler();
 
@@ -69,7 +69,7 @@ public class NotificationsManager : System.IDisposable
 
 	public State CurrentState => currentState;
 
-	public NotificationsManager(NotificationWebSocket NotificationWebSocket, TeacherService TeacherDependency, AssignmentService AssignmentDependency)
+	public NotificationsManager(NotificationWebSocket NotificationWebSocket, TeachersManager TeacherDependency, AssignmentsManager AssignmentDependency)
 	{
 		this.notificationWebSocket = NotificationWebSocket;
 		this.teacherDependency = TeacherDependency;
@@ -85,7 +85,7 @@ public class NotificationsManager : System.IDisposable
 
 	private void Initialize()
 	{
-		foreach (Dependency.DependencyId dependencyId in Enum.GetValues(typeof(Dependency.DependencyId)))
+		foreach (ZQDCOZe.KfLEJNA dependencyId in Enum.GetValues(typeof(ZQDCOZe.KfLEJNA)))
 		{
 			dependencies.Add(dependencyId, new Dependency());
 		}
@@ -93,10 +93,10 @@ public class NotificationsManager : System.IDisposable
 		ProfileManager.OnProfileLoadedFirstTime += OnProfileLoadedFirstTime;
 		notificationWebSocket.OnNewNotification += OnNewNotificationRecieved;
 
-		incomingNotificationsSubject = new Subject<NotificationModel>();
+		incomingNotificationsSubject = new Subject<Notification>();
 		// Subscribes at once, so websocket notifications reach IncomingNotifications from
 		// construction. Fetched ones are pushed into the same subject in OnNotifications.
-		Observable.FromEvent<NotificationModel>(ListenToWebsocket, StopListeningToWebsocket).Subscribe(incomingNotificationsSubject);
+		Observable.FromEvent<Notification>(ListenToWebsocket, StopListeningToWebsocket).Subscribe(incomingNotificationsSubject);
 		IncomingNotifications = incomingNotificationsSubject.AsObservable();
 
 		teacherDependency.DependencyUpdatedEvent += OnDependencyUpdated;
@@ -108,7 +108,7 @@ public class NotificationsManager : System.IDisposable
 
 	public void Dispose()
 	{
-		dependencies = new Dictionary<Dependency.DependencyId, Dependency>();
+		dependencies = new Dictionary<ZQDCOZe.KfLEJNA, Dependency>();
 		notifications.Clear();
 		ProfileManager.OnProfileLoadedFirstTime -= OnProfileLoadedFirstTime;
 		notificationWebSocket.OnNewNotification -= OnNewNotificationRecieved;
@@ -138,7 +138,7 @@ public class NotificationsManager : System.IDisposable
 		}
 	}
 
-	private void OnProfileLoadedFirstTime(UserProfile Profile)
+	private void OnProfileLoadedFirstTime(Profile Profile)
 	{
 		// The first fetch has no cursor and returns everything, so the list is emptied to avoid
 		// duplicates.
@@ -155,10 +155,10 @@ public class NotificationsManager : System.IDisposable
 			// we're already fetching - dont start again
 			return;
 		}
-		var request = new NotificationsRequest("/notifications", HTTPMethods.Get, null, false);
+		var request = new ApiRequest("/notifications", HTTPMethods.Get, null, false);
 		if (fromTime.HasValue)
 		{
-			request.SetParameter("nt", TimeUtil.ToUnixTimeSeconds(fromTime.Value));
+			request.AddParameter("nt", TimeUtil.ToUnixTimeSeconds(fromTime.Value));
 		}
 		request.Execute<ResponseData>(OnNotifications);
 		currentState = State.FetchingNotifications;
@@ -166,7 +166,7 @@ public class NotificationsManager : System.IDisposable
 
 	public class ResponseData
 	{
-		public List<NotificationModel> Notifications { get; set; }
+		public List<Notification> Notifications { get; set; }
 	}
 
 	private void OnNotifications(ApiResponse<ResponseData> Response)
@@ -187,7 +187,7 @@ public class NotificationsManager : System.IDisposable
 		// This is lazy and reads the field on each item, while the loop below advances it. An item
 		// is routed only if it is newer than every item before it in the response.
 		var filteredNotifications = Response.Data.Notifications.Where(notification => notification.Created > mostRecentNotificationCreated);
-		foreach (NotificationModel notification in filteredNotifications)
+		foreach (Notification notification in filteredNotifications)
 		{
 			OnNewNotificationRecieved(notification);
 			incomingNotificationsSubject.OnNext(notification);
@@ -198,37 +198,37 @@ public class NotificationsManager : System.IDisposable
 	/// Profile updates are applied here, announcements are forwarded, and teacher and assignment
 	/// payloads are held. Every type advances the cursor.
 	/// </summary>
-	private void OnNewNotificationRecieved(NotificationModel Notification)
+	private void OnNewNotificationRecieved(Notification Notification)
 	{
 		switch (Notification.Type)
 		{
-			case NotificationModel.NotificationType.News:
+			case Notification.NotificationType.News:
 				switch (Notification)
 				{
-					case NotificationModel<Teacher> _:
-						OnDependencyOrphanNotification(Notification, Dependency.DependencyId.Teachers);
+					case DataNotification<TeacherInvitationData> _:
+						OnDependencyOrphanNotification(Notification, ZQDCOZe.KfLEJNA.Teachers);
 						break;
-					case NotificationModel<Assignment> _:
-						OnDependencyOrphanNotification(Notification, Dependency.DependencyId.Assignments);
+					case DataNotification<AssignmentData> _:
+						OnDependencyOrphanNotification(Notification, ZQDCOZe.KfLEJNA.Assignments);
 						break;
 				}
 				break;
-			case NotificationModel.NotificationType.Silent:
+			case Notification.NotificationType.Silent:
 				switch (Notification)
 				{
-					case NotificationModel<Assignment> _:
-						OnDependencyOrphanNotification(Notification, Dependency.DependencyId.Assignments);
+					case DataNotification<AssignmentData> _:
+						OnDependencyOrphanNotification(Notification, ZQDCOZe.KfLEJNA.Assignments);
 						break;
 				}
 				break;
-			case NotificationModel.NotificationType.ProfileUpdated:
+			case Notification.NotificationType.ProfileUpdated:
 				// An update that is already read was applied earlier, so it is not re-applied when
 				// everything is fetched again.
 				if (Notification.Read != null)
 				{
 					break;
 				}
-				var profileUpdatedNotification = Notification as NotificationModel<ProfileUpdatePayload>;
+				var profileUpdatedNotification = Notification as DataNotification<ProfileUpdatedData>;
 				if (profileUpdatedNotification != null)
 				{
 					UpdateLocalProfile(profileUpdatedNotification.Data);
@@ -237,8 +237,8 @@ public class NotificationsManager : System.IDisposable
 				}
 
 				break;
-			case NotificationModel.NotificationType.Announcement:
-				AnnouncementManager.HandleAnnouncementNotification(Notification);
+			case Notification.NotificationType.Announcement:
+				AnnouncementHandler.HandleAnnouncement(Notification);
 				break;
 		}
 
@@ -252,7 +252,7 @@ public class NotificationsManager : System.IDisposable
 	/// A null or empty username or email means the field is unchanged. Both changes share one
 	/// NotifyProfileChanges call.
 	/// </summary>
-	private void UpdateLocalProfile(ProfileUpdatePayload ProfileUpdate)
+	private void UpdateLocalProfile(ProfileUpdatedData ProfileUpdate)
 	{
 		var changesMade = false;
 
@@ -279,18 +279,18 @@ public class NotificationsManager : System.IDisposable
 		}
 	}
 
-	private void HandleUnsatisfiedDependency(Dependency.DependencyId Id)
+	private void HandleUnsatisfiedDependency(ZQDCOZe.KfLEJNA Id)
 	{
 		// Any state other than Ready, including CurrentlyFetching, starts another fetch.
 		if (dependencies[Id].CurrentState != Dependency.State.Ready)
 		{
 			switch (Id)
 			{
-				case Dependency.DependencyId.Teachers:
-					teacherDependency.FetchTeacher();
+				case ZQDCOZe.KfLEJNA.Teachers:
+					teacherDependency.TryFetchTeachers();
 					break;
-				case Dependency.DependencyId.Assignments:
-					assignmentDependency.FetchAssignments();
+				case ZQDCOZe.KfLEJNA.Assignments:
+					assignmentDependency.TryFetchAssignments();
 					break;
 			}
 
@@ -301,13 +301,13 @@ public class NotificationsManager : System.IDisposable
 	private void QueryForMissingDependencies()
 	{
 		currentState = State.WaitingForDependencies;
-		foreach (Dependency.DependencyId dependencyId in Enum.GetValues(typeof(Dependency.DependencyId)))
+		foreach (ZQDCOZe.KfLEJNA dependencyId in Enum.GetValues(typeof(ZQDCOZe.KfLEJNA)))
 		{
 			HandleUnsatisfiedDependency(dependencyId);
 		}
 	}
 
-	private void OnDependencyOrphanNotification(NotificationModel Notification, Dependency.DependencyId Id)
+	private void OnDependencyOrphanNotification(Notification Notification, ZQDCOZe.KfLEJNA Id)
 	{
 		// Queued before the fetch is triggered, so the notification is already in the stack when
 		// the success arrives.
@@ -318,15 +318,15 @@ public class NotificationsManager : System.IDisposable
 		}
 	}
 
-	private void OnDependencyUpdated(Dependency.DependencyId Id, Dependency.ResultCode Result)
+	private void OnDependencyUpdated(ZQDCOZe.KfLEJNA Id, ZQDCOZe.cGEJbQe Result)
 	{
 		switch (Result)
 		{
-			case Dependency.ResultCode.Success:
+			case ZQDCOZe.cGEJbQe.Success:
 				dependencies[Id].CurrentState = Dependency.State.Ready;
 				if (dependencies[Id].Stack.Count != 0)
 				{
-					dependencies[Id].Stack.ForEach((NotificationModel n) => incomingNotificationsSubject.Publish(n));
+					dependencies[Id].Stack.ForEach((Notification n) => incomingNotificationsSubject.Publish(n));
 					dependencies[Id].Flush();
 				}
 				if (AllDependenciesReady)
@@ -334,14 +334,14 @@ public class NotificationsManager : System.IDisposable
 					OnAllDependenciesReady();
 				}
 				break;
-			case Dependency.ResultCode.Failure:
+			case ZQDCOZe.cGEJbQe.Failure:
 				dependencies[Id].CurrentState = Dependency.State.Failed;
-				CoroutineUtils.InvokeDelayed(SingletonBehaviour<CoroutineRunner>.Instance, DependencyRetryDelaySeconds, () => { this.HandleUnsatisfiedDependency(Id); });
+				CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, DependencyRetryDelaySeconds, () => { this.HandleUnsatisfiedDependency(Id); });
 				break;
 		}
 	}
 
-	public void MarkAsRead(NotificationModel Notifications)
+	public void MarkAsRead(Notification Notifications)
 	{
 		// An already-read notification sends no request and raises no event.
 		if (Notifications.Read != null)
@@ -349,13 +349,13 @@ public class NotificationsManager : System.IDisposable
 			return;
 		}
 		var payload = new[] { Notifications.Id };
-		var request = new NotificationsRequest("/notifications/mark_as_read", HTTPMethods.Post, null, false);
-		request.SetParameter("ids", payload);
+		var request = new ApiRequest("/notifications/mark_as_read", HTTPMethods.Post, null, false);
+		request.AddParameter("ids", payload);
 		// Fire-and-forget: the local Read time is set without waiting for the server.
 		request.Execute(null);
 		Notifications.Read = DateTime.UtcNow;
 
-		if (Notifications.Type == NotificationModel.NotificationType.News)
+		if (Notifications.Type == Notification.NotificationType.News)
 		{
 			UnreadNewsCountChanged?.Invoke();
 		}
@@ -364,7 +364,7 @@ public class NotificationsManager : System.IDisposable
 	public void MarkAllNewsAsRead()
 	{
 		// Raises the count event even when nothing was unread.
-		var request = new NotificationsRequest("/notifications/mark_news_as_read", HTTPMethods.Post, null, true);
+		var request = new ApiRequest("/notifications/mark_news_as_read", HTTPMethods.Post, null, true);
 		request.Execute(null);
 		News.Where(n => n.Read == null).ToList().ForEach(n => n.Read = DateTime.UtcNow);
 		UnreadNewsCountChanged?.Invoke();
@@ -378,10 +378,10 @@ public class NotificationsManager : System.IDisposable
 
 	public void UpdateUserTopics(HashSet<string> Topics)
 	{
-		var request = new NotificationsRequest("/notifications/topics", HTTPMethods.Put, null, false);
+		var request = new ApiRequest("/notifications/topics", HTTPMethods.Put, null, false);
 		// Sends the whole set, not a change. The profile then keeps this same set instance, but
 		// only while a profile is loaded.
-		request.SetParameter("notification_topics", Topics.ToList());
+		request.AddParameter("notification_topics", Topics.ToList());
 		request.Execute(null);
 
 		if (ProfileManager.CurrentProfileId != null)
@@ -417,12 +417,12 @@ public class NotificationsManager : System.IDisposable
 		return enabledTopics == null || enabledTopics.Contains(Topic);
 	}
 
-	private void ListenToWebsocket(Action<NotificationModel> Listener)
+	private void ListenToWebsocket(Action<Notification> Listener)
 	{
 		notificationWebSocket.OnNewNotification += Listener;
 	}
 
-	private void StopListeningToWebsocket(Action<NotificationModel> Listener)
+	private void StopListeningToWebsocket(Action<Notification> Listener)
 	{
 		notificationWebSocket.OnNewNotification -= Listener;
 	}

@@ -24,10 +24,10 @@ public class NotificationsSettingsMenuPage : TopMenuPage<NotificationsSettingsMe
 
     IDisposable pushSwitchAutoTogglingSubscription;
 
-    P31LocalNotifications notificationsManager;
+    NotificationsManager notificationsManager;
 
     [Inject]
-    public void Initialize(P31LocalNotifications notificationsManager)
+    public void Initialize(NotificationsManager notificationsManager)
     {
         this.notificationsManager = notificationsManager;
     }
@@ -89,21 +89,21 @@ public class NotificationsSettingsMenuPage : TopMenuPage<NotificationsSettingsMe
         // library access.
         LessonReminderSetting.SetActive(PlatformDefines.Mobile && !ProfileManager.Instance.Current.Subscription.ProvidesFullMusicLibraryAccess());
 
-        WeeklyChallengeSwitch.SetValueSilent(P31LocalNotifications.IsEnabled("wc"), true);
-        SocialSwitch.SetValueSilent(P31LocalNotifications.IsEnabled("social"), true);
-        ContentSwitch.SetValueSilent(P31LocalNotifications.IsEnabled("content"), true);
+        WeeklyChallengeSwitch.SetValueSilent(NotificationsManager.ShouldAllowAlertForTopic("wc"), true);
+        SocialSwitch.SetValueSilent(NotificationsManager.ShouldAllowAlertForTopic("social"), true);
+        ContentSwitch.SetValueSilent(NotificationsManager.ShouldAllowAlertForTopic("content"), true);
 
         // The switch is left untouched while its row is hidden. OnNotificationTypeToggled makes
         // the same check, so both lists of keys match.
         if (LessonReminderSwitch.isActiveAndEnabled)
         {
-            LessonReminderSwitch.SetValueSilent(P31LocalNotifications.IsEnabled("lesson_reminder"), true);
+            LessonReminderSwitch.SetValueSilent(NotificationsManager.ShouldAllowAlertForTopic("lesson_reminder"), true);
         }
 
         if (FriendsManager.IsTeacher)
         {
-            StudentActivitySwitch.SetValueSilent(P31LocalNotifications.IsEnabled("student_activity"), true);
-            StudentAssignmentsSwitch.SetValueSilent(P31LocalNotifications.IsEnabled("student_assignments"), true);
+            StudentActivitySwitch.SetValueSilent(NotificationsManager.ShouldAllowAlertForTopic("student_activity"), true);
+            StudentAssignmentsSwitch.SetValueSilent(NotificationsManager.ShouldAllowAlertForTopic("student_assignments"), true);
         }
         else
         {
@@ -161,7 +161,7 @@ public class NotificationsSettingsMenuPage : TopMenuPage<NotificationsSettingsMe
             enabledTypes.Add("student_assignments");
         }
 
-        notificationsManager.RecordToggleNotificationTypes(enabledTypes);
+        notificationsManager.UpdateUserTopics(enabledTypes);
     }
 
     void AddIfEnabled(HashSet<string> types, Switch s, string type)

@@ -44,7 +44,7 @@ public static class OnboardingCompletion
 		Mission levelToStartFrom = syllabus.GetMissionContainingLevelWithKeyValuePair(achievedLeadLevel, "Lead");
 		Mission levelToStartFrom2 = syllabus.GetMissionContainingLevelWithKeyValuePair(achievedRhythmLevel, "Rhythm");
 		((achievedLeadLevel >= achievedRhythmLevel) ? levelToStartFrom : levelToStartFrom2).TriggerOnboardingMissionStart(false, true, null);
-		SingletonBehaviour<ProfileManager>.Instance.SaveProfile(ProfileManager.SaveReason.UpdateProgress);
+		SingletonBehaviour<ProfileManager>.Instance.SaveProfile(ProfileManager.ProfileSaveMode.UpdateProgress);
 		SingletonBehaviour<ProfileManager>.Instance.NotifyProfileChanges();
 	}
 }

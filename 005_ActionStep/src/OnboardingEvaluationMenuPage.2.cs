@@ -225,16 +225,16 @@ public class OnboardingEvaluationMenuPage : AnimatedMenuPage<OnboardingEvaluatio
 	{
 		// Opens the fix matching the last gameplay notification. Any other notification opens the
 		// help article for the current instrument.
-		switch (GameplayStatusNotifierUI.lastNotification)
+		switch (GameplayStatusNotifierUI.LastNotification)
 		{
-			case GameplayStatusNotifierUI.NotificationType.NoMic:
-			case GameplayStatusNotifierUI.NotificationType.CannotHear:
+			case GameplayStatusNotifierUI.GamplayStatus.NoMic:
+			case GameplayStatusNotifierUI.GamplayStatus.CannotHear:
 			   TroubleshootMenu<TroubleshootInputMenu>.Show();
 			   break;
-			case GameplayStatusNotifierUI.NotificationType.ClippingSignal:
+			case GameplayStatusNotifierUI.GamplayStatus.ClippingSignal:
 			   TroubleshootMenu<TroubleshootClippingMenu>.Show();
 			   break;
-			case GameplayStatusNotifierUI.NotificationType.NotInTune:
+			case GameplayStatusNotifierUI.GamplayStatus.NotInTune:
 			   MainGameplayController.Instance.OpenTuner(false);
 			   break;
 			default:

@@ -7,7 +7,7 @@ public class OnboardingScoreOverlay : AnimatedMenuPage<OnboardingScoreOverlay>
 	public LevelDisplayController LevelController;
 	public Text SkillText;
 
-	public LevelEvaluationCalculator EvaluationCalculator
+	public ExerciseLevelManager EvaluationCalculator
 	{
 		get;
 		private set;
@@ -45,7 +45,7 @@ public class OnboardingScoreOverlay : AnimatedMenuPage<OnboardingScoreOverlay>
 	protected override void Awake()
 	{
 		base.Awake();
-		EvaluationCalculator = new LevelEvaluationCalculator();
+		EvaluationCalculator = new ExerciseLevelManager();
 		EvaluationCalculator.LevelChanged += new EventHandler(EvaluationCalculator_LevelChanged);
 		EvaluationCalculator_LevelChanged(this, EventArgs.Empty);
 	}

@@ -177,7 +177,7 @@ public class OnboardingSkillTest
     {
         bool done = false;
         Song result = null;
-        QcBKSCe.QUCVdbe(category, level, delegate (Song data)
+        YmApiDataModelsQueries.OnboardingSong(category, level, delegate (Song data)
         {
             done = true;
             result = data;

@@ -215,7 +215,7 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
             items[i].SetSelection(false);
             items[i].StopPreview();
 
-            var request = Privaren.Networking.HTTP.DownloadImage(new Uri(song.MediumImageUrl), null);
+            var request = Privaren.Networking.HTTP.DownloadImage(new Privaren.Networking.BasicRequest(song.MediumImageUrl), null);
             loadTasks.Add(request.Do(texture =>
             {
                 // Unity's overloaded null check is false once the page is destroyed, so a late
@@ -314,7 +314,7 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
                 items[i].SetSelection(false);
                 items[i].StopPreview();
 
-                var request = Privaren.Networking.HTTP.DownloadImage(new Uri(data.Genres[i].ImageUrl), null);
+                var request = Privaren.Networking.HTTP.DownloadImage(new Privaren.Networking.BasicRequest(data.Genres[i].ImageUrl), null);
                 loadTasks.Add(request.Do(texture =>
                 {
                     if (this != null)

@@ -6,7 +6,7 @@ public class OverridableVariable<T> : AeLeOce
     public OverridableVariable(LeanplumSDK.ePMWAJB<T> sourceVariable)
     {
         variable = sourceVariable;
-        LCTRNGA.AllVariables.Add(this);
+        VariableDeclarations.AllVariables.Add(this);
     }
 
     /// <summary>

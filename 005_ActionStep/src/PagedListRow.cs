@@ -2,10 +2,9 @@ using UnityEngine;
 
 /// <summary>
 /// Base of the rows that the game's list views (PagedListView, PooledListView, SnappingScrollView)
-/// create from a prefab, reuse, and fill with one model each through Initialize.
+/// create from a prefab, reuse, and fill with one model each through Initialize. A paged row is a
+/// pooled row, so the same row type serves both kinds of list.
 /// </summary>
-public abstract class PagedListRow<TModel> : MonoBehaviour
+public abstract class PagedListRow<TModel> : PooledListRow<TModel>
 {
-    /// <summary>Shows the given model in this row; a reused row is given its new model the same way.</summary>
-    public abstract void Initialize(TModel item);
 }

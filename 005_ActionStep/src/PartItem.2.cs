@@ -43,7 +43,7 @@ public abstract class PartItem<T> : MonoBehaviour
             LockAnimation.Play();
             return;
         }
-        if (!LCTRNGA.SOGMWUA.SongOverviewAndEndMenu) {
+        if (!VariableDeclarations.Engagement.SongOverviewAndEndMenu) {
             SongEndMenuPage.Hide();
         }
         Play();

@@ -37,7 +37,7 @@ public abstract class PartItem<T> : MonoBehaviour
         // Locked parts can still be played in development mode.
         if (locked && !UserSettings.DevelopmentMode)
         {
-            UISounds.Play(UISounds.Sound.BUTTON_CLICK_NOT_AVAILABLE, 1f, false);
+            MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK_NOT_AVAILABLE, 1f, false);
             
             LockAnimation.Play();
             return;

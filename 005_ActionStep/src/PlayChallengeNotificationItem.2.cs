@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public class PlayChallengeNotificationItem : ChallengeNotificationItem<ChallengeGenericData>
+public class PlayChallengeNotificationItem : ChallengeNotificationItem<ChallengeData>
 {
     public Image InstrumentIcon;
     public Sprite[] Icons;

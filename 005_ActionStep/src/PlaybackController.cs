@@ -40,7 +40,7 @@ public class PlaybackController : MonoBehaviour
     [SerializeField] private Sprite pauseSprite;
 
     private bool playheadDetached;
-    private cVVJOVA audioLink;
+    private SongAudioLink audioLink;
 
     protected AXaBIBf songAndScore;
     protected List<ChordChart.SongPartData> songPartsData;

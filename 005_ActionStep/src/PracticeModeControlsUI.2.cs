@@ -361,7 +361,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 		if (numTotalEventsForSpeedUp == 0) return;
 
 		// Counts from a no-feedback run are thrown away without any speed change.
-		if (PlaytimeManager.Instance.NoFeedbackToUser)
+		if (LessonAdSystem.Instance.NoFeedbackToUser)
 		{
 			ResetSpeedUpNoteCounters();
 			return;
@@ -479,7 +479,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 
 	private void EvaluationChangeForSpeedUpNoteCalculations(Drasaren.WelEvaluator.EventSuccessAndTiming eventSuccessAndTiming)
 	{
-		if (PlaytimeManager.Instance.NoFeedbackToUser)
+		if (LessonAdSystem.Instance.NoFeedbackToUser)
 		{
 			return;
 		}

@@ -39,7 +39,7 @@ public class PremiumPurchasedMenu : AnimatedMenuPage<PremiumPurchasedMenu>
 
         // After onboarding the title and message are replaced. Otherwise the texts set on the
         // prefab stay.
-        if (OnboardingManager.BlockAfterOnboarding.IsEnabled)
+        if (FeatureToggles.BlockAfterOnboarding.IsEnabled)
         {
             Title.text = "Welcome to Privaren";
             Message.text = "Great to have you rocking with us. Let’s get playing!";

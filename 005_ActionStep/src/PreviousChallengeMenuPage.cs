@@ -27,7 +27,7 @@ public class PreviousChallengeMenuPage : ChallengeMenuPage<PreviousChallengeMenu
         base.Close();
         // Unused assets are freed and a collection is forced one second after the page closes, not
         // at once.
-        SingletonBehaviour<CoroutineRunner>.Instance.DoAfterSeconds(1, () =>
+        SingletonBehaviour<CoroutineRunner>.Instance.SafelyStartDelayedCoroutine(1f, () =>
         {
             Resources.UnloadUnusedAssets();
             GC.Collect();

@@ -59,11 +59,11 @@ public class PrivarenMenuManager : SingletonBehaviour
     static IEnumerator ShowMenuBarDelayed()
     {
         yield return new WaitForSeconds(0.5f);
-        while(InterpolatedMenuPage<WelcomeBackScreen>.Visible)
+        while(InterpolatedMenuPage<WelcomeBackScreen>.Visible.Value)
         {
             yield return null;
         }
-        MenuBar.Show(EScreenCategory.Syllabus);
+        MenuBar.Show(eMenuBarEntry.Syllabus);
     }
 
     void Awake()
@@ -97,7 +97,7 @@ public class PrivarenMenuManager : SingletonBehaviour
         // as soon as closing starts.
         bool isAnyMenuOpen = allMenus.Any(
             menu => menu.gameObject.activeInHierarchy && 
-            menu.State != PrivarenMenu.EState.Closed && menu.State != PrivarenMenu.EState.Closing);
+            menu.State != PrivarenMenu.eState.Closed && menu.State != PrivarenMenu.eState.Closing);
 
         if (isAnyMenuOpen)
         {
@@ -180,7 +180,7 @@ public class PrivarenMenuManager : SingletonBehaviour
             UnityEngine.Debug.LogError("May not instantiate menu with id = " + menuId);
         }
 
-        PrivarenMenu newObject = GameObjectUtils.InstantiateAndPrepare<PrivarenMenu>(this, menuToInstantiate, true);
+        PrivarenMenu newObject = InstantiateExtensions.InstantiateAndPrepare<PrivarenMenu>(this, menuToInstantiate, true);
         RegisterMenu(newObject);
     }
 
@@ -230,13 +230,13 @@ public class PrivarenMenuManager : SingletonBehaviour
         }
 
         PrivarenMenu menu = instantiatedMenus[menuId];
-        if (menu.State == PrivarenMenu.EState.Opened)
+        if (menu.State == PrivarenMenu.eState.Opened)
         {
             return;
         }
 
         // If the menu is already opening, do not initiate the opening coroutine.
-        if (menu.State != PrivarenMenu.EState.Opening)
+        if (menu.State != PrivarenMenu.eState.Opening)
         {
             // Stops any Close still running so that two coroutines never drive the same menu.
             StopCRForMenu(menuId);
@@ -263,13 +263,13 @@ public class PrivarenMenuManager : SingletonBehaviour
 
         PrivarenMenu menu = instantiatedMenus[menuId];
 
-        if (menu.State == PrivarenMenu.EState.Closed)
+        if (menu.State == PrivarenMenu.eState.Closed)
         {
             return;
         }
             
         // If the menu is already closing, do not initiate the closing coroutine.
-        if (menu.State != PrivarenMenu.EState.Closing)
+        if (menu.State != PrivarenMenu.eState.Closing)
         {
             StopCRForMenu(menuId);
             instantiatedMenuCRs[menuId] = StartCoroutine(menu.Close());
@@ -306,7 +306,7 @@ public class PrivarenMenuManager : SingletonBehaviour
         return Instance.instantiatedMenus[menuId].gameObject.activeInHierarchy;
     }
 
-    public static bool IsMenuInState(string menuId, PrivarenMenu.EState state)
+    public static bool IsMenuInState(string menuId, PrivarenMenu.eState state)
     {
         if (!Instance.instantiatedMenus.ContainsKey(menuId))
         {

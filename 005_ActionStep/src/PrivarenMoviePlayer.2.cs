@@ -12,7 +12,7 @@ public static class PrivarenMoviePlayer
 
 		string url = GetVideoUrl(route);
 
-		JIYFZDe.MTNYWSf(
+		Analytics.LogEvent(
 			"Video Started",
 			"Game",
 			string.Empty,
@@ -31,7 +31,7 @@ public static class PrivarenMoviePlayer
 
 	private static void FinishVideoPlayback(string route, bool skipped, System.Action onFinishVideoPlayback)
 	{
-		JIYFZDe.MTNYWSf(
+		Analytics.LogEvent(
 			"Video Finished",
 			"Game",
 			string.Empty,
@@ -73,7 +73,7 @@ public static class PrivarenMoviePlayer
 		System.DateTime playCallDateTime = System.DateTime.UtcNow;
 
 		// delay to allow loading screen to show
-		ATWfbaA.PUWXUFf(SingletonBehaviour<CoroutineRunner>.Instance, 0.2f, () =>
+		CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, 0.2f, () =>
 		{
 			try
 			{
@@ -85,7 +85,7 @@ public static class PrivarenMoviePlayer
 			}
 
 			// delay to allow audio engine to recover after video playback
-			ATWfbaA.PUWXUFf(SingletonBehaviour<CoroutineRunner>.Instance, 0.5f, () =>
+			CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, 0.5f, () =>
 			{
 				// reenable output on iOS
 				if (isIOSAndUsingMidiOutput)

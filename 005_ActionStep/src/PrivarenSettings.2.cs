@@ -116,6 +116,11 @@ public class PrivarenSettings
         }
     }
 
+    /// <summary>
+    /// The volume sound effects play at, 0..1. It is kept for the session only.
+    /// </summary>
+    public static float SoundEffectVolume { get; set; } = 1f;
+
     public static bool DevelopmentMode
     {
         get
@@ -336,7 +341,7 @@ public class PrivarenSettings
     {
         // The string is stored as given, and the synth receives the mapped value immediately.
         PlayerPrefs.SetString("midiSensitivity", sensitivity);
-        AudioEngine.Instance.SetPlayerSynthSensitivity(PrivarenSettings.GetMidiSensitivityValue());
+        AppSettings.PlayerSynth.DoWithSynth(synth => synth.SetSensitivity(PrivarenSettings.GetMidiSensitivityValue()));
     }
 
     public static bool ApplySavedResolution()
@@ -525,7 +530,7 @@ public class PrivarenSettings
         {
             // True only when MIDI is supported and the instrument is the upright piano. The setter
             // forwards to the synth under the same condition and stores nothing.
-            if (MidiDeviceManager.SupportsMidi && ProfileManager.CurrentInstrument == Instrument.UprightPiano)
+            if (MidiDeviceManager.SupportsMidi && ProfileManager.CurrentInstrument == Instrument.Piano)
             {
                 return true;
             }
@@ -533,9 +538,9 @@ public class PrivarenSettings
         }
         private set
         {
-            if (MidiDeviceManager.SupportsMidi && ProfileManager.CurrentInstrument == Instrument.UprightPiano)
+            if (MidiDeviceManager.SupportsMidi && ProfileManager.CurrentInstrument == Instrument.Piano)
             {
-                AudioEngine.Instance.SetPlayerSynthEnabled(value);
+                AppSettings.PlayerSynth.DoWithSynth(synth => synth.SetEnabled(value));
             }
         }
     }

@@ -1,11 +1,12 @@
 using System.Collections;
 using System.Collections.Generic;
 using MusicRepresentations;
+using Newtonsoft.Json;
 
 /// <summary>
 /// The signed-in player's profile as the server's /profile answer gives it (parsed by ProfileManager).
 /// </summary>
-public class Profile
+public partial class Profile
 {
     /// <summary>The player's answer to "Are you a teacher?" (the profile's claims_teacher.answer).</summary>
     public enum ClaimsTeacherResult
@@ -33,6 +34,39 @@ public class Profile
         IsAdmin = json.Get<bool>("is_admin", true, false);
         LastUsedInstrument = InstrumentEx.Parse(json.Get<string>("last_used_instrument", true, null));
         DailyLessonStatus = json.Get<object>("daily_lesson_status", true, null);
+
+        Email = json.Get<string>("email", true, string.Empty) ?? string.Empty;
+        Username = json.Get<string>("username", true, string.Empty) ?? string.Empty;
+        FirstName = json.Get<string>("first_name", true, null);
+        LastName = json.Get<string>("last_name", true, null);
+        // A missing "notPublic" counts as not public.
+        IsNotPublic = json.Get<bool>("notPublic", true, true);
+        IsStudent = json.Get<bool>("is_student", true, false);
+        // Any non-empty free_trial value means a trial was had.
+        HadFreeTrial = !string.IsNullOrEmpty(json.Get<string>("free_trial", true, null));
+        TeacherId = json.Get<string>("tid", true, null);
+        if (!string.IsNullOrEmpty(TeacherId))
+        {
+            var teacherProfile = json.Get<object>("teacher_profile", true, null);
+            TeacherProfile = teacherProfile == null ? null : JsonConvert.DeserializeObject<TeacherProfile>(JsonConvert.SerializeObject(teacherProfile));
+        }
+
+        // Stays null when the list is absent; empty or non-text entries are dropped.
+        var topics = json.Get<List<object>>("notification_topics", true, null);
+        if (topics != null)
+        {
+            EnabledNotificationTopics = new HashSet<string>();
+            foreach (var topic in topics)
+            {
+                var name = topic as string;
+                if (!string.IsNullOrEmpty(name))
+                {
+                    EnabledNotificationTopics.Add(name);
+                }
+            }
+        }
+
+        LoadSubscription(json);
 
         var teacher = json.Get<Dictionary<string, object>>("claims_teacher", true, null);
         switch (teacher == null ? null : teacher.Get<string>("answer", true, null))
@@ -93,6 +127,46 @@ public class Profile
 
     /// <summary>Set once the syllabus progress is loaded, so that saving cannot overwrite it with an empty one.</summary>
     public bool ReadyForSaving { get; set; }
+
+    public string Email { get; private set; }
+    public string Username { get; private set; }
+    public string FirstName { get; set; }
+    public string LastName { get; set; }
+    public bool IsNotPublic { get; private set; }
+    public bool IsStudent { get; private set; }
+    public bool HadFreeTrial { get; private set; }
+    public string TeacherId { get; private set; }
+
+    /// <summary>The teacher's details, read only for a profile with a teacher id.</summary>
+    public TeacherProfile TeacherProfile { get; private set; }
+
+    /// <summary>The notification topics the player wants; null when the server sent none.</summary>
+    public HashSet<string> EnabledNotificationTopics { get; set; }
+
+    /// <summary>The first name when there is one, else the username.</summary>
+    public string DisplayName
+    {
+        get { return string.IsNullOrEmpty(FirstName) ? Username : FirstName; }
+    }
+
+    public void SetUsername(string username)
+    {
+        Username = username;
+    }
+
+    public void SetEmail(string email)
+    {
+        Email = email;
+    }
+
+    /// <summary>A placeholder address given to accounts made without one: "NA_…" with no "@".</summary>
+    public bool HasTemporaryEmail()
+    {
+        return Email != null && Email.StartsWith("NA_") && !Email.Contains("@");
+    }
+
+    /// <summary>Reads the subscription (Profile.Premium.cs).</summary>
+    partial void LoadSubscription(Dictionary<string, object> json);
 
     public bool IsOnboardingCompleted(Instrument instrument)
     {

@@ -15,14 +15,14 @@ public class ProfileActivityGoalCatalogOptionView : YUIAbstractButton {
 	#endregion
 	#region Properties
 	private int key;
-	private NEHWXKe type;
+	private ActivityType type;
 	#endregion
 	#region Events
 	public static event OptionSelectedHandler OptionSelected;
-	public delegate void OptionSelectedHandler(int optionKey, NEHWXKe activityType);
+	public delegate void OptionSelectedHandler(int optionKey, ActivityType activityType);
 	#endregion
 	#region Public Methods
-	public void Initialize(int optionKey, int targetValue, NEHWXKe activityType, bool isSelected = false) {
+	public void Initialize(int optionKey, int targetValue, ActivityType activityType, bool isSelected = false) {
 		key = optionKey;
 		type = activityType;
 		label.text = JGLVWJB.baUQHAf(activityType, targetValue) + JGLVWJB.aQbbVVB(activityType);
@@ -54,7 +54,7 @@ public class ProfileActivityGoalCatalogOptionView : YUIAbstractButton {
 		selectionFrame.color = isSelected ? Colors.Green : Colors.Clear;
 	}
 
-	private void OnOptionSelected(int optionKey, NEHWXKe activityType) {
+	private void OnOptionSelected(int optionKey, ActivityType activityType) {
 		DisplayAsSelected(optionKey == key && activityType == type);
 	}
 	#endregion

@@ -20,7 +20,7 @@ public class ProfileActivityGoalCatalogSectionView : MonoBehaviour {
 	private GbJBTBA.BGSRbcA goalModel;
 	#endregion
 	#region Public Methods
-	public void Initialize(GbJBTBA.BGSRbcA goal, Tuple<NEHWXKe, int> selectedOption, bool isLast = false) {
+	public void Initialize(GbJBTBA.BGSRbcA goal, Tuple<ActivityType, int> selectedOption, bool isLast = false) {
 		goalModel = goal;
 		headingIcon.sprite =
 			ProfileActivityView.Instance.GetActivityIcon(goal.Type);
@@ -56,7 +56,7 @@ public class ProfileActivityGoalCatalogSectionView : MonoBehaviour {
 
 	private void OnOptionSelected(
 		int optionKey,
-		NEHWXKe activityType) {
+		ActivityType activityType) {
 
 		// Any selection re-colours the heading: green if the chosen option belongs to this
 		// section, white otherwise.

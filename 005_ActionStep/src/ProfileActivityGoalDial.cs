@@ -144,7 +144,7 @@ public class ProfileActivityGoalDial : GenericMetricDial {
 		}
 	}
 
-	private void SetTarget(float target, NEHWXKe activityType) {
+	private void SetTarget(float target, ActivityType activityType) {
 		if (string.IsNullOrEmpty(targetLabelFormat)) {
 			// The label text in the scene is kept as the format template on first use, since later
 			// calls overwrite it.

@@ -47,7 +47,7 @@ public static class ProfileActivityGoalHelper {
 		parameters["Type"] = JGLVWJB.RGVRWcA(activity.Type);
 		parameters["Target"] = activity.Target.Value;
 		parameters["Modality"] = "Active Weeks";
-		JIYFZDe.IBGaQeA(eventName, parameters, true, false);
+		Analytics.TrackEvent(eventName, parameters, true, false);
 	}
 	#endregion
 }

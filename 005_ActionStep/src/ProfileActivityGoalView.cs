@@ -24,7 +24,7 @@ public class ProfileActivityGoalView : MonoBehaviour
 
 	private XebQBJe goalActivity;
 
-	private Dictionary<NEHWXKe, BGSRbcA> goalIndex;
+	private Dictionary<ActivityType, BGSRbcA> goalIndex;
 
 	private ProfileActivityGoalDial dialInstance;
 
@@ -32,7 +32,7 @@ public class ProfileActivityGoalView : MonoBehaviour
 
 	private YHFACHe onboardingAnnotation;
 
-	public void Initialize(XebQBJe hunk, Dictionary<NEHWXKe, BGSRbcA> activities)
+	public void Initialize(XebQBJe hunk, Dictionary<ActivityType, BGSRbcA> activities)
 	{
 		goalActivity = hunk;
 		goalIndex = activities;

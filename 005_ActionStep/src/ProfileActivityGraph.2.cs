@@ -69,28 +69,28 @@ public static class JGLVWJB
     }
 
     /// Convert seconds to minutes.
-    public static int baUQHAf(this NEHWXKe activityType, int value)
+    public static int baUQHAf(this ActivityType activityType, int value)
     {
-        if (activityType != NEHWXKe.Time)
+        if (activityType != ActivityType.Time)
             return value;
         float a = (float)TimeSpan.FromSeconds(value).TotalMinutes;
         return a > 0 && a < 1 ? 1 : (int)a;
     }
 
-    public static string ZGeSFUf(this NEHWXKe activityType)
+    public static string ZGeSFUf(this ActivityType activityType)
     {
-        if (activityType == NEHWXKe.Notes)
+        if (activityType == ActivityType.Notes)
             return "Notes & chords";
         return activityType.ToString();
     }
 
-    public static string GPVJUSB(this NEHWXKe activityType)
+    public static string GPVJUSB(this ActivityType activityType)
     {
         switch (activityType)
         {
-            case NEHWXKe.Time:
+            case ActivityType.Time:
                 return "Minutes";
-            case NEHWXKe.Notes:
+            case ActivityType.Notes:
                 return "Notes & chords";
             default:
                 return activityType.ToString();
@@ -101,14 +101,14 @@ public static class JGLVWJB
     /// Has a leading space so it can be appended straight after a number; empty for types other
     /// than Time.
     /// </summary>
-    public static string aQbbVVB(this NEHWXKe activityType)
+    public static string aQbbVVB(this ActivityType activityType)
     {
-        if (activityType == NEHWXKe.Time)
+        if (activityType == ActivityType.Time)
             return " min";
         return string.Empty;
     }
 
-    public static string RGVRWcA(this NEHWXKe activityType)
+    public static string RGVRWcA(this ActivityType activityType)
     {
         return activityType.ToString().ToLower();
     }

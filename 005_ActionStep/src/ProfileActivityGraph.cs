@@ -43,7 +43,7 @@ public class ProfileActivityGraph : ScrollableBarGraph<ProfileActivityGraphBar, 
 	
 #region Public Methods
 
-    public void Plot(ProfileActivityData profile, ActivityGranularity granularity)
+    public void Plot(ActivityData profile, ActivityGranularity granularity)
     {
         var chunks = granularity == ActivityGranularity.Daily
                                                                         ? profile.GetWeeklyActivities().GetDaysList().GetReversedDays()
@@ -66,7 +66,7 @@ public class ProfileActivityGraph : ScrollableBarGraph<ProfileActivityGraphBar, 
 		shadow.SetAlpha(0.0f);
 		base.Initialize(isRebuilding);
 
-		var todayYear = ProfileActivityData.CurrentDate.Year;
+		var todayYear = ActivityData.CurrentDate.Year;
 
 		// True while the daily view reaches the last unit; it drives the "active days" subheading.
 		// Weekly mode never changes it.
@@ -128,7 +128,7 @@ public class ProfileActivityGraph : ScrollableBarGraph<ProfileActivityGraphBar, 
 
 	    // The pull observer exists only if more history was available at initialization. It is
 	    // disposed in OnDestroy, or once the history runs out.
-	    if (ProfileActivityData.HasMoreHistory)
+	    if (ActivityData.HasMoreHistory)
 	    {
 			pullingHandle = frugalScrollRect.ObservePulling(10.0f, FrugalScrollRect.Edge.Left).Subscribe(OnScrollRectPulling);
 		}
@@ -196,15 +196,15 @@ public class ProfileActivityGraph : ScrollableBarGraph<ProfileActivityGraphBar, 
 				// Above the target, only the count is shown, in green. At or below it, "count /
 				// target" is shown, with the count green when above zero and bold at zero.
 				// Example: 3 days, target 5 -> "3 / 5 active days".
-				return isUnitOneWeekInFuture ? (ProfileActivityData.ActiveDayCountThisWeek.Value > ProfileActivityData.ActiveDaysTarget
-																													   ? string.Format("{0} active days", string.Format(WeekDayData.GreenBoldTextFormat, ProfileActivityData.ActiveDayCountThisWeek.Value))
-																													   : string.Format("{0} / {1} active days", string.Format(ProfileActivityData.ActiveDayCountThisWeek.Value > 0 ? WeekDayData.GreenBoldTextFormat : WeekDayData.BoldTextFormat, ProfileActivityData.ActiveDayCountThisWeek.Value), ProfileActivityData.ActiveDaysTarget))
+				return isUnitOneWeekInFuture ? (ActivityData.ActiveDayCountThisWeek.Value > ActivityData.ActiveDaysTarget
+																													   ? string.Format("{0} active days", string.Format(WeekDayData.GreenBoldTextFormat, ActivityData.ActiveDayCountThisWeek.Value))
+																													   : string.Format("{0} / {1} active days", string.Format(ActivityData.ActiveDayCountThisWeek.Value > 0 ? WeekDayData.GreenBoldTextFormat : WeekDayData.BoldTextFormat, ActivityData.ActiveDayCountThisWeek.Value), ActivityData.ActiveDaysTarget))
 											: string.Empty;
 
 			}
 			case ActivityGranularity.Weekly:
 			{
-				return string.Format("All-time active weeks: <b>{0}</b>", ProfileActivityData.ActiveWeeksTotal);
+				return string.Format("All-time active weeks: <b>{0}</b>", ActivityData.ActiveWeeksTotal);
 			}
 			default:
 				return string.Empty;
@@ -215,7 +215,7 @@ public class ProfileActivityGraph : ScrollableBarGraph<ProfileActivityGraphBar, 
 	/// Older history goes in front of the current data. Scroll position is held so the bars already
 	/// on screen don't jump.
 	/// </summary>
-	private void Plot(ProfileActivityData.ActivityHistory profile)
+	private void Plot(ActivityData.ActivityHistory profile)
 	{
 		PrependData(ProfileActivityView.Granularity.Value == ActivityGranularity.Daily ? profile.WeeklyActivity.GetDaysList().GetReversedDays() : profile.WeeklyActivity.GetWeeksList());
 		shouldScrollingPositionStay = true;
@@ -238,7 +238,7 @@ public class ProfileActivityGraph : ScrollableBarGraph<ProfileActivityGraphBar, 
 			pullingMagnitudeIndicator.fillAmount = magnitude;
 			pullingIndicator.alpha = magnitude;
 		}
-		else if (ProfileActivityData.HasMoreHistory)
+		else if (ActivityData.HasMoreHistory)
 		{
 			// Set before the request so further pull events are dropped. It is cleared on either
 			// error or completion.

@@ -124,7 +124,7 @@ public class WdKJXRA
             var format = string.Empty;
             switch (ProfileActivityView.ActivityType.Value)
             {
-                case NEHWXKe.Time:
+                case ActivityType.Time:
                     format = "<size=24>{0}</size> min";
                     break;
                 default:

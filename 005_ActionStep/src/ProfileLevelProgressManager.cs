@@ -68,7 +68,7 @@ public static class ProfileLevelProgressManager
         ActualGoal.GetProfileForScope(false, true, null);
 
         //Update the Profile with this goal's information
-        SingletonBehaviour<ProfileManager>.Instance.SaveProfile(ProfileManager.SaveReason.UpdateProgress);
+        SingletonBehaviour<ProfileManager>.Instance.SaveProfile(ProfileManager.ProfileSaveMode.UpdateProgress);
         SingletonBehaviour<ProfileManager>.Instance.NotifyProfileChanges();
     }
 }

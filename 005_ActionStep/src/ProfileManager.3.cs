@@ -32,11 +32,11 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	private bool isSaveQueued;
 	private ZenjectSceneLoader sceneLoader;
 
-	public static event ProfileEventHandler<bSGBNZf> OnProfileLoadedFirstTime;
+	public static event ProfileEventHandler<Profile> OnProfileLoadedFirstTime;
 
-	public static event ProfileEventHandler<bSGBNZf> OnProfileUpdated;
+	public static event ProfileEventHandler<Profile> OnProfileUpdated;
 
-	public static event ProfileEventHandler<bSGBNZf> OnProfileImageUpdated;
+	public static event ProfileEventHandler<Profile> OnProfileImageUpdated;
 
 	public static event Action LoggedOutEvent;
 
@@ -48,7 +48,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		{
 			// These flags are false while no instrument is chosen, whatever the remote setting
 			// says.
-			return CurrentInstrument != Instrument.Unknown && (bool)LCTRNGA.QcfPVBA.Pay2Play;
+			return CurrentInstrument != Instrument.Unknown && (bool)VariableDeclarations.Revenue.Pay2Play;
 		}
 	}
 
@@ -56,7 +56,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	{
 		get
 		{
-			return CurrentInstrument != Instrument.Unknown && (bool)LCTRNGA.QcfPVBA.OneLessonPay2Play;
+			return CurrentInstrument != Instrument.Unknown && (bool)VariableDeclarations.Revenue.OneLessonPay2Play;
 		}
 	}
 
@@ -64,7 +64,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	{
 		get
 		{
-			return CurrentInstrument != Instrument.Unknown && (bool)LCTRNGA.QcfPVBA.NoAdsPay2Play;
+			return CurrentInstrument != Instrument.Unknown && (bool)VariableDeclarations.Revenue.NoAdsPay2Play;
 		}
 	}
 
@@ -72,7 +72,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	public ProfileManager(ZenjectSceneLoader sceneLoader)
 	{
 		this.sceneLoader = sceneLoader;
-		FirstTimeLoading = new AsyncSubject<bSGBNZf>();
+		FirstTimeLoading = new AsyncSubject<Profile>();
 		bSLYJbA.Instance.Init();
 	}
 
@@ -131,9 +131,9 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 
 	public bool IsFirstTimeLoaded { get; private set; }
 
-	public AsyncSubject<bSGBNZf> FirstTimeLoading { get; private set; }
+	public AsyncSubject<Profile> FirstTimeLoading { get; private set; }
 
-	public bSGBNZf Current { get; private set; }
+	public Profile Current { get; private set; }
 
 	public UMGDSRB StatsManager { get; private set; }
 
@@ -599,7 +599,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		}
 	}
 
-	private void SetProfile(bSGBNZf profile)
+	private void SetProfile(Profile profile)
 	{
 		GenericWaitingScreen.StopWaiting();
 		// True only on the transition from no profile to a profile; reloads of an existing profile
@@ -648,17 +648,17 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 			// when no profile was loaded before.
 			bool flag = !HasProfile();
 			Dictionary<string, object> dictionary = response.DataAsDictionary();
-			bSGBNZf profile = ParseProfile(dictionary);
+			Profile profile = ParseProfile(dictionary);
 			if (flag)
 			{
-				JIYFZDe.IBGaQeA("Existing User Login");
+				Analytics.TrackEvent("Existing User Login");
 			}
 			SetProfile(profile);
 			JIYFZDe.Group = profile.Group;
 			JIYFZDe.DZWbdIB(dictionary, profile);
 			if (flag)
 			{
-				JIYFZDe.IBGaQeA("Logged In");
+				Analytics.TrackEvent("Logged In");
 				ShouldShowFailedPaymentPopUp = FailedPaymentsNotificationPage.ShouldBeShown();
 			}
 			if (OnProfileUpdated != null)
@@ -679,13 +679,13 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		}
 	}
 
-	private bSGBNZf ParseProfile(System.Collections.IDictionary json)
+	private Profile ParseProfile(System.Collections.IDictionary json)
 	{
-		bSGBNZf result = null;
+		Profile result = null;
 		try
 		{
 			Dictionary<string, object> dictionary = ConversionHelper.Get<Dictionary<string, object>>(json, false);
-			result = new bSGBNZf(dictionary);
+			result = new Profile(dictionary);
 			StatsManager = new UMGDSRB(ConversionHelper.Get<Dictionary<string, object>>(dictionary, "stats", true));
 		}
 		catch (Exception ex)
@@ -788,19 +788,19 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	/// The user's answer as an enum
 	/// {Yes, No, Ignored}
 	/// </param>
-	public void SetClaimsTeacher(bSGBNZf.YCOcfJA answer)
+	public void SetClaimsTeacher(Profile.YCOcfJA answer)
 	{
 		Current.IsTeacher = answer;
 		string text;
 		switch (answer)
 		{
-			case bSGBNZf.YCOcfJA.Yes:
+			case Profile.YCOcfJA.Yes:
 				text = "yes";
 				break;
-			case bSGBNZf.YCOcfJA.No:
+			case Profile.YCOcfJA.No:
 				text = "no";
 				break;
-			case bSGBNZf.YCOcfJA.Ignored:
+			case Profile.YCOcfJA.Ignored:
 				text = "ignored";
 				break;
 			// Values outside the three answers are stored on the profile but not sent to the

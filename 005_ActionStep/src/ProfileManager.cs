@@ -286,7 +286,7 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
         SetCurrentInstrument(Instrument.None, false);
 
         AnalyticsTracker.Stop();
-        AppseeUnity.AppSee.Start(false, true);
+        AppseeUnity.Appsee.EndSession(false, true);
     }
 
     void OnUnlinkFinished(bool success, int status, string providerName, Action<bool, int> onFinish)

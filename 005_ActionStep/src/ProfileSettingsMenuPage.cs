@@ -31,11 +31,11 @@ public class ProfileSettingsMenuPage : TopMenuPage<ProfileSettingsMenuPage>
 
     bool isChangingProfilePrivacy;
     
-    ShopManager shopManager;
+    fWQaNPB shopManager;
     
     
     [Inject]
-    public void InjectDependencies(ShopManager shopManager)
+    public void InjectDependencies(fWQaNPB shopManager)
     {
         this.shopManager = shopManager;
     }

@@ -20,14 +20,14 @@ public class PublicProfileData
     /// Keyed by instrument, then language; Json.NET parses enum dictionary keys from their string
     /// names.
     /// </summary>
-    public Dictionary<Instrument, Dictionary<LanguageEnum, float>> Levels { get; set; }
-    public Dictionary<Instrument, ProfileStatistics.InstrumentStats> Stats { get; set; }
-    public List<Upload> History { get; set; }
-    public List<Upload> Favorites { get; set; }
+    public Dictionary<Instrument, Dictionary<MissionCategory, float>> Levels { get; set; }
+    public Dictionary<Instrument, ProfileStats.InstrumentStats> Stats { get; set; }
+    public List<Song> History { get; set; }
+    public List<Song> Favorites { get; set; }
 
         /// <summary>
         /// Public uploads by this user.
         /// </summary>
     [JsonProperty("public_uploads")]
-    public List<Upload> PublicUploads { get; set; }
+    public List<Song> PublicUploads { get; set; }
 }

@@ -27,7 +27,7 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
     public PublicProfileSongList SongList;
 
     private PublicProfileStats statsInstance;
-    private YAQXUZe publicProfile;
+    private PublicProfileData publicProfile;
     private List<StudentInstrumentButton> instrumentButtons;
     private Instrument currentInstrument;
     private NbRcWHe serviceStatus;
@@ -41,12 +41,12 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
 
     public static void Show(string userId, string avatarFrame, string nickname)
     {
-        // "Menu Variant" is "Own" only when the requested id equals UFDFAKf.CurrentProfileId; the
+        // "Menu Variant" is "Own" only when the requested id equals ProfileManager.CurrentProfileId; the
         // nickname is reported as the source.
         var analyticsProperties = new Dictionary<string, object>()
         {
             {"Source", nickname},
-            {"Menu Variant", userId == UFDFAKf.CurrentProfileId ? "Own" : "Other"}
+            {"Menu Variant", userId == ProfileManager.CurrentProfileId ? "Own" : "Other"}
         };
         JIYFZDe.dXJCEbf("Public Profile", analyticsProperties);
         var instance = CreateInstance();
@@ -115,11 +115,11 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
             {
                 profileReq.AddParameter("exclude_link_type", "youtube");
             }
-            profileReq.Execute<YAQXUZe>(OnProfileFetched);
+            profileReq.Execute<PublicProfileData>(OnProfileFetched);
         });
     }
 
-    private void OnProfileFetched(ApiResponse<YAQXUZe> r)
+    private void OnProfileFetched(ApiResponse<PublicProfileData> r)
     {
         // Unity's overloaded == treats a destroyed component as null; the page may have been
         // closed before the response arrived.
@@ -147,7 +147,7 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
     /// </summary>
     private void InitializeFollowButtons()
     {
-        bool canFollow = publicProfile.ID != UFDFAKf.CurrentProfileId;
+        bool canFollow = publicProfile.ID != ProfileManager.CurrentProfileId;
         bool canSeeStats = !publicProfile.IsPrivate || publicProfile.Following;
 
         statsInstance.FollowButton.gameObject.SetActive(
@@ -174,7 +174,7 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
         // On platforms not supporting voice, hide voice completely from the public tab.
         // We also hide it on voice platforms if voice recognition is completely disabled.
         var disallowInstruments = new List<Instrument>();
-        if (!PlatformDefines.VoicePlatforms || !LCTRNGA.MJTXTGA.AllowAccess)
+        if (!PlatformDefines.VoicePlatforms || !VariableDeclarations.Voice.AllowAccess)
         {
             disallowInstruments.Add(Instrument.Voice);
         }
@@ -279,8 +279,8 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
         // Missing stats pass null, which hides the grid. Missing levels pass a new dictionary.
         // When levels exist, the profile's own dictionary is passed, and PopulateStats adds zero
         // entries to it.
-        FZXcPIB.FeDTBDf stats = publicProfile.Stats != null && publicProfile.Stats.ContainsKey(currentInstrument) ? publicProfile.Stats[currentInstrument] : null;
-        Dictionary<WLXYWIe, float> skillLevel = publicProfile.Levels != null && publicProfile.Levels.ContainsKey(currentInstrument) ? publicProfile.Levels[currentInstrument] : new Dictionary<WLXYWIe, float>();
+        ProfileStats.InstrumentStats stats = publicProfile.Stats != null && publicProfile.Stats.ContainsKey(currentInstrument) ? publicProfile.Stats[currentInstrument] : null;
+        Dictionary<MissionCategory, float> skillLevel = publicProfile.Levels != null && publicProfile.Levels.ContainsKey(currentInstrument) ? publicProfile.Levels[currentInstrument] : new Dictionary<MissionCategory, float>();
         statsInstance.PopulateStats(stats, skillLevel, currentInstrument, Content);
         statsInstance.PopulateImage(UserID);
 

@@ -30,35 +30,35 @@ public class PublicProfileStats : MonoBehaviour
             this.BigAvatar.texture = DefaultAvatar;
             this.userId = userId;
         }
-        UdHGaaA.UTOINbf(UdHGaaA.OJRKVJA(userId, UdHGaaA.dbASYee.L), tex =>
+        AvatarLoadHelper.LoadTexture(AvatarLoadHelper.GetAvatarURLForProfileId(userId), !forceDownload, tex =>
         {
             // Only apply the texture if we're still visible this time around.
             if (this != null && tex != null)
             {
                 BigAvatar.texture = tex;
             }
-        }, forceDownload);
-        EditButton.SetActive(userId == UFDFAKf.CurrentProfileId);
+        });
+        EditButton.SetActive(userId == ProfileManager.CurrentProfileId);
     }
 
     /// <summary>
     /// Null stats hide the grid. skillLevel is changed in place: missing Knowledge, Lead and Rhythm
     /// entries are added as 0.
     /// </summary>
-    public void PopulateStats(FZXcPIB.FeDTBDf stats, Dictionary<WLXYWIe, float> skillLevel, Instrument instrument, CanvasGroup canvasGroup)
+    public void PopulateStats(ProfileStats.InstrumentStats stats, Dictionary<MissionCategory, float> skillLevel, Instrument instrument, CanvasGroup canvasGroup)
     {
         if (stats != null)
         {
-            stats.GYfQcNB();
+            stats.FormatStats();
 
             StatsGrid.gameObject.SetActive(true);
 
-            var statsToShow = new List<FZXcPIB.GNENIaA>
+            var statsToShow = new List<ProfileStats.StatType>
             {
-                FZXcPIB.GNENIaA.TotalPlayTime,
-                FZXcPIB.GNENIaA.NotesAndChordsSuccessfullyPlayed,
-                FZXcPIB.GNENIaA.PracticeTime,
-                FZXcPIB.GNENIaA.PlayTime
+                ProfileStats.StatType.TotalPlayTime,
+                ProfileStats.StatType.NotesAndChordsSuccessfullyPlayed,
+                ProfileStats.StatType.PracticeTime,
+                ProfileStats.StatType.PlayTime
             };
 
             StatsGrid.Initialize(stats, canvasGroup, 2, statsToShow);
@@ -69,12 +69,12 @@ public class PublicProfileStats : MonoBehaviour
         }
 
         // Initialize toplevel only - part of the new progress bar display
-        if (!skillLevel.ContainsKey(WLXYWIe.Knowledge )) skillLevel[WLXYWIe.Knowledge] = 0.0f;
-        if (!skillLevel.ContainsKey(WLXYWIe.Lead      )) skillLevel[WLXYWIe.Lead    ] = 0.0f;
-        if (!skillLevel.ContainsKey(WLXYWIe.Rhythm    )) skillLevel[WLXYWIe.Rhythm  ] = 0.0f;
+        if (!skillLevel.ContainsKey(MissionCategory.Knowledge )) skillLevel[MissionCategory.Knowledge] = 0.0f;
+        if (!skillLevel.ContainsKey(MissionCategory.Lead      )) skillLevel[MissionCategory.Lead    ] = 0.0f;
+        if (!skillLevel.ContainsKey(MissionCategory.Rhythm    )) skillLevel[MissionCategory.Rhythm  ] = 0.0f;
         // The overall level comes from the three skill values and the instrument; with no levels,
         // all three inputs are 0.
-        float quantized = bSGBNZf.TGSLcFf(skillLevel[WLXYWIe.Knowledge], skillLevel[WLXYWIe.Lead], skillLevel[WLXYWIe.Rhythm], instrument);
+        float quantized = Profile.TGSLcFf(skillLevel[MissionCategory.Knowledge], skillLevel[MissionCategory.Lead], skillLevel[MissionCategory.Rhythm], instrument);
         PrivarenLevel.Reset(quantized, true);
 
         // Voice shows none of the three bars. Bass hides Lead and moves Knowledge to the end;
@@ -88,12 +88,12 @@ public class PublicProfileStats : MonoBehaviour
         else        RhythmSkillLevel.transform.SetAsLastSibling();
 
         // Bars are reset even when hidden; the zero fill above guarantees every key read here.
-        LeadSkillLevel.Reset(skillLevel[WLXYWIe.Lead], true);
-        LeadSkillLevel.Label.text = AGCFNPe.IGOPdRA("Lead", instrument);
-        KnowledgeSkillLevel.Reset(skillLevel[WLXYWIe.Knowledge], true);
-        KnowledgeSkillLevel.Label.text = AGCFNPe.IGOPdRA("Knowledge", instrument);
-        RhythmSkillLevel.Reset(skillLevel[WLXYWIe.Rhythm], true);
-        RhythmSkillLevel.Label.text = AGCFNPe.IGOPdRA("Rhythm", instrument);
+        LeadSkillLevel.Reset(skillLevel[MissionCategory.Lead], true);
+        LeadSkillLevel.Label.text = StringFormatter.GetInstrumentCategoryName("Lead", instrument);
+        KnowledgeSkillLevel.Reset(skillLevel[MissionCategory.Knowledge], true);
+        KnowledgeSkillLevel.Label.text = StringFormatter.GetInstrumentCategoryName("Knowledge", instrument);
+        RhythmSkillLevel.Reset(skillLevel[MissionCategory.Rhythm], true);
+        RhythmSkillLevel.Label.text = StringFormatter.GetInstrumentCategoryName("Rhythm", instrument);
     }
 
     /// <summary>

@@ -125,8 +125,8 @@ public static class PushNotificationsManager
         {
             case PKICHAA.FreePlaytimeReminder:
                 if (!FEWAFFA.LSBBEFB("lesson_reminder") ||
-                    LegacySingleton<UFDFAKf>.Instance.Current.Subscription.SBMPDWA() ||
-                    (bool)LCTRNGA.QcfPVBA.OneLessonPay2Play)
+                    SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.SBMPDWA() ||
+                    (bool)VariableDeclarations.Revenue.OneLessonPay2Play)
                 {
                     return false;
                 }

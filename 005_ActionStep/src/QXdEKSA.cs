@@ -6,10 +6,10 @@ using UnityEngine.UI;
 public class QXdEKSA : KJQdOIB
 {
     private static readonly GameObjectPrototype<ProfileActivityGoalCatalogSectionView> SectionPrefab = new GameObjectPrototype<ProfileActivityGoalCatalogSectionView>("ProfileActivityGoalCatalogSection");
-    private List<KeyValuePair<NEHWXKe, GbJBTBA.BGSRbcA>> goals;
-    private UniRx.Tuple<NEHWXKe, int> currentGoal;
+    private List<KeyValuePair<ActivityType, GbJBTBA.BGSRbcA>> goals;
+    private UniRx.Tuple<ActivityType, int> currentGoal;
 
-    public QXdEKSA(Dictionary<NEHWXKe, GbJBTBA.BGSRbcA> goals, UniRx.Tuple<NEHWXKe, int> currentGoal, Selectable anchor) :
+    public QXdEKSA(Dictionary<ActivityType, GbJBTBA.BGSRbcA> goals, UniRx.Tuple<ActivityType, int> currentGoal, Selectable anchor) :
         base(new YUIFloatingBoxAnchor(anchor, null, YUIFloatingBoxAnchor.Side.Center, 0f))
     {
         // Copied into a list ordered by category key so sections appear in category order; the
@@ -48,9 +48,9 @@ public class QXdEKSA : KJQdOIB
         return view;
     }
 
-    private void OnOptionSelected(int goalValue, NEHWXKe category)
+    private void OnOptionSelected(int goalValue, ActivityType category)
     {
-        if (LegacySingleton<UFDFAKf>.Instance.IsDummyProfile)
+        if (SingletonBehaviour<ProfileManager>.Instance.IsDummyProfile)
         {
             // For a dummy profile the goal is saved only in the callback after account creation,
             // while the popup still closes at once.
@@ -64,7 +64,7 @@ public class QXdEKSA : KJQdOIB
         Close();
     }
 
-    private static NEHWXKe GetCategory(KeyValuePair<NEHWXKe, GbJBTBA.BGSRbcA> pair)
+    private static ActivityType GetCategory(KeyValuePair<ActivityType, GbJBTBA.BGSRbcA> pair)
     {
         return pair.Key;
     }

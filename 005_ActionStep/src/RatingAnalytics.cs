@@ -12,7 +12,7 @@ public static class RatingAnalytics
 	{
 		rateable.Match(delegate(Song song)
 		{
-			JIYFZDe.IBGaQeA("Rating Clicked", new Dictionary<string, object>
+			Analytics.TrackEvent("Rating Clicked", new Dictionary<string, object>
 			{
 				{
 					"Rating Accessed",
@@ -37,7 +37,7 @@ public static class RatingAnalytics
 			}, false, true);
 			// A song click sends two events with differently named fields. This one rounds the
 			// average to one decimal, so 3.46 becomes 3.5.
-			JIYFZDe.ITcBXHe("Rating", new Dictionary<string, object>
+			Analytics.TrackEvent("Rating", new Dictionary<string, object>
 			{
 				{
 					"source",
@@ -54,7 +54,7 @@ public static class RatingAnalytics
 			}, true, false);
 		}, delegate(DBWBAAA mission)
 		{
-			JIYFZDe.ITcBXHe("Mission Rating", new Dictionary<string, object>
+			Analytics.TrackEvent("Mission Rating", new Dictionary<string, object>
 			{
 				{
 					"source",
@@ -71,7 +71,7 @@ public static class RatingAnalytics
 			}, true, false);
 		}, delegate(EGKTaBB task)
 		{
-			JIYFZDe.IBGaQeA("Task Rating Clicked", new Dictionary<string, object>
+			Analytics.TrackEvent("Task Rating Clicked", new Dictionary<string, object>
 			{
 				{
 					"Task Rating Source",
@@ -90,7 +90,7 @@ public static class RatingAnalytics
 					task.MetaData.AverageRating
 				}
 			}, false, true);
-			JIYFZDe.ITcBXHe("Task Rating", new Dictionary<string, object>
+			Analytics.TrackEvent("Task Rating", new Dictionary<string, object>
 			{
 				{
 					"source",
@@ -123,7 +123,7 @@ public static class RatingAnalytics
 	{
 		rateable.Match(delegate(Song song)
 		{
-			JIYFZDe.IBGaQeA("Rating Submitted", new Dictionary<string, object>
+			Analytics.TrackEvent("Rating Submitted", new Dictionary<string, object>
 			{
 				{
 					"Rating Submitted Stars",
@@ -144,7 +144,7 @@ public static class RatingAnalytics
 			}, true, true);
 		}, delegate(DBWBAAA mission)
 		{
-			JIYFZDe.IBGaQeA("Mission Rating Submitted", new Dictionary<string, object>
+			Analytics.TrackEvent("Mission Rating Submitted", new Dictionary<string, object>
 			{
 				{
 					"Mission Rating Submitted Stars",
@@ -161,7 +161,7 @@ public static class RatingAnalytics
 			}, true, true);
 		}, delegate(EGKTaBB task)
 		{
-			JIYFZDe.IBGaQeA("Task Rating Submitted", new Dictionary<string, object>
+			Analytics.TrackEvent("Task Rating Submitted", new Dictionary<string, object>
 			{
 				{
 					"Task Rating Submitted Stars",
@@ -183,7 +183,7 @@ public static class RatingAnalytics
 		}, delegate(ETcBXEe lesson)
 		{
 			// Duration is truncated to whole minutes, so 12.9 minutes reports 12.
-			JIYFZDe.IBGaQeA("Daily Lesson Rating Submitted", new Dictionary<string, object>
+			Analytics.TrackEvent("Daily Lesson Rating Submitted", new Dictionary<string, object>
 			{
 				{
 					"Daily Lesson Rating Submitted Stars",
@@ -215,17 +215,17 @@ public static class RatingAnalytics
 
 	private static void SendSongCancelled(Song song)
 	{
-		JIYFZDe.IBGaQeA("Rating Cancelled", null, true, true);
+		Analytics.TrackEvent("Rating Cancelled", null, true, true);
 	}
 
 	private static void SendMissionCancelled(DBWBAAA mission)
 	{
-		JIYFZDe.IBGaQeA("Mission Rating Cancelled", null, true, false);
+		Analytics.TrackEvent("Mission Rating Cancelled", null, true, false);
 	}
 
 	private static void SendTaskCancelled(EGKTaBB task)
 	{
-		JIYFZDe.IBGaQeA("Task Rating Cancelled", null, true, false);
+		Analytics.TrackEvent("Task Rating Cancelled", null, true, false);
 	}
 
 	private static void LogCancelledUnsupported(IRateable rateable)

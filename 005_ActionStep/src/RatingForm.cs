@@ -22,7 +22,7 @@ public class RatingForm : MonoBehaviour
 	[SerializeField] private Text commentsText;
 	[SerializeField] private GameObject commentsFieldRoot;
 
-	private IRatable model;
+	private IRateable model;
 	private readonly List<FeedbackOption> options = new List<FeedbackOption>();
 	private GameObject submitButtonReference;
 	private Color accentColor = UIGlobals.Green;
@@ -38,14 +38,14 @@ public class RatingForm : MonoBehaviour
 	/// Sets the colours before delegating, because the other overload reads them for the option
 	/// prefabs, the star buttons and the title.
 	/// </summary>
-	public void Initialize(IRatable model, Button submitButton, Action onCloseCallback, Color accentColor, Color starAccentColor, bool showSubmitButtonAfterRatingChanged = true, bool closeView = true)
+	public void Initialize(IRateable model, Button submitButton, Action onCloseCallback, Color accentColor, Color starAccentColor, bool showSubmitButtonAfterRatingChanged = true, bool closeView = true)
 	{
 		this.accentColor = accentColor;
 		this.starAccentColor = starAccentColor;
 		Initialize(model, submitButton, onCloseCallback, showSubmitButtonAfterRatingChanged, closeView);
 	}
 
-	public void Initialize(IRatable model, Button submitButton, Action onCloseCallback = null, bool showSubmitButtonAfterRatingChanged = true, bool closeView = true)
+	public void Initialize(IRateable model, Button submitButton, Action onCloseCallback = null, bool showSubmitButtonAfterRatingChanged = true, bool closeView = true)
 	{
 		this.model = model;
 
@@ -122,18 +122,18 @@ public class RatingForm : MonoBehaviour
 		{
 			title.text = "Rate this song";
 			description.text = song.IsFromSyllabus ? "Did you feel like you learned something new?" : "Rating will help us find more songs you like.";
-			AddFeedbackOption(FeedbackOption.OptionsEnum.TooDifficult, "The exercise is too difficult");
-			AddFeedbackOption(FeedbackOption.OptionsEnum.TooEasy, "The exercise is too easy");
-			AddFeedbackOption(FeedbackOption.OptionsEnum.BadContent, "I didn’t like the song");
-			AddFeedbackOption(FeedbackOption.OptionsEnum.TechnicalIssue, "I had technical issues");
+			AddFeedbackOption(FeedbackOption.Reason.TooDifficult, "The exercise is too difficult");
+			AddFeedbackOption(FeedbackOption.Reason.TooEasy, "The exercise is too easy");
+			AddFeedbackOption(FeedbackOption.Reason.BadContent, "I didn’t like the song");
+			AddFeedbackOption(FeedbackOption.Reason.TechnicalIssue, "I had technical issues");
 		}, lesson =>
 		{
 			title.text = "Rate this mission";
 			description.text = "Rating will help us improve the content.";
-			AddFeedbackOption(FeedbackOption.OptionsEnum.TooDifficult, "The mission was too hard");
-			AddFeedbackOption(FeedbackOption.OptionsEnum.TooEasy, "The mission was too easy");
-			AddFeedbackOption(FeedbackOption.OptionsEnum.BadContent, "I’m not interested in this technique");
-			AddFeedbackOption(FeedbackOption.OptionsEnum.TechnicalIssue, "I had technical issues");
+			AddFeedbackOption(FeedbackOption.Reason.TooDifficult, "The mission was too hard");
+			AddFeedbackOption(FeedbackOption.Reason.TooEasy, "The mission was too easy");
+			AddFeedbackOption(FeedbackOption.Reason.BadContent, "I’m not interested in this technique");
+			AddFeedbackOption(FeedbackOption.Reason.TechnicalIssue, "I had technical issues");
 		}, video =>
 		{
 			// Only FenleviaModel gets the video wording. Any other model in this case is rated as
@@ -142,28 +142,28 @@ public class RatingForm : MonoBehaviour
 			{
 				title.text = "Rate this video";
 				description.text = "Rating will help us improve the content.";
-				AddFeedbackOption(FeedbackOption.OptionsEnum.TooLong, "The video is too long");
-				AddFeedbackOption(FeedbackOption.OptionsEnum.TooShort, "The video is too short");
-				AddFeedbackOption(FeedbackOption.OptionsEnum.LearnedNothing, "I learned nothing new");
-				AddFeedbackOption(FeedbackOption.OptionsEnum.TechnicalIssue, "I had technical issues");
+				AddFeedbackOption(FeedbackOption.Reason.TooLong, "The video is too long");
+				AddFeedbackOption(FeedbackOption.Reason.TooShort, "The video is too short");
+				AddFeedbackOption(FeedbackOption.Reason.LearnedNothing, "I learned nothing new");
+				AddFeedbackOption(FeedbackOption.Reason.TechnicalIssue, "I had technical issues");
 			}
 			else // treat as exercise
 			{
 				title.text = "Rate this exercise";
 				description.text = "Rating will help us create better exercises.";
-				AddFeedbackOption(FeedbackOption.OptionsEnum.TooLong, "The exercise is too long, boring");
-				AddFeedbackOption(FeedbackOption.OptionsEnum.TooDifficult, "The exercise is too difficult");
-				AddFeedbackOption(FeedbackOption.OptionsEnum.TooEasy, "The exercise is too easy");
-				AddFeedbackOption(FeedbackOption.OptionsEnum.LearnedNothing, "I learned nothing new");
+				AddFeedbackOption(FeedbackOption.Reason.TooLong, "The exercise is too long, boring");
+				AddFeedbackOption(FeedbackOption.Reason.TooDifficult, "The exercise is too difficult");
+				AddFeedbackOption(FeedbackOption.Reason.TooEasy, "The exercise is too easy");
+				AddFeedbackOption(FeedbackOption.Reason.LearnedNothing, "I learned nothing new");
 			}
 		}, dailyPractice =>
 		{
 			title.text = "Rate the daily lesson";
 			description.text = "Let us know what you liked or didn’t like about today’s lesson.\nIt’s the best way for us to improve your experience.";
-			AddFeedbackOption(FeedbackOption.OptionsEnum.TooDifficult, "The lesson was too hard");
-			AddFeedbackOption(FeedbackOption.OptionsEnum.TooEasy, "The lesson was too easy");
-			AddFeedbackOption(FeedbackOption.OptionsEnum.BadContent, "I’m not interested in this feature");
-			AddFeedbackOption(FeedbackOption.OptionsEnum.TechnicalIssue, "I had technical issues");
+			AddFeedbackOption(FeedbackOption.Reason.TooDifficult, "The lesson was too hard");
+			AddFeedbackOption(FeedbackOption.Reason.TooEasy, "The lesson was too easy");
+			AddFeedbackOption(FeedbackOption.Reason.BadContent, "I’m not interested in this feature");
+			AddFeedbackOption(FeedbackOption.Reason.TechnicalIssue, "I had technical issues");
 		}, other =>
 		{
 			// Any other model type makes Initialize fail before the rating buttons are set up.
@@ -171,7 +171,7 @@ public class RatingForm : MonoBehaviour
 		});
 	}
 
-	private void AddFeedbackOption(FeedbackOption.OptionsEnum option, string label)
+	private void AddFeedbackOption(FeedbackOption.Reason option, string label)
 	{
 		var feedbackOption = feedbackOptionsRoot.InstantiateAndPrepare(feedbackOptionPrefab);
 		feedbackOption.Initialize(option, label, accentColor);

@@ -4,7 +4,7 @@ using System;
 
 public abstract class RatingMenuPage<Page, T> : AnimatedMenuPage<Page>
 where Page : RatingMenuPage<Page, T>
-where T : class, IRatable
+where T : class, IRateable
 {
 	[SerializeField] private RatingForm ratingFormPrefab;
 	[SerializeField] private Button submitButton;

@@ -1,8 +1,8 @@
 using System;
 
-public class RatingMenuPage : RatingMenuPage<RatingMenuPage, IRatable>
+public class RatingMenuPage : RatingMenuPage<RatingMenuPage, IRateable>
 {
-	public static void Show(IRatable model, string source = null, Action callback = null)
+	public static void Show(IRateable model, string source = null, Action callback = null)
 	{
 		CreateInstance();
 		Instance.ShowInstance(model, callback);

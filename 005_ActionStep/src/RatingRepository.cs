@@ -40,21 +40,21 @@ public static class RatingRepository
 		ProfileManager.OnProfileLoadedFirstTime += OnProfileLoadedFirstTime;
 	}
 
-	public static void Rate(IRatable model, int value, int[] options = null, string comment = null)
+	public static void Rate(IRateable model, int value, int[] options = null, string comment = null)
 	{
-		PrivarenApiRequest request;
+		ApiRequest request;
 		if (string.IsNullOrEmpty(model.RateableId))
 		{
 			// Models without an id post to the type-only route.
-			request = new PrivarenApiRequest("/ratings/{type}", HTTPMethods.Post);
+			request = new ApiRequest("/ratings/{type}", HTTPMethods.Post);
 		}
 		else
 		{
-			request = new PrivarenApiRequest("/ratings/{type}/{id}", HTTPMethods.Post);
+			request = new ApiRequest("/ratings/{type}/{id}", HTTPMethods.Post);
 			request.AddParameter("id", model.RateableId);
 		}
 
-		request.AddParameter("type", model.ToRateableType().ToApiString());
+		request.AddParameter("type", model.GetRateableType().ToApiString());
 
 		request.AddField("rating", value);
 
@@ -82,11 +82,11 @@ public static class RatingRepository
 		});
 	}
 
-	public static int GetRating(IRatable page)
+	public static int GetRating(IRateable page)
 	{
 		Rating rating;
 
-		var type = page.ToRateableType();
+		var type = page.GetRateableType();
 
 		// Some rateables don't have an ID and they have a single global value.
 		if (type.IsSingleRating())
@@ -131,9 +131,9 @@ public static class RatingRepository
 	/// <summary>
 	/// Stores a rating of a newly rated object.
 	/// </summary>
-	private static void StoreRating(IRatable model, int value)
+	private static void StoreRating(IRateable model, int value)
 	{
-		var type = model.ToRateableType();
+		var type = model.GetRateableType();
 
 		// Some rateables don't have an ID and they have a single global value.
 		if (type.IsSingleRating())
@@ -153,11 +153,11 @@ public static class RatingRepository
 	/// </summary>
 	private static void FetchRatings()
 	{
-		var request = new PrivarenApiRequest("/ratings", HTTPMethods.Get);
+		var request = new ApiRequest("/ratings", HTTPMethods.Get);
 		request.Execute<RatingsResponse>(RequestDone);
 	}
 
-	private static void RequestDone(PrivarenApiResponse<RatingsResponse> response)
+	private static void RequestDone(ApiResponse<RatingsResponse> response)
 	{
 		if (response.IsSuccess)
 		{
@@ -190,9 +190,9 @@ public static class RatingRepository
 	/// <summary>
 	/// Gets dictionary for the given model.
 	/// </summary>
-	private static Dictionary<string, Rating> GetRatingsDictionary(IRatable model)
+	private static Dictionary<string, Rating> GetRatingsDictionary(IRateable model)
 	{
-		var type = model.ToRateableType();
+		var type = model.GetRateableType();
 		if (!ratings.ContainsKey(type))
 			throw new NotImplementedException(string.Format(
 				"[RatingRepository] Ratings for rateable type '{0}' are not supported.", type));

@@ -98,7 +98,7 @@ public class ReachabilityDiagnostic : Diagnostic
         {
             OnReRun(success);
         }
-        ATWfbaA.PUWXUFf(SingletonBehaviour<CoroutineRunner>.Instance, RetryDelay, Run);
+        CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, RetryDelay, Run);
     }
 
     /// <summary>
@@ -130,6 +130,6 @@ public class ReachabilityDiagnostic : Diagnostic
         {
             OnReRun(false);
         }
-        ATWfbaA.PUWXUFf(SingletonBehaviour<CoroutineRunner>.Instance, RetryDelay, Run);
+        CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, RetryDelay, Run);
     }
 }

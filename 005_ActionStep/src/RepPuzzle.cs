@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// <summary>
 /// Task data for an ear puzzle, holding its levels.
 /// </summary>
-public class EarPuzzleTaskData : TaskData
+public class EarPuzzleTaskData : MinigameTaskBase
 {
     public List<EarPuzzleLevelData> Levels { get; set; }
 }

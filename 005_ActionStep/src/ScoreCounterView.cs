@@ -32,7 +32,7 @@ public class ScoreCounterView : MonoBehaviour
 	{
 		yield return new WaitForSeconds( countTime );
 		
-		this.clip = NGaSVFf.EaSdGBe(AudioEngine.Instance, NGaSVFf.WOVOAbB.SES_ScoreCounter);
+		this.clip = SoundClips.LoadSoundClip(AudioEngine.Instance, SoundClips.ClipId.SES_ScoreCounter);
 		this.clip.Play( PrivarenSettings.SoundEffectVolume, true );
 		float time = 0;
 		while (time < 1)

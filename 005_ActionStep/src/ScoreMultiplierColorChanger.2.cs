@@ -48,8 +48,8 @@ public class ScoreMultiplierColorChanger : MonoBehaviour {
 	{
 		this.targetColor = this.goodColor; //To fool "CurrentColor" to think it should be fading always at the start
 		MainGameplayController.OnPracticeModeEnabled += this.OnModeChanged;
-		OPAcXae.OnOnboardingModeChanged += this.OnModeChanged;
-		PlaytimeManager.OnNoUserFeedbackChanged += this.OnModeChanged;
+		OnboardingManager.OnOnboardingModeChanged += this.OnModeChanged;
+		LessonAdSystem.OnNoUserFeedbackChanged += this.OnModeChanged;
 		MiniGameMain.GameplayGameChanged += this.ScoreCalculator_MultiplierChanged;
 		// The wait for ScoringHandler runs on the CoroutineRunner; without one, multiplier changes
 		// are never heard.
@@ -64,8 +64,8 @@ public class ScoreMultiplierColorChanger : MonoBehaviour {
 			SingletonBehaviour<ScoringHandler>.Instance.ScoreCalculator.MultiplierChanged -= this.ScoreCalculator_MultiplierChanged;
 		}
 		MainGameplayController.OnPracticeModeEnabled -= this.OnModeChanged;
-		OPAcXae.OnOnboardingModeChanged -= this.OnModeChanged;
-		PlaytimeManager.OnNoUserFeedbackChanged -= this.OnModeChanged;
+		OnboardingManager.OnOnboardingModeChanged -= this.OnModeChanged;
+		LessonAdSystem.OnNoUserFeedbackChanged -= this.OnModeChanged;
 		MiniGameMain.GameplayGameChanged -= this.ScoreCalculator_MultiplierChanged;
 	}
 
@@ -134,13 +134,13 @@ public class ScoreMultiplierColorChanger : MonoBehaviour {
 
 		if (MiniGameMain.GameplayGame) {
 			return (Color)this.minigameModeColor;
-		} else if (SingletonBehaviour<PlaytimeManager>.Instance != null && SingletonBehaviour<PlaytimeManager>.Instance.NoFeedbackToUser) {
+		} else if (LessonAdSystem.Instance != null && LessonAdSystem.Instance.NoFeedbackToUser) {
 			return this.noFeedbackToUserColor;
 		} else if (SingletonBehaviour<MainGameplayController>.Instance.InPracticeMode) {
 			return this.practiceModeColor;
 		} else if (ProfileManager.CurrentInstrument == Instrument.SheetMusic) {
 			return this.sheetMusicColor;
-		} else if (OPAcXae.InOnboardingMode) {
+		} else if (OnboardingManager.InOnboardingMode) {
 			return this.goodColor;
 		} else {
 			int multiplier = SingletonBehaviour<ScoringHandler>.Instance.ScoreCalculator.Multiplier;

@@ -57,7 +57,7 @@ public class SearchInputField : MonoBehaviour
         get
         {
             int? count = null;
-            publicSongCountsOnInstruments.TryGetValue(UFDFAKf.LegacyCurrentInstrument, out count);
+            publicSongCountsOnInstruments.TryGetValue(ProfileManager.CurrentInstrument, out count);
             return !count.HasValue;
         }
     }
@@ -121,7 +121,7 @@ public class SearchInputField : MonoBehaviour
     public virtual void OnSearchPhraseEndEdit()
     {
         // The filter-menu check runs when the action fires, not when editing ends.
-        ATWfbaA.PUWXUFf(
+        CoroutineExtensions.SafelyStartDelayedCoroutine(
             this,
             SearchPhraseUpdateDelay,
             () =>
@@ -211,7 +211,7 @@ public class SearchInputField : MonoBehaviour
     private void InsertPublicSongCountToPlaceholderText()
     {
         int? count = null;
-        if (publicSongCountsOnInstruments.TryGetValue(UFDFAKf.LegacyCurrentInstrument,out count) ){
+        if (publicSongCountsOnInstruments.TryGetValue(ProfileManager.CurrentInstrument,out count) ){
             inputFieldPlaceHolder.text = string.Format("Search from {0} songs by artist, title or user name", count);
         } else {
             inputFieldPlaceHolder.text = string.Format("Search for songs by artist, title or user name");

@@ -22,18 +22,18 @@ public class SelectCollectionPage: SimpleMenuPage<SelectCollectionPage>
     private CollectionGrid collectionGridSmallPrefab;
 
     private CollectionGroup userCollectionGroup;
-    private Collection selectedCollection;
+    private CollectionDetails selectedCollection;
     private CollectionGrid collectionGridInstance;
 
-    private Action<Collection> callbackOnSelect;
+    private Action<CollectionDetails> callbackOnSelect;
 
-    public static void Show(string step, string nextStep, Action<Collection> callback = null)
+    public static void Show(string step, string nextStep, Action<CollectionDetails> callback = null)
     {
         SimpleMenuPage<SelectCollectionPage>.Show();
         MenuPage<SelectCollectionPage>.Instance.SetupSelections(step, nextStep, callback);
     }
 
-    public static void UpdateSelection(Collection newCollection)
+    public static void UpdateSelection(CollectionDetails newCollection)
     {
         // Requires an open instance.
         MenuPage<SelectCollectionPage>.Instance.HandleNewSelection(newCollection);
@@ -48,7 +48,7 @@ public class SelectCollectionPage: SimpleMenuPage<SelectCollectionPage>
         Close();
     }
 
-    private void SetupSelections(string step, string nextStep, Action<Collection> callback)
+    private void SetupSelections(string step, string nextStep, Action<CollectionDetails> callback)
     {
         callbackOnSelect = callback;
         confirmButtonText.text = nextStep;
@@ -62,13 +62,13 @@ public class SelectCollectionPage: SimpleMenuPage<SelectCollectionPage>
         {
             userCollectionGroup = new CollectionGroup();
             userCollectionGroup.Title = "My Collections";
-            userCollectionGroup.Collections = new List<CollectionOverview>();
+            userCollectionGroup.Collections = new List<CollectionEntry>();
         }
 
         LoadCollections();
     }
 
-    private void HandleNewSelection(Collection newCollection)
+    private void HandleNewSelection(CollectionDetails newCollection)
     {
         selectedCollection = newCollection;
         confirmButton.gameObject.SetActive(selectedCollection != null);
@@ -85,7 +85,7 @@ public class SelectCollectionPage: SimpleMenuPage<SelectCollectionPage>
     /// <summary>
     /// A null list means loading failed, and the page closes after the error.
     /// </summary>
-    void PopulateUserCollections(List<CollectionOverview> collections)
+    void PopulateUserCollections(List<CollectionEntry> collections)
     {
         if (collections == null)
         {

@@ -781,7 +781,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             return;
         }
 
-        if (PlaytimeManager.Instance.NoFeedbackToUser)
+        if (LessonAdSystem.Instance.NoFeedbackToUser)
         {
             return;
         }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class ShieldVoiceTrainerGameData : MinigamesTaskData
+public class ShieldVoiceTrainerGameData : MinigameTaskBase
 {
     public int BeatsPerMinute { get; set; }
 

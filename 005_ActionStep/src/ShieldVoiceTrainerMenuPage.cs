@@ -30,7 +30,7 @@ public class ShieldVoiceTrainerMenuPage : SimpleMenuPage<ShieldVoiceTrainerMenuP
     public Text CountdownLabel;
     public Text ReadyMessageLabel;
 
-    private Task task;
+    private MinigameTask task;
 
     private ShieldVoiceTrainerController gameController;
 
@@ -41,7 +41,7 @@ public class ShieldVoiceTrainerMenuPage : SimpleMenuPage<ShieldVoiceTrainerMenuP
     /// <summary>
     /// Only one instance at a time. Calls while it is visible are ignored.
     /// </summary>
-    public static void Show(Task task)
+    public static void Show(MinigameTask task)
     {
         if (Visible.Value)
             return;
@@ -49,7 +49,7 @@ public class ShieldVoiceTrainerMenuPage : SimpleMenuPage<ShieldVoiceTrainerMenuP
         CreateInstance().ShowInstance(task);
     }
 
-    private void ShowInstance(Task task)
+    private void ShowInstance(MinigameTask task)
     {
         // instantiate game controller
         var newController = Instantiate(GameControllerPrefab);

@@ -94,7 +94,7 @@ public class ShopItem
 		}
 		properties.Add("Plan Clicked Lesson", PrivarenSettings.CurrentLessonNumber);
 		properties.Add("Premium", SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.OJLFKWe());
-		JIYFZDe.IBGaQeA("Plan Clicked", properties, true, true);
+		Analytics.TrackEvent("Plan Clicked", properties, true, true);
 
 		bSLYJbA.Instance.InitiatedCheckout(planName);
 
@@ -181,7 +181,7 @@ public class ShopItem
 	void PurchaseFailed()
 	{
 		Debug.Log("ShopMenu - PurchaseFailed()");
-		JIYFZDe.IBGaQeA("Payment Failed", null, true, true);
+		Analytics.TrackEvent("Payment Failed", null, true, true);
 		GenericErrorPopup.Show("Purchase failed");
 	}
 

@@ -110,7 +110,7 @@ public class ShopItemView : MonoBehaviour
 		bassImage.SetActive(hasBass);
 		voiceImage.SetActive(hasVoice);
 
-		if (LCTRNGA.MJTXTGA.AllowAccess && PlatformDefines.VoicePlatforms)
+		if (VariableDeclarations.Voice.AllowAccess && PlatformDefines.VoicePlatforms)
 		{
 			allInstrumentsImageWithVoice.SetActive(hasAll);
 		}
@@ -139,7 +139,7 @@ public class ShopItemView : MonoBehaviour
 		bassImage.SetActive(false);
 		voiceImage.SetActive(false);
 
-		if (LCTRNGA.MJTXTGA.AllowAccess && PlatformDefines.VoicePlatforms)
+		if (VariableDeclarations.Voice.AllowAccess && PlatformDefines.VoicePlatforms)
 		{
 			allInstrumentsImageWithVoice.SetActive(true);
 		}

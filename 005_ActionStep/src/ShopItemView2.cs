@@ -1,9 +1,9 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public class ComparisonShopProduct : KGDdGYf
+public class ComparisonShopProduct : ShopItem
 {
-	public KGDdGYf cheaperComparisonProduct;
+	public ShopItem cheaperComparisonProduct;
 }
 
 public class ShopItemView2 : ShopItemView

@@ -7,7 +7,7 @@ public class ShopItemViewHigherIosPrices : ShopItemView
 
 	public Text lowerPrice;
 
-	public override void SetUI(KGDdGYf product, bool highlight = false, bool? option = default(bool?))
+	public override void SetUI(ShopItem product, bool highlight = false, bool? option = default(bool?))
 	{
 		// Highlight is always passed as false, so this tile never takes the highlighted style
 		// whatever the caller asks.

@@ -126,7 +126,7 @@ public class ShopMenuPage<T> : AnimatedMenuPage<T> where T : ShopMenuPage<T>
 		}
 		var dictionary = new Dictionary<string, object> { { "Shop Type", "All" } };
 		AddTrackingData(dictionary, trackingSource, trackingLessonIndex, trackingAdIndex, trackingAdId);
-		JIYFZDe.IBGaQeA("Shop Entered", dictionary);
+		Analytics.TrackEvent("Shop Entered", dictionary);
 		AppStoreRatingWrapper.SetActive(!PlatformDefines.Android);
 		Populate();
 	}
@@ -254,7 +254,7 @@ public class ShopMenuPage<T> : AnimatedMenuPage<T> where T : ShopMenuPage<T>
 		var currentPage = this.SnappingScrollView.CurrentPage;
 		if (currentPage == this.SnappingScrollView.ItemCount - 1)
 		{
-			JIYFZDe.IBGaQeA("Carousel Finished", null);
+			Analytics.TrackEvent("Carousel Finished", null);
 		}
 	}
 

@@ -11,7 +11,7 @@ public class SkillTestEndMenuPage : AnimatedMenuPage<SkillTestEndMenuPage>
 
 	public PfdERFe SkillTestTask { get; private set; }
 
-	public DBWBAAA SuggestedSkillTest { get; set; }
+	public Mission SuggestedSkillTest { get; set; }
 
 	public static void Show(PfdERFe task)
 	{

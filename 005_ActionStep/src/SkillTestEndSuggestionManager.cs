@@ -158,7 +158,7 @@ public class SkillTestEndSuggestionManager : SuggestionManager
         // Stored after the remap so the click runs the same action the text and voice show.
         nextAction = action;
 
-        VoiceOverName? voiceOver = GetActionVoice(nextAction);
+        Voiceovers.Voice? voiceOver = GetActionVoice(nextAction);
         if (voiceOver.HasValue)
         {
             PlayVoice(voiceOver.Value);
@@ -197,7 +197,7 @@ public class SkillTestEndSuggestionManager : SuggestionManager
     /// <summary>
     /// TroubleshootAudio and OpenTuner have no voice line and return null.
     /// </summary>
-    private VoiceOverName? GetActionVoice(NextAction action)
+    private Voiceovers.Voice? GetActionVoice(NextAction action)
     {
         switch (action)
         {
@@ -207,22 +207,22 @@ public class SkillTestEndSuggestionManager : SuggestionManager
                     // TryAgain two times in three.
                     int rndVoice = UnityEngine.Random.Range(0, 3);
                     if (rndVoice == 0)
-                        return VoiceOverName.SES_DoBetter;
+                        return Voiceovers.Voice.SES_DoBetter;
                     else
-                        return VoiceOverName.SES_TryAgain;
+                        return Voiceovers.Voice.SES_TryAgain;
                 }
 
             case NextAction.TakeNextSkillTest:
-                return VoiceOverName.SES_AnotherTest;
+                return Voiceovers.Voice.SES_AnotherTest;
             case NextAction.RetrySkillTest:
-                return VoiceOverName.SES_AlmostPass;
+                return Voiceovers.Voice.SES_AlmostPass;
 
             case NextAction.BackToMissions:
             case NextAction.BackToLesson:
-                return VoiceOverName.SES_TooHard;
+                return Voiceovers.Voice.SES_TooHard;
 
             case NextAction.Continue:
-                return VoiceOverName.SES_UnlockContent;
+                return Voiceovers.Voice.SES_UnlockContent;
         }
 
         return null;
@@ -235,7 +235,7 @@ public class SkillTestEndSuggestionManager : SuggestionManager
 
     #region Voice Over
 
-    protected override void PlayVoice(VoiceOverName voice)
+    protected override void PlayVoice(Voiceovers.Voice voice)
     {
         // Every voice line on this screen waits VoiceOverDelaySeconds (3 s) before playing.
         PlayVoice(voice, VoiceOverDelaySeconds);

@@ -5,7 +5,7 @@ using System;
 /// <summary>
 /// Skill test task that plays a random song matching its category and level.
 /// </summary>
-public class SkilltestMissionTask : MissionTask
+public class SkilltestMissionTask : Task
 {
     public SkilltestMissionTask(Mission mission, string type, Dictionary<string, object> data) : base(mission, type, data)
     {

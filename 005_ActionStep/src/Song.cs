@@ -78,6 +78,11 @@ public class Song : ITutorialSong, ISongInfo, IRateable
     [JsonProperty("parent_song")] public string ParentSongId { get; set; }
 
     /// <summary>
+    /// The collection the song was listed in, when it came from a collection's items.
+    /// </summary>
+    [JsonIgnore] public string CollectionId { get; set; }
+
+    /// <summary>
     /// Title of the song
     /// </summary>
     [JsonProperty("title")] public string Title { get; set; }
@@ -263,7 +268,7 @@ public class Song : ITutorialSong, ISongInfo, IRateable
         SetCachedUrls();
 
         //Make sure the song category matches with our category list
-        Category = CategoryText.CorrectCategoryName(Category);
+        Category = StringFormatter.GetCategoryName(Category);
     }
 
     private void SetCachedUrls()
@@ -396,6 +401,6 @@ public class Song : ITutorialSong, ISongInfo, IRateable
     
     #region IRateable implementation 
     string IRateable.RateableId { get { return SongId; } }
-    SongMeta IRateable.MetaData { get { return SongMeta; } }
+    RatingMeta IRateable.MetaData { get { return SongMeta; } }
     #endregion
 }

@@ -3,7 +3,6 @@ using System;
 using System.Runtime.Serialization;
 using UnityEngine;
 using Privaren.Networking;
-using Privaren.Songs;
 
 public class SongAudioLink : IEquatable<SongAudioLink>
 {
@@ -87,9 +86,27 @@ public class SongAudioLink : IEquatable<SongAudioLink>
         return result;
     }
 
+    public static SongAudioLink CreateFullSongLink(string songId)
+    {
+        return FromSongId(songId);
+    }
+
+    /// <summary>
+    /// The preview clip of a song, served next to the full audio.
+    /// </summary>
+    public static SongAudioLink CreatePreviewSongLink(string songId)
+    {
+        UrlBuilder urlBuilder = new UrlBuilder(PrivarenSettings.ApiAddress, "/songs/audio/preview/ogg/" + songId, null, null);
+        SillabusManager.AddSyllabusVersionParameters(urlBuilder);
+        var result = new SongAudioLink();
+        result.AudioURL = urlBuilder.ToUri().ToString();
+        result.AudioUrlType = AudioLinkType.CompressedAudioFile;
+        return result;
+    }
+
     public static SongAudioLink FromUrl(string url)
     {
-        return eMbZIKA.YTJaKaB(url);
+        return MediaUrlProcessor.ProcessUrl(url);
     }
 
     [OnDeserialized]

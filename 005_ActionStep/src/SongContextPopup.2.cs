@@ -27,7 +27,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
 
     private GenericContextButton[] buttons;
 
-    public SongDetails SongData { get; private set; }
+    public Song SongData { get; private set; }
 
     protected override void Awake()
     {
@@ -38,14 +38,14 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
         buttons = FavoriteButton.transform.parent.GetComponentsInChildren<GenericContextButton>();
     }
 
-    public static void Show(SongDetails songData)
+    public static void Show(Song songData)
     {
         // Creates the singleton before filling it, so Instance is set when ShowInstance runs.
         CreateInstance();
         Instance.ShowInstance(songData);
     }
 
-    private void ShowInstance(SongDetails songData)
+    private void ShowInstance(Song songData)
     {
         SongData = songData;
         Heading.text = SongData.Title.ToUpper();
@@ -115,7 +115,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
         // to null.
         if (this == null) return;
 
-        var copySongData = new SongDetails(SongData.SongId, SongData.ContainsAudio);
+        var copySongData = new Song(SongData.SongId, SongData.ContainsAudio);
         copySongData.ParentSongId = SongData.SongId;
         copySongData.OwnerUserId = ProfileManager.Instance.Current.Id;
         copySongData.Type = SongData.Type;
@@ -138,7 +138,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
         // rather than deserialized.
         copySongData.OnDeserializedMethod(default(StreamingContext));
 
-        copySongData.Type = SongDetails.EditorType.PrivarenUserSong;
+        copySongData.Type = Song.EditorType.PrivarenUserSong;
         // The original id is cleared here but stays reachable through ParentSongId.
         copySongData.SongId = null;
 
@@ -231,7 +231,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
         Close();
     }
 
-    private bool ShowMessageAndReturnIfUnSupportedYouTubeSong(SongDetails songData)
+    private bool ShowMessageAndReturnIfUnSupportedYouTubeSong(Song songData)
     {
         if (SongDataManager.IsUnsupportedYouTubeSong(SongData))
         {
@@ -241,7 +241,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
         return false;
     }
 
-    private static bool IsCopyButtonEnabled(SongDetails songData)
+    private static bool IsCopyButtonEnabled(Song songData)
     {
         // Copy is offered only for public, copy-allowed songs to editor users who don't own them.
         // Owners get Edit instead.

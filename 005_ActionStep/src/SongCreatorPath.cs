@@ -16,7 +16,7 @@ public class SongCreatorPath : DeepLinkPath
         // popup.
         if (!GEaJDTf.IsStringInstrumentUser)
         {
-            GenericChoicePopup.Show("This feature is not available on " + UFDFAKf.LegacyCurrentInstrument.DisplayString(), "Song Creator is currently only available for guitar, bass and ukulele.", new[] { "OK" }, null, false);
+            GenericChoicePopup.Show("This feature is not available on " + ProfileManager.CurrentInstrument.DisplayString(), "Song Creator is currently only available for guitar, bass and ukulele.", new[] { "OK" }, null, false);
             return;
         }
 

@@ -11,7 +11,7 @@ using MusicScore;
 /// Parsed score plus song settings copied at construction. Later edits to the Song do not
 /// change these fields.
 /// </summary>
-public class SongData
+public class SongData : IContentData, IRateable
 {
 	public readonly Song Song;
 	public readonly Score Score;
@@ -39,6 +39,43 @@ public class SongData
 		AlignmentMetaDataInfo = song.AlignmentMetaDataInfo;
 		IncompleteTimeSections = score.CreateTimeSections(song.AlignmentMetaDataInfo, song.ExerciseTrackId);
 	}
+
+	// The song's own fields, read through the song this data was built from.
+	public string SongId { get { return Song.SongId; } set { Song.SongId = value; } }
+	public string ParentSongId { get { return Song.ParentSongId; } set { Song.ParentSongId = value; } }
+	public string Title { get { return Song.Title; } set { Song.Title = value; } }
+	public string Artist { get { return Song.Artist; } set { Song.Artist = value; } }
+	public string Category { get { return Song.Category; } set { Song.Category = value; } }
+	public int Level { get { return Song.Level; } set { Song.Level = value; } }
+	public string OwnerUserId { get { return Song.OwnerUserId; } set { Song.OwnerUserId = value; } }
+	public string OwnerUserName { get { return Song.OwnerUserName; } set { Song.OwnerUserName = value; } }
+	public PublicUserInfo OwnerData { get { return Song.OwnerData; } set { Song.OwnerData = value; } }
+	public Song.SongType Type { get { return Song.Type; } set { Song.Type = value; } }
+	public Instrument Instrument { get { return Song.Instrument; } set { Song.Instrument = value; } }
+	public bool ContainsAudio { get { return Song.ContainsAudio; } set { Song.ContainsAudio = value; } }
+	public SongAudioLink SongAudioLink { get { return Song.SongAudioLink; } set { Song.SongAudioLink = value; } }
+	public Song.EditableFormatType EFType { get { return Song.EFType; } set { Song.EFType = value; } }
+	public bool PublicSong { get { return Song.PublicSong; } set { Song.PublicSong = value; } }
+	public Song.AvailabilityType Availability { get { return Song.Availability; } set { Song.Availability = value; } }
+	public bool CopyAllowed { get { return Song.CopyAllowed; } set { Song.CopyAllowed = value; } }
+	public bool IsCommunityEditable { get { return Song.IsCommunityEditable; } set { Song.IsCommunityEditable = value; } }
+	public Song.SongAuxData AuxData { get { return Song.AuxData; } set { Song.AuxData = value; } }
+	public SongSongMeta SongMeta { get { return Song.SongMeta; } set { Song.SongMeta = value; } }
+	public bool IsFromSyllabus { get { return Song.IsFromSyllabus; } set { Song.IsFromSyllabus = value; } }
+	public WeeklyChallenge WeeklyChallenge { get { return Song.WeeklyChallenge; } set { Song.WeeklyChallenge = value; } }
+	public bool CurrentUserIsOwner { get { return Song.CurrentUserIsOwner; } }
+	public bool IsUserSong { get { return Song.IsUserSong; } }
+	public bool IsFavoriteSong { get { return Song.IsFavoriteSong; } }
+	/// <summary>Where a song is asked for, the song this data was built from.</summary>
+	public static implicit operator Song(SongData data) { return data == null ? null : data.Song; }
+
+	string IRateable.RateableId { get { return Song.SongId; } }
+	RatingMeta IRateable.MetaData { get { return Song.SongMeta; } }
+
+	public bool HasCapo() { return Song.IsCapoInUse(); }
+	/// <summary>Played in another tuning than the standard one.</summary>
+	public bool HasAlt() { return Song.IsSongInWeirdTuning(); }
+	public bool IsAlternative() { return Song.IsSongInWeirdTuning(); }
 
 	public ChordChartMenuPage.MusicData ChordChartData {
 		get {

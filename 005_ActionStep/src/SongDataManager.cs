@@ -5,12 +5,9 @@ using Newtonsoft.Json.Linq;
 using SongType = Song.SongType;
 using EditorFileType = Song.EditableFormatType;
 using PublicAvailability = Song.AvailabilityType;
-using AudioUrlType = cVVJOVA.OeecQCf;
-using Profile = bSGBNZf;
-using StageInfo = dNAJaNA;
-using CategoryNames = AGCFNPe;
-using FavoriteSongsApi = QcBKSCe;
-using DelayedCall = ATWfbaA;
+using AudioUrlType = SongAudioLink.AudioLinkType;
+using StageInfo = DailyLesson;
+using CategoryNames = StringFormatter;
 
 /// <summary>
 /// Class for loading songs and retrieving data related to them
@@ -70,7 +67,7 @@ public class SongDataManager : SingletonBehaviour<SongDataManager>
     {
         // On guitar, only songs whose editor file type is MXL are kept; any other song is left out
         // of both lists.
-        var isGuitar = ProfileManager.CurrentInstrument == Instrument.GUITAR;
+        var isGuitar = ProfileManager.CurrentInstrument == Instrument.Guitar;
 
         foreach(var item in rawSongs)
         {
@@ -86,7 +83,7 @@ public class SongDataManager : SingletonBehaviour<SongDataManager>
 
                 var song  = ParseSongDataFromDictionary(dictSongs);
 
-                song.Category = CategoryNames.ZTPFHbA(song.Category);
+                song.Category = CategoryNames.GetCategoryName(song.Category);
 
                 if (isGuitar && song.EFType != EditorFileType.MXL)
                 {
@@ -222,7 +219,7 @@ public class SongDataManager : SingletonBehaviour<SongDataManager>
 
     public static bool IsLicensedSongFeatureAvailable()
     {
-        return LCTRNGA.FOHePKe.LicensedSongs && LicensedPremiumMenuPage.LicensedContentPlansSupported();
+        return VariableDeclarations.Retention.LicensedSongs && LicensedPremiumMenuPage.LicensedContentPlansSupported();
     }
 
     public bool IsSongFavorited(Song song)
@@ -252,14 +249,14 @@ public class SongDataManager : SingletonBehaviour<SongDataManager>
         // Fetch favorite songs from server then build dictionary from result
         // The dictionary doesn't need bool value because it can be deduced after object is created
         // This way favoritedSongs.ContainsKey() check can be used to verify song is favorited
-        FavoriteSongsApi.YDbfSAe((List<string> favoriteSongIds) =>
+        YmApiDataModelsQueries.UserFavorites((List<string> favoriteSongIds) =>
         {
             // Retries every 5 units of DelayedCall's delay for as long as the request keeps
             // failing, with no limit.
             if (favoriteSongIds == null)
             {
                 // request failed, retry after timer
-                DelayedCall.PUWXUFf(this, 5, UpdateFavoriteSongs);
+                CoroutineExtensions.SafelyStartDelayedCoroutine(this, 5, UpdateFavoriteSongs);
             }
             else
             {

@@ -190,7 +190,7 @@ public class SongEndActionSuggester : SongActionSuggester
 	private bool IsSongBelowUserLevel()
 	{
 		// Floored, so master level 4.7 counts as 4 and a level 3 song is below it.
-		int num = Mathf.FloorToInt(LegacySingleton<UFDFAKf>.Instance.Current.MasterLevel);
+		int num = Mathf.FloorToInt(SingletonBehaviour<ProfileManager>.Instance.Current.MasterLevel);
 		int level = songSession.Song.Level;
 		return num > level;
 	}

@@ -202,7 +202,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 		float delay = num + (float)((!isNewHighscore) ? 2 : 3) * 0.7f;
 		SuggestionsManager.DoMissionFeedback(this, delay);
 		// With no user feedback, sounds and the daily-goal dial are skipped entirely.
-		if (PlaytimeManager.Instance.NoFeedbackToUser)
+		if (LessonAdSystem.Instance.NoFeedbackToUser)
 		{
 			return;
 		}
@@ -245,52 +245,52 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 		});
 	}
 
-	public void ExecuteSuggestedAction(SongEndSuggestionManager.SongEndActionType suggestedAction)
+	public void ExecuteSuggestedAction(SongEndSuggestionManager.SuggestedAction suggestedAction)
 	{
 		switch (suggestedAction)
 		{
-		case SongEndSuggestionManager.SongEndActionType.TakeSkillTest:
+		case SongEndSuggestionManager.SuggestedAction.TakeSkillTest:
 		{
 			OnBackPressed();
 			MissionMenuPage.Show(SuggestedSkillTest);
 			break;
 		}
-		case SongEndSuggestionManager.SongEndActionType.TryAgain:
-		case SongEndSuggestionManager.SongEndActionType.AlmostPerfect:
+		case SongEndSuggestionManager.SuggestedAction.TryAgain:
+		case SongEndSuggestionManager.SuggestedAction.AlmostPerfect:
 			OnReplayClicked();
 			break;
-		case SongEndSuggestionManager.SongEndActionType.PlayInPracticeMode:
+		case SongEndSuggestionManager.SuggestedAction.PlayInPracticeMode:
 			Close();
 			MenuController.GoToSong(SongData, Part, true);
 			break;
-		case SongEndSuggestionManager.SongEndActionType.NextPart:
+		case SongEndSuggestionManager.SuggestedAction.NextPart:
 			Close();
 			// NextPart needs a part number; Part.Value throws when Part is null.
 			MenuController.GoToSong(SongData, Part.Value + 1, false);
 			break;
-		case SongEndSuggestionManager.SongEndActionType.NextSong:
+		case SongEndSuggestionManager.SuggestedAction.NextSong:
 			OnBackPressed();
 			ResumeMissionIfNeeded();
 			break;
-		case SongEndSuggestionManager.SongEndActionType.Timing:
+		case SongEndSuggestionManager.SuggestedAction.Timing:
 		{
 			// Buttons[1] is the second button given to ReplaceButtons ("Statistics"); reordering
 			// those buttons changes what Timing opens.
 			ButtonManager.Buttons[1].OnClicked();
 			break;
 		}
-		case SongEndSuggestionManager.SongEndActionType.TroubleshootAudio:
+		case SongEndSuggestionManager.SuggestedAction.TroubleshootAudio:
 		{
 			TroubleshootMenu<TroubleshootInputMenu>.Show();
 			break;
 		}
-		case SongEndSuggestionManager.SongEndActionType.OpenTuner:
+		case SongEndSuggestionManager.SuggestedAction.OpenTuner:
 			MainGameplayController.Instance.OpenTuner(true);
 			break;
-		case SongEndSuggestionManager.SongEndActionType.SkipDailyLessonTask:
+		case SongEndSuggestionManager.SuggestedAction.SkipDailyLessonTask:
 			ResumeDailyLesson(true);
 			break;
-		case SongEndSuggestionManager.SongEndActionType.ContinueDailyLesson:
+		case SongEndSuggestionManager.SuggestedAction.ContinueDailyLesson:
 			ResumeDailyLesson(false);
 			break;
 		default:
@@ -563,7 +563,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 	/// <summary>
 	/// Daily lessons skip the rating gate; otherwise it must close before the action runs.
 	/// </summary>
-	public void TryExecuteSuggestedAction(SongEndSuggestionManager.SongEndActionType suggestedAction)
+	public void TryExecuteSuggestedAction(SongEndSuggestionManager.SuggestedAction suggestedAction)
 	{
 		if (DailyLessonStageCollection.IsStageRunning)
 		{
@@ -578,10 +578,10 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 		}
 	}
 
-	private void CheckForReachedGoalAndExecuteSuggestedAction(SongEndSuggestionManager.SongEndActionType suggestedAction)
+	private void CheckForReachedGoalAndExecuteSuggestedAction(SongEndSuggestionManager.SuggestedAction suggestedAction)
 	{
 		// NextPart skips the congrats popup and goes straight to the next part.
-		if (suggestedAction != SongEndSuggestionManager.SongEndActionType.NextPart && DailyGoalManager.HasReachedGoal(DailyGoalType.Stars))
+		if (suggestedAction != SongEndSuggestionManager.SuggestedAction.NextPart && DailyGoalManager.HasReachedGoal(DailyGoalType.Stars))
 		{
 			DailyGoalCongratsPopup.Show(SongData.Type, delegate
 			{

@@ -73,7 +73,7 @@ public class SongEndSuggestionManager : SuggestionManager
         this.SongEndMenuPage = menu;
         this.voiceoverWaitTime = voiceWaitTime;
 
-        if(PlaytimeManager.Instance.NoFeedbackToUser)
+        if(LessonAdSystem.Instance.NoFeedbackToUser)
         {
             SetNextAction(SuggestedAction.Continue);
             return;
@@ -409,7 +409,7 @@ public class SongEndSuggestionManager : SuggestionManager
         }
 
         Mission mission = GoalsHandler.CurrentMission;
-        MissionTask task = GoalsHandler.CurrentTask;
+        Task task = GoalsHandler.CurrentTask;
         if (mission == null || task == null)
         {
             return SuggestedAction.Continue;

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using UnityEngine;
-public class SongInfo : DNcWNNB, IRateable {
+public class SongInfo : ISongInfo, IRateable {
     public class AuxiliaryData {
         public AuxiliaryData() { }
         [JsonProperty("part_count")]
@@ -35,8 +35,8 @@ public class SongInfo : DNcWNNB, IRateable {
 	public SongInfo() {
 		// Members absent from the JSON keep these instances, so they stay non-null.
 		AuxData = new SongInfo.AuxiliaryData();
-		SongMeta = new OTQLHSf();
-		SongAudioLink = new cVVJOVA();
+		SongMeta = new SongSongMeta();
+		SongAudioLink = new SongAudioLink();
 	}
 
 	public SongInfo(string songId, bool containsAudio) : this() {
@@ -48,7 +48,7 @@ public class SongInfo : DNcWNNB, IRateable {
 
 	string IRateable.RateableId => SongId;
 
-	CeCeMae IRateable.MetaData => SongMeta;
+	RatingMeta IRateable.MetaData => SongMeta;
 
 	[JsonProperty("_id")]
 	public string SongId {
@@ -106,7 +106,7 @@ public class SongInfo : DNcWNNB, IRateable {
 	}
 
 	[JsonProperty("audio_link")]
-	public cVVJOVA SongAudioLink {
+	public SongAudioLink SongAudioLink {
 		get;
 		set;
 	}
@@ -154,13 +154,13 @@ public class SongInfo : DNcWNNB, IRateable {
 	}
 
 	[JsonProperty("meta")]
-	public OTQLHSf SongMeta {
+	public SongSongMeta SongMeta {
 		get;
 		set;
 	}
 
 	[JsonProperty("alignment")]
-	[JsonConverter(typeof(YNOaeNB))]
+	[JsonConverter(typeof(AlignmentConverter))]
 	public AlignmentMetaData AlignmentMetaDataInfo {
 		get;
 		set;
@@ -204,7 +204,7 @@ public class SongInfo : DNcWNNB, IRateable {
 
 	public bool IsFavoriteSong => SingletonBehaviour<SongDataManager>.Instance.IsSongFavorited(this);
 
-	public TSTZZMB WeeklyChallenge {
+	public WeeklyChallenge WeeklyChallenge {
 		get;
 		set;
 	}
@@ -219,14 +219,14 @@ public class SongInfo : DNcWNNB, IRateable {
 		// Runs after Json.NET has set the properties, so SongId, Type and ContainsAudio are
 		// available for building the link.
 		EnsureAudioLink();
-		Category = AGCFNPe.ZTPFHbA(Category);
+		Category = StringFormatter.GetCategoryName(Category);
 	}
 
 	private void EnsureAudioLink() {
 		// User songs never get a generated link. Others get one only when they have audio and no
 		// URL yet.
 		if (Type != SongInfo.SongType.PrivarenUserSong && ContainsAudio && (SongAudioLink == null || string.IsNullOrEmpty(SongAudioLink.AudioURL))) {
-			SongAudioLink = cVVJOVA.PfMFELB(SongId);
+			SongAudioLink = SongAudioLink.CreateFullSongLink(SongId);
 		}
 	}
 

@@ -101,7 +101,7 @@ public class SongListView : FilteredSongListView {
 		if (!string.IsNullOrEmpty (phrase)) {
 			// Each change schedules its own callback. The callback reads the phrase when it fires,
 			// so a phrase reset to empty in the meantime cancels the search.
-			this.StartCoroutineAfterDelay ( SearchSubmitDelay, () => {
+			this.SafelyStartDelayedCoroutine ( SearchSubmitDelay, () => {
 				if (searchPhrase == string.Empty)
 					return;
 

@@ -299,7 +299,7 @@ public static class SongLoader
     public static bool UseStrummingRegions()
     {
         // Applies only when the flag is set and the instrument is bass or ukulele.
-        return LCTRNGA.FOHePKe.UseStrummingRegionsAlways && (ProfileManager.CurrentInstrument == Instrument.BASS || ProfileManager.CurrentInstrument == Instrument.UKULELE);
+        return VariableDeclarations.Retention.UseStrummingRegionsAlways && (ProfileManager.CurrentInstrument == Instrument.BASS || ProfileManager.CurrentInstrument == Instrument.UKULELE);
     }
 
     /// <summary>

@@ -11,7 +11,7 @@ public static class SongMenuNavigator
 	{
 		get
 		{
-			return LCTRNGA.SOGMWUA.SongOverviewAndEndMenu.Value;
+			return VariableDeclarations.Engagement.SongOverviewAndEndMenu.Value;
 		}
 	}
 
@@ -71,7 +71,7 @@ public static class SongMenuNavigator
 	public static void ShowSongEnd(Song song, ExerciseData exercise, XAVcfFB playResult)
 	{
 		// Guided-lesson plays in unit mode get no end screen here.
-		if (playResult.WasStartedFromGuidedLesson && (bool)LCTRNGA.SOGMWUA.GuidedLessonUnitMode)
+		if (playResult.WasStartedFromGuidedLesson && (bool)VariableDeclarations.Engagement.GuidedLessonUnitMode)
 		{
 			return;
 		}

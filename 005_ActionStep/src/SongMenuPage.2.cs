@@ -57,7 +57,7 @@ public class SongMenuPage : TopMenuPage<SongMenuPage> {
 		}
 		Instance.SongListView.Show (CurrentPage);
 		// The access is logged one second later, and only if the page is still visible.
-		Instance.StartCoroutineAfterDelay (1.0f, () => {
+		Instance.SafelyStartDelayedCoroutine (1.0f, () => {
 			if (TopMenuPage<SongMenuPage>.Visible)
 				SongAnalytics.SongsPageAccessed (CurrentPage);
 		});
@@ -68,7 +68,7 @@ public class SongMenuPage : TopMenuPage<SongMenuPage> {
 		CurrentPage = SongPageType.Home;
 		// Runs on the shared CoroutineRunner so the delayed asset unload and GC do not depend on
 		// this page staying active.
-		SingletonBehaviour<CoroutineRunner>.Instance.StartCoroutineAfterDelay (1.0f, () => {
+		SingletonBehaviour<CoroutineRunner>.Instance.SafelyStartDelayedCoroutine (1.0f, () => {
 			Resources.UnloadUnusedAssets ();
 			System.GC.Collect ();
 		});

@@ -82,7 +82,7 @@ public class SongOutcomeActionSuggestion : SongActionSuggestionBase
 			return SongActionSuggestion.ContinuePersonalizedLesson;
 
 		Mission mission = MissionState.CurrentMission;
-		MissionTask task = MissionState.CurrentTask;
+		Task task = MissionState.CurrentTask;
 
 		bool isMissionMode = mission != null && task != null;
 
@@ -131,10 +131,10 @@ public class SongOutcomeActionSuggestion : SongActionSuggestionBase
 	{
 		switch (GameplayStatusNotifierUI.LastNotification)
 		{
-			case GameplayStatusNotifierUI.Notification.BacktrackTooLoud:
+			case GameplayStatusNotifierUI.GamplayStatus.BacktrackTooLoud:
 				return SongActionSuggestion.PlayAgain;
-			case GameplayStatusNotifierUI.Notification.NoMic:
-			case GameplayStatusNotifierUI.Notification.CannotHear:
+			case GameplayStatusNotifierUI.GamplayStatus.NoMic:
+			case GameplayStatusNotifierUI.GamplayStatus.CannotHear:
 				return SongActionSuggestion.Troubleshoot;
 			default:
 				return SongActionSuggestion.None;

@@ -148,7 +148,7 @@ public class SongSelectionEditorMenuPage : AnimatedMenuPage<SongSelectionEditorM
         {
             // A non-song item or a song already in the list is rejected with a sound, and the
             // search page stays open.
-            SoundManager.TryPlayCircularSound (SFXType.BUTTON_CLICK_NOT_AVAILABLE, 0.9f);
+            MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK_NOT_AVAILABLE, 0.9f);
             return;
         }
 

@@ -210,7 +210,7 @@ public class SongTimeLineUI : MenuPage<SongTimeLineUI>
     private void Setup()
     {
         bool isVoice = ProfileManager.CurrentInstrument == Instrument.Voice;
-        bool isPercussion = ProfileManager.CurrentInstrument == Instrument.Percussion;
+        bool isPercussion = ProfileManager.CurrentInstrument == Instrument.Drums;
 
         handImage.SetActive(!isPercussion && !isVoice);
 

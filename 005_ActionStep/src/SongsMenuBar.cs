@@ -83,7 +83,7 @@ public class SongsMenuBar : CustomMenuBar
 		}
 		else
 		{
-			SongMenuPage.Show(FMEfSJe.Home);
+			SongMenuPage.Show(SongPageType.Home);
 			SetSearchActive(false);
 			SetFilteringActive(false);
 		}
@@ -95,7 +95,7 @@ public class SongsMenuBar : CustomMenuBar
 		// this session yet.
 		if (IsNoPublicSongCountOnInstrument || !isSongCountChecked)
 		{
-			QcBKSCe.JYIcTKe(delegate(int count)
+			YmApiDataModelsQueries.PublicSongCount(delegate(int count)
 			{
 				// Unity's overloaded null check: the callback can arrive after this bar was
 				// destroyed, and touching the placeholder then would fail.
@@ -132,7 +132,7 @@ public class SongsMenuBar : CustomMenuBar
 		songPageToggle.OnToggle();
 	}
 
-	public void Reset(FMEfSJe page)
+	public void Reset(SongPageType page)
 	{
 		songPageToggle.Reset(page);
 	}
@@ -184,7 +184,7 @@ public class SongsMenuBar : CustomMenuBar
 	{
 		// The 0.1 s delay gives the filter page time to open. If ending the edit opened the
 		// filters, the search phrase is not applied here; UpdateFilters applies it instead.
-		ATWfbaA.PUWXUFf(this, 0.1f, delegate
+		CoroutineExtensions.SafelyStartDelayedCoroutine(this, 0.1f, delegate
 		{
 			if (!InterpolatedMenuPage<SongFilterMenuPage>.Visible)
 			{

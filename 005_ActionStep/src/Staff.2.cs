@@ -724,7 +724,7 @@ public class Staff : MonoBehaviour
         {
             clef = Clef.CreateTrebleClef();
         }
-        else if (ProfileManager.CurrentInstrument == Instrument.BassGuitar && clef.Equals(guitarBassClef))
+        else if (ProfileManager.CurrentInstrument == Instrument.Bass && clef.Equals(guitarBassClef))
         {
             clef = Clef.CreateBassClef();
         }

@@ -110,8 +110,8 @@ public class StringController : MonoBehaviour
 	
 	public void SetHandSetup(bool forceHidden = false)
 	{
-		leftMarkerLabel.gameObject.SetActive(!SettingsData.leftHandMode && !forceHidden);
-		rightMarkerLabel.gameObject.SetActive(SettingsData.leftHandMode && !forceHidden);
+		leftMarkerLabel.gameObject.SetActive(!PrivarenSettings.leftHandMode && !forceHidden);
+		rightMarkerLabel.gameObject.SetActive(PrivarenSettings.leftHandMode && !forceHidden);
 	}
 	
 	/// <summary>

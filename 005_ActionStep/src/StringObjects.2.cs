@@ -25,7 +25,7 @@ public abstract class StringObjects : MonoBehaviour
         {
             // Mirrored mode flips the index using the instrument's string count. With 6 strings,
             // index 0 becomes 5.
-            stringIndex = UFDFAKf.LegacyCurrentInstrument.GetStringCount() - 1 - stringIndex;
+            stringIndex = ProfileManager.CurrentInstrument.GetStringCount() - 1 - stringIndex;
         }
         return stringObjects[stringIndex];
 

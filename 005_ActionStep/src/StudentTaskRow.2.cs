@@ -11,7 +11,7 @@ public class StudentTaskRow : MonoBehaviour
 	public GameObject PartsLayoutGroup;
 	public StudentPartItem PartItemPrefab;
 
-	public void Initialize(MissionTask task)
+	public void Initialize(Task task)
 	{
 		Title.text = task.Title;
 		Checkmark.color = task.Completion >= 1f ? SiteConstants.Green : SiteConstants.Grey5;

@@ -32,7 +32,7 @@ public class Subscription
     private const string SubscribedUntilForeverString = "Indefinetly";
     private const string WildcardInstrumentString = "all";
 
-    public Plan Plan { get; private set; }
+    public SubscriptionProductInfo Plan { get; private set; }
     public string PremiumPlan { get; private set; }
     public string PremiumPlanLicensedContent { get; private set; }
     public string SubscribedInstrument { get; private set; }
@@ -53,15 +53,15 @@ public class Subscription
     {
         get
         {
-            if (CatalogController.Instance.LicensedSongs)
+            if (VariableDeclarations.Retention.LicensedSongs)
             {
                 return 7;
             }
 
-            if (ServerFeatureFlags.Instance.FreeTrialEnabled &&
+            if (VariableDeclarations.Revenue.FreeTrialEnabled &&
                 PlatformDefines.IOS)
             {
-                return ServerFeatureFlags.Instance.IosPlansFreeTrialDuration.Value;
+                return VariableDeclarations.Revenue.IosPlansFreeTrialDuration.Value;
             }
 
             return 7;
@@ -75,15 +75,15 @@ public class Subscription
         PremiumPlan = string.Empty;
         Plan = null;
 
-        PaymentIncident = Serializer.Get<string>(premiumInfo, PaymentIncidentKey, true, null);
-        SubscribedUntil = Serializer.Get<string>(premiumInfo, SubscribedUntilKey, true, null);
+        PaymentIncident = ConversionHelper.Get<string>(premiumInfo, PaymentIncidentKey, true, null);
+        SubscribedUntil = ConversionHelper.Get<string>(premiumInfo, SubscribedUntilKey, true, null);
         // A missing instrument is read as "guitar".
-        SubscribedInstrument = Serializer.Get(premiumInfo, SubscribedInstrumentKey, true, "guitar");
-        LicensedContent = Serializer.Get(premiumInfo, "licensed_content", true, false);
-        OneClickUpgrade = Serializer.Get(premiumInfo, "one_click_upgrade", true, false);
+        SubscribedInstrument = ConversionHelper.Get(premiumInfo, SubscribedInstrumentKey, true, "guitar");
+        LicensedContent = ConversionHelper.Get(premiumInfo, "licensed_content", true, false);
+        OneClickUpgrade = ConversionHelper.Get(premiumInfo, "one_click_upgrade", true, false);
         // Missing or empty means the trial never started. "in_use" and "used" set the two flags;
         // any other value counts as started, but neither on nor ended.
-        var freeTrial = Serializer.Get(premiumInfo, "free_trial", true, string.Empty);
+        var freeTrial = ConversionHelper.Get(premiumInfo, "free_trial", true, string.Empty);
         FreeTrialStarted = !string.IsNullOrEmpty(freeTrial);
         OnFreeTrial = FreeTrialStarted && freeTrial == "in_use";
         FreeTrialEnded = FreeTrialStarted && freeTrial == "used";
@@ -97,18 +97,18 @@ public class Subscription
         var subscriptionPeriod = string.Empty;
         if (premiumInfo.ContainsKey("subscription-plan"))
         {
-            var subPlan = Serializer.Get<string>(premiumInfo, "subscription-plan", false, null);
-            Plan = Plan.FromString(subPlan);
+            var subPlan = ConversionHelper.Get<string>(premiumInfo, "subscription-plan", false, null);
+            Plan = SubscriptionProductInfo.FromProductId(subPlan);
             if (Plan != null)
             {
-                subscriptionPeriod = Plan.GetSubscriptionPeriod();
+                subscriptionPeriod = Plan.GetDescription();
             }
         }
 
         if (premiumInfo.ContainsKey("subscription_type"))
         {
             // Matching is by substring on the lowercased value.
-            var subType = Serializer.Get<string>(premiumInfo, "subscription_type", false, null).ToLower();
+            var subType = ConversionHelper.Get<string>(premiumInfo, "subscription_type", false, null).ToLower();
             if (subType.Contains("stripe"))
             {
                 SubscriptionType = SubscriptionKind.StripeSubscription;
@@ -209,7 +209,7 @@ public class Subscription
             return false; // there is an active subscription
         }
         
-        return ServerFeatureFlags.Instance.FreeTrialEnabled;
+        return VariableDeclarations.Revenue.FreeTrialEnabled;
     }
 
     public bool IsLicensedPremiumActive()
@@ -225,7 +225,7 @@ public class Subscription
         }
 
         // An empty instrument grants access only while the current instrument is guitar.
-        if (string.IsNullOrEmpty(SubscribedInstrument) && OpenWater.LegacyCurrentInstrument == Instrument.Guitar)
+        if (string.IsNullOrEmpty(SubscribedInstrument) && ProfileManager.CurrentInstrument == Instrument.Guitar)
         {
             return true;
         }
@@ -243,7 +243,7 @@ public class Subscription
             return true;
         }
 
-        return SubscribedInstrument == InstrumentEx.ApiString(OpenWater.LegacyCurrentInstrument);
+        return SubscribedInstrument == InstrumentEx.ApiString(ProfileManager.CurrentInstrument);
     }
 
     /// <summary>
@@ -265,7 +265,7 @@ public class Subscription
             case SubscriptionKind.StripeSubscription:
             case SubscriptionKind.AdyenSubscription:
             case SubscriptionKind.IosSubscription:
-                if (Plan != null && Plan.SubscriptionPeriod == Plan.PeriodType.Yearly && SubscribedInstrument == WildcardInstrumentString)
+                if (Plan != null && Plan.SubscriptionPeriod == SubscriptionProductInfo.Period.Yearly && SubscribedInstrument == WildcardInstrumentString)
                 {
                     return false; // An instrument agnostic annual plan cannot be upgraded.
                 }
@@ -275,7 +275,7 @@ public class Subscription
                     return false; // Version does not support content repurchase
                 }
 
-                if (Plan != null && Plan.SubscriptionPeriod == Plan.PeriodType.Yearly && LicensedContent)
+                if (Plan != null && Plan.SubscriptionPeriod == SubscriptionProductInfo.Period.Yearly && LicensedContent)
                 {
                     return false; // Paying for a lifetime plan gets you a yearly licensed content subscription forever.
                 }

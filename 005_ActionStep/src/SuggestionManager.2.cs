@@ -26,16 +26,16 @@ public abstract class SuggestionManager : MonoBehaviour
     /// </summary>
     protected SuggestedAction? GetNotificationError()
     {
-        switch (GameplayStatusNotifierUI.lastNotification)
+        switch (GameplayStatusNotifierUI.LastNotification)
         {
-            case GameplayStatusNotifierUI.GameplayStatusNotification.BacktrackTooLoud:
+            case GameplayStatusNotifierUI.GamplayStatus.BacktrackTooLoud:
                 PlayVoice(Voiceovers.Voice.SES_TooLoud);
                 return SuggestedAction.TryAgain;
-            case GameplayStatusNotifierUI.GameplayStatusNotification.NoMic:
-            case GameplayStatusNotifierUI.GameplayStatusNotification.CannotHear:
+            case GameplayStatusNotifierUI.GamplayStatus.NoMic:
+            case GameplayStatusNotifierUI.GamplayStatus.CannotHear:
                 PlayVoice(Voiceovers.Voice.SES_NoMic);
                 return SuggestedAction.TroubleshootAudio;
-            case GameplayStatusNotifierUI.GameplayStatusNotification.NotInTune:
+            case GameplayStatusNotifierUI.GamplayStatus.NotInTune:
                 PlayVoiceOutOfTune();
                 return SuggestedAction.OpenTuner;
         }

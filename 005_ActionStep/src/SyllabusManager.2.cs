@@ -65,13 +65,13 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
 
     private void Start()
     {
-        UFDFAKf.InstrumentSwitched += HandleInstrumentSwitched;
+        ProfileManager.InstrumentSwitched += HandleInstrumentSwitched;
     }
 
     private void OnDestroy()
     {
         UnregisterSingleton();
-        UFDFAKf.InstrumentSwitched -= HandleInstrumentSwitched;
+        ProfileManager.InstrumentSwitched -= HandleInstrumentSwitched;
     }
 
     private void HandleInstrumentSwitched()
@@ -111,7 +111,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
         }
         if (profileManager.CurrentInstrument == Instrument.VOICE)
         {
-            string value = LCTRNGA.MJTXTGA.SyllabusVersion.Value;
+            string value = VariableDeclarations.Voice.SyllabusVersion.Value;
             bool flag = false;
             // A reload is needed only when the wanted version differs from the loaded one and no
             // version was picked manually.
@@ -143,7 +143,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
         // licensed content, and main is the fallback.
         if (!this.Loaded && !this.loading)
         {
-            if ((bool)LCTRNGA.FOHePKe.AdaptiveMode)
+            if ((bool)VariableDeclarations.Retention.AdaptiveMode)
             {
                 this.defaultSyllabusVersion = AdaptiveSyllabusVersion;
             }

@@ -35,7 +35,7 @@ public class TabBlocks : MGPMBlocks {
 		TempoTrack tempoTrack,
 		Drasaren.WelEvaluator.WelEvaluator exerciseEvaluator,
 		IBackingTrackState backingTrackState,
-		IPlaytimeManager playtimeManager,
+		eHGUSLe playtimeManager,
 		INotationState notationState) {
 		Args = args;
 		TempoTrack = tempoTrack;

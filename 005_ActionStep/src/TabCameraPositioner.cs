@@ -15,7 +15,7 @@ public class TabCameraPositioner : MonoBehaviour
 
     #region [Private Members]
 
-    private InstrumentMusicCoordsToExerciseTimeConverter coordsToExerciseTimeConverter;
+    private CoordsToExerciseTimeConverter coordsToExerciseTimeConverter;
     private Func<float> xScaleMethod;
 
     private RectTransform tabEditorCanvasRect;
@@ -79,7 +79,7 @@ public class TabCameraPositioner : MonoBehaviour
     }
 
     public void InjectDependencies(Camera camera, RectTransform editorCanvasRect, 
-        InstrumentMusicCoordsToExerciseTimeConverter converter, Func<float> getXScale)
+        CoordsToExerciseTimeConverter converter, Func<float> getXScale)
     {
         coordsToExerciseTimeConverter = converter;
         xScaleMethod = getXScale;

@@ -69,8 +69,8 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
     TabCameraPositioner tabCameraPositioner;
     [SerializeField]
     HeadstockControls headstockControls;
-    public CoordsToAudioTimeConverter CoordsToAudioAndExerciseTimeConverter;
-    public CoordsToTickConverter CoordsToExerciseTimeConverter;
+    public CoordsToAudioAndExerciseTimeConverter CoordsToAudioAndExerciseTimeConverter;
+    public CoordsToExerciseTimeConverter CoordsToExerciseTimeConverter;
     CoordsToStringIndexMapper coordsToStringIndexMapper;
 
     public StringTuning Tuning { get { return stringTuning; } set { stringTuning = value; OnTuningChange(); } }
@@ -173,8 +173,8 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
         instance = this;
         // Both converters are handed getters, so zoom changes to WidthPerQuarter reach them
         // without being set again.
-        CoordsToAudioAndExerciseTimeConverter = new CoordsToAudioTimeConverter(() => EditorUICanvas.Instance.ScoreData, () => GetWidthPerQuarter());
-        CoordsToExerciseTimeConverter = new CoordsToTickConverter(musicScoreTab, () => GetWidthPerQuarter(), TimeSignature);
+        CoordsToAudioAndExerciseTimeConverter = new CoordsToAudioAndExerciseTimeConverter(() => EditorUICanvas.Instance.ScoreData, () => GetWidthPerQuarter());
+        CoordsToExerciseTimeConverter = new CoordsToExerciseTimeConverter(musicScoreTab, () => GetWidthPerQuarter(), TimeSignature);
         tabCameraPositioner.InjectDependencies(
             tabCamera: TabCamera,
             editorCanvasRectTransform: GetComponent<RectTransform>(),

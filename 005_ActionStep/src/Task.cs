@@ -44,6 +44,7 @@ public class Task : Rateable, IProfileProperty
 
     public string Id { get; protected set; }
     public string Type { get; protected set; }
+    public string Title { get; protected set; }
     public string Description { get; protected set; }
     public int Stars { get; protected set; }
     public Mission ParentMission { get; protected set; }
@@ -57,6 +58,10 @@ public class Task : Rateable, IProfileProperty
     public int Estimate { get; protected set; }
     public int GoldEstimate { get; protected set; }
     public TaskMetaData MetaData { get; set; }
+
+    public override string RateableId { get { return Id; } }
+
+    protected override RatingMeta RatingMetaData { get { return MetaData; } }
     public bool HasGoldStars { get { return Stars == 4; } }
     public int Level { get; protected set; }
     public int RecommendedNotation { get; protected set; }
@@ -70,7 +75,7 @@ public class Task : Rateable, IProfileProperty
         { TaskTypeTutorialVideo, typeof(TutorialVideoTask) },
         { TaskTypePlaySong, typeof(SongTask) },
         { TaskTypePracticeSongs, typeof(SongTask) },
-        { TaskTypeMiniGame, typeof(MiniGameTask) },
+        { TaskTypeMiniGame, typeof(MinigameTask) },
         { TaskTypeAction, typeof(ActionTask) },
         { TaskTypeSkilltest, typeof(SkilltestMissionTask) },
         { TaskTypeOnboarding, typeof(OnboardingTask) },
@@ -159,7 +164,7 @@ public class Task : Rateable, IProfileProperty
             }
             else
             {
-                ProfileManager.Instance.SaveProfile(ProfileManager.CommitFlags.UpdateProgress);
+                ProfileManager.Instance.SaveProfile(ProfileManager.ProfileSaveMode.UpdateProgress);
             }
         }
     }
@@ -181,7 +186,7 @@ public class Task : Rateable, IProfileProperty
 
             if (saveProfile)
             {
-                ProfileManager.Instance.SaveProfile(ProfileManager.CommitFlags.UpdateProgress);
+                ProfileManager.Instance.SaveProfile(ProfileManager.ProfileSaveMode.UpdateProgress);
             }
         }
 
@@ -206,7 +211,7 @@ public class Task : Rateable, IProfileProperty
 
             if (saveProfile)
             {
-                ProfileManager.Instance.SaveProfile(ProfileManager.CommitFlags.UpdateProgress);
+                ProfileManager.Instance.SaveProfile(ProfileManager.ProfileSaveMode.UpdateProgress);
             }
         }
 

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 /// </summary>
 public static class TaskAnalytics {
 
-	public static void TrackTaskStarted(EGKTaBB task)
+	public static void TrackTaskStarted(Task task)
 	{
 		var properties = new Dictionary<string, string>();
 		properties["name"] = task.Title;
@@ -14,7 +14,7 @@ public static class TaskAnalytics {
 		properties["type"] = task.Type;
 		properties["source"] = GetSource();
 		
-		JIYFZDe.MTNYWSf("Task Started", "Game", string.Empty, properties, false, true);
+		Analytics.LogEvent("Task Started", "Game", string.Empty, properties, false, true);
 
 		var taskProperties = new Dictionary<string, string>();
 		taskProperties["name"] = task.Title;
@@ -22,10 +22,10 @@ public static class TaskAnalytics {
 		taskProperties["type"] = task.Type;
 		taskProperties["source"] = GetSource();
 		
-		JIYFZDe.MTNYWSf("Task Started", "Game", string.Empty, taskProperties, true, false);
+		Analytics.LogEvent("Task Started", "Game", string.Empty, taskProperties, true, false);
 	}
 
-	public static void TrackTaskFinished(EGKTaBB task)
+	public static void TrackTaskFinished(Task task)
 	{
 		var properties = new Dictionary<string, string>();
 		properties["name"] = task.Title;
@@ -33,7 +33,7 @@ public static class TaskAnalytics {
 		properties["type"] = task.Type;
 		properties["source"] = GetSource();
 		
-		JIYFZDe.MTNYWSf("Task Finished", "Game", string.Empty, properties, false, true);
+		Analytics.LogEvent("Task Finished", "Game", string.Empty, properties, false, true);
 
 		var taskProperties = new Dictionary<string, string>();
 		taskProperties["name"] = task.Title;
@@ -41,7 +41,7 @@ public static class TaskAnalytics {
 		taskProperties["type"] = task.Type;
 		taskProperties["source"] = GetSource();
 		
-		JIYFZDe.MTNYWSf("Task Finished", "Game", string.Empty, taskProperties, true, false);
+		Analytics.LogEvent("Task Finished", "Game", string.Empty, taskProperties, true, false);
 	}
 
 	private static string GetSource() {

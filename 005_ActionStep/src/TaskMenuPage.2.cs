@@ -14,20 +14,20 @@ public class TaskMenuPage : AnimatedMenuPage<TaskMenuPage> {
 	public SkillTestTaskUI SkillTestTaskPrefab;
 	public OnboardingTaskUI OnboardingTaskPrefab;
 
-	DQbXAJA<EGKTaBB> taskProperty;
+	DirtyProperty<Task> taskProperty;
 
-	public EGKTaBB Task { get { return taskProperty.Value; } }
+	public Task Task { get { return taskProperty.Value; } }
 	public TaskUI TaskUI { get; private set; }
 
 	/// <summary>
 	/// The page instance has to exist before ShowInstance uses Instance.
 	/// </summary>
-	public static void Show(EGKTaBB task) {
+	public static void Show(Task task) {
 		CreateInstance();
 		Instance.ShowInstance(task);
 	}
 
-	private void ShowInstance(EGKTaBB task) {
+	private void ShowInstance(Task task) {
 		Open();
 
 		// This runs before the task is stored, so it happens before any title or panel update.
@@ -48,7 +48,7 @@ public class TaskMenuPage : AnimatedMenuPage<TaskMenuPage> {
 	#region Unity hooks
 	protected override void Awake() {
 		base.Awake();
-		taskProperty = new DQbXAJA<EGKTaBB>(Populate);
+		taskProperty = new DirtyProperty<Task>(Populate);
 	}
 
 	protected override void OnDestroy() {

@@ -19,13 +19,13 @@ public abstract class TaskUI : MonoBehaviour {
 	public Image Lock;
 	public AnimateOnEnable LockAnimation;
 	
-	DQbXAJA<EGKTaBB> taskProperty;
+	DirtyProperty<Task> taskProperty;
 	
 	private bool shouldShowMissionEnd;
 	private bool taskTransitionWasInterrupted;
 	private bool firstTimeCompleted;
 
-	public EGKTaBB Task { get { return taskProperty.Value; } }
+	public Task Task { get { return taskProperty.Value; } }
 
 	public static event Action<string> TaskPlayStartedEvent;
 	public static event Action<string> TaskFirstTimeCompletedEvent;
@@ -34,7 +34,7 @@ public abstract class TaskUI : MonoBehaviour {
 	protected virtual void Awake() {
 		// A refresh through this callback can trigger the first-completion celebration.
 		// Initialize's own Populate call passes false.
-		taskProperty = new DQbXAJA<EGKTaBB>(() => Populate(true));
+		taskProperty = new DirtyProperty<Task>(() => Populate(true));
 	}
 
 	void OnEnable() {
@@ -50,7 +50,7 @@ public abstract class TaskUI : MonoBehaviour {
 	}
 #endregion
 	
-	public virtual void Initialize(EGKTaBB task) {
+	public virtual void Initialize(Task task) {
 		taskProperty.Value = task;
 		Populate(false);
 	}
@@ -130,7 +130,7 @@ public abstract class TaskUI : MonoBehaviour {
 	private void PlayMedalAnimation() {
 		// After the animation there is a 1 s delay. The next task is opened only if the panel is
 		// still active; otherwise the transition is marked interrupted for OnEnable.
-		MedalAnimation.Play (() => ATWfbaA.PUWXUFf(SingletonBehaviour<CoroutineRunner>.Instance, 1f, 
+		MedalAnimation.Play (() => CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, 1f, 
 			() => {
 				// Unity's equality reports a destroyed object as null, which covers the panel
 				// being destroyed during the delay.
@@ -153,7 +153,7 @@ public abstract class TaskUI : MonoBehaviour {
 		if(MenuPage<MissionMenuPage>.Instance == null) { return; }
 		
 		if(shouldShowMissionEnd) {
-			DBWBAAA parentMission = Task.ParentMission;
+			Mission parentMission = Task.ParentMission;
 			XGGIQZe.XZWXHRB(() => EndMission(parentMission));
 			// Cleared so the mission end is shown once per completion.
 			shouldShowMissionEnd = false;
@@ -163,12 +163,12 @@ public abstract class TaskUI : MonoBehaviour {
 		}
 	}
 	
-	private void EndMission(DBWBAAA mission) {
+	private void EndMission(Mission mission) {
 		// Waits until no advertisement page is visible and this panel is active in the hierarchy.
 		SingletonBehaviour<CoroutineRunner>.Instance.StartCoroutine(MissionEndingRoutine(mission, () => !InterpolatedMenuPage<AdvertisementMenuPage>.Visible && gameObject.activeInHierarchy));
 	}
 	
-	private IEnumerator MissionEndingRoutine(DBWBAAA mission, System.Func<bool> shouldStartMissionTransitionFunc) {
+	private IEnumerator MissionEndingRoutine(Mission mission, System.Func<bool> shouldStartMissionTransitionFunc) {
 		yield return new WaitUntil(shouldStartMissionTransitionFunc);
 		
 		MissionEndMenuPage.Show(mission, () => {

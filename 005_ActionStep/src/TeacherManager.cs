@@ -142,7 +142,7 @@ public class TeacherManager : cRCGEfA, IDisposable
 		}
 	}
 
-	private void OnProfileUpdated(bSGBNZf profile)
+	private void OnProfileUpdated(Profile profile)
 	{
 		FetchTeachers();
 	}

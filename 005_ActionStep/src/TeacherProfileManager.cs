@@ -8,10 +8,10 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 {
 	public static readonly Instrument[] AvailableInstruments = new Instrument[4]
 	{
-		Instrument.guitar,
+		Instrument.Guitar,
 		Instrument.Bass,
-		Instrument.drums,
-		Instrument.keyboard
+		Instrument.Drums,
+		Instrument.Piano
 	};
 
 	public Dictionary<string, Student> StudentProfiles
@@ -70,7 +70,7 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 		base.UnregisterSingleton();
 	}
 
-	private void ProfileManager_OnProfileUpdated(ProfileData data)
+	private void ProfileManager_OnProfileUpdated(Profile data)
 	{
 		// Clearing the cache lets the next GetStudents call refetch for the new profile, since
 		// GetStudents skips the request while StudentProfiles is non-null.
@@ -91,13 +91,13 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 			{
 				GenericWaitingScreen.StartWaiting(base.gameObject, "Fetching students...");
 			}
-			MetronomeHTTPRequest metronomeHTTPRequest = new MetronomeHTTPRequest("/teacher/" + TeacherId + "/students", HTTPMethods.Get, null, true);
-			metronomeHTTPRequest.SetParameter("s", "true");
+			ApiRequest metronomeHTTPRequest = new ApiRequest("/teacher/" + TeacherId + "/students", HTTPMethods.Get, null, true);
+			metronomeHTTPRequest.AddParameter("s", "true");
 			metronomeHTTPRequest.Execute<GetStudentResponse>(OnGetStudentsFinished);
 		}
 	}
 
-	private void OnGetStudentsFinished(MetronomeHTTPRequestResponse<GetStudentResponse> response)
+	private void OnGetStudentsFinished(ApiResponse<GetStudentResponse> response)
 	{
 		// The waiting screen is stopped even when none was started, because withWaiting is not
 		// passed through.
@@ -129,16 +129,16 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 			{
 				GenericWaitingScreen.StartWaiting(base.gameObject, "Loading student's progression...");
 			}
-			MetronomeHTTPRequest metronomeHTTPRequest = new MetronomeHTTPRequest("/student/" + userId, HTTPMethods.Get, null, true);
-			metronomeHTTPRequest.SetParameter("progression", "prelinked");
-			metronomeHTTPRequest.Execute<Student>(delegate(MetronomeHTTPRequestResponse<Student> rep)
+			ApiRequest metronomeHTTPRequest = new ApiRequest("/student/" + userId, HTTPMethods.Get, null, true);
+			metronomeHTTPRequest.AddParameter("progression", "prelinked");
+			metronomeHTTPRequest.Execute<Student>(delegate(ApiResponse<Student> rep)
 			{
 				OnGetStudentProfileFinished(rep, complete);
 			});
 		}
 	}
 
-	private void OnGetStudentProfileFinished(MetronomeHTTPRequestResponse<Student> response, Action<Student> complete = null)
+	private void OnGetStudentProfileFinished(ApiResponse<Student> response, Action<Student> complete = null)
 	{
 		GenericWaitingScreen.StopWaiting(base.gameObject);
 		if (complete != null)
@@ -167,11 +167,11 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 	public void DeleteAssignment(Student profile, string assignmentId)
 	{
 		// Removal goes through POST with remove=true rather than an HTTP DELETE.
-		MetronomeHTTPRequest metronomeHTTPRequest = new MetronomeHTTPRequest("/student/{uid}/assignments/{assignment_id}", HTTPMethods.Post, null, true);
-		metronomeHTTPRequest.SetUrlParameter("uid", profile.UserId);
-		metronomeHTTPRequest.SetUrlParameter("assignment_id", assignmentId);
-		metronomeHTTPRequest.SetParameter("remove", true);
-		metronomeHTTPRequest.Execute(delegate(MetronomeHTTPRequestResponse rep)
+		ApiRequest metronomeHTTPRequest = new ApiRequest("/student/{uid}/assignments/{assignment_id}", HTTPMethods.Post, null, true);
+		metronomeHTTPRequest.AddUrlSegment("uid", profile.UserId);
+		metronomeHTTPRequest.AddUrlSegment("assignment_id", assignmentId);
+		metronomeHTTPRequest.AddParameter("remove", true);
+		metronomeHTTPRequest.Execute(delegate(ApiResponse rep)
 		{
 			if (!rep.IsSuccess)
 			{
@@ -193,10 +193,10 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 		GenericWaitingScreen.StartWaiting(base.gameObject, "Loading student's progression...");
 		// The progression parameter is written straight into the URL here, while GetStudentProfile
 		// sets it via SetParameter.
-		MetronomeHTTPRequest metronomeHTTPRequest = new MetronomeHTTPRequest("/student/{uid}/instrument?progression=prelinked", HTTPMethods.Post, null, true);
-		metronomeHTTPRequest.SetUrlParameter("uid", profile.UserId);
-		metronomeHTTPRequest.SetParameter("instrument", instrument.ApiString());
-		metronomeHTTPRequest.Execute<Student>(delegate(MetronomeHTTPRequestResponse<Student> response)
+		ApiRequest metronomeHTTPRequest = new ApiRequest("/student/{uid}/instrument?progression=prelinked", HTTPMethods.Post, null, true);
+		metronomeHTTPRequest.AddUrlSegment("uid", profile.UserId);
+		metronomeHTTPRequest.AddParameter("instrument", instrument.ApiString());
+		metronomeHTTPRequest.Execute<Student>(delegate(ApiResponse<Student> response)
 		{
 			OnGetStudentProfileFinished(response);
 		});
@@ -204,34 +204,34 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 
 	public void AddStarsAssignment(Student profile, int stars, string notes, Instrument? instrument = default(Instrument?))
 	{
-		AddAssignment(profile, delegate(MetronomeHTTPRequest request)
+		AddAssignment(profile, delegate(ApiRequest request)
 		{
-			request.SetParameter("kind", "collect_stars");
-			request.SetParameter("stars", stars);
+			request.AddParameter("kind", "collect_stars");
+			request.AddParameter("stars", stars);
 			if (instrument.HasValue)
 			{
-				request.SetParameter("instrument", instrument.Value.ApiString());
+				request.AddParameter("instrument", instrument.Value.ApiString());
 			}
 		}, notes);
 	}
 
 	public void AddMissionAssignment(Student profile, Mission mission, string notes = null)
 	{
-		AddAssignment(profile, delegate(MetronomeHTTPRequest r)
+		AddAssignment(profile, delegate(ApiRequest r)
 		{
-			r.SetParameter("kind", "master_mission");
-			r.SetParameter("mission_category", mission.Category);
-			r.SetParameter("mission_id", mission.Id);
+			r.AddParameter("kind", "master_mission");
+			r.AddParameter("mission_category", mission.Category);
+			r.AddParameter("mission_id", mission.Id);
 		}, notes);
 	}
 
 	public void AddSongAssignment(Student profile, string songId, int times, string notes = null)
 	{
-		AddAssignment(profile, delegate(MetronomeHTTPRequest r)
+		AddAssignment(profile, delegate(ApiRequest r)
 		{
-			r.SetParameter("kind", "play_song");
-			r.SetParameter("times", times);
-			r.SetParameter("song_id", songId);
+			r.AddParameter("kind", "play_song");
+			r.AddParameter("times", times);
+			r.AddParameter("song_id", songId);
 		}, notes);
 	}
 
@@ -239,16 +239,16 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 	/// setParams adds the kind-specific fields; notes are sent only when non-empty, and on success
 	/// the student profile is refetched so the new assignment shows up.
 	/// </summary>
-	private void AddAssignment(Student profile, Action<MetronomeHTTPRequest> setParams, string notes = null)
+	private void AddAssignment(Student profile, Action<ApiRequest> setParams, string notes = null)
 	{
-		MetronomeHTTPRequest metronomeHTTPRequest = new MetronomeHTTPRequest("/student/{uid}/assignment", HTTPMethods.Post, null, true);
-		metronomeHTTPRequest.SetUrlParameter("uid", profile.UserId);
+		ApiRequest metronomeHTTPRequest = new ApiRequest("/student/{uid}/assignment", HTTPMethods.Post, null, true);
+		metronomeHTTPRequest.AddUrlSegment("uid", profile.UserId);
 		setParams(metronomeHTTPRequest);
 		if (!string.IsNullOrEmpty(notes))
 		{
-			metronomeHTTPRequest.SetParameter("notes", notes);
+			metronomeHTTPRequest.AddParameter("notes", notes);
 		}
-		metronomeHTTPRequest.Execute(delegate(MetronomeHTTPRequestResponse rep)
+		metronomeHTTPRequest.Execute(delegate(ApiResponse rep)
 		{
 			if (!rep.IsSuccess)
 			{
@@ -266,13 +266,13 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 	/// </summary>
 	public static void SearchSongs(Student student, string query, Action<List<SongData>> complete)
 	{
-		MetronomeHTTPRequest metronomeHTTPRequest = new MetronomeHTTPRequest("/student/{uid}/songs", HTTPMethods.Get, null, true);
-		metronomeHTTPRequest.SetUrlParameter("uid", student.UserId);
-		metronomeHTTPRequest.SetParameter("q", query);
+		ApiRequest metronomeHTTPRequest = new ApiRequest("/student/{uid}/songs", HTTPMethods.Get, null, true);
+		metronomeHTTPRequest.AddUrlSegment("uid", student.UserId);
+		metronomeHTTPRequest.AddParameter("q", query);
 		// Searches against the student's current instrument.
-		metronomeHTTPRequest.SetParameter("i", student.CurrentInstrument.ApiString());
-		metronomeHTTPRequest.SetParameter("a", "true");
-		metronomeHTTPRequest.Execute<GetSongResponse>(delegate(MetronomeHTTPRequestResponse<GetSongResponse> rep)
+		metronomeHTTPRequest.AddParameter("i", student.CurrentInstrument.ApiString());
+		metronomeHTTPRequest.AddParameter("a", "true");
+		metronomeHTTPRequest.Execute<GetSongResponse>(delegate(ApiResponse<GetSongResponse> rep)
 		{
 			if (!rep.IsSuccess)
 			{
@@ -287,9 +287,9 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 
 	public static void SearchPotentialStudents(string emailPartial, Action<List<string>> complete)
 	{
-		MetronomeHTTPRequest metronomeHTTPRequest = new MetronomeHTTPRequest("/usernames", HTTPMethods.Get, null, true);
-		metronomeHTTPRequest.SetParameter("q", emailPartial);
-		metronomeHTTPRequest.Execute<GetPotentialStudentsResponse>(delegate(MetronomeHTTPRequestResponse<GetPotentialStudentsResponse> rep)
+		ApiRequest metronomeHTTPRequest = new ApiRequest("/usernames", HTTPMethods.Get, null, true);
+		metronomeHTTPRequest.AddParameter("q", emailPartial);
+		metronomeHTTPRequest.Execute<GetPotentialStudentsResponse>(delegate(ApiResponse<GetPotentialStudentsResponse> rep)
 		{
 			if (!rep.IsSuccess)
 			{
@@ -308,11 +308,11 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 	/// </summary>
 	public void InviteStudent(string email, Instrument instrument)
 	{
-		MetronomeHTTPRequest metronomeHTTPRequest = new MetronomeHTTPRequest("/teacher/{tid}/student", HTTPMethods.Post, null, true);
-		metronomeHTTPRequest.SetUrlParameter("tid", TeacherId);
-		metronomeHTTPRequest.SetParameter("invitee", email);
-		metronomeHTTPRequest.SetParameter("instrument", instrument.ApiString());
-		metronomeHTTPRequest.Execute(delegate(MetronomeHTTPRequestResponse rep)
+		ApiRequest metronomeHTTPRequest = new ApiRequest("/teacher/{tid}/student", HTTPMethods.Post, null, true);
+		metronomeHTTPRequest.AddUrlSegment("tid", TeacherId);
+		metronomeHTTPRequest.AddParameter("invitee", email);
+		metronomeHTTPRequest.AddParameter("instrument", instrument.ApiString());
+		metronomeHTTPRequest.Execute(delegate(ApiResponse rep)
 		{
 			if (!rep.IsSuccess)
 			{
@@ -323,9 +323,9 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 
 	public void RemoveStudent(Student profile)
 	{
-		MetronomeHTTPRequest metronomeHTTPRequest = new MetronomeHTTPRequest("/student/{uid}", HTTPMethods.Delete, null, true);
-		metronomeHTTPRequest.SetUrlParameter("uid", profile.UserId);
-		metronomeHTTPRequest.Execute(delegate(MetronomeHTTPRequestResponse rep)
+		ApiRequest metronomeHTTPRequest = new ApiRequest("/student/{uid}", HTTPMethods.Delete, null, true);
+		metronomeHTTPRequest.AddUrlSegment("uid", profile.UserId);
+		metronomeHTTPRequest.Execute(delegate(ApiResponse rep)
 		{
 			if (!rep.IsSuccess)
 			{
@@ -346,10 +346,10 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 
 	public void RenameStudent(Student profile, string newName)
 	{
-		MetronomeHTTPRequest metronomeHTTPRequest = new MetronomeHTTPRequest("/student/{uid}/name", HTTPMethods.Post, null, true);
-		metronomeHTTPRequest.SetUrlParameter("uid", profile.UserId);
-		metronomeHTTPRequest.SetParameter("name", newName);
-		metronomeHTTPRequest.Execute(delegate(MetronomeHTTPRequestResponse rep)
+		ApiRequest metronomeHTTPRequest = new ApiRequest("/student/{uid}/name", HTTPMethods.Post, null, true);
+		metronomeHTTPRequest.AddUrlSegment("uid", profile.UserId);
+		metronomeHTTPRequest.AddParameter("name", newName);
+		metronomeHTTPRequest.Execute(delegate(ApiResponse rep)
 		{
 			if (!rep.IsSuccess)
 			{

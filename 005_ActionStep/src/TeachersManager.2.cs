@@ -35,12 +35,12 @@ public class TeachersManager : cRCGEfA, IDisposable
     public TeachersManager()
     {
         instance = this;
-        UFDFAKf.OnProfileUpdated += HandleProfileUpdated;
+        ProfileManager.OnProfileUpdated += HandleProfileUpdated;
     }
 
     public void Dispose()
     {
-        UFDFAKf.OnProfileUpdated -= HandleProfileUpdated;
+        ProfileManager.OnProfileUpdated -= HandleProfileUpdated;
         instance = null;
     }
 
@@ -84,7 +84,7 @@ public class TeachersManager : cRCGEfA, IDisposable
     public void Refresh()
     {
         // Nothing is fetched until a profile exists.
-        if (!LegacySingleton<UFDFAKf>.Instance.HasProfile())
+        if (!SingletonBehaviour<ProfileManager>.Instance.HasProfile())
         {
             return;
         }
@@ -132,7 +132,7 @@ public class TeachersManager : cRCGEfA, IDisposable
         NotifyTeachersUpdated();
     }
 
-    private void HandleProfileUpdated(bSGBNZf profile)
+    private void HandleProfileUpdated(Profile profile)
     {
         FetchTeachers();
     }
@@ -181,7 +181,7 @@ public class TeachersManager : cRCGEfA, IDisposable
         // instead of only the teacher list.
         if (Teachers.Count <= 1)
         {
-            LegacySingleton<UFDFAKf>.Instance.ReloadProfile(null);
+            SingletonBehaviour<ProfileManager>.Instance.ReloadProfile(null);
         }
         else
         {

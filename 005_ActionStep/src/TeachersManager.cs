@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Modules.UserManagement;
 using UniRx;
 using UnityEngine;
 
@@ -9,16 +8,16 @@ using UnityEngine;
 /// Keeps the student's teacher list in step with the server and reports its load state to
 /// dependency listeners.
 /// </summary>
-public class TeachersManager : SingletonBehaviour<TeachersManager>, IDependable
+public class TeachersManager : SingletonBehaviour<TeachersManager>, cRCGEfA
 {
 	public class TeacherResponse
 	{
-		public List<Teacher> Teachers { get; set; }
+		public List<TeacherInfo> Teachers { get; set; }
 	}
 
 	private int lastPendingInvitationsCount;
 
-	public List<Teacher> Teachers { get; private set; }
+	public List<TeacherInfo> Teachers { get; private set; }
 
 	public bool NoTeachers
 	{
@@ -40,7 +39,7 @@ public class TeachersManager : SingletonBehaviour<TeachersManager>, IDependable
 			{
 				// Counts every pending entry across teachers, so one teacher may contribute
 				// several invitations.
-				return Teachers.Where((Teacher teacher) => teacher.Pending != null).Sum((Teacher teacher) => teacher.Pending.Count);
+				return Teachers.Where((TeacherInfo teacher) => teacher.Pending != null).Sum((TeacherInfo teacher) => teacher.Pending.Count);
 			}
 			return 0;
 		}
@@ -48,7 +47,7 @@ public class TeachersManager : SingletonBehaviour<TeachersManager>, IDependable
 
 	public event Action TeachersUpdatedEvent;
 
-	public event Action<DependableProfileKeys, DataDependency> DependencyUpdatedEvent;
+	public event Action<ZQDCOZe.KfLEJNA, ZQDCOZe.cGEJbQe> DependencyUpdatedEvent;
 
 	private void Awake()
 	{
@@ -64,38 +63,38 @@ public class TeachersManager : SingletonBehaviour<TeachersManager>, IDependable
 
 	public void AcceptInvite(string code)
 	{
-		P31WebRequest request = new P31WebRequest("/invite/" + code, BestHTTP.HTTPMethods.Get, null, true);
+		ApiRequest request = new ApiRequest("/invite/" + code, BestHTTP.HTTPMethods.Get, null, true);
 		request.Execute(OnAcceptInvitationFinished);
 	}
 
 	public void RefuseInvite(string code)
 	{
-		P31WebRequest request = new P31WebRequest("/invite/" + code, BestHTTP.HTTPMethods.Delete, null, true);
+		ApiRequest request = new ApiRequest("/invite/" + code, BestHTTP.HTTPMethods.Delete, null, true);
 		request.Execute(OnRefuseInvitationFinished);
 	}
 
-	public void RevokeTeacher(Teacher teacher)
+	public void RevokeTeacher(TeacherInfo teacher)
 	{
-		P31WebRequest request = new P31WebRequest("/teacher/" + teacher.TeacherId, BestHTTP.HTTPMethods.Delete, null, true);
+		ApiRequest request = new ApiRequest("/teacher/" + teacher.TeacherId, BestHTTP.HTTPMethods.Delete, null, true);
 		request.Execute(OnRevokeTeacherFinished);
 	}
 
 	public bool IsPending(string code)
 	{
 		// Null teachers or no pending maps yield false through GetValueOrDefault.
-		return (Teachers?.Where((Teacher teacher) => teacher.Pending != null)?.Any((Teacher teacher) => teacher.Pending.ContainsValue(code))).GetValueOrDefault();
+		return (Teachers?.Where((TeacherInfo teacher) => teacher.Pending != null)?.Any((TeacherInfo teacher) => teacher.Pending.ContainsValue(code))).GetValueOrDefault();
 	}
 
 	public bool Exists(string teacherId)
 	{
-		return (Teachers?.Exists((Teacher teacher) => teacher.TeacherId == teacherId)).GetValueOrDefault();
+		return (Teachers?.Exists((TeacherInfo teacher) => teacher.TeacherId == teacherId)).GetValueOrDefault();
 	}
 
 	public bool TeacherHasInstrument(string teacherId, Instrument instrument)
 	{
 		if (Teachers != null)
 		{
-			Teacher teacher = Teachers.FirstOrDefault((Teacher t) => t.TeacherId == teacherId && t.Instruments != null);
+			TeacherInfo teacher = Teachers.FirstOrDefault((TeacherInfo t) => t.TeacherId == teacherId && t.Instruments != null);
 			if (teacher != null)
 			{
 				return teacher.Instruments.Contains(instrument);
@@ -108,7 +107,7 @@ public class TeachersManager : SingletonBehaviour<TeachersManager>, IDependable
 	{
 		// Fetching requires a logged-in profile; profile updates bypass this check and fetch
 		// directly.
-		if (!SingletonBehaviour<ProfileManager>.Instance.LoggedIn())
+		if (!SingletonBehaviour<ProfileManager>.Instance.HasProfile())
 		{
 			return;
 		}
@@ -117,30 +116,30 @@ public class TeachersManager : SingletonBehaviour<TeachersManager>, IDependable
 
 	private void FetchTeachers()
 	{
-		P31WebRequest request = new P31WebRequest("/teachers", BestHTTP.HTTPMethods.Get, null, false);
+		ApiRequest request = new ApiRequest("/teachers", BestHTTP.HTTPMethods.Get, null, false);
 		request.Execute<TeacherResponse>(OnFetchTeachersFinished);
 	}
 
-	private void OnFetchTeachersFinished(WebResponse<TeacherResponse> result)
+	private void OnFetchTeachersFinished(ApiResponse<TeacherResponse> result)
 	{
 		if (!result.IsSuccess)
 		{
 			Debug.LogWarning("Could not fetch teachers! " + result);
 			// On failure the previous list stays in place and no teachers-updated event fires.
-			OnDependencyUpdate(DataDependency.Failure);
+			OnDependencyUpdate(ZQDCOZe.cGEJbQe.Failure);
 			return;
 		}
 		Teachers = result.Data.Teachers;
 		// Sorted by name, ordinal per culture rules of string.CompareTo; a teacher with a null
 		// name throws here.
-		Teachers.Sort((Teacher teacher, Teacher otherTeacher) => teacher.Name.CompareTo(otherTeacher.Name));
+		Teachers.Sort((TeacherInfo teacher, TeacherInfo otherTeacher) => teacher.Name.CompareTo(otherTeacher.Name));
 		int pendingInvitations = PendingInvitations;
 		// The badge count is adjusted by the change since the last fetch rather than set outright,
 		// so other contributions to the same counter survive. Example: 3 pending last time and 1
 		// now subtracts 2.
 		TopMenuPage<ProfileSettingsMenuPage>.NotificationHandler.NotificationCount += pendingInvitations - lastPendingInvitationsCount;
 		lastPendingInvitationsCount = pendingInvitations;
-		OnDependencyUpdate(DataDependency.Success);
+		OnDependencyUpdate(ZQDCOZe.cGEJbQe.Success);
 		OnTeachersChanged();
 	}
 
@@ -149,7 +148,7 @@ public class TeachersManager : SingletonBehaviour<TeachersManager>, IDependable
 		FetchTeachers();
 	}
 
-	private void OnAcceptInvitationFinished(WebResponse result)
+	private void OnAcceptInvitationFinished(ApiResponse result)
 	{
 		if (!result.IsSuccess)
 		{
@@ -164,7 +163,7 @@ public class TeachersManager : SingletonBehaviour<TeachersManager>, IDependable
 		});
 	}
 
-	private void OnRefuseInvitationFinished(WebResponse result)
+	private void OnRefuseInvitationFinished(ApiResponse result)
 	{
 		if (!result.IsSuccess)
 		{
@@ -175,7 +174,7 @@ public class TeachersManager : SingletonBehaviour<TeachersManager>, IDependable
 		UpdateStudentStatus();
 	}
 
-	private void OnRevokeTeacherFinished(WebResponse result)
+	private void OnRevokeTeacherFinished(ApiResponse result)
 	{
 		if (!result.IsSuccess)
 		{
@@ -201,11 +200,11 @@ public class TeachersManager : SingletonBehaviour<TeachersManager>, IDependable
 		}
 	}
 
-	public void OnDependencyUpdate(DataDependency newState)
+	public void OnDependencyUpdate(ZQDCOZe.cGEJbQe newState)
 	{
 		if (this.DependencyUpdatedEvent != null)
 		{
-			this.DependencyUpdatedEvent(DependableProfileKeys.Teachers, newState);
+			this.DependencyUpdatedEvent(ZQDCOZe.KfLEJNA.Teachers, newState);
 		}
 	}
 

@@ -3,7 +3,7 @@ public class TeachersPath : DeepLinkPath
     public override void Follow(string origin)
     {
         // Only students see the teachers list, and other profiles get nothing.
-        if (!LegacySingleton<UFDFAKf>.Instance.Current.IsStudent) return;
+        if (!SingletonBehaviour<ProfileManager>.Instance.Current.IsStudent) return;
 
         SimpleMenuPageBase<ProfileSettingsMenuPage>.Show();
         MenuPage<ProfileSettingsMenuPage>.Instance.TeachersList.ToggleExpandedState();

@@ -124,7 +124,7 @@ public class TextureDownloader : MonoBehaviour
         {
             // In the Question_Quiz game type the texture object is not destroyed, only dropped, so
             // references held elsewhere stay usable.
-            if (MiniGameMain.gameType != MiniGame.Type.Question_Quiz)
+            if (MiniGameMain.gameType != MiniGame.Content.Question_Quiz)
             {
                 Destroy(DownloadedTexture);
             }

@@ -42,7 +42,7 @@ public class TransposeTutorialFlow
 
     private void StartTutorial()
     {
-        ATWfbaA.PUWXUFf(gameplayController, 0.05f, PauseGameplay);
+        CoroutineExtensions.SafelyStartDelayedCoroutine(gameplayController, 0.05f, PauseGameplay);
 		// The transposition is reset so the minus presses start from a known key.
 		voiceEvaluator.ResetTransposition();
         // Polls each frame until the pause menu's animation state reaches In. The guide is

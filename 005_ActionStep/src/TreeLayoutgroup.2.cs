@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// its parent's depth joins the parent's column; a child at another depth starts a new column in
 /// its depth's row.
 /// </summary>
-public abstract class TreeLayoutGroup<T> : MonoBehaviour where T : YPBUfIe<T> {
+public abstract class TreeLayoutGroup<T> : MonoBehaviour where T : Graph.TreeNode<T> {
 	
 	public VerticalLayoutGroup LayoutRoot;
 	public HorizontalLayoutGroup HorizontalLayoutPrefab;

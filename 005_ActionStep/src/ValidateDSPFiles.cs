@@ -17,7 +17,7 @@ public class ValidateDSPFiles
             return;
         }
         // Only piano with DNN evaluation needs weights; other instruments get null.
-        bool flag = instrument == Instrument.Piano && LCTRNGA.YAZKUWf.DNNEvaluationForPiano;
+        bool flag = instrument == Instrument.Piano && VariableDeclarations.Dsp.DNNEvaluationForPiano;
         if (!flag)
         {
             LanleTor.VfNRIWf.ebCUGLA().GetWelEvaluator().SetEvaluatedInstrument(instrument, null, false);

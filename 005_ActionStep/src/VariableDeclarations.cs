@@ -106,7 +106,7 @@ public static class VariableDeclarations
 		{
 			get
 			{
-				switch (UFDFAKf.LegacyCurrentInstrument)
+				switch (ProfileManager.CurrentInstrument)
 				{
 					case Instrument.Guitar:
 						return GuidedMissionGuitarUpToLevel.Value;

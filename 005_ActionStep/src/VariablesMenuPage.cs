@@ -11,7 +11,7 @@ using UnityEngine;
             // Only editable variables are listed. The dev menu is hidden while this page is open
             // and shown again on Close.
             VariableList.AddItems(
-                LCTRNGA.AllVariables.Where(VariableRow.CanEdit).ToList(),
+                VariableDeclarations.AllVariables.Where(VariableRow.CanEdit).ToList(),
                 false
 			);
 			SimpleMenuPage<DevMenu>.Hide();
@@ -26,7 +26,7 @@ using UnityEngine;
 		public void OnResetClicked()
 		{
 			// Clears overrides on every variable, including ones not listed.
-			foreach (AeLeOce variable in LCTRNGA.AllVariables) {
+			foreach (AeLeOce variable in VariableDeclarations.AllVariables) {
 				variable.ClearValueOverride();
 			}
 			VariableList.Refresh();

@@ -94,7 +94,7 @@ public class VeOPTIf
 			return value;
 		}
 
-		public void IBNPQOA(bSGBNZf profile)
+		public void IBNPQOA(Profile profile)
 		{
 			if (profile != null)
 			{
@@ -197,7 +197,7 @@ public class VeOPTIf
 
 		public void WffDfKf(EGKTaBB task)
 		{
-			bSGBNZf current = SingletonBehaviour<ProfileManager>.Instance.Current;
+			Profile current = SingletonBehaviour<ProfileManager>.Instance.Current;
 			DBWBAAA parentMission = task.ParentMission;
 			if (current != null && !parentMission.IsLocked)
 			{
@@ -234,7 +234,7 @@ public class VeOPTIf
 			}
 		}
 
-		private void UnlockStartingCategories(bSGBNZf profile)
+		private void UnlockStartingCategories(Profile profile)
 		{
 			if (profile != null)
 			{

@@ -27,7 +27,7 @@ public class VideoDetailsMenuPage : AnimatedMenuPage<VideoDetailsMenuPage>
   private string videoUrl;
   private Action<TimeSpan> onVideoChosenCallback;
 
-  public static void Show(VideoData videoData, Image thumbnail, bool showTimeConfiguration,
+  public static void Show(VideoDataDetails videoData, Image thumbnail, bool showTimeConfiguration,
     Action<TimeSpan> onVideoChosen)
   {
     MenuPage<VideoDetailsMenuPage>.CreateInstance().Initialize(videoData, thumbnail, showTimeConfiguration, onVideoChosen);
@@ -50,7 +50,7 @@ public class VideoDetailsMenuPage : AnimatedMenuPage<VideoDetailsMenuPage>
     }
   }
 
-  private void Initialize(VideoData videoData, Image thumbnail, bool showTimeConfiguration,
+  private void Initialize(VideoDataDetails videoData, Image thumbnail, bool showTimeConfiguration,
     Action<TimeSpan> onVideoChosen)
   {
     onVideoChosenCallback = onVideoChosen;

@@ -15,17 +15,17 @@ public class VideoEditorButtonsPopupMenuPage : AnimatedMenuPage<VideoEditorButto
     /// <summary>
     /// Set on every Show and called without a null check, so Show needs a non-null callback.
     /// </summary>
-    Action<VideoEditorButtonsMenuPage.Option> onActionCallback;
+    Action<VideoEditorButtonsMenuPage.EditorAction> onActionCallback;
 
     /// <summary> Shows the page if not already showing. </summary>
-    public static void Show(Action<VideoEditorButtonsMenuPage.Option> onCloseCallback)
+    public static void Show(Action<VideoEditorButtonsMenuPage.EditorAction> onCloseCallback)
     {
         VideoEditorButtonsPopupMenuPage menu = MenuPage<VideoEditorButtonsPopupMenuPage>.CreateInstance();
         menu.ShowInstance(onCloseCallback);
     }
 
     /// <summary> Show internal implementation. </summary>
-    void ShowInstance(Action<VideoEditorButtonsMenuPage.Option> callback)
+    void ShowInstance(Action<VideoEditorButtonsMenuPage.EditorAction> callback)
     {
         onActionCallback = callback;
         Open();
@@ -34,32 +34,32 @@ public class VideoEditorButtonsPopupMenuPage : AnimatedMenuPage<VideoEditorButto
     public void OpenNewVideo()
     {
         // Each button reports its option to the caller and then closes the popup.
-        onActionCallback(VideoEditorButtonsMenuPage.Option.OpenVideo);
+        onActionCallback(VideoEditorButtonsMenuPage.EditorAction.OpenVideo);
         Close();
     }
 
     public void PreviewLesson()
     {
-        onActionCallback(VideoEditorButtonsMenuPage.Option.Preview);
+        onActionCallback(VideoEditorButtonsMenuPage.EditorAction.Preview);
         Close();
 
     }
 
     public void EditEvent()
     {
-        onActionCallback(VideoEditorButtonsMenuPage.Option.Edit);
+        onActionCallback(VideoEditorButtonsMenuPage.EditorAction.Edit);
         Close();
     }
 
     public void DeleteEvent()
     {
-        onActionCallback(VideoEditorButtonsMenuPage.Option.Delete);
+        onActionCallback(VideoEditorButtonsMenuPage.EditorAction.Delete);
         Close();
     }
 
     public void SaveLesson()
     {
-        onActionCallback(VideoEditorButtonsMenuPage.Option.Save);
+        onActionCallback(VideoEditorButtonsMenuPage.EditorAction.Save);
         Close();
     }
 

@@ -27,8 +27,8 @@ public class VideoEditorChaseNoteEventMenuPage : AnimatedMenuPage<VideoEditorCha
     List<MidiInformation> midiInfo;
     MidiInformation currentMidiInfo;
 
-    readonly static VideoEditorMenuPage.Configuration config =  VideoEditorMenuPage.Configuration.EventSlider | 
-                                                                 VideoEditorMenuPage.Configuration.PauseHandler;
+    readonly static VideoEditorMenuPage.SliderFlags config =  VideoEditorMenuPage.SliderFlags.EventSlider | 
+                                                                 VideoEditorMenuPage.SliderFlags.PauseHandler;
 
     #region Open/Close
     /// <summary> Show the page if not already showing. </summary>
@@ -164,7 +164,7 @@ public class VideoEditorChaseNoteEventMenuPage : AnimatedMenuPage<VideoEditorCha
         if (VideoEditorMenuPage.Visible.Value)
         {
             // Loading data into the menu
-            VideoEditorMenuPage.EventData eventData = new VideoEditorMenuPage.EventData(editorDataHandler.CurrentEvent.EventStart,
+            VideoEditorMenuPage.EventTimingData eventData = new VideoEditorMenuPage.EventTimingData(editorDataHandler.CurrentEvent.EventStart,
                                                                                         editorDataHandler.CurrentEvent.EventEnd,
                                                                                         TimeSpan.Zero,
                                                                                         TimeSpan.Zero,
@@ -209,7 +209,7 @@ public class VideoEditorChaseNoteEventMenuPage : AnimatedMenuPage<VideoEditorCha
         if (VideoEditorMenuPage.Visible.Value)
         {
             // Get data from menu
-            VideoEditorMenuPage.EventData data = VideoEditorMenuPage.Instance.EventData;
+            VideoEditorMenuPage.EventTimingData data = VideoEditorMenuPage.Instance.EventData;
 
             // Save it
             editorDataHandler.SetChaseTheNoteData(data.StartTime, data.EndTime, data.PauseTimes, midiInfo.ToArray());
@@ -225,7 +225,7 @@ public class VideoEditorChaseNoteEventMenuPage : AnimatedMenuPage<VideoEditorCha
 
         if (VideoEditorMenuPage.Visible.Value)
         {
-            VideoEditorMenuPage.Instance.SetupSliders(VideoEditorMenuPage.Configuration.None);
+            VideoEditorMenuPage.Instance.SetupSliders(VideoEditorMenuPage.SliderFlags.None);
         }
 
         Close();
@@ -244,7 +244,7 @@ public class VideoEditorChaseNoteEventMenuPage : AnimatedMenuPage<VideoEditorCha
     #region Other Methods
     void PlayWrongSound()
     {
-        SoundManager.TryPlayCircularSound(SFXType.BUTTON_CLICK_NOT_AVAILABLE, 0.8f);
+        MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK_NOT_AVAILABLE, 0.8f);
     }
     #endregion
 }

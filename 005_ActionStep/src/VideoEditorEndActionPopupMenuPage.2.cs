@@ -56,7 +56,7 @@ public class VideoEditorEndActionPopupMenuPage : AnimatedMenuPage<VideoEditorEnd
         }
         else
         {
-            UISoundPlayer.PlayErrorSound();
+            MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK_NOT_AVAILABLE);
         }
     }
 

@@ -6,7 +6,7 @@ using Zenject;
 
 public class VideoEditorGenericEventMenuPage : AnimatedMenuPage<VideoEditorGenericEventMenuPage>
 {
-    private static readonly VideoEditorMenuPage.VideoEditorConfiguration config = VideoEditorMenuPage.VideoEditorConfiguration.EventSlider | VideoEditorMenuPage.VideoEditorConfiguration.PauseHandler;
+    private static readonly VideoEditorMenuPage.SliderFlags config = VideoEditorMenuPage.SliderFlags.EventSlider | VideoEditorMenuPage.SliderFlags.PauseHandler;
 
     [SerializeField]
     private RectTransform actionsPanel;
@@ -151,7 +151,7 @@ public class VideoEditorGenericEventMenuPage : AnimatedMenuPage<VideoEditorGener
         {
             pauseTimes.Add(this.editorDataHandler.CurrentEvent.EventStart + this.editorDataHandler.CurrentEvent.PauseOffsets[i]);
         }
-        var eventData = new VideoEditorMenuPage.EventData(this.editorDataHandler.CurrentEvent.EventStart, this.editorDataHandler.CurrentEvent.EventEnd, TimeSpan.Zero, TimeSpan.Zero, TimeSpan.Zero, TimeSpan.Zero, pauseTimes);
+        var eventData = new VideoEditorMenuPage.EventTimingData(this.editorDataHandler.CurrentEvent.EventStart, this.editorDataHandler.CurrentEvent.EventEnd, TimeSpan.Zero, TimeSpan.Zero, TimeSpan.Zero, TimeSpan.Zero, pauseTimes);
 
         this.LoadButtons();
 
@@ -191,7 +191,7 @@ public class VideoEditorGenericEventMenuPage : AnimatedMenuPage<VideoEditorGener
 
         if (VideoEditorMenuPage.Visible.Value)
         {
-            VideoEditorMenuPage.Instance.SetupSliders(VideoEditorMenuPage.VideoEditorConfiguration.None);
+            VideoEditorMenuPage.Instance.SetupSliders(VideoEditorMenuPage.SliderFlags.None);
         }
 
         this.Close();

@@ -80,8 +80,8 @@ public class VideoEditorMenuPage : AnimatedMenuPage<VideoEditorMenuPage>
     public TimeSpan LoopEnd;
     public List<TimeSpan> PauseTimes;
 
-    public EventTimingData(TimeSpan startTime, TimeSpan endTime, TimeSpan drawStart, TimeSpan drawEnd, TimeSpan loopStart,
-      TimeSpan loopEnd, List<TimeSpan> pauseTimes)
+    public EventTimingData(TimeSpan startTime, TimeSpan endTime, TimeSpan drawStart, TimeSpan drawEnd, TimeSpan loopStart = default(TimeSpan),
+      TimeSpan loopEnd = default(TimeSpan), List<TimeSpan> pauseTimes = null)
     {
       StartTime = startTime;
       EndTime = endTime;

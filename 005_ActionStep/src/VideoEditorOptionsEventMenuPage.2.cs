@@ -48,9 +48,9 @@ public class VideoEditorOptionsEventMenuPage : AnimatedMenuPage<VideoEditorOptio
 
     #region Properties
 
-    private static VideoEditorMenuPage.EditorSlidersType config =
-        VideoEditorMenuPage.EditorSlidersType.EventSlider | VideoEditorMenuPage.EditorSlidersType.LoopSlider |
-        VideoEditorMenuPage.EditorSlidersType.PauseHandler;
+    private static VideoEditorMenuPage.SliderFlags config =
+        VideoEditorMenuPage.SliderFlags.EventSlider | VideoEditorMenuPage.SliderFlags.LoopSlider |
+        VideoEditorMenuPage.SliderFlags.PauseHandler;
 
     #endregion
 
@@ -202,7 +202,7 @@ public class VideoEditorOptionsEventMenuPage : AnimatedMenuPage<VideoEditorOptio
 
         // The loop end is derived from its start. Example: LoopStart 5s and LoopDuration 3s give
         // 8s.
-        var eventData = new VideoEditorMenuPage.EditorData(editorDataHandler.CurrentEvent.EventStart,
+        var eventData = new VideoEditorMenuPage.EventTimingData(editorDataHandler.CurrentEvent.EventStart,
             editorDataHandler.CurrentEvent.EventEnd, TimeSpan.Zero, TimeSpan.Zero,
             editorDataHandler.CurrentEvent.LoopStart,
             editorDataHandler.CurrentEvent.LoopStart + editorDataHandler.CurrentEvent.LoopDuration, tmpList);
@@ -279,7 +279,7 @@ public class VideoEditorOptionsEventMenuPage : AnimatedMenuPage<VideoEditorOptio
         // The event is cleared before onEndCallback runs, so the callback sees no current event.
         editorDataHandler.CurrentEvent = null;
         if (VideoEditorMenuPage.Visible.Value)
-            VideoEditorMenuPage.Instance.SetupSliders(VideoEditorMenuPage.EditorSlidersType.None);
+            VideoEditorMenuPage.Instance.SetupSliders(VideoEditorMenuPage.SliderFlags.None);
         Close();
         onEndCallback?.Invoke();
     }

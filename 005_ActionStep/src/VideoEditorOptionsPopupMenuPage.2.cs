@@ -74,7 +74,7 @@ public class VideoEditorOptionsPopupMenuPage : AnimatedMenuPage<VideoEditorOptio
         }
         else
         {
-            UISoundPlayer.PlayErrorSound();
+            MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK_NOT_AVAILABLE);
         }
     }
 

@@ -9,21 +9,21 @@ public class VideoEditorPitchDrawerMenuPage : AnimatedMenuPage<VideoEditorPitchD
     /// <summary>
     /// Both flags are set, so the editor shows the event slider with only its left handle.
     /// </summary>
-    private static VideoEditorMenuPage.aEeULTe config = VideoEditorMenuPage.aEeULTe.EventSlider | VideoEditorMenuPage.aEeULTe.OnlyLeftEventHandle;
+    private static VideoEditorMenuPage.SliderFlags config = VideoEditorMenuPage.SliderFlags.EventSlider | VideoEditorMenuPage.SliderFlags.OnlyLeftEventHandle;
 
     [SerializeField] private InputField durationInput = null;
 
-    private ZBWABBB editorDataHandler;
+    private VideoEditorDataHandler editorDataHandler;
     private Action onEndCallback;
 
 
-    public static void Show(ZBWABBB dataHandler, Action onEnd)
+    public static void Show(VideoEditorDataHandler dataHandler, Action onEnd)
     {
         var page = MenuPage<VideoEditorPitchDrawerMenuPage>.CreateInstance(null);
         page.ShowInstance(dataHandler, onEnd);
     }
 
-    private void ShowInstance(ZBWABBB dataHandler, Action onEnd)
+    private void ShowInstance(VideoEditorDataHandler dataHandler, Action onEnd)
     {
         onEndCallback = onEnd;
         editorDataHandler = dataHandler;
@@ -59,7 +59,7 @@ public class VideoEditorPitchDrawerMenuPage : AnimatedMenuPage<VideoEditorPitchD
 
     private void LoadEvent()
     {
-        var eventData = new VideoEditorMenuPage.HWQOEAe(
+        var eventData = new VideoEditorMenuPage.EventTimingData(
             editorDataHandler.CurrentEvent.EventStart,
             editorDataHandler.CurrentEvent.EventEnd,
             TimeSpan.Zero,
@@ -87,7 +87,7 @@ public class VideoEditorPitchDrawerMenuPage : AnimatedMenuPage<VideoEditorPitchD
             // The saved end is always the start plus 2 seconds, whatever the slider's end handle
             // holds. A start of 10s saves an end of 12s.
             eventData.EndTime = eventData.StartTime + TimeSpan.FromSeconds(2);
-            editorDataHandler.UfKBJKf(
+            editorDataHandler.SavePitchDrawerTimes(
                 eventData.StartTime,
                 eventData.EndTime,
                 TimeSpan.FromSeconds(duration)
@@ -107,7 +107,7 @@ public class VideoEditorPitchDrawerMenuPage : AnimatedMenuPage<VideoEditorPitchD
         if (MenuPage<VideoEditorMenuPage>.Visible.Value)
         {
             // The editor's sliders are touched only while it is visible, as in ShowInstance.
-            MenuPage<VideoEditorMenuPage>.Instance.SetupSliders(VideoEditorMenuPage.aEeULTe.None);
+            MenuPage<VideoEditorMenuPage>.Instance.SetupSliders(VideoEditorMenuPage.SliderFlags.None);
         }
 
         Close();
@@ -131,19 +131,19 @@ public class VideoEditorPitchTestMenuPage : AnimatedMenuPage<VideoEditorPitchTes
     /// Pause handles and a loop range are enabled, matching the pause and loop values loaded and
     /// saved below.
     /// </summary>
-    private static VideoEditorMenuPage.aEeULTe config = VideoEditorMenuPage.aEeULTe.EventSlider | VideoEditorMenuPage.aEeULTe.LoopSlider | VideoEditorMenuPage.aEeULTe.PauseHandler;
+    private static VideoEditorMenuPage.SliderFlags config = VideoEditorMenuPage.SliderFlags.EventSlider | VideoEditorMenuPage.SliderFlags.LoopSlider | VideoEditorMenuPage.SliderFlags.PauseHandler;
 
-    private ZBWABBB editorDataHandler;
+    private VideoEditorDataHandler editorDataHandler;
     private Action onEndCallback;
 
 
-    public static void Show(ZBWABBB dataHandler, Action onEnd)
+    public static void Show(VideoEditorDataHandler dataHandler, Action onEnd)
     {
         var page = MenuPage<VideoEditorPitchTestMenuPage>.CreateInstance(null);
         page.ShowInstance(dataHandler, onEnd);
     }
 
-    private void ShowInstance(ZBWABBB dataHandler, Action onEnd)
+    private void ShowInstance(VideoEditorDataHandler dataHandler, Action onEnd)
     {
         onEndCallback = onEnd;
         editorDataHandler = dataHandler;
@@ -185,7 +185,7 @@ public class VideoEditorPitchTestMenuPage : AnimatedMenuPage<VideoEditorPitchTes
 
         // The loop end is derived from start plus duration. A LoopStart of 4s with a LoopDuration
         // of 3s gives 7s.
-        var eventData = new VideoEditorMenuPage.HWQOEAe(
+        var eventData = new VideoEditorMenuPage.EventTimingData(
             editorDataHandler.CurrentEvent.EventStart,
             editorDataHandler.CurrentEvent.EventEnd,
             TimeSpan.Zero,
@@ -205,7 +205,7 @@ public class VideoEditorPitchTestMenuPage : AnimatedMenuPage<VideoEditorPitchTes
         {
             var eventData = MenuPage<VideoEditorMenuPage>.Instance.EventData;
             // Pause times and loop bounds are passed as the slider reports them.
-            editorDataHandler.FBJIfAB(eventData.StartTime, eventData.EndTime, eventData.PauseTimes, eventData.LoopStart, eventData.LoopEnd);
+            editorDataHandler.SavePitchRangeChallenge(eventData.StartTime, eventData.EndTime, eventData.PauseTimes, eventData.LoopStart, eventData.LoopEnd);
 
             OnDiscardEventPressed();
         }
@@ -217,7 +217,7 @@ public class VideoEditorPitchTestMenuPage : AnimatedMenuPage<VideoEditorPitchTes
 
         if (MenuPage<VideoEditorMenuPage>.Visible.Value)
         {
-            MenuPage<VideoEditorMenuPage>.Instance.SetupSliders(VideoEditorMenuPage.aEeULTe.None);
+            MenuPage<VideoEditorMenuPage>.Instance.SetupSliders(VideoEditorMenuPage.SliderFlags.None);
         }
         
         Close();
@@ -238,17 +238,17 @@ public class VideoEditorSaveMenuPage : AnimatedMenuPage<VideoEditorSaveMenuPage>
 {
     [SerializeField] private InputField filenameInput = null;
 
-    private ZBWABBB editorDataHandler;
+    private VideoEditorDataHandler editorDataHandler;
     private Action onEndCallback;
 
 
-    public static void Show(ZBWABBB dataHandler, Action onEnd)
+    public static void Show(VideoEditorDataHandler dataHandler, Action onEnd)
     {
         var page = MenuPage<VideoEditorSaveMenuPage>.CreateInstance(null);
         page.ShowInstance(dataHandler, onEnd);
     }
 
-    private void ShowInstance(ZBWABBB dataHandler, Action onEnd)
+    private void ShowInstance(VideoEditorDataHandler dataHandler, Action onEnd)
     {
         editorDataHandler = dataHandler;
         onEndCallback = onEnd;
@@ -287,32 +287,32 @@ public class VideoEditorSaveMenuPage : AnimatedMenuPage<VideoEditorSaveMenuPage>
 public class VideoEditorSongSelectionMenuPage : AnimatedMenuPage<VideoEditorSongSelectionMenuPage>
 {
     private const string EventSongSelectionText = "Song Selection";
-    private static VideoEditorMenuPage.aEeULTe config = VideoEditorMenuPage.aEeULTe.EventSlider | VideoEditorMenuPage.aEeULTe.LoopSlider | VideoEditorMenuPage.aEeULTe.PauseHandler;
+    private static VideoEditorMenuPage.SliderFlags config = VideoEditorMenuPage.SliderFlags.EventSlider | VideoEditorMenuPage.SliderFlags.LoopSlider | VideoEditorMenuPage.SliderFlags.PauseHandler;
 
     [SerializeField] private Text songSelectionText = null;
 
-    private ZBWABBB editorDataHandler;
+    private VideoEditorDataHandler editorDataHandler;
     private Action onEndCallback;
     /// <summary>
     /// This holds the song list being edited until save, and it is passed to the song editor as its
     /// starting data.
     /// </summary>
-    private List<EYQQLbf> songSelectionDraft;
+    private List<SongSelectionData> songSelectionDraft;
 
 
-    public static void Show(ZBWABBB dataHandler, Action onEnd)
+    public static void Show(VideoEditorDataHandler dataHandler, Action onEnd)
     {
         var page = MenuPage<VideoEditorSongSelectionMenuPage>.CreateInstance(null);
         page.ShowInstance(dataHandler, onEnd);
     }
 
-    private void ShowInstance(ZBWABBB dataHandler, Action onEnd)
+    private void ShowInstance(VideoEditorDataHandler dataHandler, Action onEnd)
     {
         onEndCallback = onEnd;
         editorDataHandler = dataHandler;
         // A fresh empty list on each show keeps a previous event's songs out of a new event.
         // LoadEvent replaces it when editing.
-        songSelectionDraft = new List<EYQQLbf>();
+        songSelectionDraft = new List<SongSelectionData>();
 
         Open();
 
@@ -359,7 +359,7 @@ public class VideoEditorSongSelectionMenuPage : AnimatedMenuPage<VideoEditorSong
             pauses.Add(editorDataHandler.CurrentEvent.EventStart + editorDataHandler.CurrentEvent.PauseOffsets[i]);
         }
 
-        var eventData = new VideoEditorMenuPage.HWQOEAe(
+        var eventData = new VideoEditorMenuPage.EventTimingData(
             editorDataHandler.CurrentEvent.EventStart,
             editorDataHandler.CurrentEvent.EventEnd,
             TimeSpan.Zero,
@@ -384,7 +384,7 @@ public class VideoEditorSongSelectionMenuPage : AnimatedMenuPage<VideoEditorSong
             var eventData = MenuPage<VideoEditorMenuPage>.Instance.EventData;
             // The songs saved are the draft as it stands, including when the song editor was never
             // opened.
-            editorDataHandler.TZZOHHe(eventData.StartTime, eventData.EndTime, eventData.PauseTimes, songSelectionDraft);
+            editorDataHandler.AddSongSelectionEvent(eventData.StartTime, eventData.EndTime, eventData.PauseTimes, songSelectionDraft);
 
             OnDiscardEventPressed();
         }
@@ -396,7 +396,7 @@ public class VideoEditorSongSelectionMenuPage : AnimatedMenuPage<VideoEditorSong
 
         if (MenuPage<VideoEditorMenuPage>.Visible.Value)
         {
-            MenuPage<VideoEditorMenuPage>.Instance.SetupSliders(VideoEditorMenuPage.aEeULTe.None);
+            MenuPage<VideoEditorMenuPage>.Instance.SetupSliders(VideoEditorMenuPage.SliderFlags.None);
         }
 
         Close();
@@ -424,18 +424,18 @@ public class VideoEditorSpectrogramMenuPage : AnimatedMenuPage<VideoEditorSpectr
 {
     [SerializeField] private InputField sweepDurationInput = null;
 
-    private static VideoEditorMenuPage.aEeULTe config = VideoEditorMenuPage.aEeULTe.EventSlider | VideoEditorMenuPage.aEeULTe.ListenSlider;
-    private ZBWABBB editorDataHandler;
+    private static VideoEditorMenuPage.SliderFlags config = VideoEditorMenuPage.SliderFlags.EventSlider | VideoEditorMenuPage.SliderFlags.ListenSlider;
+    private VideoEditorDataHandler editorDataHandler;
     private Action onEndCallback;
 
 
-    public static void Show(ZBWABBB dataHandler, Action onEnd)
+    public static void Show(VideoEditorDataHandler dataHandler, Action onEnd)
     {
         var page = MenuPage<VideoEditorSpectrogramMenuPage>.CreateInstance(null);
         page.ShowInstance(dataHandler, onEnd);
     }
 
-    private void ShowInstance(ZBWABBB dataHandler, Action onEnd)
+    private void ShowInstance(VideoEditorDataHandler dataHandler, Action onEnd)
     {
         onEndCallback = onEnd;
         editorDataHandler = dataHandler;
@@ -473,7 +473,7 @@ public class VideoEditorSpectrogramMenuPage : AnimatedMenuPage<VideoEditorSpectr
         {
             // The third and fourth values carry the spectrogram time range. Save reads them back
             // as DrawStart and DrawEnd.
-            var eventData = new VideoEditorMenuPage.HWQOEAe(
+            var eventData = new VideoEditorMenuPage.EventTimingData(
                 editorDataHandler.CurrentEvent.EventStart,
                 editorDataHandler.CurrentEvent.EventEnd,
                 editorDataHandler.CurrentEvent.SpectrogramData.TimeStart,
@@ -500,7 +500,7 @@ public class VideoEditorSpectrogramMenuPage : AnimatedMenuPage<VideoEditorSpectr
             // Empty or unparsable text gives a sweep of 0 seconds.
             float.TryParse(sweepDurationInput.text, out float sweepDuration);
 
-            editorDataHandler.UBIPTXe(
+            editorDataHandler.AddSpectrogramEvent(
                 eventData.StartTime,
                 eventData.EndTime,
                 eventData.DrawStart,
@@ -518,7 +518,7 @@ public class VideoEditorSpectrogramMenuPage : AnimatedMenuPage<VideoEditorSpectr
 
         if (MenuPage<VideoEditorMenuPage>.Visible.Value)
         {
-            MenuPage<VideoEditorMenuPage>.Instance.SetupSliders(VideoEditorMenuPage.aEeULTe.None);
+            MenuPage<VideoEditorMenuPage>.Instance.SetupSliders(VideoEditorMenuPage.SliderFlags.None);
         }
 
         Close();
@@ -536,6 +536,6 @@ public class VideoEditorSpectrogramMenuPage : AnimatedMenuPage<VideoEditorSpectr
 
     private void PlayWrongSound()
     {
-        fJCRaeA.AYKfAcA(fJCRaeA.baeQcUf.BUTTON_CLICK_NOT_AVAILABLE, 0.8f);
+        MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK_NOT_AVAILABLE, 0.8f);
     }
 }

@@ -31,7 +31,7 @@ public class VideoSelectionMenuPage : AnimatedMenuPage<VideoSelectionMenuPage>
     [SerializeField] private ScrollListItem videoButtonPrefab;
     [SerializeField] private Text videoOriginText;
 
-    private InteractiveVideoTask editorDataHandler;
+    private VideoEditorDataHandler editorDataHandler;
 
     private bool showDetailsTimerOption = false;
     private bool serverVideosActive = true;
@@ -51,12 +51,12 @@ public class VideoSelectionMenuPage : AnimatedMenuPage<VideoSelectionMenuPage>
         videosInLessonList = new List<ScrollListItem>();
     }
 
-    public static void Show(InteractiveVideoTask editorData, Action<string, TimeSpan?, bool> onVideoSelectionCallback)
+    public static void Show(VideoEditorDataHandler editorData, Action<string, TimeSpan?, bool> onVideoSelectionCallback = null)
     {
         MenuPage<VideoSelectionMenuPage>.CreateInstance().ShowInstance(editorData, onVideoSelectionCallback);
     }
 
-    public static void ConnectWithVideo(InteractiveVideoTask editorData,
+    public static void ConnectWithVideo(VideoEditorDataHandler editorData,
         Action<string, TimeSpan?, bool> onVideoSelectionCallback)
     {
         // The connection flags must be set before ShowInstance runs, so they go through
@@ -65,7 +65,7 @@ public class VideoSelectionMenuPage : AnimatedMenuPage<VideoSelectionMenuPage>
             onVideoSelectionCallback);
     }
 
-    private void ShowInstance(InteractiveVideoTask editorData, Action<string, TimeSpan?, bool> onVideoSelectionCallback)
+    private void ShowInstance(VideoEditorDataHandler editorData, Action<string, TimeSpan?, bool> onVideoSelectionCallback)
     {
         this.onVideoSelectionCallback = onVideoSelectionCallback;
         Open();
@@ -128,7 +128,7 @@ public class VideoSelectionMenuPage : AnimatedMenuPage<VideoSelectionMenuPage>
         {
             var video = editorDataHandler.EditorData.Videos[i];
             var videoButton = serverVideosListContent.InstantiateAndPrepare(videoButtonPrefab);
-            var texRequest = new BasicRequest(video.ThumbnailUrl, HTTPMethod.GET);
+            var texRequest = new BasicRequest(video.ThumbnailUrl, HTTPMethod.Get);
             HTTP.DownloadImage(texRequest)
                 .Subscribe(texture =>
                 {
@@ -356,7 +356,7 @@ public class VideoSelectionMenuPage : AnimatedMenuPage<VideoSelectionMenuPage>
         onVideoSelectionCallback = null;
     }
 
-    public void PrepareConnectWithVideo(InteractiveVideoTask editorData,
+    public void PrepareConnectWithVideo(VideoEditorDataHandler editorData,
         Action<string, TimeSpan?, bool> onVideoSelectionCallback)
     {
         showDetailsTimerOption = true;

@@ -6,14 +6,14 @@ using Zenject;
 
 /// <summary>
 /// This is a self-referencing generic base for microphone minigames. Recording starts at injection,
-/// and playtime consumption runs from Initialize(Task) until OnDestroy.
+/// and playtime consumption runs from Initialize(MinigameTask) until OnDestroy.
 /// </summary>
 public class VoiceMinigame<T> : AnimatedMenuPage<T> where T : VoiceMinigame<T>
 {
     protected ISynth synth;
     protected IDisposable recordingHandle;
     protected WelEvaluator wel;
-    protected Task task;
+    protected MinigameTask task;
     protected PlaytimeConsumer playtimeConsumer;
     protected IDisposable playtimeConsumerHandle;
 
@@ -25,7 +25,7 @@ public class VoiceMinigame<T> : AnimatedMenuPage<T> where T : VoiceMinigame<T>
         playtimeConsumer = ptConsumer;
     }
 
-    protected virtual void Initialize(Task task)
+    protected virtual void Initialize(MinigameTask task)
     {
         this.task = task;
         // The handle is disposed in OnDestroy.

@@ -33,7 +33,7 @@ public class WeekDayData : IBarGraphData
 
 #region Private Variables
 
-	private ProfileActivityData.UnitActivity unitActivity;
+	private ActivityData.ActivityHunk unitActivity;
 
 #endregion
 
@@ -51,13 +51,13 @@ public class WeekDayData : IBarGraphData
 		GreenBoldTextFormat = string.Format(BoldTextFormat, GreenTextFormat);
 	}
 
-	public WeekDayData(ProfileActivityData.UnitActivity unitActivity, string label)
+	public WeekDayData(ActivityData.ActivityHunk unitActivity, string label)
 	{
 		this.unitActivity = unitActivity;
 		// Without ActiveWeeks support, every bar is green.
 		Color = unitActivity.IsActive || !AppFeatures.Supported.ActiveWeeks ? Colors.Green : Colors.Grey6;
 
-		TypeHelpers.Match<ProfileActivityData.UnitActivity, ProfileActivityData.WeekActivity, ProfileActivityData.DayActivity>(unitActivity,
+		TypeHelpers.Match<ActivityData.ActivityHunk, ActivityData.WeekActivity, ActivityData.DayActivity>(unitActivity,
 			week =>
 			{
 				Label = week.IsOngoing ? string.Format(BoldTextFormat, string.Format(WhiteTextFormat, label)) : label;
@@ -150,12 +150,12 @@ public class WeekDayData : IBarGraphData
 				case ActivityGranularity.Weekly:
 					// In weekly mode, units are assumed to be WeekActivity; otherwise the cast
 					// throws.
-					var weekActivity = (ProfileActivityData.WeekActivity) unitActivity;
+					var weekActivity = (ActivityData.WeekActivity) unitActivity;
 					var startDate = unitActivity.Date;
 					// The end is start plus 7 days, so the label reaches the first day of the
 					// following week.
 					var endDate = unitActivity.Date.AddDays(7);
-					var todayYear = ProfileActivityData.CurrentDate.Year;
+					var todayYear = ActivityData.CurrentDate.Year;
 
 					var dateRange = todayYear == startDate.Year && todayYear == endDate.Year
 						                ? string.Format("{0} – {1}", startDate.ToString(DayDateFormat), endDate.ToString(DayDateFormat))

@@ -23,10 +23,10 @@ public class WeeklyPlanReturningUser : SimpleMenuPage<WeeklyPlanReturningUser>
 
     private bool allInstrumentsSelected;
     private IDisposable adContentSubscription;
-    private ShopManager shopManager;
+    private fWQaNPB shopManager;
 
     [Inject]
-    public void InjectDependencies(ShopManager manager)
+    public void InjectDependencies(fWQaNPB manager)
     {
         shopManager = manager;
     }

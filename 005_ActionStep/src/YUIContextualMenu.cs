@@ -74,7 +74,7 @@ public class YUIContextualMenu<TKey> : FloatingBox<YUIContextualMenuView>
         {
             if (shouldTrackAnalytics)
             {
-                JIYFZDe.ITcBXHe($"{name} access", GetAnalyticsData(), true, false);
+                Analytics.TrackEvent($"{name} access", GetAnalyticsData(), true, false);
             }
         }));
     }
@@ -155,7 +155,7 @@ public class YUIContextualMenu<TKey> : FloatingBox<YUIContextualMenuView>
     {
         if (shouldTrackAnalytics)
         {
-            JIYFZDe.ITcBXHe(contextualAction.Label, GetAnalyticsData(), true, false);
+            Analytics.TrackEvent(contextualAction.Label, GetAnalyticsData(), true, false);
         }
     }
 

@@ -138,7 +138,7 @@ public class fWQaNPB
 		}
 		if (AcMEHGf.LJEDKOB())
 		{
-			var enableFreeTrialFromLeanPlum = (bool)LCTRNGA.QcfPVBA.FreeTrialEnabled;
+			var enableFreeTrialFromLeanPlum = (bool)VariableDeclarations.Revenue.FreeTrialEnabled;
 			// Entry from songs, or standalone with the trial disabled, skips the free-trial page
 			// and goes to the purchase handler.
 			if (fromSongs || ((PlatformDefines.Standalone && !enableFreeTrialFromLeanPlum)))
@@ -266,7 +266,7 @@ public class fWQaNPB
 		var planIds = new List<string>();
 		if (!enablePurchasePlansFromServer)
 		{
-			var useYearlyPlans = (bool)LCTRNGA.QcfPVBA.YearlyM;
+			var useYearlyPlans = (bool)VariableDeclarations.Revenue.YearlyM;
 			planIds.Add(cJHcUGA.OOGXGNB(false));
 			planIds.Add((useYearlyPlans ? cJHcUGA.CdAVJJe(false) : cJHcUGA.YadICHA(false)));
 			planIds.Add(cJHcUGA.OOGXGNB(true));

@@ -8,7 +8,7 @@ namespace LanleTor
     /// DSP has started; the songs it makes come from that container (so they are injected) and are
     /// kept until Shutdown destroys them.
     /// </summary>
-    public static class Instance
+    public static partial class Instance
     {
         private static DiContainer container;
         private static ExerciseSong testSong;
@@ -33,6 +33,18 @@ namespace LanleTor
                 testSong = container.InstantiateComponentOnNewGameObject<ExerciseSong>("TestSong");
             }
             return testSong;
+        }
+
+        /// <summary>The song the DSP side plays and evaluates: there is one, made on first use.</summary>
+        public static ExerciseSong GetExerciseSong()
+        {
+            return CreateTestSong();
+        }
+
+        /// <summary>The microphone feeder the scene's container binds; null before Initialize.</summary>
+        public static Drasaren.Microphone.MicSignalFeeder GetFeeder()
+        {
+            return container == null ? null : container.TryResolve<Drasaren.Microphone.MicSignalFeeder>();
         }
 
         public static void Shutdown()

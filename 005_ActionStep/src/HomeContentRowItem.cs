@@ -1,0 +1,21 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+/// <summary>
+/// One item of a home screen row: what kind of content it is, its id and, for a song, the song.
+/// </summary>
+public class HomeContentRowItem
+{
+    public enum ContentType
+    {
+        Song,
+        Task
+    }
+
+    [JsonConverter(typeof(StringEnumConverter))]
+    public ContentType Type { get; set; }
+
+    public string Id { get; set; }
+
+    public Song SongDetails { get; set; }
+}

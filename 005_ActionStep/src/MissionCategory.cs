@@ -1,0 +1,12 @@
+/// <summary>
+/// The skill categories of the syllabus missions (Mission.Category names them as text; MissionProgress
+/// parses them). None: no category has stars yet.
+/// </summary>
+public enum MissionCategory
+{
+    None,
+    Knowledge,
+    Lead,
+    Rhythm,
+    BassKnowledge,
+}

@@ -1,0 +1,53 @@
+using System.Linq;
+using UnityEngine;
+
+/// <summary>
+/// The levels half of the profile: the skill levels that the syllabus data holds under "levels"
+/// ("Knowledge", "Lead", "Rhythm") and the player's level made from them.
+/// </summary>
+public partial class Profile
+{
+    /// <summary>
+    /// The player's level: the mean of the Lead and Rhythm levels of the syllabus data ("levels"), the
+    /// Knowledge level while both are 0; on bass the Rhythm level.
+    /// </summary>
+    public float MasterLevel
+    {
+        get
+        {
+            DictionaryData levels = CurrentSyllabusData.GetChild("levels");
+            if (levels == null || levels.Count == 0)
+            {
+                return 0f;
+            }
+            float knowledge = levels.GetFloat("Knowledge", 0f);
+            float lead = levels.GetFloat("Lead", 0f);
+            float rhythm = levels.GetFloat("Rhythm", 0f);
+            float level = (lead + rhythm) / 2f;
+            if (level == 0f)
+            {
+                return knowledge;
+            }
+            return ProfileManager.CurrentInstrument == Instrument.Bass ? rhythm : level;
+        }
+    }
+
+    /// <summary>Raises the level of a skill ("Knowledge", "Lead", "Rhythm") to at least the given level.</summary>
+    public void SetSkillLevel(float level, string skill)
+    {
+        DictionaryData levels = CurrentSyllabusData.GetChild("levels") ?? new DictionaryData(true);
+        levels.Set(skill, Mathf.Max(levels.GetFloat(skill, 0f), level));
+        CurrentSyllabusData.SetProgress("levels", levels);
+    }
+
+    /// <summary>The stars the player has in the tasks of the current syllabus's missions of a category.</summary>
+    public float GetCategoryStars(string category)
+    {
+        Syllabus syllabus = Syllabi.CurrentSyllabus;
+        if (syllabus == null)
+        {
+            return 0f;
+        }
+        return syllabus.Missions.Values.Where(mission => mission.Category == category).SelectMany(mission => mission.Tasks).Sum(task => (float)task.Stars);
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// A source of data that notifications depend on; it reports each finished fetch.
+/// </summary>
+public interface cRCGEfA
+{
+    event Action<ZQDCOZe.KfLEJNA, ZQDCOZe.cGEJbQe> DependencyUpdatedEvent;
+}

@@ -1,0 +1,12 @@
+using UniRx;
+
+/// <summary>
+/// The playtime of the free lessons as the gameplay sees it: whether feedback is shown to the
+/// user now, and the restart of the current lesson's day. LessonAdSystem is the one that keeps it.
+/// </summary>
+public interface eHGUSLe
+{
+    ReadOnlyReactiveProperty<bool> ShowFeedbackToUser { get; }
+
+    void UpdateCurrentLessonStartDay();
+}

@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+// Shop, subscriptions and sign-up analytics (part 005): the pieces of them that are in the build.
+public class CommerceTests
+{
+    // Job: the shop reads a plan id from the server's premium answer into its period and scope.
+    [Fact]
+    public void PlanIdGivesPeriodAndScope()
+    {
+        var plan = SubscriptionProductInfo.FromProductId("com.privaren.privaren.subscriptionAll366.2016.1");
+
+        Assert.Equal(SubscriptionProductInfo.Period.Yearly, plan.SubscriptionPeriod);
+        Assert.True(plan.ForAllInstruments);
+        Assert.Equal("Yearly", plan.GetDescription());
+    }
+
+    // Rule: an id that names no period is no plan at all.
+    [Fact]
+    public void UnknownPlanIdIsNoPlan()
+    {
+        Assert.Null(SubscriptionProductInfo.FromProductId("com.privaren.privaren.lifetime"));
+    }
+
+    // Rule the subscription's expiry check rests on: server dates are compared in UTC, offsets applied.
+    [Fact]
+    public void ServerDatesAreReadInUtc()
+    {
+        DateTime until;
+
+        Assert.True(DateUtility.TryParseIso8601("2026-12-13T12:30:00+01:00", out until));
+        Assert.Equal(new DateTime(2026, 12, 13, 11, 30, 0, DateTimeKind.Utc), until);
+        Assert.Equal(DateTimeKind.Utc, until.Kind);
+    }
+
+    // Error path: an unreadable date is no date (the subscription then counts as inactive).
+    [Fact]
+    public void UnreadableDateIsRefused()
+    {
+        DateTime until;
+
+        Assert.False(DateUtility.TryParseIso8601("Indefinetly?", out until));
+        Assert.False(DateUtility.TryParseIso8601(null, out until));
+    }
+
+    // Job: a sign-up screen's event goes out with its attributes and the outlets it names.
+    [Fact]
+    public void AnalyticsEventKeepsAttributesAndOutlets()
+    {
+        AnalyticsService.LogEvent("Attribution Selected", new Dictionary<string, object> { { "Attribution Source", "Friend" } }, true, false);
+        AnalyticsService.LogScreen("Attribution", null);
+
+        var events = AnalyticsService.LoggedEvents.ToList();
+        var selected = events.Last(e => e.Name == "Attribution Selected");
+        Assert.Equal("Friend", selected.Attributes["Attribution Source"]);
+        Assert.True(selected.ToFirstOutlet);
+        Assert.False(selected.ToSecondOutlet);
+        Assert.True(events.Last(e => e.Name == "Attribution").IsScreen);
+    }
+}
