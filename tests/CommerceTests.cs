@@ -1,11 +1,44 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
-// Shop, subscriptions and sign-up analytics (part 005): the pieces of them that are in the build.
+// Shop, subscriptions, sign-up forms and analytics (part 005): the pieces of them that are in the build.
+[Collection("Engine")]
 public class CommerceTests
 {
+    // Job: the sign-up form checks what was typed before anything is sent (no hint shown here).
+    [Fact]
+    public void SignUpFormChecksEmailAndUsername()
+    {
+        EngineLoop.Reset();
+
+        Assert.True(FormValidation.ValidateInput(Field("player@example.org"), FormValidation.Validation.ValidEmail, false));
+        Assert.False(FormValidation.ValidateInput(Field("player@example"), FormValidation.Validation.ValidEmail, false));
+        Assert.True(FormValidation.ValidateInput(Field("player"), FormValidation.Validation.ValidEmailOrUsername, false));
+        Assert.False(FormValidation.ValidateInput(Field("pl@yer"), FormValidation.Validation.ValidUsername, false));
+    }
+
+    // Rule: a new password needs at least four characters; signing in only needs one.
+    [Fact]
+    public void NewPasswordNeedsFourCharacters()
+    {
+        EngineLoop.Reset();
+
+        Assert.False(FormValidation.ValidateInput(Field("abc"), FormValidation.Validation.ValidNewPassword, false));
+        Assert.True(FormValidation.ValidateInput(Field("abcd"), FormValidation.Validation.ValidNewPassword, false));
+        Assert.True(FormValidation.ValidateInput(Field("abc"), FormValidation.Validation.ValidPassword, false));
+    }
+
+    static InputField Field(string text)
+    {
+        var field = new GameObject("field").AddComponent<InputField>();
+        field.text = text;
+        return field;
+    }
+
     // Job: the shop reads a plan id from the server's premium answer into its period and scope.
     [Fact]
     public void PlanIdGivesPeriodAndScope()

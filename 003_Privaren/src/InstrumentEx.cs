@@ -22,6 +22,7 @@ public enum Instrument
 	AcousticBass,
 	ElectricBass,
 	Violin,
+	Sax,
 }
 
 public static class InstrumentEx

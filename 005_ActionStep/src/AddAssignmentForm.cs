@@ -88,20 +88,20 @@ public class AddAssignmentForm : SimpleMenuPage<AddAssignmentForm>
 
         // Initialize runs again on every profile update, so the handler is removed before it is
         // added to keep only one subscription.
-        WebServices.OnStudentProfileUpdated -= OnStudentProfileUpdated;
-        WebServices.OnStudentProfileUpdated += OnStudentProfileUpdated;
+        StudentManager.OnStudentProfileUpdated -= OnStudentProfileUpdated;
+        StudentManager.OnStudentProfileUpdated += OnStudentProfileUpdated;
 
         // If the profile doesn't have progression loaded, fetch a fresh profile (also forces weeks to be loaded for the songs)
         if (profile.Progression == null)
         {
-            WebServices.LoadProfile(profile.UserId, skipSessionReporting: true);
+            StudentManager.GetStudentProfile(profile.UserId);
         }
     }
 
     protected override void OnDestroy()
     {
         base.OnDestroy();
-        WebServices.OnStudentProfileUpdated -= OnStudentProfileUpdated;
+        StudentManager.OnStudentProfileUpdated -= OnStudentProfileUpdated;
     }
 
     private void OnStudentProfileUpdated(Student profile)
@@ -180,7 +180,7 @@ public class AddAssignmentForm : SimpleMenuPage<AddAssignmentForm>
         var dict = new Dictionary<string, Action>();
         foreach (var x in categories)
         {
-            var label = ProgressionStructureUtils.GetCategoryLabel(x, profile.CurrentInstrument);
+            var label = StringFormatter.GetInstrumentCategoryName(x, profile.CurrentInstrument);
             dict.Add(label, () => SwitchMissionCategory(x));
         }
         SecondSelector.PopulateList(dict);
@@ -257,7 +257,7 @@ public class AddAssignmentForm : SimpleMenuPage<AddAssignmentForm>
 
         if (TypeSelector.SelectedItem == StarsKey)
         {
-            WebServices.SetAchievementGoal(profile, int.Parse(SecondSelector.SelectedItem), notes, profile.CurrentInstrument);
+            StudentManager.AwardStars(profile, int.Parse(SecondSelector.SelectedItem), notes, profile.CurrentInstrument);
         }
         else if (TypeSelector.SelectedItem == MissionsKey)
         {
@@ -265,7 +265,7 @@ public class AddAssignmentForm : SimpleMenuPage<AddAssignmentForm>
             foreach (var x in missions)
             {
                 // One request is sent per selected mission, each carrying the same notes.
-                WebServices.AssignMission(profile, x, notes);
+                StudentManager.AssignMasterMission(profile, x, notes);
             }
         }
         else if (TypeSelector.SelectedItem == SongsKey)
@@ -274,7 +274,7 @@ public class AddAssignmentForm : SimpleMenuPage<AddAssignmentForm>
             var songs = currentSongs.Where(x => x.Selected).Select(x => x.Song);
             foreach (var x in songs)
             {
-                WebServices.AssignSong(profile, x.Id, times, notes);
+                StudentManager.AssignSong(profile, x.SongId, times, notes);
             }
         }
 
@@ -293,7 +293,7 @@ public class AddAssignmentForm : SimpleMenuPage<AddAssignmentForm>
             return;
         }
 
-        WebServices.SearchSongs(profile, s, OnSongSearchFinished);
+        StudentManager.SearchSongsForStudent(profile, s, OnSongSearchFinished);
     }
 
     private void OnSongSearchFinished(List<Song> songs)

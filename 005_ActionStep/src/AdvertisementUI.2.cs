@@ -106,7 +106,7 @@ public class AdvertisementUI : AdvertisementBackground
 			downloadedIconTexture.rectTransform.sizeDelta = new Vector2(currentAdContent.IconImageTexture.width / 2f, currentAdContent.IconImageTexture.height / 2f);
 		}
 		downloadedFader.Show();
-		downloadedIconTexture.gameObject.SetActive(currentAdContent.IconImageTexture != null && !PlaytimeManager.Instance.NoFeedbackToUser);
+		downloadedIconTexture.gameObject.SetActive(currentAdContent.IconImageTexture != null && !AdLessonController.Instance.NoFeedbackToUser);
 
 		NativeAudioClip clip = currentAdContent.AdAudioClip;
 		if(clip != null)

@@ -30,7 +30,7 @@ public class Adyen : MonoBehaviour
         {
             // The key is fixed here, so later changes to IsUsingProductionApi don't affect this
             // instance.
-            var key = GlobalSettings.IsUsingProductionApi ? prodKey : testKey;
+            var key = ApiAddresses.IsUsingProductionApi ? prodKey : testKey;
             adyenWrapper = new AndroidJavaObject("com.privaren.adyenwrapper.AdyenWrapper", key, gameObject.name);
         }
     }

@@ -118,6 +118,11 @@ public static class Analytics
         Record("Tuner Preference", "Tuner", tunerPreference, null);
     }
 
+    public static void TrackLinkOpened(string eventName, IDictionary data, string url)
+    {
+        Record(eventName, "Link", url, data);
+    }
+
     public static void GUIPageViewed(string pageName)
     {
         Record("Page Viewed", "Screen", pageName, null);

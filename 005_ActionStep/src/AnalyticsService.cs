@@ -12,6 +12,7 @@ public static class AnalyticsService
     public class LoggedEvent
     {
         public string Name;
+        public string Category;
         public Dictionary<string, object> Attributes;
         public bool ToFirstOutlet;
         public bool ToSecondOutlet;
@@ -19,6 +20,7 @@ public static class AnalyticsService
     }
 
     static readonly List<LoggedEvent> loggedEvents = new List<LoggedEvent>();
+    static readonly Dictionary<string, Dictionary<string, object>> userProperties = new Dictionary<string, Dictionary<string, object>>();
 
     public static IList<LoggedEvent> LoggedEvents
     {
@@ -28,6 +30,37 @@ public static class AnalyticsService
     public static void LogEvent(string eventName, Dictionary<string, object> attributes, bool toFirstOutlet, bool toSecondOutlet)
     {
         Record(new LoggedEvent { Name = eventName, Attributes = attributes, ToFirstOutlet = toFirstOutlet, ToSecondOutlet = toSecondOutlet });
+    }
+
+    /// <summary>An event filed under a category (e.g. "Registration", "Onboarding").</summary>
+    public static void LogEvent(string eventName, string category, Dictionary<string, object> attributes, bool toFirstOutlet, bool toSecondOutlet)
+    {
+        Record(new LoggedEvent { Name = eventName, Category = category, Attributes = attributes, ToFirstOutlet = toFirstOutlet, ToSecondOutlet = toSecondOutlet });
+    }
+
+    /// <summary>Properties of the player (e.g. "Starting Instrument"), merged into what was set before.</summary>
+    public static void SetUserProperties(string userId, IDictionary<string, object> properties)
+    {
+        Dictionary<string, object> current;
+        if (!userProperties.TryGetValue(userId ?? string.Empty, out current))
+        {
+            current = new Dictionary<string, object>();
+            userProperties[userId ?? string.Empty] = current;
+        }
+
+        foreach (var pair in properties)
+        {
+            current[pair.Key] = pair.Value;
+        }
+
+        Debug.Log("Analytics user " + userId + ": " + string.Join(", ", properties.Select(kv => kv.Key + ": " + kv.Value).ToArray()));
+    }
+
+    /// <summary>The properties set for a player so far (empty when none).</summary>
+    public static IDictionary<string, object> GetUserProperties(string userId)
+    {
+        Dictionary<string, object> current;
+        return userProperties.TryGetValue(userId ?? string.Empty, out current) ? current : new Dictionary<string, object>();
     }
 
     public static void LogScreen(string screenName, Dictionary<string, object> attributes)
@@ -40,6 +73,6 @@ public static class AnalyticsService
         loggedEvents.Add(e);
         var attributes = e.Attributes == null ? string.Empty
             : " {" + string.Join(", ", e.Attributes.Select(kv => kv.Key + ": " + kv.Value).ToArray()) + "}";
-        Debug.Log((e.IsScreen ? "Analytics screen: " : "Analytics event: ") + e.Name + attributes);
+        Debug.Log((e.IsScreen ? "Analytics screen: " : "Analytics event: ") + e.Name + (e.Category == null ? string.Empty : " [" + e.Category + "]") + attributes);
     }
 }

@@ -146,18 +146,18 @@ public class AndroidPaymentUI : SimpleMenuPage<AndroidPaymentUI>
 
 	private static string Source;
 
-	private static StoreManager.StoreProduct PurchaseItem;
+	private static ShopItem PurchaseItem;
 
 	private NativeEditHider[] boxHiders;
 
 	private NativeEditBox CCNumberNative;
 
-	private ShopManager shopManager;
+	private fWQaNPB shopManager;
 
 	private SubscriptionStateListener subscriptionStateListener;
 
 	[Inject]
-	public void Initialize(ShopManager manager, SubscriptionStateListener subscriptionStateListener)
+	public void Initialize(fWQaNPB manager, SubscriptionStateListener subscriptionStateListener)
 	{
 		shopManager = manager;
 		this.subscriptionStateListener = subscriptionStateListener;
@@ -181,8 +181,8 @@ public class AndroidPaymentUI : SimpleMenuPage<AndroidPaymentUI>
 	/// </summary>
 	private void SetupLayout(bool freeTrial)
 	{
-		CreditCardOnly.SetActive(!LowEndBuild.Paypal.Value);
-		CreditCardPaypal.SetActive(LowEndBuild.Paypal.Value);
+		CreditCardOnly.SetActive(!VariableDeclarations.Revenue.Paypal.Value);
+		CreditCardPaypal.SetActive(VariableDeclarations.Revenue.Paypal.Value);
 		if (adyen == null)
 		{
 			GameObject gameObject = new GameObject();
@@ -211,7 +211,7 @@ public class AndroidPaymentUI : SimpleMenuPage<AndroidPaymentUI>
 			// The trial end date is today plus 7 days, in full month name, two-digit day,
 			// four-digit year.
 			FreeTrialButtonNotes.GetComponent<Text>().text = "Your trial will end on " + DateTime.Today.AddDays(7.0).ToString("MMMM dd, yyyy");
-			FreeTrialAmountChargedTitle.text = ((!PlanIds.IsYearlyBilledMonthly(PurchaseItem.ID.ToLower())) ? "Yearly price after free trial:" : "Yearly plan billed monthly:");
+			FreeTrialAmountChargedTitle.text = ((!SubscriptionProductInfo.IsYearlyBilledMonthly(PurchaseItem.ID.ToLower())) ? "Yearly price after free trial:" : "Yearly plan billed monthly:");
 		}
 		else
 		{
@@ -225,14 +225,14 @@ public class AndroidPaymentUI : SimpleMenuPage<AndroidPaymentUI>
 			string str = "";
 			// IsYearlyBilledMonthly is tested before IsYearly, so a yearly-billed-monthly plan is
 			// labelled "Monthly" even if IsYearly would also accept its ID.
-			str = (PlanIds.IsYearlyBilledMonthly(PurchaseItem.ID.ToLower()) ? "Monthly" : (PlanIds.IsYearly(PurchaseItem.ID.ToLower()) ? "Yearly" : "Monthly"));
+			str = (SubscriptionProductInfo.IsYearlyBilledMonthly(PurchaseItem.ID.ToLower()) ? "Monthly" : (SubscriptionProductInfo.IsYearly(PurchaseItem.ID.ToLower()) ? "Yearly" : "Monthly"));
 			PremiumAmountChargedTitle.text = str + " price*:";
 		}
 		// This runs after either branch and overrides notes set there. The trial end note is
 		// blanked, and both pages get the monthly-contract text.
-		if (PlanIds.IsYearlyBilledMonthly(PurchaseItem.ID.ToLower()))
+		if (SubscriptionProductInfo.IsYearlyBilledMonthly(PurchaseItem.ID.ToLower()))
 		{
-			if ((bool)LowEndBuild.FreeTrialEnabled)
+			if ((bool)VariableDeclarations.Revenue.FreeTrialEnabled)
 			{
 				FreeTrialYearlyMButtonNotes.GetComponent<Text>().text = "Cancel anytime before " + DateTime.Today.AddDays(7.0).ToString("d MMMM");
 				FreeTrialYearlyMButtonNotes.SetActive(value: true);
@@ -306,7 +306,7 @@ public class AndroidPaymentUI : SimpleMenuPage<AndroidPaymentUI>
 	/// The statics are assigned before SetupLayout, which reads PurchaseItem and the tracking
 	/// values.
 	/// </summary>
-	public static void SetupAndShowPaymentMenu(StoreManager.StoreProduct item, int? lessonIndex, int? adIndex, string adId, string source, bool freeTrial = false)
+	public static void SetupAndShowPaymentMenu(ShopItem item, int? lessonIndex, int? adIndex, string adId, string source, bool freeTrial = false)
 	{
 		Show();
 		PurchaseItem = item;
@@ -409,7 +409,7 @@ public class AndroidPaymentUI : SimpleMenuPage<AndroidPaymentUI>
 		Hide();
 		if (!startMenu)
 		{
-			shopManager.SetPremiumStatus(isPremium: true);
+			shopManager.AXSYBfB(true);
 			PremiumPurchasedMenu.Show();
 		}
 	}
@@ -417,7 +417,7 @@ public class AndroidPaymentUI : SimpleMenuPage<AndroidPaymentUI>
 	/// <summary>
 	/// A failed response body is parsed as ErrorResponse, and its error text is shown.
 	/// </summary>
-	private void OnPaymentRequestFinished(HTTPResponse response)
+	private void OnPaymentRequestFinished(ApiResponse response)
 	{
 		GenericWaitingScreen.StopWaiting();
 		if (!response.IsSuccess)
@@ -471,43 +471,43 @@ public class AndroidPaymentUI : SimpleMenuPage<AndroidPaymentUI>
 	/// </summary>
 	private void SuccessHandler(string response)
 	{
-		HTTPRequest request = new HTTPRequest("/payment/subscribe", HTTPMethods.Post, null, includeToken: true);
+		ApiRequest request = new ApiRequest("/payment/subscribe", HTTPMethods.Post, null);
 		string androidRDID = GetAndroidRDID();
-		request.AddParam("gateway", "adyen");
-		request.AddParam("ptoken", response);
-		request.AddParam("plan", PurchaseItem.ID);
-		request.AddParam("full_name", FullNameInput.text);
-		request.AddParam("email", EmailInput.text);
-		request.AddParam("unity_build", "android");
+		request.AddParameter("gateway", "adyen");
+		request.AddParameter("ptoken", response);
+		request.AddParameter("plan", PurchaseItem.ID);
+		request.AddParameter("full_name", FullNameInput.text);
+		request.AddParameter("email", EmailInput.text);
+		request.AddParameter("unity_build", "android");
 		if (freeTrial)
 		{
-			request.AddParam("freetrial", 1);
+			request.AddParameter("freetrial", 1);
 		}
 		if (androidRDID != null)
 		{
-			request.AddParam("rdid", androidRDID);
+			request.AddParameter("rdid", androidRDID);
 		}
 		SetupTrackingParameters(request);
 		request.Execute(OnPaymentRequestFinished);
 	}
 
-	private void SetupTrackingParameters(HTTPRequest request)
+	private void SetupTrackingParameters(ApiRequest request)
 	{
 		if (LessonIndex.HasValue)
 		{
-			request.AddParam("lessonIndex", LessonIndex.Value);
+			request.AddParameter("lessonIndex", LessonIndex.Value);
 		}
 		if (AdIndex.HasValue)
 		{
-			request.AddParam("adIndex", AdIndex.Value);
+			request.AddParameter("adIndex", AdIndex.Value);
 		}
 		if (Source != null)
 		{
-			request.AddParam("source", Source);
+			request.AddParameter("source", Source);
 		}
 		if (AdId != null)
 		{
-			request.AddParam("adId", AdId);
+			request.AddParameter("adId", AdId);
 		}
 	}
 
@@ -552,16 +552,16 @@ public class AndroidPaymentUI : SimpleMenuPage<AndroidPaymentUI>
 
 	private void SubscribeWithPaypal()
 	{
-		HTTPRequest request = new HTTPRequest("/payment/subscribe/paypal/process", HTTPMethods.Post, null, includeToken: true);
-		request.AddParam("plan_id", PurchaseItem.ID);
-		request.AddParam("freeTrial", freeTrial);
+		ApiRequest request = new ApiRequest("/payment/subscribe/paypal/process", HTTPMethods.Post, null);
+		request.AddParameter("plan_id", PurchaseItem.ID);
+		request.AddParameter("freeTrial", freeTrial);
 		// The server receives "all" for all-instruments plans, or the current instrument's API
 		// string otherwise.
-		request.AddParam("instrument", (!PurchaseItem.ID.Contains("all")) ? ProfileManager.CurrentInstrument.ApiString() : "all");
+		request.AddParameter("instrument", (!PurchaseItem.ID.Contains("all")) ? ProfileManager.CurrentInstrument.ApiString() : "all");
 		request.Execute(OpenPaypalWebPage);
 	}
 
-	private void OpenPaypalWebPage(HTTPResponse response)
+	private void OpenPaypalWebPage(ApiResponse response)
 	{
 		if (!response.IsSuccess)
 		{

@@ -5,6 +5,14 @@ using UnityEngine;
 /// Page with background, content and buttons groups that fade at different speeds as T rises.
 /// </summary>
 public class AnimatedMenuPage<T> : InterpolatedMenuPage<T> where T : AnimatedMenuPage<T> {
+    /// <summary>Closes the open page; does nothing when there is no instance.</summary>
+    public static void Hide()
+    {
+        if (Instance == null)
+            return;
+        Instance.Close();
+    }
+
     public CanvasGroup Background;
 
     public CanvasGroup Content;

@@ -7,6 +7,14 @@ using UnityEngine;
 public class AnimatedMenuPage<T> : InterpolatedMenuPage<T>
     where T : AnimatedMenuPage<T>
 {
+    /// <summary>Closes the open page; does nothing when there is no instance.</summary>
+    public static void Hide()
+    {
+        if (Instance == null)
+            return;
+        Instance.Close();
+    }
+
     public CanvasGroup Background;
     public CanvasGroup Content;
     public CanvasGroup Buttons;

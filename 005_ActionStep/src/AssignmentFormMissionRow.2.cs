@@ -8,9 +8,9 @@ public class AssignmentFormMissionRow : MonoBehaviour
 	public Button AddedButton;
 
 	public bool Selected { get; private set; }
-	public TeacherMissionRow Mission { get; private set; }
+	public MissionResult Mission { get; private set; }
 	
-	public void Initialize(TeacherMissionRow mission)
+	public void Initialize(MissionResult mission)
 	{
 		Mission = mission;
 		Title.text = mission.Title;

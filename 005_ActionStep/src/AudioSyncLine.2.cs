@@ -182,7 +182,7 @@ public class AudioSyncLine : MonoBehaviour
         set
         {
             timeSignatureBackingField = value;
-            timeSignatureButton.Label = timeSignatureBackingField.Beats + "/" + timeSignatureBackingField.BeatType;
+            timeSignatureButton.Label = timeSignatureBackingField.Numerator + "/" + timeSignatureBackingField.Denominator;
         }
     }
 

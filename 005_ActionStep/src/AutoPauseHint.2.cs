@@ -44,7 +44,7 @@ public class AutoPauseHint : AnimatedMenuPage<AutoPauseHint>
 	{
 		// A repeated Show for the event already on screen does nothing, so the text and animation
 		// don't restart.
-		if (Visible && currentEventId == aEventNumber)
+		if (Visible.Value && currentEventId == aEventNumber)
 		{
 			return;
 		}
@@ -61,14 +61,14 @@ public class AutoPauseHint : AnimatedMenuPage<AutoPauseHint>
 		base.Open();
 		
 		// Playback changes are followed only while the hint is open; Close removes the handler.
-		DSPManager.GetInstance().PlaybackStatusChanged += OnPlaybackStatusChanged;
+		LanleTor.Instance.GetExerciseAudioTrack().PlaybackStatusChanged += OnPlaybackStatusChanged;
 	}
 
 	protected override void Close()
 	{
 		base.Close();
 
-		DSPManager.GetInstance().PlaybackStatusChanged -= OnPlaybackStatusChanged;
+		LanleTor.Instance.GetExerciseAudioTrack().PlaybackStatusChanged -= OnPlaybackStatusChanged;
 	}
 
 	private void OnPlaybackStatusChanged(PlaybackState aState)
@@ -102,7 +102,7 @@ public class AutoPauseHint : AnimatedMenuPage<AutoPauseHint>
 
 	private static string GetNoteText(int aEventNumber)
 	{
-		var song = DSPManager.GetCurrentSong();
+		var song = LanleTor.Instance.GetExerciseSong();
 
 		if (song.ShouldUseChord(aEventNumber))
 		{

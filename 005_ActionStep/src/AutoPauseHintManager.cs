@@ -6,7 +6,7 @@ using Unit = Privaren.Utilities.Unit;
 
 public static class AutoPauseHintManager
 {
-    private static UnityThreadSynced<Unit>.Subscriber evaluatorReset;
+    private static Action<EvaluationResetArgs> evaluatorReset;
     private static readonly CompositeDisposable evaluatorDisposable = new CompositeDisposable();
 
     public static void Initialize()

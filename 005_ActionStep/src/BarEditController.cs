@@ -44,7 +44,7 @@ public class BarEditController : MonoBehaviour
 	/// <summary>
 	/// Callback to be invoked when one of the work item on the popup is clicked
 	/// </summary>
-	public UiHelper.WorkItemClickCallback EditorActionCallback { get; set; }
+	public ActionWithGameObjectCallback EditorActionCallback { get; set; }
 
 	/// <summary>
 	/// Registers a bar item with BarEditController
@@ -192,8 +192,8 @@ public class BarEditController : MonoBehaviour
     {
         // These are two separate popups, each with one action enabled, placed 250 units above the
         // bar and 150 apart.
-        item.SetAddBarPopup(OpenBarEditPopup(item.gameObject, new Vector2(0f, 250f), UiHelper.WorkItem.BarsInsert));
-        item.SetRemoveBarPopup(OpenBarEditPopup(item.gameObject, new Vector2(150f, 250f), UiHelper.WorkItem.BarsRemove));
+        item.SetAddBarPopup(OpenBarEditPopup(item.gameObject, new Vector2(0f, 250f), EditorAction.BarsInsert));
+        item.SetRemoveBarPopup(OpenBarEditPopup(item.gameObject, new Vector2(150f, 250f), EditorAction.BarsRemove));
         activeItem = item;
     }
 
@@ -331,7 +331,7 @@ public class BarEditController : MonoBehaviour
 	/// <returns>
 	/// A bar edit popup instance
 	/// </returns>
-	private BarEditPopup OpenBarEditPopup(GameObject parent, Vector2 adjustedPosition, UiHelper.WorkItem workItem)
+	private BarEditPopup OpenBarEditPopup(GameObject parent, Vector2 adjustedPosition, EditorAction workItem)
 	{
 	    // The popup is parented to the bar, so the offsets are local to it and the popup moves
 	    // with it.
@@ -340,8 +340,8 @@ public class BarEditController : MonoBehaviour
 	    // The callback is read when the popup opens, so replacing EditorActionCallback later does
 	    // not reach popups already open.
 	    popupInstance.SetActionCallback(EditorActionCallback);
-	    popupInstance.SetActionEnabled(UiHelper.WorkItem.BarsInsert, workItem == UiHelper.WorkItem.BarsInsert);
-	    popupInstance.SetActionEnabled(UiHelper.WorkItem.BarsRemove, workItem == UiHelper.WorkItem.BarsRemove);
+	    popupInstance.SetActionActive(EditorAction.BarsInsert, workItem == EditorAction.BarsInsert);
+	    popupInstance.SetActionActive(EditorAction.BarsRemove, workItem == EditorAction.BarsRemove);
 		// SelectItem adds the bar before opening popups, so this count includes it.
 		popupInstance.NoOfSelectedBars = selectedItems.Count;
 

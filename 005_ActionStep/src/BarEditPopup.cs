@@ -52,12 +52,12 @@ public class BarEditPopup : PositionedPopup
 
     public void OnInsertClick()
     {
-        TriggerEditorAction(UiHelper.WorkItem.BarsInsert);
+        TriggerEditorAction(EditorAction.BarsInsert);
     }
 
     public void OnRemoveClick()
     {
-        TriggerEditorAction(UiHelper.WorkItem.BarsRemove);
+        TriggerEditorAction(EditorAction.BarsRemove);
     }
 
 	/// <summary>
@@ -69,15 +69,15 @@ public class BarEditPopup : PositionedPopup
 	/// <param name="isActionEnabled">
 	/// If true, the work item was enabled for all or some of the bars else disabled for all
 	/// </param>
-	protected override void OnActionEnabledToggled(UiHelper.WorkItem actionItem, bool isActionEnabled)
+	protected override void OnActionActiveToggled(EditorAction actionItem, bool isActionEnabled)
 	{
 		switch (actionItem)
 		{
-		case UiHelper.WorkItem.BarsInsert:
+		case EditorAction.BarsInsert:
 			// Disabled actions are hidden outright rather than greyed.
 			insertButton.SetActive(isActionEnabled);
 			break;
-		case UiHelper.WorkItem.BarsRemove:
+		case EditorAction.BarsRemove:
 			removeButton.SetActive(isActionEnabled);
 			break;
 		}

@@ -106,7 +106,7 @@ public class BendGraphShower : MonoBehaviour
 
 	void Update()
 	{
-		if (PlaytimeManager.Instance == null || PlaytimeManager.Instance.NoFeedbackToUser)
+		if (AdLessonController.Instance == null || AdLessonController.Instance.NoFeedbackToUser)
 		{
 			return;
 		}

@@ -10,7 +10,7 @@ using UnityEngine;
 /// </summary>
 public class BendMinigame : MonoBehaviour
 {
-    public const ExpressionType BendExpression = ExpressionType.Bend;
+    public const ExpressionType BendExpression = ExpressionType.bend;
 
     private Drasaren.WelEvaluator.WelEvaluator welEvaluator;
     private ExerciseSong exerciseSong;
@@ -22,7 +22,7 @@ public class BendMinigame : MonoBehaviour
     public static event ControllerEventHandler OnNextNote;
 
     public static event ControllerEventHandler OnShowEndScreen;
-    public static event MiniGameLickLogic.UpdatePresentText<MiniGame.TutorialInfo> OnShowPresent_Text;
+    public static event MiniGameLickLogic.PresentDelegate<MiniGame.TutorialInfo> OnShowPresent_Text;
 
     private readonly CompositeDisposable evaluationSubscriptions = new CompositeDisposable();
 

@@ -1,8 +1,6 @@
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using DynamicSoundProject;
-using AppStateManagement;
 using Drasaren.WelEvaluator;
 using MIDIConstants;
 using System;

@@ -81,8 +81,8 @@ public class BreakOutNoteRange : MonoBehaviour {
   }
 
   private void UpdateRangeFromSettings() {
-    this.userLowestNote = Settings.VoiceLowestMidiValue;
-    this.userHighestNote = Settings.VoiceHighestMidiValue;
+    this.userLowestNote = PrivarenSettings.VoiceLowestMidiValue;
+    this.userHighestNote = PrivarenSettings.VoiceHighestMidiValue;
   }
 
   public void SetRangeManually(int lowest, int highest) {
@@ -107,7 +107,7 @@ public class BreakOutNoteRange : MonoBehaviour {
       var noteRangeLabel = this.SpawnNoteRangeLabelFromPool(this.noteLabelPool);
       var distanceToEdge = heightOfOneLabel * (i + 1) - halfHeightOfOneLabel;
       var opacity = i % 2 == 0 ? 1f : 0.5f;
-      noteRangeLabel.SetNoteName(note.MidiNoteToNoteName());
+      noteRangeLabel.SetNoteName(NoteNames.MidiNoteToNoteName(note));
       noteRangeLabel.SetBackground(opacity, heightOfOneLabel);
       switch (this.rangeFrom) {
         case IntervalRange.High:

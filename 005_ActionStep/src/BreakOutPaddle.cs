@@ -53,7 +53,7 @@ public class BreakOutPaddle : MonoBehaviour {
     } else {
       var position = this.VoiceMagnet.GetPosition();
       position = this.GetPositionClampedToScreenHeight(position);
-      this.rect.SetHeightPosition(position);
+      UIRectTransformUtility.SetAnchoredPositionY(this.rect, position);
     }
   }
 
@@ -62,7 +62,7 @@ public class BreakOutPaddle : MonoBehaviour {
   /// area, unless it is taller than the area.
   /// </summary>
   private float GetPositionClampedToScreenHeight(float position) {
-    var paddleHeight = this.rect.GetWidthSize();
+    var paddleHeight = UIRectTransformUtility.GetSizeDeltaX(this.rect);
     if (paddleHeight > this.playAreaHeight) {
       return position;
     }
@@ -97,7 +97,7 @@ public class BreakOutPaddle : MonoBehaviour {
         break;
     }
     var height = (this.playAreaHeight / numNotes) * paddleSize;
-    this.rect.SetWidthSize(height);
+    UIRectTransformUtility.SetSizeDeltaX(this.rect, height);
     var boundingBox = this.coll.size;
     boundingBox.y = height;
     this.coll.size = boundingBox;

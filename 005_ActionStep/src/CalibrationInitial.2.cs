@@ -16,7 +16,7 @@ public class CalibrationInitial : InputCalibration
         ShowGameObject(StartButton);
         ShowGameObject(CalibrationLabel);
 
-        var song = LanleTor.VfNRIWf.ebCUGLA();
+        var song = LanleTor.Instance.GetExerciseSong();
         var evaluator = song.GetWelEvaluator();
         // Evaluation is unpaused so the input level can be read during calibration.
         evaluator.PauseEvaluation = false;

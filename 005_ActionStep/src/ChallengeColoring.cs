@@ -5,13 +5,13 @@ using UnityEngine.UI;
 
 public class ChallengeColoring : MonoBehaviour
 {
-    public TSTZZMB WeeklyChallenge { get; private set; }
+    public WeeklyChallenge WeeklyChallenge { get; private set; }
     public Image[] Images;
     public Text[] Texts;
 
     Dictionary<UnityEngine.UI.Graphic, Color> defaultColors;
 
-    public void Populate(TSTZZMB weeklyChallenge)
+    public void Populate(WeeklyChallenge weeklyChallenge)
     {
         WeeklyChallenge = weeklyChallenge;
 

@@ -3,7 +3,7 @@ using System;
 using UnityEngine;
 
 
-public class ChallengeHistoryListView : PagedListView<ChallengeHistoryListRow, TSTZZMB>
+public class ChallengeHistoryListView : PagedListView<ChallengeHistoryListRow, WeeklyChallenge>
 {
     public Fader NoResults;
 
@@ -30,7 +30,7 @@ public class ChallengeHistoryListView : PagedListView<ChallengeHistoryListRow, T
     public override void ShowMore()
     {
         base.ShowMore();
-        ChallengeAPI.ListChallenges(Items.Count, PageSize, delegate (List<TSTZZMB> challenges)
+        WeeklyChallengeRestClient.GetWeeklyChallenges(Items.Count, PageSize, delegate (List<WeeklyChallenge> challenges)
         {
             ShowMoreFinished(challenges);
             // Two pages as a fraction of the loaded items. Example: page size 10 with 40 items
@@ -83,7 +83,7 @@ public class ChallengeHistoryListView : PagedListView<ChallengeHistoryListRow, T
         GC.Collect();
     }
 
-    void ShowMoreFinished(List<TSTZZMB> challenges)
+    void ShowMoreFinished(List<WeeklyChallenge> challenges)
     {
         // More items are offered only when a full page came back.
         ShowItems(challenges, challenges != null && challenges.Count == PageSize);

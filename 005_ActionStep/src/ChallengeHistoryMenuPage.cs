@@ -1,6 +1,6 @@
 public class ChallengeHistoryMenuPage : TopMenuPage<ChallengeHistoryMenuPage>
 {
-    public static void Show(TSTZZMB challenge)
+    public static void Show(WeeklyChallenge challenge)
     {
         TopMenuPage<ChallengeHistoryMenuPage>.Show();
         PreviousChallengeMenuPage.Show(challenge);

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 public abstract class ChallengeMenuPage<T> : AnimatedMenuPage<T> where T : ChallengeMenuPage<T>
 {
-    public TSTZZMB WeeklyChallenge { get; private set; }
+    public WeeklyChallenge WeeklyChallenge { get; private set; }
     public Fader LoadingIndicator;
     public Fader LoadingFailed;
     public Fader NoResults;
@@ -46,7 +46,7 @@ public abstract class ChallengeMenuPage<T> : AnimatedMenuPage<T> where T : Chall
     public void Reload()
     {
         Clear();
-        ChallengeAPI.GetChallenge(lastLoaded, OnGetChallengeFinished);
+        WeeklyChallengeRestClient.GetWeeklyChallenge(lastLoaded, OnGetChallengeFinished);
     }
 
     /// <summary>
@@ -80,7 +80,7 @@ public abstract class ChallengeMenuPage<T> : AnimatedMenuPage<T> where T : Chall
     /// A null challenge means the load failed. A challenge with no songs shows the empty state
     /// instead.
     /// </summary>
-    void OnGetChallengeFinished(TSTZZMB challenge)
+    void OnGetChallengeFinished(WeeklyChallenge challenge)
     {
         ContentAnimator.Show();
         LoadingIndicator.Hide();
@@ -185,10 +185,10 @@ public abstract class ChallengeMenuPage<T> : AnimatedMenuPage<T> where T : Chall
 
     void ReloadRanks()
     {
-        ChallengeAPI.GetMySongRanks(WeeklyChallenge.Id, OnGetRanksFinished);
+        WeeklyChallengeRestClient.GetWeeklyChallengeRanks(WeeklyChallenge.Id, OnGetRanksFinished);
     }
 
-    void OnGetRanksFinished(List<ChallengeAPI.SongRank> ranks)
+    void OnGetRanksFinished(List<WeeklyChallengeRestClient.ChallengeRank> ranks)
     {
         // An empty or failed result leaves the current rank displays unchanged.
         if (ranks == null || ranks.Count == 0)

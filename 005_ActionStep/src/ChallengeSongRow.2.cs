@@ -1,8 +1,8 @@
 using UnityEngine.UI;
 
-public class ChallengeSongRow : PagedListRow<WeeklyChallengeSong>
+public class ChallengeSongRow : PagedListRow<SongData>
 {
-    public WeeklyChallengeSong SongData { get; private set; }
+    public SongData SongData { get; private set; }
 
     public Text Title;
     public Text Artist;
@@ -13,13 +13,13 @@ public class ChallengeSongRow : PagedListRow<WeeklyChallengeSong>
     /// <summary>
     /// line: whether to show the separator under this row.
     /// </summary>
-    public void Initialize(WeeklyChallengeSong song, bool line)
+    public void Initialize(SongData song, bool line)
     {
         Line.SetActive(line);
         Initialize(song);
     }
 
-    public override void Initialize(WeeklyChallengeSong song)
+    public override void Initialize(SongData song)
     {
         // Passing the same song again is skipped, so the texts and difficulty are not reset.
         if (this.SongData == song)

@@ -49,7 +49,7 @@ public class ChallengeWelcomePopup : MonoBehaviour
     /// </summary>
     public void OnLetsPlayButtonPressed()
     {
-		PersonalTelemetry.LogEvent("Weekly Challenge Introduction", "Menu", String.Empty,
+		Analytics.Log("Weekly Challenge Introduction", "Menu", String.Empty,
 						 new Dictionary<string, string>{
 			{ "Instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument) }
 		});

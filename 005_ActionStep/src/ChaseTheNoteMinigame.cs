@@ -35,7 +35,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
     private readonly List<ExerciseStepStats> stepStatsBuffer = new List<ExerciseStepStats> ();
     private readonly List<MidiNoteStats> noteStatsBuffer = new List<MidiNoteStats> ();
 
-    private ChaseTheNoteWorkoutModel data;
+    private ChaseNoteData data;
     private int currentStepIndex;
     private int waitForMidiIndex;
 
@@ -105,7 +105,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         pool.Return (indicator);
     }
 
-    public void Initialize (ChaseTheNoteWorkoutModel data, WelEvaluator welEvaluator) {
+    public void Initialize (ChaseNoteData data, WelEvaluator welEvaluator) {
         this.data = data;
         this.currentStepIndex = 0;
         // Computed once for the whole workout. Every step's layout and the cursor height use this
@@ -142,7 +142,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         Disposable.SafeDispose (ref sustainedSynth);
     }
 
-    private void PlayMidiNote (MidiPitchData midiData, bool doSustain = false) {
+    private void PlayMidiNote (MidiInformation midiData, bool doSustain = false) {
         if (synth == null) {
             Debug.LogError ("Could not play midi note. Synthethizer is not initialized.");
             return;
@@ -166,7 +166,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
 
     }
 
-    private void PlaySustainedMidiNote (List<MidiPitchData> midiDataList) {
+    private void PlaySustainedMidiNote (List<MidiInformation> midiDataList) {
         // All root notes start at once, with no wait between them, so they sound as a chord.
         for (int i = 0; i < midiDataList.Count; i++) {
             var midiData = midiDataList[i];
@@ -184,7 +184,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
     /// <summary>
     /// Notes play back to back, each waiting its own duration, then the step advances on its own.
     /// </summary>
-    private IEnumerator PlayMidiNoteAction (List<MidiPitchData> midiDataList) {
+    private IEnumerator PlayMidiNoteAction (List<MidiInformation> midiDataList) {
         for (int i = 0; i < midiDataList.Count; i++) {
             var midiData = midiDataList[i];
             PlayMidiNote (midiData);
@@ -193,7 +193,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         NextStep ();
     }
 
-    private IEnumerator PlayAndWaitForMidiNoteAction (List<MidiPitchData> midiDataList) {
+    private IEnumerator PlayAndWaitForMidiNoteAction (List<MidiInformation> midiDataList) {
         if (midiDataList.Count > 0) {
             for (int i = 0; i < midiDataList.Count; i++) {
                 var midiData = midiDataList[i];
@@ -208,7 +208,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         }
     }
 
-    private void StartWaitingForMidiNotes (List<MidiPitchData> midiDataList, bool useHarmony = false) {
+    private void StartWaitingForMidiNotes (List<MidiInformation> midiDataList, bool useHarmony = false) {
         // An empty note list skips straight to the next step.
         if (midiDataList.Count <= 0) {
             NextStep ();
@@ -240,7 +240,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         exerciseRunner.SetupMidiNodeToDetect (midiValue);
     }
 
-    private void StartWaitingForMidiNote (MidiPitchData midiData) {
+    private void StartWaitingForMidiNote (MidiInformation midiData) {
         int midiValue = midiData.GenerateMidiValue();
         float duration = midiData.Duration;
         StartWaitingForMidiNote (midiValue, duration);
@@ -343,13 +343,13 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         RootNotesLayoutSetup.gameObject.SetActive (showHarmony);
     }
 
-    private void SetupVisibleMidiNotes (List<MidiPitchData> midiPitchDataList) {
+    private void SetupVisibleMidiNotes (List<MidiInformation> midiPitchDataList) {
         var visibleNoteRectList = CreateVisibleNoteRectList (midiPitchDataList);
         SetupLayoutAgents (visibleNoteRectList);
         HideRequiredNotes (midiPitchDataList);
     }
 
-    private void SetupHarmonyMidiNotes (List<MidiPitchData> midiPitchDataList) {
+    private void SetupHarmonyMidiNotes (List<MidiInformation> midiPitchDataList) {
         var rootNoteRectList = new List<Rect> ();
         var harmonyNoteRectList = new List<Rect> ();
 
@@ -359,7 +359,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         SetNoteLabels (midiPitchDataList);
     }
 
-    private void CreateHarmonyNoteRectLists (List<MidiPitchData> midiDataList, List<Rect> rootNoteRectList, List<Rect> harmonyNoteRectList) {
+    private void CreateHarmonyNoteRectLists (List<MidiInformation> midiDataList, List<Rect> rootNoteRectList, List<Rect> harmonyNoteRectList) {
         for (int i = 0; i < midiDataList.Count; i++) {
             var midiData = midiDataList[i];
             int midiVal = midiData.GenerateMidiValue();
@@ -374,7 +374,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         }
     }
 
-    private List<Rect> CreateVisibleNoteRectList (List<MidiPitchData> midiDataList) {
+    private List<Rect> CreateVisibleNoteRectList (List<MidiInformation> midiDataList) {
         var rectList = new List<Rect> ();
         float pos = 0f;
         for (int i = 0; i < midiDataList.Count; i++) {
@@ -417,20 +417,20 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         );
     }
 
-    private void SetNoteLabels (List<MidiPitchData> midiDataList) {
+    private void SetNoteLabels (List<MidiInformation> midiDataList) {
         for (int i = 0; i < midiDataList.Count; i++) {
             RootNotesLayoutSetup.SetLabel (i, "Root");
             ChasedNotesLayoutSetup.SetLabel (i, midiDataList[i].HarmonyOffset.ToString());
         }
     }
 
-    private void ColorizeRootNotes (List<MidiPitchData> midiDataList) {
+    private void ColorizeRootNotes (List<MidiInformation> midiDataList) {
         for (int i = 0; i < midiDataList.Count; i++) {
             RootNotesLayoutSetup.SetNoteColor (i, rootNoteColor);
         }
     }
 
-    private void HideRequiredNotes (List<MidiPitchData> midiDataList) {
+    private void HideRequiredNotes (List<MidiInformation> midiDataList) {
         for (int i = 0; i < midiDataList.Count; i++) {
             // A hidden note still counts in the sequence. Only its element is deactivated.
             ChasedNotesLayoutSetup.GetElementAtIndex (i).gameObject.SetActive (!midiDataList[i].IsHidden);

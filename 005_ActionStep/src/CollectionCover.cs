@@ -57,7 +57,7 @@ public class CollectionCover : MonoBehaviour
         // The url is captured so loadedImageUrl records the requested url, even if Collection
         // changes before the callback.
         var url = Collection.CoverUrl;
-        TextureLoader.LoadTexture(url, false, (tex) => {
+        ProfileImageLoader.LoadImage(url, false, (tex) => {
             // Unity's null check is true once this object is destroyed, and complete then receives
             // false. A failed load falls back to the placeholder but still marks the url as
             // loaded.

@@ -22,7 +22,7 @@ public class CollectionFeatured : CollectionCover
         // texture is null.
         featuredImage.gameObject.SetActive(false);
 
-        TextureLoader.LoadTexture(Collection.FeaturedUrl, false, (tex) => {
+        ProfileImageLoader.LoadImage(Collection.FeaturedUrl, false, (tex) => {
             if (this != null)
             {
                 featuredImage.texture = tex;

@@ -76,7 +76,7 @@ public class CollectionGridItem : PagedListRow<CollectionEntry>
             linkAction = () => CollectionMenuPage.Show(details);
         }
 
-        TextureUtils.FromUrlOptional(imageUrl, false, texture =>
+        ProfileImageLoader.LoadImage(imageUrl, false, texture =>
         {
             // Unity reports a destroyed object as null, so an image that arrives after the tile is
             // gone is ignored.
@@ -143,7 +143,7 @@ public class CollectionGridItem : PagedListRow<CollectionEntry>
         // instead of running it directly.
         if (SingletonBehaviour<ProfileManager>.Instance.IsDummyProfile)
         {
-            AnalyticsManager.SendEvent("Search Collection");
+            AnalyticsManager.Track("Search Collection", null);
             AuthSignUpMenuBase<CreateAccountMenuPage>.Show(linkAction);
         }
         else
@@ -154,6 +154,6 @@ public class CollectionGridItem : PagedListRow<CollectionEntry>
 
     void DeepLinkCallback(CollectionDetails collection)
     {
-        DeepLinkManager.ProcessDeepLink(collection.LinkTarget, DeepLinkSource.None);
+        DeepLinkManager.Open(collection.LinkTarget, FKRBeUf.None);
     }
 }

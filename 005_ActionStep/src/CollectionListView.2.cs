@@ -68,13 +68,13 @@ public class CollectionListView : FilteredSongListView
             ShowItems(null, false);
             return;
         }
-        List<ContentItem> list = new List<ContentItem>();
+        List<IContentData> list = new List<IContentData>();
         foreach (CollectionSongWithDetailsOrTaskWithDetailsDTO result in results)
         {
             switch (result.Type)
             {
                 case CollectionSongWithDetailsOrTaskWithDetailsDTO.ItemType.Song:
-                    list.Add((ContentItem)result.SongDetails);
+                    list.Add((IContentData)result.SongDetails);
                     break;
                 case CollectionSongWithDetailsOrTaskWithDetailsDTO.ItemType.Task:
                     // Tasks are dropped until the syllabus manager has loaded, and also when
@@ -88,7 +88,7 @@ public class CollectionListView : FilteredSongListView
                         SyllabusTask task = SyllabusTask.FromDict(data, null);
                         if (task != null)
                         {
-                            list.Add((ContentItem)task);
+                            list.Add((IContentData)task);
                         }
                     }
                     break;

@@ -77,7 +77,7 @@ public class CollectionMenuPage : AnimatedMenuPage<CollectionMenuPage>
         IsContentChanged = false;
 
         // One second after closing, unused assets are unloaded and a garbage collection is forced.
-        CoroutineRunnerExtensions.InvokeCallbackAfterDelay(SingletonBehaviour<CoroutineRunner>.Instance, 1f, delegate
+        CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, 1f, delegate
         {
             Resources.UnloadUnusedAssets();
             GC.Collect();
@@ -141,7 +141,7 @@ public class CollectionMenuPage : AnimatedMenuPage<CollectionMenuPage>
     private void ShowInstance(CollectionDetails collection)
     {
         // While the song page is visible, this page is registered with it.
-        if (SongMenuPage.Visible)
+        if (SongMenuPage.Visible.Value)
         {
             SongMenuPage.SetOpenCollectionMenuPage(this);
         }
@@ -153,7 +153,7 @@ public class CollectionMenuPage : AnimatedMenuPage<CollectionMenuPage>
 
     private void ShowInstance(CollectionAlgorithm algorithm, string title, bool activateFilterSettings = false)
     {
-        if (SongMenuPage.Visible)
+        if (SongMenuPage.Visible.Value)
         {
             SongMenuPage.SetOpenCollectionMenuPage(this);
         }

@@ -158,21 +158,21 @@ public class CollectionsList : MonoBehaviour {
                 this.HasLoadedCollections = true;
 
                 switch (result.DisplayType) {
-                    case dHZOdGe.Large: {
+                    case CollectionSize.Large: {
                             var featured = InstantiateExtensions.InstantiateAndPrepare<CollectionFeatured>(this, this.collectionGridLargePrefab);
                             // A large group shows only its first collection as a banner.
                             featured.Populate(result.Collections[0].Details);
                         }
                         break;
                         
-                    case dHZOdGe.Medium: {
+                    case CollectionSize.Medium: {
                             var grid = InstantiateExtensions.InstantiateAndPrepare<CollectionGrid>(this, this.collectionGridMediumPrefab);
                             // Passes false only on the MySongs page.
                             grid.Populate(result, page != SongPageType.MySongs);
                             break;
                         }
 
-                    case dHZOdGe.Small: {
+                    case CollectionSize.Small: {
                             var grid = InstantiateExtensions.InstantiateAndPrepare<CollectionGrid>(this, this.collectionGridSmallPrefab);
                             grid.Populate(result, page != SongPageType.MySongs);
                             break;

@@ -19,7 +19,7 @@ public static class Constants
             return;
         }
         
-        VoiceRangeGenericMenuPage<VoiceRangeMenuPage>.Show(LanleTor.VfNRIWf.ebCUGLA().GetWelEvaluator(), callback);
+        VoiceRangeGenericMenuPage<VoiceRangeMenuPage>.Show(LanleTor.Instance.GetExerciseSong().GetWelEvaluator(), callback);
     }
     
     /// <summary>

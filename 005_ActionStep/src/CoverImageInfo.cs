@@ -9,12 +9,12 @@ public class CoverImageInfo
     public CoverImageInfo(string genre, string url)
     {
         Genre = genre;
-        Url = url;
+        ImageUrl = url;
     }
 
     [JsonProperty("genre")]
     public string Genre { get; private set; }
 
     [JsonProperty("url")]
-    public string Url { get; private set; }
+    public string ImageUrl { get; private set; }
 }

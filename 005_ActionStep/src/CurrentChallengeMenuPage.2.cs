@@ -40,9 +40,9 @@ public class CurrentChallengeMenuPage : ChallengeMenuPage<CurrentChallengeMenuPa
 
         // On the first open the challenge is still loading, so this event is logged only when a
         // loaded challenge is already on screen.
-        if (Visible && WeeklyChallenge != null)
+        if (Visible.Value && WeeklyChallenge != null)
         {
-			PersonalTelemetry.LogEvent("Weekly Challenge Accessed", "Menu", String.Empty,
+			Analytics.Log("Weekly Challenge Accessed", "Menu", String.Empty,
 							 new Dictionary<string, string>{
 				{ "Challenge Id", WeeklyChallenge.Id },
 				{ "Instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument) }
@@ -82,7 +82,7 @@ public class CurrentChallengeMenuPage : ChallengeMenuPage<CurrentChallengeMenuPa
         }
 
         // Listeners are told the challenge is ready only after a delay, not straight away.
-        TimedAction.Do(this, 1, () =>
+        this.SafelyStartDelayedCoroutine(1f, () =>
         {
             if (ChallengeReadyEvent != null)
             {

@@ -20,7 +20,7 @@ public class DailyLessonButton : MonoBehaviour {
 
     Action mainAction;
     fWQaNPB shopManager;
-    PlaytimeManager playtimeManager;
+    AdLessonController playtimeManager;
     LessonState lessonState;
     RevenueController revenueController;
     ProfileManager profileManager;
@@ -30,7 +30,7 @@ public class DailyLessonButton : MonoBehaviour {
     public void InjectDependencies(
         fWQaNPB shopManager,
         ProfileManager profileManager,
-        PlaytimeManager playtimeManager,
+        AdLessonController playtimeManager,
         RevenueController revenueController,
         LessonState lessonState) {
         this.shopManager = shopManager;

@@ -101,7 +101,7 @@ public class DailyLessonCallToActionSuggester : CallToActionSuggester
             case 0:
                 // In the Learn stage a fresh start with no stars suggests Practice. When resuming
                 // an unfinished task it suggests Play; otherwise PlayAgain.
-                return CurrentStage.Key == DailyLessonStage.Learn && !isContinuingPrevious()
+                return CurrentStage.Key == DailyLessonKey.Learn && !isContinuingPrevious()
                     ? CallToAction.Action.Practice
                     : (isContinuingPrevious() && !CurrentTaskCompletion.IsCompleted) ? CallToAction.Action.Play : CallToAction.Action.PlayAgain;
 

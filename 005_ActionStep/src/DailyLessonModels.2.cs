@@ -19,21 +19,21 @@ public class DailyLessonStage
     /// </summary>
     public DailyLessonProgress Progress { get; private set; }
     public ReadOnlyReactiveProperty<PotentialDailyLessonStages.State> State { get; private set; }
-    public ReactiveCollection<LessonTask> Tasks { get; private set; }
-    public ReactiveCollection<LessonTask> CompletedTasks { get; private set; }
-    public ReactiveCollection<LessonTask> SkippedTasks { get; private set; }
-    public ReactiveCollection<LessonTask> StartedTasks { get; private set; }
-    public LessonTask CurrentTask { get; private set; }
+    public ReactiveCollection<Task> Tasks { get; private set; }
+    public ReactiveCollection<Task> CompletedTasks { get; private set; }
+    public ReactiveCollection<Task> SkippedTasks { get; private set; }
+    public ReactiveCollection<Task> StartedTasks { get; private set; }
+    public Task CurrentTask { get; private set; }
     /// <summary>
     /// Null while no tasks have been fed yet; methods that read it (UpdateIntroduced,
     /// ShouldAnnotateStarRequirement) assume at least one task exists.
     /// </summary>
-    public LessonTask LatestTask { get { return Tasks.LastOrDefault(); } }
+    public Task LatestTask { get { return Tasks.LastOrDefault(); } }
     /// <summary>
     /// The task before the latest one. After a skip feeds a new task, this is the task that was
     /// skipped.
     /// </summary>
-    public LessonTask PreviousTask { get { return Tasks.Count > 1 ? Tasks[Tasks.Count - 2] : null; } }
+    public Task PreviousTask { get { return Tasks.Count > 1 ? Tasks[Tasks.Count - 2] : null; } }
     public int LatestTaskIndex { get { return Tasks.Count - 1; } }
 
     /// <summary>
@@ -100,10 +100,10 @@ public class DailyLessonStage
         Path = data.StartPath;
         Progress = new DailyLessonProgress(data.Length, data.StartRuntime);
 
-        Tasks = new ReactiveCollection<LessonTask>();
-        CompletedTasks = new ReactiveCollection<LessonTask>();
-        SkippedTasks = new ReactiveCollection<LessonTask>();
-        StartedTasks = new ReactiveCollection<LessonTask>();
+        Tasks = new ReactiveCollection<Task>();
+        CompletedTasks = new ReactiveCollection<Task>();
+        SkippedTasks = new ReactiveCollection<Task>();
+        StartedTasks = new ReactiveCollection<Task>();
 
         // Evaluated before any tasks exist, so it depends only on the key, the start path and
         // whether the completion database allows path selection.
@@ -236,7 +236,7 @@ public class DailyLessonStage
             return false;
         }
 
-        IList<LessonTask> tasks = dailyLessonStageChecker.CreateTasks(Key, FeedCount);
+        IList<Task> tasks = dailyLessonStageChecker.CreateTasks(Key, FeedCount);
         // The assignment is intended: it records whether this feed returned any tasks and branches
         // on that result.
         if (WasFed.Value = tasks.Count > 0)
@@ -282,7 +282,7 @@ public class DailyLessonStage
         }
     }
 
-    public void UpdateCurrentTask(LessonTask task)
+    public void UpdateCurrentTask(Task task)
     {
         if (!StartedTasks.Contains(task))
         {
@@ -292,7 +292,7 @@ public class DailyLessonStage
         CurrentTask = task;
     }
 
-    public void CompleteTask(LessonTask task)
+    public void CompleteTask(Task task)
     {
         if (!CompletedTasks.Contains(task))
         {

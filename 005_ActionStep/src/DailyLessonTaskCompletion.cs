@@ -17,7 +17,7 @@ public class DailyLessonTaskCompletion : IDisposable
     private readonly int songPartCount = 1;
     private Dictionary<int, SongPartCompletion> songPartCompletions = new Dictionary<int, SongPartCompletion>();
 
-    public DailyLessonTaskCompletion(Task task, DailyLessonStage stage)
+    public DailyLessonTaskCompletion(Task task, DailyLessonKey stage)
     {
         this.task = task;
         // Despite the name, this is true for songs. Songs take their numbers only from Update, and
@@ -26,7 +26,7 @@ public class DailyLessonTaskCompletion : IDisposable
         if (!Manager.Instance.GuidedLessonUnitMode)
         {
             // Outside guided unit mode, Learn stage songs count two parts; other cases count one.
-            this.songPartCount = stage == DailyLessonStage.Learn ? 2 : this.songPartCount;
+            this.songPartCount = stage == DailyLessonKey.Learn ? 2 : this.songPartCount;
         }
 
         this.task.PropertyChanged += OnTaskUpdated;

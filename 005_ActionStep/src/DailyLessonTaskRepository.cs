@@ -15,7 +15,7 @@ public class DailyLessonTaskRepository : IDisposable
 
     private readonly ReactiveProperty<bool> isLoaded = new ReactiveProperty<bool>();    
     private readonly GuidedPracticeUnitCycle stageCycle;
-    private Dictionary<DailyLessonStage, DailyLessonStageTaskProviderBase> stageTaskProviders;
+    private Dictionary<DailyLessonKey, DailyLessonStageTaskProviderBase> stageTaskProviders;
     private string lastTaskId;
     private readonly Dictionary<string, DailyLessonTaskCompletion> taskIdToCompletion = new Dictionary<string, DailyLessonTaskCompletion>();
     
@@ -37,9 +37,9 @@ public class DailyLessonTaskRepository : IDisposable
         return Observable.Defer(InitializationRoutineInner);
     }
 
-    public bool DoesHaveTaskForToday(DailyLessonStage stage)
+    public bool DoesHaveTaskForToday(DailyLessonKey stage)
     {
-        if (stage == DailyLessonStage.Learn)
+        if (stage == DailyLessonKey.Learn)
         {
             // This passes false so that checking does not move lastTaskId or the last clicked
             // mission.
@@ -50,13 +50,13 @@ public class DailyLessonTaskRepository : IDisposable
         return stageTaskProviders.ContainsKey(stage) && stageTaskProviders[stage].HasContent;
     }
 
-    public IList<Task> GetNewTasksToday(DailyLessonStage stage, int count)
+    public IList<Task> GetNewTasksToday(DailyLessonKey stage, int count)
     {
         if (stageTaskProviders.ContainsKey(stage))
         {
             return stageTaskProviders[stage].TakeNewTasks(count).Cast<Task>().ToList();
         }
-        else if (stage == DailyLessonStage.Learn)
+        else if (stage == DailyLessonKey.Learn)
         {
             var taskInDailyList = TryGetTaskInDailyListOrActiveMissions(true);
             if (taskInDailyList != null)
@@ -112,11 +112,11 @@ public class DailyLessonTaskRepository : IDisposable
         }
     }
 
-    private string GetContentSource(DailyLessonStage stage)
+    private string GetContentSource(DailyLessonKey stage)
     {
         switch (stage)
         {
-            case DailyLessonStage.Learn:
+            case DailyLessonKey.Learn:
                 return "Syllabus";
 
             default:
@@ -182,11 +182,11 @@ public class DailyLessonTaskRepository : IDisposable
     
     private void InitializeStageTaskProviders()
     {
-        stageTaskProviders = new Dictionary<DailyLessonStage, DailyLessonStageTaskProviderBase>();
+        stageTaskProviders = new Dictionary<DailyLessonKey, DailyLessonStageTaskProviderBase>();
 
         var stagesWithTaskProvider = stageCycle.Blueprint.PlayableStageMap
             .Select(kv => kv.Key)
-            .Where(s => s != DailyLessonStage.Learn);
+            .Where(s => s != DailyLessonKey.Learn);
 
         foreach (var stage in stagesWithTaskProvider)
         {
@@ -195,7 +195,7 @@ public class DailyLessonTaskRepository : IDisposable
         }
     }
 
-    private static DailyLessonStageTaskProviderBase CreateStageTaskProvider(DailyLessonStage stage, TimeSpan stageLength)
+    private static DailyLessonStageTaskProviderBase CreateStageTaskProvider(DailyLessonKey stage, TimeSpan stageLength)
     {
         DailyLessonStageTaskProviderBase.Group group;
         // Stage minutes give the song count, clamped to 3–10: 25 minutes gives 10, 2 minutes gives
@@ -206,12 +206,12 @@ public class DailyLessonTaskRepository : IDisposable
         float receivedStarsToInsertExtraSong = 4f;
         switch (stage)
         {
-            case DailyLessonStage.WarmUp:
+            case DailyLessonKey.WarmUp:
                 group = DailyLessonStageTaskProviderBase.Group.CompletedSongs;
                 songPartScoreThreshold = -1;
                 break;
 
-            case DailyLessonStage.Explore:
+            case DailyLessonKey.Explore:
                 group = DailyLessonStageTaskProviderBase.Group.MissingGoldStars;
                 songPartScoreThreshold = 1;
                 break;

@@ -17,7 +17,7 @@ public static class DeepLinkManager
 
     public static ReadOnlyReactiveProperty<bool> IsAppReady { get; private set; }
 
-    private static HJaIPLe pendingDestination = null;
+    private static NavigationNode pendingDestination = null;
 
     static DeepLinkManager()
     {
@@ -26,7 +26,7 @@ public static class DeepLinkManager
         // All and None are left out so a link cannot name them. Each name is joined with "|" into
         // a regex alternation, e.g. "a|b|c".
         string[] instrumentNames = ((Instrument[])Enum.GetValues(typeof(Instrument)))
-            .Where(instrument => instrument != Instrument.All && instrument != Instrument.None)
+            .Where(instrument => instrument != Instrument.Any && instrument != Instrument.None)
             .Select(instrument => instrument.ApiString())
             .ToArray();
         string instrumentPattern = String.Join("|", instrumentNames);
@@ -160,7 +160,7 @@ public static class DeepLinkManager
         // than here.
         if (SwitchInstrumentIfNeeded(song.Instrument, () =>
             {
-                pendingDestination = new QZUIWRe(song);
+                pendingDestination = new SongNavigationNode(song);
             }))
         {
             return;
@@ -257,7 +257,7 @@ public static class DeepLinkManager
                     // pattern.
                     default:
                     {
-                        IaNSIJe.UDBdSBA(segments[1], challenge =>
+                        WeeklyChallengeRestClient.GetWeeklyChallenge(segments[1], challenge =>
                         {
                             ShowChallenge(challenge);
                         });
@@ -270,7 +270,7 @@ public static class DeepLinkManager
             {
                 // Four segments come from "challenge/<challengeId>/song/<songId>", so the song id
                 // is at index 3. The regex never yields three segments.
-                IaNSIJe.UDBdSBA(segments[1], challenge =>
+                WeeklyChallengeRestClient.GetWeeklyChallenge(segments[1], challenge =>
                 {
                     ShowChallenge(challenge, segments.Length > 2 ? segments[3] : null);
                 });
@@ -286,7 +286,7 @@ public static class DeepLinkManager
         {
             if (!SwitchInstrumentIfNeeded(segments[1], () =>
             {
-                pendingDestination = new HJaIPLe(HFJOWCA.Syllabus);
+                pendingDestination = new NavigationNode(HFJOWCA.Syllabus);
             }))
             {
                 TopMenuPage<SyllabusMenuPage>.Show();
@@ -300,7 +300,7 @@ public static class DeepLinkManager
             string taskId = segments.Length > 5 ? segments[5] : null;
             if (!SwitchInstrumentIfNeeded(segments[1], () =>
             {
-                pendingDestination = new DAJUdMA(segments[3], taskId);
+                pendingDestination = new MissionNavigationNode(segments[3], taskId);
             }))
             {
                 ShowMission(segments[3], taskId);
@@ -318,7 +318,7 @@ public static class DeepLinkManager
             case "current":
             {
                 // "current" resolves to the lead mission.
-                ShowMission(fDWHaJB.dbAUGPA(WLXYWIe.Lead).Id, null, 0.0f);
+                ShowMission(fDWHaJB.dbAUGPA(MissionCategory.Lead).Id, null, 0.0f);
                 break;
             }
             default:
@@ -330,7 +330,7 @@ public static class DeepLinkManager
         }
     }
 
-    private static void ShowStudentSyllabus(cOcJIJB studentProfile, string section = null)
+    private static void ShowStudentSyllabus(Student studentProfile, string section = null)
     {
         GenericLoadingScreen.Hide();
         // The loading screen is hidden even when the profile could not be fetched.
@@ -352,11 +352,11 @@ public static class DeepLinkManager
         }
     }
 
-    private static void ShowChallenge(TSTZZMB challenge, string songId = null)
+    private static void ShowChallenge(WeeklyChallenge challenge, string songId = null)
     {
         if (SwitchInstrumentIfNeeded(challenge.Instrument, () =>
         {
-            pendingDestination = new CIIfFGB(challenge, songId);
+            pendingDestination = new ChallengeNavigationNode(challenge, songId);
         }))
         {
             return;
@@ -418,7 +418,7 @@ public static class DeepLinkManager
             case "teacher":
             {
                 TopMenuPage<ProfileSettingsMenuPage>.Show();
-                MenuPage<ProfileSettingsMenuPage>.Instance.teachersList.ToggleExpandedState();
+                MenuPage<ProfileSettingsMenuPage>.Instance.TeachersList.ToggleExpandedState();
                 break;
             }
         }
@@ -498,23 +498,23 @@ public static class DeepLinkManager
     // Classroom Menu
     private static void OpenClassroom(string[] segments)
     {
-        if (SingletonBehaviour<ProfileManager>.Instance.Current.IsTeacher)
+        if (SingletonBehaviour<ProfileManager>.Instance.Current.IsTeacher == Profile.ClaimsTeacherResult.Yes)
         { // Classroom is not for teachers
             return;
         }
 
-        SimpleMenuPage<ClassroomMenuPage>.Show();
+        TopMenuPage<ClassroomMenuPage>.Show();
     }
 
     // Student Menu
     private static void OpenStudent(string[] segments)
     {
-        if (SingletonBehaviour<ProfileManager>.Instance.Current.IsTeacher)
+        if (SingletonBehaviour<ProfileManager>.Instance.Current.IsTeacher == Profile.ClaimsTeacherResult.Yes)
         { // Classroom/Student is not for teachers
             return;
         }
 
-        SimpleMenuPage<ClassroomMenuPage>.Show();
+        TopMenuPage<ClassroomMenuPage>.Show();
 
         // Plain "student" only opens the classroom page.
         if (segments.Length <= 1)
@@ -541,7 +541,7 @@ public static class DeepLinkManager
         }
 
         TopMenuPage<ProfileSettingsMenuPage>.Show();
-        MenuPage<ProfileSettingsMenuPage>.Instance.teachersList.ToggleExpandedState();
+        MenuPage<ProfileSettingsMenuPage>.Instance.TeachersList.ToggleExpandedState();
     }
 
     // Student Assignment Menu
@@ -586,7 +586,7 @@ public static class DeepLinkManager
     private static void ShowSyllabusMenu()
     {
         // Skipped when the syllabus menu is already visible, so it is not shown twice.
-        if (!InterpolatedMenuPage<SyllabusMenuPage>.Visible)
+        if (!InterpolatedMenuPage<SyllabusMenuPage>.Visible.Value)
         {
             CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, 0.5f, TopMenuPage<SyllabusMenuPage>.Show);
         }
@@ -655,7 +655,7 @@ public static class DeepLinkManager
             {
                 // The cast relies on each pending destination's Destination value matching the
                 // type that was stored for it in the handlers above.
-                DAJUdMA missionDestination = pendingDestination as DAJUdMA;
+                MissionNavigationNode missionDestination = pendingDestination as MissionNavigationNode;
                 ShowMission(missionDestination.MissionId, missionDestination.TaskId);
                 break;
             }
@@ -664,13 +664,13 @@ public static class DeepLinkManager
                 // Shown again because resuming after a switch may load the song, and OnSongLoaded
                 // hides the screen.
                 GenericLoadingScreen.Show("Loading content...", String.Empty, false, null);
-                CIIfFGB challengeDestination = pendingDestination as CIIfFGB;
+                ChallengeNavigationNode challengeDestination = pendingDestination as ChallengeNavigationNode;
                 ShowChallenge(challengeDestination.Challenge, challengeDestination.SongId);
                 break;
             }
             case HFJOWCA.Song:
             {
-                ShowSongOverview((pendingDestination as QZUIWRe).Song, "Deep link", 0.5f);
+                ShowSongOverview((pendingDestination as SongNavigationNode).Song, "Deep link", 0.5f);
                 break;
             }
         }

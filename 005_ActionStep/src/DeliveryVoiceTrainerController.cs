@@ -50,8 +50,8 @@ public class DeliveryVoiceTrainerController : MonoBehaviour, VoiceExerciseRunner
     private readonly float? PitchPointSelectionDelaySeconds;
 
     private DeliveryVoiceTrainerLevelData data;
-    private Action<DeliveryVoiceTrainerStatistics> onMinigameFinished;
-    private DeliveryVoiceTrainerStatistics statistics;
+    private Action<DeliveryVoiceTrainerGameResult> onMinigameFinished;
+    private DeliveryVoiceTrainerGameResult statistics;
 
     private readonly List<DeliveryVoiceTrainerPlatform> activeStaticPlatforms = new List<DeliveryVoiceTrainerPlatform>();
     private readonly List<DeliveryVoiceTrainerPlatform> activeMovingPlatforms = new List<DeliveryVoiceTrainerPlatform>();
@@ -101,10 +101,10 @@ public class DeliveryVoiceTrainerController : MonoBehaviour, VoiceExerciseRunner
         DisposeExerciseRunner();
     }
 
-    public void SetupLevelData(DeliveryVoiceTrainerLevelData levelData, Action<DeliveryVoiceTrainerStatistics> callback)
+    public void SetupLevelData(DeliveryVoiceTrainerLevelData levelData, Action<DeliveryVoiceTrainerGameResult> callback)
     {
         data = levelData;
-        statistics = new DeliveryVoiceTrainerStatistics();
+        statistics = new DeliveryVoiceTrainerGameResult();
         onMinigameFinished = callback;
 
         ScoreController = new ChainedScoreController(levelData.ChainingType);

@@ -109,7 +109,7 @@ using Zenject;
 			contents.SetActive(value);
 		}
 		private void ShowOrHideSendRecordedPerformanceButton() {
-            WelEvaluator welEvaluator = LanleTor.VfNRIWf.ebCUGLA().GetWelEvaluator();
+            WelEvaluator welEvaluator = LanleTor.Instance.GetExerciseSong().GetWelEvaluator();
             SendRecordedPerformanceButton.SetActive(welEvaluator.HasRecordedPerformanceData());
             sendButtonText.text = defaultSendButtonTextContent;
 		}
@@ -189,13 +189,13 @@ using Zenject;
 		}
 
 		public void StartToRecordPerformances() {
-			WelEvaluator welEvaluator = LanleTor.VfNRIWf.ebCUGLA().GetWelEvaluator();
+			WelEvaluator welEvaluator = LanleTor.Instance.GetExerciseSong().GetWelEvaluator();
 		    welEvaluator.SetRecordPerformances(true);
 		}
 		
 		public void StopRecordingPerformances()
         {
-			WelEvaluator welEvaluator = LanleTor.VfNRIWf.ebCUGLA().GetWelEvaluator();
+			WelEvaluator welEvaluator = LanleTor.Instance.GetExerciseSong().GetWelEvaluator();
             welEvaluator.SetRecordPerformances(false);
 			sendingRecordedPerformanceToServer = false;
 			ShowOrHideSendRecordedPerformanceButton();
@@ -210,7 +210,7 @@ using Zenject;
 			sendingRecordedPerformanceToServer = true;
 			sendButtonText.text = "Sending...";
 
-            WelEvaluator welEvaluator = LanleTor.VfNRIWf.ebCUGLA().GetWelEvaluator();
+            WelEvaluator welEvaluator = LanleTor.Instance.GetExerciseSong().GetWelEvaluator();
             welEvaluator.GetRecordedPerformanceData(out Dictionary<string, object> recordedData,
 				                                        out Dictionary<string, object>[] expectedNotesAudioData);
             // Both parts are required. On a miss the flag is reset so the button can be pressed
@@ -253,7 +253,7 @@ using Zenject;
 
 			if (sendingRecordedPerformanceToServer)
 			{
-				WelEvaluator welEvaluator = LanleTor.VfNRIWf.ebCUGLA().GetWelEvaluator();
+				WelEvaluator welEvaluator = LanleTor.Instance.GetExerciseSong().GetWelEvaluator();
 				welEvaluator.ClearRecordedPerformanceDataStash();
 				ShowOrHideSendRecordedPerformanceButton();
 				sendingRecordedPerformanceToServer = false;

@@ -139,7 +139,7 @@ public class EditableSong {
         // Only NotImplementedException falls back to the placeholder level; other exceptions
         // propagate.
         try {
-             var ExerciseSong = LanleTor.VfNRIWf.ebCUGLA();
+             var ExerciseSong = LanleTor.Instance.GetExerciseSong();
 
             // Floors the estimate, e.g. 3.7 gives level 3. Track 0 matches the saved
             // ExerciseTrackId.

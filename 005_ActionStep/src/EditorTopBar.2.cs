@@ -49,7 +49,7 @@ public class EditorTopBar : MonoBehaviour
     private Color buttonHighlightActiveColor;
 
     /// <summary>
-    /// Passed as the position argument, with PopupPosition.UP, when the matching toolbar button is
+    /// Passed as the position argument, with ExtensionMethods.CanvasCoordinateExtensions.Direction.UP, when the matching toolbar button is
     /// clicked.
     /// </summary>
     private readonly Vector2 barsPopupOffset = new Vector2(0, -175);
@@ -202,7 +202,7 @@ public class EditorTopBar : MonoBehaviour
         barsPopup.ShowNoteAndClose(error);
     }
 
-    public void OpenBarsPopup(Transform parentTransform, Vector2 position, PopupPosition popupOrientation)
+    public void OpenBarsPopup(Transform parentTransform, Vector2 position, ExtensionMethods.CanvasCoordinateExtensions.Direction popupOrientation)
     {
         if (barsPopup != null)
         {
@@ -233,7 +233,7 @@ public class EditorTopBar : MonoBehaviour
         barsPopup.Close();
     }
 
-    public void OpenBackingTrackPopup(Transform parentTransform, Vector2 position, PopupPosition popupOrientation)
+    public void OpenBackingTrackPopup(Transform parentTransform, Vector2 position, ExtensionMethods.CanvasCoordinateExtensions.Direction popupOrientation)
     {
         if (backingTrackPopup != null)
         {
@@ -255,7 +255,7 @@ public class EditorTopBar : MonoBehaviour
         ShowButtonAsActive(backingTrackOptionsButton, true);
     }
 
-    public void OpenPlaybackPopup(Transform parentTransform, Vector2 position, PopupPosition popupOrientation)
+    public void OpenPlaybackPopup(Transform parentTransform, Vector2 position, ExtensionMethods.CanvasCoordinateExtensions.Direction popupOrientation)
     {
         if (playbackPopup != null)
         {
@@ -275,7 +275,7 @@ public class EditorTopBar : MonoBehaviour
         ShowButtonAsActive(playbackOptionsButton, true);
     }
 
-    public void OpenGridDivisionPopup(Transform parentTransform, Vector2 position, PopupPosition popupOrientation)
+    public void OpenGridDivisionPopup(Transform parentTransform, Vector2 position, ExtensionMethods.CanvasCoordinateExtensions.Direction popupOrientation)
     {
         // A second grid popup from the grid button is prevented by the Instance check in
         // HandleGridButtonOnClick, not here.
@@ -296,7 +296,7 @@ public class EditorTopBar : MonoBehaviour
         popup.localScale = Vector3.one;
     }
 
-    public void OpenZoomPopup(Transform parentTransform, Vector2 position, PopupPosition popupOrientation)
+    public void OpenZoomPopup(Transform parentTransform, Vector2 position, ExtensionMethods.CanvasCoordinateExtensions.Direction popupOrientation)
     {
         if (zoomPopup != null)
         {
@@ -433,7 +433,7 @@ public class EditorTopBar : MonoBehaviour
             return;
         }
 
-        OpenBackingTrackPopup(backingTrackOptionsButton.transform, backingTrackPopupOffset, PopupPosition.UP);
+        OpenBackingTrackPopup(backingTrackOptionsButton.transform, backingTrackPopupOffset, ExtensionMethods.CanvasCoordinateExtensions.Direction.UP);
     }
 
     private void HandleBarsButtonOnClick()
@@ -443,7 +443,7 @@ public class EditorTopBar : MonoBehaviour
             return;
         }
 
-        OpenBarsPopup(barsOptionsButton.transform, barsPopupOffset, PopupPosition.UP);
+        OpenBarsPopup(barsOptionsButton.transform, barsPopupOffset, ExtensionMethods.CanvasCoordinateExtensions.Direction.UP);
     }
 
     private void HandlePlaybackButtonOnClick()
@@ -453,7 +453,7 @@ public class EditorTopBar : MonoBehaviour
             return;
         }
 
-        OpenPlaybackPopup(playbackOptionsButton.transform, playbackPopupOffset, PopupPosition.UP);
+        OpenPlaybackPopup(playbackOptionsButton.transform, playbackPopupOffset, ExtensionMethods.CanvasCoordinateExtensions.Direction.UP);
     }
 
     private void HandleGridButtonOnClick()
@@ -463,7 +463,7 @@ public class EditorTopBar : MonoBehaviour
             return;
         }
 
-        OpenGridDivisionPopup(gridOptionsButton.transform, gridPopupOffset, PopupPosition.UP);
+        OpenGridDivisionPopup(gridOptionsButton.transform, gridPopupOffset, ExtensionMethods.CanvasCoordinateExtensions.Direction.UP);
     }
 
     private void HandleZoomButtonOnClick()
@@ -473,7 +473,7 @@ public class EditorTopBar : MonoBehaviour
             return;
         }
 
-        OpenZoomPopup(zoomButton.transform, zoomPopupOffset, PopupPosition.UP);
+        OpenZoomPopup(zoomButton.transform, zoomPopupOffset, ExtensionMethods.CanvasCoordinateExtensions.Direction.UP);
     }
 
     /// <summary>

@@ -940,7 +940,7 @@ public class EditorUICanvas : MonoBehaviour
         ShowHelpers(!topBar.IsInBarsEditMode);
     }
 
-    public void OpenTempoPopup(GameObject item, Vector2 pos, PopupPointerDirection communicationAction, AudioSyncLine syncLine)
+    public void OpenTempoPopup(GameObject item, Vector2 pos, ExtensionMethods.CanvasCoordinateExtensions.Direction communicationAction, AudioSyncLine syncLine)
     {
         tempoPopup = Instantiate(tempoPopupPrefab);
         tempoPopup.name = tempoPopupPrefab.name;
@@ -968,7 +968,7 @@ public class EditorUICanvas : MonoBehaviour
         RedrawWaveform(true);
     }
 
-    public void OpenTimeSignaturePopup(GameObject item, Vector2 pos, PopupPointerDirection communicationAction, AudioSyncLine syncLine)
+    public void OpenTimeSignaturePopup(GameObject item, Vector2 pos, ExtensionMethods.CanvasCoordinateExtensions.Direction communicationAction, AudioSyncLine syncLine)
     {
         timeSignaturePopup = Instantiate(timeSignaturePopupPrefab);
         timeSignaturePopup.name = timeSignaturePopupPrefab.name;

@@ -45,12 +45,12 @@ public class EvaluatedPlaybackController : PlaybackController
             exerciseLoadedToEvaluator = false;
             backingTrackSourceSet = false;
 
-            ExerciseSong globalExerciseSong = VfNRIWf.ebCUGLA();
+            ExerciseSong globalExerciseSong = LanleTor.Instance.GetExerciseSong();
             this.exerciseSong.v1 = globalExerciseSong.v1;
             this.exerciseSong.v2 = globalExerciseSong.v2;
         }
         // We don't want evaluation while chord charts
-        VfNRIWf.ebCUGLA().GetWelEvaluator().PauseEvaluation = true;
+        LanleTor.Instance.GetExerciseSong().GetWelEvaluator().PauseEvaluation = true;
     }
 
     public WelEvaluator GetWelEvalutor()
@@ -61,7 +61,7 @@ public class EvaluatedPlaybackController : PlaybackController
     protected override void OnDestroy()
     {
         base.OnDestroy();
-        VfNRIWf.ebCUGLA().GetWelEvaluator().PauseEvaluation = false;
+        LanleTor.Instance.GetExerciseSong().GetWelEvaluator().PauseEvaluation = false;
         Disposable.SafeDispose(ref recordingHandle);
     }
 

@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Privaren.Utilities;
 using Zenject;
+using Drasaren.WelEvaluator;
 
 /// <summary>
 /// Draws an exercise or tab onto one texture. Time runs along x, and string, hand or pitch runs

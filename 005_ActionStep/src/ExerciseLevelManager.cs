@@ -121,7 +121,7 @@ public class ExerciseLevelManager : IDisposable {
 
 	void OnExercisePartChanged(UnityEngine.Object sender, string message)
 	{
-		var song = VfNRIWf.ebCUGLA();
+		var song = LanleTor.Instance.GetExerciseSong();
 		var currentSection = song.GetCurrentSection();
 		var totalSections = song.GetSectionsCount();
 
@@ -145,7 +145,7 @@ public class ExerciseLevelManager : IDisposable {
 
 	void OnEventEvaluated(Drasaren.WelEvaluator.EventSuccessAndTiming result)
 	{
-		var song = VfNRIWf.ebCUGLA();
+		var song = LanleTor.Instance.GetExerciseSong();
 		if (result.Success)
 		{
 			OnEventHit(song, result);

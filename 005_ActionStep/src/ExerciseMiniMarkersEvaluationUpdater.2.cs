@@ -68,7 +68,7 @@ public class ExerciseMiniMarkersEvaluationUpdater : MonoBehaviour
     void EvaluationsChanged(EventSuccessAndTiming result)
     {
         // In no-feedback mode the markers keep their original colours.
-        if(SingletonBehaviour<PlaytimeManager>.Instance.NoFeedbackToUser)
+        if(AdLessonController.Instance.NoFeedbackToUser)
         {
             return;
         }

@@ -98,6 +98,7 @@ public partial class ExerciseSong : MonoBehaviour
     public void LoadExercise(ExerciseData exerciseData)
     {
         exercise = exerciseData;
+        TempoTrack = exerciseData == null ? null : exerciseData.TempoTrack;
         welEvaluator.clearExercise();
         if (exerciseData != null)
         {
@@ -107,6 +108,46 @@ public partial class ExerciseSong : MonoBehaviour
             }
         }
         welEvaluator.ebXfeOf();
+    }
+
+    /// <summary>Forgets the exercise: no events are evaluated until one is loaded again.</summary>
+    public void ClearExerciseDefinitions()
+    {
+        LoadExercise(null);
+    }
+
+    /// <summary>The tempo of the loaded exercise; a tool may set another one.</summary>
+    public TempoTrack TempoTrack { get; set; }
+
+    /// <summary>The part of the song that plays: the span of its time sections.</summary>
+    public TimeRange PlaybackRange { get; private set; }
+
+    public int GetSectionsCount()
+    {
+        return exercise == null || exercise.TimeSections == null ? 0 : exercise.TimeSections.Count;
+    }
+
+    /// <summary>From the start of the first time section to the end of the last one.</summary>
+    public TimeRange GetSectionsRange()
+    {
+        if (GetSectionsCount() == 0)
+        {
+            return TimeRange.FromStartAndEnd(TimeSpan.Zero, TimeSpan.Zero);
+        }
+        var sections = exercise.TimeSections;
+        TimeSpan start = exercise.TimeGrid.FromScorePosition(sections[0].FirstMeasureIndex, 0);
+        TimeSpan end = exercise.TimeGrid.FromScorePosition(sections[sections.Count - 1].LastMeasureIndex + 1, 0);
+        return TimeRange.FromStartAndEnd(start, end);
+    }
+
+    /// <summary>
+    /// Sets the playback range to the sections of the loaded exercise. The range is always
+    /// updated; moving the audio track's loop to it (changeLoopTimes) is left to the caller, which
+    /// sets the loop times after this call.
+    /// </summary>
+    public void UpdateSongPlaybackRange(bool changeLoopTimes)
+    {
+        PlaybackRange = GetSectionsRange();
     }
 
     /// <summary>Only the given events are evaluated; null evaluates them all.</summary>

@@ -174,14 +174,14 @@ public class DSPInstUtils
         bool shouldTryDnnMode = instrument == Instrument.ACOUSTIC_PIANO && AdaptiveToneLogic.DNNEvaluationForPiano.IsEnabled;
         if (!shouldTryDnnMode)
         {
-            LanleTor.DSPManager.GetInstance().GetWelEvaluator().SetEvaluatedInstrument(instrument);
+            LanleTor.Instance.GetExerciseSong().GetWelEvaluator().SetEvaluatedInstrument(instrument);
             return;
         }
 
         // otherwise, we should try DNN mode for piano
         if (welEvaluator.DNNEvaluatorExists())
         {
-            LanleTor.DSPManager.GetInstance().GetWelEvaluator().SetEvaluatedInstrument(instrument);
+            LanleTor.Instance.GetExerciseSong().GetWelEvaluator().SetEvaluatedInstrument(instrument);
             return;
         }
         // download DNN model file now
@@ -193,13 +193,13 @@ public class DSPInstUtils
                 {
                     Debug.Log("Weight download Succeeded");
                     var weightsData = responseDspInstWeights.RawResponse;
-                    LanleTor.DSPManager.GetInstance().GetWelEvaluator().SetEvaluatedInstrument(instrument, weightsData);
+                    LanleTor.Instance.GetExerciseSong().GetWelEvaluator().SetEvaluatedInstrument(instrument, weightsData);
 
 
                 }
                 else {
                     Debug.Log($"Weight download failed: {responseDspInstWeights}");
-                    LanleTor.DSPManager.GetInstance().GetWelEvaluator().SetEvaluatedInstrument(instrument);
+                    LanleTor.Instance.GetExerciseSong().GetWelEvaluator().SetEvaluatedInstrument(instrument);
                 }
             });
     }
@@ -432,7 +432,7 @@ public class DevMonitor : MonoBehaviour
                 return;
             } else {
                 FPSDisplayText.text = FPS.ToString("n1");
-                var welEvaluator = LanleTor.DSPManager.GetInstance().GetWelEvaluator();
+                var welEvaluator = LanleTor.Instance.GetExerciseSong().GetWelEvaluator();
 
                 var records = welEvaluator.recordPerformances;
                 if (records) {

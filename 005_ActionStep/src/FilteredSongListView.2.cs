@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// Base for song lists that page with level, rating, song type and backing track filters.
 /// Subclasses read this state when they build a load request.
 /// </summary>
-public abstract class FilteredSongListView : PagedListView<ContentListRow, SongInfo> {
+public abstract class FilteredSongListView : PagedListView<ContentListRow, IContentData> {
 	public int MinLevel { get; private set; }
 	public int MaxLevel { get; private set; }
 	public int? RatingLevel { get; private set; }

@@ -151,7 +151,7 @@ public class FormValidation : MonoBehaviour
 
         // A field already in Error style gets no second hint, and null is returned, so callers
         // must allow for null.
-        if (decorator.Style != InputDecorator.DecoratorStyle.Error && errorHint != null)
+        if (decorator.Style != InputDecorator.DecorationStyle.Error && errorHint != null)
         {
             hint = CreateNewHint(field.transform, textParent);
             hint.IsMultiLine = multiline;
@@ -166,7 +166,7 @@ public class FormValidation : MonoBehaviour
             }
         }
 
-        decorator.SetStyle(InputDecorator.DecoratorStyle.Error);
+        decorator.SetStyle(InputDecorator.DecorationStyle.Error);
 
         return hint;
     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using BestHTTP;
 using JsonFx.Json;
 using Newtonsoft.Json;
-using SongDataModels;
 using UnityEngine;
 
 /// <summary>

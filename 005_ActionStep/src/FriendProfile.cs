@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using BestHTTP;
 using JsonFx.Json;
 using Newtonsoft.Json;
-using SongDataModels;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -22,7 +22,7 @@ public class FrugalScrollRect : ScrollRect
     IFrugalScrollRectSource source;
 
     //Initial value is 0.
-    SimplePool<FrugalScrollRectUnit> unitPool;
+    Pool<FrugalScrollRectUnit> unitPool;
     //Initial value is 0.
     List<FrugalScrollRectUnit> recyclableUnits;
 
@@ -91,7 +91,7 @@ public class FrugalScrollRect : ScrollRect
             return;
         }
         source = unitSource;
-        unitPool = new SimplePool<FrugalScrollRectUnit>(() => CreateUnit(), 0, 0);
+        unitPool = new Pool<FrugalScrollRectUnit>(() => CreateUnit(), 0, 0);
 
         recyclableUnits = new List<FrugalScrollRectUnit>();
         // Read once here and reused for every later visibility check in ShiftUnits.

@@ -328,7 +328,7 @@ public class GameplayStatusNotifierUI : MonoBehaviour
 		{
 			return;
 		}
-		if (PlaytimeManager.Instance.NoFeedbackToUser)
+		if (AdLessonController.Instance.NoFeedbackToUser)
 		{
 			return;
 		}

@@ -84,7 +84,7 @@ public class GenericValidationErrorHint : MonoBehaviour
     public void Remove()
     {
         // The field goes back to Default style before the Removed handlers run.
-        field.GetComponent<InputDecorator>().SetStyle(InputDecorator.DecoratorStyle.Default);
+        field.GetComponent<InputDecorator>().SetStyle(InputDecorator.DecorationStyle.Default);
 
         if (Removed != null)
         {

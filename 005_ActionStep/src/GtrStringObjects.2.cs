@@ -63,7 +63,7 @@ public class GtrStringObjects : MonoBehaviour
             return;
         }
 
-        DXDXQJB.NUADFcf(this.gtrStringObjects);
+        ComponentExtensions.DestroyComponents(this.gtrStringObjects);
         this.StringCount = stringCount;
         // All strings share a total of 7.2. For example, 6 strings are 1.2 apart, running from z
         // 3.0 down to z −3.0.

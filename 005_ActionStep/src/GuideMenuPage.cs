@@ -100,7 +100,7 @@ public class GuideMenuPage : AnimatedMenuPage<GuideMenuPage> {
     /// <summary>
     /// List of steps to perform in the tutorial
     /// </summary>
-    List<HelpInstance> steps;
+    List<GuideStep> steps;
 
     /// <summary>
     /// The step the tutorial is currently on
@@ -112,7 +112,7 @@ public class GuideMenuPage : AnimatedMenuPage<GuideMenuPage> {
     /// Instantiates a guide menu page and shows its instance
     /// </summary>
     /// <param name="helpInstancesList">A list of help instances that instruct the user on how to progress through the page's buttons</param>
-    public static void Show(List<HelpInstance> helpInstancesList) {
+    public static void Show(List<GuideStep> helpInstancesList) {
         CreateInstance();
         Instance.Open();
         // The page has to be opened before its steps and prompt are set.
@@ -166,7 +166,7 @@ public class GuideMenuPage : AnimatedMenuPage<GuideMenuPage> {
     /// Shows the initial prompt for the help instances
     /// </summary>
     /// <param name="helpInstances">Thelist of help instances to show</param>
-    private void ShowHelpInstance(List<HelpInstance> helpInstances) {
+    private void ShowHelpInstance(List<GuideStep> helpInstances) {
         steps = helpInstances;
         // Only the yes and no buttons are shown for the offer. Continue appears once the first
         // step is in place.
@@ -211,22 +211,22 @@ public class GuideMenuPage : AnimatedMenuPage<GuideMenuPage> {
         float bWidth = targetRectTransform.rect.width + BlockerHorizontalRelief;
         float bHeight = targetRectTransform.rect.height;
 
-        TransformUtils.SetWidth(centerBlocker, bWidth);
-        TransformUtils.SetHeight(centerBlocker, bHeight);
+        TransformExtentions.SetWidth(centerBlocker, bWidth);
+        TransformExtentions.SetHeight(centerBlocker, bHeight);
 
         // Top and bottom blockers take the opening's width so they cover only the column above and
         // below it. The left and right blockers cover the full height beside it.
-        TransformUtils.SetWidth(topBlocker, bWidth);
-        TransformUtils.SetWidth(bottomBlocker, bWidth);
+        TransformExtentions.SetWidth(topBlocker, bWidth);
+        TransformExtentions.SetWidth(bottomBlocker, bWidth);
 
         // Each side blocker starts centred on the target, so it moves outward by half its own size
         // plus half the opening. Example: a 100-wide target gives a 120-wide opening, and a
         // 300-wide left blocker shifts left by 150 + 60 = 210, so its right edge meets the
         // opening's left edge.
-        TransformUtils.SetPosX(leftBlocker, leftBlocker.anchoredPosition.x - leftBlocker.rect.width / 2 - bWidth / 2);
-        TransformUtils.SetPosX(rightBlocker, rightBlocker.anchoredPosition.x + rightBlocker.rect.width / 2 + bWidth / 2);
-        TransformUtils.SetPosY(topBlocker, topBlocker.anchoredPosition.y + topBlocker.rect.height / 2 + bHeight / 2);
-        TransformUtils.SetPosY(bottomBlocker, bottomBlocker.anchoredPosition.y - bottomBlocker.rect.height / 2 - bHeight / 2);
+        TransformExtentions.SetPosX(leftBlocker, leftBlocker.anchoredPosition.x - leftBlocker.rect.width / 2 - bWidth / 2);
+        TransformExtentions.SetPosX(rightBlocker, rightBlocker.anchoredPosition.x + rightBlocker.rect.width / 2 + bWidth / 2);
+        TransformExtentions.SetPosY(topBlocker, topBlocker.anchoredPosition.y + topBlocker.rect.height / 2 + bHeight / 2);
+        TransformExtentions.SetPosY(bottomBlocker, bottomBlocker.anchoredPosition.y - bottomBlocker.rect.height / 2 - bHeight / 2);
     }
     #endregion
 

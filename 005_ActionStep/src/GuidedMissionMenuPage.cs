@@ -70,7 +70,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	}
 	private GuidedMissionMenuState menuState;
 
-	private ULGIARe activeGenre;
+	private Genre activeGenre;
 	private bool menuHasBeenInitialized;
 
 	private bool IsInAutoPlayMission {
@@ -126,11 +126,11 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 			// If the next task is the one autoplay last started, it made no progress, so autoplay
 			// stops instead of relaunching it in a loop. Otherwise the next task starts and the
 			// page refresh is skipped.
-			if (lastPlayedTask != null && (Mission.UdCfLfB() == lastPlayedTask.Value)) {
+			if (lastPlayedTask != null && (Mission.GetNextTaskIndex() == lastPlayedTask.Value)) {
 				isAutoPlayMissionRequested = false;
 			}
 			else {
-				PlayNextTask(VdBEDIB.SkipIntro);
+				PlayNextTask(PlayMode.SkipIntro);
 				return;
 			}
 		}
@@ -168,7 +168,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	}
 
 	public static void Show(string missionId, bool autoPlay = false) {
-		Mission mission = GAVQdQA.CurrentSyllabus.YGedSHA(missionId);
+		Mission mission = Syllabi.CurrentSyllabus.GetMission(missionId);
 
 		if (mission == null) {
 			Debug.LogWarningFormat("[GuidedMissionMenuPage] Couldn't get mission {0} from current Syllabus", missionId);
@@ -210,7 +210,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	void ShowInstance(Mission mission, bool autoPlay = false) { 
 		if (!mission.IsLocked)
 		{
-			GAVQdQA.CurrentMission = mission;
+			MissionManager.CurrentMission = mission;
 
 			if (mission.CompletionRate < 1)
 			{
@@ -230,12 +230,12 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		isAutoPlayMissionRequested = autoPlay;
 		activeGenre = UTJMMQf.Genre;
 
-		if (mission.RabKJRf(activeGenre) != null) {
+		if (mission.GetCoverImage(activeGenre) != null) {
 			Layout.Hide();
 			LoadingIndicator.Show();
 			BottomButtons.SetActive(false);
 
-			UdHGaaA.UTOINbf(mission.RabKJRf(activeGenre).ImageUrl, delegate(Texture2D texture) {
+			UdHGaaA.UTOINbf(mission.GetCoverImage(activeGenre).ImageUrl, delegate(Texture2D texture) {
 				// The download callback can arrive after the page object has been destroyed.
 				if (this == null) {
 					return;
@@ -251,11 +251,11 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 				else { 
 					// Release the old cached image only when the URL changes, so a reopened
 					// mission keeps its texture.
-					if (!string.IsNullOrEmpty(cachedImageUrl) && (mission.RabKJRf(activeGenre).ImageUrl != cachedImageUrl)) {
+					if (!string.IsNullOrEmpty(cachedImageUrl) && (mission.GetCoverImage(activeGenre).ImageUrl != cachedImageUrl)) {
 						UdHGaaA.eBUBUJB(cachedImageUrl);
 					}
 
-					cachedImageUrl = mission.RabKJRf(activeGenre).ImageUrl;
+					cachedImageUrl = mission.GetCoverImage(activeGenre).ImageUrl;
 					ShowBackground(texture);
 				}
 			} );
@@ -299,7 +299,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		// With an image, autoplay waits until the download callback has shown the background.
 		if (isAutoPlayMissionRequested && Mission.IsAutoPlayable)
 		{
-			PlayNextTask(VdBEDIB.SkipIntro);
+			PlayNextTask(PlayMode.SkipIntro);
 		}
 	}
 
@@ -366,10 +366,10 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	}
 
 	private void UpdateCurrentTaskIndicator() {
-		if (GAVQdQA.CurrentTask != null) {
-			Task task = GAVQdQA.CurrentTask;
-			int num = Mission.ZIYGLGB(task);
-			if (!Mission.NeMKIZA(task) && Mission.IsDirectLaunchEnabled && TaskRecentlyCompleted) {
+		if (MissionManager.CurrentTask != null) {
+			Task task = MissionManager.CurrentTask;
+			int num = Mission.IndexOfTask(task);
+			if (!Mission.IsLastTask(task) && Mission.IsDirectLaunchEnabled && TaskRecentlyCompleted) {
 				highlightNextTaskAnimation = HighlightAndMoveToNextTask(num);
 				StartCoroutine(highlightNextTaskAnimation);
 			}
@@ -396,10 +396,10 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 			yield return new WaitForSeconds(1f);
 
 			// Advances from the current task index, not from taskIndex.
-			int num = Mission.ZIYGLGB(GAVQdQA.CurrentTask) + 1;
-			Task task = Mission.SbVbZCA(num);
-			GAVQdQA.CurrentTask = task;
-			MMLEUcB.bSQUVaA(GAVQdQA.CurrentTask);
+			int num = Mission.IndexOfTask(MissionManager.CurrentTask) + 1;
+			Task task = Mission.GetTask(num);
+			MissionManager.CurrentTask = task;
+			MMLEUcB.bSQUVaA(MissionManager.CurrentTask);
 			
 		}
 	}
@@ -695,8 +695,8 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	}
 
 	private void UpdatePlayButtonInfo() {
-		int num = Mission.UdCfLfB();
-		LeftMenuDescription.text = Mission.SbVbZCA(Mission.UdCfLfB()).Description;
+		int num = Mission.GetNextTaskIndex();
+		LeftMenuDescription.text = Mission.GetTask(Mission.GetNextTaskIndex()).Description;
 		// Any index past the first task counts as resuming.
 		PlayButtonText.text = (num > 0) ? "Continue" : "Start";
 	}
@@ -729,12 +729,12 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 			return;
 		}
 
-		int num = Mission.UdCfLfB();
+		int num = Mission.GetNextTaskIndex();
 		// A negative index means there is no task to play.
 		if (num < 0) {
 			return;
 		}
-		taskList[num].Play(VdBEDIB.MainGameplay);
+		taskList[num].Play(PlayMode.MainGameplay);
 	}
 
 	private void Populate(List<Task> tasks) {
@@ -753,9 +753,9 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 				bool flag = false;
 				// Song tasks get their genre applied before their view is initialized. Tasks with
 				// licensed content use the licensed view prefab.
-				if (tasks[i] is fNVXEbf)
+				if (tasks[i] is SongTask)
 				{
-					fNVXEbf songObject = tasks[i] as fNVXEbf;
+					SongTask songObject = tasks[i] as SongTask;
 					flag = songObject.IsLicensedContentIncluded;
 					songObject.BCSWBEB(UTJMMQf.Genre);
 				}
@@ -768,13 +768,13 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		}
 	}
 
-	private void PlayNextTask(VdBEDIB playMode = VdBEDIB.Normal) {
+	private void PlayNextTask(PlayMode playMode = PlayMode.Normal) {
 		// Nothing starts during the finish screen or on a locked mission.
 		if (menuState == GuidedMissionMenuState.FinishMission || Mission.IsLocked) {
 			return;
 		}
 
-		int num = Mission.UdCfLfB();
+		int num = Mission.GetNextTaskIndex();
 		if (num < 0) {
 			return;
 		}

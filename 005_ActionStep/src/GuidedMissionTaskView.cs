@@ -90,10 +90,10 @@ public class GuidedMissionTaskView : MonoBehaviour
 
     protected virtual void Populate()
     {
-        // The "skilltest" type must be a PfdERFe; otherwise the cast throws.
+        // The "skilltest" type must be a SkilltestMissionTask; otherwise the cast throws.
         if (Task.Type == "skilltest")
         {
-            PfdERFe skillTest = (PfdERFe)Task;
+            SkilltestMissionTask skillTest = (SkilltestMissionTask)Task;
             Title.text = "Level " + skillTest.Level + " skill test on " + skillTest.Category;
         }
         else
@@ -112,7 +112,7 @@ public class GuidedMissionTaskView : MonoBehaviour
         if (Task.Stars >= 3)
             Star.color = Task.Stars == 3 ? Colors.Badges.Silver : Colors.Badges.Gold;
 
-        fNVXEbf songTask = Task as fNVXEbf;
+        SongTask songTask = Task as SongTask;
 
         // Only song tasks can show the favourite mark.
         if (songTask != null)
@@ -168,7 +168,7 @@ public class GuidedMissionTaskView : MonoBehaviour
         // In development mode, locked tasks can still be started.
         if (Task.IsLocked && !PrivarenSettings.DevelopmentMode)
         {
-            fJCRaeA.AYKfAcA(fJCRaeA.baeQcUf.BUTTON_CLICK_NOT_AVAILABLE);
+            MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK_NOT_AVAILABLE);
             return;
         }
 
@@ -203,7 +203,7 @@ public class GuidedMissionTaskView : MonoBehaviour
         }
     }
 
-    private void OnSongSelected(ULGIARe? result)
+    private void OnSongSelected(Genre? result)
     {
         if (this == null)
             return;
@@ -212,10 +212,10 @@ public class GuidedMissionTaskView : MonoBehaviour
         if (result.HasValue)
         {
             UTJMMQf.Genre = result.Value;
-            (Task as fNVXEbf).BCSWBEB(result.Value);
+            (Task as SongTask).BCSWBEB(result.Value);
 
             // Only the Studio genre plays without a licence.
-            if (result.Value != ULGIARe.Studio && !SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.LicensedContent)
+            if (result.Value != Genre.Studio && !SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.LicensedContent)
             {
                 LicensedPremiumMenuPage.Show(OnPremiumWindowCloseAfterSongSelection, null, null, null, "LicensedSongInSongSelection", LicensedPremiumMenuPage.AHaLIDe.UNLOCK_FROM_MISSION);
             }
@@ -238,10 +238,10 @@ public class GuidedMissionTaskView : MonoBehaviour
         else
             nextSongText = subscription.HadFreeTrial ? "Subscribe" : "Start free trial";
 
-        OnboardingSongMenuPage.Show((fNVXEbf)Task, OnSongSelected, nextSongText);
+        OnboardingSongMenuPage.Show((SongTask)Task, OnSongSelected, nextSongText);
     }
 
-    public void Play(VdBEDIB mode)
+    public void Play(PlayMode mode)
     {
         if (!IsAuthorizedToPlayTask())
             return;
@@ -255,7 +255,7 @@ public class GuidedMissionTaskView : MonoBehaviour
             return;
 
         // The current task is set before any launch path runs.
-        GAVQdQA.CurrentTask = Task;
+        MissionManager.CurrentTask = Task;
 
         switch (Task.Type)
         {
@@ -263,15 +263,15 @@ public class GuidedMissionTaskView : MonoBehaviour
             case "practice_song":
                 // Direct launch skips the song overview page and starts in Normal mode.
                 if (Task.ParentMission.IsDirectLaunchEnabled)
-                    MMLEUcB.bSQUVaA(Task, VdBEDIB.Normal);
+                    MMLEUcB.bSQUVaA(Task, PlayMode.Normal);
                 else
-                    QeCeIMB.ebCcDbe(Task as fNVXEbf);
+                    QeCeIMB.ebCcDbe(Task as SongTask);
                 break;
 
             case "minigame":
             case "action":
                 if (Task.ParentMission.IsDirectLaunchEnabled)
-                    MMLEUcB.bSQUVaA(Task, VdBEDIB.Normal);
+                    MMLEUcB.bSQUVaA(Task, PlayMode.Normal);
                 else
                     MinigameOverviewMenuPage.Show(Task);
                 break;
@@ -279,14 +279,14 @@ public class GuidedMissionTaskView : MonoBehaviour
             default:
                 // Play checks authorization again. A non-song task always passes, so it shows no
                 // second prompt.
-                Play(VdBEDIB.MainGameplay);
+                Play(PlayMode.MainGameplay);
                 break;
         }
     }
 
     private bool IsAuthorizedToPlayTask()
     {
-        fNVXEbf songTask = Task as fNVXEbf;
+        SongTask songTask = Task as SongTask;
 
         // A song task counts only when it includes licensed content and is not marked free.
         bool licensedSongInOfflineMission = songTask != null && songTask.IsLicensedContentIncluded && !songTask.IsFreeSongTask;

@@ -56,7 +56,7 @@ public class GuitarProBeatStore
 			return false;
 		}
 		Slide slide = note.Effects.Slide;
-		return slide == Slide.IntoFromAbove || slide == Slide.IntoFromBelow;
+		return slide == Slide.SlideIntoFromAbove || slide == Slide.SlideIntoFromBelow;
 	}
 
 	public static bool IsHammerOnPullOff(Note note)
@@ -83,6 +83,6 @@ public class GuitarProBeatStore
 			return false;
 		}
 		// Unlike IsSlideInto, a slide in from above does not count here.
-		return note.Effects.HammerOnPullOff || note.Effects.Slide == Slide.IntoFromBelow;
+		return note.Effects.HammerOnPullOff || note.Effects.Slide == Slide.SlideIntoFromBelow;
 	}
 }

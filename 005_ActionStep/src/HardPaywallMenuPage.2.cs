@@ -56,7 +56,7 @@ public class HardPaywallMenuPage : AnimatedMenuPage<HardPaywallMenuPage>
             }
         }
 
-        return SingletonBehaviour<PlaytimeManager>.Instance.NoFeedbackToUser;
+        return AdLessonController.Instance.NoFeedbackToUser;
     }
 
     protected override void Open()

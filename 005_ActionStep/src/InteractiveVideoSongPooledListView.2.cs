@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public class InteractiveVideoSongPooledListView : PooledListView<InteractiveVideoSongPooledRow, SongData>
+public class InteractiveVideoSongPooledListView : PooledListView<InteractiveVideoSongPooledRow, SongSelectionData>
 {
 	/// <summary>
 	/// The no-results state is left blank on purpose; nothing is shown or hidden.

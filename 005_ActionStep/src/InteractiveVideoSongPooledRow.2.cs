@@ -1,13 +1,13 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public class InteractiveVideoSongPooledRow : PooledListRow<SongData>
+public class InteractiveVideoSongPooledRow : PooledListRow<SongSelectionData>
 {
-	private SongData songData;
+	private SongSelectionData songData;
 	public Text TitleLabel;
 	public Button TitleButton;
 
-	public override void Initialize(SongData _songData)
+	public override void Initialize(SongSelectionData _songData)
 	{
 		TitleLabel.text = _songData.SongTitle;
 		songData = _songData;

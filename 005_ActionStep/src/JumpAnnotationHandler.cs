@@ -80,7 +80,7 @@ public class JumpAnnotationHandler : IOIRDGB
             // Seek first, then reset the exercise at the new position, then scroll to the end
             // marker.
             LanleTor.VfNRIWf.NPdeUAA().SeekPlaybackPosition(skipEnd.Time, true, false);
-            LanleTor.VfNRIWf.ebCUGLA().ResetExerciseAtPlaybackPosition(false);
+            LanleTor.Instance.GetExerciseSong().ResetExerciseAtPlaybackPosition(false);
             scroller.ACebLMf(fEGSXBB(skipEnd, EndSkipPrefix));
         }
     }

@@ -11,11 +11,11 @@ public class LessonTimeCircleFiller : MonoBehaviour {
 
 	public void UpdateFill ()
 	{
-		if (PlaytimeManager.Instance.adsManager.GetCurrentLesson () == null) {
+		if (AdLessonController.Instance.adsManager.GetCurrentLesson () == null) {
 			return;
 		}
 
-		LessonScheduler scheduler = PlaytimeManager.Instance.adsManager.GetCurrentLesson ().Scheduler;
+		LessonScheduler scheduler = AdLessonController.Instance.adsManager.GetCurrentLesson ().Scheduler;
 
 		if (scheduler != null) {
 			// The circle empties as the lesson runs, e.g. 45 of 180 seconds elapsed gives a fill

@@ -1,8 +1,8 @@
 /// <summary>
-/// Who a collection comes from: the game's own catalogue or a user.
+/// Who a collection comes from: the game's own pages (made by its admins) or a user.
 /// </summary>
 public enum LineageType
 {
-    Curated,
+    Admin_pages,
     User
 }

@@ -60,7 +60,7 @@ public class MGLickLogic : MonoBehaviour
     {
         // Leaves the evaluator and playback at their defaults (no auto pause, speed 1.0) for
         // whatever plays after the trainer.
-        LanleTor.DspLocator.GetEvaluationDsp().GetWelEvaluator().UseAutoPauseForAllEvents = false;
+        LanleTor.Instance.GetExerciseSong().GetWelEvaluator().UseAutoPauseForAllEvents = false;
         ResetPlaybackSpeed();
         MiniGameMain.OnShow_PauseMenu -= PauseGameplay;
         MiniGamePresentMenu.OnHidePresentScreen -= PlayGameplay;
@@ -100,7 +100,7 @@ public class MGLickLogic : MonoBehaviour
                 GetLick(i).stars = 0;
             }
 
-            LanleTor.DspLocator.GetEvaluationDsp().GetWelEvaluator().UseAutoPauseForAllEvents = false;
+            LanleTor.Instance.GetExerciseSong().GetWelEvaluator().UseAutoPauseForAllEvents = false;
             StartOfSong();
         }
         ).AddTo(this);
@@ -127,7 +127,7 @@ public class MGLickLogic : MonoBehaviour
 
     public void SetSelectedTempo(int tempo)
     {
-        LanleTor.DspLocator.GetEvaluationDsp().GetWelEvaluator().UseAutoPauseForAllEvents = false;
+        LanleTor.Instance.GetExerciseSong().GetWelEvaluator().UseAutoPauseForAllEvents = false;
         // tempo is a slider step, not a percent: min 50, step 10 and tempo 3 give 80%, capped at
         // max.
         CurrentSpeed = GetLick(level).min + tempo * GetLick(level).step;
@@ -223,7 +223,7 @@ public class MGLickLogic : MonoBehaviour
 
     public void EndOfPartReached()
     {
-        LanleTor.DspLocator.GetEvaluationDsp().GetWelEvaluator().UseAutoPauseForAllEvents = false;
+        LanleTor.Instance.GetExerciseSong().GetWelEvaluator().UseAutoPauseForAllEvents = false;
         // With auto speed off, the part simply repeats at the same speed and nothing is counted.
         if (!MenuPage<MGLickMenuPage>.Instance.AutoSpeederToggle.ToggledOn)
         {
@@ -382,7 +382,7 @@ public class MGLickLogic : MonoBehaviour
     private IEnumerator SetStepMode()
     {
         yield return new WaitForSeconds(0.5f);
-        LanleTor.DspLocator.GetEvaluationDsp().GetWelEvaluator().UseAutoPauseForAllEvents = GetLick(level).stepMode;
+        LanleTor.Instance.GetExerciseSong().GetWelEvaluator().UseAutoPauseForAllEvents = GetLick(level).stepMode;
     }
 
     /// <summary>

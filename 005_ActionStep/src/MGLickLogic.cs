@@ -3,7 +3,7 @@ using System.Collections;
 using LanleTor;
 using UniRx;
 using UnityEngine;
-using MiniGames;
+using static MiniGame;
 
 /// <summary>
 /// Runs the lick mini-game. It counts right and wrong notes each pass, raises the tempo when enough
@@ -16,7 +16,7 @@ public class MGLickLogic : MonoBehaviour
     public static Action<int> ForceOnSetProgress;
     public static Action OnPlayNextLick;
     public static Action OnShowEndScreen;
-    public static Action<MiniGamePresentTextSetting> OnShowPresentText;
+    public static Action<MiniGame.TutorialInfo> OnShowPresentText;
 
     public int CurrentSpeed;
 
@@ -34,7 +34,7 @@ public class MGLickLogic : MonoBehaviour
         MiniGameMain.OnShow_PauseMenu += PauseGameplay;
 
         MiniGamePresentMenu.OnHidePresentScreen += PlayGameplay;
-        MiniGameMain.OnResume_Pressed += PlayGameplay;
+        MiniGamePauseMenu.OnResume_Pressed += PlayGameplay;
 
         PauseMenuPage.OnRestart_Pressed += ResetLevelDefault;
         MiniGameEndMenu.OnRestart_Pressed += ResetLevelDefault;
@@ -60,7 +60,7 @@ public class MGLickLogic : MonoBehaviour
         MiniGameMain.OnShow_PauseMenu -= PauseGameplay;
 
         MiniGamePresentMenu.OnHidePresentScreen -= PlayGameplay;
-        MiniGameMain.OnResume_Pressed -= PlayGameplay;
+        MiniGamePauseMenu.OnResume_Pressed -= PlayGameplay;
 
         PauseMenuPage.OnRestart_Pressed -= ResetLevelDefault;
         MiniGameEndMenu.OnRestart_Pressed -= ResetLevelDefault;
@@ -172,7 +172,7 @@ public class MGLickLogic : MonoBehaviour
         if (GetAmountOfStarsEarned() >= 1 && !NextLickAvailable())
         {
             // reachedEnd is true only when the last lick has no stars.
-            MiniGameMain.Instance.EndScreenConditions.reachedEnd = GetLick(GetLicksCount() - 1).stars <= 0;
+            MiniGameMain.Instance.endScreenConditions.reachedEnd = GetLick(GetLicksCount() - 1).stars <= 0;
 
             OnShowEndScreen?.Invoke();
 
@@ -230,10 +230,10 @@ public class MGLickLogic : MonoBehaviour
             if (OnShowPresentText != null)
             {
                 MGLickMenuPage.ShowUI(false);
-                OnShowPresentText(new MiniGamePresentTextSetting(GetLick(level).title, GetLick(level).text, GetLick(level).video));
+                OnShowPresentText(new MiniGame.TutorialInfo(GetLick(level).title, GetLick(level).text, GetLick(level).video));
             }
 
-            if (ProfileManager.CurrentInstrument == Instrument.GuitarAndPiano && MiniGameMain.MiniGameType == MiniGameType.Lick_Play)
+            if (ProfileManager.CurrentInstrument == Instrument.Piano && MiniGameMain.gameType == MiniGame.Content.Lick_Play)
             {
                 PianoKeysMenuPage.Hide();
             }
@@ -361,7 +361,7 @@ public class MGLickLogic : MonoBehaviour
                     CurrentSpeed = GetLick(level).max;
                 }
 
-                MiniGameMain.Instance.EndScreenConditions.reachedEnd = GetLick(GetLicksCount() - 1).stars <= 0;
+                MiniGameMain.Instance.endScreenConditions.reachedEnd = GetLick(GetLicksCount() - 1).stars <= 0;
 
                 OnShowEndScreen?.Invoke();
             }
@@ -369,13 +369,13 @@ public class MGLickLogic : MonoBehaviour
             {
                 GetLick(level).stars = 0;
 
-                MiniGameMain.Instance.EndScreenConditions.reachedEnd = false;
+                MiniGameMain.Instance.endScreenConditions.reachedEnd = false;
 
                 OnShowEndScreen?.Invoke();
             }
             else
             {
-                MiniGameMain.Instance.EndScreenConditions.reachedEnd = GetLick(GetLicksCount() - 1).stars <= 0;
+                MiniGameMain.Instance.endScreenConditions.reachedEnd = GetLick(GetLicksCount() - 1).stars <= 0;
 
                 OnShowEndScreen?.Invoke();
             }
@@ -433,19 +433,19 @@ public class MGLickLogic : MonoBehaviour
         MiniGameMain miniGameMain = MiniGameMain.Instance;
 
         //stars limit of each lick
-        if (miniGameMain.MiniGameController.GetStars(3) + GetLick(level).target < CurrentSpeed)
+        if (miniGameMain.miniGameController.GetStars(3) + GetLick(level).target < CurrentSpeed)
         {
             GetLick(level).stars = 4;
         }
-        else if (miniGameMain.MiniGameController.GetStars(2) + GetLick(level).target < CurrentSpeed)
+        else if (miniGameMain.miniGameController.GetStars(2) + GetLick(level).target < CurrentSpeed)
         {
             GetLick(level).stars = 3;
         }
-        else if (miniGameMain.MiniGameController.GetStars(1) + GetLick(level).target < CurrentSpeed)
+        else if (miniGameMain.miniGameController.GetStars(1) + GetLick(level).target < CurrentSpeed)
         {
             GetLick(level).stars = 2;
         }
-        else if (miniGameMain.MiniGameController.GetStars(0) + GetLick(level).target < CurrentSpeed)
+        else if (miniGameMain.miniGameController.GetStars(0) + GetLick(level).target < CurrentSpeed)
         {
             GetLick(level).stars = 1;
         }
@@ -469,9 +469,9 @@ public class MGLickLogic : MonoBehaviour
     /// <summary>
     /// There is no bounds check, so the index must be within ListOfLicks.
     /// </summary>
-    private MiniGameLicksSetting GetLick(int value)
+    private MiniGame.SpeedExercise GetLick(int value)
     {
-        return SingletonBehaviour<MiniGameMain>.Instance.ListOfLicks[value];
+        return SingletonBehaviour<MiniGameMain>.Instance.listOfLicks[value];
     }
 
     /// <summary>
@@ -479,7 +479,7 @@ public class MGLickLogic : MonoBehaviour
     /// </summary>
     private int GetLicksCount()
     {
-        return SingletonBehaviour<MiniGameMain>.Instance != null ? SingletonBehaviour<MiniGameMain>.Instance.ListOfLicks.Count : 0;
+        return SingletonBehaviour<MiniGameMain>.Instance != null ? SingletonBehaviour<MiniGameMain>.Instance.listOfLicks.Count : 0;
     }
     #endregion
 

@@ -306,7 +306,7 @@ public class MGPMBlocks : MonoBehaviour
     public void SetEventXPosition(Transform block, ExerciseEvent exerciseEvent, PlaybackTimeTo3DPositionMapper playbackTimeTo3DPositionMapper)
     {
         float xPosition = GetEventXPosition(exerciseEvent, playbackTimeTo3DPositionMapper);
-        block.SetLocalXPosition(xPosition);
+        block.SetLocalPositionX(xPosition);
     }
 
     public float GetTimeToEventEnd(ExerciseEvent exerciseEvent)

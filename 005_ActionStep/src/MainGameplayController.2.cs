@@ -233,7 +233,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         }
 
         // Microphone permission prompt may cause us to lose our top menu context - make sure to take it back
-        if (InterpolatedMenuPage<GenericChoicePopup>.Visible) MenuPage<GenericChoicePopup>.Instance.OnBackPressed();
+        if (InterpolatedMenuPage<GenericChoicePopup>.Visible.Value) MenuPage<GenericChoicePopup>.Instance.OnBackPressed();
 
         var tunerWasInvolved = false;
 
@@ -375,7 +375,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     public void OpenSongEndScreen()
     {
-        if (InterpolatedMenuPage<SongEndMenuPage>.Visible)
+        if (InterpolatedMenuPage<SongEndMenuPage>.Visible.Value)
             return;
 
         if (InSkillTest)
@@ -405,7 +405,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     public void CloseSongEndScreen()
     {
-        if (!InterpolatedMenuPage<SongEndMenuPage>.Visible)
+        if (!InterpolatedMenuPage<SongEndMenuPage>.Visible.Value)
             return;
 
         SongEndMenuPage.Hide();
@@ -416,7 +416,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
     public void ToggleTuner()
     {
         // The tuner cannot be toggled while the song end screen is up.
-        if (InterpolatedMenuPage<SongEndMenuPage>.Visible)
+        if (InterpolatedMenuPage<SongEndMenuPage>.Visible.Value)
             return;
             
         if (InTuner)
@@ -500,7 +500,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
     {
         if (!InMainGamePlay)
             return;
-        if (InterpolatedMenuPage<SongEndMenuPage>.Visible)
+        if (InterpolatedMenuPage<SongEndMenuPage>.Visible.Value)
             return;
         if (InTuner)
             return;
@@ -717,7 +717,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         // direction.
         if (LanleTor.Instance.GetExerciseSong().GetExerciseStepMode())
         {
-            if (InterpolatedMenuPage<PauseMenuPage>.Visible)
+            if (InterpolatedMenuPage<PauseMenuPage>.Visible.Value)
                 Play();
             else
                 Pause();
@@ -895,7 +895,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             audioTrack.LoopEndTime = exerciseSong.PlaybackRange.End;
         }
 
-        SYAaOCA.bRAeQDe(SYAaOCA.ZZfffQe.ExerciseDefinitionChanged, this, null);
+        GlobalEventSystem.SendEvent(GlobalEventSystem.GlobalEvent.ExerciseDefinitionChanged, this, null);
 
         exerciseSong.ResetExerciseEvaluation();
 

@@ -55,6 +55,18 @@ public class MinMaxSlider : MonoBehaviour, IBeginDragHandler, IEndDragHandler
         set { UpperValue = value; }
     }
 
+    /// <summary>The lower end of the chosen range as a whole number (e.g. a level).</summary>
+    public int Min
+    {
+        get { return Mathf.RoundToInt(LowerValue); }
+    }
+
+    /// <summary>The upper end of the chosen range as a whole number (e.g. a level).</summary>
+    public int Max
+    {
+        get { return Mathf.RoundToInt(UpperValue); }
+    }
+
     /// <summary>Sets both ends at once, telling the listeners once.</summary>
     public void UpdateValues(float min, float max)
     {

@@ -223,7 +223,7 @@ public class MiniGameInstrumentLogic : MonoBehaviour, MiniGameEvaluator.IClient
             return;
         }
         // Needs the evaluator, which exists only if Init got a non-null WelEvaluator.
-        var array = evaluator.LoadFretData(currentTablature.KJSbNWf(), currentTablature.name);
+        var array = evaluator.LoadFretData(currentTablature.GetFrets(), currentTablature.name);
         exerSong.SetEventIdsToEvaluate(array);
         // Only the tablature path sends this notification.
         SYAaOCA.bRAeQDe(SYAaOCA.ZZfffQe.ExerciseDefinitionChanged, this, null);

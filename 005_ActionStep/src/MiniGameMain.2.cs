@@ -258,11 +258,11 @@ public class MiniGameMain : SingletonBehaviour<MiniGameMain> {
 		if(gameType == MiniGame.Content.Question_Quiz)
 		{
             GenericLoadingScreen.Show("Loading", string.Empty, false, null);
-            textureDownloaderGo = UtilityMethods.CreateGameObjectWithComponent<TextureDownloader>(null);
+            textureDownloaderGo = ComponentExtensions.CreateGameObjectWithComponent<TextureDownloader>(null);
             textureDownloader = textureDownloaderGo.GetComponent<TextureDownloader>();
             listOfTexturesForQuiz = new Dictionary<string, Texture>();
 
-            audioDownloaderGo = UtilityMethods.CreateGameObjectWithComponent<AudioClipDownloader>(null);
+            audioDownloaderGo = ComponentExtensions.CreateGameObjectWithComponent<AudioClipDownloader>(null);
             audioDownloader = audioDownloaderGo.GetComponent<AudioClipDownloader>();
             listOfAudiosForQuiz = new Dictionary<string, NativeAudioClip>();
 

@@ -34,7 +34,7 @@ public class MiniGameMicLevel : MonoBehaviour
     private void Init()
     {
         // With no song or no evaluator the slider keeps its last value.
-        exerSong = LanleTor.VfNRIWf.ebCUGLA();
+        exerSong = LanleTor.Instance.GetExerciseSong();
         if (exerSong == null)
         {
             return;

@@ -74,7 +74,7 @@ public class MiniGamePauseMenu : MonoBehaviour
     /// </summary>
     private void PauseScreen(bool isPauseMenu)
     {
-        if (MiniGameMain.syllabus == Instrument.Piano && MiniGameMain.gameType == MiniGame.Type.Lick_Play && !MiniGameMenus.IsPresentMenu)
+        if (MiniGameMain.syllabus == Instrument.Piano && MiniGameMain.gameType == MiniGame.Content.Lick_Play && !MiniGameMenus.IsPresentMenu)
         {
             PianoKeysUI.ShowPianoKeys(!isPauseMenu);
         }
@@ -86,7 +86,7 @@ public class MiniGamePauseMenu : MonoBehaviour
         // Piano games and non-gameplay games other than Chord_Play have no tuner, so they use the
         // clip without the tuner button. The test is the exact negation of the one in TunerOpened
         // and TunerClosed.
-        if (MiniGameMain.syllabus == Instrument.Piano || (!MiniGameMain.GameplayGame && MiniGameMain.gameType != MiniGame.Type.Chord_Play))
+        if (MiniGameMain.syllabus == Instrument.Piano || (!MiniGameMain.GameplayGame && MiniGameMain.gameType != MiniGame.Content.Chord_Play))
         {
             currentAnimation.clip = currentAnimation.GetClip(pauseAnimationWithoutTuner);
         }
@@ -127,7 +127,7 @@ public class MiniGamePauseMenu : MonoBehaviour
 
     private void TunerOpened()
     {
-        if (MiniGameMain.GameplayGame || (MiniGameMain.gameType == MiniGame.Type.Chord_Play && MiniGameMain.syllabus != Instrument.Piano))
+        if (MiniGameMain.GameplayGame || (MiniGameMain.gameType == MiniGame.Content.Chord_Play && MiniGameMain.syllabus != Instrument.Piano))
         {
             MiniGameMain.Instance.gameObject.SetActive(false);
             root.SetActive(false);
@@ -136,7 +136,7 @@ public class MiniGamePauseMenu : MonoBehaviour
 
     private void TunerClosed()
     {
-        if (MiniGameMain.GameplayGame || (MiniGameMain.gameType == MiniGame.Type.Chord_Play && MiniGameMain.syllabus != Instrument.Piano))
+        if (MiniGameMain.GameplayGame || (MiniGameMain.gameType == MiniGame.Content.Chord_Play && MiniGameMain.syllabus != Instrument.Piano))
         {
             MiniGameMain.Instance.gameObject.SetActive(true);
             // Reactivating the root while the present menu is up would show the pause screen over

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Lorralin.DSPApi;
 using UnityEngine;
 
 /// <summary>
@@ -154,7 +153,7 @@ public class MiniGamePresentMenu : MonoBehaviour
 
 	public void VideoButtonPressed()
 	{
-		VideoLinkOpener.Open(this.videoURL, null);
+		PrivarenMoviePlayer.PlayFullScreenVideo(this.videoURL, null);
 	}
 
 	private void Instantiator(GameObject _prefab, float _scale, Vector3 _center)

@@ -39,7 +39,7 @@ public class MiniGameTaskUI : TaskUI
         bool isMinigame = Task.Type == "minigame" || Task.Type == "action";
         // Play only works for "minigame" and "action" tasks. Locked tasks stay playable in
         // development mode.
-        bool isPlayButtonEnabled = isMinigame && (!Task.IsLocked || Options.DevelopmentMode);
+        bool isPlayButtonEnabled = isMinigame && (!Task.IsLocked || PrivarenSettings.DevelopmentMode);
         bool hasStars = Task.Stars > 0;
 
         EnablePlayButton(isPlayButtonEnabled);

@@ -8,25 +8,25 @@ public class MinigameOverviewMenuPage : TabbedMenuPage<MinigameOverviewMenuPage>
 
 	MiniGameTaskUI minigameUIInstance;
 
-	public ELearnTask Task { get; private set; }
+	public Task Task { get; private set; }
 
 	/// <summary>
 	/// Instance is used right after CreateInstance, so CreateInstance must have set it.
 	/// </summary>
-	public static void Show(ELearnTask task)
+	public static void Show(Task task)
 	{
 		CreateInstance();
 		Instance.ShowInstance(task);
 	}
 
-	protected virtual void ShowInstance(ELearnTask task)
+	protected virtual void ShowInstance(Task task)
 	{
 		Open();
 		Populate(task);
-		ButtonManager.ReplaceButtons(new ButtonInfo("Overview", delegate { ShowTab(ShowOverview); }));
+		ButtonManager.ReplaceButtons(new OnClickMenuButtonAction("Overview", delegate { ShowTab(ShowOverview); }));
 	}
 
-	void Populate(ELearnTask task)
+	void Populate(Task task)
 	{
 		Task = task;
 		Title.text = Task.Title.ToUpper();

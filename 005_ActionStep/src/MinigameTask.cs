@@ -74,6 +74,8 @@ public class MinigameTask : Task
                 return Convert<FindNoteLevelData>(gameData);
             case MinigameType.ShieldVoiceTrainer:
                 return Convert<ShieldVoiceTrainerGameData>(gameData);
+            case MinigameType.DeliveryVoiceTrainer:
+                return Convert<DeliveryVoiceTrainerLevelData>(gameData);
             case MinigameType.VoiceBreakOut:
                 return Convert<BreakOutGameData>(gameData);
             default:

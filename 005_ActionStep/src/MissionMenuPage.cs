@@ -2,11 +2,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using System.Linq;
-using P31.Localization;
 
 public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
 {
-    ObservableProperty<Mission> missionProperty;
+    DirtyProperty<Mission> missionProperty;
 
     #region Public properties
     public Mission Mission
@@ -21,7 +20,7 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
         base.Awake();
         // CompletionRateUpdated is passed as the property's handler. It reads
         // Mission.CompletionRate.
-        missionProperty = new ObservableProperty<Mission>(CompletionRateUpdated);
+        missionProperty = new DirtyProperty<Mission>(CompletionRateUpdated);
     }
 
     protected override void OnDestroy()
@@ -36,11 +35,11 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
     protected override void Open()
     {
         base.Open();
-        // Refresh must run first so Mission and the slides reflect GlobalGameState.CurrentMission.
+        // Refresh must run first so Mission and the slides reflect MissionManager.CurrentMission.
         Refresh();
 
         // Setup the Mission asset to know about the current task index when animating
-        GlobalGameState.CurrentTask = Mission.GetTaskAtIndex(slides.CurrentPage);
+        MissionManager.CurrentTask = Mission.GetTask(slides.CurrentPage);
     }
     #endregion Lifecycle
 
@@ -49,12 +48,12 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
     {
         // This is ignored unless the task is on the current slide. It also does nothing once every
         // task is complete.
-        if(Mission.GetIndexOfTask(task) != slides.CurrentPage)
+        if(Mission.IndexOfTask(task) != slides.CurrentPage)
         {
             return;
         }
 
-        int indexOfNextTaskToPlay = Mission.FirstIncompleteTaskIndex();
+        int indexOfNextTaskToPlay = Mission.GetNextTaskIndex();
         if (indexOfNextTaskToPlay < 0)
         {
             return;
@@ -69,10 +68,10 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
     {
         // Rebuilds only when the current mission changed. Slides are cleared before the property
         // changes.
-        if (Mission != GlobalGameState.CurrentMission)
+        if (Mission != MissionManager.CurrentMission)
         {
             slides.Clear();
-            missionProperty.Value = GlobalGameState.CurrentMission;
+            missionProperty.Value = MissionManager.CurrentMission;
 
 			if (Mission == null) {
 				return;
@@ -82,7 +81,7 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
 
             U.Wait(this, 1, () =>
             {
-                slides.NavigateToPage(Mission.FirstIncompleteTaskIndex(), false);
+                slides.NavigateToPage(Mission.GetNextTaskIndex(), false);
             });
         }
     }
@@ -97,8 +96,8 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
 
         // The page index falls back to 0 when there is no current task or it is not in the
         // mission.
-        int indexOfCurrentTask = GlobalGameState.CurrentMission != null && GlobalGameState.CurrentTask != null
-            ? GlobalGameState.CurrentMission.Tasks.IndexOf(GlobalGameState.CurrentTask)
+        int indexOfCurrentTask = MissionManager.CurrentMission != null && MissionManager.CurrentTask != null
+            ? MissionManager.CurrentMission.Tasks.IndexOf(MissionManager.CurrentTask)
             : 0;
 
         indexOfCurrentTask = indexOfCurrentTask == -1
@@ -121,9 +120,9 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
     public static void Show(Mission mission)
     {
         // CurrentMission must be set before Show so Refresh in Open picks it up.
-        GlobalGameState.CurrentMission = mission;
+        MissionManager.CurrentMission = mission;
         AnalyticsHelper.UpdateMission(mission);
-        LocalSaveSystem.LastMissionClicked = mission.Id;
+        MissionNavigation.LastMissionClicked = mission.Id;
 
         Show();
     }
@@ -131,7 +130,7 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
     public static void Show(string missionId)
     {
         // An unknown id only logs a warning, and no page is shown.
-        Mission mission = GlobalGameState.CurrentSyllabus.GetMissionWithId(missionId);
+        Mission mission = Syllabi.CurrentSyllabus.GetMission(missionId);
 
         if (mission == null)
         {

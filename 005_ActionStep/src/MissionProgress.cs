@@ -31,7 +31,7 @@ public static class MissionProgress
 
 	public static Mission GetFurthestMission(MissionCategory category, bool stopAtIncomplete = false)
 	{
-		Mission startMission = SyllabusProvider.CurrentSyllabus.StartUpMission;
+		Mission startMission = Syllabi.CurrentSyllabus.StartUpMission;
 		Mission furthest = null;
 
 		FindFurthestMission(category.ToString(), startMission, ref furthest, stopAtIncomplete );
@@ -41,11 +41,11 @@ public static class MissionProgress
 
 	public static MissionCategory? GetLastClickedCategory()
 	{
-		if (string.IsNullOrEmpty(MissionHistory.LastMissionClicked)) {
+		if (string.IsNullOrEmpty(MissionNavigation.LastMissionClicked)) {
 			return null;
 		}
 
-		Mission mission = SyllabusProvider.CurrentSyllabus.GetMission(MissionHistory.LastMissionClicked);
+		Mission mission = Syllabi.CurrentSyllabus.GetMission(MissionNavigation.LastMissionClicked);
 		if (mission == null)
 			return null;
 
@@ -55,7 +55,7 @@ public static class MissionProgress
 	public static MissionCategory GetBestCategory()
 	{
 		var categoryDictionary = new Dictionary<string, float>();
-		var missions = SyllabusProvider.CurrentSyllabus.Missions.Values.Select(m => m.Category).Distinct();
+		var missions = Syllabi.CurrentSyllabus.Missions.Values.Select(m => m.Category).Distinct();
 
 		var profile = SingletonBehaviour<ProfileManager>.Instance.Current;
 		foreach (var mission in missions)
@@ -141,15 +141,15 @@ public static class MissionProgress
 		}
 	}
 
-	public static SyllabusTask FindNextTask(Mission mission, List<string> playedSongIds = null, SyllabusTask fallback = null)
+	public static Task FindNextTask(Mission mission, List<string> playedSongIds = null, Task fallback = null)
 	{
 		if (mission == null)
 		{
 			return fallback;
 		}
 
-		var lastChildIndex = mission.GetLastTaskIndex();
-		SyllabusTask nextTask = null;
+		var lastChildIndex = mission.Tasks.Count - 1;
+		Task nextTask = null;
 		// Scans from the last task backwards; the latest task with SufficientStars or more is
 		// returned.
 		for (var i = lastChildIndex ; i >= 0 ; --i)
@@ -168,7 +168,7 @@ public static class MissionProgress
 				case "play_song":
 					// If the child is the song that was just played, skip it
 					// and return to query the parent.
-					if (playedSongIds != null && playedSongIds.Contains(((PlaySongTask) childTask).SongId))
+					if (playedSongIds != null && playedSongIds.Contains(((SongTask) childTask).SongId))
 					    return fallback;
 					break;
 			}
@@ -189,7 +189,7 @@ public static class MissionProgress
 		return nextTask ?? FindNextTask(FindParentMission(mission, parent => !parent.IsSkillTest || parent.CompletionRate >= 1f), playedSongIds, fallback);
 	}
 
-	public static SyllabusTask GetFollowingTask(string taskId, string category)
+	public static Task GetFollowingTask(string taskId, string category)
 	{
 		if (taskId == null)
 			return null;
@@ -206,7 +206,7 @@ public static class MissionProgress
 				return nextTask;
 		}
 
-		var children = parentMission.GetChildren(includeLocked: false);
+		var children = parentMission.GetChildren(false);
 
 		// Only the first unlocked child in this category is tried; a later matching child is never
 		// considered.

@@ -148,7 +148,7 @@ public class MissionView : ClickableMissionViewBase {
             GuidedMissionMenuPage.Show(Mission);
         } else if (Mission.IsLocked && !PrivarenSettings.DevelopmentMode) {
             // Play a sound effect so that everyone can hear the mission is locked
-            fJCRaeA.AYKfAcA(fJCRaeA.baeQcUf.BUTTON_CLICK_NOT_AVAILABLE);
+            MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK_NOT_AVAILABLE);
             LockedAnimation.Play();
             SuggestUnlockingSkillTest();
         } else {

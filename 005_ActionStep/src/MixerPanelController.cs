@@ -49,7 +49,7 @@ public class MixerPanelController : MonoBehaviour {
 		MainGameplayController.OnPracticeModeControlsAreOffset += OnPracticeModeControlsAreOffset;
 		MiniGameMain.OnEnter_MiniGame += HandleOnMiniGameEnter;
 		MiniGameEndMenu.OnRestart_Pressed += HandleOnMiniGameRestart;
-		PlaytimeManager.OnNoUserFeedbackChanged += HandleNoFeedbackToUser;
+		AdLessonController.OnNoUserFeedbackChanged += HandleNoFeedbackToUser;
 		PianoFingerSetupCalibration.OnPianoFingerCalibrationStopped += HandleOnFingerCalibrationStopped;
 		PianoFingerSetupCalibration.OnPianoFingerCalibrationStarted += HandleOnFingerCalibrationStarted;
 		GameplayStatusNotifierUI.DisplayMixer += OnDisplayMixerRequested;
@@ -67,7 +67,7 @@ public class MixerPanelController : MonoBehaviour {
 		MainGameplayController.OnPracticeModeControlsAreOffset -= OnPracticeModeControlsAreOffset;
 		MiniGameMain.OnEnter_MiniGame -= HandleOnMiniGameEnter;
 		MiniGameEndMenu.OnRestart_Pressed -= HandleOnMiniGameRestart;
-		PlaytimeManager.OnNoUserFeedbackChanged -= HandleNoFeedbackToUser;
+		AdLessonController.OnNoUserFeedbackChanged -= HandleNoFeedbackToUser;
 		PianoFingerSetupCalibration.OnPianoFingerCalibrationStopped -= HandleOnFingerCalibrationStopped;
 		PianoFingerSetupCalibration.OnPianoFingerCalibrationStarted -= HandleOnFingerCalibrationStarted;
 		GameplayStatusNotifierUI.DisplayMixer -= OnDisplayMixerRequested;
@@ -152,7 +152,7 @@ public class MixerPanelController : MonoBehaviour {
 	private void Initialize () {
 		MixerPanelUI.gameObject.SetActive(true);
 		SetPanelScaleAccordingToAspectRatio();
-		noFeedbackToUser = PlaytimeManager.Instance.NoFeedbackToUser;
+		noFeedbackToUser = AdLessonController.Instance.NoFeedbackToUser;
 		bool isPiano = ProfileManager.CurrentInstrument == Instrument.Piano;
 
 		if (isPiano) {

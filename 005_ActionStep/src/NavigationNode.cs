@@ -38,13 +38,13 @@ public class ChallengeNavigationNode : NavigationNode
     /// <summary>
     /// SongId is kept apart from the challenge and is not checked against it here.
     /// </summary>
-    public ChallengeNavigationNode(TSTZZMB challenge, string songId) : base (HFJOWCA.Challenge)
+    public ChallengeNavigationNode(WeeklyChallenge challenge, string songId) : base (HFJOWCA.Challenge)
     {
         Challenge = challenge;
         SongId = songId;
     }
 
-    public TSTZZMB Challenge { get; private set; }
+    public WeeklyChallenge Challenge { get; private set; }
     public string SongId { get; private set; }
 }
 

@@ -29,13 +29,13 @@ public class NewsMenu : AnimatedMenuPage<NewsMenu>
 		}
 	}
 
-	private static readonly NewsItem DefaultItem = new NewsItem
+	private static readonly News DefaultItem = new News
 	{
 		Title = "All the latest\nfeatures are available",
 		Description = "We're working hard to improve Privaren with each release. Stay tuned for the next big update!"
 	};
 
-	private static List<NewsItem> news = new List<NewsItem>();
+	private static List<News> news = new List<News>();
 	private static bool loaded = false;
 
 	// Inspector
@@ -43,7 +43,7 @@ public class NewsMenu : AnimatedMenuPage<NewsMenu>
 
 	public static void Show(bool isFirstSession)
 	{
-		if (isFirstSession && SessionInfo.FirstSession)
+		if (isFirstSession && RegistrationAnalytics.FirstSession)
 		{
 			// We don't want to show news during first launch
 			return;
@@ -88,7 +88,7 @@ public class NewsMenu : AnimatedMenuPage<NewsMenu>
 
 	private static void DownloadNews(Action<bool> done)
 	{
-		var apiCall = new ApiCall("/app/whatsnew", HTTPMethods.Post, null, true);
+		var apiCall = new ApiRequest("/app/whatsnew", HTTPMethods.Post, null, true);
 		apiCall.Execute<NewsData>(result =>
 		{
 			if (!result.IsSuccess)
@@ -113,7 +113,7 @@ public class NewsMenu : AnimatedMenuPage<NewsMenu>
 		int loadingCount = news.Count;
 		foreach (var item in news)
 		{
-			ImageLoader.LoadTexture(item.ImageUrl, false, t =>
+			AvatarLoadHelper.LoadTexture(item.ImageUrl, false, t =>
 			{
 				item.Image = t;
 				loadingCount--;
@@ -146,6 +146,6 @@ public class NewsMenu : AnimatedMenuPage<NewsMenu>
 	public class NewsData
 	{
 		public int Status { get; set; }
-		public List<NewsItem> Messages { get; set; }
+		public List<News> Messages { get; set; }
 	}
 }

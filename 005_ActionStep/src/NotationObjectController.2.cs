@@ -1579,7 +1579,7 @@ public class NotationObjectController : MonoBehaviour
     editorTabEvent.SetAttachedPropertySelectionPopup(chordSelectionPopup);
     chordSelectionPopup.SetParentEditorTabEvent(editorTabEvent);
     // A chord is preselected only when the event already has a chord kind.
-    if (editorTabEvent.ChordType != MusicXMLUtils.Structure.KindValue.none)
+    if (editorTabEvent.ChordType != MusicXMLUtils.Structure.KindValue.None)
     {
       chordSelectionPopup.SetPreSelectedChord(editorTabEvent);
     }

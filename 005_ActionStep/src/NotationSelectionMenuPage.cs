@@ -43,7 +43,7 @@ public class NotationSelectionMenuPage : SimpleMenuPage<NotationSelectionMenuPag
     }
 
     private void SetupNotationButtons() {
-        if (SongMetadataController.GuitarLikeInstrument) {
+        if (NotationManager.GuitarLikeInstrument) {
 
             for (var i = 0; i < PianoNotations.Count; ++i) {
                 var notation = PianoNotations[i];
@@ -62,8 +62,8 @@ public class NotationSelectionMenuPage : SimpleMenuPage<NotationSelectionMenuPag
                 // These two combined guitar options are hidden for users with tab access, and the
                 // background shrinks to the small height.
                 var disableNotation = 
-                    notation.GuitarNotation == SongMetadataController.GuitarNotation.TabAndSheet || 
-                    notation.GuitarNotation == SongMetadataController.GuitarNotation.SheetAndFretboard;
+                    notation.GuitarNotation == NotationManager.GuitarNotation.TabAndSheet || 
+                    notation.GuitarNotation == NotationManager.GuitarNotation.SheetAndFretboard;
                 // Visibility is set both ways because the buttons persist between openings.
                 if (FeatureAccess.HasAccessToTab() && disableNotation) {
                     notation.gameObject.SetActive(false);
@@ -84,9 +84,9 @@ public class NotationSelectionMenuPage : SimpleMenuPage<NotationSelectionMenuPag
         for (var i = 0; i < PianoNotations.Count; ++i) {
             var notation = PianoNotations[i];
             notation.gameObject.SetActive(true);
-            // Piano notation is read from SongMetadataController; guitar notation comes from
+            // Piano notation is read from NotationManager; guitar notation comes from
             // notationManager.
-            if (notation.PianoNotation == SongMetadataController.CurrentPianoNotation) {
+            if (notation.PianoNotation == NotationManager.CurrentPianoNotation) {
                 notation.SetElementsColor(SelectedNotationColor);
             } else {
                 notation.SetElementsColor(NotSelectedNotationColor);
@@ -107,7 +107,7 @@ public class NotationSelectionMenuPage : SimpleMenuPage<NotationSelectionMenuPag
             return;
         }
 
-        if (SongMetadataController.GuitarLikeInstrument) {
+        if (NotationManager.GuitarLikeInstrument) {
             foreach (var notation in GuitarNotations) {
                 // No break, so if several buttons match, the last one's icon wins.
                 if (notation.GuitarNotation == notationManager.CurrentGuitarNotation) {
@@ -116,7 +116,7 @@ public class NotationSelectionMenuPage : SimpleMenuPage<NotationSelectionMenuPag
             }
         } else {
             foreach (var notation in PianoNotations) {
-                if (notation.PianoNotation == SongMetadataController.CurrentPianoNotation) {
+                if (notation.PianoNotation == NotationManager.CurrentPianoNotation) {
                     MenuPage<PauseMenuPage>.Instance.CurrentNotationButton.ModeIcon.sprite = notation.ModeIcon.sprite;
                 }
             }
@@ -125,9 +125,9 @@ public class NotationSelectionMenuPage : SimpleMenuPage<NotationSelectionMenuPag
 
     public void UpdateNotationStyle(GameObject notationButton) {
         var button = notationButton.GetComponent<PauseMenuModeButton>();
-        if (!SongMetadataController.GuitarLikeInstrument) {
+        if (!NotationManager.GuitarLikeInstrument) {
             // The notation is applied before Hide, so one tap both chooses and dismisses.
-            SongMetadataController.SetPianoNotation(button.PianoNotation, true, true);
+            NotationManager.SetPianoNotation(button.PianoNotation, true, true);
         } else {
             notationManager.SetGuitarNotation(button.GuitarNotation);
         }

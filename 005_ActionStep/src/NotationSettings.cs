@@ -98,9 +98,9 @@ public static class NotationSettings
         get
         {
             var missionType = string.Empty;
-            if( GameState.CurrentMission != null )
+            if( GlobalState.CurrentMission != null )
             {
-                missionType = GameState.CurrentMission.Category + "_";
+                missionType = GlobalState.CurrentMission.Category + "_";
             }
             
             // Example: category Solo and profile Id 7 give "PianoNotation_Solo_7", and with no
@@ -111,7 +111,7 @@ public static class NotationSettings
 
     public static bool GuitarLikeInstrument
     {
-        get { return ProfileManager.CurrentInstrument == Instrument.Guitar || ProfileManager.CurrentInstrument == Instrument.BassGuitar || ProfileManager.CurrentInstrument == Instrument.ElectricGuitar; }
+        get { return ProfileManager.CurrentInstrument == Instrument.Guitar || ProfileManager.CurrentInstrument == Instrument.Bass || ProfileManager.CurrentInstrument == Instrument.ElectricGuitar; }
     }
 
     public static TabLabeling CurrentTabLabeling
@@ -235,7 +235,7 @@ public static class NotationSettings
 
     public static void ApplyNotationPrefForMission( Mission mission )
     {
-        // The key comes from GameState.CurrentMission, not from the mission argument. The argument
+        // The key comes from GlobalState.CurrentMission, not from the mission argument. The argument
         // only chooses the default.
         if( !PlayerPrefs.HasKey( PianoPrefKey ) )
         {

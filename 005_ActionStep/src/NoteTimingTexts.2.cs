@@ -29,7 +29,7 @@ public class NoteTimingTexts : MonoBehaviour
 
     void Start()
     {
-        UnityUtils.CreateObjectPool(ref textsPool, textPrototype, poolSize, true, true);
+        ComponentExtensions.CreateNCopies(ref textsPool, textPrototype, poolSize, true, true);
         TextMesh textProto = textPrototype.GetComponent<TextMesh>();
         textProto.color = new Color(1, 1, 1, 0);
         textProto.text = "EearlyLltPfc Abi!God"; // Trigger caching of text render to create space for various letter sizes.

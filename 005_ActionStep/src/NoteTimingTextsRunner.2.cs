@@ -33,7 +33,7 @@ public class NoteTimingTextsRunner : MonoBehaviour
 
     private void HandleEvaluatedNote(ExerciseSong song, EventSuccessAndTiming result)
     {
-        if(PlaytimeManager.Instance.NoFeedbackToUser)
+        if(LessonAdSystem.Instance.NoFeedbackToUser)
             return;
         
         // Playback-only results and meta events get no text.

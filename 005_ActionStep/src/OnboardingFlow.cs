@@ -146,7 +146,7 @@ public static class OnboardingFlow
 			// The flag is set before the ad check, so this step runs at most once per state
 			// whether or not an ad shows. That is also why onHide's re-entry moves past it.
 			onboardingState.OnboardingAdShown = true;
-			if (SingletonBehaviour<PlaytimeManager>.Instance.adsManager.ShouldShowOnboardingAd())
+			if (AdLessonController.Instance.adsManager.ShouldShowOnboardingAd())
 			{
 				Action onHide = delegate
 				{
@@ -160,11 +160,11 @@ public static class OnboardingFlow
 				};
 				if (ABTestCenter.WeeklyPlan.IsEnabled)
 				{
-					WeeklyFreeTrialMenuPage.Show(onHide, SingletonBehaviour<PlaytimeManager>.Instance.adsManager.GetOnboardingAd(), true);
+					WeeklyFreeTrialMenuPage.Show(onHide, AdLessonController.Instance.adsManager.GetOnboardingAd(), true);
 				}
 				else
 				{
-					FreeTrialMenuPage.Show(onHide, SingletonBehaviour<PlaytimeManager>.Instance.adsManager.GetOnboardingAd(), true);
+					FreeTrialMenuPage.Show(onHide, AdLessonController.Instance.adsManager.GetOnboardingAd(), true);
 				}
 			}
 			else

@@ -24,7 +24,7 @@ public static class OnboardingManager
 
     private static bool m_InOnboardingMode;
     private static bool m_FollowUpWithPretest;
-    private static OnboardingRecorder m_PretestResults;
+    private static OnboardingState m_PretestResults;
 
     #region Properties.
 
@@ -101,11 +101,11 @@ public static class OnboardingManager
 
         if (m_FollowUpWithPretest && m_PretestResults == null)
         {
-            m_PretestResults = OnboardingRecorder.GetExistingResults();
+            m_PretestResults = OnboardingState.LoadState();
         }
         else
         {
-            m_PretestResults = new OnboardingRecorder();
+            m_PretestResults = new OnboardingState();
             m_PretestResults.SkillLevel = skillLevel;
             m_PretestResults.Genre = Genre.None;
         }
@@ -126,7 +126,7 @@ public static class OnboardingManager
     {
         if (m_FollowUpWithPretest)
         {
-            m_PretestResults.Save();
+            m_PretestResults.SaveState();
         }
 
         if (WeeklyFreeTrialMenuPage.ShouldBeShownAfterInstrumentSection())
@@ -164,13 +164,13 @@ public static class OnboardingManager
         {
             OnboardingSongMenuPage.Show(OnSongSelected);
         }
-        else if (ProfileManager.CurrentInstrument != Instrument.Voice && ProfileManager.CurrentInstrument != Instrument.Piano && m_PretestResults.TuningState == OnboardingRecorder.TuningState.Unknown)
+        else if (ProfileManager.CurrentInstrument != Instrument.Voice && ProfileManager.CurrentInstrument != Instrument.Piano && m_PretestResults.TuningState == OnboardingState.TuningStates.Unknown)
         {
             OnboardingHints.Show(m_PretestResults.SkillLevel == SkillLevel.Newbie ? OnboardingHint.NewbieTunerIntro : OnboardingHint.TunerIntro, null, null);
 
             TunerIntroMenuBase<TunerIntroMenuPage>.Show(OnTuningChoiceMade);
         }
-        else if (ProfileManager.CurrentInstrument != Instrument.Voice && ProfileManager.CurrentInstrument != Instrument.Piano && m_PretestResults.TuningState == OnboardingRecorder.TuningState.TuneNow)
+        else if (ProfileManager.CurrentInstrument != Instrument.Voice && ProfileManager.CurrentInstrument != Instrument.Piano && m_PretestResults.TuningState == OnboardingState.TuningStates.TuneNow)
         {
             // Tuning is reset before the tuning song loads. If loading fails,
             // CatchStartTuningException asks for the tuning choice again.
@@ -178,12 +178,12 @@ public static class OnboardingManager
 
             TuningSongLoader.Load(true).Subscribe(StartTuningTutorial, CatchStartTuningException);
         }
-        else if (ProfileManager.CurrentInstrument == Instrument.Piano && m_PretestResults.UserPianoType == UserPianoType.Unknown)
+        else if (ProfileManager.CurrentInstrument == Instrument.Piano && m_PretestResults.UserPianoType == PianoType.Unknown)
         {
             WhatIsYourPianoSetupScreen.Show(OnUserPianoTypeDecided);
         }
         // Show Piano Notation Screen.
-        else if (ProfileManager.CurrentInstrument == Instrument.Piano && m_PretestResults.SkillLevel != SkillLevel.Newbie && m_PretestResults.PianoNotation == OnboardingRecorder.PianoNotation.Unknown)
+        else if (ProfileManager.CurrentInstrument == Instrument.Piano && m_PretestResults.SkillLevel != SkillLevel.Newbie && m_PretestResults.PianoNotation == OnboardingState.PianoNotations.Unknown)
         {
             OnboardingHints.Show(OnboardingHint.SkillBubblesComplete, null, null);
             PianoNotationMenuPage.Show(OnPianoNotationDecided);
@@ -194,17 +194,17 @@ public static class OnboardingManager
             // below, must get past this step, otherwise the flow would loop.
             m_PretestResults.OnboardingAdShown = true;
 
-            if (AppServices.Instance.adsManager.ShouldShowOnboardingAd())
+            if (AdLessonController.Instance.adsManager.ShouldShowOnboardingAd())
             {
                 OnboardingAdShownInSession = true;
 
-                if (FeatureFlags.WeeklyPlan.IsEnabled)
+                if (FeatureToggles.WeeklyPlan.IsEnabled)
                 {
-                    WeeklyFreeTrialMenuPage.Show(GoToNextStep, AppServices.Instance.adsManager.GetOnboardingAd(), true, null, null, "OnboardingAd");
+                    WeeklyFreeTrialMenuPage.Show(GoToNextStep, AdLessonController.Instance.adsManager.GetOnboardingAd(), true, null, null, "OnboardingAd");
                 }
                 else
                 {
-                    FreeTrialMenuPage.Show(GoToNextStep, AppServices.Instance.adsManager.GetOnboardingAd(), true, null, null, "OnboardingAd");
+                    FreeTrialMenuPage.Show(GoToNextStep, AdLessonController.Instance.adsManager.GetOnboardingAd(), true, null, null, "OnboardingAd");
                 }
             }
             else
@@ -235,7 +235,7 @@ public static class OnboardingManager
             // complete for this instrument.
             ProfileLevelProgressManager.SkipToLevel(m_PretestResults.AchievedLeadLevel, m_PretestResults.AchievedRhythmLevel);
             OnboardingSong.Genre = m_PretestResults.Genre;
-            PlayerRankManager.StartPlayerRank(m_PretestResults.SkillLevel);
+            OnboardingAnalytics.TrackOnboardingCompleted(m_PretestResults.SkillLevel);
 
             FinishOnboarding();
         }
@@ -256,9 +256,9 @@ public static class OnboardingManager
     {
         m_PretestResults.SkillLevel = skillLevel;
 
-        if (ProfileManager.CurrentInstrument == Instrument.Voice && m_PretestResults.TuningState == OnboardingRecorder.TuningState.Unknown)
+        if (ProfileManager.CurrentInstrument == Instrument.Voice && m_PretestResults.TuningState == OnboardingState.TuningStates.Unknown)
         {
-            m_PretestResults.TuningState = OnboardingRecorder.TuningState.Tuned;
+            m_PretestResults.TuningState = OnboardingState.TuningStates.Tuned;
         }
 
         if (skillLevel != SkillLevel.Unknown)
@@ -278,18 +278,18 @@ public static class OnboardingManager
         }
     }
 
-    public static void OnTuningChoiceMade(OnboardingRecorder.TuningState tuning)
+    public static void OnTuningChoiceMade(OnboardingState.TuningStates tuning)
     {
         m_PretestResults.TuningState = tuning;
 
         // Unknown means no choice was made, so the flow stays on the tuner intro.
-        if (tuning == OnboardingRecorder.TuningState.Unknown)
+        if (tuning == OnboardingState.TuningStates.Unknown)
         {
             return;
         }
 
         // Only a newbie who says they are already tuned sees the success page before moving on.
-        if (m_PretestResults.TuningState == OnboardingRecorder.TuningState.Tuned && m_PretestResults.SkillLevel == SkillLevel.Newbie)
+        if (m_PretestResults.TuningState == OnboardingState.TuningStates.Tuned && m_PretestResults.SkillLevel == SkillLevel.Newbie)
         {
             TuningSuccessMenuPage.Show(GoToNextStep);
         }
@@ -304,43 +304,43 @@ public static class OnboardingManager
         GoToNextStep();
     }
 
-    private static void OnUserPianoTypeDecided(UserPianoType decidedType)
+    private static void OnUserPianoTypeDecided(PianoType decidedType)
     {
         m_PretestResults.UserPianoType = decidedType;
 
-        if (decidedType == UserPianoType.Unknown)
+        if (decidedType == PianoType.Unknown)
         {
             return;
         }
 
         // Without an instrument, standard notation is chosen, which skips the notation page.
-        if (decidedType == UserPianoType.NoInstrument)
+        if (decidedType == PianoType.NoInstrument)
         {
-            m_PretestResults.PianoNotation = OnboardingRecorder.PianoNotation.StandardNotation;
+            m_PretestResults.PianoNotation = OnboardingState.PianoNotations.StandardNotation;
         }
 
         GoToNextStep();
     }
 
-    private static void OnPianoNotationDecided(OnboardingRecorder.PianoNotation decidedNotation)
+    private static void OnPianoNotationDecided(OnboardingState.PianoNotations decidedNotation)
     {
         m_PretestResults.PianoNotation = decidedNotation;
 
-        if (decidedNotation == OnboardingRecorder.PianoNotation.StandardNotation)
+        if (decidedNotation == OnboardingState.PianoNotations.StandardNotation)
         {
-            PlayerRankManager.SetTranslateNotesToNumber(true);
+            OnboardingAnalytics.TrackPianoNotationSelector(true);
             OnboardingHints.Show(OnboardingHint.NotationSelected, null, null);
             HandMode.SetHandMode(HandMode.IdleHandState.StandardColored, true, false);
         }
-        else if (decidedNotation == OnboardingRecorder.PianoNotation.PrivarenNotation)
+        else if (decidedNotation == OnboardingState.PianoNotations.PrivarenNotation)
         {
-            PlayerRankManager.SetTranslateNotesToNumber(false);
+            OnboardingAnalytics.TrackPianoNotationSelector(false);
             OnboardingHints.Show(OnboardingHint.NotationSelected, null, null);
             HandMode.SetHandMode(HandMode.IdleHandState.Blocks, true, false);
         }
 
         // Unknown leaves the notation page open.
-        if (decidedNotation != OnboardingRecorder.PianoNotation.Unknown)
+        if (decidedNotation != OnboardingState.PianoNotations.Unknown)
         {
             GoToNextStep();
         }
@@ -361,7 +361,7 @@ public static class OnboardingManager
 
         InOnboardingMode = false;
 
-        OnboardingRecorder.ForgetRecording();
+        OnboardingState.ClearState();
 
         if (m_FollowUpWithPretest)
         {
@@ -418,7 +418,7 @@ public static class OnboardingManager
             {
                 // Newbie players who have an instrument go straight to song selection, provided
                 // licensed songs are enabled.
-                bool forceToSongSelectionAfterSkillSelection = (bool)Configuration.Songs.LicensedSongs && m_PretestResults.SkillLevel == SkillLevel.Newbie && m_PretestResults.TuningState != OnboardingRecorder.TuningState.NoInstrument;
+                bool forceToSongSelectionAfterSkillSelection = (bool)VariableDeclarations.Retention.LicensedSongs && m_PretestResults.SkillLevel == SkillLevel.Newbie && m_PretestResults.TuningState != OnboardingState.TuningStates.NoInstrument;
 
                 GuidedMissionMenuPage.Show(SyllabusState.CurrentSyllabus.StartUpMission, forceToSongSelectionAfterSkillSelection);
                 OnboardingHints.Release(SampledEvents);

@@ -15,12 +15,12 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
 {
     private static readonly string DefaultButtonLabel = "Continue";
 
-    private static readonly List<InstrumentGenre> GenresForView = new List<InstrumentGenre>()
+    private static readonly List<Genre> GenresForView = new List<Genre>()
     {
-        InstrumentGenre.Rock,
-        InstrumentGenre.Pop,
-        InstrumentGenre.Country,
-        InstrumentGenre.None
+        Genre.Rock,
+        Genre.Pop,
+        Genre.Country,
+        Genre.None
     };
 
     [SerializeField]
@@ -37,22 +37,22 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
     private Text continueButtonLabel;
 
     private SyllabusTask songTask;
-    private Action<InstrumentGenre?> callback;
+    private Action<Genre?> callback;
     private OnboardingSongMenuItem selectedItem;
     private OnboardingSongMenuItem lastItemPreviewed;
-    private Dictionary<InstrumentGenre, Texture2D> textures = new Dictionary<InstrumentGenre, Texture2D>();
+    private Dictionary<Genre, Texture2D> textures = new Dictionary<Genre, Texture2D>();
     private bool isMultiTouchEnabledByDefault;
     private string premiumButtonLabel;
     private IDisposable clipLoadProcessHandle;
     private NativeAudioClip activeClip;
 
-    public static void Show(Action<InstrumentGenre?> callback)
+    public static void Show(Action<Genre?> callback)
     {
         // With no task, choices come from the genre selection service instead of a syllabus task.
         Show(null, callback, DefaultButtonLabel);
     }
 
-    public static void Show(SyllabusTask task, Action<InstrumentGenre?> callback, string premiumButtonLabel)
+    public static void Show(SyllabusTask task, Action<Genre?> callback, string premiumButtonLabel)
     {
         LoadingInfoScreen.ShowInfoText();
         MenuPage<OnboardingSongMenuPage>.CreateInstance();
@@ -99,7 +99,7 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
         callback(selectedItem.Genre);
     }
 
-    public void OnMenuItemSelected(InstrumentGenre genre)
+    public void OnMenuItemSelected(Genre genre)
     {
         foreach (OnboardingSongMenuItem item in items)
         {
@@ -114,7 +114,7 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
             {
                 selectedItem = item;
                 // Picking None, or having no premium label, always shows the default label.
-                continueButtonLabel.text = (item.Genre == InstrumentGenre.None || string.IsNullOrEmpty(premiumButtonLabel))
+                continueButtonLabel.text = (item.Genre == Genre.None || string.IsNullOrEmpty(premiumButtonLabel))
                     ? DefaultButtonLabel
                     : premiumButtonLabel;
                 continueButton.SetActive(true);
@@ -122,7 +122,7 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
         }
     }
 
-    public void OnSongPreviewSelected(InstrumentGenre genre)
+    public void OnSongPreviewSelected(Genre genre)
     {
         OnboardingSongMenuItem selectedItem = null;
         foreach (OnboardingSongMenuItem item in items)
@@ -197,7 +197,7 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
         List<IObservable<Texture2D>> loadTasks = new List<IObservable<Texture2D>>();
         // Counts only filled items, so skipped genres leave no gap in the item list.
         int i = 0;
-        foreach (InstrumentGenre currentGenre in GenresForView)
+        foreach (Genre currentGenre in GenresForView)
         {
             SyllabusExerciseTask task = songTask.GetExercise(currentGenre, true);
             if (task == null)
@@ -308,7 +308,7 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
         {
             if (i < data.Genres.Count)
             {
-                InstrumentGenre currentGenre = data.Genres[i].Genre;
+                Genre currentGenre = data.Genres[i].Genre;
 
                 items[i].Initialize(data.Genres[i], OnMenuItemSelected, OnSongPreviewSelected);
                 items[i].SetSelection(false);

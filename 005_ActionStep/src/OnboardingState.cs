@@ -36,19 +36,19 @@ public class OnboardingState
 	/// Stored JSON that lacks any of the Required.Always properties also fails to load.
 	/// </summary>
 	[JsonProperty(Required = Required.Always)]
-	public SkillLevels SkillLevel { get; set; }
+	public SkillLevel SkillLevel { get; set; }
 	[JsonProperty(Required = Required.Always)]
 	public bool OnboardingAdShown { get; set; }
 	[JsonProperty(Required = Required.Always)]
 	public TuningStates TuningState { get; set; }
 	[JsonProperty(Required = Required.Always)]
-	public PianoTypes UserPianoType { get; set; }
+	public PianoType UserPianoType { get; set; }
 
 	[JsonProperty(Required = Required.Always)]
 	public PianoNotations PianoNotation { get; set; }
 
 	[JsonProperty(Required = Required.Always)]
-	public MusicGenre Genre { get; set; }
+	public Genre Genre { get; set; }
 
 	public bool SkillTestPlayed { get; set; }
 
@@ -84,18 +84,18 @@ public class OnboardingState
 		{
 			switch (SkillLevel)
 			{
-				case SkillLevels.Beginner: return 2;
-				case SkillLevels.Intermediate: return 4;
-				case SkillLevels.Advanced: return 6;
+				case SkillLevel.Beginner: return 2;
+				case SkillLevel.Intermediate: return 4;
+				case SkillLevel.Advanced: return 6;
 			}
 		}
 		else if (ProfileManager.CurrentInstrument == Instrument.Piano)
 		{
 			switch (SkillLevel)
 			{
-				case SkillLevels.Beginner: return 2;
-				case SkillLevels.Intermediate: return 4;
-				case SkillLevels.Advanced: return 7;
+				case SkillLevel.Beginner: return 2;
+				case SkillLevel.Intermediate: return 4;
+				case SkillLevel.Advanced: return 7;
 			}
 		}
 		return null;
@@ -107,18 +107,18 @@ public class OnboardingState
 		{
 			switch (SkillLevel)
 			{
-				case SkillLevels.Beginner: return 2;
-				case SkillLevels.Intermediate: return 4;
-				case SkillLevels.Advanced: return 6;
+				case SkillLevel.Beginner: return 2;
+				case SkillLevel.Intermediate: return 4;
+				case SkillLevel.Advanced: return 6;
 			}
 		}
 		else if (ProfileManager.CurrentInstrument == Instrument.Piano)
 		{
 			switch (SkillLevel)
 			{
-				case SkillLevels.Beginner: return 3;
-				case SkillLevels.Intermediate: return 5;
-				case SkillLevels.Advanced: return 7;
+				case SkillLevel.Beginner: return 3;
+				case SkillLevel.Intermediate: return 5;
+				case SkillLevel.Advanced: return 7;
 			}
 		}
 		return null;
@@ -130,11 +130,11 @@ public class OnboardingState
 			return true;
 		}
 
-		if (UserPianoType == PianoTypes.NoInstrument) {
+		if (UserPianoType == PianoType.NoInstrument) {
 			return true;
 		}
 
-		return SkillLevel == SkillLevels.Newbie;
+		return SkillLevel == SkillLevel.Newbie;
 	}
 
 	public void FinishLeadExercise()

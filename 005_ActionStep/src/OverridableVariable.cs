@@ -1,9 +1,9 @@
 public class OverridableVariable<T> : AeLeOce
 {
     public bool IsOverridingValue { get; private set; }
-    private LeanplumSDK.ePMWAJB<T> variable;
+    private LeanplumSDK.Variable<T> variable;
     private T overrideValue;
-    public OverridableVariable(LeanplumSDK.ePMWAJB<T> sourceVariable)
+    public OverridableVariable(LeanplumSDK.Variable<T> sourceVariable)
     {
         variable = sourceVariable;
         VariableDeclarations.AllVariables.Add(this);

@@ -35,7 +35,7 @@ public abstract class PartItem<T> : MonoBehaviour
     public void OnClicked()
     {
         // Locked parts can still be played in development mode.
-        if (locked && !UserSettings.DevelopmentMode)
+        if (locked && !PrivarenSettings.DevelopmentMode)
         {
             MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK_NOT_AVAILABLE, 1f, false);
             

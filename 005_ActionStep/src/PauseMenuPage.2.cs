@@ -66,7 +66,7 @@ public class PauseMenuPage : InterpolatedMenuPage<PauseMenuPage>
     base.Open();
 
     // Evaluation stays paused while the menu is open; Close turns it back on.
-    LanleTor.DSPBridge.GetInstance().GetWelEvaluator().PauseEvaluation = true;
+    LanleTor.Instance.GetExerciseSong().GetWelEvaluator().PauseEvaluation = true;
     MissionAnalytics.TrackPauseMenuOpened();
     SetupButtons();
   }
@@ -75,7 +75,7 @@ public class PauseMenuPage : InterpolatedMenuPage<PauseMenuPage>
   {
     base.Close();
 
-    LanleTor.DSPBridge.GetInstance().GetWelEvaluator().PauseEvaluation = false;
+    LanleTor.Instance.GetExerciseSong().GetWelEvaluator().PauseEvaluation = false;
     // A close is tracked only while gameplay is still running.
     if ( MainGameplayController.Instance.IsPlaying() )
       MissionAnalytics.TrackPauseMenuClosed();

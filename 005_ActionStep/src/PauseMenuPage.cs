@@ -198,16 +198,16 @@ public class PauseMenuPage : InterpolatedMenuPage<PauseMenuPage>
             RestartCountText.gameObject.SetActive(false);
             SkipButton.SetActive(false);
         }
-        else if (OnBoardingManager.InOnboardingMode)
+        else if (OnboardingManager.InOnboardingMode)
         {
             CurrentNotationButton.gameObject.SetActive(true);
             PracticeModeButton.SetActive(false);
             PlayModeButton.SetActive(false);
             // Restart appears only while onboarding still allows it, and the remaining count is
             // shown beside it.
-            RestartButton.SetActive(OnBoardingManager.OnboardingSongs.PlayerCanRestart);
+            RestartButton.SetActive(OnboardingManager.OnboardingSongs.PlayerCanRestart);
             RestartCountText.gameObject.SetActive(true);
-            RestartCountText.text = OnBoardingManager.OnboardingSongs.RestartsLeft.ToString();
+            RestartCountText.text = OnboardingManager.OnboardingSongs.RestartsLeft.ToString();
             SkipButton.SetActive(true);
         }
         else if (MainGameplayController.Instance.InImportPreviewMode)
@@ -347,9 +347,9 @@ public class PauseMenuPage : InterpolatedMenuPage<PauseMenuPage>
     {
         if (MiniGameMain.Instance == null)
         {
-            if (OnBoardingManager.InOnboardingMode)
+            if (OnboardingManager.InOnboardingMode)
             {
-                OnBoardingManager.OnboardingSongs.RestartSong();
+                OnboardingManager.OnboardingSongs.RestartSong();
             }
             else
             {
@@ -445,19 +445,19 @@ public class PauseMenuPage : InterpolatedMenuPage<PauseMenuPage>
     public void Skip()
     {
         // Skipping is possible only during onboarding; otherwise this is a no-op.
-        if (!OnBoardingManager.InOnboardingMode)
+        if (!OnboardingManager.InOnboardingMode)
         {
             return;
         }
 
-        OnBoardingManager.OnboardingSongs.SkipSong();
+        OnboardingManager.OnboardingSongs.SkipSong();
     }
 
     private void Update()
     {
         bool isVisible = T > 0.0f;
 
-        BackButton.gameObject.SetActive(isVisible && !MainGameplayController.Instance.InImportPreviewMode && !OnBoardingManager.InOnboardingMode);
+        BackButton.gameObject.SetActive(isVisible && !MainGameplayController.Instance.InImportPreviewMode && !OnboardingManager.InOnboardingMode);
         BackgroundImage.gameObject.SetActive(isVisible);
 
         if (isVisible)

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 /// Severity goes to JSON as "severity" and into analytics unchanged, so null passes through as
 /// null.
 /// </summary>
-public class PaymentErrorClickedEvent : AJFPDDB
+public class PaymentErrorClickedEvent : NotificationData
 {
 	public PaymentErrorClickedEvent()
 	{

@@ -142,7 +142,7 @@ public class PianoKeysLighter : SingletonBehaviour<PianoKeysLighter>
             this.HandleExerciseDefinitionChanged(mainGc.LoadedSongData, mainGc.LoadedExerciseData);
         }
 
-        EventSystem.subscribe(EventSystem.EventType.ExerciseEvaluationReset, this.HandleExerciseEvaluationReset);
+        GlobalEventSystem.RegisterListener(GlobalEventSystem.GlobalEvent.ExerciseEvaluationReset, this.HandleExerciseEvaluationReset);
 
         MainGameplayController.OnExerciseDataLoaded += HandleExerciseDefinitionChanged;
     }
@@ -151,7 +151,7 @@ public class PianoKeysLighter : SingletonBehaviour<PianoKeysLighter>
     {
         this.UnregisterSingleton();
 
-        EventSystem.unsubscribe(EventSystem.EventType.ExerciseEvaluationReset, this.HandleExerciseEvaluationReset);
+        GlobalEventSystem.UnregisterListener(GlobalEventSystem.GlobalEvent.ExerciseEvaluationReset, this.HandleExerciseEvaluationReset);
 
         MainGameplayController.OnExerciseDataLoaded -= HandleExerciseDefinitionChanged;
     }

@@ -14,7 +14,7 @@ public class PianoNotationMenuPage : AnimatedMenuPage<PianoNotationMenuPage> {
 	[Inject]
 	public void Initialize(UniRx.IObservable<UserInputType> inputObservable) {
 		inputObservable.Subscribe(type => {
-			midiInput = type == UserInputType.MidiInput;
+			midiInput = type == UserInputType.MIDI;
 		}).AddTo(this);
 	}
 

@@ -49,7 +49,7 @@ public class PitchCurve : MonoBehaviour
 
     public void InitParticleSystem(Staff staff)
     {
-        pitchCurveGo = DSPUnityUtils.CloneAndAttachToParent(staff.cursorLine, pitchCurveParticles.gameObject);
+        pitchCurveGo = staff.cursorLine.InstantiateAndPrepare(pitchCurveParticles.gameObject);
         pitchCurveParticleSystem = pitchCurveGo.GetComponent<ParticleSystem>();
         pitchCurveTransf = pitchCurveGo.GetComponent<RectTransform>();
 

@@ -15,7 +15,7 @@ public static class PlaylistSongExtensions
                             if (!isReady) return;
                             
                             // Check whether the user may keep playing or has to watch an ad first
-                            bool mayContinuePlaying = SingletonBehaviour<PlaytimeManager>.Instance.GetUserMayContinuePlaying();
+                            bool mayContinuePlaying = AdLessonController.Instance.GetUserMayContinuePlaying();
                             
                             if (mayContinuePlaying)
                             {
@@ -32,7 +32,7 @@ public static class PlaylistSongExtensions
                                 // Only when continued play is not allowed and no paywall is due
                                 // does an ad run first; StartSong is passed as the callback so the
                                 // song opens after the ad.
-                                SingletonBehaviour<PlaytimeManager>.Instance.ShowNextAdAndUpdateProfile(StartSong);
+                                AdLessonController.Instance.ShowNextAdAndUpdateProfile(StartSong);
                             }
 
                             void StartSong()

@@ -9,7 +9,7 @@ using System.Collections.Generic;
 /// </summary>
 public class PositionedPopup : MonoBehaviour
 {
-  [SerializeField] Transform pointer;
+  [SerializeField] protected Transform pointer;
   [SerializeField] protected Transform content;
   [SerializeField] protected GameObject background;
   protected CanvasGroup canvasGroup;
@@ -112,7 +112,7 @@ public class PositionedPopup : MonoBehaviour
   /// The pointer is anchored to the side named by dir and rotated to face it. The subclass offsets
   /// are added to the 5-unit inset. Any other direction keeps the current anchors.
   /// </summary>
-  public void SetPopupPointerDirection(ExtensionMethods.CanvasCoordinateExtensions.Direction dir)
+  public virtual void SetPopupPointerDirection(ExtensionMethods.CanvasCoordinateExtensions.Direction dir)
   {
     RectTransform pointerRect = pointer.GetComponent<RectTransform>();
     switch(dir)
@@ -192,7 +192,7 @@ public class PositionedPopup : MonoBehaviour
     }
   }
 
-  void HandleBackgroundClick()
+  protected virtual void HandleBackgroundClick()
   {
     Close();
   }

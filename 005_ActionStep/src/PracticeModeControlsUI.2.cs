@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 using UniRx;
 using LanleTor;
+using Drasaren.WelEvaluator;
 
 public class PracticeModeControlsUI : MonoBehaviour
 {
@@ -236,7 +237,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 			// Applies the slider's speed to the track on entering practice mode.
 			OnTempoSliderValueChanged();
 			
-			var track = DSP.ExerciseAudioTrack;
+			var track = LanleTor.Instance.GetExerciseAudioTrack();
 			track.Loop = true;
 			
 			SubscribeControlCallbacks();
@@ -247,7 +248,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 			
 			// On leaving practice mode, looping, synths and mute are switched off and normal speed
 			// is restored.
-			DSP.ExerciseAudioTrack.Loop = false;
+			LanleTor.Instance.GetExerciseAudioTrack().Loop = false;
 			SetMetronomeEnabled(false);
 			SetGuitarSynthEnabled(false);
 			SetMuteEnabled(false);
@@ -260,7 +261,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 	{
 		MainGameplayController.OnSongRestarted += HandleOnSongRestarted;
 		MainGameplayController.OnPlayStatusChanged += HandleOnPlayStatusChanged;
-		DSP.ExerciseAudioTrack.OnExerciseAudioTrackLooped += HandleLoopRestart;
+		LanleTor.Instance.GetExerciseAudioTrack().OnExerciseAudioTrackLooped += HandleLoopRestart;
 
 		ExerciseSong.DoWithSongAndEvaluatorWhenInitialized(ListenToSong);
 	}
@@ -269,7 +270,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 	{
 		MainGameplayController.OnSongRestarted -= HandleOnSongRestarted;
 		MainGameplayController.OnPlayStatusChanged -= HandleOnPlayStatusChanged;
-		ExerciseAudioTrack exerciseAudioTrack = DSP.ExerciseAudioTrack;
+		ExerciseAudioTrack exerciseAudioTrack = LanleTor.Instance.GetExerciseAudioTrack();
 		if (exerciseAudioTrack != null)
 		{
 			exerciseAudioTrack.OnExerciseAudioTrackLooped -= HandleLoopRestart;
@@ -375,7 +376,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 		String notification = "Keeping current speed, got " + numCorrectlyPlayedEventsForSpeedUp + " correct out of " + numTotalEventsForSpeedUp;
 		Color notificationColor = this.stayingAtSameSpeedNotifierColor;
 
-		var track = DSP.ExerciseAudioTrack;
+		var track = LanleTor.Instance.GetExerciseAudioTrack();
 		var currentSpeed = (float)track.PlaybackSpeed;
 
 		float speedChange = 0f;
@@ -437,7 +438,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 			GameplayStatusNotifierController.NotifierUI.ShowPopup(notification, notificationColor);
 		}
 		
-		var track = DSP.ExerciseAudioTrack;
+		var track = LanleTor.Instance.GetExerciseAudioTrack();
 		var currentSpeed = (float)track.PlaybackSpeed;
 
 		currentSpeed += speedChange;
@@ -506,7 +507,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 		var loopStart = TimeSpan.Zero;
 		// Without a loop every event passes the time check.
 		var loopEnd = TimeSpan.MaxValue;
-		var track = DSP.ExerciseAudioTrack;
+		var track = LanleTor.Instance.GetExerciseAudioTrack();
 		if (track.Loop)
 		{
 			// Events that start up to 20 ms before the loop start still count. Both bounds are
@@ -591,7 +592,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 	
 	private void SetMuteEnabled(bool newState)
 	{
-		var track = DSP.ExerciseAudioTrack;
+		var track = LanleTor.Instance.GetExerciseAudioTrack();
 		if (track != null)
 		{
 			track.Mute = newState;
@@ -653,7 +654,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 		if (Math.Abs(speed - 1f) < SnapToDefaultSpeedThreshold)
 			speed = 1f;
 
-		var track = DSP.ExerciseAudioTrack;
+		var track = LanleTor.Instance.GetExerciseAudioTrack();
 		if (track != null)
 		{
 			track.SetPlaybackSpeed(speed);
@@ -775,7 +776,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 
 	private void UpdateCurrentBulletTime()
 	{
-		var track = DSP.ExerciseAudioTrack;
+		var track = LanleTor.Instance.GetExerciseAudioTrack();
 		if (track == null) return;
 
 		// The stopwatch restarts after each bank, so the same time is never added twice.

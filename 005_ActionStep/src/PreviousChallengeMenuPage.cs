@@ -8,13 +8,13 @@ public class PreviousChallengeMenuPage : ChallengeMenuPage<PreviousChallengeMenu
 {
     public Text Title;
 
-    public static void Show(Challenge challenge)
+    public static void Show(WeeklyChallenge challenge)
     {
         CreateInstance();
         Instance.ShowInstance(challenge);
     }
 
-    private void ShowInstance(Challenge challenge)
+    private void ShowInstance(WeeklyChallenge challenge)
     {
         // The title is set before Open, so it is in place when the page shows.
         Title.text = challenge.Name;

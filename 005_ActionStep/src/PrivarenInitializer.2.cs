@@ -207,7 +207,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
         DXDXQJB.CreateGameObjectWithComponent<SongDataManager>(transform);
 
         LanleTor.VfNRIWf.CDRNcQA();
-        ExerciseSong song = LanleTor.VfNRIWf.ebCUGLA();
+        ExerciseSong song = LanleTor.Instance.GetExerciseSong();
         // The song takes the current inspector values. The fields are then replaced with new
         // random values in [0, 1].
         song.v1 = this.v1;

@@ -499,6 +499,27 @@ public class PrivarenSettings
         }
     }
 
+    /// <summary>
+    /// The singer's calibrated range; until a calibration is saved it is the whole MIDI range.
+    /// </summary>
+    public static int VoiceLowestMidiValue
+    {
+        get { return PlayerPrefs.GetInt("voiceLowestMidiValue", 0); }
+        set { PlayerPrefs.SetInt("voiceLowestMidiValue", value); }
+    }
+
+    public static int VoiceHighestMidiValue
+    {
+        get { return PlayerPrefs.GetInt("voiceHighestMidiValue", 127); }
+        set { PlayerPrefs.SetInt("voiceHighestMidiValue", value); }
+    }
+
+    public static bool IsFirstVoiceCalibrationDone
+    {
+        get { return PlayerPrefs.GetInt("isFirstVoiceCalibrationDone", 0) != 0; }
+        set { PlayerPrefs.SetInt("isFirstVoiceCalibrationDone", value ? 1 : 0); }
+    }
+
     public static bool IsFirstTimeSongsEntry
     {
         get

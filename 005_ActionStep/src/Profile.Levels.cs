@@ -32,6 +32,13 @@ public partial class Profile
         }
     }
 
+    /// <summary>The level of a skill ("Knowledge", "Lead", "Rhythm"); 0 when the player has none yet.</summary>
+    public float GetCategoryLevel(string skill)
+    {
+        DictionaryData levels = CurrentSyllabusData.GetChild("levels");
+        return levels == null ? 0f : levels.GetFloat(skill, 0f);
+    }
+
     /// <summary>Raises the level of a skill ("Knowledge", "Lead", "Rhythm") to at least the given level.</summary>
     public void SetSkillLevel(float level, string skill)
     {

@@ -848,7 +848,7 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
 
         if (SyllabusManager.Instance != null && SyllabusManager.Instance.Syllabus != null)
         {
-            Task welcomeTask = SyllabusManager.Instance.Syllabus.StartUpMission.Tasks.FirstOrDefault(t => t is WelcomeTask);
+            Task welcomeTask = SyllabusManager.Instance.Syllabus.StartUpMission.Tasks.FirstOrDefault(t => t is OnboardingTask);
             // Marks the welcome task of the start-up mission fully complete, if such a task
             // exists.
             welcomeTask?.SetCompletion(1.0f);

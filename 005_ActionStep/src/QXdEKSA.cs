@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class QXdEKSA : KJQdOIB
+public class QXdEKSA : YUIFloatingBox
 {
     private static readonly GameObjectPrototype<ProfileActivityGoalCatalogSectionView> SectionPrefab = new GameObjectPrototype<ProfileActivityGoalCatalogSectionView>("ProfileActivityGoalCatalogSection");
     private List<KeyValuePair<ActivityType, GbJBTBA.BGSRbcA>> goals;
@@ -32,7 +32,7 @@ public class QXdEKSA : KJQdOIB
     protected override YUIFloatingBoxView CreateView()
     {
         var view = base.CreateView()
-            .SetContentLayout(AeRKQRf.Horizontal);
+            .SetContentLayout(LayoutInfo.Horizontal);
 
         for (var i = 0; i < goals.Count; i++)
         {
@@ -54,11 +54,11 @@ public class QXdEKSA : KJQdOIB
         {
             // For a dummy profile the goal is saved only in the callback after account creation,
             // while the popup still closes at once.
-            CreateAccountMenuPage.Show(() => QNcTABe.OHUNMNe(category, goalValue));
+            CreateAccountMenuPage.Show(() => ProfileActivityRepository.UpdateGoalActivity(category, goalValue));
         }
         else
         {
-            QNcTABe.OHUNMNe(category, goalValue);
+            ProfileActivityRepository.UpdateGoalActivity(category, goalValue);
         }
 
         Close();

@@ -23,7 +23,7 @@ public static class RateableTypeExtensions
         return TypeHelpers.Match(rateable,
                                  (Song song) => RateableType.Song,
                                  (Mission mission) => RateableType.Mission,
-                                 (LessonTask task) => RateableType.Task,
+                                 (Task task) => RateableType.Task,
                                  (DailyLesson lesson) => RateableType.DailyLesson,
                                  (IRateable other) =>
                                  {

@@ -79,7 +79,7 @@ public static class RatingAnalytics
                                   }
                               }, true, false);
                       },
-                      (LessonTask task) =>
+                      (Task task) =>
                       {
                           AnalyticsManager.TrackEvent("Task Rating Clicked", "Rating", string.Empty,
                               new System.Collections.Generic.Dictionary<string, string>()
@@ -128,7 +128,7 @@ public static class RatingAnalytics
         TypeHelpers.Match(rateable,
                       (Song song) => AnalyticsManager.TrackEvent("Rating Cancelled", "Song", string.Empty, null, true, true),
                       (Mission mission) => AnalyticsManager.TrackEvent("Mission Rating Cancelled", "Mission", string.Empty, null, true, false),
-                      (LessonTask task) => AnalyticsManager.TrackEvent("Task Rating Cancelled", "Rating", string.Empty, null, true, false),
+                      (Task task) => AnalyticsManager.TrackEvent("Task Rating Cancelled", "Rating", string.Empty, null, true, false),
                       (IRateable other) => UnityEngine.Debug.LogFormat("[RatingAnalytics] Unable to send 'cancelled' event for rateable type '{0}'", other.GetRateableType()));
     }
 
@@ -176,7 +176,7 @@ public static class RatingAnalytics
                     mission.Title
                 }
             }, true, true),
-            (LessonTask task) =>
+            (Task task) =>
             AnalyticsManager.TrackEvent("Task Rating Submitted", "Rating", string.Empty,
                 new System.Collections.Generic.Dictionary<string, string>()
             {

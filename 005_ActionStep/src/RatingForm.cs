@@ -98,7 +98,7 @@ public class RatingForm : MonoBehaviour
 			// video is too long, nice".
 			if (!string.IsNullOrEmpty(commentsText.text))
 				selectedLabels.Add(commentsText.text);
-			FeedbackMetrics.LogSubmitRating(model, ratingButtons.SelectedRating.Value, string.Join(", ", selectedLabels.ToArray()));
+			RatingAnalytics.SendSubmittedEvent(model, ratingButtons.SelectedRating.Value, string.Join(", ", selectedLabels.ToArray()));
 		}
 	}
 

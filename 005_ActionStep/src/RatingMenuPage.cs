@@ -6,13 +6,13 @@ public class RatingMenuPage : RatingMenuPage<RatingMenuPage, IRateable>
 	{
 		CreateInstance();
 		Instance.ShowInstance(model, callback);
-		FeedbackMetrics.LogOpenScreenRating(model, source);
+		RatingAnalytics.SendClickedEvent(model, source);
 	}
 
 	public override void OnBackPressed()
 	{
 		base.OnBackPressed();
 		// A back press counts as a cancelled rating for the current model.
-		FeedbackMetrics.LogCancelRating(Model);
+		RatingAnalytics.SendCancelledEvent(Model);
 	}
 }

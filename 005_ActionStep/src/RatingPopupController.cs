@@ -23,7 +23,7 @@ public static class RatingPopupController
 
 	private static bool TryShow(IRateable rateable, string source = null, Action onDone = null, bool shouldShow = true)
 	{
-		string text = rateable.GetRatingKey();
+		string text = rateable.GetApiIdentifier();
 
 		// At most one popup per rating key per day of the month. The stamp is written only when
 		// the popup shows, and onDone is called here only when it does not.

@@ -52,7 +52,7 @@ public abstract class ReactivityAnalyzer : IDisposable
 
 	private void OnEventEvaluated(EventSuccessAndTiming result)
 	{
-		var song = LanleTor.VfNRIWf.ebCUGLA();
+		var song = LanleTor.Instance.GetExerciseSong();
 		if (result.Success)
 		{
 			OnNoteHit(song, result);

@@ -8,7 +8,7 @@ using UniRx;
 /// point), with the event's timing graded from its offset to the beat. One lives in the scene
 /// (PrivarenInitializer creates it); the gameplay controller starts and stops the listening.
 /// </summary>
-public class ScoringHandler : SingletonBehaviour<ScoringHandler>
+public partial class ScoringHandler : SingletonBehaviour<ScoringHandler>
 {
 	/// <summary>Offsets up to this far from the beat are perfect.</summary>
 	public static readonly TimeSpan PerfectTimingWindow = TimeSpan.FromMilliseconds(30);
@@ -52,7 +52,11 @@ public class ScoringHandler : SingletonBehaviour<ScoringHandler>
 	public void Reset()
 	{
 		ScoreCalculator.Reset();
+		ResetSongRecords();
 	}
+
+	/// <summary>Clears the records of the song (ScoringHandler.Records.cs), where they are kept.</summary>
+	partial void ResetSongRecords();
 
 	private void AddEvaluatedEvent(EventSuccessAndTiming result)
 	{

@@ -13,6 +13,9 @@ using UnityEngine.UI;
 using UniRx;
 
 using BeamAndStemHelpers = MusicScore.BeamAndStemHelpers;
+using Note = MusicScore.Note;
+using Tie = MusicScore.Tie;
+using Fingering = MusicScore.Fingering;
 
 
 public class SheetMusicStaffRenderer : MonoBehaviour
@@ -230,7 +233,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         timeToCursorPositionMapper = gameObject.AddComponent<PlaybackTimeTo3DPositionMapper>();
         timeToCameraPositionMapper = gameObject.AddComponent<PlaybackTimeTo3DPositionMapper>();
 
-        exerciseSong = KnownDSP.CurrentExerciseSong();
+        exerciseSong = LanleTor.Instance.GetExerciseSong();
 
         if (ProfileManager.CurrentInstrument == Instrument.Voice)
         {
@@ -262,7 +265,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
 	/// </summary>
 	private void Update()
 	{
-		var audioTrack = KnownDSP.CurrentExerciseAudioTrack();
+		var audioTrack = LanleTor.Instance.GetExerciseAudioTrack();
 		if (audioTrack == null)
 		{
 			return;
@@ -284,7 +287,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
 		// Update 2D rendering position
 		UpdateNotationRendering( cameraOffset );
 		// Update 3D rendering position
-		UtilMethods.SetLocalXPosition( sheetMusicCameraTransform, cameraOffset );
+		UIRectTransformUtility.SetLocalPositionX( sheetMusicCameraTransform, cameraOffset );
 		
         // Update notation background position
         for( var i = 0; i < activeStaffCount; ++i )
@@ -299,9 +302,9 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             // fraction of the screen width.
             pitchCurve.ModifyParticleProperties(
                 (float)timeToCursorPositionMapper.GetSpeed(timeNow) *
-                (float)KnownDSP.CurrentExerciseAudioTrack().PlaybackSpeed / Screen.width);
+                (float)LanleTor.Instance.GetExerciseAudioTrack().PlaybackSpeed / Screen.width);
 
-            var audioTrack2 = KnownDSP.CurrentExerciseAudioTrack();
+            var audioTrack2 = LanleTor.Instance.GetExerciseAudioTrack();
             pitchCurve.UpdateParticles(staves[0], audioTrack2.PlaybackStatus == PlaybackState.PLAYING);
         }
                 
@@ -1014,12 +1017,12 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         if (durationVisualisationEnabled)
         {
             // Currently in playback time
-            var currentExerciseTime = KnownDSP.CurrentExerciseAudioTrack().CurrentPlaybackPositionInAir;
+            var currentExerciseTime = LanleTor.Instance.GetExerciseAudioTrack().CurrentPlaybackPositionInAir;
 
             var timeToTheEndOfEvent = GetEventEndTime(eventIndex) - currentExerciseTime;
 
             var eventStartPosition = GetEventStartPosition( eventIndex );
-            var advancedFillingEnabled = KnownDSP.CurrentExerciseSong().userInputType == UserInputType.Microphone;
+            var advancedFillingEnabled = LanleTor.Instance.GetExerciseSong().userInputType == UserInputType.Microphone;
 
             if ( !EnoughTimeForGradualFill(timeToTheEndOfEvent) )
             {
@@ -1115,9 +1118,9 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     /// </summary>
     private void PrepareSpacingGridByDuration()
     {
-        timeTopositionMapper.CreateMappingFromExerciseSong(KnownDSP.CurrentExerciseSong());
-        timeToCursorPositionMapper.CreateMappingFromExerciseSong(KnownDSP.CurrentExerciseSong());
-        timeToCameraPositionMapper.CreateMappingFromExerciseSong(KnownDSP.CurrentExerciseSong());
+        timeTopositionMapper.CreateMappingFromExerciseSong(LanleTor.Instance.GetExerciseSong());
+        timeToCursorPositionMapper.CreateMappingFromExerciseSong(LanleTor.Instance.GetExerciseSong());
+        timeToCameraPositionMapper.CreateMappingFromExerciseSong(LanleTor.Instance.GetExerciseSong());
         
         var maxVerticalPixelsPerStep = GetGreatestVerticalPixelsPerStepFromActiveStaves();
 

@@ -10,7 +10,7 @@ using UniRx;
 /// that is due, settles the nexus energy, reports the frame and then checks for the end of the
 /// game.
 /// </summary>
-public class ShieldVoiceTrainer : TMdPfLe
+public class ShieldVoiceTrainer : IGameStatus
 {
   /// <summary>
   /// A single instance is reused and reset every frame. Listeners must copy any values they need
@@ -285,7 +285,7 @@ public class ShieldVoiceTrainer : TMdPfLe
     }
 
     for (int i = 0; i < elements.Count; ++i) {
-      controller.DisposeIncomingElement(elements[i]);
+      controller.DisposeIncomingElement(elements[i], null);
     }
   }
 

@@ -33,7 +33,7 @@ public class ShieldVoiceTrainerController : MonoBehaviour
  
     private bool beatPlayed;
 
-    private ShieldVoiceTrainerStatistics statistics;
+    private ShieldVoiceTrainerGameResult statistics;
     private RmsMonitor rmsMonitor;
     private ISynth synth;
 
@@ -42,13 +42,13 @@ public class ShieldVoiceTrainerController : MonoBehaviour
     private Pool<ShieldVoiceTrainerIncomingElement> rhythmIndicatorPool;
     private List<ShieldVoiceTrainerIncomingElement> activeElements;
 
-    public ShieldVoiceTrainerData Data { get; private set; }
+    public ShieldVoiceTrainerGameData Data { get; private set; }
 
     public ShieldVoiceTrainerNexus Nexus => nexus;
     public ShieldVoiceTrainerShield Shield => shield;
     public ReadOnlyCollection<ShieldVoiceTrainerIncomingElement> Elements { get; private set; }
 
-    public ReactiveProperty<IGameStatus> GameStatus = new ReactiveProperty<IGameStatus>(null);
+    public ReactiveProperty<IGameStatus> GameStatus = new ReactiveProperty<IGameStatus>();
 
     private float InputLevel => rmsMonitor != null ? rmsMonitor.Level : 0f;
 
@@ -108,10 +108,10 @@ public class ShieldVoiceTrainerController : MonoBehaviour
     }
 
     #region Game Setup
-    public void SetupTrainer(ShieldVoiceTrainerData data) {
+    public void SetupTrainer(ShieldVoiceTrainerGameData data) {
         Data = data;
         // Fresh statistics for each run, so results from an earlier session are not carried over.
-        statistics = new ShieldVoiceTrainerStatistics();
+        statistics = new ShieldVoiceTrainerGameResult();
         
         InitializeNexus();
         InitializeShield();
@@ -267,10 +267,10 @@ public class ShieldVoiceTrainerController : MonoBehaviour
     }
 
     private void StartGame() {        
-        GameStatus.Value = new GamePlayingStatus(this, HandleGameplayUpdate, HandleGameplayEnd);        
+        GameStatus.Value = new ShieldVoiceTrainer(this, HandleGameplayUpdate, HandleGameplayEnd);        
     }
 
-    private void HandleGameplayUpdate(GamePlayingStatus.GameStatistics gameStats) {
+    private void HandleGameplayUpdate(ShieldVoiceTrainer.FrameResult gameStats) {
         var offset = MenuPage<ShieldVoiceTrainerMenuPage>.Instance.ShieldEnergyBarRectTransform.anchorMax;
         // The bar width is the energy fraction. For example, 7 of 10 energy sets anchorMax.x to
         // 0.7.
@@ -348,7 +348,7 @@ public class ShieldVoiceTrainerController : MonoBehaviour
     }
 
     private void StopRMSMonitor() {
-        rmsMonitor.SafeDispose();
+        Disposable.SafeDispose(ref rmsMonitor);
     }
     #endregion
 
@@ -391,7 +391,7 @@ public class ShieldVoiceTrainerController : MonoBehaviour
             return;
         }
 
-        synth.SafeDispose();
+        Disposable.SafeDispose(ref synth);
     }
 
     private void PlayBeat()

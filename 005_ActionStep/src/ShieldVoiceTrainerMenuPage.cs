@@ -34,7 +34,7 @@ public class ShieldVoiceTrainerMenuPage : SimpleMenuPage<ShieldVoiceTrainerMenuP
 
     private ShieldVoiceTrainerController gameController;
 
-    private ObjectPool<ShieldVoiceTrainerResultIndicator> indicatorPool;
+    private Pool<ShieldVoiceTrainerResultIndicator> indicatorPool;
 
     private IDisposable recordingHandle;
 
@@ -88,7 +88,7 @@ public class ShieldVoiceTrainerMenuPage : SimpleMenuPage<ShieldVoiceTrainerMenuP
 
         // Indicators are created on demand by the pool factory, parented under
         // ResultIndicatorParent and inactive.
-        indicatorPool = new ObjectPool<ShieldVoiceTrainerResultIndicator>(InstantiateResultIndicator);
+        indicatorPool = new Pool<ShieldVoiceTrainerResultIndicator>(InstantiateResultIndicator);
     }
 
     private void Start()
@@ -99,10 +99,10 @@ public class ShieldVoiceTrainerMenuPage : SimpleMenuPage<ShieldVoiceTrainerMenuP
             .Subscribe(
                 (status) =>
                 {
-                    CalibratingMaximumUI.SetActive(status is GameCalibratingMaximumStatus);
-                    CalibratingMinimumUI.SetActive(status is GameCalibratingMinimumStatus);
-                    CountdownUI.SetActive(status is GameCountdownStatus);
-                    GameplayUI.SetActive(status is GameProgressStatus);
+                    CalibratingMaximumUI.SetActive(status is CalibratingMaximumStatus);
+                    CalibratingMinimumUI.SetActive(status is CalibratingMinimumStatus);
+                    CountdownUI.SetActive(status is CountdownStatus);
+                    GameplayUI.SetActive(status is ShieldVoiceTrainer);
                 })
             .AddTo(this);
     }

@@ -74,7 +74,7 @@ public class SkillTestEndMenuPage : AnimatedMenuPage<SkillTestEndMenuPage>
 		// sounds are skipped in that mode.
 		SuggestionsManager.DoSkilltestFeedback(this);
 
-		if (PlaytimeManager.Instance.NoFeedbackToUser)
+		if (AdLessonController.Instance.NoFeedbackToUser)
 		{
 			return;
 		}

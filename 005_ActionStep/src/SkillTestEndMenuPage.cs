@@ -9,11 +9,11 @@ public class SkillTestEndMenuPage : AnimatedMenuPage<SkillTestEndMenuPage>
 
 	public GameObject ReplayButton;
 
-	public PfdERFe SkillTestTask { get; private set; }
+	public SkilltestMissionTask SkillTestTask { get; private set; }
 
 	public Mission SuggestedSkillTest { get; set; }
 
-	public static void Show(PfdERFe task)
+	public static void Show(SkilltestMissionTask task)
 	{
 		MenuPage<SkillTestEndMenuPage>.CreateInstance();
 		MenuPage<SkillTestEndMenuPage>.Instance.ShowInstance(task);
@@ -28,7 +28,7 @@ public class SkillTestEndMenuPage : AnimatedMenuPage<SkillTestEndMenuPage>
 		MenuPage<SkillTestEndMenuPage>.Instance.Close();
 	}
 
-	private void ShowInstance(PfdERFe task)
+	private void ShowInstance(SkilltestMissionTask task)
 	{
 		SkillTestTask = task;
 		Title.text = SkillTestTask.Title;

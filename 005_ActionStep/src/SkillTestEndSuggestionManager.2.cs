@@ -45,7 +45,7 @@ public class SkillTestEndSuggestionManager : SuggestionManager
 		SkillTestEndMenuPage = skillTestEndMenuPage;
 
 		// In this mode nextAction is left unchanged and no voice plays.
-		if (PlaytimeManager.Instance.NoFeedbackToUser)
+		if (AdLessonController.Instance.NoFeedbackToUser)
 		{
 			SuccessRoot.SetActive(false);
 			FailRoot.SetActive(false);

@@ -20,9 +20,9 @@ public class SkillTestMissionView : ClickableMissionViewBase {
 
         bool missionComplete = Mission.CompletionRate >= 1;
 
-        // With a Level of 3, the row counts as complete once NGVdSXA for the category returns 3 or
+        // With a Level of 3, the row counts as complete once GetCategoryLevel for the category returns 3 or
         // more, even if CompletionRate is below 1.
-        bool isComplete = missionComplete || SingletonBehaviour<ProfileManager>.Instance.Current.NGVdSXA(Mission.Category) >= Mission.Level;
+        bool isComplete = missionComplete || SingletonBehaviour<ProfileManager>.Instance.Current.GetCategoryLevel(Mission.Category) >= Mission.Level;
 
         // Only a real completion seen while the incomplete root is showing animates. This is read
         // before the roots are switched below.

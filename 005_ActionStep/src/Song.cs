@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
 
-public class Song : ITutorialSong, ISongInfo, IRateable
+public class Song : ITutorialSong, ISongInfo, IRateable, IContentData
 {
     public class SongAuxData
     {

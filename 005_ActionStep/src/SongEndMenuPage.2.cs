@@ -302,7 +302,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 	private bool PlayerFailedInSong()
 	{
 		bool songStoppedDueToUserFailing = ScoringHandler.Instance.SongStoppedDueToUserFailing;
-		List<ScoreRecord> currentSongRecords = ScoringHandler.Instance.CurrentSongRecords;
+		List<SongPlayInformation> currentSongRecords = ScoringHandler.Instance.CurrentSongRecords;
 		bool flag = false;
 		// Any record with zero stars counts as failing, even if the song was not stopped.
 		for (int i = 0; i < currentSongRecords.Count; i++)

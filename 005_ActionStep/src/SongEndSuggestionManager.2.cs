@@ -116,7 +116,7 @@ public class SongEndSuggestionManager : SuggestionManager
         {
             // Timing is suggested when the Perfect value from the timing record is below 0.4 here,
             // or below 0.3 in the next band.
-            if(timingRecord.GetInaccuracyPercentage(TimingRating.Perfect) < BadTimingForOkPlayed)
+            if(timingRecord.GetInaccuracyPercentage(GradeBitTimings.Perfect) < BadTimingForOkPlayed)
             {
                 return SuggestedAction.Timing;
             }
@@ -126,7 +126,7 @@ public class SongEndSuggestionManager : SuggestionManager
         
         if(playedCorrectNotesPercentage < GoodPlayedSongThreshold)
         {
-            if(timingRecord.GetInaccuracyPercentage(TimingRating.Perfect) < BadTimingForGoodPlayed)
+            if(timingRecord.GetInaccuracyPercentage(GradeBitTimings.Perfect) < BadTimingForGoodPlayed)
             {
                 return SuggestedAction.Timing;
             }

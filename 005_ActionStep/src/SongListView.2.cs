@@ -180,7 +180,7 @@ public class SongListView : FilteredSongListView {
 
 		} else {
 			UpdateSongListHeader (false);
-			ShowItems (new List<SongInfo> (), false);
+			ShowItems (new List<IContentData> (), false);
 		}
 	}
 
@@ -218,7 +218,7 @@ public class SongListView : FilteredSongListView {
 		if (songData == null)
 			ShowItems (null, nextSkip > 0);
 		else
-			ShowItems (songData.Songs.Cast<SongInfo> (), nextSkip > 0);
+			ShowItems (songData.Songs.Cast<IContentData> (), nextSkip > 0);
 	}
 
 	protected override void ShowNoResults () {

@@ -58,7 +58,7 @@ public class SongMenuPage : TopMenuPage<SongMenuPage> {
 		Instance.SongListView.Show (CurrentPage);
 		// The access is logged one second later, and only if the page is still visible.
 		Instance.SafelyStartDelayedCoroutine (1.0f, () => {
-			if (TopMenuPage<SongMenuPage>.Visible)
+			if (TopMenuPage<SongMenuPage>.Visible.Value)
 				SongAnalytics.SongsPageAccessed (CurrentPage);
 		});
 	}
@@ -81,7 +81,7 @@ public class SongMenuPage : TopMenuPage<SongMenuPage> {
 	public void ReloadSongPages () {
 		// While a collection page is visible, its list is reloaded and the open collection is
 		// flagged as changed. Otherwise the song list reloads.
-		if (TopMenuPage<CollectionMenuPage>.Visible) {
+		if (TopMenuPage<CollectionMenuPage>.Visible.Value) {
 			if ((MenuPage<CollectionMenuPage>.Instance != null) && (MenuPage<CollectionMenuPage>.Instance.CollectionListView != null))
 				MenuPage<CollectionMenuPage>.Instance.CollectionListView.Reload ();
 			if (openCollectionMenuPage != null)

@@ -19,7 +19,7 @@ public class SongOverviewAndEndMenuPage : AnimatedMenuPage<SongOverviewAndEndMen
 	[SerializeField] private Button secondaryActionButton;
 	
 	private SongActionSuggestionBase suggestionManager;	
-	private PlaytimeManager playtimeManager;
+	private AdLessonController playtimeManager;
 
 	private SongTaskData songTask;
 	private SongData songData;
@@ -55,7 +55,7 @@ public class SongOverviewAndEndMenuPage : AnimatedMenuPage<SongOverviewAndEndMen
 	}
 
 	[Inject]
-	public void InjectDependencies(PlaytimeManager playtimeManager)
+	public void InjectDependencies(AdLessonController playtimeManager)
 	{
 		this.playtimeManager = playtimeManager;
 	}

@@ -12,7 +12,7 @@ public class SongPlayInformation : AbstractSongPlayInformation
 	/// The timestamp becomes whole seconds since 1970-01-01 with the fraction truncated, e.g. 90.9
 	/// s after that instant gives 90.
 	/// </summary>
-	public SongPlayInformation(LoadedSong song, int part, int score, int eventsInPart, DateTime timeStamp, bool finished, int[] eventMatches, int? totalEventLimit = null)
+	public SongPlayInformation(SongData song, int part, int score, int eventsInPart, DateTime timeStamp, bool finished, int[] eventMatches, int? totalEventLimit = null)
 		: this(song.SongId, part, score, eventsInPart, (int)timeStamp.Subtract(new DateTime(1970, 1, 1)).TotalSeconds, finished, eventMatches, totalEventLimit)
 	{
 		PartCount = song.AuxData.PartCount;

@@ -186,7 +186,7 @@ public class SongsMenuBar : CustomMenuBar
 		// filters, the search phrase is not applied here; UpdateFilters applies it instead.
 		CoroutineExtensions.SafelyStartDelayedCoroutine(this, 0.1f, delegate
 		{
-			if (!InterpolatedMenuPage<SongFilterMenuPage>.Visible)
+			if (!InterpolatedMenuPage<SongFilterMenuPage>.Visible.Value)
 			{
 				RefreshSearchPhrase();
 			}
@@ -217,10 +217,10 @@ public class SongsMenuBar : CustomMenuBar
 		MenuPage<SongMenuPage>.Instance.SetSearchPhrase(inputField.text);
 	}
 
-	private void UpdateFilters(MinMaxSlider levelSlider, int? ratingLevel, List<TaKVBTe> songTypes, List<TaKVBTe> backingTracks)
+	private void UpdateFilters(MinMaxSlider levelSlider, int? ratingLevel, List<SongFilterOption> songTypes, List<SongFilterOption> backingTracks)
 	{
 		// Each setter gets false, and one Reload runs after the search phrase is refreshed.
-		filteredSongListView.SetLevelFilter(levelSlider.MinValue, levelSlider.MaxValue, false);
+		filteredSongListView.SetLevelFilter(levelSlider.Min, levelSlider.Max, false);
 		// A rating of zero or less means no rating filter.
 		filteredSongListView.SetRatingLevel((ratingLevel.HasValue && ratingLevel.Value > 0) ? ratingLevel : null, false);
 		filteredSongListView.SetSongTypeFilters(songTypes, false);
@@ -232,15 +232,15 @@ public class SongsMenuBar : CustomMenuBar
 
 	private void ShowSongsGuide()
 	{
-		List<YeOPKMA> list = new List<YeOPKMA>();
+		List<GuideStep> list = new List<GuideStep>();
 		GameObject collectionItemForGuide = MenuPage<SongMenuPage>.Instance.GetCollectionItemForGuide();
-		list.Add(new YeOPKMA("Use the search to find your favourite songs.", inputField.gameObject));
+		list.Add(new GuideStep("Use the search to find your favourite songs.", inputField.gameObject));
 		if (collectionItemForGuide != null)
 		{
-			list.Add(new YeOPKMA("Check out the collections to discover the most popular songs in Privaren.", collectionItemForGuide));
+			list.Add(new GuideStep("Check out the collections to discover the most popular songs in Privaren.", collectionItemForGuide));
 		}
-		list.Add(new YeOPKMA("Add your own songs by clicking on the plus icon.", createContentButton.gameObject));
-		list.Add(new YeOPKMA("Switch this toggle to \"My\" to see your songs, collections, favorites, and more.", songPageToggle.gameObject));
+		list.Add(new GuideStep("Add your own songs by clicking on the plus icon.", createContentButton.gameObject));
+		list.Add(new GuideStep("Switch this toggle to \"My\" to see your songs, collections, favorites, and more.", songPageToggle.gameObject));
 		GuideMenuPage.Show(list);
 		// Cleared once shown, so first-time users see the tour only once.
 		PrivarenSettings.IsFirstTimeSongsEntry = false;

@@ -58,7 +58,7 @@ public class StringController : MonoBehaviour
 		GameObject newFret = new GameObject("FretLocator");
 		newFret.AddComponent<RectTransform>();
 		
-		newFret.AddChildToParent(noteContainer.transform, true);
+		InstantiateExtensions.PrepareInstance(newFret, noteContainer.transform, true);
 		
 		return newFret;
 	}

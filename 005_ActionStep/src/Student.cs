@@ -32,5 +32,5 @@ public class Student
 
     public List<Assignment> Assignments { get; set; }
 
-    public StudentProgression Progression { get; set; }
+    public GuitarFreaksMissionCollection Progression { get; set; }
 }

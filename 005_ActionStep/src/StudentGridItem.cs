@@ -9,7 +9,7 @@ public class StudentGridItem : MonoBehaviour
     public GameObject AddButton;
     public GameObject RemoveButton;
 
-    public Profile Profile { get; private set; }
+    public Student Profile { get; private set; }
 
     public event System.Action<StudentGridItem> OnSelectionChanged;
 
@@ -28,7 +28,7 @@ public class StudentGridItem : MonoBehaviour
         }
     }
 
-    public void Initialize(Profile profile, bool selected)
+    public void Initialize(Student profile, bool selected)
     {
         Profile = profile;
         Selected = selected;
@@ -38,7 +38,7 @@ public class StudentGridItem : MonoBehaviour
         {
             // With an empty avatar nothing is requested, and the portrait keeps its current
             // texture.
-            GetTextures.Get(profile.Avatar, SetPortrait, false);
+            AvatarLoadHelper.LoadTexture(profile.Avatar, SetPortrait);
         }
     }
 

@@ -11,12 +11,12 @@ public class StudentInfoHeader : MonoBehaviour
     public AccumulatingLevelDisplayController LevelDisplay;
     public bool BlackStatusText;
 
-    public void Initialize(Profile profile)
+    public void Initialize(Student profile)
     {
         NameLabel.text = profile.Name;
         if (!string.IsNullOrEmpty(profile.Avatar))
         {
-            GetTextures.Get(profile.Avatar, SetPortrait, false);
+            AvatarLoadHelper.LoadTexture(profile.Avatar, SetPortrait);
         }
 
         // An empty list shows "No homework". Without this check, All would return true on no items

@@ -46,7 +46,7 @@ public class StudentInstrumentSelector : MonoBehaviour
         // Picking the instrument that is already current makes no service call.
         if (instrument != this.profile.CurrentInstrument)
         {
-            StudentSyllabusService.SetCurrentInstrument(this.profile, instrument);
+            StudentManager.SetCurrentInstrument(this.profile, instrument);
         }
     }
 }

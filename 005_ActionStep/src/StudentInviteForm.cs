@@ -72,7 +72,7 @@ public class StudentInviteForm : SimpleMenuPage<StudentInviteForm>
         // profile was given.
         foreach (Instrument instrument in this.InstrumentButtons.Where(ib => ib.Selected).Select(ib => ib.Instrument))
         {
-            StudentSyllabusService.InviteStudent(this.username, instrument);
+            StudentManager.InviteStudent(this.username, instrument);
         }
         this.Close();
         // The search page may not exist. When it does, its query and results are cleared after the
@@ -92,7 +92,7 @@ public class StudentInviteForm : SimpleMenuPage<StudentInviteForm>
 
     private void InitializeInstruments()
     {
-        foreach (Instrument instrument in StudentSyllabusService.AvailableInstruments)
+        foreach (Instrument instrument in StudentManager.AvailableInstruments)
         {
             // Without a profile, every available instrument is offered. With one, only the
             // instruments the student does not already have.

@@ -40,7 +40,7 @@ public class StudentListItem : MonoBehaviour {
         List<Sprite> icons = new List<Sprite>(this.ContextMenuIcons);
         // Another instrument can be added only while the student has fewer than the number
         // available.
-        bool hasInstrumentsLeft = this.Profile.Instruments.Count < StudentSyllabusService.AvailableInstruments.Length;
+        bool hasInstrumentsLeft = this.Profile.Instruments.Count < StudentManager.AvailableInstruments.Length;
         if (hasInstrumentsLeft)
         {
             items.Add("Add instrument");
@@ -106,7 +106,7 @@ public class StudentListItem : MonoBehaviour {
                 // nothing.
                 if (choice == 1 && choice.HasValue)
                 {
-                    StudentSyllabusService.RemoveTeacherFromStudent(this.Profile);
+                    StudentManager.RemoveStudent(this.Profile);
                 }
             },
             false
@@ -120,7 +120,7 @@ public class StudentListItem : MonoBehaviour {
         // An empty name closes the editor without renaming.
         if (!string.IsNullOrEmpty(this.NameEditor.text))
         {
-            StudentSyllabusService.RenameStudent(this.Profile, this.NameEditor.text);
+            StudentManager.RenameStudent(this.Profile, this.NameEditor.text);
             // The header label is set directly from the edited text.
             this.InfoHeader.NameLabel.text = this.NameEditor.text;
         }

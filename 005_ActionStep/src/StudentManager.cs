@@ -127,7 +127,7 @@ public static class StudentManager {
 			req.AddQuery("stars", numStars);
 			req.AddQuery("instrument", instrument.ApiString());
 		}, comment);
-	public static void AssignMasterMission(Student student, MasterMissionEntry mission, string comment = null)
+	public static void AssignMasterMission(Student student, MissionResult mission, string comment = null)
 		=> AddAssignment(student, req => {
 			req.AddQuery("kind", "master_mission");
 			req.AddQuery("mission_category", mission.Category);
@@ -185,7 +185,7 @@ public static class StudentManager {
 		});
 	}
 
-	public static void SearchSongsForStudent(Student student, string query, Action<List<FeedItem>> callback) {
+	public static void SearchSongsForStudent(Student student, string query, Action<List<Song>> callback) {
 		var req = new RestRequest("/student/{uid}/songs") {
 			Method = HTTPMethods.Get,
 			IncludesToken = true

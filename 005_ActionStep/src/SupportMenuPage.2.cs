@@ -16,7 +16,7 @@ public class SupportMenuPage : TopMenuPage<SupportMenuPage> {
     void Start() {
         // The version label is filled once in Start, not on every Open.
         versionLabel.text = EnvironmentInfo.GetEnvironmentInfoString();
-        AnalyticsManager.PageView("Support Menu Page", null);
+        Analytics.LogPageView("Support Menu Page");
     }
 
     protected override void Open() {
@@ -26,32 +26,32 @@ public class SupportMenuPage : TopMenuPage<SupportMenuPage> {
     }
 
     public void ShowSupportPage() {
-        AnalyticsManager.SendEvent("Support URL", null, SupportPageLink);
+        Analytics.Log("Support URL", null, SupportPageLink);
         Application.OpenURL(SupportPageLink);
     }
 
     public void OpenPrivarenForum() {
-        AnalyticsManager.SendEvent("Forum URL", null, PrivarenForumLink);
+        Analytics.Log("Forum URL", null, PrivarenForumLink);
         Application.OpenURL(PrivarenForumLink);
     }
 
     public void OpenPrivarenFacebook() {
-        AnalyticsManager.SendEvent("Facebook URL", null, FacebookPageLink);
+        Analytics.Log("Facebook URL", null, FacebookPageLink);
         Application.OpenURL(FacebookPageLink);
     }
 
     public void OpenPrivarenTwitter() {
-        AnalyticsManager.SendEvent("Twitter URL", null, TwitterPageLink);
+        Analytics.Log("Twitter URL", null, TwitterPageLink);
         Application.OpenURL(TwitterPageLink);
     }
 
     public void ShowNewFeatures() {
-        AnalyticsManager.PageView("News Menu Manually", null);
+        Analytics.LogPageView("News Menu Manually");
         NewsMenu.Show(false);
     }
 
     public void ShowLicenses() {
-        AnalyticsManager.PageView("Licenses", null);
+        Analytics.LogPageView("Licenses");
         SimpleMenuPage<LicenseMenuPage>.Show();
     }
 }

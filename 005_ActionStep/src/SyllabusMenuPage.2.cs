@@ -44,7 +44,7 @@ public class SyllabusMenuPage : TopMenuPage<SyllabusMenuPage>  {
     }
 
     private void SillabusManager_OnSillabusLoadFinished(bool success) {
-        SyllabusData Syllabus = SyllabusProvider.CurrentSyllabus;
+        SyllabusData Syllabus = Syllabi.CurrentSyllabus;
         // Compared by reference, so re-enabling with the same syllabus skips the rebuild.
         if (LoadedSyllabus == Syllabus) {
             return;

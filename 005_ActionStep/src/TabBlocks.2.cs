@@ -340,7 +340,7 @@ public class TabBlocks : MonoBehaviour
 	}
 	private void HandleExerciseEventEvaluationsChanged(EventSuccessAndTiming exerciseEventEvaluations)
 	{
-		if (PlaytimeManager.Instance.NoFeedbackToUser)
+		if (AdLessonController.Instance.NoFeedbackToUser)
 		{
 			return;
 		}

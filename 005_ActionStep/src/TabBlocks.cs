@@ -392,8 +392,8 @@ public class TabBlocks : MGPMBlocks {
 		var singleNoteXForm = noteGroup.transform;
 		singleNoteXForm.parent = BlocksParent;
 		singleNoteXForm.localScale = Vector3.one;
-		TransformPositionUtils.SetLocalY(singleNoteXForm, 0f);
-		TransformPositionUtils.SetLocalZ(singleNoteXForm, 0f);
+		UIRectTransformUtility.SetLocalPositionY(singleNoteXForm, 0f);
+		UIRectTransformUtility.SetLocalPositionZ(singleNoteXForm, 0f);
 		GameObject[] strings = gtrStringsRef.GetGuitarStringObjects();
 		int stringIndexCount = gtrStringsRef.StringCount - 1;
 
@@ -606,8 +606,8 @@ public class TabBlocks : MGPMBlocks {
 		float blockPositionOnStrings;
 		float chordBlockZ;
 		GetBlockPositionOnStrings(maxStringIndex, minStringIndex, out blockPositionOnStrings, out chordBlockZ);
-		TransformPositionUtils.SetLocalY(chordBlockXform, 0f);
-		TransformPositionUtils.SetLocalZ(chordBlockXform, chordBlockZ);
+		UIRectTransformUtility.SetLocalPositionY(chordBlockXform, 0f);
+		UIRectTransformUtility.SetLocalPositionZ(chordBlockXform, chordBlockZ);
 
 		// Trimmed by 0.1 so consecutive chord blocks do not touch.
 		float blockWidth = GetBlockWidth(ee, timeToPositionMapper) - 0.1f;
@@ -647,8 +647,8 @@ public class TabBlocks : MGPMBlocks {
 		float blockPositionOnStrings;
 		float chordBlockZ;
 		GetBlockPositionOnStrings(maxStringIndex, minStringIndex, out blockPositionOnStrings, out chordBlockZ);
-		TransformPositionUtils.SetLocalY(chordBlockXform, -0.5f);
-		TransformPositionUtils.SetLocalZ(chordBlockXform, chordBlockZ);
+		UIRectTransformUtility.SetLocalPositionY(chordBlockXform, -0.5f);
+		UIRectTransformUtility.SetLocalPositionZ(chordBlockXform, chordBlockZ);
 
 		float blockWidth = GetBlockWidth(ee, timeToPositionMapper);
 		chordBlock.SetBlockWidth(blockWidth);
@@ -817,7 +817,7 @@ public class TabBlocks : MGPMBlocks {
 		// only once the camera is more than 5 units away. For example, camera 10 and strings 4
 		// gives a gap of 6, so the strings move to 12.5.
 		if(Math.Abs(gtrStringsRef.transform.localPosition.x - cameraXPos) > 5f) {
-			TransformPositionUtils.SetLocalX(gtrStringsRef.transform, cameraXPos + 2.5f);
+			UIRectTransformUtility.SetLocalPositionX(gtrStringsRef.transform, cameraXPos + 2.5f);
 		}
 	}
 
@@ -831,7 +831,7 @@ public class TabBlocks : MGPMBlocks {
 	}
 
 	void SetCameraPositionX(float f) {
-		TransformPositionUtils.SetLocalX(Main3DCameraTransform, f);
+		UIRectTransformUtility.SetLocalPositionX(Main3DCameraTransform, f);
 	}
 
 	void SetCameraLookAhead() {

@@ -4,7 +4,7 @@ using Zenject;
 using UniRx;
 
 using static MasteryMode;
-using static TransformScaleUtils;
+using static UIRectTransformUtility;
 
 using UnityEngine;
 
@@ -218,15 +218,15 @@ public class TabChordBlock : TabBlock
 
     public void SetChordBlockStringSpan(float newStringSpan)
     {
-        SetLocalScaleY(chordBlockTransform, newStringSpan);
-        SetLocalScaleY(strumQuadTransform, newStringSpan);
-        SetLocalScaleY(chordBlockFillerTransform, newStringSpan);
+        chordBlockTransform.SetLocalScaleY(newStringSpan);
+        strumQuadTransform.SetLocalScaleY(newStringSpan);
+        chordBlockFillerTransform.SetLocalScaleY(newStringSpan);
     }
 
     public void SetBlockWidth(float newWidth)
     {
-        SetLocalScaleX(chordBlockTransform, newWidth);
-        SetLocalScaleX(strumQuadTransform, newWidth);
+        chordBlockTransform.SetLocalScaleX(newWidth);
+        strumQuadTransform.SetLocalScaleX(newWidth);
 
         NoteWidth = newWidth;
 
@@ -248,7 +248,7 @@ public class TabChordBlock : TabBlock
                 chordBlockFiller.SetActive(true);
             }
 
-            SetLocalScaleX(chordBlockFillerTransform, newWidth);
+            chordBlockFillerTransform.SetLocalScaleX(newWidth);
         }
     }
 

@@ -1063,11 +1063,11 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
             // snapped like a drop, so overlap is tested where the event would land.
             var onsetTick = RoundToEditorGridDivision(CoordsToExerciseTimeConverter.XCoordToTick(editorTabEvent.transform.localPosition.x));
             var durationTick = CoordsToExerciseTimeConverter.WidthToTicks(editorTabEvent.NoteWidth);
-            var tabEvent = new TabEvent(onsetTick, durationTick, frets: new TabFrets((Harmony)null));
+            var tabEvent = new TabEvent(onsetTick, durationTick, frets: new TabFrets((MusicScore.Harmony)null));
 
             if (editorTabEvent.IsSingleNote)
             {
-                var note = new Note(new StringAndFret(GetClosestStringIndex(editorTabEvent.transform.localPosition), 0, false));
+                var note = new TabNote(new StringAndFret(GetClosestStringIndex(editorTabEvent.transform.localPosition), 0, false));
                 tabEvent.Frets.Notes.Add(note);
             }
             else if (editorTabEvent.IsChordBlock)
@@ -1075,7 +1075,7 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
                 int[] indexMinMax = GetGraphicalMinAndMaxStringIndex(editorTabEvent);
                 for (var stringIndex = indexMinMax[0]; stringIndex <= indexMinMax[1]; stringIndex++)
                 {
-                    tabEvent.Frets.Notes.Add(new Note(new StringAndFret(stringIndex, 0, false)));
+                    tabEvent.Frets.Notes.Add(new TabNote(new StringAndFret(stringIndex, 0, false)));
                 }
             }
 
@@ -1157,14 +1157,13 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
         return stringAndFret;
     }
 
-    public List<Note> UpdateNoteStringsUsingZeroFrets(List<Note> notes, EditorTabEvent editorTabEvent)
+    public List<TabNote> UpdateNoteStringsUsingZeroFrets(List<TabNote> notes, EditorTabEvent editorTabEvent)
     {
         int[] indexMinMax = GetGraphicalMinAndMaxStringIndex(editorTabEvent);
-        List<Note> updatedNotes = new List<Note>();
+        List<TabNote> updatedNotes = new List<TabNote>();
         for (var i = indexMinMax[0]; i <= indexMinMax[1]; i++)
         {
-            Note note = new Note();
-            note.StringAndFret = new StringAndFret(i, 0, false);
+            TabNote note = new TabNote(new StringAndFret(i, 0, false));
             updatedNotes.Add(note);
         }
         // The chord's notes are replaced with fret-0 notes over the covered strings, so earlier
@@ -1195,14 +1194,14 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
     {
         // Calculate the note onset based on the position and sync it with editor grid.
         var onset = CoordsToExerciseTimeConverter.XCoordToTick(anchoredPosition.x);
-        var noteTabEvent = new TabEvent(onset, 0, frets: new TabFrets((Harmony)null));
+        var noteTabEvent = new TabEvent(onset, 0, frets: new TabFrets((MusicScore.Harmony)null));
         // New notes are floored rather than rounded, so a tap lands in the grid cell it falls
         // inside. The duration starts at zero.
         noteTabEvent.OnsetTick = FloorToEditorGridDivision(noteTabEvent.OnsetTick);
 
-        var noteStringAndFret = new StringAndFret(stringIndex: 0, fret: 0, isMute: false);
+        var noteStringAndFret = new StringAndFret(stringIndex: 0, fret: 0, isMuted: false);
         noteStringAndFret.StringIndex = GetClosestStringIndex(new Vector3(0, anchoredPosition.y));
-        noteTabEvent.Frets.Notes.Add(new Note(noteStringAndFret));
+        noteTabEvent.Frets.Notes.Add(new TabNote(noteStringAndFret));
 
         musicScoreTab.InsertAndOverride(noteTabEvent);
         var editorTabEvent = notationObjectController.RenderEditorTabEvent(noteTabEvent);

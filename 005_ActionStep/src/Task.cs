@@ -257,9 +257,9 @@ public class Task : Rateable, IProfileProperty
     /// <summary>
     /// A plain task reports a single part, number 0, with its own stars and completion.
     /// </summary>
-    public virtual List<SyllabusPart> GetParts()
+    public virtual List<Privaren.Models.TaskPart> GetParts()
     {
-        return new List<SyllabusPart>() { new SyllabusPart(0, HasGoldStars ? 4 : Stars, IsCompleted) };
+        return new List<Privaren.Models.TaskPart>() { new Privaren.Models.TaskPart(0, HasGoldStars ? 4 : Stars, IsCompleted) };
     }
 
     string IProfileProperty.RateableId

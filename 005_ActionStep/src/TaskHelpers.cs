@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using P31.Localization;
 using UnityEngine;
 
 public static class TaskHelpers

@@ -5,7 +5,7 @@ using UnityEngine;
 public class TaskPartList : PartList<TaskPartItem, Task>
 {
     public Task Task { get; private set; }
-    public List<TaskPart> Parts { get; private set; }
+    public List<Privaren.Models.TaskPart> Parts { get; private set; }
 
     /// <summary>
     /// Parts is null until Initialize runs, so the base list must not read PartCount before then.

@@ -72,7 +72,7 @@ public abstract class TaskUI : MonoBehaviour {
 							|| Medal.sprite == null) 
 							&& showCompletionTransitionOnFirstCompletion;
 		// The |= keeps a pending mission end across repopulates until GoToNextTask consumes it.
-		shouldShowMissionEnd |= firstTimeCompleted && Task.ParentMission != null && Task.ParentMission.NeMKIZA(Task);
+		shouldShowMissionEnd |= firstTimeCompleted && Task.ParentMission != null && Task.ParentMission.IsLastTask(Task);
 
 		// update badge sprite
 		Sprite badgeSprite = SingletonBehaviour<MenuSpriteMap>.Instance.TaskUnlockedBadge;
@@ -144,7 +144,7 @@ public abstract class TaskUI : MonoBehaviour {
 	}
 
 	protected void PlayLockAnimation() {
-		fJCRaeA.AYKfAcA(fJCRaeA.baeQcUf.BUTTON_CLICK_NOT_AVAILABLE);
+		MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK_NOT_AVAILABLE);
 		LockAnimation.Play();
 	}
 	

@@ -171,7 +171,7 @@ public class TeacherEnrollmentForm : SimpleMenuPage<TeacherEnrollmentForm>
 
 	public void OnSubmitClicked()
 	{
-		RestRequest restRequest = new RestRequest("/teacher", HTTPMethods.Post, null, true);
+		ApiRequest restRequest = new ApiRequest("/teacher", HTTPMethods.Post, null, true);
 		if (FirstName.gameObject.activeSelf)
 		{
 			restRequest.AddParameter("first_name", FirstName.text);
@@ -194,7 +194,7 @@ public class TeacherEnrollmentForm : SimpleMenuPage<TeacherEnrollmentForm>
 		GenericLoadingScreen.Show("Enrolling you as teacher...");
 	}
 
-	private void OnRequestFinished(Response response)
+	private void OnRequestFinished(ApiResponse response)
 	{
 		GenericLoadingScreen.Hide();
 		if (!response.IsSuccess)

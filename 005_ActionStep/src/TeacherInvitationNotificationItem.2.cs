@@ -57,7 +57,7 @@ public class TeacherInvitationNotificationItem : NotificationItemWithChoice<Teac
         {
             base.OnClick();
             TopMenuPage<ProfileSettingsMenuPage>.Show();
-            MenuPage<ProfileSettingsMenuPage>.Instance.teachersList.ToggleExpandedState();
+            MenuPage<ProfileSettingsMenuPage>.Instance.TeachersList.ToggleExpandedState();
         }
     }
 

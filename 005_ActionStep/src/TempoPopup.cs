@@ -41,18 +41,18 @@ public class TempoPopup : PositionedPopup
         closeTempoPopupCallback = callback;
     }
 
-    public override void SetPopupPointerDirection(PointerDirection pointerDirection)
+    public override void SetPopupPointerDirection(ExtensionMethods.CanvasCoordinateExtensions.Direction pointerDirection)
     {
         // Unlike the base class, this ignores the offsets, leaves the anchors alone and does no
         // null check. For example, a 200x100 popup pointing DOWN puts the pointer at (100, -28).
         Vector2 size = gameObject.GetComponent<RectTransform>().sizeDelta;
         switch (pointerDirection)
         {
-            case PointerDirection.LEFT :
+            case ExtensionMethods.CanvasCoordinateExtensions.Direction.LEFT :
                 pointer.transform.GetComponent<RectTransform>().anchoredPosition = new Vector2(22, 0);
                 pointer.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, 0));
                 break;
-            case PointerDirection.DOWN :
+            case ExtensionMethods.CanvasCoordinateExtensions.Direction.DOWN :
                 pointer.transform.GetComponent<RectTransform>().anchoredPosition = new Vector2(size.x / 2, -size.y / 2 + 22);
                 pointer.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, 90));
                 break;

@@ -70,18 +70,18 @@ public class TimeSignaturePopup : PositionedPopup
         updateTimeSignatureCallback = callback;
     }
 
-    public override void SetPopupPointerDirection(PointerDirection pointerDirection)
+    public override void SetPopupPointerDirection(ExtensionMethods.CanvasCoordinateExtensions.Direction pointerDirection)
     {
         // For example, a 200x100 popup pointing DOWN places the pointer at (100, -55). All other
         // directions use (-5, 0).
         Vector2 size = gameObject.GetComponent<RectTransform>().sizeDelta;
         switch (pointerDirection)
         {
-            case PointerDirection.LEFT :
+            case ExtensionMethods.CanvasCoordinateExtensions.Direction.LEFT :
                 pointer.transform.GetComponent<RectTransform>().anchoredPosition = new Vector2(-5, 0);
                 pointer.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, 0));
                 break;
-            case PointerDirection.DOWN :
+            case ExtensionMethods.CanvasCoordinateExtensions.Direction.DOWN :
                 pointer.transform.GetComponent<RectTransform>().anchoredPosition = new Vector2(size.x / 2, -size.y / 2 - 5);
                 pointer.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, 90));
                 break;

@@ -9,7 +9,7 @@ public class TimeUntilNextLessonUpdater : MonoBehaviour
 	
 	void Update ()
 	{
-		int seconds = PlaytimeManager.Instance.SecondsUntilNextLessonAvailable;
+		int seconds = AdLessonController.Instance.SecondsUntilNextLessonAvailable;
 		
 		// Labels are rewritten only when the whole-second count changes. If both are assigned,
 		// timeLabel wins over label.

@@ -26,8 +26,8 @@ public class TopSearchMenuPage : SimpleMenuPage<TopSearchMenuPage>
 
     public void VoiceRangeSearch()
     {
-        var pitchFilters = new List<TaKVBTe>();
-        pitchFilters.Add(TaKVBTe.PitchRangeMatch);
+        var pitchFilters = new List<SongFilterOption>();
+        pitchFilters.Add(SongFilterOption.PitchRangeMatch);
         filteredSongListView.SetPitchRangeFilters(pitchFilters, true);
 
         ResetResultList();
@@ -131,9 +131,9 @@ public class TopSearchMenuPage : SimpleMenuPage<TopSearchMenuPage>
 
     private void UpdateFilters(
         MinMaxSlider levelSlider, int? ratingLevel,
-        List<TaKVBTe> difficultyFilters,
-        List<TaKVBTe> backingTrackFilters,
-        List<TaKVBTe> pitchRangeFilters)
+        List<SongFilterOption> difficultyFilters,
+        List<SongFilterOption> backingTrackFilters,
+        List<SongFilterOption> pitchRangeFilters)
     {
         filteredSongListView.SetLevelFilter((int)levelSlider.LowerValue, (int)levelSlider.UpperValue, false);
         // A rating of 0 or none clears the rating filter.

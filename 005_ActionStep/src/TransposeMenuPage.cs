@@ -1,6 +1,3 @@
-using DataUtil;
-using GuitarBots;
-using Platforms;
 using UnityEngine;
 using UnityStandardAssets.ImageEffects;
 using Zenject;

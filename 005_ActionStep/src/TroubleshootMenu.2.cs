@@ -8,14 +8,14 @@ public static class TroubleshootMenu
     /// </summary>
     public static void Analytics_Troubleshoot_Opened(string menuType)
     {
-        AnalyticsService.TrackEvent("Troubleshoot Menu Opened", null, false, true);
-        AnalyticsService.StartTimedEvent("Troubleshoot Menu", null);
+        Analytics.TrackEvent("Troubleshoot Menu Opened", null, false, true);
+        Analytics.StartTimedEvent("Troubleshoot Menu", null);
     }
 
     public static void Analytics_TroubleshootInstrumentTypeSelected(string instrument, string instrumentType, string menuType)
     {
         // menuType is not part of this payload. Only the instrument and the chosen type are sent.
-        AnalyticsService.TrackEvent("Instrument Type Selected", new Dictionary<string, object>
+        Analytics.TrackEvent("Instrument Type Selected", new Dictionary<string, object>
         {
             { "Instrument", instrument },
             { "InstrumentType", instrumentType }
@@ -26,7 +26,7 @@ public static class TroubleshootMenu
     {
         var eventName = "Guitar Adapter Support URL";
         var parameterValue = url;
-        AnalyticsService.TrackLinkOpened(eventName, null, parameterValue);
+        Analytics.TrackLinkOpened(eventName, null, parameterValue);
     }
 
     /// <summary>
@@ -35,7 +35,7 @@ public static class TroubleshootMenu
     /// </summary>
     public static void Analytics_SupportPageLinkOpened(string OS, string menuType, string url)
     {
-        AnalyticsService.TrackLinkOpened("Input Level Support URL", new Dictionary<string, object>
+        Analytics.TrackLinkOpened("Input Level Support URL", new Dictionary<string, object>
         {
             { "OperatingSystem", OS }
         }, url);
@@ -43,21 +43,21 @@ public static class TroubleshootMenu
 
     public static void Analytics_SupportPageLinkOpened(string menuType, string url)
     {
-        AnalyticsService.TrackLinkOpened("Help Center Support URL", null, url);
+        Analytics.TrackLinkOpened("Help Center Support URL", null, url);
     }
 
     public static void Analytics_Troubleshoot_Closed(int pageNumber, float timeSpent, bool problemResolved, string menuType)
     {
         // The same three values are sent twice: once as a single event, and once when the timed
         // event ends.
-        AnalyticsService.TrackEvent("Menu Closed", new Dictionary<string, object>
+        Analytics.TrackEvent("Menu Closed", new Dictionary<string, object>
         {
             { "PageNumber", pageNumber },
             { "TimeSpent", timeSpent },
             { "ProblemResolved", problemResolved }
         }, false, true);
         // The name must match the one given to StartTimedEvent in Analytics_Troubleshoot_Opened.
-        AnalyticsService.EndTimedEvent("Troubleshoot Menu", new Dictionary<string, object>
+        Analytics.EndTimedEvent("Troubleshoot Menu", new Dictionary<string, object>
        {
             { "PageNumber", pageNumber},
             { "TimeSpent", timeSpent },
@@ -67,12 +67,12 @@ public static class TroubleshootMenu
 
     public static void Analytics_MidiNoteReceived(string menuType)
     {
-        AnalyticsService.TrackEvent("Received MIDI notes", null, true, false);
+        Analytics.TrackEvent("Received MIDI notes", null, true, false);
     }
 
     public static void Analytics_ProblemResolved(float timeSpent, string menuType)
     {
-        AnalyticsService.TrackEvent("Problem resolved", new Dictionary<string, object>
+        Analytics.TrackEvent("Problem resolved", new Dictionary<string, object>
         {
             { "TimeSpent", timeSpent }
         }, true, true);
@@ -80,27 +80,27 @@ public static class TroubleshootMenu
 
     public static void Analytics_ShowAudioSetup(string menuType)
     {
-        AnalyticsService.StartTimedEvent("Audio Setup", null);
+        Analytics.StartTimedEvent("Audio Setup", null);
     }
 
     public static void Analytics_InputDeviceChanged(string menuType)
     {
-        AnalyticsService.TrackEvent("Input Device Changed", null, true, false);
+        Analytics.TrackEvent("Input Device Changed", null, true, false);
     }
 
     public static void Analytics_InputDriverChanged(string menuType)
     {
-        AnalyticsService.TrackEvent("Input Driver Changed", null, true, false);
+        Analytics.TrackEvent("Input Driver Changed", null, true, false);
     }
 
     public static void Analytics_InputChannelChanged(string menuType)
     {
-        AnalyticsService.TrackEvent("Input Channel Changed", null, true, false);
+        Analytics.TrackEvent("Input Channel Changed", null, true, false);
     }
 
     public static void Analytics_NextPage(int pageNumber, string menuType)
     {
-        AnalyticsService.TrackUiEvent("Next Page", new Dictionary<string, object>
+        Analytics.TrackUIEvent("Next Page", new Dictionary<string, object>
         {
             { "Page Number", pageNumber }
         }, true, false);
@@ -108,7 +108,7 @@ public static class TroubleshootMenu
 
     public static void Analytics_PreviousPage(int pageNumber, string menuType)
     {
-        AnalyticsService.TrackUiEvent("Previous Page", new Dictionary<string, object>
+        Analytics.TrackUIEvent("Previous Page", new Dictionary<string, object>
         {
             { "Page Number", pageNumber }
         }, true, false);
@@ -119,7 +119,7 @@ public static class TroubleshootMenu
     /// </summary>
     public static void Analytics_TroubleshootTransitionForwards(int pageNumber, string menuType)
     {
-        AnalyticsService.TrackUiEvent("Troubleshoot Transition Forward", new Dictionary<string, object>
+        Analytics.TrackUIEvent("Troubleshoot Transition Forward", new Dictionary<string, object>
         {
             { "Page Number", pageNumber }
         }, true, false);
@@ -127,7 +127,7 @@ public static class TroubleshootMenu
 
     public static void Analytics_TroubleshootTransitionBackwards(int pageNumber, string menuType)
     {
-        AnalyticsService.TrackUiEvent("Transition Backward", new Dictionary<string, object>
+        Analytics.TrackUIEvent("Transition Backward", new Dictionary<string, object>
         {
             { "Page Number", pageNumber }
         }, true, false);

@@ -15,14 +15,14 @@ public class TunerController : SingletonBehaviour<TunerController> {
 	private static sbyte[] latestRequiredTuning;
 
 	private TunerController.TuningInfoPopupStatus tuningInfoPopupStatus;
-	private ExerciseModel currentExcercise;
+	private KVMdIaf currentExcercise;
 
 	public TunerController() {  
 		// default guitar tuning
 		sbyte[] deftuning = InstrumentEx.GetStandardOpenStringNotes(Instrument.Guitar);
 		// Sized once from the guitar string count; ResetTuning copies into it without resizing.
 		currentTuning = new sbyte[deftuning.Length]; 
-		ProfileManager_CurrentInstrumentChanged (this, EventArgs.Empty);
+		ProfileManager_CurrentInstrumentChanged ();
 
 	}
 
@@ -144,12 +144,12 @@ public class TunerController : SingletonBehaviour<TunerController> {
 
 	////-' Event Handlers '-////
 
-	void ProfileManager_CurrentInstrumentChanged (System.Object sender, EventArgs e) {
+	void ProfileManager_CurrentInstrumentChanged () {
 		if (ProfileManager.CurrentInstrument == Instrument.None) {
 			return;
 		}
 		ResetTuning ();
-		LanleTor.DspManager.GetInstance ().GetWelEvaluator ().SetInstrument (ProfileManager.CurrentInstrument);
+		LanleTor.Instance.GetExerciseSong ().GetWelEvaluator ().SetInstrument (ProfileManager.CurrentInstrument);
 	}
 
 	private void TunerHistory_OnOneStringTuned(int stringIndex){
@@ -164,11 +164,11 @@ public class TunerController : SingletonBehaviour<TunerController> {
 	}
 
 	private  bool IsYoutubeSong(){
-		SongData loadedSongData = MainGameplayController.Instance.LoadedSongData;
-		return loadedSongData != null && loadedSongData.SongAudioLink != null && loadedSongData.SongAudioLink.AudioUrlType == SongAudioLinkType.YouTube;
+		Song loadedSongData = MainGameplayController.Instance.LoadedSongData;
+		return loadedSongData != null && loadedSongData.SongAudioLink != null && loadedSongData.SongAudioLink.AudioUrlType == SongAudioLink.AudioLinkType.YouTube;
 	}
 
-	private void ExerciseDataLoaded(SongData song, ExerciseModel exercise) {
+	private void ExerciseDataLoaded(Song song, KVMdIaf exercise) {
 		currentExcercise = exercise;
 	}
 }

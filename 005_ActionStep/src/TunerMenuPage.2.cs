@@ -115,12 +115,12 @@ public class TunerMenuPage<T> : AnimatedMenuPage<T> where T : TunerMenuPage<T>
 
 	protected static void SendAnalytics(string source)
 	{
-		AnalyticsTracker.SendTracking("Tuner Opened", new Dictionary<string, object>
+		AnalyticsTracker.TrackEvent("Tuner Opened", new Dictionary<string, object>
 		{
 			{"Tuner Opened Source", source}
 		}, false, true);
 	    
-	    AnalyticsTracker.GenerateEvent("Tuner", new Dictionary<string, object>
+	    AnalyticsTracker.TrackEvent("Tuner", new Dictionary<string, object>
 	    {
 	        {"Source", source}
 	    });

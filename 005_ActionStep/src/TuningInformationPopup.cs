@@ -27,6 +27,12 @@ public class TuningInformationPopup : SimpleMenuPage<TuningInformationPopup>
 
     private const string MessageNoAlternativeTuningNoCapo = "Tune your instrument before playing this song";
 
+    /// <summary>
+    /// A static flag shared by every instance. While set, the tuner does not open this popup for
+    /// alternate tunings or a capo alone.
+    /// </summary>
+    public static bool IsLocked { get; set; }
+
     public Text TitleText;
 
     public Text MessageText;
@@ -108,21 +114,21 @@ public class TuningInformationPopup : SimpleMenuPage<TuningInformationPopup>
     {
         // Each button reports a different status to TunerController before closing, so the tuner
         // can tell how the popup was left.
-        TunerController.Instance.UpdatePopupStatus(TunerController.EPopupStatus.ClosedUserChoseToGoBack);
+        TunerController.Instance.CloseTuningInfos(TunerController.TuningInfoPopupStatus.ClosedUserChoseToGoBack);
         Close();
     }
 
     // Called from UGUI
     public void OnTransposePressed()
     {
-        TunerController.Instance.UpdatePopupStatus(TunerController.EPopupStatus.ClosedUserChoseToTranspose);
+        TunerController.Instance.CloseTuningInfos(TunerController.TuningInfoPopupStatus.ClosedUserChoseToTranspose);
         Close();
     }
 
     // Called from UGUI
     public void OnTunePressed()
     {
-        TunerController.Instance.UpdatePopupStatus(TunerController.EPopupStatus.ClosedUserChoseToTune);
+        TunerController.Instance.CloseTuningInfos(TunerController.TuningInfoPopupStatus.ClosedUserChoseToTune);
         Close();
     }
 
@@ -131,7 +137,7 @@ public class TuningInformationPopup : SimpleMenuPage<TuningInformationPopup>
     {
         // Status and Close come before the callback, so the callback runs with the popup already
         // closed.
-        TunerController.Instance.UpdatePopupStatus(TunerController.EPopupStatus.Closed);
+        TunerController.Instance.CloseTuningInfos(TunerController.TuningInfoPopupStatus.Closed);
         Close();
 
         if (playCallback != null)
@@ -146,7 +152,7 @@ public class TuningInformationPopup : SimpleMenuPage<TuningInformationPopup>
     private string GetCapoText(int capoPosition)
     {
         // Capo positions: "1st", "2nd", "3rd", "4th", "5th"... etc.
-        var capoSuffix = MathUtils.GetNumeralSuffix(capoPosition).ToUpper();
+        var capoSuffix = StringFormatter.GetOrdinalSuffix(capoPosition).ToUpper();
         return string.Format("CAPO ON {0}{1} FRET", capoPosition, capoSuffix);
     }
 }

@@ -51,14 +51,14 @@ public class TuningSuccessMenuPage : AnimatedMenuPage<TuningSuccessMenuPage>
     private IEnumerator TuningSuccessCoroutine()
     {
         // This sound loops until Close disposes it.
-        tuningSuccessSound = AudioEngine.Instance.CreateLoadedSound(AudioContent.RelativePath.SES_SuccessLoop);
-        tuningSuccessSound.Play(UserSettings.SoundEffectVolume, loop: true);
+        tuningSuccessSound = AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.SES_SuccessLoop);
+        tuningSuccessSound.Play(PrivarenSettings.SoundEffectVolume, loop: true);
         
         Sounds.PlayEndSound();
         // WaitForSeconds uses scaled time, so the 0.2 s gap stretches or pauses with
         // Time.timeScale.
         yield return new WaitForSeconds(0.2f);
 
-        Sounds.PlayLevelSound(EvaluationMenuSounds.ESoundLevel.Privaren);
+        Sounds.PlayLevelSound(EvaluationMenuSounds.SkillGroup.Privaren);
     }
 }

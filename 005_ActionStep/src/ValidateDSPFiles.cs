@@ -20,13 +20,13 @@ public class ValidateDSPFiles
         bool flag = instrument == Instrument.Piano && VariableDeclarations.Dsp.DNNEvaluationForPiano;
         if (!flag)
         {
-            LanleTor.VfNRIWf.ebCUGLA().GetWelEvaluator().SetEvaluatedInstrument(instrument, null, false);
+            LanleTor.Instance.GetExerciseSong().GetWelEvaluator().SetEvaluatedInstrument(instrument, null, false);
             return;
         }
         // Weights are already loaded, so the download is skipped.
         if (evaluator.DNNEvaluatorExists())
         {
-            LanleTor.VfNRIWf.ebCUGLA().GetWelEvaluator().SetEvaluatedInstrument(instrument, null, false);
+            LanleTor.Instance.GetExerciseSong().GetWelEvaluator().SetEvaluatedInstrument(instrument, null, false);
             return;
         }
         ApiRequest request = new ApiRequest(DSPDataFolder + PianoWeightsFile, HTTPMethods.Get, ApiAddresses.CloudFrontBaseUrl, true);
@@ -34,7 +34,7 @@ public class ValidateDSPFiles
         {
             // The evaluator is fetched again when the download ends; if none exists, the result is
             // dropped.
-            evaluator = LanleTor.VfNRIWf.ebCUGLA().GetWelEvaluator();
+            evaluator = LanleTor.Instance.GetExerciseSong().GetWelEvaluator();
             if (!(evaluator == null))
             {
                 if (!response.IsSuccess)

@@ -21,12 +21,12 @@ public class VariableRow : PooledListRow<IVariable>
 		ActualValue.text = Model.GetValueString();
 		ActualValue.textComponent.color = Model.IsOverridingValue ? Theme.Green : Theme.White;
 		// Booleans change through the toggle click, so their text field stays hidden.
-		ActualValue.gameObject.SetActive(!(Model is Variable<bool>));
+		ActualValue.gameObject.SetActive(!(Model is VariableOverride<bool>));
 	}
 
 	public void OnToggleClicked()
 	{
-		var boolVariable = Model as Variable<bool>;
+		var boolVariable = Model as VariableOverride<bool>;
 		if (boolVariable != null)
 		{
 			boolVariable.SetValueOverride(!boolVariable.Value);
@@ -41,7 +41,7 @@ public class VariableRow : PooledListRow<IVariable>
 	public void OnEndEdit()
 	{
 		TypeHelpers.Match(Model,
-			(Variable<string> stringVariable) =>
+			(VariableOverride<string> stringVariable) =>
 			{
 				var newValue = ActualValue.text;
 				// An override is set only when the value differs, so ending an edit without a
@@ -51,7 +51,7 @@ public class VariableRow : PooledListRow<IVariable>
 					stringVariable.SetValueOverride(newValue);
 				}
 			},
-			(Variable<int> intVariable) =>
+			(VariableOverride<int> intVariable) =>
 			{
 				int newValue;
 				if (int.TryParse(ActualValue.text, out newValue))
@@ -66,7 +66,7 @@ public class VariableRow : PooledListRow<IVariable>
 					GenericMessageBox.Show("The value you set could not be converted into an int", "(｡•́︿•̀｡)", null);
 				}
 			},
-			(Variable<float> floatVariable) =>
+			(VariableOverride<float> floatVariable) =>
 			{
 				float newValue;
 				// float.TryParse follows the current culture, so the decimal separator depends on
@@ -97,9 +97,9 @@ public class VariableRow : PooledListRow<IVariable>
 	/// </summary>
 	public static bool CanEdit(IVariable variable)
 	{
-		return variable is Variable<bool>
-			|| variable is Variable<string>
-			|| variable is Variable<int>
-			|| variable is Variable<float>;
+		return variable is VariableOverride<bool>
+			|| variable is VariableOverride<string>
+			|| variable is VariableOverride<int>
+			|| variable is VariableOverride<float>;
 	}
 }

@@ -8,7 +8,7 @@ public class VariablesMenuPage : SimpleMenuPage<VariablesMenuPage>
 	{
 		base.Open();
 		VariableList.AddItems(
-			PersistentDataRetriever.AllVariables
+			LeanplumVariableRegistry.AllVariables
 				.Where(VariableRow.CanEdit)
 				.OrderBy(k => k.Name)
 				.ToList(),
@@ -18,7 +18,7 @@ public class VariablesMenuPage : SimpleMenuPage<VariablesMenuPage>
 	public void OnResetClicked()
 	{
 		// This covers every variable, including types the list filters out.
-		foreach (var variable in PersistentDataRetriever.AllVariables)
+		foreach (var variable in LeanplumVariableRegistry.AllVariables)
 		{
 			variable.ClearValueOverride();
 		}

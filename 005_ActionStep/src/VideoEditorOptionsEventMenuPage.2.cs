@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Client.Plugins.MusicRepresentations.DspEditor.Data;
 using Evaluation;
 using UnityEngine;
 using UnityEngine.Playables;

@@ -1,5 +1,4 @@
 using System;
-using Client.Plugins.MusicRepresentations.DspEditor.Data;
 using UnityEngine;
 using UnityEngine.UI;
 

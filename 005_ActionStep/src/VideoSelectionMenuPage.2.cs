@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Extensions;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

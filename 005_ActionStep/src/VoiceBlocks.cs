@@ -262,7 +262,7 @@ public class VoiceBlocks : MGPMBlocks
 
 	private void UpdatePitchCurvePosition()
 	{
-		TransformPositionUtils.SetLocalX(pitchCurveTransform, timeToPositionMapper.GetPosition(CameraPlaybackPosition));
+		UIRectTransformUtility.SetLocalPositionX(pitchCurveTransform, timeToPositionMapper.GetPosition(CameraPlaybackPosition));
 	}
 
 	private ExerciseEvent GetFirstEventToShow()
@@ -289,8 +289,8 @@ public class VoiceBlocks : MGPMBlocks
 		transform.parent = BlocksParent;
 		transform.localScale = Vector3.one;
 		// Pooled blocks keep their previous Y and Z, so both are reset before use.
-		TransformPositionUtils.SetLocalY(transform, 0f);
-		TransformPositionUtils.SetLocalZ(transform, 0f);
+		UIRectTransformUtility.SetLocalPositionY(transform, 0f);
+		UIRectTransformUtility.SetLocalPositionZ(transform, 0f);
 		int firstMatchingExerciseEventOfTopLine = voiceNoteHelper.GetFirstMatchingExerciseEventOfTopLine(ev);
 		float noteVerticalPosition = voiceCameraController.GetNoteVerticalPosition(firstMatchingExerciseEventOfTopLine);
 		float blockWidth = GetBlockWidth(ev, timeToPositionMapper);

@@ -215,7 +215,7 @@ public class VoiceCameraController : MonoBehaviour
     /// <param name="newPositionX">New X position.</param>
     private void SetCameraPositionX(float newPositionX)
     {
-        main3DCameraTransform.SetPositionX(newPositionX);
+        main3DCameraTransform.SetLocalPositionX(newPositionX);
     }
 
     /// <summary>

@@ -29,7 +29,7 @@ public class VoiceNote3DBlock : SingleNote3DBlock
         set
         {
             position = value;
-            transform.SetZ(position);
+            transform.SetLocalPositionZ(position);
         }
     }
 

@@ -7,7 +7,7 @@ using UnityEngine;
 /// Maps sung pitch to a signed vertical offset around the middle of the MIDI range. Subclasses draw
 /// it in UpdateUI.
 /// </summary>
-public class VoicePitchBase : MonoBehaviour, VoiceExerciseRunner.IClient, InteractiveVideoMenuPage.IClient {
+public class VoicePitchBase : MonoBehaviour, VoiceExerciseRunner.IClient, InteractiveVideoMenuPage.IInteractiveWidget {
 
     protected const float PitchPointSelectionDelaySeconds = .15f;
     protected const float ActivityThreshold = .7f;
@@ -22,7 +22,7 @@ public class VoicePitchBase : MonoBehaviour, VoiceExerciseRunner.IClient, Intera
     /// </summary>
     protected float visualRange;
 
-    protected MinMaxCalibrator calibrator;
+    protected VoiceRangeCalibrator calibrator;
 
     private WelEvaluator wel;
 
@@ -49,7 +49,7 @@ public class VoicePitchBase : MonoBehaviour, VoiceExerciseRunner.IClient, Intera
         wel = welEvaluator;
         CreateExerciseRunner ();
 
-        calibrator = new MinMaxCalibrator ();
+        calibrator = new VoiceRangeCalibrator ();
         // Equal bounds, including both left at 0, fall back to the full MIDI range.
         if (LowestMidiValue == HighestMidiValue) {
             LowestMidiValue = 0;
@@ -101,7 +101,7 @@ public class VoicePitchBase : MonoBehaviour, VoiceExerciseRunner.IClient, Intera
         int midiVal = Mathf.RoundToInt (accuratePitch);
 
         // Every valid sample reaches the calibrator, before the activity threshold is checked.
-        calibrator.AddSample (midiVal, salienceLevel, activityLevel);
+        calibrator.AddPitchValue (midiVal, salienceLevel, activityLevel);
         bool activityIsAccepted = activityLevel > ActivityThreshold;
 
         // Without accepted activity, or with AdjustToRange off, the offset is 0, meaning

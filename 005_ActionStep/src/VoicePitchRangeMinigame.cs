@@ -7,7 +7,7 @@ using Drasaren.WelEvaluator;
 /// Feeds live voice evaluation into the calibrator and drives the visualizer. The range is saved
 /// when the visualizer calls back with the final low and high notes.
 /// </summary>
-public class VoicePitchRangeMinigame : MonoBehaviour, VoiceExerciseRunner.IClient, InteractiveVideoMenuPage.IMinigame
+public class VoicePitchRangeMinigame : MonoBehaviour, VoiceExerciseRunner.IClient, InteractiveVideoMenuPage.IInteractiveWidget
 {
     private const float PitchPointSelectionDelaySeconds = 0.25f;
 
@@ -15,7 +15,7 @@ public class VoicePitchRangeMinigame : MonoBehaviour, VoiceExerciseRunner.IClien
     private VoiceRangeVisualizer voiceRangeVisualizerPrefab;
     private IDisposable recordingHandle = null;
     private VoiceRangeVisualizer voiceRangeVisualizer;
-    private PitchRangeCalibrator calibrator;
+    private VoiceRangeCalibrator calibrator;
     private WelEvaluator wel;
     private bool listeningActive = false;
     private readonly CompositeDisposable subscriptions = new CompositeDisposable();
@@ -28,7 +28,7 @@ public class VoicePitchRangeMinigame : MonoBehaviour, VoiceExerciseRunner.IClien
         // This is static shared state. It is reset here so a transposition left by another
         // minigame does not shift the notes measured here.
         VoiceEvaluator.PitchCurveTranspositionSemitones = 0;
-        calibrator = new PitchRangeCalibrator();
+        calibrator = new VoiceRangeCalibrator();
         voiceRangeVisualizer = GetComponent<RectTransform>().InstantiateUGUI<VoiceRangeVisualizer>(voiceRangeVisualizerPrefab, false);
         // The visualizer calls CalibrationCompleted with the chosen low and high MIDI notes when
         // the user finishes.
@@ -68,7 +68,7 @@ public class VoicePitchRangeMinigame : MonoBehaviour, VoiceExerciseRunner.IClien
         // The calibrator and the note label use the nearest semitone (60.4 becomes 60). The
         // indicator uses the unrounded value.
         int currentMidiNote = Mathf.RoundToInt(pitchMidiValue);
-        bool pointAdded = calibrator.AddPointIfValid(currentMidiNote, currentSalienceLevel, currentActivityLevel);
+        bool pointAdded = calibrator.AddPitchValue(currentMidiNote, currentSalienceLevel, currentActivityLevel);
         int currentOctave = MidiUtilities.GetMidiNoteOctave(currentMidiNote);
         string noteOctave = NoteNames.MidiNoteToCommonNoteName(currentMidiNote) + currentOctave;
 
@@ -112,8 +112,8 @@ public class VoicePitchRangeMinigame : MonoBehaviour, VoiceExerciseRunner.IClien
     /// </summary>
     private void SaveCurrentRange(int MidiLow, int MidiHigh)
     {
-        PitchCalibration.VoiceLowestMidiValue = MidiLow;
-        PitchCalibration.VoiceHighestMidiValue = MidiHigh;
-        PitchCalibration.IsFirstVoiceCalibrationDone = true;
+        PrivarenSettings.VoiceLowestMidiValue = MidiLow;
+        PrivarenSettings.VoiceHighestMidiValue = MidiHigh;
+        PrivarenSettings.IsFirstVoiceCalibrationDone = true;
     }
 }

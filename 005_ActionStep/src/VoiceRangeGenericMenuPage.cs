@@ -60,7 +60,7 @@ public class VoiceRangeGenericMenuPage<T> : SimpleMenuPage<T> where T : VoiceRan
                 .VoiceEvaluationUpdated
                 .Subscribe(HandleVoiceEvaluationUpdate));
 
-        voiceRangeVisualizer = UIUtilities.InstantiateUGUI<VoiceRangeVisualizer>(
+        voiceRangeVisualizer = InstantiateExtensions.InstantiateUGUI<VoiceRangeVisualizer>(
             visualizerArea,
             voiceRangeVisualizerPrefab,
             worldPositionStays: false);
@@ -83,7 +83,7 @@ public class VoiceRangeGenericMenuPage<T> : SimpleMenuPage<T> where T : VoiceRan
         // after reporting true, so it fires at most once.
         if (this.callback != null)
         {
-            this.callback(DSPDevelopment.Services.GlobalSettings.IsFirstVoiceCalibrationDone);
+            this.callback(PrivarenSettings.IsFirstVoiceCalibrationDone);
             this.callback = null;
         }
 
@@ -232,9 +232,9 @@ public class VoiceRangeGenericMenuPage<T> : SimpleMenuPage<T> where T : VoiceRan
 
     private void SaveCurrentRange(int lowestMidiValue, int highestMidiValue)
     {
-        DSPDevelopment.Services.GlobalSettings.VoiceLowestMidiValue = lowestMidiValue;
-        DSPDevelopment.Services.GlobalSettings.VoiceHighestMidiValue = highestMidiValue;
-        DSPDevelopment.Services.GlobalSettings.IsFirstVoiceCalibrationDone = true;
+        PrivarenSettings.VoiceLowestMidiValue = lowestMidiValue;
+        PrivarenSettings.VoiceHighestMidiValue = highestMidiValue;
+        PrivarenSettings.IsFirstVoiceCalibrationDone = true;
 
         if (this.callback != null)
             this.callback(true);

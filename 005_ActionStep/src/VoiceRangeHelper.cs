@@ -2,7 +2,6 @@ using System;
 using Drasaren.WelEvaluator;
 using LanleTor;
 using UnityEngine;
-using Utilities;
 
 public static class VoiceRangeHelper
 {
@@ -16,8 +15,8 @@ public static class VoiceRangeHelper
     /// </summary>
     private static bool IsFirstTimeOnboarding()
     {
-        return !UserPreferences.IsFirstVoiceCalibrationDone.Value &&
-                 (BandRoleCursors.LegacyCurrentInstrument == Instrument.Voice);
+        return !PrivarenSettings.IsFirstVoiceCalibrationDone &&
+                 (ProfileManager.CurrentInstrument == Instrument.Voice);
     }
 
     public static void Show(Action<bool> onRangeSpecified)
@@ -28,7 +27,7 @@ public static class VoiceRangeHelper
             return;
         }
         
-        VoiceRangeGenericMenuPage<VoiceRangeMenuPage>.Show(Voc.GetInstance().GetWelEvaluator(), onRangeSpecified);
+        VoiceRangeGenericMenuPage<VoiceRangeMenuPage>.Show(LanleTor.Instance.GetExerciseSong().GetWelEvaluator(), onRangeSpecified);
     }
 
     /// <summary>

@@ -30,8 +30,8 @@ public class VoiceRangePreviousResults : MonoBehaviour
         
         // The saved range must be loaded before layout, because both bars share one scale built
         // from all four notes.
-        oldMin = (int)UserProfile.VoiceLowestMidi;
-        oldMax = (int)UserProfile.VoiceHighestMidi;
+        oldMin = (int)PrivarenSettings.VoiceLowestMidiValue;
+        oldMax = (int)PrivarenSettings.VoiceHighestMidiValue;
         
         UpdateNoteRanges();
         UpdateTopLabel();
@@ -61,8 +61,8 @@ public class VoiceRangePreviousResults : MonoBehaviour
         var oldHeight = (oldMax - oldMin) * scalingFactor;
         var newHeight = (newMax - newMin) * scalingFactor;
         
-        Reposition.SetHeight(oldVocalRangeRect, oldHeight);
-        Reposition.SetHeight(newVocalRangeRect, newHeight);
+        TransformExtentions.SetHeight(oldVocalRangeRect, oldHeight);
+        TransformExtentions.SetHeight(newVocalRangeRect, newHeight);
 
         var oldMinSteps = oldMin - wholeMinNote;
         var newMinSteps = newMin - wholeMinNote;

@@ -12,7 +12,7 @@ public static class WeeklyChallengeRestClient
     static RestClient challengesRestClient = new RestClient();
     static RestClient ranksRestClient = new RestClient();
 
-    public static void GetWeeklyChallenge(string id, Action<Challenge> callback)
+    public static void GetWeeklyChallenge(string id, Action<global::WeeklyChallenge> callback)
     {
         RestRequest request = new RestRequest("/weeklyChallenge/{id}", HTTPMethods.Get);
         // A null id asks for the current challenge.
@@ -22,13 +22,13 @@ public static class WeeklyChallengeRestClient
         restClient.Execute<WeeklyChallenge>(request, (response) => { OnWeeklyChallengeReceived(response, callback); });
     }
 
-    static void OnWeeklyChallengeReceived(RestResponse<WeeklyChallenge> response, Action<Challenge> callback)
+    static void OnWeeklyChallengeReceived(RestResponse<WeeklyChallenge> response, Action<global::WeeklyChallenge> callback)
     {
         // A 404 means no challenge. Callers get an empty Challenge instead of null; null is kept
         // for other failures.
         if (response.Status == 404)
         {
-            callback(new Challenge());
+            callback(new global::WeeklyChallenge());
             return;
         }
 
@@ -47,11 +47,11 @@ public static class WeeklyChallengeRestClient
 
     public class WeeklyChallenge
     {
-        public Challenge Challenge { get; set; }
-        public List<ChallengeSong> Songs { get; set; }
+        public global::WeeklyChallenge Challenge { get; set; }
+        public List<SongData> Songs { get; set; }
     }
 
-    public static void GetWeeklyChallenges(int skip, int count, Action<List<Challenge>> callback)
+    public static void GetWeeklyChallenges(int skip, int count, Action<List<global::WeeklyChallenge>> callback)
     {
         RestRequest request = new RestRequest("/weeklyChallenge", HTTPMethods.Get);
         request.AddParameter("instrument", InstrumentEx.ApiString(ProfileManager.CurrentInstrument));
@@ -61,7 +61,7 @@ public static class WeeklyChallengeRestClient
         challengesRestClient.Execute<WeeklyChallenges>(request, (response) => { OnWeeklyChallengesReceived(response, callback); });
     }
 
-    static void OnWeeklyChallengesReceived(RestResponse<WeeklyChallenges> response, Action<List<Challenge>> callback)
+    static void OnWeeklyChallengesReceived(RestResponse<WeeklyChallenges> response, Action<List<global::WeeklyChallenge>> callback)
     {
         if (!response.IsSuccess)
         {
@@ -75,7 +75,7 @@ public static class WeeklyChallengeRestClient
 
     public class WeeklyChallenges
     {
-        public List<Challenge> Challenges { get; set; }
+        public List<global::WeeklyChallenge> Challenges { get; set; }
     }
     
     public static void GetWeeklyChallengeRanks(string id, Action<List<ChallengeRank>> callback)

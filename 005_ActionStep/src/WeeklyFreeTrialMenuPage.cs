@@ -43,10 +43,10 @@ public class WeeklyFreeTrialMenuPage : AnimatedMenuPage<WeeklyFreeTrialMenuPage>
     private int? lessonIndex;
     private int? adIndex;
     private string source;
-    private ShopManager shopManager;
+    private fWQaNPB shopManager;
 
     [Inject]
-    public void InjectDependencies(ShopManager manager)
+    public void InjectDependencies(fWQaNPB manager)
     {
         shopManager = manager;
     }
@@ -124,7 +124,7 @@ public class WeeklyFreeTrialMenuPage : AnimatedMenuPage<WeeklyFreeTrialMenuPage>
             base.Close();
             // In blocking mode the callback is withheld here, because OnSubscribeClicked hands it
             // to the purchase instead.
-            if (callback != null && !FeatureOverride.BlockAfterOnboarding.IsEnabled)
+            if (callback != null && !FeatureToggles.BlockAfterOnboarding.IsEnabled)
             {
                 callback();
             }
@@ -143,7 +143,7 @@ public class WeeklyFreeTrialMenuPage : AnimatedMenuPage<WeeklyFreeTrialMenuPage>
         var bottomRectTransform = (RectTransform) BottomButtonsRoot.transform;
         bottomRectTransform.SetHeight(adMode ? BottomBarHeightInAds : BottomBarStandardHeight);
         // Hidden in ad mode and in blocking mode, so neither can be dismissed with it.
-        CloseButton.SetActive(!adMode && !FeatureOverride.BlockAfterOnboarding.IsEnabled);
+        CloseButton.SetActive(!adMode && !FeatureToggles.BlockAfterOnboarding.IsEnabled);
         LessonTimeCircle.SetActive(adMode && !onboardingMode);
     }
 
@@ -171,7 +171,7 @@ public class WeeklyFreeTrialMenuPage : AnimatedMenuPage<WeeklyFreeTrialMenuPage>
         // PopulateItems later. Otherwise the page is filled now.
         if (shopManager.Products == null)
         {
-            shopManager.GetProductsFromStore();
+            shopManager.DXUXEMB();
         }
         else
         {
@@ -226,7 +226,7 @@ public class WeeklyFreeTrialMenuPage : AnimatedMenuPage<WeeklyFreeTrialMenuPage>
     IEnumerator ReloadCoroutine()
     {
         ContentAnimator.Hide();
-        while (ContentAnimator.AnimationState != FaderState.Hidden)
+        while (ContentAnimator.AnimationState != FadeState.Out)
         {
             yield return null;
         }
@@ -239,16 +239,16 @@ public class WeeklyFreeTrialMenuPage : AnimatedMenuPage<WeeklyFreeTrialMenuPage>
     {
         // The purchase gets the callback only in blocking mode, matching Close, which withholds it
         // then.
-        var unblockCallback = FeatureOverride.BlockAfterOnboarding.IsEnabled ? callback : null;
+        var unblockCallback = FeatureToggles.BlockAfterOnboarding.IsEnabled ? callback : null;
         var adId = adContent != null ? adContent.AdId : null;
 
         if (showingAllInstruments)
         {
-            shopManager.Products[1].Purchase(source, callback: unblockCallback, lessonIndex: lessonIndex, adIndex: adIndex, adId: adId);
+            shopManager.Products[1].Buy(source, onComplete: unblockCallback, lessonIndex: lessonIndex, adIndex: adIndex, adId: adId);
         }
         else
         {
-            shopManager.Products[0].Purchase(source, callback: unblockCallback, lessonIndex: lessonIndex, adIndex: adIndex, adId: adId);
+            shopManager.Products[0].Buy(source, onComplete: unblockCallback, lessonIndex: lessonIndex, adIndex: adIndex, adId: adId);
         }
     }
 
@@ -257,9 +257,9 @@ public class WeeklyFreeTrialMenuPage : AnimatedMenuPage<WeeklyFreeTrialMenuPage>
         var subscriptionStatus = ProfileManager.Instance.Current.Subscription;
         // Shown after the instrument section only in blocking mode, to users who are not premium
         // and never had a free trial.
-        return FeatureOverride.BlockAfterOnboarding.IsEnabled
-            && !subscriptionStatus.IsPremium()
-            && !subscriptionStatus.HadFreeTrial;
+        return FeatureToggles.BlockAfterOnboarding.IsEnabled
+            && !subscriptionStatus.IsPremiumActive()
+            && !subscriptionStatus.FreeTrialStarted;
     }
 
     public static bool ShouldShowUpgradeInformation()
@@ -267,8 +267,8 @@ public class WeeklyFreeTrialMenuPage : AnimatedMenuPage<WeeklyFreeTrialMenuPage>
         var profile = ProfileManager.Instance.Current;
         // Only premium users without all instruments, and only in blocking mode, are told how to
         // upgrade.
-        return FeatureOverride.BlockAfterOnboarding.IsEnabled
-            && profile.Subscription.IsPremium()
+        return FeatureToggles.BlockAfterOnboarding.IsEnabled
+            && profile.Subscription.IsPremiumActive()
             && !profile.Subscription.HasAllInstruments();
     }
 
@@ -279,7 +279,7 @@ public class WeeklyFreeTrialMenuPage : AnimatedMenuPage<WeeklyFreeTrialMenuPage>
                     "Upgrade to All Instruments", 
                     "To get full access to all instruments, please go to your iTunes account on your Apple device and upgrade your Privaren subscription.",
                     new[] { "Back to " + currentInstrument },
-                    (_) => ProfileManager.Instance.SwitchInstrument(currentInstrument.Parse(), AuthStartUpMenuPage.ShowNextAuthScreen)
+                    (_) => ProfileManager.Instance.SwitchInstrument(InstrumentEx.Parse(currentInstrument), AuthStartUpMenuPage.ShowNextAuthScreen)
                 );
     }
 

@@ -85,7 +85,7 @@ public class WeeklyPlanReturningUser : SimpleMenuPage<WeeklyPlanReturningUser>
 
     public IEnumerator SetupBackground()
     {
-        var adBackground = PlaytimeManager.Instance.adsManager.GetOnboardingAd();
+        var adBackground = AdLessonController.Instance.adsManager.GetOnboardingAd();
         if (adBackground != null)
         {
             if (!adBackground.CheckIfAssetLoaded())

@@ -67,7 +67,7 @@ public class ActiveInstrument : Zenject.ITickable, System.IDisposable
     
     float GetSilenceThreshold()
     {
-        var song = LanleTor.VfNRIWf.ebCUGLA();
+        var song = LanleTor.Instance.GetExerciseSong();
         float multiplier = 1f;
         // KEEP events double the threshold, so 0.01 becomes 0.02.
         if (lastEventId != null && song[lastEventId.Value].Type == Drasaren.WelEvaluator.ExerciseEventType.KEEP)

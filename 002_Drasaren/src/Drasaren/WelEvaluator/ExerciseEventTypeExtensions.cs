@@ -11,6 +11,16 @@ namespace Drasaren.WelEvaluator
         }
 
         /// <summary>
+        /// Chord areas are the regions played over one chord: arpeggio, strumming and strumming
+        /// pattern regions.
+        /// </summary>
+        public static bool IsChordAreaEvent(this ExerciseEventType eventType)
+        {
+            return eventType == ExerciseEventType.ArpeggioRegion || eventType == ExerciseEventType.StrummingRegion
+                || eventType == ExerciseEventType.StrummingPatternRegion;
+        }
+
+        /// <summary>
         /// Meta events mark regions, titles, texts and cues: nothing is played on them, so they get no
         /// evaluation and no timing feedback.
         /// </summary>

@@ -1,0 +1,42 @@
+using System;
+
+/// <summary>
+/// The mission and task of the syllabus the player is on (set when a mission page opens and when a task is
+/// opened or scrolled to; setting a task also makes its mission current); OnTaskChanged tells the
+/// listeners (notation, level display) when another task is set.
+/// </summary>
+public static class MissionManager
+{
+    private static Task currentTask;
+    private static Mission currentMission;
+
+    public static event Action<Task> OnTaskChanged;
+
+    public static Task CurrentTask
+    {
+        get { return currentTask; }
+        set
+        {
+            if (currentTask == value)
+            {
+                return;
+            }
+            currentTask = value;
+            if (value != null && value.ParentMission != null)
+            {
+                currentMission = value.ParentMission;
+            }
+            if (OnTaskChanged != null)
+            {
+                OnTaskChanged(value);
+            }
+        }
+    }
+
+    /// <summary>The mission the player is on, or null.</summary>
+    public static Mission CurrentMission
+    {
+        get { return currentMission; }
+        set { currentMission = value; }
+    }
+}

@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using Drasaren.WelEvaluator;
+using UnityEngine;
+using Xunit;
+
+// The gameplay screen's core of part 005 that is in the build: the song the DSP side plays
+// (ExerciseSong), the game-wide exercise events and the timing record of the end screens.
+public class GameplayChainTests
+{
+    public GameplayChainTests() { EngineLoop.Reset(); }
+
+    // One 4/4 measure at 120 bpm in a section "Verse": two quarter notes (A string open, B string
+    // fret 1) on beats 1 and 3.
+    const string TwoNoteScore = @"<?xml version=""1.0"" encoding=""UTF-8""?>
+<score-partwise version=""3.0"">
+  <part-list><score-part id=""P1""><part-name>Guitar</part-name></score-part></part-list>
+  <part id=""P1"">
+    <measure number=""1"">
+      <attributes>
+        <divisions>1</divisions>
+        <time><beats>4</beats><beat-type>4</beat-type></time>
+        <clef><sign>TAB</sign><line>5</line></clef>
+" + TestScores.StandardTuningTabStaff + @"      </attributes>
+      <direction><direction-type><rehearsal>Verse</rehearsal></direction-type></direction>
+      <direction><direction-type><metronome><beat-unit>quarter</beat-unit><per-minute>120</per-minute></metronome></direction-type></direction>
+      <note><pitch><step>A</step><octave>2</octave></pitch><duration>1</duration><voice>1</voice><type>quarter</type>
+        <notations><technical><string>5</string><fret>0</fret></technical></notations></note>
+      <note><rest/><duration>1</duration><voice>1</voice><type>quarter</type></note>
+      <note><pitch><step>C</step><octave>4</octave></pitch><duration>1</duration><voice>1</voice><type>quarter</type>
+        <notations><technical><string>2</string><fret>1</fret></technical></notations></note>
+      <note><rest/><duration>1</duration><voice>1</voice><type>quarter</type></note>
+    </measure>
+  </part>
+</score-partwise>";
+
+    static ExerciseData TwoNoteExercise()
+    {
+        var score = MusicScore.PrivarenMusicXmlParser.LoadMusicXml(System.Text.Encoding.UTF8.GetBytes(TwoNoteScore));
+        return ExerciseLoader.ScoreToExerciseEvents(new ExerciseLoader.Args(score, null, 0, Instrument.Guitar, StrummingDisplayMode.Off));
+    }
+
+    // Job: the song is loaded with an exercise. Whoever waits for the song and its evaluator is
+    // called once the song exists; the song hands its events to the evaluator, its playback range
+    // is its section (one measure of 2 s), and the evaluated time tells which event ended last and
+    // which starts next.
+    [Fact]
+    public void SongLoadsExerciseAndTracksEvaluatedTime()
+    {
+        ExerciseSong readySong = null;
+        WelEvaluator readyEvaluator = null;
+        ExerciseSong.DoWithSongAndEvaluatorWhenInitialized((song, evaluator) => { readySong = song; readyEvaluator = evaluator; });
+
+        var exerciseSong = new GameObject("ExerciseSong").AddComponent<ExerciseSong>();
+        Assert.Same(exerciseSong, readySong);
+        Assert.Same(exerciseSong.GetWelEvaluator(), readyEvaluator);
+
+        var exercise = TwoNoteExercise();
+        exerciseSong.LoadExercise(exercise);
+        exerciseSong.UpdateSongPlaybackRange(true);
+
+        Assert.Equal(2, exerciseSong.GetExerciseEventCount());
+        Assert.Same(exercise[1], exerciseSong[1]);
+        Assert.Same(exercise[0], exerciseSong.GetWelEvaluator().ExerciseEventAt(0));
+        Assert.Same(exercise.TempoTrack, exerciseSong.TempoTrack);
+        Assert.Equal(TimeSpan.FromSeconds(2), exerciseSong.PlaybackRange.End);
+
+        exerciseSong.EvaluateUntil(TimeSpan.FromSeconds(0.75));
+        Assert.Equal(0, exerciseSong.GetLastEndedEventIndex());
+        Assert.Equal(1, exerciseSong.GetNextStartingEventIndex());
+        Assert.False(exerciseSong.IsValidEventIndex(2));
+    }
+
+    // Rule: an easier song allows more time around each onset (200 ms at level 1, 100 ms from
+    // level 11), and a timing offset is graded as the score grades it.
+    [Fact]
+    public void SongLevelSetsTimingWindow()
+    {
+        var exerciseSong = new GameObject("ExerciseSong").AddComponent<ExerciseSong>();
+
+        exerciseSong.ApplyTimingThresholdsBasedOnSongLevel(1);
+        Assert.Equal(TimeSpan.FromMilliseconds(200), exerciseSong.GetWelEvaluator().evalTimeTolerance);
+        exerciseSong.ApplyTimingThresholdsBasedOnSongLevel(15);
+        Assert.Equal(TimeSpan.FromMilliseconds(100), exerciseSong.GetWelEvaluator().evalTimeTolerance);
+
+        Assert.Equal(GradeBitTimings.BitEarly, exerciseSong.GetTiming(TimeSpan.FromMilliseconds(-50), ExerciseEventType.singleNote));
+    }
+
+    // Rule: a sent exercise event reaches the listeners registered for it, with its sender and
+    // message, and no longer reaches a listener once it unregistered.
+    [Fact]
+    public void ExerciseEventsReachRegisteredListeners()
+    {
+        var heard = new List<string>();
+        GlobalEventSystem.Listener listener = (sender, message) => heard.Add(sender.name + ":" + message);
+        var sender = new GameObject("Gameplay");
+
+        GlobalEventSystem.RegisterListener(GlobalEventSystem.GlobalEvent.ExerciseDefinitionChanged, listener);
+        GlobalEventSystem.SendEvent(GlobalEventSystem.GlobalEvent.ExerciseDefinitionChanged, sender, "loaded");
+        GlobalEventSystem.SendEvent(GlobalEventSystem.GlobalEvent.ExercisePartChanged, sender, "other event");
+        GlobalEventSystem.UnregisterListener(GlobalEventSystem.GlobalEvent.ExerciseDefinitionChanged, listener);
+        GlobalEventSystem.SendEvent(GlobalEventSystem.GlobalEvent.ExerciseDefinitionChanged, sender, "after");
+
+        Assert.Equal(new[] { "Gameplay:loaded" }, heard);
+    }
+
+    // Rule: the end screen's timing record gives the share of correctly played events in a
+    // timing grade; with nothing counted it is 0.
+    [Fact]
+    public void TimingRecordGivesShareOfGrade()
+    {
+        Assert.Equal(0.6f, new KochavaMissionResultCollection(new[] { 1, 2, 6, 1, 0 }).GetInaccuracyPercentage(GradeBitTimings.Perfect), 3);
+        Assert.Equal(0f, new KochavaMissionResultCollection(new int[5]).GetInaccuracyPercentage(GradeBitTimings.Perfect));
+    }
+}
