@@ -112,4 +112,39 @@ public class GameplayChainTests
         Assert.Equal(0.6f, new KochavaMissionResultCollection(new[] { 1, 2, 6, 1, 0 }).GetInaccuracyPercentage(GradeBitTimings.Perfect), 3);
         Assert.Equal(0f, new KochavaMissionResultCollection(new int[5]).GetInaccuracyPercentage(GradeBitTimings.Perfect));
     }
+
+    // Job: the ball's path over the tab. Hits are kept in time order whatever order they come in,
+    // a hit with no position is left out, and between two hits the ball is blended linearly.
+    [Fact]
+    public void BallPathBlendsBetweenHitsInTimeOrder()
+    {
+        var path = new Vector3Interpolator();
+        path.Add(new Vector3Interpolator.Sample(TimeSpan.FromSeconds(2), new Vector3(4, 0, 0)));
+        path.Assign(new[]
+        {
+            new Vector3Interpolator.Sample(TimeSpan.FromSeconds(0), new Vector3(0, 0, 0)),
+            new Vector3Interpolator.Sample(TimeSpan.FromSeconds(1), null),
+        });
+
+        int to, from = path.GetUpperBound(TimeSpan.FromSeconds(0.5), out to);
+        Assert.Equal(2, path.points.Count);
+        Assert.Equal((0, 1), (from, to));
+        float t = Vector3Interpolator.InverseLerp(TimeSpan.FromSeconds(0.5), path.points[from].time, path.points[to].time);
+        Assert.Equal(1f, Vector3Interpolator.Lerp(path.points[from].position, path.points[to].position, t).x, 3);
+    }
+
+    // Rule: a block hit by the ball dips by the bounce factor and is back at its height once the
+    // bounce (0.2 s) is over.
+    [Fact]
+    public void BouncedBlockReturnsToItsHeight()
+    {
+        var block = new GameObject("Block").AddComponent<TabBlockBouncer>();
+        block.transform.localPosition = new Vector3(0, 1, 0);
+
+        block.DoVerticalBounce(-0.2f);
+        Assert.Equal(0.8f, block.transform.localPosition.y, 3);
+        EngineLoop.Run(30);
+
+        Assert.Equal(1f, block.transform.localPosition.y, 3);
+    }
 }

@@ -197,6 +197,21 @@ public class ExerciseEvent : IFretsAndActions, IClienDataHolder, ITimed, IIntrus
     /// here.
     /// </summary>
     public bool ShouldDisplayAsChord() => Type == ExerciseEventType.chord && Name.Length > 0 && FretsAndActions.GetPitchedStringCount(this) > 1;
+
+    /// <summary>Whether this event starts before the other one.</summary>
+    public bool Precedes(ExerciseEvent other) => Onset < other.Onset;
+
+    /// <summary>
+    /// This event, or the first one after it that is played (no meta event); null when only meta
+    /// events follow.
+    /// </summary>
+    public ExerciseEvent GetNextNonMetaEventOrThis()
+    {
+        ExerciseEvent exerciseEvent = this;
+        while (exerciseEvent != null && exerciseEvent.Type.IsMetaEvent())
+            exerciseEvent = exerciseEvent.NextEvent;
+        return exerciseEvent;
+    }
 }
 
 /// <summary>

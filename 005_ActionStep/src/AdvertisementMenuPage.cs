@@ -46,7 +46,7 @@ public class AdvertisementMenuPage : AnimatedMenuPage<AdvertisementMenuPage>
     {
         // The page closes and the callback runs only once this load emits. The emitted value is
         // not used.
-        PlanLicenseScreenData.Load(AdPlacement.FreePlaytimeReminder, PlanLicenseTypes.PremiumAd, false).Subscribe(dontShowAgain =>
+        PushNotificationsManager.TryPromptPushNotifications(PKICHAA.FreePlaytimeReminder, JcZQHMf.PremiumAd, false).Subscribe(dontShowAgain =>
         {
             base.Close();
 

@@ -42,7 +42,7 @@ public class AdvertisementUI : AdvertisementBackground
     /// <summary>
     /// Fills the screen and starts the ad once its icon is available.
     /// </summary>
-    public void ShowAdContent(FullAdContentDescription description, int lessonIndex_, int adIndex_, bool isFirstAd_ = false)
+    public void ShowAdContent(AdContent description, int lessonIndex_, int adIndex_, bool isFirstAd_ = false)
     {
         this.lessonIndex = lessonIndex_;
         this.adIndex = adIndex_;
@@ -64,14 +64,14 @@ public class AdvertisementUI : AdvertisementBackground
         musicTeacherButton.gameObject.SetActive(showTeacherButton);
 
         // Without a trial the premium button keeps its current text.
-        if (TrialManager.TrialAvailable())
+        if (FreeTrial.FreeTrialIsAvailable())
         {
-            goPremiumButtonText.text = "Try premium free for " + TrialManager.GetTrialTimeText();
+            goPremiumButtonText.text = "Try premium free for " + FreeTrial.FreeTrialLengthString();
         }
 
         goPremiumButton.gameObject.SetActive(!isFirstAd);
         // Outside development mode neither dismiss button shows until the ad coroutine completes.
-        SetDismissButtonsActivity(ContentManager.DevelopmentMode, isFirstAd);
+        SetDismissButtonsActivity(PrivarenSettings.DevelopmentMode, isFirstAd);
 
         continueLessonInTimeLabel.gameObject.SetActive(false);
 
@@ -102,7 +102,7 @@ public class AdvertisementUI : AdvertisementBackground
         Analytics.FlurrySendLog(AdSource, null);
 
         //Ad was shown to the user
-        SWEET.ProfileManager.Instance.Current.AdWasShown = true;
+        ProfileManager.Instance.Current.AdWasShown = true;
 
         SetBackgroundTexture();
 
@@ -114,7 +114,7 @@ public class AdvertisementUI : AdvertisementBackground
         downloadedFader.Show();
 
         downloadedIconTexture.gameObject.SetActive(
-            currentAdContent.IconImageTexture != null &&  !ContentManager.Instance.NoFeedbackToUser );
+            currentAdContent.IconImageTexture != null &&  !AdLessonController.Instance.NoFeedbackToUser );
 		
         //If ad sound exists, play, otherwise just ignore
         NativeAudioClip adClip = currentAdContent.AdAudioClip;
@@ -169,7 +169,7 @@ public class AdvertisementUI : AdvertisementBackground
             // Unsubscribes only when the teacher email menu closes.
             PrivarenMenuManager.OnMenuClosed -= AddEmailMenuClosed;
 
-            Profile profile = SWEET.ProfileManager.Instance.Current;
+            Profile profile = ProfileManager.Instance.Current;
             if (!string.IsNullOrEmpty(profile.Email))
             {
                 SetIsTeacher();
@@ -186,6 +186,6 @@ public class AdvertisementUI : AdvertisementBackground
     private void SetIsTeacher()
     {
         musicTeacherButtonText.text = "Thanks! You'll receive\nan email soon";
-        SWEET.ProfileManager.Instance.SetIsTeacher(Profile.IsTeacherStateEnum.Yes);
+        ProfileManager.Instance.SetIsTeacher(Profile.ClaimsTeacherResult.Yes);
     }
 }

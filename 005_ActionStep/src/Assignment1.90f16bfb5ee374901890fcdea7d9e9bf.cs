@@ -17,7 +17,7 @@ internal class ProductOfferEntry
 		// caller passed.
 		if (productName.Contains("all"))
 		{
-			instrument = Instrument.GUITAR;
+			instrument = Instrument.Guitar;
 		}
 		// All three keys must match; the product key only has to appear inside the product name,
 		// not equal it.

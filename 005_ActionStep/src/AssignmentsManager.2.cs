@@ -115,7 +115,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 
 	private void UnlockMissions(bool isUnlocked)
 	{
-		VeOPTIf syllabus = GAVQdQA.CurrentSyllabus;
+		FXQSCCf syllabus = CurrentState.CurrentSyllabus;
 		if (syllabus == null)
 		{
 			return;
@@ -132,7 +132,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 				continue;
 			}
 			// Assignments whose link names no mission in the current syllabus are skipped.
-			DBWBAAA mission = syllabus.DLVLMaf(text);
+			DBWBAAA mission = syllabus.YGedSHA(text);
 			if (mission != null)
 			{
 				mission.aIPPeOf(isUnlocked);
@@ -203,7 +203,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 
 	private void SwitchInstrument(Assignment assignment)
 	{
-		GameObject gameObject = DXDXQJB.CreateGameObjectWithComponent<AssignmentInstrumentSwitch>();
+		GameObject gameObject = ComponentExtensions.CreateGameObjectWithComponent<AssignmentInstrumentSwitch>();
 		AssignmentInstrumentSwitch component = gameObject.GetComponent<AssignmentInstrumentSwitch>();
 		component.Assignment = assignment;
 		SingletonBehaviour<ProfileManager>.Instance.SwitchInstrument(assignment.Instrument);

@@ -120,7 +120,7 @@ public class BendGraphShower : MonoBehaviour
 		else
 		{
 			// The Bend_Play mini game never gets this graph.
-			if (bendGraph == null && currentExerciseContainsBends && MainGameplayController.Instance.InMainGamePlay && MiniGameMain.gameType != MiniGame.Type.Bend_Play)
+			if (bendGraph == null && currentExerciseContainsBends && MainGameplayController.Instance.InMainGamePlay && MiniGameMain.gameType != MiniGame.Content.Bend_Play)
 			{
 				CreateBendGraph();
 			}

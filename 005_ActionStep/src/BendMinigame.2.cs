@@ -1,5 +1,6 @@
 using System;
 using LanleTor;
+using UniRx;
 using PhoneGuitarTab.Tablature.GuitarPro;
 using Drasaren.WelEvaluator;
 using UnityEngine;
@@ -143,7 +144,7 @@ public class BendMinigame : MonoBehaviour
     {
         gameEnded = false;
 
-        exerciseSong = LanleTor.AudioManager.GetCurrentExerciseSong();
+        exerciseSong = LanleTor.Instance.GetExerciseSong();
         // -1 marks "no note or bend yet" until PrepareNextBend fills these in.
         StartMidiNote = -1;
         TargetMidiNote = -1;
@@ -185,8 +186,8 @@ public class BendMinigame : MonoBehaviour
 
     private void Initialize(System.Collections.Generic.Dictionary<string, object> datasheet)
     {
-        IntroScreenTitleText        = DatasheetAccessor.Get(datasheet, "intro_screen_title", true, string.Empty);
-        IntroScreenDescriptionText  = DatasheetAccessor.Get(datasheet, "intro_screen_description", true, string.Empty);
+        IntroScreenTitleText        = DataConversionUtils.Get(datasheet, "intro_screen_title", true, string.Empty);
+        IntroScreenDescriptionText  = DataConversionUtils.Get(datasheet, "intro_screen_description", true, string.Empty);
 
         Restart();
     }
@@ -400,7 +401,7 @@ public class BendMinigame : MonoBehaviour
         }
         Array.Copy(state.PitchCurveMidi, MeasuredPitchCurveMIDI, MeasuredPitchCurveMIDI.Length);
 
-        var track = LanleTor.AudioManager.GetExerciseAudioTrack();
+        var track = LanleTor.Instance.GetExerciseAudioTrack();
         // The usable curve length depends on the current playback speed.
         NumberOfPitchCurvePoints = state.CurveLengthAtSpeed((float) (track.PlaybackSpeed));
 

@@ -310,7 +310,7 @@ public class BreakOutBall : MonoBehaviour
         // Depends on the name that BreakOutBlocks gives to every spawned block.
         if (collision.gameObject.name != objectNames[GameObjectType.Block]) return;
 
-        SfxPool.Play(SfxPool.Sfx.OK_BLING, 0.8f, false);
+        PlayMenuSounds.Play(PlayMenuSounds.ID.OK_BLING, 0.8f, false);
         OnBlockHit?.Invoke(collision.gameObject.GetComponent<BreakOutBlock>());
     }
 
@@ -318,13 +318,13 @@ public class BreakOutBall : MonoBehaviour
     {
         if (collision.gameObject.name != objectNames[GameObjectType.Paddle]) return;
 
-        SfxPool.Play(SfxPool.Sfx.BUTTON_CLICK, 1f, false);
+        PlayMenuSounds.Play(PlayMenuSounds.ID.BUTTON_CLICK, 1f, false);
             
         GameObject paddle = collision.gameObject;
 
         float diff = gameObject.GetComponent<RectTransform>().localPosition.y 
                      - paddle.GetComponent<RectTransform>().localPosition.y;
-        float height = RectTransformExtension.GetTrueSize(paddle.GetComponent<RectTransform>());
+        float height = TransformExtentions.GetHeight(paddle.GetComponent<RectTransform>());
 
         // y relative to paddle, from -1 to 1
         float y = (diff / (height / 2f));
@@ -357,7 +357,7 @@ public class BreakOutBall : MonoBehaviour
         {
             OnBallOutOfScreen?.Invoke();
                     
-            SfxPool.Play(SfxPool.Sfx.BUTTON_CLICK_NOT_AVAILABLE, 1f, false);
+            PlayMenuSounds.Play(PlayMenuSounds.ID.BUTTON_CLICK_NOT_AVAILABLE, 1f, false);
         }
     }
 

@@ -12,7 +12,7 @@ public class BreakOutNoteLabel : MonoBehaviour {
   }
 
   public void SetPosition(float position) {
-    this.RectTransform.SetHeightPosition(position);
+    UIRectTransformUtility.SetAnchoredPositionY(this.RectTransform, position);
   }
 
   /// <summary>
@@ -20,7 +20,7 @@ public class BreakOutNoteLabel : MonoBehaviour {
   /// height.
   /// </summary>
   public void SetBackground(float opacity, float height) {
-    this.Background.GetComponent<RectTransform>().SetWidthSize(height);
+    UIRectTransformUtility.SetSizeDeltaX(this.Background.GetComponent<RectTransform>(), height);
     this.Background.SetOpacity(opacity);
   }
 }

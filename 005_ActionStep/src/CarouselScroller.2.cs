@@ -27,7 +27,7 @@ public class CarouselScroller : AutoScrollingSnappingScrollView
 		}
 	}
 
-    private void InstantiateSlides(Dictionary<int, SNPVYfB<Dictionary<string, string>>> carouselData)
+    private void InstantiateSlides(Dictionary<int, VariableOverride<Dictionary<string, string>>> carouselData)
     {
         // Slides appear in ascending key order.
         foreach (var pair in carouselData.OrderBy(entry => entry.Key))

@@ -24,7 +24,7 @@ public class ChallengeFollower : Follower
 
     public string ChallengeKeyOrId { get; private set; }
     public string SongId { get; private set; }
-    public Challenge Challenge { get; private set; }
+    public WeeklyChallenge Challenge { get; private set; }
 
     public override void Follow()
     {
@@ -48,7 +48,7 @@ public class ChallengeFollower : Follower
     /// <summary>
     /// Keeps the challenge so ResumeChallenge can finish the route after an instrument switch.
     /// </summary>
-    protected override void OnGetChallengeFinished(Challenge challenge, string songId = null)
+    protected override void OnGetChallengeFinished(WeeklyChallenge challenge, string songId = null)
     {
         base.OnGetChallengeFinished(challenge, songId);
         Challenge = challenge;

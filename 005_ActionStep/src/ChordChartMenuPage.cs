@@ -298,7 +298,7 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 			songParts.Add(item2);
 		}
 		// Waits one frame so the layout has computed the part and pattern sizes before centering.
-		this.DelayFrames(1, CenterSongParts);
+		this.SafelyStartDelayedCoroutine(1, CenterSongParts);
 	}
 
 	private ChordChartSongPart CreateSongPart(SongPartData songPartData)

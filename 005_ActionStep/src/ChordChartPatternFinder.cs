@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ChordChart;
+using static ChordChart;
 
 /// <summary>
 /// Compresses a song part's measure rows into patterns. Each pattern is a run of one to four rows

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using ChordChart;
+using static ChordChart;
 using Zenject;
 
 /// <summary>

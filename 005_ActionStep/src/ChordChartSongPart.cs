@@ -1,4 +1,4 @@
-using ChordChart;
+using static ChordChart;
 using UnityEngine;
 using Zenject;
 using UnityEngine.UI;

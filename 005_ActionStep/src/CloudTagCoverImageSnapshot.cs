@@ -59,7 +59,7 @@ public static class CloudTagCoverImageSnapshot
 			return GenreTag.Rock;
 		}
 		// Shuffling first makes the chosen tag a random parseable name.
-		GenreTagNames.Shuffle();
+		IListExtensions.Shuffle(GenreTagNames);
 		foreach (string GenreTagName in GenreTagNames)
 		{
 			try

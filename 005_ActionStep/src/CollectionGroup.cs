@@ -13,7 +13,7 @@ public class CollectionGroup
 	public string Title { get; set; }
 
 	[JsonProperty("page_ids")]
-	public List<PageReference> Pages { get; set; }
+	public List<SongPageType> Pages { get; set; }
 
 	[JsonProperty("display_type")]
 	public CollectionSize DisplayType { get; set; }

@@ -56,7 +56,12 @@ public class CoordsToExerciseTimeConverter
         return GetWidthFromTicks(tick);
     }
 
-    public float GetWidthFromTicks(int ticks)
+    public float ConvertTicksToXCoordinates(int tick)
+    {
+        return GetWidthFromTicks(tick);
+    }
+
+    public float GetWidthFromTicks(float ticks)
     {
         return WidthPerQuarter * ticks / TicksPerQuarter;
     }

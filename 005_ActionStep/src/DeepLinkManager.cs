@@ -92,7 +92,7 @@ public static class DeepLinkManager
 
     public static void Open(UXUXZZA deepLink)
     {
-        Open(deepLink.Path, deepLink.Origin);
+        Open(deepLink.RawPath, deepLink.Origin);
     }
 
     public static void Open(string path, FKRBeUf origin = FKRBeUf.None)
@@ -103,7 +103,7 @@ public static class DeepLinkManager
             // are enabled.
             if (string.IsNullOrEmpty(path))
             {
-                if (RAYDUIA.DailyLesson.IsEnabled)
+                if (FeatureToggles.DailyLesson.IsEnabled)
                 {
                     TopMenuPage<HomeMenuPage>.Show();
                 }
@@ -489,7 +489,7 @@ public static class DeepLinkManager
         {
             DailyLessonMenuPage.Show();
         }
-        else if (RAYDUIA.DailyLesson.IsEnabled)
+        else if (FeatureToggles.DailyLesson.IsEnabled)
         {
             TopMenuPage<HomeMenuPage>.Show();
         }

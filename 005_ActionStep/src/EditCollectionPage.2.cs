@@ -179,11 +179,11 @@ public class EditCollectionPage : SimpleMenuPage<EditCollectionPage>
         // Sending to Analytics..
         if (updating)
         {
-            AnalyticsPlatform.UpdatedCollection(collection);
+            SongAnalytics.CollectionUpdated(collection);
         }
         else
         {
-            AnalyticsPlatform.CreatedCollection(collection);
+            SongAnalytics.CollectionSaved(collection);
         }
 
         // Show waiting screen:

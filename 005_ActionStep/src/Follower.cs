@@ -59,7 +59,7 @@ public abstract class Follower
     protected static void ShowMission(string missionId, string taskId = null)
     {
         // Singing missions open the guided mission page.
-        if (ProfileManager.CurrentInstrument == Instrument.Singing)
+        if (ProfileManager.CurrentInstrument == Instrument.Voice)
         {
             GuidedMissionMenuPage.Show(missionId);
         }
@@ -76,7 +76,7 @@ public abstract class Follower
 
     protected static void ShowCollection(CollectionSource collection, string title, bool isDiscovery = false)
     {
-        if (ProfileManager.CurrentInstrument != Instrument.Singing)
+        if (ProfileManager.CurrentInstrument != Instrument.Voice)
         {
 			SongMenuPage.Show(SourceMenu.Home);
         }
@@ -87,7 +87,7 @@ public abstract class Follower
     protected void LoadChallenge(string challengeId, string songId = null)
     {
         GenericLoadingScreen.Show("Loading content...");
-        ChallengeService.GetChallenge(challengeId, challenge =>
+        WeeklyChallengeRestClient.GetWeeklyChallenge(challengeId, challenge =>
         {
             GenericLoadingScreen.Hide();
             OnGetChallengeFinished(challenge, songId);
@@ -114,7 +114,7 @@ public abstract class Follower
         });
     }
 
-    protected virtual void OnGetChallengeFinished(Challenge challenge, string songId = null)
+    protected virtual void OnGetChallengeFinished(WeeklyChallenge challenge, string songId = null)
     {
         // If a switch starts, the rest runs later through OnStartUpCompleted.
         if (SwitchInstrumentIfNeeded(challenge.Instrument))
@@ -167,7 +167,7 @@ public abstract class Follower
     /// </summary>
     protected bool SwitchInstrumentIfNeeded(Instrument instrument, Action onSwitched = null)
     {
-        if (instrument == ProfileManager.CurrentInstrument || instrument == Instrument.Null)
+        if (instrument == ProfileManager.CurrentInstrument || instrument == Instrument.None)
         {
             return false;
         }

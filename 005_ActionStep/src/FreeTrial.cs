@@ -50,11 +50,11 @@ public class FreeTrial
     }
 
 
-    private FEWAFFA webSocket;
+    private NotificationsManager webSocket;
     private Action callback;
     private IDisposable webSocketDisposable;
 
-    public FreeTrial(FEWAFFA webSocket)
+    public FreeTrial(NotificationsManager webSocket)
     {
         this.webSocket = webSocket;
     }
@@ -114,11 +114,11 @@ public class FreeTrial
     {
         // Listening starts before the popup opens, so a "subscribed" message that arrives
         // meanwhile is still caught.
-        webSocketDisposable = webSocket.IncomingNotifications.OfType<TBBJdDf, WebsocketNotification<SubscriptionMessage>>().Subscribe(OutOfTrialPopup_IncomingNotifications);
+        webSocketDisposable = webSocket.IncomingNotifications.OfType<Notification, DataNotification<SubscriptionInfoData>>().Subscribe(OutOfTrialPopup_IncomingNotifications);
         GenericChoicePopup.Show("Waiting...", $"To get your {FreeTrialLengthString()} free trial, please follow the instructions on the opened webpage.", new[] { "Got it!" }, OnWaitingPopupAction, false);
     }
 
-    private void OutOfTrialPopup_IncomingNotifications(WebsocketNotification<SubscriptionMessage> message)
+    private void OutOfTrialPopup_IncomingNotifications(DataNotification<SubscriptionInfoData> message)
     {
         switch (message.Data.Type)
         {

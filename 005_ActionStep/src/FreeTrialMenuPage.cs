@@ -50,7 +50,7 @@ public class FreeTrialMenuPage : AbstractSubscriptionsMenuPage<FreeTrialMenuPage
         this.freeTrial = freeTrial;
     }
 
-    public static void Show(System.Action callback = null, BannerModel content = null, bool showMonthlyOption = false, int? source = null, int? adIndex = null, string headline = null)
+    public static void Show(System.Action callback = null, AdContent content = null, bool showMonthlyOption = false, int? source = null, int? adIndex = null, string headline = null)
     {
         if (LicensedPremiumMenuPage.LicensedContentPlansSupported())
         {
@@ -177,7 +177,7 @@ public class FreeTrialMenuPage : AbstractSubscriptionsMenuPage<FreeTrialMenuPage
         // account is created.
         if (SingletonBehaviour<ProfileManager>.Instance.IsDummyProfile)
         {
-            SREEPbf.ZaDGFJe("Free Trial");
+            AnalyticsManager.LogScreenDummyProfilePromptOpen("Free Trial");
             CreateAccountMenuPage.Show(() => OnSubscribeClicked());            
             return;
         }
@@ -186,11 +186,11 @@ public class FreeTrialMenuPage : AbstractSubscriptionsMenuPage<FreeTrialMenuPage
 
         if (showingAllInstruments)
         {
-            shopManager.Products[3].Subscribe(source, true, null, lessonIndex, adIndex, ad);
+            shopManager.Products[3].Buy(source, true, null, lessonIndex, adIndex, ad);
         }
         else
         {
-            shopManager.Products[1].Subscribe(source, true, null, lessonIndex, adIndex, ad);
+            shopManager.Products[1].Buy(source, true, null, lessonIndex, adIndex, ad);
         }
 
         // Because the app does not get the same info as mobile, we have to cut the process here

@@ -38,8 +38,8 @@ public class FriendListRow : PagedListRow<FriendProfile>
         if (resetPicture)
         {
             Image.texture = placeholderImage;
-            HttpImageLoadCoroutine.QueueLoad(
-                HttpImageLoadCoroutine.GetProfileAvatar(FriendData.UserID),
+            AvatarLoadHelper.LoadTexture(
+                AvatarLoadHelper.GetAvatarURLForProfileId(FriendData.UserID),
                 tex =>
                 {
                     // The row may be destroyed before the avatar load ends; Unity's null check

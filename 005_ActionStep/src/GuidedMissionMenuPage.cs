@@ -235,7 +235,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 			LoadingIndicator.Show();
 			BottomButtons.SetActive(false);
 
-			UdHGaaA.UTOINbf(mission.GetCoverImage(activeGenre).ImageUrl, delegate(Texture2D texture) {
+			ProfileImageLoader.LoadProfileImage(mission.GetCoverImage(activeGenre).ImageUrl, delegate(Texture2D texture) {
 				// The download callback can arrive after the page object has been destroyed.
 				if (this == null) {
 					return;
@@ -252,7 +252,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 					// Release the old cached image only when the URL changes, so a reopened
 					// mission keeps its texture.
 					if (!string.IsNullOrEmpty(cachedImageUrl) && (mission.GetCoverImage(activeGenre).ImageUrl != cachedImageUrl)) {
-						UdHGaaA.eBUBUJB(cachedImageUrl);
+						ProfileImageLoader.RemoveFromCache(cachedImageUrl);
 					}
 
 					cachedImageUrl = mission.GetCoverImage(activeGenre).ImageUrl;

@@ -243,7 +243,7 @@ public class GuidedMissionTaskView : MonoBehaviour
     {
         string subscriptionFlow;
 
-        VKfRGPf subscription = SingletonBehaviour<ProfileManager>.Instance.Current.Subscription;
+        Subscription subscription = SingletonBehaviour<ProfileManager>.Instance.Current.Subscription;
         if (subscription.KQCfYaf())
         {
             subscriptionFlow = "Upgrade";

@@ -195,7 +195,7 @@ public class GuidedMissionTaskView : MonoBehaviour
         }
         else if (unlock)
         {
-            LicensedPremiumMenuPage.Show(OnPremiumWindowCloseAfterMission, null, null, null, "UnlockFromMission", LicensedPremiumMenuPage.AHaLIDe.UNLOCK_FROM_MISSION);
+            LicensedPremiumMenuPage.Show(OnPremiumWindowCloseAfterMission, null, null, null, "UnlockFromMission", LicensedPremiumMenuPage.Mode.UNLOCK_FROM_MISSION);
         }
         else
         {
@@ -217,7 +217,7 @@ public class GuidedMissionTaskView : MonoBehaviour
             // Only the Studio genre plays without a licence.
             if (result.Value != Genre.Studio && !SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.LicensedContent)
             {
-                LicensedPremiumMenuPage.Show(OnPremiumWindowCloseAfterSongSelection, null, null, null, "LicensedSongInSongSelection", LicensedPremiumMenuPage.AHaLIDe.UNLOCK_FROM_MISSION);
+                LicensedPremiumMenuPage.Show(OnPremiumWindowCloseAfterSongSelection, null, null, null, "LicensedSongInSongSelection", LicensedPremiumMenuPage.Mode.UNLOCK_FROM_MISSION);
             }
             else
             {
@@ -229,7 +229,7 @@ public class GuidedMissionTaskView : MonoBehaviour
     private void GoToSongSelection()
     {
         string nextSongText;
-        VKfRGPf subscription = SingletonBehaviour<ProfileManager>.Instance.Current.Subscription;
+        Subscription subscription = SingletonBehaviour<ProfileManager>.Instance.Current.Subscription;
 
         // The button label depends on the subscription: "Upgrade", "Subscribe" after a used trial,
         // or "Start free trial".
@@ -295,7 +295,7 @@ public class GuidedMissionTaskView : MonoBehaviour
         {
             // Returns false after opening the prompt; callers must stop, and the close callback
             // decides what comes next.
-            LicensedPremiumMenuPage.Show(OnPremiumWindowCloseAfterMission, null, null, null, "LicensedSongInMission", LicensedPremiumMenuPage.AHaLIDe.UNLOCK_FROM_MISSION);
+            LicensedPremiumMenuPage.Show(OnPremiumWindowCloseAfterMission, null, null, null, "LicensedSongInMission", LicensedPremiumMenuPage.Mode.UNLOCK_FROM_MISSION);
             return false;
         }
 

@@ -139,7 +139,7 @@ public class HomeMenuPage : TopMenuPage<HomeMenuPage>
                 {
                     if(DailyLesson.CanUserPlayAnotherLesson)
                     {
-                        DailyLesson.Reload(null);
+                        DailyLesson.SetState(null);
                         DailyLessonMenuPage.Show();
                     }
                     else

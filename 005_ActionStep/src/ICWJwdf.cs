@@ -5,7 +5,7 @@ using System;
 /// </summary>
 public class MenuPageItem<T> : MenuItem where T : SimpleMenuPageBase<T>
 {
-    private NotificationHandler notificationHandler;
+    private BindableInt notificationHandler;
 
     public MenuPageItem(String title, Action onSelect = null, Func<Boolean> isAvailable = null, Boolean isHighlighted = false)
         : base(title, onSelect, isAvailable, isHighlighted)
@@ -38,9 +38,9 @@ public class MenuPageItem<T> : MenuItem where T : SimpleMenuPageBase<T>
                 return 0;
             }
 
-            notificationHandler = handlerField.GetValue(null) as NotificationHandler;
+            notificationHandler = handlerField.GetValue(null) as BindableInt;
             // Listener is added once, when the handler is first cached.
-            notificationHandler.NotificationCountChanged += OnNotificationsChanged;
+            notificationHandler.BindOnValueChangeCallback(OnNotificationsChanged);
         }
 
         return notificationHandler.NotificationCount;

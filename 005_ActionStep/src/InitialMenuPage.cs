@@ -46,7 +46,7 @@ public class InitialMenuPage : InterpolatedMenuPage<InitialMenuPage>
 
 	private static void CleanUpStaticVariables()
 	{
-		RegistrationAnalytics.FirstSession = false;
+		AnalyticsManager.FirstSession = false;
 		AuthAttributionMenuPage.Attributed = false;
 	}
 

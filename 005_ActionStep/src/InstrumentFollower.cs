@@ -4,8 +4,8 @@ public class InstrumentFollower : Follower
 
     public InstrumentFollower(string instrument)
     {
-        // Unparsable names become Null, which SwitchInstrumentIfNeeded treats as no switch.
-        Instrument = instrument.ToEnum(Instrument.Null);
+        // Unparsable names become None, which SwitchInstrumentIfNeeded treats as no switch.
+        Instrument = instrument.ToEnum(Instrument.None);
     }
 
     public InstrumentFollower()

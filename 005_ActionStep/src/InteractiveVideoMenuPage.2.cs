@@ -97,7 +97,7 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
 	public bool PreviewMode { get; set; }
 	public Action Callback { get; set; }
 
-	public InteractiveTaskData TaskData { get { return interactiveTask; } }
+	public InteractiveVideoMetaData TaskData { get { return interactiveTask; } }
 
 	private readonly Regex videoActionRegex = new Regex(VideoActionRegexPattern);
 	private UIVideoPlayer uiVideoPlayer;
@@ -108,10 +108,10 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
 	//cause progress or any other side effects in the app.
 	private bool standaloneMode;
 
-	private InteractiveTaskData interactiveTask;
+	private InteractiveVideoMetaData interactiveTask;
 	private IInteractiveEvent[] events;
 	private IInteractiveEvent activeEvent;
-	private VideoData currentVideoData;
+	private SceneData currentVideoData;
 
 	private IDisposable subscription;
 	private Task task;
@@ -181,7 +181,7 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
 	#region  Static members
 	
 	//show this menu page
-	public static void Show(InteractiveTaskData _interactiveTask, Task _task, bool _previewMode = false)
+	public static void Show(InteractiveVideoMetaData _interactiveTask, Task _task, bool _previewMode = false)
 	{
 		// A second Show while the page is visible does nothing. ShowStandalone has no such check.
 		if (Visible.Value)
@@ -195,7 +195,7 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
 		instance.ShowInstance(_interactiveTask, _task);
 	}
 
-	public static void ShowStandalone(InteractiveTaskData _interactiveTask, Action _callback)
+	public static void ShowStandalone(InteractiveVideoMetaData _interactiveTask, Action _callback)
 	{
 		var instance = CreateInstance();
 		instance.PreviewMode = true;
@@ -227,7 +227,7 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
 
 	public UIVideoPlayer UIVideoPlayer { get { return uiVideoPlayer; } }
 
-	private void ShowInstance(InteractiveTaskData _interactiveTask, Task _task, bool _standaloneMode = false)
+	private void ShowInstance(InteractiveVideoMetaData _interactiveTask, Task _task, bool _standaloneMode = false)
 	{
 		if (uiVideoPlayer == null)
 		{
@@ -255,14 +255,14 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
 		subscription = MainGameplayController.MainGameplayExited.Subscribe(_ => OnExitMGPM());
 	}
 
-	private void SetupVideoTask(InteractiveTaskData _interactiveTask)
+	private void SetupVideoTask(InteractiveVideoMetaData _interactiveTask)
 	{
 		interactiveTask = _interactiveTask;
-		VideoData initialVideo = interactiveTask.VideoData[interactiveTask.InitialVideo];
+		SceneData initialVideo = interactiveTask.VideoData[interactiveTask.InitialVideo];
 		SetupVideoData(initialVideo);
 	}
 
-	public void SetupVideoData(VideoData _videoData, TimeSpan? _initialTimeSpan = null)
+	public void SetupVideoData(SceneData _videoData, TimeSpan? _initialTimeSpan = null)
 	{
 		if (UIVideoPlayer == null)
 			return;
@@ -437,7 +437,7 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
 		VoiceEvaluator.ExerciseTranspositionSemitones = 0;
 	}
 
-	private string GetURLForVideo(VideoData _videoData)
+	private string GetURLForVideo(SceneData _videoData)
 	{
 		var videoFile = _videoData.VideoFilename;
 		var url = InteractiveVideosURL + videoFile;
@@ -552,7 +552,7 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
 			TimeSpan.TryParse(match.Groups[2].Value, out startTime);
 		}
 
-		VideoData videoData;
+		SceneData videoData;
 		// An unknown clip name is ignored, and the current video continues.
 		if (interactiveTask.VideoData.TryGetValue(videoName, out videoData)) {
 			SetupVideoData(videoData, startTime);
@@ -723,7 +723,7 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
 				// Random.Range with ints excludes the upper bound, so every listed name can be
 				// picked with equal chance.
 				string videoName = videoNames[UnityEngine.Random.Range(0, videoNames.Length)];
-				VideoData videoData;
+				SceneData videoData;
 				if (interactiveTask.VideoData.TryGetValue(videoName, out videoData)) {
 					SetupVideoData(videoData);
 				}

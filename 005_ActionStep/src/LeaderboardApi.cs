@@ -8,13 +8,13 @@ public static class LeaderboardApi
 	/// <summary>
 	/// A single client is shared by all requests.
 	/// </summary>
-	private static RestApiClient restClient = new RestApiClient();
+	private static HttpJsonExecutor restClient = new HttpJsonExecutor();
 
-	public static void GetHighscores(LevelInfo level, HighscoreType type, 
+	public static void GetHighscores(SongData level, LeaderboardType type, 
                                      bool wc, int? part, 
                                      int limit, Action<List<LeaderboardApi.HighscoreEntry>> callback)
 	{
-		RestApiRequest request = new RestApiRequest("/scores/{songID}/{type}", HTTPMethods.Get, null, false);
+		ApiRequest request = new ApiRequest("/scores/{songID}/{type}", HTTPMethods.Get, null, false);
 		request.AddUrlSegment("songID", level.SongId);
 		// The URL segment is the enum name in lower case.
 		request.AddUrlSegment("type", type.ToString().ToLower());
@@ -25,13 +25,13 @@ public static class LeaderboardApi
 		{
 			request.AddParameter("part", (object) part.Value);
 		}
-		restClient.Execute<LeaderboardApi.HighscoreList>(request, new Action<REST_API_Response<LeaderboardApi.HighscoreList>>(delegate (REST_API_Response<LeaderboardApi.HighscoreList> response)
+		restClient.Execute<LeaderboardApi.HighscoreList>(request, new Action<RestResponse<LeaderboardApi.HighscoreList>>(delegate (RestResponse<LeaderboardApi.HighscoreList> response)
 			                                                                              {
 			LeaderboardApi.OnHighscoresReceived(response, callback);
 		                                                                              }));
 	}
 
-	private static void OnHighscoresReceived(REST_API_Response<LeaderboardApi.HighscoreList> response, Action<List<LeaderboardApi.HighscoreEntry>> callback)
+	private static void OnHighscoresReceived(RestResponse<LeaderboardApi.HighscoreList> response, Action<List<LeaderboardApi.HighscoreEntry>> callback)
 	{
 		// On failure, the callback receives null, so callers must handle a null list.
 		if (!response.IsSuccess)
@@ -49,7 +49,7 @@ public static class LeaderboardApi
 
 		public int Score { get; set; }
 
-		public UserProfile User { get; set; }
+		public FriendProfile User { get; set; }
 	}
 
 	/// <summary>

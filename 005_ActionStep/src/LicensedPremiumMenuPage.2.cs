@@ -84,7 +84,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 
 	public RawImage LeftBackground;
 
-	private KGDdGYf leftProduct;
+	private ShopItem leftProduct;
 
 	[Header("Right Ad")]
 	public Text RightPremiumTypeLabel;
@@ -107,11 +107,11 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 
 	public RawImage RightBackground;
 
-	private KGDdGYf rightProduct;
+	private ShopItem rightProduct;
 
-	private KGDdGYf singleViewProduct;
+	private ShopItem singleViewProduct;
 
-	private List<KGDdGYf> products;
+	private List<ShopItem> products;
 
 	private bool isUnlock;
 
@@ -188,18 +188,18 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 			return false;
 		}
 		MenuPage<LicensedPremiumMenuPage>.Instance.TitleLabel.gameObject.SetActive(true);
-		VKfRGPf subscription = profileManager.Current.Subscription;
+		Subscription subscription = profileManager.Current.Subscription;
 		upgrade = subscription.KQCfYaf();
 		freeTrial = !subscription.FreeTrialStarted && !upgrade;
 		instrumentLabel = InstrumentEx.DisplayString(profileManager.CurrentInstrument).ToLower();
 		// The product list is filtered before onePlanView is decided, because that choice depends
 		// on products.Count.
-		products = shopManager.Products.FindAll((KGDdGYf p) => !cJHcUGA.eBDVUaf(p.ID));
+		products = shopManager.Products.FindAll((ShopItem p) => !SubscriptionProductInfo.IsForAllInstruments(p.ID));
 		if (isUnlock || upgrade)
 		{
 			// An upgrading user also keeps their current plan in the list, so it can appear beside
 			// the licensed offer.
-			products = products.FindAll((KGDdGYf p) => p.Licensed || (upgrade && p.ID == subscription.Plan.Id));
+			products = products.FindAll((ShopItem p) => p.Licensed || (upgrade && p.ID == subscription.Plan.Id));
 		}
 		if (upgradeMode == GKORHYe.UnlockFromMission)
 		{
@@ -236,24 +236,24 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 		LineTop.SetActive(false);
 		TitleLabel.text = string.Format((!isUnlock) ? "Start your 7-day free trial for {0}" : "Unlock all popular songs for {0}", instrumentLabel);
 		SeeOtherPlansButton.SetActive(false);
-		// The product list must hold a licensed product passing cJHcUGA.bWSKPce, because the
+		// The product list must hold a licensed product passing SubscriptionProductInfo.IsYearly, because the
 		// labels below read it directly.
-		singleViewProduct = products.Find((KGDdGYf p) => p.Licensed && cJHcUGA.bWSKPce(p.ID));
+		singleViewProduct = products.Find((ShopItem p) => p.Licensed && SubscriptionProductInfo.IsYearly(p.ID));
 		OnboardingText.text = ((!upgrade) ? "Learn popular songs without limits and distractions with Premium+" : "Learn your favorite songs by upgrading to Premium+ subscription");
 		OnboardingCurrency.text = singleViewProduct.Currency;
 		OnboardingPrice.text = singleViewProduct.MonthlyAmount.ToString();
 		if (YearlyMonthlyAvailable())
 		{
-			OnboardingBillingDescription.text = ((!cJHcUGA.bWSKPce(singleViewProduct.ID)) ? "Charged monthly, cancel anytime" : "Yearly plan, paid monthly");
+			OnboardingBillingDescription.text = ((!SubscriptionProductInfo.IsYearly(singleViewProduct.ID)) ? "Charged monthly, cancel anytime" : "Yearly plan, paid monthly");
 		}
 		else
 		{
-			OnboardingBillingDescription.text = $"{singleViewProduct.Currency} {singleViewProduct.TotalAmount} charged every {((!cJHcUGA.bWSKPce(singleViewProduct.ID)) ? "month" : "year")}";
+			OnboardingBillingDescription.text = $"{singleViewProduct.Currency} {singleViewProduct.TotalAmount} charged every {((!SubscriptionProductInfo.IsYearly(singleViewProduct.ID)) ? "month" : "year")}";
 		}
 		if (upgrade)
 		{
-			VKfRGPf subscription = profileManager.Current.Subscription;
-			bool flag = subscription.OnFreeTrial && subscription.SubscriptionType != VKfRGPf.HJZDMGe.IosSubscription;
+			Subscription subscription = profileManager.Current.Subscription;
+			bool flag = subscription.OnFreeTrial && subscription.SubscriptionType != Subscription.SubscriptionKind.IosSubscription;
 			OnboardingBuyButtonText.text = ((!flag) ? "Upgrade" : "Upgrade your free trial");
 		}
 		else
@@ -337,7 +337,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 		}
 		else if (upgrade && count == 2)
 		{
-			VKfRGPf subscription = profileManager.Current.Subscription;
+			Subscription subscription = profileManager.Current.Subscription;
 			TitleLabel.text = ((!subscription.LicensedContent) ? $"Unlock all popular songs for {instrumentLabel}" : "Save 50% with the yearly plan");
 			SeeOtherPlansButton.SetActive(false);
 			// The left slot here is the current plan: it is labelled as such and has no buy
@@ -381,13 +381,13 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 		return list;
 	}
 
-	private void FillLeftPlan(KGDdGYf product, bool includeBackground = true)
+	private void FillLeftPlan(ShopItem product, bool includeBackground = true)
 	{
 		leftProduct = product;
 		FillPlan(product, LeftPremiumTypeLabel, LeftPlanNameLabel, LeftCurrencyLabel, LeftPriceLabel, LeftBuyButton, LeftBuyButtonText, LeftBillingDescription, LeftBullets, LeftLicensedBullets, includeBackground);
 	}
 
-	private void FillRightPlan(KGDdGYf product, bool includeBackground = true)
+	private void FillRightPlan(ShopItem product, bool includeBackground = true)
 	{
 		rightProduct = product;
 		FillPlan(product, RightPremiumTypeLabel, RightPlanNameLabel, RightCurrencyLabel, RightPriceLabel, RightBuyButton, RightBuyButtonText, RightBillingDescription, RightBullets, RightLicensedBullets, includeBackground);
@@ -397,7 +397,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 	/// includeBackground false marks the current plan: the type label reads "Current plan" and the
 	/// buy button is hidden.
 	/// </summary>
-	private void FillPlan(KGDdGYf product, Text premiumTypeLabel, Text planNameLabel, Text currencyLabel, Text priceLabel, GameObject buyButton, Text buyButtonText, Text billingDescription, GameObject bullets, GameObject licensedBullets, bool includeBackground)
+	private void FillPlan(ShopItem product, Text premiumTypeLabel, Text planNameLabel, Text currencyLabel, Text priceLabel, GameObject buyButton, Text buyButtonText, Text billingDescription, GameObject bullets, GameObject licensedBullets, bool includeBackground)
 	{
 		currencyLabel.text = product.Currency;
 		priceLabel.text = product.MonthlyAmount.ToString();
@@ -419,16 +419,16 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 		}
 		else
 		{
-			VKfRGPf subscription = profileManager.Current.Subscription;
+			Subscription subscription = profileManager.Current.Subscription;
 			// When already on a plan passing bWSKPce, the yearly offer drops its "save 50%"
 			// tagline.
-			if (upgrade && cJHcUGA.bWSKPce(subscription.Plan.Id))
+			if (upgrade && SubscriptionProductInfo.IsYearly(subscription.Plan.Id))
 			{
-				planNameLabel.text = ((!cJHcUGA.bWSKPce(product.ID)) ? "monthly plan" : "yearly plan");
+				planNameLabel.text = ((!SubscriptionProductInfo.IsYearly(product.ID)) ? "monthly plan" : "yearly plan");
 			}
 			else
 			{
-				planNameLabel.text = ((!cJHcUGA.bWSKPce(product.ID)) ? "monthly plan" : "yearly plan, save 50%!");
+				planNameLabel.text = ((!SubscriptionProductInfo.IsYearly(product.ID)) ? "monthly plan" : "yearly plan, save 50%!");
 			}
 		}
 		if (upgrade)
@@ -441,11 +441,11 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 		}
 		if (YearlyMonthlyAvailable())
 		{
-			billingDescription.text = ((!cJHcUGA.bWSKPce(product.ID)) ? "Charged monthly, cancel anytime" : "Yearly plan, paid monthly");
+			billingDescription.text = ((!SubscriptionProductInfo.IsYearly(product.ID)) ? "Charged monthly, cancel anytime" : "Yearly plan, paid monthly");
 		}
 		else
 		{
-			billingDescription.text = $"{product.Currency} {product.TotalAmount} charged every {((!cJHcUGA.bWSKPce(product.ID)) ? "month" : "year")}";
+			billingDescription.text = $"{product.Currency} {product.TotalAmount} charged every {((!SubscriptionProductInfo.IsYearly(product.ID)) ? "month" : "year")}";
 		}
 	}
 
@@ -475,17 +475,17 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 		{
 			after = OnSuccess;
 		}
-		singleViewProduct.CNAUVQe(source, freeTrial, after, lessonIndex, adIndex, (adContent == null) ? null : adContent.AdId);
+		singleViewProduct.Buy(source, freeTrial, after, lessonIndex, adIndex, (adContent == null) ? null : adContent.AdId);
 	}
 
 	public void LeftSubscribe()
 	{
-		leftProduct.CNAUVQe(source, freeTrial, OnSuccess, lessonIndex, adIndex, (adContent == null) ? null : adContent.AdId);
+		leftProduct.Buy(source, freeTrial, OnSuccess, lessonIndex, adIndex, (adContent == null) ? null : adContent.AdId);
 	}
 
 	public void RightSubscribe()
 	{
-		rightProduct.CNAUVQe(source, freeTrial, OnSuccess, lessonIndex, adIndex, (adContent == null) ? null : adContent.AdId);
+		rightProduct.Buy(source, freeTrial, OnSuccess, lessonIndex, adIndex, (adContent == null) ? null : adContent.AdId);
 	}
 
 	/// <summary>
@@ -537,12 +537,12 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 	}
 
 	/// <summary>
-	/// Returns false when the feature flag is off or the current plan passes cJHcUGA.GKPAZGA.
+	/// Returns false when the feature flag is off or the current plan passes SubscriptionProductInfo.IsMonthly.
 	/// </summary>
 	private bool YearlyMonthlyAvailable()
 	{
-		VKfRGPf subscription = profileManager.Current.Subscription;
-		bool flag = subscription.Plan != null && cJHcUGA.GKPAZGA(subscription.Plan.Id);
+		Subscription subscription = profileManager.Current.Subscription;
+		bool flag = subscription.Plan != null && SubscriptionProductInfo.IsMonthly(subscription.Plan.Id);
 		return VariableDeclarations.Revenue.YearlyM && !flag;
 	}
 

@@ -69,7 +69,7 @@ public class LicensedSongTaskView : GuidedMissionTaskView
             imageUrl = VDCFRNA.HbYVUUA(VDCFRNA.RVaIOeB.Rock);
         }
 
-        UdHGaaA.UTOINbf(imageUrl, texture =>
+        ProfileImageLoader.LoadProfileImage(imageUrl, texture =>
         {
             // The download may finish after this view is destroyed.
             if (this == null)
@@ -79,7 +79,7 @@ public class LicensedSongTaskView : GuidedMissionTaskView
 
             if (!IsValidTexture(texture))
             {
-                UdHGaaA.eBUBUJB(imageUrl);
+                ProfileImageLoader.RemoveFromCache(imageUrl);
                 thumbnailImage.color = Colors.Grey5;
                 placeholderImage.gameObject.SetActive(true);
             }

@@ -64,7 +64,7 @@ public class LicensedSongTaskView : GuidedMissionTaskView
             url = VDCFRNA.HbYVUUA(genre);
         }
 
-        UdHGaaA.UTOINbf(url, texture =>
+        ProfileImageLoader.LoadProfileImage(url, texture =>
         {
             // The download can finish after this row is destroyed.
             if (this == null)
@@ -73,7 +73,7 @@ public class LicensedSongTaskView : GuidedMissionTaskView
             if (!IsValidTexture(texture))
             {
                 // A null or zero-sized texture shows a grey thumbnail with the placeholder.
-                UdHGaaA.eBUBUJB(url);
+                ProfileImageLoader.RemoveFromCache(url);
 
                 thumbnailImage.color = Colors.Grey5;
                 placeholderImage.gameObject.SetActive(true);

@@ -126,7 +126,7 @@ public class LinuxFileBrowserMenuPage : SimpleMenuPage<LinuxFileBrowserMenuPage>
 
 	private void DirectoryClicked(string path)
 	{
-		AudioManager.PlayOneShot(AudioManager.SoundID.BUTTON_CLICK, 1f, false);
+		MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK, 1f, false);
 		if (!path.Equals(".."))
 		{
 			currentDirectory = Path.Combine(currentDirectory, path);
@@ -140,7 +140,7 @@ public class LinuxFileBrowserMenuPage : SimpleMenuPage<LinuxFileBrowserMenuPage>
 
 	private void FileClicked(string path)
 	{
-		AudioManager.PlayOneShot(AudioManager.SoundID.BUTTON_CLICK, 1f, false);
+		MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK, 1f, false);
 		// Listeners of this page receive the full path, unlike the item events, which carry only
 		// the name.
 		string obj = Path.Combine(currentDirectory, path);

@@ -27,12 +27,12 @@ public class Lyrics2DMenuPage : MenuPage<Lyrics2DMenuPage>
     private GpLyricsCursor gpLyricsCursor;
 
     private NotationState notationState;
-    private BackingTrackState backingTrackState;
+    private IBackingTrackStateProvider backingTrackState;
     private WebCamViewerManager webCamViewerManager;
     private IObservable<ExerciseData> exerciseDataSource;
 
     [Inject]
-    public void Initialize(NotationState notationState, BackingTrackState backingTrackState, IObservable<ExerciseData> exerciseDataSource, [InjectOptional] WebCamViewerManager webCamViewerManager)
+    public void Initialize(NotationState notationState, IBackingTrackStateProvider backingTrackState, IObservable<ExerciseData> exerciseDataSource, [InjectOptional] WebCamViewerManager webCamViewerManager)
     {
         this.notationState = notationState;
         this.backingTrackState = backingTrackState;

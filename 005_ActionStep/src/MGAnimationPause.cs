@@ -7,7 +7,7 @@ public class MGAnimationPause : MonoBehaviour
     private void Awake()
     {
         PauseMenuPage.OnRestart_Pressed += HandleMiniGameResume;
-        MiniGameMain.OnResume_Pressed += HandleMiniGameResume;
+        MiniGamePauseMenu.OnResume_Pressed += HandleMiniGameResume;
         MiniGameMain.OnShow_PauseMenu += HandleMiniGamePause;
     }
 
@@ -16,7 +16,7 @@ public class MGAnimationPause : MonoBehaviour
         // The events are static, so unsubscribing here stops them from calling handlers on this
         // destroyed object.
         PauseMenuPage.OnRestart_Pressed -= HandleMiniGameResume;
-        MiniGameMain.OnResume_Pressed -= HandleMiniGameResume;
+        MiniGamePauseMenu.OnResume_Pressed -= HandleMiniGameResume;
         MiniGameMain.OnShow_PauseMenu -= HandleMiniGamePause;
     }
 

@@ -45,15 +45,15 @@ public class MGLickLogic : MonoBehaviour
 
         MainGameplayController.OnEndOfPart_MiniGame += EndOfPartReached;
 
-        NoteEvaluator.CorrectPlayed += CorrectPlayed;
-        NoteEvaluator.WrongPlayed += WrongPlayed;
+        ScoreCalculator.CorrectPlayed += CorrectPlayed;
+        ScoreCalculator.WrongPlayed += WrongPlayed;
     }
 
     private void OnDestroy()
     {
         // Turns off step mode and returns playback to normal speed (1.0), so the player is not
         // left slowed down after the mini-game closes.
-        DSPPlayer.GetInstance().SetExerciseStepMode(false);
+        LanleTor.Instance.GetExerciseSong().SetExerciseStepMode(false);
 
         ResetPlaybackSpeed();
 
@@ -71,8 +71,8 @@ public class MGLickLogic : MonoBehaviour
 
         MainGameplayController.OnEndOfPart_MiniGame -= EndOfPartReached;
 
-        NoteEvaluator.CorrectPlayed -= CorrectPlayed;
-        NoteEvaluator.WrongPlayed -= WrongPlayed;
+        ScoreCalculator.CorrectPlayed -= CorrectPlayed;
+        ScoreCalculator.WrongPlayed -= WrongPlayed;
     }
 
     private void ResetLevelDefault()
@@ -100,7 +100,7 @@ public class MGLickLogic : MonoBehaviour
                 GetLick(i).stars = 0;
             }
 
-            DSPPlayer.GetInstance().SetExerciseStepMode(false);
+            LanleTor.Instance.GetExerciseSong().SetExerciseStepMode(false);
 
             SingletonBehaviour<MainGameplayController>.Instance.Restart();
 
@@ -137,7 +137,7 @@ public class MGLickLogic : MonoBehaviour
     /// </summary>
     public void SetSelectedTempo(int speed)
     {
-        DSPPlayer.GetInstance().SetExerciseStepMode(false);
+        LanleTor.Instance.GetExerciseSong().SetExerciseStepMode(false);
 
         CurrentSpeed = GetLick(level).min + speed * GetLick(level).step;
 
@@ -149,7 +149,7 @@ public class MGLickLogic : MonoBehaviour
         amountOfCorrectAnswers = 0;
         amountOfWrongAnswers = 0;
 
-        DSPPlayer.GetPlaybackInstance().SetPlaybackSpeed(CurrentSpeed * 0.01f);
+        LanleTor.Instance.GetExerciseAudioTrack().SetPlaybackSpeed(CurrentSpeed * 0.01f);
 
         ForceOnSetProgress?.Invoke(speed);
 
@@ -221,7 +221,7 @@ public class MGLickLogic : MonoBehaviour
     {
         Reset();
 
-        DSPPlayer.GetPlaybackInstance().SetPlaybackSpeed(CurrentSpeed * 0.01f);
+        LanleTor.Instance.GetExerciseAudioTrack().SetPlaybackSpeed(CurrentSpeed * 0.01f);
 
         if (GetLick(level).show)
         {
@@ -252,7 +252,7 @@ public class MGLickLogic : MonoBehaviour
     /// </summary>
     public void EndOfPartReached()
     {
-        DSPPlayer.GetInstance().SetExerciseStepMode(false);
+        LanleTor.Instance.GetExerciseSong().SetExerciseStepMode(false);
 
         if (!MGLickMenuPage.Instance.AutoSpeederToggle.ToggledOn)
         {
@@ -278,7 +278,7 @@ public class MGLickLogic : MonoBehaviour
                 amountOfCorrectAnswers = 0;
                 amountOfWrongAnswers = 0;
 
-                DSPPlayer.GetPlaybackInstance().SetPlaybackSpeed(CurrentSpeed * 0.01f);
+                LanleTor.Instance.GetExerciseAudioTrack().SetPlaybackSpeed(CurrentSpeed * 0.01f);
 
                 MGNotificationMenuPage.Show($"Good! Speeding up! {CurrentSpeed}%", null);
             }
@@ -340,7 +340,7 @@ public class MGLickLogic : MonoBehaviour
                     SingletonBehaviour<MainGameplayController>.Instance.Stop();
                     GetLick(level).stars = 0;
 
-                    SingletonBehaviour<MiniGameMain>.Instance.EndScreenConditions.reachedEnd = false;
+                    SingletonBehaviour<MiniGameMain>.Instance.endScreenConditions.reachedEnd = false;
 
                     OnShowEndScreen?.Invoke();
                     return;
@@ -394,9 +394,9 @@ public class MGLickLogic : MonoBehaviour
 
     private void ResetPlaybackSpeed()
     {
-        if (DSPPlayer.GetPlaybackInstance() != null)
+        if (LanleTor.Instance.GetExerciseAudioTrack() != null)
         {
-            DSPPlayer.GetPlaybackInstance().SetPlaybackSpeed(1.0f);
+            LanleTor.Instance.GetExerciseAudioTrack().SetPlaybackSpeed(1.0f);
         }
     }
 
@@ -420,7 +420,7 @@ public class MGLickLogic : MonoBehaviour
     {
         yield return new WaitForSeconds(0.5f);
 
-        DSPPlayer.GetInstance().SetExerciseStepMode(GetLick(level).stepMode);
+        LanleTor.Instance.GetExerciseSong().SetExerciseStepMode(GetLick(level).stepMode);
     }
 
     /// <summary>

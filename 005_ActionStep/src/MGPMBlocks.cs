@@ -22,7 +22,7 @@ public class MGPMBlocks : MonoBehaviour
     public TempoTrack TempoTrack;
 
     public WelEvaluator Wel;
-    public BackingTrackState BackingTrackState;
+    public IBackingTrackStateProvider BackingTrackState;
     public eHGUSLe PlaytimeManager;
 
     public Transform LoopRangeMarkersTransform;

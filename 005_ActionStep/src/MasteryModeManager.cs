@@ -67,7 +67,7 @@ public static class MasteryModeManager
 			return false;
 		}
 		var song = MainGameplayController.Instance.SongAndScore;
-		if (song.Song.Type == SongData.SongType.PrivarenUserSong || song.Song.Level == 0)
+		if (song.Song.Type == Song.SongType.PrivarenUserSong || song.Song.Level == 0)
 		{
 			return false;
 		}

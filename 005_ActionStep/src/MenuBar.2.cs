@@ -252,6 +252,12 @@ public class MenuBar : MenuPage<MenuBar>
         UpgradeButtonPremium.Count = showRedDot ? 1 : 0;
     }
 
+    /// <summary>True while one of the upgrade buttons (free or premium trial) is shown.</summary>
+    public bool IsUpgradeButtonActive()
+    {
+        return UpgradeButtonFree.gameObject.activeSelf || UpgradeButtonPremium.gameObject.activeSelf;
+    }
+
     public void OnUpgradePressed()
     {
         UpgradeButtonFree.Count = 0;

@@ -71,7 +71,7 @@ public class MiniGameController : MonoBehaviour
     {
         // The null check keeps a second OnEnable from requesting another recording while one
         // handle is held.
-        var micFeeder = GameContext.GetMicSignalFeeder();
+        var micFeeder = LanleTor.Instance.GetFeeder();
         if (recordingHandle == null && micFeeder != null)
         {
             recordingHandle = micFeeder.RequestRecording();
@@ -258,7 +258,7 @@ public class MiniGameController : MonoBehaviour
 
     void DeinitializeBendGame()
     {
-        ExerciseSong exSong = GameContext.GetSongAudioPlayer();
+        ExerciseSong exSong = LanleTor.Instance.GetExerciseSong();
         if (exSong == null)
             return;
 

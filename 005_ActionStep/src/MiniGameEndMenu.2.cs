@@ -698,7 +698,7 @@ public class MiniGameEndMenu : MonoBehaviour
 
     public void OnRatePressed()
     {
-        RatingMenuPage.Show(TaskManager.CurrentTask,
+        RatingMenuPage.Show(MissionManager.CurrentTask,
             "MiniGameEndMenu", null);
     }
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Linq;
 using LanleTor;
-using Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -69,15 +68,15 @@ public class MiniGameLickLogic : MonoBehaviour
         MainGameplayController.OnBeginningOfPart_MiniGame += StartOfSong;
         MainGameplayController.OnEndOfPart_MiniGame += EndOfPartReached;
 
-        LZfWaHf.CorrectPlayed += CorrectPlayed;
-        LZfWaHf.WrongPlayed += WrongPlayed;
+        ScoreCalculator.CorrectPlayed += CorrectPlayed;
+        ScoreCalculator.WrongPlayed += WrongPlayed;
     }
 
     void OnDestroy()
     {
         // Step mode is turned off and speed reset to 1 so the player is not left slowed after this
         // game is destroyed.
-        DspPlayer_Old.Instance.SetExerciseStepMode(false);
+        LanleTor.Instance.GetExerciseSong().SetExerciseStepMode(false);
         ResetPlaybackSpeed();
 
         MiniGameMain.OnShow_PauseMenu -= PauseGameplay;
@@ -92,8 +91,8 @@ public class MiniGameLickLogic : MonoBehaviour
         MainGameplayController.OnBeginningOfPart_MiniGame -= StartOfSong;
         MainGameplayController.OnEndOfPart_MiniGame -= EndOfPartReached;
 
-        LZfWaHf.CorrectPlayed -= CorrectPlayed;
-        LZfWaHf.WrongPlayed -= WrongPlayed;
+        ScoreCalculator.CorrectPlayed -= CorrectPlayed;
+        ScoreCalculator.WrongPlayed -= WrongPlayed;
     }
 
     void Start()
@@ -223,7 +222,7 @@ public class MiniGameLickLogic : MonoBehaviour
             GetLick(i).stars = 0;
         }
 
-        DspPlayer_Old.Instance.SetExerciseStepMode(false);
+        LanleTor.Instance.GetExerciseSong().SetExerciseStepMode(false);
         MainGameplayController.Instance.Restart();
         StartOfSong();
     }
@@ -294,7 +293,7 @@ public class MiniGameLickLogic : MonoBehaviour
         Reset();
         // The speed is applied after Reset so that it uses the lick's minimum, not the speed left
         // over from the last run.
-        DspPlayer_Old.Instance.SetPlaybackSpeed(currentSpeed * 0.01f);
+        LanleTor.Instance.GetExerciseAudioTrack().SetPlaybackSpeed(currentSpeed * 0.01f);
 
         //Show text
         if (GetLick(level).show)
@@ -320,7 +319,7 @@ public class MiniGameLickLogic : MonoBehaviour
     public void EndOfPartReached()
     {
         amountOfRepeats++;
-        DspPlayer_Old.Instance.SetExerciseStepMode(false);
+        LanleTor.Instance.GetExerciseSong().SetExerciseStepMode(false);
 
         // If not final speed reached 
         if (amountOfRepeats < GetLick(level).repeat && (currentSpeed < GetLick(level).max || (currentSpeed == GetLick(level).max && (amountOfCorrectAnswers < (int)(lickMaxCorrect * 0.8f)))))
@@ -341,7 +340,7 @@ public class MiniGameLickLogic : MonoBehaviour
 
                 amountOfCorrectAnswers = 0;
                 amountOfWrongAnswers = 0;
-                DspPlayer_Old.Instance.SetPlaybackSpeed(currentSpeed * 0.01f);
+                LanleTor.Instance.GetExerciseAudioTrack().SetPlaybackSpeed(currentSpeed * 0.01f);
 
                 MiniGameNotification.Instance.SetText("Good! Speeding up!", string.Empty + currentSpeed + "%");
             }
@@ -504,9 +503,9 @@ public class MiniGameLickLogic : MonoBehaviour
     // Resets the DSP PLayer playspeed
     void ResetPlaybackSpeed()
     {
-        if (DspPlayer_Old.Instance != null)
+        if (LanleTor.Instance.GetExerciseAudioTrack() != null)
         {
-            DspPlayer_Old.Instance.SetPlaybackSpeed(1f);
+            LanleTor.Instance.GetExerciseAudioTrack().SetPlaybackSpeed(1f);
         }
     }
 
@@ -529,7 +528,7 @@ public class MiniGameLickLogic : MonoBehaviour
         // Half-second delay before step mode is applied, so it takes effect after play or a
         // restart has begun.
         yield return new WaitForSeconds(0.5f);
-        DspPlayer_Old.Instance.SetExerciseStepMode(GetLick(level).stepMode);
+        LanleTor.Instance.GetExerciseSong().SetExerciseStepMode(GetLick(level).stepMode);
     }
 
     #endregion

@@ -11,7 +11,7 @@ public class MiniGamePanelController : MonoBehaviour {
         MiniGameGeneralLogic.OnShowEndScreen += Hide;
         MiniGameGeneralLogic.OnShowPresent_Empty += Hide;
         MiniGamePresentMenu.OnHidePresentScreen += Show;
-        MiniGameMain.OnResume_Pressed += Show;
+        MiniGamePauseMenu.OnResume_Pressed += Show;
         PauseMenuPage.OnRestart_Pressed += Show;
         MiniGameEndMenu.OnRestart_Pressed += Show;
     }
@@ -21,7 +21,7 @@ public class MiniGamePanelController : MonoBehaviour {
         MiniGameGeneralLogic.OnShowEndScreen -= Hide;
         MiniGameGeneralLogic.OnShowPresent_Empty -= Hide;
         MiniGamePresentMenu.OnHidePresentScreen -= Show;
-        MiniGameMain.OnResume_Pressed -= Show;
+        MiniGamePauseMenu.OnResume_Pressed -= Show;
         PauseMenuPage.OnRestart_Pressed -= Show;
         MiniGameEndMenu.OnRestart_Pressed -= Show;
     }

@@ -66,7 +66,7 @@ public class MiniGameRecord : MonoBehaviour
 	private void InitMic()
 	{
 		// exerSong may be null, and then welObject stays unset.
-		exerSong = AudioEngine.GetExerciseSong();
+		exerSong = LanleTor.Instance.GetExerciseSong();
 		
 		if(exerSong != null)
 		{

@@ -80,7 +80,7 @@ public class MiniGameSynthesizer : MonoBehaviour
                     instrumentSynth = SynthFactory.SynthForInstrument((MidiUtilities.MidiInstrument)0, 10);
                     break;
                 
-                case (Instrument.Drum):
+                case (Instrument.Drums):
                     instrumentSynth = SynthFactory.SynthForInstrument((MidiUtilities.MidiInstrument)128, 6);
                     break;
                 
@@ -119,7 +119,7 @@ public class MiniGameSynthesizer : MonoBehaviour
         }
     }
     
-    private void PlayTablature_WithDelay(float delay, SongData.Tablature chord)
+    private void PlayTablature_WithDelay(float delay, MiniGame.ChordShape chord)
     {
         StartCoroutine(PlayChord_Coroutine(delay, chord));
     }
@@ -127,13 +127,13 @@ public class MiniGameSynthesizer : MonoBehaviour
     /// WaitForSeconds follows Time.timeScale, and the coroutine is dropped if this object is
     /// disabled or destroyed before the delay ends.
     /// </summary>
-    IEnumerator PlayChord_Coroutine(float delay, SongData.Tablature chord)
+    IEnumerator PlayChord_Coroutine(float delay, MiniGame.ChordShape chord)
     {
         yield return new WaitForSeconds(delay);
         PlayTablature(chord);
     }
 
-    private void PlayTablature(SongData.Tablature chord)
+    private void PlayTablature(MiniGame.ChordShape chord)
     {
         // A null or empty chord plays nothing.
         if (instrumentSynth != null && chord.strings != null && chord.strings.Length > 0)
@@ -147,7 +147,7 @@ public class MiniGameSynthesizer : MonoBehaviour
                 {
                     instrumentSynth.PlayMidiNote
                     (
-                        SongData.GetNoteIndex(i, chord.strings[i], chord.firstFret),
+                        MiniGame.FretToMidi(i, chord.strings[i], chord.firstFret),
                         TimeSpan.FromSeconds(0.025f * (5 - i)),
                         TimeSpan.FromSeconds(0.75f),
                         1f
@@ -157,17 +157,17 @@ public class MiniGameSynthesizer : MonoBehaviour
         }
     }
     
-    private void PlaySheet_WithDelay(float delay, SongData.Sheet sheet)
+    private void PlaySheet_WithDelay(float delay, MiniGame.SheetNotes sheet)
     {
         StartCoroutine(PlaySheet_Coroutine(delay, sheet));
     }
-    IEnumerator PlaySheet_Coroutine(float delay, SongData.Sheet sheet)
+    IEnumerator PlaySheet_Coroutine(float delay, MiniGame.SheetNotes sheet)
     {
         yield return new WaitForSeconds(delay);
         PlaySheet(sheet);
     }
 
-    private void PlaySheet(SongData.Sheet sheet)
+    private void PlaySheet(MiniGame.SheetNotes sheet)
     {
         if (instrumentSynth != null && sheet.notes != null && sheet.notes.Length > 0)
         {
@@ -176,7 +176,7 @@ public class MiniGameSynthesizer : MonoBehaviour
                 // Every note starts at zero offset, so a sheet sounds as one chord lasting 0.5 s.
                 instrumentSynth.PlayMidiNote
                 (
-                    SongData.GetNoteIndex(sheet.notes[i].name, sheet.notes[i].octave, sheet.notes[i].extra),
+                    MiniGame.NoteToMidi(sheet.notes[i].name, sheet.notes[i].octave, sheet.notes[i].extra),
                     TimeSpan.Zero,
                     TimeSpan.FromSeconds(0.5f),
                     1f

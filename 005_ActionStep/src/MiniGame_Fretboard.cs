@@ -39,7 +39,7 @@ public class MiniGame_Fretboard : MonoBehaviour
 	/// Holds six entries, so dotsGO must have no more than six elements.
 	/// </summary>
 	private float[] defaultPosition = new float[6];
-	private TablatureChordsTable currentTablature;
+	private MiniGame.ChordShape currentTablature;
 
 	private List<int[]> listOfExceptions = new List<int[]>();
 
@@ -150,7 +150,7 @@ public class MiniGame_Fretboard : MonoBehaviour
 		// This is the full highlight width at similarity 100.
 		defaultStringLength = 1190;
 
-		if (MiniGameMain.MiniGameType != MiniGameType.Chord_Play)
+		if (MiniGameMain.gameType != MiniGame.Content.Chord_Play)
 		{
 			for (int i = 0; i < stringsExtra.Length; i++)
 			{
@@ -161,7 +161,7 @@ public class MiniGame_Fretboard : MonoBehaviour
 
 	void CorrectAnimation()
 	{
-		if (MiniGameMain.MiniGameMode != MiniGameMode.Practice)
+		if (MiniGameMain.gameMode != MiniGame.GameMode.Practice)
 		{
 			for (int i = 0; i < dotAnimations.Length; i++)
 			{
@@ -178,7 +178,7 @@ public class MiniGame_Fretboard : MonoBehaviour
 		StartCoroutine(AnimationChecker("Shake"));
 	}
 
-	void ChangeAnimation(TablatureChordsTable tablature)
+	void ChangeAnimation(MiniGame.ChordShape tablature)
 	{
 		currentTablature = tablature;
 		StartCoroutine(AnimationChecker("Change"));
@@ -213,7 +213,7 @@ public class MiniGame_Fretboard : MonoBehaviour
 		Present(currentTablature);
 	}
 
-	void Present(TablatureChordsTable tablatureChordsTable)
+	void Present(MiniGame.ChordShape tablatureChordsTable)
 	{
 		if (isPresentScreen && gameObject.activeSelf == false) return;
 
@@ -231,7 +231,7 @@ public class MiniGame_Fretboard : MonoBehaviour
 
 		if (chordNameRoot != null)
 		{
-			if (MiniGameMain.MiniGameType != MiniGameType.Chord_Quiz || isPresentScreen)
+			if (MiniGameMain.gameType != MiniGame.Content.Chord_Quiz || isPresentScreen)
 			{
 				if (tablatureChordsTable.name == " ")
 				{
@@ -258,7 +258,7 @@ public class MiniGame_Fretboard : MonoBehaviour
 				if (tablatureChordsTable.name.Equals("X", StringComparison.OrdinalIgnoreCase))
 				{
 					topLabels[i].text = "X";
-					strings[i].color = MiniGameColorPicker.whiteString;
+					strings[i].color = MiniGame.whiteString;
 					dotsGO[i].SetActive(false);
 				}
 				else if (currentString == -1)
@@ -266,25 +266,25 @@ public class MiniGame_Fretboard : MonoBehaviour
 					if (!tablatureChordsTable.isOneString)
 					{
 						topLabels[i].text = "X";
-						strings[i].color = MiniGameColorPicker.redString;
+						strings[i].color = MiniGame.redString;
 					}
 					else
 					{
 						topLabels[i].text = " ";
-						strings[i].color = MiniGameColorPicker.whiteStringNoteTrainer;
+						strings[i].color = MiniGame.whiteStringNoteTrainer;
 					}
 					dotsGO[i].SetActive(false);
 				}
 				else if (currentString == 0)
 				{
 					topLabels[i].text = "O";
-					strings[i].color = MiniGameColorPicker.whiteString;
+					strings[i].color = MiniGame.whiteString;
 					dotsGO[i].SetActive(false);
 				}
 				else
 				{
 					topLabels[i].text = " ";
-					strings[i].color = MiniGameColorPicker.whiteString;
+					strings[i].color = MiniGame.whiteString;
 
 					// Stops an animation such as Explode before the dot is reused. Scale and
 					// colour are reset because earlier animations or colouring may have changed
@@ -320,7 +320,7 @@ public class MiniGame_Fretboard : MonoBehaviour
 			}
 
 			//we want dots to be colorful
-			if (!MiniGameMain.DisableColorsForFingers)
+			if (!MiniGameMain.disableColorsForFingers)
 			{
 				MakeDotsColorful();
 			}
@@ -334,7 +334,7 @@ public class MiniGame_Fretboard : MonoBehaviour
 			{
 				dotsGO[i].SetActive(false);
 				topLabels[i].text = string.Empty;
-				strings[i].color = MiniGameColorPicker.whiteString;
+				strings[i].color = MiniGame.whiteString;
 			}
 			StartCoroutine(ShowDotsAfterDelay());
 		}
@@ -572,7 +572,7 @@ public class MiniGame_Fretboard : MonoBehaviour
 				// Digits are decoded from the highest place down. With 52 and frets at 0, sprite 4
 				// gets colour 1 and sprite 1 gets colour 2.
 				z = (int)(dotColors[i] * 0.001f) - 1;
-				dotsSprite[z].color = MiniGameColorPicker.GetColor((sbyte)(frets + 1));
+				dotsSprite[z].color = KeyboardFingerColor.FingeredPluckedStringNoteColor((sbyte)(frets + 1));
 				frets++;
 				dotColors[i] -= (1000 * (z + 1));
 			}
@@ -580,7 +580,7 @@ public class MiniGame_Fretboard : MonoBehaviour
 			if (dotColors[i] > 99)
 			{
 				z = (int)(dotColors[i] * 0.01f) - 1;
-				dotsSprite[z].color = MiniGameColorPicker.GetColor((sbyte)(frets + 1));
+				dotsSprite[z].color = KeyboardFingerColor.FingeredPluckedStringNoteColor((sbyte)(frets + 1));
 				frets++;
 				dotColors[i] -= (100 * (z + 1));
 			}
@@ -588,7 +588,7 @@ public class MiniGame_Fretboard : MonoBehaviour
 			if (dotColors[i] > 9)
 			{
 				z = (int)(dotColors[i] * 0.1f) - 1;
-				dotsSprite[z].color = MiniGameColorPicker.GetColor((sbyte)(frets + 1));
+				dotsSprite[z].color = KeyboardFingerColor.FingeredPluckedStringNoteColor((sbyte)(frets + 1));
 				frets++;
 				dotColors[i] -= (10 * (z + 1));
 			}
@@ -599,7 +599,7 @@ public class MiniGame_Fretboard : MonoBehaviour
 				// Finger numbers are kept to 1..4 and sprite indexes to 0..5. Anything outside
 				// these ranges is drawn white.
 				if (z > -1 && frets > -1 && z < 6 && frets < 4)
-					dotsSprite[z].color = MiniGameColorPicker.GetColor((sbyte)(frets + 1));
+					dotsSprite[z].color = KeyboardFingerColor.FingeredPluckedStringNoteColor((sbyte)(frets + 1));
 				else
 					dotsSprite[z].color = Color.white;
 
@@ -629,7 +629,7 @@ public class MiniGame_Fretboard : MonoBehaviour
 		//valid input or no input on open string
 		else
 		{
-			stringsExtra[stringNumber].color = MiniGameColorPicker.greenString;
+			stringsExtra[stringNumber].color = MiniGame.greenString;
 		}
 
 		// Width scales with the similarity, taken as a percentage. At 50, the outer strings get

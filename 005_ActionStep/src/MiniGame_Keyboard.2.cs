@@ -225,9 +225,9 @@ public class MiniGame_Keyboard : MonoBehaviour {
 			if(i == MiniGame.NoteToMidi(sheet.notes[noteCounter].name, sheet.notes[noteCounter].octave, sheet.notes[noteCounter].extra)){
 				// With no fingering, every chord key gets the first default colour.
 				if(sheet.fingers == null || sheet.fingers.Length == 0)
-					ColorKey(isB, isB ? blackCounter : whiteCounter, FingerColors.GetDefaultColor(0));
+					ColorKey(isB, isB ? blackCounter : whiteCounter, KeyboardFingerColor.FingeredPianoNoteColor(0));
 				else
-					ColorKey(isB, isB ? blackCounter : whiteCounter, sheet.fingers.Length < 5 ? FingerColors.GetColorForFinger((sbyte)(sheet.fingers[noteCounter] - 1)) : FingerColors.GetColorForFinger(4)); // other
+					ColorKey(isB, isB ? blackCounter : whiteCounter, sheet.fingers.Length < 5 ? KeyboardFingerColor.FingeredPianoNoteColor((sbyte)(sheet.fingers[noteCounter] - 1)) : KeyboardFingerColor.FingeredPianoNoteColor(4)); // other
 				noteCounter++;
 			}
 				

@@ -77,7 +77,7 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
 
     public string FormattedCategory
     {
-        get { return CategoryFormatter.Format(Category); }
+        get { return StringFormatter.GetCategoryName(Category); }
     }
 
     public CoverImageInfo CoverImage { get; private set; }
@@ -303,7 +303,7 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
         {
             TaskEvents.TaskCompleted(task);
         }
-        Syllabus.OnTaskCompleted(task);
+        Syllabus.UpdateSkillLevels(task);
         // The flag is cleared before unlocking so that a later SetPreliminaryUnlock(false) cannot
         // relock a task the player actually reached.
         PreliminaryUnlocked = false;
@@ -410,7 +410,7 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
         Task task = GetTask(index);
         if (task != null)
         {
-            task.Unlock();
+            task.SetUnlocked();
             if (task.IsCompleted)
             {
                 // This is the recursive step behind cascading unlocks: it runs without
@@ -476,7 +476,7 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
         int count = Tasks.Count;
         for (int i = 0; i < count; i++)
         {
-            if (Tasks[i] is ExerciseTask)
+            if (Tasks[i] is MinigameTask)
             {
                 return true;
             }
@@ -496,14 +496,14 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
             {
                 continue;
             }
-            SyllabusSong song = SingletonBehaviour<SongDataManager>.Instance.GetSyllabusSong(songTask.SongId);
+            Song song = SingletonBehaviour<SongDataManager>.Instance.GetSyllabusSong(songTask.SongId);
             if (song == null)
             {
                 continue;
             }
             for (int part = 0; part < song.AuxData.PartCount; part++)
             {
-                int stars = SongScores.GetPartStars(songTask.SongId, part);
+                int stars = SongProgress.GetPartStars(songTask.SongId, part);
                 maxStars += 3;
                 earnedStars += Math.Min(3, stars);
                 if (stars > 3)

@@ -56,7 +56,7 @@ public class NewHomeMenuPage : TopMenuPage<NewHomeMenuPage>
     /// </summary>
     private static UniRx.IObservable<GetHomeContentResponse> RetrieveData()
     {
-        return HTTP.RequestJson<GetHomeContentResponse>(new APIParameterBuilder().WithAPIParameter("row_order", MobileBackendSettings.NewHomeScreenRowOrder.Value).WithAPIParameter("include_licensed", FeatureFlags.LicensedSongs.Value).ToRequest("/home"))
+        return HTTP.RequestJson<GetHomeContentResponse>(new APIParameterBuilder().WithAPIParameter("row_order", VariableDeclarations.Engagement.NewHomeScreenRowOrder.Value).WithAPIParameter("include_licensed", VariableDeclarations.Retention.LicensedSongs.Value).ToRequest("/home"))
             .Select(response => response.Data)
             .Catch<GetHomeContentResponse, Exception>(e =>
             {

@@ -43,7 +43,7 @@ public class NewsMenu : AnimatedMenuPage<NewsMenu>
 
 	public static void Show(bool isFirstSession)
 	{
-		if (isFirstSession && RegistrationAnalytics.FirstSession)
+		if (isFirstSession && AnalyticsManager.FirstSession)
 		{
 			// We don't want to show news during first launch
 			return;

@@ -25,14 +25,14 @@ public class NewsMenuPage : AnimatedMenuPage<NewsMenuPage>
     private static IDisposable showHandle;
     private static IDisposable requestHandle;
 
-    private static readonly NewsItem DefaultItem = new NewsItem()
+    private static readonly News DefaultItem = new News()
     {
         Title = "All the latest\nfeatures are available",
         Description = "We're working hard to improve Privaren with each release. Stay tuned for the next big update!",
         MoreUrl = "https://forum.example/phpbb3/viewforum.php?f=2"
     };
     
-    private static List<NewsItem> news = new List<NewsItem>();
+    private static List<News> news = new List<News>();
 
     private static bool AreThereUnreadNews
     {
@@ -139,6 +139,6 @@ public class NewsMenuPage : AnimatedMenuPage<NewsMenuPage>
 
     private class NewsHost
     {
-        public List<NewsItem> Messages { get; set; }
+        public List<News> Messages { get; set; }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using DG.Tweening;
 using System.Linq;
-using KMFlick;
 using MusicScore;
 using UnityEngine;
 using UnityEngine.UI;
@@ -948,7 +947,7 @@ public class NotationObjectController : MonoBehaviour
     }
   }
 
-  public void SetBarsEditMode(bool active, TabEditorUtility.EditorAction saveNoteMeasuresCallback, RectTransform deleteConfirmTransform)
+  public void SetBarsEditMode(bool active, ActionWithGameObjectCallback saveNoteMeasuresCallback, RectTransform deleteConfirmTransform)
   {
     var barEditController = barEditRoot.GetComponent<BarEditController>();
 

@@ -180,7 +180,7 @@ public class NotificationWebSocket : System.IDisposable
     private void OnProfileLoadedFirstTime(Profile Profile)
     {
         CloseSocket();
-        CannotUseWebscokets = !(bool)FeatureFlags.Current.WebSockets;
+        CannotUseWebscokets = !FeatureFlagManager.IsEnabled("WebSockets");
         if (CannotUseWebscokets)
         {
             UnityEngine.Debug.Log("Websocket feature disabled for this user");

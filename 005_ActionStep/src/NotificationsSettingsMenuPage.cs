@@ -40,7 +40,7 @@ public class NotificationsSettingsMenuPage : TopMenuPage<NotificationsSettingsMe
 
     protected override void Open() {
         base.Open();
-        Foundation.TrackScreen("Notifications");
+        Analytics.LogPageView("Notifications");
     }
 
     void Populate()
@@ -100,7 +100,7 @@ public class NotificationsSettingsMenuPage : TopMenuPage<NotificationsSettingsMe
             LessonReminderSwitch.SetValueSilent(NotificationsManager.ShouldAllowAlertForTopic("lesson_reminder"), true);
         }
 
-        if (FriendsManager.IsTeacher)
+        if (StudentManager.IsTeacher)
         {
             StudentActivitySwitch.SetValueSilent(NotificationsManager.ShouldAllowAlertForTopic("student_activity"), true);
             StudentAssignmentsSwitch.SetValueSilent(NotificationsManager.ShouldAllowAlertForTopic("student_assignments"), true);
@@ -149,7 +149,7 @@ public class NotificationsSettingsMenuPage : TopMenuPage<NotificationsSettingsMe
             AddIfEnabled(enabledTypes, LessonReminderSwitch, "lesson_reminder");
         }
 
-        if (FriendsManager.IsTeacher)
+        if (StudentManager.IsTeacher)
         {
             AddIfEnabled(enabledTypes, StudentActivitySwitch, "student_activity");
             AddIfEnabled(enabledTypes, StudentAssignmentsSwitch, "student_assignments");

@@ -7,7 +7,7 @@ public class OnboardingInstrumentMenuPage : SimpleMenuPage<OnboardingInstrumentM
 
 	public void SetInstrument(InstrumentToggle instrumentToggle)
 	{
-		instrument = instrumentToggle.value;
+		instrument = instrumentToggle.Value;
 		// The instrument switch waits for the push request to emit, and runs once for each emitted
 		// value.
 		NativeInterop.RequestPushNotifications(PushRequestStyle.Default, PushRequestOrigin.InstrumentSelection).Subscribe(delegate

@@ -234,7 +234,7 @@ public static class OnboardingManager
             // Final step: progress moves to the levels reached, and SkipToLevel marks onboarding
             // complete for this instrument.
             ProfileLevelProgressManager.SkipToLevel(m_PretestResults.AchievedLeadLevel, m_PretestResults.AchievedRhythmLevel);
-            OnboardingSong.Genre = m_PretestResults.Genre;
+            GenrePreferences.Genre = m_PretestResults.Genre;
             OnboardingAnalytics.TrackOnboardingCompleted(m_PretestResults.SkillLevel);
 
             FinishOnboarding();

@@ -1,4 +1,4 @@
-public class OverridableVariable<T> : AeLeOce
+public class OverridableVariable<T> : IVariable
 {
     public bool IsOverridingValue { get; private set; }
     private LeanplumSDK.Variable<T> variable;
@@ -24,7 +24,7 @@ public class OverridableVariable<T> : AeLeOce
     {
         IsOverridingValue = true;
         overrideValue = value;
-        XBVfYTf.JPdecbe();
+        LeanplumVariableSynchronizer.Tick();
     }
 
     /// <summary>

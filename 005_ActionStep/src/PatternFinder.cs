@@ -1,7 +1,6 @@
-using ExpressivePatterns;
 using System.Collections.Generic;
 using System.Linq;
-using ChordChart;
+using static ChordChart;
 
 public static class PatternFinder
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ChordChart;
+using static ChordChart;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

@@ -926,11 +926,11 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	/// </returns>
 	public string FormatInstrumentName(string instrumentName)
 	{
-		if (cJHcUGA.bWSKPce(instrumentName))
+		if (SubscriptionProductInfo.IsYearly(instrumentName))
 		{
-			return cJHcUGA.YadICHA(cJHcUGA.eBDVUaf(instrumentName));
+			return SubscriptionProductInfo.GetYearlyId(SubscriptionProductInfo.IsForAllInstruments(instrumentName));
 		}
-		return cJHcUGA.OOGXGNB(cJHcUGA.eBDVUaf(instrumentName));
+		return SubscriptionProductInfo.GetMonthlyId(SubscriptionProductInfo.IsForAllInstruments(instrumentName));
 	}
 
 	/// <summary>
@@ -954,7 +954,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		// listeners.
 		foreach (UdHGaaA.dbASYee kind in Enum.GetValues(typeof(UdHGaaA.dbASYee)))
 		{
-			UdHGaaA.eBUBUJB(UdHGaaA.OJRKVJA(Current.Id, kind));
+			ProfileImageLoader.RemoveFromCache(UdHGaaA.OJRKVJA(Current.Id, kind));
 		}
 		if (OnProfileImageUpdated != null)
 		{

@@ -28,7 +28,7 @@ public class ProfilePageLauncher
 	/// Asks the server for a one-time token and opens the browser only after it arrives. The page
 	/// name goes lowercased, so AccountOverview is sent as "accountoverview".
 	/// </summary>
-	public static void Open(ProfilePage page, ProfilePageData data = null)
+	public static void Open(ProfilePage page, DictionaryData data = null)
 	{
 		ApiRequest request = new ApiRequest("/token/new", HTTPMethods.Post, null, true);
 		request.AddParameter("url", page.ToString().ToLower());

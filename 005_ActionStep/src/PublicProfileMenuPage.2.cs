@@ -63,7 +63,7 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
     {
         // The request carries the follow state from before the toggle. The local flag is flipped
         // right after the call, which has a null callback, so the buttons switch at once.
-        KAPDMeA.KFLeQbA(new PLZeQIe
+        FriendManager.ToggleFollow(new FriendProfile
         {
             UserID = publicProfile.ID,
             Following = publicProfile.Following
@@ -252,26 +252,26 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
     /// </summary>
     private void Populate()
     {
-        var tabs = new List<COECeDA>();
-        tabs.Add(new SCIdROe("Statistics",
-                              () => ShowTab(ShowStatistics), false));
+        var tabs = new List<MenuButtonAction>();
+        tabs.Add(new OnClickMenuButtonAction("Statistics",
+                              () => ShowTab(ShowStatistics)));
 
         if (SongListNonEmpty(publicProfile.History))
         {
-            tabs.Add(new SCIdROe("History",
-                                  () => ShowTab(() => ShowSongList(publicProfile.History)), false));
+            tabs.Add(new OnClickMenuButtonAction("History",
+                                  () => ShowTab(() => ShowSongList(publicProfile.History))));
         }
 
         if (SongListNonEmpty(publicProfile.Favorites))
         {
-            tabs.Add(new SCIdROe("Favorites",
-                                  () => ShowTab(() => ShowSongList(publicProfile.Favorites)), false));
+            tabs.Add(new OnClickMenuButtonAction("Favorites",
+                                  () => ShowTab(() => ShowSongList(publicProfile.Favorites))));
         }
 
         if (SongListNonEmpty(publicProfile.PublicUploads))
         {
-            tabs.Add(new SCIdROe("User generated",
-                                  () => ShowTab(() => ShowSongList(publicProfile.PublicUploads)), false));
+            tabs.Add(new OnClickMenuButtonAction("User generated",
+                                  () => ShowTab(() => ShowSongList(publicProfile.PublicUploads))));
         }
 
         ButtonManager.ReplaceButtons(tabs.ToArray());

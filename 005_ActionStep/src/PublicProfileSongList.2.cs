@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 
 public class PublicProfileSongList : PooledListView<ContentListRow,
-    DNcWNNB>
+    IContentData>
 {
     /// <summary>
     /// Replaces any previous songs. Rows are flagged only after AddItems has created them.
@@ -11,7 +11,7 @@ public class PublicProfileSongList : PooledListView<ContentListRow,
     public void Initialize(IEnumerable<Song> songs)
     {
         Clear();
-        AddItems(songs.Cast<DNcWNNB>().ToList(), false);
+        AddItems(songs.Cast<IContentData>().ToList(), false);
 
         // In public profile, don't show any extra buttons in the song rows.
         // People shouldn't be able to do pretty much anything to other peoples'

@@ -125,7 +125,7 @@ public static class PushNotificationsManager
         {
             case PKICHAA.FreePlaytimeReminder:
                 if (!FEWAFFA.LSBBEFB("lesson_reminder") ||
-                    SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.SBMPDWA() ||
+                    SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.IsPremiumActive() ||
                     (bool)VariableDeclarations.Revenue.OneLessonPay2Play)
                 {
                     return false;

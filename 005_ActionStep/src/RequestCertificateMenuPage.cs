@@ -108,7 +108,7 @@ public class RequestCertificateMenuPage : AnimatedMenuPage<RequestCertificateMen
         }
 
         // A guest's e-mail is not prefilled.
-        if (!current.IsGuest())
+        if (!current.IsDummyUser)
         {
             Email.text = current.Email;
         }
@@ -263,12 +263,12 @@ public class RequestCertificateMenuPage : AnimatedMenuPage<RequestCertificateMen
         EmailError.gameObject.SetActive(false);
         GenericWaitingScreen.StartWaiting(gameObject, "Your certificate is being generated...");
 
-        var request = new YsHttpRequest("/profile/certificate", HTTPMethods.Post);
+        var request = new ApiRequest("/profile/certificate", HTTPMethods.Post);
         foreach (KeyValuePair<string, object> requestParam in requestParams)
         {
             // Every parameter becomes a form field, including "type". For levelup, "level" is
             // passed as an int.
-            request.AddField(requestParam.Key, requestParam.Value);
+            request.AddParameter(requestParam.Key, requestParam.Value);
         }
         request.Execute(OnCertificateRequestFinished);
     }
@@ -277,7 +277,7 @@ public class RequestCertificateMenuPage : AnimatedMenuPage<RequestCertificateMen
      * Called when certificate generation has finished
      * @param response response of the certificate request
     **/
-    void OnCertificateRequestFinished(YsHttpResponse response)
+    void OnCertificateRequestFinished(ApiResponse response)
     {
         GenericWaitingScreen.StopWaiting(gameObject);
         // On failure the page stays open for correction. Only a 400 response with an "email" key
@@ -287,7 +287,7 @@ public class RequestCertificateMenuPage : AnimatedMenuPage<RequestCertificateMen
             Debug.LogError("Certificate request failed: " + response.Message);
             if (response.Status == 400)
             {
-                var dictionary = response.ParseJsonDictionary();
+                var dictionary = response.DataAsDictionary();
                 if (dictionary.ContainsKey("email"))
                 {
                     EmailError.gameObject.SetActive(true);

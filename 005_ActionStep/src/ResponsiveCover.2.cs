@@ -28,7 +28,7 @@ public class ResponsiveCover : MonoBehaviour
         }
 
         CoverImage.texture = placeholderImage;
-        UdHGaaA.YSbHeRe(imageUrl, false, texture =>
+        ProfileImageLoader.LoadImage(imageUrl, false, texture =>
         {
             // Unity's overloaded equality treats a destroyed component as null. In that case
             // onComplete receives false.

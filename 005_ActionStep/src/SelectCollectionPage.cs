@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using Messages;
 using UnityEngine.UI;
 using UnityEngine;
 
@@ -76,7 +75,7 @@ public class SelectCollectionPage: SimpleMenuPage<SelectCollectionPage>
 
     private void LoadCollections()
     {
-        DiscoverCollectionsMessageHandler.GetMyCollections((collections) =>
+        CollectionsApi.GetUserCollections((collections) =>
         {
             PopulateUserCollections(collections);
         });
@@ -98,7 +97,7 @@ public class SelectCollectionPage: SimpleMenuPage<SelectCollectionPage>
 
         // Home page groups are scanned next for collections owned by the current profile. These
         // are appended after the user's own list.
-        DiscoverCollectionsMessageHandler.Request(SearchMenuPage.Page.Home, (groups) =>
+        CollectionsApi.GetCollectionGroups(SongPageType.Home, (groups) =>
         {
             PopulateCollectionGroups(groups);
         });

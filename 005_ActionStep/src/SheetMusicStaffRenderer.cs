@@ -54,7 +54,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     private PlaybackTimeTo3DPositionMapper  timeToCameraPositionMapper;
     private MusicScore.Part                 shownMusicXmlPart;
     private ExerciseSong                    exerciseSong;
-    private BallPositionInterpolator[]      ballPositionInterpolators;
+    private PositionInterpolator[]      ballPositionInterpolators;
     private static SheetMusicStaffRenderer  instance;
     private ColorUpdater                    timeSignatureColorUpdater;
     private int?                            shownCurrentMeasureIndex;
@@ -430,7 +430,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     {
         for ( int i = 0; i < ballPositionInterpolators.Length; ++i )
         {
-            var interpolator = new BallPositionInterpolator();
+            var interpolator = new PositionInterpolator();
             ballPositionInterpolators[i] = interpolator;
         }
     }
@@ -442,7 +442,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     private void CreateStaves(int staffCount)
     {
 		staves.Add( staffPrototype );
-        ballPositionInterpolators = new BallPositionInterpolator[staffCount];
+        ballPositionInterpolators = new PositionInterpolator[staffCount];
         ResetBallPositionInterpolators();
         
         // Add more instances if asked
@@ -916,7 +916,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
                 }
 
                 var position = positionNullable.Value;
-                ballPositionInterpolators[j].AddPoint( new BallPositionInterpolator.TimedPosition(startTimeFromSongModel, position));
+                ballPositionInterpolators[j].AddPoint( new PositionInterpolator.PositionPoint(startTimeFromSongModel, position));
             }
         }
     }
@@ -1084,10 +1084,10 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     }
 
     [Pure]
-    private static Vector3 GetBallTrajectoryPositionAtTime( [NotNull] BallPositionInterpolator positionInterpolator, TimeSpan time, [NotNull] Staff staff )
+    private static Vector3 GetBallTrajectoryPositionAtTime( [NotNull] PositionInterpolator positionInterpolator, TimeSpan time, [NotNull] Staff staff )
     {
         int lowerBoundIndex = 0;
-        var lowerBoundIndexInArrayBounds = positionInterpolator.GetSurroundingPointIndices(time, out lowerBoundIndex);
+        var lowerBoundIndexInArrayBounds = positionInterpolator.GetLeadingPointIndex(time, out lowerBoundIndex);
 
         var positionCount = positionInterpolator.points.Count;
         if (lowerBoundIndexInArrayBounds < 0 || lowerBoundIndexInArrayBounds >= positionCount || lowerBoundIndex < 0 || lowerBoundIndex >= positionCount)
@@ -1096,8 +1096,8 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         }
 
         var points = positionInterpolator.points;
-        var amountBetweenTwoPositions = BallPositionInterpolator.GetInterpolationAmount( time, points[ lowerBoundIndexInArrayBounds ].time, points[ lowerBoundIndex ].time );
-        var trajectoryPosition = BallPositionInterpolator.InterpolatePosition( points[ lowerBoundIndexInArrayBounds ].position, points[ lowerBoundIndex ].position, amountBetweenTwoPositions );
+        var amountBetweenTwoPositions = PositionInterpolator.GetProgress( time, points[ lowerBoundIndexInArrayBounds ].time, points[ lowerBoundIndex ].time );
+        var trajectoryPosition = PositionInterpolator.Interpolate( points[ lowerBoundIndexInArrayBounds ].position, points[ lowerBoundIndex ].position, amountBetweenTwoPositions );
 
         var trajectoryHeight = TabBlocks.GetTrajectoryHeight(amountBetweenTwoPositions);
 
@@ -1527,11 +1527,11 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             var audioOnset = timeGrid.GetAudioTimeForMusicScoreTime( loadedMeasureRange.Start ) - TimeSpan.FromSeconds( 10 );
 
             // Hardcoded start position interpolation
-            var pointA = new BallPositionInterpolator.TimedPosition( audioOnset, pos );
+            var pointA = new PositionInterpolator.PositionPoint( audioOnset, pos );
             ballPositionInterpolators[i].AddPoint(pointA);
             // Hardcoded end position interpolation
             var audioEnd = timeGrid.GetAudioTimeForMusicScoreTime(loadedMeasureRange.End) + TimeSpan.FromSeconds(20);
-            var pointB = new BallPositionInterpolator.TimedPosition( audioEnd, pos );
+            var pointB = new PositionInterpolator.PositionPoint( audioEnd, pos );
             ballPositionInterpolators[i].AddPoint(pointB);
         }
     }

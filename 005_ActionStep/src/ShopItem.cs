@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Common;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
-using GuitarLessons;
 
 public class ShopItem
 {
@@ -51,7 +49,7 @@ public class ShopItem
 		// arguments, and returning here means no analytics are sent for the guest attempt.
 		if (SingletonBehaviour<ProfileManager>.Instance.IsDummyProfile)
 		{
-			SREEPbf.ZaDGFJe("Shop item " + ID);
+			AnalyticsManager.LogScreenDummyProfilePromptOpen("Shop item " + ID);
 			CreateAccountMenuPage.Show(delegate
 			{
 				Buy(source, withFreeTrial, onComplete, lessonIndex, adIndex, adId);
@@ -62,7 +60,7 @@ public class ShopItem
 		this.onComplete = onComplete;
 
 		var properties = new Dictionary<string, object>();
-		var plan = cJHcUGA.YSIMUff(ID);
+		var plan = SubscriptionProductInfo.FromProductId(ID);
 
 		// An unknown plan ID ends the purchase silently, with no analytics and no payment screen.
 		if (plan == null)
@@ -73,14 +71,14 @@ public class ShopItem
 		string planName;
 		switch (plan.SubscriptionPeriod)
 		{
-			case cJHcUGA.eVeNAPe.Monthly:
-				planName = cJHcUGA.QVNZLMA(plan.ForAllInstruments);
+			case SubscriptionProductInfo.Period.Monthly:
+				planName = SubscriptionProductInfo.GetMonthlyId(plan.ForAllInstruments);
 				break;
-			case cJHcUGA.eVeNAPe.Yearly:
-				planName = cJHcUGA.ISAePNf(plan.ForAllInstruments);
+			case SubscriptionProductInfo.Period.Yearly:
+				planName = SubscriptionProductInfo.GetYearlyId(plan.ForAllInstruments);
 				break;
-			case cJHcUGA.eVeNAPe.Weekly:
-				planName = cJHcUGA.dQYSVUf(plan.ForAllInstruments);
+			case SubscriptionProductInfo.Period.Weekly:
+				planName = SubscriptionProductInfo.GetWeeklyId(plan.ForAllInstruments);
 				break;
 			// Any period other than these three aborts before anything is reported.
 			default:
@@ -93,17 +91,17 @@ public class ShopItem
 			properties.Add("Plan Clicked Source", source);
 		}
 		properties.Add("Plan Clicked Lesson", PrivarenSettings.CurrentLessonNumber);
-		properties.Add("Premium", SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.OJLFKWe());
+		properties.Add("Premium", SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.IsSubscriptionActive());
 		Analytics.TrackEvent("Plan Clicked", properties, true, true);
 
-		bSLYJbA.Instance.InitiatedCheckout(planName);
+		LoginProviderFacebook.Instance.InitiatedCheckout(planName);
 
 		KochavaUnity.Tracker.SendEvent("Plan Clicked", string.Empty);
 
 		var current = SingletonBehaviour<ProfileManager>.Instance.Current;
 		// An upgrade is sent only when both subscription checks pass. Otherwise the payment screen
 		// opens.
-		if (!current.Subscription.OJLFKWe() || !current.Subscription.IGKQHLf())
+		if (!current.Subscription.IsSubscriptionActive() || !current.Subscription.IsUpgradableSubscription())
 		{
 			BuyNewSubscription(withFreeTrial, lessonIndex, adIndex, adId, source);
 			return;
@@ -118,26 +116,26 @@ public class ShopItem
 
 	void UpgradeSubscription(string planId)
 	{
-		dPNMZNB properties = new dPNMZNB(false);
+		DictionaryData properties = new DictionaryData(false);
 		properties["plan"] = planId;
-		AUbPJUA.eJNMSIB(AUbPJUA.EAYVJcf.UpgradeSubscription, properties);
+		ProfilePageLauncher.Open(ProfilePageLauncher.ProfilePage.UpgradeSubscription, properties);
 	}
 
 	void SetupSubscription(string planId, string currencyCode, bool withFreeTrial, int? lessonIndex, int? adIndex, string adId, string source)
 	{
-		dPNMZNB properties = new dPNMZNB(false);
+		DictionaryData properties = new DictionaryData(false);
 		SetupLessonAdProperties(properties, lessonIndex, adIndex, adId, source);
 		properties["plan"] = planId;
 		properties["currency"] = currencyCode;
 		properties["instrument"] = InstrumentEx.ApiString(ProfileManager.CurrentInstrument);
 		// The free-trial event is used only when one was requested and the profile has never had a
 		// trial.
-		AUbPJUA.EAYVJcf @event = (withFreeTrial && !SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.HadFreeTrial) ? AUbPJUA.EAYVJcf.NewSubscriptionWithFreeTrial : AUbPJUA.EAYVJcf.NewSubscription;
+		ProfilePageLauncher.ProfilePage @event = (withFreeTrial && !SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.FreeTrialStarted) ? ProfilePageLauncher.ProfilePage.FreeTrial : ProfilePageLauncher.ProfilePage.PurchaseSubscription;
 
-		AUbPJUA.eJNMSIB(@event, properties);
+		ProfilePageLauncher.Open(@event, properties);
 	}
 
-	void SetupLessonAdProperties(dPNMZNB properties, int? lessonIndex, int? adIndex, string adId, string source)
+	void SetupLessonAdProperties(DictionaryData properties, int? lessonIndex, int? adIndex, string adId, string source)
 	{
 		if (lessonIndex.HasValue)
 		{

@@ -1,5 +1,4 @@
 using System;
-using GuitarLessons;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -53,7 +52,7 @@ public class ShopItemView : MonoBehaviour
         // This substring test runs on the lowercased ID, so "All" and "ALL" also count as
         // all-instruments.
         bool forAllInstruments = itemId.Contains("all");
-        bool isYearly = cJHcUGA.bWSKPce(itemId);
+        bool isYearly = SubscriptionProductInfo.IsYearly(itemId);
         // Unlike the checks above, this compares the IDs with their original case.
         bool isCurrentPlan = fWQaNPB.CurrentPlanId == item.ID;
 
@@ -83,7 +82,7 @@ public class ShopItemView : MonoBehaviour
 		{
 			ShowAllInstruments();
 		}
-        else if(SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.OJLFKWe())
+        else if(SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.IsSubscriptionActive())
 		{
 			ShowSubscribedInstrument(premiumPlan);
 		}
@@ -155,7 +154,7 @@ public class ShopItemView : MonoBehaviour
         {
             buttonLabel.text = "See plans";
         }
-        else if (SingletonBehaviour < ProfileManager >.Instance.Current.Subscription.OJLFKWe())
+        else if (SingletonBehaviour < ProfileManager >.Instance.Current.Subscription.IsSubscriptionActive())
 		{
 			buttonLabel.text = "Upgrade";
 		}

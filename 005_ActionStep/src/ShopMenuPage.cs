@@ -94,7 +94,7 @@ public class ShopMenuPage<T> : AnimatedMenuPage<T> where T : ShopMenuPage<T>
 					callback();
 				}
 			};
-			LicensedPremiumMenuPage.Show(action, null, trackingLessonIndex, trackingAdIndex, trackingSource, LicensedPremiumMenuPage.AHaLIDe.DEFAULT);
+			LicensedPremiumMenuPage.Show(action, null, trackingLessonIndex, trackingAdIndex, trackingSource, LicensedPremiumMenuPage.Mode.DEFAULT);
 			return;
 		}
 		MenuPage<T>.CreateInstance();

@@ -11,7 +11,8 @@ public class SongAudioLink : IEquatable<SongAudioLink>
         Unsupported,
         CompressedAudioFile,
         SoundCloud,
-        YouTube
+        YouTube,
+        InteractiveVideo
     }
     public struct AudioMetaData
     {

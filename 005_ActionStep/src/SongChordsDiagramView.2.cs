@@ -193,7 +193,7 @@ public class SongChordsDiagramView : MonoBehaviour {
 					// number 1 and that colour.
 					finger = fingers[i] - 1;
 				}
-				AddNote(i, chord[i] - firstFret - 1, finger + 1, NoteController.NoteState.Unplayable);
+				AddNote(i, chord[i] - firstFret - 1, finger + 1, NoteController.Mode.Unplayable);
 				stringList[i].SetStringState(StringController.StringStates.Pressed);
 			}
 			else if (chord[i] == 0)
@@ -296,8 +296,8 @@ public class SongChordsDiagramView : MonoBehaviour {
 	{
 		// The nut is drawn only when the diagram starts at the first fret, on the side chosen by
 		// left-hand mode.
-		leftNut.SetActive(!SettingsData.leftHandMode && firstFret == 0);
-		rightNut.SetActive(SettingsData.leftHandMode && firstFret == 0);
+		leftNut.SetActive(!PrivarenSettings.leftHandMode && firstFret == 0);
+		rightNut.SetActive(PrivarenSettings.leftHandMode && firstFret == 0);
 	}
 
 	void CleanupDiagram ()
@@ -342,7 +342,7 @@ public class SongChordsDiagramView : MonoBehaviour {
 	/// A fretIndex past the last column, or a stringIndex past the last string, is silently
 	/// ignored. A negative fretIndex sets the string marker instead of placing a note.
 	/// </summary>
-	public void AddNote(int stringIndex, int fretIndex, int fingerNumber, NoteController.NoteState state)
+	public void AddNote(int stringIndex, int fretIndex, int fingerNumber, NoteController.Mode state)
 	{
 		if (fretIndex >= numberOfFrets || stringIndex >= stringList.Count)
 		{

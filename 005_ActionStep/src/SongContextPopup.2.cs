@@ -131,7 +131,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
             // metadata.
             copySongData.AlignmentMetaDataInfo = SongData.AlignmentMetaDataInfo.DeepClone();
         }
-        copySongData.SongAudioLink = SongData.SongAudioLink?.DeepClone();
+        copySongData.SongAudioLink = SongData.SongAudioLink?.Clone();
         copySongData.AuxData = SongData.AuxData;
 
         // Called by hand with an empty StreamingContext because this object was built in code

@@ -148,6 +148,26 @@ public class SongDataManager : SingletonBehaviour<SongDataManager>
     }
 
     /// <summary>
+    /// A cached song by id: a syllabus song, else a skill-test song, else null.
+    /// </summary>
+    public Song GetSong(string songId)
+    {
+        Song song = GetSyllabusSong(songId);
+        if (song != null)
+        {
+            return song;
+        }
+        foreach (Song skilltestSong in skilltestSongs)
+        {
+            if (skilltestSong.SongId == songId)
+            {
+                return skilltestSong;
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
     /// Determine if a song is unsupported by the platform.
     /// </summary>
     /// <param name="song">Song to test.</param>
@@ -191,7 +211,7 @@ public class SongDataManager : SingletonBehaviour<SongDataManager>
         }
         else
         {
-            if (profile.Subscription.SBMPDWA())
+            if (profile.Subscription.IsPremiumActive())
             {
                 return true;
             }

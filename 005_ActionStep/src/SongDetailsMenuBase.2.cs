@@ -31,7 +31,7 @@ public abstract class SongDetailsMenuBase<T> : AnimatedMenuPage<T> where T : Son
         // The instance must exist before Instance is read.
         MenuPage<T>.CreateInstance();
         MenuPage<T>.Instance.ShowInstance(songData);
-        Analytics.SongDetailsOpen(songData, source);
+        SongAnalytics.SongDetailsOpened(songData, source);
     }
 
     protected virtual void ShowInstance(SongData songData)

@@ -24,10 +24,10 @@ public class SongDetailsMenuPage : SongDetailsMenuBase<SongDetailsMenuPage>
 		}
 
 		List<SCIdROe> leaderboardButtons = new List<SCIdROe>();
-		leaderboardButtons.Add( new SCIdROe( "My Level", () => { this.ShowTab( () => { this.ShowLeaderboards( PXfUKce.MyLevel ); } ); } ) );
+		leaderboardButtons.Add( new SCIdROe( "My Level", () => { this.ShowTab( () => { this.ShowLeaderboards( LeaderboardType.MyLevel ); } ); } ) );
 		// The extra flag is true only for songs that have a weekly challenge.
-		leaderboardButtons.Add( new SCIdROe( "Global", () => { this.ShowTab( () => { this.ShowLeaderboards( PXfUKce.Global ); } ); }, songData.WeeklyChallenge != null ) );
-		leaderboardButtons.Add( new SCIdROe( "Friends", () => { this.ShowTab( () => { this.ShowLeaderboards( PXfUKce.Friends ); } ); } ) );
+		leaderboardButtons.Add( new SCIdROe( "Global", () => { this.ShowTab( () => { this.ShowLeaderboards( LeaderboardType.Global ); } ); }, songData.WeeklyChallenge != null ) );
+		leaderboardButtons.Add( new SCIdROe( "Friends", () => { this.ShowTab( () => { this.ShowLeaderboards( LeaderboardType.Friends ); } ); } ) );
 
 		buttons.Add( new DPEPKRA( "Leaderboards", true, leaderboardButtons.ToArray() ) );
 

@@ -155,7 +155,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 			});
 		}));
 		// Replay is hidden once the current daily-lesson stage is completed.
-		ReplayButton.SetActive(!DailyLessonStageCollection.CurrentStageCompleted);
+		ReplayButton.SetActive(!DailyLesson.CurrentStageCompleted);
 		ButtonManager.ReplaceButtons(new MenuButtonDefinition("Overview", delegate
 		{
 			ShowTab(ShowOverview);
@@ -488,7 +488,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 	public override void OnBackPressed()
 	{
 		// During a daily lesson, the goal popup and rating gate are skipped.
-		if (DailyLessonStageCollection.IsStageRunning)
+		if (DailyLesson.IsStageRunning)
 		{
 			ResumeDailyLesson();
 			return;
@@ -498,7 +498,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 
 	public void OnReplayClicked()
 	{
-		if (DailyLessonStageCollection.IsStageRunning)
+		if (DailyLesson.IsStageRunning)
 		{
 			Close();
 			Replay();
@@ -565,7 +565,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 	/// </summary>
 	public void TryExecuteSuggestedAction(SongEndSuggestionManager.SuggestedAction suggestedAction)
 	{
-		if (DailyLessonStageCollection.IsStageRunning)
+		if (DailyLesson.IsStageRunning)
 		{
 			ExecuteSuggestedAction(suggestedAction);
 		}

@@ -248,11 +248,11 @@ public class SongEndSuggestionManager : SuggestionManager
     {
         // A completed stage overrides every suggestion. A running stage swaps only skill test,
         // finish mission and timing for continuing the lesson.
-        if(SceneLoadingManager.CurrentStageCompleted)
+        if(DailyLesson.CurrentStageCompleted)
         {
             suggestedAction = SuggestedAction.ContinueDailyLesson;
         }
-        else if(SceneLoadingManager.IsStageRunning)
+        else if(DailyLesson.IsStageRunning)
         {
             switch(suggestedAction)
             {
@@ -296,7 +296,7 @@ public class SongEndSuggestionManager : SuggestionManager
 
     private bool ShouldShowContinue() 
     {
-        if(SceneLoadingManager.CurrentStageCompleted) 
+        if(DailyLesson.CurrentStageCompleted) 
         {
             return false;
         }
@@ -310,7 +310,7 @@ public class SongEndSuggestionManager : SuggestionManager
         {
             return true;
         }
-        if(playerFailed && SceneLoadingManager.IsStageRunning && SceneLoadingManager.CurrentStage.CanUserSkip.Value)
+        if(playerFailed && DailyLesson.IsStageRunning && DailyLesson.CurrentStage.CanUserSkip.Value)
         {
             return true;
         }
@@ -392,7 +392,7 @@ public class SongEndSuggestionManager : SuggestionManager
             }
         }
         
-        if(SceneLoadingManager.IsStageRunning)
+        if(DailyLesson.IsStageRunning)
         {
             // When reached from HandleMissionFeedback, nextAction still holds the value from this
             // instance's previous SetNextAction call.

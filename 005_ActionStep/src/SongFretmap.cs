@@ -149,7 +149,7 @@ public class SongFretmap : MonoBehaviour
 				{
 					// The position is relative to startFret, offset by one. With startFret 2, fret
 					// 3 maps to 0.
-					this.chordVisualizer.AddNote( j, fret - startFret - 1, 0, NoteController.ZaVASMA.Playable );
+					this.chordVisualizer.AddNote( j, fret - startFret - 1, 0, NoteController.Mode.Playable );
 				}
 			}
 		}

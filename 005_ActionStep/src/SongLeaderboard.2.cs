@@ -73,10 +73,10 @@ public class SongLeaderboard : MonoBehaviour
         LoadingFailed.Hide();
         Content.Hide();
 
-        HighscoresSong.Get(SongData, LeaderboardType, SongData.WeeklyChallenge != null, Part, onFinished: OnGetLeaderboardFinished);
+        LeaderboardApi.GetHighscores(SongData, LeaderboardType, SongData.WeeklyChallenge != null, Part, 20, OnGetLeaderboardFinished);
     }
 
-    private void OnGetLeaderboardFinished(List<HighscoresSong.HighscoreSong> highscores)
+    private void OnGetLeaderboardFinished(List<LeaderboardApi.HighscoreEntry> highscores)
     {
         // Unity's overloaded equality makes a destroyed component compare equal to null. The
         // request can finish after this screen is gone.
@@ -161,7 +161,7 @@ public class SongLeaderboard : MonoBehaviour
     /// For example, scores 500 (rank 4) and 500 (user, rank 5) become user rank 4, other rank 5. It
     /// does nothing when the user is absent or already first among the tie.
     /// </summary>
-    private void MakeUserFirst(List<HighscoresSong.HighscoreSong> results)
+    private void MakeUserFirst(List<LeaderboardApi.HighscoreEntry> results)
     {
         int userIndex = 0;
         for (; userIndex < results.Count; userIndex++)

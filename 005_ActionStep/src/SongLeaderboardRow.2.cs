@@ -5,7 +5,7 @@ using UnityEngine.UI;
 /// <summary>
 /// One list row for a highscore: rank, name, score, level, avatar and optional follow buttons.
 /// </summary>
-public class SongLeaderboardRow : PagedListRow<HighscoresSong.HighscoreSong>
+public class SongLeaderboardRow : PagedListRow<LeaderboardApi.HighscoreEntry>
 {
     public Text Rank;
     public Text Name;
@@ -17,7 +17,7 @@ public class SongLeaderboardRow : PagedListRow<HighscoresSong.HighscoreSong>
     public Button FollowButton;
     public Button UnfollowButton;
 
-    public HighscoresSong.HighscoreSong Highscore { get; private set; }
+    public LeaderboardApi.HighscoreEntry Highscore { get; private set; }
     public SongData SongData { get; private set; }
     private Texture placeholderImage;
 
@@ -28,7 +28,7 @@ public class SongLeaderboardRow : PagedListRow<HighscoresSong.HighscoreSong>
         placeholderImage = Image.texture;
     }
 
-    public void Initialize(HighscoresSong.HighscoreSong highscore, SongData songData)
+    public void Initialize(LeaderboardApi.HighscoreEntry highscore, SongData songData)
     {
         SongData = songData;
         if (SongData.WeeklyChallenge != null)
@@ -36,7 +36,7 @@ public class SongLeaderboardRow : PagedListRow<HighscoresSong.HighscoreSong>
         Initialize(highscore);
     }
 
-    public override void Initialize(HighscoresSong.HighscoreSong highscore)
+    public override void Initialize(LeaderboardApi.HighscoreEntry highscore)
     {
         Highscore = highscore;
         Populate();

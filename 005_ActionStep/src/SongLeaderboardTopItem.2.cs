@@ -8,7 +8,7 @@ public class SongLeaderboardTopItem : MonoBehaviour
     public Text Score;
     public SpaceEmitter Emitter;
 
-    public void Initialize(HighscoresSong.HighscoreSong highscore)
+    public void Initialize(LeaderboardApi.HighscoreEntry highscore)
     {
         Name.text = highscore.User.Username;
         Score.text = highscore.Score.ToString();
@@ -28,11 +28,11 @@ public class SongLeaderboardTopItem : MonoBehaviour
         switch (rank)
         {
             case 1:
-                return GameColors.Gold;
+                return Colors.Badges.Gold;
             case 2:
-                return GameColors.Silver;
+                return Colors.Badges.Silver;
             case 3:
-                return GameColors.Bronze;
+                return Colors.Badges.Bronze;
             default:
                 return Color.white;
         }

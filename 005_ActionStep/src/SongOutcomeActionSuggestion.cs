@@ -11,7 +11,7 @@ public class SongOutcomeActionSuggestion : SongActionSuggestionBase
 	private const float PerfectionThreshold = 0.975f;
 
 	private bool showFeedbackToUser;
-	private List<LevelRecords> stars;
+	private List<SongPlayInformation> stars;
 	private int lowestStarCount;
 	private int partCount;
 	private float success;
@@ -19,7 +19,7 @@ public class SongOutcomeActionSuggestion : SongActionSuggestionBase
 	private bool hasPart;
 	private int? part;
 
-	public SongOutcomeActionSuggestion(bool showFeedbackToUser, List<LevelRecords> stars, float success, int? part = null, bool taskStartedIncomplete = false)
+	public SongOutcomeActionSuggestion(bool showFeedbackToUser, List<SongPlayInformation> stars, float success, int? part = null, bool taskStartedIncomplete = false)
 	{
 		this.showFeedbackToUser = showFeedbackToUser;
 		this.stars = stars;

@@ -43,11 +43,11 @@ public class SongOverviewMenuPage : SongDetailsMenuBase<SongOverviewMenuPage>
 		List<MenuButton> leaderboards = new List<MenuButton>();
 		// The Classroom instrument gets no "My Level" board.
 		if(ProfileManager.CurrentInstrument != Instrument.Classroom)
-			leaderboards.Add(new MenuButton("My Level", () => ShowTab(() => ShowLeaderboards(LevelPlayer.MyLevel))));
+			leaderboards.Add(new MenuButton("My Level", () => ShowTab(() => ShowLeaderboards(LeaderboardType.MyLevel))));
 		
 		// Weekly challenge songs always enable the global board.
-		leaderboards.Add(new MenuButton("Global", () => ShowTab(() => ShowLeaderboards(LevelPlayer.Global)), forceEnable: songData.WeeklyChallenge != null));
-		leaderboards.Add(new MenuButton("Friends", () => ShowTab(() => ShowLeaderboards(LevelPlayer.Friends))));
+		leaderboards.Add(new MenuButton("Global", () => ShowTab(() => ShowLeaderboards(LeaderboardType.Global)), forceEnable: songData.WeeklyChallenge != null));
+		leaderboards.Add(new MenuButton("Friends", () => ShowTab(() => ShowLeaderboards(LeaderboardType.Friends))));
 		buttons.Add(new MultipleChoiceButton("Leaderboards", true, leaderboards.ToArray()));
 
 		ButtonManager.ReplaceButtons(buttons.ToArray());

@@ -56,4 +56,11 @@ public static class SongProgress
         int[] values;
         return playableName != null && stars.TryGetValue(playableName, out values) ? (int[])values.Clone() : new int[0];
     }
+
+    /// <summary>The stars of one part (segment) of the song; 0 when it has none.</summary>
+    public static int GetPartStars(string playableName, int part)
+    {
+        int[] values;
+        return playableName != null && stars.TryGetValue(playableName, out values) && part >= 0 && part < values.Length ? values[part] : 0;
+    }
 }

@@ -193,7 +193,7 @@ public class SongSavePage : SimpleMenuPage<SongSavePage>
 			// displayed.
 			if (audioLink != null && audioLink.AudioURL != null && 
 				audioLink.AudioUrlType != AudioUrlType.None && 
-				audioLink.AudioURL.Contains(ApiSettings.ApiAddress) == false )
+				audioLink.AudioURL.Contains(VersionGlobals.ApiAddress) == false )
 			{
 				this.trackUrlContainer.gameObject.SetActive(true);
 				this.trackUrlLabel.text = audioLink.AudioURL;
@@ -227,22 +227,22 @@ public class SongSavePage : SimpleMenuPage<SongSavePage>
 	{
 		var request =
 			new ApiRequest("/usersongs/check/availability", HTTPMethods.Post, null, true);
-		request.AddValue("artist", artistInput.text);
-		request.AddValue("title", nameInput.text);
-		request.AddValue("instrument", ProfileManager.CurrentInstrument.ApiString());
+		request.AddParameter("artist", artistInput.text);
+		request.AddParameter("title", nameInput.text);
+		request.AddParameter("instrument", ProfileManager.CurrentInstrument.ApiString());
 
 		request.Execute(OnSaveSongTitleAndArtistAvailabilityCheckDone);
 	}
 
-	private void OnSaveSongTitleAndArtistAvailabilityCheckDone(RestRequest result)
+	private void OnSaveSongTitleAndArtistAvailabilityCheckDone(ApiResponse result)
 	{
 		if (result.IsSuccess)
 		{
 			bool isReserved = false;
 			// A response without a "reserved" key counts as available.
-			if(result.GetResponseDictionary().ContainsKey("reserved"))
+			if(result.DataAsDictionary().ContainsKey("reserved"))
 			{
-				isReserved = (bool)(result.GetResponseDictionary()["reserved"]);
+				isReserved = (bool)(result.DataAsDictionary()["reserved"]);
 			}
 
 			if(isReserved)
@@ -325,37 +325,37 @@ public class SongSavePage : SimpleMenuPage<SongSavePage>
 
 		if (!string.IsNullOrEmpty(songData.ParentSongId))
 		{
-			request.AddValue("parent_song", songData.ParentSongId);
+			request.AddParameter("parent_song", songData.ParentSongId);
 		}
 		
 		string dataField = usingMusicXml ? "mxl_data" : "gp_data";
 		
 		if (exerciseData.AlignmentMetaDataInfo != null)
 		{
-			request.AddValue("alignment", exerciseData.AlignmentMetaDataInfo.ToDictionary());
+			request.AddParameter("alignment", exerciseData.AlignmentMetaDataInfo.ToDictionary());
 		}
 		
 		string base64Content = Convert.ToBase64String(exerciseData.GetFileData());
 		
-		request.AddValue(dataField, base64Content);
+		request.AddParameter(dataField, base64Content);
 		
 		if(songData.SongMeta != null)
 		{
-			request.AddValue("meta", songData.SongMeta.ToRequestDictionary());
+			request.AddParameter("meta", songData.SongMeta.ToRequestDictionary());
 		}
 
-		request.AddValue(extensionField, filename);
-		request.AddValue("title", nameInput.text);
-		request.AddValue("artist", artistInput.text);
-		request.AddValue("description", string.Empty);
-		request.AddValue("gp_track", songData.ExerciseTrackId);
-		request.AddValue("level", songData.Level);
+		request.AddParameter(extensionField, filename);
+		request.AddParameter("title", nameInput.text);
+		request.AddParameter("artist", artistInput.text);
+		request.AddParameter("description", string.Empty);
+		request.AddParameter("gp_track", songData.ExerciseTrackId);
+		request.AddParameter("level", songData.Level);
 		// Uploads are always sent as the Tutti type in the "UserSongs" category.
-		request.AddValue("type", (int) TrackType.Tutti);
-		request.AddValue("category", "UserSongs");
-		request.AddValue("instrument", ProfileManager.CurrentInstrument.ApiString());
-		request.AddValue("public", !publicSearchSwitch.Value);
-		request.AddValue("copy_allowed", !copySwitch.Value);
+		request.AddParameter("type", (int) TrackType.Tutti);
+		request.AddParameter("category", "UserSongs");
+		request.AddParameter("instrument", ProfileManager.CurrentInstrument.ApiString());
+		request.AddParameter("public", !publicSearchSwitch.Value);
+		request.AddParameter("copy_allowed", !copySwitch.Value);
 
 		if (UserPermissions.IsUgcStringInstrumentEditorUser)
 		{
@@ -374,7 +374,7 @@ public class SongSavePage : SimpleMenuPage<SongSavePage>
 					audioLinkRequest.Add("extracted_audio_data_id", audioLink.ExtractedAudioDataId);
 				}
 
-				request.AddValue("audio_link", audioLinkRequest);
+				request.AddParameter("audio_link", audioLinkRequest);
 			}
 		}
 	}
@@ -383,7 +383,7 @@ public class SongSavePage : SimpleMenuPage<SongSavePage>
 	/// Handles both create and modify results. On success it reloads the open song menu, and OK
 	/// leaves for the song list.
 	/// </summary>
-	private void OnUserSongSavedDone(RestRequest result)
+	private void OnUserSongSavedDone(ApiResponse result)
 	{
 		GenericWaitingScreen.StopWaiting(gameObject);
 
@@ -407,7 +407,7 @@ public class SongSavePage : SimpleMenuPage<SongSavePage>
 		}
 	}
 
-	private void OnUserSongUpdatedDone(RestRequest result)
+	private void OnUserSongUpdatedDone(ApiResponse result)
 	{
 		GenericWaitingScreen.StopWaiting(gameObject);
 

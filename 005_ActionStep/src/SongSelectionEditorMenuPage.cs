@@ -24,13 +24,13 @@ public class SongSelectionEditorMenuPage : AnimatedMenuPage<SongSelectionEditorM
     /// unique by SongId, and the two are cleared, added to and replaced together.
     /// </summary>
     List<TopSearchSongData> addedSongData = new List<TopSearchSongData>();
-    List<SearchSong> addedInteractiveVideoSongData = new List<SearchSong>();
-    Action<List<SearchSong>> interactiveSaveCallback;
+    List<SongSelectionData> addedInteractiveVideoSongData = new List<SongSelectionData>();
+    Action<List<SongSelectionData>> interactiveSaveCallback;
 
     /// <summary>
     /// Shows the page.
     /// </summary>
-    public static void Show(List<SearchSong> interactiveVideoSongData, Action<List<SearchSong>> callback)
+    public static void Show(List<SongSelectionData> interactiveVideoSongData, Action<List<SongSelectionData>> callback)
     {
         SongSelectionEditorMenuPage menu = MenuPage<SongSelectionEditorMenuPage>.CreateInstance();
         menu.ShowInstance(interactiveVideoSongData, callback);
@@ -39,7 +39,7 @@ public class SongSelectionEditorMenuPage : AnimatedMenuPage<SongSelectionEditorM
     /// <summary>
     /// Internal implementation of the Show method.
     /// </summary>
-    void ShowInstance(List<SearchSong> interactiveVideoSongData, Action<List<SearchSong>> callback)
+    void ShowInstance(List<SongSelectionData> interactiveVideoSongData, Action<List<SongSelectionData>> callback)
     {
         Open();
         interactiveSaveCallback = callback;
@@ -138,7 +138,7 @@ public class SongSelectionEditorMenuPage : AnimatedMenuPage<SongSelectionEditorM
     /// <summary>
     /// Callback when an item from the top search is selected.
     /// </summary>
-    void ContentDataWasSelected(ContentData selectedData)
+    void ContentDataWasSelected(IContentData selectedData)
     {
         TopSearchSongData selectedSongData = selectedData as TopSearchSongData;
         // The null test comes first so the lambda never reads SongId from a null selection.
@@ -164,8 +164,8 @@ public class SongSelectionEditorMenuPage : AnimatedMenuPage<SongSelectionEditorM
     {
         addedSongData.Add(selected);
         // A new entry starts at part 0 with no SongAction; its action is written when saving.
-        addedInteractiveVideoSongData.Add(new SearchSong() { SongId = selected.SongId, SongPart = 0, SongTitle = selected.Title });
-        List<ContentData> songs = new List<ContentData>();
+        addedInteractiveVideoSongData.Add(new SongSelectionData() { SongId = selected.SongId, SongPart = 0, SongTitle = selected.Title });
+        List<IContentData> songs = new List<IContentData>();
         songs.Add(selected);
         contentDataListView.AddItems(songs);
         RefreshUI();
@@ -174,12 +174,12 @@ public class SongSelectionEditorMenuPage : AnimatedMenuPage<SongSelectionEditorM
     /// <summary>
     /// Gets the song data for each song in the interactive video data.
     /// </summary>
-    private void LoadInteractiveVideoSongDataList(List<SearchSong> interactiveSongData)
+    private void LoadInteractiveVideoSongDataList(List<SongSelectionData> interactiveSongData)
     {
         StartCoroutine(LoadInteractiveVideoSongDataListCoroutine(interactiveSongData));
     }
 
-    IEnumerator LoadInteractiveVideoSongDataListCoroutine(List<SearchSong> interactiveSongData)
+    IEnumerator LoadInteractiveVideoSongDataListCoroutine(List<SongSelectionData> interactiveSongData)
     {
         loadingSongData = true;
         // Clears the old songs and the view before loading, so opening the page again does not
@@ -187,7 +187,7 @@ public class SongSelectionEditorMenuPage : AnimatedMenuPage<SongSelectionEditorM
         ResetList();
 
         List<TopSearchSongData> tempAddedSongData = new List<TopSearchSongData>();
-        List<SearchSong> tempAddedInteractiveSongData = new List<SearchSong>();
+        List<SongSelectionData> tempAddedInteractiveSongData = new List<SongSelectionData>();
 
         for (int i=0; i < interactiveSongData.Count; i++)
         {
@@ -196,7 +196,7 @@ public class SongSelectionEditorMenuPage : AnimatedMenuPage<SongSelectionEditorM
             // until the callback has run. The callback must run once for every id, including a
             // not-found song, or the WaitUntil below never completes.
             SongDataManager.Instance.GetSongDataWithID(interactiveSongData[i].SongId, delegate (TopSearchSongData songData) {
-                // Missing songs and repeated SongIds are dropped together with their SearchSong,
+                // Missing songs and repeated SongIds are dropped together with their SongSelectionData,
                 // along with any SongAction they carried.
                 if (songData != null && !tempAddedSongData.Any(song => song.SongId == songData.SongId))
                 {
@@ -213,7 +213,7 @@ public class SongSelectionEditorMenuPage : AnimatedMenuPage<SongSelectionEditorM
         // empty, so the save button stays hidden while loading.
         addedSongData = tempAddedSongData;
         addedInteractiveVideoSongData = tempAddedInteractiveSongData;
-        List<ContentData> songs = new List<ContentData>(tempAddedSongData.ToArray());
+        List<IContentData> songs = new List<IContentData>(tempAddedSongData.ToArray());
         contentDataListView.AddItems(songs);
         loadingSongData = false;
         RefreshUI();

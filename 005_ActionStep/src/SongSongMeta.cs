@@ -15,9 +15,12 @@ public class SongSongMeta : RatingMeta
     [JsonProperty("isChordsTranscribed")] public bool IsChordsTranscribed { get; set; }
     [JsonProperty("isMelodyTranscribed")] public bool IsMelodyTranscribed { get; set; }
     [JsonProperty("isLicensed")] public bool IsLicensed { get; set; }
+    /// <summary>How many events each part of the song has (used to tell whether measures changed).</summary>
+    [JsonProperty("eventsInParts")] public List<int> EventsInParts { get; set; }
 
     /// <summary>
-    /// The fields a song upload sends: tuning and capo when set, and the transcription flags.
+    /// The fields a song upload sends: tuning, capo and the events in each part when set, and the
+    /// transcription flags.
     /// </summary>
     public Dictionary<string, object> ToRequestDictionary()
     {
@@ -29,6 +32,8 @@ public class SongSongMeta : RatingMeta
         meta.Add("isTranscribed", IsTranscribed);
         meta.Add("isChordsTranscribed", IsChordsTranscribed);
         meta.Add("isMelodyTranscribed", IsMelodyTranscribed);
+        if (EventsInParts != null)
+            meta.Add("eventsInParts", EventsInParts);
         return meta;
     }
 }

@@ -26,7 +26,7 @@ public static class SongTagCovers
         {
             return SongTag.Rock;
         }
-        tagNames.Shuffle<string>();
+        IListExtensions.Shuffle<string>(tagNames);
         using (List<string>.Enumerator enumerator = tagNames.GetEnumerator())
         {
             while (enumerator.MoveNext())

@@ -15,7 +15,7 @@ public static class SongTools
             return false;
         }
 
-        return songData.SongAudioLink.AudioUrlType == SongAudioLink.AudioUrlTypeEnum.YouTube;
+        return songData.SongAudioLink.AudioUrlType == SongAudioLink.AudioLinkType.YouTube;
     }
 
     /// <summary>
@@ -30,7 +30,7 @@ public static class SongTools
             return false;
         }
 
-        return songData.SongAudioLink.AudioUrlType == SongAudioLink.AudioUrlTypeEnum.InteractiveVideo;
+        return songData.SongAudioLink.AudioUrlType == SongAudioLink.AudioLinkType.InteractiveVideo;
     }
 
     /// <summary>

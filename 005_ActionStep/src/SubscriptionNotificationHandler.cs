@@ -4,25 +4,25 @@ using UnityEngine.SceneManagement;
 using Zenject;
 
 /// <summary>
-/// Reacts to BaEVace&lt;aPaZfXA&gt; notifications. OfType drops every other notification type.
+/// Reacts to DataNotification&lt;SubscriptionInfoData&gt; notifications. OfType drops every other notification type.
 /// </summary>
 public class SubscriptionNotificationHandler {
     private ZenjectSceneLoader sceneLoader;
-    private FEWAFFA notificationService;
+    private NotificationsManager notificationService;
     private fWQaNPB premiumService;
 
     public Action SubscribedCallBack;
 
-    public SubscriptionNotificationHandler(ZenjectSceneLoader sceneLoader, FEWAFFA notificationService, fWQaNPB premiumService) {
+    public SubscriptionNotificationHandler(ZenjectSceneLoader sceneLoader, NotificationsManager notificationService, fWQaNPB premiumService) {
         this.sceneLoader = sceneLoader;
         this.notificationService = notificationService;
         this.premiumService = premiumService;
         this.notificationService.IncomingNotifications
-            .OfType<TBBJdDf, BaEVace<aPaZfXA>>()
+            .OfType<Notification, DataNotification<SubscriptionInfoData>>()
             .Subscribe(OnNotification);
     }
 
-    private void OnNotification(BaEVace<aPaZfXA> notification) {
+    private void OnNotification(DataNotification<SubscriptionInfoData> notification) {
         // Type is matched exactly. Unknown types skip straight to the profile reload below.
         if (notification.Data.Type == "subscribed") {
             // SubscribedCallBack fires at once. AXSYBfB(true) only runs after the purchased menu
@@ -47,8 +47,8 @@ public class SubscriptionNotificationHandler {
         SingletonBehaviour<ProfileManager>.Instance.ReloadProfile();
 
         // Outside onboarding, an unset genre defaults to Rock when licensed songs are available.
-        if (!OPAcXae.InOnboardingMode && SongDataManager.IsLicensedSongFeatureAvailable() && UTJMMQf.Genre == default(ULGIARe)) {
-            UTJMMQf.Genre = ULGIARe.Rock;
+        if (!OnboardingManager.InOnboardingMode && SongDataManager.IsLicensedSongFeatureAvailable() && GenrePreferences.Genre == default(Genre)) {
+            GenrePreferences.Genre = Genre.Rock;
         }
     }
 

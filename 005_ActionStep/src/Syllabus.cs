@@ -135,8 +135,8 @@ public class Syllabus
 
         // SetTaskValues does not update the mission, so stars and completion are worked out once
         // here, after all tasks are set.
-        mission.ReevaluateStars();
-        mission.UpdateCompletion(false);
+        mission.RefreshBadge();
+        mission.UpdateCompletionRate(false);
 
         if (lastTaskWithProgress != null)
             UpdateSkillLevels(lastTaskWithProgress);

@@ -97,7 +97,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
     {
         // Each call adds another subscription, and LoadSyllabus runs on every synchronization
         // after that.
-        XBVfYTf.VariablesSynchronized.Subscribe(delegate (Unit unit)
+        LeanplumVariableSynchronizer.VariablesSynchronized.Subscribe(delegate (Unit unit)
         {
             this.LoadSyllabus();
         });

@@ -34,7 +34,7 @@ public class TabBlocks : MGPMBlocks {
 		IObservable<ExerciseData> exerciseDataObservable,
 		TempoTrack tempoTrack,
 		Drasaren.WelEvaluator.WelEvaluator exerciseEvaluator,
-		IBackingTrackState backingTrackState,
+		IBackingTrackStateProvider backingTrackState,
 		eHGUSLe playtimeManager,
 		INotationState notationState) {
 		Args = args;
@@ -70,12 +70,12 @@ public class TabBlocks : MGPMBlocks {
 		ballParticleSystem.GetComponent<Renderer>().sortingOrder = 1;
 
 		SetCameraPositionX(0f);
-		BallPositionInterpolator = new TimedVector3Interpolator();
+		BallPositionInterpolator = new Vector3Interpolator();
 
 		// Seeds the interpolator with two origin points at both ends of the exercise extent, so
 		// every time has a bracketing pair.
-		BallPositionInterpolator.Put(new TimedVector3Interpolator.TimedPoint(-MaxExerciseExtent, Vector3.zero));
-		BallPositionInterpolator.Put(new TimedVector3Interpolator.TimedPoint(MaxExerciseExtent, Vector3.zero));
+		BallPositionInterpolator.Add(new Vector3Interpolator.Sample(-MaxExerciseExtent, Vector3.zero));
+		BallPositionInterpolator.Add(new Vector3Interpolator.Sample(MaxExerciseExtent, Vector3.zero));
 
 		blockWidthsNoteByNote = new List<float>(6);
 		chordBlockPool.prototype = chordPool.prototype;
@@ -111,7 +111,7 @@ public class TabBlocks : MGPMBlocks {
 				}));
 
 		Subscriptions.Add(
-			BackingTrackState.SeekRequested.Subscribe(
+			BackingTrackState.PlayheadJumped.Subscribe(
 				_ => {
 					// After a seek, the trail no longer matches the ball, so it is cleared.
 					ResetBallTrajectory();
@@ -451,7 +451,7 @@ public class TabBlocks : MGPMBlocks {
 			} else {
 				singleNote3DBlock.SetNoteWidth(blockWidth, isSlurOrHammerInFromPrevious, isSlurOrHammerOutToNext);
 			}
-			EffectsOnNote effectsOnNote = null;
+			PhoneGuitarTab.Tablature.GuitarPro.NoteEffects effectsOnNote = null;
 			if(current != null) {
 				effectsOnNote = current.Effects;
 			}

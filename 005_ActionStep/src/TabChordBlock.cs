@@ -58,7 +58,7 @@ public class TabChordBlock : TabBlock
 
     bool bounceEnabled = true;
 
-    BackingTrackState backingTrackState;
+    IBackingTrackStateProvider backingTrackState;
 
     /// <summary>
     /// A lower queue value is drawn earlier, so arpeggio-region blocks render before blocks in the
@@ -68,7 +68,7 @@ public class TabChordBlock : TabBlock
     readonly int ArpeggioRegionRenderQueue = 2999;
 
     [Inject]
-    public void Initialize(BackingTrackState chordBlockNotificationBus)
+    public void Initialize(IBackingTrackStateProvider chordBlockNotificationBus)
     {
         backingTrackState = chordBlockNotificationBus;
     }
@@ -152,7 +152,7 @@ public class TabChordBlock : TabBlock
         // fill ends. From the next frame, Update runs the normal fade.
         if (FillerWidth < NoteWidth)
         {
-            TimeSpan playbackTime = PlaybackEngine.GetInstance().CurrentPlaybackPositionInAir;
+            TimeSpan playbackTime = LanleTor.Instance.GetExerciseAudioTrack().CurrentPlaybackPositionInAir;
             float currentAbsoluteX = TimeToPositionMapper.GetPosition(playbackTime);
             float deltaPosition = currentAbsoluteX - PreviousPlaybackPositionX;
             PreviousPlaybackPositionX = currentAbsoluteX;
@@ -359,7 +359,7 @@ public class TabChordBlock : TabBlock
         TimeToPositionMapper = timeToPositionMapper;
         // Sets the baseline so the first fill frame adds only playback progress made after this
         // call.
-        PreviousPlaybackPositionX = TimeToPositionMapper.GetPosition(PlaybackEngine.GetInstance().CurrentPlaybackPositionInAir);
+        PreviousPlaybackPositionX = TimeToPositionMapper.GetPosition(LanleTor.Instance.GetExerciseAudioTrack().CurrentPlaybackPositionInAir);
         CrossfadePointEnd = NoteWidth * relativeCrossfadePointEnd;
         CrossfadePointStart = NoteWidth * relativeCrossfadePointStart;
 

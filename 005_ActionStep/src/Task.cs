@@ -181,7 +181,7 @@ public class Task : Rateable, IProfileProperty
 
             if (IsCompleted && ParentMission != null)
             {
-                ParentMission.QuickCompletionUpdate(this, notifyMission);
+                ParentMission.OnTaskCompleted(this, notifyMission);
             }
 
             if (saveProfile)
@@ -206,7 +206,7 @@ public class Task : Rateable, IProfileProperty
 
             if (ParentMission != null)
             {
-                ParentMission.ReevaluateStars();
+                ParentMission.RefreshBadge();
             }
 
             if (saveProfile)

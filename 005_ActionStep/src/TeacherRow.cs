@@ -19,9 +19,9 @@ public class TeacherRow : MonoBehaviour
 
 	public GameObject RevokeButton;
 
-	private Teacher teacher;
+	private TeacherInfo teacher;
 
-	public void Init(Teacher teacher)
+	public void Init(TeacherInfo teacher)
 	{
 		this.teacher = teacher;
 		Name.text = teacher.Name;
@@ -71,7 +71,7 @@ public class TeacherRow : MonoBehaviour
 			// per instrument.
 			foreach (KeyValuePair<Instrument, string> item in teacher.Pending)
 			{
-				TeachersManager.Instance.AcceptInvitation(item.Value);
+				TeachersManager.Instance.AcceptInvite(item.Value);
 			}
 		}
 	}
@@ -82,7 +82,7 @@ public class TeacherRow : MonoBehaviour
 		{
 			foreach (KeyValuePair<Instrument, string> item in teacher.Pending)
 			{
-				TeachersManager.Instance.RefuseInvitation(item.Value);
+				TeachersManager.Instance.RefuseInvite(item.Value);
 			}
 		}
 	}

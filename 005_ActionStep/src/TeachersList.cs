@@ -40,7 +40,7 @@ public class TeachersList : MonoBehaviour
 		bool flag = !TeachersManager.Instance.NoTeachers;
 		if (flag)
 		{
-			foreach (Teacher teacher in TeachersManager.Instance.Teachers)
+			foreach (TeacherInfo teacher in TeachersManager.Instance.Teachers)
 			{
 				TeacherRow teacherRow = InstantiateExtensions.InstantiateAndPrepare(ExpandedContent, TeacherRowPrefab);
 				teacherRow.Init(teacher);

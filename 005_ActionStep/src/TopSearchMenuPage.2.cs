@@ -88,7 +88,7 @@ public class TopSearchMenuPage : SimpleMenuPage<TopSearchMenuPage>
         base.OnBackPressed();
     }
 
-    public void SetupContentDataSelectionCallback(System.Action<DNcWNNB> callback)
+    public void SetupContentDataSelectionCallback(System.Action<ISongInfo> callback)
     {
         songListView.OnRowInitialized = (row, _) => row.OnContentDataSelection = callback;
     }

@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using com.privaren.YsTeacher;
-using PrivarenLib;
 
 public class TrackSelectionRow : MonoBehaviour {
 	public event Action OnTrackSelected;

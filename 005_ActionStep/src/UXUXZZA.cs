@@ -3,13 +3,13 @@
 /// </summary>
 public class UXUXZZA
 {
-    public UXUXZZA(string path, FKRBeUf origin)
+    public UXUXZZA(string rawPath, FKRBeUf origin)
     {
-        Path = path;
+        RawPath = rawPath;
         Origin = origin;
     }
 
-    public string Path { get; private set; }
+    public string RawPath { get; private set; }
 
     public FKRBeUf Origin { get; private set; }
 }

@@ -5,7 +5,7 @@
 /// </summary>
 public static class VariableDeclarations
 {
-	public static readonly System.Collections.Generic.List<AeLeOce> AllVariables = new System.Collections.Generic.List<AeLeOce>();
+	public static readonly System.Collections.Generic.List<IVariable> AllVariables = LeanplumVariableRegistry.AllVariables;
 
 	/// <summary>
 	/// The nested Init methods are empty. Calling them only touches each group from this static
@@ -37,7 +37,7 @@ public static class VariableDeclarations
 	/// </summary>
 	public static void Reset()
 	{
-		foreach (AeLeOce variable in AllVariables)
+		foreach (IVariable variable in AllVariables)
 		{
 			variable.ClearValueOverride();
 		}
@@ -49,13 +49,13 @@ public static class VariableDeclarations
 		{
 		}
 
-		public static readonly SNPVYfB<bool> DelayedSignup = XBVfYTf.KAPdQNf("Activation.Delayed Signup", false);
-		public static readonly SNPVYfB<bool> EnhancedAutopause = XBVfYTf.KAPdQNf("Activation.Enhanced Autopause", false);
+		public static readonly VariableOverride<bool> DelayedSignup = LeanplumVariableSynchronizer.CreateVariable("Activation.Delayed Signup", false);
+		public static readonly VariableOverride<bool> EnhancedAutopause = LeanplumVariableSynchronizer.CreateVariable("Activation.Enhanced Autopause", false);
 		/// <summary>
 		/// Slots 0 to 5 only, each defaulting to an empty dictionary. Any other index is not a key,
 		/// so the indexer throws KeyNotFoundException.
 		/// </summary>
-		public static readonly System.Collections.Generic.Dictionary<int, SNPVYfB<System.Collections.Generic.Dictionary<string, string>>> CarouselData = new System.Collections.Generic.Dictionary<int, SNPVYfB<System.Collections.Generic.Dictionary<string, string>>> {{ 0, XBVfYTf.ORbEcee("Activation.Carousel Data.0", new System.Collections.Generic.Dictionary<string, string>()) }, { 1, XBVfYTf.ORbEcee("Activation.Carousel Data.1", new System.Collections.Generic.Dictionary<string, string>()) }, { 2, XBVfYTf.ORbEcee("Activation.Carousel Data.2", new System.Collections.Generic.Dictionary<string, string>()) }, { 3, XBVfYTf.ORbEcee("Activation.Carousel Data.3", new System.Collections.Generic.Dictionary<string, string>()) }, { 4, XBVfYTf.ORbEcee("Activation.Carousel Data.4", new System.Collections.Generic.Dictionary<string, string>()) }, { 5, XBVfYTf.ORbEcee("Activation.Carousel Data.5", new System.Collections.Generic.Dictionary<string, string>()) } };
+		public static readonly System.Collections.Generic.Dictionary<int, VariableOverride<System.Collections.Generic.Dictionary<string, string>>> CarouselData = new System.Collections.Generic.Dictionary<int, VariableOverride<System.Collections.Generic.Dictionary<string, string>>> {{ 0, LeanplumVariableSynchronizer.CreateVariableWithDictionaryString("Activation.Carousel Data.0", new System.Collections.Generic.Dictionary<string, string>()) }, { 1, LeanplumVariableSynchronizer.CreateVariableWithDictionaryString("Activation.Carousel Data.1", new System.Collections.Generic.Dictionary<string, string>()) }, { 2, LeanplumVariableSynchronizer.CreateVariableWithDictionaryString("Activation.Carousel Data.2", new System.Collections.Generic.Dictionary<string, string>()) }, { 3, LeanplumVariableSynchronizer.CreateVariableWithDictionaryString("Activation.Carousel Data.3", new System.Collections.Generic.Dictionary<string, string>()) }, { 4, LeanplumVariableSynchronizer.CreateVariableWithDictionaryString("Activation.Carousel Data.4", new System.Collections.Generic.Dictionary<string, string>()) }, { 5, LeanplumVariableSynchronizer.CreateVariableWithDictionaryString("Activation.Carousel Data.5", new System.Collections.Generic.Dictionary<string, string>()) } };
 	}
 
 	public static class Dsp
@@ -64,9 +64,9 @@ public static class VariableDeclarations
 		{
 		}
 
-		public static readonly SNPVYfB<bool> ImpulseResponseSending = XBVfYTf.KAPdQNf("DSP.Impulse Response Sending", false);
-		public static readonly SNPVYfB<bool> MultithreadedEvaluation = XBVfYTf.KAPdQNf("DSP.Multithreaded Evaluation", true);
-		public static readonly SNPVYfB<bool> DNNEvaluationForPiano = XBVfYTf.KAPdQNf("DSP.DNN Evaluation for Piano", true);
+		public static readonly VariableOverride<bool> ImpulseResponseSending = LeanplumVariableSynchronizer.CreateVariable("DSP.Impulse Response Sending", false);
+		public static readonly VariableOverride<bool> MultithreadedEvaluation = LeanplumVariableSynchronizer.CreateVariable("DSP.Multithreaded Evaluation", true);
+		public static readonly VariableOverride<bool> DNNEvaluationForPiano = LeanplumVariableSynchronizer.CreateVariable("DSP.DNN Evaluation for Piano", true);
 	}
 
 	public static class Retention
@@ -75,24 +75,24 @@ public static class VariableDeclarations
 		{
 		}
 
-		public static readonly SNPVYfB<bool> UseStrummingRegionsAlways = XBVfYTf.KAPdQNf("Retention.Use Strumming Regions Always", false);
-		public static readonly SNPVYfB<bool> StrummingRegionLabelsAbove = XBVfYTf.KAPdQNf("Retention.Strumming Region Labels Above", false);
+		public static readonly VariableOverride<bool> UseStrummingRegionsAlways = LeanplumVariableSynchronizer.CreateVariable("Retention.Use Strumming Regions Always", false);
+		public static readonly VariableOverride<bool> StrummingRegionLabelsAbove = LeanplumVariableSynchronizer.CreateVariable("Retention.Strumming Region Labels Above", false);
 		/// <summary>
 		/// The key repeats the "Daily Lesson" segment; match it exactly.
 		/// </summary>
-		public static readonly SNPVYfB<bool> DailyLesson = XBVfYTf.KAPdQNf("Retention.Daily Lesson.Daily Lesson", false);
-		public static readonly SNPVYfB<bool> PublicProfile = XBVfYTf.KAPdQNf("Retention.Public Profile", false);
+		public static readonly VariableOverride<bool> DailyLesson = LeanplumVariableSynchronizer.CreateVariable("Retention.Daily Lesson.Daily Lesson", false);
+		public static readonly VariableOverride<bool> PublicProfile = LeanplumVariableSynchronizer.CreateVariable("Retention.Public Profile", false);
 		/// <summary>
 		/// Chord chart, mastery and licensed-song keys carry an extra "Edu." or "Content." segment
 		/// after "Retention.".
 		/// </summary>
-		public static readonly SNPVYfB<bool> ChordChart = XBVfYTf.KAPdQNf("Retention.Edu.Chord Chart", false);
-		public static readonly SNPVYfB<int> ChordChartEvaluationMode = XBVfYTf.KDVQLNf("Retention.Edu.Chord Chart Evaluation Mode", 2);
-		public static readonly SNPVYfB<bool> MasteryMode = XBVfYTf.KAPdQNf("Retention.Edu.Mastery Mode", false);
-		public static readonly SNPVYfB<int> YouTubeTranscriptionChoicesMode = XBVfYTf.KDVQLNf("Retention.YouTube Transcription Choices Mode", 0);
-		public static readonly SNPVYfB<bool> LicensedSongs = XBVfYTf.KAPdQNf("Retention.Content.Licensed Songs", false);
-		public static readonly SNPVYfB<bool> AdaptiveMode = XBVfYTf.KAPdQNf("Retention.Adaptive gameplay main gameplay mode", false);
-		public static readonly SNPVYfB<bool> GameplayRecording = XBVfYTf.KAPdQNf("Retention.Gameplay Recording", false);
+		public static readonly VariableOverride<bool> ChordChart = LeanplumVariableSynchronizer.CreateVariable("Retention.Edu.Chord Chart", false);
+		public static readonly VariableOverride<int> ChordChartEvaluationMode = LeanplumVariableSynchronizer.CreateVariable("Retention.Edu.Chord Chart Evaluation Mode", 2);
+		public static readonly VariableOverride<bool> MasteryMode = LeanplumVariableSynchronizer.CreateVariable("Retention.Edu.Mastery Mode", false);
+		public static readonly VariableOverride<int> YouTubeTranscriptionChoicesMode = LeanplumVariableSynchronizer.CreateVariable("Retention.YouTube Transcription Choices Mode", 0);
+		public static readonly VariableOverride<bool> LicensedSongs = LeanplumVariableSynchronizer.CreateVariable("Retention.Content.Licensed Songs", false);
+		public static readonly VariableOverride<bool> AdaptiveMode = LeanplumVariableSynchronizer.CreateVariable("Retention.Adaptive gameplay main gameplay mode", false);
+		public static readonly VariableOverride<bool> GameplayRecording = LeanplumVariableSynchronizer.CreateVariable("Retention.Gameplay Recording", false);
 	}
 
 	public static class Engagement
@@ -128,14 +128,14 @@ public static class VariableDeclarations
 		{
 		}
 
-		public static readonly SNPVYfB<bool> SongOverviewAndEndMenu = XBVfYTf.KAPdQNf("Engagement.Song Overview And End Menu", false);
-		public static readonly SNPVYfB<bool> NewHomeScreen = XBVfYTf.KAPdQNf("Engagement.New Home Screen", false);
-		public static readonly SNPVYfB<int> NewHomeScreenRowOrder = XBVfYTf.KDVQLNf("Engagement.New Home Screen Row Order", 0);
-		public static readonly SNPVYfB<bool> GuidedLessonUnitMode = XBVfYTf.KAPdQNf("Engagement.Guided Lesson Unit Mode", false);
-		public static readonly SNPVYfB<int> GuidedMissionGuitarUpToLevel = XBVfYTf.KDVQLNf("Engagement.Guided Mission Guitar Up To Level", -1);
-		public static readonly SNPVYfB<int> GuidedMissionPianoUpToLevel = XBVfYTf.KDVQLNf("Engagement.Guided Mission Piano Up To Level", -1);
-		public static readonly SNPVYfB<int> GuidedMissionUkuleleUpToLevel = XBVfYTf.KDVQLNf("Engagement.Guided Mission Ukulele Up To Level", -1);
-		public static readonly SNPVYfB<int> GuidedMissionBassUpToLevel = XBVfYTf.KDVQLNf("Engagement.Guided Mission Bass Up To Level", -1);
+		public static readonly VariableOverride<bool> SongOverviewAndEndMenu = LeanplumVariableSynchronizer.CreateVariable("Engagement.Song Overview And End Menu", false);
+		public static readonly VariableOverride<bool> NewHomeScreen = LeanplumVariableSynchronizer.CreateVariable("Engagement.New Home Screen", false);
+		public static readonly VariableOverride<int> NewHomeScreenRowOrder = LeanplumVariableSynchronizer.CreateVariable("Engagement.New Home Screen Row Order", 0);
+		public static readonly VariableOverride<bool> GuidedLessonUnitMode = LeanplumVariableSynchronizer.CreateVariable("Engagement.Guided Lesson Unit Mode", false);
+		public static readonly VariableOverride<int> GuidedMissionGuitarUpToLevel = LeanplumVariableSynchronizer.CreateVariable("Engagement.Guided Mission Guitar Up To Level", -1);
+		public static readonly VariableOverride<int> GuidedMissionPianoUpToLevel = LeanplumVariableSynchronizer.CreateVariable("Engagement.Guided Mission Piano Up To Level", -1);
+		public static readonly VariableOverride<int> GuidedMissionUkuleleUpToLevel = LeanplumVariableSynchronizer.CreateVariable("Engagement.Guided Mission Ukulele Up To Level", -1);
+		public static readonly VariableOverride<int> GuidedMissionBassUpToLevel = LeanplumVariableSynchronizer.CreateVariable("Engagement.Guided Mission Bass Up To Level", -1);
 	}
 
 	public static class Revenue
@@ -144,20 +144,20 @@ public static class VariableDeclarations
 		{
 		}
 
-		public static readonly SNPVYfB<System.Collections.Generic.List<string>> IosAvailablePlans = XBVfYTf.ZZNQPRA("Revenue.iOS Available Plans", new System.Collections.Generic.List<string>(new[] { "com.privaren.privaren.subscription30", "com.privaren.subscription.14.day.trial.365.2017", "com.privaren.privaren.subscriptionAll30", "com.privaren.subscription.14.day.trial.all.365.2017" }));
-		public static readonly SNPVYfB<int> IosPlansFreeTrialDuration = XBVfYTf.KDVQLNf("Revenue.iOS Plans Free Trial Duration", 14);
-		public static readonly SNPVYfB<bool> IosLocalizedPricing = XBVfYTf.KAPdQNf("Revenue.iOS Localized Prices", false);
-		public static readonly SNPVYfB<bool> FreeTrialEnabled = XBVfYTf.KAPdQNf("Revenue.Free Trial Enabled", false);
-		public static readonly SNPVYfB<bool> FreeGuitarCampaign = XBVfYTf.KAPdQNf("Revenue.Free Guitar Campaign", false);
-		public static readonly SNPVYfB<bool> Pay2Play = XBVfYTf.KAPdQNf("Revenue.Pay to Play", false);
-		public static readonly SNPVYfB<bool> OneLessonPay2Play = XBVfYTf.KAPdQNf("Revenue.One Lesson Pay to Play", false);
-		public static readonly SNPVYfB<bool> NoAdsPay2Play = XBVfYTf.KAPdQNf("Revenue.No Ads Pay to Play", false);
-		public static readonly SNPVYfB<bool> Paypal = XBVfYTf.KAPdQNf("Revenue.Paypal", false);
-		public static readonly SNPVYfB<bool> YearlyM = XBVfYTf.KAPdQNf("Revenue.YearlyMonthly", false);
+		public static readonly VariableOverride<System.Collections.Generic.List<string>> IosAvailablePlans = LeanplumVariableSynchronizer.CreateVariableWithListString("Revenue.iOS Available Plans", new System.Collections.Generic.List<string>(new[] { "com.privaren.privaren.subscription30", "com.privaren.subscription.14.day.trial.365.2017", "com.privaren.privaren.subscriptionAll30", "com.privaren.subscription.14.day.trial.all.365.2017" }));
+		public static readonly VariableOverride<int> IosPlansFreeTrialDuration = LeanplumVariableSynchronizer.CreateVariable("Revenue.iOS Plans Free Trial Duration", 14);
+		public static readonly VariableOverride<bool> IosLocalizedPricing = LeanplumVariableSynchronizer.CreateVariable("Revenue.iOS Localized Prices", false);
+		public static readonly VariableOverride<bool> FreeTrialEnabled = LeanplumVariableSynchronizer.CreateVariable("Revenue.Free Trial Enabled", false);
+		public static readonly VariableOverride<bool> FreeGuitarCampaign = LeanplumVariableSynchronizer.CreateVariable("Revenue.Free Guitar Campaign", false);
+		public static readonly VariableOverride<bool> Pay2Play = LeanplumVariableSynchronizer.CreateVariable("Revenue.Pay to Play", false);
+		public static readonly VariableOverride<bool> OneLessonPay2Play = LeanplumVariableSynchronizer.CreateVariable("Revenue.One Lesson Pay to Play", false);
+		public static readonly VariableOverride<bool> NoAdsPay2Play = LeanplumVariableSynchronizer.CreateVariable("Revenue.No Ads Pay to Play", false);
+		public static readonly VariableOverride<bool> Paypal = LeanplumVariableSynchronizer.CreateVariable("Revenue.Paypal", false);
+		public static readonly VariableOverride<bool> YearlyM = LeanplumVariableSynchronizer.CreateVariable("Revenue.YearlyMonthly", false);
 		/// <summary>
 		/// The default is a single "0" to "0" pair, not an empty dictionary.
 		/// </summary>
-		public static readonly SNPVYfB<System.Collections.Generic.Dictionary<string, string>> LicensedContentInstruments = XBVfYTf.ORbEcee("Revenue.LicensedContentInstruments", new System.Collections.Generic.Dictionary<string, string>{{ "0", "0" }});
+		public static readonly VariableOverride<System.Collections.Generic.Dictionary<string, string>> LicensedContentInstruments = LeanplumVariableSynchronizer.CreateVariableWithDictionaryString("Revenue.LicensedContentInstruments", new System.Collections.Generic.Dictionary<string, string>{{ "0", "0" }});
 	}
 
 	public static class Misc
@@ -166,9 +166,9 @@ public static class VariableDeclarations
 		{
 		}
 
-		public static readonly SNPVYfB<bool> WebSockets = XBVfYTf.KAPdQNf("Misc.Websocket", true);
-		public static readonly SNPVYfB<bool> TermsOfServiceScreen = XBVfYTf.KAPdQNf("Misc.Terms of Service Screen", true);
-		public static readonly SNPVYfB<bool> AttributionQuestion = XBVfYTf.KAPdQNf("Misc.Attribution Question", false);
+		public static readonly VariableOverride<bool> WebSockets = LeanplumVariableSynchronizer.CreateVariable("Misc.Websocket", true);
+		public static readonly VariableOverride<bool> TermsOfServiceScreen = LeanplumVariableSynchronizer.CreateVariable("Misc.Terms of Service Screen", true);
+		public static readonly VariableOverride<bool> AttributionQuestion = LeanplumVariableSynchronizer.CreateVariable("Misc.Attribution Question", false);
 	}
 
 	public static class Voice
@@ -177,7 +177,7 @@ public static class VariableDeclarations
 		{
 		}
 
-		public static readonly SNPVYfB<bool> AllowAccess = XBVfYTf.KAPdQNf("Voice.Allow Access", false);
-		public static readonly SNPVYfB<string> SyllabusVersion = XBVfYTf.GBcOHbf("Voice.Syllabus Version", "main");
+		public static readonly VariableOverride<bool> AllowAccess = LeanplumVariableSynchronizer.CreateVariable("Voice.Allow Access", false);
+		public static readonly VariableOverride<string> SyllabusVersion = LeanplumVariableSynchronizer.CreateVariable("Voice.Syllabus Version", "main");
 	}
 }

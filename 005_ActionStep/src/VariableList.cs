@@ -1,4 +1,4 @@
-public class VariableList : PooledListView<VariableRow, AeLeOce>
+public class VariableList : PooledListView<VariableRow, IVariable>
 {
     protected override void ShowNoResults() { }
     protected override void HideNoResults() { }

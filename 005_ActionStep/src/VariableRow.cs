@@ -1,15 +1,15 @@
 using UnityEngine.UI;
 using UnityEngine;
 
-public class VariableRow : PagedListRow<AeLeOce>
+public class VariableRow : PagedListRow<IVariable>
 {
-	public AeLeOce Model { get; private set; }
+	public IVariable Model { get; private set; }
 
 	public Text Name;
 	public Text DefaultValue;
 	public InputField ActualValue;
 
-	public override void Initialize(AeLeOce model)
+	public override void Initialize(IVariable model)
 	{
         Model = model;
         Populate();
@@ -25,7 +25,7 @@ public class VariableRow : PagedListRow<AeLeOce>
 		DefaultValue.text = Model.GetDefaultValueString();
 		ActualValue.text = Model.GetValueString();
 		ActualValue.textComponent.color = Model.IsOverridingValue ? Colors.Green : Colors.White;
-		ActualValue.gameObject.SetActive(!(Model is SNPVYfB<bool>));
+		ActualValue.gameObject.SetActive(!(Model is VariableOverride<bool>));
 	}
 
 	/// <summary>
@@ -33,9 +33,9 @@ public class VariableRow : PagedListRow<AeLeOce>
 	/// </summary>
 	public void OnToggleClicked()
 	{
-		if (Model is SNPVYfB<bool>)
+		if (Model is VariableOverride<bool>)
 		{
-			SNPVYfB<bool> variableAsBool = (SNPVYfB<bool>) Model;
+			VariableOverride<bool> variableAsBool = (VariableOverride<bool>) Model;
 			variableAsBool.SetValueOverride(!variableAsBool.Value);
 			Populate();
 		}
@@ -52,7 +52,7 @@ public class VariableRow : PagedListRow<AeLeOce>
 	/// </summary>
 	public void OnEndEdit()
 	{
-		TypeHelpers.Match<AeLeOce, SNPVYfB<string>, SNPVYfB<int>, SNPVYfB<float>>(
+		TypeHelpers.Match<IVariable, VariableOverride<string>, VariableOverride<int>, VariableOverride<float>>(
 			Model,
 			stringVariable => {
 					string val = ActualValue.text;
@@ -97,11 +97,11 @@ public class VariableRow : PagedListRow<AeLeOce>
     /// <summary>
     /// Must match the types that OnToggleClicked and OnEndEdit handle.
     /// </summary>
-    public static bool CanEdit(AeLeOce model)
+    public static bool CanEdit(IVariable model)
     {
-        return model is SNPVYfB<bool>
-            || model is SNPVYfB<string>
-            || model is SNPVYfB<int>
-            || model is SNPVYfB<float>;
+        return model is VariableOverride<bool>
+            || model is VariableOverride<string>
+            || model is VariableOverride<int>
+            || model is VariableOverride<float>;
     }
 }

@@ -26,7 +26,7 @@ using UnityEngine;
 		public void OnResetClicked()
 		{
 			// Clears overrides on every variable, including ones not listed.
-			foreach (AeLeOce variable in VariableDeclarations.AllVariables) {
+			foreach (IVariable variable in VariableDeclarations.AllVariables) {
 				variable.ClearValueOverride();
 			}
 			VariableList.Refresh();

@@ -269,7 +269,7 @@ public class VideoEditorMenuPage : AnimatedMenuPage<VideoEditorMenuPage>
 
   private void CreateEventIndicator()
   {
-    var indicator = InstantiationExtensions.InstantiateAndPrepare<RectTransform>(backgroundEvents, eventIndicator, false, (DiContainer)null);
+    var indicator = InstantiateExtensions.InstantiateAndPrepare<RectTransform>(backgroundEvents, eventIndicator, false, (DiContainer)null);
     var image = indicator.GetComponent<Image>();
     image.color = CreateRandomColor();
     eventIndicatorRects.Add(indicator);

@@ -14,11 +14,11 @@ public class VideoTaskUI : TaskUI
 		Content.Show();
 		// Play is offered only for tutorial videos that are unlocked, or in development mode;
 		// otherwise the not-available label shows.
-		bool bEnable = Task.Type == "tutorial_video" && (!Task.IsLocked || DebugSettings.DevelopmentMode);
+		bool bEnable = Task.Type == "tutorial_video" && (!Task.IsLocked || PrivarenSettings.DevelopmentMode);
 		EnablePlayButton(bEnable);
 		if (!(Icon == null))
 		{
-			Color32 changedColor = (Task.IsLocked ? Types.Grey6 : Types.White);
+			Color32 changedColor = (Task.IsLocked ? Colors.Grey6 : Colors.White);
 			ButtonAnimator.ChangeGraphicColor(Icon, changedColor);
 		}
 	}

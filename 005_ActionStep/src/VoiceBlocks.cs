@@ -57,7 +57,7 @@ public class VoiceBlocks : MGPMBlocks
 	private bool ignoreOctave = true;
 
 	[Inject]
-	public void Initialize(DiContainer diContainer, ISongConfiguration songConfiguration, IObservable<ExerciseData> observableExerciseData, TempoTrack tempoTrack, WelEvaluator wel, VoiceEvaluator voiceEvaluator, IBackingTrackState backingTrackState, eHGUSLe playtimeManager, ExerciseAudioTrack exerciseAudioTrack, VoiceNoteHelper voiceNoteHelper)
+	public void Initialize(DiContainer diContainer, ISongConfiguration songConfiguration, IObservable<ExerciseData> observableExerciseData, TempoTrack tempoTrack, WelEvaluator wel, VoiceEvaluator voiceEvaluator, IBackingTrackStateProvider backingTrackState, eHGUSLe playtimeManager, ExerciseAudioTrack exerciseAudioTrack, VoiceNoteHelper voiceNoteHelper)
 	{
 		base.Args = songConfiguration;
 		TempoTrack = tempoTrack;

@@ -52,7 +52,7 @@ public class VoiceNote : MonoBehaviour
     public void SetNotesTiltAngle(float tilt)
     {
         // The block's rotation angle is the tilt minus 90 degrees.
-        VoiceNote3DBlock.transform.SetRotationAngle(tilt - 90);
+        VoiceNote3DBlock.transform.SetLocalEulerAnglesX(tilt - 90);
     }
 
     public void SetNotePosition(float xCoordinate)

@@ -82,7 +82,7 @@ public class VoiceNote3DBlock : SingleNote3DBlock
         this.TimeToPositionMapper = timeToPositionMapper; 
 
         // Baseline x for the filler, taken at the current playback position.
-        PreviousPlaybackPositionX = TimeToPositionMapper.GetPosition(LanleTor.PlaybackEngine.GetInstance().CurrentPlaybackPositionInAir); // The latest playback position before we started this note
+        PreviousPlaybackPositionX = TimeToPositionMapper.GetPosition(LanleTor.Instance.GetExerciseAudioTrack().CurrentPlaybackPositionInAir); // The latest playback position before we started this note
 
         // Example: note width 2 gives a crossfade from 0.8 to 1.8.
         CrossfadePointEnd = NoteWidth * RelativeCrossfadePointEnd;
@@ -105,7 +105,7 @@ public class VoiceNote3DBlock : SingleNote3DBlock
         // Half the note width, capped at 0.6: width 1 gives 0.5, width 3 gives 0.6.
         var width = musicScoreWidth * 0.5f;
         width = Mathf.Min(width, NoteLabelMaximumPositionX);
-        NoteLabel.transform.SetX(width);
+        NoteLabel.transform.SetLocalPositionX(width);
     }
 
     public void SetNoteColor(Color32 color)

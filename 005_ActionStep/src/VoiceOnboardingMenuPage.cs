@@ -92,9 +92,9 @@ public class VoiceOnboardingMenuPage : VoiceRangeGenericMenuPage<VoiceOnboarding
 		voiceRangeVisualizer.ResetMeter();
 		voiceRangeVisualizer.ResetUI(null);
         // Unlike the generic page, the onboarding range is saved at once, without the Done popup.
-        DSPDevelopment.Services.GlobalSettings.VoiceLowestMidiValue = minMidiValue;
-        DSPDevelopment.Services.GlobalSettings.VoiceHighestMidiValue = maxMidiValue;
-        DSPDevelopment.Services.GlobalSettings.IsFirstVoiceCalibrationDone = true;
+        PrivarenSettings.VoiceLowestMidiValue = minMidiValue;
+        PrivarenSettings.VoiceHighestMidiValue = maxMidiValue;
+        PrivarenSettings.IsFirstVoiceCalibrationDone = true;
 	}
 
 	protected override void Update()

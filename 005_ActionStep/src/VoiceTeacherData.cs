@@ -49,7 +49,7 @@ public class VoiceTeacherData
             return;
         }
         
-        UdHGaaA.PbLPXdf(pictureUrl, false, picture => {
+        ProfileImageLoader.LoadImage(pictureUrl, false, picture => {
             cachedPicture = picture;
             cacheFilename = pictureUrl;
             if (onPictureLoaded != null)

@@ -1,4 +1,4 @@
-using Privaren.MusicRepresentations;
+using MusicRepresentations;
 using System.Collections;
 using UniRx;
 using UnityEngine;
@@ -85,7 +85,7 @@ public class WelcomeBackScreen : AnimatedMenuPage<WelcomeBackScreen>
         // For percussion on platforms other than iOS and standalone macOS, the page closes right
         // after opening. Close still fires StartUpCompletedEvent and the consent-gated callback.
         bool showOnboardingInstrumentSelection =
-                ProfileManager.CurrentInstrument == Instrument.Percussion &&
+                ProfileManager.CurrentInstrument == Instrument.Drums &&
                 !PlatformDefines.IOS  && !PlatformDefines.StandaloneOSX;
 
         // Special handling for percussion menu as we need to show the instrument
@@ -119,7 +119,7 @@ public class WelcomeBackScreen : AnimatedMenuPage<WelcomeBackScreen>
     {
         MenuBar.Show();
         // The menu bar appears first, and this page closes one second later.
-        this.WaitAndCall(1.0f, Close);
+        this.DelayedCall(1.0f, Close);
     }
 
     protected override void Close()

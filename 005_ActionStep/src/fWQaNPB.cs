@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using BestHTTP;
 using Newtonsoft.Json;
+using UniRx;
 using UnityEngine;
 using Zenject;
 
@@ -17,7 +18,7 @@ public class fWQaNPB
 	/// Null means "not loaded or stale" whenever FXVeGYA asks for a refetch, so callers must treat
 	/// null as "still loading".
 	/// </summary>
-	public List<KGDdGYf> Products
+	public List<ShopItem> Products
 	{
 		get
 		{
@@ -65,7 +66,7 @@ public class fWQaNPB
 			{
 				return false;
 			}
-			return SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.SBMPDWA();
+			return SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.IsPremiumActive();
 		}
 	}
 
@@ -74,8 +75,8 @@ public class fWQaNPB
 		get
 		{
 			return (SubscribedToCurrentInstrument &&
-			        (!cJHcUGA.eBDVUaf(CurrentPlanId)) &&
-			        cJHcUGA.GKPAZGA(CurrentPlanId));
+			        (!SubscriptionProductInfo.IsForAllInstruments(CurrentPlanId)) &&
+			        SubscriptionProductInfo.IsMonthly(CurrentPlanId));
 		}
 	}
 
@@ -84,7 +85,7 @@ public class fWQaNPB
 		get
 		{
 			return (!SubscribedToCurrentInstrument &&
-			        (cJHcUGA.GKPAZGA(CurrentPlanId)));
+			        (SubscriptionProductInfo.IsMonthly(CurrentPlanId)));
 		}
 	}
 
@@ -92,7 +93,7 @@ public class fWQaNPB
 	{
 		get
 		{
-			return (!cJHcUGA.eBDVUaf(CurrentPlanId) && cJHcUGA.bWSKPce(CurrentPlanId));
+			return (!SubscriptionProductInfo.IsForAllInstruments(CurrentPlanId) && SubscriptionProductInfo.IsYearly(CurrentPlanId));
 		}
 	}
 
@@ -100,7 +101,7 @@ public class fWQaNPB
 	{
 		get
 		{
-			return (CurrentPlanId.Contains("all") && cJHcUGA.bWSKPce(CurrentPlanId));
+			return (CurrentPlanId.Contains("all") && SubscriptionProductInfo.IsYearly(CurrentPlanId));
 		}
 	}
 
@@ -111,7 +112,7 @@ public class fWQaNPB
 		this.container = container;
 		// A variables reload only marks the list stale; the next FXVeGYA check triggers the
 		// refetch.
-		XBVfYTf.VariablesChanged += OnVariablesChanged;
+		LeanplumVariableSynchronizer.VariablesChanged.Subscribe(_ => OnVariablesChanged());
 	}
 
 	public event Action ProductsUpdated;
@@ -126,12 +127,12 @@ public class fWQaNPB
 		{
 			return;
 		}
-		if (RAYDUIA.WeeklyPlan.IsEnabled && AcMEHGf.WOKGOYB())
+		if (FeatureToggles.WeeklyPlan.IsEnabled && AcMEHGf.WOKGOYB())
 		{
 			WeeklyFreeTrialMenuPage.Show(onClose, null, false, trackingLessonIndex, trackingAdIndex, trackingSource);
 			return;
 		}
-		if (PlatformDefines.IOS && RAYDUIA.WeeklyPlan.IsEnabled)
+		if (PlatformDefines.IOS && FeatureToggles.WeeklyPlan.IsEnabled)
 		{
 			NXfOTZe();
 			return;
@@ -152,8 +153,8 @@ public class fWQaNPB
 			return;
 		}
 		var isMobileSubscriptionUpgradable = (SingletonBehaviour<ProfileManager>
-			                                         .Instance.Current.Subscription.aaIMHSf() ==
-		                                       VKfRGPf.GdaQPEf.StandaloneUpgradable);
+			                                         .Instance.Current.Subscription.AppUpgradeability() ==
+		                                       Subscription.AppUpgradabilityType.AppUpgradable);
 		// With no plan or a StandaloneUpgradable status the shop opens; every other status takes
 		// the upgrade branches below.
 		if (String.IsNullOrEmpty(CurrentPlanId) || isMobileSubscriptionUpgradable)
@@ -162,9 +163,9 @@ public class fWQaNPB
 		}
 		else
 		{
-			if ((SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.aaIMHSf() == VKfRGPf.GdaQPEf.EmailUpgradable))
+			if ((SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.AppUpgradeability() == Subscription.AppUpgradabilityType.EmailUpgradable))
 			{
-				if (SingletonBehaviour<ProfileManager>.Instance.Current.DBJBHKf())
+				if (SingletonBehaviour<ProfileManager>.Instance.Current.HasTemporaryEmail())
 				{
 					SimpleMenuPage<AuthAddEmailMenuPage>.Show();
 				}
@@ -203,21 +204,21 @@ public class fWQaNPB
 		string title, message;
 		string buttonLabel = "OK";
 		Action<int?> callback = null;
-		switch (SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.aaIMHSf())
+		switch (SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.AppUpgradeability())
 		{
-			case VKfRGPf.GdaQPEf.StandaloneUpgradable:
+			case Subscription.AppUpgradabilityType.AppUpgradable:
 				title = "Please upgrade on web page";
 				message =
 					"Thanks for wanting to upgrade! Because you originally subscribed on our web page, we unfortunately can’t process your upgrade on our mobile app.\n\nPlease sign in to the web page to upgrade!";
 				buttonLabel = "Open Web Page";
 				callback = OnOpenWebPageChosen;
 				break;
-			case VKfRGPf.GdaQPEf.LorreRelContactSupport:
+			case Subscription.AppUpgradabilityType.LorreRelContactSupport:
 				title = "Please contact our support to upgrade";
 				message =
 					"Your current subscription has been migrated from LorreRel and cannot be upgraded until it expires. To upgrade to Privaren for Piano you have to cancel the current subscription first by contacting support@musicapp.example.";
 				break;
-			case VKfRGPf.GdaQPEf.NotUpgradable:
+			case Subscription.AppUpgradabilityType.NotUpgradable:
 			default:
 				title = "Upgrade not possible";
 				message =
@@ -229,7 +230,7 @@ public class fWQaNPB
 
 	private void OnOpenWebPageChosen(int? buttonIndex)
 	{
-		AUbPJUA.eJNMSIB(AUbPJUA.EAYVJcf.UpgradeSubscription);
+		ProfilePageLauncher.Open(ProfilePageLauncher.ProfilePage.UpgradeSubscription);
 	}
 
 	/// <summary>
@@ -250,7 +251,7 @@ public class fWQaNPB
 		var enablePurchasePlansFromServer =  !string.IsNullOrEmpty(CurrentPlanId);
 		var mobileSubscription = SingletonBehaviour<ProfileManager>.Instance.Current.Subscription;
 		var userIsUsingIosMobileSubscription =
-			(mobileSubscription.SubscriptionType == VKfRGPf.HJZDMGe.IosSubscription);
+			(mobileSubscription.SubscriptionType == Subscription.SubscriptionKind.IosSubscription);
 
 		if (PlatformDefines.IOS)
 		{
@@ -267,15 +268,15 @@ public class fWQaNPB
 		if (!enablePurchasePlansFromServer)
 		{
 			var useYearlyPlans = (bool)VariableDeclarations.Revenue.YearlyM;
-			planIds.Add(cJHcUGA.OOGXGNB(false));
-			planIds.Add((useYearlyPlans ? cJHcUGA.CdAVJJe(false) : cJHcUGA.YadICHA(false)));
-			planIds.Add(cJHcUGA.OOGXGNB(true));
-			planIds.Add((useYearlyPlans ? cJHcUGA.CdAVJJe(true) : cJHcUGA.YadICHA(true)));
+			planIds.Add(SubscriptionProductInfo.GetMonthlyId(false));
+			planIds.Add((useYearlyPlans ? SubscriptionProductInfo.GetYearlyMonthlyBilledId(false) : SubscriptionProductInfo.GetYearlyId(false)));
+			planIds.Add(SubscriptionProductInfo.GetMonthlyId(true));
+			planIds.Add((useYearlyPlans ? SubscriptionProductInfo.GetYearlyMonthlyBilledId(true) : SubscriptionProductInfo.GetYearlyId(true)));
 			if (LicensedPremiumMenuPage.LicensedContentPlansSupported())
 			{
-				var licensedPlanType = ((!useYearlyPlans) ? cJHcUGA.HPTWNNe.MONTHLY : cJHcUGA.HPTWNNe.YEARLY);
-				planIds.Add(cJHcUGA.OVSMKXA(cJHcUGA.HPTWNNe.MONTHLY, false, true));
-				planIds.Add(cJHcUGA.OVSMKXA(licensedPlanType, false, true));
+				var licensedPlanType = ((!useYearlyPlans) ? SubscriptionProductInfo.ProductType.MONTHLY : SubscriptionProductInfo.ProductType.YEARLY);
+				planIds.Add(SubscriptionProductInfo.BuildProductId(SubscriptionProductInfo.ProductType.MONTHLY, false, true));
+				planIds.Add(SubscriptionProductInfo.BuildProductId(licensedPlanType, false, true));
 			}
 
 			var plansRequest = new ApiRequest("/payment/plans/ids", HTTPMethods.Post);
@@ -450,7 +451,7 @@ public class fWQaNPB
 
 	public class KHVJFQB
 	{
-		public List<KGDdGYf> Plans { get; set; }
+		public List<ShopItem> Plans { get; set; }
 	}
 
 	/// <summary>
@@ -462,7 +463,7 @@ public class fWQaNPB
 		refreshRequested = true;
 	}
 
-	private List<KGDdGYf> products;
+	private List<ShopItem> products;
 
 	private string fetchedProfileId;
 

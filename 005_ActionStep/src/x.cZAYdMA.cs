@@ -330,14 +330,14 @@ public static class SongContextualActionDispatcher
                 newSong.AlignmentMetaDataInfo = CloneUtility.DeepClone<AlignmentMetaData>(song.AlignmentMetaDataInfo);
             }
 
-            newSong.SongAudioLink = song.SongAudioLink != null ? song.SongAudioLink.Copy() : null;
+            newSong.SongAudioLink = song.SongAudioLink != null ? song.SongAudioLink.Clone() : null;
             // AuxData is assigned, not cloned, so the copy and the source share the same object.
             newSong.AuxData = song.AuxData;
             // Revisions are refreshed before the type and id change below; moving these lines
             // would change what is refreshed.
             newSong.RefreshRevisions(default (StreamingContext));
 
-            newSong.Type = SongData.SongType.PrivarenUserSong;
+            newSong.Type = Song.SongType.PrivarenUserSong;
             newSong.SongId = null;
 
             SongEditorLauncher.OpenEditor(newSong, true);

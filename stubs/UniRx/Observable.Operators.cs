@@ -1,4 +1,4 @@
-// Stand-in for UniRx.Observable (part: the value operators): Select, Where, SelectMany, DistinctUntilChanged,
+// Stand-in for UniRx.Observable (part: the value operators): Select, Where, OfType, SelectMany, DistinctUntilChanged,
 // Distinct, Take/Skip kinds, First/Last/Single, Do kinds, Catch, StartWith, Scan, Aggregate, Buffer by count,
 // ToArray/ToList, AsObservable, AsUnitObservable, ContinueWith, Switch, Concat, Repeat, ElementAt,
 // DefaultIfEmpty, ForEachAsync, AsSafeEnumerable.
@@ -47,6 +47,15 @@ namespace UniRx
                 bool pass;
                 try { pass = predicate(x); } catch (Exception ex) { o.OnError(ex); return; }
                 if (pass) o.OnNext(x);
+            }));
+        }
+
+        // Passes on only the values that are of type TR, as TR.
+        public static IObservable<TR> OfType<T, TR>(this IObservable<T> source)
+        {
+            return Create<TR>(o => Relay(source, o, x =>
+            {
+                if (x is TR) o.OnNext((TR)(object)x);
             }));
         }
 

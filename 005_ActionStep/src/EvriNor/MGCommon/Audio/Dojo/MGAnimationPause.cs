@@ -16,14 +16,14 @@ namespace EvriNor.MGCommon.Audio.Dojo
             // calling into a destroyed component. Restart also resumes, because the pause menu
             // disabled the animation.
             PauseMenuPage.OnRestart_Pressed += HandleMiniGameResume;
-            MiniGameMain.OnResume_Pressed += HandleMiniGameResume;
+            MiniGamePauseMenu.OnResume_Pressed += HandleMiniGameResume;
             MiniGameMain.OnShow_PauseMenu += HandleMiniGamePause;
         }
 
         private void OnDestroy()
         {
             PauseMenuPage.OnRestart_Pressed -= HandleMiniGameResume;
-            MiniGameMain.OnResume_Pressed -= HandleMiniGameResume;
+            MiniGamePauseMenu.OnResume_Pressed -= HandleMiniGameResume;
             MiniGameMain.OnShow_PauseMenu -= HandleMiniGamePause;
         }
 

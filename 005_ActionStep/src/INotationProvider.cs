@@ -1,0 +1,4 @@
+/// <summary>What notation the gameplay screens draw; NotationManager provides it.</summary>
+public interface INotationProvider
+{
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+/// <summary>A syllabus task that shows a tutorial video ("tutorial_video").</summary>
+public class TutorialVideoTask : Task
+{
+    public TutorialVideoTask(Mission parentMission, string type, Dictionary<string, object> data) : base(parentMission, type, data)
+    {
+    }
+}
