@@ -92,4 +92,22 @@ public class CommerceTests
         Assert.False(selected.ToSecondOutlet);
         Assert.True(events.Last(e => e.Name == "Attribution").IsScreen);
     }
+
+    // Job: an onboarding event goes out under its category, and a player's properties add up.
+    [Fact]
+    public void OnboardingAnalyticsKeepsCategoryAndPlayerProperties()
+    {
+        var profile = new Profile(new Dictionary<string, object> { { "_id", "player-7" }, { "last_used_instrument", "guitar" } });
+
+        AnalyticsUtil.TrackEvent("Skill Level Selected", "Onboarding", string.Empty, new Dictionary<string, string> { { "skillLevel", "Newbie" } }, true, true);
+        AnalyticsUtil.SetPeopleProperties(profile, new Dictionary<string, string> { { "Starting Instrument", "guitar" } });
+        AnalyticsUtil.SetPeopleProperties(profile, new Dictionary<string, string> { { "Skill", "Newbie" } });
+
+        var sent = AnalyticsService.LoggedEvents.Last(e => e.Name == "Skill Level Selected");
+        Assert.Equal("Onboarding", sent.Category);
+        Assert.Equal("Newbie", sent.Attributes["skillLevel"]);
+        var properties = AnalyticsService.GetUserProperties("player-7");
+        Assert.Equal("guitar", properties["Starting Instrument"]);
+        Assert.Equal("Newbie", properties["Skill"]);
+    }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using UniRx;
+using UnityEngine;
 using Xunit;
 
 // Mixer presets, the settings page's cache label and the screen curtain. AudioEffectsManager's
@@ -68,5 +70,47 @@ public class InfraTests
         });
 
         Assert.Equal(1, opened);
+    }
+    // Job: an object gated on a feature follows the profile's toggles. A toggle flips the
+    // feature's default: teacher_dashboard is off until toggled, daily_goal on until toggled.
+    [Fact]
+    public void FeatureGatedObjectFollowsTheProfileToggles()
+    {
+        EngineLoop.Reset();
+        FeatureToggles.LoadFromProfile(new Dictionary<string, object>
+        {
+            { FeatureToggles.ToggledFeaturesProfileKey, new List<object> { "teacher_dashboard", "daily_goal" } }
+        });
+
+        Assert.True(MakeGatedObject(FeatureToggles.TeacherDashboard).activeSelf);
+        Assert.False(MakeGatedObject(FeatureToggles.DailyGoal).activeSelf);
+        Assert.False(MakeGatedObject(FeatureToggles.DailyLesson).activeSelf); // not toggled, off by default
+        Assert.True(MakeGatedObject(FeatureToggles.HomeWorkouts).activeSelf); // not toggled, on by default
+        FeatureToggles.Reset();
+    }
+
+    // Rule: a profile answer without the toggles key keeps the toggles already loaded.
+    [Fact]
+    public void ProfileWithoutTogglesKeepsTheCurrentOnes()
+    {
+        FeatureToggles.LoadFromProfile(new Dictionary<string, object>
+        {
+            { FeatureToggles.ToggledFeaturesProfileKey, new List<object> { "teacher_dashboard" } }
+        });
+
+        FeatureToggles.LoadFromProfile(new Dictionary<string, object>());
+
+        Assert.True(FeatureToggles.TeacherDashboard.IsEnabled);
+        FeatureToggles.Reset();
+        Assert.False(FeatureToggles.TeacherDashboard.IsEnabled);
+    }
+
+    private static GameObject MakeGatedObject(FeatureToggles.Feature feature)
+    {
+        var go = new GameObject("gated");
+        go.SetActive(false);
+        go.AddComponent<EnableOnFeature>().Feature = feature;
+        go.SetActive(true); // Awake runs now, with the feature set
+        return go;
     }
 }

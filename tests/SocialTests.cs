@@ -88,6 +88,21 @@ public class SocialTests
         Assert.Equal("About a minute ago", DateTime.UtcNow.AddSeconds(-30).HumanizeUTC());
     }
 
+    // Rule: the news page's "newest item shown" time is kept in PlayerPrefs to the tick, and
+    // reads the default before anything is stored.
+    [Fact]
+    public void LastShownNewsTimeIsKeptToTheTick()
+    {
+        string key = "SocialTests.NewsShown." + Guid.NewGuid().ToString("N");
+        var lastShown = new CastedPrefsValue<DateTime>(key, default(DateTime));
+        Assert.Equal(default(DateTime), lastShown.Value);
+
+        var shown = new DateTime(2026, 3, 4, 5, 6, 7, DateTimeKind.Utc).AddTicks(1234567);
+        lastShown.Value = shown;
+
+        Assert.Equal(shown, new CastedPrefsValue<DateTime>(key, default(DateTime)).Value);
+    }
+
     // Rule: the fetch cursor is sent as whole Unix seconds.
     [Fact]
     public void FetchCursorIsWholeUnixSeconds()

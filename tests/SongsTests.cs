@@ -56,6 +56,28 @@ public class SongsTests
         Assert.Equal(CollectionSize.Small, EnumHelpers.ParseEnumOrDefault<CollectionSize>(null, true));
     }
 
+    // Songs are parsed off the main thread, one after another on one thread.
+    [Fact]
+    public void SingleThreadedSchedulerRunsWorkInOrderOnOneThread()
+    {
+        var scheduler = new Privaren.Utilities.SingleThreadedScheduler();
+        var order = new List<int>();
+        var threads = new HashSet<int>();
+        var done = new System.Threading.ManualResetEvent(false);
+
+        var hold = new System.Threading.ManualResetEvent(false);
+
+        scheduler.Schedule(() => { hold.WaitOne(5000); order.Add(1); threads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId); });
+        scheduler.Schedule(() => { order.Add(2); }).Dispose();
+        scheduler.Schedule(System.TimeSpan.FromMilliseconds(20), () => { order.Add(3); threads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId); done.Set(); });
+        hold.Set();
+
+        Assert.True(done.WaitOne(5000));
+        Assert.Equal(new[] { 1, 3 }, order);
+        Assert.Single(threads);
+        Assert.DoesNotContain(System.Threading.Thread.CurrentThread.ManagedThreadId, threads);
+    }
+
     // A row redraws when its content changes, and not when the same content is set again.
     [Fact]
     public void ObservedPropertyCallsBackOnlyOnChange()

@@ -23,6 +23,7 @@ public enum Instrument
 	ElectricBass,
 	Violin,
 	Sax,
+	SheetMusic,
 }
 
 public static class InstrumentEx

@@ -154,10 +154,10 @@ public class AndroidPaymentUI : SimpleMenuPage<AndroidPaymentUI>
 
 	private fWQaNPB shopManager;
 
-	private SubscriptionStateListener subscriptionStateListener;
+	private SubscriptionNotificationHandler subscriptionStateListener;
 
 	[Inject]
-	public void Initialize(fWQaNPB manager, SubscriptionStateListener subscriptionStateListener)
+	public void Initialize(fWQaNPB manager, SubscriptionNotificationHandler subscriptionStateListener)
 	{
 		shopManager = manager;
 		this.subscriptionStateListener = subscriptionStateListener;
@@ -443,12 +443,12 @@ public class AndroidPaymentUI : SimpleMenuPage<AndroidPaymentUI>
 		string eventName;
 		if (freeTrial)
 		{
-			AnalyticsManager.Instance.LogFreeTrial(PurchaseItem.ID.Contains("_all"));
+			LoginProviderFacebook.Instance.LogFreeTrial(PurchaseItem.ID.Contains("_all"));
 			eventName = "FreeTrialStarted";
 		}
 		else
 		{
-			AnalyticsManager.Instance.LogPurchase(PurchaseItem.TotalAmount, PurchaseItem.Currency ?? "USD", dictionary);
+			LoginProviderFacebook.Instance.LogPurchase(PurchaseItem.TotalAmount, PurchaseItem.Currency ?? "USD", dictionary);
 			dictionary["currency"] = PurchaseItem.Currency ?? "USD";
 			dictionary["revenue"] = PurchaseItem.TotalAmount;
 			eventName = "Purchase";
@@ -570,7 +570,7 @@ public class AndroidPaymentUI : SimpleMenuPage<AndroidPaymentUI>
 			return;
 		}
 		PaypalRedirectResponse redirectResponse = JsonConvert.DeserializeObject<PaypalRedirectResponse>(response.StringResponse);
-		AnalyticsUrlHelper.GoToUrlFromAnalytics(AnalyticsUrlHelper.UrlLocation.AndroidPaypal, new Dictionary<string, object>
+		AccountWebPage.Open(AccountWebPage.PageType.AndroidPaypal, new Dictionary<string, object>
 		{
 			{ "url", redirectResponse.RedirectAddress }
 		});

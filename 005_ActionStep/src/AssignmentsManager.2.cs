@@ -49,13 +49,13 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 	{
 		RegisterSingleton();
 		ProfileManager.OnProfileUpdated += ProfileManager_OnProfileUpdated;
-		SillabusManager.OnSillabusLoadFinished += SillabusManager_OnSillabusLoadFinished;
+		SyllabusManager.OnSyllabusLoadFinished += SillabusManager_OnSillabusLoadFinished;
 	}
 
 	public void OnDestroy()
 	{
 		ProfileManager.OnProfileUpdated -= ProfileManager_OnProfileUpdated;
-		SillabusManager.OnSillabusLoadFinished -= SillabusManager_OnSillabusLoadFinished;
+		SyllabusManager.OnSyllabusLoadFinished -= SillabusManager_OnSillabusLoadFinished;
 		UnregisterSingleton();
 	}
 

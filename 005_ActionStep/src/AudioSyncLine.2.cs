@@ -439,7 +439,7 @@ public class AudioSyncLine : MonoBehaviour
         {
             return;
         }
-        EditorUICanvas.Instance.OpenTempoPopup(gameObject, tempoPopupOffset, UIExtensions.CustomPopupEdgeConstraint.LEFT, this);
+        EditorUICanvas.Instance.OpenTempoPopup(gameObject, tempoPopupOffset, ExtensionMethods.CanvasCoordinateExtensions.Direction.LEFT, this);
     }
 
     private void HandleTimeSignatureButtonClick()
@@ -449,7 +449,7 @@ public class AudioSyncLine : MonoBehaviour
             return;
         }
         EditorUICanvas.Instance.OpenTimeSignaturePopup(gameObject, timeSignaturePopupOffset,
-            UIExtensions.CustomPopupEdgeConstraint.LEFT, this); 
+            ExtensionMethods.CanvasCoordinateExtensions.Direction.LEFT, this); 
     }
 
     private void AnimateSelectableChanged(bool selectable)

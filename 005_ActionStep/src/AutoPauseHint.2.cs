@@ -61,14 +61,14 @@ public class AutoPauseHint : AnimatedMenuPage<AutoPauseHint>
 		base.Open();
 		
 		// Playback changes are followed only while the hint is open; Close removes the handler.
-		LanleTor.Instance.GetExerciseAudioTrack().PlaybackStatusChanged += OnPlaybackStatusChanged;
+		LanleTor.Instance.GetExerciseAudioTrack().PlaybackStateChanged += OnPlaybackStatusChanged;
 	}
 
 	protected override void Close()
 	{
 		base.Close();
 
-		LanleTor.Instance.GetExerciseAudioTrack().PlaybackStatusChanged -= OnPlaybackStatusChanged;
+		LanleTor.Instance.GetExerciseAudioTrack().PlaybackStateChanged -= OnPlaybackStatusChanged;
 	}
 
 	private void OnPlaybackStatusChanged(PlaybackState aState)

@@ -22,6 +22,29 @@ public static class AutoPauseHintManager
         ExerciseSong.DoWithSongAndEvaluatorWhenInitialized(HandleEvaluatorInitialized);
     }
 
+    /// <summary>
+    /// The evaluator starts or stops waiting at an auto-pause event: while it waits for an event
+    /// that is on screen (the blocks give it a screen position), the hint for that event shows;
+    /// otherwise the hint hides.
+    /// </summary>
+    public static void NotifyAutoPause(AutoPauseArgs pauseArguments, Func<ExerciseEvent, UnityEngine.Vector2?> getScreenPosition)
+    {
+        if (!pauseArguments.Waiting || pauseArguments.Event == null || getScreenPosition(pauseArguments.Event) == null)
+        {
+            AutoPauseHint.Hide();
+            return;
+        }
+        var song = LanleTor.Instance.GetExerciseSong();
+        for (int i = 0; i < song.GetExerciseEventCount(); i++)
+        {
+            if (song[i] == pauseArguments.Event)
+            {
+                AutoPauseHint.Show(i);
+                return;
+            }
+        }
+    }
+
     private static void HandleExerciseDefinitionChanged(object sender, string eventArgs)
     {
         HandleExitMainGameplay();

@@ -17,7 +17,7 @@ public static class BackingTrackExerciseFactory
     /// Steps run in order: read the track length, reject it if too long, analyse the audio, then
     /// build the exercise.
     /// </summary>
-    public static UniRx.IObservable<VLaZXce.KCTGLFA> CreateFromBackingTrack(SongAudioLink audioLink, VLaZXce.bJGADfB transcriptionType, Instrument instrument, UniRx.IProgress<string> progress = null)
+    public static UniRx.IObservable<VLaZXce.KCTGLFA> CreateFromBackingTrack(SongAudioLink audioLink, MusicTyping.ChordContours transcriptionType, Instrument instrument, UniRx.IProgress<string> progress = null)
     {
         return cYZcICe.SPFLDRf(audioLink)
         .DoOnSubscribe(() => progress?.Report("Loading background track"))

@@ -9,7 +9,7 @@ using System.Reflection;
 public class BottomMenuPageButtonAction : MenuButtonAction
 {
     private readonly Type menuPage;
-    private NotificationHandler notificationHandler;
+    private BindableInt notificationHandler;
 
     public BottomMenuPageButtonAction(string text, Type menuPage, System.Action showCallback, Func<bool> showCondition)
         : base(text)
@@ -45,12 +45,12 @@ public class BottomMenuPageButtonAction : MenuButtonAction
             {
                 return 0;
             }
-            notificationHandler = field.GetValue(null) as NotificationHandler;
+            notificationHandler = field.GetValue(null) as BindableInt;
             if (notificationHandler == null)
             {
                 return 0;
             }
-            notificationHandler.NotificationCountChanged += OnNotificationCountChanged;
+            notificationHandler.BindOnValueChangeCallback(OnNotificationCountChanged);
         }
         return notificationHandler.NotificationCount;
     }

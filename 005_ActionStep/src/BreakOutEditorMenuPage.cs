@@ -1,4 +1,3 @@
-using LanleTor.Piper.UI;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
@@ -27,7 +26,7 @@ public class BreakOutEditorMenuPage : AnimatedMenuPage<BreakOutEditorMenuPage>
     const string ColsTextString = "Columns: {0}";
 
     int startReference = 0;
-    BreakOutData data;
+    BreakOutGameData data;
     List<BreakOutStep> steps;
 
     public static void Show()
@@ -43,14 +42,14 @@ public class BreakOutEditorMenuPage : AnimatedMenuPage<BreakOutEditorMenuPage>
     }
 
     /// <summary>
-    /// Every showing starts from a new BreakOutData. Rows and columns are seeded from the sliders'
+    /// Every showing starts from a new BreakOutGameData. Rows and columns are seeded from the sliders'
     /// current values.
     /// </summary>
     void ShowInstance()
     {
         Open();
 
-        data = new BreakOutData();
+        data = new BreakOutGameData();
         data.Steps = new List<int>();
 
         // The blocks and the note range are sized to the play area before any blocks are created.
@@ -67,7 +66,7 @@ public class BreakOutEditorMenuPage : AnimatedMenuPage<BreakOutEditorMenuPage>
 
         // Starts with the full MIDI note range of 0 to 127.
         noteRange.SetRangeManually(0, 127);
-        data.VoiceRangeFrom = VoiceRange.Low;
+        data.VoiceRangeFrom = IntervalRange.Low;
         UpdateNoteRange();
     }
 
@@ -106,7 +105,7 @@ public class BreakOutEditorMenuPage : AnimatedMenuPage<BreakOutEditorMenuPage>
 
     public void OnCreateStepPressed()
     {
-        BreakOutStep step = UIUtils.InstantiateUGUI(content, breakOutStepPrefab, false);
+        BreakOutStep step = InstantiateExtensions.InstantiateUGUI(content, breakOutStepPrefab, false);
         step.Initialize(startReference, RemoveStep);
         // data.Steps and steps are kept parallel, so entry i of one always belongs to entry i of
         // the other.
@@ -132,7 +131,7 @@ public class BreakOutEditorMenuPage : AnimatedMenuPage<BreakOutEditorMenuPage>
     {
         // The dropdown index is cast straight to VoiceRange, so the order of the options must
         // follow the order of the enum.
-        data.VoiceRangeFrom = (VoiceRange)value;
+        data.VoiceRangeFrom = (IntervalRange)value;
         UpdateNoteRange();
     }
 
@@ -140,7 +139,7 @@ public class BreakOutEditorMenuPage : AnimatedMenuPage<BreakOutEditorMenuPage>
     {
         int baseNote = 0;
         int maxNote = 0;
-        noteRange.GetNoteRange(data.VoiceRangeFrom, data.Steps.ToArray(), ref baseNote, ref maxNote);
+        noteRange.GetNoteRange(data.VoiceRangeFrom, data.Steps.ToArray(), out baseNote, out maxNote);
         noteRange.UpdateNoteRangeLabels();
     }
 

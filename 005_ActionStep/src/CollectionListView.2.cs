@@ -79,7 +79,7 @@ public class CollectionListView : FilteredSongListView
                 case CollectionSongWithDetailsOrTaskWithDetailsDTO.ItemType.Task:
                     // Tasks are dropped until the syllabus manager has loaded, and also when
                     // FromDict returns null.
-                    if (SingletonBehaviour<SillabusManager>.Instance.Loaded)
+                    if (SingletonBehaviour<SyllabusManager>.Instance.Loaded)
                     {
                         // Re-parsed with MiniJSON so FromDict receives the value types MiniJSON
                         // produces rather than Json.NET's.

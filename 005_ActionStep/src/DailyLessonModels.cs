@@ -34,7 +34,7 @@ public class DailyLessonStageStatus {
 	/// 90 becomes 1:30. An absent path or variant stays null.
 	/// </summary>
 	[JsonConstructor]
-	public DailyLessonStageStatus(float length, float runtime, WLXYWIe? path = null, int? variant = null) {
+	public DailyLessonStageStatus(float length, float runtime, LearnPathType? path = null, int? variant = null) {
 		Length = TimeSpan.FromSeconds(length);
 		Runtime = TimeSpan.FromSeconds(runtime);
 		Path = path;
@@ -51,7 +51,7 @@ public class DailyLessonStageStatus {
 		private set;
 	}
 
-	public WLXYWIe? Path {
+	public LearnPathType? Path {
 		get;
 		private set;
 	}

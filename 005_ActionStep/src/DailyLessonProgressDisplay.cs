@@ -19,7 +19,7 @@ public class DailyLessonProgressDisplay : MonoBehaviour
 
     public GenericProgressBar ProgressBarPrefab;
 
-    private readonly Dictionary<DailyLessonStageKey, GenericProgressBar> progressBars = new Dictionary<DailyLessonStageKey, GenericProgressBar>();
+    private readonly Dictionary<DailyLessonKey, GenericProgressBar> progressBars = new Dictionary<DailyLessonKey, GenericProgressBar>();
 
     private IEnumerator Start()
     {

@@ -63,7 +63,7 @@ public class DailyLessonStageCarouselMenuPage : DailyLessonStageMenuPage<DailyLe
         }
     }
 
-    protected override void EvalProgress(Task task, TaskProgress progress)
+    protected override void EvalProgress(Task task, DailyLessonTaskCompletion progress)
     {
         if (!progress.IsCompleted)
         {
@@ -86,7 +86,7 @@ public class DailyLessonStageCarouselMenuPage : DailyLessonStageMenuPage<DailyLe
         }
         // Unless forced, it moves only when the visible slide's task is completed, so an
         // unfinished task stays on screen.
-        if (force || DailyLesson.TaskRepository.GetProgress(stage.Tasks[Slides.CurrentPage]).IsCompleted)
+        if (force || DailyLesson.TaskRepository.GetCompletion(stage.Tasks[Slides.CurrentPage]).IsCompleted)
         {
             Slides.NavigateToPage(stage.LatestTaskIndex, animated);
         }

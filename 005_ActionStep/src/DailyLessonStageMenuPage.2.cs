@@ -106,7 +106,7 @@ public class DailyLessonStageMenuPage : TaskListMenuPage<DailyLessonStageMenuPag
 				return;
 			}
 
-			GAEventTracker.CurrentTask = stage.CurrentTask;
+			MissionManager.CurrentTask = stage.CurrentTask;
 		}
 
 		Refresh(false);
@@ -180,8 +180,8 @@ public class DailyLessonStageMenuPage : TaskListMenuPage<DailyLessonStageMenuPag
 	{
 		if(stage.CurrentTask.ParentMission != null)
 		{
-            GAEventTracker.CurrentMission = stage.CurrentTask.ParentMission;
-            GAEventTracker.CurrentTask = stage.CurrentTask;
+            MissionManager.CurrentMission = stage.CurrentTask.ParentMission;
+            MissionManager.CurrentTask = stage.CurrentTask;
 		}
 
 		stage.PrepareForResume();

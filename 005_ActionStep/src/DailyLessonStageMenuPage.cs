@@ -27,7 +27,7 @@ public abstract class DailyLessonStageMenuPage<T> : SimpleMenuPage<T> where T : 
 
     protected abstract void Refresh(bool animated);
 
-    protected abstract void EvalProgress(Task task, TaskProgress progress);
+    protected abstract void EvalProgress(Task task, DailyLessonTaskCompletion progress);
 
     protected override void Awake()
     {
@@ -72,7 +72,7 @@ public abstract class DailyLessonStageMenuPage<T> : SimpleMenuPage<T> where T : 
     {
         // Only the most recently started task's progress is watched.
         Disposable.SafeDispose(ref taskCompletionSubscription);
-        taskCompletionSubscription = DailyLesson.TaskRepository.GetProgress(task).HasChanged.Subscribe(progress =>
+        taskCompletionSubscription = DailyLesson.TaskRepository.GetCompletion(task).Updating.Subscribe(progress =>
         {
             // Progress arriving once the stage is complete or needs a path is ignored.
             if (!stage.IsCompleted.Value && !stage.RequiresPathSelection.Value)
@@ -80,11 +80,11 @@ public abstract class DailyLessonStageMenuPage<T> : SimpleMenuPage<T> where T : 
                 EvalProgress(task, progress);
             }
         }).AddTo(this);
-        TaskContext.CurrentTask = task;
+        MissionManager.CurrentTask = task;
         Mission mission = task.ParentMission;
         if (mission != null)
         {
-            TaskContext.CurrentMission = mission;
+            MissionManager.CurrentMission = mission;
             // Each mission id is recorded only once.
             if (!DailyLesson.LessonMetrics.PlayedMissionIds.Contains(mission.Id))
             {
@@ -97,7 +97,7 @@ public abstract class DailyLessonStageMenuPage<T> : SimpleMenuPage<T> where T : 
     protected override void OnDestroy()
     {
         base.OnDestroy();
-        TaskContext.Clear();
+        MissionManager.Clear();
     }
 
     protected override void Close()

@@ -8,7 +8,7 @@ public class DailyLessonStageStatusResponse
     /// null.
     /// </summary>
     [JsonConstructor]
-    public DailyLessonStageStatusResponse(float length, float runtime, WLXYWIe? path)
+    public DailyLessonStageStatusResponse(float length, float runtime, LearnPathType? path)
     {
         Length = TimeSpan.FromSeconds(length);
         Runtime = TimeSpan.FromSeconds(runtime);
@@ -19,5 +19,5 @@ public class DailyLessonStageStatusResponse
 
     public TimeSpan Runtime { get; private set; }
 
-    public WLXYWIe? Path { get; private set; }
+    public LearnPathType? Path { get; private set; }
 }

@@ -110,7 +110,7 @@ public class DailyLessonTaskAdapter
             entries.RemoveAll(e => e.SongDetails.Type == Songs.Song.SongType.PrivarenSkilltestSong || e.SongDetails.Type == Songs.Song.SongType.PrivarenOnboardingSong);
 
             // Get the solo songs of the current mission
-            var missionSoloSongs = SingletonBehaviour<SillabusManager>.Instance.Sillabus.Tasks.Values.Where(x => x.Type == "action").Select(x => ((PrivarenTask)x).SongId);
+            var missionSoloSongs = SingletonBehaviour<SyllabusManager>.Instance.Syllabus.Tasks.Values.Where(x => x.Type == "action").Select(x => ((PrivarenTask)x).SongId);
 
             // Check if list contains any of the solo songs of the current mission and remove the ones that contain
             entries.RemoveAll(song => missionSoloSongs.Contains(song.SongDetails.SongId));
@@ -265,7 +265,7 @@ public class DailyLessonTaskAdapter
         {
             // Songs in the syllabus use the player's level for their mission's category; other
             // songs use the master level.
-            var missionTask = SingletonBehaviour<SillabusManager>.Instance.Sillabus.Tasks.Values.FirstOrDefault(task => task is PrivarenTask && ((PrivarenTask)task).SongId == songs.SongId);
+            var missionTask = SingletonBehaviour<SyllabusManager>.Instance.Syllabus.Tasks.Values.FirstOrDefault(task => task is PrivarenTask && ((PrivarenTask)task).SongId == songs.SongId);
 
             var currentMasterLevel = 0;
             if (missionTask != null)
@@ -341,7 +341,7 @@ public class DailyLessonTaskAdapter
 
     Task GetActiveLesson()
     {
-        var sillabus = SingletonBehaviour<SillabusManager>.Instance.Sillabus;
+        var sillabus = SingletonBehaviour<SyllabusManager>.Instance.Syllabus;
 
         var selectedCategory = GetRecommendedPath(sillabus);
 

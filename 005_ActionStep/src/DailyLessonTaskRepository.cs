@@ -139,11 +139,11 @@ public class DailyLessonTaskRepository : IDisposable
         if (excludeTaskId == null)
         {
             task = ProgressionMap.FindNextTask(dailyList, DailyLessonStageTaskProviderBase.UsedSongIds, null)
-                ?? dailyList.GetTaskAt(dailyList.GetCurrentTaskIndex());
+                ?? dailyList.GetTask(dailyList.GetNextTaskIndex());
         }
         else
         {
-            int currentIndex = dailyList.GetCurrentTaskIndex();
+            int currentIndex = dailyList.GetNextTaskIndex();
             SyllabusPath taskPath = ProgressionMap.GetSyllabusPathForTask(excludeTaskId);
             bool hasPathChanged = ProgressionMap.HasPathChanged(currentPath, taskPath);
             // While on the same path with a valid index, the list's current task is used; after a

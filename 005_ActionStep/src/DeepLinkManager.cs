@@ -84,7 +84,7 @@ public static class DeepLinkManager
     private static IEnumerator WaitForAppReady(IObserver<bool> observer)
     {
         yield return new WaitUntil(() => !String.IsNullOrEmpty(ProfileManager.CurrentProfileId) &&
-            SingletonBehaviour<SillabusManager>.Instance != null && SingletonBehaviour<SillabusManager>.Instance.Loaded);
+            SingletonBehaviour<SyllabusManager>.Instance != null && SingletonBehaviour<SyllabusManager>.Instance.Loaded);
 
         observer.OnNext(true);
         observer.OnCompleted();
@@ -620,7 +620,7 @@ public static class DeepLinkManager
         // The syllabus-loaded handler is hooked only when there is somewhere to resume to.
         if (pendingDestination != null)
         {
-            SillabusManager.OnSillabusLoadFinished += OnSyllabusLoadFinished;
+            SyllabusManager.OnSyllabusLoadFinished += OnSyllabusLoadFinished;
         }
 
         SingletonBehaviour<ProfileManager>.Instance.SwitchInstrument(instrument);
@@ -632,7 +632,7 @@ public static class DeepLinkManager
     private static void OnSyllabusLoadFinished(bool success)
     {
         // Unhooked before anything else so each instrument switch resumes at most once.
-        SillabusManager.OnSillabusLoadFinished -= OnSyllabusLoadFinished;
+        SyllabusManager.OnSyllabusLoadFinished -= OnSyllabusLoadFinished;
         // If loading failed, nothing is opened.
         if (!success || pendingDestination == null)
         {

@@ -58,7 +58,7 @@ public abstract class DeepLinkPath
         // With the daily lesson flag off, home falls back to the syllabus page.
         if (VariableDeclarations.Retention.DailyLesson)
         {
-            if (ProfileManager.CurrentInstrument == Instrument.Turing)
+            if (ProfileManager.CurrentInstrument == Instrument.Voice)
             {
                 SimpleMenuPageBase<HomeVoiceMenuPage>.Show();
             }
@@ -84,7 +84,7 @@ public abstract class DeepLinkPath
 
     protected static void ShowMission(string missionId, string taskId = null)
     {
-        if (ProfileManager.CurrentInstrument == Instrument.Turing)
+        if (ProfileManager.CurrentInstrument == Instrument.Voice)
         {
             GuidedMissionMenuPage.Show(missionId);
         }
@@ -102,7 +102,7 @@ public abstract class DeepLinkPath
     protected static void ShowCollection(CollectionAlgorithm collectionType, string title, bool isDiscover = false)
     {
         // Turing skips the song menu, and other instruments open it before the collection page.
-        if (ProfileManager.CurrentInstrument != Instrument.Turing)
+        if (ProfileManager.CurrentInstrument != Instrument.Voice)
         {
             SongMenuPage.Show(SongPageType.Home);
         }

@@ -110,7 +110,7 @@ public class DevMenu : SimpleMenuPage<DevMenu>
 
 	void ApplySyllabusVersionSelection()
 	{
-		SingletonBehaviour<SillabusManager>.Instance.LoadSpecificVersion(syllabusVersion.SelectedItem);
+		SingletonBehaviour<SyllabusManager>.Instance.LoadSpecificVersion(syllabusVersion.SelectedItem);
 	}
 
 	public bool ApplyInstrumentSelection()
@@ -142,7 +142,7 @@ public class DevMenu : SimpleMenuPage<DevMenu>
 		GenericChoicePopup.Show(string.Empty, "Instrument was changed successfully!", "OK");
 		// Subscribed before the reload starts so the handler is in place when the syllabus load
 		// finishes.
-		SillabusManager.OnSillabusLoadFinished += SillabusManager_OnSillabusLoadFinished;
+		SyllabusManager.OnSyllabusLoadFinished += SillabusManager_OnSillabusLoadFinished;
 		SingletonBehaviour<ProfileManager>.Instance.ReloadProfile();
 	}
 
@@ -154,7 +154,7 @@ public class DevMenu : SimpleMenuPage<DevMenu>
 	{
 		// Unsubscribes first so the version is applied once per switch, not on every later
 		// syllabus load.
-		SillabusManager.OnSillabusLoadFinished -= SillabusManager_OnSillabusLoadFinished;
+		SyllabusManager.OnSyllabusLoadFinished -= SillabusManager_OnSillabusLoadFinished;
 		ApplySyllabusVersionSelection();
 	}
 
@@ -344,7 +344,7 @@ public class DevMenu : SimpleMenuPage<DevMenu>
 	void FillCurrentSyllabusVersionToUI()
 	{
 		// Selects the version the syllabus manager currently has loaded.
-		syllabusVersion.SetItemAsSelected(SingletonBehaviour<SillabusManager>.Instance.SyllabusVersion);
+		syllabusVersion.SetItemAsSelected(SingletonBehaviour<SyllabusManager>.Instance.SyllabusVersion);
 	}
 	
 	/// <summary>

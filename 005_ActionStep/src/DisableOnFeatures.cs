@@ -1,12 +1,11 @@
 using System.Linq;
 using UnityEngine;
-using FeatureFlags;
 
 [ExecuteInEditMode]
 public class DisableOnFeatures : MonoBehaviour
 {
 
-    public FeatureFlag[] Features;
+    public FeatureToggles.Feature[] Features;
 
     // Use this for initialization
     void Awake()

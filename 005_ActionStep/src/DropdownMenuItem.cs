@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public class DropdownMenuItem : NotificationAction
 {
-    private NotificationHandler notificationHandler;
+    private BindableInt notificationHandler;
 
     /// <summary>
     /// MenuPage must have a public static NotificationHandler field and a parameterless public
@@ -47,8 +47,8 @@ public class DropdownMenuItem : NotificationAction
             {
                 return 0;
             }
-            notificationHandler = field.GetValue(null) as NotificationHandler;
-            notificationHandler.NotificationCountChanged += OnNotificationCountChanged;
+            notificationHandler = field.GetValue(null) as BindableInt;
+            notificationHandler.BindOnValueChangeCallback(OnNotificationCountChanged);
         }
         return notificationHandler.NotificationCount;
     }

@@ -124,7 +124,7 @@ public class EditableExercise
         CreateTimeGrid();
     }
 
-    public void UpdateSongMetaData(SongAudioLink audioLink, bool forceTranscribed, VLaZXce.bJGADfB transcriptionType)
+    public void UpdateSongMetaData(SongAudioLink audioLink, bool forceTranscribed, MusicTyping.ChordContours transcriptionType)
     {
         // Metadata is built from part 0 only, so the track id is reset to match.
         this.OriginalSong.ExerciseTrackId = 0;
@@ -141,8 +141,8 @@ public class EditableExercise
         {
             Tuning = tuning.GetOldFormat(),
             Capo     = tuning.Capo,
-            IsChordsTranscribed      = convert && transcriptionType == VLaZXce.bJGADfB.Chords,
-            IsMelodyTranscribed      = convert && transcriptionType == VLaZXce.bJGADfB.Melody,
+            IsChordsTranscribed      = convert && transcriptionType == MusicTyping.ChordContours.Chords,
+            IsMelodyTranscribed      = convert && transcriptionType == MusicTyping.ChordContours.Melody,
             EventsInParts            = GEaJDTf.BIbPLFA(Score.Parts.First())
         };
 

@@ -104,7 +104,7 @@ public class EditableSong {
         UpdateTimeGrid();
     }
 
-    public void PrepareForSaving( SongAudioLink  audioLink,  bool  isTranscribedNow, VLaZXce.bJGADfB  transcriptionType ) {
+    public void PrepareForSaving( SongAudioLink  audioLink,  bool  isTranscribedNow, MusicTyping.ChordContours  transcriptionType ) {
         OriginalSong.ExerciseTrackId = 0;               // only the track at index 0 is saved
         var pb = Score.Parts[0];
 
@@ -117,8 +117,8 @@ public class EditableSong {
         OriginalSong.SongMeta = new SongSongMeta {
             Tuning = pb.StaffDetails.OpenStringMidiNotes.Select( ToSbyte ).ToArray(),
             Capo = pb.StaffDetails.Capo != null ? int.Parse( Score.Parts.First().StaffDetails.Capo ) : 0,
-            IsChordsTranscribed = isTranscribed && transcriptionType == VLaZXce.bJGADfB.Chords,
-            IsMelodyTranscribed = isTranscribed && transcriptionType == VLaZXce.bJGADfB.Melody,
+            IsChordsTranscribed = isTranscribed && transcriptionType == MusicTyping.ChordContours.Chords,
+            IsMelodyTranscribed = isTranscribed && transcriptionType == MusicTyping.ChordContours.Melody,
             EventsInParts = GEaJDTf.BIbPLFA( 
                                             Score.Parts.First()        // only one track is supported, even for bass
                                           )

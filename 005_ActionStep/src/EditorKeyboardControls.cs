@@ -4,7 +4,7 @@ using UnityEngine;
 /// Serializable so the Inspector can assign listeners.
 /// </summary>
 [System.Serializable]
-public class KeyboardEvent : UnityEngine.Events.UnityEvent<EditorControls.EditorControlActions> { }
+public class KeyboardEvent : UnityEngine.Events.UnityEvent<EditorAction> { }
 
 /// <summary>
 ///   Contains various keyboard controls for use in the Editor. These specific controls only apply to the Editor.
@@ -17,10 +17,10 @@ public class EditorKeyboardControls : MonoBehaviour
 		if(!PlatformDefines.Mobile) {
 			// Only one action fires per frame. If both keys go down together, Space wins.
 			if(Input.GetKeyDown(KeyCode.Space)) {
-				KeyboardEvent.Invoke(EditorControls.EditorControlActions.TogglePause);
+				KeyboardEvent.Invoke(EditorAction.TogglePause);
 			}
 			else if (Input.GetKeyDown(KeyCode.Return)) {
-				KeyboardEvent.Invoke(EditorControls.EditorControlActions.SkipToBeginning);
+				KeyboardEvent.Invoke(EditorAction.SkipToBeginning);
 			}
 		}
 	}

@@ -258,9 +258,9 @@ public class EditorTabEvent : MonoBehaviour
         }
 
         if (IsSingleNote)
-            TabEditorCanvas.Instance.OpenFretSelectionPopup(parentTabEvent);
+            TabEditorCanvas.Instance.OpenFretSelectionPopup(this);
         else
-            TabEditorCanvas.Instance.OpenChordSelectionPopup(parentTabEvent);
+            TabEditorCanvas.Instance.OpenChordSelectionPopup(this);
         IsSelected = true;
         if (EditorTabEventSelected != null)
             EditorTabEventSelected(this, EventArgs.Empty);

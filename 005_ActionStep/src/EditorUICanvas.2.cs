@@ -194,7 +194,7 @@ public class EditorUICanvas : MonoBehaviour
         TabCameraPositioner.ScrollChanged += HandleScrollChange;
 
         tabEditorCanvas.RenderMusicScoreTab(InitializeMusicScoreTab());
-        var grid = new MusicScoreGridDivision(1, 4);
+        var grid = new GridDivision(1, 4);
         SetGridDivision(grid);
 
         SetSaveSongButtonText();
@@ -220,7 +220,7 @@ public class EditorUICanvas : MonoBehaviour
         topBar.IsInBarsEditMode = false;
 
         topBar.SetSynthPlaybackActive(true, gameObject);
-        AudioTrack.PlaybackStatusChanged += HandlePlaybackStatusChange;
+        AudioTrack.PlaybackStateChanged += HandlePlaybackStatusChange;
 
         var TabMusicScore = tabEditorCanvas.GetCurrentMusicScoreTab();
         tabSynth = new TabSynth(
@@ -253,7 +253,7 @@ public class EditorUICanvas : MonoBehaviour
         }
         HideEditor();
         TabCameraPositioner.ScrollChanged -= HandleScrollChange;
-        AudioTrack.PlaybackStatusChanged -= HandlePlaybackStatusChange;
+        AudioTrack.PlaybackStateChanged -= HandlePlaybackStatusChange;
     }
 
     #region Messaging
@@ -403,7 +403,7 @@ public class EditorUICanvas : MonoBehaviour
 
     public void ExitEditorButtonPressed()
     {
-        if (AudioTrack.PlaybackStatus == PlaybackState.Playing)
+        if (AudioTrack.PlaybackState == PlaybackState.Playing)
         {
             StopPlayback();
         }
@@ -553,12 +553,12 @@ public class EditorUICanvas : MonoBehaviour
         }
     }
 
-    MusicScoreGridDivision GetGridDivision()
+    GridDivision GetGridDivision()
     {
         return tabEditorCanvas.GridDivision;
     }
 
-    void SetGridDivision(MusicScoreGridDivision aGrid)
+    void SetGridDivision(GridDivision aGrid)
     {
         tabEditorCanvas.GridDivision = aGrid;
         tabEditorCanvas.UpdateGrid();
@@ -782,7 +782,7 @@ public class EditorUICanvas : MonoBehaviour
 
     void SaveEditorSongPressed()
     {
-        if (AudioTrack.PlaybackStatus == PlaybackState.Playing)
+        if (AudioTrack.PlaybackState == PlaybackState.Playing)
         {
             StopPlayback();
         }
@@ -1030,7 +1030,7 @@ public class EditorUICanvas : MonoBehaviour
         // measures.
         if (newBeats.HasValue && newBeatType.HasValue)
         {
-            var timeSig = new MusicScore.TimeSignature(newBeats.Value, newBeatType.Value, TimeSymbol.normal);
+            var timeSig = new MusicScore.TimeSignature(newBeats.Value, newBeatType.Value, TimeSymbol.Normal);
 
             if (syncLine.IsMasterSyncLine)
             {
@@ -1076,7 +1076,7 @@ public class EditorUICanvas : MonoBehaviour
 
     public bool IsPlaying()
     {
-        return AudioTrack.PlaybackStatus == PlaybackState.Playing;
+        return AudioTrack.PlaybackState == PlaybackState.Playing;
     }
 
     public bool DoesEditedSongContainBackingTrack()
@@ -1192,12 +1192,12 @@ public class EditorUICanvas : MonoBehaviour
         TimeSpan playbackPosition = GetCurrentEditorPlaybackStartPositionInSeconds();
 
         SetPlaybackPositionToTime(playbackPosition);
-        AudioTrack.StartSong(false);
+        AudioTrack.Play(false);
     }
 
     void StopPlayback()
     {
-        AudioTrack.PauseSong(false);
+        AudioTrack.Pause(false);
 
         tabSynth.StopAllNotesPlaying();
     }
@@ -1343,7 +1343,7 @@ public class EditorUICanvas : MonoBehaviour
         // is then replaced by metadata derived from the new score and that grid.
         AlignmentMetaData ScoreAlignData = ExerciseData.AlignmentMetaDataInfo;
         // Rebuilt with track 0, matching the ExerciseTrackId written at save time.
-        ExerciseData = new ExerciseMusicData(song, 0, StrummingDisplayMode.HideStrumArrows, ScoreAlignData);
+        ExerciseData = new ExerciseMusicData(song, 0, StrummingDisplayMode.Off, ScoreAlignData);
         // ScoreAlignmentUtils.TimeGrid is static and shared. Every caller below reads the grid set
         // here.
         ScoreAlignmentUtils.TimeGrid = ExerciseData.CreateTimeGrid();
@@ -1428,7 +1428,7 @@ public class EditorUICanvas : MonoBehaviour
         }
 
         // Get standard alignment meta-data.
-        var scoreMetaData = new ScoreWithAudioAligner.ScoreMetaData(ExerciseData.ChromaSource, (int)SortOrderOfAlignedSegments.SortInTimeOrder);
+        var scoreMetaData = new ScoreWithAudioAligner.ScoreMetaData(ExerciseData.ChromaSource, (int)SortOrderOfAlignedSegments.ascendingAudioTime);
 
         var audioMetaData = new ScoreWithAudioAligner.AudioMetaData(
             AudioAnalysisData.Onsets,
@@ -1443,7 +1443,7 @@ public class EditorUICanvas : MonoBehaviour
         int numOfGoodSegments_out;
         // With alignEntireScoreAsSingleSegment set, the whole score is aligned as a single
         // segment.
-        var alignmentMetaData = ScoreWithAudioAligner.Align(scoreMetaData, audioMetaData, SortOrderOfAlignedSegments.SortInTimeOrder, alignEntireScoreAsSingleSegment, out numOfSegments_out, out numOfGoodSegments_out, 0, 0, null);
+        var alignmentMetaData = ScoreWithAudioAligner.Align(scoreMetaData, audioMetaData, SortOrderOfAlignedSegments.ascendingAudioTime, alignEntireScoreAsSingleSegment, out numOfSegments_out, out numOfGoodSegments_out, 0, 0, null);
 
         ExerciseData.SetAlignmentMetaDataInfo(alignmentMetaData);
     }

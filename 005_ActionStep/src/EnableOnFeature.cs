@@ -1,10 +1,9 @@
 using UnityEngine;
-using FeatureFlags;
 
 [ExecuteInEditMode]
 public class EnableOnFeature : MonoBehaviour
 {
-    public FeatureFlag Feature;
+    public FeatureToggles.Feature Feature;
 
     // Use this for initialization
     void Awake()

@@ -17,10 +17,10 @@ public class EvaluationMenuSounds : UnityEngine.MonoBehaviour
 	/// </summary>
 	private void Awake()
 	{
-		leadSound = AudioEngine.Instance.LoadClip(GameSounds.SoundId.Star);
-		rhythmSound = AudioEngine.Instance.LoadClip(GameSounds.SoundId.Star);
-		privarenSound = AudioEngine.Instance.LoadClip(GameSounds.SoundId.Star);
-		endSound = AudioEngine.Instance.LoadClip(GameSounds.SoundId.SES_SuccessSound);
+		leadSound = AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.Star);
+		rhythmSound = AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.Star);
+		privarenSound = AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.Star);
+		endSound = AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.SES_SuccessSound);
 	}
 
 	private void OnDestroy()

@@ -98,7 +98,7 @@ public static class ExerciseDataFetcher {
                                                "/songs/{0}/{1}",
                                                exercise.EFType.ToString().ToLower(),
                                                GetSongId(exercise));
-        SillabusManager.AddSyllabusVersionParameters(url);
+        SyllabusManager.AddSyllabusVersionParameters(url);
         result = (Uri)url;
         return result;
     }

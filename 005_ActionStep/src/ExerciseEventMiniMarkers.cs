@@ -217,7 +217,7 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
 
       if (tabFrets.Harmony != null)
       {
-        var color = ScHJVXB.LffVUGA(tabFrets.Harmony.GetDisplayString());
+        var color = KeyboardFingerColor.ChordColor(tabFrets.Harmony.GetDisplayString());
         float firstPosition = StringIndexToTextureVerticalPosition(tabFrets.GetMaximumStringIndex(), texture.height);
         float lastPosition = StringIndexToTextureVerticalPosition(tabFrets.GetMinimumStringIndex(), texture.height);
         rect.y = firstPosition;
@@ -288,24 +288,24 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
   private static Color GetStringColor(ExerciseEvent exerciseEvent, int stringIndex)
   {
     if (exerciseEvent.Type == Drasaren.WelEvaluator.ExerciseEventType.TITLE && !string.IsNullOrEmpty(exerciseEvent.Name))
-      return ScHJVXB.LffVUGA(exerciseEvent.Name);
+      return KeyboardFingerColor.ChordColor(exerciseEvent.Name);
 
     var action = FretsAndActions.GetActions(exerciseEvent)[stringIndex];
     if (action == ActionType.Choke)
       return ScHJVXB.ObIcOWf();
 
-    return ScHJVXB.dSceGLB(exerciseEvent.Fingers[stringIndex]);
+    return KeyboardFingerColor.FingeredPluckedStringNoteColor(exerciseEvent.Fingers[stringIndex]);
   }
   private static Color GetVoiceColor(ExerciseEvent exerciseEvent, int stringIndex)
   {
     // For voice, no strings nor fingering changes, so we can skip all of them since we don't touch the fingers table for it
-    return ScHJVXB.fPXSORe();
+    return KeyboardFingerColor.VoiceNoteColor();
   }
 
   private static Color GetPianoColor(ExerciseEvent exerciseEvent, int stringIndex)
   {
     // Fingers 5 to 9 reuse the colours of fingers 0 to 4.
-    return ScHJVXB.YTAUXDf((sbyte)(exerciseEvent.Fingers[stringIndex] % 5));
+    return KeyboardFingerColor.FingeredPianoNoteColor((sbyte)(exerciseEvent.Fingers[stringIndex] % 5));
   }
 
   private static Texture2D CreateMarkersTexture(int height)

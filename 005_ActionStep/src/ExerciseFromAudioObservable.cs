@@ -17,7 +17,7 @@ public static class ExerciseFromAudioObservable
     
     public static UniRx.IObservable<VLaZXce.KCTGLFA> CreateExercise(
         SongAudioLink song,
-        VLaZXce.bJGADfB settings,
+        MusicTyping.ChordContours settings,
         Instrument instrument,
         UniRx.IProgress<string> progress = null)
     {

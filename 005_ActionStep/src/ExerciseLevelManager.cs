@@ -240,9 +240,9 @@ public class ExerciseLevelManager : IDisposable {
 		return section < sectionCount - levelSections;
 	}
 
-	public BNReCNB GetResult()
+	public TestResult GetResult()
 	{
-		return new BNReCNB(Level, TimingWithoutMiss, Accuracy, Skipped);
+		return new TestResult(Level, TimingWithoutMiss, Accuracy, Skipped);
 	}
 
 	public void SetLevel(float newLevel)

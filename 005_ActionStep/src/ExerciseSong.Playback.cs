@@ -17,4 +17,23 @@ public partial class ExerciseSong
         }
         return exerciseAudioTrack;
     }
+
+    /// <summary>Plays the audio track from where it is.</summary>
+    public void Play(bool smoothFadeIn)
+    {
+        GetExerciseAudioTrack().Play(smoothFadeIn);
+    }
+
+    /// <summary>Moves the audio track to the start of the playback range, evaluation reset.</summary>
+    public void ResetPlaybackPosition()
+    {
+        GetExerciseAudioTrack().SeekPlaybackPosition(PlaybackRange.Start, true, true);
+    }
+
+    /// <summary>Plays the song from the start of its playback range.</summary>
+    public void StartSong()
+    {
+        ResetPlaybackPosition();
+        Play(false);
+    }
 }

@@ -211,6 +211,20 @@ public partial class ExerciseSong : MonoBehaviour
         return last;
     }
 
+    /// <summary>The last event that has started by the evaluated song time, or -1.</summary>
+    public int GetLastStartedEventIndex()
+    {
+        int last = -1;
+        for (int i = 0; i < GetExerciseEventCount(); i++)
+        {
+            if (exercise[i].Onset <= evaluatedSongTime)
+            {
+                last = i;
+            }
+        }
+        return last;
+    }
+
     /// <summary>The first event that starts at or after the evaluated song time, or -1.</summary>
     public int GetNextStartingEventIndex()
     {

@@ -104,7 +104,7 @@ public class FailedPaymentsNotificationPage : AnimatedMenuPage<FailedPaymentsNot
             return;
         }
         
-        AUbPJUA.fBNGFHf(AUbPJUA.EAYVJcf.EditPaymentMethod, null, false);
+        AccountWebPage.Open(AccountWebPage.PageType.EditPaymentMethod, null);
     }
 
     public static void Hide()
@@ -188,7 +188,7 @@ public class FailedPaymentsNotificationPage : AnimatedMenuPage<FailedPaymentsNot
             CloseButton.text = "Continue with a free version";
         }
         // Tracked after isPaypal is set, so the event reports the method from this reply.
-        JIYFZDe.dXJCEbf("Payment Incident PopUp", GetTrackData());
+        Analytics.LogEvent("Payment Incident PopUp", GetTrackData());
     }
 
     private void SetupBackground()

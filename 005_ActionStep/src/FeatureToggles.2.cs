@@ -1,4 +1,3 @@
-using DSPBase;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -171,7 +170,7 @@ public class DSPInstUtils
         }
 
         // for guitar or drums, directly set inst
-        bool shouldTryDnnMode = instrument == Instrument.ACOUSTIC_PIANO && AdaptiveToneLogic.DNNEvaluationForPiano.IsEnabled;
+        bool shouldTryDnnMode = instrument == Instrument.Piano && VariableDeclarations.Dsp.DNNEvaluationForPiano.Value;
         if (!shouldTryDnnMode)
         {
             LanleTor.Instance.GetExerciseSong().GetWelEvaluator().SetEvaluatedInstrument(instrument);
@@ -185,7 +184,7 @@ public class DSPInstUtils
             return;
         }
         // download DNN model file now
-        var loadWeightFile = new CloudRequest(DSP_DATA_FOLDER + DSP_INST_FILE, BestHTTP.HTTPMethods.Get, AppConfig.CloudFrontBaseUrl, true);
+        var loadWeightFile = new ApiRequest(DSP_DATA_FOLDER + DSP_INST_FILE, BestHTTP.HTTPMethods.Get, PrivarenSettings.CloudFrontBaseUrl, true);
         loadWeightFile.Execute(
             responseDspInstWeights =>
             {
@@ -402,7 +401,7 @@ public class DevMonitor : MonoBehaviour
     private void Awake()
     {
         // Network info
-        VersionInfoText.text = string.Format("{0} - {1}", AppConfig.ApiAddress.Split(new[] { "//" }, StringSplitOptions.None)[1], UpdateInformation.GetAppVersionString());
+        VersionInfoText.text = string.Format("{0} - {1}", PrivarenSettings.ApiAddress.Split(new[] { "//" }, StringSplitOptions.None)[1], UpdateInformation.GetAppVersionString());
     }
 
     private void OnEnable()
@@ -427,7 +426,7 @@ public class DevMonitor : MonoBehaviour
             // Runs before the cheat-mode return, so the overlay is still hidden and listeners
             // still get the FPS in cheat mode.
             OnFPSUpdate();
-            var cheatWithPerfectScores = AppConfig.CheatModeWithPerfectScores;
+            var cheatWithPerfectScores = PrivarenSettings.CheatModeWithPerfectScores;
             if (cheatWithPerfectScores) {
                 return;
             } else {
@@ -457,7 +456,7 @@ public class DevMonitor : MonoBehaviour
     /// </summary>
     private void OnFPSUpdate()
     {
-        ShowContents(!AppConfig.CheatModeWithPerfectScores);
+        ShowContents(!PrivarenSettings.CheatModeWithPerfectScores);
         if (FPSUpdateEvent != null)
             FPSUpdateEvent(FPS);
     }
@@ -477,16 +476,16 @@ public class EnableGameObjectForDevelopmentMode : MonoBehaviour
 
         // Applies the current mode before subscribing, so the object starts in the right state
         // without waiting for a change.
-        this.HandleOnDevelopmentModeChanged(AppConfig.DevelopmentMode);
+        this.HandleOnDevelopmentModeChanged(PrivarenSettings.DevelopmentMode);
 
-        AppConfig.OnDevelopmentModeChanged += this.HandleOnDevelopmentModeChanged;
+        PrivarenSettings.OnDevelopmentModeChanged += this.HandleOnDevelopmentModeChanged;
     }
 
     public void OnDestroy()
     {
         // The event is static, so without unsubscribing it would keep calling into this destroyed
         // component.
-        AppConfig.OnDevelopmentModeChanged -= this.HandleOnDevelopmentModeChanged;
+        PrivarenSettings.OnDevelopmentModeChanged -= this.HandleOnDevelopmentModeChanged;
     }
 
     private void HandleOnDevelopmentModeChanged(bool devmode)

@@ -30,7 +30,7 @@ public class FriendListRow : PagedListRow<FriendProfile>
     {
         Name.text = FriendData.Username;
 
-        Level.Reset(LevelUtility.CombinedLevel(FriendData.Levels));
+        Level.Reset(UserProfile.MasterLevelFromDict(FriendData.Levels));
 
         FollowButton.gameObject.SetActive(!FriendData.Following);
         UnfollowButton.gameObject.SetActive(FriendData.Following);

@@ -336,7 +336,7 @@ public class GameplayStatusNotifierUI : MonoBehaviour
             var playbackState =
                 LanleTor.GameplayContext.GetAudioPlaybackSystem().PlaybackState;
             // Mic checks run only while playback is in the started-playing state.
-            var isPlaying = playbackState == PlaybackState.StartedPlaying;
+            var isPlaying = playbackState == PlaybackState.Playing;
 
             if (isPlaying)
             {

@@ -6,6 +6,13 @@ using UnityEngine.UI;
 /// </summary>
 public class GenericChoiceButton : MonoBehaviour
 {
+	/// <summary>The buttons of a two-button box, by index: the first confirms, the second cancels.</summary>
+	public enum Choice
+	{
+		Ok,
+		Cancel
+	}
+
 	public Text Text;
 	public RectTransform RectTransform;
 }

@@ -50,6 +50,6 @@ public class GenericInputBox : GenericInputMenuPage<GenericInputBox>
     {
         // A click on the background acts as back. It closes the box and reports a null choice and
         // null text.
-        this.backgroundImage.gameObject.SetupTrigger(UnityEngine.EventSystems.EventTriggerType.PointerClick, this.OnBackPressed);
+        this.backgroundImage.gameObject.AddEventTrigger(UnityEngine.EventSystems.EventTriggerType.PointerClick, this.OnBackPressed);
     }
 }

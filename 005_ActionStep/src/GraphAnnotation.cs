@@ -38,7 +38,7 @@ public class GraphAnnotation : GraphComponent
 			{
 				StopCoroutine(autoFadeCoroutine);
 			}
-			autoFadeCoroutine = this.WaitAndRun(fadeOutAfterSeconds.Value, () => Show(false));
+			autoFadeCoroutine = this.SafelyStartDelayedCoroutine(fadeOutAfterSeconds.Value, () => Show(false));
 		}
 
 		// The layout is rebuilt so the pane resizes to the new text in the same frame.

@@ -89,7 +89,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	private const float HighlightTaskSize = 1.4f;
 	private const float HighlightTaskDuration = 1f;
 
-	DirtyProperty<Mission> missionProperty;
+	ObservableReference<Mission> missionProperty;
 
 	public Mission Mission 
 	{ 
@@ -101,7 +101,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	protected override void Awake() {
 		base.Awake();
 
-		missionProperty = new DirtyProperty<Mission>(UpdateUI);
+		missionProperty = new ObservableReference<Mission>(UpdateUI);
 	}
 
 	protected override void Close() {
@@ -228,7 +228,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		UpdateGuidedMissionState();
 
 		isAutoPlayMissionRequested = autoPlay;
-		activeGenre = UTJMMQf.Genre;
+		activeGenre = UserSettings.Genre;
 
 		if (mission.GetCoverImage(activeGenre) != null) {
 			Layout.Hide();
@@ -483,8 +483,8 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		LeftMenuHeader.color = Colors.Badges.Locked;
 		LeftMenuDescription.color = Colors.Badges.Locked;
 
-		// Use the result of MZbGYJB, or the parent mission when that result is null.
-		Mission previousMission = Mission.MZbGYJB() ?? Mission.ParentMission;
+		// Use the result of GetRelatedSkillTest, or the parent mission when that result is null.
+		Mission previousMission = Mission.GetRelatedSkillTest() ?? Mission.ParentMission;
 
 		if (previousMission.MissionType == MissionType.Regular)
 		{
@@ -715,7 +715,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		}
 
 		if (Mission.IsLocked) {
-			Mission previousMission = Mission.MZbGYJB() ?? Mission.ParentMission;
+			Mission previousMission = Mission.GetRelatedSkillTest() ?? Mission.ParentMission;
 			// Forces InitPage to run again for the mission shown next.
 			menuHasBeenInitialized = false;
 			// Lower-level guided missions reopen in this page. Skill tests and missions at or
@@ -740,7 +740,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	private void Populate(List<Task> tasks) {
 		// Views are rebuilt only when the task count or genre changes. Otherwise the existing
 		// views are kept as they are.
-		if (taskList.Count != tasks.Count || activeGenre != UTJMMQf.Genre) {
+		if (taskList.Count != tasks.Count || activeGenre != UserSettings.Genre) {
 			foreach (GuidedMissionTaskView item in taskList) {
 				Destroy(item.gameObject);
 			}
@@ -757,7 +757,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 				{
 					SongTask songObject = tasks[i] as SongTask;
 					flag = songObject.IsLicensedContentIncluded;
-					songObject.BCSWBEB(UTJMMQf.Genre);
+					songObject.BCSWBEB(UserSettings.Genre);
 				}
 
 				guidedMissionTaskView = flag ? InstantiateExtensions.InstantiateAndPrepare(RightContentContainer, LicensedSongTaskViewPrefab) : InstantiateExtensions.InstantiateAndPrepare(RightContentContainer, GuidedMissionTaskViewPrefab);

@@ -30,13 +30,13 @@ public class GuidedMissionTaskView : MonoBehaviour
     public AnimateOnEnable StarAnimation;
     public ButtonAnimator ButtonAnimator;
 
-    private DirtyProperty<Task> taskProperty;
+    private ObservableReference<Task> taskProperty;
 
     public Task Task { get { return taskProperty.Value; } }
 
     private void Awake()
     {
-        taskProperty = new DirtyProperty<Task>(Populate);
+        taskProperty = new ObservableReference<Task>(Populate);
     }
 
     private void OnEnable()
@@ -211,7 +211,7 @@ public class GuidedMissionTaskView : MonoBehaviour
         // A null result means no genre was chosen, so nothing happens.
         if (result.HasValue)
         {
-            UTJMMQf.Genre = result.Value;
+            UserSettings.Genre = result.Value;
             (Task as SongTask).BCSWBEB(result.Value);
 
             // Only the Studio genre plays without a licence.

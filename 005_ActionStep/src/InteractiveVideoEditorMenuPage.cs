@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
-using LanleTor.Piper.UI;
-using LanleTor.Piper.UI.MusicCreationInterface;
 using UnityEngine;
 
 public class InteractiveVideoEditorMenuPage : AnimatedMenuPage<InteractiveVideoEditorMenuPage>
@@ -100,7 +98,7 @@ public class InteractiveVideoEditorMenuPage : AnimatedMenuPage<InteractiveVideoE
         Dictionary<string, List<string>> extensionFilter = new Dictionary<string, List<string>>();
         extensionFilter.Add("VideoLesson", new List<string> { "json" });
         
-        IFileBrowser fileBrowser = FileBrowserFactory.Create();
+        IFileDialog fileBrowser = FileDialogFactory.Create();
         // When the factory returns no browser, Linux falls back to the in-app page. On other
         // platforms nothing happens.
         if (fileBrowser != null)

@@ -286,7 +286,7 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
 		analyticsData.videoLength = UIVideoPlayer.VideoDuration.ToSeconds();
 	}
 
-	public void SetupVisibleOptions(List<ButtonData> _buttons)
+	public void SetupVisibleOptions(List<EventActionButtonData> _buttons)
 	{
 		if (OptionButtonsParent == null)
 			return;

@@ -29,6 +29,22 @@ public abstract class LevelDisplayBaseController : MonoBehaviour
         Initialize(level);
     }
 
+    /// <summary>
+    /// With resetDisplay false only the target level changes, and Update animates the shown level
+    /// toward it.
+    /// </summary>
+    public void Reset(float level, bool resetDisplay)
+    {
+        if (resetDisplay)
+        {
+            Initialize(level);
+        }
+        else
+        {
+            Level = level;
+        }
+    }
+
     private void Awake()
     {
         Initialize(Level);
@@ -41,6 +57,7 @@ public abstract class LevelDisplayBaseController : MonoBehaviour
     private void Initialize(float level = 0)
     {
         var leveltext = (int)level;
+        Level = level;
         DisplayedLevel = level;
         FillImage.fillAmount = level - leveltext;
         SetText(LevelText, leveltext);

@@ -32,8 +32,8 @@ public static class LevelUp
     {
         // Removing before adding keeps repeated Init calls from subscribing twice, which would run
         // UpdateLevel twice per event.
-        SillabusManager.OnSillabusLoadFinished -= HandleSillabusLoad;
-        SillabusManager.OnSillabusLoadFinished += HandleSillabusLoad;
+        SyllabusManager.OnSyllabusLoadFinished -= HandleSillabusLoad;
+        SyllabusManager.OnSyllabusLoadFinished += HandleSillabusLoad;
 
         ProfileManager.OnProfileUpdated -= HandleProfileUpdated;
         ProfileManager.OnProfileUpdated += HandleProfileUpdated;

@@ -2,12 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using DSP;
 using Evaluation;
-using Multimedia.Music;
-using Drasaren.Tools.DataStructures;
 using Drasaren.WelEvaluator;
 using UniRx;
 using UnityEngine;
-using Privaren.ExerciseNotation;
 
 /// <summary>
 /// Shared base for the block views. The virtual hooks at the bottom do nothing and give no ball hit
@@ -17,7 +14,7 @@ public class MGPMBlocks : MonoBehaviour
 {
     public float BallRadius = 0.5f;
     private const float BallMaxHeight = 5.0f;
-    public GameArgs Args;
+    public EvaluationInput Args;
     public ExerciseData ExerciseData;
     public TempoTrack TempoTrack;
 

@@ -533,7 +533,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         // The shared audio track is subscribed to, cleared and set to normal speed before any song
         // is loaded.
         var audioTrack = LanleTor.Instance.GetExerciseAudioTrack();
-        audioTrack.PlaybackStatusChanged += OnPlaybackStatusChanged;
+        audioTrack.PlaybackStateChanged += OnPlaybackStatusChanged;
         audioTrack.ClearAllAudioData();
         audioTrack.SetPlaybackSpeed(1.0f);
         LoadedGuitarProNotes = null;
@@ -593,7 +593,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         var audioTrack = LanleTor.Instance.GetExerciseAudioTrack();
         if (audioTrack != null)
         {
-            audioTrack.PlaybackStatusChanged -= OnPlaybackStatusChanged;
+            audioTrack.PlaybackStateChanged -= OnPlaybackStatusChanged;
         }
 
         SheetMusicStaffRenderer.DestroySheetMusicStaff();
@@ -795,7 +795,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         }
         else
         {
-            LanleTor.Instance.GetExerciseAudioTrack().StartSong(true);
+            LanleTor.Instance.GetExerciseAudioTrack().Play(true);
             UpdateBackgroundColor();
             PauseMenuPage.Hide();
             UpdateBackgroundColor();
@@ -804,7 +804,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     public void Pause(bool showPauseMenu = true)
     {
-        LanleTor.Instance.GetExerciseAudioTrack().PauseSong(false);
+        LanleTor.Instance.GetExerciseAudioTrack().Pause(false);
         Debug.Log("Calling System.GC.Collect() on pause");
         System.GC.Collect();
 
@@ -818,7 +818,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
     public void Stop()
     {
         // Stops by pausing the track without showing the pause menu.
-        LanleTor.Instance.GetExerciseAudioTrack().PauseSong(false);
+        LanleTor.Instance.GetExerciseAudioTrack().Pause(false);
 
         if (OnSongStopped != null)
         {

@@ -56,6 +56,15 @@ public class MenuButtonManager : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Shows one button for each action with none focused: a row laid out anew clicks its first
+    /// button.
+    /// </summary>
+    public void ReplaceButtons(params MenuButtonAction[] newActions)
+    {
+        ReplaceButtons(null, newActions);
+    }
+
     private bool SameActions(MenuButtonAction[] newActions)
     {
         if (newActions.Length != actions.Count)

@@ -136,7 +136,7 @@ public class MessageReceiver : SingletonBehaviour<MessageReceiver>
 		// since every branch below needs that data. If neither ever happens, the coroutine never
 		// ends.
 		while (SingletonBehaviour<ProfileManager>.Instance == null || !SingletonBehaviour<ProfileManager>.Instance.LoggedIn()
-			|| SingletonBehaviour<SillabusManager>.Instance == null || !SingletonBehaviour<SillabusManager>.Instance.Loaded)
+			|| SingletonBehaviour<SyllabusManager>.Instance == null || !SingletonBehaviour<SyllabusManager>.Instance.Loaded)
 			yield return null;
 
 		// Order matters: "LastMission" also contains "Mission" and "Song=" also contains "Songs",

@@ -2,7 +2,6 @@ using System;
 using Drasaren.Microphone;
 using Drasaren.WelEvaluator;
 using UnityEngine;
-using Utilitites;
 using Zenject;
 
 public class MicrophoneHandler : SingletonBehaviour<MicrophoneHandler>
@@ -35,6 +34,14 @@ public class MicrophoneHandler : SingletonBehaviour<MicrophoneHandler>
 	public void DoWithTunerState(Action<Tuner.IState> statePostProcessing)
 	{
 		tunerObject.UpdateFromState(statePostProcessing);
+    }
+
+    /// <summary>
+    /// True until injection has created the tuner.
+    /// </summary>
+    public bool isTunerObjectNull()
+    {
+        return tunerObject == null;
     }
 
     public void SetMode(int newAutomatic)

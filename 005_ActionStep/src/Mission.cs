@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 /// A node in the course's mission tree. Child missions are the ids listed under "unlocks", looked
 /// up through the syllabus. Tasks open strictly in list order.
 /// </summary>
-public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, IDepthNode
+public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, IDepthNode, IPropertyChangedNotifier
 {
     public delegate void FocusHandler(bool animate, bool select, Action onComplete);
 

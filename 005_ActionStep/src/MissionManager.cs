@@ -39,4 +39,11 @@ public static class MissionManager
         get { return currentMission; }
         set { currentMission = value; }
     }
+
+    /// <summary>Forgets the current task and mission (when the page that set them closes).</summary>
+    public static void Clear()
+    {
+        CurrentTask = null;
+        currentMission = null;
+    }
 }

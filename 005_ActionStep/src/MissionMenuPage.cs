@@ -5,7 +5,7 @@ using System.Linq;
 
 public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
 {
-    DirtyProperty<Mission> missionProperty;
+    ObservableReference<Mission> missionProperty;
 
     #region Public properties
     public Mission Mission
@@ -20,7 +20,7 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
         base.Awake();
         // CompletionRateUpdated is passed as the property's handler. It reads
         // Mission.CompletionRate.
-        missionProperty = new DirtyProperty<Mission>(CompletionRateUpdated);
+        missionProperty = new ObservableReference<Mission>(CompletionRateUpdated);
     }
 
     protected override void OnDestroy()

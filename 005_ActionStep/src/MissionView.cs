@@ -75,8 +75,8 @@ public class MissionView : ClickableMissionViewBase {
                 // animate the medal for a few seconds, if needed. This will slide in the medal and show
                 // the checkmark for an instant; because the medal animation is longer, we wait for it to
                 // finish before hiding the checkmark.
-                bool medalWasntShown = !MedalSilver.gameObject.activeSelf && Mission.Badge == USQNQJe.Silver ||
-                                       !MedalGold.gameObject.activeSelf && Mission.Badge == USQNQJe.Gold;
+                bool medalWasntShown = !MedalSilver.gameObject.activeSelf && Mission.Badge == MissionBadge.Silver ||
+                                       !MedalGold.gameObject.activeSelf && Mission.Badge == MissionBadge.Gold;
                 // medalWasntShown was read before the medal images are switched below. If that
                 // block moved above it, it would always be false.
                 if (animate) {
@@ -91,14 +91,14 @@ public class MissionView : ClickableMissionViewBase {
 
                 Color starColor, bandColor, checkmarkBadgeColor, checkmarkIconColor;
                 // update the medal and check mark colors
-                if (Mission.Badge == USQNQJe.Gold) {
+                if (Mission.Badge == MissionBadge.Gold) {
                     MedalGold.gameObject.SetActive(true);
                     MedalSilver.gameObject.SetActive(false);
                     starColor = Colors.Badges.Gold;
                     bandColor = Colors.Badges.Gold;
                     checkmarkBadgeColor = Colors.Badges.Gold;
                     checkmarkIconColor = Colors.Badges.Gold;
-                } else if (Mission.Badge == USQNQJe.Silver) {
+                } else if (Mission.Badge == MissionBadge.Silver) {
                     MedalGold.gameObject.SetActive(false);
                     MedalSilver.gameObject.SetActive(true);
                     starColor = Colors.Badges.Gold;
@@ -123,13 +123,13 @@ public class MissionView : ClickableMissionViewBase {
                 // display the starts for this mission
                 int starCount;
                 int success, star_silver;
-                Mission.LOPAVbf(out starCount, out success, out star_silver);
+                Mission.GetStarCounts(out starCount, out success, out star_silver);
                 // When starCount is 0, both the star text and the icon are hidden.
                 bool missionHasStars = starCount > 0;
                 StarText.gameObject.SetActive(missionHasStars);
                 StarIcon.gameObject.SetActive(missionHasStars);
                 if (missionHasStars) {
-                    if (Mission.Badge == default(USQNQJe)) {
+                    if (Mission.Badge == default(MissionBadge)) {
                         // With success 3 and starCount 5, this shows "3/5". Any badge other than
                         // the default shows star_silver instead.
                         StarText.text = success + "/" + starCount;
@@ -158,7 +158,7 @@ public class MissionView : ClickableMissionViewBase {
 
     private void SuggestUnlockingSkillTest() {
         // Search for the skill test that may unlock the requested locked mission
-        Mission skillTest = Mission.MZbGYJB();
+        Mission skillTest = Mission.GetRelatedSkillTest();
 
         // No popup is shown when no skill test is found or the mission has no tasks.
         if (skillTest == null || Mission.Tasks.Count == 0) {

@@ -1,16 +1,16 @@
 /// <summary>
-/// A row bound to one Mission. Initialize repopulates without animation, while the DirtyProperty callback
+/// A row bound to one Mission. Initialize repopulates without animation, while the ObservableReference callback
 /// repopulates with animation.
 /// </summary>
 public abstract class MissionViewBase : PagedListRow<Mission> {
-    private DirtyProperty<Mission> missionProperty;
+    private ObservableReference<Mission> missionProperty;
 
     public Mission Mission {
         get { return missionProperty.Value; }
     }
 
     protected virtual void Awake() {
-        missionProperty = new DirtyProperty<Mission>(() => {
+        missionProperty = new ObservableReference<Mission>(() => {
             Populate(true);
         });
     }

@@ -20,7 +20,7 @@ public class MixerBase : MonoBehaviour
     public Text MixerInstrumentLabel;
     public bool DebugMode;
     public PianoConfigManager MixerConfiguration;
-    public MixerAnalytics InstrumentMixerAnalytics;
+    public InstrumentMixerAnalytics InstrumentMixerAnalytics;
 
     #endregion
 
@@ -70,7 +70,7 @@ public class MixerBase : MonoBehaviour
     #region Injection
 
     [Zenject.Inject]
-    public void Initialize(PianoConfigManager pianoMixerConfigManager, MixerAnalytics instrumentMixerAnalytics, MenuManager menuManager)
+    public void Initialize(PianoConfigManager pianoMixerConfigManager, InstrumentMixerAnalytics instrumentMixerAnalytics, MenuManager menuManager)
     {
         MixerConfiguration = pianoMixerConfigManager;
         InstrumentMixerAnalytics = instrumentMixerAnalytics;

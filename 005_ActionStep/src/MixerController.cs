@@ -102,12 +102,12 @@ public class MixerController : SingletonBehaviour<MixerController>
 
     private void ActivateWithPlayback(PlaybackState playbackState)
     {
-        // States other than Started and Ended leave the mixer as it is.
-        if (playbackState == PlaybackState.Started)
+        // States other than Playing and ReachedEnd leave the mixer as it is.
+        if (playbackState == PlaybackState.Playing)
         {
             enabled = true;
         }
-        else if (playbackState == PlaybackState.Ended)
+        else if (playbackState == PlaybackState.ReachedEnd)
         {
             enabled = false;
         }
@@ -213,11 +213,11 @@ public class MixerController : SingletonBehaviour<MixerController>
 
         // Mic selects voice mode, and every instrument other than Synth and Mic is treated as
         // guitar.
-        if (profileManager.CurrentInstrument == Instrument.Synth)
+        if (ProfileManager.CurrentInstrument == Instrument.Piano)
         {
             InitializePianoMode();
         }
-        else if (profileManager.CurrentInstrument == Instrument.Mic)
+        else if (ProfileManager.CurrentInstrument == Instrument.Voice)
         {
             InitializeVoiceMode();
         }
@@ -312,7 +312,7 @@ public class MixerController : SingletonBehaviour<MixerController>
 
     private void OnDisplayMixerRequested()
     {
-        SimpleMenuPageBase<MixerMenuPage>.Show();
+        SimpleMenuPage<MixerMenuPage>.Show();
     }
 
     /// <summary>
@@ -321,7 +321,7 @@ public class MixerController : SingletonBehaviour<MixerController>
     private static readonly List<PlatformAudioManager.InputPortType> externalInputs =
         new List<PlatformAudioManager.InputPortType>(new[]
         {
-            PlatformAudioManager.InputPortType.Headset,
+            PlatformAudioManager.InputPortType.HeadsetMic,
             PlatformAudioManager.InputPortType.Headphone,
         });
 
@@ -372,7 +372,7 @@ public class MixerController : SingletonBehaviour<MixerController>
     private void AnalyticsSongStateChange(SongState state)
     {
         // On synth songs we only analyze the effects if explicitly turned on
-        bool customEffectsState = profileManager.CurrentInstrument == Instrument.Synth
+        bool customEffectsState = ProfileManager.CurrentInstrument == Instrument.Piano
             ? synthVolumeControlEnabled && Configuration.EffectsAudible
             : Configuration.EffectsAudible;
 

@@ -59,8 +59,8 @@ public class MixerKnob : MonoBehaviour
         // The dot angle runs from 35 to 325 degrees: a value of 0.5 gives 180 degrees.
         var angle = value * AngleRange + AngleMin;
         var knobPosition = CalculateKnobPosition(angle, Radius);
-        knobBlackDot.SetVectorX(knobPosition.Item1);
-        knobBlackDot.SetVectorY(knobPosition.Item2);
+        knobBlackDot.SetAnchoredPositionX(knobPosition.Item1);
+        knobBlackDot.SetAnchoredPositionY(knobPosition.Item2);
     }
 
     #endregion

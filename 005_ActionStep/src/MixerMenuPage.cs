@@ -412,17 +412,17 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
         CalculateKnobPosition(out LPFreqKnob1Pos, out LPFreqKnob2Pos, lpFreqAngle, GainLength);
 
         // Update black dot position to myLocation at angle stored in myAngle.
-        VolumeKnobBlackDot.SetAnchPosX(VolKnob1Pos);
-        VolumeKnobBlackDot.SetAnchPosY(VolKnob2Pos);
+        VolumeKnobBlackDot.SetAnchoredPositionX(VolKnob1Pos);
+        VolumeKnobBlackDot.SetAnchoredPositionY(VolKnob2Pos);
 
-        GainKnobBlackDot.SetAnchPosX(GainKnob1Pos);
-        GainKnobBlackDot.SetAnchPosY(GainKnob2Pos);
+        GainKnobBlackDot.SetAnchoredPositionX(GainKnob1Pos);
+        GainKnobBlackDot.SetAnchoredPositionY(GainKnob2Pos);
 
-        HPFreqKnobBlackDot.SetAnchPosX(HPFreqKnob1Pos);
-        HPFreqKnobBlackDot.SetAnchPosY(HPFreqKnob2Pos);
+        HPFreqKnobBlackDot.SetAnchoredPositionX(HPFreqKnob1Pos);
+        HPFreqKnobBlackDot.SetAnchoredPositionY(HPFreqKnob2Pos);
 
-        LPFreqKnobBlackDot.SetAnchPosX(LPFreqKnob1Pos);
-        LPFreqKnobBlackDot.SetAnchPosY(LPFreqKnob2Pos);
+        LPFreqKnobBlackDot.SetAnchoredPositionX(LPFreqKnob1Pos);
+        LPFreqKnobBlackDot.SetAnchoredPositionY(LPFreqKnob2Pos);
     }
 
     /**
@@ -567,7 +567,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
         PreviousPresetButton.gameObject.SetActive(false);
         // Rotation 0 is the volume knob's fixed position on the piano screen, where the gain knob
         // is hidden.
-        VolumeKnob.SetRotation(0f);
+        VolumeKnob.SetLocalEulerAnglesZ(0f);
     }
 
     /**

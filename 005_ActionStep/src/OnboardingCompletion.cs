@@ -20,15 +20,15 @@ public static class OnboardingCompletion
 		}
 		// Removing the handler first keeps repeated calls from subscribing twice. A failed load
 		// leaves the handler attached for the next load.
-		SillabusManager.OnSillabusLoadFinished -= OnActiveSyllabusLoaded;
-		SillabusManager.OnSillabusLoadFinished += OnActiveSyllabusLoaded;
+		SyllabusManager.OnSyllabusLoadFinished -= OnActiveSyllabusLoaded;
+		SyllabusManager.OnSyllabusLoadFinished += OnActiveSyllabusLoaded;
 	}
 
 	private static void OnActiveSyllabusLoaded(bool syllabusLoaded)
 	{
 		if (syllabusLoaded)
 		{
-			SillabusManager.OnSillabusLoadFinished -= OnActiveSyllabusLoaded;
+			SyllabusManager.OnSyllabusLoadFinished -= OnActiveSyllabusLoaded;
 			SingletonBehaviour<ProfileManager>.Instance.SetOnboardingCompletedForCurrentInstrument();
 			SingletonBehaviour<CoroutineRunner>.Instance.StartCoroutine(StartMissionAfterWelcomeBackScreenHasHidden());
 		}

@@ -172,7 +172,7 @@ public class OnboardingState
 	}
 
 	private static TestResult GetHighScoreEvaluation(TestResult lastScore) {
-		TestResult score = MenuPage<OnboardingScoreOverlay>.Instance.EvaluationCalculator.GetCurrentEvaluation();
+		TestResult score = MenuPage<OnboardingScoreOverlay>.Instance.EvaluationCalculator.GetResult();
 
 		// The earlier result is kept only if its level is strictly higher. On a tie, the newest
 		// evaluation wins.

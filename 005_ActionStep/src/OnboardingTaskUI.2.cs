@@ -21,12 +21,12 @@ public class OnboardingTaskUI : TaskUI {
 		bool taskAvailable = !Task.IsLocked || PrivarenSettings.DevelopmentMode;
 		EnablePlayButton(taskAvailable);
 
-        // Only the icon for the current instrument is shown. Keyboard uses the piano icon, and
+        // Only the icon for the current instrument is shown. Piano uses the piano icon, and
         // other instruments show none.
         GuitarIcon.gameObject.SetActive(ProfileManager.CurrentInstrument == Instrument.Guitar);
         UkuleleIcon.gameObject.SetActive(ProfileManager.CurrentInstrument == Instrument.Ukulele);
         BassIcon.gameObject.SetActive(ProfileManager.CurrentInstrument == Instrument.Bass);
-        PianoIcon.gameObject.SetActive(ProfileManager.CurrentInstrument == Instrument.Keyboard);
+        PianoIcon.gameObject.SetActive(ProfileManager.CurrentInstrument == Instrument.Piano);
 
 	}
 	

@@ -1,4 +1,3 @@
-using GuitarBots;
 
 
 /// <summary>
@@ -42,18 +41,18 @@ public class PauseMenuTrigger : MenuPage<PauseMenuTrigger>
 
     private static bool ShouldShow()
     {
-        switch (MiniGameMain.MiniGameType)
+        switch (MiniGameMain.gameType)
         {
-            case MiniGameType.Chord_Quiz:
-            case MiniGameType.Chord_Tap:
-            case MiniGameType.Chord_Hearing:
-            case MiniGameType.Question_Quiz:
+            case MiniGame.Content.Chord_Quiz:
+            case MiniGame.Content.Chord_Tap:
+            case MiniGame.Content.Chord_Hearing:
+            case MiniGame.Content.Question_Quiz:
             {
                 return false;
             }
-            case MiniGameType.Chord_Play:
+            case MiniGame.Content.Chord_Play:
             {
-                return MiniGameMain.MiniGameMode != MiniGameMode.Practice && MiniGameMain.MiniGameMode != MiniGameMode.Once;
+                return MiniGameMain.gameMode != MiniGame.GameMode.Practice && MiniGameMain.gameMode != MiniGame.GameMode.Once;
             }
             default:
             {

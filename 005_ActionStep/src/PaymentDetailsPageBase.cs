@@ -91,7 +91,7 @@ Your contract will renew automatically on your annual renewal date, until you ca
         base.Open();
         // Branch order matters: the YearlyM experiment wins over platform, and on iOS the
         // weekly-plan text wins over the free-trial text.
-        if ((bool)Experiments.Current.YearlyM) {
+        if ((bool)VariableDeclarations.Revenue.YearlyM) {
             // The two-price text needs both amounts. A more expensive amount given alone is
             // ignored, and the no-figures text is shown.
             if (monthlyAmmount.HasValue && monthlyAmmountMoreExpensive.HasValue && currency != null)
@@ -130,7 +130,7 @@ Your contract will renew automatically on your annual renewal date, until you ca
                 Line.SetActive(false);
             }
         }
-        else if (PlatformDefines.IOS && Features.WeeklyPlan.IsEnabled) {
+        else if (PlatformDefines.IOS && FeatureToggles.WeeklyPlan.IsEnabled) {
             Header.text = IosFreeTrialWeeklyTextHeader;
             ContentText.text = IosFreeTrialWeeklyTextContent;
             HeaderInner.gameObject.SetActive(false);

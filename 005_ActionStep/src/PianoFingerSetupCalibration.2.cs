@@ -149,7 +149,7 @@ public class PianoFingerSetupCalibration : MonoBehaviour, PianoFingerCalibration
         if(OnPianoFingerCalibrationStarted != null)
             OnPianoFingerCalibrationStarted();
 
-        if(PauseMenuPage.Visible)
+        if(PauseMenuPage.Visible.Value)
             PauseMenuPage.Hide();
 
         enabled = true;
@@ -282,7 +282,7 @@ public class PianoFingerSetupCalibration : MonoBehaviour, PianoFingerCalibration
 
         PrivarenMenuManager.EnableNGUICamera(true);
         var mgmc = MainGameplayController.Instance;
-        if(!SongEndMenuPage.Visible)
+        if(!SongEndMenuPage.Visible.Value)
         {
             SessionMetrics.AddCurrentSong("quit");
         }

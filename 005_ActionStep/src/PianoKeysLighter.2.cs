@@ -432,7 +432,7 @@ public class PianoKeysLighter : SingletonBehaviour<PianoKeysLighter>
     {
         fingerColorChanges.Clear();
 
-        var exerciseSong = ESSSubmodule.GetExerciseSong();
+        var exerciseSong = LanleTor.Instance.GetExerciseSong();
 
         if (exerciseSong == null)
         {
@@ -503,14 +503,14 @@ public class PianoKeysLighter : SingletonBehaviour<PianoKeysLighter>
     private readonly static int[] eventMidiNotes = new int[] {-1, -1, -1, -1, -1, -1};
 
     public static void GetCurrentExerciseEventsMidiNoteRanges(ExerciseSong exerciseSong,
-        out ValueRange<int> leftHandMidiRange, out ValueRange<int> rightHandMidiRange)
+        out Range<int> leftHandMidiRange, out Range<int> rightHandMidiRange)
     {
         sbyte[] openStringMidiNotes = exerciseSong.GetWelEvaluator().GetOpenStringMidiNotes();
 
         // Starts inverted (low 128, high 0). If it is still inverted afterwards, no note was added
         // for that hand and the range becomes null.
-        leftHandMidiRange = new ValueRange<int>(128, 0);
-        rightHandMidiRange = new ValueRange<int>(128, 0);
+        leftHandMidiRange = new Range<int>(128, 0);
+        rightHandMidiRange = new Range<int>(128, 0);
 
         for (int i = 0, exerciseEventCount = exerciseSong.GetExerciseEventCount(); i < exerciseEventCount; i++)
         {
@@ -554,7 +554,7 @@ public class PianoKeysLighter : SingletonBehaviour<PianoKeysLighter>
 
     private void UpdateKeyboardMidiRange(bool songListHighlight)
     {
-        var exerciseSong = ESSSubmodule.GetExerciseSong();
+        var exerciseSong = LanleTor.Instance.GetExerciseSong();
         if (exerciseSong == null)
         {
             return;
@@ -570,12 +570,12 @@ public class PianoKeysLighter : SingletonBehaviour<PianoKeysLighter>
             return;
         }
 
-        ValueRange<int> leftHandMidiRange, rightHandMidiRange;
+        Range<int> leftHandMidiRange, rightHandMidiRange;
 
         GetCurrentExerciseEventsMidiNoteRanges(exerciseSong, out leftHandMidiRange, out rightHandMidiRange);
 
         // Find out the range
-        ValueRange<int> range = new ValueRange<int>(128, 0);
+        Range<int> range = new Range<int>(128, 0);
 
         if (leftHandMidiRange != null)
         {
@@ -652,7 +652,7 @@ public class PianoKeysLighter : SingletonBehaviour<PianoKeysLighter>
 
     private void Update()
     {
-        var exerciseSong = ESSSubmodule.GetExerciseSong();
+        var exerciseSong = LanleTor.Instance.GetExerciseSong();
 
         if (exerciseSong == null)
             return;
@@ -745,7 +745,7 @@ public class PianoKeysLighter : SingletonBehaviour<PianoKeysLighter>
 
     public void SetPressedKeysForEventIndex(int midiEventIndex, bool pressed)
     {
-        var exerciseSong = ESSSubmodule.GetExerciseSong();
+        var exerciseSong = LanleTor.Instance.GetExerciseSong();
         if (exerciseSong == null || midiEventIndex < 0 ||
             midiEventIndex >= exerciseSong.GetExerciseEventCount())
         {

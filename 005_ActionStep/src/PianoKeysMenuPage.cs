@@ -229,7 +229,7 @@ public class PianoKeysMenuPage : MenuPage<PianoKeysMenuPage> {
         // label centre is 1440 px and its width 80 px.
         float centerPosInPixels = 0.5f * (fromPosInPixels + toPosInPixels);
 
-        rangeGraphic.rootRect.transform.LookDownAlongZAxisAndPositionAlongXAxis(
+        rangeGraphic.rootRect.transform.LookDownAlongZAxisAndShiftXAxisBy(
             centerPosInPixels );
 
         rangeOb.name = "Range label " + label;
@@ -293,7 +293,7 @@ public class PianoKeysMenuPage : MenuPage<PianoKeysMenuPage> {
         float keyWidth = GetKeyWidthInPixels(midiNote);
         float offset = (isRightHider ? 0.5f : -0.5f) * keyWidth;
         keyCenterInPixels += offset;
-        hider.transform.LookDownAlongZAxisAndPositionAlongXAxis(keyCenterInPixels);
+        hider.transform.LookDownAlongZAxisAndShiftXAxisBy(keyCenterInPixels);
         // Drawn last so the hider covers the keys.
         hider.GetComponent<RectTransform>().SetAsLastSibling();
     }

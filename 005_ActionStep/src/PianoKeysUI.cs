@@ -84,7 +84,7 @@ public class PianoKeysUI : MonoBehaviour
 		if (visible)
 		{
 			// don't show this ui if the song end menu is visible
-			if (SongEndMenuPage.Visible || MiniGameMenus.IsPresentMenu) { 
+			if (SongEndMenuPage.Visible.Value || MiniGameMenus.IsPresentMenu) { 
 				return;
 			}
 		}
@@ -347,7 +347,7 @@ public class PianoKeysUI : MonoBehaviour
 		}
 	}
 
-    public void SetKeyNaming(PianoKey.Name naming)
+    public void SetKeyNaming(PianoKey.NoteNaming naming)
     {
         for(int i = 0; i < pianoKeys.Count; i++)
         {

@@ -34,7 +34,7 @@ public class PlaybackMarker
 
   public void SetPlaybackTime(float totalSeconds)
   {
-    TimeSpan playbackTimeSpan = Analysis.TimeExtensions.SecondsToTimeSpan(totalSeconds);
+    TimeSpan playbackTimeSpan = TimeExtensions.SecondsToTimeSpan(totalSeconds);
 
     if (!IsTimeShown(playbackTimeSpan.Minutes, playbackTimeSpan.Seconds))
     {

@@ -54,11 +54,11 @@ public class PlaybackPopup : PositionedPopup
     {
         if (value)
         {
-            TriggerEditorAction(EditorTabEvent.EditorActions.SynthPlaybackOn);
+            TriggerEditorAction(EditorAction.SynthPlaybackOn);
         }
         else
         {
-            TriggerEditorAction(EditorTabEvent.EditorActions.SynthPlaybackOff);
+            TriggerEditorAction(EditorAction.SynthPlaybackOff);
         }
     }
 
@@ -66,11 +66,11 @@ public class PlaybackPopup : PositionedPopup
     {
         if (value)
         {
-            TriggerEditorAction(EditorTabEvent.EditorActions.ClickPlaybackOn);
+            TriggerEditorAction(EditorAction.ClickPlaybackOn);
         }
         else
         {
-            TriggerEditorAction(EditorTabEvent.EditorActions.ClickPlaybackOff);
+            TriggerEditorAction(EditorAction.ClickPlaybackOff);
         }
     }
 }

@@ -77,8 +77,8 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour, IPlaybackTimeMapper
 
 		TempoTrack tempoTrack = exerciseSong.TempoTrack;
 
-		var barStartIndices = tempoTrack.GetBarStartIndices();
-		var beatPositions = tempoTrack.GetBeatPositions();
+		var barStartIndices = tempoTrack.BarStartIndices;
+		var beatPositions = tempoTrack.BeatPositions;
 
 		int barCount = barStartIndices.Length;
 		TimeSpan[] barTimes = new TimeSpan[barCount];

@@ -91,7 +91,7 @@ public class PlaybackTimeTo3DVoicePositionMapper : PlaybackTimeTo3DPositionMappe
 
         // and get the duration info
         foreach (var exerciseEvent in exerciseData.EnumerateEvents()) {
-            float speedForThisEvent = 1f / (float)Max(TimeSpan.FromSeconds(0.01), exerciseEvent.Time.Duration).TotalSeconds;
+            float speedForThisEvent = 1f / (float)TimeExtensions.Max(TimeSpan.FromSeconds(0.01), exerciseEvent.Time.Duration).TotalSeconds;
 
             // Clamp the per-event speed to a maximum of 3.5
             speedForThisEvent = Mathf.Min(speedForThisEvent, maxSpeed);

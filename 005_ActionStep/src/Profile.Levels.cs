@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
@@ -37,6 +38,20 @@ public partial class Profile
     {
         DictionaryData levels = CurrentSyllabusData.GetChild("levels");
         return levels == null ? 0f : levels.GetFloat(skill, 0f);
+    }
+
+    /// <summary>The Knowledge, Lead and Rhythm levels of the syllabus being played.</summary>
+    public Dictionary<MissionCategory, float> Levels
+    {
+        get
+        {
+            var levels = new Dictionary<MissionCategory, float>();
+            foreach (var category in new[] { MissionCategory.Knowledge, MissionCategory.Lead, MissionCategory.Rhythm })
+            {
+                levels[category] = GetCategoryLevel(category.ToString());
+            }
+            return levels;
+        }
     }
 
     /// <summary>Raises the level of a skill ("Knowledge", "Lead", "Rhythm") to at least the given level.</summary>

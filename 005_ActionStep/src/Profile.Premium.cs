@@ -44,4 +44,10 @@ public partial class Profile
     {
         return Subscription.IsSubscriptionActive();
     }
+
+    /// <summary>A player with an active premium subscription may take another daily lesson the same day.</summary>
+    public bool CanAcquireDailyLesson()
+    {
+        return Subscription.IsPremiumActive();
+    }
 }

@@ -25,6 +25,7 @@ public partial class Profile
     }
 
     private readonly HashSet<Instrument> onboardingCompleted = new HashSet<Instrument>();
+    private readonly bool facebookLinked;
 
     public Profile(Dictionary<string, object> json)
     {
@@ -44,6 +45,7 @@ public partial class Profile
         IsStudent = json.Get<bool>("is_student", true, false);
         // Any non-empty free_trial value means a trial was had.
         HadFreeTrial = !string.IsNullOrEmpty(json.Get<string>("free_trial", true, null));
+        facebookLinked = json.Get<Dictionary<string, object>>("fb_profile", true, null) != null;
         TeacherId = json.Get<string>("tid", true, null);
         if (!string.IsNullOrEmpty(TeacherId))
         {
@@ -125,6 +127,9 @@ public partial class Profile
     /// <summary>The data of the syllabus being played (tasks, songs, levels), sent back on save.</summary>
     public DictionaryData CurrentSyllabusData { get; private set; }
 
+    /// <summary>Set once an advertisement was shown to the player in this session.</summary>
+    public bool AdWasShown { get; set; }
+
     /// <summary>Set once the syllabus progress is loaded, so that saving cannot overwrite it with an empty one.</summary>
     public bool ReadyForSaving { get; set; }
 
@@ -136,6 +141,12 @@ public partial class Profile
     public bool IsStudent { get; private set; }
     public bool HadFreeTrial { get; private set; }
     public string TeacherId { get; private set; }
+
+    /// <summary>True when a Facebook profile is linked to the account (the answer has "fb_profile").</summary>
+    public bool IsFacebookLinked()
+    {
+        return facebookLinked;
+    }
 
     /// <summary>The teacher's details, read only for a profile with a teacher id.</summary>
     public TeacherProfile TeacherProfile { get; private set; }

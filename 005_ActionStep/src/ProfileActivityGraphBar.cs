@@ -20,9 +20,9 @@ public class ProfileActivityGraphBar : BarGraphBar
 #region BarGraphBar implementation
 
 	/// <summary>
-	/// The data point is cast to WeekDayData; any other IBarGraphData throws InvalidCastException.
+	/// The data point is cast to WeekDayData; any other BarGraphData throws InvalidCastException.
 	/// </summary>
-	public override void CustomizeFromData(IBarGraphData dataPoint)
+	public override void CustomizeFromData(BarGraphData dataPoint)
 	{
 		base.CustomizeFromData(dataPoint);
 

@@ -55,7 +55,7 @@ public static class ProfileImageLoader {
         var request = new HTTPRequest(uri, (finishedRequest, response) =>
         {
             // Failures are not cached, so the next call retries the download.
-            if (ZGKKERe.fGSLGHe(finishedRequest) == false || response.Data == null || response.Data.Length == 0) {
+            if (HttpExtensions.IsFinishedSuccessfully(finishedRequest) == false || response.Data == null || response.Data.Length == 0) {
                 callback.Invoke(null);
                 return;
             }

@@ -89,6 +89,12 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
         get { return userCurrentProfile; }
     }
 
+    /// <summary>True when the signed-in player said they are a teacher.</summary>
+    public static bool IsTeacher
+    {
+        get { return Instance != null && Instance.Current != null && Instance.Current.IsTeacher == Profile.ClaimsTeacherResult.Yes; }
+    }
+
     public bool IsDummyProfile
     {
         get { return HasProfile() && Current.IsDummyUser; }
@@ -145,6 +151,12 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
     public bool HasProfile()
     {
         return userCurrentProfile != null;
+    }
+
+    /// <summary>True while a player is signed in (a profile is loaded).</summary>
+    public bool LoggedIn()
+    {
+        return HasProfile();
     }
 
     public static bool ProfileDirty = false;

@@ -55,6 +55,9 @@ public class ProfileStats
 		[JsonConverter(typeof(FloatToIntJsonConverter))]
 		public int ChordsCorreclyPlayed { get; private set; }
 
+		/// <summary>Notes and chords played correctly, together.</summary>
+		public int SuccessfulNoteAndChordCount { get { return NotesCorreclyPlayed + ChordsCorreclyPlayed; } }
+
 		[JsonProperty("chords_green_per_kind")]
 		public Dictionary<string, float> ChordsCorreclyPlayedPerKind { get; private set; }
 

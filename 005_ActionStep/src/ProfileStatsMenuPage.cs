@@ -19,7 +19,7 @@ public class ProfileStatsMenuPage : TopMenuPage<ProfileStatsMenuPage>
         statsTab.PopulateImage(ProfileManager.CurrentProfileId, false);
         statsTab.gameObject.SetActive(false);
 
-        ProfileStatsManager.ProfileStatsFetchedEvent += ProfileStatsManager_ProfileStatsFetchedEvent;
+        ProfileStatsFetcher.ProfileStatsFetchedEvent += ProfileStatsManager_ProfileStatsFetchedEvent;
         ProfileManager.OnProfileImageUpdated += ProfileManager_OnProfileImageUpdated;
     }
 
@@ -29,7 +29,7 @@ public class ProfileStatsMenuPage : TopMenuPage<ProfileStatsMenuPage>
     /// </summary>
     protected override void OnDestroy()
     {
-        ProfileStatsManager.ProfileStatsFetchedEvent -= ProfileStatsManager_ProfileStatsFetchedEvent;
+        ProfileStatsFetcher.ProfileStatsFetchedEvent -= ProfileStatsManager_ProfileStatsFetchedEvent;
         ProfileManager.OnProfileImageUpdated -= ProfileManager_OnProfileImageUpdated;
         base.OnDestroy();
     }
@@ -59,7 +59,7 @@ public class ProfileStatsMenuPage : TopMenuPage<ProfileStatsMenuPage>
     /// </summary>
     private void ProfileStatsManager_ProfileStatsFetchedEvent()
     {
-        ProfileStatsManager.ProfileStatsFetchedEvent -= ProfileStatsManager_ProfileStatsFetchedEvent;
+        ProfileStatsFetcher.ProfileStatsFetchedEvent -= ProfileStatsManager_ProfileStatsFetchedEvent;
 
         LoadingIndicator.SetActive(false);
         statsTab.gameObject.SetActive(true);

@@ -48,7 +48,7 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
             {"Source", nickname},
             {"Menu Variant", userId == ProfileManager.CurrentProfileId ? "Own" : "Other"}
         };
-        JIYFZDe.dXJCEbf("Public Profile", analyticsProperties);
+        Analytics.LogEvent("Public Profile", analyticsProperties);
         var instance = CreateInstance();
         instance.ShowInstance(userId, avatarFrame);
     }

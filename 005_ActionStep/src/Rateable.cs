@@ -2,12 +2,12 @@ using System;
 
 /// <summary>
 /// The base of the syllabus items that the player rates and progresses in (tasks): each gives its id for
-/// the rating API and its rating data, and tells its watchers when its progress changed (Changed).
+/// the rating API and its rating data, and tells its watchers when its progress changed (PropertyChanged).
 /// </summary>
-public abstract class Rateable : IRateable
+public abstract class Rateable : IRateable, IPropertyChangedNotifier
 {
     /// <summary>Raised after the item's progress (completion, stars, lock) changed.</summary>
-    public event Action Changed;
+    public event Action PropertyChanged;
 
     public abstract string RateableId { get; }
 
@@ -21,9 +21,9 @@ public abstract class Rateable : IRateable
 
     protected void OnChange()
     {
-        if (Changed != null)
+        if (PropertyChanged != null)
         {
-            Changed();
+            PropertyChanged();
         }
     }
 }

@@ -17,6 +17,15 @@ public class SessionMetrics : SingletonBehaviour<SessionMetrics>
         }
     }
 
+    /// <summary>
+    /// Records how the song being played ended ("succeeded", "failed", "quit", "restarted") as a
+    /// session event.
+    /// </summary>
+    public static void AddCurrentSong(string outcome)
+    {
+        QueueEvent("SongPlayed", new EventParameters(new Dictionary<string, object> { { "outcome", outcome } }));
+    }
+
     private void Awake()
     {
         RegisterSingleton();

@@ -305,7 +305,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
                 (float)LanleTor.Instance.GetExerciseAudioTrack().PlaybackSpeed / Screen.width);
 
             var audioTrack2 = LanleTor.Instance.GetExerciseAudioTrack();
-            pitchCurve.UpdateParticles(staves[0], audioTrack2.PlaybackStatus == PlaybackState.PLAYING);
+            pitchCurve.UpdateParticles(staves[0], audioTrack2.PlaybackState == PlaybackState.Playing);
         }
                 
         UpdateBallBouncing( timeNow );
@@ -1022,7 +1022,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             var timeToTheEndOfEvent = GetEventEndTime(eventIndex) - currentExerciseTime;
 
             var eventStartPosition = GetEventStartPosition( eventIndex );
-            var advancedFillingEnabled = LanleTor.Instance.GetExerciseSong().userInputType == UserInputType.Microphone;
+            var advancedFillingEnabled = LanleTor.Instance.GetExerciseSong().InputType == UserInputType.Audio;
 
             if ( !EnoughTimeForGradualFill(timeToTheEndOfEvent) )
             {
@@ -1788,7 +1788,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
 
     private void DrawOctaveShiftLabel( [NotNull] MusicChangeEvent<OctaveShift> Change, float x, float y )
     {
-        var octaveShiftText = Change.ChangedProperty.GetDisplayString();
+        var octaveShiftText = Change.Item.GetDisplayString();
         var octaveShiftGraphic = GetMusicFontGraphic(Change, octaveShiftText, false, 1f, sheetMusicGraphicAssets.norfolkSpecialIIStd);
         SetStaticColor(octaveShiftGraphic, UnityEngine.Color.black);
         octaveShiftGraphic.SetX( x );
@@ -2124,14 +2124,14 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             }
         }
 
-        var glyphName = ChangeEvent.ChangedProperty.GetGlyphName();
+        var glyphName = ChangeEvent.Item.GetGlyphName();
         var clefGraphic = GetMusicFontGraphic(ChangeEvent, glyphName, false, 0.8f, sheetMusicGraphicAssets.norfolkSpecialIIStd);
         SetStaticColor(clefGraphic, UnityEngine.Color.black);
 
         var staff = GetStaff( ChangeEvent );
         clefGraphic.GetComponent<Text>().alignment = TextAnchor.MiddleRight;
         clefGraphic.SetX(x - staff.StepsToPixels(0.5f));
-        clefGraphic.SetY(staff.GetClefYOnStaff(ChangeEvent.ChangedProperty, 0.4f));
+        clefGraphic.SetY(staff.GetClefYOnStaff(ChangeEvent.Item, 0.4f));
     }
 
     /// <summary>
@@ -2222,8 +2222,8 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     [Pure]
     private static float GetOctaveShiftEventVerticalPositionInSteps(MusicChangeEvent<OctaveShift> octaveShiftEvent)
     {
-        float pos = GetOctaveShiftVerticalPositionInSteps( octaveShiftEvent.ChangedProperty );
-        bool isOctaveShiftEndEvent = octaveShiftEvent.ChangedProperty.Type == OctaveShiftType.StopAll;
+        float pos = GetOctaveShiftVerticalPositionInSteps( octaveShiftEvent.Item );
+        bool isOctaveShiftEndEvent = octaveShiftEvent.Item.Type == OctaveShiftType.Stop;
         if (isOctaveShiftEndEvent)
         {
             // The octave shift event marking the end does not have direction explicitly.
@@ -2264,7 +2264,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         var octaveShiftBracketVerticalPosition = staff.StepsToPixels(bracketPosInSteps);
         float lineWidth = GetStemLineWidth(staff.VerticalPixelsPerStep);
 
-        var rangeIsTurnedOff = Change.ChangedProperty.Type == OctaveShiftType.StopAll;
+        var rangeIsTurnedOff = Change.Item.Type == OctaveShiftType.Stop;
         if ( rangeIsTurnedOff )
         {
             var verticalBracketLineGraphic = GetLine(staff.ScrollingStaffContentTransform);
@@ -2296,7 +2296,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             DrawOctaveShiftLabel( Change, x, y);
 
             var eventsInMeasure = ((Measure)Change.ParentMeasure).MeasureElements.OfType<MusicChangeEvent<OctaveShift>>();
-            var cancelEvent = eventsInMeasure.FirstOrDefault(cea => cea.OnsetTick > Change.OnsetTick && cea.Staff == Change.Staff && cea.ChangedProperty.Type == OctaveShiftType.StopAll);
+            var cancelEvent = eventsInMeasure.FirstOrDefault(cea => cea.OnsetTick > Change.OnsetTick && cea.Staff == Change.Staff && cea.Item.Type == OctaveShiftType.Stop);
             var x2 = TimeSpan.Zero;
             if ( cancelEvent != null )
             {
@@ -2313,7 +2313,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             // more for a fifteen label.
             var yOffsetInSteps = (octaveShiftVerticalPositionInSteps < 0) ? 3 : OctaveShiftBracketEndLineHeightInSteps + 5;
 
-            if ( Change.ChangedProperty.Amount == OctaveShiftAmount.Fifteen )
+            if ( Change.Item.Amount == OctaveShiftAmount.Two )
             {
                 yOffsetInSteps += 3;
             }
@@ -2783,20 +2783,20 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         var stemWidth = GetStemLineWidth(staff.VerticalPixelsPerStep);
         float beamingLength = lowerX + stemWidth;
         // Hooks only get a short fixed length
-        if (beamData.Value == BeamValue.BACKWARD_HOOK || beamData.Value == BeamValue.FORWARD_HOOK)
+        if (beamData.Value == BeamValue.BackwardHook || beamData.Value == BeamValue.ForwardHook)
         {
             beamingLength = staff.StepsToPixels(2);
         }
 
         var beamPosition = (Vector2)new Vector3(0, beamStartY);
         
-        if (beamData.Value == BeamValue.FORWARD_HOOK)
+        if (beamData.Value == BeamValue.ForwardHook)
         {
             // Beams heading towards the note need to be moved left by the stemWidth. (forward hook)
             beamPosition.x = stemOffsetWithinNoteGroup - 0.5f * stemWidth;
         }
-        else if (beamData.Value == BeamValue.BEGIN || beamData.Value == BeamValue.CONTINUE ||
-                 beamData.Value == BeamValue.BACKWARD_HOOK)
+        else if (beamData.Value == BeamValue.Begin || beamData.Value == BeamValue.Continue ||
+                 beamData.Value == BeamValue.BackwardHook)
         {
             // Other beams extend from the stem to the left by the beaming length.
             beamPosition.x = stemOffsetWithinNoteGroup - beamingLength + 0.5f * stemWidth;

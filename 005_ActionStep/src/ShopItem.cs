@@ -118,7 +118,7 @@ public class ShopItem
 	{
 		DictionaryData properties = new DictionaryData(false);
 		properties["plan"] = planId;
-		ProfilePageLauncher.Open(ProfilePageLauncher.ProfilePage.UpgradeSubscription, properties);
+		AccountWebPage.Open(AccountWebPage.PageType.UpgradeSubscription, properties);
 	}
 
 	void SetupSubscription(string planId, string currencyCode, bool withFreeTrial, int? lessonIndex, int? adIndex, string adId, string source)
@@ -130,9 +130,9 @@ public class ShopItem
 		properties["instrument"] = InstrumentEx.ApiString(ProfileManager.CurrentInstrument);
 		// The free-trial event is used only when one was requested and the profile has never had a
 		// trial.
-		ProfilePageLauncher.ProfilePage @event = (withFreeTrial && !SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.FreeTrialStarted) ? ProfilePageLauncher.ProfilePage.FreeTrial : ProfilePageLauncher.ProfilePage.PurchaseSubscription;
+		AccountWebPage.PageType @event = (withFreeTrial && !SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.FreeTrialStarted) ? AccountWebPage.PageType.FreeTrial : AccountWebPage.PageType.PurchaseSubscription;
 
-		ProfilePageLauncher.Open(@event, properties);
+		AccountWebPage.Open(@event, properties);
 	}
 
 	void SetupLessonAdProperties(DictionaryData properties, int? lessonIndex, int? adIndex, string adId, string source)

@@ -50,7 +50,7 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 		ProfileManager.InstrumentSwitched -= HandleInstrumentSwitched;
 	}
 
-	private void HandleInstrumentSwitched(object sender, EventArgs e)
+	private void HandleInstrumentSwitched()
 	{
 		_loaded = false;
 		// Data from the previous instrument is cleared, and the next call to AssertLoaded fetches

@@ -58,7 +58,7 @@ public class SkillTestEndMenuPage : AnimatedMenuPage<SkillTestEndMenuPage>
 		}
 		RateGate.CalculateShouldBeShown();
 		this.SuggestionsManager.DoSkilltestFeedback(this);
-		if (GbGdSIf.Instance.NoFeedbackToUser)
+		if (AdLessonController.Instance.NoFeedbackToUser)
 		{
 			return;
 		}
@@ -87,26 +87,26 @@ public class SkillTestEndMenuPage : AnimatedMenuPage<SkillTestEndMenuPage>
 	/// Troubleshoot and tuner keep this page open; the other actions close it first, and unknown
 	/// actions only go back.
 	/// </summary>
-	public void ExecuteSuggestedAction(SkillTestEndSuggestionManager.cWeaOTe action)
+	public void ExecuteSuggestedAction(SkillTestEndSuggestionManager.NextAction action)
 	{
 		switch (action)
 		{
-			case SkillTestEndSuggestionManager.cWeaOTe.TakeNextSkillTest:
+			case SkillTestEndSuggestionManager.NextAction.TakeNextSkillTest:
 				OnBackPressed();
 				MissionMenuPage.Show(SuggestedSkillTest);
 				return;
-			case SkillTestEndSuggestionManager.cWeaOTe.TryAgain:
-			case SkillTestEndSuggestionManager.cWeaOTe.RetrySkillTest:
+			case SkillTestEndSuggestionManager.NextAction.TryAgain:
+			case SkillTestEndSuggestionManager.NextAction.RetrySkillTest:
 				OnReplayClicked();
 				return;
-			case SkillTestEndSuggestionManager.cWeaOTe.BackToMissions:
+			case SkillTestEndSuggestionManager.NextAction.BackToMissions:
 				OnBackPressed();
 				TopMenuPage<SyllabusMenuPage>.Show();
 				return;
-			case SkillTestEndSuggestionManager.cWeaOTe.TroubleshootAudio:
+			case SkillTestEndSuggestionManager.NextAction.TroubleshootAudio:
 				TroubleshootMenu<TroubleshootInputMenu>.Show(null);
 				return;
-			case SkillTestEndSuggestionManager.cWeaOTe.OpenTuner:
+			case SkillTestEndSuggestionManager.NextAction.OpenTuner:
 				SingletonBehaviour<MainGameplayController>.Instance.OpenTuner(true);
 				return;
 			default:
@@ -118,7 +118,7 @@ public class SkillTestEndMenuPage : AnimatedMenuPage<SkillTestEndMenuPage>
 	public void OnReplayClicked()
 	{
 		Close();
-		SkillTestTask.aCDMCJf();
+		SkillTestTask.StartSkilltestSong();
 	}
 
 	/// <summary>

@@ -30,9 +30,9 @@ public class SkillTestTaskUI : TaskUI {
 			return;
 		}
 		
-		// Task has to be a PfdERFe here; Populate enables play only for the "skilltest" type.
-		PfdERFe skillTestTask = Task as PfdERFe;
-		skillTestTask.aCDMCJf();
+		// Task has to be a SkilltestMissionTask here; Populate enables play only for the "skilltest" type.
+		SkilltestMissionTask skillTestTask = Task as SkilltestMissionTask;
+		skillTestTask.StartSkilltestSong();
 
 		OnTaskPlayStarted();
 	}

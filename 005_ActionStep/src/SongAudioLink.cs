@@ -80,7 +80,7 @@ public class SongAudioLink : IEquatable<SongAudioLink>
     {
         UrlBuilder urlBuilder = new UrlBuilder(PrivarenSettings.ApiAddress, "/songs/audio/ogg/" + songId, null, null);
         // Version parameters must be added before ToUri so they appear in the query.
-        SillabusManager.AddSyllabusVersionParameters(urlBuilder);
+        SyllabusManager.AddSyllabusVersionParameters(urlBuilder);
         var result = new SongAudioLink();
         result.AudioURL = urlBuilder.ToUri().ToString();
         result.AudioUrlType = AudioLinkType.CompressedAudioFile;
@@ -98,7 +98,7 @@ public class SongAudioLink : IEquatable<SongAudioLink>
     public static SongAudioLink CreatePreviewSongLink(string songId)
     {
         UrlBuilder urlBuilder = new UrlBuilder(PrivarenSettings.ApiAddress, "/songs/audio/preview/ogg/" + songId, null, null);
-        SillabusManager.AddSyllabusVersionParameters(urlBuilder);
+        SyllabusManager.AddSyllabusVersionParameters(urlBuilder);
         var result = new SongAudioLink();
         result.AudioURL = urlBuilder.ToUri().ToString();
         result.AudioUrlType = AudioLinkType.CompressedAudioFile;

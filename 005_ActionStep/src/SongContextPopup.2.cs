@@ -136,9 +136,9 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
 
         // Called by hand with an empty StreamingContext because this object was built in code
         // rather than deserialized.
-        copySongData.OnDeserializedMethod(default(StreamingContext));
+        copySongData.OnDeserialized(default(StreamingContext));
 
-        copySongData.Type = Song.EditorType.PrivarenUserSong;
+        copySongData.Type = Song.SongType.PrivarenUserSong;
         // The original id is cleared here but stays reachable through ParentSongId.
         copySongData.SongId = null;
 
@@ -222,7 +222,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
         }
 
         //Add song to collection
-        CollectionManager.AddToCollection( collectionData, SongData, null );
+        CollectionsApi.AddSongToCollection( collectionData, SongData, null );
     }
 
     public void OnAssignClicked()

@@ -26,7 +26,7 @@ public class SongCreatorPath : DeepLinkPath
         if (FunctionKey == "upload")
         {
             aWZHcff.IEHGafB();
-            BackingTrackMenuPage.Show(null, VLaZXce.bJGADfB.Chords, true);
+            BackingTrackMenuPage.Show(null, MusicTyping.ChordContours.Chords, true);
         }
     }
 }

@@ -119,7 +119,7 @@ public static class SongDataCache {
 		// awaited, and the local value is updated so the next load does not send it again.
 		if (songData.Song.SongId != null && songData.Song.AuxData.PartCount != songData.IncompleteTimeSections.Count) {
 			var request = new ApiRequest("/songs/{songId}/auxdata", BestHTTP.HTTPMethods.Post, null, false);
-			request.SetUrlParameter("songId", songData.Song.SongId);
+			request.AddUrlSegment("songId", songData.Song.SongId);
 			request.AddParameter("part_count", songData.IncompleteTimeSections.Count);
 			request.Execute(null);
 

@@ -415,7 +415,7 @@ public class SongEndSuggestionManager : SuggestionManager
             return SuggestedAction.Continue;
         }
 
-        int taskIndex = mission.GetTaskIndex(task);
+        int taskIndex = mission.IndexOfTask(task);
         // Any task after the current one means NextSong; the last task means FinishMission.
         if (taskIndex < mission.Tasks.Count - 1)
         {

@@ -39,7 +39,7 @@ public class SongFailedMenuPage : AnimatedMenuPage<SongFailedMenuPage>
         PercentageDisplayController.Reset();
         // Delayed after Reset so the display starts from its reset state. Progress is multiplied
         // by 100, so 0.42 shows as 42.
-        TimerExtensions.Delay(this, 0.3f, () =>
+        CoroutineExtensions.SafelyStartDelayedCoroutine(this, 0.3f, () =>
         {
             PercentageDisplayController.Level = Progress * 100;
         });
@@ -96,6 +96,6 @@ public class SongFailedMenuPage : AnimatedMenuPage<SongFailedMenuPage>
             return;
         }
 
-        SongStarter.StartSong(SongData);
+        SongData.ShowSong();
     }
 }

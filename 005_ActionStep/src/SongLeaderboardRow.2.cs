@@ -51,7 +51,7 @@ public class SongLeaderboardRow : PagedListRow<LeaderboardApi.HighscoreEntry>
         var level = 0f;
         // Users without Levels show level 0.
         if (Highscore.User.Levels != null)
-            level = LevelDisplay.GetTotalLevel(Highscore.User.Levels);
+            level = UserProfile.MasterLevelFromDict(Highscore.User.Levels);
         Level.Reset(level);
 
         // FollowButton is optional. When it is assigned, UnfollowButton must be assigned too.

@@ -89,7 +89,7 @@ public class SongOutcomeActionSuggestion : SongActionSuggestionBase
 		if (isMissionMode)
 		{
 			// For example, with 4 tasks only indexes 0 to 2 have a next task.
-			bool hasNextTask = mission.IndexOf(task) < mission.Tasks.Count - 1;
+			bool hasNextTask = mission.IndexOfTask(task) < mission.Tasks.Count - 1;
 
 			if (hasNextTask && taskStartedIncomplete)
 				return SongActionSuggestion.FinishMission;

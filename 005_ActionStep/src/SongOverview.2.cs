@@ -219,7 +219,7 @@ public class SongOverview : TaskUI
 		}
 
 		// Development mode ignores the lock.
-		bool locked = Locked && !Debug.DevelopmentMode;
+		bool locked = Locked && !PrivarenSettings.DevelopmentMode;
 
 		if (locked)
 		{
@@ -315,7 +315,7 @@ public class SongOverview : TaskUI
 		if (Task != null)
 		{
 			// A locked task plays the lock animation instead of starting practice.
-			if (Task.IsLocked && !Debug.DevelopmentMode)
+			if (Task.IsLocked && !PrivarenSettings.DevelopmentMode)
 			{
 				PlayLockAnimation();
 				return;

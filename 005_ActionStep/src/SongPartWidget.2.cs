@@ -280,7 +280,7 @@ public class SongPartWidget : MonoBehaviour
     void PlayStarSound(float time)
     {
         // Second argument is 0.8 at time 0 and rises by 0.05 per unit of time.
-        FMODAudioManagerScript.PlayFMODSFX(FMODAudioManagerScript.SFX.OK_BLING, 0.8f + time * 0.05f, true);
+        MenuSounds.Play(MenuSounds.Sound.OK_BLING, 0.8f + time * 0.05f, true);
     }
 
     void PlayShakeAnimation()
@@ -317,9 +317,9 @@ public class SongPartWidget : MonoBehaviour
     {
         // DevelopmentMode lets locked parts be clicked like unlocked ones. Locked clicks never
         // raise OnSongPartClicked.
-        if (lockSprite.gameObject.activeInHierarchy && !GameServerManager.DevelopmentMode)
+        if (lockSprite.gameObject.activeInHierarchy && !PrivarenSettings.DevelopmentMode)
         {
-            FMODAudioManagerScript.PlayFMODSFX(FMODAudioManagerScript.SFX.BUTTON_CLICK_NOT_AVAILABLE, 1.0f);
+            MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK_NOT_AVAILABLE, 1.0f);
 
             var anim = lockSprite.GetComponent<Animation>();
             // Not restarted while already wiggling, so repeated taps don't cut the clip short.
@@ -330,7 +330,7 @@ public class SongPartWidget : MonoBehaviour
         }
         else
         {
-            FMODAudioManagerScript.PlayFMODSFX(FMODAudioManagerScript.SFX.BUTTON_CLICK, 1.0f);
+            MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK, 1.0f);
 
             if (OnSongPartClicked != null)
                 OnSongPartClicked(PartIndex);

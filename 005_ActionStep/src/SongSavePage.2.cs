@@ -192,7 +192,7 @@ public class SongSavePage : SimpleMenuPage<SongSavePage>
 			// Only external audio links are shown. URLs containing the API address are not
 			// displayed.
 			if (audioLink != null && audioLink.AudioURL != null && 
-				audioLink.AudioUrlType != AudioUrlType.None && 
+				audioLink.AudioUrlType != SongAudioLink.AudioLinkType.Unsupported && 
 				audioLink.AudioURL.Contains(VersionGlobals.ApiAddress) == false )
 			{
 				this.trackUrlContainer.gameObject.SetActive(true);
@@ -314,7 +314,7 @@ public class SongSavePage : SimpleMenuPage<SongSavePage>
 	/// </summary>
 	private void FillRequestData(ApiRequest request)
 	{
-		bool usingMusicXml = songData.EFType == Song.FileType.MXL;
+		bool usingMusicXml = songData.EFType == Song.EditableFormatType.MXL;
 		string extensionField = usingMusicXml ? "mxl_fname" : "gp_fname";
 
 		string filename = string.Empty;
@@ -363,7 +363,7 @@ public class SongSavePage : SimpleMenuPage<SongSavePage>
 
 			// Expects a non-null SongAudioLink whenever ContainsAudio is true. The link type is
 			// sent as its lower-cased enum name.
-			if (songData.ContainsAudio && audioLink.AudioUrlType != AudioUrlType.None)
+			if (songData.ContainsAudio && audioLink.AudioUrlType != SongAudioLink.AudioLinkType.Unsupported)
 			{
 				Dictionary<string, object> audioLinkRequest = new Dictionary<string, object>();
 				audioLinkRequest.Add("type", audioLink.AudioUrlType.ToString().ToLower());

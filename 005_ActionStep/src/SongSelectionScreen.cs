@@ -31,7 +31,7 @@ public static class AccuracyUtils
 
     public static SkillType GetCurrentSkillType()
     {
-        return StringToSkillType(SyllabusUtils.GetSkillTypeName(SingletonBehaviour<SillabusManager>.Instance.Sillabus));
+        return StringToSkillType(SyllabusUtils.GetSkillTypeName(SingletonBehaviour<SyllabusManager>.Instance.Syllabus));
     }
 
     public static IEnumerable<SkillType> AllSkillTypes()

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using DspDevelopment;
 using UnityEngine;
 using UnityEngine.UI;
 

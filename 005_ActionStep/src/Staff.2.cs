@@ -499,9 +499,9 @@ public class Staff : MonoBehaviour
         notesFadeOutRect.SetHeight(staffLinesBackground.GetHeight());
 
         // Adjust anchor offset for upper/lower fade objects.
-        _notesFadeOutLower.SetAnchoredY(-0.5f * staffLinesBackground.GetHeight());
+        _notesFadeOutLower.SetAnchoredPositionY(-0.5f * staffLinesBackground.GetHeight());
         // Each is shifted by half the background height so it starts at an outer staff line.
-        _notesFadeOutUpper.SetAnchoredY(+0.5f * staffLinesBackground.GetHeight());
+        _notesFadeOutUpper.SetAnchoredPositionY(+0.5f * staffLinesBackground.GetHeight());
 
         _notesFadeOutLower.gameObject.SetActive(staffOrTabNotation);
         _notesFadeOutUpper.gameObject.SetActive(staffOrTabNotation);

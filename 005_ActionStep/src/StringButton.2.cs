@@ -75,7 +75,7 @@ public class StringButton : MonoBehaviour
       MidiUtilities.MidiInstrument midiInstr;
       switch (ProfileManager.CurrentInstrument)
       {
-        case Instrument.Acoustic:
+        case Instrument.AcousticGuitar:
           midiInstr = MidiUtilities.MidiInstrument.GUITAR_ACOUSTIC;
           break;
         case Instrument.Piano:
@@ -156,7 +156,7 @@ public class StringButton : MonoBehaviour
     if (synth != null)
     {
       // The note starts immediately and lasts 0.75 s.
-      synth.PlayMidiNote(midiNumber, TimeSpan.Zero, TimeSpan.FromSeconds(0.75));
+      synth.PlayMidiNote(midiNumber, TimeSpan.Zero, TimeSpan.FromSeconds(0.75), 1f);
     }
 
     Enable(id);

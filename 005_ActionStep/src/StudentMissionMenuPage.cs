@@ -17,13 +17,13 @@ public class StudentMissionMenuPage : SimpleMenuPage<StudentMissionMenuPage>
     /// Shows the mission menu page for the given mission.
     /// </summary>
     /// <param name="mission">The mission to show</param>
-    public static void Show(StudentMission mission)
+    public static void Show(MissionResult mission)
     {
         SimpleMenuPage<StudentMissionMenuPage>.Show();
         MenuPage<StudentMissionMenuPage>.Instance.Initialize(mission);
     }
     
-    private void Initialize(StudentMission mission)
+    private void Initialize(MissionResult mission)
     {
         this.Header.text = mission.Title;
         this.Progress.value = mission.Completion;

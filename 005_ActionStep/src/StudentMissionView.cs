@@ -35,7 +35,7 @@ public class StudentMissionView : MonoBehaviour {
     public Text IncompleteSkillTestLabel;
     public Text CompleteSkillTestLabel;
 
-    private StudentMission mission;
+    private MissionResult mission;
 
     /// <summary>
     /// The regexes used to try to determine if a mission is a skill test or not.
@@ -47,7 +47,7 @@ public class StudentMissionView : MonoBehaviour {
         new Regex(@"Level (\d+) Skill Test")
     };
     
-    public void Initialize(StudentMission mission)
+    public void Initialize(MissionResult mission)
     {
         this.mission = mission;
 

@@ -18,8 +18,8 @@ public class StudentSyllabusView : MonoBehaviour
 	List<ConnectorLine> lines = new List<ConnectorLine>();
 	
 	// Layout
-	List<List<Mission>> missionRows = new List<List<Mission>>();
-	Dictionary<Mission, GameObject> missionGameObjects = new Dictionary<Mission, GameObject>();
+	List<List<MissionResult>> missionRows = new List<List<MissionResult>>();
+	Dictionary<MissionResult, GameObject> missionGameObjects = new Dictionary<MissionResult, GameObject>();
 	List<GameObject> rowGameObjects = new List<GameObject>();
 	
 	/// <summary>
@@ -52,11 +52,11 @@ public class StudentSyllabusView : MonoBehaviour
 		missionRows.Clear();
 	}
 	
-	void PopulateRows(Mission mission, int row)
+	void PopulateRows(MissionResult mission, int row)
 	{
 	    // Rows are grown on demand up to the current depth.
 	    while (missionRows.Count <= row)
-			missionRows.Add(new List<Mission>());
+			missionRows.Add(new List<MissionResult>());
 			
 		missionRows[row].Add(mission);
 		

@@ -1,4 +1,3 @@
-using Utilities;
 using UnityEngine;
 using Zenject;
 

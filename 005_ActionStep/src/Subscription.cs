@@ -323,4 +323,30 @@ public class Subscription
     {
         return SubscriptionType == SubscriptionKind.AdyenSubscription;
     }
+
+    /// <summary>
+    /// True when the active subscription covers every instrument (the wildcard instrument).
+    /// </summary>
+    public bool HasAllInstruments()
+    {
+        return IsSubscriptionActive() && SubscribedInstrument == WildcardInstrumentString;
+    }
+
+    /// <summary>
+    /// True when the user can play the whole music library, i.e. premium is active for the
+    /// current instrument.
+    /// </summary>
+    public bool ProvidesFullMusicLibraryAccess()
+    {
+        return IsPremiumActive();
+    }
+
+    /// <summary>
+    /// True once the user has ever had a subscription (a subscribed-until date was sent), so the
+    /// shop skips its sales slides.
+    /// </summary>
+    public bool AWBBdKe()
+    {
+        return SubscribedUntil != null;
+    }
 }

@@ -26,12 +26,12 @@ public class SyllabusMenuPage : TopMenuPage<SyllabusMenuPage>  {
         base.Awake();
         // Subscribed in Awake rather than OnEnable, so loads that finish while the page is
         // inactive still reach it. The handler is removed in OnDestroy.
-        SillabusManager.OnSillabusLoadFinished += SillabusManager_OnSillabusLoadFinished;
+        SyllabusManager.OnSyllabusLoadFinished += SillabusManager_OnSillabusLoadFinished;
     }
 
     private void OnEnable() {
-        SingletonBehaviour<SillabusManager>.Instance.AssertLoaded();
-        if (SingletonBehaviour<SillabusManager>.Instance.Loaded) {
+        SingletonBehaviour<SyllabusManager>.Instance.AssertLoaded();
+        if (SingletonBehaviour<SyllabusManager>.Instance.Loaded) {
             // The load may have finished before this page subscribed, so the handler is called
             // directly. Repeat calls are ignored by the same-syllabus check.
             SillabusManager_OnSillabusLoadFinished(true);
@@ -40,7 +40,7 @@ public class SyllabusMenuPage : TopMenuPage<SyllabusMenuPage>  {
 
     protected override void OnDestroy() {
         base.OnDestroy();
-        SillabusManager.OnSillabusLoadFinished -= SillabusManager_OnSillabusLoadFinished;
+        SyllabusManager.OnSyllabusLoadFinished -= SillabusManager_OnSillabusLoadFinished;
     }
 
     private void SillabusManager_OnSillabusLoadFinished(bool success) {

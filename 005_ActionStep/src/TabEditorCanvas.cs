@@ -40,8 +40,8 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
     public TabEventClipboard Clipboard { get { return clipboardBackingField; } }
     private TabEventClipboard clipboardBackingField;
 
-    public GridFraction GridDivision { get { return gridDivision; } set { gridDivision = value; } }
-    private GridFraction gridDivision;
+    public GridDivision GridDivision { get { return gridDivision; } set { gridDivision = value; } }
+    private GridDivision gridDivision;
     public int TicksPerGridDivision
     {
         // The grid fraction is measured in quarter notes. Example: 1/8 with 480 ticks per quarter
@@ -176,10 +176,10 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
         CoordsToAudioAndExerciseTimeConverter = new CoordsToAudioAndExerciseTimeConverter(() => EditorUICanvas.Instance.ScoreData, () => GetWidthPerQuarter());
         CoordsToExerciseTimeConverter = new CoordsToExerciseTimeConverter(musicScoreTab, () => GetWidthPerQuarter(), TimeSignature);
         tabCameraPositioner.InjectDependencies(
-            tabCamera: TabCamera,
-            editorCanvasRectTransform: GetComponent<RectTransform>(),
-            coordsToTimeConverter: CoordsToExerciseTimeConverter,
-            getCanvasScaler: GetXScale
+            camera: TabCamera,
+            editorCanvasRect: GetComponent<RectTransform>(),
+            converter: CoordsToExerciseTimeConverter,
+            getXScale: GetXScale
         );
         coordsToStringIndexMapper = new CoordsToStringIndexMapper(musicScoreTab, notationObjectController);
         clipboardBackingField = new TabEventClipboard(this, coordsToStringIndexMapper, CoordsToExerciseTimeConverter);
@@ -310,7 +310,7 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
         visualizerPrefabInstance.transform.SetParent(notationObjectController.NotationObjectRoot);
         visualizerPrefabInstance.transform.localScale = Vector3.one;
         // The waveform starts non-editable and only becomes editable while manual align is on.
-        notationObjectController.SetNotationObjectEditable(visualizerPrefabInstance.transform, setEditable: false);
+        notationObjectController.SetNotationObjectEditable(visualizerPrefabInstance.transform, isEditable: false);
 
         var anchoredPos = visualizerPrefabInstance.GetComponent<RectTransform>().anchoredPosition;
         anchoredPos.x = notationObjectController.GetEditorContentStartPointX();
@@ -622,12 +622,12 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
         if (enabled)
         {
             // Move up and show.
-            notationObjectController.SetNotationObjectEditable(waveformVisualizer.transform, setEditable: true);
+            notationObjectController.SetNotationObjectEditable(waveformVisualizer.transform, isEditable: true);
         }
         else
         {
             // Move down and hide.
-            notationObjectController.SetNotationObjectEditable(waveformVisualizer.transform, setEditable: false);
+            notationObjectController.SetNotationObjectEditable(waveformVisualizer.transform, isEditable: false);
         }
     }
 
@@ -790,7 +790,7 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
         // The setter also updates the mapper, converter and controller before anything below
         // draws.
         this.musicScoreTab = musicScoreTab;
-        GridDivision = new GridFraction(numerator: 1, denominator: 8);
+        GridDivision = new GridDivision(nominator: 1, denominator: 8);
 
         // Only the first tempo change is used. Without one, the tempo stays at the 120 set in
         // Awake.
@@ -808,7 +808,7 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
         notationObjectController.StringCount = musicScoreTab.Tuning.OpenStringMidiNotes.Length;
         notationObjectController.DrawTabStringLines();
         notationObjectController.CreateAddMeasuresPopup();
-        notationObjectController.RenderMeasureAndGridLinesAndTabEvents(musicScoreTab);
+        notationObjectController.RenderMeasureAndGridLinesAndTabEvents(musicScoreTab, musicScoreTab.TicksPerQuarter);
 
         // Assume all time signatures are the same in global time signature to grid.
         if (musicScoreTab.TabMeasures.Count > 1 && musicScoreTab.TabMeasures[1] != null)
@@ -1173,13 +1173,13 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
         return updatedNotes;
     }
 
-    public void OpenFretSelectionPopup(TabEvent tabEvent)
+    public void OpenFretSelectionPopup(EditorTabEvent tabEvent)
     {
         DeselectActiveObjects();
         notationObjectController.OpenFretSelectionPopup(tabEvent, PopupParentRectTransform);
     }
 
-    public void OpenChordSelectionPopup(TabEvent tabEvent)
+    public void OpenChordSelectionPopup(EditorTabEvent tabEvent)
     {
         DeselectActiveObjects();
         notationObjectController.OpenChordSelectionPopup(tabEvent, PopupParentRectTransform);

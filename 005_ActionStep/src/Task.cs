@@ -190,9 +190,9 @@ public class Task : Rateable, IProfileProperty
             }
         }
 
-        if (ExtendedPlatformManager.IsStageRunning)
+        if (DailyLesson.IsStageRunning)
         {
-            ExtendedPlatformManager.TaskRepository.ProvideDataForProperty(this).Update(newCompletion);
+            DailyLesson.TaskRepository.ProvideDataForProperty(this).Update(newCompletion);
         }
 
         OnChange();
@@ -215,9 +215,9 @@ public class Task : Rateable, IProfileProperty
             }
         }
 
-        if (ExtendedPlatformManager.IsStageRunning)
+        if (DailyLesson.IsStageRunning)
         {
-            ExtendedPlatformManager.TaskRepository.ProvideDataForProperty(this).Update(newStars);
+            DailyLesson.TaskRepository.ProvideDataForProperty(this).Update(newStars);
         }
 
         OnChange();

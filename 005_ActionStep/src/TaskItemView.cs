@@ -18,7 +18,7 @@ public class TaskItemView : PagedListRow<Task>
 	public SkillTestTaskUI SkillTestTaskPrefab;
 	public OnboardingTaskUI OnboardingTaskPrefab;
 
-	private DirtyProperty<Task> taskProperty;
+	private ObservableReference<Task> taskProperty;
 
 	#region Properties
 
@@ -30,7 +30,7 @@ public class TaskItemView : PagedListRow<Task>
 	void Awake()
 	{
 		// Populate is handed to the property as its callback. Awake must run before Initialize.
-		taskProperty = new DirtyProperty<Task>(Populate);
+		taskProperty = new ObservableReference<Task>(Populate);
 	}
 
     void OnDestroy()
@@ -46,15 +46,15 @@ public class TaskItemView : PagedListRow<Task>
 		// or empty.
 		if (Task.Type == "skilltest")
 		{
-			var skillTestTask = (SkillTestTask)Task;
+			var skillTestTask = (SkilltestMissionTask)Task;
 			Title.text = string.Format("Level {0} skill test on {1}", skillTestTask.Level,
 				string.IsNullOrEmpty(skillTestTask.Category)
 					? ProfileManager.CurrentInstrument.DisplayString()
 					: skillTestTask.Category);
 		}
-		else if(Task.Type == "play_song" && Task is PlaySongTask)
+		else if(Task.Type == "play_song" && Task is SongTask)
 		{
-			var playSongTask = (PlaySongTask)Task;
+			var playSongTask = (SongTask)Task;
 			Title.text = playSongTask.SongData.Title;
 		}
 		else
@@ -71,9 +71,9 @@ public class TaskItemView : PagedListRow<Task>
 
 	void Populate()
 	{
-		if (Task.Type == "play_song" && Task is PlaySongTask)
+		if (Task.Type == "play_song" && Task is SongTask)
 		{
-			var playSongTask = (PlaySongTask)Task;
+			var playSongTask = (SongTask)Task;
 			Title.text = playSongTask.SongData.Title;
 		}
 		

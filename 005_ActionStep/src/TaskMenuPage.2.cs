@@ -14,7 +14,7 @@ public class TaskMenuPage : AnimatedMenuPage<TaskMenuPage> {
 	public SkillTestTaskUI SkillTestTaskPrefab;
 	public OnboardingTaskUI OnboardingTaskPrefab;
 
-	DirtyProperty<Task> taskProperty;
+	ObservableReference<Task> taskProperty;
 
 	public Task Task { get { return taskProperty.Value; } }
 	public TaskUI TaskUI { get; private set; }
@@ -48,7 +48,7 @@ public class TaskMenuPage : AnimatedMenuPage<TaskMenuPage> {
 	#region Unity hooks
 	protected override void Awake() {
 		base.Awake();
-		taskProperty = new DirtyProperty<Task>(Populate);
+		taskProperty = new ObservableReference<Task>(Populate);
 	}
 
 	protected override void OnDestroy() {

@@ -18,7 +18,7 @@ public class TaskMenuPage : AnimatedMenuPage<TaskMenuPage>
 	public SkillTestTaskUI SkillTestTaskPrefab;
 	public OnboardingTaskUI OnboardingTaskPrefab;
 
-	private DirtyProperty<Task> taskProperty;
+	private ObservableReference<Task> taskProperty;
 
 	#region Properties
 	public Task Task { get{ return taskProperty.Value; } }
@@ -62,7 +62,7 @@ public class TaskMenuPage : AnimatedMenuPage<TaskMenuPage>
 	{
 		base.Awake();
 		
-		taskProperty = new DirtyProperty<Task>(Populate);
+		taskProperty = new ObservableReference<Task>(Populate);
 	}
 	
 	protected override void OnDestroy()

@@ -19,7 +19,7 @@ public abstract class TaskUI : MonoBehaviour {
 	public Image Lock;
 	public AnimateOnEnable LockAnimation;
 	
-	DirtyProperty<Task> taskProperty;
+	ObservableReference<Task> taskProperty;
 	
 	private bool shouldShowMissionEnd;
 	private bool taskTransitionWasInterrupted;
@@ -34,7 +34,7 @@ public abstract class TaskUI : MonoBehaviour {
 	protected virtual void Awake() {
 		// A refresh through this callback can trigger the first-completion celebration.
 		// Initialize's own Populate call passes false.
-		taskProperty = new DirtyProperty<Task>(() => Populate(true));
+		taskProperty = new ObservableReference<Task>(() => Populate(true));
 	}
 
 	void OnEnable() {
@@ -165,7 +165,7 @@ public abstract class TaskUI : MonoBehaviour {
 	
 	private void EndMission(Mission mission) {
 		// Waits until no advertisement page is visible and this panel is active in the hierarchy.
-		SingletonBehaviour<CoroutineRunner>.Instance.StartCoroutine(MissionEndingRoutine(mission, () => !InterpolatedMenuPage<AdvertisementMenuPage>.Visible && gameObject.activeInHierarchy));
+		SingletonBehaviour<CoroutineRunner>.Instance.StartCoroutine(MissionEndingRoutine(mission, () => !InterpolatedMenuPage<AdvertisementMenuPage>.Visible.Value && gameObject.activeInHierarchy));
 	}
 	
 	private IEnumerator MissionEndingRoutine(Mission mission, System.Func<bool> shouldStartMissionTransitionFunc) {
@@ -186,7 +186,7 @@ public abstract class TaskUI : MonoBehaviour {
 		// After ending current mission, we can begin the next one
 		var nextMissionToPlay = Task.ParentMission.NextMissionToPlay;
 		if(nextMissionToPlay != null) {
-			nextMissionToPlay.WVIAdXA(false, true, null);
+			nextMissionToPlay.Focus(false, true, null);
 		}
 	}
 	

@@ -41,7 +41,7 @@ public class TimedHTTPRequest : HTTPRequest
 
     protected override void CallCallback()
     {
-        bool flag = ZGKKERe.fGSLGHe(this) || base.State == HTTPRequestStates.Aborted;
+        bool flag = HttpExtensions.IsFinishedSuccessfully(this) || base.State == HTTPRequestStates.Aborted;
         Action<bool> requestFinished = RequestFinished;
         if (requestFinished != null)
         {

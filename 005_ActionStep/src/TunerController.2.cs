@@ -149,7 +149,7 @@ public class TunerController : SingletonBehaviour<TunerController> {
 			return;
 		}
 		ResetTuning ();
-		LanleTor.Instance.GetExerciseSong ().GetWelEvaluator ().SetInstrument (ProfileManager.CurrentInstrument);
+		LanleTor.Instance.GetExerciseSong ().GetWelEvaluator ().SetEvaluatedInstrument (ProfileManager.CurrentInstrument);
 	}
 
 	private void TunerHistory_OnOneStringTuned(int stringIndex){

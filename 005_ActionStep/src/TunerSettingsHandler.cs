@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// The player's choice on the tuner intro pages, and whether tuning is skipped from now on for the
-/// current instrument (kept in PlayerPrefs, one key pair per instrument).
+/// The player's choice on the tuner intro pages (or Tuned when the tuning tutorial was finished),
+/// and whether tuning is skipped from now on for the current instrument (kept in PlayerPrefs, one key pair per instrument).
 /// </summary>
 public static class TunerSettingsHandler
 {
@@ -11,7 +11,8 @@ public static class TunerSettingsHandler
         Unknown,
         TuneNow,
         Skipped,
-        NoInstrument
+        NoInstrument,
+        Tuned
     }
 
     private const string SkipTunerKey = "TunerSkipped_";

@@ -111,7 +111,7 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
         request.Execute<TuningTutorialData[]>(OnDownloadTutorialDataFinished);
     }
 
-    private void OnDownloadTutorialDataFinished(Result<TuningTutorialData[]> result)
+    private void OnDownloadTutorialDataFinished(ApiResponse<TuningTutorialData[]> result)
     {
         GenericWaitingScreen.StopWaiting();
         // Picks the entry for the current instrument. The result is null when the download holds
@@ -163,7 +163,7 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
         MenuPage<TuningTutorialMenuPage>.Instance.VideoUrl = GetTuningVideo();
         // The string buttons are hidden one frame after the pages are shown, not in the same
         // frame.
-        this.DelayedFramesCoroutine(1, delegate
+        this.DelayedCallFrames(1, delegate
         {
             HideStringButtons();
         });
@@ -172,7 +172,7 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
     private void AbortTutorial()
     {
         FinishTutorial(didTune: false);
-        TunerMenuPage.Show(TunerMode.Onboarding, delegate
+        TunerMenuPage.Show(TunerUIType.Onboarding, delegate
         {
             NavigationManager.NavigateForwards(TunerMenuBase.CloseResult.Tuned);
         });
@@ -188,7 +188,7 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
             }
         }
         // The 0.75 s pause separates hiding all buttons from revealing the first string.
-        this.DelayedCoroutine(0.75f, delegate
+        this.DelayedCall(0.75f, delegate
         {
             TuneNextString();
         });
@@ -267,9 +267,9 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
 
     private void CompleteTask()
     {
-        if (TaskManager.CurrentTask != null)
+        if (MissionManager.CurrentTask != null)
         {
-            TaskManager.CurrentTask.Completion = 1f;
+            MissionManager.CurrentTask.Completion = 1f;
         }
     }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Utilities;
 
 /// <summary>
 /// Handles states of the tuning tutorial menu that shows the tuning instructions/messages for beginner players.
@@ -112,7 +111,7 @@ public class TuningTutorialMenuPage : SimpleMenuPage<TuningTutorialMenuPage>
 		skipButton.FadeOut(TransitionSpeed, null);
 		// The skip button fades out alongside the crossfade, but the continue button waits until
 		// the crossfade completes.
-		instructions.CrossFadeTo(finalCheckmark, TransitionSpeed, () =>
+		instructions.SwapTo(finalCheckmark, TransitionSpeed, () =>
 		{
 			continueButton.FadeIn(TransitionSpeed, null);
 		});
@@ -133,7 +132,7 @@ public class TuningTutorialMenuPage : SimpleMenuPage<TuningTutorialMenuPage>
 		SkipTuningMenuPage.Show(skipReason =>
 		{
 			// Any other reason leaves the tutorial running.
-			if (skipReason == TuningOnboardingEvent.SkipReason.Skipped || skipReason == TuningOnboardingEvent.SkipReason.NoInstrument)
+			if (skipReason == TunerSettingsHandler.TunerSettingsPref.Skipped || skipReason == TunerSettingsHandler.TunerSettingsPref.NoInstrument)
 			{
 				// Only dismiss if skipping
 				if (TuningTutorial.Instance != null)
@@ -154,7 +153,7 @@ public class TuningTutorialMenuPage : SimpleMenuPage<TuningTutorialMenuPage>
 	{
 		MarketingOptInViewController.ShowOnboarding(false, false);
 
-		CloseTutorial (TuningOnboardingEvent.SkipReason.Tuned);
+		CloseTutorial (TunerSettingsHandler.TunerSettingsPref.Tuned);
 	}
 
 	/// <summary>
@@ -176,7 +175,7 @@ public class TuningTutorialMenuPage : SimpleMenuPage<TuningTutorialMenuPage>
 	/// Closes this tutorial screen and broadcasts the skip/tuned event.
 	/// </summary>
 	/// <param name="skipReason">The reason why we skipped or why we finished.</param>
-	private void CloseTutorial (TuningOnboardingEvent.SkipReason skipReason)
+	private void CloseTutorial (TunerSettingsHandler.TunerSettingsPref skipReason)
 	{
 		if (OnTuningTutorialClosed != null)
 		{

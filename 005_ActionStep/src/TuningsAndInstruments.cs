@@ -96,11 +96,11 @@ public class TuningsAndInstruments : SingletonBehaviour<TuningsAndInstruments>
         howManyStrings = midi.Length;
         capoAnimation.gameObject.SetActive(useCapo);
 
-        // Only Bass4 and Ukulele get their own model; every other tuning shows the acoustic
+        // Only bass and ukulele get their own model; every other tuning shows the acoustic
         // guitar.
         switch (tuning.Instrument)
         {
-            case Instrument.Bass4:
+            case Instrument.Bass:
                 instrument = InstrumentType.Bass4;
                 break;
             case Instrument.Ukulele:

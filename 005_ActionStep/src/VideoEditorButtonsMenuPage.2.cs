@@ -60,7 +60,7 @@ public class VideoEditorButtonsMenuPage : AnimatedMenuPage<VideoEditorButtonsMen
         VideoSelectionMenuPage.Show(editorDataHandler);
         break;
       case EditorAction.Preview:
-        InteractiveVideoMenuPage.Show(editorDataHandler.VideoTaskData);
+        InteractiveVideoMenuPage.Show(editorDataHandler.VideoTaskData, null, true);
         break;
       case EditorAction.Edit:
         if (MenuPage<VideoEditorMenuPage>.Visible.Value)

@@ -199,7 +199,7 @@ public class WebCamViewerManager : MonoBehaviour
 
         // The viewer is parented to the camera rotator, so all the positions below are local to
         // the rotator.
-        WebCamViewer webCamViewer = DIContainerInitializer.InstantiateAndPrepare<WebCamViewer>(cameraRotator.gameObject.transform, webCamViewerPrefab, true, (DiContainer)null);
+        WebCamViewer webCamViewer = InstantiateExtensions.InstantiateAndPrepare<WebCamViewer>(cameraRotator.gameObject.transform, webCamViewerPrefab, true, (DiContainer)null);
         webCamViewer.transform.localPosition = currentConfiguration.StartingLocalPosition;
         webCamViewer.transform.localRotation = Quaternion.identity;
         webCamViewer.SetIsMirrored(preferredMirroring);

@@ -10,7 +10,7 @@ using UnityEngine;
 /// Data for one bar, a day or a week. Value and annotations read the current ProfileActivityView
 /// activity type and granularity on every access, not at construction.
 /// </summary>
-public class WeekDayData : IBarGraphData
+public class WeekDayData : BarGraphData
 {
 
 #region Public Constants

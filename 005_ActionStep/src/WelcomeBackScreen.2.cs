@@ -22,12 +22,12 @@ public class WelcomeBackScreen : AnimatedMenuPage<WelcomeBackScreen>
     protected override void Awake()
     {
         base.Awake();
-        SillabusManager.OnSillabusLoadFinished += SillabusManager_OnSillabusLoadFinished;
+        SyllabusManager.OnSyllabusLoadFinished += SillabusManager_OnSillabusLoadFinished;
     }
     protected override void OnDestroy()
     {
         base.OnDestroy();
-        SillabusManager.OnSillabusLoadFinished -= SillabusManager_OnSillabusLoadFinished;
+        SyllabusManager.OnSyllabusLoadFinished -= SillabusManager_OnSillabusLoadFinished;
     }
 
     void SillabusManager_OnSillabusLoadFinished(bool HasInternet)
@@ -41,7 +41,7 @@ public class WelcomeBackScreen : AnimatedMenuPage<WelcomeBackScreen>
             // Without internet the screen stays up, and a new load is requested until one
             // succeeds.
             SimpleMenuPage<NoInternetPopup>.Show();
-            SillabusManager.Instance.AssertLoaded();
+            SyllabusManager.Instance.AssertLoaded();
             return;
         }
 
@@ -86,13 +86,13 @@ public class WelcomeBackScreen : AnimatedMenuPage<WelcomeBackScreen>
     {
         yield return new WaitForSeconds(FadeInDuration);
         GenericWaitingScreen.StartWaiting(gameObject, "Loading syllabus...");
-        SillabusManager.Instance.AssertLoaded();
+        SyllabusManager.Instance.AssertLoaded();
         var canvas = GetComponent<Canvas>();
         var waitingScreenCanvas = MenuPage<GenericWaitingScreen>.Instance.GetComponent<Canvas>();
         // Keeps the waiting screen drawn above this page.
         waitingScreenCanvas.sortingOrder = canvas.sortingOrder + 1;
         // Handles a syllabus that is already loaded, so no load event needs to be awaited.
-        if (SillabusManager.Instance.Loaded)
+        if (SyllabusManager.Instance.Loaded)
             PreloadAndClose();
     }
 

@@ -38,7 +38,8 @@ public class PlatformAudioManager : SingletonBehaviour<PlatformAudioManager>
 		HeadsetMic,
 		BluetoothHFP,
 		USBAudio,
-		CarAudio
+		CarAudio,
+		Headphone
 	}
 	
 	public enum OutputPortType 

@@ -204,6 +204,11 @@ namespace DG.Tweening
             return Col(target, () => target.color, c => target.color = c, endValue, duration);
         }
 
+        public static Tweener DOColor(this Material target, Color endValue, string property, float duration)
+        {
+            return Col(target, () => target.GetColor(property), c => target.SetColor(property, c), endValue, duration);
+        }
+
         public static Tweener DOFade(this Material target, float endValue, float duration)
         {
             return Alpha(target, () => target.color, c => target.color = c, endValue, duration);
