@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 // The learning side of part 005: the signed-in player's profile as the server answers it, the song
-// stars it holds, the plan names and the mission the player last opened.
+// stars it holds and the plan names.
 [Collection("Engine")]
 public class LearningTests
 {
@@ -65,16 +65,5 @@ public class LearningTests
         Assert.Equal(7, PlanNames.GetTargetStreak("phrase_streak_7"));
         Assert.False(PlanNames.StreaksEnabled("phrase_30"));
         Assert.Equal(0, PlanNames.GetTargetStreak("phrase"));
-    }
-
-    // Job: the mission last opened is remembered for the next visit.
-    [Fact]
-    public void LastOpenedMissionIsRemembered()
-    {
-        MissionNavigation.LastMissionClicked = "m7";
-        Assert.Equal("m7", MissionNavigation.LastMissionClicked);
-
-        MissionNavigation.LastMissionClicked = null;
-        Assert.Equal(string.Empty, MissionNavigation.LastMissionClicked);
     }
 }

@@ -140,7 +140,7 @@ public abstract class AbstractSubscriptionsMenuPage<T> : AnimatedMenuPage<T> whe
                 var bottomButtonsRoot = (RectTransform)BottomButtonsRoot.transform;
                 // The taller bar is also used outside ad mode when billing details are visible.
                 var displayInAdMode = isInAdMode || BillingDetailsButton.activeSelf;
-                bottomButtonsRoot.NWGKUTB(displayInAdMode ? BottomBarHeightInAds : BottomBarStandardHeight);
+                bottomButtonsRoot.SetHeight(displayInAdMode ? BottomBarHeightInAds : BottomBarStandardHeight);
 
                 CloseButton.SetActive(!isInAdMode);
 

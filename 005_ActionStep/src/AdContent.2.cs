@@ -12,6 +12,8 @@ using MiniJSON;
 /// </summary>
 public class AdContent
 {
+	private static readonly YLog Log = new YLog("AdContent");
+
 	// ------------------------------------------------------------------------
 	// PUBLIC PROPERTIES
 	// ------------------------------------------------------------------------
@@ -157,13 +159,13 @@ public class AdContent
 		// Download ad audio
 		{
 			DownloadingAudio = true;
-			using (WWW www = UnityWebRequestWrapper.Get(AudioURL))
+			using (WWW www = new WWW(AudioURL))
 			{
 				yield return www;
 
 				if (string.IsNullOrEmpty(www.error))
 				{
-					AdAudioClip = new NativeAudioClip("AdAudioClip", www.bytes, 99);
+					AdAudioClip = AudioEngine.Instance.LoadClip(www);
 					DownloadingAudio = false;
 				}
 				else
@@ -178,7 +180,7 @@ public class AdContent
 		if (BackgroundImageURL != null)
 		{
 			DownloadingBgImage = true;
-			using (WWW www = UnityWebRequestWrapper.Get(BackgroundImageURL))
+			using (WWW www = new WWW(BackgroundImageURL))
 			{
 				yield return www;
 
@@ -199,7 +201,7 @@ public class AdContent
 		if (IconImageURL != null)
 		{
 			DownloadingIconImage = true;
-			using (WWW www = UnityWebRequestWrapper.Get(IconImageURL))
+			using (WWW www = new WWW(IconImageURL))
 			{
 				yield return www;
 
@@ -215,6 +217,17 @@ public class AdContent
 				}
 			}
 		}
+	}
+
+	/// <summary>
+	/// Runs the downloads of DownloadAsyncCorotuine and then gives this ad, or an error when the icon
+	/// (the part the ad screen shows first) could not be downloaded.
+	/// </summary>
+	public UniRx.IObservable<AdContent> OnIconTextureDownloaded()
+	{
+		return UniRx.Observable.SelectMany(UniRx.Observable.FromCoroutine(DownloadAsyncCorotuine), _ => IconImageTexture != null
+			? UniRx.Observable.Return(this)
+			: UniRx.Observable.Throw<AdContent>(new System.Exception("Could not download ad icon image: " + IconImageURL)));
 	}
 
 	// Returns list of ad contents
@@ -251,12 +264,12 @@ public class AdContent
 		foreach (string adId in yaml.Keys)
 		{
 			Dictionary<string, object> adDict = yaml [adId] as Dictionary<string, object>;
-			string titleText = YamlUtils.Get<string> (adDict, "title");
-			string bodyText	= YamlUtils.Get<string> (adDict, "body");
-			string oggUrl = YamlUtils.Get<string> (adDict, "ogg");
-			string bgImageUrl = YamlUtils.Get<string> (adDict, "bgImageURL");
-			string iconImageUrl = YamlUtils.Get<string> (adDict, "iconImageURL");
-			bool teacherButton = YamlUtils.Get<bool>(adDict, "teacherButton", false, false);
+			string titleText = ConversionHelper.Get<string> (adDict, "title");
+			string bodyText	= ConversionHelper.Get<string> (adDict, "body");
+			string oggUrl = ConversionHelper.Get<string> (adDict, "ogg");
+			string bgImageUrl = ConversionHelper.Get<string> (adDict, "bgImageURL");
+			string iconImageUrl = ConversionHelper.Get<string> (adDict, "iconImageURL");
+			bool teacherButton = ConversionHelper.Get<bool>(adDict, "teacherButton", false, false);
 			AdContent adContent = new AdContent (adId, titleText, bodyText, oggUrl, bgImageUrl, iconImageUrl, teacherButton);
 			adContents.Add (adContent);
 		}

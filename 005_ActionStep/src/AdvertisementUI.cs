@@ -75,7 +75,7 @@ public class AdvertisementUI : AdvertisementBackground
 
         continueLessonInTimeLabel.gameObject.SetActive(false);
 
-        if (description.IsPreCached()) //Ad was pre-cached
+        if (description.HaveAllAssetsBeenDownloaded()) //Ad was pre-cached
         {
             StartAdCoroutine(description);
         }
@@ -153,7 +153,7 @@ public class AdvertisementUI : AdvertisementBackground
     public void UserPressedGoPremiumButton()
     {
         // Needs currentAdContent set, so only valid once an ad has started.
-        shopManager.RestorePurchases(
+        shopManager.HGMGQKB(
                 false,
                 null,
                 AdSource,

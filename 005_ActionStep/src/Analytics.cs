@@ -88,6 +88,12 @@ public static class Analytics
         Record(eventName, null, null, data);
     }
 
+    /// <summary>An event for the second analytics outlet (an ad's source when it opens).</summary>
+    public static void FlurrySendLog(string eventName, IDictionary data)
+    {
+        Record(eventName, null, null, data);
+    }
+
     public static void SendFeatureEvent(string eventName, IDictionary data, bool isPartOfSession, bool eventRestricted)
     {
         Record(eventName, "Feature", null, data);

@@ -109,7 +109,7 @@ public class AutoPauseHint : AnimatedMenuPage<AutoPauseHint>
 			return "Play the chord";
 		}
 
-		var expectedFrets = song[aEventNumber];
+		IFrets expectedFrets = song[aEventNumber];
 		int foundString = -1;
 		int foundFret = -1;
 

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 public class ChallengeBackground : UnityEngine.MonoBehaviour
 {
-    public TSTZZMB WeeklyChallenge { get; private set; }
+    public WeeklyChallenge WeeklyChallenge { get; private set; }
     public UnityEngine.UI.Image BackgroundColorImage;
     public UnityEngine.UI.Image GradientImage;
     public UnityEngine.UI.RawImage BannerImage;
@@ -11,7 +11,7 @@ public class ChallengeBackground : UnityEngine.MonoBehaviour
     /// <summary>
     /// A null challenge hides the background. The banner stays hidden until its download finishes.
     /// </summary>
-    public void Populate(TSTZZMB weeklyChallenge)
+    public void Populate(WeeklyChallenge weeklyChallenge)
     {
         WeeklyChallenge = weeklyChallenge;
         if (WeeklyChallenge == null)

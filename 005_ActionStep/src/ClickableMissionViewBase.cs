@@ -57,7 +57,7 @@ public class ClickableMissionViewBase : MissionViewBase {
     protected bool IsRectVisible() {
         // lastPos and worldCorners are passed by ref, so whatever this call stores in them carries
         // over to the next call.
-        return rectTransform.isOnScreen(ref lastPos, ref worldCorners);
+        return rectTransform.IsInCameraView(ref lastPos, ref worldCorners);
     }
 
     private void Mission_FocusEvent(bool instantly, bool highlight, Action callback) {

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using BestHTTP;
-using Fab.SongPlayerV1;
 using Newtonsoft.Json;
-using P31Extensions;
 
 /// <summary>
 /// Every fetch reports failure by passing null to onCompleted rather than an empty list, so callers

@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Fab.SongPlayerV1;
 using P31RestKit;
-using P31Extensions;
 using UnityEngine;
 
 /// <summary>

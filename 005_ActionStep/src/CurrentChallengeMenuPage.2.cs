@@ -12,7 +12,7 @@ public class CurrentChallengeMenuPage : ChallengeMenuPage<CurrentChallengeMenuPa
     private const string CurrentId = "current"; //special word retrieves 'current' challenge
     private const string LastSeenChallengePref = "LastSeenChallengeId";
 
-    public static NotificationHandler NotificationHandler = new NotificationHandler();
+    public static BindableInt NotificationHandler = new BindableInt();
 
     public string LastSeenChallengeId {
         // Stored per instrument. For example, the key is "LastSeenChallengeId" followed by the

@@ -501,7 +501,7 @@ public class DailyLessonContentStash
                 switch (behavior)
                 {
                     case Shuffling.Shuffle:
-                        songs.Shuffle();
+                        IListExtensions.Shuffle(songs);
                         break;
                     case Shuffling.Reverse:
                         songs.Reverse();

@@ -76,9 +76,9 @@ public class DailyLessonMenuPage : SimpleMenuPage<DailyLessonMenuPage> {
             case DailyLessonState.End:
             case DailyLessonState.Rating:
             case DailyLessonState.ReminderScheduling:
-                return Palette.Accent.Gold;
+                return Colors.Badges.Gold;
             default:
-                return Palette.Green;
+                return Colors.Green;
         }
     }
 

@@ -1030,11 +1030,11 @@ public class EditorUICanvas : MonoBehaviour
         // measures.
         if (newBeats.HasValue && newBeatType.HasValue)
         {
-            var timeSig = new MusicScore.TimeSignature(newBeats.Value, newBeatType.Value, TimeSymbol.Normal);
+            var timeSig = new MusicScore.TimeSignature(newBeats.Value, newBeatType.Value);
 
             if (syncLine.IsMasterSyncLine)
             {
-                var oldTimeSigDescription = timeSig.Beats.ToString() + "/" + timeSig.BeatType.ToString();
+                var oldTimeSigDescription = timeSig.Numerator.ToString() + "/" + timeSig.Denominator.ToString();
                 GenericChoicePopup.Show("Time signature change", "Set the time signature of all measures to " + oldTimeSigDescription + "?",
                     new string[] { "Yes", "Cancel" },
                     (val2) =>

@@ -84,6 +84,12 @@ public partial class ExerciseSong : MonoBehaviour
         get { return exercise[eventIndex]; }
     }
 
+    /// <summary>Whether the event is shown as a chord (a named chord on more than one string).</summary>
+    public bool ShouldUseChord(int eventIndex)
+    {
+        return this[eventIndex].ShouldDisplayAsChord();
+    }
+
     public int GetExerciseEventCount()
     {
         return exercise == null ? 0 : exercise.ReadOnlyEvents.Count;

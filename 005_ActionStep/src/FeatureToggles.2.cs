@@ -438,7 +438,7 @@ public class DevMonitor : MonoBehaviour
                     playbackStatusText.text = $"RECORDING PERFORMANCES\nUse headphones and do not pause during performance.\nYou can re-start the song at any time.\nSend 'perfect'/flawless performances from DevMenu.";
                 } else {
  
-                    playbackStatusText.text = $"Playback to mic delay\nCurrent: {LatencyManager.RoundTripLatency.TotalMilliseconds} ms\nReliablity: {welEvaluator.roundTripLatencyEstimateReliability}\nPlayback audible: {LatencyManager.playbackAudibleInMic}\nDefault w/ headphones: {LatencyManager.NonAdaptingRoundTripLatency.TotalMilliseconds} ms";
+                    playbackStatusText.text = $"Playback to mic delay\nCurrent: {LatencyManager.RoundTripLatency.TotalMilliseconds} ms\nReliablity: {welEvaluator.roundTripLatencyEstimateReliability}\nPlayback audible: {LatencyManager.PlaybackAudibleInMic}\nDefault w/ headphones: {LatencyManager.NonAdaptingRoundTripLatency.TotalMilliseconds} ms";
                 }
             }
            

@@ -211,22 +211,22 @@ public class GuideMenuPage : AnimatedMenuPage<GuideMenuPage> {
         float bWidth = targetRectTransform.rect.width + BlockerHorizontalRelief;
         float bHeight = targetRectTransform.rect.height;
 
-        TransformExtentions.SetWidth(centerBlocker, bWidth);
-        TransformExtentions.SetHeight(centerBlocker, bHeight);
+        UIRectTransformUtility.SetSizeDeltaX(centerBlocker, bWidth);
+        UIRectTransformUtility.SetSizeDeltaY(centerBlocker, bHeight);
 
         // Top and bottom blockers take the opening's width so they cover only the column above and
         // below it. The left and right blockers cover the full height beside it.
-        TransformExtentions.SetWidth(topBlocker, bWidth);
-        TransformExtentions.SetWidth(bottomBlocker, bWidth);
+        UIRectTransformUtility.SetSizeDeltaX(topBlocker, bWidth);
+        UIRectTransformUtility.SetSizeDeltaX(bottomBlocker, bWidth);
 
         // Each side blocker starts centred on the target, so it moves outward by half its own size
         // plus half the opening. Example: a 100-wide target gives a 120-wide opening, and a
         // 300-wide left blocker shifts left by 150 + 60 = 210, so its right edge meets the
         // opening's left edge.
-        TransformExtentions.SetPosX(leftBlocker, leftBlocker.anchoredPosition.x - leftBlocker.rect.width / 2 - bWidth / 2);
-        TransformExtentions.SetPosX(rightBlocker, rightBlocker.anchoredPosition.x + rightBlocker.rect.width / 2 + bWidth / 2);
-        TransformExtentions.SetPosY(topBlocker, topBlocker.anchoredPosition.y + topBlocker.rect.height / 2 + bHeight / 2);
-        TransformExtentions.SetPosY(bottomBlocker, bottomBlocker.anchoredPosition.y - bottomBlocker.rect.height / 2 - bHeight / 2);
+        UIRectTransformUtility.SetLocalPositionX(leftBlocker, leftBlocker.anchoredPosition.x - leftBlocker.rect.width / 2 - bWidth / 2);
+        UIRectTransformUtility.SetLocalPositionX(rightBlocker, rightBlocker.anchoredPosition.x + rightBlocker.rect.width / 2 + bWidth / 2);
+        UIRectTransformUtility.SetLocalPositionY(topBlocker, topBlocker.anchoredPosition.y + topBlocker.rect.height / 2 + bHeight / 2);
+        UIRectTransformUtility.SetLocalPositionY(bottomBlocker, bottomBlocker.anchoredPosition.y - bottomBlocker.rect.height / 2 - bHeight / 2);
     }
     #endregion
 

@@ -228,7 +228,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		UpdateGuidedMissionState();
 
 		isAutoPlayMissionRequested = autoPlay;
-		activeGenre = UserSettings.Genre;
+		activeGenre = UserData.Genre;
 
 		if (mission.GetCoverImage(activeGenre) != null) {
 			Layout.Hide();
@@ -740,7 +740,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	private void Populate(List<Task> tasks) {
 		// Views are rebuilt only when the task count or genre changes. Otherwise the existing
 		// views are kept as they are.
-		if (taskList.Count != tasks.Count || activeGenre != UserSettings.Genre) {
+		if (taskList.Count != tasks.Count || activeGenre != UserData.Genre) {
 			foreach (GuidedMissionTaskView item in taskList) {
 				Destroy(item.gameObject);
 			}
@@ -757,7 +757,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 				{
 					SongTask songObject = tasks[i] as SongTask;
 					flag = songObject.IsLicensedContentIncluded;
-					songObject.BCSWBEB(UserSettings.Genre);
+					songObject.BCSWBEB(UserData.Genre);
 				}
 
 				guidedMissionTaskView = flag ? InstantiateExtensions.InstantiateAndPrepare(RightContentContainer, LicensedSongTaskViewPrefab) : InstantiateExtensions.InstantiateAndPrepare(RightContentContainer, GuidedMissionTaskViewPrefab);

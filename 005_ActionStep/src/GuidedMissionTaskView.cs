@@ -211,7 +211,7 @@ public class GuidedMissionTaskView : MonoBehaviour
         // A null result means no genre was chosen, so nothing happens.
         if (result.HasValue)
         {
-            UserSettings.Genre = result.Value;
+            UserData.Genre = result.Value;
             (Task as SongTask).BCSWBEB(result.Value);
 
             // Only the Studio genre plays without a licence.

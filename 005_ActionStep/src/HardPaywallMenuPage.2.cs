@@ -31,7 +31,7 @@ public class HardPaywallMenuPage : AnimatedMenuPage<HardPaywallMenuPage>
     /// </summary>
     public static bool ShouldBeShown()
     {
-        if (dNAJaNA.IsStageRunning)
+        if (DailyLesson.IsStageRunning)
         {
             return false;
         }
@@ -50,7 +50,7 @@ public class HardPaywallMenuPage : AnimatedMenuPage<HardPaywallMenuPage>
         }
         else
         {
-            if (SingletonBehaviour<ProfileManager>.Instance.Current.QdbHCUA())
+            if (SingletonBehaviour<ProfileManager>.Instance.Current.IsSubscribed())
             {
                 return false;
             }
@@ -68,7 +68,7 @@ public class HardPaywallMenuPage : AnimatedMenuPage<HardPaywallMenuPage>
 
     public void StartFreeTrial()
     {
-        fWQaNPB.LNSPLPB();
+        ShopMenuPage.Show();
         Close();
     }
 }

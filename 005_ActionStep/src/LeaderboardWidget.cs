@@ -56,7 +56,7 @@ public class LeaderboardWidget : MonoBehaviour
 		List<string> list = new List<string>();
 		
 		// Try to get items from the friends' leaderboard first.
-		friendsLeaderboard.Shuffle();
+		IListExtensions.Shuffle(friendsLeaderboard);
 		// Friends are shuffled and used first, so a friend is always preferred over a global
 		// player and the picks vary between calls.
 		list.AddRange(friendsLeaderboard.Take(NumberOfItems).Select(item => item.UserId));
@@ -64,7 +64,7 @@ public class LeaderboardWidget : MonoBehaviour
 		// If there wasn't enough items there, then get some more from the global leaderboard.
 		if (list.Count < NumberOfItems)
 		{
-			globalLeaderboard.Shuffle();
+			IListExtensions.Shuffle(globalLeaderboard);
 			// Fills only the slots still free, e.g. 1 friend found leaves 3 - 1 = 2 global
 			// players.
 			list.AddRange(globalLeaderboard.Take(NumberOfItems-list.Count).Select(item => item.UserId));

@@ -60,7 +60,7 @@ public class LyricsLoader : MonoBehaviour
         }
     }
 
-    private void HandleExerciseDataLoaded(TuningInstHintsMidiState songData, GuitarExercise exercise)
+    private void HandleExerciseDataLoaded(Song songData, KVMdIaf exercise)
     {
         // Clear old lyric texts etc for this loader.
         LyricTexts.Clear();
@@ -68,7 +68,7 @@ public class LyricsLoader : MonoBehaviour
         LyricPhraseStartIds.Clear();
 
         // Only Guitar Pro exercises carry lyrics. Any other type leaves all lists empty.
-        GpFile file = (exercise as GuitarProExercise) == null ? null : ((GuitarProExercise)exercise).GuitarProFile;
+        GpFile file = (exercise as GpExerciseData) == null ? null : ((GpExerciseData)exercise).GuitarProFile;
         if (file == null)
         {
             // Listeners are notified even on early returns, so they drop the previous song's

@@ -685,7 +685,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
                         if (!loadingNextSong)
                         {
                             loadingNextSong = true;
-                            OnboardingManager.OnboardingSongs.EKAdWcA();
+                            OnboardingManager.OnboardingSongs.PlayNextSong();
                         }
                     }
                     else

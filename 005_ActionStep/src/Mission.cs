@@ -45,13 +45,13 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
         string coverImageUrl = ConversionHelper.Get<string>(data, "coverImg", true, string.Empty);
         if (!string.IsNullOrEmpty(coverImageUrl))
         {
-            CoverImage = new CoverImageInfo(string.Empty, coverImageUrl);
+            CoverImage = new GenreCover(string.Empty, coverImageUrl);
         }
 
         object alternativeCoverImages = ConversionHelper.Get<object>(data, "alternative_cover_images", true, null);
         // Serializing and deserializing again turns the loosely typed config value into typed
-        // CoverImageInfo entries. A missing key yields null, so AlternateCoverImages may be null.
-        AlternateCoverImages = JsonConvert.DeserializeObject<List<CoverImageInfo>>(JsonConvert.SerializeObject(alternativeCoverImages));
+        // GenreCover entries. A missing key yields null, so AlternateCoverImages may be null.
+        AlternateCoverImages = JsonConvert.DeserializeObject<List<GenreCover>>(JsonConvert.SerializeObject(alternativeCoverImages));
 
         Task.ParseTasks(this, Tasks, ConversionHelper.Get<List<object>>(data, "tasks", false, null));
         PreliminaryUnlocked = false;
@@ -80,9 +80,9 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
         get { return StringFormatter.GetCategoryName(Category); }
     }
 
-    public CoverImageInfo CoverImage { get; private set; }
+    public GenreCover CoverImage { get; private set; }
 
-    public List<CoverImageInfo> AlternateCoverImages { get; private set; }
+    public List<GenreCover> AlternateCoverImages { get; private set; }
 
     public string Title { get; private set; }
 
@@ -355,7 +355,7 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
         }
     }
 
-    public CoverImageInfo GetCoverImage(Genre genre = Genre.None)
+    public GenreCover GetCoverImage(Genre genre = Genre.None)
     {
         if (AlternateCoverImages == null)
         {
@@ -363,7 +363,7 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
         }
         // SingleOrDefault throws if two alternatives share a genre, so the config must list at
         // most one per genre.
-        CoverImageInfo image = AlternateCoverImages.SingleOrDefault(alternative => alternative.Genre == GenreConverter.GenreToString(genre));
+        GenreCover image = AlternateCoverImages.SingleOrDefault(alternative => alternative.Genre == GenreConverter.GenreToString(genre));
         if (image != null)
         {
             return image;
@@ -635,7 +635,7 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
     public void Focus(bool animate, bool select, Action onComplete = null)
     {
         // The clicked id is recorded even when no listener handles the focus.
-        MissionNavigation.LastMissionClicked = Id;
+        PrivarenSettings.LastMissionClicked = Id;
         if (FocusEvent != null)
         {
             FocusEvent(animate, select, onComplete);

@@ -122,7 +122,7 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
         // CurrentMission must be set before Show so Refresh in Open picks it up.
         MissionManager.CurrentMission = mission;
         AnalyticsHelper.UpdateMission(mission);
-        MissionNavigation.LastMissionClicked = mission.Id;
+        PrivarenSettings.LastMissionClicked = mission.Id;
 
         Show();
     }

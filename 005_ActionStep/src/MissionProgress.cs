@@ -41,11 +41,11 @@ public static class MissionProgress
 
 	public static MissionCategory? GetLastClickedCategory()
 	{
-		if (string.IsNullOrEmpty(MissionNavigation.LastMissionClicked)) {
+		if (string.IsNullOrEmpty(PrivarenSettings.LastMissionClicked)) {
 			return null;
 		}
 
-		Mission mission = Syllabi.CurrentSyllabus.GetMission(MissionNavigation.LastMissionClicked);
+		Mission mission = Syllabi.CurrentSyllabus.GetMission(PrivarenSettings.LastMissionClicked);
 		if (mission == null)
 			return null;
 

@@ -28,7 +28,7 @@ public class MixerController : SingletonBehaviour<MixerController>
     private ProfileManager profileManager;
     private InstrumentMixerAnalytics instrumentMixerAnalytics;
     private MainGameplayEvents mainGameplayEvents;
-    private CompositeDisposable subscriptions = new CompositeDisposable();
+    private UniRx.CompositeDisposable subscriptions = new UniRx.CompositeDisposable();
 
     public MixerConfiguration Configuration { get; private set; }
 

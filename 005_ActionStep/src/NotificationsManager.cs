@@ -55,7 +55,7 @@ public class NotificationsManager : System.IDisposable
 
 	public List<Notification> News => notifications.Where(notification => notification.Type == Notification.NotificationType.News).ToList();
 
-	public NotificationHandler NotificationHandler = new NotificationHandler();
+	public BindableInt NotificationHandler = new BindableInt();
 
 	/// <summary>
 	/// This is true for an empty dictionary, which is what Dispose leaves behind.

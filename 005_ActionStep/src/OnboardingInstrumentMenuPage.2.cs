@@ -10,7 +10,7 @@ public class OnboardingInstrumentMenuPage : SimpleMenuPage<OnboardingInstrumentM
 		instrument = instrumentToggle.Value;
 		// The instrument switch waits for the push request to emit, and runs once for each emitted
 		// value.
-		NativeInterop.RequestPushNotifications(PushRequestStyle.Default, PushRequestOrigin.InstrumentSelection).Subscribe(delegate
+		PushNotificationsManager.TryPromptPushNotifications(PKICHAA.InstrumentReminder, JcZQHMf.Any, false).Subscribe(delegate
 		{
 			OnInstrumentSet();
 		});

@@ -12,15 +12,15 @@ public static class OnboardingManager
 {
     // Constant.
 
-    private static readonly OnboardingHint[] SampledEvents = { OnboardingHint.ExperienceLevel,
-                                                               OnboardingHint.NewbieConfirmation,
-                                                               OnboardingHint.SkillBubblesComplete,
-                                                               OnboardingHint.NewbieConfirmation,
-                                                               OnboardingHint.NewbieRightString,
-                                                               OnboardingHint.NewbieTuneComplete,
-                                                               OnboardingHint.TuningSkipped,
-                                                               OnboardingHint.EvaluationScreen,
-                                                               OnboardingHint.HomeView};
+    private static readonly VXOMTUe[] SampledEvents = { VXOMTUe.ExperienceLevel,
+                                                               VXOMTUe.NewbieConfirmation,
+                                                               VXOMTUe.SkillBubblesComplete,
+                                                               VXOMTUe.NewbieConfirmation,
+                                                               VXOMTUe.NewbieRightString,
+                                                               VXOMTUe.NewbieTuneComplete,
+                                                               VXOMTUe.TuningSkipped,
+                                                               VXOMTUe.EvaluationScreen,
+                                                               VXOMTUe.HomeView};
 
     private static bool m_InOnboardingMode;
     private static bool m_FollowUpWithPretest;
@@ -50,7 +50,7 @@ public static class OnboardingManager
     {
         get { return ProfileManager.CurrentInstrument == Instrument.Guitar || ProfileManager.CurrentInstrument == Instrument.Piano; }
     }
-    public static OnboardingSongs OnboardingSongs { get; private set; }
+    public static OnboardingSkillTest OnboardingSongs { get; private set; }
     public static bool OnboardingAdShownInSession { get; private set; }
 
     public static event Action<bool> OnOnboardingModeChanged;
@@ -111,7 +111,7 @@ public static class OnboardingManager
         }
 
         // Subscribing starts the preload. Nothing waits for it before the first step opens.
-        OnboardingHints.Preload(SampledEvents).Subscribe();
+        VoiceOverPlayer.Load(SampledEvents).Subscribe();
 
         OnboardingAdShownInSession = false;
 
@@ -164,13 +164,13 @@ public static class OnboardingManager
         {
             OnboardingSongMenuPage.Show(OnSongSelected);
         }
-        else if (ProfileManager.CurrentInstrument != Instrument.Voice && ProfileManager.CurrentInstrument != Instrument.Piano && m_PretestResults.TuningState == OnboardingState.TuningStates.Unknown)
+        else if (ProfileManager.CurrentInstrument != Instrument.Voice && ProfileManager.CurrentInstrument != Instrument.Piano && m_PretestResults.TuningState == TunerSettingsHandler.TunerSettingsPref.Unknown)
         {
-            OnboardingHints.Show(m_PretestResults.SkillLevel == SkillLevel.Newbie ? OnboardingHint.NewbieTunerIntro : OnboardingHint.TunerIntro, null, null);
+            VoiceOverPlayer.Play(m_PretestResults.SkillLevel == SkillLevel.Newbie ? VXOMTUe.NewbieTunerIntro : VXOMTUe.TunerIntro, null, null);
 
             TunerIntroMenuBase<TunerIntroMenuPage>.Show(OnTuningChoiceMade);
         }
-        else if (ProfileManager.CurrentInstrument != Instrument.Voice && ProfileManager.CurrentInstrument != Instrument.Piano && m_PretestResults.TuningState == OnboardingState.TuningStates.TuneNow)
+        else if (ProfileManager.CurrentInstrument != Instrument.Voice && ProfileManager.CurrentInstrument != Instrument.Piano && m_PretestResults.TuningState == TunerSettingsHandler.TunerSettingsPref.TuneNow)
         {
             // Tuning is reset before the tuning song loads. If loading fails,
             // CatchStartTuningException asks for the tuning choice again.
@@ -185,7 +185,7 @@ public static class OnboardingManager
         // Show Piano Notation Screen.
         else if (ProfileManager.CurrentInstrument == Instrument.Piano && m_PretestResults.SkillLevel != SkillLevel.Newbie && m_PretestResults.PianoNotation == OnboardingState.PianoNotations.Unknown)
         {
-            OnboardingHints.Show(OnboardingHint.SkillBubblesComplete, null, null);
+            VoiceOverPlayer.Play(VXOMTUe.SkillBubblesComplete, null, null);
             PianoNotationMenuPage.Show(OnPianoNotationDecided);
         }
         else if (!m_PretestResults.OnboardingAdShown)
@@ -216,7 +216,7 @@ public static class OnboardingManager
         {
             // When the recorder handles a skipped skill level, the test is marked as played and
             // the flow moves on without songs.
-            if (m_PretestResults.HandleSkillLevelSkip())
+            if (m_PretestResults.IsNoInstrumentUser())
             {
                 m_PretestResults.SkillTestPlayed = true;
                 GoToNextStep();
@@ -225,8 +225,8 @@ public static class OnboardingManager
             {
                 // Onboarding mode stays on from the skill test songs until FinishOnboarding.
                 InOnboardingMode = true;
-                OnboardingSongs = new OnboardingSongs();
-                OnboardingSongs.RecordAndInject(m_PretestResults, GoToNextStep);
+                OnboardingSongs = new OnboardingSkillTest();
+                OnboardingSongs.Begin(m_PretestResults, GoToNextStep);
             }
         }
         else
@@ -245,7 +245,7 @@ public static class OnboardingManager
 
     public static bool SkipCustomOnboardingTutorials()
     {
-        return (bool)Configuration.Onboarding.DynamicOnboarding && (ProfileManager.CurrentInstrument == Instrument.Guitar) && InOnboardingMode;
+        return (bool)VariableDeclarations.Activation.DynamicOnboarding && (ProfileManager.CurrentInstrument == Instrument.Guitar) && InOnboardingMode;
     }
 
     /// <summary>
@@ -256,9 +256,9 @@ public static class OnboardingManager
     {
         m_PretestResults.SkillLevel = skillLevel;
 
-        if (ProfileManager.CurrentInstrument == Instrument.Voice && m_PretestResults.TuningState == OnboardingState.TuningStates.Unknown)
+        if (ProfileManager.CurrentInstrument == Instrument.Voice && m_PretestResults.TuningState == TunerSettingsHandler.TunerSettingsPref.Unknown)
         {
-            m_PretestResults.TuningState = OnboardingState.TuningStates.Tuned;
+            m_PretestResults.TuningState = TunerSettingsHandler.TunerSettingsPref.Tuned;
         }
 
         if (skillLevel != SkillLevel.Unknown)
@@ -278,18 +278,18 @@ public static class OnboardingManager
         }
     }
 
-    public static void OnTuningChoiceMade(OnboardingState.TuningStates tuning)
+    public static void OnTuningChoiceMade(TunerSettingsHandler.TunerSettingsPref tuning)
     {
         m_PretestResults.TuningState = tuning;
 
         // Unknown means no choice was made, so the flow stays on the tuner intro.
-        if (tuning == OnboardingState.TuningStates.Unknown)
+        if (tuning == TunerSettingsHandler.TunerSettingsPref.Unknown)
         {
             return;
         }
 
         // Only a newbie who says they are already tuned sees the success page before moving on.
-        if (m_PretestResults.TuningState == OnboardingState.TuningStates.Tuned && m_PretestResults.SkillLevel == SkillLevel.Newbie)
+        if (m_PretestResults.TuningState == TunerSettingsHandler.TunerSettingsPref.Tuned && m_PretestResults.SkillLevel == SkillLevel.Newbie)
         {
             TuningSuccessMenuPage.Show(GoToNextStep);
         }
@@ -329,14 +329,14 @@ public static class OnboardingManager
         if (decidedNotation == OnboardingState.PianoNotations.StandardNotation)
         {
             OnboardingAnalytics.TrackPianoNotationSelector(true);
-            OnboardingHints.Show(OnboardingHint.NotationSelected, null, null);
-            HandMode.SetHandMode(HandMode.IdleHandState.StandardColored, true, false);
+            VoiceOverPlayer.Play(VXOMTUe.NotationSelected, null, null);
+            NotationManager.SetPianoNotation(NotationManager.PianoNotation.StandardColored, true, false);
         }
         else if (decidedNotation == OnboardingState.PianoNotations.PrivarenNotation)
         {
             OnboardingAnalytics.TrackPianoNotationSelector(false);
-            OnboardingHints.Show(OnboardingHint.NotationSelected, null, null);
-            HandMode.SetHandMode(HandMode.IdleHandState.Blocks, true, false);
+            VoiceOverPlayer.Play(VXOMTUe.NotationSelected, null, null);
+            NotationManager.SetPianoNotation(NotationManager.PianoNotation.Blocks, true, false);
         }
 
         // Unknown leaves the notation page open.
@@ -371,7 +371,7 @@ public static class OnboardingManager
         }
         else
         {
-            OnboardingHints.Release(SampledEvents);
+            VoiceOverPlayer.Unload(SampledEvents);
 
             if (m_PretestResults.UserDidScoreLevel)
             {
@@ -392,8 +392,7 @@ public static class OnboardingManager
 
     private static void StartTuningTutorial(Unit T)
     {
-        // The second argument is true for every skill level except Newbie.
-        TuningTutorial.StartTutorial(m_PretestResults.SkillLevel, m_PretestResults.SkillLevel != SkillLevel.Newbie);
+        TuningTutorial.StartTutorial(m_PretestResults.SkillLevel);
     }
 
     private static void CatchStartTuningException(Exception exception)
@@ -410,7 +409,7 @@ public static class OnboardingManager
 
         if (m_PretestResults.UserDidScoreLevel)
         {
-            OnboardingHints.Show(OnboardingHint.HomeView, WrapupPlayerRank, null);
+            VoiceOverPlayer.Play(VXOMTUe.HomeView, WrapupPlayerRank, null);
         }
         else
         {
@@ -418,10 +417,10 @@ public static class OnboardingManager
             {
                 // Newbie players who have an instrument go straight to song selection, provided
                 // licensed songs are enabled.
-                bool forceToSongSelectionAfterSkillSelection = (bool)VariableDeclarations.Retention.LicensedSongs && m_PretestResults.SkillLevel == SkillLevel.Newbie && m_PretestResults.TuningState != OnboardingState.TuningStates.NoInstrument;
+                bool forceToSongSelectionAfterSkillSelection = (bool)VariableDeclarations.Retention.LicensedSongs && m_PretestResults.SkillLevel == SkillLevel.Newbie && m_PretestResults.TuningState != TunerSettingsHandler.TunerSettingsPref.NoInstrument;
 
                 GuidedMissionMenuPage.Show(SyllabusState.CurrentSyllabus.StartUpMission, forceToSongSelectionAfterSkillSelection);
-                OnboardingHints.Release(SampledEvents);
+                VoiceOverPlayer.Unload(SampledEvents);
             }
             else
             {
@@ -433,6 +432,6 @@ public static class OnboardingManager
 
     private static void WrapupPlayerRank()
     {
-        OnboardingHints.Release(SampledEvents);
+        VoiceOverPlayer.Unload(SampledEvents);
     }
 }

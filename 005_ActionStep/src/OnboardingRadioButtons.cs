@@ -15,7 +15,7 @@ public class OnboardingRadioButtons : MonoBehaviour
     {
         // Dynamic guitar onboarding reuses these buttons as a yes/no tuning question: Newbie
         // answers "No" and Beginner answers "Yes".
-        if ((bool)Configuration.Onboarding.DynamicOnboarding && ProfileManager.CurrentInstrument == Instrument.Guitar)
+        if ((bool)VariableDeclarations.Activation.DynamicOnboarding && ProfileManager.CurrentInstrument == Instrument.Guitar)
         {
             RadioButtonsTitle.text = "Do you know how to tune your guitar?";
             IntermediateButton.gameObject.SetActive(false);

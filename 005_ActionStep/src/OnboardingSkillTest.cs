@@ -35,7 +35,7 @@ public class OnboardingSkillTest
     {
         get
         {
-            return this.state.GetLeadTestLevel().Value;
+            return this.state.GetSuggestedLeadSkillLevel().Value;
         }
     }
 
@@ -46,7 +46,7 @@ public class OnboardingSkillTest
     {
         get
         {
-            return this.state.GetRhythmTestLevel().Value;
+            return this.state.GetSuggestedRhythmSkillLevel().Value;
         }
     }
 
@@ -232,7 +232,7 @@ public class OnboardingSkillTest
         {
             // The score is read from the overlay's evaluation calculator, so it must be recorded
             // before the overlay is hidden.
-            state.RecordRhythmScore();
+            state.FinishRhythmExercise();
             OnboardingScoreOverlay.Hide();
             SingletonBehaviour<MainGameplayController>.Instance.Stop();
             SingletonBehaviour<MainGameplayController>.Instance.ExitMainGameplay(null);
@@ -242,7 +242,7 @@ public class OnboardingSkillTest
         {
             if (leadStarted)
             {
-                state.RecordLeadScore();
+                state.FinishLeadExercise();
             }
             SingletonBehaviour<MainGameplayController>.Instance.ExitMainGameplay(null);
             // Unity runs the coroutine up to its first yield inside StartCoroutine, so it still

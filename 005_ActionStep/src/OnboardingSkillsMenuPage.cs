@@ -36,7 +36,7 @@ public class OnboardingSkillsMenuPage : AnimatedMenuPage<OnboardingSkillsMenuPag
 
         DelayedActionExtension.InSecondsAction(this, 0.75f, () =>
         {
-            OnboardingHints.Show(OnboardingHint.ExperienceLevel, null, null);
+            VoiceOverPlayer.Play(VXOMTUe.ExperienceLevel, null, null);
         });
     }
 

@@ -47,7 +47,7 @@ public class OnboardingSongMenuItem : MonoBehaviour
     /// <summary>
     /// The click handlers read the Genre field when clicked, not the genre passed in here.
     /// </summary>
-    public void Initialize(LicensedSong licensedSong, Genre genre, Action<Genre> onClicked, Action<Genre> onSongPreviewButtonClicked)
+    public void Initialize(Song licensedSong, Genre genre, Action<Genre> onClicked, Action<Genre> onSongPreviewButtonClicked)
     {
         Genre = genre;
         AudioUrl = licensedSong.SongPreviewAudioLink.AudioURL;

@@ -205,7 +205,7 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
                 continue;
             }
 
-            SyllabusSong song = SongDataManager.Instance.GetSyllabusSong(task.SongId);
+            Song song = SongDataManager.Instance.GetSyllabusSong(task.SongId);
             if (!ValidateTaskSongData(song))
             {
                 continue;
@@ -242,7 +242,7 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
         }
     }
 
-    private bool ValidateTaskSongData(SyllabusSong song)
+    private bool ValidateTaskSongData(Song song)
     {
         if (song == null)
         {

@@ -40,7 +40,7 @@ public class OnboardingState
 	[JsonProperty(Required = Required.Always)]
 	public bool OnboardingAdShown { get; set; }
 	[JsonProperty(Required = Required.Always)]
-	public TuningStates TuningState { get; set; }
+	public TunerSettingsHandler.TunerSettingsPref TuningState { get; set; }
 	[JsonProperty(Required = Required.Always)]
 	public PianoType UserPianoType { get; set; }
 
@@ -126,7 +126,7 @@ public class OnboardingState
 
 	public bool IsNoInstrumentUser()
 	{
-		if (TuningState == TuningStates.NoInstrument) {
+		if (TuningState == TunerSettingsHandler.TunerSettingsPref.NoInstrument) {
 			return true;
 		}
 

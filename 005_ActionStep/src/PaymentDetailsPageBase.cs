@@ -1,5 +1,4 @@
 using System;
-using MusicRepresentations.Drawing.Instrument;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -107,7 +106,7 @@ Your contract will renew automatically on your annual renewal date, until you ca
             }
             else if (monthlyAmmount.HasValue && currency != null)
             {
-                if (SubscriptionUtils.IsCurrentlyFreeTrial())
+                if (ProfileManager.Instance.Current.Subscription.OnFreeTrial)
                 {
                     Header.text = YearlyMFreeTrialTextHeader;
                     ContentText.text = string.Format(YearlyMFreeTrialTextContent, DateTime.Now.AddDays(7).ToString("MMM dd, yyyy"), monthlyAmmount, currency);
@@ -136,7 +135,7 @@ Your contract will renew automatically on your annual renewal date, until you ca
             HeaderInner.gameObject.SetActive(false);
             Line.SetActive(false);
         }
-        else if (PlatformDefines.IOS && SubscriptionUtils.IsCurrentlyFreeTrial())
+        else if (PlatformDefines.IOS && ProfileManager.Instance.Current.Subscription.OnFreeTrial)
         {
             Header.text = IosFreeTrialTextHeader;
             ContentText.text = IosFreeTrialTextContent;
@@ -163,7 +162,7 @@ Your contract will renew automatically on your annual renewal date, until you ca
         }
 
         // The screen is tracked on every open, whichever text was chosen.
-        AnalyticsScreens.TrackScreen("Billing Details", null, true, false);
+        AnalyticsManager.TrackScreenChange("Billing Details", null);
     }
 
 }

@@ -737,7 +737,7 @@ public class PianoKeysLighter : SingletonBehaviour<PianoKeysLighter>
 
             // Both hands share the same five finger colours. For example, slot 7 is finger 2 of
             // the right hand.
-            var fingerColor = FingerColors.GetFingerColor((sbyte)(i % FingerCount));
+            var fingerColor = KeyboardFingerColor.FingeredPianoNoteColor((sbyte)(i % FingerCount));
 
             pianoKeys.LightUpKey(midiNote, fingerColor);
         }

@@ -1,5 +1,4 @@
 using DSP;
-using Messaging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -117,8 +116,8 @@ public class PianoKeysUI : MonoBehaviour
 	void CreateKeyHideFader()
 	{
 		_pianoKeysHideFader = gameObject.AddComponent<ColorUpdater>();
-		_pianoKeysHideFader.colorSettables.Add(new ImageColorSettable(leftPianoKeysHider));
-		_pianoKeysHideFader.colorSettables.Add(new ImageColorSettable(rightPianoKeysHider));
+		_pianoKeysHideFader.colorSettables.Add(new LegacyGraphicColorSettable(leftPianoKeysHider));
+		_pianoKeysHideFader.colorSettables.Add(new LegacyGraphicColorSettable(rightPianoKeysHider));
 		_pianoKeysHideFader.speed = 1;
 	}
 

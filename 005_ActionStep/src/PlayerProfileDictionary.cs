@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using P31.API.Profile;
 
 /// <summary>
 /// A string-keyed profile map. When PartOfUserProfile is true, every Set and merge flags

@@ -321,7 +321,7 @@ public class QuestSequenceManager
             switch (effect)
             {
                 case EffectOnSequence.Shuffle:
-                    queue.Shuffle();
+                    IListExtensions.Shuffle(queue);
                     break;
                 case EffectOnSequence.Reverse:
                     queue.Reverse();

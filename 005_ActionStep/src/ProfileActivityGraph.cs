@@ -111,7 +111,7 @@ public class ProfileActivityGraph : ScrollableBarGraph<ProfileActivityGraphBar, 
 		}).AddTo(this);
 
 
-		if (AppFeatures.Supported.ActiveWeeks)
+		if (StatisticsManager.PlayingStatistics.ActiveWeeks)
 		{
 			// CombineLatest recomputes the text when either the granularity or the "this week"
 			// flag changes. Empty text hides the subheading.

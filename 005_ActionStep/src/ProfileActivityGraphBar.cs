@@ -29,7 +29,7 @@ public class ProfileActivityGraphBar : BarGraphBar
 		var profileData = (WeekDayData) dataPoint;
 
 		activityIndicator.color = profileData.IsActive ? Colors.Green : Colors.Grey6;
-		activityIndicator.gameObject.SetActive(AppFeatures.Supported.ActiveWeeks);
+		activityIndicator.gameObject.SetActive(StatisticsManager.PlayingStatistics.ActiveWeeks);
 
 		TieAnnotation(activityAnnotationActiveArea, profileData.ActivityAnnotation);
 

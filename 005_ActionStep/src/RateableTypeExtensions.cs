@@ -43,6 +43,14 @@ public static class RateableTypeExtensions
     }
 
     /// <summary>
+    /// The daily lesson has no id: it has one rating for the player, not one per item.
+    /// </summary>
+    public static bool IsSingleRating(this RateableType type)
+    {
+        return type == RateableType.DailyLesson;
+    }
+
+    /// <summary>
     /// Enum values without a case throw instead of returning a default string.
     /// </summary>
     public static string ToApiString(this RateableType type)

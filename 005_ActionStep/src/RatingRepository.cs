@@ -51,18 +51,18 @@ public static class RatingRepository
 		else
 		{
 			request = new ApiRequest("/ratings/{type}/{id}", HTTPMethods.Post);
-			request.AddParameter("id", model.RateableId);
+			request.AddUrlSegment("id", model.RateableId);
 		}
 
-		request.AddParameter("type", model.GetRateableType().ToApiString());
+		request.AddUrlSegment("type", model.GetRateableType().ToApiString());
 
-		request.AddField("rating", value);
+		request.AddParameter("rating", value);
 
 		if (options != null)
-			request.AddField("options", options);
+			request.AddParameter("options", options);
 
 		if (!string.IsNullOrEmpty(comment))
-			request.AddField("comment", comment);
+			request.AddParameter("comment", comment);
 
 		request.Execute<Data>(response =>
 		{
@@ -163,7 +163,7 @@ public static class RatingRepository
 		{
 			foreach (var item in response.Data.Ratings)
 			{
-				var type = item.Key.ParseRateableType();
+				var type = item.Key.ToRateableType();
 
 				if (!type.IsSingleRating())
 				{

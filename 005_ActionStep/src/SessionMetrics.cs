@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// engine reports latency metrics from its own); they are handed to the analytics tracker on the
 /// main thread, in order, at the next frame.
 /// </summary>
-public class SessionMetrics : SingletonBehaviour<SessionMetrics>
+public partial class SessionMetrics : SingletonBehaviour<SessionMetrics>
 {
     private static readonly Queue<KeyValuePair<string, EventParameters>> queuedEvents = new Queue<KeyValuePair<string, EventParameters>>();
 

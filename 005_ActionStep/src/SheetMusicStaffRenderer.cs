@@ -2000,7 +2000,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
 
         if ( ProfileManager.CurrentInstrument == Instrument.Voice )
         {
-            return FingerColors.VoiceNoteColor;
+            return KeyboardFingerColor.VoiceNoteColor();
         }
         
         return GetColorForPianoFinger(note.Finger);
@@ -2692,7 +2692,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             
         }
         
-        var noteColor = ProfileManager.CurrentInstrument == Instrument.Voice ? FingerColors.VoiceNoteColor : GetColorForPianoFinger(note.Finger);
+        var noteColor = ProfileManager.CurrentInstrument == Instrument.Voice ? KeyboardFingerColor.VoiceNoteColor() : GetColorForPianoFinger(note.Finger);
 
         SetupFadeColoring( noteBlockGraphic, noteColor );
         noteBlockGraphic.DefineAsNoteBlock( true );

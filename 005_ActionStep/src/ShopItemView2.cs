@@ -4,6 +4,8 @@ using UnityEngine.UI;
 public class ComparisonShopProduct : ShopItem
 {
 	public ShopItem cheaperComparisonProduct;
+
+	public ComparisonShopProduct(fWQaNPB shop, JNEcEdf purchaseFlow, NFGREcB store = null) : base(shop, purchaseFlow, store) { }
 }
 
 public class ShopItemView2 : ShopItemView

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using P31;
 
 public class SongMenuPage : TopMenuPage<SongMenuPage> {
 	private const float MenuBarResetDelay = .2f;

@@ -16,7 +16,7 @@ public class SyllabusMenuPage : TopMenuPage<SyllabusMenuPage>  {
     public ScrollRect ScrollView;
     public AccumulatingLevelDisplayController LevelDisplay;
 
-    public SyllabusData LoadedSyllabus { get; private set; }
+    public Syllabus LoadedSyllabus { get; private set; }
 
     private InterpolationList interpolationList;
 
@@ -44,17 +44,17 @@ public class SyllabusMenuPage : TopMenuPage<SyllabusMenuPage>  {
     }
 
     private void SillabusManager_OnSillabusLoadFinished(bool success) {
-        SyllabusData Syllabus = Syllabi.CurrentSyllabus;
+        Syllabus Syllabus = Syllabi.CurrentSyllabus;
         // Compared by reference, so re-enabling with the same syllabus skips the rebuild.
         if (LoadedSyllabus == Syllabus) {
             return;
         }
 
         LoadedSyllabus = Syllabus;
-        MissionLayoutGroup.Populate(LoadedSyllabus.GetMissions());
+        MissionLayoutGroup.Populate(LoadedSyllabus.StartUpMission);
 
-        if (highlightLastClickedMission && !string.IsNullOrEmpty(AppState.LastMissionClicked)) {
-            SyllabusMission mission = LoadedSyllabus.FindMission(AppState.LastMissionClicked);
+        if (highlightLastClickedMission && !string.IsNullOrEmpty(PrivarenSettings.LastMissionClicked)) {
+            Mission mission = LoadedSyllabus.GetMission(PrivarenSettings.LastMissionClicked);
             if (mission != null) {
                 mission.Focus(true, true, null);
             }
@@ -83,7 +83,7 @@ public class SyllabusMenuPage : TopMenuPage<SyllabusMenuPage>  {
             // The scroll offset that centres each depth row is paired with that depth's level, so
             // offsets between rows map to in-between levels.
             posValues.Add(-ScrollView.content.transform.InverseTransformPoint(depthGroup.Value.transform.position).y - ScrollView.viewport.rect.height / 2);
-            levelValues.Add(SyllabusMission.GetLevelForDepth(depthGroup.Key));
+            levelValues.Add(Mission.LevelFromDepth(depthGroup.Key));
         }
         interpolationList = new InterpolationList(posValues, levelValues);
     }

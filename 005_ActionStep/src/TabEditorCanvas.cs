@@ -169,7 +169,7 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
     public void Awake()
     {
         TempoInBPM = 120;
-        globalTimeSignature = new TimeSignature (beats: 4, beatType: 4, timeSymbol: TimeSymbol.Common);
+        globalTimeSignature = new TimeSignature (aNumerator: 4, aDenominator: 4);
         instance = this;
         // Both converters are handed getters, so zoom changes to WidthPerQuarter reach them
         // without being set again.
@@ -973,7 +973,7 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
         for(int i=0; i< musicScoreTab.TabMeasures.Count; ++i)
         {
             TabMeasure measure = musicScoreTab.TabMeasures[i];
-            scoreDurationBeats += measure.Time.Beats * (measure.Time.Beats / measure.Time.BeatType);
+            scoreDurationBeats += measure.Time.Numerator * (measure.Time.Numerator / measure.Time.Denominator);
         }
         return scoreDurationBeats;
     }

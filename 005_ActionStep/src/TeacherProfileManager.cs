@@ -93,11 +93,11 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 			}
 			ApiRequest metronomeHTTPRequest = new ApiRequest("/teacher/" + TeacherId + "/students", HTTPMethods.Get, null, true);
 			metronomeHTTPRequest.AddParameter("s", "true");
-			metronomeHTTPRequest.Execute<GetStudentResponse>(OnGetStudentsFinished);
+			metronomeHTTPRequest.Execute<StudentList>(OnGetStudentsFinished);
 		}
 	}
 
-	private void OnGetStudentsFinished(ApiResponse<GetStudentResponse> response)
+	private void OnGetStudentsFinished(ApiResponse<StudentList> response)
 	{
 		// The waiting screen is stopped even when none was started, because withWaiting is not
 		// passed through.
@@ -289,7 +289,7 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 	{
 		ApiRequest metronomeHTTPRequest = new ApiRequest("/usernames", HTTPMethods.Get, null, true);
 		metronomeHTTPRequest.AddParameter("q", emailPartial);
-		metronomeHTTPRequest.Execute<GetPotentialStudentsResponse>(delegate(ApiResponse<GetPotentialStudentsResponse> rep)
+		metronomeHTTPRequest.Execute<UsernameList>(delegate(ApiResponse<UsernameList> rep)
 		{
 			if (!rep.IsSuccess)
 			{

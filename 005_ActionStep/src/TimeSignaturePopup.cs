@@ -50,7 +50,7 @@ public class TimeSignaturePopup : PositionedPopup
         }
     }
     
-    private Action<int, int, AudioSyncLine> updateTimeSignatureCallback;
+    private Action<int?, int?, AudioSyncLine> updateTimeSignatureCallback;
     private AudioSyncLine syncLine;
 
     /// Mark: - Initializing
@@ -64,7 +64,7 @@ public class TimeSignaturePopup : PositionedPopup
         AddTimeSignatureEventTriggers();
     }
 
-    public void InjectDependencies(AudioSyncLine syncLine, Action<int, int, AudioSyncLine> callback)
+    public void InjectDependencies(AudioSyncLine syncLine, Action<int?, int?, AudioSyncLine> callback)
     {
         this.syncLine = syncLine;
         updateTimeSignatureCallback = callback;

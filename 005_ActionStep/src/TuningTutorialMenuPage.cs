@@ -165,7 +165,7 @@ public class TuningTutorialMenuPage : SimpleMenuPage<TuningTutorialMenuPage>
 		// Analytics record the press even when no video URL was set and nothing plays.
 		if (!string.IsNullOrEmpty(VideoUrl))
 		{
-			VideoEx.PlayVideo(VideoUrl, null);
+			PrivarenMoviePlayer.PlayFullScreenVideo(VideoUrl, null);
 		}
 	}
 	#endregion

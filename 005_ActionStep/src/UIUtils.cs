@@ -16,4 +16,14 @@ public static class UIUtils
             return;
         rectTransform.offsetMin = new Vector2(margin, rectTransform.offsetMin.y);
     }
+
+    /// <summary>
+    /// Puts the element's local x position at the given value in pixels, keeping y and z.
+    /// </summary>
+    public static void SetHorizontalPositionInPixels(Transform transform, float x)
+    {
+        Vector3 position = transform.localPosition;
+        position.x = x;
+        transform.localPosition = position;
+    }
 }

@@ -50,6 +50,7 @@ public static class VariableDeclarations
 		}
 
 		public static readonly VariableOverride<bool> DelayedSignup = LeanplumVariableSynchronizer.CreateVariable("Activation.Delayed Signup", false);
+		public static readonly VariableOverride<bool> DynamicOnboarding = LeanplumVariableSynchronizer.CreateVariable("Activation.Dynamic Onboarding", false);
 		public static readonly VariableOverride<bool> EnhancedAutopause = LeanplumVariableSynchronizer.CreateVariable("Activation.Enhanced Autopause", false);
 		/// <summary>
 		/// Slots 0 to 5 only, each defaulting to an empty dictionary. Any other index is not a key,

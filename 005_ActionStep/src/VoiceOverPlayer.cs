@@ -280,10 +280,7 @@ public static class VoiceOverPlayer
         var url = GetUrl(key);
         var uri = new Uri(url);
 
-        // Convert the progress to http progress event.
-        var httpProgress = HTTP.ListenToProgress(progress);
-
-        return HTTP.RequestBytes(uri, HTTPMethods.Get, httpProgress)
+        return HTTP.RequestBytes(new BasicRequest(uri), progress)
             .Select(response => AudioEngine.Instance.LoadClip(response.Data))
             .DoOnError(error => Debug.LogError("Could not download audio clip " + key + ": " + error));
     }

@@ -55,7 +55,7 @@ public class WeekDayData : BarGraphData
 	{
 		this.unitActivity = unitActivity;
 		// Without ActiveWeeks support, every bar is green.
-		Color = unitActivity.IsActive || !AppFeatures.Supported.ActiveWeeks ? Colors.Green : Colors.Grey6;
+		Color = unitActivity.IsActive || !StatisticsManager.PlayingStatistics.ActiveWeeks ? Colors.Green : Colors.Grey6;
 
 		TypeHelpers.Match<ActivityData.ActivityHunk, ActivityData.WeekActivity, ActivityData.DayActivity>(unitActivity,
 			week =>
@@ -138,7 +138,7 @@ public class WeekDayData : BarGraphData
 	{
 		get
 		{
-			if (!AppFeatures.Supported.ActiveWeeks)
+			if (!StatisticsManager.PlayingStatistics.ActiveWeeks)
 			{
 				return string.Empty;
 			}
@@ -183,7 +183,7 @@ public class WeekDayData : BarGraphData
 					format = "<size=24>{0}</size> min";
 					break;
 				case ScoreComponentType.Stars:
-					format = "<size=24>{0}</size>" + (AppFeatures.Supported.ActiveWeeks ? string.Empty : " stars");
+					format = "<size=24>{0}</size>" + (StatisticsManager.PlayingStatistics.ActiveWeeks ? string.Empty : " stars");
 					break;
 				default:
 					format = "<size=24>{0}</size>";

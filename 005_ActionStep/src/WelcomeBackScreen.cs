@@ -38,7 +38,7 @@ public class WelcomeBackScreen : AnimatedMenuPage<WelcomeBackScreen>
         // If the syllabus download failed, show the "no internet" screen
         if (!success)
         {
-            NoInternetPopup.Show(null);
+            NoInternetPopup.Show();
             // On failure the screen stays open. Only a later event with success moves it on.
             SingletonBehaviour<SyllabusManager>.Instance.AssertLoaded();
         }
@@ -128,7 +128,7 @@ public class WelcomeBackScreen : AnimatedMenuPage<WelcomeBackScreen>
 
         // The callback runs inside the subscription, so it can fire after Close has returned.
         // StartUpCompletedEvent below does not wait for consent.
-        Prefs.SecondLessonConsent.WhenAvailable(ConsentSource.WelcomeBackScreen, false).Subscribe((bool value) =>
+        PushNotificationsManager.TryPromptPushNotifications(PKICHAA.SecondLessonConsent, JcZQHMf.WelcomeBackScreen, false).Subscribe((bool value) =>
         {
             if (callback != null)
             {
