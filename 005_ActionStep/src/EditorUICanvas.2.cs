@@ -79,7 +79,7 @@ public class EditorUICanvas : MonoBehaviour
     private float scoreExportDelay = 0.2f;
 
     private Song originalSong;
-    private AudioLink currentAudioLink;
+    private SongAudioLink currentAudioLink;
     private ReferenceCounted<YBackingTrack> loadedBackingTrack;
     private bool isManualAlignEnabled;
     private IYoutubeGUIPositioner ytGuiPositioner;
@@ -1396,7 +1396,7 @@ public class EditorUICanvas : MonoBehaviour
         // links.
         if (originalSong.SongAudioLink != null && originalSong.SongAudioLink.AudioURL == null)
         {
-            originalSong.SongAudioLink.AudioUrlType = AudioLink.AudioUrlTypeEnum.Unsupported;
+            originalSong.SongAudioLink.AudioUrlType = SongAudioLink.AudioLinkType.Unsupported;
         }
 
         if (BackingTrack != null)
@@ -1580,7 +1580,7 @@ public class EditorUICanvas : MonoBehaviour
         // This makes sure the rescaling of the music score tab song fits to the current length
         ExerciseData.SetAlignmentMetaDataInfo(null);
 
-        AudioLink audioLink = AudioLink.FromURL(audioUrl);
+        SongAudioLink audioLink = SongAudioLink.FromUrl(audioUrl);
         var audioLoader = Either.SelectRight(YMAssetCacheManagerGame.LoadBackingTrack(audioLink, MenuPage<GenericWaitingScreen>.Instance))
             .ToYieldInstruction(false);
 
@@ -1660,7 +1660,7 @@ public class EditorUICanvas : MonoBehaviour
 
         // With no link, or a link marked Unsupported, no analysis is requested and
         // AudioAnalysisData keeps its previous value.
-        if (currentAudioLink == null || currentAudioLink.AudioUrlType == AudioLink.AudioUrlTypeEnum.Unsupported)
+        if (currentAudioLink == null || currentAudioLink.AudioUrlType == SongAudioLink.AudioLinkType.Unsupported)
         {
             yield break;
         }

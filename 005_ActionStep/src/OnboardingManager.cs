@@ -413,13 +413,13 @@ public static class OnboardingManager
         }
         else
         {
-            if (SyllabusState.CurrentSyllabus != null)
+            if (Syllabi.CurrentSyllabus != null)
             {
                 // Newbie players who have an instrument go straight to song selection, provided
                 // licensed songs are enabled.
                 bool forceToSongSelectionAfterSkillSelection = (bool)VariableDeclarations.Retention.LicensedSongs && m_PretestResults.SkillLevel == SkillLevel.Newbie && m_PretestResults.TuningState != TunerSettingsHandler.TunerSettingsPref.NoInstrument;
 
-                GuidedMissionMenuPage.Show(SyllabusState.CurrentSyllabus.StartUpMission, forceToSongSelectionAfterSkillSelection);
+                GuidedMissionMenuPage.Show(Syllabi.CurrentSyllabus.StartUpMission, forceToSongSelectionAfterSkillSelection);
                 VoiceOverPlayer.Unload(SampledEvents);
             }
             else

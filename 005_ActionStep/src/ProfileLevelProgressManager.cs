@@ -17,7 +17,7 @@ public static class ProfileLevelProgressManager
         SingletonBehaviour<ProfileManager>.Instance.SetOnboardingCompletedForCurrentInstrument();
 
         //If syllabus info isn't loaded change call at load time
-        if (SyllabusState.CurrentSyllabus != null)
+        if (Syllabi.CurrentSyllabus != null)
         {
             SyllabusCompleteWithValues(true);
         }
@@ -54,10 +54,10 @@ public static class ProfileLevelProgressManager
             yield return null;
         }
 
-        StarGoalWrapper curSyl = SyllabusState.CurrentSyllabus;
+        Syllabus curSyl = Syllabi.CurrentSyllabus;
 
-        var leadLevel = curSyl.GetDescendantProfile(m_Lead, "Lead");
-        var rhythmLevel = curSyl.GetDescendantProfile(m_Rhythm, "Rhythm");
+        var leadLevel = curSyl.GetMissionForSkillLevel(m_Lead, "Lead");
+        var rhythmLevel = curSyl.GetMissionForSkillLevel(m_Rhythm, "Rhythm");
 
 
         // The lower level decides, and ties go to lead. For example, lead 3 with rhythm 5 uses the
@@ -65,7 +65,7 @@ public static class ProfileLevelProgressManager
         var ActualGoal = m_Lead <= m_Rhythm ? leadLevel : rhythmLevel;
 
 
-        ActualGoal.GetProfileForScope(false, true, null);
+        ActualGoal.Focus(false, true, null);
 
         //Update the Profile with this goal's information
         SingletonBehaviour<ProfileManager>.Instance.SaveProfile(ProfileManager.ProfileSaveMode.UpdateProgress);

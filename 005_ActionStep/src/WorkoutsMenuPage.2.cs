@@ -37,7 +37,7 @@ public class WorkoutsMenuPage : TopMenuPage<WorkoutsMenuPage>
     public void ReloadSongPages()
     {
         // Reloads only when the collection page is visible and its list view exists.
-        if (CollectionMenuPage.Visible && CollectionMenuPage.Instance != null && CollectionMenuPage.Instance.CollectionListView != null)
+        if (CollectionMenuPage.Visible.Value && CollectionMenuPage.Instance != null && CollectionMenuPage.Instance.CollectionListView != null)
         {
             CollectionMenuPage.Instance.CollectionListView.Reload();
         }
