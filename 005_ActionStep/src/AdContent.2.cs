@@ -264,12 +264,12 @@ public class AdContent
 		foreach (string adId in yaml.Keys)
 		{
 			Dictionary<string, object> adDict = yaml [adId] as Dictionary<string, object>;
-			string titleText = ConversionHelper.Get<string> (adDict, "title");
-			string bodyText	= ConversionHelper.Get<string> (adDict, "body");
-			string oggUrl = ConversionHelper.Get<string> (adDict, "ogg");
-			string bgImageUrl = ConversionHelper.Get<string> (adDict, "bgImageURL");
-			string iconImageUrl = ConversionHelper.Get<string> (adDict, "iconImageURL");
-			bool teacherButton = ConversionHelper.Get<bool>(adDict, "teacherButton", false, false);
+			string titleText = ConversionHelper.Get<string> (adDict, "title", true);
+			string bodyText	= ConversionHelper.Get<string> (adDict, "body", true);
+			string oggUrl = ConversionHelper.Get<string> (adDict, "ogg", true);
+			string bgImageUrl = ConversionHelper.Get<string> (adDict, "bgImageURL", true);
+			string iconImageUrl = ConversionHelper.Get<string> (adDict, "iconImageURL", true);
+			bool teacherButton = ConversionHelper.Get<bool>(adDict, "teacherButton", true, false);
 			AdContent adContent = new AdContent (adId, titleText, bodyText, oggUrl, bgImageUrl, iconImageUrl, teacherButton);
 			adContents.Add (adContent);
 		}

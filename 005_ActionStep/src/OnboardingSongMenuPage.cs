@@ -402,10 +402,10 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
         // request.
         Disposable.SafeDispose(ref clipLoadProcessHandle);
 
-        NativeAudioClip clip = MUCAudioController.GetClip(item.AudioUrl);
+        NativeAudioClip clip = NativeAudioClipManager.GetIfLoaded(item.AudioUrl);
         if (clip == null)
         {
-            clipLoadProcessHandle = MUCAudioController.LoadClipAsync(item.AudioUrl, null)
+            clipLoadProcessHandle = NativeAudioClipManager.Load(item.AudioUrl, null)
                 .Subscribe(nativeClip => PlayAudioClip(item, nativeClip));
         }
         else
@@ -431,7 +431,7 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
 
     private void StopClipPlayback(OnboardingSongMenuItem item)
     {
-        NativeAudioClip clip = MUCAudioController.GetClip(item.AudioUrl);
+        NativeAudioClip clip = NativeAudioClipManager.GetIfLoaded(item.AudioUrl);
         if (clip == null)
         {
             return;
@@ -442,7 +442,7 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
 
     private void PauseClipPlayback(OnboardingSongMenuItem item)
     {
-        NativeAudioClip clip = MUCAudioController.GetClip(item.AudioUrl);
+        NativeAudioClip clip = NativeAudioClipManager.GetIfLoaded(item.AudioUrl);
         if (clip == null)
         {
             return;

@@ -223,8 +223,8 @@ These Terms will be governed by the laws of Finland without reference to its cho
     /// Entry point for a pending terms-of-service notification, and also the reopen path after
     /// Cancel. Each branch either puts the page on screen or completes the notification.
     /// </summary>
-    public static void Show(Notification<NotificationPayload> notification) {
-        if (OptionsHolder.features.TermsOfServiceScreen) {
+    public static void Show(DataNotification<NewsData> notification) {
+        if (FeatureToggles.TermsOfServiceScreen.IsEnabled) {
             // Instance is used on the next line, so this call has to come first. Initialize then
             // stores the notification and fills the text before the page opens.
             CreateInstance(null);
@@ -232,7 +232,7 @@ These Terms will be governed by the laws of Finland without reference to its cho
         } else {
             // With the feature off, the notice is marked handled at once, with no UI and no
             // analytics events.
-            notificationsManager.Complete(notification);
+            notificationsManager.MarkAsRead(notification);
         }
     }
 
@@ -241,7 +241,7 @@ These Terms will be governed by the laws of Finland without reference to its cho
     /// closed. The same object is handed back to Show on Cancel, so every reopen works on the same
     /// notice.
     /// </summary>
-    private Notification<NotificationPayload> notification;
+    private DataNotification<NewsData> notification;
 
     /// <summary>
     /// Called by the agree button. The page closes before the confirmation popup appears, so only
@@ -267,7 +267,7 @@ These Terms will be governed by the laws of Finland without reference to its cho
                 Analytics.LogEvent("Terms Of Service Confirmation Menu Closed", null, false, true);
                 // This is one of only two places that complete the notification. The other is Show
                 // when the feature is off.
-                notificationsManager.Complete(notification);
+                notificationsManager.MarkAsRead(notification);
             } else {
                 // Any result other than 0, including null, reopens the page through Show with the
                 // same notification, so the notice stays pending until the user agrees. Show
@@ -282,7 +282,7 @@ These Terms will be governed by the laws of Finland without reference to its cho
     /// The notification is stored first because OnAgreeClicked reads it later. The text is built
     /// before Open so the page appears with its content in place.
     /// </summary>
-    private void Initialize(Notification<NotificationPayload> notification) {
+    private void Initialize(DataNotification<NewsData> notification) {
         this.notification = notification;
         // Each '\n'-separated line becomes its own Text component. One line of TosText is one
         // paragraph on screen, and an empty line yields an empty Text that acts as spacing. For
