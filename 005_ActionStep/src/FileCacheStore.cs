@@ -17,7 +17,7 @@ public static class FileCacheStore {
 		string cachePath = FileCacheStore.CacheContainer.GetCachePath();
 		// The index file is passed to the same call that each entry later uses for its own data
 		// file.
-		QNddMHB.JaPGPWf(cachePath);
+		FileStorage.DeleteFile(cachePath);
 		foreach (FileCacheStore.FileCache fileCache in FileCacheStore.container.files) {
 			fileCache.DeleteData();
 		}
@@ -37,11 +37,11 @@ public static class FileCacheStore {
 		}
 
 		public string GetPath() {
-			return Path.Combine(QNddMHB.HOZNUUB(), this.GetLocalName());
+			return Path.Combine(FileStorage.GetCachePath(), this.GetLocalName());
 		}
 
 		public void DeleteData() {
-			QNddMHB.JaPGPWf(this.GetPath());
+			FileStorage.DeleteFile(this.GetPath());
 		}
 
 		[XmlAttribute(AttributeName = "etag")]
@@ -52,7 +52,7 @@ public static class FileCacheStore {
 	[ObfuscationAttribute(Exclude = true)]
 	public class CacheContainer {
 		public static string GetCachePath() {
-			return Path.Combine(QNddMHB.HOZNUUB(), "cache.xml");
+			return Path.Combine(FileStorage.GetCachePath(), "cache.xml");
 		}
 
 		public static FileCacheStore.CacheContainer LoadFromFile() {

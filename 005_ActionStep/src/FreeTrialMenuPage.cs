@@ -56,7 +56,7 @@ public class FreeTrialMenuPage : AbstractSubscriptionsMenuPage<FreeTrialMenuPage
         {
             // This path does not create this page. The callback is passed on and the flag it gets
             // is ignored.
-            LicensedPremiumMenuPage.Show(showedMonthlyPlan => callback?.Invoke(), content, source, adIndex, headline, showMonthlyOption ? LicensedPremiumMenuPage.Setup.ShowingMonthlyPlan : LicensedPremiumMenuPage.Setup.ShowingYearlyPlan);
+            LicensedPremiumMenuPage.Show(showedMonthlyPlan => callback?.Invoke(), content, source, adIndex, headline, showMonthlyOption ? LicensedPremiumMenuPage.Mode.ONBOARDING : LicensedPremiumMenuPage.Mode.DEFAULT);
         }
         else
         {
