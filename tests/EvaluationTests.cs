@@ -237,17 +237,7 @@ public class EvaluationTests
     // Job 8: a TAB score (120 bpm, section "Intro") turned into exercise events by the loader: the A minor
     // chord symbol names the chord, a chord and a note follow each other in time, the rest gives no event,
     // and the chord's fretted strings are fingered.
-    const string ScoreForExercise = @"<?xml version=""1.0"" encoding=""UTF-8""?>
-<score-partwise version=""3.0"">
-  <part-list><score-part id=""P1""><part-name>Guitar</part-name></score-part></part-list>
-  <part id=""P1"">
-    <measure number=""1"">
-      <attributes>
-        <divisions>1</divisions>
-        <time><beats>4</beats><beat-type>4</beat-type></time>
-        <clef><sign>TAB</sign><line>5</line></clef>
-" + TestScores.StandardTuningTabStaff + @"      </attributes>
-      <direction><direction-type><rehearsal>Intro</rehearsal></direction-type></direction>
+    const string ScoreForExercise = TestScores.TabMeasureHead + @"      <direction><direction-type><rehearsal>Intro</rehearsal></direction-type></direction>
       <direction><direction-type><metronome><beat-unit>quarter</beat-unit><per-minute>120</per-minute></metronome></direction-type></direction>
       <harmony><root><root-step>A</root-step></root><kind>minor</kind></harmony>
       <note><pitch><step>A</step><octave>2</octave></pitch><duration>1</duration><voice>1</voice><type>quarter</type>

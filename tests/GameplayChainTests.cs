@@ -12,17 +12,7 @@ public class GameplayChainTests
 
     // One 4/4 measure at 120 bpm in a section "Verse": two quarter notes (A string open, B string
     // fret 1) on beats 1 and 3.
-    const string TwoNoteScore = @"<?xml version=""1.0"" encoding=""UTF-8""?>
-<score-partwise version=""3.0"">
-  <part-list><score-part id=""P1""><part-name>Guitar</part-name></score-part></part-list>
-  <part id=""P1"">
-    <measure number=""1"">
-      <attributes>
-        <divisions>1</divisions>
-        <time><beats>4</beats><beat-type>4</beat-type></time>
-        <clef><sign>TAB</sign><line>5</line></clef>
-" + TestScores.StandardTuningTabStaff + @"      </attributes>
-      <direction><direction-type><rehearsal>Verse</rehearsal></direction-type></direction>
+    const string TwoNoteScore = TestScores.TabMeasureHead + @"      <direction><direction-type><rehearsal>Verse</rehearsal></direction-type></direction>
       <direction><direction-type><metronome><beat-unit>quarter</beat-unit><per-minute>120</per-minute></metronome></direction-type></direction>
       <note><pitch><step>A</step><octave>2</octave></pitch><duration>1</duration><voice>1</voice><type>quarter</type>
         <notations><technical><string>5</string><fret>0</fret></technical></notations></note>

@@ -89,17 +89,7 @@ public class GameplayTests
         section.Update(TimeSpan.FromSeconds(6));
         Assert.Equal(new[] { 1f }, results);
     }
-    const string ThreeNotes = @"<?xml version=""1.0"" encoding=""UTF-8""?>
-<score-partwise version=""3.0"">
-  <part-list><score-part id=""P1""><part-name>Guitar</part-name></score-part></part-list>
-  <part id=""P1"">
-    <measure number=""1"">
-      <attributes>
-        <divisions>1</divisions>
-        <time><beats>4</beats><beat-type>4</beat-type></time>
-        <clef><sign>TAB</sign><line>5</line></clef>
-" + TestScores.StandardTuningTabStaff + @"      </attributes>
-      <note><pitch><step>C</step><octave>4</octave></pitch><duration>1</duration><voice>1</voice><type>quarter</type>
+    const string ThreeNotes = TestScores.TabMeasureHead + @"      <note><pitch><step>C</step><octave>4</octave></pitch><duration>1</duration><voice>1</voice><type>quarter</type>
         <notations><technical><string>2</string><fret>1</fret></technical></notations></note>
       <note><pitch><step>E</step><octave>4</octave></pitch><duration>1</duration><voice>1</voice><type>quarter</type>
         <notations><technical><string>1</string><fret>0</fret></technical></notations></note>

@@ -57,7 +57,7 @@ public class MiniGameEvaluator : IDisposable
         m_disposables.Clear();
     }
 
-    public void LoadMidiData(sbyte[] midiData, string exerciseFilename)
+    public int[] LoadMidiData(sbyte[] midiData, string exerciseFilename)
     {
         if (m_instrument.IsTunable())
             throw new InvalidOperationException("LoadMidiData should not be used for tunable instruments");
@@ -77,10 +77,10 @@ public class MiniGameEvaluator : IDisposable
                 midiData[i] = (sbyte) Math.Max(-1, midiData[i] - m_openStringList[i]);
         }
 
-        LoadFretData(midiData, exerciseFilename);
+        return LoadFretData(midiData, exerciseFilename);
     }
 
-    public void LoadFretData(sbyte[] frets, string exerciseFilename)
+    public int[] LoadFretData(sbyte[] frets, string exerciseFilename)
     {
         // The exercise named "X" is flagged as open, which turns off the muted-string check.
         m_open = exerciseFilename.Equals("X", StringComparison.OrdinalIgnoreCase);
@@ -112,12 +112,14 @@ public class MiniGameEvaluator : IDisposable
         {
             // One evaluated entry with key 0: only the main total is tracked.
             m_WEval.SetEvaluatedStrings(new int[1]);
+            return new int[1];
         }
         else
         {
             int stringCount = m_instrument == Instrument.Guitar ? 6 : 4;
             LoadMutedStringExercises(stringCount);
             m_WEval.SetEvaluatedStrings(Enumerable.Range(0, stringCount).ToArray());
+            return Enumerable.Range(0, stringCount).ToArray();
         }
     }
 

@@ -90,7 +90,7 @@ public class AdLesson
             if (PrivarenSettings.DevelopmentMode)
             {
                 // Development mode replaces the spec value entirely.
-                lesson.TimeUntilNextLesson = GbGdSIf.TimeUntilNextLessonDevMode;
+                lesson.TimeUntilNextLesson = AdLessonController.TimeUntilNextLessonDevMode;
             }
             lesson.AdSetAfterLessonIsOver = lessonSpec.Get<string>("adSetAfterLesson");
         }

@@ -9,4 +9,10 @@ public static class AnalyticsLogger
     {
         AnalyticsService.LogEvent(eventName, attributes, true, true);
     }
+
+    // A screen the player entered, logged as an event of the "Screen" category.
+    public static void ScreenEnteredEvent(string screenName, Dictionary<string, string> attributes, bool isPartOfSession, bool eventRestricted)
+    {
+        Analytics.LogEvent(screenName, "Screen", string.Empty, attributes, isPartOfSession, eventRestricted);
+    }
 }

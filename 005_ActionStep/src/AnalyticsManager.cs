@@ -16,6 +16,12 @@ public static class AnalyticsManager
 		AnalyticsService.LogEvent(eventName, attributes, true, true);
 	}
 
+	/// <summary>Keeps the latest value of a state parameter with the player's properties.</summary>
+	public static void Update(AnalyticsStateParameter parameter, object value)
+	{
+		AnalyticsService.SetUserProperties(null, new Dictionary<string, object> { { parameter.ToString(), value } });
+	}
+
 	/// <summary>A change of screen with its attributes.</summary>
 	public static void TrackScreenChange(string screenName, Dictionary<string, object> attributes)
 	{

@@ -443,12 +443,12 @@ public class AndroidPaymentUI : SimpleMenuPage<AndroidPaymentUI>
 		string eventName;
 		if (freeTrial)
 		{
-			LoginProviderFacebook.Instance.LogFreeTrial(PurchaseItem.ID.Contains("_all"));
+			FacebookImpl.Instance().LogFreeTrial(PurchaseItem.ID.Contains("_all"));
 			eventName = "FreeTrialStarted";
 		}
 		else
 		{
-			LoginProviderFacebook.Instance.LogPurchase(PurchaseItem.TotalAmount, PurchaseItem.Currency ?? "USD", dictionary);
+			FacebookImpl.Instance().LogPurchase(PurchaseItem.TotalAmount, PurchaseItem.Currency ?? "USD", dictionary);
 			dictionary["currency"] = PurchaseItem.Currency ?? "USD";
 			dictionary["revenue"] = PurchaseItem.TotalAmount;
 			eventName = "Purchase";

@@ -115,7 +115,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 
 	private void UnlockMissions(bool isUnlocked)
 	{
-		FXQSCCf syllabus = CurrentState.CurrentSyllabus;
+		Syllabus syllabus = Syllabi.CurrentSyllabus;
 		if (syllabus == null)
 		{
 			return;
@@ -132,10 +132,10 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 				continue;
 			}
 			// Assignments whose link names no mission in the current syllabus are skipped.
-			DBWBAAA mission = syllabus.YGedSHA(text);
+			Mission mission = syllabus.GetMission(text);
 			if (mission != null)
 			{
-				mission.aIPPeOf(isUnlocked);
+				mission.SetPreliminaryUnlock(isUnlocked);
 			}
 		}
 	}

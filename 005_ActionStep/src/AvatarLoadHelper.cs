@@ -45,7 +45,7 @@ public static class AvatarLoadHelper
 		// A cache hit calls back at once, otherwise the callback runs when the response arrives.
 		// Failures are not cached, so the next call tries again.
 		var request = new HTTPRequest(new Uri(urlAddress), (req, result) => {
-			if(!Utilities.IsResultSuccess(req) || result.Data == null || result.Data.Length <= 0)
+			if(!req.IsFinishedSuccessfully() || result.Data == null || result.Data.Length <= 0)
 			{
 				callback(null);
                 return;

@@ -59,17 +59,17 @@ public class BackgroundTrackSynthesizer : MonoBehaviour
 		}
 	}
 
-	public void LoadExerciseData(ExerciseData exerciseData, MusicScoreTimeGrid map = null)
+	public void LoadExerciseData(ExerciseScoreData exerciseData, MusicScoreTimeGrid map = null)
 	{
 		// Without a supplied grid one is built from the exercise data.
 		if (map == null)
 		{
 			map = exerciseData.CreateTimeGrid();
 		}
-		TypeHelpers.Match(exerciseData, delegate(ScoreData scoreDatum)
+		TypeHelpers.Match(exerciseData, delegate(XmlExerciseData scoreDatum)
 		{
 			LoadMusicXmlFile(scoreDatum.MusicXmlScore, exerciseData.ExerciseTrackId, map);
-		}, delegate(TablatureData tablatureDatum)
+		}, delegate(GpExerciseData tablatureDatum)
 		{
 			LoadGuitarProFile(tablatureDatum.GuitarProFile, exerciseData.ExerciseTrackId, map);
 		}, delegate

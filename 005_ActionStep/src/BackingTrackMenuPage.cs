@@ -58,18 +58,18 @@ public class BackingTrackMenuPage : SimpleMenuPage<BackingTrackMenuPage>
 
         if (ValidateUrl(url))
         {
-            var audioUrlResult = Analysis.AudioUrlHandling.GetAudioUrlType(url);
+            var audioUrlResult = MediaUrlProcessor.ProcessUrl(url);
             // YouTube links on standalone Linux stop here, before analytics are recorded.
-            if (audioUrlResult.AudioUrlType == Analysis.AudioUrlHandling.UrlType.YouTube && PlatformDefines.StandaloneLinux)
+            if (audioUrlResult.AudioUrlType == SongAudioLink.AudioLinkType.YouTube && PlatformDefines.StandaloneLinux)
             {
                 DspApiManager.ShowStreamingNotAvailableOnLinuxDialog();
                 return;
             }
 
             string urlDomain;
-            if (audioUrlResult.DomainType == Analysis.AudioUrlHandling.AudioDomainType.Unknown)
+            if (audioUrlResult.DomainType == SongAudioLink.AudioDomainType.Unknown)
             {
-                urlDomain = Analysis.AudioUrlHandling.GetDomainTypeFromUrl(audioUrlResult.AudioURL);
+                urlDomain = MediaUrlProcessor.GetDomain(audioUrlResult.AudioURL);
             }
             else
             {

@@ -21,7 +21,7 @@ public class BackingTrackTypeDisplay : MonoBehaviour
     protected void Awake()
     {
         // Starts with the audio icon until a caller sets the type.
-        SetImageTypeByAudioLink(Analysis.AudioUrlHandling.UrlType.CompressedAudioFile);
+        SetImageTypeByAudioLink(SongAudioLink.AudioLinkType.CompressedAudioFile);
     }
 
     /// <summary>
@@ -37,11 +37,11 @@ public class BackingTrackTypeDisplay : MonoBehaviour
         }
     }
 
-    public void SetImageTypeByAudioLink(Analysis.AudioUrlHandling.UrlType audioUrlType)
+    public void SetImageTypeByAudioLink(SongAudioLink.AudioLinkType audioUrlType)
     {
         switch (audioUrlType)
         {
-            case Analysis.AudioUrlHandling.UrlType.YouTube:
+            case SongAudioLink.AudioLinkType.YouTube:
                 audioImage.gameObject.SetActive(false);
                 youTubeImage.gameObject.SetActive(true);
                 privarenImage.gameObject.SetActive(false);
@@ -51,8 +51,8 @@ public class BackingTrackTypeDisplay : MonoBehaviour
                     layoutElement.minWidth = ((RectTransform)youTubeImage.transform).sizeDelta.x;
                 }
                 break;
-            case Analysis.AudioUrlHandling.UrlType.CompressedAudioFile:
-            case Analysis.AudioUrlHandling.UrlType.SoundCloud:
+            case SongAudioLink.AudioLinkType.CompressedAudioFile:
+            case SongAudioLink.AudioLinkType.SoundCloud:
                 audioImage.gameObject.SetActive(true);
                 youTubeImage.gameObject.SetActive(false);
                 privarenImage.gameObject.SetActive(false);

@@ -28,7 +28,7 @@ public class BeatGridObjects : MonoBehaviour
 	/// <summary>
 	/// A null container makes the pool use plain Object.Instantiate, with no injection.
 	/// </summary>
-	private readonly ObjectPool<FretboardBlock> blocksPool = new ObjectPool<FretboardBlock>(null);
+	private readonly GameObjectPoolGeneric<FretboardBlock> blocksPool = new GameObjectPoolGeneric<FretboardBlock>(null);
 	private readonly KeyedList<int, FretboardBlock> shownBeats = new KeyedList<int, FretboardBlock>();
 
 	private Action<int> clearBeatAction;

@@ -134,7 +134,7 @@ public class BendMinigame : MonoBehaviour
 
         if (welEvaluator != null)
         {
-            welEvaluator.SetBendEvaluationMode(BendEvaluationMode.CurrentTo);
+            welEvaluator.SetBendEvaluationMode(BendEvaluationMode.bendTrainer);
         }
 
         SingletonBehaviour<MainGameplayController>.Instance.Stop();
@@ -173,7 +173,7 @@ public class BendMinigame : MonoBehaviour
 
         exerciseSong.ResetExerciseEvaluation();
         this.welEvaluator = this.exerciseSong.GetWelEvaluator();
-        this.welEvaluator.SetBendEvaluationMode(BendEvaluationMode.CurrentTo);
+        this.welEvaluator.SetBendEvaluationMode(BendEvaluationMode.bendTrainer);
         // Cleared before subscribing so that repeated restarts keep one pair of handlers on the
         // evaluator.
         evaluationSubscriptions.Clear ();
@@ -195,7 +195,7 @@ public class BendMinigame : MonoBehaviour
     private void HandleOnSongRestarted()
     {
         // With no exercise events there is no bend to show.
-        if (this.welEvaluator.mainExerciseData.Count == 0)
+        if (this.welEvaluator.evaluatorEvents.Count == 0)
         {
             Debug.LogWarning("No data in evaluator when BendMinigame.HandleSongRestarted called");
             return;

@@ -310,7 +310,7 @@ public class BreakOutBall : MonoBehaviour
         // Depends on the name that BreakOutBlocks gives to every spawned block.
         if (collision.gameObject.name != objectNames[GameObjectType.Block]) return;
 
-        PlayMenuSounds.Play(PlayMenuSounds.ID.OK_BLING, 0.8f, false);
+        MenuSounds.Play(MenuSounds.Sound.OK_BLING, 0.8f, false);
         OnBlockHit?.Invoke(collision.gameObject.GetComponent<BreakOutBlock>());
     }
 
@@ -318,7 +318,7 @@ public class BreakOutBall : MonoBehaviour
     {
         if (collision.gameObject.name != objectNames[GameObjectType.Paddle]) return;
 
-        PlayMenuSounds.Play(PlayMenuSounds.ID.BUTTON_CLICK, 1f, false);
+        MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK, 1f, false);
             
         GameObject paddle = collision.gameObject;
 
@@ -357,7 +357,7 @@ public class BreakOutBall : MonoBehaviour
         {
             OnBallOutOfScreen?.Invoke();
                     
-            PlayMenuSounds.Play(PlayMenuSounds.ID.BUTTON_CLICK_NOT_AVAILABLE, 1f, false);
+            MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK_NOT_AVAILABLE, 1f, false);
         }
     }
 

@@ -2,7 +2,6 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 using Drasaren.WelEvaluator;
-using MIDIConstants;
 using System;
 using System.Collections.Generic;
 
@@ -224,7 +223,7 @@ public class BreakOutMenuPage : VoiceMinigame<BreakOutMenuPage> {
     if (this.synth != null) {
       return;
     }
-    this.synth = SynthFactory.SynthForInstrument(MidiUtilities.MidiInstrument.Organ, MidiChannel.ExerciseFeedback);
+    this.synth = SynthFactory.SynthForInstrument(MidiUtilities.MidiInstrument.Organ, 1);
   }
 
   private void DisposeSynth() {

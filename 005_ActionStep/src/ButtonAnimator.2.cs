@@ -30,7 +30,7 @@ public class ButtonAnimator : MonoBehaviour, IPointerEnterHandler, IPointerExitH
 		InitializeColors();
 	}
 
-	private void InitializeColors()
+	public void InitializeColors()
 	{
 		// This guard lets ChangeGraphicColor initialize before Awake without caching twice.
 		if (isInitialized)

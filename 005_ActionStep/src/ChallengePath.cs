@@ -14,7 +14,7 @@ public class ChallengePath : DeepLinkPath
     public string ChallengeKeyOrId { get; private set; }
     public string SongId { get; private set; }
 
-    public TSTZZMB Challenge { get; private set; }
+    public WeeklyChallenge Challenge { get; private set; }
 
     public override void Follow(string origin)
     {
@@ -27,10 +27,10 @@ public class ChallengePath : DeepLinkPath
         switch (ChallengeKeyOrId)
         {
             case "history":
-                SimpleMenuPageBase<ChallengeHistoryMenuPage>.Show();
+                TopMenuPage<ChallengeHistoryMenuPage>.Show();
                 break;
             case "current":
-                SimpleMenuPageBase<CurrentChallengeMenuPage>.Show();
+                CurrentChallengeMenuPage.Show();
                 break;
             default:
                 // Any other value is treated as a challenge id and fetched, and the song id, if
@@ -40,7 +40,7 @@ public class ChallengePath : DeepLinkPath
         }
     }
 
-    protected override void OnGetChallengeFinished(TSTZZMB challenge, string songId = null)
+    protected override void OnGetChallengeFinished(WeeklyChallenge challenge, string songId = null)
     {
         base.OnGetChallengeFinished(challenge, songId);
 

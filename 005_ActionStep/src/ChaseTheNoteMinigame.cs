@@ -237,7 +237,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         eventProgressDuration = 0f;
         successRecognitionDuration = 0f;
         failedRecognitionDuration = 0f;
-        exerciseRunner.SetupMidiNodeToDetect (midiValue);
+        exerciseRunner.SetupMidiNodeToDetect (midiValue, duration);
     }
 
     private void StartWaitingForMidiNote (MidiInformation midiData) {

@@ -2,13 +2,10 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Drasaren.WelEvaluator;
-using MusicRepresentations.MusicUtilities;
-using Utilities;
 using Zenject;
 using System.Collections;
 using System.Collections.Generic;
 using MusicRepresentations;
-using AnalysisExtensions;
 using DG.Tweening;
 
 public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, VoiceExerciseRunner.IClient

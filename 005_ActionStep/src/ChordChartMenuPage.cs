@@ -109,7 +109,7 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 		{
 			return null;
 		}
-		if (songAndScore.Song.Type == Song.SongOrigin.PrivarenUserSong && !AppEnvironment.DevelopmentMode)
+		if (songAndScore.Song.Type == Song.SongType.PrivarenUserSong && !PrivarenSettings.DevelopmentMode)
 		{
 			return null;
 		}
@@ -136,7 +136,7 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 		List<SongPartData> songParts = GetSongParts(musicScoreTimeSections, measures, part);
 		// Fill is chords per beat. For example, 28 chords over 32 beats gives 87.5 and passes the
 		// 80 minimum. Development mode skips this check.
-		if (GetChartFillPercentage(songParts) < MinFillPercentage && !AppEnvironment.DevelopmentMode)
+		if (GetChartFillPercentage(songParts) < MinFillPercentage && !PrivarenSettings.DevelopmentMode)
 		{
 			return null;
 		}

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MusicXMLUtils.Structure;
 using UnityEngine;
+using String = System.String;
 
 /// <summary>
 /// Represents a Chord selection popup
@@ -59,14 +60,14 @@ public class ChordSelectionPopup : PropertySelectionPopup
 		// Each call creates a new set of buttons and appends it to the existing lists.
 		switch (instrument)
 		{
-		case Instrument.GUITAR:
+		case Instrument.Guitar:
 			AddGuitarNoteSelectionButtons();
 			break;
-		case Instrument.UKULELE:
+		case Instrument.Ukulele:
 			AddUkuleleNoteSelectionButtons();
 			break;
 		// Bass throws rather than falling back. Any instrument not listed gets the guitar layout.
-		case Instrument.BASSGUITAR:
+		case Instrument.Bass:
 			throw new NotSupportedException("ChordSelectionPopup is not supported on bass.");
 
 		default:
@@ -165,9 +166,9 @@ public class ChordSelectionPopup : PropertySelectionPopup
 		KindValue chordType = harmony.ChordType;
 
 		// Convert unknown to major
-		if (chordType == KindValue.UNKNOWN)
+		if (chordType == KindValue.None)
 		{
-			chordType = KindValue.MAJOR;
+			chordType = KindValue.Major;
 		}
 
 		if (rootPitch == null)
@@ -204,12 +205,12 @@ public class ChordSelectionPopup : PropertySelectionPopup
 	{
 		// Only major and minor get full words here; every other kind uses the shared chord type
 		// string.
-		if (chordKind == KindValue.MAJOR)
+		if (chordKind == KindValue.Major)
 		{
 			return "major";
 		}
 
-		if (chordKind == KindValue.MINOR)
+		if (chordKind == KindValue.Minor)
 		{
 			return "minor";
 		}
@@ -284,8 +285,8 @@ public class ChordSelectionPopup : PropertySelectionPopup
 	private void AddChordKindSelectionButtons()
 	{
 		KindValue[] kindValues = {
-			KindValue.MAJOR, KindValue.MINOR, KindValue.AUGMENTED, KindValue.DIMINISHED,
-			KindValue.DOMINANT, KindValue.MAJOR_SEVENTH, KindValue.MINOR_SEVENTH
+			KindValue.Major, KindValue.Minor, KindValue.Augmented, KindValue.Diminished,
+			KindValue.Dominant, KindValue.MajorSeventh, KindValue.MinorSeventh
 		};
 
 		// Each chord kind goes one button height lower, starting at -margin.
@@ -312,7 +313,7 @@ public class ChordSelectionPopup : PropertySelectionPopup
 		if (rootPitch == null)
 		{
 			tabRootPitch = new Pitch();
-			tabChordKind = KindValue.MAJOR;
+			tabChordKind = KindValue.Major;
 		}
 
 		foreach (ChordPropertyButton chordButton in rootNoteSelectionButtons)

@@ -39,9 +39,9 @@ public class ClickableMissionViewBase : MissionViewBase {
             focusOnEnable = null;
         }
 
-        // The row whose mission has the same Id as fDWHaJB.JFWNVNf() is re-highlighted on every
+        // The row whose mission has the same Id as MissionManager.CurrentMission is re-highlighted on every
         // enable.
-        if (Mission != null && Mission.Id == fDWHaJB.JFWNVNf().Id) {
+        if (Mission != null && Mission.Id == MissionManager.CurrentMission.Id) {
             ShowHighlight(true);
         }
     }

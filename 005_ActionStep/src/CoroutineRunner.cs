@@ -4,4 +4,15 @@
 /// </summary>
 public class CoroutineRunner : SingletonBehaviour<CoroutineRunner>
 {
+    /// <summary>Runs the action once, after the given seconds of game time.</summary>
+    public UnityEngine.Coroutine WaitForSecondsAndExecute(float seconds, System.Action action)
+    {
+        return StartCoroutine(WaitAndExecute(seconds, action));
+    }
+
+    private System.Collections.IEnumerator WaitAndExecute(float seconds, System.Action action)
+    {
+        yield return new UnityEngine.WaitForSeconds(seconds);
+        action();
+    }
 }

@@ -56,7 +56,7 @@ public class DailyLessonExtentToggleButton : DailyLessonOptionToggleButton<Daily
         // selection and analytics.
         if (LockedRoot.activeSelf)
         {
-            fWQaNPB.LNSPLPB(false, null);
+            ShopMenuPage.Show(false, null);
             return;
         }
 

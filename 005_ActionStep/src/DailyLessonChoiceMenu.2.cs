@@ -5,7 +5,7 @@ using UnityEngine.UI;
 /// <summary>
 /// Base for menus that list options as toggle buttons tinted with the current state color.
 /// </summary>
-public abstract class DailyLessonChoiceMenu<TModel, TView> : DailyLessonMenu where TModel : DailyLessonChoice where TView : DailyLessonOptionToggleButton<TModel> {
+public abstract class DailyLessonChoiceMenu<TModel, TView> : DailyLessonMenu where TModel : SchedulingOption where TView : DailyLessonOptionToggleButton<TModel> {
     
     public Text HeadlineText;
 

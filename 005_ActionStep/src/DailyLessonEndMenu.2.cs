@@ -14,7 +14,7 @@ public class DailyLessonEndMenu : DailyLessonMenu {
     public override void Show() {
         base.Show();
 
-        AudioEngineExtensions.GetEffect(AudioEngine.Instance, SoundLibrary.Effect.SES_Highscore).Play(1f, false, false);
+        SoundClips.LoadSoundClip(AudioEngine.Instance, SoundClips.ClipId.SES_Highscore).Play(1f, false, false);
 
         var metrics = DailyLesson.LessonMetrics;
         // A zero count hides that block and keeps the division below from dividing by zero.

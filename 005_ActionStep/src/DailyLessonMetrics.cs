@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine;
 
@@ -17,4 +18,8 @@ public class DailyLessonMetrics
 
     [JsonProperty("successful_chords")]
     public int SuccessfulChords { get; set; }
+
+    /// <summary>The ids of the missions played in this lesson, each once.</summary>
+    [JsonProperty("played_missions")]
+    public List<string> PlayedMissionIds { get; set; } = new List<string>();
 }

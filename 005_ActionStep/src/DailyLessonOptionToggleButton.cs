@@ -26,7 +26,7 @@ public class DailyLessonOptionToggleButton<T> : MonoBehaviour
 		get { return toggledOn; }
 		set
 		{
-			BorderImage.color = value ? accentColor : DraviRenOptions.Grey5;
+			BorderImage.color = value ? accentColor : Theme.Grey5;
 			toggledOn = value;
 
 			// Any change, even to false, unselects the previous button and makes this one current.

@@ -15,6 +15,29 @@ public partial class DailyLessonPlaylistView : PooledListView<DailyLessonPlaylis
         }
     }
 
+    /// <summary>
+    /// Fades the rows in (or out) one after another, starting after the delay, one interval apart.
+    /// </summary>
+    public IEnumerator ShowItems(bool show, float delay = 0f, float interval = 0.1f)
+    {
+        if (delay > 0f)
+        {
+            yield return new WaitForSeconds(delay);
+        }
+        foreach (var row in Items)
+        {
+            if (show)
+            {
+                row.Show();
+            }
+            else
+            {
+                row.Hide();
+            }
+            yield return new WaitForSeconds(interval);
+        }
+    }
+
     public IEnumerator HideItems(float delay = 0f, float interval = 0.1f)
     {
         yield return ShowItems(false, delay, interval);

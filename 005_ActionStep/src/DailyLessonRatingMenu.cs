@@ -1,4 +1,3 @@
-using BririZa.Data.Growth;
 using Zenject;
 
 /// <summary>
@@ -12,8 +11,8 @@ public class DailyLessonRatingMenu : DailyLessonMenu
 	{
 		base.Initialize();
 
-		var ratingForm = ObjectEx.InstantiateAndPrepare(gameObject, RatingFormPrefab);
+		var ratingForm = InstantiateExtensions.InstantiateAndPrepare(gameObject, RatingFormPrefab);
 
-		ratingForm.Initialize(DailyLessonManager.Blueprint, MenuPage<DailyLessonMenuPage>.Instance.ActionButton, null, Colors.Badges.Gold, Colors.Badges.Gold, false, false);
+		ratingForm.Initialize(DailyLesson.Blueprint, MenuPage<DailyLessonMenuPage>.Instance.ActionButton, null, Colors.Badges.Gold, Colors.Badges.Gold, false, false);
 	}
 }

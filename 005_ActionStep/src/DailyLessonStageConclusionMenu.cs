@@ -24,18 +24,18 @@ public class DailyLessonStageConclusionMenu : DailyLessonMenu
 	{
 		base.Initialize();
 
-		Headline.text = $"{DailyLessonManager.CurrentStage.Title} finished. Keep it up!";
+		Headline.text = $"{DailyLesson.CurrentStage.Title} finished. Keep it up!";
 
-		var stageColor = DailyLessonManager.CurrentStage.Color;
+		var stageColor = DailyLesson.CurrentStage.Color;
 		BadgeBorder.color = CheckMarkIcon.color = stageColor;
-		BadgeFill.color = ColorEx.SetAlpha(stageColor, 0.9f);
+		BadgeFill.color = ColorExtensions.WithAlpha(stageColor, 0.9f);
 
 		// AddTo ties the timer to this object, so destroying the card early cancels the callback.
 		Observable.Timer(Duration)
 			.Subscribe(x =>
 			{
 				// The stage is flagged as concluded before the card starts hiding.
-				DailyLessonManager.CurrentStage.IsConcluded.Value = true;
+				DailyLesson.CurrentStage.IsConcluded.Value = true;
 				Hide();
 			})
 			.AddTo(this);

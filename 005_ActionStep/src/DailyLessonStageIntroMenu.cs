@@ -1,5 +1,4 @@
 using System;
-using BririZa.Data.Growth;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
@@ -20,15 +19,15 @@ public class DailyLessonStageIntroMenu : DailyLessonMenu
 		var remarks = string.Empty;
 		// Stage keys without a case get no remark, so the headline may be only the praise or
 		// empty.
-		switch (DailyLessonManager.CurrentStage.Key)
+		switch (DailyLesson.CurrentStage.Key)
 		{
-			case StageKey.WarmUp:
+			case DailyLessonKey.WarmUp:
 				remarks = "Let’s warm up first with some songs\nyou’re already familiar with.";
 				break;
-			case StageKey.Learn:
+			case DailyLessonKey.Learn:
 				remarks = "Let’s play some new tasks\nfrom your learning path.";
 				break;
-			case StageKey.Explore:
+			case DailyLessonKey.Explore:
 				remarks = "Let’s find more songs\nfor you to enjoy.";
 				break;
 		}
@@ -40,7 +39,7 @@ public class DailyLessonStageIntroMenu : DailyLessonMenu
 		Observable.Timer(Duration)
 			.Subscribe(x =>
 			{
-				DailyLessonManager.CurrentStage.IsIntroduced.Value = true;
+				DailyLesson.CurrentStage.IsIntroduced.Value = true;
 				Hide();
 			})
 			.AddTo(this);
@@ -52,13 +51,13 @@ public class DailyLessonStageIntroMenu : DailyLessonMenu
 	/// </summary>
 	private static string GetHeadlinePraise()
 	{
-		if (LessonSession.HasRuntimeInCurrentSession)
+		if (DailyLessonRuntimeTracker.HasRuntimeInCurrentSession)
 		{
-			switch (DailyLessonManager.CurrentStage.Key)
+			switch (DailyLesson.CurrentStage.Key)
 			{
-				case StageKey.Learn:
+				case DailyLessonKey.Learn:
 					return "Way to go! ";
-				case StageKey.Explore:
+				case DailyLessonKey.Explore:
 					return "Great work! ";
 			}
 		}

@@ -22,7 +22,7 @@ public class DailyLessonStageMenuPage : TaskListMenuPage<DailyLessonStageMenuPag
 	{
 	    // Assignment, not comparison: the skip result becomes the repopulate flag, so the task
 	    // list is rebuilt only when the stage reports the skip changed its tasks.
-	    if(repopulateOnRefresh = stage.SkipToNextTask())
+	    if(repopulateOnRefresh = stage.SkipLatestTaskIfPossible())
         {
             OnRefreshed(true); 
         }
@@ -34,12 +34,12 @@ public class DailyLessonStageMenuPage : TaskListMenuPage<DailyLessonStageMenuPag
 
 		TaskUI.TaskPlayStartedEvent += TaskUI_TaskPlayStartedEvent;
 
-		this.stage = LessonProgressManager.CurrentStage;
+		this.stage = DailyLesson.CurrentStage;
 
 		heading.text = stage.Title.ToUpper();
 		CompletionRateSliderFill.color = stage.Color;
 
-		if(stage.Key == StageKey.NewContent)
+		if(stage.Key == DailyLessonKey.Learn)
 		{
             TaskUI.TaskFirstTimeCompletedEvent += TaskUI_TaskFirstTimeCompletedEvent;
 		}
@@ -86,14 +86,14 @@ public class DailyLessonStageMenuPage : TaskListMenuPage<DailyLessonStageMenuPag
 		TaskUI.TaskFirstTimeCompletedEvent -= TaskUI_TaskFirstTimeCompletedEvent;
 		SongEndMenuPage.SongFinishedEvent -= SongEndMenuPage_SongFinishedEvent;
 
-		GAEventTracker.ClearCachedTracker();
+		MissionManager.Clear();
 	}
 
 	protected override void Open()
 	{
 		base.Open();
 
-		if (stage.Key == StageKey.NewContent)
+		if (stage.Key == DailyLessonKey.Learn)
 		{
             if (stage.CurrentTask.IsCompleted)
             {
@@ -150,7 +150,7 @@ public class DailyLessonStageMenuPage : TaskListMenuPage<DailyLessonStageMenuPag
         if(animateTransition)
         {
             // New-content stages wait 1 second before refreshing, other stages 0.25 seconds.
-            TransitionManager.StartTask(this, (stage.Key == StageKey.NewContent) ? 1 : 0.25f, ()=> OnRefreshed(animateTransition));
+            TransitionManager.StartTask(this, (stage.Key == DailyLessonKey.Learn) ? 1 : 0.25f, ()=> OnRefreshed(animateTransition));
         }
         else
         {

@@ -91,7 +91,7 @@ public abstract class DailyLessonStageMenuPage<T> : SimpleMenuPage<T> where T : 
                 DailyLesson.LessonMetrics.PlayedMissionIds.Add(mission.Id);
             }
         }
-        stage.StartTask(task);
+        stage.UpdateCurrentTask(task);
     }
 
     protected override void OnDestroy()

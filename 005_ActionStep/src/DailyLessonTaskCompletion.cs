@@ -56,7 +56,7 @@ public class DailyLessonTaskCompletion : IDisposable
         return songPartCompletions.ContainsKey(songPartIndex) ? songPartCompletions[songPartIndex].BestStarCount : 0;
     }
 
-    public void Update(List<SongPartStats> songPartStats, int songPartCount)
+    public void Update(List<SkillData> songPartStats, int songPartCount)
     {
         foreach (var statsEntry in songPartStats)
         {
@@ -135,7 +135,7 @@ public class DailyLessonTaskCompletion : IDisposable
 
         public int BestScore { get; private set; }
 
-        public void OnStatsUpdated(SongPartStats stats)
+        public void OnStatsUpdated(SkillData stats)
         {
             LatestStarCount = stats.StarCount;
             LatestScore = stats.Score;

@@ -565,7 +565,7 @@ public static class DeepLinkManager
         }
         else if (!SingletonBehaviour<ProfileManager>.Instance.Current.QdbHCUA())
         {
-            fWQaNPB.LNSPLPB(true, null);
+            ShopMenuPage.Show(true, null);
         }
         else
         {

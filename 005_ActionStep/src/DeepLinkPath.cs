@@ -60,15 +60,15 @@ public abstract class DeepLinkPath
         {
             if (ProfileManager.CurrentInstrument == Instrument.Voice)
             {
-                SimpleMenuPageBase<HomeVoiceMenuPage>.Show();
+                TopMenuPage<HomeVoiceMenuPage>.Show();
             }
             else if (VariableDeclarations.Engagement.NewHomeScreen)
             {
-                SimpleMenuPageBase<NewHomeMenuPage>.Show();
+                TopMenuPage<NewHomeMenuPage>.Show();
             }
             else
             {
-                SimpleMenuPageBase<HomeMenuPage>.Show();
+                TopMenuPage<HomeMenuPage>.Show();
             }
         }
         else
@@ -79,7 +79,7 @@ public abstract class DeepLinkPath
 
     private static void ShowSyllabus()
     {
-        SimpleMenuPageBase<SyllabusMenuPage>.Show();
+        TopMenuPage<SyllabusMenuPage>.Show();
     }
 
     protected static void ShowMission(string missionId, string taskId = null)
@@ -114,7 +114,7 @@ public abstract class DeepLinkPath
     {
         GenericLoadingScreen.Show("Loading content...", string.Empty, false, null);
 
-        IaNSIJe.UDBdSBA(challengeId, challenge =>
+        WeeklyChallengeRestClient.GetWeeklyChallenge(challengeId, challenge =>
         {
             // Hidden before handling, since handling may start a song load that shows its own
             // loading screen.
@@ -139,7 +139,7 @@ public abstract class DeepLinkPath
         });
     }
 
-    protected virtual void OnGetChallengeFinished(TSTZZMB challenge, string songId = null)
+    protected virtual void OnGetChallengeFinished(WeeklyChallenge challenge, string songId = null)
     {
         // A started switch ends this call, and OnStartUpCompleted resumes the challenge
         // afterwards.
@@ -147,9 +147,9 @@ public abstract class DeepLinkPath
 
         // If the challenge is the current one, go to the current challenge menu, otherwise
         // go to history.
-        if (MenuPage<CurrentChallengeMenuPage>.Instance != null && challenge.Id == MenuPage<CurrentChallengeMenuPage>.Instance.ChallengeUI.WeeklyChallenge.Id)
+        if (MenuPage<CurrentChallengeMenuPage>.Instance != null && challenge.Id == MenuPage<CurrentChallengeMenuPage>.Instance.WeeklyChallenge.Id)
         {
-            SimpleMenuPageBase<CurrentChallengeMenuPage>.Show();
+            CurrentChallengeMenuPage.Show();
         }
         else
         {

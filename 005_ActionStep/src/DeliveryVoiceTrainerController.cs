@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using static MidiUtilities;
 using Drasaren.Microphone;
-using Drasaren.Microphone.Unity;
 using Drasaren.WelEvaluator;
 using UniRx;
 using UnityEngine;
@@ -16,7 +15,7 @@ using UnityEngine;
 /// </summary>
 public class DeliveryVoiceTrainerController : MonoBehaviour, VoiceExerciseRunner.IClient
 {
-    public ChainedScoreController ScoreController;
+    public ChainingScore ScoreController;
 
     [Header("Game elements")]
     public Camera MainGameCamera;
@@ -62,8 +61,8 @@ public class DeliveryVoiceTrainerController : MonoBehaviour, VoiceExerciseRunner
     private readonly List<DeliveryVoiceTrainerPlatform> activePlatforms = new List<DeliveryVoiceTrainerPlatform>();
 
     // Status
-    private PrefabPool<DeliveryVoiceTrainerPlatform> staticPlatformPool;
-    private PrefabPool<DeliveryVoiceTrainerPlatform> movingPlatformPool;
+    private Pool<DeliveryVoiceTrainerPlatform> staticPlatformPool;
+    private Pool<DeliveryVoiceTrainerPlatform> movingPlatformPool;
     private DeliveryVoiceTrainerPlayer player;
     private float nextPositionX;
     private int nextPlatformIndex;
@@ -80,8 +79,8 @@ public class DeliveryVoiceTrainerController : MonoBehaviour, VoiceExerciseRunner
 
     public void Initialize(WelEvaluator evaluator)
     {
-        staticPlatformPool = new PrefabPool<DeliveryVoiceTrainerPlatform>(InstantiateStaticPlatform);
-        movingPlatformPool = new PrefabPool<DeliveryVoiceTrainerPlatform>(InstantiateMovingPlatform);
+        staticPlatformPool = new Pool<DeliveryVoiceTrainerPlatform>(InstantiateStaticPlatform);
+        movingPlatformPool = new Pool<DeliveryVoiceTrainerPlatform>(InstantiateMovingPlatform);
 
         VoiceEvaluationState.BuildIndex(PitchPointSelectionDelaySeconds);
         CreateExerciseRunner(evaluator);
@@ -107,7 +106,7 @@ public class DeliveryVoiceTrainerController : MonoBehaviour, VoiceExerciseRunner
         statistics = new DeliveryVoiceTrainerGameResult();
         onMinigameFinished = callback;
 
-        ScoreController = new ChainedScoreController(levelData.ChainingType);
+        ScoreController = new ChainingScore(levelData.ChainingType, MidiNoteToLocalCoordinate, 100f);
         ScoreController.Score.Subscribe( score => statistics.Score = score ).AddTo(this);
         ScoreController.Chains.Subscribe( chains => statistics.MaximumChain = Mathf.Max(statistics.MaximumChain,chains) ).AddTo(this);
 
@@ -115,12 +114,12 @@ public class DeliveryVoiceTrainerController : MonoBehaviour, VoiceExerciseRunner
         // Initialize may not have run yet, so the pools are created here if they are missing.
         if (staticPlatformPool == null)
         {
-            staticPlatformPool = new PrefabPool<DeliveryVoiceTrainerPlatform>(InstantiateStaticPlatform);
+            staticPlatformPool = new Pool<DeliveryVoiceTrainerPlatform>(InstantiateStaticPlatform);
         }
 
         if (movingPlatformPool == null)
         {
-            movingPlatformPool = new PrefabPool<DeliveryVoiceTrainerPlatform>(InstantiateMovingPlatform);
+            movingPlatformPool = new Pool<DeliveryVoiceTrainerPlatform>(InstantiateMovingPlatform);
         }
 
         InitializeLevelGeneration();
@@ -157,12 +156,12 @@ public class DeliveryVoiceTrainerController : MonoBehaviour, VoiceExerciseRunner
 
         MidiNote midiNote = data.MidiNotes[nextPlatformIndex];
         // Clamping to the player's voice range keeps every target note singable.
-        var midiNoteInt = midiNote.ClampMidiNumberWithinBounds(VoiceRangeSettings.VoiceLowestMidi.Value, VoiceRangeSettings.VoiceHighestMidi.Value);
+        var midiNoteInt = midiNote.ClampMidiNumberWithinBounds(PrivarenSettings.VoiceLowestMidiValue, PrivarenSettings.VoiceHighestMidiValue);
 
         if (nextPlatformIndex > 0)
         {
             MidiNote prevMidiNote = data.MidiNotes[nextPlatformIndex - 1];
-            var previousMidiNote = prevMidiNote.ClampMidiNumberWithinBounds(VoiceRangeSettings.VoiceLowestMidi.Value, VoiceRangeSettings.VoiceHighestMidi.Value);
+            var previousMidiNote = prevMidiNote.ClampMidiNumberWithinBounds(PrivarenSettings.VoiceLowestMidiValue, PrivarenSettings.VoiceHighestMidiValue);
         
             // Integer division rounds toward zero, so notes 60 and 65 give 62.
             var midMidiNote = (midiNoteInt + previousMidiNote) / 2;
@@ -250,7 +249,7 @@ public class DeliveryVoiceTrainerController : MonoBehaviour, VoiceExerciseRunner
         return PlacePlatformFromPool(positionX, midiNote, movingPlatformPool, activeMovingPlatforms);
     }
 
-    private DeliveryVoiceTrainerPlatform PlacePlatformFromPool(float positionX, int midiNote, PrefabPool<DeliveryVoiceTrainerPlatform> pool, List<DeliveryVoiceTrainerPlatform> activeList)
+    private DeliveryVoiceTrainerPlatform PlacePlatformFromPool(float positionX, int midiNote, Pool<DeliveryVoiceTrainerPlatform> pool, List<DeliveryVoiceTrainerPlatform> activeList)
     {
         DeliveryVoiceTrainerPlatform platform = pool.Get();
         platform.transform.position = new Vector3(positionX, midiNote * MidiNoteToLocalCoordinate, 0.0f);
@@ -302,7 +301,7 @@ public class DeliveryVoiceTrainerController : MonoBehaviour, VoiceExerciseRunner
         DisposePlatformToPool(platform, movingPlatformPool, activeMovingPlatforms);
     }
     
-    private void DisposePlatformToPool(DeliveryVoiceTrainerPlatform platform, PrefabPool<DeliveryVoiceTrainerPlatform> pool, List<DeliveryVoiceTrainerPlatform> activeList)
+    private void DisposePlatformToPool(DeliveryVoiceTrainerPlatform platform, Pool<DeliveryVoiceTrainerPlatform> pool, List<DeliveryVoiceTrainerPlatform> activeList)
     {
         platform.gameObject.SetActive(false);
         pool.Return(platform);
@@ -351,7 +350,7 @@ public class DeliveryVoiceTrainerController : MonoBehaviour, VoiceExerciseRunner
         }
 
         // We got landed on one of the moving platforms. Update the score now using the platform height error as measurement
-        float accuracy = ScoreController.CalculateAccuracy(jumpedFromPlatformYPosition, platform.transform.position.y);
+        float accuracy = ScoreController.OnLandedNote(jumpedFromPlatformYPosition, platform.transform.position.y);
         statistics.AccuracySum += accuracy;
         statistics.NumberOfAccuracyResults++;
     }
@@ -452,7 +451,7 @@ public class DeliveryVoiceTrainerController : MonoBehaviour, VoiceExerciseRunner
                 {
                     // Player is falling
                     player.RespawnFromJumpingPlatform(Vector3.zero);
-                    ScoreController.FailedJump();
+                    ScoreController.ConcludeChain();
                 }
             }
         }
@@ -486,7 +485,7 @@ public class DeliveryVoiceTrainerController : MonoBehaviour, VoiceExerciseRunner
 
     private void ReachedFinalPlatform()
     {
-        ScoreController.FailedJump();
+        ScoreController.ConcludeChain();
         
         StartCoroutine(GameFinishedCoroutine());
     }
@@ -546,7 +545,7 @@ public class DeliveryVoiceTrainerController : MonoBehaviour, VoiceExerciseRunner
         if (synth != null)
             return;
 
-        synth = SynthFactory.SynthForInstrument(MidiInstrument.SynthVoice);
+        synth = SynthFactory.SynthForInstrument(MidiInstrument.SynthVoice, 1);
     }
 
     private void DisposeSynth()

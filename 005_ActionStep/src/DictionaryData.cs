@@ -66,4 +66,16 @@ public class DictionaryData : Dictionary<string, object>
     {
         return ConversionHelper.Get(this, key, true, defaultValue);
     }
+
+    /// <summary>The value under the key as a whole number (e.g. a saved lesson index).</summary>
+    public long GetLong(string key, long defaultValue)
+    {
+        return ConversionHelper.Get(this, key, true, defaultValue);
+    }
+
+    /// <summary>The value under the key as text (e.g. a saved date); the default when it is missing.</summary>
+    public string GetString(string key, string defaultValue)
+    {
+        return ConversionHelper.Get(this, key, true, defaultValue);
+    }
 }

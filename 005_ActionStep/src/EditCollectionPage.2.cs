@@ -187,7 +187,7 @@ public class EditCollectionPage : SimpleMenuPage<EditCollectionPage>
         }
 
         // Show waiting screen:
-        GenericWaitingScreen.StartWaiting(gameObject, "Uploading song...", true, false);
+        GenericWaitingScreen.StartWaiting(gameObject, "Uploading song...", false);
     }
 
     private void OnCollectionSaved(string resultId)

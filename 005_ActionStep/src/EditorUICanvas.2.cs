@@ -7,17 +7,13 @@ using UnityEngine;
 using Drasaren.WelEvaluator;
 using Privaren.Analysis;
 using System.Text.RegularExpressions;
-using Privaren.Analysis.MusicScore;
 using MusicXMLUtils.Structure;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using Privaren.MusicScore;
 using P31RestKit;
 using Privaren;
-using LanleTor.Exercise;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
-using Utilities;
 
 public class EditorUICanvas : MonoBehaviour
 {
@@ -199,7 +195,7 @@ public class EditorUICanvas : MonoBehaviour
 
         SetSaveSongButtonText();
 
-        InitializeTimeToPositionMapper(ScoreAlignmentUtils.TimeGrid, TabEditorCanvas.Instance.GetMeasureXPositions());
+        InitializeTimeToPositionMapper(MusicScoreAlignmentUtility.TimeGrid, TabEditorCanvas.Instance.GetMeasureXPositions());
 
         CreateTimeline();
         // The timeline and pinch gestures start after 0.5 s. Pinch gestures are registered only on
@@ -328,7 +324,7 @@ public class EditorUICanvas : MonoBehaviour
 
         ReferenceCounted.Assign(ref loadedBackingTrack, result.BackingTrack);
         // The shared grid is replaced from the newly loaded exercise.
-        ScoreAlignmentUtils.TimeGrid = ExerciseData.CreateTimeGrid();
+        MusicScoreAlignmentUtility.TimeGrid = ExerciseData.CreateTimeGrid();
 
         topBar.SetBackingTrackActive(IsBackingTrackPresent());
         backingTrackHelperButton.gameObject.SetActive(!IsBackingTrackPresent());
@@ -619,7 +615,7 @@ public class EditorUICanvas : MonoBehaviour
     {
         // The confirmation is skipped only in autopilot, when there are no notes to delete and no
         // significant tempo changes.
-        if (autoPilot && !tabEditorCanvas.HasScoreEvents() && !ScoreAlignmentUtils.TimeGrid.HasSignificantTempoChanges())
+        if (autoPilot && !tabEditorCanvas.HasScoreEvents() && !MusicScoreAlignmentUtility.TimeGrid.HasSignificantTempoChanges())
         {
             StartCoroutine(CreateChordsCoroutine());
             return;
@@ -652,7 +648,7 @@ public class EditorUICanvas : MonoBehaviour
         RefreshScoreDependentData(false);
 
         // Read after the alignment so the tempo shown is the aligned tempo at time zero.
-        float tempo = ScoreAlignmentUtils.MusicScoreTempoToBPMTempo(TimeSpan.Zero);
+        float tempo = MusicScoreAlignmentUtility.GetRoundedTempoForAudioTime(TimeSpan.Zero);
         tabEditorCanvas.TempoInBPM = tempo;
         Instance.SetUITempoInBpm(tempo);
 
@@ -674,7 +670,7 @@ public class EditorUICanvas : MonoBehaviour
         }
         if(redrawWaveform)
         {
-            RedrawWaveform(ScoreAlignmentUtils.TimeGrid.HasSignificantTempoChanges());
+            RedrawWaveform(MusicScoreAlignmentUtility.TimeGrid.HasSignificantTempoChanges());
         }
     }
 
@@ -706,7 +702,7 @@ public class EditorUICanvas : MonoBehaviour
                 }
                 else
                 {
-                    RedrawWaveform(ScoreAlignmentUtils.TimeGrid.HasSignificantTempoChanges());
+                    RedrawWaveform(MusicScoreAlignmentUtility.TimeGrid.HasSignificantTempoChanges());
                 }
             }, true);
     }
@@ -725,7 +721,7 @@ public class EditorUICanvas : MonoBehaviour
             GenericChoiceBox.Show(string.Format("The tempo values must be between {0:0} and {1:0} bpm",
                 20f, 480f),
                 new string[] { "OK" },
-                (choice) => { RedrawWaveform(ScoreAlignmentUtils.TimeGrid.HasSignificantTempoChanges()); }, true);
+                (choice) => { RedrawWaveform(MusicScoreAlignmentUtility.TimeGrid.HasSignificantTempoChanges()); }, true);
         }
         else
         {
@@ -748,7 +744,7 @@ public class EditorUICanvas : MonoBehaviour
                         }
                         else
                         {
-                            RedrawWaveform(ScoreAlignmentUtils.TimeGrid.HasSignificantTempoChanges());
+                            RedrawWaveform(MusicScoreAlignmentUtility.TimeGrid.HasSignificantTempoChanges());
                         }
                     }, true);
             }
@@ -763,7 +759,7 @@ public class EditorUICanvas : MonoBehaviour
                         }
                         else
                         {
-                            RedrawWaveform(ScoreAlignmentUtils.TimeGrid.HasSignificantTempoChanges());
+                            RedrawWaveform(MusicScoreAlignmentUtility.TimeGrid.HasSignificantTempoChanges());
                         }
                     }, true);
             }
@@ -1001,7 +997,7 @@ public class EditorUICanvas : MonoBehaviour
         {
             // If the song has tempo changes, the user is asked before they are replaced by one
             // global value.
-            if (HasMultipleTemposInTab() || ScoreAlignmentUtils.TimeGrid.HasSignificantTempoChanges())
+            if (HasMultipleTemposInTab() || MusicScoreAlignmentUtility.TimeGrid.HasSignificantTempoChanges())
             {
                 GenericChoicePopup.Show("Tempo changes detected", "The song has tempo changes. Override them with single value?",
                     new string[] { "Yes", "Cancel" },
@@ -1127,7 +1123,7 @@ public class EditorUICanvas : MonoBehaviour
 
     void UpdateScoreToTimeline()
     {
-        songTimeline.RenderTabMarkers(tabEditorCanvas.GetCurrentMusicScoreTab(), ScoreAlignmentUtils.TimeGrid, ExerciseRange);
+        songTimeline.RenderTabMarkers(tabEditorCanvas.GetCurrentMusicScoreTab(), MusicScoreAlignmentUtility.TimeGrid, ExerciseRange);
     }
 
     void UpdateTimelinePosition()
@@ -1324,7 +1320,7 @@ public class EditorUICanvas : MonoBehaviour
     void AlignWithConstantOffset(float offsetInSeconds)
     {
         SyncScoreFromTabCanvas();
-        ScoreAlignmentUtils.AlignWithConstantOffset(ExerciseData, offsetInSeconds, ScoreAlignmentUtils.TimeGrid);
+        MusicScoreAlignmentUtility.AdjustAudioScoreOffset(ExerciseData, offsetInSeconds, MusicScoreAlignmentUtility.TimeGrid);
         RefreshScoreDependentData();
     }
 
@@ -1344,10 +1340,10 @@ public class EditorUICanvas : MonoBehaviour
         AlignmentMetaData ScoreAlignData = ExerciseData.AlignmentMetaDataInfo;
         // Rebuilt with track 0, matching the ExerciseTrackId written at save time.
         ExerciseData = new ExerciseMusicData(song, 0, StrummingDisplayMode.Off, ScoreAlignData);
-        // ScoreAlignmentUtils.TimeGrid is static and shared. Every caller below reads the grid set
+        // MusicScoreAlignmentUtility.TimeGrid is static and shared. Every caller below reads the grid set
         // here.
-        ScoreAlignmentUtils.TimeGrid = ExerciseData.CreateTimeGrid();
-        AlignmentMetaData alignmentDataInfo = ScoreAlignmentUtils.FromMusicScoreAndMIDITimeGrid(song, ScoreAlignmentUtils.TimeGrid);
+        MusicScoreAlignmentUtility.TimeGrid = ExerciseData.CreateTimeGrid();
+        AlignmentMetaData alignmentDataInfo = MusicScoreAlignmentUtility.GenerateAlignmentMetaData(song, MusicScoreAlignmentUtility.TimeGrid);
 
         ExerciseData.SetAlignmentMetaDataInfo(alignmentDataInfo);
     }
@@ -1359,13 +1355,13 @@ public class EditorUICanvas : MonoBehaviour
         DirtyFlagUtils.ClearCachedFeaturesForAllUpdatesAndFeatureGenerators(originalSong);
         SyncScoreFromTabCanvas(joinEqTimeEvents);
 
-        InitializeTimeToPositionMapper(ScoreAlignmentUtils.TimeGrid, TabEditorCanvas.Instance.GetMeasureXPositions());
+        InitializeTimeToPositionMapper(MusicScoreAlignmentUtility.TimeGrid, TabEditorCanvas.Instance.GetMeasureXPositions());
         UpdatePlaybackRange();
         UpdateScoreToTimeline();
 
         // Reset last, after the grid and mapper are rebuilt, so synth timing follows the current
         // alignment.
-        tabSynth.ResetCache(tabEditorCanvas.GetCurrentMusicScoreTab(), ScoreAlignmentUtils.MusicScoreTimeToAudioTime);
+        tabSynth.ResetCache(tabEditorCanvas.GetCurrentMusicScoreTab(), MusicScoreAlignmentUtility.GetAudioTimeFromRolledOutBeatTimes);
     }
 
     #region exporting
@@ -1529,26 +1525,26 @@ public class EditorUICanvas : MonoBehaviour
         }
         AlignWithConstantOffset(timeAmountF);
 
-        RedrawWaveform(ScoreAlignmentUtils.TimeGrid.HasSignificantTempoChanges());
+        RedrawWaveform(MusicScoreAlignmentUtility.TimeGrid.HasSignificantTempoChanges());
     }
 
     void MoveSingleSyncPointInTime(int pointIndex, TimeSpan pointTime)
     {
         SyncScoreFromTabCanvas();
-        ScoreAlignmentUtils.MoveSyncPointInTimeToNewPos(ExerciseData, pointIndex, pointTime, ScoreAlignmentUtils.TimeGrid);
+        MusicScoreAlignmentUtility.SetMeasureAudioTimingTo(ExerciseData, pointIndex, pointTime, MusicScoreAlignmentUtility.TimeGrid);
 
         RefreshScoreDependentData();
-        RedrawWaveform(ScoreAlignmentUtils.TimeGrid.HasSignificantTempoChanges());
+        RedrawWaveform(MusicScoreAlignmentUtility.TimeGrid.HasSignificantTempoChanges());
     }
 
     void MoveSyncPointAndFollowingOnesInTime(int pointIndex, TimeSpan pointTime)
     {
         SyncScoreFromTabCanvas();
-        ScoreAlignmentUtils.MoveSyncPointInTimeToNewPosAndMoveAllWithDiff(ExerciseData, pointIndex, pointTime, ScoreAlignmentUtils.TimeGrid);
+        MusicScoreAlignmentUtility.SetMeasureAudioTimingAndAllConsecutiveIndexes(ExerciseData, pointIndex, pointTime, MusicScoreAlignmentUtility.TimeGrid);
 
 
         RefreshScoreDependentData();
-        RedrawWaveform(ScoreAlignmentUtils.TimeGrid.HasSignificantTempoChanges());
+        RedrawWaveform(MusicScoreAlignmentUtility.TimeGrid.HasSignificantTempoChanges());
     }
 
     void MoveSyncPointAndMatchFollowingTempos(int pointIndex, double newTempo)
@@ -1562,10 +1558,10 @@ public class EditorUICanvas : MonoBehaviour
         }        
         // Beats per minute become beats per second, e.g. 120 bpm → 2.0.
         double newTempoInBeatsPerSecond = newTempo / 60;
-        ScoreAlignmentUtils.MoveSyncPointAndMatchFollowingTempos(ExerciseData, hintMusicScoreTimeGridLineToMove, newTempoInBeatsPerSecond, ScoreAlignmentUtils.TimeGrid);
+        MusicScoreAlignmentUtility.SetMeasureBeatsPerSecond(ExerciseData, hintMusicScoreTimeGridLineToMove, newTempoInBeatsPerSecond, MusicScoreAlignmentUtility.TimeGrid);
 
         RefreshScoreDependentData();
-        RedrawWaveform(ScoreAlignmentUtils.TimeGrid.HasSignificantTempoChanges());
+        RedrawWaveform(MusicScoreAlignmentUtility.TimeGrid.HasSignificantTempoChanges());
     }
 
     IEnumerator LoadBackingTrackFromUrl(string audioUrl, bool transcribeAsRestAfter, Action callback = null)

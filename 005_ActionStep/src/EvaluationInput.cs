@@ -1,12 +1,4 @@
-using Content.Songs;
-using Content.TestAudio;
-using DSP.Config;
-using DSP.Evaluation;
-using DSP.Runtime;
 using Evaluation;
-using Evaluation.Input;
-using MusicRepresentations.Channels;
-using Retentions.Practice;
 using System;
 
 /// <summary>

@@ -13,7 +13,7 @@ using Privaren.Networking;
 /// Common base for a loaded exercise score; subclasses supply the score format, this class keeps
 /// the section list, the selected track and the alignment data.
 /// </summary>
-public abstract class ExerciseData
+public abstract class ExerciseScoreData
 {
     public List<MusicScoreTimeSection> TimeSections { get; private set; }
 
@@ -47,7 +47,7 @@ public abstract class ExerciseData
     /// Builds a new exercise where each section comes from one randomly chosen track; with 4 tracks
     /// and 3 sections it might keep tracks [2, 0, 2].
     /// </summary>
-    public ExerciseData CreateRandomMixdown() {
+    public ExerciseScoreData CreateRandomMixdown() {
         List<MusicScoreTimeSection> allTimeSections = GetOriginalScoreTimeSections();
         int totalTimeSectionCount = allTimeSections.Count;
         List<int> timeSectionIndicesToKeep = GetRandomTrackIndices(TrackCount, totalTimeSectionCount);
@@ -79,13 +79,13 @@ public abstract class ExerciseData
         TimeSections = GetOriginalScoreTimeSections();
     }
 
-    protected ExerciseData(Song exercise) {
+    protected ExerciseScoreData(Song exercise) {
         ExerciseTrackId      = exercise.ExerciseTrackId;
         StrummingDisplayMode = exercise.StrummingDisplayMode;
         AlignmentMetaDataInfo  = exercise.AlignmentMetaDataInfo;
     }
 
-    protected ExerciseData(int exerciseTrackId, StrummingDisplayMode strummingDisplayMode, AlignmentMetaData alignmentMetaData) {
+    protected ExerciseScoreData(int exerciseTrackId, StrummingDisplayMode strummingDisplayMode, AlignmentMetaData alignmentMetaData) {
         ExerciseTrackId      = exerciseTrackId;
         StrummingDisplayMode = strummingDisplayMode;
         AlignmentMetaDataInfo  = alignmentMetaData;
@@ -123,7 +123,7 @@ public abstract class ExerciseData
 
     public abstract byte[]             GetFileData();
 
-    protected abstract ExerciseData MixDown(List<MusicScoreTimeSection> timeSections, List<int> trackIndices);
+    protected abstract ExerciseScoreData MixDown(List<MusicScoreTimeSection> timeSections, List<int> trackIndices);
 
     /// <summary>
     /// Picks one track per section, uniformly in [0, trackCount); tracks may repeat. trackCount

@@ -10,10 +10,10 @@ public static class ExerciseDataFetcher {
     /// <summary>
     /// Cache entries are keyed by song id, falling back to the parent song id.
     /// </summary>
-    private static AsyncCache<Song, string, ExerciseData> cache =
-            new AsyncCache<Song, string, ExerciseData>(GetSongId, Load, true);
+    private static AsyncCache<Song, string, ExerciseScoreData> cache =
+            new AsyncCache<Song, string, ExerciseScoreData>(GetSongId, Load, true);
 
-    public static IObservable<ExerciseData> Fetch(Song exercise) {
+    public static IObservable<ExerciseScoreData> Fetch(Song exercise) {
         // Always make sure we have Exercise loaded even if the caller doesn't subscribe.
         cache.Get(exercise)
             .CatchIgnore()
@@ -27,11 +27,11 @@ public static class ExerciseDataFetcher {
     /// Exercises without their own SongId always return null here, even if a parent song id has
     /// been loaded.
     /// </summary>
-    public static ExerciseData GetIfLoaded(Song exercise) {
+    public static ExerciseScoreData GetIfLoaded(Song exercise) {
         if (exercise.SongId == null) {
             return null;
         }
-        ExerciseData result;
+        ExerciseScoreData result;
         cache.GetValueIfLoaded(exercise, out result);
         return result;
     }
@@ -52,12 +52,12 @@ public static class ExerciseDataFetcher {
         cache.Clear();
     }
 
-    private static ExerciseData CreateGpExerciseData(Song exercise, byte[] data) {
+    private static ExerciseScoreData CreateGpExerciseData(Song exercise, byte[] data) {
         PhoneGuitarTab.Tablature.GuitarPro.GpFile   guitarProFile = GuitarProFileTool.ImportGuitarProData(data);
         return new GpExerciseData(exercise, guitarProFile);
     }
 
-    private static ExerciseData CreateXmlExerciseData(Song exercise, byte[] data) {
+    private static ExerciseScoreData CreateXmlExerciseData(Song exercise, byte[] data) {
         byte[] array = Utilities.ExtractMusicXmlFromCompressedMxl(data);
         var xmlDocument = PrivarenMusicXmlParser.GetXmlDocumentFromXmlBytes(array);
         var score = PrivarenMusicXmlParser.GetScoreFromXmlDocument(xmlDocument);
@@ -75,8 +75,8 @@ public static class ExerciseDataFetcher {
     /// <summary>
     /// The format picks the parser: MXL goes to MusicXML, anything else to GuitarPro.
     /// </summary>
-    private static IObservable<ExerciseData> Load(Song exercise) {
-        Func<Song, byte[], ExerciseData> createExerciseData = (exercise.EFType == Song.EditableFormatType.MXL) ? new Func<Song, byte[], ExerciseData>(CreateXmlExerciseData) : CreateGpExerciseData;
+    private static IObservable<ExerciseScoreData> Load(Song exercise) {
+        Func<Song, byte[], ExerciseScoreData> createExerciseData = (exercise.EFType == Song.EditableFormatType.MXL) ? new Func<Song, byte[], ExerciseScoreData>(CreateXmlExerciseData) : CreateGpExerciseData;
 
         // Parsing runs on the thread pool and the result goes back to the main thread, so
         // subscribers can touch Unity objects. Errors are logged and still passed on.

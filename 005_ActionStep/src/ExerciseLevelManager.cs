@@ -1,13 +1,10 @@
 using System;
 
 using UnityEngine;
-using DSPLib;
 using LanleTor;
 using Privaren;
 using MusicScore;
 
-using IEvent = Drasaren.WelEvaluator.WelEvaluation.IEvent;
-using EventType = Drasaren.WelEvaluator.EventType;
 using UniRx;
 
 /// <summary>
@@ -60,18 +57,18 @@ public class ExerciseLevelManager : IDisposable {
 
 	public ExerciseLevelManager()
 	{
-		SYAaOCA.JWYZJFe(
-			SYAaOCA.ZZfffQe.ExerciseDefinitionChanged,
+		GlobalEventSystem.RegisterListener(
+			GlobalEventSystem.GlobalEvent.ExerciseDefinitionChanged,
 			Reset
 		);
 
-		SYAaOCA.JWYZJFe(
-			SYAaOCA.ZZfffQe.ExerciseEvaluationReset,
+		GlobalEventSystem.RegisterListener(
+			GlobalEventSystem.GlobalEvent.ExerciseEvaluationReset,
 			Reset
 		);
 
-		SYAaOCA.JWYZJFe(
-			SYAaOCA.ZZfffQe.ExercisePartChanged,
+		GlobalEventSystem.RegisterListener(
+			GlobalEventSystem.GlobalEvent.ExercisePartChanged,
 			OnExercisePartChanged
 		);
 
@@ -80,18 +77,18 @@ public class ExerciseLevelManager : IDisposable {
 
 	public void Dispose()
 	{
-		SYAaOCA.cXbHAMe(
-			SYAaOCA.ZZfffQe.ExerciseDefinitionChanged,
+		GlobalEventSystem.UnregisterListener(
+			GlobalEventSystem.GlobalEvent.ExerciseDefinitionChanged,
 			Reset
 		);
 
-		SYAaOCA.cXbHAMe(
-			SYAaOCA.ZZfffQe.ExerciseEvaluationReset,
+		GlobalEventSystem.UnregisterListener(
+			GlobalEventSystem.GlobalEvent.ExerciseEvaluationReset,
 			Reset
 		);
 
-		SYAaOCA.cXbHAMe(
-			SYAaOCA.ZZfffQe.ExercisePartChanged,
+		GlobalEventSystem.UnregisterListener(
+			GlobalEventSystem.GlobalEvent.ExercisePartChanged,
 			OnExercisePartChanged
 		);
 
@@ -131,7 +128,7 @@ public class ExerciseLevelManager : IDisposable {
 			// section. Missing more than half of its events pauses the game.
 			if (currentSection != null && currentSection.Value < totalSections && missCount > sectionEventCount * MissRatioThreshold) {
 				SingletonBehaviour<MainGameplayController>.Instance.Pause(false);
-				OPAcXae.OnboardingSongs.EKAdWcA();
+				OnboardingManager.OnboardingSongs.EnableHintSuggestion();
 			}
 		}
 
@@ -207,19 +204,19 @@ public class ExerciseLevelManager : IDisposable {
 		missCount++;
 	}
 
-	float GetTimingScore(WIYAHGB timing)
+	float GetTimingScore(GradeBitTimings timing)
 	{
 		switch (timing)
 		{
-			case WIYAHGB.Perfect:
+			case GradeBitTimings.Perfect:
 				return 1f;
 
-			case WIYAHGB.BitEarly:
-			case WIYAHGB.BitLate:
+			case GradeBitTimings.BitEarly:
+			case GradeBitTimings.BitLate:
 				return 0.85f;
 
-			case WIYAHGB.Early:
-			case WIYAHGB.Late:
+			case GradeBitTimings.Early:
+			case GradeBitTimings.Late:
 				return 0.7f;
 
 			default:
@@ -240,9 +237,9 @@ public class ExerciseLevelManager : IDisposable {
 		return section < sectionCount - levelSections;
 	}
 
-	public TestResult GetResult()
+	public EvaluationScore GetResult()
 	{
-		return new TestResult(Level, TimingWithoutMiss, Accuracy, Skipped);
+		return new EvaluationScore(Level, TimingWithoutMiss, Accuracy, Skipped);
 	}
 
 	public void SetLevel(float newLevel)

@@ -147,6 +147,33 @@ public partial class ExerciseSong : MonoBehaviour
     }
 
     /// <summary>
+    /// The time section that holds the evaluated song time: null before the first section (or
+    /// without sections), the section count once the time is past the last section.
+    /// </summary>
+    public int? GetCurrentSection()
+    {
+        int count = GetSectionsCount();
+        if (count == 0)
+        {
+            return null;
+        }
+        var sections = exercise.TimeSections;
+        if (evaluatedSongTime >= GetSectionsRange().End)
+        {
+            return count;
+        }
+        int? current = null;
+        for (int i = 0; i < count; i++)
+        {
+            if (exercise.TimeGrid.FromScorePosition(sections[i].FirstMeasureIndex, 0) <= evaluatedSongTime)
+            {
+                current = i;
+            }
+        }
+        return current;
+    }
+
+    /// <summary>
     /// Sets the playback range to the sections of the loaded exercise. The range is always
     /// updated; moving the audio track's loop to it (changeLoopTimes) is left to the caller, which
     /// sets the loop times after this call.

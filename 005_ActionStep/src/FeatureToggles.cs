@@ -51,6 +51,7 @@ public static class FeatureToggles
     public static readonly Feature BlockAfterOnboarding = new Feature("block_after_onboarding", true);
     public static readonly Feature DailyGoal = new Feature("daily_goal", false);
     public static readonly Feature TeacherDashboard = new Feature("teacher_dashboard", true);
+    public static readonly Feature UserLevelLeaderboard = new Feature("disable_user_level_leaderboard", false);
     public static readonly Feature DailyLesson = new Feature("enable_daily_lesson", true);
     public static readonly Feature HomeWorkouts = new Feature("home_workouts_tab", false);
     public static readonly Feature NoteDurationVisualisationOnGuitar = new Feature("note_duration_visualisation_guitar", true);

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// </summary>
 public class FilterOptionButton : MonoBehaviour
 {
-    public SongFavoritesFilter.FilterOption Option { get; set; }
+    public SongFilterOption Option { get; set; }
 
     [SerializeField] private GameObject activeImage;
     [SerializeField] private GameObject inactiveImage;
@@ -32,7 +32,7 @@ public class FilterOptionButton : MonoBehaviour
         }
     }
 
-    public Action<SongFavoritesFilter.FilterOption, bool> Callback { get; set; }
+    public Action<SongFilterOption, bool> Callback { get; set; }
 
     public void HandleClick() {
         // The state flips before Callback runs, so the callback receives the new state.

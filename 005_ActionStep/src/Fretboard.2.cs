@@ -1,9 +1,6 @@
-using Evaluation.Util;
-using Methods;
 using Drasaren;
 using Drasaren.WelEvaluator;
 using LanleTor;
-using RSUtils;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -159,8 +156,8 @@ public class Fretboard : MonoBehaviour
             img.rectTransform.offsetMax = new Vector2(0, stringY + stringWidth / 2);
         }
 
-        exerciseSong = LessonController.GetExerciseSong();
-        exerciseAudioTrack = LessonController.GetExerciseAudioTrack();
+        exerciseSong = LanleTor.Instance.GetExerciseSong();
+        exerciseAudioTrack = LanleTor.Instance.GetExerciseAudioTrack();
     }
 
     Vector2 FretToPos(float stringNumber, float fretNumber)
@@ -230,7 +227,7 @@ public class Fretboard : MonoBehaviour
 				fd.gameObject.SetActive(true);
 				// Index 0 of Frets maps to the top row.
 				fd.GetComponent<RectTransform>().anchoredPosition = FretToPos(stringImages.Count - f, fretNumber - 0.5f);
-				fd.Filler.color = fingers[f].GetFingerColor();
+				fd.Filler.color = KeyboardFingerColor.FingeredPluckedStringNoteColor(fingers[f]);
 
 				fd.StringNum = f;
 				fd.FretNum = fretNumber;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DG.Tweening;
 using Drasaren;
-using Drasaren.Hardware;
 using Drasaren.WelEvaluator;
 using UniRx;
 using UnityEngine;
@@ -110,7 +109,7 @@ public class GameplayStatusNotifierUI : MonoBehaviour
 	[Inject]
 	public void Initialize(
 		PlayerAudioLevel playerAudioLevel,
-		GameplayEvaluation evaluation,
+		IGameplayServices evaluation,
 		IObservable<UserInputType> userInputType)
 	{
 		this.playerAudioLevel = playerAudioLevel;
@@ -142,7 +141,7 @@ public class GameplayStatusNotifierUI : MonoBehaviour
 		}).AddTo(evaluationSubscriptions);
 
 		// Tied to the GameObject's lifetime rather than to evaluationSubscriptions.
-		userInputType.Subscribe(type => usingAudioInput = type == UserInputType.USB_AUDIO_INPUT).AddTo(this);
+		userInputType.Subscribe(type => usingAudioInput = type == UserInputType.Audio).AddTo(this);
     }
 
 	public void SetMidiEventReceived()

@@ -4,21 +4,20 @@ using Newtonsoft.Json.Converters;
 using UnityEngine;
 using UniRx;
 using Zenject;
-using Utilities;
 
 public static class GenrePreferences
 {
     private const string GenreKeyPrefix = "Genre";
-    private const ULGIARe DefaultGenre = ULGIARe.None;
+    private const Genre DefaultGenre = Genre.None;
     
-    public static ULGIARe Genre
+    public static Genre Genre
     {
         get
         {
             var genre = DefaultGenre;
 
             // The key is per instrument: the prefix plus the current instrument's display string.
-            var storedGenre = new XHTHcPf<ULGIARe>(GenreKeyPrefix + ProfileManager.CurrentInstrument.DisplayString(), DefaultGenre);
+            var storedGenre = new PlayerPref<Genre>(GenreKeyPrefix + ProfileManager.CurrentInstrument.DisplayString(), DefaultGenre);
 
             if (storedGenre.IsSet)
             {
@@ -29,7 +28,7 @@ public static class GenrePreferences
         }
         set
         {
-            var storedGenre = new XHTHcPf<ULGIARe>(GenreKeyPrefix + ProfileManager.CurrentInstrument.DisplayString(), DefaultGenre);
+            var storedGenre = new PlayerPref<Genre>(GenreKeyPrefix + ProfileManager.CurrentInstrument.DisplayString(), DefaultGenre);
 
             // Once a genre is stored, assigning None is ignored, so None cannot clear an earlier
             // choice.

@@ -6,7 +6,7 @@ using PhoneGuitarTab.Tablature.GuitarPro;
 /// <summary>
 /// Exercise backed by a GuitarPro file.
 /// </summary>
-public class GpExerciseData : ExerciseData
+public class GpExerciseData : ExerciseScoreData
 {
     /// <summary>
     /// Set only by the constructor that receives raw bytes; otherwise GetFileData throws.
@@ -109,7 +109,7 @@ public class GpExerciseData : ExerciseData
     /// <summary>
     /// The mixdown holds the chosen sections in a single track, so its exercise track is 0.
     /// </summary>
-    protected override ExerciseData MixDown(List<MusicScoreTimeSection> timeSections, List<int> trackIndices) {
+    protected override ExerciseScoreData MixDown(List<MusicScoreTimeSection> timeSections, List<int> trackIndices) {
         GpFile newGpFile = MusicScoreTimeSection.MixdownTracksFromSections(GuitarProFile, timeSections, trackIndices);
         return new GpExerciseData(newGpFile, 0, StrummingDisplayMode);
     }

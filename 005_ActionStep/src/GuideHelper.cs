@@ -9,7 +9,7 @@ using UniRx;
 public class GuideHelper : ScriptableObject
 {
     public GuideStepsContent GuideStepsContent;
-    public IObservable<Unit> AttachGuideStepsToMenuPage(MenuPage page, List<GuideLogicModel> guideSteps, GuidePopup.GuidePopupType guidePopupType = GuidePopup.GuidePopupType.SmallDialog) {
+    public IObservable<Unit> AttachGuideStepsToMenuPage(MenuPage page, List<GuideStep> guideSteps, GuidePopup.GuidePopupType guidePopupType = GuidePopup.GuidePopupType.SmallDialog) {
         var guideStepsContent = page.InstantiateAndPrepare(GuideStepsContent, false);
         var rectTransform = guideStepsContent.GetComponent<RectTransform>();
         // Zero offsets stretch the overlay to fill its parent's anchors exactly, so it covers the

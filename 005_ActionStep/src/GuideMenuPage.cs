@@ -124,7 +124,7 @@ public class GuideMenuPage : AnimatedMenuPage<GuideMenuPage> {
     /// Handles a start tour yes click.
     /// </summary>
     public void HandleStartTourClick() {
-        AudioUtils.PlayButtonPress();
+        MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK);
         yesButton.gameObject.SetActive(false);
         noButton.gameObject.SetActive(false);
 
@@ -136,7 +136,7 @@ public class GuideMenuPage : AnimatedMenuPage<GuideMenuPage> {
         stepIndex = 0;
 
         // The offer prompt dims to 0.65. The tour itself runs at full blocker alpha.
-        TweenUtils.TweenCanvasGroupAlpha(blockerCanvasGroup, 1.0f);
+        CanvasGroupAnimations.FadeTo(blockerCanvasGroup, 1.0f);
         ShowStep();
     }
 
@@ -174,7 +174,7 @@ public class GuideMenuPage : AnimatedMenuPage<GuideMenuPage> {
         yesButton.gameObject.SetActive(true);
         noButton.gameObject.SetActive(true);
 
-        TweenUtils.TweenCanvasGroupAlpha(blockerCanvasGroup, 0.65f);
+        CanvasGroupAnimations.FadeTo(blockerCanvasGroup, 0.65f);
     }
 
     /// <summary>
@@ -249,7 +249,7 @@ public class GuideMenuPage : AnimatedMenuPage<GuideMenuPage> {
         this.SetBlockersToHighlight(this.steps[this.stepIndex].HighlightedObject);
         this.guidePopup.Show(this.steps[this.stepIndex].Message);
         // reposition the guide popup and set ancesstor
-        this.guidePopup.RePosition(this.steps[this.stepIndex].HighlightedObject, this.Content.GetComponent<RectTransform>());
+        this.guidePopup.RePosition(this.steps[this.stepIndex].HighlightedObject, this.Content.GetComponent<RectTransform>(), this.steps[this.stepIndex].MessagePosition);
 
         yield return new WaitForSeconds(HighlightFadeDelay);
 

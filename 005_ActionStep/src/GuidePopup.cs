@@ -97,8 +97,8 @@ public class GuidePopup : MonoBehaviour
 
 		// The popup is placed on the target first, then offset in anchored space.
 		rectTransform.position = targetRectTransform.position;
-		McCCQXf.FJDNaVf(rectTransform, rectTransform.anchoredPosition.x + anchoredOffsetX);
-		McCCQXf.GZORFIe(rectTransform, rectTransform.anchoredPosition.y + offset.y);
+		UIRectTransformUtility.SetAnchoredPositionX(rectTransform, rectTransform.anchoredPosition.x + anchoredOffsetX);
+		UIRectTransformUtility.SetAnchoredPositionY(rectTransform, rectTransform.anchoredPosition.y + offset.y);
 
 		SetPopupPointerDirection(pointer, pointerDrag);
 	}

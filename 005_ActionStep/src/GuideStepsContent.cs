@@ -97,18 +97,18 @@ public class GuideStepsContent : MonoBehaviour
 		float targetWidth = rect.rect.width + BlockerHorizontalRelief;
 		float targetHeight = rect.rect.height + BlockerVerticalRelief;
 
-		McCCQXf.fbeFAaB(centerBlocker, targetWidth);
-		McCCQXf.NWGKUTB(centerBlocker, targetHeight);
+		UIRectTransformUtility.SetSizeDeltaX(centerBlocker, targetWidth);
+		UIRectTransformUtility.SetSizeDeltaY(centerBlocker, targetHeight);
 
-		McCCQXf.fbeFAaB(topBlocker, targetWidth);
-		McCCQXf.fbeFAaB(bottomBlocker, targetWidth);
+		UIRectTransformUtility.SetSizeDeltaX(topBlocker, targetWidth);
+		UIRectTransformUtility.SetSizeDeltaX(bottomBlocker, targetWidth);
 
 		// Each side blocker moves out by half its own size plus half the gap, so its edge meets
 		// the gap.
-		McCCQXf.FJDNaVf(leftBlocker, leftBlocker.anchoredPosition.x - leftBlocker.rect.width / 2 - (targetWidth / 2));
-		McCCQXf.FJDNaVf(rightBlocker, rightBlocker.anchoredPosition.x + rightBlocker.rect.width / 2 + (targetWidth / 2));
-		McCCQXf.GZORFIe(topBlocker, topBlocker.anchoredPosition.y + topBlocker.rect.height / 2 + (targetHeight / 2));
-		McCCQXf.GZORFIe(bottomBlocker, bottomBlocker.anchoredPosition.y - bottomBlocker.rect.height / 2 - (targetHeight / 2));
+		UIRectTransformUtility.SetAnchoredPositionX(leftBlocker, leftBlocker.anchoredPosition.x - leftBlocker.rect.width / 2 - (targetWidth / 2));
+		UIRectTransformUtility.SetAnchoredPositionX(rightBlocker, rightBlocker.anchoredPosition.x + rightBlocker.rect.width / 2 + (targetWidth / 2));
+		UIRectTransformUtility.SetAnchoredPositionY(topBlocker, topBlocker.anchoredPosition.y + topBlocker.rect.height / 2 + (targetHeight / 2));
+		UIRectTransformUtility.SetAnchoredPositionY(bottomBlocker, bottomBlocker.anchoredPosition.y - bottomBlocker.rect.height / 2 - (targetHeight / 2));
 	}
 
 	private IEnumerator StepTransition()

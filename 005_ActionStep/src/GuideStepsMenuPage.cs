@@ -24,7 +24,7 @@ public class GuideStepsMenuPage : MenuPage<GuideStepsMenuPage>
     [SerializeField] private RectTransform centerBlocker;
     [SerializeField] private Button continueButton;
 
-    private List<GuidanceStep> steps;
+    private List<GuideStep> steps;
     private int stepIndex;
 
     private Subject<Unit> completeSubject;
@@ -34,7 +34,7 @@ public class GuideStepsMenuPage : MenuPage<GuideStepsMenuPage>
     /// With an empty step list the page closes at once, so the stream is already completed when
     /// returned.
     /// </summary>
-    public static IObservable<Unit> Show(List<GuidanceStep> steps)
+    public static IObservable<Unit> Show(List<GuideStep> steps)
     {
         CreateInstance();
         Instance.Open();
@@ -67,7 +67,7 @@ public class GuideStepsMenuPage : MenuPage<GuideStepsMenuPage>
         base.Close();
     }
 
-    private void Initizalize(List<GuidanceStep> steps)
+    private void Initizalize(List<GuideStep> steps)
     {
         this.steps = steps;
         stepIndex = 0;

@@ -336,7 +336,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 			UpdatePageComponents();
 		}
 
-		ColoredBackground.UpdateColor(GetBackgroundColor());
+		ColoredBackground.UpdateColor(GetBackgroundColor(), true);
 	}
 
 	private void UpdatePageComponents() {
@@ -709,7 +709,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 			Mission nextMissionToPlay = Mission.NextMissionToPlay;
 			if (nextMissionToPlay != null)
 			{
-				nextMissionToPlay.WVIAdXA(false);
+				nextMissionToPlay.Focus(false, true, null);
 			}
 			return;
 		}

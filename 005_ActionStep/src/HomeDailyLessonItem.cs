@@ -14,6 +14,6 @@ public class HomeDailyLessonItem : MonoBehaviour
     [Inject]
     private void InjectDependencies(InstrumentIconMap iconMap)
     {
-        instrumentImage.sprite = iconMap.GetIcon(MainGameInformation.LegacyCurrentInstrument);
+        instrumentImage.sprite = iconMap.GetIcon(ProfileManager.CurrentInstrument);
     }
 }

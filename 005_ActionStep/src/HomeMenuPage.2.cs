@@ -54,7 +54,7 @@ public class HomeMenuPage : TopMenuPage<HomeMenuPage>
         {
             // Icons are indexed by the enum value, so SmartLinkIcons needs an entry for each icon
             // used.
-            InstantiateExtensions.InstantiateAndPrepare<HomeSmartLinkView>(LinksWrapper, SmartLinkPrefab).Initialize(model, SmartLinkIcons[(int) model.Icon]);
+            InstantiateExtensions.InstantiateAndPrepare<HomeSmartLinkView>(LinksWrapper, SmartLinkPrefab).Initialize(new HomeSmartLinkData(model.Label, model.DeepLink, model.Icon, true), SmartLinkIcons[(int) model.Icon], SharedCommandCanExecute);
         }
 
         // register button on click event
@@ -144,7 +144,7 @@ public class HomeMenuPage : TopMenuPage<HomeMenuPage>
                     }
                     else
                     {
-                        fWQaNPB.LNSPLPB();
+                        ShopMenuPage.Show();
                     }
                 };
 

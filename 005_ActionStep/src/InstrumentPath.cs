@@ -6,8 +6,8 @@ public class InstrumentPath : DeepLinkPath
 {
     public InstrumentPath(string instrumentName)
     {
-        // Unparsed names become Custom, for which no switch happens.
-        Instrument = instrumentName.ToEnum(Instrument.Custom);
+        // Unparsed names become None, for which no switch happens.
+        Instrument = instrumentName.ToEnum(Instrument.None);
     }
 
     public InstrumentPath()

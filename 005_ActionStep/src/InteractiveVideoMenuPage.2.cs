@@ -601,51 +601,51 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
 		}
 			
 		// The summary content is built from constants here, not from user data.
-		var dummyData = new ViewModels.TrainingPlanSummary()
+		var dummyData = new UITrainingPlanModel()
 		{
 			TrainingPlanOverview = "For the next months:" +
 			"\n1. Learn to warm up before any lesson" +
 			"\n2. Increase your vocal range" +
 			"\n3. Work in your singing confidence" +
 			"\n4. Focus on controling your voice dynamics",
-			UserSkills = new List<ViewModels.TrainingPlanSummary.TrainingPlanSummarySkill>()
+			UserSkills = new List<SkillModel>()
 			{
-				new ViewModels.TrainingPlanSummary.TrainingPlanSummarySkill()
+				new SkillModel()
 				{
 					SkillName = "Confidence",
 					NormalizedValue = 0.6f
 				},
-				new ViewModels.TrainingPlanSummary.TrainingPlanSummarySkill()
+				new SkillModel()
 				{
 					SkillName = "Sound production",
 					NormalizedValue = 0.4f
 				},
-				new ViewModels.TrainingPlanSummary.TrainingPlanSummarySkill()
+				new SkillModel()
 				{
 					SkillName = "Cognition and memory",
 					NormalizedValue = 0.4f
 				},
-				new ViewModels.TrainingPlanSummary.TrainingPlanSummarySkill()
+				new SkillModel()
 				{
 					SkillName = "Pitch accuracy",
 					NormalizedValue = 0.3f
 				},
-				new ViewModels.TrainingPlanSummary.TrainingPlanSummarySkill()
+				new SkillModel()
 				{
 					SkillName = "Rythm",
 					NormalizedValue = 0.9f
 				},
-				new ViewModels.TrainingPlanSummary.TrainingPlanSummarySkill()
+				new SkillModel()
 				{
 					SkillName = "Expression",
 					NormalizedValue = 0.1f
 				},
-				new ViewModels.TrainingPlanSummary.TrainingPlanSummarySkill()
+				new SkillModel()
 				{
 					SkillName = "Harmonics",
 					NormalizedValue = 0.4f
 				},
-				new ViewModels.TrainingPlanSummary.TrainingPlanSummarySkill()
+				new SkillModel()
 				{
 					SkillName = "Public performance",
 					NormalizedValue = 0.5f

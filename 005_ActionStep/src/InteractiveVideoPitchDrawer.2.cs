@@ -73,7 +73,7 @@ public class InteractiveVideoPitchDrawer : VoicePitchBase
 
 			var position = (visualRange) * lineRenderer.LastRelativePosition;
 
-			ballIndicator.SetAnchoredX(position);
+			ballIndicator.SetAnchoredPositionX(position);
 		}
 	}
 
@@ -113,12 +113,12 @@ public class InteractiveVideoPitchDrawer : VoicePitchBase
 
 	public override void Initialize(WelEvaluator _Wel)
 	{
-		LowestMidiValue = VoiceRangeExtensionSettings.VoiceLowestMidi.Value;
-		HighestMidiValue = VoiceRangeExtensionSettings.VoiceHighestMidi.Value;
+		LowestMidiValue = PrivarenSettings.VoiceLowestMidiValue;
+		HighestMidiValue = PrivarenSettings.VoiceHighestMidiValue;
 		base.Initialize(_Wel);
 
 		lineRenderer.SetXRange(0.0f, 1.0f);
-		lineRenderer.SetYRange(VoiceRangeExtensionSettings.VoiceLowestMidi.Value, VoiceRangeExtensionSettings.VoiceHighestMidi.Value);
+		lineRenderer.SetYRange(PrivarenSettings.VoiceLowestMidiValue, PrivarenSettings.VoiceHighestMidiValue);
 
 		MicAnimation();
 	}

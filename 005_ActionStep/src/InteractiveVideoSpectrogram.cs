@@ -24,7 +24,7 @@ public class InteractiveVideoSpectrogram : MonoBehaviour
         this.spectrumAnalyzer = new SpectrumAnalyzer();
         this.spectrumAnalyzer.Initialize(Wel);
 
-        this.spectrogramVisualizer.Initialize(this.spectrumAnalyzer.SpecParams, hopSize);
+        this.spectrogramVisualizer.Initialize(this.spectrumAnalyzer.SpecParams, System.TimeSpan.FromSeconds(hopSize));
 
         this.spectrumAnalyzer.OnFrameReady.AddListener(HandleOnFrameReady);
     }
@@ -34,7 +34,7 @@ public class InteractiveVideoSpectrogram : MonoBehaviour
         // The listener is removed before the evaluator is released, so no frame arrives
         // afterwards.
         this.spectrumAnalyzer.OnFrameReady.RemoveListener(HandleOnFrameReady);
-        this.spectrumAnalyzer.ReleaseWel();
+        this.spectrumAnalyzer.Release();
     }
 
     private void HandleOnFrameReady()

@@ -32,9 +32,9 @@ public static class KeyboardFingerColor
 	/// PitchClassColors has 12 entries indexed by pitch class with C = 0. The colour-blind palettes
 	/// repeat one six-colour cycle twice. The finger arrays have five entries each.
 	/// </summary>
-	private static readonly Dictionary<ColorSettings.ColorBlindnessModes, ColorSetting> colorBlindnessSettings = new Dictionary<ColorSettings.ColorBlindnessModes, ColorSetting>
+	private static readonly Dictionary<PrivarenSettings.ColorBlindness, ColorSetting> colorBlindnessSettings = new Dictionary<PrivarenSettings.ColorBlindness, ColorSetting>
 	{
-		{ ColorSettings.ColorBlindnessModes.Off, new ColorSetting
+		{ PrivarenSettings.ColorBlindness.Off, new ColorSetting
 				{
 					SuccessfullChordOrNoteColor = new Color32(0x84, 0xC8, 0x22, 0xFF), // green
 					SuccessfullVoiceMiniMarkerColor = new Color32(0x54, 0x59, 0x61, 0x7f),
@@ -82,7 +82,7 @@ public static class KeyboardFingerColor
 				}
 		},
 		{
-			ColorSettings.ColorBlindnessModes.Protanopia, new ColorSetting
+			PrivarenSettings.ColorBlindness.Protanopia, new ColorSetting
 			{
 				SuccessfullChordOrNoteColor = new Color32(247, 227, 54, 255),
 				SuccessfullVoiceMiniMarkerColor = new Color32(84, 89, 97, 127),
@@ -128,7 +128,7 @@ public static class KeyboardFingerColor
 			}
 		},
 		{
-			ColorSettings.ColorBlindnessModes.Deuteranopia, new ColorSetting()
+			PrivarenSettings.ColorBlindness.Deuteranopia, new ColorSetting()
 			{
 				SuccessfullChordOrNoteColor = new Color32(235, 218, 63, 255),
 				SuccessfullVoiceMiniMarkerColor = new Color32(84, 89, 97, 127),
@@ -173,7 +173,7 @@ public static class KeyboardFingerColor
 			}
 		},
 		{
-			ColorSettings.ColorBlindnessModes.Tritanopia, new ColorSetting()
+			PrivarenSettings.ColorBlindness.Tritanopia, new ColorSetting()
 			{
 				SuccessfullChordOrNoteColor = new Color32(254, 212, 228, 255),
 				SuccessfullVoiceMiniMarkerColor = new Color32(84, 89, 97, 127),
@@ -226,11 +226,11 @@ public static class KeyboardFingerColor
 	/// </summary>
 	public static void CacheCurrentColorBlindnessMode()
 	{
-		if (!colorBlindnessSettings.TryGetValue(ColorSettings.ColorBlindnessMode, out setting)
+		if (!colorBlindnessSettings.TryGetValue(PrivarenSettings.ColorBlindnessMode, out setting)
 		    || ProfileManager.CurrentInstrument == Instrument.Voice)
 		{
 			// default to Off setting
-			colorBlindnessSettings.TryGetValue(ColorSettings.ColorBlindnessModes.Off, out setting);
+			colorBlindnessSettings.TryGetValue(PrivarenSettings.ColorBlindness.Off, out setting);
 		}
 	}
 

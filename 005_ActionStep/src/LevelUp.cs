@@ -56,9 +56,9 @@ public static class LevelUp
     {
         Profile profile = ProfileManager.Instance.Current;
         CurrentMasterLevel = (int)profile.MasterLevel;
-        CurrentLeadLevel = (int)profile.GetSyllabusLevel("Lead");
-        CurrentRhythmLevel = (int)profile.GetSyllabusLevel("Rhythm");
-        CurrentKnowledgeLevel = (int)profile.GetSyllabusLevel("Knowledge");
+        CurrentLeadLevel = (int)profile.GetCategoryLevel("Lead");
+        CurrentRhythmLevel = (int)profile.GetCategoryLevel("Rhythm");
+        CurrentKnowledgeLevel = (int)profile.GetCategoryLevel("Knowledge");
     }
     
     /// <summary>

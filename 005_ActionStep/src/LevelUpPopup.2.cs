@@ -22,7 +22,7 @@ public class LevelUpPopup : AnimatedMenuPage<LevelUpPopup>
         base.Awake();
         // The sound is created and played once when the component wakes, not on every
         // ShowInstance.
-        levelUpSound = AudioEngine.Instance.CreateAudioClip(SoundEffects.SES_Highscore);
+        levelUpSound = AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.SES_Highscore);
         levelUpSound.Play(1f, false, false);
     }
 
@@ -88,7 +88,7 @@ public class LevelUpPopup : AnimatedMenuPage<LevelUpPopup>
             yield return null;
         }
         
-        Sounds.PlayLevelSound(EvaluationMenuSounds.LevelSound.Privaren);
+        Sounds.PlayLevelSound(EvaluationMenuSounds.SkillGroup.Privaren);
     }
     
     public void OkayButtonClicked()

@@ -60,7 +60,7 @@ public class LyricsLoader : MonoBehaviour
         }
     }
 
-    private void HandleExerciseDataLoaded(Song songData, KVMdIaf exercise)
+    private void HandleExerciseDataLoaded(Song songData, ExerciseScoreData exercise)
     {
         // Clear old lyric texts etc for this loader.
         LyricTexts.Clear();

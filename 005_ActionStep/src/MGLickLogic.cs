@@ -89,11 +89,11 @@ public class MGLickLogic : MonoBehaviour
     {
         level = value;
 
-        SingletonBehaviour<MainGameplayController>.Instance.ExitMainGameplay().Subscribe(_ =>
+        SingletonBehaviour<MainGameplayController>.Instance.ExitMainGameplay(); Observable.ReturnUnit().Subscribe(_ =>
         {
             var song = SingletonBehaviour<SongDataManager>.Instance.GetSyllabusSong(SingletonBehaviour<MiniGameMain>.Instance.SongId);
 
-            SongLoader.LoadSong(song, false, false, true, new[]{level});
+            SongLoader.PlaySong(song, false, false, true, new[]{level});
 
             for (int i = 0; i < GetLicksCount(); i++)
             {
@@ -195,11 +195,11 @@ public class MGLickLogic : MonoBehaviour
 
         SetStarBar();
 
-        SingletonBehaviour<MainGameplayController>.Instance.ExitMainGameplay().Subscribe(_ =>
+        SingletonBehaviour<MainGameplayController>.Instance.ExitMainGameplay(); Observable.ReturnUnit().Subscribe(_ =>
         {
             var song = SingletonBehaviour<SongDataManager>.Instance.GetSyllabusSong(SingletonBehaviour<MiniGameMain>.Instance.SongId);
 
-            SongLoader.LoadSong(song, false, false, true, new[]{level});
+            SongLoader.PlaySong(song, false, false, true, new[]{level});
 
             if (!GetLick(level).show)
             {
@@ -402,7 +402,7 @@ public class MGLickLogic : MonoBehaviour
 
     private void PauseGameplay()
     {
-        MainGameplayController.Instance.Pause(true,true);
+        MainGameplayController.Instance.Pause(true);
     }
 
     private void PlayGameplay()

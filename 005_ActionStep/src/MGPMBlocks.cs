@@ -66,7 +66,7 @@ public class MGPMBlocks : MonoBehaviour
 
     public bool ShouldUseNoteFilling()
     {
-        return Preferences.NoteDurationVisualization.Value && Args.NoteDurationVisualisationEnabled;
+        return PrivarenSettings.CurrentNoteDurationVisualization && Args.NoteDurationVisualisationEnabled;
     }
 
     public void PrepareBallPositionInterpolator( bool isPreviewMode, PlaybackTimeTo3DPositionMapper playbackTimeTo3DPositionMapper )

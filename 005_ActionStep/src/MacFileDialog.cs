@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Reflection;
-using PrivarenNative;
+using static PrivarenNative;
 
 public class MacFileDialog : IFileDialog
 {

@@ -18,13 +18,13 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     public BackgroundTrackSynthesizer TrackSynthesizers { get; private set; }
     public Song LoadedSongData { get; private set; }
-    public KVMdIaf LoadedExerciseData { get; private set; }
+    public ExerciseScoreData LoadedExerciseData { get; private set; }
     public int[] LoadedPartIds { get; private set; }
     private AsyncScene[] scenes;
 
-    private ReferenceCounted<YeKfeYB> loadedBackingTrackBackingField;
+    private ReferenceCounted<BackingTrackSong> loadedBackingTrackBackingField;
 
-    public ReferenceCounted<YeKfeYB> LoadedBackingTrack {
+    public ReferenceCounted<BackingTrackSong> LoadedBackingTrack {
         get { return loadedBackingTrackBackingField; }
         private set { ReferenceCounted.Assign(ref loadedBackingTrackBackingField, value); }
     }
@@ -43,7 +43,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         var backgroundSceneName = loadVideoKeyingBgScene ? "VideoKeyingBackgroundScene" : "BackgroundScene";
         // Guitar-like instruments also get the 3D gameplay scene. Every scene is loaded
         // additively.
-        var relevantSceneNames = JSIcHSB.GuitarLikeInstrument ? new[] { backgroundSceneName, "Gameplay3DElements" } : new[] { backgroundSceneName };
+        var relevantSceneNames = NotationManager.GuitarLikeInstrument ? new[] { backgroundSceneName, "Gameplay3DElements" } : new[] { backgroundSceneName };
         return relevantSceneNames.Select(sceneName => new AsyncScene(sceneName, LoadSceneMode.Additive)).ToArray();
     }
 
@@ -94,7 +94,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
                 if (!OnboardingManager.InOnboardingMode && !MiniGameMain.GameplayGame)
                 {
                     // ExitMainGameplay removes this handler again.
-                    SingletonBehaviour<MidiInputFeeder>.Instance.NewMidiEvent += HandleMidiTransportControls;
+                    MidiInputFeeder.Instance.NewMidiEvent += HandleMidiTransportControls;
                 }
             }).DelayFrame(FrameDelayForMainSceneLoading);
         });
@@ -256,27 +256,27 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             if (tuner.ShouldShowTuningInfos())
             {
                 tuner.ShowTuningInfos();
-                while (tuner.GetTuningInfoStatus() == TunerController.TuningInfoStatus.Showing)
+                while (tuner.GetTuningInfoStatus() == TunerController.TuningInfoPopupStatus.Showing)
                 {
                     yield return null;
                 }
 
                 var tuningInfoStatus = tuner.GetTuningInfoStatus();
-                if (tuningInfoStatus == TunerController.TuningInfoStatus.ClosedUserChoseToGoBack)
+                if (tuningInfoStatus == TunerController.TuningInfoPopupStatus.ClosedUserChoseToGoBack)
                 {
                     // Returns without enabling gameplay, so InMainGamePlay stays false and nothing
                     // is played.
                     yield break;
                 }
 
-                if (tuningInfoStatus == TunerController.TuningInfoStatus.ClosedUserChoseToTranspose)
+                if (tuningInfoStatus == TunerController.TuningInfoPopupStatus.ClosedUserChoseToTranspose)
                 {
                     var transpositionHeight = tuner.GetTranspositionHeight();
 
                     if (exerciseSong != null)
                     {
                         exerciseSong.GetWelEvaluator()
-                                    .SetOpenStringMidiNotes(tuner.GetRequiredTuning(absolutePitch: true));
+                                    .SetOpenStringMidiNotes(tuner.GetRequiredTuning(applyTransposition: true));
                     }
                     
                     if (track != null)
@@ -289,7 +289,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
                     TrackSynthesizers.SetMidiTransposeSemitones(-transpositionHeight);
                 }
 
-                if (tuningInfoStatus == TunerController.TuningInfoStatus.ClosedUserChoseToTune)
+                if (tuningInfoStatus == TunerController.TuningInfoPopupStatus.ClosedUserChoseToTune)
                 {
                     tunerWasInvolved = true;
                 }
@@ -544,7 +544,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             audioManager.DeviceUnplugged += HandleDeviceUnplugged;
         }
 
-        JSIcHSB.OnNotationChanged += UpdateVisibleNotations;
+        NotationManager.OnNotationChanged += UpdateVisibleNotations;
     }
 
     private void OnPlaybackStatusChanged(PlaybackState status)
@@ -599,7 +599,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         SheetMusicStaffRenderer.DestroySheetMusicStaff();
         PianoKeysUI.DestroyPianoKeys();
 
-        JSIcHSB.OnNotationChanged -= UpdateVisibleNotations;
+        NotationManager.OnNotationChanged -= UpdateVisibleNotations;
 
         UnregisterSingleton();
     }
@@ -854,16 +854,16 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     private bool loadingNextSong = false;
 
-    private void LoadExerciseToEvaluator(KVMdIaf exerciseData, int[] partIds, int? staffIndex = null, bool changeLoopTimes = true)
+    private void LoadExerciseToEvaluator(ExerciseScoreData exerciseData, int[] partIds, int? staffIndex = null, bool changeLoopTimes = true)
     {
         var exerciseSong = LanleTor.Instance.GetExerciseSong();
 
         // A null part list selects every time section of the exercise.
         LoadedPartIds = partIds ?? exerciseData.AllTimeSectionIndices;
-        // Exactly one of the two note lists is non-null afterwards: Guitar Pro notes for FCfJETA
+        // Exactly one of the two note lists is non-null afterwards: Guitar Pro notes for GpExerciseData
         // exercises, MusicXML notes otherwise. UseOnlySelectedStaff and IsPossibleToSwitchStaves
         // depend on LoadedMusicXmlNotes being non-null.
-        if (exerciseData is FCfJETA)
+        if (exerciseData is GpExerciseData)
         {
             LoadedGuitarProNotes = new HIGOZEA();
             LoadedMusicXmlNotes = null;
@@ -907,8 +907,8 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
     private void SetSongData(IfVURaB songData, int[] partIds)
     {
         Song song = songData.Song;
-        KVMdIaf exerciseData = songData.Exercise;
-        ReferenceCounted<YeKfeYB> backingTrack = songData.BackingTrack;
+        ExerciseScoreData exerciseData = songData.Exercise;
+        ReferenceCounted<BackingTrackSong> backingTrack = songData.BackingTrack;
 
         // Loading the same song again keeps the existing audio, synthesizer and exercise data
         // instead of clearing them.
@@ -1033,13 +1033,13 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     private void UpdateVisibleNotations()
     {
-        ShowSheetMusic(JSIcHSB.CurrentVisibleNotations == JSIcHSB.BVKFJKf.Staff
-                       || JSIcHSB.CurrentVisibleNotations == JSIcHSB.BVKFJKf.TabAndStaff);
+        ShowSheetMusic(NotationManager.Instance.CurrentVisibleNotations == NotationManager.VisibleNotations.Staff
+                       || NotationManager.Instance.CurrentVisibleNotations == NotationManager.VisibleNotations.TabAndStaff);
     }
 
     private void SetEvaluatorForCurrentSyllabusInstrument()
     {
-        EYKRIUA.FNPOQeA(LanleTor.Instance.GetExerciseSong().GetWelEvaluator(), ProfileManager.CurrentInstrument);
+        ValidateDSPFiles.SelectInstrument(LanleTor.Instance.GetExerciseSong().GetWelEvaluator(), ProfileManager.CurrentInstrument);
     }
 
     private void ShowSheetMusic(bool show)
@@ -1047,7 +1047,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         SheetMusicStaffRenderer.ShowSheetMusic(show);
         SheetMusicStaffRenderer.IsNoteDurationVisualisationEnabledOnTask = IFYHZRe.Latest.NoteDurationVisualisationEnabled;
         PianoKeysUI.ShowPianoKeys(show && ProfileManager.CurrentInstrument == Instrument.Piano);
-        Fretboard.Show(show && JSIcHSB.GuitarLikeInstrument && JSIcHSB.CurrentGuitarNotation == JSIcHSB.IMfdAJA.SheetAndFretboard, ProfileManager.CurrentInstrument);
+        Fretboard.Show(show && NotationManager.GuitarLikeInstrument && NotationManager.Instance.CurrentGuitarNotation == NotationManager.GuitarNotation.SheetAndFretboard, ProfileManager.CurrentInstrument);
     }
 
     public static void UnloadExerciseAudioTrack()
@@ -1062,7 +1062,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         Disposable.SafeDispose(ref recordingHandle);
         Disposable.SafeDispose(ref ytGuiPositioner);
 
-        SingletonBehaviour<MidiInputFeeder>.Instance.NewMidiEvent -= HandleMidiTransportControls;
+        MidiInputFeeder.Instance.NewMidiEvent -= HandleMidiTransportControls;
 
         SingletonBehaviour<ScoringHandler>.Instance.StopListeningToEvaluation();
 
@@ -1132,7 +1132,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
     }
     #endregion
 
-    public static event Action<Song, KVMdIaf> OnExerciseDataLoaded;
+    public static event Action<Song, ExerciseScoreData> OnExerciseDataLoaded;
 
     private void FireSongDataEvents()
     {

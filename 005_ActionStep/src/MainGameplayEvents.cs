@@ -23,6 +23,22 @@ public class MainGameplayEvents
         get { return FromSongEvent(h => MainGameplayController.OnSongRestarted += h, h => MainGameplayController.OnSongRestarted -= h); }
     }
 
+    /// <summary>
+    /// The controller's play status changes (playing, paused, reached the end, …) as a stream.
+    /// </summary>
+    public static IObservable<PlaybackState> PlayStatusChanged
+    {
+        get
+        {
+            return Observable.Create<PlaybackState>(observer =>
+            {
+                MainGameplayController.EventHandler<PlaybackState> handler = state => observer.OnNext(state);
+                MainGameplayController.OnPlayStatusChanged += handler;
+                return UniRx.Disposable.Create(() => MainGameplayController.OnPlayStatusChanged -= handler);
+            });
+        }
+    }
+
     private static IObservable<Unit> FromSongEvent(Action<MainGameplayController.EventHandler> addHandler, Action<MainGameplayController.EventHandler> removeHandler)
     {
         return Observable.Create<Unit>(observer =>

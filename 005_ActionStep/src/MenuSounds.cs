@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using NGaSVFf;
 using UnityEngine;
-using Utilitites;
 using Debug = UnityEngine.Debug;
 
 /// <summary>
@@ -35,26 +33,26 @@ public static class MenuSounds
 	/// Every Sound needs an entry here; without one, the first Play of it throws
 	/// KeyNotFoundException.
 	/// </summary>
-	static readonly Dictionary<Sound, WOVOAbB> clipIds = new Dictionary<Sound, WOVOAbB>
+	static readonly Dictionary<Sound, SoundClips.ClipId> clipIds = new Dictionary<Sound, SoundClips.ClipId>
 	{
-		{ Sound.BUTTON_CLICK,     WOVOAbB.ButtonClick },
-		{ Sound.BUTTON_CLICK_NOT_AVAILABLE, WOVOAbB.GenericFail },
-		{ Sound.OK_BLING,         WOVOAbB.Star },
-		{ Sound.VoiceOver_TapE,         WOVOAbB.VoiceOver_TapE },
-		{ Sound.VoiceOver_NowTuneIt,         WOVOAbB.VoiceOver_NowTuneIt },
-		{ Sound.VoiceOver_TapAuto,         WOVOAbB.VoiceOver_TapAuto },
-		{ Sound.VoiceOver_AutoMode,         WOVOAbB.VoiceOver_AutoMode },
-		{ Sound.VoiceOver_NowInTune,         WOVOAbB.VoiceOver_NowInTune },
-		{ Sound.VoiceOver_MissionComplete,         WOVOAbB.VoiceOver_MissionComplete },
-		{ Sound.VoiceOver_Great,         WOVOAbB.VoiceOver_Great },
-		{ Sound.VoiceOver_TuneTheRest,         WOVOAbB.VoiceOver_TuneTheRest },
-		{ Sound.Stamp,         WOVOAbB.Stamp },
-		{ Sound.AreYouFamiliarWithTabs,         WOVOAbB.AreYouFamiliarWithTabs },
-		{ Sound.DoYouKnowHowToTune,         WOVOAbB.DoYouKnowHowToTune },
-		{ Sound.NowTune,         WOVOAbB.NowTune },
-		{ Sound.CheckAllStrings1,         WOVOAbB.CheckAllStrings1 },
-		{ Sound.TakeSkillTest2,         WOVOAbB.TakeSkillTest2 },
-		{ Sound.ScoreCounter,         WOVOAbB.SES_ScoreCounter },
+		{ Sound.BUTTON_CLICK,     SoundClips.ClipId.ButtonClick },
+		{ Sound.BUTTON_CLICK_NOT_AVAILABLE, SoundClips.ClipId.GenericFail },
+		{ Sound.OK_BLING,         SoundClips.ClipId.Star },
+		{ Sound.VoiceOver_TapE,         SoundClips.ClipId.VoiceOver_TapE },
+		{ Sound.VoiceOver_NowTuneIt,         SoundClips.ClipId.VoiceOver_NowTuneIt },
+		{ Sound.VoiceOver_TapAuto,         SoundClips.ClipId.VoiceOver_TapAuto },
+		{ Sound.VoiceOver_AutoMode,         SoundClips.ClipId.VoiceOver_AutoMode },
+		{ Sound.VoiceOver_NowInTune,         SoundClips.ClipId.VoiceOver_NowInTune },
+		{ Sound.VoiceOver_MissionComplete,         SoundClips.ClipId.VoiceOver_MissionComplete },
+		{ Sound.VoiceOver_Great,         SoundClips.ClipId.VoiceOver_Great },
+		{ Sound.VoiceOver_TuneTheRest,         SoundClips.ClipId.VoiceOver_TuneTheRest },
+		{ Sound.Stamp,         SoundClips.ClipId.Stamp },
+		{ Sound.AreYouFamiliarWithTabs,         SoundClips.ClipId.AreYouFamiliarWithTabs },
+		{ Sound.DoYouKnowHowToTune,         SoundClips.ClipId.DoYouKnowHowToTune },
+		{ Sound.NowTune,         SoundClips.ClipId.NowTune },
+		{ Sound.CheckAllStrings1,         SoundClips.ClipId.CheckAllStrings1 },
+		{ Sound.TakeSkillTest2,         SoundClips.ClipId.TakeSkillTest2 },
+		{ Sound.ScoreCounter,         SoundClips.ClipId.SES_ScoreCounter },
 	};
 
     static readonly Dictionary<Sound, NativeAudioClip> loadedClips = new Dictionary<Sound, NativeAudioClip>();
@@ -77,7 +75,7 @@ public static class MenuSounds
                 audioClips = new AudioClips(AudioEngine.Instance);
             }
 
-            string path = Utility.LoadPathFromId(clipIds[sound]);
+            string path = SoundClips.Utility.LoadPathFromId(clipIds[sound]);
 
             clip = audioClips.Add(path);
 

@@ -222,14 +222,14 @@ public class MiniGameController : MonoBehaviour
         {
             // With no current task, the current mission's active objective task is used and stored
             // as the current task. This needs a current mission.
-            int objectiveIndex = MissionManager.CurrentMission.GetCurrentObjectiveIdx();
-            task = MissionManager.CurrentMission.GetObjectiveTask(objectiveIndex);
+            int objectiveIndex = MissionManager.CurrentMission.GetNextTaskIndex();
+            task = MissionManager.CurrentMission.GetTask(objectiveIndex);
             MissionManager.CurrentTask = task;
         }
 
         if (task != null)
         {
-            var lessonTask = task as LessonTask;
+            var lessonTask = task as SongTask;
             if (lessonTask != null)
             {
                 miniGameMain.SongId = lessonTask.SongId;
@@ -405,9 +405,9 @@ public class MiniGameController : MonoBehaviour
                 if (lessonTask.Completion < 1)
                 {
                     if (star != -1 && star > lessonTask.Stars)
-                        lessonTask.AddCompletionAndStars(1, star);
+                        lessonTask.SetTaskStatus(1, star);
                     else
-                        lessonTask.AddCompletion(1);
+                        lessonTask.SetCompletion(1);
                 }
                 else
                 {

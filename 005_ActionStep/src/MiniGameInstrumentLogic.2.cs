@@ -73,7 +73,7 @@ public class MiniGameInstrumentLogic : MonoBehaviour, MiniGameEvaluator.IClient
             // Keyboard divides by 20 and the other instruments by 10, so Keyboard gets a threshold
             // no higher than the string instruments.
             var micThreshold = MiniGame.redMicValue / (instrument == Instrument.Piano ? 20 : 10);
-            evaluator = new MiniGameEvaluator(welObject, instrument, micThreshold, exerSong.InputType, this);
+            evaluator = new MiniGameEvaluator(welObject, instrument, micThreshold, Observable.Return(exerSong.InputType), this);
         }
     }
 
@@ -226,7 +226,7 @@ public class MiniGameInstrumentLogic : MonoBehaviour, MiniGameEvaluator.IClient
         var array = evaluator.LoadFretData(currentTablature.GetFrets(), currentTablature.name);
         exerSong.SetEventIdsToEvaluate(array);
         // Only the tablature path sends this notification.
-        SYAaOCA.bRAeQDe(SYAaOCA.ZZfffQe.ExerciseDefinitionChanged, this, null);
+        GlobalEventSystem.SendEvent(GlobalEventSystem.GlobalEvent.ExerciseDefinitionChanged, this, null);
     }
 
     private void StartRecording_NewSheet()
@@ -249,7 +249,7 @@ public class MiniGameInstrumentLogic : MonoBehaviour, MiniGameEvaluator.IClient
         }
         // Called with Keyboard for every sheet, even on string instruments, and before
         // LoadMidiData.
-        welObject.FNPOQeA(Instrument.Piano);
+        welObject.SetEvaluatedInstrument(Instrument.Piano);
         var array = evaluator.LoadMidiData(ary, currentSheet.name);
         exerSong.SetEventIdsToEvaluate(array);
     }

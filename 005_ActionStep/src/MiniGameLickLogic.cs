@@ -214,7 +214,7 @@ public class MiniGameLickLogic : MonoBehaviour
         this.level = level;
 
         MainGameplayController.Instance.ExitMainGameplay();
-        StaticStorage.SetupSandboxGameplay_Exercise_Level(SongDataManager.Instance.GetSong(MiniGameMain.Instance.SongId), false, false, new int[] { level }, false);
+        SongLoader.PlaySong(SongDataManager.Instance.GetSong(MiniGameMain.Instance.SongId), false, false, false, new int[] { level });
 
         //Reset the stars of every lick to 0
         for (int i = 0; i < GetLicksCount(); i++)
@@ -415,7 +415,7 @@ public class MiniGameLickLogic : MonoBehaviour
                 NextLevel();
 
                 MainGameplayController.Instance.ExitMainGameplay();
-                StaticStorage.SetupSandboxGameplay_Exercise_Level(SongDataManager.Instance.GetSong(MiniGameMain.Instance.SongId), false, false, new int[] { level }, false);
+                SongLoader.PlaySong(SongDataManager.Instance.GetSong(MiniGameMain.Instance.SongId), false, false, false, new int[] { level });
 
                 if (!GetLick(level).show)
                 {

@@ -317,7 +317,7 @@ public class MiniGameMain : SingletonBehaviour<MiniGameMain> {
             GameplayGame = true;
             Song song = SingletonBehaviour<SongDataManager>.Instance.GetSong(SongId);
 
-            DffOQcB.FdDSJCB(song, false, false, new int[] { 0 }, false, false);
+            SongLoader.PlaySong(song, false, false, false, new int[] { 0 });
             miniGameController.DisableWave();
         }
 

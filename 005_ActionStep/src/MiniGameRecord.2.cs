@@ -31,7 +31,7 @@ public class MiniGameRecord : MonoBehaviour
 			miniGameInstrumentLogic.Init(this, exerSong, welObject);
 		}
 
-		welObject.SetProfile(MiniGameMain.syllabus);
+		welObject.SetEvaluatedInstrument(MiniGameMain.syllabus);
 		welObject.SetOpenStringMidiNotes(MiniGameMain.syllabus.GetStandardOpenStringNotes(), -1);
 
 		// Looks up the fretboard diagram by its clone name; piano gets none, and guitar gets none

@@ -52,8 +52,27 @@ public class MiniGameTaskUI : TaskUI
 
         PartList.gameObject.SetActive(hasStars);
         // Initialized even when hidden.
-        PartList.Initialize(Task, Task.IsLocked);
+        PartList.Initialize(Task, Task.IsLocked, null, false);
 
         ExtraGoldBadge.SetActive(Task.HasGoldStars);
+    }
+
+    /// <summary>
+    /// As the other task panels: the paywall when it is due, else the minigame task opens its game.
+    /// </summary>
+    protected override void Play()
+    {
+        if (HardPaywallMenuPage.ShouldBeShown())
+        {
+            HardPaywallMenuPage.Show();
+            return;
+        }
+
+        if (MiniGameTask != null)
+        {
+            MiniGameTask.Replay();
+        }
+
+        OnTaskPlayStarted();
     }
 }

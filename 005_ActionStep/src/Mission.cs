@@ -290,6 +290,14 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
         return children;
     }
 
+    /// <summary>
+    /// True when this task belongs to the mission and, with it, every task of the mission is done.
+    /// </summary>
+    public bool IsCompletedBy(Task task)
+    {
+        return Tasks != null && Tasks.Contains(task) && Tasks.All(t => t.IsCompleted);
+    }
+
     public bool IsLastTask(Task task)
     {
         // For a task not in this mission, IndexOf gives -1, so this is true only when Tasks is

@@ -52,7 +52,7 @@ public class MissionEndMenuPage : SimpleMenuPage<MissionEndMenuPage>
 
         foreach(string learning in mission.Learnings)
         {
-            var item = InstantiationHelpers.InstantiateAndPrepare(itemContainer, itemPrefab, false);
+            var item = InstantiateExtensions.InstantiateAndPrepare(itemContainer, itemPrefab, false);
             item.TextLabel.text = learning;
 
             var animation = item.GetComponentInChildren<Animation>();
@@ -71,8 +71,8 @@ public class MissionEndMenuPage : SimpleMenuPage<MissionEndMenuPage>
         AnalyticsHelper.LogEvent(AnalyticsEvent.MissionPassed);
         // Each populate logs a pass and starts a looping success sound that lasts until the page
         // is disabled.
-        loop = AudioEngineExtensions.LoopNativeSfx(AudioEngine.Instance, AudioEngineExtensions.SoundEffectName.SES_SuccessLoop);
-        loop.Play(LocalSaveSystem.SoundEffectVolume, loop: true);
+        loop = SoundClips.LoadSoundClip(AudioEngine.Instance, SoundClips.ClipId.SES_SuccessLoop);
+        loop.Play(PrivarenSettings.SoundEffectVolume, loop: true);
     }
 
     protected override void Close()

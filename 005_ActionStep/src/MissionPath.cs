@@ -16,7 +16,7 @@ public class MissionPath : DeepLinkPath
         {
             case "current":
                 // The current mission id is looked up when followed, not when the path is created.
-                ShowMission(fDWHaJB.JFWNVNf().Id);
+                ShowMission(MissionManager.CurrentMission.Id);
                 break;
             default:
                 ShowMission(MissionId, TaskId);

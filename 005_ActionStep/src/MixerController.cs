@@ -64,7 +64,7 @@ public class MixerController : SingletonBehaviour<MixerController>
     {
         RegisterSingleton();
 
-        MainGameplayController.PlayStatusChanged
+        MainGameplayEvents.PlayStatusChanged
             .Subscribe(ActivateWithPlayback)
             .AddTo(this);
 
@@ -116,12 +116,12 @@ public class MixerController : SingletonBehaviour<MixerController>
     private void HandleOnMiniGameEnter()
     {
         // Adapts the parameterless events to the typed overload using the current mini-game type.
-        HandleOnMiniGameEnter(MiniGameMain.MiniGameType);
+        HandleOnMiniGameEnter(MiniGameMain.gameType);
     }
 
-    private void HandleOnMiniGameEnter(MiniGameMainDataManager.MiniGameType minigameType)
+    private void HandleOnMiniGameEnter(MiniGame.Content minigameType)
     {
-        if (minigameType == MiniGameMainDataManager.MiniGameType.Chord_Play)
+        if (minigameType == MiniGame.Content.Chord_Play)
         {
             enabled = true; 
         }

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MusicXmlImport;
 using Drasaren;
-using Drasaren.Data.Common;
 using UnityEngine;
 
 /// <summary>
@@ -91,8 +89,7 @@ public static class MusicScoreAlignmentUtility
 
         //offset all measures by the same amount of time
         Drasaren.VectorToolsAPI.VectorAPI.AddScalarToVector(alignmentMetaData.measureStartTimesInAudioSec,
-                                                          offset,
-                                                          alignmentMetaData.measureStartTimesInAudioSec.Length);
+                                                          offset);
         // An offset of 0.5 turns start times 1.0 and 3.0 into 1.5 and 3.5.
         existingMetaData.AdjustAlignmentTimingsToMatchSyncPoints(alignmentMetaData);
     }

@@ -1,4 +1,3 @@
-using Assets.Scripts.MeasuringUnits;
 
 /// <summary>
 /// Base for navigation targets; Destination is fixed at construction, and each subclass passes its

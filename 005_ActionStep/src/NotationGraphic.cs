@@ -272,7 +272,7 @@ public class NotationGraphic : MonoBehaviour, IColorSettable
     {
         // Keeps the latest input type. AddTo ties the subscription to this component, so it ends
         // when the component is destroyed.
-        userInput.Subscribe( input => midiInput = (input == UserInputType.Midi) ).AddTo( this );
+        userInput.Subscribe( input => midiInput = (input == UserInputType.MIDI) ).AddTo( this );
     }
 
     void ResetRectTransform()

@@ -69,6 +69,32 @@ public class NotationGraphicsCache
         imagePool.Clear();
     }
 
+    /// <summary>
+    /// Destroys the GameObjects of the graphics in use and drops them from the pools; free
+    /// graphics stay for reuse.
+    /// </summary>
+    public void DestroyAllUsedUnityGameObjects()
+    {
+        DestroyUsed( textPool );
+        DestroyUsed( imagePool );
+    }
+
+    static void DestroyUsed( List<NotationGraphic> pool )
+    {
+        for( int n = pool.Count - 1 ; n >= 0 ; n-- )
+        {
+            var item = pool[n];
+            if( item == null || item.CurrentlyUsed )
+            {
+                if( item != null )
+                {
+                    Object.Destroy( item.gameObject );
+                }
+                pool.RemoveAt( n );
+            }
+        }
+    }
+
     static NotationGraphic Create( List<NotationGraphic> pool, Transform toParent )
     {
         int itemCount = pool.Count;

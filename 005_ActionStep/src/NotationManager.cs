@@ -285,13 +285,16 @@ public class NotationManager : INotationSettings, IDisposable, INotationProvider
     
     public static event Action OnNotationChanged;
 
+    /// <summary>The notation manager the scene's container made (its callers read the instance members through it).</summary>
+    public static NotationManager Instance { get; private set; }
+
     public void Dispose()
-    { MissionManager.OnTaskChanged -= HandleTaskChanged; }
+    { MissionManager.OnTaskChanged -= HandleTaskChanged; if (Instance == this) { Instance = null; } }
 
     /// <summary>
     /// Subscribes to a static event, so Dispose must be called to detach; until then the event
     /// keeps this instance reachable.
     /// </summary>
     public NotationManager()
-    { MissionManager.OnTaskChanged += HandleTaskChanged; }
+    { MissionManager.OnTaskChanged += HandleTaskChanged; Instance = this; }
 }

@@ -37,7 +37,7 @@ public class NoteTimingTextsRunner : MonoBehaviour
             return;
         
         // Playback-only results and meta events get no text.
-        if (result.EvaluationMode == Drasaren.WelEvaluator.EvaluationMode.PlaybackOnly)
+        if (result.EvaluationMode == Drasaren.WelEvaluator.EvaluationMode.playingRecording)
             return;
             
         if (result.Event.Type.IsMetaEvent())
@@ -46,7 +46,7 @@ public class NoteTimingTextsRunner : MonoBehaviour
         bool showSimplifiedTexts = !MainGameplayController.Instance.IsTimingTextsEnabled();
         // Development mode without the perfect-score cheat shows the raw millisecond offset
         // instead of a category.
-        bool showMillisecondsAsGood = DevelopSettings.DevelopmentMode && !DevelopSettings.CheatModeWithPerfectScores;
+        bool showMillisecondsAsGood = PrivarenSettings.DevelopmentMode && !PrivarenSettings.CheatModeWithPerfectScores;
         string text = GetTimingText(song, result.TimingOffset, result.Event.Type, showSimplifiedTexts, showMillisecondsAsGood);
         // Null when there is no offset or no song, or when the category has no text.
         if (!string.IsNullOrEmpty(text))

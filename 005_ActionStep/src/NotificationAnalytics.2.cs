@@ -5,35 +5,35 @@ public static partial class NotificationAnalytics
 	/// <summary>
 	/// Called for every reminder type, including types that schedule nothing.
 	/// </summary>
-	public static void ReminderSent(NotificationType notificationType, NotificationSource source)
+	public static void ReminderSent(PushPermissionContext notificationType, PushPermissionSource source)
 	{
 		Dictionary<string, string> dictionary = new Dictionary<string, string>
 		{
 			{
 				"Source",
-				source.GetFancyName()
+				source.ToAnalyticsString()
 			},
 			{
 				"Reminder Type",
-				notificationType.GetFancyName()
+				notificationType.ToAnalyticsString()
 			}
 		};
-		AnalyticsTracker.TrackEvent("Lesson Reminder Sent", "Game", string.Empty, dictionary, false, true);
+		Analytics.LogEvent("Lesson Reminder Sent", "Game", string.Empty, dictionary, false, true);
 	}
 
-	public static void PushPermissionAsked(NotificationSource source, bool accessGranted)
+	public static void PushPermissionAsked(PushPermissionSource source, bool accessGranted)
 	{
 		Dictionary<string, string> dictionary = new Dictionary<string, string>
 		{
 			{
 				"Source",
-				source.GetFancyName()
+				source.ToAnalyticsString()
 			},
 			{
 				"Access Granted",
 				accessGranted.ToString()
 			}
 		};
-		AnalyticsTracker.TrackEvent("Push Permission Asked", "Registration", string.Empty, dictionary, false, true);
+		Analytics.LogEvent("Push Permission Asked", "Registration", string.Empty, dictionary, false, true);
 	}
 }

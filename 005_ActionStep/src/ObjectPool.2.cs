@@ -6,7 +6,7 @@ using UnityEngine;
 /// Instantiates only when the stack is empty. Returned objects are reparented but not deactivated.
 /// ClearPool drops the references without destroying the objects.
 /// </summary>
-public class ObjectPool<T> where T : MonoBehaviour
+public class GameObjectPoolGeneric<T> where T : MonoBehaviour
 {
 	public GameObject prototype;
 

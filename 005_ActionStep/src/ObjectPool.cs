@@ -7,7 +7,7 @@ using Zenject;
 /// Zenject MemoryPool type. 
 /// </summary>
 /// <typeparam name="T">Object type with MonoBehaviour</typeparam>
-public class ObjectPool<T> where T : MonoBehaviour
+public class GameObjectPoolGeneric<T> where T : MonoBehaviour
 {
 	public GameObject prototype;
 	public Transform storageRoot;
@@ -15,7 +15,7 @@ public class ObjectPool<T> where T : MonoBehaviour
 	private DiContainer diContainer;
 	private Stack<T> pool = new Stack<T>();
 
-	public ObjectPool(DiContainer container)
+	public GameObjectPoolGeneric(DiContainer container)
 	{
 		diContainer = container;
 	}

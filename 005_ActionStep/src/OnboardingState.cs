@@ -52,8 +52,8 @@ public class OnboardingState
 
 	public bool SkillTestPlayed { get; set; }
 
-	public TestResult LeadScore { get; private set; }
-	public TestResult RhythmScore { get; private set; }
+	public EvaluationScore LeadScore { get; private set; }
+	public EvaluationScore RhythmScore { get; private set; }
 	/// <summary>
 	/// This is 0 when there is no result yet.
 	/// </summary>
@@ -171,8 +171,8 @@ public class OnboardingState
 		PlayerPrefs.DeleteKey(PlayerPrefsKey);
 	}
 
-	private static TestResult GetHighScoreEvaluation(TestResult lastScore) {
-		TestResult score = MenuPage<OnboardingScoreOverlay>.Instance.EvaluationCalculator.GetResult();
+	private static EvaluationScore GetHighScoreEvaluation(EvaluationScore lastScore) {
+		EvaluationScore score = MenuPage<OnboardingScoreOverlay>.Instance.EvaluationCalculator.GetResult();
 
 		// The earlier result is kept only if its level is strictly higher. On a tie, the newest
 		// evaluation wins.

@@ -36,6 +36,6 @@ public class OnboardingTaskUI : TaskUI {
 			return;
 		}
 		// Unlike the other panels, this does not raise OnTaskPlayStarted.
-		OPAcXae.UIHTOPf();
+		OnboardingManager.Play();
 	}
 }

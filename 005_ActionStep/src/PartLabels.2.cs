@@ -17,7 +17,7 @@ public class PartLabels : MonoBehaviour {
 	private void Start () {
 		// Labels are rebuilt when the notation changes, when exercise data loads and when the
 		// mapper recalculates positions, since each of these can move or blank them.
-		JSIcHSB.OnNotationChanged += this.UpdateLabels;
+		NotationManager.OnNotationChanged += this.UpdateLabels;
 		MainGameplayController.OnExerciseDataLoaded += this.HandleExerciseDataLoaded;
 		this.timeToPositionMapper.OnPositionsRecalculated += this.UpdateLabels;
 		// The data may already be loaded before this subscribes, so the labels are also placed
@@ -31,25 +31,25 @@ public class PartLabels : MonoBehaviour {
 	private void OnDestroy()
 	{
 		MainGameplayController.OnExerciseDataLoaded -= this.HandleExerciseDataLoaded;
-		JSIcHSB.OnNotationChanged -= this.UpdateLabels;
+		NotationManager.OnNotationChanged -= this.UpdateLabels;
 		if (this.timeToPositionMapper != null) {
 			this.timeToPositionMapper.OnPositionsRecalculated -= this.UpdateLabels;
 		}
 	}
 
-	private void HandleExerciseDataLoaded(Song songData, KVMdIaf score) {
+	private void HandleExerciseDataLoaded(Song songData, ExerciseScoreData score) {
 		this.UpdateLabels(score.TimeSections, SingletonBehaviour<MainGameplayController>.Instance.TimeGrid, this.timeToPositionMapper);
 	}
 
 	private void UpdateLabels() {
-		KVMdIaf score = SingletonBehaviour<MainGameplayController>.Instance.LoadedExerciseData;
+		ExerciseScoreData score = SingletonBehaviour<MainGameplayController>.Instance.LoadedExerciseData;
         this.UpdateLabels(score.TimeSections, SingletonBehaviour<MainGameplayController>.Instance.TimeGrid, this.timeToPositionMapper);
 	}
 
 	private void UpdateLabels(IList<MusicScoreTimeSection> sections, MusicScoreTimeGrid timeGrid, IPlaybackTimeMapper<float> positionMapper) {
 		// In TabAndStaff view every label is blanked but kept, so the text and position arrays
 		// still hold one entry per section.
-		var sectionIds = sections.Select(x => JSIcHSB.CurrentVisibleNotations == JSIcHSB.BVKFJKf.TabAndStaff ? string.Empty : x.SectionId).ToArray();
+		var sectionIds = sections.Select(x => NotationManager.Instance.CurrentVisibleNotations == NotationManager.VisibleNotations.TabAndStaff ? string.Empty : x.SectionId).ToArray();
 		var firstMeasurePositions = sections.Select(x => positionMapper.GetPosition(timeGrid.GetAudioTimeForMusicScoreTime(x.FirstMeasureIndex, 0d)) + 0.2f).ToArray();
 		this.labelGrid.SetTexts(sectionIds, firstMeasurePositions, this.verticalPosition);
 	}

@@ -1,4 +1,3 @@
-using JSIcHSB;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -7,8 +6,8 @@ public class PauseMenuModeButton : MonoBehaviour
     public Image ModeIcon;
     public Text ModeTextfield;
 
-    public IMfdAJA GuitarNotation;
-    public dTJHRNe PianoNotation;
+    public NotationManager.GuitarNotation GuitarNotation;
+    public NotationManager.PianoNotation PianoNotation;
 
     public void SetElementsColor(Color32 color)
     {

@@ -1,17 +1,12 @@
 using System;
 using System.Linq;
-using Analytics;
-using AudioManagement;
-using DataUtil;
 using Evaluation;
-using GuitarBots;
 using MusicRepresentations;
-using Platforms;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
-using LyricsModeManager = Assets.GuitarBots._Scripts.Lyrics.LyricsModeManager;
+using LyricsModeManager = ILyricsModeSwitcher;
 
 /// <summary>
 /// Pause overlay for songs and mini-games. It is created on demand through Show, and its buttons
@@ -40,7 +35,7 @@ public class PauseMenuPage : InterpolatedMenuPage<PauseMenuPage>
     public Text RestartCountText;
     public Text BackButtonText;
 
-    private GuitarNotationManager _notationManager;
+    private NotationManager _notationManager;
     private LyricsModeManager _lyricsModeManager;
 
     [SerializeField]
@@ -62,7 +57,7 @@ public class PauseMenuPage : InterpolatedMenuPage<PauseMenuPage>
     private MidiDeviceManager midiDeviceManager;
 
     [Inject]
-    public void Initialize(GuitarNotationManager notationManager, LyricsModeManager lyricsModeManager)
+    public void Initialize(NotationManager notationManager, LyricsModeManager lyricsModeManager)
     {
         _notationManager = notationManager;
         _lyricsModeManager = lyricsModeManager;
@@ -116,8 +111,8 @@ public class PauseMenuPage : InterpolatedMenuPage<PauseMenuPage>
         // and WithLatestFrom emits nothing until Devices has produced a value.
         Observable
         .FromEvent<bool>
-            (h => MainGameplayController.OnPracticeModeEnabled += h,
-            h => MainGameplayController.OnPracticeModeEnabled -= h)
+            (h => MainGameplayController.OnPracticeModeEnabled += h.Invoke,
+            h => MainGameplayController.OnPracticeModeEnabled -= h.Invoke)
         .CombineLatest(LevelManager.LevelChanged, (_, __) => _)
         .WithLatestFrom(devices.Devices.Select(list => list.Count > 0), (x, y) => y)
         .Subscribe(SetupButtons)
@@ -257,12 +252,12 @@ public class PauseMenuPage : InterpolatedMenuPage<PauseMenuPage>
 
         if(MiniGameMain.Instance != null)
         {
-            switch(MiniGameMain.MiniGameType)
+            switch(MiniGameMain.gameType)
             {
-                case MiniGameType.Chord_Quiz:
-                case MiniGameType.Chord_Tap:
-                case MiniGameType.Chord_Hearing:
-                case MiniGameType.Question_Quiz:
+                case MiniGame.Content.Chord_Quiz:
+                case MiniGame.Content.Chord_Tap:
+                case MiniGame.Content.Chord_Hearing:
+                case MiniGame.Content.Question_Quiz:
                     {
                         TunerButton.SetActive(false);
                         break;
@@ -314,7 +309,7 @@ public class PauseMenuPage : InterpolatedMenuPage<PauseMenuPage>
                 SessionMetrics.AddCurrentSong("quit");
             }
 
-            MainGameplayController.Instance.ExitMainGameplay().Subscribe();
+            MainGameplayController.Instance.ExitMainGameplay();
         }
         else if (OnExit_Pressed != null)
         {

@@ -133,7 +133,7 @@ public class PianoKey : MonoBehaviour
   // A null finger leaves the previous colour. For example, finger 7 picks colour 7 % 5 = 2.
   if(finger!=null)
   {
-   fingerColor=ScHJVXB.YTAUXDf((sbyte)(fingerIndex%5));
+   fingerColor=KeyboardFingerColor.FingeredPianoNoteColor((sbyte)(fingerIndex%5));
   }
  }
  public void SetFingerColor(Color color)

@@ -124,7 +124,7 @@ public class PianoKeysLighter : SingletonBehaviour<PianoKeysLighter>
     public SmallPianoHands smallPianoHands;
     public PianoFingerSetupCalibration pianoFingerSetupCalibration;
 
-    private ExerciseSongData lastUsedSongData;
+    private Song lastUsedSongData;
 
     private int pressedEventId = -1;
 
@@ -156,7 +156,7 @@ public class PianoKeysLighter : SingletonBehaviour<PianoKeysLighter>
         MainGameplayController.OnExerciseDataLoaded -= HandleExerciseDefinitionChanged;
     }
 
-    private void HandleExerciseDefinitionChanged(ExerciseSongData songData, ExerciseData exerciseData)
+    private void HandleExerciseDefinitionChanged(Song songData, ExerciseScoreData exerciseData)
     {
         // Reference comparison. Reloading the same song object skips calibration and passes false
         // for the song-list highlight.
@@ -178,14 +178,14 @@ public class PianoKeysLighter : SingletonBehaviour<PianoKeysLighter>
         }
     }
 
-    private static PianoKey.KeyNaming GetKeyNaming(ExerciseData exerciseData)
+    private static PianoKey.NoteNaming GetKeyNaming(ExerciseScoreData exerciseData)
     {
-        // Used when the exercise is not an EssExerciseData or has no MusicXML score.
-        PianoKey.KeyNaming keyNaming = PianoKey.KeyNaming.SharpsAndFlats;
+        // Used when the exercise is not an XmlExerciseData or has no MusicXML score.
+        PianoKey.NoteNaming keyNaming = PianoKey.NoteNaming.SharpsAndFlats;
         MusicScore.Score musicScore = null;
 
         // Extract music XML score from the exercise data
-        var essExerciseData = exerciseData as EssExerciseData;
+        var essExerciseData = exerciseData as XmlExerciseData;
 
         if (essExerciseData != null)
         {
@@ -199,9 +199,9 @@ public class PianoKeysLighter : SingletonBehaviour<PianoKeysLighter>
 
             // In MusicXML, a positive fifths value counts sharps and a negative one counts flats.
             // Zero (C major) uses sharps. Only the first measure of the first part is read.
-            keyNaming = score.Parts[0].Measures[0].Attributes.Key.Fifths >= 0
-                ? PianoKey.KeyNaming.OnlySharps
-                : PianoKey.KeyNaming.OnlyFlats;
+            keyNaming = score.Parts[0].Measures[0].StartKeys[0].Fifths >= 0
+                ? PianoKey.NoteNaming.Sharps
+                : PianoKey.NoteNaming.Flats;
         }
 
         return keyNaming;

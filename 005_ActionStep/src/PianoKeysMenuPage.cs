@@ -346,7 +346,7 @@ public class PianoKeysMenuPage : MenuPage<PianoKeysMenuPage> {
         }
     }
 
-    public void SetHighlighting(int midiNote, PianoKey.Highlighting highlighting,
+    public void SetHighlighting(int midiNote, PianoKey.HighlightState highlighting,
                                 bool colorIsGrey = false) {
         PianoKey key = GetPianoKeyForMidiNote(midiNote);
         if (key != null) {
@@ -370,7 +370,7 @@ public class PianoKeysMenuPage : MenuPage<PianoKeysMenuPage> {
             // Clears everything. UnpressAllKeys keeps fingers and colours, and ResetAllColors
             // keeps highlighting and pressing. UpdateFingerState always runs last, after the state
             // it reads has changed.
-            key.SetHighlighting(PianoKey.Highlighting.None);
+            key.SetHighlighting(PianoKey.HighlightState.None);
             key.SetPressing(false);
             key.AssignFinger(null);
             key.ResetColor();
@@ -381,7 +381,7 @@ public class PianoKeysMenuPage : MenuPage<PianoKeysMenuPage> {
     public void UnpressAllKeys() {
         for (int i = 0; i < pianoKeys.Count; i++) {
             PianoKey key = pianoKeys[i];
-            key.SetHighlighting(PianoKey.Highlighting.None);
+            key.SetHighlighting(PianoKey.HighlightState.None);
             key.SetPressing(false);
             key.UpdateFingerState();
         }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Utilitites;
 
 public class PlayMenuSoundOnClick : MonoBehaviour
 {

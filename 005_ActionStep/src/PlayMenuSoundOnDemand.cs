@@ -1,5 +1,4 @@
 using UnityEngine;
-using Utilitites;
 
 public class PlayMenuSoundOnDemand : MonoBehaviour
 {

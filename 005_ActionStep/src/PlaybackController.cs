@@ -44,7 +44,7 @@ public class PlaybackController : MonoBehaviour
 
     protected AXaBIBf songAndScore;
     protected List<ChordChart.SongPartData> songPartsData;
-    protected ReferenceCounted<YeKfeYB> backingTrack;
+    protected ReferenceCounted<BackingTrackSong> backingTrack;
     protected BackingTrackPlayer backingTrackPlayer;
     protected MusicScoreTimeGrid timeGrid;
     protected aQDMHRf playtimeConsumer;

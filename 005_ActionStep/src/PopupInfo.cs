@@ -26,10 +26,10 @@ public class PopupInfo : MonoBehaviour
     public Text popupLabel;
     public Text popupButtonLabel;
 
-    private NotationState notationState;
+    private NotationManager notationState;
 
     [Zenject.Inject]
-    public void Initialize(NotationState state)
+    public void Initialize(NotationManager state)
     {
         notationState = state;
     }
@@ -59,7 +59,7 @@ public class PopupInfo : MonoBehaviour
         ShowingPopup = true;
 
         var isMultiNoteStaff = SheetMusicStaffRenderer.Instance != null && SheetMusicStaffRenderer.Instance.ActiveStaffCount > 1;
-        var showingTabAndSheet = Settings.GuitarLikeInstrument && notationState.CurrentGuitarNotation == Settings.GuitarNotation.TabAndSheet;
+        var showingTabAndSheet = NotationManager.GuitarLikeInstrument && notationState.CurrentGuitarNotation == NotationManager.GuitarNotation.TabAndSheet;
         var displayPosition = isMultiNoteStaff || showingTabAndSheet ? HighDisplayPosition : NormalDisplayPosition;
 
         StartCoroutine(SlideDown(ConvertToScreenPos(displayPosition)));

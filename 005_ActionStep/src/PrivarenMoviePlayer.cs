@@ -26,7 +26,7 @@ public static class PrivarenMoviePlayer
 
 		sourceUrl = ConstructVideoPath(sourceUrl);
 
-		AnalyticsManager.LogCustomEvent("Video Started", new Dictionary<string, object>()
+		AnalyticsManager.Track("Video Started", new Dictionary<string, object>()
 		{
 			{ "Video Url", videoUrl }
 		}, true, true);
@@ -46,7 +46,7 @@ public static class PrivarenMoviePlayer
 	/// <param name="finishCallback"></param>
 	private static void FinishVideo(string sourceUrl, bool wasSkipped, Action finishCallback)
 	{
-		AnalyticsManager.LogCustomEvent("Video Finished", new Dictionary<string, object>()
+		AnalyticsManager.Track("Video Finished", new Dictionary<string, object>()
 		{
 			{ "Video Url", sourceUrl },
 			{ "Video Skipped", wasSkipped }
@@ -133,7 +133,7 @@ public static class PrivarenMoviePlayer
 	/// <param name="fileName">File name.</param>
 	private static string ConstructVideoPath(string fileName)
 	{
-		return ServerSettings.CloudFrontBaseUrl
+		return ApiAddresses.CloudFrontBaseUrl
 		+ API_BASE_URL
 		+ GetFileName(fileName)
 		+ VIDEO_EXTENSION;

@@ -730,4 +730,23 @@ public class PrivarenSettings
         Low,
         High
     }
+
+    public enum ColorBlindness
+    {
+        Off,
+        Protanopia,
+        Deuteranopia,
+        Tritanopia
+    }
+
+    private static readonly PlayerPref<ColorBlindness> colorBlindness = new PlayerPref<ColorBlindness>("ColorBlindnessPrefKey", ColorBlindness.Off);
+
+    /// <summary>
+    /// The colour-blindness mode the finger and note colours follow; kept in PlayerPrefs.
+    /// </summary>
+    public static ColorBlindness ColorBlindnessMode
+    {
+        get { return colorBlindness.Value; }
+        set { colorBlindness.Value = value; }
+    }
 }

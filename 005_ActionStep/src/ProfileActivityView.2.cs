@@ -71,13 +71,13 @@ public class ProfileActivityView : MonoBehaviour
     {
         switch (activityType)
         {
-            case ActivityType.Stars:
+            case global::ActivityType.Stars:
                 return starIcon;
-            case ActivityType.Time:
+            case global::ActivityType.Time:
                 return timeIcon;
-            case ActivityType.Notes:
+            case global::ActivityType.Notes:
             // Notes and Chords share one icon. Any other type throws.
-            case ActivityType.Chords:
+            case global::ActivityType.Chords:
                 return notesIcon;
             default:
                 throw new ArgumentException(string.Format("[ProfileActivityView] There's no icon defined for the activity type '{0}'.", activityType));

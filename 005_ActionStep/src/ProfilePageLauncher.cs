@@ -50,7 +50,7 @@ public class ProfilePageLauncher
 		else
 		{
 			// The token is placed after the '#'.
-			Application.OpenURL(AppSettings.WebSiteAddress + "/account/profile#/tokenauth/" + response.Data.Token);
+			Application.OpenURL(ApiAddresses.WebSiteAddress + "/account/profile#/tokenauth/" + response.Data.Token);
 		}
 	}
 }

@@ -160,7 +160,7 @@ public class ProfileSettingsMenuPage : TopMenuPage<ProfileSettingsMenuPage>
 
     private void UpdateTeacherSignupRow()
     {
-        teacherEnrollmentRow.SetActive(!TeachersManager.IsTeacher);
+        teacherEnrollmentRow.SetActive(!ProfileManager.IsTeacher);
     }
 
 	public void OpenShop()

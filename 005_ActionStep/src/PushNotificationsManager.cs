@@ -112,7 +112,7 @@ public static class PushNotificationsManager
             case PKICHAA.SecondLessonConsent:
                 // Allowed only on the syllabus loading page while the current lesson index is 1.
                 return context == JcZQHMf.SyllabusLoadingMenuPage &&
-                       LegacySingleton<GbGdSIf>.Instance.adsManager.CurrentLessonIndex == 1;
+                       LegacySingleton<AdLessonController>.Instance.adsManager.CurrentLessonIndex == 1;
 
             default:
                 return true;
@@ -124,7 +124,7 @@ public static class PushNotificationsManager
         switch (reason)
         {
             case PKICHAA.FreePlaytimeReminder:
-                if (!FEWAFFA.LSBBEFB("lesson_reminder") ||
+                if (!NotificationsManager.ShouldAllowAlertForTopic("lesson_reminder") ||
                     SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.IsPremiumActive() ||
                     (bool)VariableDeclarations.Revenue.OneLessonPay2Play)
                 {
@@ -136,7 +136,7 @@ public static class PushNotificationsManager
                     case JcZQHMf.PremiumAd:
                         // From a premium ad, this is allowed only while the next lesson is still
                         // locked. Other contexts pass.
-                        return DateTime.UtcNow < LegacySingleton<GbGdSIf>.Instance.NextLessonAvailableUTC;
+                        return DateTime.UtcNow < LegacySingleton<AdLessonController>.Instance.NextLessonAvailableUTC;
                 }
 
                 return true;
@@ -165,7 +165,7 @@ public static class PushNotificationsManager
         switch (reason)
         {
             case PKICHAA.FreePlaytimeReminder:
-                DaTLeZA.YXGcKMe(LegacySingleton<GbGdSIf>.Instance.NextLessonAvailableUTC);
+                PushAnalytics.OnFreeLessonReminderScheduled(LegacySingleton<AdLessonController>.Instance.NextLessonAvailableUTC);
                 break;
             case PKICHAA.InstrumentReminder:
                 RHXOAGe.WYfXVNA();

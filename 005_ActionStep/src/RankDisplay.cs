@@ -11,7 +11,7 @@ public class RankDisplay : ColoredNumberDisplay
         base.UpdateValue();
         // A rank of zero or below shows as blank. Rank 3 shows as 3 followed by its ordinal
         // suffix.
-        Text.text = Value > 0 ? Value + Value.ToOrdinalSuffix() : string.Empty;
+        Text.text = Value > 0 ? Value + StringFormatter.GetOrdinalSuffix(Value) : string.Empty;
         BadgeRank.SetRank(Value, totalPlayers);
     }
 

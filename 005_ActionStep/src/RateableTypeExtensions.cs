@@ -24,7 +24,7 @@ public static class RateableTypeExtensions
                                  (Song song) => RateableType.Song,
                                  (Mission mission) => RateableType.Mission,
                                  (Task task) => RateableType.Task,
-                                 (DailyLesson lesson) => RateableType.DailyLesson,
+                                 (DailyLessonBlueprint lesson) => RateableType.DailyLesson,
                                  (IRateable other) =>
                                  {
                                      throw new ArgumentException(string.Format("No rateable type is defined for '{0}'", other));

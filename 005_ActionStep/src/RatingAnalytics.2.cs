@@ -17,7 +17,7 @@ public static class RatingAnalytics
                           // Song type is sent as the enum's integer value, so reordering that enum
                           // changes the reported numbers. The average here is an unformatted
                           // float, such as "4.26".
-                          AnalyticsManager.TrackEvent("Rating Clicked", "Song", string.Empty,
+                          AnalyticsUtil.TrackEvent("Rating Clicked", "Song", string.Empty,
                               new System.Collections.Generic.Dictionary<string, string>()
                               {
                                 {
@@ -44,7 +44,7 @@ public static class RatingAnalytics
                           // The "0.0" format rounds to one decimal, e.g. 4.26 becomes "4.3" and
                           // 3.96 becomes "4.0". ToString uses the current culture, so the
                           // separator may be a comma.
-                          AnalyticsManager.TrackCustomEvent("Rating", new System.Collections.Generic.Dictionary<string, string>()
+                          Analytics.TrackEvent("Rating", new System.Collections.Generic.Dictionary<string, string>()
                               {
                                   {
                                       "source",
@@ -63,7 +63,7 @@ public static class RatingAnalytics
                       (Mission mission) =>
                       {
                           // Missions have no TrackEvent on click, only this custom event.
-                          AnalyticsManager.TrackCustomEvent("Mission Rating", new System.Collections.Generic.Dictionary<string, string>()
+                          Analytics.TrackEvent("Mission Rating", new System.Collections.Generic.Dictionary<string, string>()
                               {
                                   {
                                       "source",
@@ -81,7 +81,7 @@ public static class RatingAnalytics
                       },
                       (Task task) =>
                       {
-                          AnalyticsManager.TrackEvent("Task Rating Clicked", "Rating", string.Empty,
+                          AnalyticsUtil.TrackEvent("Task Rating Clicked", "Rating", string.Empty,
                               new System.Collections.Generic.Dictionary<string, string>()
                               {
                                 {
@@ -101,7 +101,7 @@ public static class RatingAnalytics
                                     task.MetaData.AverageRating.ToString()
                                 }
                               }, false, true);
-                          AnalyticsManager.TrackCustomEvent("Task Rating", new System.Collections.Generic.Dictionary<string, string>()
+                          Analytics.TrackEvent("Task Rating", new System.Collections.Generic.Dictionary<string, string>()
                               {
                                   {
                                       "source",
@@ -126,9 +126,9 @@ public static class RatingAnalytics
     public static void SendCancelledEvent(IRateable rateable)
     {
         TypeHelpers.Match(rateable,
-                      (Song song) => AnalyticsManager.TrackEvent("Rating Cancelled", "Song", string.Empty, null, true, true),
-                      (Mission mission) => AnalyticsManager.TrackEvent("Mission Rating Cancelled", "Mission", string.Empty, null, true, false),
-                      (Task task) => AnalyticsManager.TrackEvent("Task Rating Cancelled", "Rating", string.Empty, null, true, false),
+                      (Song song) => AnalyticsUtil.TrackEvent("Rating Cancelled", "Song", string.Empty, null, true, true),
+                      (Mission mission) => AnalyticsUtil.TrackEvent("Mission Rating Cancelled", "Mission", string.Empty, null, true, false),
+                      (Task task) => AnalyticsUtil.TrackEvent("Task Rating Cancelled", "Rating", string.Empty, null, true, false),
                       (IRateable other) => UnityEngine.Debug.LogFormat("[RatingAnalytics] Unable to send 'cancelled' event for rateable type '{0}'", other.GetRateableType()));
     }
 
@@ -139,7 +139,7 @@ public static class RatingAnalytics
     {
         TypeHelpers.Match(rateable,
             (Song song) =>
-            AnalyticsManager.TrackEvent("Rating Submitted", "Song", string.Empty,
+            AnalyticsUtil.TrackEvent("Rating Submitted", "Song", string.Empty,
                 new System.Collections.Generic.Dictionary<string, string>()
             {
                 {
@@ -160,7 +160,7 @@ public static class RatingAnalytics
                 }
             }, true, true),
             (Mission mission) =>
-            AnalyticsManager.TrackEvent("Mission Rating Submitted", "Mission", string.Empty,
+            AnalyticsUtil.TrackEvent("Mission Rating Submitted", "Mission", string.Empty,
                 new System.Collections.Generic.Dictionary<string, string>()
             {
                 {
@@ -177,7 +177,7 @@ public static class RatingAnalytics
                 }
             }, true, true),
             (Task task) =>
-            AnalyticsManager.TrackEvent("Task Rating Submitted", "Rating", string.Empty,
+            AnalyticsUtil.TrackEvent("Task Rating Submitted", "Rating", string.Empty,
                 new System.Collections.Generic.Dictionary<string, string>()
             {
                 {
@@ -197,11 +197,11 @@ public static class RatingAnalytics
                     task.Type
                 }
             }, true, true),
-            (DailyLesson daily) =>
+            (DailyLessonBlueprint daily) =>
             {
                 // Duration is the total minutes as an unformatted double, e.g. 15 minutes gives
                 // "15" and 90 seconds gives "1.5".
-                AnalyticsManager.TrackEvent("Daily Lesson Rating Submitted", "Rating", string.Empty, new System.Collections.Generic.Dictionary<string, string>()
+                AnalyticsUtil.TrackEvent("Daily Lesson Rating Submitted", "Rating", string.Empty, new System.Collections.Generic.Dictionary<string, string>()
                    {
                        {
                            "Daily Lesson Rating Stars",

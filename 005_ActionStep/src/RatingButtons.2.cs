@@ -60,7 +60,7 @@ public abstract class RatingButtons<T> : MonoBehaviour where T : class, IRateabl
         Model = model;
 		// Rounds half away from zero, e.g. 3.5 becomes 4 and 2.49 becomes 2.
 		AverageRating = (int) Math.Round(Model.MetaData.AverageRating.Value, 0, MidpointRounding.AwayFromZero);
-        SelectedRating = new IntReactiveProperty(model.MyRating());
+        SelectedRating = new IntReactiveProperty(RatingRepository.GetRating(model));
 		StartCoroutine(PopButtons());
 	}
 

@@ -25,7 +25,7 @@ public class RatingForm : MonoBehaviour
 	private IRateable model;
 	private readonly List<FeedbackOption> options = new List<FeedbackOption>();
 	private GameObject submitButtonReference;
-	private Color accentColor = UIGlobals.Green;
+	private Color accentColor = Colors.Green;
 	private Color starAccentColor = UIGlobals.Buttons.Blue;
 
 	/// <summary>

@@ -111,13 +111,13 @@ public abstract class ReactivityAnalyzer : IDisposable
 		Skipped = false;
 	}
 
-	public TestResult GetResult()
+	public EvaluationScore GetResult()
 	{
 		float hitRatio = hitCount/(float) totalEventCount;
 		// Mean timing score per hit: 10 events, 5 hits, sum 4.25 gives ratio 0.5, accuracy 0.85.
 		// Zero events and hits make the ratio NaN, so accuracy falls to 0.
 		float accuracy = hitRatio > 0f ? timingScoreSum/totalEventCount/hitRatio : 0f;
-		return new TestResult(Level, accuracy, hitRatio, Skipped);
+		return new EvaluationScore(Level, accuracy, hitRatio, Skipped);
 	}
 
 	public event EventHandler LevelChanged;

@@ -45,7 +45,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     private List<Staff> staves = new List<Staff>();
     private bool durationVisualisationEnabled;
 
-    private NoteGraphicsPool                graphicsPool = new NoteGraphicsPool();
+    private NotationGraphicsCache                graphicsPool = new NotationGraphicsCache();
     private IntRange                        loadedMeasureRange = new IntRange( 0, 2 );
     private List<float>                     measureLineXPositions = new List<float>();
     private bool                            usingStandardNotation;
@@ -344,7 +344,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
 		subscriptions.Add(evaluator.EventEvaluated.Subscribe(HandleExerciseEventEvaluationsChanged));
 		subscriptions.Add(evaluator.AllEventsReset.Subscribe(ev =>
 		{
-			eventCount = evaluator.mainExerciseData.Count;
+			eventCount = exSong.GetExerciseEventCount();
 			for ( var i = 0; i < eventCount; ++i )
 			{
 				RestoreOriginalColor(i);
@@ -381,7 +381,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         }
     }
 
-    private void HandleExerciseDataLoaded( [NotNull] SongLevelData song, [NotNull] ExerciseData exerciseData )
+    private void HandleExerciseDataLoaded( [NotNull] Song song, [NotNull] ExerciseScoreData exerciseData )
     {
         if ( exerciseData == null )
         {
@@ -410,14 +410,14 @@ public class SheetMusicStaffRenderer : MonoBehaviour
 
     private bool ShouldUseNoteFilling()
     {
-        return OptionUtility.CurrentNoteDurationVisualization && RuntimeFeatureList.NoteDurationVisualisationOnPiano.IsEnabled && IsNoteDurationVisualisationEnabledOnTask;
+        return PrivarenSettings.CurrentNoteDurationVisualization && RuntimeFeatureList.NoteDurationVisualisationOnPiano.IsEnabled && IsNoteDurationVisualisationEnabledOnTask;
     }
 
     /// <summary>
     /// The range is end-exclusive: it runs from the first loaded part's first measure to one past
     /// the last part's last measure.
     /// </summary>
-    private void UpdatePlayableMeasureRange( ExerciseData exerciseData )
+    private void UpdatePlayableMeasureRange( ExerciseScoreData exerciseData )
     {
         var ids = MainGameplayController.Instance.LoadedPartIds;
         var timeSections = exerciseData.TimeSections;
@@ -542,8 +542,8 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             {
                 staffHeightRatio = 0.28f;
             }
-            else if (NotationManager.CurrentVisibleNotations == NotationManager.NotationAndGuitar.TabAndStaff
-                || (NotationManager.GuitarLikeInstrument && NotationManager.CurrentGuitarNotation == NotationManager.GuitarNotationType.SheetAndFretboard)  )
+            else if (NotationManager.Instance.CurrentVisibleNotations == NotationManager.VisibleNotations.TabAndStaff
+                || (NotationManager.GuitarLikeInstrument && NotationManager.Instance.CurrentGuitarNotation == NotationManager.GuitarNotation.SheetAndFretboard)  )
             {
                 staffHeightRatio = 0.1f;
                 staffCenter = 0.76f;
@@ -595,12 +595,12 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         var offset = 0.5f * clefHeight + 1;
         cursorLine.pivot = new Vector2( 0.5f, 1f );
         cursorLine.anchoredPosition = new Vector2( 0f, offset );
-        UtilMethods.SetHeight( cursorLine, length );
+        TransformExtentions.SetHeight( cursorLine, length );
 
         var secondCursorLine = staves[1].cursorLine;
         secondCursorLine.pivot = new Vector2( 0.5f, 0f );
         secondCursorLine.anchoredPosition = new Vector2( 0f, -offset );
-        UtilMethods.SetHeight( secondCursorLine, length );
+        TransformExtentions.SetHeight( secondCursorLine, length );
     }
 
     private float GetCursorPositionInPixelsForPlaybackTime(TimeSpan timeNow)
@@ -713,18 +713,18 @@ public class SheetMusicStaffRenderer : MonoBehaviour
 
             for (var i = 0; i < activeStaffCount; i++)
             {
-                staves[i].SetKeySignature(measure.Attributes.Key.Fifths);
+                staves[i].SetKeySignature(measure.StartKeys[0].Fifths);
             }
 
             for (var i = 0; i < activeStaffCount; i++)
             {
-                staves[i].SetClef(measure.ClefsAtMeasureStart[i]);
+                staves[i].SetClef(measure.StartClefs[i]);
             }
 
             if (ShowTimeSignature)
             {
-                var numerator = measure.GetTimeSignatureNumerator();
-                var denominator = measure.GetTimeSignatureDenominator();
+                var numerator = measure.Numerator;
+                var denominator = measure.Denominator;
 
                 for (var i = 0; i < activeStaffCount; i++)
                 {
@@ -811,13 +811,13 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         SetEventColor(result.EventId, result.GetEvaluationColor(), result.Success, midiMatch);
 
         // Only generate timing texts for non-automatic events
-        if (result.EvaluationMode == Drasaren.WelEvaluator.EvaluationMode.Automatic)
+        if (result.EvaluationMode == Drasaren.WelEvaluator.EvaluationMode.playingRecording)
         {
             return;
         }
 
         var gentleFeedback = ShouldShowGentleMessagesOnTiming();
-        var timingText = NoteTimingTextsRunner.GetTimingText( exerciseSong, result.TimingOffset, result.Event.Type, gentleFeedback);
+        var timingText = NoteTimingTextsRunner.GetTimingText( exerciseSong, result.TimingOffset, result.Event.Type, gentleFeedback, false);
 
         if ( !string.IsNullOrEmpty( timingText ) )
         {
@@ -926,7 +926,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     {
         var positionAtAudioOnset = timeTopositionMapper.GetPosition(exerciseSong[eventIndex].Time.Start);
         var allNotes = GetNotesForEventIndex( eventIndex );
-        var notesOnStaff = allNotes.SelectBelongingToStaff( staffIndex ).ToList();
+        var notesOnStaff = MusicScore.Utilities.SelectBelongingToStaff( allNotes, staffIndex ).ToList();
         if ( notesOnStaff.Any() )
         {
             var verticalPosition = notesOnStaff.Max(note => GetStaff( note ).GetNoteHeadVerticalPosition( note ));
@@ -1049,12 +1049,12 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         ForEachNoteInGraphicsPool( notesForEvent, graphicsPool, (g => g.SetToDefaultColor()) );
 	}
 
-    private static void ForEachNoteInGraphicsPool([NotNull] IList<Note> notesForEvent, [NotNull] NoteGraphicsPool graphicsPool, [NotNull] Action<NotationGraphic> action)
+    private static void ForEachNoteInGraphicsPool([NotNull] IList<Note> notesForEvent, [NotNull] NotationGraphicsCache graphicsPool, [NotNull] Action<NotationGraphic> action)
     {
         var noteCount = notesForEvent.Count;
         for ( var noteIndex = 0; noteIndex < noteCount; ++noteIndex )
         {
-            graphicsPool.ForEachMeasureTickableGraphic(notesForEvent[noteIndex], action);
+            graphicsPool.PerformActionIfGraphicCoveringIsUpcoming(notesForEvent[noteIndex], action);
         }
     }
 
@@ -1126,7 +1126,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
 
         var speed = maxVerticalPixelsPerStep;
         {
-            speed *= NotationManager.CurrentVisibleNotations == NotationManager.NotationAndGuitar.TabAndStaff ? 5 : 4;
+            speed *= NotationManager.Instance.CurrentVisibleNotations == NotationManager.VisibleNotations.TabAndStaff ? 5 : 4;
         }
 
         for (int i = 0; i < timeTopositionMapper.speeds.Length; i++)
@@ -1176,7 +1176,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             }
             
             var measure = measures[measureIndex];
-            var notesForMeasure = measure.GetNotes();
+            var notesForMeasure = measure.Notes;
 
             var shortnoteLimit = measure.TicksPerQuarter * 2;
             var stopAddData = notesForMeasure.Any(note => note.Duration > 0 && note.Duration < shortnoteLimit);
@@ -1276,7 +1276,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             }
             
             var measure = measures[measureIndex];
-            measure.GetNotes( tempNoteList );
+            measure.GetElements( tempNoteList );
             var emitsSound = tempNoteList.Any(note => note.NotePitch != null);
             measure.GetElements( clefChangeList );
             var noteGroups = MusicScore.Utilities.GroupWithSameOnsetTicks( tempNoteList );
@@ -1341,7 +1341,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             
                 // The gap to the next group; the last group in a measure measures its gap to the
                 // end of the measure instead.
-                var measureDurationTicks = measure.GetMeasureDurationInTicks() - noteGroup.First().OnsetTick;
+                var measureDurationTicks = measure.DurationInTicks - noteGroup.First().OnsetTick;
                 if ( j + 1 < noteGroups.Count )
                 {
                     measureDurationTicks = noteGroups[j + 1].First().OnsetTick - noteGroup.First().OnsetTick;
@@ -1361,7 +1361,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             
             // A clef change placed at the very end of a measure is drawn at the next bar line and
             // needs 2 noteheads of extra space.
-            var hasClefChanges = clefChangeList.Any( changeEvent => changeEvent.OnsetTick == measure.GetMeasureDurationInTicks() );
+            var hasClefChanges = clefChangeList.Any( changeEvent => changeEvent.OnsetTick == measure.DurationInTicks );
             if ( hasClefChanges )
             {
                 staffPositionX += 2f * offsetPerPitchStepInNotheadWidths;
@@ -1502,7 +1502,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     /// </summary>
     private void PrepareSpacingGrids(MusicScoreTimeGrid timeGrid, IList<Measure> measures)
     {
-        bool fullstaffMusicImplemented = NotationManager.CurrentVisibleNotations == NotationManager.NotationAndGuitar.TabAndStaff || !usingStandardNotation;
+        bool fullstaffMusicImplemented = NotationManager.Instance.CurrentVisibleNotations == NotationManager.VisibleNotations.TabAndStaff || !usingStandardNotation;
         if (fullstaffMusicImplemented)
         {
             PrepareSpacingGridByDuration();
@@ -1524,13 +1524,13 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         {
             var pos = new Vector3(0, staves[i].VerticalPixelsPerStep * 5);
 
-            var audioOnset = timeGrid.GetAudioTimeForMusicScoreTime( loadedMeasureRange.Start ) - TimeSpan.FromSeconds( 10 );
+            var audioOnset = timeGrid.GetAudioTimeForMusicScoreTime( loadedMeasureRange.Start, 0 ) - TimeSpan.FromSeconds( 10 );
 
             // Hardcoded start position interpolation
             var pointA = new PositionInterpolator.PositionPoint( audioOnset, pos );
             ballPositionInterpolators[i].AddPoint(pointA);
             // Hardcoded end position interpolation
-            var audioEnd = timeGrid.GetAudioTimeForMusicScoreTime(loadedMeasureRange.End) + TimeSpan.FromSeconds(20);
+            var audioEnd = timeGrid.GetAudioTimeForMusicScoreTime(loadedMeasureRange.End, 0) + TimeSpan.FromSeconds(20);
             var pointB = new PositionInterpolator.PositionPoint( audioEnd, pos );
             ballPositionInterpolators[i].AddPoint(pointB);
         }
@@ -1592,7 +1592,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
 
         for ( int i = loadedMeasureRange.Start; i < loadedMeasureRange.End; i++ )
         {
-            var measureStartTime = timeGrid.GetAudioTimeForMusicScoreTime(i);
+            var measureStartTime = timeGrid.GetAudioTimeForMusicScoreTime(i, 0);
             var xPosition = timeTopositionMapper.GetPosition(measureStartTime);
             
             if ( UsingStandardNotation )
@@ -1606,7 +1606,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
                 if ( measureIndex >= 0 )
                 {
                     var measure = measures[ measureIndex ];
-                    var noteGroups = measure.GetNotes().GroupWithSameOnsetTicks();
+                    var noteGroups = MusicScore.Utilities.GroupWithSameOnsetTicks(measure.Notes);
                     var noteGroupExtendsFlags = HasNoteGroupAccidentals( noteGroups[ 0 ] );
                     if ( noteGroupExtendsFlags )
                     {
@@ -1616,7 +1616,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
                     // The right edge of a measure is its last onset plus one notehead, plus 0.7
                     // notehead when the last group ends in an unbeamed up-flag. maxWidth keeps the
                     // largest value seen so far across measures.
-                    var lastNoteAudioOnset = measure.GetNotes().Max(note => note.AudioOnset);
+                    var lastNoteAudioOnset = measure.Notes.Max(note => note.AudioOnset);
                     var newMaxWidth = timeTopositionMapper.GetPosition(lastNoteAudioOnset) + noteheadWidthPixels;
                     noteGroupExtendsFlags = HasNoteGroupGraphicallyExtendingFlags( noteGroups.Last() );
                     if ( noteGroupExtendsFlags )
@@ -1734,9 +1734,9 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         for ( var i = 0; i < elementCount; ++i )
         {
             var tickable = measureElements[i];
-            graphicsPool.ForEachMeasureTickableGraphic(tickable, drawingAction);
+            graphicsPool.PerformActionIfGraphicCoveringIsUpcoming(tickable, drawingAction);
         }
-        graphicsPool.ForEachMeasureTickableGraphic(measure, drawingAction);
+        graphicsPool.PerformActionIfGraphicCoveringIsUpcoming(measure, drawingAction);
     }
 
 
@@ -1747,14 +1747,14 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     /// derived from timeTopositionMapper. shownMusicXmlPart is set last because Update does nothing
     /// while it is null.
     /// </summary>
-    private void ShowScore([NotNull] ExerciseData exerciseData)
+    private void ShowScore([NotNull] ExerciseScoreData exerciseData)
     {
         DestroyNotationObjects();
 
         var timeGrid = exerciseData.CreateTimeGrid();
 
         Score score = null;
-        TypeHelpers.Match<ExerciseData, MusicXmlExerciseData, GuitarProExerciseData>( 
+        TypeHelpers.Match<ExerciseScoreData, XmlExerciseData, GpExerciseData>( 
             exerciseData,
             music =>
             {
@@ -1773,7 +1773,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         int partIdx = exerciseData.ExerciseTrackId;
         var part = score.Parts[partIdx];
 
-        PrepareStaves( part.Measures[0].ClefsAtMeasureStart );
+        PrepareStaves( part.Measures[0].StartClefs );
 
         HighlightActiveStaves();
         PrepareSpacingGrids( timeGrid, part.Measures );
@@ -1797,11 +1797,11 @@ public class SheetMusicStaffRenderer : MonoBehaviour
 
     private void DrawChordLabel([NotNull] HarmonyEvent harmonyEvent, [NotNull] Staff staff, float x, float y, Color color)
     {
-        var graphic = graphicsPool.GetShiftingTextGraphic(staff.ScrollingStaffContentTransform, sheetMusicGraphicAssets.noteNameFont, (int)(staff.NoteNameFontSize*2) );
+        var graphic = graphicsPool.GetText(staff.ScrollingStaffContentTransform, sheetMusicGraphicAssets.noteNameFont, (int)(staff.NoteNameFontSize*2) );
         graphic.SetX(x);
         graphic.SetY(y);
 
-        var chordText = harmonyEvent.Harmony.GetDisplayString();
+        var chordText = harmonyEvent.Item.GetDisplayString();
         graphic.SetText( chordText );
         graphic.RenderedObject = harmonyEvent;
         SetStaticColor(graphic, color);
@@ -1814,7 +1814,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     /// </summary>
     private void DrawRehearsalMark([NotNull] Measure measure, float x)
     {
-        var rehearsalMarkText = measure.GetRehearsalMark();
+        var rehearsalMarkText = measure.RehearsalMark;
         if (string.IsNullOrEmpty(rehearsalMarkText))
         {
             return;
@@ -1828,7 +1828,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         var harmonyMinHeightPosition = staff.StepsToPixels(7);
         y = Mathf.Max(y, harmonyMinHeightPosition);
         
-        var graphic = graphicsPool.GetShiftingTextGraphic(staff.ScrollingStaffContentTransform, sheetMusicGraphicAssets.noteNameFont, staff.NoteNameFontSize );
+        var graphic = graphicsPool.GetText(staff.ScrollingStaffContentTransform, sheetMusicGraphicAssets.noteNameFont, staff.NoteNameFontSize );
         graphic.SetX(x);
         graphic.SetY(y);
 
@@ -1907,7 +1907,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             }
         }
 
-        var noteColor = FingerColors.GetColorForFinger(finger);
+        var noteColor = KeyboardFingerColor.FingeredPianoNoteColor(finger);
         noteColor.a = 1f;
         return noteColor;
     }
@@ -2012,14 +2012,14 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     /// </summary>
     private void RenderMeasureContent( [NotNull] Measure measure, int stuffIndex )
     {
-        measure.GetNotes(tempNoteList);
-        var notesInTargetStaff = tempNoteList.SelectBelongingToStaff( stuffIndex ).ToList();
+        measure.GetElements(tempNoteList);
+        var notesInTargetStaff = MusicScore.Utilities.SelectBelongingToStaff( tempNoteList, stuffIndex ).ToList();
 
-        var noteGroupsInMeasure = notesInTargetStaff.GroupWithSameOnsetTicks();
+        var noteGroupsInMeasure = MusicScore.Utilities.GroupWithSameOnsetTicks(notesInTargetStaff);
 
-        var harmonyEvents = measure.MeasureElements.FilterTypesFromMeasureElements<HarmonyEvent>();
+        var harmonyEvents = measure.MeasureElements.OfType<HarmonyEvent>().ToList();
     
-        var harmonyEventsInBlock = harmonyEvents.SelectBelongingToStaff( stuffIndex ).ToList();
+        var harmonyEventsInBlock = MusicScore.Utilities.SelectBelongingToStaff( harmonyEvents, stuffIndex ).ToList();
         harmonyEventsInBlock.SortByOnsetTick();
 
         int harmonyIndex = 0;
@@ -2112,7 +2112,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         }
 
         var x = GetMeasureTickableXPosition( ChangeEvent );
-        if ( ChangeEvent.OnsetTick == ChangeEvent.ParentMeasure.GetMeasureDurationInTicks() && rolledOutMeasureIndex < loadedMeasureRange.End )
+        if ( ChangeEvent.OnsetTick == ChangeEvent.ParentMeasure.DurationInTicks && rolledOutMeasureIndex < loadedMeasureRange.End )
         {
             // Draw clef at the beginning of the next measure since clef change event is at the end of the measure.
             var nextMeasureStartPosition = 0f;
@@ -2165,12 +2165,12 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     [Pure]
     private static float GetOctaveShiftVerticalPositionInSteps( OctaveShift octaveShift )
     {
-        if (octaveShift.Type == OctaveShiftType.Up)
+        if (octaveShift.Type == UpDownStopContinue.Up)
         {
             return BeamAndStemHelpers.DefaultStemHeightSteps;
         }
 
-        if (octaveShift.Type == OctaveShiftType.Down)
+        if (octaveShift.Type == UpDownStopContinue.Down)
         {
             return - BeamAndStemHelpers.DefaultStemHeightSteps - 3; // 3 steps to make sure there is place for the label
         }
@@ -2184,8 +2184,8 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     /// </summary>
     private void DrawOctaveShiftsForMeasure(Measure measure, int staffIndex)
     {
-        var octaveShiftsInMeasure = measure.MeasureElements.FilterTypesFromMeasureElements<MusicChangeEvent<OctaveShift>>();
-        var octaveShiftInBlock = octaveShiftsInMeasure.SelectBelongingToStaff( staffIndex );
+        var octaveShiftsInMeasure = measure.MeasureElements.OfType<MusicChangeEvent<OctaveShift>>().ToList();
+        var octaveShiftInBlock = MusicScore.Utilities.SelectBelongingToStaff( octaveShiftsInMeasure, staffIndex );
 
         foreach ( var octaveShift in octaveShiftInBlock )
         {
@@ -2223,7 +2223,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     private static float GetOctaveShiftEventVerticalPositionInSteps(MusicChangeEvent<OctaveShift> octaveShiftEvent)
     {
         float pos = GetOctaveShiftVerticalPositionInSteps( octaveShiftEvent.Item );
-        bool isOctaveShiftEndEvent = octaveShiftEvent.Item.Type == OctaveShiftType.Stop;
+        bool isOctaveShiftEndEvent = octaveShiftEvent.Item.Type == UpDownStopContinue.Stop;
         if (isOctaveShiftEndEvent)
         {
             // The octave shift event marking the end does not have direction explicitly.
@@ -2264,7 +2264,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         var octaveShiftBracketVerticalPosition = staff.StepsToPixels(bracketPosInSteps);
         float lineWidth = GetStemLineWidth(staff.VerticalPixelsPerStep);
 
-        var rangeIsTurnedOff = Change.Item.Type == OctaveShiftType.Stop;
+        var rangeIsTurnedOff = Change.Item.Type == UpDownStopContinue.Stop;
         if ( rangeIsTurnedOff )
         {
             var verticalBracketLineGraphic = GetLine(staff.ScrollingStaffContentTransform);
@@ -2296,7 +2296,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             DrawOctaveShiftLabel( Change, x, y);
 
             var eventsInMeasure = ((Measure)Change.ParentMeasure).MeasureElements.OfType<MusicChangeEvent<OctaveShift>>();
-            var cancelEvent = eventsInMeasure.FirstOrDefault(cea => cea.OnsetTick > Change.OnsetTick && cea.Staff == Change.Staff && cea.Item.Type == OctaveShiftType.Stop);
+            var cancelEvent = eventsInMeasure.FirstOrDefault(cea => cea.OnsetTick > Change.OnsetTick && cea.Staff == Change.Staff && cea.Item.Type == UpDownStopContinue.Stop);
             var x2 = TimeSpan.Zero;
             if ( cancelEvent != null )
             {
@@ -2313,7 +2313,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             // more for a fifteen label.
             var yOffsetInSteps = (octaveShiftVerticalPositionInSteps < 0) ? 3 : OctaveShiftBracketEndLineHeightInSteps + 5;
 
-            if ( Change.Item.Amount == OctaveShiftAmount.Two )
+            if ( Change.Item.Size == "15" )
             {
                 yOffsetInSteps += 3;
             }
@@ -2599,7 +2599,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     {
         var staff = GetStaff( note );
 
-        var tieGraphic = graphicsPool.GetDragGraphic(staff.ScrollingStaffContentTransform, sheetMusicGraphicAssets.tieSprite, UnityEngine.UI.Image.Type.Simple);
+        var tieGraphic = graphicsPool.GetImage(staff.ScrollingStaffContentTransform, sheetMusicGraphicAssets.tieSprite, UnityEngine.UI.Image.Type.Simple);
         tieGraphic.RenderedObject = note;
         
         var x = timeTopositionMapper.GetPosition(note.AudioOnset) + GetNoteHeadWidthInPixels(note);
@@ -2631,7 +2631,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         }
         
         var staff = GetStaff( note );
-        var noteNameGraphic = graphicsPool.GetShiftingTextGraphic(staff.ScrollingStaffContentTransform,
+        var noteNameGraphic = graphicsPool.GetText(staff.ScrollingStaffContentTransform,
                                                                     sheetMusicGraphicAssets.noteNameFont,
                                                                     staff.NoteNameFontSize);
 
@@ -2661,7 +2661,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         }
 
         var staff = GetStaff( note );
-        var noteBlockGraphic = graphicsPool.GetDragGraphic(staff.ScrollingStaffContentTransform, sheetMusicGraphicAssets.GetNoteBlockSprite(staff.VerticalPixelsPerStep), UnityEngine.UI.Image.Type.Sliced);
+        var noteBlockGraphic = graphicsPool.GetImage(staff.ScrollingStaffContentTransform, sheetMusicGraphicAssets.GetNoteBlockSprite(staff.VerticalPixelsPerStep), UnityEngine.UI.Image.Type.Sliced);
         noteBlockGraphic.rectTransform.SetAsFirstSibling();
 
         var startCoordinate = timeTopositionMapper.GetPosition(note.AudioOnset);
@@ -2670,7 +2670,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         noteBlockGraphic.SetY(staff.GetPitchVerticalPosition(note));
 
         // The block spans to the end of the last tied note, so a tied chain shows as one block.
-        var lastTied = note.FindLastTiedNote(true);
+        var lastTied = MusicScore.Utilities.FindLastTiedNote(note, true);
         var endCoordinate = timeTopositionMapper.GetPosition(lastTied.AudioEnd);
         noteBlockGraphic.SetWidth(endCoordinate - startCoordinate);
         noteBlockGraphic.SetHeight(staff.StepsToPixels(2));
@@ -2685,7 +2685,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             funnel.localPosition = new Vector3(0f, 0f, 0f);
             funnel.localScale = new Vector3(1f, 1f, 1f);
 
-            float noteBlockWidth = UtilMethods.GetWidth(noteBlockGraphic.rectTransform);
+            float noteBlockWidth = TransformExtentions.GetWidth(noteBlockGraphic.rectTransform);
             var evalData = note.EvaluatorData as List<Drasaren.WelEvaluator.FunnelPoint>;
             funnel.GetComponent<TargetFunnel>().CalculateMesh(noteBlockWidth, evalData, staff.StepsToPixels(1));
             funnel.GetComponent<TargetFunnel>().SetVisible(true);
@@ -2939,7 +2939,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     [Pure]
     private NotationGraphic GetLine( [NotNull] Transform container )
     {
-        return graphicsPool.GetDragGraphic(container, sheetMusicGraphicAssets.edgeSmoothedLine, UnityEngine.UI.Image.Type.Sliced);
+        return graphicsPool.GetImage(container, sheetMusicGraphicAssets.edgeSmoothedLine, UnityEngine.UI.Image.Type.Sliced);
     }
     
     /// <summary>
@@ -2951,7 +2951,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     {
         var staff = GetStaff( staffIndexable );
         var musicFontSize = (int) Math.Round( staff.MusicFontSize * customFontSizeMultiplier );
-        var graphic = graphicsPool.GetShiftingTextGraphic(staff.ScrollingStaffContentTransform, (font == null) ? sheetMusicGraphicAssets.musicFont : font, musicFontSize);
+        var graphic = graphicsPool.GetText(staff.ScrollingStaffContentTransform, (font == null) ? sheetMusicGraphicAssets.musicFont : font, musicFontSize);
         graphic.RenderedObject = (object)staffIndexable;
         graphic.SetText( content );
         

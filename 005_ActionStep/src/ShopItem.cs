@@ -94,7 +94,7 @@ public class ShopItem
 		properties.Add("Premium", SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.IsSubscriptionActive());
 		Analytics.TrackEvent("Plan Clicked", properties, true, true);
 
-		LoginProviderFacebook.Instance.InitiatedCheckout(planName);
+		FacebookImpl.Instance().InitiatedCheckout(planName);
 
 		KochavaUnity.Tracker.SendEvent("Plan Clicked", string.Empty);
 

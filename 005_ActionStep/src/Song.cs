@@ -242,6 +242,12 @@ public class Song : ITutorialSong, ISongInfo, IRateable, IContentData
         get { return SongDataManager.Instance.IsSongFavorited(this); }
     }
 
+    /// <summary>Tells the favourites' listeners that this song's favourite state changed.</summary>
+    public void RECWNae()
+    {
+        FavoriteSongs.NotifyToggled(this);
+    }
+
     /// <summary>
     /// Used to locally store weekly challenge data retrieved from LeaderboardManager when song is part of an active weekly challenge.
     /// </summary>

@@ -71,7 +71,7 @@ public static class SongAnalytics {
 	public static void SongPlayFinished (Song song) {
 		// Throws if the record list is null. With an empty list the stars sum to 0, and TrueForAll
 		// returns true, so the play is logged as successful.
-		List<ChallengeRecord> challengeRecords = ScoringHandler.Instance.CurrentSongRecords;
+		List<SongPlayInformation> challengeRecords = ScoringHandler.Instance.CurrentSongRecords;
 		int starCount = challengeRecords.Sum ((record) => record.StarCount);
 		bool successful = challengeRecords.TrueForAll ((record) => record.PartFinishedSuccessfully);
 		var data = new Dictionary <string, string> () {{ "Song Play Finished ID", song.SongId }, { "Song Play Finished Title", song.Title }, { "Song Play Finished Artist", song.Artist }, { "Song Play Finished Owner ID", song.OwnerUserId }, { "Song Play Finished Stars", starCount.ToString () }, { "Song Play Finished Collection ID", song.CollectionId }, { "Song Play Finished Type", ((int)song.Type).ToString () }, { "Song Play Finished Success", successful.ToString () }};

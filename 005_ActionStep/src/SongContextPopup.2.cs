@@ -68,7 +68,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
         AddToCollectionButton.gameObject.SetActive(true);
 
         // Shown only when the teacher dashboard is enabled and the current user is a teacher.
-        AssignmentButton.gameObject.SetActive(Environment.TeacherDashboard.IsEnabled && SingletonBehaviour<TeacherProfileManager>.Instance.IsTeacher);
+        AssignmentButton.gameObject.SetActive(FeatureToggles.TeacherDashboard.IsEnabled && SingletonBehaviour<TeacherProfileManager>.Instance.IsTeacher);
 
         // Update divider line indicators
         foreach( var button in buttons)
@@ -193,7 +193,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
 
     public void OnFavoriteClicked()
     {
-        SongFavorites.ToggleFavorite(SongData);
+        SongData.ToggleFavorite();
         if (MenuPage<SongMenuPage>.Instance != null)
             MenuPage<SongMenuPage>.Instance.ReloadSongPages();
         Close();

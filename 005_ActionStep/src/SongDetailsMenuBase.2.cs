@@ -82,7 +82,7 @@ public abstract class SongDetailsMenuBase<T> : AnimatedMenuPage<T> where T : Son
     {
         TabContent.Hide();
         // The old tab stays active until this state is reached, then it is swapped.
-        while (TabContent.AnimationState != AnimationState.Showing)
+        while (TabContent.AnimationState != FadeState.Out)
             yield return null;
         CurrentTab.SetActive(false);
         showAction();

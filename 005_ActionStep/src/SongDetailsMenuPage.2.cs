@@ -13,20 +13,20 @@ public class SongDetailsMenuPage : SongDetailsMenuBase<SongDetailsMenuPage>
         // The base call sets SongData before any tab button can use it.
         base.ShowInstance(songData);
 
-        var items = new List<ButtonInfo>();
+        var items = new List<MenuButtonAction>();
         // Chords and fretmap depend on the instrument. Leaderboards are always offered.
         if (ProfileManager.CurrentInstrument.UsesChordMaps())
-            items.Add(new ButtonInfo("Chords", HandlechordClicked));
+            items.Add(new OnClickMenuButtonAction("Chords", HandlechordClicked));
         if (ProfileManager.CurrentInstrument.MayUseTablature())
-            items.Add(new ButtonInfo("Fretmap", HandleFretmapClicked));
+            items.Add(new OnClickMenuButtonAction("Fretmap", HandleFretmapClicked));
 
-        var leaderboardItems = new List<ButtonInfo>();
+        var leaderboardItems = new List<OnClickMenuButtonAction>();
         // The insertion order sets the button order, and My Level appears only while its rollout
         // is enabled.
-        if (RolloutController.UserLevelLeaderboard.IsEnabled)
-            leaderboardItems.Add(new ButtonInfo("My Level", HandleMyLevelClicked));
-        leaderboardItems.Add(new ButtonInfo("Global", HandleGlobalClicked));
-        leaderboardItems.Add(new ButtonInfo("Friends", HandleFriendsClicked));
+        if (FeatureToggles.UserLevelLeaderboard.IsEnabled)
+            leaderboardItems.Add(new OnClickMenuButtonAction("My Level", HandleMyLevelClicked));
+        leaderboardItems.Add(new OnClickMenuButtonAction("Global", HandleGlobalClicked));
+        leaderboardItems.Add(new OnClickMenuButtonAction("Friends", HandleFriendsClicked));
 
         items.Add(new ListButtonInfo("Leaderboards", leaderboardItems.ToArray()));
         ButtonManager.ReplaceButtons(items.ToArray());

@@ -50,7 +50,7 @@ public class SongMenuPage : TopMenuPage<SongMenuPage> {
 
 	protected override void Open () {
 		base.Open ();
-		MenuBar.Instance.ChangeTopMenuFocus (TopMenuTab.Songs);
+		MenuBar.Instance.ChangeTopMenuFocus (eMenuBarEntry.Songs);
 		if (SongsMenuBar.Instance != null) {
 			SongsMenuBar.Instance.Reset (CurrentPage);
 		}

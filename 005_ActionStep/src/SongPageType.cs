@@ -1,8 +1,10 @@
 /// <summary>
-/// The two pages of the songs screen: the home page and the player's own songs.
+/// The pages of song collections: the songs screen's home page, the player's own songs, and the
+/// workouts page.
 /// </summary>
 public enum SongPageType
 {
     Home,
     MySongs,
+    Workouts,
 }

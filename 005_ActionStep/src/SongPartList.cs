@@ -30,6 +30,6 @@ public class SongPartList : PartList<SongPartItem, SongData>
             return forPart.Select(record => record.StarCount).DefaultIfEmpty().Max();
         }
         // Otherwise the stars stored in the profile are used.
-        return ProfileStars.GetPartStars(SongData.SongId, part);
+        return SongProgress.GetPartStars(SongData.SongId, part);
     }
 }

@@ -25,7 +25,7 @@ public class SongPath : DeepLinkPath
         if (String.IsNullOrEmpty(SongIdOrFilter))
         {
             // Show songs (collections) all menu.
-            SimpleMenuPageBase<SongMenuPage>.Show();
+            TopMenuPage<SongMenuPage>.Show();
         }
         else
         {

@@ -4,7 +4,7 @@ using PhoneGuitarTab.Tablature;
 using PhoneGuitarTab.Tablature.GuitarPro;
 
 public class SongPreviewDataAnalyser : MonoBehaviour {
-    public FCfJETA ExerciseData {
+    public GpExerciseData ExerciseData {
         get;
         set;
     }

@@ -205,7 +205,7 @@ public static class TransformExtentions
     }
 
     /// <summary>Sets pivot.x position.</summary>
-    public static void SetPivotX(this RectTransform trans, float value)
+    public static void SetPivotX(RectTransform trans, float value)
     {
         Vector2 pivot = trans.pivot;
         pivot.x = value;
@@ -213,7 +213,7 @@ public static class TransformExtentions
     }
 
     /// <summary>Sets pivot.Y position.</summary>
-    public static void SetPivotY(this RectTransform trans, float value)
+    public static void SetPivotY(RectTransform trans, float value)
     {
         Vector2 pivot = trans.pivot;
         pivot.y = value;
@@ -245,13 +245,13 @@ public static class TransformExtentions
     }
 
     /// <summary>Sets anchoredPosition.x.</summary>
-    public static void SetAnchoredPositionX(this RectTransform trans, float value)
+    public static void SetAnchoredPositionX(RectTransform trans, float value)
     {
         trans.anchoredPosition = new Vector2(value, trans.anchoredPosition.y);
     }
 
     /// <summary>Sets anchoredPosition.y.</summary>
-    public static void SetAnchoredPositionY(this RectTransform trans, float value)
+    public static void SetAnchoredPositionY(RectTransform trans, float value)
     {
         trans.anchoredPosition = new Vector2(trans.anchoredPosition.x, value);
     }

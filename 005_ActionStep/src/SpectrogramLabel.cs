@@ -42,7 +42,7 @@ public class SpectrogramLabel : MonoBehaviour {
 
   private void SetPosition(float position)
   {
-    UIPivotXExtensions.fZQXbGB(GetComponent<RectTransform>(), position);
+    UIRectTransformUtility.SetLocalPositionY(GetComponent<RectTransform>(), position);
   }
 
   #endregion

@@ -6,6 +6,7 @@ using MusicXMLUtils.Structure;
 using UnityEngine.UI;
 using VisualsEpoch;
 using MusicScore;
+using Note = MusicScore.Note;
 
 /// <summary>
 /// Handles the visual aspects of the moving staff.
@@ -493,7 +494,7 @@ public class Staff : MonoBehaviour
 
         // Fade-outs are shown only when the Staff notation alone is visible; in any other mode
         // they are hidden.
-        bool staffOrTabNotation = NotationVisibility.CurrentVisibleNotations == NotationVisibility.VisibleNotation.Staff;
+        bool staffOrTabNotation = NotationManager.Instance.CurrentVisibleNotations == NotationManager.VisibleNotations.Staff;
 
         // Copy staff background height to notes fade out rect.
         notesFadeOutRect.SetHeight(staffLinesBackground.GetHeight());
@@ -650,7 +651,7 @@ public class Staff : MonoBehaviour
 			// For Piano, the tip of the cursor needs to be about in the middle
 			targetOffset = 0.000;
 		}
-		else if (NotationVisibility.CurrentVisibleNotations == NotationVisibility.VisibleNotation.TabAndStaff)
+		else if (NotationManager.Instance.CurrentVisibleNotations == NotationManager.VisibleNotations.TabAndStaff)
 		{
 			//Cursor position tweak to line up with three bars in all playthrough callouts
 			targetOffset = -0.115f;

@@ -411,9 +411,9 @@ public class StringButton : MonoBehaviour
     stringRedHighlight.SetActive(state);
 
     // Avoid playing prompts on top of another voice-over
-    if (!VoiceOverSoundEffect.IsPlaying() && !redStringVoiceoverPlayed)
+    if (!VoiceOverPlayer.IsAnyPlaying() && !redStringVoiceoverPlayed)
     {
-      VoiceOverSoundEffect.Play(VoiceOverId.NewbieRightString, null);
+      VoiceOverPlayer.Play(VXOMTUe.NewbieRightString, null);
       redStringVoiceoverPlayed = true;
     }
   }

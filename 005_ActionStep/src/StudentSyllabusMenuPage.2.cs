@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using SpiceTools;
 
 public class StudentSyllabusMenuPage : SimpleMenuPage<StudentSyllabusMenuPage>
 {

@@ -11,10 +11,10 @@ public class StudentTaskRow : MonoBehaviour
 	public GameObject PartsLayoutGroup;
 	public StudentPartItem PartItemPrefab;
 
-	public void Initialize(Task task)
+	public void Initialize(GFEventResult task)
 	{
 		Title.text = task.Title;
-		Checkmark.color = task.Completion >= 1f ? SiteConstants.Green : SiteConstants.Grey5;
+		Checkmark.color = task.Completion >= 1f ? Theme.Green : Theme.Grey5;
 		if (task.MaxStars > 0)
 		{
 			Star.MaxValue = task.MaxStars;

@@ -49,7 +49,7 @@ public class Switch : MonoBehaviour, IBeginDragHandler, IEndDragHandler
     public void Toggle()
     {
         // Plays the click even when the toggle comes from a drag.
-        AudioPlayer.PlaySound(AudioPlayer.SoundType.BUTTON_CLICK, 1f, false);
+        MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK, 1f, false);
         this.Value = !Value;
     }
 

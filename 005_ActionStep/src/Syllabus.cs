@@ -184,6 +184,17 @@ public class Syllabus
         }
     }
 
+    /// <summary>
+    /// A mission reports the level its category has reached; the current profile's skill level in
+    /// that category is raised to it (never lowered).
+    /// </summary>
+    public void MarkCategoryLevelReached(int level, string category)
+    {
+        Profile profile = ProfileManager.Instance.Current;
+        if (profile != null)
+            profile.SetSkillLevel(level, category);
+    }
+
     private void UnlockStartingSkillLevels(Profile profile)
     {
         if (profile != null)

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Zenject;
 using System.Linq;
 using BestHTTP;
-using Utilities;
 using Privaren.Networking;
 using Random = UnityEngine.Random;
 
@@ -83,7 +82,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
     /// </summary>
     public void AssertLoaded()
     {
-        if (ProfileManager.CurrentInstrument == Instrument.Undefined)
+        if (ProfileManager.CurrentInstrument == Instrument.None)
             return;
 
         if (!Loaded && !loading)
@@ -103,7 +102,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
     /// </summary>
     public void LoadSpecificVersion(string version = "main", bool forceLoad = false)
     {
-        if (loading || !DebugSettings.DevelopmentMode)
+        if (loading || !PrivarenSettings.DevelopmentMode)
             return;
 
         if (Loaded && SyllabusVersion == version && !forceLoad)
@@ -112,8 +111,8 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
         Loaded = false;
         loading = true;
 
-        var request = new JSONRequest("/syllabus/{instrument}", HTTPMethods.Post, null, true);
-        request.SetUrlParameter("instrument", ProfileManager.CurrentInstrument.ApiString());
+        var request = new ApiRequest("/syllabus/{instrument}", HTTPMethods.Post, null, true);
+        request.AddUrlSegment("instrument", ProfileManager.CurrentInstrument.ApiString());
 
         if (version != MainSyllabusVersion)
             request.AddParameter("version", version);
@@ -138,8 +137,8 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
     {
         loading = true;
 
-        var request = new JSONRequest("/syllabus/{instrument}", HTTPMethods.Post, null, true);
-        request.SetUrlParameter("instrument", ProfileManager.CurrentInstrument.ApiString());
+        var request = new ApiRequest("/syllabus/{instrument}", HTTPMethods.Post, null, true);
+        request.AddUrlSegment("instrument", ProfileManager.CurrentInstrument.ApiString());
 
         // The main version sends no version parameters.
         if (defaultSyllabusVersion != MainSyllabusVersion)
@@ -157,14 +156,14 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
         LicensedSongData.Reset();
     }
 
-    private void OnGetSyllabusFinished(ServerResponse response)
+    private void OnGetSyllabusFinished(ApiResponse response)
     {
         // Cleared before the result is checked, so a failed request can be retried.
         loading = false;
 
         if (!response.IsSuccess)
         {
-            response.LogError("Syllabus load failed");
+            response.LogIfNoOcurred("Syllabus load failed");
 
             if (OnSyllabusLoadFinished != null)
                 OnSyllabusLoadFinished(false);
@@ -172,7 +171,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
             return;
         }
 
-        LoadSyllabus(response.Data());
+        LoadSyllabus(response.DataAsDictionary());
     }
 
     private void LoadSyllabus(Dictionary<string, object> syllabusDict)

@@ -19,7 +19,7 @@ public class SyllabusPath : InstrumentPath
             // is up, and this branch then shows the page.
             if (!SwitchInstrumentIfNeeded(Instrument))
             {
-                SimpleMenuPageBase<SyllabusMenuPage>.Show();
+                TopMenuPage<SyllabusMenuPage>.Show();
             }
         }
         else

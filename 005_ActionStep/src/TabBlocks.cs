@@ -6,6 +6,7 @@ using PhoneGuitarTab.Tablature.GuitarPro;
 using Zenject;
 using UniRx;
 using UnityEngine;
+using Color = UnityEngine.Color;
 
 public class TabBlocks : MGPMBlocks {
 	[SerializeField] private PlaybackTimeTo3DPositionMapper timeToPositionMapper = null;
@@ -14,8 +15,8 @@ public class TabBlocks : MGPMBlocks {
 	[SerializeField] private GameObjectPool chordPool;
 	[SerializeField] private GameObjectPool noteGroupPool;
 	[SerializeField] private Transform ballTrajectoryParticles;
-	private ObjectPool<TabChordBlock> chordBlockPool;
-	private ObjectPool<SingleNoteGroup> singleNoteGroupPool;
+	private GameObjectPoolGeneric<TabChordBlock> chordBlockPool;
+	private GameObjectPoolGeneric<SingleNoteGroup> singleNoteGroupPool;
 	private List<float> blockWidthsNoteByNote;
 	private ParticleSystem ballParticleSystem;
 	private float previousParticlesX;
@@ -45,8 +46,8 @@ public class TabBlocks : MGPMBlocks {
 		this.notationState = notationState;
 
 
-		chordBlockPool = new ObjectPool<TabChordBlock>(container);
-		singleNoteGroupPool = new ObjectPool<SingleNoteGroup>(container);
+		chordBlockPool = new GameObjectPoolGeneric<TabChordBlock>(container);
+		singleNoteGroupPool = new GameObjectPoolGeneric<SingleNoteGroup>(container);
 
 		Subscriptions.Add(exerciseDataObservable.Subscribe(ed => {
 			ExerciseData = ed;

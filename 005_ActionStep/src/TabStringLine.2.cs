@@ -236,7 +236,7 @@ public class TabStringLine : MonoBehaviour
 
         if (TabEditorCanvas.Instance.IsGraphicallyOverlappingExistingTabEvents(draggedNewNote))
         {
-            TabEditorCanvas.Instance.OverrideExistingNotes(new List<EditorTabEvent>() {draggedNewNote});
+            TabEditorCanvas.Instance.InsertAndOverrideExistingNotes(new List<EditorTabEvent>() {draggedNewNote});
         }
 
         // Reset so that a later pointer up does not finalize this note a second time.

@@ -47,6 +47,6 @@ public static class TaskAnalytics {
 	private static string GetSource() {
 		// "Daily Lesson" only when a lesson is active and its stage is running; otherwise
 		// "Mission".
-		return dNAJaNA.IsLessonActive && dNAJaNA.IsStageRunning ? "Daily Lesson" : "Mission";
+		return DailyLesson.IsLessonActive && DailyLesson.IsStageRunning ? "Daily Lesson" : "Mission";
 	}
 }

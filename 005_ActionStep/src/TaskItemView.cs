@@ -125,7 +125,7 @@ public class TaskItemView : PagedListRow<Task>
         // panel.
         if (TaskUI == null)
         {
-			TaskUI = InstantiateAndPrepare<TaskUI>(Content, prefab);
+			TaskUI = InstantiateExtensions.InstantiateAndPrepare<TaskUI>(Content, prefab);
 			PrepareTab(TaskUI);
         }
 

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
-using Sequencer = Privaren.Sequencer;
 
 public class TranscriptionLevelMenuPage : SimpleMenuPage<TranscriptionLevelMenuPage> {
 
@@ -12,26 +11,26 @@ public class TranscriptionLevelMenuPage : SimpleMenuPage<TranscriptionLevelMenuP
     [SerializeField] GameObject advancedLine = null;
 
 
-    Action<Sequencer.TranscriptionDifficulty> callback;
-    Sequencer.TranscriptionDifficulty easyMode;
-    Sequencer.TranscriptionDifficulty intermediateMode;
-    Sequencer.TranscriptionDifficulty advancedMode;
+    Action<TranscriptionService.TranscriptionMode> callback;
+    TranscriptionService.TranscriptionMode easyMode;
+    TranscriptionService.TranscriptionMode intermediateMode;
+    TranscriptionService.TranscriptionMode advancedMode;
 
     /// <summary>
     /// The base Show runs first so Instance exists before its fields are set. Undefined hides the
     /// intermediate or advanced button and its line. Easy is always shown.
     /// </summary>
-    public static void Show(Action<Sequencer.TranscriptionDifficulty> callback, Sequencer.TranscriptionDifficulty easyMode, Sequencer.TranscriptionDifficulty intermediateMode, Sequencer.TranscriptionDifficulty advancedMode) {
+    public static void Show(Action<TranscriptionService.TranscriptionMode> callback, TranscriptionService.TranscriptionMode easyMode, TranscriptionService.TranscriptionMode intermediateMode, TranscriptionService.TranscriptionMode advancedMode) {
         SimpleMenuPage<TranscriptionLevelMenuPage>.Show();
         Instance.easyMode = easyMode;
         Instance.advancedMode = advancedMode;
         Instance.intermediateMode = intermediateMode;
         Instance.callback = callback;
 
-        Instance.intermediateButton.SetActive(intermediateMode != Sequencer.TranscriptionDifficulty.Undefined);
-        Instance.intermediateLine.SetActive(intermediateMode != Sequencer.TranscriptionDifficulty.Undefined);
-        Instance.advancedButton.SetActive(advancedMode != Sequencer.TranscriptionDifficulty.Undefined);
-        Instance.advancedLine.SetActive(advancedMode != Sequencer.TranscriptionDifficulty.Undefined);
+        Instance.intermediateButton.SetActive(intermediateMode != TranscriptionService.TranscriptionMode.Undefined);
+        Instance.intermediateLine.SetActive(intermediateMode != TranscriptionService.TranscriptionMode.Undefined);
+        Instance.advancedButton.SetActive(advancedMode != TranscriptionService.TranscriptionMode.Undefined);
+        Instance.advancedLine.SetActive(advancedMode != TranscriptionService.TranscriptionMode.Undefined);
     }
     
     public void HandleEasyTranscriptionClick() {
@@ -50,7 +49,7 @@ public class TranscriptionLevelMenuPage : SimpleMenuPage<TranscriptionLevelMenuP
     /// <summary>
     /// The page is closed before the callback runs, so the callback may open another page.
     /// </summary>
-    void HandleTranscriptionClick(Sequencer.TranscriptionDifficulty mode) {
+    void HandleTranscriptionClick(TranscriptionService.TranscriptionMode mode) {
         Close();
         if(callback != null) {
             callback(mode);

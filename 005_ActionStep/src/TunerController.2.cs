@@ -15,7 +15,7 @@ public class TunerController : SingletonBehaviour<TunerController> {
 	private static sbyte[] latestRequiredTuning;
 
 	private TunerController.TuningInfoPopupStatus tuningInfoPopupStatus;
-	private KVMdIaf currentExcercise;
+	private ExerciseScoreData currentExcercise;
 
 	public TunerController() {  
 		// default guitar tuning
@@ -168,7 +168,7 @@ public class TunerController : SingletonBehaviour<TunerController> {
 		return loadedSongData != null && loadedSongData.SongAudioLink != null && loadedSongData.SongAudioLink.AudioUrlType == SongAudioLink.AudioLinkType.YouTube;
 	}
 
-	private void ExerciseDataLoaded(Song song, KVMdIaf exercise) {
+	private void ExerciseDataLoaded(Song song, ExerciseScoreData exercise) {
 		currentExcercise = exercise;
 	}
 }

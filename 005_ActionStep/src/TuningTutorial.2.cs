@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using BestHTTP;
+using UniRx;
 using UnityEngine;
 
 /// <summary>
@@ -78,7 +79,7 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
         {
             // UnloadVoiceovers is passed as the sound effect's callback instead of being called at
             // once, so the completion sound is not cut short.
-            SfxManager.PlaySoundEffect(SfxManager.SoundEffect.NewbieTuneComplete, UnloadVoiceovers);
+            VoiceOverPlayer.Play(VXOMTUe.NewbieTuneComplete, UnloadVoiceovers);
             MenuPage<TuningTutorialMenuPage>.Instance.ShowContinueButton();
             CompleteTask();
         }
@@ -99,7 +100,7 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
     {
         if (tutorial != null && tutorial.Voiceovers != null)
         {
-            SfxManager.UnloadAudioClips(tutorial.Voiceovers);
+            VoiceOverPlayer.UnloadKeys(tutorial.Voiceovers);
         }
     }
 
@@ -132,7 +133,7 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
             AbortTutorial();
             return;
         }
-        SfxManager.PreloadAudioClips(tutorial.Voiceovers);
+        VoiceOverPlayer.LoadKeys(tutorial.Voiceovers).Subscribe();
         // Guitar, bass and ukulele have their tuning sounds swapped while the video plays. The
         // video callback restores them before the tutorial shows.
         bool tuningSoundsSwapped = ProfileManager.CurrentInstrument == Instrument.Guitar || ProfileManager.CurrentInstrument == Instrument.Bass || ProfileManager.CurrentInstrument == Instrument.Ukulele;
@@ -140,7 +141,7 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
         {
             TunerAudio.SwapTuningSounds();
         }
-        VideoPlayerPage.DownloadVideoThenPlay(GetTuningVideo(), delegate
+        PrivarenMoviePlayer.PlayFullScreenVideo(GetTuningVideo(), delegate
         {
             if (tuningSoundsSwapped)
             {
@@ -174,7 +175,7 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
         FinishTutorial(didTune: false);
         TunerMenuPage.Show(TunerUIType.Onboarding, delegate
         {
-            NavigationManager.NavigateForwards(TunerMenuBase.CloseResult.Tuned);
+            TuningOnboarding.Skip(TunerSettingsHandler.TunerSettingsPref.Tuned);
         });
     }
 
@@ -214,7 +215,7 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
     {
         if (!string.IsNullOrEmpty(voiceover))
         {
-            SfxManager.PlayVoiceover(voiceover);
+            VoiceOverPlayer.Play(voiceover);
         }
         // OnTuning(true) is raised only for the first string. FinishTutorial raises
         // OnTuning(false).
@@ -239,7 +240,7 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
         // voiceover still playing.
         if (isCorrectString && index == currentString)
         {
-            if (SfxManager.IsPlayingVO())
+            if (VoiceOverPlayer.IsAnyPlaying())
             {
                 StartCoroutine(WaitForVoiceover(delegate
                 {
@@ -255,7 +256,7 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
 
     private IEnumerator WaitForVoiceover(Action callback)
     {
-        while (SfxManager.IsPlayingVO())
+        while (VoiceOverPlayer.IsAnyPlaying())
         {
             yield return null;
         }

@@ -12,7 +12,7 @@ public static class UserData
             var genre = Genre.None;
 
             // The key is per instrument: "Genre" followed by the instrument's display string.
-            var genreSetting = new PersistentSetting<Genre>(GenrePreferenceKey + InstrumentEx.DisplayString(ProfileManager.CurrentInstrument), Genre.None);
+            var genreSetting = new PlayerPref<Genre>(GenrePreferenceKey + InstrumentEx.DisplayString(ProfileManager.CurrentInstrument), Genre.None);
             if (genreSetting.IsSet)
             {
                 genre = genreSetting.Value;
@@ -23,7 +23,7 @@ public static class UserData
 
         set
         {
-            var genreSetting = new PersistentSetting<Genre>(GenrePreferenceKey + InstrumentEx.DisplayString(ProfileManager.CurrentInstrument), Genre.None);
+            var genreSetting = new PlayerPref<Genre>(GenrePreferenceKey + InstrumentEx.DisplayString(ProfileManager.CurrentInstrument), Genre.None);
             // Once a genre is stored, setting None is ignored. None is written only when nothing
             // was stored yet.
             if (genreSetting.IsSet && value == Genre.None)

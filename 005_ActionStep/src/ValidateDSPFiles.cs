@@ -1,6 +1,5 @@
 using BestHTTP;
 using UnityEngine;
-using Instrument = MusicRepresentations.Instrument;
 
 public class ValidateDSPFiles
 {

@@ -239,8 +239,8 @@ public class VocalTransposer : MonoBehaviour
     {
         float userRangeHeight =  (userMaxNote - userMinNote) * lineScalingFactor;
         float songRangeHeight =  (SongTransposedMaxNote - SongTransposedMinNote) * lineScalingFactor;
-        McCCQXf.NWGKUTB(vocalNoteRangeRect, userRangeHeight);
-        McCCQXf.NWGKUTB(songNoteRangeRect, songRangeHeight);
+        UIRectTransformUtility.SetSizeDeltaY(vocalNoteRangeRect, userRangeHeight);
+        UIRectTransformUtility.SetSizeDeltaY(songNoteRangeRect, songRangeHeight);
 
         float songMiddleNote = SongTransposedMiddleNote + 12 * ClosestOctaveShiftBetweenUserAndSong;
 
@@ -253,10 +253,10 @@ public class VocalTransposer : MonoBehaviour
         }
         else
         {
-            McCCQXf.fZQXbGB(songNoteRangeRect, songRangeOffset);
+            UIRectTransformUtility.SetLocalPositionY(songNoteRangeRect, songRangeOffset);
         }
 
-        McCCQXf.fZQXbGB(vocalNoteRangeRect, 0f);
+        UIRectTransformUtility.SetLocalPositionY(vocalNoteRangeRect, 0f);
     }
 
     /// <summary>

@@ -41,7 +41,7 @@ public class VoiceBlocks : MGPMBlocks, Privaren.Utilities.TimedRangeCursor<Exerc
 
 	private Drasaren.WelEvaluator.VoiceEvaluator voiceEvaluator;
 	private Drasaren.WelEvaluator.VoiceEvaluationState voiceEvaluationState = new Drasaren.WelEvaluator.VoiceEvaluationState();
-	private ObjectPool<VoiceNote> voiceNotePool;
+	private GameObjectPoolGeneric<VoiceNote> voiceNotePool;
 
 	private ExerciseAudioTrack exerciseAudioTrack;
 	private VoiceNoteHelper voiceNoteHelper;
@@ -78,7 +78,7 @@ public class VoiceBlocks : MGPMBlocks, Privaren.Utilities.TimedRangeCursor<Exerc
 		this.voiceNoteHelper = voiceNoteHelper;
 		this.guideHelper = guideHelper;
 		this.mainGameplayEvents = mainGameplayEvents;
-		this.voiceNotePool = new ObjectPool<VoiceNote>(container);
+		this.voiceNotePool = new GameObjectPoolGeneric<VoiceNote>(container);
 	}
 
 	private void Awake()

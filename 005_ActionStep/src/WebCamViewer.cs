@@ -71,7 +71,7 @@ public class WebCamViewer : MonoBehaviour
         if(animationTimer > 0f)
             mirroringAnimation = videoMeshGenerator.transform.DOScaleX(mirror ? -1 : 1, animationTimer);
         else
-            videoMeshGenerator.transform.localScaleX(mirror ? -1 : 1);
+            videoMeshGenerator.transform.SetLocalScaleX(mirror ? -1 : 1);
     }
 
     //___________________________Private functions_______________________________________________________________________
@@ -155,8 +155,8 @@ public class WebCamViewer : MonoBehaviour
             var watermarkYPositionAnimation = privarenWatermarkGameObject.transform.DOLocalMoveY(watermarkYPosition, animationTimer, false);
             sequence.Insert(0, watermarkYPositionAnimation);
         } else {
-            privarenWatermarkGameObject.transform.localPositionX(watermarkXPosition);
-            privarenWatermarkGameObject.transform.localPositionY(watermarkYPosition);
+            privarenWatermarkGameObject.transform.SetLocalPositionX(watermarkXPosition);
+            privarenWatermarkGameObject.transform.SetLocalPositionY(watermarkYPosition);
         }
     }
 

@@ -46,7 +46,7 @@ public class WeekDayData : BarGraphData
 	/// </summary>
 	static WeekDayData()
 	{
-		GreenColorHex = string.Format("#{0}", ((Color) Colors.Green).ToHexString());
+		GreenColorHex = string.Format("#{0}", ColorUtility.ToHtmlStringRGB((Color) Colors.Green));
 		GreenTextFormat = "<color=" + GreenColorHex + ">{0}</color>";
 		GreenBoldTextFormat = string.Format(BoldTextFormat, GreenTextFormat);
 	}
@@ -77,7 +77,7 @@ public class WeekDayData : BarGraphData
 
 				// Stays 0 when the day has no activity of the current type; week units always keep
 				// 0.
-				var goalActivity = day.GetActivity(ProfileActivityView.ActivityType.Value);
+				var goalActivity = day.GetGoalProgress(ProfileActivityView.ActivityType.Value);
 				if (goalActivity != null)
 				{
 					DailyGoalTimesReached = goalActivity.TimesReached;
@@ -105,7 +105,7 @@ public class WeekDayData : BarGraphData
 
 	public override float Value
 	{
-		get { return unitActivity.GetValue(ProfileActivityView.ActivityType.Value); }
+		get { return unitActivity.GetScaledValue(ProfileActivityView.ActivityType.Value); }
 	}
 
 	public DateTime Date
@@ -179,10 +179,10 @@ public class WeekDayData : BarGraphData
 			var format = string.Empty;
 			switch (ProfileActivityView.ActivityType.Value)
 			{
-				case ScoreComponentType.Time:
+				case ActivityType.Time:
 					format = "<size=24>{0}</size> min";
 					break;
-				case ScoreComponentType.Stars:
+				case ActivityType.Stars:
 					format = "<size=24>{0}</size>" + (StatisticsManager.PlayingStatistics.ActiveWeeks ? string.Empty : " stars");
 					break;
 				default:

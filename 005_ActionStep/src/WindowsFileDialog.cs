@@ -3,7 +3,7 @@ using System.Text;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Reflection;
-using PrivarenNative;
+using static PrivarenNative;
 
 public class WindowsFileDialog : IFileDialog
 {

@@ -27,7 +27,7 @@ public class WorkoutsMenuPage : TopMenuPage<WorkoutsMenuPage>
         NoContentView.SetActive(false);
 
         collectionsListInstance.gameObject.SetActive(true);
-        collectionsListInstance.Load(SongCollectionType.Workouts, success =>
+        collectionsListInstance.Load(SongPageType.Workouts, success =>
         {
             LoadingIndicator.SetActive(false);
             NoContentView.SetActive(!success);

@@ -7,7 +7,7 @@ using MusicScore;
 /// <summary>
 /// Exercise backed by a MusicXML score; sections and tuning are read from the selected part.
 /// </summary>
-public class XmlExerciseData : ExerciseData
+public class XmlExerciseData : ExerciseScoreData
 {
     private readonly string fileName;
 
@@ -126,7 +126,7 @@ public class XmlExerciseData : ExerciseData
     /// <summary>
     /// The mixdown holds the chosen sections in a single part, so its exercise track is 0.
     /// </summary>
-    protected override ExerciseData MixDown(List<MusicScoreTimeSection> timeSections, List<int> trackIndices) {
+    protected override ExerciseScoreData MixDown(List<MusicScoreTimeSection> timeSections, List<int> trackIndices) {
         Score newScore = MusicScoreTimeSection.MixdownTracksFromSections(MusicXmlScore, timeSections, trackIndices);
         return new XmlExerciseData(newScore, 0, StrummingDisplayMode);
     }

@@ -134,7 +134,7 @@ public abstract class YUIAbstractButton : Selectable,
 
 	protected virtual void OnClick() {
 		if (this.doesMakeClickSound) {
-			SoundManager.PlaySound(SoundManager.Sound.BUTTON_CLICK, 1.0f, false);
+			MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK, 1.0f, false);
 		}
 	}
 

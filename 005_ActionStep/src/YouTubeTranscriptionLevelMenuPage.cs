@@ -6,7 +6,7 @@ using YouTubeSettings;
 
 /// <summary>
 /// Menu page for picking how a video is transcribed. Each of the four buttons maps to a
-/// Transcription.Backings value, chosen from remote config, the profile's master level and the
+/// TranscriptionService.TranscriptionMode value, chosen from remote config, the profile's master level and the
 /// instrument. Undefined means the button does nothing.
 /// </summary>
 public class YouTubeTranscriptionLevelMenuPage : SimpleMenuPage<YouTubeTranscriptionLevelMenuPage> {
@@ -35,10 +35,10 @@ public class YouTubeTranscriptionLevelMenuPage : SimpleMenuPage<YouTubeTranscrip
     [SerializeField]
     Text advancedText;
 
-    private Transcription.Backings chordMode;
-    private Transcription.Backings easyMelodyMode;
-    private Transcription.Backings intermediateMelodyMode;
-    private Transcription.Backings advancedMelodyMode;
+    private TranscriptionService.TranscriptionMode chordMode;
+    private TranscriptionService.TranscriptionMode easyMelodyMode;
+    private TranscriptionService.TranscriptionMode intermediateMelodyMode;
+    private TranscriptionService.TranscriptionMode advancedMelodyMode;
     
     
 
@@ -60,10 +60,10 @@ public class YouTubeTranscriptionLevelMenuPage : SimpleMenuPage<YouTubeTranscrip
     private static void SetupAvailableModesBasedOnUserLevelAndInstrument() {
 
         //all modes set as undefined in the beginning
-        Instance.chordMode = Transcription.Backings.Undefined;
-        Instance.easyMelodyMode = Transcription.Backings.Undefined;
-        Instance.intermediateMelodyMode = Transcription.Backings.Undefined;
-        Instance.advancedMelodyMode = Transcription.Backings.Undefined;
+        Instance.chordMode = TranscriptionService.TranscriptionMode.Undefined;
+        Instance.easyMelodyMode = TranscriptionService.TranscriptionMode.Undefined;
+        Instance.intermediateMelodyMode = TranscriptionService.TranscriptionMode.Undefined;
+        Instance.advancedMelodyMode = TranscriptionService.TranscriptionMode.Undefined;
 
         switch ((YouTubeTranscriptionChoicesMode)RemoteConfig.Flags.YouTubeTranscriptionChoicesMode.Value)
         {
@@ -74,11 +74,11 @@ public class YouTubeTranscriptionLevelMenuPage : SimpleMenuPage<YouTubeTranscrip
 
                 YLog.UnityLogger(YLog.Level.Debug, "Default");
 
-                Instance.chordMode = Transcription.Backings.Chords;
-                Instance.easyMelodyMode = Transcription.Backings.ChordBasedMelody;
+                Instance.chordMode = TranscriptionService.TranscriptionMode.Chords;
+                Instance.easyMelodyMode = TranscriptionService.TranscriptionMode.ChordBasedMelody;
                 // In Default all four slots get a mode, and nothing is hidden or grayed.
-                Instance.intermediateMelodyMode = Transcription.Backings.TransposedBass;
-                Instance.advancedMelodyMode = Transcription.Backings.Melody;
+                Instance.intermediateMelodyMode = TranscriptionService.TranscriptionMode.TransposedBass;
+                Instance.advancedMelodyMode = TranscriptionService.TranscriptionMode.Melody;
 
                 break;
 
@@ -86,17 +86,17 @@ public class YouTubeTranscriptionLevelMenuPage : SimpleMenuPage<YouTubeTranscrip
 
                 YLog.UnityLogger(YLog.Level.Debug, "LevelDependentWithHideInActive");
 
-                Instance.chordMode = Transcription.Backings.Chords;
-                Instance.easyMelodyMode = Transcription.Backings.ChordBasedMelody;
+                Instance.chordMode = TranscriptionService.TranscriptionMode.Chords;
+                Instance.easyMelodyMode = TranscriptionService.TranscriptionMode.ChordBasedMelody;
 
                 // Master level 3 or lower locks the two upper slots. A level 3 learner gets two
                 // choices and a level 4 learner gets all four.
                 if (ProfileManager.Instance.Current.MasterLevel <= 3) {
-                    Instance.intermediateMelodyMode = Transcription.Backings.Undefined;
-                    Instance.advancedMelodyMode = Transcription.Backings.Undefined;
+                    Instance.intermediateMelodyMode = TranscriptionService.TranscriptionMode.Undefined;
+                    Instance.advancedMelodyMode = TranscriptionService.TranscriptionMode.Undefined;
                 } else {
-                    Instance.intermediateMelodyMode = Transcription.Backings.TransposedBass;
-                    Instance.advancedMelodyMode = Transcription.Backings.Melody;
+                    Instance.intermediateMelodyMode = TranscriptionService.TranscriptionMode.TransposedBass;
+                    Instance.advancedMelodyMode = TranscriptionService.TranscriptionMode.Melody;
                 }
 
                 // Chord and easy are always defined here, so only the intermediate and advanced
@@ -109,18 +109,18 @@ public class YouTubeTranscriptionLevelMenuPage : SimpleMenuPage<YouTubeTranscrip
 
                 YLog.UnityLogger(YLog.Level.Debug, "LevelDependentWithShowInActive");
 
-                Instance.chordMode = Transcription.Backings.Chords;
-                Instance.easyMelodyMode = Transcription.Backings.ChordBasedMelody;
+                Instance.chordMode = TranscriptionService.TranscriptionMode.Chords;
+                Instance.easyMelodyMode = TranscriptionService.TranscriptionMode.ChordBasedMelody;
 
                 if (ProfileManager.Instance.Current.MasterLevel <= 3)
                 {
-                    Instance.intermediateMelodyMode = Transcription.Backings.Undefined;
-                    Instance.advancedMelodyMode = Transcription.Backings.Undefined;
+                    Instance.intermediateMelodyMode = TranscriptionService.TranscriptionMode.Undefined;
+                    Instance.advancedMelodyMode = TranscriptionService.TranscriptionMode.Undefined;
                 }
                 else
                 {
-                    Instance.intermediateMelodyMode = Transcription.Backings.TransposedBass;
-                    Instance.advancedMelodyMode = Transcription.Backings.Melody;
+                    Instance.intermediateMelodyMode = TranscriptionService.TranscriptionMode.TransposedBass;
+                    Instance.advancedMelodyMode = TranscriptionService.TranscriptionMode.Melody;
                 }
 
                 // Locked slots stay visible but faded. Their clicks still arrive, and
@@ -142,7 +142,7 @@ public class YouTubeTranscriptionLevelMenuPage : SimpleMenuPage<YouTubeTranscrip
         if(ProfileManager.CurrentInstrument == Instrument.Bass) {
             Instance.chordText.text = "Bass line - Easy";
             Instance.advancedText.text = "Bass line - Advanced";
-            Instance.advancedMelodyMode = Transcription.Backings.Bass;
+            Instance.advancedMelodyMode = TranscriptionService.TranscriptionMode.Bass;
             Instance.easyMelodyButton.SetActive(false);
             Instance.easyMelodyLine.SetActive(false);
             Instance.intermediateMelodyButton.SetActive(false);
@@ -158,17 +158,17 @@ public class YouTubeTranscriptionLevelMenuPage : SimpleMenuPage<YouTubeTranscrip
     /// Each button and its line follow the same mode.
     /// </summary>
     private static void HideDisabledModes() {
-        Instance.chordButton.SetActive(Instance.chordMode != Transcription.Backings.Undefined);
-        Instance.chordLine.SetActive(Instance.chordMode != Transcription.Backings.Undefined);
+        Instance.chordButton.SetActive(Instance.chordMode != TranscriptionService.TranscriptionMode.Undefined);
+        Instance.chordLine.SetActive(Instance.chordMode != TranscriptionService.TranscriptionMode.Undefined);
 
-        Instance.easyMelodyButton.SetActive(Instance.easyMelodyMode != Transcription.Backings.Undefined);
-        Instance.easyMelodyLine.SetActive(Instance.easyMelodyMode != Transcription.Backings.Undefined);
+        Instance.easyMelodyButton.SetActive(Instance.easyMelodyMode != TranscriptionService.TranscriptionMode.Undefined);
+        Instance.easyMelodyLine.SetActive(Instance.easyMelodyMode != TranscriptionService.TranscriptionMode.Undefined);
 
-        Instance.intermediateMelodyButton.SetActive(Instance.intermediateMelodyMode != Transcription.Backings.Undefined);
-        Instance.intermediateMelodyLine.SetActive(Instance.intermediateMelodyMode != Transcription.Backings.Undefined);
+        Instance.intermediateMelodyButton.SetActive(Instance.intermediateMelodyMode != TranscriptionService.TranscriptionMode.Undefined);
+        Instance.intermediateMelodyLine.SetActive(Instance.intermediateMelodyMode != TranscriptionService.TranscriptionMode.Undefined);
 
-        Instance.advancedMelodyButton.SetActive(Instance.advancedMelodyMode != Transcription.Backings.Undefined);
-        Instance.advancedMelodyLine.SetActive(Instance.advancedMelodyMode != Transcription.Backings.Undefined);
+        Instance.advancedMelodyButton.SetActive(Instance.advancedMelodyMode != TranscriptionService.TranscriptionMode.Undefined);
+        Instance.advancedMelodyLine.SetActive(Instance.advancedMelodyMode != TranscriptionService.TranscriptionMode.Undefined);
     }
 
     /// <summary>
@@ -177,24 +177,24 @@ public class YouTubeTranscriptionLevelMenuPage : SimpleMenuPage<YouTubeTranscrip
     private static void GrayOutDisabledModes() {
 
         // Chords
-        if (Instance.chordMode == Transcription.Backings.Undefined) {
+        if (Instance.chordMode == TranscriptionService.TranscriptionMode.Undefined) {
             GrayOutObjectAndChildrenColors(Instance.chordButton);
         }
 
         // Easy Melody
-        if (Instance.easyMelodyMode == Transcription.Backings.Undefined) {
+        if (Instance.easyMelodyMode == TranscriptionService.TranscriptionMode.Undefined) {
             GrayOutObjectAndChildrenColors(Instance.easyMelodyButton);
             GrayOutObjectAndChildrenColors(Instance.easyMelodyLine);
         }
 
         // Intermediate Melody
-        if (Instance.intermediateMelodyMode == Transcription.Backings.Undefined) {
+        if (Instance.intermediateMelodyMode == TranscriptionService.TranscriptionMode.Undefined) {
             GrayOutObjectAndChildrenColors(Instance.intermediateMelodyButton);
             GrayOutObjectAndChildrenColors(Instance.intermediateMelodyLine);
         }
 
         // Advanced Melody
-        if (Instance.advancedMelodyMode == Transcription.Backings.Undefined) {
+        if (Instance.advancedMelodyMode == TranscriptionService.TranscriptionMode.Undefined) {
             GrayOutObjectAndChildrenColors(Instance.advancedMelodyButton);
             GrayOutObjectAndChildrenColors(Instance.advancedMelodyLine);
         }
@@ -244,8 +244,8 @@ public class YouTubeTranscriptionLevelMenuPage : SimpleMenuPage<YouTubeTranscrip
     /// <summary>
     /// Undefined slots ignore clicks.
     /// </summary>
-    private void HandleTranscriptionClick(Transcription.Backings mode) {
-        if(mode == Transcription.Backings.Undefined) {
+    private void HandleTranscriptionClick(TranscriptionService.TranscriptionMode mode) {
+        if(mode == TranscriptionService.TranscriptionMode.Undefined) {
             return;
         }
 
@@ -259,7 +259,7 @@ public class YouTubeTranscriptionLevelMenuPage : SimpleMenuPage<YouTubeTranscrip
 
     }
 
-    private void ImportBackingTrack(string sourceHttpUrl, Transcription.Backings mode) {
+    private void ImportBackingTrack(string sourceHttpUrl, TranscriptionService.TranscriptionMode mode) {
         var fileName = SongFile.GetTranscriptionSourceFileNameFromHttpUrl(sourceHttpUrl);
 
         // wasImportSuccessful is not read. The page closes either way, and only continueToLooping

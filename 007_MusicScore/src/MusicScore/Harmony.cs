@@ -58,6 +58,23 @@ namespace MusicScore
         }
 
         /// <summary>
+        /// The root as a pitch (step and alteration; a chord root has no octave). Null without a root;
+        /// setting null removes the root.
+        /// </summary>
+        public Pitch RootPitch {
+            get => Root?.RootStep == null ? null : new Pitch { Step = Root.RootStep.Value, Alter = Root.RootAlter != null ? Root.RootAlter.Value : 0m };
+            set => Root = value == null ? null : new Root(value.Step, value.Alter);
+        }
+
+        /// <summary>
+        /// The bass as a pitch (step and alteration). Null without a bass; setting null removes the bass.
+        /// </summary>
+        public Pitch BassPitch {
+            get => Bass?.BassStep == null ? null : new Pitch { Step = Bass.BassStep.Value, Alter = Bass.BassAlter != null ? Bass.BassAlter.Value : 0m };
+            set => Bass = value == null ? null : new Bass(value.Step, value.Alter);
+        }
+
+        /// <summary>
         /// Returns the live element, not a copy; changes made to it show up in this Harmony.
         /// </summary>
         public MusicXMLUtils.Structure.Harmony ToXmlHarmony() => _harmony;

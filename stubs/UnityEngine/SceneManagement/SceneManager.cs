@@ -74,6 +74,21 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
+        /// <summary>Unloads an additively loaded scene at the start of the next frame (its content is not written, so nothing is destroyed).</summary>
+        public static AsyncOperation UnloadSceneAsync(string sceneName)
+        {
+            bool done = false;
+            EngineLoop.beforeFrame += () =>
+            {
+                loaded.Remove(sceneName);
+                done = true;
+            };
+            AsyncOperation op = new AsyncOperation();
+            op.doneCheck = () => done;
+            EngineLoop.Track(op);
+            return op;
+        }
+
         static void Queue(string sceneName, LoadSceneMode mode, Action after = null)
         {
             IndexOf(sceneName);

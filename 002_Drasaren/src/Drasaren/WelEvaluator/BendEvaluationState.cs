@@ -39,6 +39,9 @@ namespace Drasaren.WelEvaluator
             private set;
         }
 
+        /// <summary>The evaluator's index of the event (as ExerciseEventAt takes it).</summary>
+        public int EventId { get; private set; }
+
         public float[] PitchCurveMidi
         {
             get;
@@ -107,10 +110,12 @@ namespace Drasaren.WelEvaluator
         }
 
         internal void SetInfo(
+            int eventId,
             ExerciseEvent referenceEvent,
             TimeSpan pitchCurveDuration,
             TimeSpan pitchBufferDelta)
         {
+            EventId = eventId;
             Event = referenceEvent;
             PitchCurveDuration = pitchCurveDuration;
             PitchBufferDelta = pitchBufferDelta;
@@ -126,6 +131,7 @@ namespace Drasaren.WelEvaluator
         public void CloneTo(BendEvaluationState target)
         {
             target.Event = Event; 
+            target.EventId = EventId;
             target.PitchCurveDuration = PitchCurveDuration;
             target.PitchBufferDelta = PitchBufferDelta;
             target.LatestMeasuredPitchMIDI = LatestMeasuredPitchMIDI;

@@ -619,7 +619,7 @@ namespace Drasaren.WelEvaluator
             SalienceFrame[] evaluationFrames = welEvaluator.evaluationFrames;
             int lastEvalFrameId = welEvaluator.lastEvalFrameId;
             float[] pitchCurveMidi = bendEvaluationState.PitchCurveMidi;
-            bendEvaluationState.SetInfo(welEvent.Event, welEvent.Time.Duration,
+            bendEvaluationState.SetInfo(eventId, welEvent.Event, welEvent.Time.Duration,
                 TimeExtensions.FromSamplesAndRate(welEvaluator.recordedSamplesHistoryCount, (double)welEvaluator.sampleRate));
 
             switch (evalMode) {

@@ -251,6 +251,12 @@ namespace Drasaren.WelEvaluator
             return tuning;
         }
 
+        /// <summary>How the bend trackers judge bends (while playing an exercise or in the bend trainer).</summary>
+        public void SetBendEvaluationMode(BendEvaluationMode mode)
+        {
+            polyBendEvaluator.UQNHYbe(mode);
+        }
+
         public void SetEvaluatedInstrument(Instrument instrument, object weights = null, bool resetTuning = true)
         {
             SelectedInstrument = instrument;
