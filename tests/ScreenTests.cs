@@ -7,19 +7,27 @@ using Xunit;
 [Collection("Engine")]
 public class ScreenTests
 {
-    // Job: a settings section (audio set-up, teachers list) expands: its summary fades out and its details fade in.
-    [Fact]
-    public void ExpandableMenuSwapsSummaryForDetails()
+    // An expandable section with one summary and one details group, started on a fresh frame loop.
+    static ExpandableMenu ExpandableSection(out CanvasGroup summary, out CanvasGroup details)
     {
         EngineLoop.Reset();
         // PrivarenInitializer makes the shared coroutine runner at start; the fades run on it.
         new GameObject("coroutines").AddComponent<CoroutineRunner>();
-        var summary = new GameObject("summary").AddComponent<CanvasGroup>();
-        var details = new GameObject("details").AddComponent<CanvasGroup>();
+        summary = new GameObject("summary").AddComponent<CanvasGroup>();
+        details = new GameObject("details").AddComponent<CanvasGroup>();
         var menu = new GameObject("section").AddComponent<ExpandableMenu>();
         menu.contentBeforeExpanding = new[] { summary };
         menu.contentAfterExpanding = new[] { details };
         EngineLoop.Step();
+        return menu;
+    }
+
+    // Job: a settings section (audio set-up, teachers list) expands: its summary fades out and its details fade in.
+    [Fact]
+    public void ExpandableMenuSwapsSummaryForDetails()
+    {
+        CanvasGroup summary, details;
+        var menu = ExpandableSection(out summary, out details);
         Assert.True(summary.gameObject.activeSelf);
         Assert.False(details.gameObject.activeSelf);
 
@@ -35,15 +43,8 @@ public class ScreenTests
     [Fact]
     public void ExpandableMenuIgnoresAToggleDuringItsTransition()
     {
-        EngineLoop.Reset();
-        // PrivarenInitializer makes the shared coroutine runner at start; the fades run on it.
-        new GameObject("coroutines").AddComponent<CoroutineRunner>();
-        var summary = new GameObject("summary").AddComponent<CanvasGroup>();
-        var details = new GameObject("details").AddComponent<CanvasGroup>();
-        var menu = new GameObject("section").AddComponent<ExpandableMenu>();
-        menu.contentBeforeExpanding = new[] { summary };
-        menu.contentAfterExpanding = new[] { details };
-        EngineLoop.Step();
+        CanvasGroup summary, details;
+        var menu = ExpandableSection(out summary, out details);
 
         menu.ToggleExpandedState();
         EngineLoop.Step();

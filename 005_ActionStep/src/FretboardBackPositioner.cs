@@ -28,6 +28,6 @@ public class FretboardBackPositioner : MonoBehaviour
 	/// </summary>
 	private void HandleOnStringSpacingChanged()
 	{
-		GtrTransformUtils.SetLocalZ(transform, BackOffsetProportion * fretboardStrings.GetStringsSpanWidth());
+		UIRectTransformUtility.SetLocalPositionZ(transform, BackOffsetProportion * fretboardStrings.GetStringsSpanWidth());
 	}
 }

@@ -39,7 +39,7 @@ public class GameObjectTimeGrid : MonoBehaviour
 			transform.localPosition = positionOffset;
 			transform.localEulerAngles = eulerOffset;
 			transform.localScale = scaleOffset;
-			GtrTransformUtils.SetLocalX(transform, xPositionTable[i]);
+			UIRectTransformUtility.SetLocalPositionX(transform, xPositionTable[i]);
 		}
 	}
 }

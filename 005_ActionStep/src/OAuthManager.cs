@@ -117,16 +117,8 @@ namespace Networking
         /// <summary>Signs in with a provider; a provider account the server does not know yet is signed up.</summary>
         public static void Login(AccessProvider provider, Action<bool, int> onFinish)
         {
-            ProviderLink link = GetLink(provider);
-            pendingLink = link;
-            link.GetToken(token =>
+            WithProviderToken(provider, onFinish, (link, token) =>
             {
-                if (token == null)
-                {
-                    onFinish(false, 0);
-                    return;
-                }
-
                 var request = new ApiRequest(link.LoginRoute, HTTPMethods.Post, null, true);
                 request.AddParameter("access_token", token);
                 Send(request, response =>
@@ -145,6 +137,17 @@ namespace Networking
 
         public static void Link(AccessProvider provider, Action<bool, int> onFinish)
         {
+            WithProviderToken(provider, onFinish, (link, token) =>
+            {
+                var request = new ApiRequest(link.LinkRoute, HTTPMethods.Post, null, true);
+                request.AddParameter("access_token", token);
+                Send(request, response => onFinish(response.IsSuccess, response.Status));
+            });
+        }
+
+        /// <summary>Asks the provider for its token (the pending link until then); no token fails with status 0.</summary>
+        private static void WithProviderToken(AccessProvider provider, Action<bool, int> onFinish, Action<ProviderLink, string> withToken)
+        {
             ProviderLink link = GetLink(provider);
             pendingLink = link;
             link.GetToken(token =>
@@ -154,10 +157,7 @@ namespace Networking
                     onFinish(false, 0);
                     return;
                 }
-
-                var request = new ApiRequest(link.LinkRoute, HTTPMethods.Post, null, true);
-                request.AddParameter("access_token", token);
-                Send(request, response => onFinish(response.IsSuccess, response.Status));
+                withToken(link, token);
             });
         }
 

@@ -100,7 +100,7 @@ public class WhatIsYourPianoSetupScreen : AnimatedMenuPage<WhatIsYourPianoSetupS
 
         if (answer == PianoType.NoInstrument)
         {
-            ScreenTracker.LogScreenEvent("Piano Selection");
+            AnalyticsHelper.MenuScreenViewed("Piano Selection");
         }
     }
 
