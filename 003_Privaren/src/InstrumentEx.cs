@@ -24,6 +24,8 @@ public enum Instrument
 	Violin,
 	Sax,
 	SheetMusic,
+	SllabusKnowledge,
+	Classroom,
 }
 
 public static class InstrumentEx
@@ -140,7 +142,7 @@ public static class InstrumentEx
     /// Matching ignores case and spaces. Null or empty gives Unknown, but an unrecognised name
     /// gives Guitar.
     /// </summary>
-    public static Instrument Parse(string instrumentName)
+    public static Instrument Parse(this string instrumentName)
     {
         if (string.IsNullOrEmpty(instrumentName))
         {

@@ -120,6 +120,17 @@ public static class TypeHelpers
     }
 
     /// <summary>
+    /// func1 when obj is a T1, otherwise otherwiseFunc.
+    /// </summary>
+    public static TResult Match<TResult, TObj, T1>(this TObj obj, Func<T1, TResult> func1, Func<TObj, TResult> otherwiseFunc)
+        where T1 : TObj
+    {
+        if (obj is T1)
+            return func1((T1)obj);
+        else return otherwiseFunc(obj);
+    }
+
+    /// <summary>
     /// The Func overloads return the chosen delegate's result, with the same first-match rule and
     /// null going to otherwiseFunc.
     /// </summary>

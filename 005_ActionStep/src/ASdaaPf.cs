@@ -13,7 +13,7 @@ public static class ASdaaPf
 	/// Returns an empty list when the track has no string tuning. Otherwise it returns one beat per
 	/// distinct fret pattern, keeping only beats whose chord name is empty.
 	/// </summary>
-	public static List<Beat> cMYLaKf(AXaBIBf exercise)
+	public static List<Beat> cMYLaKf(ExerciseDataNew exercise)
 	{
 		List<Beat> list = new List<Beat>();
 		if (exercise.Score.GetStringTuning(exercise.ExerciseTrackId) != null)
@@ -35,7 +35,7 @@ public static class ASdaaPf
 		select g.First<TabEvent>();
 	}
 
-	public static sbyte[] LBYESPA(AXaBIBf exercise)
+	public static sbyte[] LBYESPA(ExerciseDataNew exercise)
 	{
 		// Only a null exercise yields null.
 		if (exercise == null)
@@ -60,7 +60,7 @@ public static class ASdaaPf
 		select ASdaaPf.CreateBeat(g);
 	}
 
-	private static IEnumerable<TabEvent> GetTabEvents(AXaBIBf exercise)
+	private static IEnumerable<TabEvent> GetTabEvents(ExerciseDataNew exercise)
 	{
 		Part part = exercise.Score.Parts[exercise.ExerciseTrackId];
 		MusicScoreTab musicScoreTab = MusicScoreTab.ConvertFromPart(part);
@@ -68,18 +68,18 @@ public static class ASdaaPf
 		return ASdaaPf.DistinctByFrets(tabEventsInMeasureRange);
 	}
 
-	public static List<JSaXLSA> JcWXbaf(AXaBIBf exercise)
+	public static List<ReadonlyFretAction> JcWXbaf(ExerciseDataNew exercise)
 	{
 		ExerciseLoader.Args args = new ExerciseLoader.Args(exercise.Score, exercise.AlignmentMetaDataInfo, exercise.ExerciseTrackId, exercise.Song.Instrument, exercise.StrummingDisplayMode).ForNativeFingering(exercise.Song.Instrument, exercise.Song.Level, exercise.Song.SongMeta.IsMelodyTranscribed, exercise.Song.IsUserSong);
 		ExerciseData exerciseData = ExerciseLoader.ScoreToExerciseEvents(args, false);
 		// Events are deduplicated by their frets, so a chord shape played many times yields one
 		// entry.
 		IEnumerable<ExerciseEvent> source = exerciseData.EnumerateEvents().Where(new Func<ExerciseEvent, bool>(ChordDiagramShower.IsEventValidForChordDiagram)).Distinct(new ExerciseEventFretsEqualityComparer());
-		IEnumerable<JSaXLSA> chords = source.Select(new Func<ExerciseEvent, JSaXLSA>(ASdaaPf.CreateChordEntry));
-		return chords.ToList<JSaXLSA>();
+		IEnumerable<ReadonlyFretAction> chords = source.Select(new Func<ExerciseEvent, ReadonlyFretAction>(ASdaaPf.CreateChordEntry));
+		return chords.ToList<ReadonlyFretAction>();
 	}
 
-	public static Dictionary<string, object> QSFUbAA(List<JSaXLSA> chords)
+	public static Dictionary<string, object> QSFUbAA(List<ReadonlyFretAction> chords)
 	{
 		Dictionary<string, object> dictionary = new Dictionary<string, object>();
 		dictionary.Add("gamemode", "once");
@@ -87,7 +87,7 @@ public static class ASdaaPf
 		dictionary.Add("time", (object)new List<object>{
 			new Dictionary<string, object>{{"unlimited","true"}}});
 		List<object> list = new List<object>();
-		foreach (JSaXLSA chord in chords)
+		foreach (ReadonlyFretAction chord in chords)
 		{
 			ASdaaPf.FretOffset offset = new ASdaaPf.FretOffset();
 			sbyte[] array = chord.Frets.ToArray();
@@ -176,9 +176,9 @@ public static class ASdaaPf
 		return beat;
 	}
 
-	private static JSaXLSA CreateChordEntry(ExerciseEvent exerciseEvent)
+	private static ReadonlyFretAction CreateChordEntry(ExerciseEvent exerciseEvent)
 	{
-		return new JSaXLSA(exerciseEvent);
+		return new ReadonlyFretAction(exerciseEvent);
 	}
 
 	private static bool IsFretted(sbyte fret)

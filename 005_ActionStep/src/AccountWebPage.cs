@@ -31,14 +31,14 @@ public class AccountWebPage
     /// </summary>
     public static void Open(PageType pageType, System.Collections.Generic.Dictionary<string, object> extraData = null)
     {
-        var request = new AuthenticatedRequest("/token/new", BestHTTP.HTTPMethods.Post, null, true);
-        request.AddBodyField(PageTypeData, pageType.ToString().ToLower());
+        var request = new ApiRequest("/token/new", BestHTTP.HTTPMethods.Post, null, true);
+        request.AddParameter(PageTypeData, pageType.ToString().ToLower());
         if (extraData != null)
-            request.AddBodyField(ExtraData, extraData);
+            request.AddParameter(ExtraData, extraData);
         request.Execute<TokenData>(OnFetchToken);
     }
 
-    private static void OnFetchToken(AuthenticatedResult<TokenData> result)
+    private static void OnFetchToken(ApiResponse<TokenData> result)
     {
         // On failure no page opens; the user sees a popup instead.
         if (result.IsSuccess == false)
@@ -49,6 +49,6 @@ public class AccountWebPage
         }
 
         // The token is appended after the hash-fragment path.
-        Application.OpenURL(AppConfiguration.WebSiteAddress + ProfilePath + result.Data.Token);
+        Application.OpenURL(ApiAddresses.WebSiteAddress + ProfilePath + result.Data.Token);
     }
 }

@@ -10,7 +10,7 @@ using Newtonsoft.Json;
 /// Static members hold state shared by every instance. AddProgress and PrependHistory act on the
 /// instance's weeks array, which runs oldest to newest.
 /// </summary>
-public class ActivityData {
+public partial class ActivityData {
     public class ActivityHistory {
         /// <summary>
         /// This is a shared instance with no weeks. Length reports 0 for its null array.

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 
 public static class ActivityDataExtensions
@@ -10,7 +11,7 @@ public static class ActivityDataExtensions
         return weeks.SelectMany(week => week.DailyActivity.Values).OrderBy(day => day.Date).ToArray();
     }
 
-    public static WdKJXRA[] WithWeekLabels(this ActivityData.WeekActivity[] weeks)
+    public static WeekDayData[] WithWeekLabels(this ActivityData.WeekActivity[] weeks)
     {
         int? previousMonth = null;
         int currentYear = ActivityData.CurrentDate.Year;
@@ -29,7 +30,7 @@ public static class ActivityDataExtensions
             return week.WeekNumber.ToString();
         }).ToArray();
 
-        return weeks.Select((item, index) => new WdKJXRA(item, weekStrings[index])).ToArray();
+        return weeks.Select((item, index) => new WeekDayData(item, weekStrings[index])).ToArray();
     }
 
     /// <summary>
@@ -38,7 +39,7 @@ public static class ActivityDataExtensions
     /// previousMonth is updated inside the lambda, so the result depends on ToArray running through
     /// the days in order.
     /// </summary>
-    public static WdKJXRA[] WithDayLabels(this ActivityData.DayActivity[] days) {
+    public static WeekDayData[] WithDayLabels(this ActivityData.DayActivity[] days) {
         int? previousMonth = null;
         string[] dateString = days.Select(day => {
             if (day.ParentWeeklyActivity.IsOngoing) {
@@ -53,6 +54,30 @@ public static class ActivityDataExtensions
             return day.Date.Day.ToString();
         }).ToArray();
 
-        return days.Select((item, index) => new WdKJXRA(item, dateString[index])).ToArray();
+        return days.Select((item, index) => new WeekDayData(item, dateString[index])).ToArray();
+    }
+
+    /// <summary>
+    /// A target value as shown for the activity type: Time values are seconds shown in whole
+    /// minutes (anything under a minute but above zero counts as one); other types as they are.
+    /// </summary>
+    public static int baUQHAf(this ActivityType activityType, int value)
+    {
+        if (activityType != ActivityType.Time)
+            return value;
+        float minutes = (float)TimeSpan.FromSeconds(value).TotalMinutes;
+        return minutes > 0 && minutes < 1 ? 1 : (int)minutes;
+    }
+
+    /// <summary>The unit appended after a value, with a leading space; empty for types other than Time.</summary>
+    public static string aQbbVVB(this ActivityType activityType)
+    {
+        return activityType == ActivityType.Time ? " min" : string.Empty;
+    }
+
+    /// <summary>The activity type's name as analytics sends it (lower case).</summary>
+    public static string RGVRWcA(this ActivityType activityType)
+    {
+        return activityType.ToString().ToLower();
     }
 }

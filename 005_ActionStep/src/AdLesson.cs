@@ -8,7 +8,7 @@ using System.Globalization;
 /// </summary>
 public class AdLesson
 {
-    public AdLesson(List<string> adSets, JfHBJdA scheduler, float secondsForFirstAd, string adSetAfterLessonIsOver)
+    public AdLesson(List<string> adSets, AdsScheduler scheduler, float secondsForFirstAd, string adSetAfterLessonIsOver)
     {
         AdSets = adSets;
         Scheduler = scheduler;
@@ -22,7 +22,7 @@ public class AdLesson
     public List<string> AdSets { get; private set; }
 
     /// <summary>Scheduler to figure out which ad should be played at any given time</summary>
-    public JfHBJdA Scheduler { get; private set; }
+    public AdsScheduler Scheduler { get; private set; }
 
     /// <summary>Amount of time left until the lesson should be displayed again</summary>
     public TimeSpan TimeUntilNextLesson { get; private set; }
@@ -83,7 +83,7 @@ public class AdLesson
             // The indexer, not Get, is used here, so a missing "minutesBetweenAdsAfterLesson" key
             // throws KeyNotFoundException and aborts the whole parse.
             var secondsBetweenAdsForLastLesson = Convert.ToSingle(lessonSpec["minutesBetweenAdsAfterLesson"], CultureInfo.InvariantCulture) * secondsPerMinute;
-            lesson.Scheduler = new JfHBJdA(secondsBetweenAds, secondsBetweenAdsForLastLesson);
+            lesson.Scheduler = new AdsScheduler(secondsBetweenAds, secondsBetweenAdsForLastLesson);
 
             // Fractional hours are allowed. Example: 0.5 gives a 30-minute wait.
             lesson.TimeUntilNextLesson = TimeSpan.FromHours(Convert.ToSingle(lessonSpec["hoursUntilNextLesson"], CultureInfo.InvariantCulture));

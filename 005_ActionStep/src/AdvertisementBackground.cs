@@ -42,7 +42,7 @@ public class AdvertisementBackground : MonoBehaviour
         Disposable.SafeDispose(ref adContentSubscription);
         if (currentAdContent != null)
         {
-            currentAdContent.DeInit();
+            currentAdContent.UnloadAssets();
         }
         // The coroutine runs on CoroutineRunner, not on this object, so destroying this object
         // does not stop it. It must be stopped here.
@@ -61,14 +61,14 @@ public class AdvertisementBackground : MonoBehaviour
         {
             return; //Don't show twice
         }
-        if (adContent.IsDownloaded())
+        if (adContent.HaveAllAssetsBeenDownloaded())
         {
             StartAdCoroutine(adContent);
         }
         else
         {
             //Wait for the ad content to download. If the download takes longer than AdDownloadTimeoutTime then show the dismiss button
-            adContentSubscription = adContent.Download()
+            adContentSubscription = adContent.OnIconTextureDownloaded()
                 .Timeout(TimeSpan.FromSeconds(AdDownloadTimeoutTime))
                 .Subscribe(StartAdCoroutine, OnDownloadError);
         }
@@ -174,10 +174,10 @@ public class AdvertisementBackground : MonoBehaviour
         return new Vector2(sizeDeltaWidth, setSizeHeight);
     }
 
-    protected void HandleOnProfileUpdated(UserProfile userProfile)
+    protected void HandleOnProfileUpdated(Profile userProfile)
     {
         // Only an active ad is hidden when the profile becomes premium.
-        if (userProfile.Subscription.IsPremium() && gameObject.activeSelf)
+        if (userProfile.Subscription.IsPremiumActive() && gameObject.activeSelf)
         {
             gameObject.SetActive(false);
         }

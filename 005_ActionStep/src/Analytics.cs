@@ -192,6 +192,15 @@ public static class Analytics
         Record(eventName + " Ended", null, label, data);
     }
 
+    /// <summary>
+    /// Reports that the user reached a milestone of the free ad lessons (e.g. the first or the fourth
+    /// ad of the first lesson), with the profile it happened to.
+    /// </summary>
+    public static void FVBZCRA(Profile profile, WbSLJBB milestone)
+    {
+        Record(milestone.ToString(), "Ads", null, new Dictionary<string, object> { { "Profile Id", profile.Id } });
+    }
+
     static void Record(string eventName, string category, string label, IDictionary data)
     {
         var line = new StringBuilder("Analytics: ").Append(eventName);

@@ -1,7 +1,7 @@
 /// <summary>
 /// Small analytics calls of the menu pages, handed on to AnalyticsService.
 /// </summary>
-public static class AnalyticsHelper
+public static partial class AnalyticsHelper
 {
     /// <summary>Logs that a menu screen was opened, under its screen name.</summary>
     public static void MenuScreenViewed(string screenName)

@@ -60,12 +60,12 @@ public static class AnnotationProcessor
     /// <example> /keytime 10.0 intro </example>
     public static readonly IObservable<KeytimeChangedEventArgs> CurrentKeytimeChanged = _currentKeytimeChanged.AsObservable();
 
-    private static readonly Subject<IEvaluationBuffer> _receivedEvaluationBuffer = new Subject<IEvaluationBuffer>();
+    private static readonly Subject<IEvaluationTask> _receivedEvaluationBuffer = new Subject<IEvaluationTask>();
     /// <summary>
     /// Sample playback for given seconds (time range).
     /// </summary>
     /// <example> /starteval 10.0 example_song_1, /endeval 3.5 | 2.0 example_song_2 </example>
-    public static readonly IObservable<IEvaluationBuffer> ReceivedEvaluationBuffer = _receivedEvaluationBuffer.AsObservable();
+    public static readonly IObservable<IEvaluationTask> ReceivedEvaluationBuffer = _receivedEvaluationBuffer.AsObservable();
 
     private static readonly Subject<InteractiveVideoPositionData> _interactiveVideoStatusChanged = new Subject<InteractiveVideoPositionData>();
     /// <summary>

@@ -132,6 +132,12 @@ public class ApiResponse
 		return string.Format ("{0} ({1})", Message, Status);
 	}
 
+	/// <summary>Logs a warning: what failed, then this response's message and status.</summary>
+	public void LogWarning (string message)
+	{
+		Debug.LogWarning (message + ": " + this);
+	}
+
 	/// <summary>
 	/// Marking the error handled makes Json.NET skip the bad member and carry on instead of
 	/// throwing. The context comes from the StreamingContext set in DeserializeData.

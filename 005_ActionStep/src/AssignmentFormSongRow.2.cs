@@ -28,7 +28,7 @@ public class AssignmentFormSongRow : MonoBehaviour
 		// The username row is hidden when the song has no owner name.
 		this.UserNameContainer.SetActive (!string.IsNullOrEmpty(song.OwnerUserName));
 
-		PlayCount.text = song.PlayCount.ToString();
+		PlayCount.text = song.SongMeta.PlayCount.ToString();
 		// Negative levels display as 0, e.g. -1 shows as 0.
 		Difficulty.Reset( Math.Max( song.Level, 0 ) );
 

@@ -189,7 +189,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 			}
 			// The song is not cached, so it is loaded with a modal waiting screen; a null result
 			// just closes the screen.
-			GenericWaitingScreen.StartWaiting(base.gameObject, "Loading song...", isModal: true);
+			GenericWaitingScreen.StartWaiting(base.gameObject, "Loading song...");
 			YmApiDataModelsQueries.Song(text, delegate(Song loadedSong)
 			{
 				GenericWaitingScreen.StopWaiting(base.gameObject);

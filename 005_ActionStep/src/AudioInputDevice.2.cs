@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Core.ScoreExperienceLayout;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
@@ -27,9 +26,9 @@ public class AudioInputDevice : MonoBehaviour
 				return "Built-in microphone";
 			case PlatformAudioManager.InputPortType.HeadsetMic:
 				return "Headset or iRig";
-			case PlatformAudioManager.InputPortType.USB:
+			case PlatformAudioManager.InputPortType.USBAudio:
 				return "USB input";
-			case PlatformAudioManager.InputPortType.Bluetooth:
+			case PlatformAudioManager.InputPortType.BluetoothHFP:
 				return "Bluetooth";
 			case PlatformAudioManager.InputPortType.CarAudio:
 				return "Car audio";
@@ -41,7 +40,7 @@ public class AudioInputDevice : MonoBehaviour
 	}
 
 	[Inject]
-	void Initialize(ISettings settings)
+	void Initialize(MidiFeaturesService settings)
 	{
 		// With no label assigned, no subscription is made.
 		if (InputDevice == null)

@@ -19,7 +19,7 @@ public static class AudioLoader
             (url, progress) =>
             {
                 var uri = new Uri(url);
-                return HTTP.RequestBytes(uri, HTTPMethods.Get, HTTP.ListenToProgress(progress))
+                return HTTP.RequestBytes(new BasicRequest(uri), progress)
                     .Select(response => AudioEngine.Instance.LoadClip(response.Data))
                     .ObserveOnMainThread()
                     .DoOnError(error => Debug.LogError("Failed to load native audio clip: " + error));

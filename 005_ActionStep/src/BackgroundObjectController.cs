@@ -21,7 +21,7 @@ public class BackgroundObjectController : MonoBehaviour
     private Vector2 pointerDownStartPosition;
     private MarqueeSelection currentMarquee;
     private TabEditorCanvas tabEditorCanvas;
-    private NotationObjectCoordinateMapper coordsToExerciseTimeConverter;
+    private CoordsToExerciseTimeConverter coordsToExerciseTimeConverter;
     private NotationObjectController notationObjectController;
     private TabCameraPositioner tabCameraPositioner;
 
@@ -31,7 +31,7 @@ public class BackgroundObjectController : MonoBehaviour
     }
 
     public void InjectDependencies(TabEditorCanvas editorCanvas, NotationObjectController objectController,
-        TabCameraPositioner cameraPositioner, NotationObjectCoordinateMapper coordinateMapper)
+        TabCameraPositioner cameraPositioner, CoordsToExerciseTimeConverter coordinateMapper)
     {
         tabEditorCanvas = editorCanvas;
         coordsToExerciseTimeConverter = coordinateMapper;
@@ -86,7 +86,7 @@ public class BackgroundObjectController : MonoBehaviour
             // Pixels between the end of the last measure (plus three margins) and the right screen
             // edge. Past a third of the screen width while dragging left, a ghost measure is
             // offered.
-            float notationObjectEndPosXInPixels = (tabCameraPositioner.GetScreenRightEdgePositionXFromScrollPositionX() - coordsToExerciseTimeConverter.GetRectToEndOfAllMeasures()) + TabEditorUtils.NotationObjectCtrlMarginWidth * 3;
+            float notationObjectEndPosXInPixels = (tabCameraPositioner.GetScreenRightEdgePositionXFromScrollPositionX() - coordsToExerciseTimeConverter.GetEditorContentEndXPosition()) + TabEditorUtility.NotationObjectCtrlMarginWidth * 3;
             float autoScrollThresholdXInPixels = tabCameraPositioner.GetActualResolutionWidth() / 3f;
 
             bool isMeetingThreshold = notationObjectEndPosXInPixels > autoScrollThresholdXInPixels;
@@ -213,7 +213,7 @@ public class BackgroundObjectController : MonoBehaviour
             return;
         }
         // The press x position is converted to a beat for the paste target.
-        int targetBeat = coordsToExerciseTimeConverter.GetBeatFromVisualPosition(pointerDownStartPosition.x);
+        int targetBeat = coordsToExerciseTimeConverter.XCoordToTick(pointerDownStartPosition.x);
         tabEditorCanvas.HandleGhostPasteStarted(targetBeat);
     }
 

@@ -61,7 +61,7 @@ public class BackingTrackPopup : PositionedPopup
 
         Instance = this;
 
-        transcribeChordsButton.SetText(string.Format("Detect {0}", VibrationHelpers.GetInstrumentTypeString(InstrumentType.Chords)));
+        transcribeChordsButton.SetText(string.Format("Detect {0}", VibrationHelpers.GetInstrumentTypeString(MusicTyping.ChordContours.Chords)));
 
         StartCoroutine(SetUpSyncSwitchDelayed());
 
@@ -125,7 +125,7 @@ public class BackingTrackPopup : PositionedPopup
         this.DelayedCall(PopupAutoCloseTime, Close);
     }
 
-    protected override void OnActionEnabledToggled(EditorAction action, bool value)
+    protected override void OnActionActiveToggled(EditorAction action, bool value)
     {
         // Actions not listed leave every button unchanged.
         switch (action)

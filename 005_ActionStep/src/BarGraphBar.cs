@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -125,6 +126,51 @@ public class BarGraphBar : GraphComponent, IFrugalScrollUnit
 		get
 		{
 			return RectTransform;
+		}
+	}
+
+	#endregion
+
+	#region Value bars (the bars of a BarGraphView)
+
+	/// <summary>
+	/// Sets the bar's height (BarGraphView passes its share of the full-scale bar's height), grown
+	/// over about a quarter second when animated on an active bar. Zero or less hides the bar; an
+	/// animated set to zero only hides it.
+	/// </summary>
+	public void SetBarValue(float height, bool animate = true)
+	{
+		barImage.enabled = height > 0;
+		if (!animate || !gameObject.activeInHierarchy)
+		{
+			Height = height;
+		}
+		else if (height > 0)
+		{
+			StartCoroutine(ScrollRoutine(Height, height));
+		}
+	}
+
+	public void SetBarColor(Color color)
+	{
+		barImage.color = color;
+	}
+
+	public float GetBarHeight()
+	{
+		return Height;
+	}
+
+	/// <summary>Grows the bar from one height to the other, starting a frame later.</summary>
+	protected virtual IEnumerator ScrollRoutine(float fromHeight, float toHeight)
+	{
+		float progress = 0f;
+		yield return null;
+		while (progress < 1f)
+		{
+			progress = Mathf.Clamp01(progress + Time.smoothDeltaTime * 4f);
+			Height = Mathf.Lerp(fromHeight, toHeight, progress);
+			yield return null;
 		}
 	}
 

@@ -17,11 +17,11 @@ public class BeatGridObjects : MonoBehaviour {
     [SerializeField]
     private ScoreMultiplierColorChanger rodColorChanger;
 
-    private readonly NEUaJXA<FretboardBlock> blocksPool = new NEUaJXA<FretboardBlock>();
+    private readonly GameObjectPoolGeneric<FretboardBlock> blocksPool = new GameObjectPoolGeneric<FretboardBlock>(null);
     private readonly KeyedList<int, FretboardBlock> shownBeats = new KeyedList<int, FretboardBlock>(0);
 
     private TempoTrack tempoTrack;
-    private RYHVSPB<float> timeToPositionMapper;
+    private IPlaybackTimeMapper<float> timeToPositionMapper;
 
     private IntRange previouslyRenderedBeats;
     private IntRange currentlyRenderedBeats;
@@ -29,13 +29,19 @@ public class BeatGridObjects : MonoBehaviour {
     private Action<int> clearBeatAction;
     private Action<int> renderBeatAction;
 
+    /// <summary>
+    /// Top of the blocks of the grid set up last; the ball bounces on it before the first event.
+    /// </summary>
+    public static float BlocksTopYPosition { get; private set; }
+
     public void Setup(float stringSpan) {
         SetBlockStringSpan(stringSpan);
+        BlocksTopYPosition = GetBlocksTopYPosition();
 
         ClearDrawnBeats();
     }
 
-    public void UpdateGridObjects(TempoTrack track, RYHVSPB<float> mapper, TimeSpan currentTime) {
+    public void UpdateGridObjects(TempoTrack track, IPlaybackTimeMapper<float> mapper, TimeSpan currentTime) {
         tempoTrack = track;
         timeToPositionMapper = mapper;
 
@@ -45,7 +51,7 @@ public class BeatGridObjects : MonoBehaviour {
             return;
         }
 
-        currentlyRenderedBeats = DetermineVisibleBeatsRange(tempoTrack.GetBeatPositions(), currentTime, timeToPositionMapper);
+        currentlyRenderedBeats = DetermineVisibleBeatsRange(tempoTrack.BeatPositions.ToArray(), currentTime, timeToPositionMapper);
 
         ShowBeatsOnRange(previouslyRenderedBeats, currentlyRenderedBeats);
 
@@ -63,7 +69,7 @@ public class BeatGridObjects : MonoBehaviour {
     /// ends, and returns the half-open range. If beats map to 0, 10, 20 and so on and the current
     /// beat is 5, this gives [2, 9).
     /// </summary>
-    private static IntRange DetermineVisibleBeatsRange(TimeSpan[] beatPositions, TimeSpan currentTime, RYHVSPB<float> mapper) {
+    private static IntRange DetermineVisibleBeatsRange(TimeSpan[] beatPositions, TimeSpan currentTime, IPlaybackTimeMapper<float> mapper) {
         if (beatPositions == null || beatPositions.Length == 0) {
             return default(IntRange);
         }
@@ -148,7 +154,7 @@ public class BeatGridObjects : MonoBehaviour {
 
     private void RenderBeat(int beatIndex) {
         FretboardBlock block = blocksPool.GetFromPool();
-        TimeSpan[] beatPositions = tempoTrack.GetBeatPositions();
+        TimeSpan[] beatPositions = tempoTrack.BeatPositions.ToArray();
 
         TimeSpan beatStart = beatPositions[beatIndex];
         // The last beat has no next beat, so it gets a 0.1 s span.
@@ -177,9 +183,9 @@ public class BeatGridObjects : MonoBehaviour {
         // a bar.
         int measureIndex = tempoTrack.GetMeasureIndexForBeatId(beatIndex), measureParity = measureIndex % 2;
 
-        block.SetBasicColoring(measureParity == 0);
+        block.SetBasicColoring(measureParity == 0, false);
 
-        bool isBarStart = tempoTrack.GetBarStartIndices()[measureIndex] == beatIndex;
+        bool isBarStart = tempoTrack.BarStartIndices[measureIndex] == beatIndex;
 
         block.SetRodEnabled(isBarStart);
 

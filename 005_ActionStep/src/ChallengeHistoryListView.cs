@@ -46,7 +46,7 @@ public class ChallengeHistoryListView : PagedListView<ChallengeHistoryListRow, W
         // Rows off screen release their banners, and visible rows load theirs.
         foreach (var item in Items)
         {
-            if (item.RectTransform.IsVisible(ref lastPos, ref worldCorners) == false)
+            if (item.RectTransform.IsInCameraView(ref lastPos, ref worldCorners) == false)
             {
                 item.Clear();
             }

@@ -6,4 +6,6 @@ public class ChaseNote
     public WorkoutStepType Type { get; set; }
 
     public List<MidiInformation> MidiInfo { get; set; }
+
+    public List<MessageInformation> MessageInfo { get; set; }
 }

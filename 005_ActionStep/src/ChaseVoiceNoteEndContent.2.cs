@@ -11,7 +11,7 @@ public class ChaseVoiceNoteEndContent : MonoBehaviour
     public Text GoodAmountLabel;
     public Text SkippedAmountLabel;
 
-    public void Initialize(Task task, ChaseVoiceNoteGameData data)
+    public void Initialize(Task task, TrainingStepEvaluation data)
     {
         // Zero accuracy hides the circle bar instead of drawing an empty ring. Stars below follow
         // the same rule.

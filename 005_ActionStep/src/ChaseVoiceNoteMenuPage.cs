@@ -31,11 +31,11 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
     public ChaseVoiceNoteIndicator SingleNoteSuccessIndicatorPrefab;
     public ChaseVoiceNoteIndicator MelodySuccessIndicatorPrefab;
 
-    private VoiceNoteChaseExercise data;
+    private ChaseNoteData data;
     private int currentStepIndex;
 
-    private readonly List<Step.StepStats> stepStatsBuffer = new List<Step.StepStats>();
-    private readonly List<Step.StepStats.NoteStats> noteStatsBuffer = new List<Step.StepStats.NoteStats>();
+    private readonly List<TrainingNoteEvaluation> stepStatsBuffer = new List<TrainingNoteEvaluation>();
+    private readonly List<TrainingPhraseStepEvaluation> noteStatsBuffer = new List<TrainingPhraseStepEvaluation>();
     private int waitForMidiIndex;
     private float lastEvaluationTime = -1f;
 
@@ -50,8 +50,8 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
 
     private ISynth sustainedSynth;
 
-    private ObjectPool<ChaseVoiceNoteIndicator> singleNoteSuccessIndicatorPool;
-    private ObjectPool<ChaseVoiceNoteIndicator> melodySuccessIndicatorPool;
+    private Pool<ChaseVoiceNoteIndicator> singleNoteSuccessIndicatorPool;
+    private Pool<ChaseVoiceNoteIndicator> melodySuccessIndicatorPool;
 
     /// <summary>
     /// The half alpha sets root notes visually apart from the chased notes drawn with them.
@@ -60,7 +60,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
 
     #region Public API (TaskMenuPage)
     public static void Show(
-        TaskMenuPage.Task task,
+        MinigameTask task,
         WelEvaluator welEvaluator)
     {
         CreateInstance(Container =>
@@ -71,10 +71,10 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
     }
 
     private void ShowInstance(
-        TaskMenuPage.Task task)
+        MinigameTask task)
     {
         Initialize(task);
-        data = task.GameData as VoiceNoteChaseExercise;
+        data = task.GameData as ChaseNoteData;
 
         currentStepIndex = 0;
         // The visible MIDI range is read once per exercise and shared by all steps for note layout
@@ -91,8 +91,8 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
 
         // The pools and the runner must exist before GoToStep(0), since the first step may pause
         // evaluation or spawn indicators.
-        singleNoteSuccessIndicatorPool = new ObjectPool<ChaseVoiceNoteIndicator>(GetSingleNoteSuccessIndicator, 2, 0);
-        melodySuccessIndicatorPool = new ObjectPool<ChaseVoiceNoteIndicator>(GetMelodySuccessIndicator, 1, 0);
+        singleNoteSuccessIndicatorPool = new Pool<ChaseVoiceNoteIndicator>(GetSingleNoteSuccessIndicator, 2, 0);
+        melodySuccessIndicatorPool = new Pool<ChaseVoiceNoteIndicator>(GetMelodySuccessIndicator, 1, 0);
 
         GoToStep(0);
     }
@@ -156,7 +156,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         noteStatsBuffer.Clear();
         // A skipped step is recorded as failed with no note stats, and any partial notes from it
         // are discarded.
-        var stepStats = new Step.StepStats(null, false);
+        var stepStats = new TrainingNoteEvaluation(null, false);
         stepStatsBuffer.Add(stepStats);
         NextStep();
     }
@@ -249,8 +249,8 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         for (int i = 0; i < midiInfoList.Count; i++)
         {
             var midiInfo = midiInfoList[i];
-            var rootMidi = midiInfo.GetRootMidiNote();
-            var chasedMidi = midiInfo.GetChasedMidiNote();
+            var rootMidi = midiInfo.GenerateMidiValue();
+            var chasedMidi = midiInfo.GenerateHarmonyMidiValue();
 
             // Root and chased rects all start at x 0. Each pair overlaps in time, and index i of
             // both lists belongs to the same entry.
@@ -270,7 +270,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         {
             var midiInfo = midiInfoList[i];
 
-            Int32 midiNote = midiInfo.GetRootMidiNote();
+            Int32 midiNote = midiInfo.GenerateMidiValue();
             // Notes are laid end to end in time. Durations 1 and 0.5 give x positions 0 and 1,
             // with y equal to the MIDI number and a height of one semitone.
             var nodeRect = new Rect(xOffset, midiNote, midiInfo.Duration, 1);
@@ -352,16 +352,16 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         // StartWaitingForMidiNotes.
         exerciseRunner.PauseEvaluating();
 
-        Int32 midi = midiInfoEntry.GetRootMidiNote();
+        Int32 midi = midiInfoEntry.GenerateMidiValue();
         if (sustained)
         {
             // Sustained notes get NoteOn with no NoteOff. They ring until AllNotesOff in
             // StopSustainedMidiNotes, which runs on every step change and on Close.
-            sustainedSynth.NoteOn(midi);
+            sustainedSynth.NoteOn(midi, 1f);
         }
         else
         {
-            synth.PlayMidiNote(midi, TimeSpan.Zero, TimeSpan.FromSeconds(midiInfoEntry.Duration));
+            synth.PlayMidiNote(midi, TimeSpan.Zero, TimeSpan.FromSeconds(midiInfoEntry.Duration), 1f);
         }
     }
 
@@ -432,7 +432,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         var midiInfo = midiInfoList[waitForMidiIndex];
         // Harmony steps detect the chased note, while the root is played as a held drone. Other
         // steps detect the root note itself.
-        var midi = waitForHarmonyNotes ? midiInfo.GetChasedMidiNote() : midiInfo.GetRootMidiNote();
+        var midi = waitForHarmonyNotes ? midiInfo.GenerateHarmonyMidiValue() : midiInfo.GenerateMidiValue();
         var eventDuration = midiInfo.Duration;
 
         StartWaitingForMidiNote(midi, eventDuration);
@@ -445,12 +445,12 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         successRecognitionDuration = 0f;
         failedRecognitionDuration = 0f;
         
-        exerciseRunner.SetupMidiNodeToDetect(midi);
+        exerciseRunner.SetupMidiNodeToDetect(midi, eventDuration);
     }
 
     private void StartWaitingForMidiNote(MidiInformation midiInfo)
     {
-        var midi = midiInfo.GetRootMidiNote();
+        var midi = midiInfo.GenerateMidiValue();
         var eventDuration = midiInfo.Duration;
 
         StartWaitingForMidiNote(midi, eventDuration);
@@ -461,12 +461,12 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         var chasedElement = ChasedNotesLayoutSetup.GetElementAtIndex(waitForMidiIndex);
         // Note stats are recorded before the index moves on. They are flushed into one StepStats
         // when the last note of the step is accepted.
-        var noteStats = new Step.StepStats.NoteStats(successRecognitionDuration, failedRecognitionDuration);
+        var noteStats = new TrainingPhraseStepEvaluation(successRecognitionDuration, failedRecognitionDuration);
         noteStatsBuffer.Add(noteStats);
 
         var nextIndex = waitForMidiIndex + 1;
         var currentStep = data.Steps[currentStepIndex];
-        ObjectPool<ChaseVoiceNoteIndicator> indicatorPool;
+        Pool<ChaseVoiceNoteIndicator> indicatorPool;
         if (nextIndex < currentStep.MidiInfo.Count)
         {
             indicatorPool = singleNoteSuccessIndicatorPool;
@@ -476,7 +476,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         else
         {
             indicatorPool = melodySuccessIndicatorPool;
-            var stepStats = new Step.StepStats(noteStatsBuffer.ToArray(), true);
+            var stepStats = new TrainingNoteEvaluation(noteStatsBuffer.ToArray(), true);
             stepStatsBuffer.Add(stepStats);
             noteStatsBuffer.Clear();
             
@@ -526,9 +526,9 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         }
     }
 
-    private void FinishMinigame(Step.ExerciseCompletion exerciseCompletion)
+    private void FinishMinigame(TrainingStepEvaluation exerciseCompletion)
     {
-        task.FinishWithAccuracy(exerciseCompletion.Completion, exerciseCompletion.Stars, true, true, false);
+        task.SetTaskStatus(exerciseCompletion.Completion, exerciseCompletion.Stars, true, true, false);
         MinigameEndMenuPage.Show(task);
         // The end content is optional. Stars and completion are passed only if the end page has
         // it.
@@ -559,14 +559,14 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         return instance;
     }
     
-    private ChaseVoiceNoteIndicator SpawnFromPool(ObjectPool<ChaseVoiceNoteIndicator> pool)
+    private ChaseVoiceNoteIndicator SpawnFromPool(Pool<ChaseVoiceNoteIndicator> pool)
     {
         var indicator = pool.Get();
         indicator.gameObject.SetActive(true);
         return indicator;
     }
 
-    private void ReturnIndicatorToPool(ChaseVoiceNoteIndicator indicator, ObjectPool<ChaseVoiceNoteIndicator> pool)
+    private void ReturnIndicatorToPool(ChaseVoiceNoteIndicator indicator, Pool<ChaseVoiceNoteIndicator> pool)
     {
         indicator.gameObject.SetActive(false);
         pool.Return(indicator);
@@ -585,7 +585,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         else
         {
             // Exercise is finished
-            var exerciseCompletion = new Step.ExerciseCompletion(stepStatsBuffer.ToArray());
+            var exerciseCompletion = new TrainingStepEvaluation(stepStatsBuffer.ToArray());
             stepStatsBuffer.Clear();
             FinishMinigame(exerciseCompletion);
         }
@@ -603,21 +603,21 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
 
         switch (step.Type)
         {
-            case StepType.PlayMidi:
+            case WorkoutStepType.PlayMidi:
                 StartCoroutine(PlayMidiNoteAction(step.MidiInfo));
                 break;
-            case StepType.WaitForMidi:
+            case WorkoutStepType.WaitForMidi:
                 SetupVisibleMidiNotes(step.MidiInfo);
                 StartWaitingForMidiNotes(step.MidiInfo);
                 break;
-            case StepType.PlayAndWaitForMidi:
+            case WorkoutStepType.PlayAndWaitForMidi:
                 SetupVisibleMidiNotes(step.MidiInfo);
                 StartCoroutine(PlayAndWaitForMidiNoteAction(step.MidiInfo));
                 break;
-            case StepType.InfoMessage:
+            case WorkoutStepType.InfoMessage:
                 DisplayMessages(step.MessageInfo);
                 break;
-            case StepType.PlayRootAndWaitHarmony:
+            case WorkoutStepType.PlayRootAndWaitHarmony:
                 PlaySustainedMidiNote(step.MidiInfo);
                 SetupHarmonyMidiNotes(step.MidiInfo);
                 StartWaitingForMidiNotes(step.MidiInfo, true);
@@ -628,7 +628,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
 
     private IEnumerator PlayOKAndGoToNextStep()
     {
-        SoundEffect.Get(AudioEngine.Instance, SoundEffect.Kind.GenericSuccess).Play(Settings.SoundEffectVolume, false, false);
+        SoundClips.LoadSoundClip(AudioEngine.Instance, SoundClips.ClipId.GenericSuccess).Play(PrivarenSettings.SoundEffectVolume, false, false);
         yield return new WaitForSeconds(0.5f);
         NextStep();
     }

@@ -50,7 +50,7 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 
 	private int successfulChords;
 
-	private readonly CompositeDisposable subscriptions = new CompositeDisposable();
+	private readonly UniRx.CompositeDisposable subscriptions = new UniRx.CompositeDisposable();
 
 	private List<ChordChartSongPart> songParts = new List<ChordChartSongPart>();
 

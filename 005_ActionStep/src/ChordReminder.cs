@@ -9,7 +9,7 @@ using Drasaren.WelEvaluator;
 public class ChordReminder : MonoBehaviour
 {
 	/// <summary>Raised when a chord diagram is shown (the lyrics stay hidden meanwhile).</summary>
-	public static event Action OnChordDiagramActivated;
+	public static event Action<bool> OnChordDiagramActivated;
 
 	private WelEvaluator evaluator;
 

@@ -64,14 +64,14 @@ public class ChromaHarmonyConverter
 		foreach (var chroma in chromas)
 		{
 			ProcessChroma(chroma);
-			VectorAPI.ElementWiseAdd(correlations, 0, corrOverRecord, 0, length);
+			VectorAPI.ElementWiseAdd(correlations.Range(0, length), corrOverRecord.Range(0, length));
 		}
 
-		var maxIndex = VectorAPI.FindMaxValueIndex(corrOverRecord, 0, length);
+		var maxIndex = VectorAPI.FindMaxValueIndex(corrOverRecord.Range(0, length));
 		if (corrOverRecord[maxIndex] > 0f)
 		{
 			// We found a harmony
-			return new Harmony(GetKind(maxIndex), MusicScore.Utilities.GetPitchForMidiNote((int)GetPitchClass(maxIndex), true), null);
+			return new Harmony(GetKind(maxIndex), null, null) { RootPitch = MusicScore.Utilities.GetPitchForMidiNote((int)GetPitchClass(maxIndex), true) };
 		}
 
 		// No harmony found
@@ -89,16 +89,16 @@ public class ChromaHarmonyConverter
 		// Every bin is clamped to the second-highest value to limit the peak's dominance. If the
 		// top two bins are a fifth or fourth apart, the third-highest value is used instead.
 		var clampValue = GetClampValue(chromaBuffer);
-		VectorAPI.ClampVectorAbove(chromaBuffer, clampValue, PitchClassCount);
+		VectorAPI.ClampVectorAbove(chromaBuffer.Range(0, PitchClassCount), clampValue);
 
 		// Find the noise floor
-		var chromaSum = VectorAPI.SumOfElements(chromaBuffer, 0, PitchClassCount);
+		var chromaSum = VectorAPI.SumOfElements(chromaBuffer.Range(0, PitchClassCount));
 		// Example: bins summing to 6 give a floor of 0.5 * 6 / 12 = 0.25.
 		var noiseFloor = noiseFloorScale * chromaSum / PitchClassCount;
 
 		// Subtract noise floor and clamp at zero.
-		VectorAPI.AddScalarToVector(chromaBuffer, -noiseFloor, PitchClassCount);
-		VectorAPI.ClampVectorBelow(chromaBuffer, 0f, PitchClassCount);
+		VectorAPI.AddScalarToVector(chromaBuffer.Range(0, PitchClassCount), -noiseFloor);
+		VectorAPI.ClampVectorBelow(chromaBuffer.Range(0, PitchClassCount), 0f);
 
 		// Divides by the maximum, but never by less than 1, so weak frames are not scaled up.
 		Normalize(chromaBuffer, chromaNormalizationThreshold);
@@ -114,11 +114,11 @@ public class ChromaHarmonyConverter
 			offset += templateCorrelations.Length;
 		}
 
-		float totalSum = VectorAPI.SumOfElements(correlations, 0, correlations.Length);
+		float totalSum = VectorAPI.SumOfElements(correlations.Range(0, correlations.Length));
 		var averageSum = totalSum / correlations.Length;
 		averageSum *= averageScale;
-		VectorAPI.AddScalarToVector(correlations, -averageSum, correlations.Length);
-		VectorAPI.ClampVectorBelow(correlations, 0f, correlations.Length);
+		VectorAPI.AddScalarToVector(correlations.Range(0, correlations.Length), -averageSum);
+		VectorAPI.ClampVectorBelow(correlations.Range(0, correlations.Length), 0f);
 
 		// The 0.1 floor keeps near-zero frames from being scaled up to full strength.
 		Normalize(correlations, 0.1f);
@@ -174,7 +174,7 @@ public class ChromaHarmonyConverter
 			maxThresh = minMax;
 		}
 
-		VectorAPI.MultiplyVectorByScalar(values, 1f / maxThresh, values.Length);
+		VectorAPI.MultiplyVectorByScalar(values.Range(0, values.Length), 1f / maxThresh);
 	}
 
 	/// <summary>
@@ -207,7 +207,7 @@ public class ChromaHarmonyConverter
 
 	static int? GetConfidentIndex(float[] values, float threshold)
 	{
-		var index = VectorAPI.FindMaxValueIndex(values, 0, values.Length);
+		var index = VectorAPI.FindMaxValueIndex(values.Range(0, values.Length));
 		if (values[index] >= threshold)
 		{
 			return index;

@@ -78,14 +78,14 @@ public class CollectionListView : FilteredSongListView
                     break;
                 case CollectionSongWithDetailsOrTaskWithDetailsDTO.ItemType.Task:
                     // Tasks are dropped until the syllabus manager has loaded, and also when
-                    // FromDict returns null.
+                    // ParseTask returns null.
                     if (SingletonBehaviour<SyllabusManager>.Instance.Loaded)
                     {
-                        // Re-parsed with MiniJSON so FromDict receives the value types MiniJSON
+                        // Re-parsed with MiniJSON so ParseTask receives the value types MiniJSON
                         // produces rather than Json.NET's.
                         string json = JsonConvert.SerializeObject(result.TaskDetails);
                         Dictionary<string, object> data = MiniJSON.Json.Deserialize(json) as Dictionary<string, object>;
-                        SyllabusTask task = SyllabusTask.FromDict(data, null);
+                        Task task = Task.ParseTask(data, null);
                         if (task != null)
                         {
                             list.Add((IContentData)task);
@@ -164,7 +164,7 @@ public class CollectionListView : FilteredSongListView
     {
         if (countRowInstance == null)
         {
-            countRowInstance = UIHelper.InstantiateAndPrepare<SongListResultCountRow>(base.ScrollRect.content, countRowPrefab);
+            countRowInstance = InstantiateExtensions.InstantiateAndPrepare<SongListResultCountRow>(base.ScrollRect.content, countRowPrefab);
             countRowInstance.IsTotalCountShown = false;
         }
 

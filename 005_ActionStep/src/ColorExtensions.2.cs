@@ -21,6 +21,12 @@ public static class ColorExtensions
 		return color;
 	}
 
+	public static string ToHexRgb(this Color color)
+	{
+		// Truncates and omits alpha and '#', so a component of 0.5 gives "7F".
+		return ((int)(color.r * 255f)).ToString("X2") + ((int)(color.g * 255f)).ToString("X2") + ((int)(color.b * 255f)).ToString("X2");
+	}
+
 	public static Color32 ToColor(this string str)
 	{
 		if (str.StartsWith("#"))

@@ -23,6 +23,13 @@ public static class Colors
     public static readonly Color32 Orange = new Color32(244, 150, 78, 255);
     public static readonly Color32 Red = new Color32(225, 61, 66, 255);
 
+    /// <summary>Colours of evaluated phrases (the timeline's markers): played right, right in a
+    /// voice exercise, missed, and partly right.</summary>
+    public static Color GoodPhraseColor() { return Green; }
+    public static Color VoiceGoodPhraseColor() { return Green; }
+    public static Color BadPhraseColor() { return Red; }
+    public static Color PartlyCorrectPhraseColor() { return Orange; }
+
     public static class Badges
     {
         public static readonly Color32 Orange1 = new Color32(242, 105, 68, 255);

@@ -63,9 +63,17 @@ public class ContentListRow : PagedListRow<IContentData>
         contentDataProperty.Value = null;
     }
 
+    /// <summary>
+    /// Set by the public profile's song list after Initialize (which clears it): a song opened
+    /// from the row is reported as opened from the public profile.
+    /// </summary>
+    [System.NonSerialized]
+    public bool InPublicProfile;
+
     public override void Initialize(IContentData value)
     {
         contentDataProperty.Value = value;
+        InPublicProfile = false;
         IsInEditMode = false;
         Populate();
     }
@@ -180,7 +188,7 @@ public class ContentListRow : PagedListRow<IContentData>
         }
         else if (IsUserAllowedToPlaySong)
         {
-            SongOverviewMenuPage.Show(song, "Song List");
+            SongOverviewMenuPage.Show(song, InPublicProfile ? "Public Profile" : "Song List");
         }
         else
         {

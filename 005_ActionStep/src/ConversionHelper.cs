@@ -156,7 +156,7 @@ public static class ConversionHelper
     /// <param name="members">The list you want to convert items of</param>
     /// <typeparam name="T">The new type</typeparam>
     /// <returns>Return: List&lt;T&gt;</returns>
-    public static List<T> ConvertListItemTypesTo<T>(List<Object> members) where T : class
+    public static List<T> ConvertListItemTypesTo<T>(this List<Object> members) where T : class
     {
         List<T> result = new List<T>();
         for (var i = 0; i < members.Count; i++)

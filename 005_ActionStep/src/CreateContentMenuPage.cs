@@ -70,7 +70,7 @@ public class CreateContentMenuPage : SimpleMenuPage<CreateContentMenuPage>
     // ReSharper disable once UnusedMember.Local - Exclude from ReSharper inspection to not get CI build errors
     [Obfuscation(Exclude = true)]
     public void OnCreateNewCollectionClicked() {
-        EditCollectionPage.Show(new SongCollection(), null);
+        EditCollectionPage.Show(new CollectionDetails(), null);
         Close();
     }
 
@@ -92,7 +92,7 @@ public class CreateContentMenuPage : SimpleMenuPage<CreateContentMenuPage>
         // Piano users import MusicXML and everyone else imports Guitar Pro. The help link follows
         // the same rule as the description text and the file dialog filter.
         var url = ShouldUseMusicXmlInsteadOfGuitarPro() ? MusicXmlHelpUrl : GuitarProHelpUrl;
-        Web.OpenWebPage(url);
+        Application.OpenURL(url);
     }
 
     /// <summary>
@@ -143,7 +143,7 @@ public class CreateContentMenuPage : SimpleMenuPage<CreateContentMenuPage>
     private void SetupMenu() {
         // Import is offered only when a native bridge exists or on standalone Linux, and never to
         // drums users. New song is offered only to string instrument users.
-        var showFileImport = (TypeConverters.GetNativeInterfaceBridge() != null || PlatformDefines.StandaloneLinux)
+        var showFileImport = (FileDialogFactory.Create() != null || PlatformDefines.StandaloneLinux)
                              && ProfileManager.CurrentInstrument != Instrument.Drums;
         
         var showNewSong = InstrumentUtilities.IsStringInstrumentUser;
@@ -195,7 +195,7 @@ public class CreateContentMenuPage : SimpleMenuPage<CreateContentMenuPage>
         
         var extensions = GetSupportedFileExtensions();
 
-        var platformInterfaceBridge = TypeConverters.GetNativeInterfaceBridge();
+        var platformInterfaceBridge = FileDialogFactory.Create();
         
         if (platformInterfaceBridge != null) {
             // The dialog calls back into HandleScoreFileImporting. On Linux the same handler is
@@ -238,7 +238,7 @@ public class CreateContentMenuPage : SimpleMenuPage<CreateContentMenuPage>
         // Extensions are compared in lower case, so ".XML" and ".Mxl" are also recognised.
         var isMusicXmlFile = filePath.ToLower().EndsWith(MusicXmlExtension) || filePath.ToLower().EndsWith(CompressedMusicXmlExtension);
         if (isMusicXmlFile) {
-            var xmlBytes = fileBytes.ExtractMusicXmlFromCompressedMxl();
+            var xmlBytes = MusicScore.Utilities.ExtractMusicXmlFromCompressedMxl(fileBytes);
             XmlDocument xmlDocument = PrivarenMusicXmlParser.GetXmlDocumentFromXmlBytes(xmlBytes);
             Score musicXmlFileScore = PrivarenMusicXmlParser.GetScoreFromXmlDocument(xmlDocument);
             scoreBeingImported = musicXmlFileScore;
@@ -259,7 +259,7 @@ public class CreateContentMenuPage : SimpleMenuPage<CreateContentMenuPage>
             if (isGpxFile) {
                 var data = Convert.ToBase64String(fileBytes);
                 GenericWaitingScreen.StartWaiting(gameObject, "Processing...", false);
-                var request = new MetroRequest("/songs/gp/convert", HTTPMethods.Post);
+                var request = new ApiRequest("/songs/gp/convert", HTTPMethods.Post);
                 request.AddParameter("data_base64", data);
                 request.AddParameter("input_format", "gpx");
                 request.AddParameter("output_format", "gp5");
@@ -327,17 +327,16 @@ public class CreateContentMenuPage : SimpleMenuPage<CreateContentMenuPage>
                 trackName = "Track " + (i + 1);
             }
             
-            var difficultyEstimate = MusicParser.NotCalculatedDifficultyEstimate;
+            var difficultyEstimate = DifficultyEstimates.NotCalculatedDifficultyEstimate;
             
             try
             {
-                var songExercise = ScoreDifficultyApproximator.CreateSongExercise();
-                var exerciseInfo = ExerciseScoreSource.Create(SongInfo.CreateDefault(), scoreBeingImported);
-                difficultyEstimate = songExercise.CalculateTrackDifficulty(exerciseInfo, i);
+                var trackScore = scoreBeingImported as Score ?? GuitarProToMusicScoreConverter.ConvertGuitarProToMusicScore((GpFile)scoreBeingImported);
+                difficultyEstimate = Drasaren.WelEvaluator.ExerciseDifficulty.GetExerciseDifficulty(trackScore, ProfileManager.CurrentInstrument, i, null);
             }
             catch(NotImplementedException) {
                 YLog.UnityLogger(YLog.Level.Warning, "Difficulty estimation not implemented for " + ProfileManager.CurrentInstrument);
-                difficultyEstimate = MusicParser.NotCalculatedDifficultyEstimate;
+                difficultyEstimate = DifficultyEstimates.NotCalculatedDifficultyEstimate;
             }
             MenuPage<TrackSelectionMenu>.Instance.ShowTrack(trackName, difficultyEstimate, () => OpenUpTrack(currentTrackIndex, difficultyEstimate));
         }
@@ -358,7 +357,7 @@ public class CreateContentMenuPage : SimpleMenuPage<CreateContentMenuPage>
             // Instead of trying to imitate the level loading process of normal song import, go directly to the gameplay
             var scenesForCurrentInstrument = MainGameplayController.ScenesForCurrentInstrument();
 
-            var song = upload.OriginalSong;
+            var song = upload.Song;
             var exerciseInfo = ExerciseScoreSource.Create(song, scoreBeingImported);
             ExerciseData exerciseData = exerciseInfo.SelectRange(null, null, false, null, true);
             
@@ -415,9 +414,8 @@ public class CreateContentMenuPage : SimpleMenuPage<CreateContentMenuPage>
             // opened.
             GenericErrorPopup.Show("Tabs with more than 6 strings are not supported", callback);
         } else {
-            // With fewer than two parts, or none, the editor is told not to offer track selection.
-            var noTrackSelectionMenu = upload.Score.Parts == null || upload.Score.Parts.Count < 2;
-            EditorUICanvas.ShowSong(upload, null, noTrackSelectionMenu);
+            // The editor offers no track selection, so the upload's chosen track is what it opens.
+            EditorUICanvas.ShowSong(upload);
             callback();
         }
     }

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 /// An extent is a practice length in minutes plus a display name; Premium marks options that need a
 /// subscription.
 /// </summary>
-public class DailyLessonExtent : MaQNYFf
+public class DailyLessonExtent : SchedulingOption
 {
     public DailyLessonExtent(int minutes, string name, bool premium) : base(minutes, name)
     {
@@ -40,14 +40,14 @@ public class DailyLessonExtentToggleButton : DailyLessonOptionToggleButton<Daily
     {
         // Locked only for premium options when the current profile check fails; a null Model never
         // locks.
-        Lock(Model != null && Model.Premium && !SingletonBehaviour<ProfileManager>.Instance.Current.QdbHCUA());
+        Lock(Model != null && Model.Premium && !SingletonBehaviour<ProfileManager>.Instance.Current.IsPremium());
     }
 
     private void Lock(bool locked)
     {
         LockedRoot.SetActive(locked);
-        YAZaZGe.BaBGbJA(Length, locked ? 0.5f : 1f);
-        YAZaZGe.BaBGbJA(Name, locked ? 0.5f : 1f);
+        ColorExtensions.SetAlpha(Length, locked ? 0.5f : 1f);
+        ColorExtensions.SetAlpha(Name, locked ? 0.5f : 1f);
     }
 
     public override void OnClicked()
@@ -75,17 +75,17 @@ public class DailyExtentSelectionMenu : DailyLessonChoiceMenu<DailyLessonExtent,
         {
             // The one-minute tester option goes first, ahead of the regular catalogue.
             var options = new List<DailyLessonExtent> { new DailyLessonExtent(1, "Tester", false) };
-            options.AddRange(ETcBXEe.ExtentCatalogue);
+            options.AddRange(DailyLessonBlueprint.ExtentCatalogue);
             Initialize(options, Headline, null);
         }
         else
         {
-            Initialize(ETcBXEe.ExtentCatalogue, Headline, null);
+            Initialize(DailyLessonBlueprint.ExtentCatalogue, Headline, null);
         }
     }
 
     protected override void OnOptionClicked(DailyLessonExtent extent)
     {
-        dNAJaNA.FEfBLWe(extent);
+        DailyLesson.SetBlueprint(extent);
     }
 }

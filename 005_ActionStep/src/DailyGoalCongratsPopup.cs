@@ -27,7 +27,7 @@ public class DailyGoalCongratsPopup : AnimatedMenuPage<DailyGoalCongratsPopup>
         "Wow, that’s a lot of stars – awesome playing!",
     };
 
-    private Game.SongType songType;
+    private Song.SongType songType;
     private System.Action callback;
 
     private NativeAudioClip loop;
@@ -71,7 +71,7 @@ public class DailyGoalCongratsPopup : AnimatedMenuPage<DailyGoalCongratsPopup>
         NativeHelpers.SafeDispose(ref loop);
     }
 
-    public static void Show(Game.SongType type, System.Action onClosed = null)
+    public static void Show(Song.SongType type, System.Action onClosed = null)
     {
         CreateInstance();
         Instance.ShowInstance(type, onClosed);
@@ -81,7 +81,7 @@ public class DailyGoalCongratsPopup : AnimatedMenuPage<DailyGoalCongratsPopup>
     /// When the popup is already visible, the new call is not queued. Its callback runs right away,
     /// and the current song type and callback are kept.
     /// </summary>
-    private void ShowInstance(Game.SongType type, System.Action onClosed)
+    private void ShowInstance(Song.SongType type, System.Action onClosed)
     {
         if (Visible.Value)
         {
@@ -104,14 +104,17 @@ public class DailyGoalCongratsPopup : AnimatedMenuPage<DailyGoalCongratsPopup>
         base.Open();
 
         // A new loop clip is created on every open and disposed in OnDisable.
-        loop = AudioEngine.Instance.CreateAudioClip(GlobalAssetObject.Sound.SES_SuccessLoop);
-        loop.Play(SoundSettings.SoundEffectVolume, true, true);
+        loop = SoundClips.LoadSoundClip(AudioEngine.Instance, SoundClips.ClipId.SES_SuccessLoop);
+        loop.Play(PrivarenSettings.SoundEffectVolume, true, true);
 
-        // AddTo ties the subscription to this object, so a late status does not reach a destroyed
-        // popup.
-        DailyGoalService.FetchStatus(false)
-            .Subscribe(Populate)
-            .AddTo(this);
+        // A late status does not reach a destroyed popup.
+        DailyGoalManager.Get(DailyGoalType.Stars, log =>
+        {
+            if (this != null)
+            {
+                Populate(log.Current);
+            }
+        });
     }
 
     protected override void Close()
@@ -125,7 +128,7 @@ public class DailyGoalCongratsPopup : AnimatedMenuPage<DailyGoalCongratsPopup>
     }
 
 
-    private void Populate(DailyGoal.Status status)
+    private void Populate(DailyGoal status)
     {
         // With zero completions nothing is filled in, and contentVariant keeps its earlier value.
         if (status.TimesReached == 0)
@@ -141,9 +144,9 @@ public class DailyGoalCongratsPopup : AnimatedMenuPage<DailyGoalCongratsPopup>
 
         ContentTracking.OnContentShown(ContentId.DailyGoalReached, contentVariant.Value, null);
 
-        dailyGoalDial.Initialize(status.CurrentCountScaled, status.TargetScaled);
+        dailyGoalDial.Initialize(status.Count, status.Goal);
 
-        AnalyticsEvents.Track("Daily Goal Completed",
+        AnalyticsService.LogEvent("Daily Goal Completed",
         new Dictionary<string, object>
         {
             { "Goal Type", (int)songType },

@@ -66,7 +66,7 @@ public static class DailyLesson {
 
     public static bool CanReminderBeScheduled => PlatformDefines.Mobile && !PersistentModel.DailyLessonReminderScheduled;
 
-    public static bool CanLessonBePlayed => GameConfigurationManager.DailyLesson.IsEnabled && (StatusCode.Value != DailyLessonStatusCode.Completed || CanUserPlayAnotherLesson);
+    public static bool CanLessonBePlayed => FeatureToggles.DailyLesson.IsEnabled && (StatusCode.Value != DailyLessonStatusCode.Completed || CanUserPlayAnotherLesson);
 
     // Methods
 
@@ -77,17 +77,17 @@ public static class DailyLesson {
         // Clears the current stage's subscriptions and any pending next-lesson timer, so a timer
         // from an earlier lesson cannot call SetState again.
         Reset();
-        RecordKeeper.Reset();
+        DailyLessonRuntimeTracker.Reset();
         DailyLesson.Stages = new List<DailyLessonStage>();
         DailyLesson.TaskRepository = new DailyLessonTaskRepository();
         DailyLesson.LessonMetrics = new DailyLessonMetrics();
         State.Value = DailyLessonState.Setup;
 
-        var response = default(DailyLessonApiResponse);
+        var response = default(DailyLessonStatusResponse);
         try {
             // Turns the untyped data into a typed response by serializing and deserializing it.
             // Any exception while parsing or reading it falls back to Available.
-            response = JsonConvert.DeserializeObject<DailyLessonApiResponse>(JsonConvert.SerializeObject(data));
+            response = JsonConvert.DeserializeObject<DailyLessonStatusResponse>(JsonConvert.SerializeObject(data));
             StatusCode.Value = response.StatusCode;
 
             if (response.StatusCode == DailyLessonStatusCode.Ongoing) {
@@ -131,7 +131,7 @@ public static class DailyLesson {
     /**
      * Sets blueprint directly (no backend interaction).
      */
-    public static void SetBlueprint(DailyLessonBlueprintData blueprint) {
+    public static void SetBlueprint(DailyLessonExtent blueprint) {
         Blueprint = new DailyLessonBlueprint(blueprint);
         StatusCode.Value = DailyLessonStatusCode.Available;
         // Continues in OnReady once the repository raises ReadyEvent.
@@ -141,11 +141,11 @@ public static class DailyLesson {
     /**
      * Sets selected path for current stage.
      */
-    public static void SetPathSelection(LessonChoice path) {
-        // The choice's value is cast to DailyLessonPath, and the repository stores the enum name.
-        var selectedPath = (DailyLessonPath) path.Value;
+    public static void SetPathSelection(SchedulingOption path) {
+        // The choice's value is cast to LearnPathType, and the repository stores the enum name.
+        var selectedPath = (LearnPathType) path.Value;
         TaskRepository.ChosenPath = selectedPath.ToString();
-        CurrentStage.SetPath(selectedPath);
+        CurrentStage.UpdateLearnPath(selectedPath);
     }
 
     /**
@@ -203,18 +203,18 @@ public static class DailyLesson {
 
     private static void OnReady() {
         // The second argument is true unless an ongoing lesson is being resumed.
-        Blueprint.SetSequence(TaskRepository, StatusCode.Value != DailyLessonStatusCode.Ongoing);
+        Blueprint.InitializePlayList(TaskRepository, StatusCode.Value != DailyLessonStatusCode.Ongoing);
 
         // Only a fresh lesson is started here. A resumed lesson keeps Ongoing and takes its State
         // from the current stage.
         if (StatusCode.Value == DailyLessonStatusCode.Available) {
-            Blueprint.Start();
+            Blueprint.ScheduleSpans();
             State.Value = DailyLessonState.Start;
             StatusCode.Value = DailyLessonStatusCode.Ongoing;
         }
 
         foreach (var stage in Blueprint.PlayableStageMap) {
-            Stages.Add(new DailyLessonStage(stage));
+            Stages.Add(new DailyLessonStage(stage, TaskRepository, TaskRepository, AdLessonController.Instance));
         }
 
         AssignCurrentStage();
@@ -240,13 +240,13 @@ public static class DailyLesson {
                     // If play starts with no tasks loaded, the next batch is loaded before the
                     // state is forwarded.
                     if (x == DailyLessonState.StagePlay && CurrentStage.Tasks.Count == 0) {
-                        CurrentStage.LoadNext();
+                        CurrentStage.UpdateTasks();
                     }
 
                     State.Value = x;
                 }
             }));
-            disposables.Add(CurrentStage.Track.Subscribe(x => RecordKeeper.RecordStageProgress(CurrentStage, LessonMetrics)));
+            disposables.Add(CurrentStage.Progress.Runtime.Subscribe(x => DailyLessonRuntimeTracker.TrackProgress(CurrentStage, LessonMetrics)));
         }
     }
 

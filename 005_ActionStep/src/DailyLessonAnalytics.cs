@@ -13,7 +13,7 @@ public static class DailyLessonAnalytics
     public static void LogDailyLessonStarted(TimeSpan duration)
     {
         // Minutes are truncated, so a length of 29.9 minutes is logged as 29.
-        AnalyticsManager.LogEvent("Daily Lesson Started", new Dictionary<string, object>()
+        Analytics.LogEvent("Daily Lesson Started", new Dictionary<string, object>()
         {
             { "Duration", (int)duration.TotalMinutes }
         }, true, true);
@@ -25,7 +25,7 @@ public static class DailyLessonAnalytics
     /// <param name="duration">The length of the play time for the daily lesson.</param>
     public static void LogDailyLessonFinished(TimeSpan duration)
     {
-        AnalyticsManager.LogEvent("Daily Lesson Finished", new Dictionary<string, object>()
+        Analytics.LogEvent("Daily Lesson Finished", new Dictionary<string, object>()
         {
             { "Duration", (int)duration.TotalMinutes }
         }, true, true);
@@ -35,9 +35,9 @@ public static class DailyLessonAnalytics
     /// Logs that the daily lesson part has commenced.
     /// </summary>
     /// <param name="partUid">The Id of the part locale.</param>
-    public static void LogDailyLessonPartStarted(LocaleId partUid)
+    public static void LogDailyLessonPartStarted(DailyLessonKey partUid)
     {
-        AnalyticsManager.LogEvent("Daily Lesson Part Started", new Dictionary<string, object>()
+        Analytics.LogEvent("Daily Lesson Part Started", new Dictionary<string, object>()
         {
             { "Daily Lesson Part Name", partUid }
         }, true, true);
@@ -47,9 +47,9 @@ public static class DailyLessonAnalytics
     /// Logs that the daily lesson part has come to an end.
     /// </summary>
     /// <param name="partUid">The Id of the part locale.</param>
-    public static void LogDailyLessonPartFinished(LocaleId partUid)
+    public static void LogDailyLessonPartFinished(DailyLessonKey partUid)
     {
-        AnalyticsManager.LogEvent("Daily Lesson Part Finished", new Dictionary<string, object>()
+        Analytics.LogEvent("Daily Lesson Part Finished", new Dictionary<string, object>()
         {
             { "Daily Lesson Part Name", partUid }
         }, true, true);
@@ -65,7 +65,7 @@ public static class DailyLessonAnalytics
     {
         // The trailing Z is literal text and no conversion happens, so scheduled must already be
         // UTC. The reminder is the play moment plus delay, and a 36.5-hour delay logs 36 hours.
-        AnalyticsManager.LogEvent("Daily Lesson Scheduled", new Dictionary<string, object>()
+        Analytics.LogEvent("Daily Lesson Scheduled", new Dictionary<string, object>()
         {
             { "Daily Lesson Scheduled In Hours", (int)delay.TotalHours },
             { "Next Play UTC", scheduled.ToString("yyyy-MM-ddTHH:mm:ssZ") },

@@ -11,11 +11,11 @@ public class DailyLessonBlueprint : IRateable
     /// <summary>
     /// Catalogue of possible options to deliver in the daily lesson.
     /// </summary>
-    public static readonly List<Label> ExtentCatalogue = new List<Label>()
+    public static readonly List<DailyLessonExtent> ExtentCatalogue = new List<DailyLessonExtent>()
     {
-        new Label(10, "Quick", false),
-        new Label(20, "Casual", true),
-        new Label(30, "Intense", true)
+        new DailyLessonExtent(10, "Quick", false),
+        new DailyLessonExtent(20, "Casual", true),
+        new DailyLessonExtent(30, "Intense", true)
     };
 
     /// <summary>
@@ -34,21 +34,21 @@ public class DailyLessonBlueprint : IRateable
     /// <summary>
     /// Gets the meta data of this object.
     /// </summary>
-    public ContentMetaData MetaData => SongMetaDataManager.GetContent(UsageSignature.DailyLesson).Meta;
+    public RatingMeta MetaData => RatingRepository.GetRatingForSingleRatingType(RateableType.DailyLesson).Meta;
 
     /// <summary>
     /// Stages of the lesson.
     /// </summary>
-    public List<Section> StageMap { get; private set; }
+    public List<DailyLessonData> StageMap { get; private set; }
     /// <summary>
     /// Holds a reference to each of the default stages.
     /// </summary>
     /// <seealso cref="PlayableStageMap"/>
-    private readonly Dictionary<LocaleId, Section> AccessorForPreDefinedStages = new Dictionary<LocaleId, Section>();
+    private readonly Dictionary<DailyLessonKey, DailyLessonData> AccessorForPreDefinedStages = new Dictionary<DailyLessonKey, DailyLessonData>();
     /// <summary>
     /// List of stages actively playable.
     /// </summary>
-    public List<Section> PlayableStageMap => StageMap.Where(stage => stage.IsPlayable).ToList();
+    public List<DailyLessonData> PlayableStageMap => StageMap.Where(stage => stage.IsPlayable).ToList();
 
     /// <summary>
     /// Creates an empty daily lesson.
@@ -56,11 +56,11 @@ public class DailyLessonBlueprint : IRateable
     public DailyLessonBlueprint()
     {
         // Weights 1, 4 and 3 sum to 8, so with every stage playable Learn gets half of the lesson.
-        StageMap = new List<Section>()
+        StageMap = new List<DailyLessonData>()
         {
-            new Section(LocaleId.WarmUp, 1, "Warm up", TextureHelper.Palette.Purple),
-            new Section(LocaleId.Learn, 4, "Learn", TextureHelper.Palette.Blue),
-            new Section(LocaleId.Explore, 3, "Explore", TextureHelper.Green)
+            new DailyLessonData(DailyLessonKey.WarmUp, 1, "Warm up", Colors.Badges.Purple),
+            new DailyLessonData(DailyLessonKey.Learn, 4, "Learn", Colors.Badges.Blue),
+            new DailyLessonData(DailyLessonKey.Explore, 3, "Explore", Colors.Green)
         };
 
         // MapIndex is the stage's position in StageMap. Keys must be distinct, since
@@ -84,7 +84,7 @@ public class DailyLessonBlueprint : IRateable
     /// Creates a new blueprint for a given input.
     /// </summary>
     /// <param name="data">Data describing what to play in the lesson.</param>
-    public DailyLessonBlueprint(Label data) 
+    public DailyLessonBlueprint(DailyLessonExtent data) 
         : this()
     {
         // The label value is taken as whole minutes, so the "Quick" entry yields 10 minutes.
@@ -97,11 +97,11 @@ public class DailyLessonBlueprint : IRateable
     /// <summary>
     /// Access to a pre-defined section from the blueprint.
     /// </summary>
-    public Section this[LocaleId locale]
+    public DailyLessonData this[DailyLessonKey locale]
     {
         get
         {
-            Section value;
+            DailyLessonData value;
             // Yields null for a locale that is not one of the predefined stages.
             AccessorForPreDefinedStages.TryGetValue(locale, out value);
             return value;
@@ -114,9 +114,9 @@ public class DailyLessonBlueprint : IRateable
     /// <param name="source">Contents known to be ready for the allowance.</param>
     /// <param name="clear">True to restart all playability settings.</param>
     /// <seealso cref="PlayableStageMap"/>
-    public void InitializePlayList(DailyPlaySource source, bool clear = true)
+    public void InitializePlayList(DailyLessonTaskRepository source, bool clear = true)
     {
-        if(!source.IsReady.Value)
+        if(!source.IsLoaded)
         {
             Debug.LogError("[DailyLessonBlueprint] Cannot initialize from content with non-ready task repository.");
             return;
@@ -126,7 +126,7 @@ public class DailyLessonBlueprint : IRateable
         {
             // With clear, every stage is judged only by whether source has content for it. Without
             // it, a stage already turned off stays off.
-            kvp.IsPlayable = (clear || kvp.IsPlayable) && source.ExistsWith(kvp.Key);
+            kvp.IsPlayable = (clear || kvp.IsPlayable) && source.DoesHaveTaskForToday(kvp.Key);
         }
     }
     /// <summary>

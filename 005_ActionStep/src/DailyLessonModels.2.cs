@@ -17,8 +17,8 @@ public class DailyLessonStage
     /// <summary>
     /// GENERAL PROPERTIES
     /// </summary>
-    public DailyLessonProgress Progress { get; private set; }
-    public ReadOnlyReactiveProperty<PotentialDailyLessonStages.State> State { get; private set; }
+    public StageProgress Progress { get; private set; }
+    public ReadOnlyReactiveProperty<DailyLessonState> State { get; private set; }
     public ReactiveCollection<Task> Tasks { get; private set; }
     public ReactiveCollection<Task> CompletedTasks { get; private set; }
     public ReactiveCollection<Task> SkippedTasks { get; private set; }
@@ -47,6 +47,11 @@ public class DailyLessonStage
     public int FeedCount { get; private set; }
     public LearnPathType? Path { get; private set; }
     public bool SupportsPathSelection { get { return Key == DailyLessonKey.Learn; } }
+    /// <summary>
+    /// Every stage of this lesson offers skipping; CanUserSkip says when (a Learn stage only once
+    /// its latest task is completed).
+    /// </summary>
+    public BoolReactiveProperty SupportsContentSkipping { get; private set; }
 
     /// <summary>
     /// PROPERTIES REQUIRED FOR TRANSITIONS
@@ -77,15 +82,15 @@ public class DailyLessonStage
     {
         // The setter stores the inverse, so assigning true clears the suppression flag and lets
         // the getter return true again once the latest learn step is completed.
-        get { return Key == DailyLessonKey.Learn && learnStepCompletions.GetInLessonCompletionForTask(LatestTask).IsCompleted && !mShouldAnnotateStarRequirement; }
+        get { return Key == DailyLessonKey.Learn && learnStepCompletions.GetCompletion(LatestTask).IsCompleted && !mShouldAnnotateStarRequirement; }
         set { mShouldAnnotateStarRequirement = !value; }
     }
 
-    IDailyLessonStageChecker dailyLessonStageChecker = null;
-    LearnStepCompletionDB learnStepCompletions = null;
-    ResultFeedbackSignal resultFeedbackSignal = null;
+    DailyLessonTaskRepository dailyLessonStageChecker = null;
+    DailyLessonTaskRepository learnStepCompletions = null;
+    eHGUSLe resultFeedbackSignal = null;
 
-    public DailyLessonStage(DailyLessonData data, IDailyLessonStageChecker stageChecker, LearnStepCompletionDB learnStepCompletions, ResultFeedbackSignal _resultFeedbackSignal)
+    public DailyLessonStage(DailyLessonData data, DailyLessonTaskRepository stageChecker, DailyLessonTaskRepository learnStepCompletions, eHGUSLe _resultFeedbackSignal)
     {
         dailyLessonStageChecker = stageChecker;
         this.learnStepCompletions = learnStepCompletions;
@@ -98,7 +103,7 @@ public class DailyLessonStage
         DisplayMode = data.DisplayMode;
         FeedCount = data.FeedCount;
         Path = data.StartPath;
-        Progress = new DailyLessonProgress(data.Length, data.StartRuntime);
+        Progress = new StageProgress(data.Length, data.StartRuntime);
 
         Tasks = new ReactiveCollection<Task>();
         CompletedTasks = new ReactiveCollection<Task>();
@@ -143,8 +148,8 @@ public class DailyLessonStage
             (completion, runOutOfContent, showFeedbackToUser) => completion >= 0.95f || runOutOfContent || (!showFeedbackToUser)
         ).ToReadOnlyReactiveProperty();
 
-        // Takes a snapshot only; it is not bound to IsCompleted afterwards, so the result shows as
-        // negative until something sets it.
+        // Takes a snapshot only; it is not bound to IsCompleted afterwards, so a completed stage
+        // stays in StageConclusion until something sets it.
         IsConcluded = new BoolReactiveProperty(IsCompleted.Value);
 
         State = Observable.CombineLatest(
@@ -159,23 +164,24 @@ public class DailyLessonStage
                 // play. Completion therefore overrides a pending path choice.
                 if (!hasRuntime && !isIntroduced)
                 {
-                    return PotentialDailyLessonStages.State.StageIntro;
+                    return DailyLessonState.StageIntro;
                 }
 
                 if (stageCompleted)
                 {
-                    return isConcluded ? PotentialDailyLessonStages.State.ResultPositive : PotentialDailyLessonStages.State.ResultNegative;
+                    return isConcluded ? DailyLessonState.StageEnd : DailyLessonState.StageConclusion;
                 }
 
                 if (requiresPathSelection)
                 {
-                    return PotentialDailyLessonStages.State.PathSelection;
+                    return DailyLessonState.PathSelection;
                 }
 
-                return PotentialDailyLessonStages.State.StagePlay;
+                return DailyLessonState.StagePlay;
             }
         ).DistinctUntilChanged().ToReadOnlyReactiveProperty();
 
+        SupportsContentSkipping = new BoolReactiveProperty(true);
         SkipQuota = new IntReactiveProperty(MaximumSkipQuota);
         CanUserSkip = Observable.CombineLatest(
             HasMoreContentAvailable,
@@ -207,12 +213,12 @@ public class DailyLessonStage
 
     bool ShouldRequirePathSelection()
     {
-        return SupportsPathSelection && !Path.HasValue && learnStepCompletions.IsPathSelectionPossible;
+        return SupportsPathSelection && !Path.HasValue && DailyLesson.IsPathSelectionPossible;
     }
 
     public void UpdateProgress()
     {
-        Progress.UpdateCompletion(RanOutOfContent.Value);
+        Progress.Pause(RanOutOfContent.Value);
     }
 
     public void UpdateIntroduced()
@@ -220,7 +226,7 @@ public class DailyLessonStage
         // Tutorial videos do not start the runtime clock, so the stage stays in its intro state.
         if (LatestTask.Type != "tutorial_video")
         {
-            Progress.StartRuntime();
+            Progress.Resume();
         }
     }
 
@@ -236,7 +242,7 @@ public class DailyLessonStage
             return false;
         }
 
-        IList<Task> tasks = dailyLessonStageChecker.CreateTasks(Key, FeedCount);
+        IList<Task> tasks = dailyLessonStageChecker.GetNewTasksToday(Key, FeedCount);
         // The assignment is intended: it records whether this feed returned any tasks and branches
         // on that result.
         if (WasFed.Value = tasks.Count > 0)
@@ -247,7 +253,7 @@ public class DailyLessonStage
             }
         }
 
-        HasMoreContentAvailable.Value =  dailyLessonStageChecker.HasMoreContentAvailable(Key);
+        HasMoreContentAvailable.Value =  dailyLessonStageChecker.DoesHaveTaskForToday(Key);
         return WasFed.Value;
     }
 
@@ -309,6 +315,18 @@ public class DailyLessonStage
         else
         {
             SkippedTasks.Remove(task);
+        }
+    }
+
+    /// <summary>
+    /// Completes the stage's task with the given id; an id of no task in this stage changes nothing.
+    /// </summary>
+    public void MarkTaskComplete(string taskId)
+    {
+        var task = Tasks.FirstOrDefault(t => t.Id == taskId);
+        if (task != null)
+        {
+            CompleteTask(task);
         }
     }
 
@@ -387,6 +405,6 @@ public class DailyLessonData
 
     private static DailyLessonDisplayMode CreateDefaultDisplayMode()
     {
-        return FeatureSettings.Instance.GuidedLessonUnitMode ? DailyLessonDisplayMode.Unit : DailyLessonDisplayMode.None;
+        return (bool)VariableDeclarations.Engagement.GuidedLessonUnitMode ? DailyLessonDisplayMode.Unit : DailyLessonDisplayMode.None;
     }
 }

@@ -13,7 +13,7 @@ public class DailyLessonPath : DeepLinkPath
             // lesson.
             MenuPage<HomeMenuPage>.Visible.Take(1).Timeout(TimeSpan.FromSeconds(2)).Subscribe(visible =>
             {
-                if (visible) MenuPage<HomeMenuPage>.Instance.DailyLessonButton.InvokeDailyLesson();
+                if (visible) MenuPage<HomeMenuPage>.Instance.MainActionButton.onClick.Invoke();
             });
         }
     }

@@ -25,7 +25,7 @@ public class DailyLessonPlaylistRow : PagedListRow<Task>
     public GameObject Line;
 
     private Task task;
-    private ObservedProperty<SongData> contentDataProperty;
+    private ObservedProperty<Song> contentDataProperty;
     private Tweener fadeTweener;
 
     public static event Action<Task> PlayStartedEvent;
@@ -35,7 +35,7 @@ public class DailyLessonPlaylistRow : PagedListRow<Task>
         task = newTask;
         // Populate is the property's callback. The explicit call below also covers non-song tasks,
         // which never set the value.
-        contentDataProperty = new ObservedProperty<SongData>(Populate);
+        contentDataProperty = new ObservedProperty<Song>(Populate);
         TypeHelpers.Match<Task, SongTask>(task,
             songTask => { contentDataProperty.Value = songTask.SongData; },
             otherTask => { });
@@ -45,7 +45,7 @@ public class DailyLessonPlaylistRow : PagedListRow<Task>
     public void OnPlaySelected()
     {
         TypeHelpers.Match<Task, SongTask>(task,
-            songTask => { SongLauncher.Play(songTask, SongPlayMode.Normal, null, false, null); },
+            songTask => { SongLoader.PlaySong(songTask.SongData); },
             otherTask => { Debug.LogWarning("[DailyLessonPlaylistRow] There's no logic defined to play this Task type."); });
         // Raised for every task type, even when nothing was launched.
         if (PlayStartedEvent != null)
@@ -65,10 +65,10 @@ public class DailyLessonPlaylistRow : PagedListRow<Task>
         TypeHelpers.Match<Task, SongTask>(task,
             songTask =>
             {
-                SongData song = songTask.SongData;
+                Song song = songTask.SongData;
                 FreeTag.SetActive(SongDataManager.IsFreeSong(song));
-                CapoTag.SetActive(song.HasCapo());
-                AltTag.SetActive(song.IsAlternative());
+                CapoTag.SetActive(song.IsCapoInUse());
+                AltTag.SetActive(song.IsSongInWeirdTuning());
                 Title.text = song.Title;
                 Artist.text = song.Artist;
                 UserName.text = song.OwnerUserName;
@@ -85,7 +85,7 @@ public class DailyLessonPlaylistRow : PagedListRow<Task>
                     BackingTrackTypeDisplay.SetImageTypeByAudioLink(song.SongAudioLink.AudioUrlType);
                 }
                 StarDisplay.gameObject.SetActive(true);
-                StarDisplay.Populate(StarRepository.GetStars(song.SongId, song.AuxData.PartCount));
+                StarDisplay.Populate(SongProgress.GetStars(song.SongId, song.AuxData.PartCount));
             },
             otherTask => { Debug.LogWarning("[DailyLessonPlaylistRow] There's no logic defined to populate using Task type."); });
     }

@@ -37,14 +37,14 @@ public class DailyLessonProgressDisplay : MonoBehaviour
         float totalWeight = DailyLesson.Blueprint.LessonWeight;
         DailyLessonStage currentStage = DailyLesson.CurrentStage;
 
-        foreach (StageBlueprint blueprint in DailyLesson.Blueprint.StageMap)
+        foreach (DailyLessonData blueprint in DailyLesson.Blueprint.StageMap)
         {
             if (blueprint.Length == TimeSpan.Zero)
             {
                 continue;
             }
             GenericProgressBar bar = InstantiateExtensions.InstantiateAndPrepare<GenericProgressBar>(gameObject, ProgressBarPrefab, false, null);
-            StageBlueprint stageBlueprint = blueprint;
+            DailyLessonData stageBlueprint = blueprint;
             DailyLessonStage stage = DailyLesson.Stages.Find(s => s.Key == stageBlueprint.Key);
             // Missing or completed stages are drawn full, in white, with a frame shaded from the
             // current stage color.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using BestHTTP;
 using UniRx;
-using static dNAJaNA;
+using static DailyLesson;
 
 /// <summary>
 /// Reports lesson start, lesson end and per-stage play time to the server, and totals the play time
@@ -32,7 +32,7 @@ public static class DailyLessonRuntimeTracker
     /// LessonProgress.LastPlayTimeDelta must already hold the latest segment, because it is both
     /// sent and added to the session total.
     /// </summary>
-    public static void TrackProgress( fQUUPJf stage, DailyLessonMetrics metrics )
+    public static void TrackProgress( DailyLessonStage stage, DailyLessonMetrics metrics )
     {
         var request = CreateRequest("/profile/daily_lesson/track");
         request.AddParameter("stage_key", stage.Key.ToString());
@@ -48,12 +48,12 @@ public static class DailyLessonRuntimeTracker
         // This is zero only when the segment just played was the stage's first play time.
         if (stage.Progress.Runtime.Value - stage.Progress.LastPlayTimeDelta == TimeSpan.Zero)
         {
-            XObcHHe.TAJZbfB(stage.Key);
+            DailyLessonAnalytics.LogDailyLessonPartStarted(stage.Key);
         }
 
         if (stage.IsCompleted.Value)
         {
-            XObcHHe.UBQcZQB(stage.Key);
+            DailyLessonAnalytics.LogDailyLessonPartFinished(stage.Key);
         }
 
         // Feeds HasRuntimeInCurrentSession, which the intro menu uses to decide on praise.
@@ -72,7 +72,7 @@ public static class DailyLessonRuntimeTracker
 
         Debug.Log("[DailyLessonProgressTracker] Tracked the start of the lesson.");
 
-        XObcHHe.eGYcbEf(Blueprint.ExpectedLength.Value);
+        DailyLessonAnalytics.LogDailyLessonStarted(Blueprint.ExpectedLength.Value);
     }
 
     private static void TrackLessonEnd()
@@ -83,7 +83,7 @@ public static class DailyLessonRuntimeTracker
 
         Debug.Log("[DailyLessonProgressTracker] Tracked the end of the lesson.");
 
-        XObcHHe.IFeNMGf(Blueprint.ExpectedLength.Value);
+        DailyLessonAnalytics.LogDailyLessonFinished(Blueprint.ExpectedLength.Value);
     }
 
     private static ApiRequest CreateRequest( string endpoint )
@@ -94,7 +94,7 @@ public static class DailyLessonRuntimeTracker
     private static void OnLessonStarted(UniRx.Unit _)
     {
         var dailyLesson = Blueprint;
-        var stageProgressDictionaries = dailyLesson.XASRLOA();
+        var stageProgressDictionaries = dailyLesson.DataSignature();
 
         TrackLessonStart(stageProgressDictionaries);
     }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Menu of reminder delays; the chosen option's Value becomes the delay stored on
-/// DailyLessonsManager.ScheduledReminder.
+/// DailyLesson.ScheduledReminder.
 /// </summary>
 public class DailyLessonSchedulingMenu : DailyLessonChoiceMenu<SchedulingOption, DailyLessonSchedulingToggleButton>
 {
@@ -27,7 +27,7 @@ public class DailyLessonSchedulingMenu : DailyLessonChoiceMenu<SchedulingOption,
 
 	protected override void OnOptionClicked(SchedulingOption schedulingOption)
 	{
-		DailyLessonsManager.ScheduledReminder = GetTimeUntilReminder(schedulingOption.Value);
+		DailyLesson.ScheduledReminder = GetTimeUntilReminder(schedulingOption.Value);
 	}
 	#endregion
 
@@ -38,7 +38,7 @@ public class DailyLessonSchedulingMenu : DailyLessonChoiceMenu<SchedulingOption,
 		options.Add(new SchedulingOption(1, "Tomorrow"));
 		options.Add(new SchedulingOption(2, "In two days"));
 		options.Add(new SchedulingOption(0, "No, thanks"));
-		if (UserMgr.DevelopmentMode)
+		if (PrivarenSettings.DevelopmentMode)
 		{
 			options.Add(new SchedulingOption(-1, "In 1 minute (debug)"));
 		}

@@ -10,7 +10,7 @@ public class DailyLessonStageCarouselMenuPage : DailyLessonStageMenuPage<DailyLe
     /// </summary>
     public override void OnSkipClicked()
     {
-        if (!stage.TrySkip())
+        if (!stage.SkipLatestTaskIfPossible())
         {
             return;
         }
@@ -40,7 +40,7 @@ public class DailyLessonStageCarouselMenuPage : DailyLessonStageMenuPage<DailyLe
 
     protected override void Feed()
     {
-        stage.FeedTasks();
+        stage.UpdateTasks();
         Populate();
     }
 
@@ -55,7 +55,7 @@ public class DailyLessonStageCarouselMenuPage : DailyLessonStageMenuPage<DailyLe
         if (animated)
         {
             // Animated refreshes run 0.25 s later.
-            CoroutineUtils.DelayedCall(this, 0.25f, () => OnRefresh(animated, false));
+            CoroutineExtensions.SafelyStartDelayedCoroutine(this, 0.25f, () => OnRefresh(animated, false));
         }
         else
         {

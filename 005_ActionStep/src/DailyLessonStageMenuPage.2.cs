@@ -50,7 +50,7 @@ public class DailyLessonStageMenuPage : TaskListMenuPage<DailyLessonStageMenuPag
 
         stage.Progress.Completion.Subscribe(this.progressIndicator.SetProgressPercentage).AddTo(this);
 
-        this.resumeSubscription = this.OnDisableAsObservable().Subscribe(_ => stage.PrepareForResume());
+        this.resumeSubscription = this.OnDisableAsObservable().Subscribe(_ => stage.UpdateIntroduced());
         
         if(stage.SupportsContentSkipping.Value)
         {
@@ -116,10 +116,10 @@ public class DailyLessonStageMenuPage : TaskListMenuPage<DailyLessonStageMenuPag
 	{
 		base.Close();
 
-		// Disposed on close so disabling the closed page no longer calls PrepareForResume, leaving
-		// the OnPause below in effect.
+		// Disposed on close so disabling the closed page no longer calls UpdateIntroduced, leaving
+		// the UpdateProgress below in effect.
 		Disposable.SafeDispose(ref resumeSubscription);
-		stage.OnPause();
+		stage.UpdateProgress();
 	}
 
 	static void ReturnToLesson()
@@ -134,7 +134,7 @@ public class DailyLessonStageMenuPage : TaskListMenuPage<DailyLessonStageMenuPag
 
 	void OnEnable()
 	{
-        stage.OnPause();
+        stage.UpdateProgress();
 
         if (stage.IsCompleted.Value)
 		{
@@ -150,7 +150,7 @@ public class DailyLessonStageMenuPage : TaskListMenuPage<DailyLessonStageMenuPag
         if(animateTransition)
         {
             // New-content stages wait 1 second before refreshing, other stages 0.25 seconds.
-            TransitionManager.StartTask(this, (stage.Key == DailyLessonKey.Learn) ? 1 : 0.25f, ()=> OnRefreshed(animateTransition));
+            this.DelayedCall((stage.Key == DailyLessonKey.Learn) ? 1 : 0.25f, ()=> OnRefreshed(animateTransition));
         }
         else
         {
@@ -173,7 +173,7 @@ public class DailyLessonStageMenuPage : TaskListMenuPage<DailyLessonStageMenuPag
             repopulateOnRefresh = false;
         }
 
-		slides.NavigateToPage(stage.CurrentTaskIndex, animateTransition);
+		slides.NavigateToPage(stage.LatestTaskIndex, animateTransition);
 	}
 
 	void TaskUI_TaskPlayStartedEvent(string obj)
@@ -184,7 +184,7 @@ public class DailyLessonStageMenuPage : TaskListMenuPage<DailyLessonStageMenuPag
             MissionManager.CurrentTask = stage.CurrentTask;
 		}
 
-		stage.PrepareForResume();
+		stage.UpdateIntroduced();
 	}
 
 	void SongEndMenuPage_SongFinishedEvent(string songID, bool passed)

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Linq;
 using UniRx;
 using UniRx.Triggers;
 using UnityEngine;
@@ -36,7 +37,7 @@ public abstract class DailyLessonStageMenuPage<T> : SimpleMenuPage<T> where T : 
         background = Background.GetComponent<DailyLessonBackground>();
         background.UpdateColor(stage.Color, false);
         // Disabling the page pauses the stage, and the enable handler set in Start resumes it.
-        resumeSubscription = this.OnDisableAsObservable().Subscribe(_ => stage.Pause());
+        resumeSubscription = this.OnDisableAsObservable().Subscribe(_ => stage.Progress.Pause(false));
         skipCommand = new AsyncReactiveCommand();
         skipCommand.BindToOnClick(SkipButton, _ =>
         {
@@ -56,7 +57,7 @@ public abstract class DailyLessonStageMenuPage<T> : SimpleMenuPage<T> where T : 
         // refresh.
         this.OnEnableAsObservable().Subscribe(_ =>
         {
-            stage.Resume();
+            stage.Progress.Resume();
             // A finished stage, or one waiting for a path choice, sends the user back to the
             // lesson page.
             if (stage.IsCompleted.Value || stage.RequiresPathSelection.Value)
@@ -66,6 +67,16 @@ public abstract class DailyLessonStageMenuPage<T> : SimpleMenuPage<T> where T : 
             }
             Refresh(true);
         }).AddTo(this);
+    }
+
+    /// <summary>A task of this stage was started (by its id, as TaskUI tells it).</summary>
+    protected void OnTaskStarted(string taskId)
+    {
+        Task task = stage.Tasks.FirstOrDefault(t => t.Id == taskId);
+        if (task != null)
+        {
+            OnTaskStarted(task);
+        }
     }
 
     protected virtual void OnTaskStarted(Task task)
@@ -106,7 +117,7 @@ public abstract class DailyLessonStageMenuPage<T> : SimpleMenuPage<T> where T : 
         // Resume comes last so the stage ends up running even if closing disabled the page and
         // fired the pause above. After disposal, later disables no longer pause it.
         Disposable.SafeDispose(ref resumeSubscription);
-        stage.Resume();
+        stage.Progress.Resume();
     }
 
     private static void ReturnToLesson()

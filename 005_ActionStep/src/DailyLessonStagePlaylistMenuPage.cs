@@ -48,8 +48,8 @@ public class DailyLessonStagePlaylistMenuPage : DailyLessonStageMenuPage<DailyLe
 	}
 
 	protected override void Feed() {
-		stage.CMJeNAA();
-		stage.QHOZPTB();
+		stage.ClearTasks();
+		stage.UpdateTasks();
 		Populate();
 	}
 
@@ -61,7 +61,7 @@ public class DailyLessonStagePlaylistMenuPage : DailyLessonStageMenuPage<DailyLe
 
 	protected override void EvalProgress(Task task, DailyLessonTaskCompletion completion) {
 		// Any unfinished task returns here; only a fully completed stage gets a fresh set.
-		if (stage.Tasks.Any(stageTask => !dNAJaNA.TaskRepository.GetCompletion(stageTask).IsCompleted)) {
+		if (stage.Tasks.Any(stageTask => !DailyLesson.TaskRepository.GetCompletion(stageTask).IsCompleted)) {
 			return;
 		}
 

@@ -8,13 +8,13 @@ using Newtonsoft.Json;
 public class DailyLessonStatusResponse
 {
     [JsonProperty("status_code")]
-    public DYfTQWf StatusCode { get; private set; }
+    public DailyLessonStatusCode StatusCode { get; private set; }
 
     [JsonProperty("next_lesson_utc")]
     public DateTime NextLessonDateTime { get; private set; }
 
     [JsonProperty("stages")]
-    public Dictionary<ISHNDTA, DailyLessonStageStatusResponse> StageStatuses { get; private set; }
+    public Dictionary<DailyLessonKey, DailyLessonStageStatusResponse> StageStatuses { get; private set; }
 
     [JsonProperty("metrics")]
     public DailyLessonMetrics Metrics { get; private set; }

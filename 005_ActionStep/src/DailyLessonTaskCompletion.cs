@@ -23,7 +23,7 @@ public class DailyLessonTaskCompletion : IDisposable
         // Despite the name, this is true for songs. Songs take their numbers only from Update, and
         // task property changes are ignored for them.
         this.taskIsMission = this.task is Song;
-        if (!Manager.Instance.GuidedLessonUnitMode)
+        if (!(bool)VariableDeclarations.Engagement.GuidedLessonUnitMode)
         {
             // Outside guided unit mode, Learn stage songs count two parts; other cases count one.
             this.songPartCount = stage == DailyLessonKey.Learn ? 2 : this.songPartCount;
@@ -86,6 +86,35 @@ public class DailyLessonTaskCompletion : IDisposable
             task.Completion = BestCompletion;
         }
 
+        updatingSubject.OnNext(Unit.Default);
+    }
+
+    /// <summary>
+    /// A task's new completion (Task.SetCompletion while a stage runs); ignored once song parts have
+    /// stats. Best completion never goes down.
+    /// </summary>
+    public void Update(float completion)
+    {
+        if (songPartCompletions.Count > 0)
+        {
+            return;
+        }
+        LatestCompletion = completion;
+        BestCompletion = Math.Max(BestCompletion, LatestCompletion);
+        updatingSubject.OnNext(Unit.Default);
+    }
+
+    /// <summary>
+    /// A task's new star count (Task.SetStars while a stage runs); ignored once song parts have stats.
+    /// The count only rises.
+    /// </summary>
+    public void Update(int stars)
+    {
+        if (songPartCompletions.Count > 0)
+        {
+            return;
+        }
+        LatestMinStarCount = Math.Max(LatestMinStarCount, stars);
         updatingSubject.OnNext(Unit.Default);
     }
 

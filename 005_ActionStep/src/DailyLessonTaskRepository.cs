@@ -14,17 +14,21 @@ public class DailyLessonTaskRepository : IDisposable
     private static readonly YLog log = new YLog("GuidedLessonTaskRepository", YLog.Level.Info);
 
     private readonly ReactiveProperty<bool> isLoaded = new ReactiveProperty<bool>();    
-    private readonly GuidedPracticeUnitCycle stageCycle;
-    private Dictionary<DailyLessonKey, DailyLessonStageTaskProviderBase> stageTaskProviders;
+    private Dictionary<DailyLessonKey, QuestSequenceManager> stageTaskProviders;
     private string lastTaskId;
     private readonly Dictionary<string, DailyLessonTaskCompletion> taskIdToCompletion = new Dictionary<string, DailyLessonTaskCompletion>();
     
-    public DailyLessonTaskRepository(GuidedPracticeUnitCycle stageCycle)
+    public DailyLessonTaskRepository()
     {
-        this.stageCycle = stageCycle;
     }
 
-    public SyllabusPath? SelectedSyllabusPath { get; set; }
+    /// <summary>Raised when a repository has loaded the tasks that RequestTasks asked for.</summary>
+    public static event Action ReadyEvent;
+
+    /// <summary>The learning path the player chose for the lesson (its name), if any.</summary>
+    public string ChosenPath { get; set; }
+
+    public MissionCategory? SelectedSyllabusPath { get; set; }
 
     public string StartedTaskId { get; set; }
 
@@ -35,6 +39,24 @@ public class DailyLessonTaskRepository : IDisposable
     public IObservable<Unit> InitializationRoutine()
     {
         return Observable.Defer(InitializationRoutineInner);
+    }
+
+    /// <summary>Loads the stages' tasks, then raises ReadyEvent.</summary>
+    public void RequestTasks()
+    {
+        InitializationRoutine().Subscribe(_ => { }, () =>
+        {
+            if (ReadyEvent != null)
+            {
+                ReadyEvent();
+            }
+        });
+    }
+
+    /// <summary>The completion that keeps a task's progress for the daily lesson.</summary>
+    public DailyLessonTaskCompletion ProvideDataForProperty(Task task)
+    {
+        return GetCompletion(task);
     }
 
     public bool DoesHaveTaskForToday(DailyLessonKey stage)
@@ -54,7 +76,7 @@ public class DailyLessonTaskRepository : IDisposable
     {
         if (stageTaskProviders.ContainsKey(stage))
         {
-            return stageTaskProviders[stage].TakeNewTasks(count).Cast<Task>().ToList();
+            return stageTaskProviders[stage].ExtractSongs(count).Cast<Task>().ToList();
         }
         else if (stage == DailyLessonKey.Learn)
         {
@@ -78,14 +100,14 @@ public class DailyLessonTaskRepository : IDisposable
     {
         if (!taskIdToCompletion.ContainsKey(task.Id))
         {
-            taskIdToCompletion.Add(task.Id, new DailyLessonTaskCompletion(task, stageCycle.CurrentStage.Key));
+            taskIdToCompletion.Add(task.Id, new DailyLessonTaskCompletion(task, DailyLesson.CurrentStage.Key));
         }
 
-        if (task is Song)
+        if (task is SongTask)
         {
             // A song's completion is also stored under its SongId, so lookups by either id give
             // the same object. The daily-list search checks this SongId entry.
-            this.taskIdToCompletion[((Song)task).SongData.SongId] = this.taskIdToCompletion[task.Id]; 
+            this.taskIdToCompletion[((SongTask)task).SongId] = this.taskIdToCompletion[task.Id]; 
         }
 
         return taskIdToCompletion[task.Id];
@@ -93,13 +115,13 @@ public class DailyLessonTaskRepository : IDisposable
 
     public string GetSongIdentifier()
     {
-        return string.Format("DailyLesson-{0}", GetContentSource(stageCycle.CurrentStage.Key));
+        return string.Format("DailyLesson-{0}", GetContentSource(DailyLesson.CurrentStage.Key));
     }
 
-    public IEnumerable<SyllabusPath> GetBaseSyllabusPaths()
+    public IEnumerable<MissionCategory> GetBaseSyllabusPaths()
     {
         // Paths whose daily list gives no task are the ones returned.
-        return ProgressionMap.GetAllSyllabusPaths().Where(p => TryGetTaskInDailyListOrActiveMissions(p, false) == null);
+        return MissionProgress.GetAllCategories().Where(p => TryGetTaskInDailyListOrActiveMissions(p, false) == null);
     }
 
     public void Dispose()
@@ -126,26 +148,26 @@ public class DailyLessonTaskRepository : IDisposable
 
     private Task TryGetTaskInDailyListOrActiveMissions(bool resetTimer)
     {
-        return TryGetTaskInDailyListOrActiveMissions(SelectedSyllabusPath ?? ProgressionMap.GetCurrentSyllabusPath(), resetTimer);
+        return TryGetTaskInDailyListOrActiveMissions(SelectedSyllabusPath ?? MissionProgress.GetCurrentCategory(), resetTimer);
     }
 
-    private Task TryGetTaskInDailyListOrActiveMissions(SyllabusPath currentPath, bool resetTimer = false, string excludeTaskId = null)
+    private Task TryGetTaskInDailyListOrActiveMissions(MissionCategory currentPath, bool resetTimer = false, string excludeTaskId = null)
     {
         // Without an explicit exclusion, the last task handed out is the reference point.
         excludeTaskId = excludeTaskId ?? lastTaskId;
 
-        Mission dailyList = ProgressionMap.GetDailyListMission(currentPath, false);
+        Mission dailyList = MissionProgress.GetFurthestMission(currentPath, false);
         Task task;
         if (excludeTaskId == null)
         {
-            task = ProgressionMap.FindNextTask(dailyList, DailyLessonStageTaskProviderBase.UsedSongIds, null)
+            task = MissionProgress.FindNextTask(dailyList, QuestSequenceManager.UsedSongIds, null)
                 ?? dailyList.GetTask(dailyList.GetNextTaskIndex());
         }
         else
         {
             int currentIndex = dailyList.GetNextTaskIndex();
-            SyllabusPath taskPath = ProgressionMap.GetSyllabusPathForTask(excludeTaskId);
-            bool hasPathChanged = ProgressionMap.HasPathChanged(currentPath, taskPath);
+            MissionCategory taskPath = MissionProgress.GetTaskCategory(excludeTaskId);
+            bool hasPathChanged = currentPath != taskPath;
             // While on the same path with a valid index, the list's current task is used; after a
             // path change the task is looked up by id instead.
             if (!hasPathChanged && currentIndex != -1)
@@ -154,7 +176,7 @@ public class DailyLessonTaskRepository : IDisposable
             }
             else
             {
-                task = ProgressionMap.GetCurrentTaskById(excludeTaskId, dailyList.Category);
+                task = MissionProgress.GetFollowingTask(excludeTaskId, dailyList.Category);
             }
         }
 
@@ -162,13 +184,13 @@ public class DailyLessonTaskRepository : IDisposable
         {
             lastTaskId = task.Id;
             // Assumes every returned task has a ParentMission.
-            MissionSelectionState.LastMissionClicked = task.ParentMission.Id;
+            PrivarenSettings.LastMissionClicked = task.ParentMission.Id;
         }
 
-        var song = task as Song;
+        var song = task as SongTask;
         if (song != null)
         {
-            song.SetGenre(SongScanResultModel.Genre);
+            song.SetGenre(GenrePreferences.Genre);
             if (song.IsCompleted && taskIdToCompletion.ContainsKey(song.SongId))
             {
                 // A completed song already tracked this session is skipped by searching again with
@@ -182,22 +204,22 @@ public class DailyLessonTaskRepository : IDisposable
     
     private void InitializeStageTaskProviders()
     {
-        stageTaskProviders = new Dictionary<DailyLessonKey, DailyLessonStageTaskProviderBase>();
+        stageTaskProviders = new Dictionary<DailyLessonKey, QuestSequenceManager>();
 
-        var stagesWithTaskProvider = stageCycle.Blueprint.PlayableStageMap
+        var stagesWithTaskProvider = DailyLesson.Blueprint.PlayableStageMap
             .Select(kv => kv.Key)
             .Where(s => s != DailyLessonKey.Learn);
 
         foreach (var stage in stagesWithTaskProvider)
         {
-            var stageInfo = stageCycle.Blueprint[stage];
+            var stageInfo = DailyLesson.Blueprint[stage];
             stageTaskProviders.Add(stage, CreateStageTaskProvider(stage, stageInfo.Length));
         }
     }
 
-    private static DailyLessonStageTaskProviderBase CreateStageTaskProvider(DailyLessonKey stage, TimeSpan stageLength)
+    private static QuestSequenceManager CreateStageTaskProvider(DailyLessonKey stage, TimeSpan stageLength)
     {
-        DailyLessonStageTaskProviderBase.Group group;
+        QuestSequenceManager.ContentSource group;
         // Stage minutes give the song count, clamped to 3–10: 25 minutes gives 10, 2 minutes gives
         // 3.
         int totalItemCount = Mathf.Clamp((int)stageLength.TotalMinutes, MinStageSongCount, MaxStageSongCount); // an estimate for the required song count
@@ -207,12 +229,12 @@ public class DailyLessonTaskRepository : IDisposable
         switch (stage)
         {
             case DailyLessonKey.WarmUp:
-                group = DailyLessonStageTaskProviderBase.Group.CompletedSongs;
+                group = QuestSequenceManager.ContentSource.CompletedSongs;
                 songPartScoreThreshold = -1;
                 break;
 
             case DailyLessonKey.Explore:
-                group = DailyLessonStageTaskProviderBase.Group.MissingGoldStars;
+                group = QuestSequenceManager.ContentSource.MissingGoldStars;
                 songPartScoreThreshold = 1;
                 break;
 
@@ -223,7 +245,7 @@ public class DailyLessonTaskRepository : IDisposable
                     string.Format("[DailyLessonTaskRepository] There's no playlist defined for the stage '{0}.", stage));
         }
 
-        return new DailyLessonStageTaskProviderBase(
+        return new QuestSequenceManager(
             group, totalItemCount, minSongPartCount, songPartScoreThreshold, receivedStarsToInsertExtraSong);
     }
 
@@ -243,7 +265,7 @@ public class DailyLessonTaskRepository : IDisposable
 
         // A failing provider is logged and treated as done. Last waits for the merged stream to
         // end before loading is marked complete.
-        return Observable.Merge(stageTaskProviders.Select(kv => kv.Value.InitializationRoutine()))
+        return Observable.Merge(stageTaskProviders.Select(kv => kv.Value.FetchSongs()))
             .Catch<Unit, Exception>(exception =>
             {
                 log.Warning(exception.Message);

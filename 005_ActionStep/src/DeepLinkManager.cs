@@ -318,7 +318,7 @@ public static class DeepLinkManager
             case "current":
             {
                 // "current" resolves to the lead mission.
-                ShowMission(fDWHaJB.dbAUGPA(MissionCategory.Lead).Id, null, 0.0f);
+                ShowMission(MissionProgress.GetFurthestMission(MissionCategory.Lead).Id, null, 0.0f);
                 break;
             }
             default:
@@ -485,7 +485,7 @@ public static class DeepLinkManager
     {
         // The lesson page opens only when a lesson can be played. Otherwise the home page is shown
         // if the feature is enabled, and nothing opens if it is not.
-        if (dNAJaNA.CanLessonBePlayed)
+        if (DailyLesson.CanLessonBePlayed)
         {
             DailyLessonMenuPage.Show();
         }
@@ -558,12 +558,12 @@ public static class DeepLinkManager
     // Song Creator
     private static void OpenSongCreator(string[] segments)
     {
-        if (!GEaJDTf.IsStringInstrumentUser)
+        if (!ProfileManager.CurrentInstrument.IsPluckedStringInstrument())
         {
             // Shown when the current instrument is not one the song creator supports.
             GenericChoicePopup.Show("This feature is not available on " + ProfileManager.CurrentInstrument.DisplayString(), "Song Creator is currently only available for guitar, bass and ukulele.", new string[] { "OK" });
         }
-        else if (!SingletonBehaviour<ProfileManager>.Instance.Current.QdbHCUA())
+        else if (!SingletonBehaviour<ProfileManager>.Instance.Current.IsPremium())
         {
             ShopMenuPage.Show(true, null);
         }

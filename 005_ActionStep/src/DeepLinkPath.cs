@@ -96,7 +96,7 @@ public abstract class DeepLinkPath
 
     private static void PlaySong(Song song, string entrancePoint)
     {
-        QeCeIMB.RcFTKdB(song, entrancePoint);
+        SongDetailsMenuBase<SongOverviewMenuPage>.Show(song, entrancePoint);
     }
 
     protected static void ShowCollection(CollectionAlgorithm collectionType, string title, bool isDiscover = false)
@@ -189,9 +189,9 @@ public abstract class DeepLinkPath
     /// </summary>
     protected bool SwitchInstrumentIfNeeded(Instrument instrument, Action onSwitched = null)
     {
-        // Returns false when no switch is needed, and Custom never triggers one. True means the
+        // Returns false when no switch is needed, and None never triggers one. True means the
         // caller must stop and wait to be resumed.
-        if (instrument == ProfileManager.CurrentInstrument || instrument == Instrument.Custom) return false;
+        if (instrument == ProfileManager.CurrentInstrument || instrument == Instrument.None) return false;
 
         pendingPath = this;
         // Removing before adding keeps this instance subscribed only once.

@@ -278,13 +278,13 @@ using Zenject;
 		}
 
 		/// <summary>
-		/// Mobile uses only the fixed main and draft list. Other instruments ask the backend for
+		/// Any (no one instrument) uses only the fixed main and draft list. Other instruments ask the backend for
 		/// their versions, which are appended to main and draft.
 		/// </summary>
 		void InitVersionComboBox() {
 			
 			Instrument currentInstrument = instrument.SelectedItem.Parse();
-			if (currentInstrument == Instrument.Mobile) {
+			if (currentInstrument == Instrument.Any) {
 				
 				// the default version set doesn't depend on the backend
 				List<string> versionSet = GetDefaultSyllabusVersions();

@@ -98,9 +98,9 @@ public class EditableExercise
         return new EditableExercise(OriginalSong, updatedScore, AlignmentMetaDataInfo, EventsInPartsUponEntry);
     }
 
-    public static implicit operator AXaBIBf(EditableExercise exercise)
+    public static implicit operator ExerciseDataNew(EditableExercise exercise)
     {
-        return new AXaBIBf(exercise.OriginalSong, exercise.Score, null);
+        return new ExerciseDataNew(exercise.OriginalSong, exercise.Score, null);
     }
 
     public void CreateTimeGrid()
@@ -161,8 +161,8 @@ public class EditableExercise
 
         try
         {
-            var resultz = new AXaBIBf(this.OriginalSong, Score, null);
-            var evaluationInput = resultz.JTEVSWA(null, null, false, null);
+            var resultz = new ExerciseDataNew(this.OriginalSong, Score, null);
+            var evaluationInput = resultz.ToExerciseEvents(null, null, false, null);
             // Math.Round rounds halves to even, so 2.5 becomes 2 and 3.5 becomes 4.
             this.OriginalSong.Level = (int)Math.Round((double)ExerciseDifficulty.GetExerciseDifficulty(evaluationInput, null, null));
         }

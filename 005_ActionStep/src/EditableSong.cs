@@ -81,8 +81,8 @@ public class EditableSong {
         return new EditableSong( OriginalSong, score, AlignmentMetaDataInfo, EventsInPartsUponEntry );
     }
 
-    public static implicit operator AXaBIBf( EditableSong editableSong ) {
-        return new AXaBIBf( editableSong.OriginalSong, editableSong.Score );
+    public static implicit operator ExerciseDataNew( EditableSong editableSong ) {
+        return new ExerciseDataNew( editableSong.OriginalSong, editableSong.Score );
     }
 
     public void UpdateTimeGrid() {
@@ -143,7 +143,7 @@ public class EditableSong {
 
             // Floors the estimate, e.g. 3.7 gives level 3. Track 0 matches the saved
             // ExerciseTrackId.
-            OriginalSong.Level = Mathf.FloorToInt( ExerciseSong.CalculateTrackDifficulty( (AXaBIBf)this, 0, null ) );
+            OriginalSong.Level = Mathf.FloorToInt( ExerciseSong.CalculateTrackDifficulty( (ExerciseDataNew)this, 0, null ) );
         } catch( NotImplementedException ) {
             YLog.UnityLogger( YLog.Level.Error,  "Difficulty estimation not implemented for " + ProfileManager.CurrentInstrument );
             OriginalSong.Level = (int)MfGXDPe.NotCalculatedDifficultyEstimate;

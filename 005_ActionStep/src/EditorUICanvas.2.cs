@@ -33,7 +33,7 @@ public class EditorUICanvas : MonoBehaviour
     [SerializeField]
     GameObject rightGradient;
     TabEditorCanvas tabEditorCanvas;
-    TabSynth tabSynth;
+    Drasaren.MusicScoreMetronomePlayer tabSynth;
     [SerializeField]
     private Button backingTrackHelperButton;
     [SerializeField]
@@ -55,9 +55,12 @@ public class EditorUICanvas : MonoBehaviour
 
     private static EditorUICanvas instance;
 
+    // Set by NotificationsManager when it is created; Awake subscribes to its notifications.
+    public static NotificationsManager notificationsManager;
+
     public ExerciseAudioTrack AudioTrack { get; private set; }
 
-    public YBackingTrack BackingTrack
+    public BackingTrackSong BackingTrack
     {
         get
         {
@@ -67,7 +70,7 @@ public class EditorUICanvas : MonoBehaviour
 
     public BackingTrackAnalysisData AudioAnalysisData { get; private set; }
 
-    public ExerciseMusicData ExerciseData { get; private set; }
+    public XmlExerciseData ExerciseData { get; private set; }
 
     public TimeRange ExerciseRange { get; private set; }
 
@@ -76,7 +79,7 @@ public class EditorUICanvas : MonoBehaviour
 
     private Song originalSong;
     private SongAudioLink currentAudioLink;
-    private ReferenceCounted<YBackingTrack> loadedBackingTrack;
+    private ReferenceCounted<BackingTrackSong> loadedBackingTrack;
     private bool isManualAlignEnabled;
     private IYoutubeGUIPositioner ytGuiPositioner;
     private int transcribedEventCount;
@@ -131,7 +134,7 @@ public class EditorUICanvas : MonoBehaviour
         }
     }
 
-    public static YBackingTrack CurrentBackingTrack
+    public static BackingTrackSong CurrentBackingTrack
     {
         get
         {
@@ -174,7 +177,7 @@ public class EditorUICanvas : MonoBehaviour
         timeToPositionMapper = gameObject.AddComponent<PlaybackTimeTo3DPositionMapper>();
         // AddTo ties the subscription to this component, so it is disposed when the editor is
         // destroyed.
-        var d = NetworkManager.IncomingNotifications.OfType<SignaledNotification, MessagingExtensions.JsonNotification<ExtractedAudioDataNotificationData>>()
+        var d = notificationsManager.IncomingNotifications.OfType<Notification, DataNotification<SongProcessingData>>()
             .Subscribe(OnIncomingNotification);
         d.AddTo(this);
     }
@@ -189,7 +192,7 @@ public class EditorUICanvas : MonoBehaviour
         tabEditorCanvas.PopupParentRectTransform = this.GetComponent<RectTransform>();
         TabCameraPositioner.ScrollChanged += HandleScrollChange;
 
-        tabEditorCanvas.RenderMusicScoreTab(InitializeMusicScoreTab());
+        tabEditorCanvas.InitializeMusicScoreTab(InitializeMusicScoreTab());
         var grid = new GridDivision(1, 4);
         SetGridDivision(grid);
 
@@ -219,9 +222,9 @@ public class EditorUICanvas : MonoBehaviour
         AudioTrack.PlaybackStateChanged += HandlePlaybackStatusChange;
 
         var TabMusicScore = tabEditorCanvas.GetCurrentMusicScoreTab();
-        tabSynth = new TabSynth(
-            TabSynth.MidiInstrumentFromCoreInstrument(TabMusicScore.MidiInstrument),
-            TabMusicScore.Tuning.OpenStringMidiNotes.Count,
+        tabSynth = new Drasaren.MusicScoreMetronomePlayer(
+            Drasaren.MusicScoreMetronomePlayer.ToMidiInstrument(TabMusicScore.MidiInstrument),
+            TabMusicScore.Tuning.OpenStringMidiNotes.Length,
             topBar.IsSynthPlaybackActive,
             topBar.IsClickPlaybackActive);
     }
@@ -232,9 +235,9 @@ public class EditorUICanvas : MonoBehaviour
         {
             var playbackPosition = AudioTrack.CurrentPlaybackPosition;
             // The synth gets the playback speed so notes and clicks stay in step with the audio.
-            tabSynth.UpdateSynthState(playbackPosition, AudioTrack.PlaybackSpeed);
+            tabSynth.SetPlaybackPosition(playbackPosition, AudioTrack.PlaybackSpeed);
             float xPosition = timeToPositionMapper.GetPosition(playbackPosition);
-            tabEditorCanvas.ScrollAndMovePlaybackMarker(xPosition, playbackPosition.ToSeconds());
+            tabEditorCanvas.ScrollAndMovePlaybackMarker(playbackPosition);
         }
     }
 
@@ -254,7 +257,7 @@ public class EditorUICanvas : MonoBehaviour
 
     #region Messaging
 
-    public void OnExtractedAudioDataReadyNotification(ExtractedAudioDataNotificationData notificationData)
+    public void OnExtractedAudioDataReadyNotification(SongProcessingData notificationData)
     {
         if (notificationData == null)
         {
@@ -270,7 +273,7 @@ public class EditorUICanvas : MonoBehaviour
         // Only a notification for the video linked to the score triggers a refresh. Notifications
         // for other videos are ignored.
         string notifExtId = notificationData.ExternalId;
-        string ourExtId = BackingTrackUtil.GetYoutubeIDFromLink(currentAudioLink.AudioURL);
+        string ourExtId = MediaUrlProcessor.GetYouTubeVideoId(currentAudioLink.AudioURL);
         if (ourExtId == notifExtId)
         {
             if (notificationData.IsSuccessful)
@@ -303,21 +306,21 @@ public class EditorUICanvas : MonoBehaviour
         }
     }
 
-    public static void ShowSong(EditorLoadingData result)
+    public static void ShowSong(SongUpload result)
     {
         Instance.LoadSong(result);
         Instance.ShowEditor();
     }
 
-    void LoadSong(EditorLoadingData result)
+    void LoadSong(SongUpload result)
     {
         originalSong = result.Song;
         currentAudioLink = result.Song.SongAudioLink;
-        // Guitar Pro files are converted to a score. A bare ExerciseInfo without loaded data
+        // Guitar Pro files are converted to a score. Any other exercise data
         // throws.
-        ExerciseData = result.Exercise.Match(t => t,
-            guitarPro => new ExerciseMusicData(result.Song, MusicScore.GuitarProToMusicScoreConverter.ConvertGuitarProToMusicScore(guitarPro.GuitarProFile), null),
-            (ExerciseInfo _) =>
+        ExerciseData = result.Exercise.Match((XmlExerciseData t) => t,
+            (GpExerciseData guitarPro) => new XmlExerciseData(result.Song, MusicScore.GuitarProToMusicScoreConverter.ConvertGuitarProToMusicScore(guitarPro.GuitarProFile), null),
+            (ExerciseScoreData _) =>
             {
                 throw new NotImplementedException("Need to have all exercise data loaded");
             });
@@ -508,7 +511,7 @@ public class EditorUICanvas : MonoBehaviour
             case EditorAction.EditBackingTrack:
                 if (currentAudioLink != null)
                 {
-                    BackingTrackMenuPage.Show(currentAudioLink.AudioURL, false);
+                    BackingTrackMenuPage.Show(currentAudioLink.AudioURL, showTranscriptionOption: false);
                 }
                 else
                 {
@@ -1056,7 +1059,7 @@ public class EditorUICanvas : MonoBehaviour
         RectTransform rt1 = statusTextBox.GetComponent<RectTransform>();
         rt1.localScale = Vector3.one;
 
-        UIUtils.SetTextBoxPosition(rt1, yOffset);
+        rt1.SetAnchoredPositionY(yOffset);
         statusTextBox.SetText(text);
     }
 
@@ -1151,8 +1154,8 @@ public class EditorUICanvas : MonoBehaviour
     /// </summary>
     float GetAudioTailLength()
     {
-        TimeSpan score1Start = tabEditorCanvas.CoordsToAudioAndExerciseTimeConverter.BeatToAudioTime(0);
-        TimeSpan score1End = tabEditorCanvas.CoordsToAudioAndExerciseTimeConverter.BeatToAudioTime(tabEditorCanvas.GetScoreLengthInBeats());
+        TimeSpan score1Start = tabEditorCanvas.CoordsToAudioAndExerciseTimeConverter.BeatsToAudioTime(0);
+        TimeSpan score1End = tabEditorCanvas.CoordsToAudioAndExerciseTimeConverter.BeatsToAudioTime(tabEditorCanvas.GetScoreLengthInBeats());
 
         TimeSpan scoreLength = score1End - score1Start;
 
@@ -1195,7 +1198,7 @@ public class EditorUICanvas : MonoBehaviour
     {
         AudioTrack.Pause(false);
 
-        tabSynth.StopAllNotesPlaying();
+        tabSynth.AllNotesOff();
     }
 
     void HandlePlaybackStatusChange(PlaybackState aNewState)
@@ -1339,20 +1342,20 @@ public class EditorUICanvas : MonoBehaviour
         // is then replaced by metadata derived from the new score and that grid.
         AlignmentMetaData ScoreAlignData = ExerciseData.AlignmentMetaDataInfo;
         // Rebuilt with track 0, matching the ExerciseTrackId written at save time.
-        ExerciseData = new ExerciseMusicData(song, 0, StrummingDisplayMode.Off, ScoreAlignData);
+        ExerciseData = new XmlExerciseData(song, 0, StrummingDisplayMode.Off, ScoreAlignData);
         // MusicScoreAlignmentUtility.TimeGrid is static and shared. Every caller below reads the grid set
         // here.
         MusicScoreAlignmentUtility.TimeGrid = ExerciseData.CreateTimeGrid();
         AlignmentMetaData alignmentDataInfo = MusicScoreAlignmentUtility.GenerateAlignmentMetaData(song, MusicScoreAlignmentUtility.TimeGrid);
 
-        ExerciseData.SetAlignmentMetaDataInfo(alignmentDataInfo);
+        ExerciseData.SetAlignmentMetaData(alignmentDataInfo);
     }
 
     void RefreshScoreDependentData(bool joinEqTimeEvents = false)
     {
         // Cached features are cleared before the score is rebuilt, so nothing computed from the
         // old score is reused.
-        DirtyFlagUtils.ClearCachedFeaturesForAllUpdatesAndFeatureGenerators(originalSong);
+        SongDataCache.Remove(originalSong);
         SyncScoreFromTabCanvas(joinEqTimeEvents);
 
         InitializeTimeToPositionMapper(MusicScoreAlignmentUtility.TimeGrid, TabEditorCanvas.Instance.GetMeasureXPositions());
@@ -1361,7 +1364,7 @@ public class EditorUICanvas : MonoBehaviour
 
         // Reset last, after the grid and mapper are rebuilt, so synth timing follows the current
         // alignment.
-        tabSynth.ResetCache(tabEditorCanvas.GetCurrentMusicScoreTab(), MusicScoreAlignmentUtility.GetAudioTimeFromRolledOutBeatTimes);
+        tabSynth.LoadScore(tabEditorCanvas.GetCurrentMusicScoreTab(), MusicScoreAlignmentUtility.GetAudioTimeFromRolledOutBeatTimes);
     }
 
     #region exporting
@@ -1369,7 +1372,7 @@ public class EditorUICanvas : MonoBehaviour
     void SetUpSongMetadataForSaving()
     {
         originalSong.ExerciseTrackId = 0;
-        originalSong.EFType = Song.EncodingFormat.MXL;
+        originalSong.EFType = Song.EditableFormatType.MXL;
 
         // As far as I understand, theoretically the IsTranscribed field could be true if
         // this is an unpublished original song that has been transcribed before. In this
@@ -1380,10 +1383,10 @@ public class EditorUICanvas : MonoBehaviour
         var score = ExerciseData.MusicXmlScore;
         // SongMeta is replaced as a whole. The transcribed flag above was read from the old meta
         // before this point.
-        originalSong.SongMeta = new SongMeta
+        originalSong.SongMeta = new SongSongMeta
         {
-            Tuning = score.Parts.First().StaffDetails.OpenStringMidiNotes.Select(x => (sbyte)x).ToArray(),
-            Capo = score.Parts.First().StaffDetails.Capo != null ? int.Parse(score.Parts.First().StaffDetails.Capo) : 0,
+            Tuning = score.GetStringTuning(0).OpenStringMidiNotes.Select(x => (sbyte)x).ToArray(),
+            Capo = score.GetStringTuning(0).Capo,
             IsTranscribed = beTranscribeFromStart,
         };
 
@@ -1406,9 +1409,9 @@ public class EditorUICanvas : MonoBehaviour
             // wan't to hard code the algorithm to server configuration, but it is the
             // only option since this specific editor implementation wasn't coded by
             // game designer (only the original song level is determined by designer)
-            var testDescription = LanleTor.ExerciseSongFactory.CreateDefault();
             // The level is the floor of the computed difficulty, e.g. 3.8 → 3.
-            originalSong.Level = Mathf.FloorToInt(testDescription.CalculateTrackDifficulty(ExerciseData, 0, null));
+            originalSong.Level = Mathf.FloorToInt(ExerciseDifficulty.GetExerciseDifficulty(ExerciseData.MusicXmlScore, Instrument.Piano,
+                ExerciseData.ExerciseTrackId, ExerciseData.AlignmentMetaDataInfo));
         }
     }
 
@@ -1441,13 +1444,13 @@ public class EditorUICanvas : MonoBehaviour
         // segment.
         var alignmentMetaData = ScoreWithAudioAligner.Align(scoreMetaData, audioMetaData, SortOrderOfAlignedSegments.ascendingAudioTime, alignEntireScoreAsSingleSegment, out numOfSegments_out, out numOfGoodSegments_out, 0, 0, null);
 
-        ExerciseData.SetAlignmentMetaDataInfo(alignmentMetaData);
+        ExerciseData.SetAlignmentMetaData(alignmentMetaData);
     }
 
     void UpdatePlaybackRange()
     {
         ExerciseRange = TimeRange.FromStartAndEnd(TimeSpan.Zero,
-            TimeExtensions.SecondsToTimeSpan(tabEditorCanvas.GetTabLengthInSeconds()));
+            tabEditorCanvas.GetTabLengthInAudioTime());
     }
 
     void ToggleSynthPlayback(bool aToggle, GameObject aButtonGO)
@@ -1487,7 +1490,7 @@ public class EditorUICanvas : MonoBehaviour
             // Make sure we erase the align data and force fresh align, otherwise
             // due to feature data caching it may not work, even though we
             // **should** ignore the existing alignment!
-            ExerciseData.SetAlignmentMetaDataInfo(null);
+            ExerciseData.SetAlignmentMetaData(null);
         }
         AlignWithConstantOffset(offsetInSec);
     }
@@ -1566,7 +1569,7 @@ public class EditorUICanvas : MonoBehaviour
 
     IEnumerator LoadBackingTrackFromUrl(string audioUrl, bool transcribeAsRestAfter, Action callback = null)
     {
-        GenericWaitingScreen.StartWaiting(gameObject, "Loading background track...", true, false, null);
+        GenericWaitingScreen.StartWaiting(gameObject, "Loading background track...", false, null);
 
         // Unset audio to avoid old audio from remaining
         AudioTrack.SetAudioSource(null);
@@ -1574,7 +1577,7 @@ public class EditorUICanvas : MonoBehaviour
         Disposable.SafeDispose(ref ytGuiPositioner);
 
         // This makes sure the rescaling of the music score tab song fits to the current length
-        ExerciseData.SetAlignmentMetaDataInfo(null);
+        ExerciseData.SetAlignmentMetaData(null);
 
         SongAudioLink audioLink = SongAudioLink.FromUrl(audioUrl);
         var audioLoader = Either.SelectRight(YMAssetCacheManagerGame.LoadBackingTrack(audioLink, MenuPage<GenericWaitingScreen>.Instance))
@@ -1593,10 +1596,10 @@ public class EditorUICanvas : MonoBehaviour
             GenericErrorPopup.Show("Error loading background track.\nPlease check the submitted URL.");
             yield break;
         }
-        if (newBackingTrack.Target.Duration > Privaren.SongCreator.GuiConstants.SongMaxLength)
+        if (newBackingTrack.Target.Duration > GuiConstants.SongMaxLength)
         {
             GenericErrorPopup.Show(string.Format("Too long backing track. Maximum length {0} minutes.",
-                Privaren.SongCreator.GuiConstants.SongMaxLength.TotalMinutes));
+                GuiConstants.SongMaxLength.TotalMinutes));
             yield break;
         }
 
@@ -1753,12 +1756,12 @@ public class EditorUICanvas : MonoBehaviour
 
             transcribedEventCount++;
         }
-        tabEditorCanvas.FinalizeChordCreation();
+        tabEditorCanvas.FinalizeTranscriptionCreation();
     }
 
     IEnumerator CreateChordsCoroutine()
     {
-        GenericWaitingScreen.StartWaiting(null, "Processing...", true, false, null);
+        GenericWaitingScreen.StartWaiting(null, "Processing...", false, null);
         // Gives the waiting screen time to appear before the heavy work. The loop then waits for
         // rendering to finish and for analysis data to arrive.
         yield return new WaitForSeconds(0.5f);
@@ -1786,7 +1789,7 @@ public class EditorUICanvas : MonoBehaviour
         helperRootObject.gameObject.SetActive(doShow);
     }
 
-    void OnIncomingNotification(MessagingExtensions.JsonNotification<ExtractedAudioDataNotificationData> notif)
+    void OnIncomingNotification(DataNotification<SongProcessingData> notif)
     {
         OnExtractedAudioDataReadyNotification(notif.Data);
     }

@@ -9,10 +9,10 @@ public static class EndScreenManagerSwitcher
     /// </summary>
     private static bool ShouldUseNewScreen
     {
-        get { return FeatureFlags.Current.SongOverviewAndEndMenu.Value; }
+        get { return VariableDeclarations.Engagement.SongOverviewAndEndMenu.Value; }
     }
     
-    public static void ShowOverview(SongTaskData songTask)
+    public static void ShowOverview(SongTask songTask)
     {
         if (ShouldUseNewScreen)
             SongOverviewAndEndMenuPage.ShowOverview(songTask);

@@ -25,6 +25,23 @@ public class EndScreenSounds
         return clip;
     }
 
+    /// <summary>Loads the jingles and loops ahead of use, so the first result plays at once.</summary>
+    public void LoadClips()
+    {
+        foreach (var id in new[] { SoundClips.ClipId.SES_FailSound, SoundClips.ClipId.SES_FailLoop, SoundClips.ClipId.SES_NormalLoop,
+                                   SoundClips.ClipId.SES_SuccessSound, SoundClips.ClipId.SES_SuccessLoop })
+        {
+            GetClip(id);
+        }
+    }
+
+    /// <summary>Stops the loaded clips and lets them go; later use loads them again.</summary>
+    public void UnloadClips()
+    {
+        Reset();
+        clips.Clear();
+    }
+
     public void PlayVoice(Voiceovers.Voice voice, float delaySeconds)
     {
         var clip = GetClip(voice.ToClipId());

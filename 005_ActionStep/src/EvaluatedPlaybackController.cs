@@ -28,7 +28,7 @@ public class EvaluatedPlaybackController : PlaybackController
         micSignalRef = micSignalFeeder;
     }
 
-    public override void Initialize(AXaBIBf songAndScoreData, MusicScoreTimeGrid musicScoreTimeGrid, List<ChordChart.SongPartData> songParts, aQDMHRf playtimeConsumerSource)
+    public override void Initialize(ExerciseDataNew songAndScoreData, MusicScoreTimeGrid musicScoreTimeGrid, List<ChordChart.SongPartData> songParts, PlaytimeConsumer playtimeConsumerSource)
     {
         base.Initialize(songAndScoreData, musicScoreTimeGrid, songParts, playtimeConsumerSource);
 
@@ -112,7 +112,7 @@ public class EvaluatedPlaybackController : PlaybackController
 
 		// Evaluation stays paused when ChordChartEvaluationMode is None.
 		exerciseSong.GetWelEvaluator().PauseEvaluation =  VariableDeclarations.Retention.ChordChartEvaluationMode == OIMkiHa.None;
-        exerciseSong.Play();
+        exerciseSong.Play(false);
     }
 
     protected override void Pause()

@@ -12,11 +12,12 @@ public class EvaluationInput
     public bool StartInPracticeMode;
     public bool StartInMasteryMode;
     public bool UseGentleTimingTexts;
+    public bool ShowTimingTexts = true;
     public bool ImportPreviewMode;
     public bool NoteDurationVisualisationEnabled;
     public bool IsBallBouncingBeforeSongDisabled;
     public PlayMode PlayMode;
-    public GuitarTask Task;
+    public Task Task;
     public int TransposeSemitones;
     public sbyte[] Tuning;
     public AsyncScene[] Scenes = new AsyncScene[0];
@@ -54,7 +55,7 @@ public class EvaluationInput
         Scenes = scenes;
         // Captures the current task at construction. Later task changes do not update this
         // instance.
-        Task = GuitarProfilesContext.CurrentTask;
+        Task = MissionManager.CurrentTask;
         // When no tuning is given, this falls back to the standard open strings of the current
         // instrument.
         Tuning = tuning ?? InstrumentEx.GetStandardOpenStringNotes(ProfileManager.CurrentInstrument);

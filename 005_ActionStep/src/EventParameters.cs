@@ -13,6 +13,12 @@ public class EventParameters
         this.values = values != null ? new Dictionary<string, object>(values) : new Dictionary<string, object>();
     }
 
+    /// <summary>Sets one named value (added, or replacing the value of that name).</summary>
+    public void Set(string name, object value)
+    {
+        values[name] = value;
+    }
+
     public Dictionary<string, object> ToDictionary()
     {
         return new Dictionary<string, object>(values);

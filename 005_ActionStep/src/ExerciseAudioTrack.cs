@@ -194,6 +194,29 @@ public class ExerciseAudioTrack : BackingTrackPlayer
         }
     }
     
+    /// <summary>Seconds the MIDI transport's skip buttons move playback by.</summary>
+    private static readonly TimeSpan SkipStep = TimeSpan.FromSeconds(5);
+
+    /// <summary>
+    /// Moves playback SkipStep back, not before the loop start (the MIDI transport's rewind in
+    /// practice mode); the evaluation restarts from there.
+    /// </summary>
+    public void SkipBackward()
+    {
+        var target = CurrentPlaybackPosition - SkipStep;
+        SeekPlaybackPosition(target < LoopStartTime ? LoopStartTime : target, true, true);
+    }
+
+    /// <summary>
+    /// Moves playback SkipStep forward, not past the loop end (the MIDI transport's fast forward
+    /// in practice mode); the evaluation restarts from there.
+    /// </summary>
+    public void SkipForward()
+    {
+        var target = CurrentPlaybackPosition + SkipStep;
+        SeekPlaybackPosition(target > LoopEndTime ? LoopEndTime : target, true, true);
+    }
+
     protected override void OnLoopEndReached()
     {
         TimeSpan leadInPosition;

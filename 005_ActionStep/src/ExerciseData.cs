@@ -102,9 +102,7 @@ public abstract class ExerciseScoreData
         if (exercise.IsSkillTest) {
             MusicScoreTimeSection section = new MusicScoreTimeSection("Skill test",
                                                                       TimeSections[0].FirstMeasureIndex, 
-                                                                      TimeSections[TimeSections.Count - 1].LastMeasureIndex,  
-                                                                      -1,
-                                                                      -1);
+                                                                      TimeSections[TimeSections.Count - 1].LastMeasureIndex);
             TimeSections.Clear();
             TimeSections.Add(section);
         }

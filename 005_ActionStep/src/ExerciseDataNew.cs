@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using MusicScore;
 using MusicRepresentations;
-using ScoreAlignment;
 using PhoneGuitarTab.Tablature.GuitarPro;
-using PrivarenLib;
 
 /// <summary>
 /// Song settings are copied when the object is built. Later changes to the Song's track id,
@@ -33,7 +31,7 @@ public class ExerciseDataNew
 	{
 	}
 
-	private ExerciseDataNew(Song song, IScore originalScore, Score score)
+	public ExerciseDataNew(Song song, IScore originalScore, Score score)
 	{
 		this.Song = song;
 		this.OriginalScore = originalScore;
@@ -63,7 +61,7 @@ public class ExerciseDataNew
 	{
 		// An override track id wins over the one taken from the song.
 		int exerciseTrackId = overrideExerciseTrackId.HasValue ? overrideExerciseTrackId.Value : this.ExerciseTrackId;
-		ExerciseLoader.Args args = new ExerciseLoader.Args(ExtractOriginalGuitarBeforeSplit ? this.OriginalScore : this.Score, this.AlignmentMetaDataInfo, exerciseTrackId, this.Song.Instrument, this.StrummingDisplayMode).OverrideStaff(overrideStaff).ForSkillTest(this.Song.IsSkillTest).SelectParts(partsToPlay).ForNativeFingering(this.Song.Instrument, this.Song.Level, this.Song.SongMeta.IsMelodyTranscribed, this.Song.IsUserSong);
+		ExerciseLoader.Args args = new ExerciseLoader.Args(ExtractOriginalGuitarBeforeSplit ? this.OriginalScore as Score ?? this.Score : this.Score, this.AlignmentMetaDataInfo, exerciseTrackId, this.Song.Instrument, this.StrummingDisplayMode).OverrideStaff(overrideStaff).ForSkillTest(this.Song.IsSkillTest).SelectParts(partsToPlay).ForNativeFingering(this.Song.Instrument, this.Song.Level, this.Song.SongMeta.IsMelodyTranscribed, this.Song.IsUserSong);
 		return ExerciseLoader.ScoreToExerciseEvents(args, editedExercise);
 	}
 }

@@ -39,7 +39,7 @@ public class ExerciseMiniMarkersEvaluationUpdater : MonoBehaviour
 		subscriptions.Add(wellEvaluator.AllEventsReset.Subscribe(_ =>
 		{
 			if(!SingletonBehaviour<MainGameplayController>.Instance.InPracticeMode ||
-				!Global.ActiveUserSettings.PracticeModeImprovements) // When  toggling on, we don't want to re-render the exercise
+				!DSP.GameParameters.Instance.PracticeModeImprovements) // When  toggling on, we don't want to re-render the exercise
 				miniMarkers.RenderExercise(this.exercise, playbackRange);
 		}));
 
@@ -87,7 +87,7 @@ public class ExerciseMiniMarkersEvaluationUpdater : MonoBehaviour
 
 	private void RenderEventColorIfNeeded(ExerciseEvent exerciseEvent, Func<ExerciseEvent, int, Color> customColoring)
 	{
-		if(SideTrackTutorial.Instance.NoFeedbackToUser)
+		if(AdLessonController.Instance.NoFeedbackToUser)
 			return;
 		
 		miniMarkers.RenderSingleEvent(exercise, playbackRange, exerciseEvent, customColoring);

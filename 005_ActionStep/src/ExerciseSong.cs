@@ -189,6 +189,15 @@ public partial class ExerciseSong : MonoBehaviour
         welEvaluator.setActiveEventsForEvaluation(eventIds);
     }
 
+    /// <summary>
+    /// Ends the piano finger calibration: the calibration chose which events to evaluate, so every
+    /// event is evaluated again.
+    /// </summary>
+    public void ExitFingerCalibrationMode()
+    {
+        welEvaluator.setActiveEventsForEvaluation(null);
+    }
+
     /// <summary>Forgets what was evaluated, so every event is played again from the start.</summary>
     public void ResetExerciseEvaluation()
     {

@@ -79,7 +79,7 @@ public class ExerciseSynthesizers : IDisposable
 		}
 	}
 
-	public void Load(AXaBIBf exercise, MusicScoreTimeGrid timeGrid, bool withAccompaniment, bool withCountIn)
+	public void Load(ExerciseDataNew exercise, MusicScoreTimeGrid timeGrid, bool withAccompaniment, bool withCountIn)
 	{
 		if (timeGrid == null)
 		{

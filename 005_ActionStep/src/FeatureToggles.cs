@@ -57,6 +57,9 @@ public static class FeatureToggles
     public static readonly Feature NoteDurationVisualisationOnGuitar = new Feature("note_duration_visualisation_guitar", true);
     public static readonly Feature NoteDurationVisualisationOnPiano = new Feature("note_duration_visualisation_piano", true);
     public static readonly Feature TermsOfServiceScreen = new Feature("terms_of_service_screen", true);
+    public static readonly Feature DontSuggestPracticeLevel0 = new Feature("dont_suggest_practice_level_0", true);
+    public static readonly Feature SuggestBackToPerform = new Feature("suggest_back_to_perform", true);
+    public static readonly Feature AutoAutoPractice = new Feature("auto_auto_practice", true);
 
     public static bool IsFeatureToggled(Feature feature)
     {

@@ -45,7 +45,7 @@ public static class FretLabels
 
 	public static int GetMidiNote(int stringIndex, int fretNumber)
 	{
-		sbyte[] openStringMidiNotes = LanleTor.RhythmGameInstance.GetInstance().GetWelEvaluator().GetOpenStringMidiNotes();
+		sbyte[] openStringMidiNotes = LanleTor.Instance.GetExerciseSong().GetWelEvaluator().GetOpenStringMidiNotes();
 		// The fret is added to the open-string note. Open 40 at fret 5 gives 45.
 		return openStringMidiNotes[stringIndex] + fretNumber;
 	}

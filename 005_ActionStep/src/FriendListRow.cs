@@ -30,7 +30,7 @@ public class FriendListRow : PagedListRow<FriendProfile>
     {
         Name.text = FriendData.Username;
 
-        Level.Reset(UserProfile.MasterLevelFromDict(FriendData.Levels));
+        Level.Reset(Profile.MasterLevelFromDict(FriendData.Levels));
 
         FollowButton.gameObject.SetActive(!FriendData.Following);
         UnfollowButton.gameObject.SetActive(FriendData.Following);

@@ -19,12 +19,12 @@ public class FrugalScrollRect : ScrollRect
     [SerializeField]
     RectTransform unitPrototype;
 
-    IFrugalScrollRectSource source;
+    IFrugalScrollUnitPopulator source;
 
     //Initial value is 0.
-    Pool<FrugalScrollRectUnit> unitPool;
+    Pool<IFrugalScrollUnit> unitPool;
     //Initial value is 0.
-    List<FrugalScrollRectUnit> recyclableUnits;
+    List<IFrugalScrollUnit> recyclableUnits;
 
     //Initial value is 0.
     int sourceUnitCount;
@@ -81,7 +81,7 @@ public class FrugalScrollRect : ScrollRect
     /// <param name="unitCount">If specified, the units are populated with this count.</param>
     /// <param name="axis">If specified, the scrolling is limited to this axis.</param>
     /// <param name="prototype">If specified, replaces the unit prototype.</param>
-    public void Initialize(IFrugalScrollRectSource unitSource, float startPosition = 0f, bool initializesAtEndOfFrame = false, int? unitCount = null, RectTransform.Axis? axis = null, FrugalScrollRectUnit prototype = null)
+    public void Initialize(IFrugalScrollUnitPopulator unitSource, float startPosition = 0f, bool initializesAtEndOfFrame = false, int? unitCount = null, RectTransform.Axis? axis = null, IFrugalScrollUnit prototype = null)
     {
         // A non-null source marks the instance as initialized. A second call only logs a warning
         // and keeps the first setup.
@@ -91,9 +91,9 @@ public class FrugalScrollRect : ScrollRect
             return;
         }
         source = unitSource;
-        unitPool = new Pool<FrugalScrollRectUnit>(() => CreateUnit(), 0, 0);
+        unitPool = new Pool<IFrugalScrollUnit>(() => CreateUnit(), 0, 0);
 
-        recyclableUnits = new List<FrugalScrollRectUnit>();
+        recyclableUnits = new List<IFrugalScrollUnit>();
         // Read once here and reused for every later visibility check in ShiftUnits.
         canvasScaleFactor = GetComponentInParent<Canvas>().scaleFactor;
         IsScrolling = new ReactiveProperty<bool>();
@@ -493,9 +493,9 @@ public class FrugalScrollRect : ScrollRect
         }
     }
 
-    FrugalScrollRectUnit CreateUnit()
+    IFrugalScrollUnit CreateUnit()
     {
-        return content.InstantiateAndPrepare(unitPrototype).GetComponent<FrugalScrollRectUnit>();
+        return content.InstantiateAndPrepare(unitPrototype).GetComponent<IFrugalScrollUnit>();
     }
 
     /// <summary>

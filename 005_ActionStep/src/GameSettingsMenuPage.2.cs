@@ -23,6 +23,9 @@ public class GameSettingsMenuPage : TopMenuPage<GameSettingsMenuPage>
     public GameObject voiceInstrumentButton;
 
     public Text cacheStatusText;
+
+    /// <summary>Whether the popup for a reached daily goal is shown; stored under "DailyGoalPopupEnabled", on by default.</summary>
+    public static readonly PlayerPref<bool> IsDailyGoalPopupEnabled = new PlayerPref<bool>("DailyGoalPopupEnabled", true);
       
     protected override void Open()
     {

@@ -1,4 +1,5 @@
 using UniRx;
+using Drasaren.WelEvaluator;
 
 public class GameplayServices : IGameplayServices
 {

@@ -62,7 +62,7 @@ public class GameplayStatusNotifierUI : MonoBehaviour
 	private Color32 popupOrangeColor = new Color32(205, 103, 80, 255);
 	private Color32 popupGrayColor = new Color32(44, 52, 58, 255);
 
-	private readonly CompositeDisposable evaluationSubscriptions = new CompositeDisposable();
+	private readonly UniRx.CompositeDisposable evaluationSubscriptions = new UniRx.CompositeDisposable();
 
 	private int currentPopupId;
 	private bool tuningMode;
@@ -314,12 +314,12 @@ public class GameplayStatusNotifierUI : MonoBehaviour
             return;
         }
 
-        if (GameplayModeProvider.Instance.NoFeedbackToUser)
+        if (AdLessonController.Instance.NoFeedbackToUser)
         {
             return;
         }
 
-        var exercise = LanleTor.GameplayContext.GetCurrentGameSong();
+        var exercise = LanleTor.Instance.GetExerciseSong();
 
         if (exercise == null)
         {
@@ -333,7 +333,7 @@ public class GameplayStatusNotifierUI : MonoBehaviour
         else
         {
             var playbackState =
-                LanleTor.GameplayContext.GetAudioPlaybackSystem().PlaybackState;
+                LanleTor.Instance.GetExerciseAudioTrack().PlaybackState;
             // Mic checks run only while playback is in the started-playing state.
             var isPlaying = playbackState == PlaybackState.Playing;
 

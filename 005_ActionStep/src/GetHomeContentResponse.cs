@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SelfProgressionContent;
 
 public class GetHomeContentResponse
 {

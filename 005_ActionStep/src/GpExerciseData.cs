@@ -31,7 +31,7 @@ public class GpExerciseData : ExerciseScoreData
     /// Used for derived exercises such as mixdowns; no server exercise is involved, so section
     /// initialisation and the part count report are skipped.
     /// </summary>
-    public GpExerciseData(GpFile guitarProFile, int exerciseTrackId, StrummingDisplayMode strummingDisplayMode = StrummingDisplayMode.Plain, AlignmentMetaData alignmentMetaData = null) : base(exerciseTrackId, strummingDisplayMode, alignmentMetaData) {
+    public GpExerciseData(GpFile guitarProFile, int exerciseTrackId, StrummingDisplayMode strummingDisplayMode = StrummingDisplayMode.Normal, AlignmentMetaData alignmentMetaData = null) : base(exerciseTrackId, strummingDisplayMode, alignmentMetaData) {
         GuitarProFile = guitarProFile;
         RefreshTimeSections();
     }
@@ -52,7 +52,7 @@ public class GpExerciseData : ExerciseScoreData
     }
 
     public override int CapoHeight {
-        get { return GuitarProFileTool.GetCapoHeight(GuitarProFile, ExerciseTrackId); }
+        get { return GuitarProFile.CapoHeight(ExerciseTrackId); }
     }
 
     public override string GetTrackName(int trackIndex) {
@@ -72,11 +72,7 @@ public class GpExerciseData : ExerciseScoreData
     /// file's rolled-out measure order.
     /// </summary>
     public override List<MusicScoreTimeSection> GetOriginalScoreTimeSections() {
-        if (AlignmentMetaDataInfo != null) {
-            return MusicScoreTimeSection.GetSections(GuitarProFile.Body.Measures, AlignmentMetaDataInfo.measureIndexes);
-        }
-        int[] array = GuitarProFile.RolledOutMeasureIndices();
-        return MusicScoreTimeSection.GetSections(GuitarProFile.Body.Measures, array);
+        return GuitarProFile.CreateTimeSections(AlignmentMetaDataInfo, ExerciseTrackId);
     }
 
     public override void ProcessFingeringInformation() {
@@ -89,12 +85,10 @@ public class GpExerciseData : ExerciseScoreData
     /// the alignment data and ignore it.
     /// </summary>
     public override MusicScoreTimeGrid CreateTimeGrid(TimeSpan? audioOffset = null) {
-        MusicScoreTimeGrid musicScoreTimeGrid = new MusicScoreTimeGrid();
+        MusicScoreTimeGrid musicScoreTimeGrid = GuitarProFile.CreateTimeGrid(AlignmentMetaDataInfo, ExerciseTrackId);
         if (AlignmentMetaDataInfo != null) {
-            musicScoreTimeGrid.CreateTimeGridForMeasures(GuitarProFile, AlignmentMetaDataInfo.measureIndexes, AlignmentMetaDataInfo.measureStartTimesInAudioSec);
             return musicScoreTimeGrid;
         }
-        musicScoreTimeGrid.CreateTimeGridFromGuitarProFile(GuitarProFile);
         musicScoreTimeGrid.OffsetAllAudioSyncPoints(audioOffset ?? TimeSpan.Zero);
         return musicScoreTimeGrid;
     }

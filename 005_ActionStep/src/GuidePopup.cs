@@ -153,7 +153,7 @@ public class GuidePopup : MonoBehaviour
 		if (canvasGroup != null)
 		{
 			canvasGroup.alpha = 0f;
-			BTGSQTf.bFBJUEA(GetComponent<CanvasGroup>(), FadeSpeed, null);
+			CanvasGroupAnimations.FadeIn(GetComponent<CanvasGroup>(), FadeSpeed, null);
 		}
 	}
 
@@ -161,7 +161,7 @@ public class GuidePopup : MonoBehaviour
 	{
 		if (canvasGroup != null)
 		{
-			BTGSQTf.bFBJUEA(GetComponent<CanvasGroup>(), FadeSpeed, onFadeComplete);
+			CanvasGroupAnimations.FadeOut(GetComponent<CanvasGroup>(), FadeSpeed, onFadeComplete);
 		}
 		else if (onFadeComplete != null)
 		{

@@ -76,7 +76,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	private bool IsInAutoPlayMission {
 		get { return Mission != null && Mission.IsAutoPlayable && isAutoPlayMissionRequested; }
 	}
-	private eHaTSBA sounds = new eHaTSBA();
+	private GuidedMissionSounds sounds = new GuidedMissionSounds();
 
 	bool isAutoPlayMissionRequested;
 	int? lastPlayedTask;
@@ -118,7 +118,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		base.OnDestroy();
 
 		missionProperty.Value = null;
-		GAVQdQA.aQZGRef();
+		MissionManager.Clear();
 	}
 
 	void OnEnable() {
@@ -159,7 +159,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 			FinishMissionEmitter.gameObject.SetActive(false);
 		}
 
-		sounds.AORbWIf();
+		sounds.Stop();
 	}
 
 	public static void Show(Mission mission, bool autoPlay = false) {
@@ -214,7 +214,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 
 			if (mission.CompletionRate < 1)
 			{
-				eAVYUHf.feBdeBf(mission);
+				AnalyticsHelper.UpdateMission(mission);
 			}
 			PrivarenSettings.LastMissionClicked = mission.Id;
 		}
@@ -374,8 +374,8 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 				StartCoroutine(highlightNextTaskAnimation);
 			}
 			else {
-				taskList[num].transform.MRXWcNA(1f);
-				taskList[num].transform.VRELDPA(1f);
+				TweenUtility.MakeGoToNextAnimation(taskList[num].transform, 1f);
+				TweenUtility.ScaleOscillate(taskList[num].transform, 1f);
 			}
 		}
 	}
@@ -385,8 +385,8 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		// The highlight needs a following task, so taskIndex + 1 must stay within taskList.
 		if (taskIndex <= taskList.Count - 2)
 		{
-			taskList[taskIndex].transform.MRXWcNA(HighlightTaskSize);
-			taskList[taskIndex].transform.VRELDPA(HighlightTaskSize);
+			TweenUtility.MakeGoToNextAnimation(taskList[taskIndex].transform, HighlightTaskSize);
+			TweenUtility.ScaleOscillate(taskList[taskIndex].transform, HighlightTaskSize);
 			yield return new WaitForSeconds(0.7f);
 
 			taskList[taskIndex].transform.DOScaleX(1f, 1f);
@@ -399,7 +399,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 			int num = Mission.IndexOfTask(MissionManager.CurrentTask) + 1;
 			Task task = Mission.GetTask(num);
 			MissionManager.CurrentTask = task;
-			MMLEUcB.bSQUVaA(MissionManager.CurrentTask);
+			MissionManager.CurrentTask.Play();
 			
 		}
 	}
@@ -416,16 +416,16 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		{
 			if (Mission.CompletionRate == 1)
 			{
-				action = sounds.PMGcHRf;
+				action = sounds.FinishMissionVO;
 			}
 			else if (!Mission.IsDirectLaunchEnabled)
 			{
-				action = sounds.QOFNEJA;
+				action = sounds.ContinueMissionVO;
 			}
 		}
 		else if (goldProgress == 1f && previousGoldProgress < goldProgress)
 		{
-			action = sounds.SdbbTcB;
+			action = sounds.GoldMissionVO;
 		}
 
 		if (action == null) {
@@ -757,7 +757,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 				{
 					SongTask songObject = tasks[i] as SongTask;
 					flag = songObject.IsLicensedContentIncluded;
-					songObject.BCSWBEB(UserData.Genre);
+					songObject.SetGenre(UserData.Genre);
 				}
 
 				guidedMissionTaskView = flag ? InstantiateExtensions.InstantiateAndPrepare(RightContentContainer, LicensedSongTaskViewPrefab) : InstantiateExtensions.InstantiateAndPrepare(RightContentContainer, GuidedMissionTaskViewPrefab);

@@ -212,10 +212,10 @@ public class GuidedMissionTaskView : MonoBehaviour
         if (result.HasValue)
         {
             UserData.Genre = result.Value;
-            (Task as SongTask).BCSWBEB(result.Value);
+            (Task as SongTask).SetGenre(result.Value);
 
-            // Only the Studio genre plays without a licence.
-            if (result.Value != Genre.Studio && !SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.LicensedContent)
+            // Only genre None plays without a licence.
+            if (result.Value != Genre.None && !SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.LicensedContent)
             {
                 LicensedPremiumMenuPage.Show(OnPremiumWindowCloseAfterSongSelection, null, null, null, "LicensedSongInSongSelection", LicensedPremiumMenuPage.Mode.UNLOCK_FROM_MISSION);
             }
@@ -233,10 +233,10 @@ public class GuidedMissionTaskView : MonoBehaviour
 
         // The button label depends on the subscription: "Upgrade", "Subscribe" after a used trial,
         // or "Start free trial".
-        if (subscription.KQCfYaf())
+        if (subscription.IsUpgradableSubscription())
             nextSongText = "Upgrade";
         else
-            nextSongText = subscription.HadFreeTrial ? "Subscribe" : "Start free trial";
+            nextSongText = subscription.FreeTrialStarted ? "Subscribe" : "Start free trial";
 
         OnboardingSongMenuPage.Show((SongTask)Task, OnSongSelected, nextSongText);
     }
@@ -246,7 +246,7 @@ public class GuidedMissionTaskView : MonoBehaviour
         if (!IsAuthorizedToPlayTask())
             return;
 
-        MMLEUcB.bSQUVaA(Task, mode);
+        Task.Play();
     }
 
     private void PlayTask()
@@ -263,15 +263,15 @@ public class GuidedMissionTaskView : MonoBehaviour
             case "practice_song":
                 // Direct launch skips the song overview page and starts in Normal mode.
                 if (Task.ParentMission.IsDirectLaunchEnabled)
-                    MMLEUcB.bSQUVaA(Task, PlayMode.Normal);
+                    Task.Play();
                 else
-                    QeCeIMB.ebCcDbe(Task as SongTask);
+                    SongOverviewMenuPage.Show(Task as SongTask);
                 break;
 
             case "minigame":
             case "action":
                 if (Task.ParentMission.IsDirectLaunchEnabled)
-                    MMLEUcB.bSQUVaA(Task, PlayMode.Normal);
+                    Task.Play();
                 else
                     MinigameOverviewMenuPage.Show(Task);
                 break;

@@ -18,6 +18,8 @@ public class GuitarStringLighter : MonoBehaviour
 
     private static readonly TimeSpan HighlightMinDuration = TimeSpan.FromSeconds(0.3);
     private static readonly Color clearColor = Color.white;
+    /// <summary>The colour of a string highlighted by the song (TabBlocks).</summary>
+    public static readonly Color HighlightStringColor = Color.green;
     private static readonly Color wrongStringColor = Color.red;
 
     private void Start()
@@ -66,7 +68,7 @@ public class GuitarStringLighter : MonoBehaviour
         if (!isActiveAndEnabled)
             return;
 
-        if (LessonAdSystem.Instance.NoFeedbackToUser)
+        if (AdLessonController.Instance.NoFeedbackToUser)
             return;
 
         // If there is a bass score, ignore warnings for reading from wrong instrument track (because that can happen normally).

@@ -1,4 +1,5 @@
 using UniRx;
+using Drasaren.WelEvaluator;
 
 /// <summary>
 /// What gameplay publishes to the rest of the app: the evaluator of the exercise being played and the

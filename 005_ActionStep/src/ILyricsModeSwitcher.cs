@@ -7,6 +7,6 @@ public interface ILyricsModeSwitcher
 
 	void ShowLyrics();
 
-	aOaOECf CurrentMode { get; }
+	LyricsMode CurrentMode { get; }
 
 }

@@ -101,7 +101,7 @@ public class JumperAnnotationProcessor : AnnotationProcessingBase
         {
             // Seeks the active track to the /endskip time, so playback moves past the skipped
             // part. The camera offset then comes from the number after /endskip.
-            ActiveTrackManager.GetCurrent().SeekPlaybackPosition(_skipMap[current].Time, true);
+            LanleTor.Instance.GetExerciseAudioTrack().SeekPlaybackPosition(_skipMap[current].Time, true, true);
 
             _cameraControl.SetCameraOffset(GetPlaybackTimeFromAnnotation(_skipMap[current], EndSkipPrefix));
         }

@@ -3,11 +3,11 @@ using UnityEngine;
 
 public class LCREdEe : QXAGLFe
 {
-    private AXaBIBf songContext;
+    private ExerciseDataNew songContext;
     private int? starCount;
     private bool canRecord;
     
-    public LCREdEe(AXaBIBf songContext, bool canRecord) {
+    public LCREdEe(ExerciseDataNew songContext, bool canRecord) {
         this.canRecord = canRecord;
         this.songContext = songContext;
         this.starCount = OFJGPBf.FNaSENf(songContext.Song.SongId);

@@ -12,13 +12,13 @@ public static class LatencyHTTPHelpers
 		const string impulseResponseName = "impulseResponse";
 
 		var dataFiles = new[] {
-			new dPNMZNB(false) {
+			new DictionaryData(false) {
 				{ "name", impulseResponseName },
 				{ "data", result.EncodedImpulseResponse },
 			},
 		};
 
-		var impulseResponseData = new dPNMZNB(false) {
+		var impulseResponseData = new DictionaryData(false) {
 			{ "impulseResponseScaler", result.ImpulseResponseScaler },
 		};
 		var session = GetSessionData();
@@ -31,11 +31,11 @@ public static class LatencyHTTPHelpers
 		request.Execute(callback);
 	}
 
-	static dPNMZNB GetSessionData()
+	static DictionaryData GetSessionData()
 	{
 		// Session data holds every latency key, plus the current profile's username and email when
 		// a profile is loaded.
-		var profileData = new dPNMZNB(false);
+		var profileData = new DictionaryData(false);
 		LatencyManager.GetAllKeys(profileData);
 
 		ProfileManager p = ProfileManager.Instance;

@@ -27,7 +27,7 @@ public class LeaderboardMenuPage : TabbedMenuPage<LeaderboardMenuPage>
 	{
 		// A placeholder profile cannot see leaderboards; it goes to sign-up, and Show runs again
 		// with the same song once that completes.
-		if (UserProfile.Instance.IsDummyProfile)
+		if (ProfileManager.Instance.IsDummyProfile)
 		{
 			AuthNoProfilePageTracking.OnAuthOptionsShowInvoked("Leaderboard Menu Page");
 

@@ -46,7 +46,7 @@ public class LevelUpPopup : AnimatedMenuPage<LevelUpPopup>
         this.syllabusPath = syllabusPath;
         this.callback = callback;
         
-        PathText.text = ProfileCertificateController.GetSyllabusTypeText(syllabusPath);
+        PathText.text = StringFormatter.GetCategoryName(syllabusPath);
         // A level above 1 means a level was completed, so the button leads on to the certificate.
         OkayButtonText.text = newLevel > 1 ? "Make my certificate" : "Okay";
 

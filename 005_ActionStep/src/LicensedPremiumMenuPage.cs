@@ -178,9 +178,9 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
         freeTrial = !subscription.FreeTrialStarted && !upgrade;
         instrumentLabel = ProfileManager.CurrentInstrument.DisplayString().ToLower();
 
-        // Blacklisted IDs are dropped first, so every index used below refers to this filtered
+        // All-instrument plans are dropped first, so every index used below refers to this filtered
         // list.
-        products = shopManager.Products.FindAll(aProduct => { return !aProduct.ID.BlackListedFreeTrialProducts(); });
+        products = shopManager.Products.FindAll(aProduct => { return !SubscriptionProductInfo.IsForAllInstruments(aProduct.ID); });
         if (isUnlock || upgrade)
         {
             // Keep only licensed plans, plus the user's current plan during an upgrade so it can

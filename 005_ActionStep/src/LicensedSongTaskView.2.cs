@@ -29,7 +29,7 @@ public class LicensedSongTaskView : GuidedMissionTaskView
         // Base runs first. The song title then replaces its title, dropping the bold format.
         base.Populate();
 
-        var songTask = (UeEXJCf)Task;
+        var songTask = (SongTask)Task;
         var songData = songTask.SongData;
         Title.text = songData.Title;
         artistLabel.text = songData.SongMeta.IsLicensed ? string.Format(ArtistLabelFormat, songData.Artist) : songData.Artist;
@@ -57,16 +57,16 @@ public class LicensedSongTaskView : GuidedMissionTaskView
         }
         else if (!songData.IsUserSong)
         {
-            imageUrl = VDCFRNA.RRFfZRA();
+            imageUrl = CloudTagCoverImageSnapshot.GetPrivarenSongTagCoverImageUrl();
         }
         else if (songData.Tags != null && songData.Tags.Count > 0)
         {
-            var prominentGenre = VDCFRNA.cGdaHee(songData.Tags);
-            imageUrl = VDCFRNA.HbYVUUA(prominentGenre);
+            var prominentGenre = CloudTagCoverImageSnapshot.GetGenreTag(songData.Tags);
+            imageUrl = CloudTagCoverImageSnapshot.GetGenreTagCoverImageUrl(prominentGenre);
         }
         else
         {
-            imageUrl = VDCFRNA.HbYVUUA(VDCFRNA.RVaIOeB.Rock);
+            imageUrl = CloudTagCoverImageSnapshot.GetGenreTagCoverImageUrl(CloudTagCoverImageSnapshot.GenreTag.Rock);
         }
 
         ProfileImageLoader.LoadProfileImage(imageUrl, texture =>

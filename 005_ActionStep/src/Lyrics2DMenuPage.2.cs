@@ -19,20 +19,20 @@ public class Lyrics2DMenuPage : MenuPage<Lyrics2DMenuPage>
     [SerializeField]
     private GameObject nextLine;
 
-    private readonly CompositeDisposable subscriptions = new CompositeDisposable();
+    private readonly UniRx.CompositeDisposable subscriptions = new UniRx.CompositeDisposable();
     private string textColorTemplate;
 
     private bool preventLyricsVisibility;
 
     private GpLyricsCursor gpLyricsCursor;
 
-    private NotationState notationState;
+    private NotationManager notationState;
     private IBackingTrackStateProvider backingTrackState;
     private WebCamViewerManager webCamViewerManager;
     private IObservable<ExerciseData> exerciseDataSource;
 
     [Inject]
-    public void Initialize(NotationState notationState, IBackingTrackStateProvider backingTrackState, IObservable<ExerciseData> exerciseDataSource, [InjectOptional] WebCamViewerManager webCamViewerManager)
+    public void Initialize(NotationManager notationState, IBackingTrackStateProvider backingTrackState, IObservable<ExerciseData> exerciseDataSource, [InjectOptional] WebCamViewerManager webCamViewerManager)
     {
         this.notationState = notationState;
         this.backingTrackState = backingTrackState;
@@ -62,7 +62,7 @@ public class Lyrics2DMenuPage : MenuPage<Lyrics2DMenuPage>
         // Doubled braces survive interpolation as {0}, {1}, {2} for string.Format: sung words in
         // the highlight color, a separator, then upcoming words. E.g. "Hello" and "world" become
         // "<color=#..>Hello</color> <color=#..>world</color>".
-        this.textColorTemplate = $"<color=#{this.highlightColor.ColorToHex()}>{{0}}</color>{{1}}<color=#{this.upcomingWordColor.ColorToHex()}>{{2}}</color>";
+        this.textColorTemplate = $"<color=#{this.highlightColor.ToHexRgb()}>{{0}}</color>{{1}}<color=#{this.upcomingWordColor.ToHexRgb()}>{{2}}</color>";
 
         MainGameplayController.LegacyPracticeModeEnabled.Subscribe(this.HandleOnPracticeModeEnabled).AddTo(this.subscriptions);
         MainGameplayController.MainGameplayExited.Subscribe(_ => Hide()).AddTo(this.subscriptions);

@@ -15,11 +15,11 @@ public class LyricsModeController : JHJdCde, IDisposable, IInitializable
 	/// Static, so listeners hear switches from any instance; this subject is never completed or
 	/// disposed here.
 	/// </summary>
-	private static readonly Subject<aOaOECf> lyricsModeSwitched = new Subject<aOaOECf>();
-	public static readonly UniRx.IObservable<aOaOECf> LyricsModeSwitched = lyricsModeSwitched;
+	private static readonly Subject<LyricsMode> lyricsModeSwitched = new Subject<LyricsMode>();
+	public static readonly UniRx.IObservable<LyricsMode> LyricsModeSwitched = lyricsModeSwitched;
 
 	private KLOAIdB instrumentSelection;
-	private aOaOECf currentMode = aOaOECf.Karaoke;
+	private LyricsMode currentMode = LyricsMode.Karaoke;
 	private readonly CompositeDisposable disposables = new CompositeDisposable();
 
 	public LyricsModeController(KLOAIdB instrumentSelection)
@@ -27,7 +27,7 @@ public class LyricsModeController : JHJdCde, IDisposable, IInitializable
 		this.instrumentSelection = instrumentSelection;
 	}
 
-	public aOaOECf CurrentMode { get => currentMode; }
+	public LyricsMode CurrentMode { get => currentMode; }
 
 	public void Initialize()
 	{
@@ -44,7 +44,7 @@ public class LyricsModeController : JHJdCde, IDisposable, IInitializable
 	public void SwitchMode()
 	{
 		// Toggles between just two values; any other mode value becomes Karaoke.
-		aOaOECf newValue = currentMode == aOaOECf.Karaoke ? aOaOECf.Off : aOaOECf.Karaoke;
+		LyricsMode newValue = currentMode == LyricsMode.Karaoke ? LyricsMode.Off : LyricsMode.Karaoke;
 		currentMode = newValue;
 		lyricsModeSwitched.OnNext(newValue);
 	}
@@ -65,7 +65,7 @@ public class LyricsModeController : JHJdCde, IDisposable, IInitializable
 
 	private void Reset()
 	{
-		currentMode = aOaOECf.Karaoke;
+		currentMode = LyricsMode.Karaoke;
 		lyricsModeSwitched.OnNext(currentMode);
 	}
 

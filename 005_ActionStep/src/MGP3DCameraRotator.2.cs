@@ -38,6 +38,14 @@ public class MGP3DCameraRotator : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Height of the camera above its target; the voice view looks straight down on the notes.
+    /// </summary>
+    public float VoiceCameraDistance
+    {
+        get { return cameraTransform.localPosition.y; }
+    }
+
     void Awake()
     {
         if (cameraTransform == null)

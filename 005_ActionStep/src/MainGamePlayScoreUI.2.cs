@@ -91,7 +91,7 @@ public class MainGamePlayScoreUI : MonoBehaviour
         // controller must exist when this is enabled.
         HandleOnPlayStatusChanged(MainGameplayController.Instance.PlaybackState);
         MainGameplayController.OnPlayStatusChanged += HandleOnPlayStatusChanged;
-        LessonAdSystem.OnNoUserFeedbackChanged += HandleOnNoUserFeedbackChanged;
+        AdLessonController.OnNoUserFeedbackChanged += HandleOnNoUserFeedbackChanged;
 
         // Editor songs get no high-score lookup.
         if (MainGameplayController.Instance == null ||
@@ -110,7 +110,7 @@ public class MainGamePlayScoreUI : MonoBehaviour
             partId = partIds[0];
         }
 
-        ScoreController.GetScore(MainGameplayController.Instance.LoadedSongData.SongId, partId,
+        ScoresHelper.FetchHighscore(MainGameplayController.Instance.LoadedSongData.SongId, partId,
             delegate(int score)
             {
                 // The component may be destroyed before the score arrives. Unity's == reports a
@@ -132,12 +132,12 @@ public class MainGamePlayScoreUI : MonoBehaviour
     private void OnDisable()
     {
         MainGameplayController.OnPlayStatusChanged -= HandleOnPlayStatusChanged;
-        LessonAdSystem.OnNoUserFeedbackChanged -= HandleOnNoUserFeedbackChanged;
+        AdLessonController.OnNoUserFeedbackChanged -= HandleOnNoUserFeedbackChanged;
     }
     
     private void HandleOnPlayStatusChanged(PlaybackState playbackState)
     {
-        bool showUserFeedback = !LessonAdSystem.Instance.NoFeedbackToUser;
+        bool showUserFeedback = !AdLessonController.Instance.NoFeedbackToUser;
         // The multiplier shows only while counting with feedback on; the score labels follow the
         // feedback setting alone.
         bool showMultiplier = playbackState == PlaybackState.Playing && showUserFeedback;

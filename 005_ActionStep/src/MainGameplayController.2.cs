@@ -20,6 +20,8 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
     public Song LoadedSongData { get; private set; }
     public ExerciseScoreData LoadedExerciseData { get; private set; }
     public int[] LoadedPartIds { get; private set; }
+    /// <summary>True while every part (time section) of the loaded exercise is loaded.</summary>
+    public bool PlayingFullSong => LoadedExerciseData != null && LoadedPartIds != null && LoadedPartIds.Length == LoadedExerciseData.AllTimeSectionIndices.Length;
     private AsyncScene[] scenes;
 
     private ReferenceCounted<BackingTrackSong> loadedBackingTrackBackingField;
@@ -49,7 +51,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     #region SongMenu
 
-    public IObservable<Unit> EnterMainGameplay(IFYHZRe settings)
+    public IObservable<Unit> EnterMainGameplay(EvaluationInput settings)
     {
         return Observable.Defer(() =>
         {
@@ -64,7 +66,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             Disposable.SafeDisposeAll(ref scenes);
             scenes = settings.Scenes;
 
-            SetSongData(settings.SongData, settings.TimeSectionIds);
+            SetSongData(settings.LoadedSongData, settings.TimeSectionIds);
             loadingNextSong = false;
 
             timingTexts = settings.ShowTimingTexts;
@@ -140,6 +142,34 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
     public static event EventHandler<bool> OnPracticeModeControlsAreOffset;
 
     public static event EventHandler OnExitMainGameplay;
+
+    /// <summary>OnPracticeModeEnabled as a stream of the new state.</summary>
+    public static UniRx.IObservable<bool> LegacyPracticeModeEnabled
+    {
+        get
+        {
+            return UniRx.Observable.Create<bool>(observer =>
+            {
+                EventHandler<bool> handler = enabled => observer.OnNext(enabled);
+                OnPracticeModeEnabled += handler;
+                return UniRx.Disposable.Create(() => OnPracticeModeEnabled -= handler);
+            });
+        }
+    }
+
+    /// <summary>OnExitMainGameplay as a stream: one Unit each time main gameplay is left.</summary>
+    public static UniRx.IObservable<UniRx.Unit> MainGameplayExited
+    {
+        get
+        {
+            return UniRx.Observable.Create<UniRx.Unit>(observer =>
+            {
+                EventHandler handler = () => observer.OnNext(UniRx.Unit.Default);
+                OnExitMainGameplay += handler;
+                return UniRx.Disposable.Create(() => OnExitMainGameplay -= handler);
+            });
+        }
+    }
 
     public void PracticeModeControlsAreOffset(bool offset)
     {
@@ -300,7 +330,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         {
             // EnableGameplayMode runs as the tuner page's callback instead of after the frame
             // delay below.
-            TunerMenuPage.Show(PageReturnTypes.Gameplay, EnableGameplayMode);
+            TunerMenuPage.Show(TunerUIType.Gameplay, EnableGameplayMode);
         }
         else
         {
@@ -332,7 +362,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         InTuner = true;
         if (IsPlaying())
             Pause();
-        TunerMenuPage.Show(PageReturnTypes.Gameplay, null);
+        TunerMenuPage.Show(TunerUIType.Gameplay, null);
         PrivarenMenuManager.PushMenuToStackIfOpen("SongTimeLineUI");
         PrivarenMenuManager.PushMenuToStackIfOpen("Karaoke2DLyrics");
         PrivarenMenuManager.PushMenuToStackIfOpen("PracticeModeControlsUI");
@@ -352,7 +382,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             OnExitTuner();
 
         InTuner = false;
-        SimpleMenuPage<TunerMenuPage>.Hide();
+        AnimatedMenuPage<TunerMenuPage>.Hide();
 
         // When the tuner was opened from the song end screen, no pause menu is shown and the
         // stacked menus are not reopened.
@@ -904,7 +934,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     }
 
-    private void SetSongData(IfVURaB songData, int[] partIds)
+    private void SetSongData(LoadedSongData songData, int[] partIds)
     {
         Song song = songData.Song;
         ExerciseScoreData exerciseData = songData.Exercise;
@@ -930,7 +960,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
         // Marking the song as containing audio turns off the synthesized background tracks below.
         // They play only when the song has no audio of its own.
-        if (backingTrack != null && backingTrack.Target is QMKMdCA)
+        if (backingTrack != null && backingTrack.Target is Mp3Song)
         {
             song.ContainsAudio = true;
         }
@@ -1045,7 +1075,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
     private void ShowSheetMusic(bool show)
     {
         SheetMusicStaffRenderer.ShowSheetMusic(show);
-        SheetMusicStaffRenderer.IsNoteDurationVisualisationEnabledOnTask = IFYHZRe.Latest.NoteDurationVisualisationEnabled;
+        SheetMusicStaffRenderer.IsNoteDurationVisualisationEnabledOnTask = EvaluationInput.Latest.NoteDurationVisualisationEnabled;
         PianoKeysUI.ShowPianoKeys(show && ProfileManager.CurrentInstrument == Instrument.Piano);
         Fretboard.Show(show && NotationManager.GuitarLikeInstrument && NotationManager.Instance.CurrentGuitarNotation == NotationManager.GuitarNotation.SheetAndFretboard, ProfileManager.CurrentInstrument);
     }
@@ -1078,7 +1108,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         if (LoadedBackingTrack != null && LoadedBackingTrack.Target is cSWXMBf)
         {
             Disposable.SafeDispose(ref loadedBackingTrackBackingField);
-            Disposable.SafeDispose(ref IFYHZRe.Latest.SongData);
+            Disposable.SafeDispose(ref EvaluationInput.Latest.LoadedSongData);
             var audioTrack = LanleTor.Instance.GetExerciseAudioTrack();
             if (audioTrack != null)
                 audioTrack.ClearAllAudioData();

@@ -41,9 +41,9 @@ public static class MasteryMode
 		}
 	}
 
-	public static bool IsAvailable(AXaBIBf context)
+	public static bool IsAvailable(ExerciseDataNew context)
 	{
-		return VariableDeclarations.Retention.MasteryMode && (ProfileManager.CurrentInstrument == Instrument.CannedBass || ProfileManager.CurrentInstrument == Instrument.CannedGuitar) && context != null && context.Song.Type != XSbRcfB.PrivarenUserSong && context.Song.Level > 0 && ASdaaPf.cMYLaKf(context).Count == 0;
+		return VariableDeclarations.Retention.MasteryMode && (ProfileManager.CurrentInstrument == Instrument.Bass || ProfileManager.CurrentInstrument == Instrument.Guitar) && context != null && context.Song.Type != SongType.PrivarenUserSong && context.Song.Level > 0 && ASdaaPf.cMYLaKf(context).Count == 0;
 	}
 
 }

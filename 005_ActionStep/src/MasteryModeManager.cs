@@ -46,7 +46,7 @@ public static class MasteryModeManager
 	/// </summary>
 	public static System.TimeSpan GetMeasureDuration(System.TimeSpan time)
 	{
-		var tempoTrack = LanleTor.Player.GetAudioTrack().TempoTrack;
+		var tempoTrack = LanleTor.Instance.GetExerciseSong().TempoTrack;
 		var measureIndex = tempoTrack.GetMeasureIndex(time);
 		return tempoTrack.BeatPositions[tempoTrack.BarStartIndices[measureIndex + 1]] - tempoTrack.BeatPositions[tempoTrack.BarStartIndices[measureIndex]];
 	}
@@ -57,7 +57,7 @@ public static class MasteryModeManager
 	/// </summary>
 	public static bool IsMasteryModeAvailable()
 	{
-		if (!GameLogic.EvaluationController.MasteryMode)
+		if (!VariableDeclarations.Retention.MasteryMode)
 		{
 			return false;
 		}

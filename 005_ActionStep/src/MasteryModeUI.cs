@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UniRx;
 using Zenject;
 using Drasaren.WelEvaluator;
-using Drasaren.Song;
 using System.Collections.Generic;
 
 public class MasteryModeUI : MenuPage<MasteryModeUI>
@@ -81,23 +80,23 @@ public class MasteryModeUI : MenuPage<MasteryModeUI>
 		this.audioTrack.OnExerciseAudioTrackLooped += HandleLoop;
 
 		welEvaluator.EventEvaluated.Subscribe(OnEventEvaluated).AddTo(this);
-		MasteryModeManager.Level = MasteryModeManager.Mastery.HiddenBallAndTiming;
+		MasteryMode.Level = MasteryMode.HidingLevel.HiddenBallAndTiming;
 		// Auto is forced off so the toggle below turns it on and builds the sequences. Swapping
 		// these lines would leave Auto off.
-		MasteryModeManager.Auto.Value = false;
+		MasteryMode.Auto.Value = false;
 		UpdateIconColors();
 		ResetLoopScores();
 
 		// force fret notation while using mastery mode
-		notationManager.SetGuitarNotation(MusicStandController.NotationType.Fret);
+		notationManager.SetGuitarNotation(NotationManager.GuitarNotation.Fret);
 		OnAutoButtonClicked();
 	}
 
 	protected override void OnDestroy()
 	{
 		// Manager state is static and outlives this page, so it is reset here.
-		MasteryModeManager.Level = MasteryModeManager.Mastery.Inactive;
-		MasteryModeManager.Auto.Value = false;
+		MasteryMode.Level = MasteryMode.HidingLevel.Inactive;
+		MasteryMode.Auto.Value = false;
 		this.audioTrack.Loop = false;
 		this.audioTrack.OnExerciseAudioTrackLooped -= HandleLoop;
 
@@ -114,29 +113,29 @@ public class MasteryModeUI : MenuPage<MasteryModeUI>
 	public void OnSliderValueChanged(float value)
 	{
 		// Slider positions 0 to 2 map directly onto the Mastery values.
-		MasteryModeManager.Level = (MasteryModeManager.Mastery)((int)value);
+		MasteryMode.Level = (MasteryMode.HidingLevel)((int)value);
 		UpdateIconColors();
-		Analytics.TrackUIEvent("Mastery Mode Level " + MasteryModeManager.Level, null, true, false);
+		Analytics.TrackUIEvent("Mastery Mode Level " + MasteryMode.Level, null, true, false);
 	}
 
 	public void OnAutoButtonClicked()
 	{
-		MasteryModeManager.Auto.Value = !MasteryModeManager.Auto.Value;
-		Color color = MasteryModeManager.Auto.Value ? (Color)Colors.Green : Color.white;
+		MasteryMode.Auto.Value = !MasteryMode.Auto.Value;
+		Color color = MasteryMode.Auto.Value ? (Color)Colors.Green : Color.white;
 		this.AutoButtonCircle.color = color;
 		this.AutoButtonText.color = color;
 
-		if (MasteryModeManager.Auto.Value)
+		if (MasteryMode.Auto.Value)
 		{
 			PrepareOuterLoop();
 		}
 		UpdateSkipButtons();
-		Analytics.TrackUIEvent("Mastery Mode Auto " + (MasteryModeManager.Auto.Value ? "On" : "Off"), null, true, false);
+		Analytics.TrackUIEvent("Mastery Mode Auto " + (MasteryMode.Auto.Value ? "On" : "Off"), null, true, false);
 	}
 
 	private void UpdateIconColors()
 	{
-		var mastery = (int)MasteryModeManager.Level;
+		var mastery = (int)MasteryMode.Level;
 		for (int i = 0; i < SliderIcons.Length; ++i)
 		{
 			SliderIcons[i].color = i == mastery ? Color.black : Color.white;
@@ -145,7 +144,7 @@ public class MasteryModeUI : MenuPage<MasteryModeUI>
 
 	private void UpdateSlider()
 	{
-		ModeSlider.value = (float)((int)MasteryModeManager.Level);
+		ModeSlider.value = (float)((int)MasteryMode.Level);
 		UpdateIconColors();
 	}
 
@@ -156,15 +155,15 @@ public class MasteryModeUI : MenuPage<MasteryModeUI>
 		float score = (float)correctEvents / (float)totalEvents;
 		string message = MessageNotAuto;
 		Color color = Colors.Green;
-		if (MasteryModeManager.Auto.Value)
+		if (MasteryMode.Auto.Value)
 		{
-			MasteryModeManager.Mastery level = MasteryModeManager.Level;
-			var nextLevel = MasteryModeManager.Level;
+			MasteryMode.HidingLevel level = MasteryMode.Level;
+			var nextLevel = MasteryMode.Level;
 
 			if (score < AutoDownRatio)
 			{
 				// Clamped at the lowest level; there MessageMin replaces MessageDown.
-				nextLevel = (MasteryModeManager.Mastery)(Math.Max((int)MasteryModeManager.Level - 1, 0));
+				nextLevel = (MasteryMode.HidingLevel)(Math.Max((int)MasteryMode.Level - 1, 0));
 				if ((int)level > 0)
 				{
 					message = MessageDown;
@@ -176,7 +175,7 @@ public class MasteryModeUI : MenuPage<MasteryModeUI>
 			}
 			else if (score > AutoUpRatio)
 			{
-				nextLevel = (MasteryModeManager.Mastery)(Math.Min((int)MasteryModeManager.Level + 1, 2));
+				nextLevel = (MasteryMode.HidingLevel)(Math.Min((int)MasteryMode.Level + 1, 2));
 				color = Colors.Green;
 				if ((int)level < 2)
 				{
@@ -191,7 +190,7 @@ public class MasteryModeUI : MenuPage<MasteryModeUI>
 					if (currentSequence < sequences.Count - 1)
 					{
 						message = currentSequence % 2 == 0 ? MessageMaxNextPart : MessageMaxCombined;
-						nextLevel = MasteryModeManager.Mastery.HiddenBallAndTiming;
+						nextLevel = MasteryMode.HidingLevel.HiddenBallAndTiming;
 						SetCurrentSequence(currentSequence + 1);
 					}
 					else
@@ -208,7 +207,7 @@ public class MasteryModeUI : MenuPage<MasteryModeUI>
 			{
 				message = MessageMid;
 			}
-			MasteryModeManager.Level = nextLevel;
+			MasteryMode.Level = nextLevel;
 			UpdateSlider();
 		}
 
@@ -237,7 +236,7 @@ public class MasteryModeUI : MenuPage<MasteryModeUI>
 	private void OnEventEvaluated(EventSuccessAndTiming eset)
 	{
 		// Only notes count; rests and events without user feedback never affect the hit rate.
-		if (PrivarenGame.Instance.NoFeedbackToUser)
+		if (AdLessonController.Instance.NoFeedbackToUser)
 			return;
 
 		if (eset.Event.Type != ExerciseEventType.Note)
@@ -289,7 +288,7 @@ public class MasteryModeUI : MenuPage<MasteryModeUI>
 		this.currentSequence = index;
 		this.audioTrack.LoopStartTime = sequences[index].Start;
 		this.audioTrack.LoopEndTime = sequences[index].End;
-		var measureDuration = MasteryModeManager.GetMeasureDuration(sequences[index].Start);
+		var measureDuration = PracticeModeManager.GetMillisecondsPerMeasure(sequences[index].Start);
 		// Starts one measure early so the player gets a bar of lead-in.
 		this.audioTrack.SeekPlaybackPosition(sequences[index].Start - measureDuration, true, true);
 		ResetLoopScores();
@@ -298,8 +297,8 @@ public class MasteryModeUI : MenuPage<MasteryModeUI>
 
 	private void UpdateSkipButtons()
 	{
-		this.PrevButton.SetActive(MasteryModeManager.Auto.Value && currentSequence > 0);
-		this.NextButton.SetActive(MasteryModeManager.Auto.Value && currentSequence < sequences.Count - 1);
+		this.PrevButton.SetActive(MasteryMode.Auto.Value && currentSequence > 0);
+		this.NextButton.SetActive(MasteryMode.Auto.Value && currentSequence < sequences.Count - 1);
 	}
 
 	public void SkipSequence(bool forward)

@@ -13,7 +13,7 @@ public class Measure3DBoundaries : MonoBehaviour
 
     void Awake()
     {
-        AppEvents.Bind(AppEvents.EventType.ExerciseDefinitionChanged, ExerciseDataChanged);
+        GlobalEventSystem.RegisterListener(GlobalEventSystem.GlobalEvent.ExerciseDefinitionChanged, ExerciseDataChanged);
         timeToPositionMapper.OnPositionsRecalculated += HandleOnPositionsRecalculated;
     }
 
@@ -26,7 +26,7 @@ public class Measure3DBoundaries : MonoBehaviour
     void OnDestroy()
     {
         timeToPositionMapper.OnPositionsRecalculated -= HandleOnPositionsRecalculated;
-        AppEvents.Unbind(AppEvents.EventType.ExerciseDefinitionChanged, ExerciseDataChanged);
+        GlobalEventSystem.UnregisterListener(GlobalEventSystem.GlobalEvent.ExerciseDefinitionChanged, ExerciseDataChanged);
     }
 
     private void ExerciseDataChanged(Object context, string args)
@@ -42,7 +42,7 @@ public class Measure3DBoundaries : MonoBehaviour
     /// </summary>
     private void EnsureCorrectPoolSize()
     {
-        TempoTrack tempoTrack = LanleTor.WelEvaluator.GetInstance().TempoTrack;
+        TempoTrack tempoTrack = LanleTor.Instance.GetExerciseSong().TempoTrack;
         if( tempoTrack == null )
         {
             return;
@@ -59,7 +59,7 @@ public class Measure3DBoundaries : MonoBehaviour
 
     private void UpdateMeasurePositions()
     {
-        TempoTrack tempoTrack = LanleTor.WelEvaluator.GetInstance().TempoTrack;
+        TempoTrack tempoTrack = LanleTor.Instance.GetExerciseSong().TempoTrack;
         if( tempoTrack == null )
         {
             return;
@@ -68,7 +68,7 @@ public class Measure3DBoundaries : MonoBehaviour
         int numMeasures = barStartIndices.Length;
         if( numMeasures == 0 )
         {
-            Util.SetActiveDeep(grid.pool, false);
+            ComponentExtensions.SetActive(grid.pool, false);
             return;
         }
 
@@ -85,15 +85,15 @@ public class Measure3DBoundaries : MonoBehaviour
 
         // Voice lines start at y 0 and are 50 tall. Other instruments start at y 10 and are 20
         // tall.
-        var offsetY = ProfileManager.CurrentInstrument == Instrument.VOICE ? 0.0f : 10.0f;
-        var localScaleY = ProfileManager.CurrentInstrument == Instrument.VOICE ? 50.0f : 20.0f;
+        var offsetY = ProfileManager.CurrentInstrument == Instrument.Voice ? 0.0f : 10.0f;
+        var localScaleY = ProfileManager.CurrentInstrument == Instrument.Voice ? 50.0f : 20.0f;
         grid.SetGameObjectXPositions(xPositions, new Vector3(0.0f, offsetY, 0.0f), Vector3.zero, new Vector3(0.1f, localScaleY, 1.0f));
-        Util.SetActiveDeep(grid.pool, true);
+        ComponentExtensions.SetActive(grid.pool, true);
     }
 
     public System.TimeSpan[] GetMeasureTimeSpans()
     {
-        TempoTrack tempoTrack = LanleTor.WelEvaluator.GetInstance().TempoTrack;
+        TempoTrack tempoTrack = LanleTor.Instance.GetExerciseSong().TempoTrack;
         if( tempoTrack == null )
         {
             return null;
@@ -105,7 +105,7 @@ public class Measure3DBoundaries : MonoBehaviour
         {
             // Also hides the grid as a side effect, the same way UpdateMeasurePositions does when
             // there are no bars.
-            Util.SetActiveDeep(grid.pool, false);
+            ComponentExtensions.SetActive(grid.pool, false);
             return null;
         }
 

@@ -20,6 +20,7 @@ public class MenuButtonManager : MonoBehaviour
     public TopMenuButton TopMenuButtonPrefab;
     public BottomMenuButton BottomMenuButtonPrefab;
     public MenuButton MenuButtonPrefab;
+    public MenuExpandableButton ExpandableButtonPrefab;
 
     private readonly List<MenuButtonBase> buttons = new List<MenuButtonBase>();
     private readonly List<MenuButtonAction> actions = new List<MenuButtonAction>();
@@ -118,6 +119,14 @@ public class MenuButtonManager : MonoBehaviour
             var bar = parent.InstantiateAndPrepare(customAction.GetMenuBarPrefab());
             bar.Initialize(MenuButtonHighlight, customAction);
             return bar;
+        }
+
+        var expandableAction = action as OnClickMenuExpandableButtonAction;
+        if (expandableAction != null)
+        {
+            var group = parent.InstantiateAndPrepare(ExpandableButtonPrefab);
+            group.Initialize(MenuButtonHighlight, expandableAction);
+            return group;
         }
 
         var clickAction = (OnClickMenuButtonAction)action;

@@ -79,6 +79,30 @@ public abstract class MenuPage<T> : MenuPage where T : MenuPage<T>
         return Instance;
     }
 
+    /// <summary>
+    /// Whether a page of type T is the topmost stacked page: the current answer on subscribing, then
+    /// each change as pages open and close through the MenuManager.
+    /// </summary>
+    public static IObservable<bool> IsFocused
+    {
+        get
+        {
+            return Observable.Create<bool>(observer =>
+            {
+                var menuManager = SingletonBehaviour<MenuManager>.Instance;
+                Action<MenuPage> changed = _ => observer.OnNext(IsTopmost());
+                menuManager.MenuOpened += changed;
+                menuManager.MenuClosed += changed;
+                observer.OnNext(IsTopmost());
+                return UniRx.Disposable.Create(() =>
+                {
+                    menuManager.MenuOpened -= changed;
+                    menuManager.MenuClosed -= changed;
+                });
+            }).DistinctUntilChanged();
+        }
+    }
+
     public static bool IsTopmost()
     {
         return Instance != null && SingletonBehaviour<MenuManager>.Instance.TopmostPageTypeMatches(Instance);

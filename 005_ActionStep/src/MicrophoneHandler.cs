@@ -44,6 +44,15 @@ public class MicrophoneHandler : SingletonBehaviour<MicrophoneHandler>
         return tunerObject == null;
     }
 
+    /// <summary>
+    /// Tuning mode: while it is on, the tuner hears the microphone (the tuner screen turns it on
+    /// when it starts and off when it closes).
+    /// </summary>
+    public void SetTuningMode(bool active)
+    {
+        tunerObject.SetListening(active);
+    }
+
     public void SetMode(int newAutomatic)
     {
         tunerObject.SetMode(newAutomatic);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using UniRx;
 
 public static class MicrophonePermissions
 {
@@ -25,7 +26,7 @@ public static class MicrophonePermissions
         {
             // Runs only on a change from denied to allowed; later calls while still allowed skip
             // it.
-            AudioEngine.Instance.StartWithDefaults();
+            AudioEngine.Instance.StartWithDefaults(false).Subscribe();
         }
 
         bool permissionGotAllowed = !allowedBefore && Allowed;
@@ -55,19 +56,19 @@ public static class MicrophonePermissions
             return;
         }
 
-        AudioCalibration.Show(permissionCheck);
+        AudioCalibration.Show().Subscribe(permissionCheck);
     }
 
     private static void TrackAllowMicrophone(bool allowState)
     {
-        FlurryTracker.CreateEvent("Microphone Permission", "Registration", string.Empty,
+        Analytics.LogEvent("Microphone Permission", "Registration", string.Empty,
             new Dictionary<string, string> { { "Microphone Permission Allowed", allowState.ToString() } },
             true, true); 
     }
 
     private static void TrackAllowMicrophoneRetry()
     {
-        FlurryTracker.CreateEvent("Microphone Permission Retry", "Registration", string.Empty, 
+        Analytics.LogEvent("Microphone Permission Retry", "Registration", string.Empty, 
             null, true, true);
     }
 

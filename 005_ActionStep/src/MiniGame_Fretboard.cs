@@ -86,7 +86,7 @@ public class MiniGame_Fretboard : MonoBehaviour
 
 		MiniGameAnimationCaller.OnChangeChord += ChangeChord;
 
-		if (GameSettings.MirroredMode)
+		if (PrivarenSettings.MirroredMode)
 		{
 			// Only the parent of element 0 is rotated, so every element of each array must share
 			// that parent.
@@ -96,7 +96,7 @@ public class MiniGame_Fretboard : MonoBehaviour
 			stringsExtra[0].transform.parent.localEulerAngles = eulers;
 			dotsGO[0].transform.parent.localEulerAngles = eulers;
 		}
-		if (GameSettings.LeftHandedMode.Value == true)
+		if (PrivarenSettings.leftHandMode == true)
 		{
 			Vector3 eulers = new Vector3(0f, 180f, 0f);
 			diagramAnimation.transform.parent.localEulerAngles = eulers;

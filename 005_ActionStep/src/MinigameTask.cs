@@ -78,6 +78,8 @@ public class MinigameTask : Task
                 return Convert<DeliveryVoiceTrainerLevelData>(gameData);
             case MinigameType.VoiceBreakOut:
                 return Convert<BreakOutGameData>(gameData);
+            case MinigameType.ChaseVoiceNote:
+                return Convert<ChaseNoteData>(gameData);
             default:
                 return new MinigameTaskBase();
         }

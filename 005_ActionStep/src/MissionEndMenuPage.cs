@@ -68,7 +68,7 @@ public class MissionEndMenuPage : SimpleMenuPage<MissionEndMenuPage>
             animationSequence.PlayAnimationSequence();
         }
 
-        AnalyticsHelper.LogEvent(AnalyticsEvent.MissionPassed);
+        VoiceOverPlayer.Play(VXOMTUe.MissionPassed);
         // Each populate logs a pass and starts a looping success sound that lasts until the page
         // is disabled.
         loop = SoundClips.LoadSoundClip(AudioEngine.Instance, SoundClips.ClipId.SES_SuccessLoop);

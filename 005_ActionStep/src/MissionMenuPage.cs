@@ -29,7 +29,7 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
         missionProperty.Value = null;
 
         // Clean up the task player UI if we are not going back to a singing task
-        GlobalGameState.RequestPlayerCleanup();
+        MissionManager.Clear();
     }
 
     protected override void Open()
@@ -79,7 +79,7 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
 
             UpdateUI();
 
-            U.Wait(this, 1, () =>
+            CoroutineExtensions.SafelyStartDelayedCoroutine(this, 1, () =>
             {
                 slides.NavigateToPage(Mission.GetNextTaskIndex(), false);
             });

@@ -181,7 +181,7 @@ public class MissionView : ClickableMissionViewBase {
 
     void Animate(bool animateMedal) {
         CheckmarkAnimation.Play();
-        YAZaZGe.BaBGbJA(Band);
+        ColorExtensions.SetAlpha(Band, 0.01f);
         // The band fades to full alpha over 2 seconds, scaled by Time.timeScale.
         Band.CrossFadeAlpha(1.0f, 2.0f, false);
         if (animateMedal) {

@@ -192,6 +192,18 @@ public class MixerConfiguration : IMixerConfiguration
         LoadPresetUserSettings(false);
     }
 
+    /// <summary>
+    /// Pushes the current volume, gain and filter values to the synth or the current preset again
+    /// (the mixer page does it once a frame after its knobs moved).
+    /// </summary>
+    public void Apply()
+    {
+        OnVolumeChanged();
+        OnGainChanged();
+        OnHighPassChanged();
+        OnLowPassChanged();
+    }
+
     private void OnVolumeChanged()
     {
         // Synth volume goes straight to the synth and never to a preset, even when a controller
@@ -396,6 +408,25 @@ public class MixerConfiguration : IMixerConfiguration
         }
 
         Muted.Value = true;
+    }
+
+    /// <summary>
+    /// While the input calibration panel is up, calibration is off: the input passes at unity gain
+    /// with no noise floor. Enabled again, the calibrated gain and noise floor apply when the input
+    /// is calibrated.
+    /// </summary>
+    public void SetInputCalibration(bool enabled, bool calibrated)
+    {
+        if (enabled && calibrated)
+        {
+            AudioEffectsManager.SetInputGain(PrivarenSettings.UserInputGain);
+            AudioEffectsManager.SetNoiseFloor(PrivarenSettings.UserInputNoiseFloor);
+        }
+        else
+        {
+            AudioEffectsManager.SetInputGain(1f);
+            AudioEffectsManager.SetNoiseFloor(0f);
+        }
     }
 
     private void SetInputGainNoiseFloorVariables()

@@ -14,7 +14,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
     /**
      * The configuration.
      */
-    private Configuration configuration;
+    private MixerConfiguration configuration;
 
     [Header("Mixer Items")]
 
@@ -143,7 +143,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
 
         if (configuration != null)
         {
-            configuration.Save();
+            configuration.SaveCurrentPreset();
         }
 
         base.Close();
@@ -169,12 +169,12 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
         volumeRimColorBackground = VolumeRimBackground.color;
         gainRimColorBackground = GainRimBackground.color;
 
-        // Each slider writes straight into its configuration field through the out parameter. The
+        // Each slider writes straight into its configuration value (a reactive property). The
         // listener's argument is ignored and slider.value is read instead.
-        VolumeSlider.onValueChanged.AddListener(_ => OnSliderChanged(VolumeSlider, out configuration.Volume));
-        GainSlider.onValueChanged.AddListener(_ => OnSliderChanged(GainSlider, out configuration.Gain));
-        HpFreqSlider.onValueChanged.AddListener(_ => OnSliderChanged(HpFreqSlider, out configuration.HpFreq));
-        LpFreqSlider.onValueChanged.AddListener(_ => OnSliderChanged(LpFreqSlider, out configuration.LpFreq));
+        VolumeSlider.onValueChanged.AddListener(_ => OnSliderChanged(VolumeSlider, configuration.Volume));
+        GainSlider.onValueChanged.AddListener(_ => OnSliderChanged(GainSlider, configuration.Gain));
+        HpFreqSlider.onValueChanged.AddListener(_ => OnSliderChanged(HpFreqSlider, configuration.HpFreq));
+        LpFreqSlider.onValueChanged.AddListener(_ => OnSliderChanged(LpFreqSlider, configuration.LpFreq));
 
         // Value is assigned before the listener is attached, so the initial assignment cannot
         // reach OnMuteOnFeedbackToggled.
@@ -187,19 +187,19 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
         }
 
         // This is for the piano screen which actually pulls double duty as the drum screen too.
-        if (configuration.CurrentInstrument == Instrument.Piano)
+        if (ProfileManager.CurrentInstrument == Instrument.Piano)
         {
             NextPresetButton.gameObject.SetActive(false);
             PreviousPresetButton.gameObject.SetActive(false);
 
-            MixerInstrumentLabel.text = configuration.CurrentInstrumentString + " volume";
+            MixerInstrumentLabel.text = InstrumentEx.DisplayString(ProfileManager.CurrentInstrument) + " volume";
 
             SetPianoKnobs();
 
             ShowCalibrationButton(false); 
         }
 
-        if (configuration.Muted)
+        if (configuration.Muted.Value)
         {
             ColorizeControls(Colors.Red);
         }
@@ -208,7 +208,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
         // from it.
         valuesChanged = true;
 
-        if (Configuration.FirstTimeTutorial)
+        if (MixerConfiguration.FirstTimeTutorial)
         {
             PointingHand.SetActive(true);
             ShowHandTutorial.PlayForward();
@@ -244,11 +244,11 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
     * @param Slider The Volume slider.
     * @param Float The Volume float.
     */
-    private void OnSliderChanged(Slider slider, out float value)
+    private void OnSliderChanged(Slider slider, UniRx.ReactiveProperty<float> value)
     {
         // Any slider movement cancels mute, but control colors are only restored when the new
         // value is above zero.
-        configuration.Muted = false;
+        configuration.Muted.Value = false;
         
         if (slider.value > 0.0f)
         {
@@ -257,14 +257,14 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
 
         if (configuration.GuitarEffectsEnabled)
         {
-            configuration.GuitarPresetController.ActiveEdited(true);
+            configuration.EffectPresetController.TriggerPresetChanged(true);
         }
         
         // Audibility is reported for the volume slider only; AnalyticsEffectsEnabled ignores the
         // others.
         AnalyticsEffectsEnabled(slider, (slider.value > 0.0f));
         
-        value = slider.value;
+        value.Value = slider.value;
 
         valuesChanged = true;
     }
@@ -299,7 +299,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
         }
 
         // Send event with pre edit preset name plus EffectsAudible
-        AnalyticsEvents.EffectsAudibleChanged(configuration.GetPreEditPresetName(), configuration.EffectsAudible);
+        new InstrumentMixerAnalytics().EffectStateChanged(configuration.GetCurrentPresetEnumString(), configuration.EffectsAudible);
     }
 
     private void OnEnable()
@@ -329,9 +329,9 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
         }
         
         UncolorizeControls();
-        configuration.GuitarPresetController.Next();
+        configuration.EffectPresetController.IncrementIndex();
 
-        configuration.ForceNextCheck(false);
+        configuration.LoadPresetUserSettings(false);
     }
 
     /**
@@ -340,9 +340,9 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
     public void PreviousPresetButtonClick()
     {
         UncolorizeControls();
-        configuration.GuitarPresetController.Previous();
+        configuration.EffectPresetController.DecrementIndex();
 
-        configuration.ForceNextCheck(false);
+        configuration.LoadPresetUserSettings(false);
     }
 
     /**
@@ -353,14 +353,14 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
         // Synthesized instruments do not have presets.
         if (!configuration.IsForSynthesizedInstrument)
         {
-            MixerInstrumentLabel.text = configuration.GuitarPresetController.CurrentPreset.PresetName;
+            MixerInstrumentLabel.text = configuration.EffectPresetController.CurrentPreset.PresetName;
 
             // Sets buttons inactive if at top or bottom of preset list.
-            if (configuration.GuitarPresetController.IsLastPreset)
+            if (configuration.EffectPresetController.IsLastPreset)
             {
                 NextPresetButton.gameObject.SetActive(false);
             }
-            else if (configuration.GuitarPresetController.IsFirstPreset)
+            else if (configuration.EffectPresetController.IsFirstPreset)
             {
                 PreviousPresetButton.gameObject.SetActive(false);
             }
@@ -380,18 +380,18 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
     */
     private void UpdateKnobValues()
     {
-        VolumeSlider.value = configuration.Volume;
-        GainSlider.value = configuration.Gain;
-        HpFreqSlider.value = configuration.HpFreq;
-        LpFreqSlider.value = configuration.LpFreq;
+        VolumeSlider.value = configuration.Volume.Value;
+        GainSlider.value = configuration.Gain.Value;
+        HpFreqSlider.value = configuration.HpFreq.Value;
+        LpFreqSlider.value = configuration.LpFreq.Value;
 
-        VolumeFill.fillAmount = FillAmount(configuration.Volume);
-        GainFill.fillAmount = FillAmount(configuration.Gain);
+        VolumeFill.fillAmount = FillAmount(configuration.Volume.Value);
+        GainFill.fillAmount = FillAmount(configuration.Gain.Value);
 
-        float volAngle = VolumeToAngle(configuration.Volume);
-        float gainAngle = VolumeToAngle(configuration.Gain);
-        float hpFreqAngle = VolumeToAngle(configuration.HpFreq);
-        float lpFreqAngle = VolumeToAngle(configuration.LpFreq);
+        float volAngle = VolumeToAngle(configuration.Volume.Value);
+        float gainAngle = VolumeToAngle(configuration.Gain.Value);
+        float hpFreqAngle = VolumeToAngle(configuration.HpFreq.Value);
+        float lpFreqAngle = VolumeToAngle(configuration.LpFreq.Value);
 
         float VolKnob1Pos;
         float VolKnob2Pos;
@@ -582,7 +582,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
         }
         // The settings are saved before switching pages, so the audio setup page starts from what
         // was last set here.
-        MixerController.Instance.Configuration.Save();
+        MixerController.Instance.Configuration.SaveCurrentPreset();
         SimpleMenuPage<AudioSetupMenuPage>.Show();
     }
 
@@ -606,7 +606,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
             // Calibration is turned off and saved before the panel shows, so the stored state
             // matches the panel being up.
             MixerController.Instance.Configuration.SetInputCalibration(false, false);
-            MixerController.Instance.Configuration.Save();
+            MixerController.Instance.Configuration.SaveCurrentPreset();
             ShowInputCalibrationPanel(true);
         }
         else

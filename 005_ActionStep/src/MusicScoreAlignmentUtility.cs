@@ -81,7 +81,7 @@ public static class MusicScoreAlignmentUtility
     /// <param name="existingMetaData">The meta data to adjust.</param>
     /// <param name="offset">The constant time offset to apply to all measure timings.</param>
     /// <param name="timeGrid">The time grid for the current sheet music.</param>
-    public static void AdjustAudioScoreOffset(this ScoreAlignmentData existingMetaData, float offset, MusicScoreTimeGrid timeGrid)
+    public static void AdjustAudioScoreOffset(this XmlExerciseData existingMetaData, float offset, MusicScoreTimeGrid timeGrid)
     {
         // The metadata is rebuilt from the grid before the offset is applied, so earlier
         // per-measure edits in the stored metadata are replaced by grid timings.
@@ -91,7 +91,7 @@ public static class MusicScoreAlignmentUtility
         Drasaren.VectorToolsAPI.VectorAPI.AddScalarToVector(alignmentMetaData.measureStartTimesInAudioSec,
                                                           offset);
         // An offset of 0.5 turns start times 1.0 and 3.0 into 1.5 and 3.5.
-        existingMetaData.AdjustAlignmentTimingsToMatchSyncPoints(alignmentMetaData);
+        existingMetaData.SetAlignmentMetaData(alignmentMetaData);
     }
 
     /// <summary>
@@ -101,7 +101,7 @@ public static class MusicScoreAlignmentUtility
     /// <param name="measureIndex">The measure whose timing should be modified.</param>
     /// <param name="newAudioTime">The new timing of the measure.</param>
     /// <param name="timeGrid">The time grid for the current sheet music.</param>
-    public static void SetMeasureAudioTimingTo(this ScoreAlignmentData musicScoreAlignmentData, int measureIndex, TimeSpan newAudioTime, MusicScoreTimeGrid timeGrid)
+    public static void SetMeasureAudioTimingTo(this XmlExerciseData musicScoreAlignmentData, int measureIndex, TimeSpan newAudioTime, MusicScoreTimeGrid timeGrid)
     {
         //check if alignment data needs to be adjusted for sync point changes
         MusicScoreTimeGrid.MusicScoreTimeSyncPoint syncPoint = timeGrid.synchronizationPoints.Find(m => m.rolledOutMeasureIndex == measureIndex);
@@ -117,7 +117,7 @@ public static class MusicScoreAlignmentUtility
         //recalculate speeds
         MusicScoreTimeGrid.RecalculateSpeedsForSyncPoints(TimeGrid.synchronizationPoints);
         var metaData = GenerateAlignmentMetaData(musicScoreAlignmentData.MusicXmlScore, timeGrid);
-        musicScoreAlignmentData.AdjustAlignmentTimingsToMatchSyncPoints(metaData);
+        musicScoreAlignmentData.SetAlignmentMetaData(metaData);
     }
 
     /// <summary>
@@ -128,7 +128,7 @@ public static class MusicScoreAlignmentUtility
     /// <param name="measureIndex">The measure whose timing should be modified.</param>
     /// <param name="audioTime">The new timing of the measure.</param>
     /// <param name="timeGrid">The time grid for the current sheet music.</param>
-    public static void SetMeasureAudioTimingAndAllConsecutiveIndexes(this ScoreAlignmentData musicScoreAlignmentData, int measureIndex, TimeSpan audioTime, MusicScoreTimeGrid timeGrid)
+    public static void SetMeasureAudioTimingAndAllConsecutiveIndexes(this XmlExerciseData musicScoreAlignmentData, int measureIndex, TimeSpan audioTime, MusicScoreTimeGrid timeGrid)
     {
         //find relevant time sync point
         MusicScoreTimeGrid.MusicScoreTimeSyncPoint syncPoint = timeGrid.synchronizationPoints.Find(m => m.rolledOutMeasureIndex == measureIndex);
@@ -153,7 +153,7 @@ public static class MusicScoreAlignmentUtility
         {
             alignmentMetaData.measureStartTimesInAudioSec[i] += (float)diff.TotalSeconds;
         }
-        musicScoreAlignmentData.AdjustAlignmentTimingsToMatchSyncPoints(alignmentMetaData);
+        musicScoreAlignmentData.SetAlignmentMetaData(alignmentMetaData);
     }
 
     /// <summary>
@@ -164,7 +164,7 @@ public static class MusicScoreAlignmentUtility
     /// <param name="measureIndex">The measure whose timing should be modified.</param>
     /// <param name="newBeatsPerSecond">The new tempo of the measure with the specified measure index as well as consecutively following measures.</param>
     /// <param name="timeGrid">The time grid for the current sheet music.</param>
-    public static void SetMeasureBeatsPerSecond(this ScoreAlignmentData musicScoreAlignmentData, int measureIndex, double newBeatsPerSecond, MusicScoreTimeGrid timeGrid)
+    public static void SetMeasureBeatsPerSecond(this XmlExerciseData musicScoreAlignmentData, int measureIndex, double newBeatsPerSecond, MusicScoreTimeGrid timeGrid)
     {
         //Set new beats per second
         var syncPoint = timeGrid.synchronizationPoints.Find(m => m.rolledOutMeasureIndex == measureIndex);
@@ -183,7 +183,7 @@ public static class MusicScoreAlignmentUtility
         MusicScoreTimeGrid.RecalculateAudioPositionsForSyncPoints(syncPoints);
 
         var metaData = GenerateAlignmentMetaData(musicScoreAlignmentData.MusicXmlScore, timeGrid);
-        musicScoreAlignmentData.AdjustAlignmentTimingsToMatchSyncPoints(metaData);
+        musicScoreAlignmentData.SetAlignmentMetaData(metaData);
     }
     #endregion
 
@@ -225,7 +225,7 @@ public static class MusicScoreAlignmentUtility
                 // Measures between two mapped entries therefore count toward the interval.
                 for (int j = previousMeasureIndex; j < currentMeasureIndex; j++)
                 {
-                    totalBeatsInMeasures += part.Measures[j].DurationInQuarterNotes();
+                    totalBeatsInMeasures += (float)MusicScore.TimeSignatureExtensions.MeasureDurationInQuarterNotes(part.Measures[j]);
                 }
                 // Seconds per quarter note. For example, entries for measures 0 and 2 that are 4 s
                 // apart, spanning two 4/4 measures (8 quarters), give 0.5.

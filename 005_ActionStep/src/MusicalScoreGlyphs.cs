@@ -37,7 +37,7 @@ public static class MusicalScoreGlyphs
                 return stemUp ? "q" : "Q";
             case NoteTypeValue.Eighth:
                 return stemUp ? "e" : "E";
-            case NoteTypeValue._16th:
+            case NoteTypeValue.Item16th:
                 return stemUp ? "x" : "X";
             default:
                 return string.Empty;
@@ -92,7 +92,7 @@ public static class MusicalScoreGlyphs
         {
             case NoteTypeValue.Eighth:
                 return stemUp ? "j" : "J";
-            case NoteTypeValue._16th:
+            case NoteTypeValue.Item16th:
                 return stemUp ? "r" : "R";
             default:
                 return string.Empty;
@@ -125,7 +125,7 @@ public static class MusicalScoreGlyphs
                 return "n";
             case AccidentalValue.DoubleSharp:
                 return "‹";
-            case AccidentalValue.DoubleFlat:
+            case AccidentalValue.FlatFlat:
                 return "∫";
             default:
                 return string.Empty;
@@ -169,11 +169,11 @@ public static class MusicalScoreGlyphs
                 return "Œ";
             case NoteTypeValue.Eighth:
                 return "‰";
-            case NoteTypeValue._16th:
+            case NoteTypeValue.Item16th:
                 return "≈";
-            case NoteTypeValue._32nd:
+            case NoteTypeValue.Item32nd:
                 return "®";
-            case NoteTypeValue._64th:
+            case NoteTypeValue.Item64th:
                 return "Ù";
             default:
                 Debug.LogWarning("Unknown note graphic type " + noteType);
@@ -279,30 +279,30 @@ public static class MusicalScoreGlyphs
     /// <summary>
     /// For up or down, an amount other than 8 or 15 throws. Any other shift type returns empty.
     /// </summary>
-    public static string GetOctaveShiftGlyph(MusicScore.OctaveShift octaveShift)
+    public static string GetOctaveShiftGlyph(OctaveShift octaveShift)
     {
-        if (octaveShift.Type == MusicScore.OctaveShiftType.Up)
+        if (octaveShift.Type == UpDownStopContinue.Up)
         {
-            switch (octaveShift.Amount)
+            switch (octaveShift.Size)
             {
-                case MusicScore.OctaveShiftAmount._8:
+                case "8":
                     return "C";
-                case MusicScore.OctaveShiftAmount._15:
+                case "15":
                     return "G";
                 default:
-                    throw new System.NotImplementedException("OctaveShiftAmount " + octaveShift.Amount + " not implemented");
+                    throw new System.NotImplementedException("OctaveShift size " + octaveShift.Size + " not implemented");
             }
         }
-        else if (octaveShift.Type == MusicScore.OctaveShiftType.Down)
+        else if (octaveShift.Type == UpDownStopContinue.Down)
         {
-            switch (octaveShift.Amount)
+            switch (octaveShift.Size)
             {
-                case MusicScore.OctaveShiftAmount._8:
+                case "8":
                     return "B";
-                case MusicScore.OctaveShiftAmount._15:
+                case "15":
                     return "F";
                 default:
-                    throw new System.NotImplementedException("OctaveShiftAmount " + octaveShift.Amount + " not implemented");
+                    throw new System.NotImplementedException("OctaveShift size " + octaveShift.Size + " not implemented");
             }
         }
         return string.Empty;

@@ -37,7 +37,7 @@ public class NativeProfileImage : NativeGalleryImage
 
     private void OpenProfilePages()
     {
-        ProfileForms.OpenPageFor(ProfileForms.FormToDisplayFlags.UploadAvatar, null);
+        AccountWebPage.Open(AccountWebPage.PageType.UploadAvatar, null);
     }
 
     protected static Texture2D CropToSquare(Texture2D tex)

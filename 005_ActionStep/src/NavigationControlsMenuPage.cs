@@ -3,7 +3,6 @@ using DG.Tweening;
 using LanleTor;
 using UnityEngine;
 using UnityEngine.UI;
-using Keytimes;
 
 /// <summary>
 /// Panel for jumping between song sections (keytimes): previous/next buttons, the current section
@@ -23,7 +22,7 @@ public class NavigationControlsMenuPage : AnimatedMenuPage<NavigationControlsMen
     /// </summary>
     private static readonly TimeSpan JumpToPreviousThreshold = TimeSpan.FromSeconds(PreviousTrackOffsetInSeconds);
 
-    private KeytimeInfo[] keytimeArray;
+    private UsePracticeSectionProcessor.KeytimeData[] keytimeArray;
 
     public Button PreviousTrackButton;
     public Button NextTrackButton;
@@ -43,7 +42,7 @@ public class NavigationControlsMenuPage : AnimatedMenuPage<NavigationControlsMen
     /// </summary>
     private int currentKeytimeIndex = -1;
     
-    public static void Show(KeytimeInfo[] keytimes) {
+    public static void Show(UsePracticeSectionProcessor.KeytimeData[] keytimes) {
         CreateInstance();
         Instance.ShowInstance(keytimes);
     }
@@ -52,7 +51,7 @@ public class NavigationControlsMenuPage : AnimatedMenuPage<NavigationControlsMen
     /// The array is stored before the rows are rebuilt, because the refresh sizes and labels rows
     /// from it.
     /// </summary>
-    private void ShowInstance(KeytimeInfo[] keytimes) {
+    private void ShowInstance(UsePracticeSectionProcessor.KeytimeData[] keytimes) {
         keytimeArray = keytimes;
         Open();
         RefreshKeytimeListUserInterface();
@@ -103,7 +102,7 @@ public class NavigationControlsMenuPage : AnimatedMenuPage<NavigationControlsMen
         var shouldJumpToPrevious = timeSinceSectionStarted < JumpToPreviousThreshold && previousIndex >= 0;
         var jumpTime = shouldJumpToPrevious ? keytimeArray[previousIndex].Time : currentRange.Time;
         
-        PlaybackManager.GetInstance().SeekPlaybackPosition(jumpTime, true, true);
+        LanleTor.Instance.GetExerciseAudioTrack().SeekPlaybackPosition(jumpTime, true, true);
     }
     
     // ReSharper disable once UnusedMember.Global
@@ -115,7 +114,7 @@ public class NavigationControlsMenuPage : AnimatedMenuPage<NavigationControlsMen
         }
 
         var jumpTime = keytimeArray[nextIndex].Time;
-        PlaybackManager.GetInstance().SeekPlaybackPosition(jumpTime, true, true);
+        LanleTor.Instance.GetExerciseAudioTrack().SeekPlaybackPosition(jumpTime, true, true);
     }
 
     // ReSharper disable once UnusedMember.Global
@@ -172,7 +171,7 @@ public class NavigationControlsMenuPage : AnimatedMenuPage<NavigationControlsMen
                 // several seeks.
                 row.MainButton.onClick.RemoveAllListeners();
                 row.MainButton.onClick.AddListener(() => {
-                    PlaybackManager.GetInstance().SeekPlaybackPosition(keytimeInfo.Time, true);
+                    LanleTor.Instance.GetExerciseAudioTrack().SeekPlaybackPosition(keytimeInfo.Time, true);
                 });
                 row.gameObject.SetActive(true);
             } else {

@@ -26,6 +26,6 @@ public class NewsItemView : PagedListRow<News> {
 
     public void OnClick() {
         // Opens the item's MoreUrl, which may be the default item's forum link.
-        WebViewMenuPage.LoadUrl(Url);
+        ApplicationManager.OpenURLInBrowser(Url);
     }
 }

@@ -172,7 +172,7 @@ public class NotationGraphic : MonoBehaviour, IColorSettable
     /// </summary>
     private float CalculateNoteFillerPosition()
     {
-        var currentCurrentPlaybackPositionInAir = SongSession.GetPlayback().CurrentPlaybackPositionInAir;
+        var currentCurrentPlaybackPositionInAir = LanleTor.Instance.GetExerciseAudioTrack().CurrentPlaybackPositionInAir;
         float currentNoteFillerPosition = timeToCursorPositionMapper.GetPosition( currentCurrentPlaybackPositionInAir );
 
         // This frame's movement in mapped x. previousPlaybackPositionX starts at 0, so the first

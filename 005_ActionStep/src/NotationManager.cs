@@ -285,6 +285,12 @@ public class NotationManager : INotationSettings, IDisposable, INotationProvider
     
     public static event Action OnNotationChanged;
 
+    /// <summary>OnNotationChanged as a stream (one Unit a change), for the pages injected with this manager.</summary>
+    public UniRx.IObservable<UniRx.Unit> NotationChanged
+    {
+        get { return UniRx.Observable.FromEvent(h => OnNotationChanged += h, h => OnNotationChanged -= h); }
+    }
+
     /// <summary>The notation manager the scene's container made (its callers read the instance members through it).</summary>
     public static NotationManager Instance { get; private set; }
 

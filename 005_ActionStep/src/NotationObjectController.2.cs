@@ -686,7 +686,7 @@ public class NotationObjectController : MonoBehaviour
   {
     NotationObjectRoot.SetPaddingTop(TabEditorUtility.NotationObjectCtrlMarginWidth);
     // The view width follows the content end in the current tick scale.
-    rectTransform.SetWidthOfView(coordsToExerciseTimeConverter.GetEditorContentEndXPosition());
+    rectTransform.SetSizeDeltaX(coordsToExerciseTimeConverter.GetEditorContentEndXPosition());
   }
 
   public void CancelUnfinishedNewNotes()
@@ -1156,6 +1156,13 @@ public class NotationObjectController : MonoBehaviour
   }
 
   public bool IsScrollingEnabled { get; set; }
+
+  /// <summary>
+  /// Part-marker edit mode and fading as the tab editor sets them before a redraw. The measure
+  /// lines this controller draws (TabBackgroundLine) carry no part markers, so nothing reads them.
+  /// </summary>
+  public bool IsInPartMarkersEditMode { get; set; }
+  public bool IsPartMarkersFaded { get; set; }
 
   public void ResizeMarquee(MarqueeSelection marquee, Vector2 localPos, Vector2 marqueeSize)
   {

@@ -98,9 +98,9 @@ public static class NotationSettings
         get
         {
             var missionType = string.Empty;
-            if( GlobalState.CurrentMission != null )
+            if( MissionManager.CurrentMission != null )
             {
-                missionType = GlobalState.CurrentMission.Category + "_";
+                missionType = MissionManager.CurrentMission.Category + "_";
             }
             
             // Example: category Solo and profile Id 7 give "PianoNotation_Solo_7", and with no
@@ -235,7 +235,7 @@ public static class NotationSettings
 
     public static void ApplyNotationPrefForMission( Mission mission )
     {
-        // The key comes from GlobalState.CurrentMission, not from the mission argument. The argument
+        // The key comes from MissionManager.CurrentMission, not from the mission argument. The argument
         // only chooses the default.
         if( !PlayerPrefs.HasKey( PianoPrefKey ) )
         {

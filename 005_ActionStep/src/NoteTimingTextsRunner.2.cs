@@ -33,7 +33,7 @@ public class NoteTimingTextsRunner : MonoBehaviour
 
     private void HandleEvaluatedNote(ExerciseSong song, EventSuccessAndTiming result)
     {
-        if(LessonAdSystem.Instance.NoFeedbackToUser)
+        if(AdLessonController.Instance.NoFeedbackToUser)
             return;
         
         // Playback-only results and meta events get no text.
@@ -110,7 +110,10 @@ public class NoteTimingTextsRunner : MonoBehaviour
     // Plays the timing text ("early" etc) animation to show feedback on accuracy for a note.
     private void PlayTimingTextAnimation(ExerciseSong song, int eventIndex, string timingText)
     {
-        Vector3 pos = tabBlocks.GetBallHitPositionForEvent(song, eventIndex);
+        Vector3? hit = tabBlocks.GetBallHitPositionForEvent(song[eventIndex]);
+        if (!hit.HasValue)
+            return;
+        Vector3 pos = hit.Value;
         // Lifted 0.5 above the hit point. NoteTimingTexts adds its own offset along the tilted up
         // axis.
         pos.y += 0.5f;

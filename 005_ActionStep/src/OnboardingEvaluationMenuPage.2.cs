@@ -50,7 +50,7 @@ public class OnboardingEvaluationMenuPage : AnimatedMenuPage<OnboardingEvaluatio
 
 		if (result == EvaluationResult.Skipped)
 		{
-			OnboardingAnalytics.LogEvaluationSkipped();
+			OnboardingAnalytics.TrackWelcomeFreeSongsSkipped();
 			callback(false);
 			return;
 		}
@@ -73,26 +73,26 @@ public class OnboardingEvaluationMenuPage : AnimatedMenuPage<OnboardingEvaluatio
 		{
 			case EvaluationResult.Good:
 			   TitleText.text = "Awesome!";
-			   TitleText.color = UtilityFunctions.Green;
-			   EventManager.Log(OnboardingEvent.EvaluationScreen, null);
+			   TitleText.color = Colors.Green;
+			   VoiceOverPlayer.Play(VXOMTUe.EvaluationScreen, null);
 			   break;
 			case EvaluationResult.Average:
 			   TitleText.text = "Well done!";
-			   TitleText.color = UtilityFunctions.Green;
-			   EventManager.Log(OnboardingEvent.EvaluationRetake, null);
+			   TitleText.color = Colors.Green;
+			   VoiceOverPlayer.Play(VXOMTUe.EvaluationRetake, null);
 			   break;
 			case EvaluationResult.Bad:
 			   TitleText.text = "Something went wrong?";
-			   TitleText.color = UtilityFunctions.Orange;
-			   EventManager.Log(OnboardingEvent.EvaluationError, null);
+			   TitleText.color = Colors.Orange;
+			   VoiceOverPlayer.Play(VXOMTUe.EvaluationError, null);
 			   break;
 			// Show filters out Skipped, so any other value is unexpected here.
 			default:
 			   throw new System.NotSupportedException();
 		}
 
-		LeadText.text = AccessHelper.ExerciseGroup("Lead") + " Level";
-		RhythmText.text = AccessHelper.ExerciseGroup("Rhythm") + " Level";
+		LeadText.text = StringFormatter.GetCategoryName("Lead") + " Level";
+		RhythmText.text = StringFormatter.GetCategoryName("Rhythm") + " Level";
 
 		// A Bad result hides the scores and the second ray, and shows the question-mark medal
 		// instead.
@@ -125,7 +125,7 @@ public class OnboardingEvaluationMenuPage : AnimatedMenuPage<OnboardingEvaluatio
 		StopAllCoroutines();
 		StartCoroutine(UpdateScoreCoroutine());
 
-		OnboardingAnalytics.LogAchievedLevels(onboardingState.AchievedLeadLevel, onboardingState.AchievedRhythmLevel, onboardingState.AchievedPrivarenLevel);
+		OnboardingAnalytics.TrackOnWelcomeFreeSongsCompleted(onboardingState.AchievedLeadLevel, onboardingState.AchievedRhythmLevel, onboardingState.AchievedPrivarenLevel);
 	}
 
 	public static void Hide()
@@ -274,7 +274,7 @@ public class OnboardingEvaluationMenuPage : AnimatedMenuPage<OnboardingEvaluatio
 		}
 
 		float levelSum = state.LeadScore.Level + state.RhythmScore.Level;
-		int? maxLevelSum = state.GetLeadMaxLevel() + state.GetRhythmMaxLevel();
+		int? maxLevelSum = state.GetSuggestedLeadSkillLevel() + state.GetSuggestedRhythmSkillLevel();
 		int? goodThreshold = maxLevelSum - 2;
 
 		if (goodThreshold.HasValue && levelSum >= (float)goodThreshold.Value)

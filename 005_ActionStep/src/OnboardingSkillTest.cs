@@ -15,9 +15,9 @@ public class OnboardingSkillTest
 
     private Song rhythmSongData;
 
-    private IfVURaB leadSong;
+    private LoadedSongData leadSong;
 
-    private IfVURaB rhythmSong;
+    private LoadedSongData rhythmSong;
 
     private bool leadStarted;
 
@@ -140,7 +140,7 @@ public class OnboardingSkillTest
         bool flag5 = this.leadSong == null;
         if (flag5)
         {
-            yield return this.DecodeSong(this.leadSongData, delegate (IfVURaB song)
+            yield return this.DecodeSong(this.leadSongData, delegate (LoadedSongData song)
             {
                 this.leadSong = song;
             });
@@ -154,7 +154,7 @@ public class OnboardingSkillTest
         bool flag7 = this.rhythmSong == null;
         if (flag7)
         {
-            yield return this.DecodeSong(this.rhythmSongData, delegate (IfVURaB song)
+            yield return this.DecodeSong(this.rhythmSongData, delegate (LoadedSongData song)
             {
                 this.rhythmSong = song;
             });
@@ -199,13 +199,10 @@ public class OnboardingSkillTest
         yield break;
     }
 
-    private IEnumerator DecodeSong(Song songData, Action<IfVURaB> callback)
+    private IEnumerator DecodeSong(Song songData, Action<LoadedSongData> callback)
     {
         GenericLoadingScreen.Show("Preparing a " + songData.Category.ToLower() + " song for you...", "Loading songs", false);
-        var asyncSongDecoder = Either.SelectRight<cVVJOVA.aDbWJWf, IfVURaB>(DffOQcB.AQYOCAA(songData, delegate (DffOQcB.cAYaTXA stage, float progress)
-        {
-            return DffOQcB.UQbYUYA(stage, progress);
-        })).ToYieldInstruction(false);
+        var asyncSongDecoder = SongLoader.LoadSong(songData).ToYieldInstruction(false);
         yield return asyncSongDecoder;
         // Decode errors are logged and passed on as a null song, which the caller treats as
         // failure.
@@ -261,7 +258,7 @@ public class OnboardingSkillTest
         }
     }
 
-    private IEnumerator StartSongRoutine(Song songData, IfVURaB song)
+    private IEnumerator StartSongRoutine(Song songData, LoadedSongData song)
     {
         string text = songData.Category.ToUpper();
         GetReadyMenuPage.Show(this.leadStarted ? 2 : 1, text);
@@ -269,7 +266,7 @@ public class OnboardingSkillTest
         OnboardingScoreOverlay.Show(text, songData.Level);
         MainGameplayController gameplayController = SingletonBehaviour<MainGameplayController>.Instance;
         AsyncScene[] requiredScenes = MainGameplayController.ScenesForCurrentInstrument();
-        UniRx.IObservable<Unit> observable = gameplayController.EnterMainGameplay(new IFYHZRe(song, requiredScenes));
+        UniRx.IObservable<Unit> observable = gameplayController.EnterMainGameplay(new EvaluationInput(song, requiredScenes));
         Action<Unit> onNext = delegate (Unit unit)
         {
             GetReadyMenuPage.Hide();

@@ -113,7 +113,7 @@ public class PauseMenuPage : InterpolatedMenuPage<PauseMenuPage>
         .FromEvent<bool>
             (h => MainGameplayController.OnPracticeModeEnabled += h.Invoke,
             h => MainGameplayController.OnPracticeModeEnabled -= h.Invoke)
-        .CombineLatest(LevelManager.LevelChanged, (_, __) => _)
+        .CombineLatest(MasteryMode.LevelChanged, (_, __) => _)
         .WithLatestFrom(devices.Devices.Select(list => list.Count > 0), (x, y) => y)
         .Subscribe(SetupButtons)
         .AddTo(this);
@@ -225,7 +225,7 @@ public class PauseMenuPage : InterpolatedMenuPage<PauseMenuPage>
             SkipButton.SetActive(false);
         }
 
-        if (LevelManager.Enabled)
+        if (MasteryMode.Enabled)
         {
             PracticeModeButton.SetActive(false);
             CurrentNotationButton.gameObject.SetActive(false);

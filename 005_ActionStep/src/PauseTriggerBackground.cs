@@ -1,4 +1,3 @@
-using GuitarBots;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -35,13 +34,13 @@ public class PauseTriggerBackground : MonoBehaviour, IPointerDownHandler
     {
         if (MiniGameMain.Instance != null)
         {
-            MiniGameMain.Instance.TogglePause();
+            MiniGameMain.Instance.PausePressed();
         }
         else
         {
             MainGameplayController.Instance.TogglePause();
         }
 
-        SoundManager.PlaySound(SoundManager.SoundEffect.BUTTON_CLICK, 1f, false);
+        MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK, 1f);
     }
 }

@@ -14,7 +14,7 @@ public class PianoFingerSetupCalibration : MonoBehaviour, PianoFingerCalibration
 {
     public delegate void VoidEventWithoutArgs();
 
-    const VoiceoverType FirstCalibrationVoiceover = VoiceoverType.FirstHandPositionScreenForPiano;
+    const VXOMTUe FirstCalibrationVoiceover = VXOMTUe.FirstHandPositionScreenForPiano;
 
     IDisposable calibrationRunner;
 
@@ -92,7 +92,7 @@ public class PianoFingerSetupCalibration : MonoBehaviour, PianoFingerCalibration
 
         this.playAfterCalibration = playAfterCalibration;
 
-        var song = LanleTor.Behavior.TryGetCurrentExerciseSong();
+        var song = LanleTor.Instance.GetExerciseSong();
         var evaluator = song.GetWelEvaluator();
 
         // If the runner rejects its arguments, no UI is shown and the flag stays false, but the
@@ -108,7 +108,7 @@ public class PianoFingerSetupCalibration : MonoBehaviour, PianoFingerCalibration
         }
 
         var doVoiceover = VoiceoverSettings.IsVoiceoverPlayingEnabled();
-        var voiceoverType = doVoiceover ? FirstCalibrationVoiceover : (VoiceoverType?) null;
+        var voiceoverType = doVoiceover ? FirstCalibrationVoiceover : (VXOMTUe?) null;
         StartCalibrationWithPossibleVoiceover(voiceoverType);
         AdjustPianoKeysHeight(adjust: true);
         infoText.gameObject.SetActive(true);
@@ -125,14 +125,14 @@ public class PianoFingerSetupCalibration : MonoBehaviour, PianoFingerCalibration
     /// highlight goes and skip appears. The callback compares this to null because the component
     /// may have been destroyed by then.
     /// </summary>
-    void StartCalibrationWithPossibleVoiceover(VoiceoverType? voiceoverType)
+    void StartCalibrationWithPossibleVoiceover(VXOMTUe? voiceoverType)
     {
         StartCalibration();
 
         if(voiceoverType != null)
         {
             ToggleHighlight(true);
-            VoiceoverSource.PlayFunctionEntry(voiceoverType.Value, () =>
+            VoiceOverPlayer.Play(voiceoverType.Value, () =>
             {
                 if(this != null && enabled)
                     ToggleHighlight(false);
@@ -155,7 +155,7 @@ public class PianoFingerSetupCalibration : MonoBehaviour, PianoFingerCalibration
         enabled = true;
         // Going back is not offered in onboarding, which matches the early return in
         // BackToMission.
-        backButton.SetActive(!SongLoader.InOnboardingMode);
+        backButton.SetActive(!OnboardingManager.InOnboardingMode);
     }
 
     void ToggleHighlight(bool show)
@@ -166,7 +166,7 @@ public class PianoFingerSetupCalibration : MonoBehaviour, PianoFingerCalibration
 
     public void SetEventIdsToEvaluate(int[] idsToSet)
     {
-        LanleTor.Behavior.TryGetCurrentExerciseSong().SetEventIdsToEvaluate(idsToSet);
+        LanleTor.Instance.GetExerciseSong().SetEventIdsToEvaluate(idsToSet);
     }
 
     public void HighlightWrongKey(int midiNote)
@@ -186,14 +186,14 @@ public class PianoFingerSetupCalibration : MonoBehaviour, PianoFingerCalibration
 
     public void CalibrationFinished()
     {
-        DalvarelAPIExtensions.PostCustomEvent(
+        Analytics.LogEvent(
             "Calibration Screen Passed",
             "Game",
             string.Empty,
             new Dictionary<string, string>{ { "skipped", "false" } },
             true,
             true);
-        LanleTor.Behavior.TryGetCurrentExerciseSong().ExitFingerCalibrationMode();
+        LanleTor.Instance.GetExerciseSong().ExitFingerCalibrationMode();
         StopCalibration();
     }
 
@@ -215,8 +215,8 @@ public class PianoFingerSetupCalibration : MonoBehaviour, PianoFingerCalibration
     /// </summary>
     public void StopCalibration()
     {
-        if(VoiceoverSource.IsFunctionEntryPlaying(VoiceoverType.FirstHandPositionScreenForPiano))
-            VoiceoverSource.StopFunction(VoiceoverType.FirstHandPositionScreenForPiano);
+        if(VoiceOverPlayer.IsPlaying(VXOMTUe.FirstHandPositionScreenForPiano))
+            VoiceOverPlayer.Stop(VXOMTUe.FirstHandPositionScreenForPiano);
 
         InPianoFingerCalibration = false;
         Disposable.SafeDispose(ref calibrationRunner);
@@ -254,14 +254,14 @@ public class PianoFingerSetupCalibration : MonoBehaviour, PianoFingerCalibration
 
     public void SkipCalibrationButtonPushed()
     {
-        DalvarelAPIExtensions.PostCustomEvent(
+        Analytics.LogEvent(
             "Calibration Screen Passed",
             "Game",
             string.Empty,
             new Dictionary<string, string>{ { "skipped", "true" } },
             true,
             true);
-        LanleTor.Behavior.TryGetCurrentExerciseSong().ExitFingerCalibrationMode();
+        LanleTor.Instance.GetExerciseSong().ExitFingerCalibrationMode();
 
         StopCalibration();
     }
@@ -272,7 +272,7 @@ public class PianoFingerSetupCalibration : MonoBehaviour, PianoFingerCalibration
     /// </summary>
     public void BackToMission()
     {
-        if(SongLoader.InOnboardingMode)
+        if(OnboardingManager.InOnboardingMode)
             return;
 
         StopCalibration();

@@ -140,6 +140,30 @@ public class PianoKey : MonoBehaviour
  {
   fingerColor=color;
  }
+ public void ShowKeyPress(bool isPressed)
+ {
+  SetPressing(isPressed);
+ }
+ public void ShowKeyHighlight(bool highlight,bool correct)
+ {
+  SetHighlighting(highlight?(correct?HighlightState.Correct:HighlightState.Incorrect):HighlightState.None);
+ }
+ /// <summary>
+ /// Tints the key with the colour (kept as the finger colour, so a correct highlight takes it).
+ /// </summary>
+ public void ShowColor(Color color)
+ {
+  fingerColor=color;
+  keyUpGradient.color=color;
+  keyDownGradient.color=color;
+  keyUpGradient.gameObject.SetActive(true);
+  keyDownGradient.gameObject.SetActive(true);
+ }
+ public void HideColor()
+ {
+  keyUpGradient.gameObject.SetActive(false);
+  keyDownGradient.gameObject.SetActive(false);
+ }
  public void ResetColor()
  {
   fingerColor=DefaultKeyColor;

@@ -42,12 +42,12 @@ public class PlaybackController : MonoBehaviour
     private bool playheadDetached;
     private SongAudioLink audioLink;
 
-    protected AXaBIBf songAndScore;
+    protected ExerciseDataNew songAndScore;
     protected List<ChordChart.SongPartData> songPartsData;
     protected ReferenceCounted<BackingTrackSong> backingTrack;
     protected BackingTrackPlayer backingTrackPlayer;
     protected MusicScoreTimeGrid timeGrid;
-    protected aQDMHRf playtimeConsumer;
+    protected PlaytimeConsumer playtimeConsumer;
     protected IDisposable playtimeConsumerHandle;
 
     public ReactiveProperty<PlaybackState> AudioState = new ReactiveProperty<PlaybackState>(PlaybackState.Unloaded);
@@ -74,7 +74,7 @@ public class PlaybackController : MonoBehaviour
         }
     }
 
-    public virtual void Initialize(AXaBIBf songAndScoreData, MusicScoreTimeGrid musicScoreTimeGrid, List<ChordChart.SongPartData> songParts, aQDMHRf playtimeConsumerSource)
+    public virtual void Initialize(ExerciseDataNew songAndScoreData, MusicScoreTimeGrid musicScoreTimeGrid, List<ChordChart.SongPartData> songParts, PlaytimeConsumer playtimeConsumerSource)
     {
         songAndScore = songAndScoreData;
         audioLink = songAndScoreData.Song.SongAudioLink;
@@ -154,13 +154,13 @@ public class PlaybackController : MonoBehaviour
                 }
             };
 
-            if (GbGdSIf.Instance.EHTTOAe())
+            if (AdLessonController.Instance.IsPlaybackAllowed())
             {
                 applyState();
             }
             else
             {
-                GbGdSIf.Instance.MZVASAA(applyState);
+                AdLessonController.Instance.ShowAd(applyState);
             }
         }
         else

@@ -10,12 +10,12 @@ public static class PlaylistSongExtensions
                             bool useCommonMix = false, bool restartAutolearnMode = false, bool isFreeplayMode = false)
     {
         dNAJaNA.QNTAIOf();
-        fTNRKGe.DPTAAWf((isReady) =>
+        MicrophonePermissions.AskPermissionsFromUser((isReady) =>
                         {
                             if (!isReady) return;
                             
                             // Check whether the user may keep playing or has to watch an ad first
-                            bool mayContinuePlaying = AdLessonController.Instance.GetUserMayContinuePlaying();
+                            bool mayContinuePlaying = AdLessonController.Instance.IsPlaybackAllowed();
                             
                             if (mayContinuePlaying)
                             {
@@ -32,7 +32,7 @@ public static class PlaylistSongExtensions
                                 // Only when continued play is not allowed and no paywall is due
                                 // does an ad run first; StartSong is passed as the callback so the
                                 // song opens after the ad.
-                                AdLessonController.Instance.ShowNextAdAndUpdateProfile(StartSong);
+                                AdLessonController.Instance.ShowAd(StartSong);
                             }
 
                             void StartSong()

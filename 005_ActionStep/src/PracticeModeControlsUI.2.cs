@@ -67,7 +67,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 	private readonly CompositeDisposable subscriptions = new CompositeDisposable();
 
 	private string songId;
-	private ExerciseType songType;
+	private Song.SongType songType;
 	private string songCategory;
 	private int[] parts;
 	private int bulletTimeSeconds;
@@ -136,7 +136,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 	{
 		songEditorControls.SetActive(MainGameplayController.Instance.InImportPreviewMode);
 
-		if (OnboardingController.InOnboardingMode || MainGameplayController.Instance.InImportPreviewMode)
+		if (OnboardingManager.InOnboardingMode || MainGameplayController.Instance.InImportPreviewMode)
 		{
 			mainControlsRoot.SetActive(false);
 			return;
@@ -213,7 +213,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 			if (toggleStatusFadeSpeed > 0f && toggleStatusFade > 1f || toggleStatusFadeSpeed < 0f && toggleStatusFade < 0f)
 				toggleStatusFadeSpeed = 0f;
 			toggleStatusFade = Mathf.Clamp(toggleStatusFade, 0f, 1f);
-			TransformExtensions.SetLocalPositionX(movementWrapper, Mathf.Lerp(0f, movementOffset, toggleStatusFade));
+			UIRectTransformUtility.SetLocalPositionX(movementWrapper, Mathf.Lerp(0f, movementOffset, toggleStatusFade));
 			UpdateVerticalPianoSeparatorAnchors();
 		}
 	}
@@ -228,7 +228,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 
 			// Starts off and is turned on only under the experiment.
 			autoSpeederToggle.ToggledOn = false;
-			if (Experiments.AutoAutoPractice.IsEnabled)
+			if (FeatureToggles.AutoAutoPractice.IsEnabled)
 			{
 				SetAutoSpeederEnabled(true);
 				autoSpeederToggle.ToggledOn = true;
@@ -362,7 +362,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 		if (numTotalEventsForSpeedUp == 0) return;
 
 		// Counts from a no-feedback run are thrown away without any speed change.
-		if (LessonAdSystem.Instance.NoFeedbackToUser)
+		if (AdLessonController.Instance.NoFeedbackToUser)
 		{
 			ResetSpeedUpNoteCounters();
 			return;
@@ -392,7 +392,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 			notification = "Speeding up, got " + numCorrectlyPlayedEventsForSpeedUp + " correct out of " + numTotalEventsForSpeedUp;
 			notificationColor = this.speedingUpNotifierColor;
 
-			if (Experiments.SuggestBackToPerform.IsEnabled)
+			if (FeatureToggles.SuggestBackToPerform.IsEnabled)
 			{
 				// Only a step that crosses 1.0 (e.g. 0.98 + 0.05) opens the dialog. The early
 				// return skips the speed change, which then happens only if the player declines.
@@ -412,14 +412,14 @@ public class PracticeModeControlsUI : MonoBehaviour
 							var trackingData = new Dictionary<string, string>() { { "Source", "Ready To Perform Dialog" } };
 							if (choice == 0)
 							{
-								Tracking.EventOnlyForServices("Yes", trackingData);
+								AnalyticsTracker.TrackEvent("Yes", trackingData, isPartOfSession: false);
 								// Accepting leaves practice mode, so the counters are not reset
 								// here and the speed is not changed.
 								MainGameplayController.Instance.TogglePracticeMode();
 							}
 							else
 							{
-								Tracking.EventOnlyForServices("No", trackingData);
+								AnalyticsTracker.TrackEvent("No", trackingData, isPartOfSession: false);
 								FinalizeIncrementPlaybackSpeed(notification, notificationColor, speedChange);
 							}
 						});
@@ -453,7 +453,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 
 	public void OnTempoSliderClickRelease()
 	{
-		UiSoundController.PlayFeedback(UiSoundController.FeedbackSounds.BUTTON_CLICK);
+		MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK);
 	}
 
 	private void SubscribeControlCallbacks()
@@ -480,7 +480,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 
 	private void EvaluationChangeForSpeedUpNoteCalculations(Drasaren.WelEvaluator.EventSuccessAndTiming eventSuccessAndTiming)
 	{
-		if (LessonAdSystem.Instance.NoFeedbackToUser)
+		if (AdLessonController.Instance.NoFeedbackToUser)
 		{
 			return;
 		}
@@ -492,7 +492,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 		}
 		
 		// Do not take feedback-only events into account
-		if (eventSuccessAndTiming.EvaluationMode == Drasaren.WelEvaluator.EvaluationMode.FeedbackOnly)
+		if (eventSuccessAndTiming.EvaluationMode == Drasaren.WelEvaluator.EvaluationMode.duringMetering)
 		{
 			return;
 		}
@@ -686,7 +686,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 	{
 		var mainGameplayController = MainGameplayController.Instance;
 		mainGameplayController.Pause(true);
-		SongSavePage.ShowForSong(mainGameplayController.LoadedSongData, mainGameplayController.LoadedExerciseData);
+		SongSavePage.ShowForSong(mainGameplayController.LoadedSongData, mainGameplayController.LoadedExerciseData as XmlExerciseData);
 	}
 
 	public void OnBackFromSongEditor()
@@ -708,7 +708,7 @@ public class PracticeModeControlsUI : MonoBehaviour
 		bulletTimeSeconds = 0;
 		songId = MainGameplayController.Instance.LoadedSongData.SongId;
 		songType = MainGameplayController.Instance.LoadedSongData.Type;
-		var mission = PlayerDataManager.CurrentMission;
+		var mission = MissionManager.CurrentMission;
 		// A current mission's category takes precedence over the song's own category.
 		songCategory = mission != null ? mission.Category : MainGameplayController.Instance.LoadedSongData.Category;
 		parts = MainGameplayController.Instance.LoadedPartIds;
@@ -751,11 +751,11 @@ public class PracticeModeControlsUI : MonoBehaviour
 
 			long playTimeSeconds = (long) totalPlayTime.Elapsed.TotalSeconds;
 
-			var parameters = new ParameterSet(false);
+			var parameters = new EventParameters(null);
 			parameters.Set("total", (long) totalTime.Elapsed.TotalSeconds);
 			// Current Unix seconds minus play time. Example: now 1,000,000 with 300 s played gives
 			// 999,700.
-			parameters.Set("time", (long) (ServerTime.UtcNow() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds - playTimeSeconds);
+			parameters.Set("time", (long) (DateUtility.UtcNow() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds - playTimeSeconds);
 			parameters.Set("duration", playTimeSeconds);
 			parameters.Set("bullet", (long) bulletTimeSeconds);
 			parameters.Set("auto_speed_up", (long) autoSpeedUpTime.Elapsed.TotalSeconds);

@@ -26,7 +26,7 @@ public static class PrivarenMoviePlayer
 
 		sourceUrl = ConstructVideoPath(sourceUrl);
 
-		AnalyticsManager.Track("Video Started", new Dictionary<string, object>()
+		AnalyticsService.LogEvent("Video Started", new Dictionary<string, object>()
 		{
 			{ "Video Url", videoUrl }
 		}, true, true);
@@ -46,7 +46,7 @@ public static class PrivarenMoviePlayer
 	/// <param name="finishCallback"></param>
 	private static void FinishVideo(string sourceUrl, bool wasSkipped, Action finishCallback)
 	{
-		AnalyticsManager.Track("Video Finished", new Dictionary<string, object>()
+		AnalyticsService.LogEvent("Video Finished", new Dictionary<string, object>()
 		{
 			{ "Video Url", sourceUrl },
 			{ "Video Skipped", wasSkipped }

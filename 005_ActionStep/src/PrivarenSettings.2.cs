@@ -160,6 +160,28 @@ public class PrivarenSettings
         }
     }
 
+    private const string MirroredModeKey = "SelectedMirroredMode";
+
+    /// <summary>
+    /// Whether the fretboard is shown as in a mirror (as the player sees it facing the screen),
+    /// kept in PlayerPrefs. Bass and ukulele always read false.
+    /// </summary>
+    public static bool MirroredMode
+    {
+        get
+        {
+            if (ProfileManager.CurrentInstrument == Instrument.Bass || ProfileManager.CurrentInstrument == Instrument.Ukulele)
+            {
+                return false;
+            }
+            return PlayerPrefs.GetInt(MirroredModeKey, 0) == 1;
+        }
+        set
+        {
+            PlayerPrefs.SetInt(MirroredModeKey, value ? 1 : 0);
+        }
+    }
+
     public static bool CurrentNoteDurationVisualization
     {
         get
@@ -748,5 +770,12 @@ public class PrivarenSettings
     {
         get { return colorBlindness.Value; }
         set { colorBlindness.Value = value; }
+    }
+
+    /// <summary>Whether the push toggle's first switch-on (and its delayed refresh) is still to come.</summary>
+    public static bool IsFirstTimePushToggling
+    {
+        get { return PlayerPrefs.GetInt("IsFirstTimePushToggling", 1) == 1; }
+        set { PlayerPrefs.SetInt("IsFirstTimePushToggling", value ? 1 : 0); }
     }
 }

@@ -33,6 +33,33 @@ public partial class Profile
         }
     }
 
+    /// <summary>The player's level from given Knowledge, Lead and Rhythm levels, by the rule of MasterLevel
+    /// (a public profile's levels, with its own instrument).</summary>
+    public static float CalculateMasterLevel(float knowledge, float lead, float rhythm, Instrument instrument)
+    {
+        float level = (lead + rhythm) / 2f;
+        if (level == 0f)
+        {
+            return knowledge;
+        }
+        return instrument == Instrument.Bass ? rhythm : level;
+    }
+
+    /// <summary>The level of another player (a friend, a leaderboard row) from the "Knowledge", "Lead" and
+    /// "Rhythm" levels sent for them, by the rule of MasterLevel on the current instrument; 0 with no levels.</summary>
+    public static float MasterLevelFromDict(Dictionary<string, float> levels)
+    {
+        if (levels.Count == 0)
+        {
+            return 0f;
+        }
+        float knowledge, lead, rhythm;
+        levels.TryGetValue("Knowledge", out knowledge);
+        levels.TryGetValue("Lead", out lead);
+        levels.TryGetValue("Rhythm", out rhythm);
+        return CalculateMasterLevel(knowledge, lead, rhythm, ProfileManager.CurrentInstrument);
+    }
+
     /// <summary>The level of a skill ("Knowledge", "Lead", "Rhythm"); 0 when the player has none yet.</summary>
     public float GetCategoryLevel(string skill)
     {

@@ -24,7 +24,7 @@ public class ProfileActivityGoalDial : GenericMetricDial {
 	private List<Sprite> metricIconSprites;
 	#endregion
 	#region Properties
-	private GbJBTBA.XebQBJe goalActivity;
+	private ActivityData.WeeklyGoal goalActivity;
 	private string targetLabelFormat;
 	private bool isVisible;
 	private bool shouldPlayBadgeSound;
@@ -40,7 +40,7 @@ public class ProfileActivityGoalDial : GenericMetricDial {
 	}
 
 	public void Initialize(
-		GbJBTBA.XebQBJe activity,
+		ActivityData.WeeklyGoal activity,
 		Action onClick = null,
 		bool showImmediately = true,
 		bool playBadgeSound = true) {
@@ -154,7 +154,7 @@ public class ProfileActivityGoalDial : GenericMetricDial {
 		targetLabel.text = string.Format(
 			targetLabelFormat,
 			target,
-			JGLVWJB.aQbbVVB(activityType));
+			ActivityDataExtensions.aQbbVVB(activityType));
 	}
 	#endregion
 }

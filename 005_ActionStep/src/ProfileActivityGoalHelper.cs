@@ -6,7 +6,7 @@ public static class ProfileActivityGoalHelper {
 	/// An empty or null source is reported as "Not Specified" so the parameter is always present.
 	/// </summary>
 	public static void TrackGoalAccessed(
-		GbJBTBA.XebQBJe activity,
+		ActivityData.WeeklyGoal activity,
 		string source) {
 
 		TrackEvent(
@@ -18,11 +18,11 @@ public static class ProfileActivityGoalHelper {
 					"Not Specified" : source));
 	}
 
-	public static void TrackGoalSelected(GbJBTBA.XebQBJe activity) {
+	public static void TrackGoalSelected(ActivityData.WeeklyGoal activity) {
 		TrackEvent("Daily Goal Selected", activity);
 	}
 
-	public static void TrackGoalCompleted(GbJBTBA.XebQBJe activity) {
+	public static void TrackGoalCompleted(ActivityData.WeeklyGoal activity) {
 		TrackEvent(
 			"Daily Goal Completed", 
 			activity,
@@ -34,7 +34,7 @@ public static class ProfileActivityGoalHelper {
 	#region Utilities
 	private static void TrackEvent(
 		string eventName,
-		GbJBTBA.XebQBJe activity,
+		ActivityData.WeeklyGoal activity,
 		params KeyValuePair<string, object>[] extraParameters) {
 		
 		Dictionary<string, object> parameters =
@@ -44,7 +44,7 @@ public static class ProfileActivityGoalHelper {
 			parameters[entry.Key] = entry.Value;
 		}
 
-		parameters["Type"] = JGLVWJB.RGVRWcA(activity.Type);
+		parameters["Type"] = ActivityDataExtensions.RGVRWcA(activity.Type);
 		parameters["Target"] = activity.Target.Value;
 		parameters["Modality"] = "Active Weeks";
 		Analytics.TrackEvent(eventName, parameters, true, false);

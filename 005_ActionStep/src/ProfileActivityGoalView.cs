@@ -1,4 +1,4 @@
-using GbJBTBA;
+using static ActivityData;
 using MeacCOe;
 using System.Collections.Generic;
 using UnityEngine;
@@ -22,7 +22,7 @@ public class ProfileActivityGoalView : MonoBehaviour
 	[SerializeField]
 	private ProfileActivityGoalDial dialPrefab;
 
-	private XebQBJe goalActivity;
+	private WeeklyGoal goalActivity;
 
 	private Dictionary<ActivityType, BGSRbcA> goalIndex;
 
@@ -32,14 +32,14 @@ public class ProfileActivityGoalView : MonoBehaviour
 
 	private YHFACHe onboardingAnnotation;
 
-	public void Initialize(XebQBJe hunk, Dictionary<ActivityType, BGSRbcA> activities)
+	public void Initialize(WeeklyGoal hunk, Dictionary<ActivityType, BGSRbcA> activities)
 	{
 		goalActivity = hunk;
 		goalIndex = activities;
 		heading.text = "Today";
 		bestLabel.text = string.Format(
 			"Best: <b>{0}</b>",
-			JGLVWJB.baUQHAf(hunk.Type, hunk.Best) + JGLVWJB.aQbbVVB(hunk.Type));
+			ActivityDataExtensions.baUQHAf(hunk.Type, hunk.Best) + ActivityDataExtensions.aQbbVVB(hunk.Type));
 		activeDayBadge.SetActive(hunk.ActivityHunk.IsActive);
 		InitializeDial();
 		InitializeCatalog();

@@ -46,8 +46,8 @@ public class ProfileActivityGraph : ScrollableBarGraph<ProfileActivityGraphBar, 
     public void Plot(ActivityData profile, ActivityGranularity granularity)
     {
         var chunks = granularity == ActivityGranularity.Daily
-                                                                        ? profile.GetWeeklyActivities().GetDaysList().GetReversedDays()
-                                                                        : profile.GetWeeklyActivities().GetWeeksList();
+                                                                        ? profile.GetAllWeeks().ToDailyActivities().WithDayLabels()
+                                                                        : profile.GetAllWeeks().WithWeekLabels();
 
 
 
@@ -130,7 +130,7 @@ public class ProfileActivityGraph : ScrollableBarGraph<ProfileActivityGraphBar, 
 	    // disposed in OnDestroy, or once the history runs out.
 	    if (ActivityData.HasMoreHistory)
 	    {
-			pullingHandle = frugalScrollRect.ObservePulling(10.0f, FrugalScrollRect.Edge.Left).Subscribe(OnScrollRectPulling);
+			pullingHandle = frugalScrollRect.ObservePulling(10.0f, FrugalScrollRect.PullDirection.Left).Subscribe(OnScrollRectPulling);
 		}
 
 		isLoading.Subscribe(isVisible =>
@@ -217,12 +217,12 @@ public class ProfileActivityGraph : ScrollableBarGraph<ProfileActivityGraphBar, 
 	/// </summary>
 	private void Plot(ActivityData.ActivityHistory profile)
 	{
-		PrependData(ProfileActivityView.Granularity.Value == ActivityGranularity.Daily ? profile.WeeklyActivity.GetDaysList().GetReversedDays() : profile.WeeklyActivity.GetWeeksList());
+		PrependData(ProfileActivityView.Granularity.Value == ActivityGranularity.Daily ? profile.WeeklyActivity.ToDailyActivities().WithDayLabels() : profile.WeeklyActivity.WithWeekLabels());
 		shouldScrollingPositionStay = true;
 		Plot(data);
 	}
 
-	private void OnScrollRectPulling(FrugalScrollRect.PullEventData pullData)
+	private void OnScrollRectPulling(FrugalScrollRect.PullingInfo pullData)
 	{
 		// Pulls are ignored while a fetch is in flight, so one pull starts only one request.
 		if (isLoading.Value)
@@ -244,7 +244,7 @@ public class ProfileActivityGraph : ScrollableBarGraph<ProfileActivityGraphBar, 
 			// error or completion.
 			isLoading.Value = true;
 
-			ProfileActivityRepository.GetHistory().Subscribe(Plot, error => isLoading.Value = false, () => isLoading.Value = false).AddTo(this);
+			ProfileActivityRepository.GetHistoryActivity().Subscribe(Plot, error => isLoading.Value = false, () => isLoading.Value = false).AddTo(this);
 
 			pullingIndicator.DOFade(0.0f, 0.4f);
 		}

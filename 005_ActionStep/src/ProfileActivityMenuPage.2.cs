@@ -14,7 +14,7 @@ public class ProfileActivityMenuPage : TopMenuPage<ProfileActivityMenuPage> {
 		// Open reads this during Show. It is cleared afterwards so a later open that comes another
 		// way sees null.
 		ShownFrom = shownFrom;
-		SimpleMenuPageBase<ProfileActivityMenuPage>.Show();
+		TopMenuPage<ProfileActivityMenuPage>.Show();
 		ShownFrom = null;
 	}
 

@@ -15,7 +15,7 @@ public static class ProfileActivityRepository
     /// </summary>
     private static readonly YLog Log = new YLog("ProfileActivityRepository");
 
-    private static Activity cachedActivity;
+    private static ActivityData cachedActivity;
 
     public static bool HasMoreActivityHistory { get; private set; }
     private static DateTime EarliestWeekDateInHistory { get; set; }
@@ -24,7 +24,7 @@ public static class ProfileActivityRepository
     /// Get a last summary of the current week representing the users profile activity.
     /// </summary>
     /// <param name="shouldBeCachedOne">When true this will throw an exception if there's no valid cached activity.</param>
-    public static IObservable<Activity> GetCurrentWeekActivity(bool shouldBeCachedOne = false)
+    public static IObservable<ActivityData> GetCurrentWeekActivity(bool shouldBeCachedOne = false)
     {
         // An expired cache is dropped and the call repeats once. Reset nulls the cache, so the
         // second pass fetches or, with shouldBeCachedOne, errors instead.
@@ -43,18 +43,18 @@ public static class ProfileActivityRepository
         {
             // Errors go through the observable rather than being thrown, so callers handle them in
             // their error callback.
-            return Observable.Throw<Activity>(new Exception("[ProfileActivityRepository] There's no activity cache available (shouldBeCachedOne=true)."));
+            return Observable.Throw<ActivityData>(new Exception("[ProfileActivityRepository] There's no activity cache available (shouldBeCachedOne=true)."));
         }
 
         // The cache is only written in Do after a response arrives. Calls made before then don't
         // see it.
-        return HTTP.RequestJson<Activity>(new YSAPIRequest("/profile/activity"))
+        return HTTP.RequestJson<ActivityData>(new YSAPIRequest("/profile/activity"))
             .Select(response => response.Data)
             .DoOnError(error => Log.Error(error.Message))
             .Do(
             activity =>
             {
-                EarliestWeekDateInHistory = activity.EarliestWeekDateInHistory;
+                EarliestWeekDateInHistory = ActivityData.EarliestWeekDate;
                 // True when the earliest loaded week is later than the earliest week the server
                 // holds, meaning older weeks can still be requested.
                 HasMoreActivityHistory = activity.FirstWeek.Date > EarliestWeekDateInHistory;
@@ -67,7 +67,7 @@ public static class ProfileActivityRepository
     /// Gets a sequence of 16 summaries of the user's profile activity ordered by the most recent date.
     /// </summary>
     /// <param name="weeksAmount">The amount of weeks from the history to fetch.</param>
-    public static IObservable<Activity.WeekHistory> GetHistoryActivity(int weeksAmount = 16)
+    public static IObservable<ActivityData.ActivityHistory> GetHistoryActivity(int weeksAmount = 16)
     {
         // History is anchored to the current week's data, so the current week is always resolved
         // first, from cache or network.
@@ -76,22 +76,22 @@ public static class ProfileActivityRepository
             if (!HasMoreActivityHistory)
             {
                 // With nothing older, no request is sent and an empty history is returned.
-                return Observable.Return(Activity.WeekHistory.Empty);
+                return Observable.Return(ActivityData.ActivityHistory.Empty);
             }
 
             var firstWeek = activity.FirstWeek;
             // The range ends at the earliest loaded week. With the default 16 weeks, start_date is
             // 112 days before it.
-            return HTTP.RequestJson<Activity.WeekHistory>(new APIParameterBuilder()
+            return HTTP.RequestJson<ActivityData.ActivityHistory>(new APIParameterBuilder()
                 .WithUrlParameter("start_date", firstWeek.Date.AddDays(-7 * weeksAmount).ToString("yyyy-MM-dd"))
                 .WithUrlParameter("end_date", firstWeek.Date.ToString("yyyy-MM-dd"))
                 .ToRequest("/profile/activity/history"))
                 .Select(
                     response =>
                     {
-                        // Gaps are filled up to the first loaded week's date, read before
-                        // UpdateHistory merges the new weeks.
-                        response.Data.FillMissingWeeks(activity.FirstWeek.Date);
+                        // Weeks from the first loaded week's date on are dropped, read before
+                        // PrependHistory merges the new weeks.
+                        response.Data.RemoveWeeksFrom(activity.FirstWeek.Date);
                         return response.Data;
                     })
                 .DoOnError(
@@ -99,7 +99,7 @@ public static class ProfileActivityRepository
                 .Do(
                     history =>
                     {
-                        activity.UpdateHistory(history);
+                        activity.PrependHistory(history);
                         // Recomputed after the merge, so the next call pages back from whatever
                         // FirstWeek is now.
                         HasMoreActivityHistory = activity.FirstWeek.Date > EarliestWeekDateInHistory;
@@ -110,7 +110,7 @@ public static class ProfileActivityRepository
     /// <summary>
     /// Retrieves the current weekly activity goal.
     /// </summary>
-    public static IObservable<Activity.WeeklyGoal> GetCurrentWeekActivityGoal(bool shouldBeCachedOne = false)
+    public static IObservable<ActivityData.WeeklyGoal> GetCurrentWeekActivityGoal(bool shouldBeCachedOne = false)
     {
         return GetCurrentWeekActivity(shouldBeCachedOne)
             .Select(activity => activity.GoalActivity);
@@ -124,7 +124,7 @@ public static class ProfileActivityRepository
         // Only the local cached activity changes; nothing is sent to the server. With no cache
         // this triggers a fetch first.
         GetCurrentWeekActivity().Subscribe(
-            activity => activity.SetActiveDays(activeDays),
+            activity => activity.AddProgress(activeDays),
             error => Log.Warning("Error while updating the profile activity: {0}.", error.Message));
     }
 
@@ -158,10 +158,10 @@ public static class ProfileActivityRepository
                 activity.GoalActivity.Reset(activity.ActivityGoalIndex[activityType], targetKey);
 
                 // Update the server side.
-                var request = new APIRequest("/profile/activity_goal", BestHTTP.HTTPMethods.Post);
+                var request = new ApiRequest("/profile/activity_goal", BestHTTP.HTTPMethods.Post);
                 // The local goal is already changed before the request goes out.
                 // RevertGoalActivityOnFailure undoes it if the server rejects it.
-                request.AddParameter("type", activityType.JSONify());
+                request.AddParameter("type", activityType.RGVRWcA());
                 request.AddParameter("target_key", targetKey);
                 request.Execute(
                     response => RevertGoalActivityOnFailure(response, previousType, previousTargetKey));
@@ -178,7 +178,7 @@ public static class ProfileActivityRepository
         cachedActivity = null;
     }
 
-    private static void RevertGoalActivityOnFailure(APIResponse response, ActivityType previousType, int previousTargetKey)
+    private static void RevertGoalActivityOnFailure(ApiResponse response, ActivityType previousType, int previousTargetKey)
     {
         if (!response.IsSuccess)
         {

@@ -18,7 +18,7 @@ public class ProfileActivityStatsView : MonoBehaviour
     [SerializeField]
     private GenericSlidingSelector granularitySelector;
 
-    public void Initialize(Activity activity)
+    public void Initialize(ActivityData activity)
     {
         // Selectors write into static properties on ProfileActivityView. The chosen granularity
         // and type are shared and outlive this view.
@@ -30,7 +30,7 @@ public class ProfileActivityStatsView : MonoBehaviour
         activitySelector.Initialize((int)activity.GoalActivity.Type);
         activitySelector.SelectedIndex.Subscribe(index => ProfileActivityView.ActivityType.Value = (ActivityType)index);
 
-        subheading.rectTransform.TryAttachInfoTag(string.Format("Play min. <b>{0}</b> days / week\nfor the best learning results.", Activity.ActiveDaysTarget), InfoTag.Placement.Bottom, 0, NotificationBadges.ShouldShowRedDotForProfileActivity ? ContentType.Text : ContentType.Invisible);
+        subheading.rectTransform.TryAttachInfoTag(string.Format("Play min. <b>{0}</b> days / week\nfor the best learning results.", ActivityData.ActiveDaysTarget), InfoTag.Placement.Bottom, 0, NotificationBadges.ShouldShowRedDotForProfileActivity ? ContentType.Text : ContentType.Invisible);
 
         // ReactiveProperty emits its current value on subscribe, so the graph is plotted once
         // immediately. It replots on either change, even though Plot only takes granularity.

@@ -57,7 +57,7 @@ public class ProfileActivityView : MonoBehaviour
                         // this view is destroyed.
                         activity.GoalActivity.HasChanged.Subscribe(goal => goalView.Initialize(goal, activity.ActivityGoalIndex)).AddTo(this);
 
-                        AnalyticsFacade.ProfileStatisticsViewed(activity.GoalActivity, source);
+                        ProfileActivityGoalHelper.TrackGoalAccessed(activity.GoalActivity, source);
                     },
                     error => errorMessage.SetActive(true));
     }

@@ -103,7 +103,7 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
     /// <summary>
     /// Stats parsed from the loaded profile
     /// </summary>
-    public ProfileStats StatsManager { get; private set; }
+    public ProfileStatsFetcher StatsManager { get; private set; }
 
     private ZenjectSceneLoader sceneLoader;
 
@@ -677,8 +677,8 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
             Dictionary<string, object> json = ConversionHelper.Get<Dictionary<string, object>>(profileData, false, null);
             profile = new Profile(json);
 
-            StatsManager = new ProfileStats();
-            StatsManager.Load(ConversionHelper.Get<Dictionary<string, object>>(json, "stats", true, null));
+            StatsManager = new ProfileStatsFetcher(
+                ConversionHelper.Get<Dictionary<string, object>>(json, "stats", true, null));
             ServerConfig.Load(json);
         }
         catch (Exception e)

@@ -45,14 +45,14 @@ public class ProfileSettingsMenuPage : TopMenuPage<ProfileSettingsMenuPage>
         // Subscribed in Start and removed in OnDestroy, so updates arrive even while the page is
         // disabled.
         ProfileManager.OnProfileUpdated += OnProfileUpdated;
-        TeachersManager.OnProfileUpdated += UpdateTeacherSignupRow;
+        TeacherProfileManager.Instance.OnProfileUpdated += UpdateTeacherSignupRow;
     }
 
     protected override void Open()
     {
         base.Open();
 
-        AnalyticsManager.LogScreen("Profile");
+        AnalyticsService.LogScreen("Profile", null);
     }
 
     private void OnEnable()
@@ -74,7 +74,7 @@ public class ProfileSettingsMenuPage : TopMenuPage<ProfileSettingsMenuPage>
         base.OnDestroy();
 
         ProfileManager.OnProfileUpdated -= OnProfileUpdated;
-        TeachersManager.OnProfileUpdated -= UpdateTeacherSignupRow;
+        TeacherProfileManager.Instance.OnProfileUpdated -= UpdateTeacherSignupRow;
     }
 
     private void OnProfileUpdated(Profile profile)
@@ -86,12 +86,12 @@ public class ProfileSettingsMenuPage : TopMenuPage<ProfileSettingsMenuPage>
         UpdateLinkControls();
         UpdateTeacherSignupRow();
 
-        NotificationHandler.NotificationCount = InvitationManager.Instance.PendingInvitations;
+        NotificationHandler.NotificationCount = TeachersManager.Instance.PendingInvitations;
     }
 
     private void SetupSubscriptionRows(Profile profile)
     {
-        var subscriptionActive = profile.Subscription.IsActive();
+        var subscriptionActive = profile.Subscription.IsSubscriptionActive();
 
         // Exactly one row is shown: the subscribe row without an active subscription, the upgrade
         // row with one.
@@ -100,17 +100,17 @@ public class ProfileSettingsMenuPage : TopMenuPage<ProfileSettingsMenuPage>
 
         if (subscriptionActive)
         {
-            upgradeCurrentPlanLabel.text = LicenseManager.Active.LicensedSongs ? profile.Subscription.PremiumPlanLicensedContent : profile.Subscription.PremiumPlan;
+            upgradeCurrentPlanLabel.text = profile.Subscription.LicensedContent ? profile.Subscription.PremiumPlanLicensedContent : profile.Subscription.PremiumPlan;
 
             if (!profile.Subscription.IsRenewable())
             {
                 // Non-renewable plans append their end date, formatted as full month name,
                 // two-digit day and four-digit year.
-                upgradeCurrentPlanLabel.text += ", valid until: " + profile.Subscription.SubscribedUntil.ToInvariantString("MMMM dd, yyyy");
+                upgradeCurrentPlanLabel.text += ", valid until: " + profile.Subscription.SubscribedUntilDate.ToString("MMMM dd, yyyy", System.Globalization.CultureInfo.InvariantCulture);
             }
 
             // Upgrading is offered only from the tiny subscription.
-            upgradeButton.SetActive(profile.Subscription.IsTinySubscription());
+            upgradeButton.SetActive(profile.Subscription.IsUpgradableSubscription());
         }
     }
 
@@ -165,7 +165,7 @@ public class ProfileSettingsMenuPage : TopMenuPage<ProfileSettingsMenuPage>
 
 	public void OpenShop()
     {	
-        shopManager.OpenShop(false, null, ProfileSettingsSource);
+        shopManager.HGMGQKB(false, null, ProfileSettingsSource);
     }
 
 	public void ReloadProfile()
@@ -213,17 +213,17 @@ public class ProfileSettingsMenuPage : TopMenuPage<ProfileSettingsMenuPage>
     /// Static so PublicProfileAccessControl can make a profile public too. The current username is
     /// sent along with hide_in_search.
     /// </summary>
-    public static void SetProfilePrivacy(bool isPrivate, Action<HTTPRequestState> finishAction)
+    public static void SetProfilePrivacy(bool isPrivate, Action<ApiResponse> finishAction)
     {
-        var request = new BearerRequest("/profile/update", HTTPMethods.Post);
+        var request = new ApiRequest("/profile/update", HTTPMethods.Post);
 
-		request.SetFormField("username", SingletonBehaviour<ProfileManager>.Instance.Current.Username);
-		request.SetFormField("hide_in_search", isPrivate);
+		request.AddParameter("username", SingletonBehaviour<ProfileManager>.Instance.Current.Username);
+		request.AddParameter("hide_in_search", isPrivate);
 
         request.Execute(finishAction);
     }
 	
-    private void SetProfilePrivacyFinished(HTTPRequestState requestState)
+    private void SetProfilePrivacyFinished(ApiResponse requestState)
     {
         if (requestState.IsSuccess)
         {
@@ -233,7 +233,7 @@ public class ProfileSettingsMenuPage : TopMenuPage<ProfileSettingsMenuPage>
         }
         else
         {
-            requestState.LogRequestError("Error changing profile public setting");
+            requestState.LogIfNoOcurred("Error changing profile public setting");
 
             // On failure the switch goes back to the value still stored in the profile.
             makeProfilePrivateSwitch.Value = SingletonBehaviour<ProfileManager>.Instance.Current.IsNotPublic;
@@ -251,7 +251,7 @@ public class ProfileSettingsMenuPage : TopMenuPage<ProfileSettingsMenuPage>
             return;
         }
 
-        UrlManager.OpenUrl(UrlManager.UrlType.AccountOverview);
+        ProfilePageLauncher.Open(ProfilePageLauncher.ProfilePage.AccountOverview);
     }
 
     public void OnEnrollTeacherClicked()

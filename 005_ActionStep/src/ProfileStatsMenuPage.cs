@@ -41,9 +41,9 @@ public class ProfileStatsMenuPage : TopMenuPage<ProfileStatsMenuPage>
     {
         base.Open();
         // Tracking
-        AnalyticsPage.SetCurrentPageName("Profile");
+        AnalyticsService.LogScreen("Profile", null);
 
-        SingletonBehaviour<ProfileManager>.Instance.StatsManager.UpdateStats();
+        SingletonBehaviour<ProfileManager>.Instance.StatsManager.FetchStats();
 
         ProfileHeader.RefreshView();
     }

@@ -74,7 +74,7 @@ public class PublicProfileStats : MonoBehaviour
         if (!skillLevel.ContainsKey(MissionCategory.Rhythm    )) skillLevel[MissionCategory.Rhythm  ] = 0.0f;
         // The overall level comes from the three skill values and the instrument; with no levels,
         // all three inputs are 0.
-        float quantized = Profile.TGSLcFf(skillLevel[MissionCategory.Knowledge], skillLevel[MissionCategory.Lead], skillLevel[MissionCategory.Rhythm], instrument);
+        float quantized = Profile.CalculateMasterLevel(skillLevel[MissionCategory.Knowledge], skillLevel[MissionCategory.Lead], skillLevel[MissionCategory.Rhythm], instrument);
         PrivarenLevel.Reset(quantized, true);
 
         // Voice shows none of the three bars. Bass hides Lead and moves Knowledge to the end;

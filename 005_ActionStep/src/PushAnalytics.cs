@@ -3,11 +3,11 @@ using System.Collections.Generic;
 
 public static class PushAnalytics
 {
-    public static void OnPushPermissionAsked(TriggerSource source, bool granted)
+    public static void OnPushPermissionAsked(PushPermissionSource source, bool granted)
     {
         AnalyticsTracker.TrackEvent("Push Permission Asked", new Dictionary<string, object>
         {
-            { "Source", TriggerSourceEx.ToAnalyticsString(source) },
+            { "Source", PushPermissionSourceExtensions.ToAnalyticsString(source) },
             { "Granted", granted }
         }, true, true);
     }

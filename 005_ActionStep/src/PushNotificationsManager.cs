@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UniRx;
-using Utilities;
 
 public static class PushNotificationsManager
 {
@@ -112,7 +111,7 @@ public static class PushNotificationsManager
             case PKICHAA.SecondLessonConsent:
                 // Allowed only on the syllabus loading page while the current lesson index is 1.
                 return context == JcZQHMf.SyllabusLoadingMenuPage &&
-                       LegacySingleton<AdLessonController>.Instance.adsManager.CurrentLessonIndex == 1;
+                       AdLessonController.Instance.adsManager.CurrentLessonIndex == 1;
 
             default:
                 return true;
@@ -136,7 +135,7 @@ public static class PushNotificationsManager
                     case JcZQHMf.PremiumAd:
                         // From a premium ad, this is allowed only while the next lesson is still
                         // locked. Other contexts pass.
-                        return DateTime.UtcNow < LegacySingleton<AdLessonController>.Instance.NextLessonAvailableUTC;
+                        return DateTime.UtcNow < AdLessonController.Instance.NextLessonAvailableUTC;
                 }
 
                 return true;
@@ -165,7 +164,7 @@ public static class PushNotificationsManager
         switch (reason)
         {
             case PKICHAA.FreePlaytimeReminder:
-                PushAnalytics.OnFreeLessonReminderScheduled(LegacySingleton<AdLessonController>.Instance.NextLessonAvailableUTC);
+                PushAnalytics.OnFreeLessonReminderScheduled(AdLessonController.Instance.NextLessonAvailableUTC);
                 break;
             case PKICHAA.InstrumentReminder:
                 RHXOAGe.WYfXVNA();

@@ -1,5 +1,3 @@
-using DataModel.Analytics;
-
 public static class PushPermissionSourceExtensions
 {
     public static string ToAnalyticsString(

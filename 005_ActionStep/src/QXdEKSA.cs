@@ -6,10 +6,10 @@ using UnityEngine.UI;
 public class QXdEKSA : YUIFloatingBox
 {
     private static readonly GameObjectPrototype<ProfileActivityGoalCatalogSectionView> SectionPrefab = new GameObjectPrototype<ProfileActivityGoalCatalogSectionView>("ProfileActivityGoalCatalogSection");
-    private List<KeyValuePair<ActivityType, GbJBTBA.BGSRbcA>> goals;
+    private List<KeyValuePair<ActivityType, ActivityData.BGSRbcA>> goals;
     private UniRx.Tuple<ActivityType, int> currentGoal;
 
-    public QXdEKSA(Dictionary<ActivityType, GbJBTBA.BGSRbcA> goals, UniRx.Tuple<ActivityType, int> currentGoal, Selectable anchor) :
+    public QXdEKSA(Dictionary<ActivityType, ActivityData.BGSRbcA> goals, UniRx.Tuple<ActivityType, int> currentGoal, Selectable anchor) :
         base(new YUIFloatingBoxAnchor(anchor, null, YUIFloatingBoxAnchor.Side.Center, 0f))
     {
         // Copied into a list ordered by category key so sections appear in category order; the
@@ -64,7 +64,7 @@ public class QXdEKSA : YUIFloatingBox
         Close();
     }
 
-    private static ActivityType GetCategory(KeyValuePair<ActivityType, GbJBTBA.BGSRbcA> pair)
+    private static ActivityType GetCategory(KeyValuePair<ActivityType, ActivityData.BGSRbcA> pair)
     {
         return pair.Key;
     }

@@ -37,6 +37,27 @@ public class RateGate : SingletonBehaviour<RateGate>
         return result;
     }
 
+    /// <summary>What the rate page shows for a score: the title and text, and whether it leads to the
+    /// store rating (else to written feedback). Set on the gate object; a score without an entry uses the
+    /// page's defaults.</summary>
+    [System.Serializable]
+    public class StarSettings
+    {
+        public int Stars;
+        public bool GoesToRating;
+        public string Title;
+        public string Text;
+    }
+
+    [SerializeField]
+    private StarSettings[] starSettings = new StarSettings[0];
+
+    /// <summary>The settings for the given score, or null when none are set for it.</summary>
+    public StarSettings GetStarSettings(int stars)
+    {
+        return System.Array.Find(starSettings, settings => settings != null && settings.Stars == stars);
+    }
+
     public void MarkAsAborted()
     {
         abortedThisRun = true;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using BestHTTP;
 using DG.Tweening;
-using UI.Style;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -55,7 +54,7 @@ public class RateGateMenu : SimpleMenuPage<RateGateMenu> {
     {
         if (currentView != null)
         {
-            currentView.Transition(transitionSpeed, base.Close);
+            CanvasGroupAnimations.FadeOut(currentView, transitionSpeed, base.Close);
         }
         else
         {
@@ -95,8 +94,8 @@ public class RateGateMenu : SimpleMenuPage<RateGateMenu> {
 
     public void OnRateTheAppClicked()
     {
-        AnalyticsDatabase.NotifyEventWt ("Review App Pressed", null, false, true);
-        AnalyticsDatabase.NotifySimpleEvent ("Review App", null, true, false);
+        AnalyticsService.LogEvent ("Review App Pressed", null, false, true);
+        AnalyticsService.LogEvent ("Review App", null, true, false);
 
         // Both store helpers mark the gate completed. The editor throws before Close; other
         // platforms just close.
@@ -161,25 +160,25 @@ public class RateGateMenu : SimpleMenuPage<RateGateMenu> {
         // waiting screen.
         ShowView(feedbackSentView);
 
-        AnalyticsDatabase.NotifyEventWt("Feedback Sent", null, true, true);
+        AnalyticsService.LogEvent("Feedback Sent", null, true, true);
 
         GenericWaitingScreen.StartWaiting(gameObject, "Sending feedback...");
 
-        var request = new NuguRequest ("/rating/feedback", HTTPMethods.Post, null, true);
-        request.AddField ("rating", currentRating);
-        request.AddField ("feedback", feedbackInput.text);
-        request.AddField ("instrument", ProfileManager.CurrentInstrument.DisplayString ());
-        request.AddField ("platform", "Android");
+        var request = new ApiRequest ("/rating/feedback", HTTPMethods.Post, null, true);
+        request.AddParameter ("rating", currentRating);
+        request.AddParameter ("feedback", feedbackInput.text);
+        request.AddParameter ("instrument", ProfileManager.CurrentInstrument.DisplayString ());
+        request.AddParameter ("platform", "Android");
         //Intentionally don't use build version here, so that build version matches with the version in Google Play.
-        var version = AutoUpdate.GetVersion();
-        request.AddField ("appVersion", version != null ? AutoUpdate.GetVersion().ToString() : "N/A");
-        request.AddField ("os", SystemInfo.operatingSystem);
-        request.AddField ("model", SystemInfo.deviceModel);
+        var version = AppVersionInfo.GetVersion();
+        request.AddParameter ("appVersion", version != null ? AppVersionInfo.GetVersion().ToString() : "N/A");
+        request.AddParameter ("os", SystemInfo.operatingSystem);
+        request.AddParameter ("model", SystemInfo.deviceModel);
         request.Execute(OnFeedbackSendFinished);
 
     }
 
-    private void OnFeedbackSendFinished(NuguResponse response)
+    private void OnFeedbackSendFinished(ApiResponse response)
     {
         GenericWaitingScreen.StopWaiting(gameObject);
     }
@@ -200,7 +199,7 @@ public class RateGateMenu : SimpleMenuPage<RateGateMenu> {
     /// </summary>
     private void ShowView(CanvasGroup view)
     {
-        CrossfadeViews(currentView, view, transitionSpeed);
+        CanvasGroupAnimations.Swap(currentView, view, transitionSpeed);
         currentView = view;
     }
 

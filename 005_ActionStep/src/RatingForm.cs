@@ -26,7 +26,7 @@ public class RatingForm : MonoBehaviour
 	private readonly List<FeedbackOption> options = new List<FeedbackOption>();
 	private GameObject submitButtonReference;
 	private Color accentColor = Colors.Green;
-	private Color starAccentColor = UIGlobals.Buttons.Blue;
+	private Color starAccentColor = Colors.Badges.Blue;
 
 	/// <summary>
 	/// Ratings from 1 to this value show the feedback options. A rating of 3 shows them and a
@@ -53,7 +53,7 @@ public class RatingForm : MonoBehaviour
 		// here, before any subscription is made.
 		AddFeedbackOptions();
 
-		ratingButtons.Initialize(model, starAccentColor, closeView);
+		ratingButtons.Initialize(model, starAccentColor);
 
 		// From here on, the subscription below controls visibility. With
 		// showSubmitButtonAfterRatingChanged false, any emitted value shows the button. Otherwise
@@ -118,7 +118,7 @@ public class RatingForm : MonoBehaviour
 
 	private void AddFeedbackOptions()
 	{
-		model.Match(song =>
+		model.Match<IRateable, Song, Mission, Task, DailyLessonBlueprint>(song =>
 		{
 			title.text = "Rate this song";
 			description.text = song.IsFromSyllabus ? "Did you feel like you learned something new?" : "Rating will help us find more songs you like.";
@@ -136,9 +136,9 @@ public class RatingForm : MonoBehaviour
 			AddFeedbackOption(FeedbackOption.Reason.TechnicalIssue, "I had technical issues");
 		}, video =>
 		{
-			// Only FenleviaModel gets the video wording. Any other model in this case is rated as
+			// Only TutorialVideoTask gets the video wording. Any other model in this case is rated as
 			// an exercise.
-			if (video is FenleviaModel)
+			if (video is TutorialVideoTask)
 			{
 				title.text = "Rate this video";
 				description.text = "Rating will help us improve the content.";

@@ -11,6 +11,14 @@ public static class RectTransformSizeExtensions
 		return rectTransform.rect.width;
 	}
 
+	/// <summary>The smallest height the layout allows the rectangle: its LayoutElement's minHeight,
+	/// 0 when it has none.</summary>
+	public static float GetMinHeight(this RectTransform rectTransform)
+	{
+		var element = rectTransform.GetComponent<UnityEngine.UI.LayoutElement>();
+		return element != null ? Mathf.Max(0f, element.minHeight) : 0f;
+	}
+
 	/// <summary>Sets the pivot only; the rectangle moves around the new pivot as in Unity.</summary>
 	public static void SetPivot(this RectTransform rectTransform, Vector2 pivot)
 	{

@@ -13,7 +13,7 @@ public class RequestCertificateMenuPage : AnimatedMenuPage<RequestCertificateMen
     private Action callback;
 
     /** Certificate request parameters */
-    private ParameterDictionary requestParams;
+    private DictionaryData requestParams;
     public InputField FirstName;
     public InputField LastName;
     public InputField Email;
@@ -81,7 +81,7 @@ public class RequestCertificateMenuPage : AnimatedMenuPage<RequestCertificateMen
         DisableMGPMKeyboardInput();
         Open();
         // A fresh dictionary for each show, so edits from an earlier request are never resent.
-        requestParams = new ParameterDictionary(false);
+        requestParams = new DictionaryData(false);
 
         requestParams.Add("type", type);
         // Only levelup requests carry instrument, syllabus path and level. Other types send only

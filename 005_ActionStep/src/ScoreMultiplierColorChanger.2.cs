@@ -49,7 +49,7 @@ public class ScoreMultiplierColorChanger : MonoBehaviour {
 		this.targetColor = this.goodColor; //To fool "CurrentColor" to think it should be fading always at the start
 		MainGameplayController.OnPracticeModeEnabled += this.OnModeChanged;
 		OnboardingManager.OnOnboardingModeChanged += this.OnModeChanged;
-		LessonAdSystem.OnNoUserFeedbackChanged += this.OnModeChanged;
+		AdLessonController.OnNoUserFeedbackChanged += this.OnModeChanged;
 		MiniGameMain.GameplayGameChanged += this.ScoreCalculator_MultiplierChanged;
 		// The wait for ScoringHandler runs on the CoroutineRunner; without one, multiplier changes
 		// are never heard.
@@ -65,7 +65,7 @@ public class ScoreMultiplierColorChanger : MonoBehaviour {
 		}
 		MainGameplayController.OnPracticeModeEnabled -= this.OnModeChanged;
 		OnboardingManager.OnOnboardingModeChanged -= this.OnModeChanged;
-		LessonAdSystem.OnNoUserFeedbackChanged -= this.OnModeChanged;
+		AdLessonController.OnNoUserFeedbackChanged -= this.OnModeChanged;
 		MiniGameMain.GameplayGameChanged -= this.ScoreCalculator_MultiplierChanged;
 	}
 
@@ -134,7 +134,7 @@ public class ScoreMultiplierColorChanger : MonoBehaviour {
 
 		if (MiniGameMain.GameplayGame) {
 			return (Color)this.minigameModeColor;
-		} else if (LessonAdSystem.Instance != null && LessonAdSystem.Instance.NoFeedbackToUser) {
+		} else if (AdLessonController.Instance != null && AdLessonController.Instance.NoFeedbackToUser) {
 			return this.noFeedbackToUserColor;
 		} else if (SingletonBehaviour<MainGameplayController>.Instance.InPracticeMode) {
 			return this.practiceModeColor;

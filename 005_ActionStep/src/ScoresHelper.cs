@@ -1,23 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Edelweiss.DecoupledAudio.NativeInterop;
-using Fingerprinting;
 using JsonFx.Json;
 using RSG;
-using VideoStreaming;
 using Privaren;
-using Privaren.DSP;
 using BestHTTP;
 using UnityEngine;
-using Privaren.AudioAPI;
-using Velnelor.NativeInterop;
-using Privaren.Parsing;
-using MultiDevice;
 
-using IWelEvaluator = Drasaren.WelEvaluator.IWelEvaluator;
-using Exercise = Drasaren.WelEvaluator.Exercise;
-using IEvent = Drasaren.WelEvaluator.WelEvaluation.IEvent;
 using UniRx;
 using Privaren.Networking;
 
@@ -30,7 +19,7 @@ public static class ScoresHelper
 	/// <summary>
 	/// Send highscores to the API
 	/// </summary>
-	public static void SendScores(List<eDDDCRf> scores)
+	public static void SendScores(List<AbstractSongPlayInformation> scores)
 	{
 		// Nothing is sent for an empty list or in development mode.
 		if (scores.Count == 0)
@@ -101,12 +90,12 @@ public static class ScoresHelper
 		callback(highScore);
 	}
 
-	public static void FetchScores(string songId, int[] songPartIds, int limit, Action<List<eDDDCRf>> callback)
+	public static void FetchScores(string songId, int[] songPartIds, int limit, Action<List<AbstractSongPlayInformation>> callback)
 	{
 		var request = new ApiRequest("/scores", HTTPMethods.Post, null, true);
 		request.AddParameter("songId", songId);
 		request.AddParameter("songPartIds", songPartIds);
 		request.AddParameter("limit", (limit));
-		request.Execute<List<eDDDCRf>>((response) => callback(response.Data));
+		request.Execute<List<AbstractSongPlayInformation>>((response) => callback(response.Data));
 	}
 }

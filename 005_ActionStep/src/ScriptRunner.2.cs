@@ -1,3 +1,4 @@
+using UniRx;
 using System.Collections;
 using System.Collections.Generic;
 using BestHTTP.Logger;
@@ -7,11 +8,11 @@ using UnityEngine;
 public class ScriptRunner : SingletonBehaviour<ScriptRunner>
 {
     private Dictionary<string, int> _jumps = new Dictionary<string, int>();
-    private ActionStep.ActionStepBase _currentStep;
+    private ActionStep.ActionStep _currentStep;
 
     private object _context;
 
-    private ActionScript _script;
+    private ActionSequence _script;
     private bool _stopped;
     private List<string> voiceovers = new List<string>();
     private int _nextStepJumpTo;
@@ -42,7 +43,7 @@ public class ScriptRunner : SingletonBehaviour<ScriptRunner>
         UnregisterSingleton();
     }
 
-    public void Init(ActionScript script, object context = null)
+    public void Init(ActionSequence script, object context = null)
     {
         _jumps.Clear();
         _script = script;
@@ -57,13 +58,13 @@ public class ScriptRunner : SingletonBehaviour<ScriptRunner>
         {
             switch (actionStep)
             {
-                case ActionStep.VoiceOverStep voiceOver:
+                case ActionStep.PlayVoiceoverAction voiceOver:
                     voiceovers.Add(voiceOver.Name);
                     break;
             }
         }
 
-        VoiceOverCache.Preload(voiceovers);
+        VoiceOverPlayer.LoadKeys(voiceovers).Subscribe();
     }
 
     public void Run()
@@ -75,7 +76,7 @@ public class ScriptRunner : SingletonBehaviour<ScriptRunner>
     public void Stop()
     {
         _stopped = true;
-        VoiceOverCache.Release(voiceovers);
+        VoiceOverPlayer.UnloadKeys(voiceovers);
     }
 
     public void JumpToAction(string actionName)

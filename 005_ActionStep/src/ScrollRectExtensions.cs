@@ -3,7 +3,7 @@ using UnityEngine;
 public static class ScrollRectExtensions
 {
     //Places the unit at the given index along the axis.
-    public static void SetPosition(this FrugalScrollRectUnit unit, int index, RectTransform.Axis axis)
+    public static void SetPosition(this IFrugalScrollUnit unit, int index, RectTransform.Axis axis)
     {
         // This uses the unit's own rect size, and only the scrolling-axis coordinate changes. For
         // example, index 3 with height 120 gives 360.
@@ -14,7 +14,7 @@ public static class ScrollRectExtensions
     }
 
     //Shows or hides the unit.
-    public static void Activate(this FrugalScrollRectUnit unit, bool active)
+    public static void Activate(this IFrugalScrollUnit unit, bool active)
     {
         unit.RectTransform.gameObject.SetActive(active);
     }

@@ -26,6 +26,37 @@ public partial class SessionMetrics : SingletonBehaviour<SessionMetrics>
         QueueEvent("SongPlayed", new EventParameters(new Dictionary<string, object> { { "outcome", outcome } }));
     }
 
+    /// <summary>
+    /// Records that a song was loaded for play, with the number of its exercise events, as a
+    /// session event.
+    /// </summary>
+    public void OnNewSongLoaded(int exerciseEventCount)
+    {
+        QueueEvent("SongLoaded", new EventParameters(new Dictionary<string, object> { { "events", exerciseEventCount } }));
+    }
+
+    /// <summary>
+    /// Counts of one song session's evaluated events (notes and chords) and of those played
+    /// right, the right chords also by chord name, for the session's practice metrics.
+    /// </summary>
+    public class SongSessionEventStats
+    {
+        public int EvaluatedEvents;
+        public int SuccessfulEvents;
+        public int EvaluatedChords;
+        public int SuccessfulChords;
+        public readonly Dictionary<string, int> SuccessfulChordsPerKind = new Dictionary<string, int>();
+
+        public void AddSuccessfulChord(string chordName)
+        {
+            SuccessfulChords++;
+            string kind = chordName ?? string.Empty;
+            int count;
+            SuccessfulChordsPerKind.TryGetValue(kind, out count);
+            SuccessfulChordsPerKind[kind] = count + 1;
+        }
+    }
+
     private void Awake()
     {
         RegisterSingleton();

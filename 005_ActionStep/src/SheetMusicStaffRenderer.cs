@@ -63,6 +63,8 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     private Action<int>                     clearMeasureAction;
     private Action<int>                     drawMeasureAction;
     private int                             activeStaffCount;
+    /// <summary>How many staves the current part shows: one a clef.</summary>
+    public int ActiveStaffCount { get { return activeStaffCount; } }
     private int                             lastSetSongLevel;
     private List<byte>                      midiNotes;
     private int                             eventCount;
@@ -245,7 +247,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         NotationManager.OnNotationChanged += NotationManager_OnNotationChanged;
 		
         midiNotes = new List<byte>();
-        GameplaySettings.BallVisible.Subscribe(SetBallVisible).AddTo(this);
+        AnnotationProcessor.BallVisible.Subscribe(SetBallVisible).AddTo(this);
     }
 
     private void Start()
@@ -410,7 +412,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
 
     private bool ShouldUseNoteFilling()
     {
-        return PrivarenSettings.CurrentNoteDurationVisualization && RuntimeFeatureList.NoteDurationVisualisationOnPiano.IsEnabled && IsNoteDurationVisualisationEnabledOnTask;
+        return PrivarenSettings.CurrentNoteDurationVisualization && FeatureToggles.NoteDurationVisualisationOnPiano.IsEnabled && IsNoteDurationVisualisationEnabledOnTask;
     }
 
     /// <summary>
@@ -766,8 +768,8 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             timeSignatureColorUpdater.speed = 0.2f;
             for ( var i = 0; i < staves.Count; ++i )
             {
-                timeSignatureColorUpdater.colorSettables.Add(new TextChanger(staves[i].timeSignatureNumerator));
-                timeSignatureColorUpdater.colorSettables.Add(new TextChanger(staves[i].timeSignatureDenominator));
+                timeSignatureColorUpdater.colorSettables.Add(new ColorableUIGraphic(staves[i].timeSignatureNumerator));
+                timeSignatureColorUpdater.colorSettables.Add(new ColorableUIGraphic(staves[i].timeSignatureDenominator));
             }
         }
     }
@@ -784,7 +786,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             return;
         }
 
-        if (LessonAdSystem.Instance.NoFeedbackToUser)
+        if (AdLessonController.Instance.NoFeedbackToUser)
         {
             return;
         }
@@ -808,7 +810,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             }
         }
 
-        SetEventColor(result.EventId, result.GetEvaluationColor(), result.Success, midiMatch);
+        SetEventColor(result.EventId, KeyboardFingerColor.ChordBlockColor(result), result.Success, midiMatch);
 
         // Only generate timing texts for non-automatic events
         if (result.EvaluationMode == Drasaren.WelEvaluator.EvaluationMode.playingRecording)
@@ -1213,7 +1215,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     [Pure]
     private static bool HasNoteGroupGraphicallyExtendingFlagsOnSingleStaff( [NotNull] IEnumerable<Note> noteGroup )
     {
-        var hasUpwardsStemWithFlag = noteGroup.Any(note => note.NotePitch != null && note.NoteStem == StemValue.Up && note.GraphicDuration.GraphicNoteType <= GraphicNoteType.Eighth);
+        var hasUpwardsStemWithFlag = noteGroup.Any(note => note.NotePitch != null && note.NoteStem == StemValue.Up && note.GraphicDuration.GraphicNoteType <= NoteTypeValue.Eighth);
         var hasBeams = noteGroup.Any(note => note.NotePitch != null && note.Beams != null);
         return hasUpwardsStemWithFlag && !hasBeams;
     }
@@ -1310,7 +1312,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
 
                 // Only sounding notes that begin a tie chain are ball hits; continuations of a tie
                 // and rests are not.
-                var hasBallHits = noteGroup.Any(note => note.NotePitch != null && note.Ties.IsOnsettingNoteByTies());
+                var hasBallHits = noteGroup.Any(note => note.NotePitch != null && note.IsOnsettingNoteByTies());
                 if (hasBallHits)
                 {
                     // The index stored is the slot that this group's onset takes in
@@ -1568,7 +1570,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         {
             canvasColorUpdater = canvasGroup.gameObject.AddComponent<ColorUpdater>();
         }
-        canvasColorUpdater.colorSettables.Add(new GroupAlpha(canvasGroup));
+        canvasColorUpdater.colorSettables.Add(new ColorableCanvasGroup(canvasGroup));
         canvasColorUpdater.speed = fadeSpeed;
         canvasColorUpdater.UpdateColors(new Color(0, 0, 0, targetOpacity), new Color(0, 0, 0, canvasGroup.alpha));
     }
@@ -1763,9 +1765,10 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             gpMusic =>
             {
                 // Guitar Pro data is converted to the same score model, and its tickable times are
-                // computed from the time grid, because the conversion itself provides none.
+                // computed from the converted score's time grid, because the conversion itself
+                // provides none.
                 score = GuitarProToMusicScoreConverter.ConvertGuitarProToMusicScore(gpMusic.GuitarProFile);
-                score.CalculateMeasureTickableTimesInSeconds(timeGrid);
+                MusicScore.Utilities.CalculateMeasureTickableTimesInSeconds(score, score.CreateTimeGrid(exerciseData.AlignmentMetaDataInfo));
             },
             ( raw ) => { throw new InvalidProgramException("Unknown ExerciseData type!");});
 
@@ -1788,7 +1791,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
 
     private void DrawOctaveShiftLabel( [NotNull] MusicChangeEvent<OctaveShift> Change, float x, float y )
     {
-        var octaveShiftText = Change.Item.GetDisplayString();
+        var octaveShiftText = MusicalScoreGlyphs.GetOctaveShiftGlyph(Change.Item);
         var octaveShiftGraphic = GetMusicFontGraphic(Change, octaveShiftText, false, 1f, sheetMusicGraphicAssets.norfolkSpecialIIStd);
         SetStaticColor(octaveShiftGraphic, UnityEngine.Color.black);
         octaveShiftGraphic.SetX( x );
@@ -2124,7 +2127,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             }
         }
 
-        var glyphName = ChangeEvent.Item.GetGlyphName();
+        var glyphName = MusicalScoreGlyphs.GetClefWithOctaveChangeGlyph(ChangeEvent.Item);
         var clefGraphic = GetMusicFontGraphic(ChangeEvent, glyphName, false, 0.8f, sheetMusicGraphicAssets.norfolkSpecialIIStd);
         SetStaticColor(clefGraphic, UnityEngine.Color.black);
 
@@ -2391,7 +2394,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         var beams = GetNoteGroupBeams(noteGroup);
         if (beams == null)
         {
-            var flagGlyph = jointNoteForGroup.GetSingleNoteAssociatedGlyphString();
+            var flagGlyph = MusicalScoreGlyphs.GetFlagGlyph(jointNoteForGroup);
             if (!string.IsNullOrEmpty(flagGlyph))
             {
                 var flag = GetMusicFontGraphic(jointNoteForGroup, flagGlyph, false);
@@ -2442,7 +2445,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             return;
         }
 
-        var glyphName = useStemlessGlyph ? note.GetStemlessNoteGlyphString() : note.GetStemfulNoteGlyphString();
+        var glyphName = useStemlessGlyph ? MusicalScoreGlyphs.GetNoteHeadOrRestGlyph(note) : MusicalScoreGlyphs.GetNoteOrRestGlyph(note);
         var noteHeadGraphic = GetMusicFontGraphic(note, glyphName);
 
         noteHeadGraphic.SetX( GetNoteXPosition(note) );
@@ -2460,10 +2463,10 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             return;
         }
 
-        var glyphName = note.NoteAccidental.Value.GetGlyphName();
+        var glyphName = MusicalScoreGlyphs.GetAccidentalGlyph(note.NoteAccidental.Value);
         var accidentalGraphic = GetMusicFontGraphic(note, glyphName);
 
-        accidentalGraphic.SetX( GetNoteXPosition(note, note.NoteAccidental.Value.GetPadding() ));
+        accidentalGraphic.SetX( GetNoteXPosition(note, MusicalScoreGlyphs.GetAccidentalOffset(note.NoteAccidental.Value) ));
         accidentalGraphic.SetY( GetStaff(note).GetNoteHeadVerticalPosition(note) );
         accidentalGraphic.DefineAsNoteBlock( false );
     }
@@ -2485,7 +2488,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         dotsGraphic.SetX( GetNoteXPosition(note, 2.8f ));
 
         var staff = GetStaff( note );
-        var steps = note.Rest ? 0 : note.NotePitch.GetStepDifferenceBetweenPitches( staff.CenterStaffLinePitch );
+        var steps = note.Rest ? 0 : note.NotePitch.StepDifferenceTo( staff.CenterStaffLinePitch );
         var even = steps % 2 == 0;
         var fix = staff.StepsToPixels(even ? 0.5f : -0.5f);
         var vertical = note.Rest ? staff.GetRestVerticalPosition() : staff.GetNoteHeadVerticalPosition(note);
@@ -2624,7 +2627,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         }
         
         // Names are shown only on the note that starts a tie chain.
-        var onsettingNoteByTies = note.Ties.IsOnsettingNoteByTies();
+        var onsettingNoteByTies = note.IsOnsettingNoteByTies();
         if (!onsettingNoteByTies)
         {
             return;

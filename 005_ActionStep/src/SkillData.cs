@@ -66,7 +66,7 @@ public class SkillData
     /// <summary>
     /// returns the hit window record for this score
     /// </summary>
-    public HitWindowRecord TimingRecord
+    public KochavaMissionResultCollection TimingRecord
     {
         get
         {
@@ -74,18 +74,18 @@ public class SkillData
             // and a later change to the array does not rebuild it.
             if(timingRecord == null && CorrectlyPlayedEventsByTiming != null && CorrectlyPlayedEventsByTiming.Length > 0)
             {
-                timingRecord = new HitWindowRecord(CorrectlyPlayedEventsByTiming);
+                timingRecord = new KochavaMissionResultCollection(CorrectlyPlayedEventsByTiming);
             }
             return timingRecord;
         }
     }
 
-    private HitWindowRecord timingRecord;
+    private KochavaMissionResultCollection timingRecord;
 
     /// <summary>
     /// Creates a new score object
     /// </summary>
-    public SkillData(SongMetadata song, int songPartIndex, int score, int eventsInPart, DateTime time, bool completedTestSuccessful, int[] correctWithTiming  )
+    public SkillData(SongData song, int songPartIndex, int score, int eventsInPart, DateTime time, bool completedTestSuccessful, int[] correctWithTiming  )
     {
         // Time is stored as whole seconds since the Unix epoch, so one day after it gives 86400. A
         // null song gives a null SongId, one part and guitar.
@@ -235,7 +235,7 @@ public static class SkillDataUtility
     /// <summary>
     /// populates the skill data from a syllabus
     /// </summary>
-    public static void AddSkillDataFromSyllabus(SyllabusData data)
+    public static void AddSkillDataFromSyllabus(Profile data)
     {
         // Cleared first, so a null or songless syllabus leaves the cache empty.
         ClearSkillDataList();
@@ -247,21 +247,21 @@ public static class SkillDataUtility
 
         // Layout is songs, then song id, then part index, then the fields, with stars read from
         // the innermost level.
-        Dictionary<string, object> songs = data.CurrentSyllabusData.Child("songs");
+        DictionaryData songs = data.CurrentSyllabusData.GetChild("songs");
         if (songs == null)
         {
             return;
         }
         foreach(KeyValuePair<string, object> song in songs)
         {
-            Dictionary<string, object> songResults = songs.Child(song.Key);
+            DictionaryData songResults = songs.GetChild(song.Key);
 
             foreach(KeyValuePair<string, object> songResult in songResults)
             {
-                Dictionary<string, object> songResultChild = songResults.Child(songResult.Key);
+                DictionaryData songResultChild = songResults.GetChild(songResult.Key);
 
                 // Missing stars count as 0, and those entries are skipped below.
-                int stars = (int)songResultChild.GetValue("stars", 0L);
+                int stars = (int)songResultChild.GetLong("stars", 0L);
 
                 if(stars <= 0)
                 {

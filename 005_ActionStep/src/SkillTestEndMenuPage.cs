@@ -62,7 +62,7 @@ public class SkillTestEndMenuPage : AnimatedMenuPage<SkillTestEndMenuPage>
 		{
 			return;
 		}
-		var results = HKZIcJe.EGdaHRf(SingletonBehaviour<ScoringHandler>.Instance.CurrentSongRecords, 0.6f);
+		var results = SkillTestResult.Create(SingletonBehaviour<ScoringHandler>.Instance.CurrentSongRecords, 0.6f);
 		// Above 0.6 completes the task. Failed or below 0.5 plays fail sounds, and 0.5 up to but
 		// not including 0.6 plays normal sounds. Exactly 0.6 plays success sounds without
 		// completing.
@@ -135,6 +135,6 @@ public class SkillTestEndMenuPage : AnimatedMenuPage<SkillTestEndMenuPage>
 
 	public override void OnBackPressed()
 	{
-		XGGIQZe.XZWXHRB(CloseAndShowRateGate);
+		SongRatingGiver.PostRoutine(CloseAndShowRateGate);
 	}
 }

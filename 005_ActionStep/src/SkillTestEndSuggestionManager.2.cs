@@ -168,7 +168,7 @@ public class SkillTestEndSuggestionManager : SuggestionManager
 
 		bool higherLevel = false;
 
-		UserProfile profile = ProfileManager.Instance.Current;
+		Profile profile = ProfileManager.Instance.Current;
 		
 		if (profile != null)
 		{

@@ -18,7 +18,7 @@ public class SkillTestEndSuggestionManager : SuggestionManager
     private const float VoiceOverDelaySeconds = 3f;
 
     public SkillTestEndMenuPage SkillTestEndMenuPage { get; private set; }
-    public SkillTestTask SkillTestTask { get { return SkillTestEndMenuPage.SkillTestTask; } }
+    public SkilltestMissionTask SkillTestTask { get { return SkillTestEndMenuPage.SkillTestTask; } }
 
     private NextAction nextAction;
 
@@ -47,7 +47,7 @@ public class SkillTestEndSuggestionManager : SuggestionManager
 
         // With feedback off, no next action is set, so the field keeps its default of Continue (0)
         // for the button, no voice plays and the button text is not updated.
-        if (GlobalSettings.Instance.NoFeedbackToUser)
+        if (AdLessonController.Instance.NoFeedbackToUser)
         {
             SuccessRoot.SetActive(false);
             FailRoot.SetActive(false);
@@ -55,7 +55,7 @@ public class SkillTestEndSuggestionManager : SuggestionManager
             // Disable coloring of graphics
             foreach (var graphic in ColoredGraphics)
             {
-                graphic.color = ColorScheme.Grey6;
+                graphic.color = Theme.Grey6;
             }
 
             // Set text to surpress feedback
@@ -66,7 +66,7 @@ public class SkillTestEndSuggestionManager : SuggestionManager
 
         NextAction nextAction = HandleSkilltestFeedback();
 
-        NotificationErrors? notificationError = GetNotificationError();
+        SuggestionManager.SuggestedAction? notificationError = GetNotificationError();
         if (notificationError.HasValue)
         {
             // A notification error replaces only retry or back-out suggestions; a passed test
@@ -84,7 +84,7 @@ public class SkillTestEndSuggestionManager : SuggestionManager
 
     NextAction HandleSkilltestFeedback()
     {
-        SkillTestResult result = SkillTestResult.Evaluate(ScoringHandler.Instance.CurrentSongRecords, 0.6f);
+        SkillTestResult result = SkillTestResult.Create(ScoringHandler.Instance.CurrentSongRecords, 0.6f);
 
         // A passing result is not enough; a player who failed inside the song still gets the fail
         // branch.
@@ -95,7 +95,7 @@ public class SkillTestEndSuggestionManager : SuggestionManager
 
         foreach (var graphic in ColoredGraphics)
         {
-            ButtonAnimator.ChangeGraphicColor(graphic, success ? ColorScheme.Green : ColorScheme.Orange);
+            ButtonAnimator.ChangeGraphicColor(graphic, success ? Theme.Green : Theme.Orange);
         }
 
         if (!success)
@@ -110,7 +110,7 @@ public class SkillTestEndSuggestionManager : SuggestionManager
             // Do something else message...
             Description.text = string.Format("Oh well. You only got {0} of {1} notes right this time, but don’t worry, there’s plenty songs for your level!", result.TotalCorrectlyPlayedEvents, result.TotalEvents);
 
-            return LiveLessonStage.IsStageRunning ? NextAction.BackToLesson : NextAction.BackToMissions;
+            return DailyLesson.IsStageRunning ? NextAction.BackToLesson : NextAction.BackToMissions;
         }
 
         // Success...
@@ -123,9 +123,9 @@ public class SkillTestEndSuggestionManager : SuggestionManager
             // Non-bass level 1 missions look for the next mission in the "Lead" category rather
             // than their own.
             if (currentMission.Level == 1 && ProfileManager.CurrentInstrument != Instrument.Bass)
-                nextMission = currentMission.TryGetNextMission("Lead");
+                nextMission = currentMission.FindNextSkillTest("Lead");
             else
-                nextMission = currentMission.TryGetNextMission(currentMission.Category);
+                nextMission = currentMission.FindNextSkillTest(currentMission.Category);
 
             // Without a next mission this falls through to the plain pass message and Continue.
             if (nextMission != null)
@@ -144,7 +144,7 @@ public class SkillTestEndSuggestionManager : SuggestionManager
     {
         // During a live lesson stage, suggestions that would leave for another test or the
         // missions list become Continue.
-        if(LiveLessonStage.IsStageRunning)
+        if(DailyLesson.IsStageRunning)
         {
             switch (action)
             {

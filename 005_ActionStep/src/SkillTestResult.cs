@@ -7,7 +7,7 @@ public class SkillTestResult
 {
     private float passThreshold;
 
-    private SkillTestResult(List<SkillData> skillData, float passThreshold)
+    private SkillTestResult(List<SongPlayInformation> skillData, float passThreshold)
     {
         this.passThreshold = passThreshold;
         TotalCorrectlyPlayedEvents = skillData.Sum(score => score.TotalCorrectlyPlayedEvents);
@@ -20,7 +20,7 @@ public class SkillTestResult
 
     public int TotalEvents { get; private set; }
 
-    public static SkillTestResult Create(List<SkillData> skillData, float passThreshold)
+    public static SkillTestResult Create(List<SongPlayInformation> skillData, float passThreshold)
     {
         SkillTestResult result = new SkillTestResult(skillData, passThreshold);
         result.CalculateSuccessRatio();

@@ -12,13 +12,13 @@ public class SkilltestMissionTask : Task
 
     }
 
-    public SongData Song { get; private set; }
+    public Song Song { get; private set; }
 
     public string Category
     {
         get
         {
-            return SkilltestExtensions.ToSkilltestCategory(ParentMission.Category);
+            return StringFormatter.GetCategoryName(ParentMission.Category);
         }
     }
 
@@ -28,8 +28,8 @@ public class SkilltestMissionTask : Task
     /// </summary>
     private void SelectSkilltestSong()
     {
-        List<SongData> songs = SongDataManager.Instance.SkilltestSongs;
-        List<SongData> categoryLevelSpecificSongs = new List<SongData>();
+        List<Song> songs = SongDataManager.Instance.SkilltestSongs;
+        List<Song> categoryLevelSpecificSongs = new List<Song>();
         for (int i = 0; i < songs.Count; i++)
         {
             if (songs[i].Category.Equals(Category, StringComparison.CurrentCultureIgnoreCase) && songs[i].Level == Level)
@@ -63,6 +63,6 @@ public class SkilltestMissionTask : Task
             return;
         }
 
-        StartSongHelper.StartSong(Song);
+        SongLoader.PlaySong(Song);
     }
 }

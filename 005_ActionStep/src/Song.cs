@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
@@ -5,7 +6,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
 
-public class Song : ITutorialSong, ISongInfo, IRateable, IContentData
+public class Song : ITutorialSong, ISongInfo, IRateable, IContentData, IPropertyChangedNotifier
 {
     public class SongAuxData
     {
@@ -242,10 +243,22 @@ public class Song : ITutorialSong, ISongInfo, IRateable, IContentData
         get { return SongDataManager.Instance.IsSongFavorited(this); }
     }
 
-    /// <summary>Tells the favourites' listeners that this song's favourite state changed.</summary>
+    /// <summary>Raised when something shown about the song changed (its favourite state).</summary>
+    public event Action PropertyChanged;
+
+    public void NotifyPropertyChanged()
+    {
+        if (PropertyChanged != null)
+        {
+            PropertyChanged();
+        }
+    }
+
+    /// <summary>Tells the favourites' listeners, and the song's own, that its favourite state changed.</summary>
     public void RECWNae()
     {
         FavoriteSongs.NotifyToggled(this);
+        NotifyPropertyChanged();
     }
 
     /// <summary>

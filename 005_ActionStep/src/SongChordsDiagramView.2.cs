@@ -379,7 +379,7 @@ public class SongChordsDiagramView : MonoBehaviour {
 
 	public void SetStringTuningAccordingToExercise()
 	{
-		SetStringMidiNotes(CoreData.GetLearningService().GetWelEvaluator().GetOpenStringMidiNotes());
+		SetStringMidiNotes(LanleTor.Instance.GetExerciseSong().GetWelEvaluator().GetOpenStringMidiNotes());
 	}
 
 	public void SetStringMidiNotes(sbyte[] openStringNotes)

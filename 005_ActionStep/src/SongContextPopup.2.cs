@@ -27,7 +27,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
 
     private GenericContextButton[] buttons;
 
-    public Song SongData { get; private set; }
+    public SongData SongData { get; private set; }
 
     protected override void Awake()
     {
@@ -38,14 +38,14 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
         buttons = FavoriteButton.transform.parent.GetComponentsInChildren<GenericContextButton>();
     }
 
-    public static void Show(Song songData)
+    public static void Show(SongData songData)
     {
         // Creates the singleton before filling it, so Instance is set when ShowInstance runs.
         CreateInstance();
         Instance.ShowInstance(songData);
     }
 
-    private void ShowInstance(Song songData)
+    private void ShowInstance(SongData songData)
     {
         SongData = songData;
         Heading.text = SongData.Title.ToUpper();
@@ -159,9 +159,9 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
 
     private void DeleteSong()
     {
-        // The {id} placeholder is filled by AddSegment below.
-        var request = new HTTPRequestHelper("/songs/user/remove/{id}", HTTPMethods.Post);
-        request.AddSegment("id", SongData.SongId);
+        // The {id} placeholder is filled by AddUrlSegment below.
+        var request = new ApiRequest("/songs/user/remove/{id}", HTTPMethods.Post);
+        request.AddUrlSegment("id", SongData.SongId);
 
         GenericWaitingScreen.StartWaiting(gameObject, "Deleting song...");
         request.Execute(result =>
@@ -187,13 +187,13 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
     
     public void OnReportClicked()
     {
-        var url = CloudDownload.WebSiteAddress + ReportRightInfrigmentUrl + "?songid=" + SongData.SongId;
+        var url = ApiAddresses.WebSiteAddress + ReportRightInfrigmentUrl + "?songid=" + SongData.SongId;
         Application.OpenURL(url);
     }
 
     public void OnFavoriteClicked()
     {
-        SongData.ToggleFavorite();
+        MenuController.ToggleFavorite(SongData);
         if (MenuPage<SongMenuPage>.Instance != null)
             MenuPage<SongMenuPage>.Instance.ReloadSongPages();
         Close();

@@ -11,7 +11,7 @@ using MusicScore;
 /// Parsed score plus song settings copied at construction. Later edits to the Song do not
 /// change these fields.
 /// </summary>
-public class SongData : IContentData, IRateable
+public class SongData : IContentData, IRateable, IPropertyChangedNotifier
 {
 	public readonly Song Song;
 	public readonly Score Score;
@@ -66,6 +66,8 @@ public class SongData : IContentData, IRateable
 	public bool CurrentUserIsOwner { get { return Song.CurrentUserIsOwner; } }
 	public bool IsUserSong { get { return Song.IsUserSong; } }
 	public bool IsFavoriteSong { get { return Song.IsFavoriteSong; } }
+	/// <summary>The song's own change notice (SongData holds no state of its own that changes).</summary>
+	public event Action PropertyChanged { add { Song.PropertyChanged += value; } remove { Song.PropertyChanged -= value; } }
 	/// <summary>Where a song is asked for, the song this data was built from.</summary>
 	public static implicit operator Song(SongData data) { return data == null ? null : data.Song; }
 

@@ -168,6 +168,22 @@ public class SongDataManager : SingletonBehaviour<SongDataManager>
     }
 
     /// <summary>
+    /// A song by id for a caller that can wait: the cached song when there is one, else the song
+    /// fetched from the server ("/songs/{id}"). The callback gets null when the song cannot be had.
+    /// </summary>
+    public void GetSongDataWithID(string songId, System.Action<Song> callback)
+    {
+        Song cached = GetSong(songId);
+        if (cached != null)
+        {
+            callback(cached);
+            return;
+        }
+        var request = new ApiRequest("/songs/" + songId, BestHTTP.HTTPMethods.Post);
+        request.Execute<Song>(response => callback(response.IsSuccess ? response.Data : null));
+    }
+
+    /// <summary>
     /// Determine if a song is unsupported by the platform.
     /// </summary>
     /// <param name="song">Song to test.</param>
@@ -245,6 +261,12 @@ public class SongDataManager : SingletonBehaviour<SongDataManager>
     public bool IsSongFavorited(Song song)
     {
         // Presence of the key alone marks a favourite; the stored value is always true.
+        return favoritedSongs.ContainsKey(song.SongId);
+    }
+
+    /// <summary>The same favourite check for a song known only by its catalogue info.</summary>
+    public bool IsSongFavorited(SongInfo song)
+    {
         return favoritedSongs.ContainsKey(song.SongId);
     }
 

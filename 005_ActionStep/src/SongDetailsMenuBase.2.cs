@@ -25,6 +25,8 @@ public abstract class SongDetailsMenuBase<T> : AnimatedMenuPage<T> where T : Son
 
     protected GameObject CurrentTab { get; set; }
     public SongData SongData { get; private set; }
+    /// <summary>Whether the page was opened from a public profile; cleared on every show.</summary>
+    public bool OpenedFromPublicProfile { get; set; }
 
     public static void Show(SongData songData, string source)
     {
@@ -36,6 +38,7 @@ public abstract class SongDetailsMenuBase<T> : AnimatedMenuPage<T> where T : Son
 
     protected virtual void ShowInstance(SongData songData)
     {
+        OpenedFromPublicProfile = false;
         Populate(songData);
         Open();
     }

@@ -28,7 +28,7 @@ public class SongDetailsMenuPage : SongDetailsMenuBase<SongDetailsMenuPage>
         leaderboardItems.Add(new OnClickMenuButtonAction("Global", HandleGlobalClicked));
         leaderboardItems.Add(new OnClickMenuButtonAction("Friends", HandleFriendsClicked));
 
-        items.Add(new ListButtonInfo("Leaderboards", leaderboardItems.ToArray()));
+        items.Add(new OnClickMenuExpandableButtonAction("Leaderboards", leaderboardItems.ToArray()));
         ButtonManager.ReplaceButtons(items.ToArray());
     }
 

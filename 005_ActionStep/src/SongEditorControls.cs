@@ -25,15 +25,14 @@ public class SongEditorControls : MenuPage<SongEditorControls>
 		var gameplayController = MainGameplayController.Instance;
 
 		// Gameplay is paused before the save page opens over it.
-		gameplayController.Pause( true, true );
+		gameplayController.Pause( true );
 
-		SongSavePage.ShowForSong( gameplayController.SongAndScore, false, null );
+		SongSavePage.ShowForSong( gameplayController.LoadedSongData, gameplayController.LoadedExerciseData as XmlExerciseData );
 	}
 
 	public void OnBackFromSongEditor()
 	{
-		// Subscribing starts the exit; the result is ignored.
-		MainGameplayController.Instance.ExitMainGameplay().Subscribe();
+		MainGameplayController.Instance.ExitMainGameplay();
 	}
 	#endregion
 }

@@ -15,7 +15,7 @@ public class SongEndActionSuggester : SongActionSuggester
 	/// </summary>
 	private static int skillTestSuggestionCount;
 
-	private AXaBIBf songSession;
+	private ExerciseDataNew songSession;
 
 	private bool wasScored;
 
@@ -39,7 +39,7 @@ public class SongEndActionSuggester : SongActionSuggester
 
 	private ZBXXZdA personalizedLesson;
 
-	public SongEndActionSuggester(AXaBIBf songSession, bool wasScored, List<PLYYVOB> partResults, float accuracy, bool hasRecording, bool canRecord, ZBXXZdA personalizedLesson, int? partIndex = null, bool taskCompleted = false)
+	public SongEndActionSuggester(ExerciseDataNew songSession, bool wasScored, List<PLYYVOB> partResults, float accuracy, bool hasRecording, bool canRecord, ZBXXZdA personalizedLesson, int? partIndex = null, bool taskCompleted = false)
 	{
 		this.songSession = songSession;
 		this.wasScored = wasScored;

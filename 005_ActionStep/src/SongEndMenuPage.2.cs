@@ -80,7 +80,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 		private set;
 	}
 
-	public SkillTest SuggestedSkillTest
+	public Mission SuggestedSkillTest
 	{
 		get;
 		set;
@@ -98,7 +98,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 	{
 		get
 		{
-			return GoalManager.CurrentTask != null && GoalManager.CurrentTask.ParentMission != null && GoalManager.CurrentTask.ParentMission.IsSkillTest;
+			return MissionManager.CurrentTask != null && MissionManager.CurrentTask.ParentMission != null && MissionManager.CurrentTask.ParentMission.IsSkillTest;
 		}
 	}
 
@@ -128,41 +128,41 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 		ChallengeColoring.Populate(SongData.WeeklyChallenge);
 		Open();
 		Populate();
-		List<MenuButtonDefinition> list = new List<MenuButtonDefinition>();
+		List<MenuButtonAction> list = new List<MenuButtonAction>();
 		// "My Level" is listed first, and only when that leaderboard is enabled.
-		if (Syllabus.UserLevelLeaderboard.IsEnabled)
+		if (FeatureToggles.UserLevelLeaderboard.IsEnabled)
 		{
-			list.Add(new MenuButtonDefinition("My Level", delegate
+			list.Add(new OnClickMenuButtonAction("My Level", delegate
 			{
 				ShowTab(delegate
 				{
-					ShowLeaderboards(LeaderboardScope.MyLevel);
+					ShowLeaderboards(LeaderboardType.MyLevel);
 				});
 			}));
 		}
-		list.Add(new MenuButtonDefinition("Global", delegate
+		list.Add(new OnClickMenuButtonAction("Global", delegate
 		{
 			ShowTab(delegate
 			{
-				ShowLeaderboards(LeaderboardScope.Global);
+				ShowLeaderboards(LeaderboardType.Global);
 			});
 		}));
-		list.Add(new MenuButtonDefinition("Friends", delegate
+		list.Add(new OnClickMenuButtonAction("Friends", delegate
 		{
 			ShowTab(delegate
 			{
-				ShowLeaderboards(LeaderboardScope.Friends);
+				ShowLeaderboards(LeaderboardType.Friends);
 			});
 		}));
 		// Replay is hidden once the current daily-lesson stage is completed.
 		ReplayButton.SetActive(!DailyLesson.CurrentStageCompleted);
-		ButtonManager.ReplaceButtons(new MenuButtonDefinition("Overview", delegate
+		ButtonManager.ReplaceButtons(new OnClickMenuButtonAction("Overview", delegate
 		{
 			ShowTab(ShowOverview);
-		}), new MenuButtonDefinition("Statistics", delegate
+		}), new OnClickMenuButtonAction("Statistics", delegate
 		{
 			ShowTab(ShowStatistics);
-		}), new CollectionMenuButtonDefinition("Leaderboards", list.ToArray()));
+		}), new TopMenuButtonAction("Leaderboards", list.ToArray()));
 	}
 
 	private void Populate()
@@ -177,7 +177,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 		UpdateFavorite();
 		SessionMetrics.AddCurrentSong((!didPlayerFinishSongSuccessfully) ? "failed" : "succeeded");
 		AnalyticsHelper.AddAudioSnapshot(SongData);
-		int lastHighscore = SongScoreProvider.LastHighscore;
+		int lastHighscore = ScoresHelper.LastHighscore;
 		int latestTotalScore = ScoringHandler.Instance.GetLatestTotalScore();
 		// An equal score is not a new highscore.
 		bool isNewHighscore = latestTotalScore > lastHighscore;
@@ -187,7 +187,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 		// Entrance waits 0.7 s plus 0.6 s per score record, e.g. 3 records give 0.7 + 1.8 = 2.5 s
 		// before the counter starts.
 		float num = 0.7f + (float)count * 0.6f;
-		SequenceEvaluator.InvokeAfter(this, num, delegate
+		CoroutineExtensions.SafelyStartDelayedCoroutine(this, num, delegate
 		{
 			TopAnimator.Show();
 			BottomAnimator.Show();
@@ -202,7 +202,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 		float delay = num + (float)((!isNewHighscore) ? 2 : 3) * 0.7f;
 		SuggestionsManager.DoMissionFeedback(this, delay);
 		// With no user feedback, sounds and the daily-goal dial are skipped entirely.
-		if (LessonAdSystem.Instance.NoFeedbackToUser)
+		if (AdLessonController.Instance.NoFeedbackToUser)
 		{
 			return;
 		}
@@ -218,7 +218,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 		{
 			SuggestionsManager.PlayNormalSounds();
 		}
-		DailyGoalDial.gameObject.SetActive(Syllabus.DailyGoal.IsEnabled);
+		DailyGoalDial.gameObject.SetActive(FeatureToggles.DailyGoal.IsEnabled);
 		DailyGoalManager.Get(DailyGoalType.Stars, delegate(DailyGoalLog log)
 		{
 			// The dial fills 0.3 s after the top and bottom bars appear.
@@ -239,7 +239,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 				}
 			});
 		}
-		SequenceEvaluator.InvokeAfter(this, delay, delegate
+		CoroutineExtensions.SafelyStartDelayedCoroutine(this, delay, delegate
 		{
 			DailyGoalDial.Initialize(log.Current.Count, log.Current.Goal);
 		});
@@ -316,13 +316,13 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 		if (!flag2)
 		{
 			// Only fills unset red-dot flags, so a value already stored is kept.
-			if (!RedDotManager.ShowRedDotForSongs.HasValue)
+			if (!PrivarenSettings.ShowRedDotForSongs.HasValue)
 			{
-				RedDotManager.ShowRedDotForSongs = true;
+				PrivarenSettings.ShowRedDotForSongs = true;
 			}
-			if (!RedDotManager.ShowRedDotForChallenges.HasValue)
+			if (!PrivarenSettings.ShowRedDotForChallenges.HasValue)
 			{
-				RedDotManager.ShowRedDotForChallenges = true;
+				PrivarenSettings.ShowRedDotForChallenges = true;
 			}
 		}
 		return flag2;
@@ -371,7 +371,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 		// Each action label is sent at most once per page instance.
 		if (!sentAnalyticsEvents.Contains(actionLabel))
 		{
-			AnalyticsTracker.SendEvent("Song End Screen Accessed", "Game", string.Empty, new Dictionary<string, string>
+			Analytics.LogEvent("Song End Screen Accessed", "Game", string.Empty, new Dictionary<string, string>
 			{
 				{
 					"Song End Screen Action",
@@ -393,13 +393,13 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 			overviewInstance = TabContent.gameObject.InstantiateAndPrepare(OverviewPrefab);
 			PrepareTab(overviewInstance);
 		}
-		overviewInstance.Initialize(SongData, SongOverview.Modes.EndScreen, Part);
+		overviewInstance.Initialize(SongData, SongOverview.SongOverviewMode.EndScreen, Part);
 		currentTab = overviewInstance.gameObject;
 		ShowNavigationElements(true);
 		SendAnalyticsEvent("Overview");
 	}
 
-	private void ShowLeaderboards(LeaderboardScope scope)
+	private void ShowLeaderboards(LeaderboardType scope)
 	{
 		if (leaderboardInstance == null)
 		{
@@ -456,7 +456,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 
 	public void ShowRatingDisplay(bool b)
 	{
-		bool flag = RatingsDataProvider.GetRatingForId(SongData) > 0;
+		bool flag = RatingRepository.GetRating(SongData) > 0;
 		// Syllabus songs allow rating only for the whole song (no part) and, after a failing stop,
 		// only if already rated.
 		isRatingEnabled = b && (!IsSyllabusSong || (overviewInstance.Part == null && (!ScoringHandler.Instance.SongStoppedDueToUserFailing || flag)));
@@ -601,8 +601,8 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 			SongDetailsMenuPage.Hide();
 			// The task is captured now because GoalManager.CurrentTask may change during the 1 s
 			// delay.
-			MergedTask currentTaskCopy = GoalManager.CurrentTask;
-			SingletonBehaviour<CoroutineRunner>.Instance.InvokeAfter(1f, delegate
+			Task currentTaskCopy = MissionManager.CurrentTask;
+			SingletonBehaviour<CoroutineRunner>.Instance.WaitForSecondsAndExecute(1f, delegate
 			{
 				// The mission page may have closed during the delay.
 				if (MenuPage<MissionMenuPage>.Instance != null)

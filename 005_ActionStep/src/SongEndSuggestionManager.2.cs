@@ -73,7 +73,7 @@ public class SongEndSuggestionManager : SuggestionManager
         this.SongEndMenuPage = menu;
         this.voiceoverWaitTime = voiceWaitTime;
 
-        if(LessonAdSystem.Instance.NoFeedbackToUser)
+        if(AdLessonController.Instance.NoFeedbackToUser)
         {
             SetNextAction(SuggestedAction.Continue);
             return;
@@ -101,7 +101,7 @@ public class SongEndSuggestionManager : SuggestionManager
         {
             // Practice mode is offered only when the experiment is off or the song level is above
             // 0. Even then it needs at most 3 correct events or a TryAgain suggested last time.
-            if (Experiments.DontSuggestPracticeLevel0.IsDisabled || MainGameplayController.Instance.LoadedSongData.Level > 0)
+            if (FeatureToggles.DontSuggestPracticeLevel0.IsDisabled || MainGameplayController.Instance.LoadedSongData.Level > 0)
             {
                 if (ScoringHandler.Instance.CurrentSongTotalCorrectlyPlayedEvents <= 3 || previousAction == SuggestedAction.TryAgain)
                 {
@@ -180,13 +180,13 @@ public class SongEndSuggestionManager : SuggestionManager
             return null;
         }
         
-        var mission = GoalsHandler.CurrentMission;
+        var mission = MissionManager.CurrentMission;
         if(mission == null)
         {
             return null;
         }
         
-        var nextMission = mission.GetNextIncompleteMissionInCategory(mission.Category);
+        var nextMission = mission.FindNextSkillTest(mission.Category);
         if(nextMission == null)
         {
             return null;
@@ -399,7 +399,7 @@ public class SongEndSuggestionManager : SuggestionManager
             if(nextAction == SuggestedAction.PlayInPracticeMode || nextAction == SuggestedAction.TryAgain)
             {
                 // Skipping a lesson task is offered only outside development mode.
-                if (!ProductCenter.DevelopmentMode)
+                if (!PrivarenSettings.DevelopmentMode)
                 {
                     return SuggestedAction.SkipDailyLessonTask;
                 }
@@ -408,8 +408,8 @@ public class SongEndSuggestionManager : SuggestionManager
             return SuggestedAction.ContinueDailyLesson;
         }
 
-        Mission mission = GoalsHandler.CurrentMission;
-        Task task = GoalsHandler.CurrentTask;
+        Mission mission = MissionManager.CurrentMission;
+        Task task = MissionManager.CurrentTask;
         if (mission == null || task == null)
         {
             return SuggestedAction.Continue;
@@ -429,7 +429,7 @@ public class SongEndSuggestionManager : SuggestionManager
     {
         // Without loaded song data this stays 0, so PlayedOnlyOneSongPart returns false.
         int allSongPartsInSong = 0;
-        SongData currentSongData = MainGameplayController.Instance.LoadedSongData;
+        var currentSongData = MainGameplayController.Instance.LoadedSongData;
         if(currentSongData != null)
         {
             allSongPartsInSong = currentSongData.AuxData.PartCount;

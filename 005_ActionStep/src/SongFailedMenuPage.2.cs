@@ -6,7 +6,7 @@ public class SongFailedMenuPage : AnimatedMenuPage<SongFailedMenuPage>
     public PercentageDisplayController PercentageDisplayController;
     public SongFailedSuggestionManager SongFailedSuggestionManager;
 
-    public Exercise ExerciseData { get; private set; }
+    public ExerciseData ExerciseData { get; private set; }
     public SongData SongData { get; private set; }
 
     public float Progress { get; private set; }
@@ -14,13 +14,13 @@ public class SongFailedMenuPage : AnimatedMenuPage<SongFailedMenuPage>
     /// <summary>
     /// The instance must exist before Instance is used.
     /// </summary>
-    public static void Show(SongData songData, Exercise source, float progress)
+    public static void Show(SongData songData, ExerciseData source, float progress)
     {
         CreateInstance();
         Instance.ShowInstance(songData, source, progress);
     }
 
-    private void ShowInstance(SongData songData, Exercise source, float progress)
+    private void ShowInstance(SongData songData, ExerciseData source, float progress)
     {
         // Set before Populate, which reads all three.
         SongData = songData;
@@ -96,6 +96,6 @@ public class SongFailedMenuPage : AnimatedMenuPage<SongFailedMenuPage>
             return;
         }
 
-        SongData.ShowSong();
+        SongLoader.PlaySong(SongData.Song);
     }
 }

@@ -59,7 +59,7 @@ public class SongFretmap : MonoBehaviour
 
 		// The loading indicator hides when the request completes or fails, and a failure shows the
 		// failed fader. AddTo ties the subscription to this object's lifetime.
-		LaVJbff.IOcHFBB( this.SongData )
+		ExerciseDataLoader.LoadExerciseData( this.SongData )
 			.DoOnTerminate( this.loadingIndicator.Hide )
 			.Subscribe( this.HandleExerciseDataLoaded, ex => this.loadingFailed.Show() )
 			.AddTo( this );
@@ -68,7 +68,7 @@ public class SongFretmap : MonoBehaviour
 
 	#region Implementation
 
-	private void HandleExerciseDataLoaded( AXaBIBf data )
+	private void HandleExerciseDataLoaded( ExerciseDataNew data )
 	{
 		this.loadingIndicator.Hide();
 		this.content.Show();
@@ -160,12 +160,12 @@ public class SongFretmap : MonoBehaviour
 
 	public void OnPlayClicked()
 	{
-		HKCZJPA.VfYKZSe( SongData );
+		SongLoader.PlaySong( SongData );
 	}
 
 	public void OnPracticeClicked()
 	{
-		HKCZJPA.VfYKZSe( SongData, null, true );
+		SongLoader.PlaySong( SongData, true );
 	}
 	#endregion
 }

@@ -25,7 +25,7 @@ public class SongLeaderboard : MonoBehaviour
 
     public Image[] BackgroundColoredImages;
 
-    private ObservableAutoProperty<SongData> songDataProperty;
+    private ViewModelProperty<SongData> songDataProperty;
     public SongData SongData { get { return songDataProperty.Value; } }
     public LeaderboardType LeaderboardType { get; private set; }
     public int? Part { get; private set; }
@@ -34,7 +34,7 @@ public class SongLeaderboard : MonoBehaviour
 
     void Awake()
     {
-        songDataProperty = new ObservableAutoProperty<SongData>(Reload);
+        songDataProperty = new ViewModelProperty<SongData>(Reload);
     }
 
     void OnDestroy()

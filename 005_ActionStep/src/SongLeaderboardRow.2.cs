@@ -51,7 +51,7 @@ public class SongLeaderboardRow : PagedListRow<LeaderboardApi.HighscoreEntry>
         var level = 0f;
         // Users without Levels show level 0.
         if (Highscore.User.Levels != null)
-            level = UserProfile.MasterLevelFromDict(Highscore.User.Levels);
+            level = Profile.MasterLevelFromDict(Highscore.User.Levels);
         Level.Reset(level);
 
         // FollowButton is optional. When it is assigned, UnfollowButton must be assigned too.
@@ -68,7 +68,7 @@ public class SongLeaderboardRow : PagedListRow<LeaderboardApi.HighscoreEntry>
             // The placeholder is set first, so the previous user's avatar never shows during the
             // load.
             Image.texture = placeholderImage;
-            Facebook.AvatarLoader.LoadInto(Facebook.AvatarLoader.GetFromFacebookUserID(Highscore.User.UserID), (Texture2D texture) =>
+            AvatarLoadHelper.LoadTexture(AvatarLoadHelper.GetAvatarURLForProfileId(Highscore.User.UserID), (Texture2D texture) =>
             {
                 // The load can finish after this row was destroyed.
                 if (this != null)
@@ -79,7 +79,7 @@ public class SongLeaderboardRow : PagedListRow<LeaderboardApi.HighscoreEntry>
 
     public void OnFollowToggled()
     {
-        UserFollowHelper.ToggleRelationship(Highscore.User, "Leaderboard", SongData == null ? string.Empty : SongData.Type.ToString());
+        FriendManager.ToggleFollow(Highscore.User, "Leaderboard", SongData == null ? string.Empty : SongData.Type.ToString());
         // This reads Following again to update the buttons without reloading the avatar.
         Populate(shouldReloadImage: false);
     }

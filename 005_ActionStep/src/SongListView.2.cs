@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
-using P31;
 using UniRx;
 
 public class SongListView : FilteredSongListView {
@@ -169,13 +168,13 @@ public class SongListView : FilteredSongListView {
 			// InChallenge takes precedence over InSyllabus. Only the general query receives the
 			// user-created flag.
 			if (SongTypeFilterOptions.Contains (SongFilterOption.InChallenge)) {
-				SongData.GetChallengeSongsCount (searchPhrase, nextSkip, PageSize, MinLevel, MaxLevel, ShowMoreFinished, RatingLevel, backingTrack, backingVideo, false);
+				SongManager.SearchOnlineSongsWeekly (searchPhrase, nextSkip, PageSize, MinLevel, MaxLevel, ShowMoreFinished, RatingLevel, backingTrack, backingVideo, false);
 			}
 			else if (SongTypeFilterOptions.Contains (SongFilterOption.InSyllabus)) {
-				SongData.GetSyllabusSongsCount (searchPhrase, nextSkip, PageSize, MinLevel, MaxLevel, ShowMoreFinished, RatingLevel, backingTrack, backingVideo, false);
+				SongManager.SearchDLCSongs (searchPhrase, nextSkip, PageSize, MinLevel, MaxLevel, ShowMoreFinished, RatingLevel, backingTrack, backingVideo, false);
 			}
 			else {
-				SongData.GetSongsCount (searchPhrase, nextSkip, PageSize, MinLevel, MaxLevel, ShowMoreFinished, RatingLevel, backingTrack, backingVideo, userCreated);
+				SongManager.SearchOnlineSongs (searchPhrase, nextSkip, PageSize, MinLevel, MaxLevel, ShowMoreFinished, RatingLevel, backingTrack, backingVideo, userCreated);
 			}
 
 		} else {
@@ -184,7 +183,7 @@ public class SongListView : FilteredSongListView {
 		}
 	}
 
-	private void ShowMoreFinished (SongData.SongCountsList songData) {
+	private void ShowMoreFinished (SongManager.OnlineSongData songData) {
 		if (songData != null) {
 			// Logged for the first page only. This must run before nextSkip is overwritten below.
 			if (nextSkip == 0 && isInSearchMode)

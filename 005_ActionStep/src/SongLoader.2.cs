@@ -5,20 +5,14 @@ using BestHTTP;
 using Privaren.Networking;
 using Privaren.Analysis;
 using System.Collections.Generic;
-using LoadedSongData = IfVURaB;
-using SongSessionData = IFYHZRe;
-using ExerciseFileData = AXaBIBf;
-using SongAudio = YeKfeYB;
-using LyricsData = GFKfZXe;
-using ExerciseLoader = LaVJbff;
-using AudioLoader = cYZcICe;
+using SongSessionData = EvaluationInput;
+using ExerciseFileData = ExerciseDataNew;
+using SongAudio = BackingTrackSong;
+using LyricsData = LyricsFile;
 using LocalSongAudio = TOMeKcB;
 using AnnotationResourceLoader = WdZWUQB;
-using AnnotationException = TQQSZPf;
 using EditorSongConverter = HeDEDfB;
 using AudioSourceInfo = cVVJOVA.aDbWJWf;
-using ServerConfig = VWbSRGA;
-using PlayMode = VdBEDIB;
 
 public static class SongLoader
 {
@@ -60,11 +54,11 @@ public static class SongLoader
         // its own.
         if (LocalSongAudio.ARQeWPf(song))
         {
-            return AudioLoader.dUPPVWf(song.SongAudioLink.AudioURL);
+            return cYZcICe.dUPPVWf(song.SongAudioLink.AudioURL);
         }
         if (song.ContainsAudio)
         {
-            return AudioLoader.RJdEEJf(song.SongAudioLink, audioUrlResolved, progressMeta, progressAudio);
+            return cYZcICe.RJdEEJf(song.SongAudioLink, audioUrlResolved, progressMeta, progressAudio);
         }
         else
         {
@@ -90,12 +84,10 @@ public static class SongLoader
         {
             var choreographyUrl = GetLyricsUrl(song);
 
-            var reporter = HTTP.ListenToProgress(progress);
-
             // The parse runs on the thread pool and results come back on the main thread. The
             // error is logged and then still propagated, so a lyrics failure fails the song load.
             return HTTP
-                   .RequestBytes(choreographyUrl, HTTPMethods.Get, reporter)
+                   .RequestBytes(new BasicRequest(choreographyUrl), progress)
                    .ContinueWith(ParseLyricsResponse)
                    .ObserveOnMainThread()
                    .DoOnError(error =>
@@ -120,11 +112,11 @@ public static class SongLoader
     {
         // The file data and the annotations built from it are passed on together, but only after
         // the annotation resources have loaded.
-        return ExerciseLoader
-            .IOcHFBB(song, exerciseProgress)
+        return ExerciseDataLoader
+            .LoadExerciseData(song, exerciseProgress)
             .Select(fileData =>
             {
-                var annotationsData = fileData.QOCQFAA(timeSectionIds, null, fullExercise, null, true);
+                var annotationsData = fileData.ToExerciseEvents(timeSectionIds, null, fullExercise, null, true);
                 return UniRx.Tuple.Create(fileData, annotationsData);
             })
             .ContinueWith(tuple => LoadAnnotationResources(tuple.Item2, annotationsProgress)
@@ -171,9 +163,9 @@ public static class SongLoader
 
         // The restart keeps only practice mode; time sections, mastery mode, play mode and the
         // other options fall back to PlaySong's defaults.
-        ExerciseLoader.LBOCEVA(SongSessionData.Latest.LoadedSongData.Song);
+        ExerciseDataLoader.ReleaseCacheForSong(SongSessionData.Latest.LoadedSongData.Song);
 
-        UniRx.IObservable<ExerciseFileData> reloadedExercise = ExerciseLoader.IOcHFBB(SongSessionData.Latest.LoadedSongData.Song);
+        UniRx.IObservable<ExerciseFileData> reloadedExercise = ExerciseDataLoader.LoadExerciseData(SongSessionData.Latest.LoadedSongData.Song);
 
         GenericWaitingScreen.ShowFor(
             reloadedExercise,
@@ -211,7 +203,7 @@ public static class SongLoader
         // built.
         return Observable.Defer(() =>
         {
-            ExerciseLoader.AcNIHCA(song);
+            ExerciseDataLoader.ReleaseCacheExcept(song);
 
             return LoadSong(song, timeSectionIds, fullExercise, ShowAudioSourceDescription);
         });
@@ -250,9 +242,9 @@ public static class SongLoader
         // After an error the pause menu is closed, and the mini game end menu, when present, exits
         // as if pressed.
         PauseMenuPage.Hide();
-        if (MiniGameMain.Instance.MiniGameMenus.endGO.GetComponent<MiniGameEndMenu>() !=null)
+        if (MiniGameMain.Instance.miniGameMenus.endGO.GetComponent<MiniGameEndMenu>() !=null)
         {
-            MiniGameMain.Instance.MiniGameMenus.endGO.GetComponent<MiniGameEndMenu>().ExitPressed();
+            MiniGameMain.Instance.miniGameMenus.endGO.GetComponent<MiniGameEndMenu>().ExitPressed();
         }
     }
 
@@ -272,7 +264,7 @@ public static class SongLoader
         string text = GetAudioSourceDescription(audioSource);
         if (!string.IsNullOrEmpty(text))
         {
-            MenuPage<GenericLoadingScreen>.Instance.SetDescription(text, addDots: true);
+            MenuPage<GenericLoadingScreen>.Instance.SetDescription(text);
         }
     }
 
@@ -299,7 +291,7 @@ public static class SongLoader
     public static bool UseStrummingRegions()
     {
         // Applies only when the flag is set and the instrument is bass or ukulele.
-        return VariableDeclarations.Retention.UseStrummingRegionsAlways && (ProfileManager.CurrentInstrument == Instrument.BASS || ProfileManager.CurrentInstrument == Instrument.UKULELE);
+        return VariableDeclarations.Retention.UseStrummingRegionsAlways && (ProfileManager.CurrentInstrument == Instrument.Bass || ProfileManager.CurrentInstrument == Instrument.Ukulele);
     }
 
     /// <summary>
@@ -317,6 +309,6 @@ public static class SongLoader
 
     private static UniRx.IObservable<LyricsData> ParseLyricsResponse(ByteResponse response)
     {
-        return Observable.Start(() => LyricsData.EIWBLWf(response.Data), UniRx.Scheduler.ThreadPool);
+        return Observable.Start(() => LyricsData.Parse(response.Data), UniRx.Scheduler.ThreadPool);
     }
 }

@@ -33,7 +33,7 @@ public class SongMenuPage : TopMenuPage<SongMenuPage> {
 		switch (option) {
 			case "upload":
 				SongAnalytics.SongCreateClick ();
-				BackingTrackMenuPage.Show (null, true);
+				BackingTrackMenuPage.Show (null, showTranscriptionOption: true);
 				return;
 			default:
 				return;
@@ -80,7 +80,7 @@ public class SongMenuPage : TopMenuPage<SongMenuPage> {
 	public void ReloadSongPages () {
 		// While a collection page is visible, its list is reloaded and the open collection is
 		// flagged as changed. Otherwise the song list reloads.
-		if (TopMenuPage<CollectionMenuPage>.Visible.Value) {
+		if (MenuPage<CollectionMenuPage>.Visible.Value) {
 			if ((MenuPage<CollectionMenuPage>.Instance != null) && (MenuPage<CollectionMenuPage>.Instance.CollectionListView != null))
 				MenuPage<CollectionMenuPage>.Instance.CollectionListView.Reload ();
 			if (openCollectionMenuPage != null)

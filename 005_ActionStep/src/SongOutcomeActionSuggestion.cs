@@ -78,11 +78,11 @@ public class SongOutcomeActionSuggestion : SongActionSuggestionBase
 				return SongActionSuggestion.PlayNextPart;
 		}
 
-		if (LessonStage.IsStageRunning)
+		if (DailyLesson.IsStageRunning)
 			return SongActionSuggestion.ContinuePersonalizedLesson;
 
-		Mission mission = MissionState.CurrentMission;
-		Task task = MissionState.CurrentTask;
+		Mission mission = MissionManager.CurrentMission;
+		Task task = MissionManager.CurrentTask;
 
 		bool isMissionMode = mission != null && task != null;
 

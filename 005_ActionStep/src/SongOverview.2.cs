@@ -28,9 +28,9 @@ public class SongOverview : TaskUI
 	public ChallengeColoring ChallengeColoring;
 	public RatingDisplay RatingDisplay;
 
-	private Cached<SongRecord> songDataProperty;
+	private ViewModelProperty<SongData> songDataProperty;
 
-	public SongRecord SongData
+	public SongData SongData
 	{
 		get
 		{
@@ -59,14 +59,14 @@ public class SongOverview : TaskUI
 		get
 		{
 			return
-				PredefinedSongTask.CurrentTask == null &&
+				MissionManager.CurrentTask == null &&
 				ViewOptions != SongOverviewMode.EndScreen &&
-				!SongLessonController.IsStageRunning;
+				!DailyLesson.IsStageRunning;
 		}
 	}
 
 	private float descriptionHeight = 0f;
-	private ExerciseData exerciseData = null;
+	private ExerciseDataNew exerciseData = null;
 
 	private bool isBallBouncingBeforeSongDisabled = false;
 	private bool isNoteDurationVisualisationEnabled = false;
@@ -75,9 +75,9 @@ public class SongOverview : TaskUI
 	{
 		base.Awake();
 		descriptionHeight = DescriptionElement.preferredHeight;
-		// Whenever Cached runs this callback, the content is redrawn in full: skipAnimation true
+		// Whenever the song reports a change the content is redrawn in full: skipAnimation true
 		// becomes justProgress false.
-		songDataProperty = new Cached<SongRecord>(() => { PopulateSong(true, true); });
+		songDataProperty = new ViewModelProperty<SongData>(() => { PopulateSong(true, true); });
 	}
 
 	protected override void OnDestroy()
@@ -86,16 +86,16 @@ public class SongOverview : TaskUI
 		this.songDataProperty.Value = null;
 	}
 
-	public override void Initialize(TaskData data)
+	public override void Initialize(Task data)
 	{
 		base.Initialize(data);
 		SongTask task = (object)data as SongTask;
 		if (task != null)
 		{
-			isBallBouncingBeforeSongDisabled = task.IsBallBouncingBeforeSongDisabled;
-			isNoteDurationVisualisationEnabled = task.IsNoteDurationVisualisationEnabled;
+			isBallBouncingBeforeSongDisabled = task.CurrentSongTaskData.IsBallBouncingBeforeSongDisabled;
+			isNoteDurationVisualisationEnabled = task.CurrentSongTaskData.IsNoteDurationVisualisationEnabled;
 
-			SongRecord song;
+			SongData song;
 			if (task.SongData != null)
 			{
 				song = task.SongData;
@@ -111,7 +111,7 @@ public class SongOverview : TaskUI
 		}
 	}
 
-	public void Initialize(SongRecord newData, SongOverviewMode viewOptions, int? part = null)
+	public void Initialize(SongData newData, SongOverviewMode viewOptions, int? part = null)
 	{
 		// Same song and part means nothing is redone, so a call that changes only viewOptions is
 		// ignored.
@@ -121,7 +121,7 @@ public class SongOverview : TaskUI
 		}
 
 		// A null result means the song is not cached yet and must be loaded asynchronously below.
-		exerciseData = SongCatalog.IsSongInCache(newData);
+		exerciseData = ExerciseDataLoader.GetLoadedExerciseData(newData);
 		songDataProperty.Value = newData;
 		Part = part;
 		ViewOptions = viewOptions;
@@ -148,7 +148,7 @@ public class SongOverview : TaskUI
 		LoadingFailed.Hide();
 		Content.Hide();
 
-		SongCatalog.RequestSongAsync(SongData)
+		ExerciseDataLoader.LoadExerciseData(SongData)
 			.Subscribe((newData) =>
 			{
 				exerciseData = newData;
@@ -249,7 +249,7 @@ public class SongOverview : TaskUI
 		FavoriteButton.gameObject.SetActive(!SongData.IsFavoriteSong);
 		UnfavoriteButton.gameObject.SetActive(SongData.IsFavoriteSong);
 
-		if (Features.TeacherDashboard.IsEnabled && TeacherProfileManager.Instance.IsTeacher)
+		if (FeatureToggles.TeacherDashboard.IsEnabled && TeacherProfileManager.Instance.IsTeacher)
 		{
 			AssignHomeworkButton.gameObject.SetActive(true);
 		}
@@ -291,10 +291,10 @@ public class SongOverview : TaskUI
 		bool isBallBouncingBeforeSongDisabled = this.isBallBouncingBeforeSongDisabled;
 		bool isNoteDurationVisualisationEnabled = this.isNoteDurationVisualisationEnabled;
 
-		MusicServiceClient.SongPlayStarted(SongData, null, false, isBallBouncingBeforeSongDisabled, isNoteDurationVisualisationEnabled);
+		SongLoader.PlaySong(SongData, false, false, false, null, null, isBallBouncingBeforeSongDisabled, isNoteDurationVisualisationEnabled);
 
 		// A task start is reported only inside a lesson stage or for syllabus songs.
-		if (SongLessonController.IsStageRunning || SongData.IsFromSyllabus)
+		if (DailyLesson.IsStageRunning || SongData.IsFromSyllabus)
 		{
 			OnTaskPlayStarted();
 		}
@@ -307,7 +307,7 @@ public class SongOverview : TaskUI
 
 	public void OnFavoriteClicked()
 	{
-		MusicServiceClient.UpdateFavoriteSong(SongData);
+		MenuController.ToggleFavorite(SongData);
 	}
 
 	public void OnPracticeClicked()
@@ -324,7 +324,7 @@ public class SongOverview : TaskUI
 		}
 
 		PredefinedSongTask.CurrentSong = SongData;
-		MusicServiceClient.SongPlayStarted(SongData, null, true, isBallBouncingBeforeSongDisabled, isNoteDurationVisualisationEnabled);
+		SongLoader.PlaySong(SongData, true, false, false, null, null, isBallBouncingBeforeSongDisabled, isNoteDurationVisualisationEnabled);
 	}
 
 	public void OnAssignHomeworkClicked()

@@ -27,28 +27,27 @@ public class SongOverviewMenuPage : SongDetailsMenuBase<SongOverviewMenuPage>
 	protected override void ShowInstance(SongData songData)
 	{
 		base.ShowInstance(songData);
-		Title.color = SongData.WeeklyChallenge != null ? SongData.WeeklyChallenge.AccentColor : SharedColors.White;
+		Title.color = SongData.WeeklyChallenge != null ? SongData.WeeklyChallenge.AccentColor : Colors.White;
 
-		List<MenuButtonBase> buttons = new List<MenuButtonBase>();
-		buttons.Add(new MenuButton("Overview", () => ShowTab(ShowOverview)));
+		List<MenuButtonAction> buttons = new List<MenuButtonAction>();
+		buttons.Add(new OnClickMenuButtonAction("Overview", () => ShowTab(ShowOverview)));
 		if (ProfileManager.CurrentInstrument.UsesChordMaps())
 		{
-			buttons.Add(new MenuButton("Chords", () => ShowTab(ShowChords)));
+			buttons.Add(new OnClickMenuButtonAction("Chords", () => ShowTab(ShowChords)));
 		}
 		if (ProfileManager.CurrentInstrument.MayUseTablature())
 		{
-			buttons.Add(new MenuButton("Fretmap", () => ShowTab(ShowFretmap)));
+			buttons.Add(new OnClickMenuButtonAction("Fretmap", () => ShowTab(ShowFretmap)));
 		}
 
-		List<MenuButton> leaderboards = new List<MenuButton>();
+		List<OnClickMenuButtonAction> leaderboards = new List<OnClickMenuButtonAction>();
 		// The Classroom instrument gets no "My Level" board.
 		if(ProfileManager.CurrentInstrument != Instrument.Classroom)
-			leaderboards.Add(new MenuButton("My Level", () => ShowTab(() => ShowLeaderboards(LeaderboardType.MyLevel))));
+			leaderboards.Add(new OnClickMenuButtonAction("My Level", () => ShowTab(() => ShowLeaderboards(LeaderboardType.MyLevel))));
 		
-		// Weekly challenge songs always enable the global board.
-		leaderboards.Add(new MenuButton("Global", () => ShowTab(() => ShowLeaderboards(LeaderboardType.Global)), forceEnable: songData.WeeklyChallenge != null));
-		leaderboards.Add(new MenuButton("Friends", () => ShowTab(() => ShowLeaderboards(LeaderboardType.Friends))));
-		buttons.Add(new MultipleChoiceButton("Leaderboards", true, leaderboards.ToArray()));
+		leaderboards.Add(new OnClickMenuButtonAction("Global", () => ShowTab(() => ShowLeaderboards(LeaderboardType.Global))));
+		leaderboards.Add(new OnClickMenuButtonAction("Friends", () => ShowTab(() => ShowLeaderboards(LeaderboardType.Friends))));
+		buttons.Add(new OnClickMenuExpandableButtonAction("Leaderboards", leaderboards.ToArray()));
 
 		ButtonManager.ReplaceButtons(buttons.ToArray());
 	}
@@ -59,15 +58,15 @@ public class SongOverviewMenuPage : SongDetailsMenuBase<SongOverviewMenuPage>
 		// part are unchanged.
 		if (overviewInstance == null)
 		{
-			overviewInstance = InstantiateAndPrepare<SongOverview>(TabContent.gameObject, OverviewPrefab);
+			overviewInstance = TabContent.gameObject.InstantiateAndPrepare(OverviewPrefab);
 		}
 		if (songTask == null)
 		{
-			overviewInstance.Initialize(SongData, SongOverview.ViewMode.NoDetails);			
+			overviewInstance.Initialize(SongData, SongOverview.SongOverviewMode.NoDetails);			
 		}
 		else
 		{
-			overviewInstance.Initialize(songTask, SongOverview.ViewMode.NoDetails);
+			overviewInstance.Initialize(songTask);
 		}
 
 		CurrentTab = overviewInstance.gameObject;

@@ -21,13 +21,13 @@ public class SongPartItem : PartItem<SongData>
 		bool disableBallBouncing = false;
 		bool isNoteDurationVisualisationEnabled = false;
 		bool useGentleTimingTexts = false;
-		SongTask songTask = SongTask.CurrentTask as SongTask;
+		SongTask songTask = MissionManager.CurrentTask as SongTask;
 		if (songTask != null)
 		{
 			disableBallBouncing = songTask.CurrentSongTaskData.IsBallBouncingBeforeSongDisabled;
 			isNoteDurationVisualisationEnabled = songTask.CurrentSongTaskData.IsNoteDurationVisualisationEnabled;
 			useGentleTimingTexts = songTask.CurrentSongTaskData.UseGentleTimingTexts;
 		}
-		SongActions.PlaySongList(Item, PartID, false, false, disableBallBouncing, isNoteDurationVisualisationEnabled, PlayMode.Normal, useGentleTimingTexts);
+		SongLoader.PlaySong(Item, false, false, useGentleTimingTexts, new[] { PartID }, null, disableBallBouncing, isNoteDurationVisualisationEnabled, PlayMode.Normal);
 	}
 }

@@ -61,7 +61,7 @@ public class SongPreview : IDisposable
         }
     }
 
-    public void Setup(AXaBIBf session, MusicScoreTimeGrid timeGrid, bool withAccompaniment, bool withCountIn)
+    public void Setup(ExerciseDataNew session, MusicScoreTimeGrid timeGrid, bool withAccompaniment, bool withCountIn)
     {
         if (timeGrid == null)
         {
@@ -84,11 +84,11 @@ public class SongPreview : IDisposable
         CreateMetronome(tempoTrack, withCountIn);
     }
 
-    private void CreateTrackSynthesizers(AXaBIBf session, MusicScoreTimeGrid timeGrid, bool withAccompaniment)
+    private void CreateTrackSynthesizers(ExerciseDataNew session, MusicScoreTimeGrid timeGrid, bool withAccompaniment)
     {
         var Score = session.Score;
         var exerciseTrackId = session.ExerciseTrackId;
-        var synthOption = eEccWbA.bKGZRHA(session.JTEVSWA(null, null, false, null));
+        var synthOption = eEccWbA.bKGZRHA(session.ToExerciseEvents(null, null, false, null));
 
         if (Score == null)
         {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 /// <summary>
@@ -55,6 +56,17 @@ public static class SongProgress
     {
         int[] values;
         return playableName != null && stars.TryGetValue(playableName, out values) ? (int[])values.Clone() : new int[0];
+    }
+
+    /// <summary>The stars of each of the song's parts, partCount of them; 0 for a part with none.</summary>
+    public static int[] GetStars(string playableName, int partCount)
+    {
+        var values = new int[Math.Max(partCount, 0)];
+        for (int part = 0; part < values.Length; part++)
+        {
+            values[part] = GetPartStars(playableName, part);
+        }
+        return values;
     }
 
     /// <summary>The stars of one part (segment) of the song; 0 when it has none.</summary>

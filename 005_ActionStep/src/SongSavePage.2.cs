@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using JsonFx.Json;
 using System;
-using PrivarenLib.ContentLibrary;
 using BestHTTP;
 using UniRx;
 using Analysis;
@@ -26,7 +25,7 @@ public class SongSavePage : SimpleMenuPage<SongSavePage>
 	[SerializeField] private Switch copySwitch;
 	
 	private static Song songData = null;
-	private static MusicData exerciseData = null;
+	private static XmlExerciseData exerciseData = null;
 	private static readonly string[] ReservedWords = new string[] { "privaren" };
 
 	protected override void Open()
@@ -54,7 +53,7 @@ public class SongSavePage : SimpleMenuPage<SongSavePage>
 		base.Close();
 	}
 
-	public static void ShowForSong(Song song, MusicData a_musicData)
+	public static void ShowForSong(Song song, XmlExerciseData a_musicData)
 	{
 		songData = song;
 		exerciseData = a_musicData;
@@ -69,7 +68,7 @@ public class SongSavePage : SimpleMenuPage<SongSavePage>
 		}
 		// Only editor users get the availability check, and only for a new song with no SongId.
 		// Updates and all other users save directly.
-		if(UserPermissions.IsUgcStringInstrumentEditorUser)
+		if(InstrumentUtilities.IsUgcStringInstrumentEditorUser)
 		{
 			if (IsInSongUpdateMode())
 			{		
@@ -264,7 +263,7 @@ public class SongSavePage : SimpleMenuPage<SongSavePage>
 		ApiRequest request;
 		bool isInUpdateMode = false;
 
-		if (UserPermissions.IsUgcStringInstrumentEditorUser)
+		if (InstrumentUtilities.IsUgcStringInstrumentEditorUser)
 		{
 			if (IsInSongUpdateMode())
 			{
@@ -285,7 +284,7 @@ public class SongSavePage : SimpleMenuPage<SongSavePage>
 		// logged negated, matching the value sent.
 		if (isInUpdateMode)
 		{
-			AnalyticsAssistant.LogSongSavePut(new Dictionary<string, string>
+			SongAnalytics.SongSaveUpdateClick(new Dictionary<string, string>
 			{
 				{"Song Save Click Title", nameInput.text},
 				{"Song Save Click Artist", artistInput.text},
@@ -294,7 +293,7 @@ public class SongSavePage : SimpleMenuPage<SongSavePage>
 		}
 		else
 		{
-			AnalyticsAssistant.LogSongSavePost(new Dictionary<string, string>
+			SongAnalytics.SongSaveClick(new Dictionary<string, string>
 			{
 				{"Song Save Click Title", nameInput.text},
 				{"Song Save Click Artist", artistInput.text},
@@ -357,7 +356,7 @@ public class SongSavePage : SimpleMenuPage<SongSavePage>
 		request.AddParameter("public", !publicSearchSwitch.Value);
 		request.AddParameter("copy_allowed", !copySwitch.Value);
 
-		if (UserPermissions.IsUgcStringInstrumentEditorUser)
+		if (InstrumentUtilities.IsUgcStringInstrumentEditorUser)
 		{
 			var audioLink = songData.SongAudioLink;
 

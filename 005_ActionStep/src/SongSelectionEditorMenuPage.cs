@@ -23,7 +23,7 @@ public class SongSelectionEditorMenuPage : AnimatedMenuPage<SongSelectionEditorM
     /// addedSongData and addedInteractiveVideoSongData stay index-aligned: one entry per song,
     /// unique by SongId, and the two are cleared, added to and replaced together.
     /// </summary>
-    List<TopSearchSongData> addedSongData = new List<TopSearchSongData>();
+    List<Song> addedSongData = new List<Song>();
     List<SongSelectionData> addedInteractiveVideoSongData = new List<SongSelectionData>();
     Action<List<SongSelectionData>> interactiveSaveCallback;
 
@@ -138,9 +138,9 @@ public class SongSelectionEditorMenuPage : AnimatedMenuPage<SongSelectionEditorM
     /// <summary>
     /// Callback when an item from the top search is selected.
     /// </summary>
-    void ContentDataWasSelected(IContentData selectedData)
+    void ContentDataWasSelected(ISongInfo selectedData)
     {
-        TopSearchSongData selectedSongData = selectedData as TopSearchSongData;
+        Song selectedSongData = selectedData as Song;
         // The null test comes first so the lambda never reads SongId from a null selection.
         bool songAlreadyAdded = selectedSongData != null && addedSongData.Any(song => song.SongId == selectedSongData.SongId);
 
@@ -160,7 +160,7 @@ public class SongSelectionEditorMenuPage : AnimatedMenuPage<SongSelectionEditorM
     /// <summary>
     /// Adds the selected song data.
     /// </summary>
-    void AddSelectedSongData(TopSearchSongData selected)
+    void AddSelectedSongData(Song selected)
     {
         addedSongData.Add(selected);
         // A new entry starts at part 0 with no SongAction; its action is written when saving.
@@ -186,7 +186,7 @@ public class SongSelectionEditorMenuPage : AnimatedMenuPage<SongSelectionEditorM
         // append to the previous list.
         ResetList();
 
-        List<TopSearchSongData> tempAddedSongData = new List<TopSearchSongData>();
+        List<Song> tempAddedSongData = new List<Song>();
         List<SongSelectionData> tempAddedInteractiveSongData = new List<SongSelectionData>();
 
         for (int i=0; i < interactiveSongData.Count; i++)
@@ -195,7 +195,7 @@ public class SongSelectionEditorMenuPage : AnimatedMenuPage<SongSelectionEditorM
             // Reading interactiveSongData[i] inside the callback relies on the loop not advancing
             // until the callback has run. The callback must run once for every id, including a
             // not-found song, or the WaitUntil below never completes.
-            SongDataManager.Instance.GetSongDataWithID(interactiveSongData[i].SongId, delegate (TopSearchSongData songData) {
+            SongDataManager.Instance.GetSongDataWithID(interactiveSongData[i].SongId, delegate (Song songData) {
                 // Missing songs and repeated SongIds are dropped together with their SongSelectionData,
                 // along with any SongAction they carried.
                 if (songData != null && !tempAddedSongData.Any(song => song.SongId == songData.SongId))

@@ -42,7 +42,7 @@ public class SongStarView : MonoBehaviour
 				if (i < stars)
 				{
 					// Earned stars are grey and the rest fully transparent.
-					Stars[i].color = ColorProfile.Grey7;
+					Stars[i].color = Theme.Grey7;
 
 					// Only the first SetStars call on this view animates.
 					if (!animated && animate)
@@ -68,7 +68,7 @@ public class SongStarView : MonoBehaviour
 
 		yield return new WaitForSeconds(delay);
 
-		AudioEngineExtensions.GetSound(AudioEngine.Instance, SoundBank.SoundId.Star).Play(1f, false, false);
+		SoundClips.LoadSoundClip(AudioEngine.Instance, SoundClips.ClipId.Star).Play(1f, false, false);
 
 		float opacity = 0f;
 		while (opacity < 1f)
@@ -78,7 +78,7 @@ public class SongStarView : MonoBehaviour
 			opacity = Mathf.Clamp(opacity, 0f, 1f);
 
 			float scale = Mathf.Lerp(5.0f, 1f, opacity);
-			Fade.SetAlpha(StarCanvasGroup, opacity);
+			CanvasGroupHelper.SetAlpha(StarCanvasGroup, opacity);
 			StarCanvasGroup.transform.localScale = new Vector3(scale, scale, scale);
 
 			float rotation = Mathf.Lerp(0.0f, TargetRotation, opacity);
@@ -100,7 +100,7 @@ public class SongStarView : MonoBehaviour
 
 		yield return new WaitForSeconds(delay);
 
-		AudioEngineExtensions.GetSound(AudioEngine.Instance, SoundBank.SoundId.Star).Play(1f, false, false);
+		SoundClips.LoadSoundClip(AudioEngine.Instance, SoundClips.ClipId.Star).Play(1f, false, false);
 
 		float opacity = 0f;
 		while (opacity < 1f)
@@ -125,7 +125,7 @@ public class SongStarView : MonoBehaviour
 
 	private void FinishAnimations()
 	{
-		Fade.SetAlpha(StarCanvasGroup, 1f);
+		CanvasGroupHelper.SetAlpha(StarCanvasGroup, 1f);
 		foreach (Image image in Stars)
 		{
 			image.transform.rotation = Quaternion.identity;

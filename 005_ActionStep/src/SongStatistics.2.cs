@@ -48,7 +48,7 @@ public class SongStatistics : MonoBehaviour
         // Five bars from early to late, labelled only on alternate bars.
         string[] timingLabels = new [] {"Early", string.Empty, "Perfect", string.Empty, "Late"};
         float[] timingStats = new float[TimingBarCount];
-        var timingColors = new[] {ColorThemes.Current.Orange1, ColorThemes.Current.Gold, PerfectColor, ColorThemes.Current.Gold, ColorThemes.Current.Orange1};
+        var timingColors = new[] {Theme.Accents.Orange1, Theme.Accents.Gold, PerfectColor, Theme.Accents.Gold, Theme.Accents.Orange1};
         // Graphs start with zero bars until the score history arrives.
         TimingGraph.SetupGraph("Timing Accuracy", timingLabels, timingStats, timingColors);
 
@@ -59,7 +59,7 @@ public class SongStatistics : MonoBehaviour
         ScoringHandler.Instance.RetrieveScores(SongData, OnCurrentSongRecordsHistoryLoaded);
     }
 
-    private void OnCurrentSongRecordsHistoryLoaded(List<CompletedSongRecord> records)
+    private void OnCurrentSongRecordsHistoryLoaded(List<AbstractSongPlayInformation> records)
     {
         // A destroyed Unity object compares equal to null, and the callback can arrive after this
         // page is gone.
@@ -148,7 +148,7 @@ public class SongStatistics : MonoBehaviour
     /// entry leaves currentPart at -1, so the next record always joins it. Parts 0,1,0,1 in walk
     /// order give two sums. An empty list gives one entry of 0.
     /// </summary>
-    private List<int> ComputeScoreHistory(List<CompletedSongRecord> records)
+    private List<int> ComputeScoreHistory(List<AbstractSongPlayInformation> records)
     {
         List<int> history = new List<int>();
 

@@ -12,9 +12,45 @@ public class SongTask : Task
     public SongTask(Mission parentMission, string type, Dictionary<string, object> data) : base(parentMission, type, data)
     {
         SongId = ConversionHelper.Get<string>(data, "song", true, null);
+        CurrentSongTaskData = new SongTaskData(data);
+        genreVariants.Add(new GenreVariant(data));
+        List<object> alternatives = ConversionHelper.Get<List<object>>(data, "alternative_songs", true, null);
+        if (alternatives != null)
+        {
+            foreach (var alternative in alternatives)
+            {
+                var alternativeData = alternative as Dictionary<string, object>;
+                if (alternativeData != null)
+                {
+                    genreVariants.Add(new GenreVariant(alternativeData));
+                }
+            }
+        }
+    }
+
+    // The task's own song first, then its "alternative_songs": each with its song id, "genres" and play settings.
+    private readonly List<GenreVariant> genreVariants = new List<GenreVariant>();
+
+    /// <summary>
+    /// Plays the variant of the task made for the genre (the first whose "genres" name it); without one the
+    /// song stays as it is.
+    /// </summary>
+    public void SetGenre(Genre genre)
+    {
+        string genreName = GenreConverter.GenreToString(genre);
+        GenreVariant variant = genreVariants.Find(v => v.SongId != null && v.Genres.Contains(genreName));
+        if (variant == null)
+        {
+            return;
+        }
+        SongId = variant.SongId;
+        CurrentSongTaskData = variant.Settings;
     }
 
     public string SongId { get; private set; }
+
+    /// <summary>How the task's song is played (timing texts, ball bouncing, note durations).</summary>
+    public SongTaskData CurrentSongTaskData { get; private set; }
 
     /// <summary>The song of the task among the syllabus songs; null while they are not loaded.</summary>
     public Song SongData
@@ -46,5 +82,40 @@ public class SongTask : Task
     {
         completion = Mathf.Clamp01(completion);
         stars = Mathf.Clamp(stars, 0, 4);
+    }
+
+    private class GenreVariant
+    {
+        public GenreVariant(Dictionary<string, object> data)
+        {
+            SongId = ConversionHelper.Get<string>(data, "song", true, null);
+            List<object> genres = ConversionHelper.Get<List<object>>(data, "genres", true, null);
+            Genres = genres == null ? new List<string>() : genres.ConvertAll(genre => genre as string);
+            Settings = new SongTaskData(data);
+        }
+
+        public string SongId { get; private set; }
+        public List<string> Genres { get; private set; }
+        public SongTaskData Settings { get; private set; }
+    }
+
+    /// <summary>
+    /// The play settings of a song task: "timingTexts" ("beginner" gives the gentle texts),
+    /// "disableBallBouncingBeforeSongStart" and "enableNoteDurationVisualisation" (on when 1).
+    /// </summary>
+    public class SongTaskData
+    {
+        public SongTaskData(Dictionary<string, object> data)
+        {
+            UseGentleTimingTexts = ConversionHelper.Get<string>(data, "timingTexts", true, null) == "beginner";
+            IsBallBouncingBeforeSongDisabled = ConversionHelper.Get<int>(data, "disableBallBouncingBeforeSongStart", true, 0) == 1;
+            IsNoteDurationVisualisationEnabled = ConversionHelper.Get<int>(data, "enableNoteDurationVisualisation", true, 0) == 1;
+        }
+
+        public bool UseGentleTimingTexts { get; private set; }
+
+        public bool IsBallBouncingBeforeSongDisabled { get; private set; }
+
+        public bool IsNoteDurationVisualisationEnabled { get; private set; }
     }
 }

@@ -58,8 +58,8 @@ public class SongTimeLineUI : MenuPage<SongTimeLineUI>
 
         // Fires when either the level or Auto changes, once both have produced a value; the
         // combined value itself is ignored.
-        PracticeMode.LevelChanged
-            .CombineLatest(PracticeMode.Auto, (l, a) => l)
+        MasteryMode.LevelChanged
+            .CombineLatest(MasteryMode.Auto, (l, a) => l)
             .Subscribe(l =>
             {
                 UpdateMasteryModeVisuals();
@@ -67,7 +67,7 @@ public class SongTimeLineUI : MenuPage<SongTimeLineUI>
     }
 
     public static void Show(ExerciseData vExerciseData, Drasaren.WelEvaluator.WelEvaluator vWelEvaluator, TimeRange vRange,
-        IWaveEvaluationWrapper vWaveEvaulationWrapper, ExerciseAudioTrack vBackingTrack)
+        EvaluationInput vWaveEvaulationWrapper, ExerciseAudioTrack vBackingTrack)
     {
         CreateInstance(container =>
         {
@@ -106,7 +106,7 @@ public class SongTimeLineUI : MenuPage<SongTimeLineUI>
         minMaxSlider.MinValueChanged.AddListener(OnLoopStartValueChanged);
         minMaxSlider.MaxValueChanged.AddListener(OnLoopEndValueChanged);
 
-        if (FeatureSwitches.PracticeModeImprovements)
+        if (DSP.GameParameters.Instance.PracticeModeImprovements)
         {
             minMaxSlider.BegunDrag += MinMaxSlider_BegunDrag;
         }
@@ -195,7 +195,7 @@ public class SongTimeLineUI : MenuPage<SongTimeLineUI>
         if (timeSliderPressed)
         {
             // No new seek is issued while a previous one is still in progress.
-            if (backingTrack.PlaybackState != PlaybackState.Seeking)
+            if (backingTrack.PlaybackState != PlaybackState.Buffering)
             {
                 SetSongPositionBySlider(false);
             }
@@ -269,7 +269,7 @@ public class SongTimeLineUI : MenuPage<SongTimeLineUI>
 
     private void SetLoopingTimesAndPlaybackPosition(TimeSpan time)
     {
-        if (FeatureSwitches.PracticeModeImprovements)
+        if (DSP.GameParameters.Instance.PracticeModeImprovements)
         {
             // During a bracket drag, playback follows the dragged bracket so the player can find
             // the spot.
@@ -313,7 +313,7 @@ public class SongTimeLineUI : MenuPage<SongTimeLineUI>
 
         if (wasPlaying)
         {
-            SingletonBehaviour<MainGameplayController>.Instance.Pause(false, true);
+            SingletonBehaviour<MainGameplayController>.Instance.Pause(false);
         }
 
         // Playback returns here after the drag unless the loop start moved.
@@ -344,10 +344,10 @@ public class SongTimeLineUI : MenuPage<SongTimeLineUI>
 
     private void UpdateMasteryModeVisuals()
     {
-        this.handImage.SetActive(!PracticeMode.Enabled);
+        this.handImage.SetActive(!MasteryMode.Enabled);
         // In auto mastery mode, manual practice controls are off and the mastery window is shown
         // instead.
-        HandlePracticeModeStatus(PracticeMode.Enabled && !PracticeMode.Auto.Value);
-        this.MasteryModeWindow.gameObject.SetActive(PracticeMode.Enabled && PracticeMode.Auto.Value);
+        HandlePracticeModeStatus(MasteryMode.Enabled && !MasteryMode.Auto.Value);
+        this.MasteryModeWindow.gameObject.SetActive(MasteryMode.Enabled && MasteryMode.Auto.Value);
     }
 }

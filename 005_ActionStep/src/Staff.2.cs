@@ -731,7 +731,7 @@ public class Staff : MonoBehaviour
         }
 
         CenterStaffLinePitch = clef.GetStaffCenterLinePitch();
-        clefLabel.text = clef.ToVisualChar();
+        clefLabel.text = MusicalScoreGlyphs.GetClefGlyph(clef.Sign);
 
         lastSetClef = originalClef;
 
@@ -804,7 +804,7 @@ public class Staff : MonoBehaviour
 
             var text = accidentalObject.GetComponent<Text>();
             keySignatureAccidentals.Add(text);
-            text.text = accidentalType.ToVisualChar();
+            text.text = MusicalScoreGlyphs.GetAccidentalGlyph(accidentalType);
             text.fontSize = MusicFontSize;
 
             // Reads lastSetClef.Sign, so SetClef must have run first; with zero accidentals it is
@@ -881,12 +881,12 @@ public class Staff : MonoBehaviour
         }
 
         Pitch location = new Pitch(step, 5, 0);
-        int stepDifference = Utilities.GetStepDifferenceBetweenPitches(location, CenterStaffLinePitch);
+        int stepDifference = location.StepDifferenceTo(CenterStaffLinePitch);
 
         while (stepDifference > testWithLower)
         {
             location.Octave = location.Octave - 1;
-            stepDifference = Utilities.GetStepDifferenceBetweenPitches(location, CenterStaffLinePitch);
+            stepDifference = location.StepDifferenceTo(CenterStaffLinePitch);
         }
 
         return location;
@@ -972,7 +972,7 @@ public class Staff : MonoBehaviour
     public float GetPitchVerticalPosition(Pitch pitch)
     {
         // Positive above the center line, negative below.
-        int lineDifference = Utilities.GetStepDifferenceBetweenPitches(pitch, CenterStaffLinePitch);
+        int lineDifference = pitch.StepDifferenceTo(CenterStaffLinePitch);
         return StepsToPixels(lineDifference);
     }
 

@@ -36,9 +36,9 @@ public class StudentSyllabusMenuPage : SimpleMenuPage<StudentSyllabusMenuPage>
 			return;
 		
 		// Tab callbacks go through Instance rather than capturing this page.
-		var buttons = new MenuButton[] {
-			new MenuButton("Missions", typeof(StudentSyllabusMenuPage), () => Instance.ShowSyllabus()),
-			new MenuButton("Assignments", typeof(StudentSyllabusMenuPage), () => Instance.ShowAssignments()),
+		var buttons = new MenuButtonAction[] {
+			new BottomMenuPageButtonAction("Missions", typeof(StudentSyllabusMenuPage), () => Instance.ShowSyllabus(), null),
+			new BottomMenuPageButtonAction("Assignments", typeof(StudentSyllabusMenuPage), () => Instance.ShowAssignments(), null),
 		};
 		
 		MenuBar.ReplaceButtons(buttons);

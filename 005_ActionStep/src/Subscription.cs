@@ -162,6 +162,29 @@ public class Subscription
         PremiumPlanLicensedContent = $"{premiumInstrument} {plus} {subscriptionPeriod}";
     }
 
+    /// <summary>
+    /// The end date of the subscription (UTC); DateTime.MinValue when there is none or it is not a
+    /// date (a forever subscription).
+    /// </summary>
+    public DateTime SubscribedUntilDate
+    {
+        get
+        {
+            DateTime until;
+            return DateUtility.TryParseIso8601(SubscribedUntil, out until) ? until : DateTime.MinValue;
+        }
+    }
+
+    /// <summary>
+    /// A subscription bought through a payment provider or store renews itself; a forever one, a
+    /// free trial or one granted otherwise runs until its date.
+    /// </summary>
+    public bool IsRenewable()
+    {
+        return !SubscribedForever() && (SubscriptionType == SubscriptionKind.StripeSubscription || SubscriptionType == SubscriptionKind.AdyenSubscription
+            || SubscriptionType == SubscriptionKind.IosSubscription || SubscriptionType == SubscriptionKind.AndroidGooglePlaySubscription);
+    }
+
     public bool PaymentIssues()
     {
         // A "severe" incident counts only while the subscription is active.

@@ -93,7 +93,7 @@ public class SyllabusLoadingMenuPage : AnimatedMenuPage<SyllabusLoadingMenuPage>
 
         // Voice on platforms other than iOS and macOS skips loading and goes to instrument
         // onboarding; the page closes immediately.
-        if (UserSettingsController.LegacyCurrentInstrument == Instrument.Voice && !PlatformDefines.IOS && !PlatformDefines.StandaloneOSX)
+        if (ProfileManager.CurrentInstrument == Instrument.Voice && !PlatformDefines.IOS && !PlatformDefines.StandaloneOSX)
         {
             Close();
             OnboardingInstrumentMenuPage.Show();
@@ -120,7 +120,7 @@ public class SyllabusLoadingMenuPage : AnimatedMenuPage<SyllabusLoadingMenuPage>
     {
         MenuBar.Show();
 
-        PreloadUtils.StartPreloading(this, 1f, Close);
+        this.DelayedCall(1f, Close);
     }
 
     protected override void Close()
@@ -128,7 +128,7 @@ public class SyllabusLoadingMenuPage : AnimatedMenuPage<SyllabusLoadingMenuPage>
         base.Close();
 
         // The callback runs only once the consent stream emits, whatever the answer.
-        GuidedLessonsState.ForConsent(GuidedLessonsConsent.SecondLessonConsent, DecisionPage.SyllabusLoadingMenuPage).Subscribe(
+        PushNotificationsManager.TryPromptPushNotifications(PKICHAA.SecondLessonConsent, JcZQHMf.SyllabusLoadingMenuPage).Subscribe(
             hasConsented =>
             {
                 if (callback != null)
@@ -143,6 +143,6 @@ public class SyllabusLoadingMenuPage : AnimatedMenuPage<SyllabusLoadingMenuPage>
             StartUpCompletedEvent();
         }
 
-        menuManagerAnalytics.UpdateBannerVisibility(false);
+        MenuManagerAnalytics.LogScreen(false);
     }
 }

@@ -152,7 +152,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
 
     private void ResetLoadedData()
     {
-        CompletedObjectivesExtension.Reset();
+        AudioLoader.EmptyCache();
         LicensedSongData.Reset();
     }
 
@@ -208,10 +208,10 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
             return;
         }
 
-        AnalyticsEvents.OnSyllabusLoaded(Syllabus, ProfileManager.Instance.Current);
+        Syllabi.LoadForProfile(ProfileManager.Instance.Current);
 
-        // Loaded is set only after analytics have run, and listeners are told of success after
-        // that.
+        // Loaded is set only after the profile's progress is read in, and listeners are told of
+        // success after that.
         Loaded = true;
         loading = false;
 

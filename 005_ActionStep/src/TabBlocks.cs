@@ -24,20 +24,20 @@ public class TabBlocks : MGPMBlocks {
 	private TimeSpan currentTrajectoryAheadSeconds = TimeSpan.Zero;
 	private float previousPlaybackSpeedInverse = 1;
 	private float cameraPositionLookaheadPositionOffset;
-	private INotationState notationState;
+	private NotationManager notationState;
 	private bool cameraStopped;
 
 
 	[Inject]
 	public void Initialize(
 		DiContainer container,
-		IArgs args,
+		EvaluationInput args,
 		IObservable<ExerciseData> exerciseDataObservable,
 		TempoTrack tempoTrack,
 		Drasaren.WelEvaluator.WelEvaluator exerciseEvaluator,
 		IBackingTrackStateProvider backingTrackState,
 		eHGUSLe playtimeManager,
-		INotationState notationState) {
+		NotationManager notationState) {
 		Args = args;
 		TempoTrack = tempoTrack;
 		Wel = exerciseEvaluator;
@@ -121,7 +121,7 @@ public class TabBlocks : MGPMBlocks {
 		ClearAllCurrentlyShownEvents();
 		// The mapping must exist before the ball path and chord labels are prepared, since both
 		// read positions from it.
-		timeToPositionMapper.CreateMapping(ExerciseData, TempoTrack);
+		timeToPositionMapper.CreateMappingFromExerciseSong(LanleTor.Instance.GetExerciseSong());
 
 		// The first preparation honours the before-song bounce setting, while re-preparation on
 		// new data always passes false.
@@ -130,7 +130,7 @@ public class TabBlocks : MGPMBlocks {
 
 		BeatGridRef.Setup(gtrStringsRef.GetStringsSpanWidth());
 
-		PlayViewControls.BallVisible
+		AnnotationProcessor.BallVisible
 			.Subscribe(_ => SetBallVisibility())
 			.AddTo(this);
 
@@ -138,7 +138,7 @@ public class TabBlocks : MGPMBlocks {
 			.Subscribe(_ => SetBallVisibility())
 			.AddTo(this);
 
-		IntroController.LevelChanged.Subscribe(_ => SetBallVisibility()).AddTo(this);
+		MasteryMode.LevelChanged.Subscribe(_ => SetBallVisibility()).AddTo(this);
 
 		SongTimeLineUI.LoopRangeMarkerVisible
 			.Subscribe(SetLoopRangeMarkerVisible)
@@ -148,15 +148,15 @@ public class TabBlocks : MGPMBlocks {
 			.Subscribe(SetLoopRangeMarkerPosition)
 			.AddTo(this);
 
-		PlayViewControls.CameraStopped
+		AnnotationProcessor.CameraStopped
 			.Subscribe(SetCameraStopped)
 			.AddTo(this);
 
-		PlayViewControls.CameraOffsetChanged
+		AnnotationProcessor.CameraOffsetChanged
 			.Subscribe(UpdateCameraPosition)
 			.AddTo(this);
 
-		PlayViewControls.StringHighlightChanged
+		AnnotationProcessor.StringHighlightChanged
 			.Subscribe(UpdateStringHighlight)
 			.AddTo(this);
 
@@ -173,7 +173,7 @@ public class TabBlocks : MGPMBlocks {
 
 	// Update is called once per frame
 	void Update() {
-		if(MiniGameMain.MiniGameType == MiniGames.MiniGameType.Chord_Play || ExerciseData == null)
+		if(MiniGameMain.gameType == MiniGame.Content.Chord_Play || ExerciseData == null)
 			return;
 
 		// The camera moves first, so the visible window, bouncing and ball all use this frame's
@@ -213,10 +213,10 @@ public class TabBlocks : MGPMBlocks {
 			string chordName = ee.Name;
 			bool nameIsEmpty = string.IsNullOrEmpty(chordName);
 			bool isMetaEvent = ee.Type.IsMetaEvent();
-			var parentEvent = ee.ParentChordArea;
-			bool strumRegion = parentEvent != null && parentEvent.Type == ExerciseEventType.StrummingRegion;
+			var parentRegion = ee.ScoreRegion;
+			bool strumRegion = parentRegion != null && parentRegion.RegionType == MusicScore.ScoreRegionType.StrummingArea;
 
-			if (nameIsEmpty || (strumRegion && PlayViewSettings.Current.StrummingRegionLabelsAbove)) {
+			if (nameIsEmpty || (strumRegion && VariableDeclarations.Retention.StrummingRegionLabelsAbove)) {
 				ee.ClientData.Set(this, ChordBlockNames.Empty, true);
 				continue;
 			}
@@ -316,7 +316,7 @@ public class TabBlocks : MGPMBlocks {
 
 	void SetBallVisibility() {
 		// The ball shows only when both toggles are on and IntroController.Level is negative.
-		var ballVisibility = PlayViewControls.BallVisible.Value && SongTimeLineUI.BallVisible.Value && IntroController.Level < 0;
+		var ballVisibility = AnnotationProcessor.BallVisible.Value && SongTimeLineUI.BallVisible.Value && MasteryMode.Level < 0;
 		BallTransform.gameObject.SetActive(ballVisibility);
 		if(ballTrajectoryParticles != null) {
 			ballTrajectoryParticles.gameObject.SetActive(ballVisibility);
@@ -336,7 +336,7 @@ public class TabBlocks : MGPMBlocks {
 			z = chordBlockZ;
 		} else {
 			// Mirrored mode reads strings from the other end. With six strings, index 1 becomes 4.
-			if(!MirrorSettings.MirroredMode)
+			if(!PrivarenSettings.leftHandMode)
 				z = gtrStringsRef.GetGuitarStringObjects()[minStringIndex].transform.localPosition.z;
 			else
 				z = gtrStringsRef.GetGuitarStringObjects()[InstrumentEx.GetStringCount(ProfileManager.CurrentInstrument) - 1 - minStringIndex].transform.localPosition.z;
@@ -353,20 +353,20 @@ public class TabBlocks : MGPMBlocks {
 			// Success always recolours. A miss recolours only when timing feedback has not already
 			// coloured the event, so that colour is not overwritten.
 			if(es.Success || !es.TimingFeedbackAlreadyGiven) {
-				SetEventColor(es.Event, es.GetColor(), es.Success);
+				SetEventColor(es.Event, KeyboardFingerColor.ChordBlockColor(es), es.Success);
 			}
 		}
 	}
 
 	void HandleExerciseEventEvaluatedTiming(EventTiming es) {
 		if(!es.Event.Type.IsMetaEvent()) {
-			SetEventColor(es.Event, es.GetColor(), false);
+			SetEventColor(es.Event, KeyboardFingerColor.ChordBlockColorForTimingOnly(es), false);
 		}
 	}
 
 	public override void ShowEvent(ExerciseEvent ee) {
 		bool isChord = ee.ShouldDisplayAsChord();
-		bool isChordRegion = ee.ShouldDisplayAsChordRegion();
+		bool isChordRegion = ee.Type.IsChordAreaEvent();
 
 		GameObject block;
 		if(isChord) {
@@ -407,7 +407,7 @@ public class TabBlocks : MGPMBlocks {
 			if(fret < 0) {
 				continue;
 			}
-			if(!MirrorSettings.MirroredMode) {
+			if(!PrivarenSettings.leftHandMode) {
 				noteZPositions[frettedNoteIndex] = strings[stringIndex].transform.localPosition.z;
 			} else {
 				noteZPositions[frettedNoteIndex] = strings[stringIndexCount - stringIndex].transform.localPosition.z;
@@ -470,8 +470,8 @@ public class TabBlocks : MGPMBlocks {
 				singleNote3DBlock.SetNoteLabelText(string.Empty, true);
 				singleNote3DBlock.UpdateLabels();
 			} else {
-				singleNote3DBlock.SetFretLabelText(NoteLabeller.GetFretNumberLabel(frets[stringIndex]), true);
-				singleNote3DBlock.SetNoteLabelText(NoteLabeller.GetNoteLabelByStringAndFret(stringIndex, frets[stringIndex]), true);
+				singleNote3DBlock.SetFretLabelText(FretLabels.GetFretLabel(frets[stringIndex]), true);
+				singleNote3DBlock.SetNoteLabelText(FretLabels.GetNoteName(stringIndex, frets[stringIndex]), true);
 				singleNote3DBlock.UpdateLabels();
 			}
 			frettedNoteIndex++;
@@ -510,7 +510,7 @@ public class TabBlocks : MGPMBlocks {
 			co.a = GetAdjustedAlpha(co.a, ee.Type);
 			chordBlock.SetColor(co, true);
 			// Chord regions are recoloured but never get the gradual fill.
-			if(setBallTrajectory && !ee.ShouldDisplayAsChordRegion()) {
+			if(setBallTrajectory && !ee.Type.IsChordAreaEvent()) {
 				chordBlock.SetGradualFillerParameters(timeToPositionMapper, ballPositionXOffset, timeToEventEnd);
 			}
 		} else if(singleNoteGroup != null) {
@@ -562,7 +562,7 @@ public class TabBlocks : MGPMBlocks {
 		if(chordBlock != null) {
 			// Out-of-range colour is used as is. The alpha adjustment applies only inside the loop
 			// range.
-			var chordColor = isEventInLoopRange ? ee.Name.GetChordBlockColor() : OutOfLoopRangeColor;
+			var chordColor = isEventInLoopRange ? KeyboardFingerColor.ChordColor(ee.Name) : OutOfLoopRangeColor;
 			if(isEventInLoopRange) {
 				chordColor.a = GetAdjustedAlpha(chordColor.a, ee.Type);
 			}
@@ -581,9 +581,9 @@ public class TabBlocks : MGPMBlocks {
 				if(!isEventInLoopRange) {
 					noteColors[colorArrayPosition] = OutOfLoopRangeColor;
 				} else if(actions[i] == ActionType.Mute) {
-					noteColors[colorArrayPosition] = ScoreColors.GetMutedNoteColor();
+					noteColors[colorArrayPosition] = KeyboardFingerColor.XChordColor();
 				} else {
-					noteColors[colorArrayPosition] = fingers[i].GetFingerColor();
+					noteColors[colorArrayPosition] = KeyboardFingerColor.FingeredPluckedStringNoteColor(fingers[i]);
 				}
 				colorArrayPosition++;
 			}
@@ -600,7 +600,7 @@ public class TabBlocks : MGPMBlocks {
 		chordBlockXform.localScale = Vector3.one;
 		int maxStringIndex = ee.GetLastActiveStringIndex() ?? 0;
 		int minStringIndex = ee.GetFirstActiveStringIndex() ?? (int)(InstrumentEx.GetStringCount(ProfileManager.CurrentInstrument) - 1);
-		if(MirrorSettings.MirroredMode) {
+		if(PrivarenSettings.leftHandMode) {
 			maxStringIndex = (int)(InstrumentEx.GetStringCount(ProfileManager.CurrentInstrument) - 1) - maxStringIndex;
 			minStringIndex = (int)(InstrumentEx.GetStringCount(ProfileManager.CurrentInstrument) - 1) - minStringIndex;
 		}
@@ -824,10 +824,10 @@ public class TabBlocks : MGPMBlocks {
 
 	void UpdateStringHighlight(int? activeString) {
 		for(int i = 0; i < gtrStringsRef.StringCount; i++) {
-			gtrStringsRef.ClearString(i);
+			gtrStringsRef.SetGuitarStringColor(i, Color.white);
 		}
 		if(activeString.HasValue) {
-			gtrStringsRef.SetStringColor(activeString.Value, GuitarStringLighter.HighlightStringColor);
+			gtrStringsRef.SetGuitarStringColor(activeString.Value, GuitarStringLighter.HighlightStringColor);
 		}
 	}
 

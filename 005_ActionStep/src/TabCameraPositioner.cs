@@ -119,7 +119,7 @@ public class TabCameraPositioner : MonoBehaviour
         float leftEdgeScreenThreshold = 0;
 
         // the left edge of the last exercise + one note space
-        float rightEdgeScreenThreshold = (float)coordsToExerciseTimeConverter.GetTotalLength() + EditorConstants.NotationObjectCtrlMarginWidth;
+        float rightEdgeScreenThreshold = (float)coordsToExerciseTimeConverter.GetTotalLength() + TabEditorUtility.NotationObjectCtrlMarginWidth;
         float rightEdgeActualThreshold = rightEdgeScreenThreshold - GetActualResolutionWidth()/3f;
 
         bool isMovingLeft = position < CameraAnchoredPositionX;
@@ -145,7 +145,7 @@ public class TabCameraPositioner : MonoBehaviour
         float leftEdgeScreenThreshold = 0;
 
         // the left edge of the last exercise + one note space
-        float rightEdgeScreenThreshold = (float)coordsToExerciseTimeConverter.GetTotalLength() + EditorConstants.NotationObjectCtrlMarginWidth;
+        float rightEdgeScreenThreshold = (float)coordsToExerciseTimeConverter.GetTotalLength() + TabEditorUtility.NotationObjectCtrlMarginWidth;
         float rightEdgeActualThreshold = GetScreenRightEdgePositionXFromScrollPositionX();
 
         float nextCameraPositionX = CameraAnchoredPositionX - deltaXInPixels * xScaleMethod();
@@ -179,7 +179,7 @@ public class TabCameraPositioner : MonoBehaviour
 
     public float GetActualResolutionWidth()
     {
-        float width = RectTransformExtensions.GetScaledWidth(tabEditorCanvasRect);
+        float width = ExtensionMethods.RectTransformExtensions.GetViewWidth(tabEditorCanvasRect);
 
         return width;
     }

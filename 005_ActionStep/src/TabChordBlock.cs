@@ -262,7 +262,7 @@ public class TabChordBlock : TabBlock
         bool mainTextExists = !string.IsNullOrEmpty(mainText);
         // A secondary label is only shown together with a main label.
         bool secondaryTextExists = mainTextExists && !string.IsNullOrEmpty(secondaryText);
-        if (MasteryMode.Level >= MasteryLevel.Visual1)
+        if (MasteryMode.Level >= HidingLevel.HiddenChordNamesAndColors)
         {
             mainTextExists = false;
             secondaryTextExists = false;
@@ -312,8 +312,8 @@ public class TabChordBlock : TabBlock
         realColor = newColor;
         isRealColorEvaluation = isEvaluationColor;
 
-        bool isHiddenVisual = MasteryMode.Level >= MasteryLevel.Visual1 && newColor.a == 255; // Any alpha != 255 is acceptable as already hidden
-        bool isSilentVisual = MasteryMode.Level >= MasteryLevel.Visual2;
+        bool isHiddenVisual = MasteryMode.Level >= HidingLevel.HiddenChordNamesAndColors && newColor.a == 255; // Any alpha != 255 is acceptable as already hidden
+        bool isSilentVisual = MasteryMode.Level >= HidingLevel.AllHidden;
 
         // Visual2 makes the block fully transparent, even for evaluation colours. Visual1 only
         // greys neutral colours.
@@ -363,7 +363,7 @@ public class TabChordBlock : TabBlock
         CrossfadePointEnd = NoteWidth * relativeCrossfadePointEnd;
         CrossfadePointStart = NoteWidth * relativeCrossfadePointStart;
 
-        FillNoteGradually = NoteFillingEnabled && userWaitedEnough && (Color)TargetColor == TabBlockColors.GetNeutralColor(); // Only enabled for non-evaluation colors
+        FillNoteGradually = NoteFillingEnabled && userWaitedEnough && !isRealColorEvaluation; // Only enabled for non-evaluation colors
     }
 
     public void SetBounceEnabled(bool isEnabled)
@@ -375,14 +375,14 @@ public class TabChordBlock : TabBlock
     {
         realDirection = newValue;
 
-        if (newValue == StrumDirection.Unknown || MasteryMode.Level >= MasteryLevel.Visual2)
+        if (newValue == StrumDirection.Unknown || MasteryMode.Level >= HidingLevel.AllHidden)
         {
             strumQuad.gameObject.SetActive(false);
         }
         else
         {
             // Mirrored mode swaps which arrow material each direction uses.
-            if (!GameSettings.MirroredMode)
+            if (!PrivarenSettings.leftHandMode)
             {
                 strumQuad.material = newValue == StrumDirection.Down ? downDirectionMaterial : upDirectionMaterial;
             }
@@ -395,7 +395,7 @@ public class TabChordBlock : TabBlock
         }
     }
 
-    void HandleMasteryLevelChange(MasteryLevel level)
+    void HandleMasteryLevelChange(HidingLevel level)
     {
         // Reapplies the stored texts, colour and direction so the hiding rules match the new
         // level.

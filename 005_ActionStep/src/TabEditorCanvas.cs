@@ -12,9 +12,7 @@ using UnityEngine.EventSystems;
 using MusicXMLUtils;
 using UnityEngine.UI;
 using Privaren;
-using Privaren.Analytics;
 using System.Linq;
-using com.privaren.privaren;
 
 public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEditMeasureSource
 {
@@ -173,7 +171,7 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
         instance = this;
         // Both converters are handed getters, so zoom changes to WidthPerQuarter reach them
         // without being set again.
-        CoordsToAudioAndExerciseTimeConverter = new CoordsToAudioAndExerciseTimeConverter(() => EditorUICanvas.Instance.ScoreData, () => GetWidthPerQuarter());
+        CoordsToAudioAndExerciseTimeConverter = new CoordsToAudioAndExerciseTimeConverter(() => EditorUICanvas.Instance.ExerciseData, () => GetWidthPerQuarter());
         CoordsToExerciseTimeConverter = new CoordsToExerciseTimeConverter(musicScoreTab, () => GetWidthPerQuarter(), TimeSignature);
         tabCameraPositioner.InjectDependencies(
             camera: TabCamera,
@@ -185,13 +183,11 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
         clipboardBackingField = new TabEventClipboard(this, coordsToStringIndexMapper, CoordsToExerciseTimeConverter);
 
         notationObjectController.InjectDependencies(
-            coordsToTimeConverter: CoordsToExerciseTimeConverter,
+            coordsToExerciseTimeConverter: CoordsToExerciseTimeConverter,
             coordsToStringIndexMapper: coordsToStringIndexMapper,
-            cameraHorizontalScrollerModel: tabCameraPositioner,
+            tabCameraPositioner: tabCameraPositioner,
             musicScoreTab: musicScoreTab,
-            repositionWaveform: RepositionWaveformAfterTabUpdate,
-            updateTimeline: UpdateTimeline,
-            contentController: this
+            waveformRepositionCallback: RepositionWaveformAfterTabUpdate
             );
 
         InitWaveformVisualizer();
@@ -320,14 +316,14 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
 
         waveformVisualizer = visualizerPrefabInstance.GetComponent<WaveformVisualizer> ();
         waveformVisualizer.InjectDependencies(
-            coordsToTimeConverter: Instance.CoordsToAudioAndExerciseTimeConverter,
-            canvas: Instance,
-            canvasCamera: Instance.TabCamera,
-            getCanvasScaler: Instance.GetXScale,
-            manualMoveAudioAlign: EditorUICanvas.Instance.ManualMoveAudioAlign,
-            moveSyncPointInTime: EditorUICanvas.Instance.MoveSyncPointInTime,
-            exitManualAlignMode: EditorUICanvas.Instance.ExitManualAlignMode,
-            setAudioInfoTextMoveAmount: EditorUICanvas.Instance.SetAudioInfoTextMoveAmount);
+            coordsToAudioAndExerciseTimeConverter: Instance.CoordsToAudioAndExerciseTimeConverter,
+            scrollEventDetecter: Instance,
+            viewingCamera: Instance.TabCamera,
+            xScaleCallback: Instance.GetXScale,
+            waveformMovedCallback: EditorUICanvas.Instance.ManualMoveAudioAlign,
+            syncPointMovedCallback: EditorUICanvas.Instance.MoveSyncPointInTime,
+            exitManualAlignModeCallback: EditorUICanvas.Instance.ExitManualAlignMode,
+            updateAudioMoveAmountTextCallback: EditorUICanvas.Instance.SetAudioInfoTextMoveAmount);
         waveformVisualizer.GlobalTimeSignature = TimeSignature;
 
         // One-shot subscription: the first finished measure-line render draws the waveform and
@@ -335,7 +331,7 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
         notationObjectController.MeasureLineRenderingFinished += DrawWaveformOnEditorStartUp;
     }
 		
-    public bool ReDrawWaveform(RoughWaveform roughWaveform, MusicScoreTimeGrid musicScoreTimeGrid, TimeSpan audioMoveDuration, bool isRealWaveformDrawn = false)
+    public bool ReDrawWaveform(RoughWaveform roughWaveform, TimeSpan audioMoveDuration, bool isRealWaveformDrawn = false)
     {
         // Without a visualizer the counter and flag stay untouched, so no completion event can be
         // left waiting.
@@ -351,11 +347,11 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
         // quarter, so the grid still gets a placeholder waveform.
         if (roughWaveform != null)
         {
-            return waveformVisualizer.DrawAudioFileWaveform(musicScoreTimeGrid, audioMoveDuration, WaveformVisualizer.PixelsPerQuarterNote, roughWaveform.GetApproximateWaveformAmplitudeAtTime, isRealWaveformDrawn);
+            return waveformVisualizer.DrawAudioFileWaveform(audioMoveDuration, WaveformVisualizer.PixelsPerQuarterNote, roughWaveform.GetApproximateWaveformAmplitudeAtTime, isRealWaveformDrawn);
         }
         else
         {
-            return waveformVisualizer.DrawAudioFileWaveform(musicScoreTimeGrid, audioMoveDuration, WaveformVisualizer.MockupPixelsPerQuarterNote, WaveformVisualizer.MockupAmplitudeAtAudioTime, isRealWaveformDrawn);
+            return waveformVisualizer.DrawAudioFileWaveform(audioMoveDuration, WaveformVisualizer.MockupPixelsPerQuarterNote, WaveformVisualizer.MockupAmplitudeAtAudioTime, isRealWaveformDrawn);
         }
     }
 
@@ -597,12 +593,12 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
         IsInPasteMode = false;
     }
 
-    public void SetBarsEditMode(bool active, TabEditorUtils.TogglerOrigin togglerOrigin)
+    public void SetBarsEditMode(bool active, ActionWithGameObjectCallback togglerOrigin)
     {
-        notationObjectController.SetBarsEditMode(active, togglerOrigin);
+        notationObjectController.SetBarsEditMode(active, togglerOrigin, PopupParentRectTransform);
     }
 
-    public void SetPartMarkersEditMode(bool active, TabEditorUtils.TogglerOrigin togglerOrigin)
+    public void SetPartMarkersEditMode(bool active, ActionWithGameObjectCallback togglerOrigin)
     {
         notationObjectController.IsInPartMarkersEditMode = active;
         notationObjectController.ReDraw();
@@ -729,7 +725,7 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
         var audioPlaybackSeconds = playbackTime.ToSeconds();
 
         var audioMoveDistance = CoordsToAudioAndExerciseTimeConverter.AudioTimeToXCoord(playbackTime);
-        TabEditorUtils.SetPositionX (playbackMarker.transform, audioMoveDistance);
+        UIRectTransformUtility.SetLocalPositionX(playbackMarker.transform, audioMoveDistance);
         float leftEdgePositionX = tabCameraPositioner.GetScreenLeftEdgePositionXFromScrollPositionX();
 
         var screenWorldPosition = tabEditorCanvasCamera.WorldToViewportPoint(playbackMarker.gameObject.transform.position);
@@ -796,14 +792,14 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
         // Awake.
         if (musicScoreTab.TempoChanges != null && musicScoreTab.TempoChanges.Count > 0)
         {
-            var tabScoreTempoInBPM = musicScoreTab.TempoChanges[0].ChangedProperty.BeatsPerMinute;
+            var tabScoreTempoInBPM = (float)musicScoreTab.TempoChanges[0].Item.BeatsPerMinute;
             TempoInBPM = tabScoreTempoInBPM;
             EditorUICanvas.Instance.SetUITempoInBpm(tabScoreTempoInBPM);
         }
 
         AddPartMarkerIfNotInFirstFourBars(musicScoreTab);
 
-        instrument = TabEditorUtils.GetDominantMusicInstrumentType(musicScoreTab.MidiInstrument);
+        instrument = TabEditorUtility.GetDominantMusicInstrumentType(musicScoreTab.MidiInstrument);
         SplitNonChordTabEventsWithMultipleFrets();
         notationObjectController.StringCount = musicScoreTab.Tuning.OpenStringMidiNotes.Length;
         notationObjectController.DrawTabStringLines();
@@ -1209,6 +1205,132 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
         return editorTabEvent;
     }
 
+    /// <summary>
+    /// Places a chord detected in the backing track (on bass its root as the lowest possible
+    /// single note): the audio start and end are mapped to score ticks and snapped to eighth
+    /// notes. Estimates that start outside the score or have no length after snapping are
+    /// skipped. Unless spilling is off, an event longer than its measure is split at the measure
+    /// lines. FinalizeTranscriptionCreation redraws once all are placed.
+    /// </summary>
+    public void CreateChordOrNoteFromEstimation(TimeSpan estimationStartInAudio, TimeSpan estimationEndInAudio, MusicXMLUtils.Structure.Pitch rootPitch, KindValue chordType, bool allowMeasureSpilling = true)
+    {
+        int ticksPerQuarter = GetTicksPerQuarter();
+        int eighthNoteInTicks = musicScoreTab.TicksPerQuarter / 2;
+        int startTick = RoundToTickDivision(AudioTimeToTick(estimationStartInAudio), eighthNoteInTicks);
+        int endTick = RoundToTickDivision(AudioTimeToTick(estimationEndInAudio), eighthNoteInTicks);
+        if (startTick < 0 || startTick >= musicScoreTab.TabMeasures.Last().GetMeasureEndTick(ticksPerQuarter))
+        {
+            return;
+        }
+        int duration = endTick - startTick;
+        if (duration <= 0)
+        {
+            return;
+        }
+
+        var measure = musicScoreTab.TabMeasures[musicScoreTab.FindMeasureIndexForTick(startTick)];
+        TabEvent tabEvent;
+        if (instrument == Instrument.Bass)
+        {
+            tabEvent = musicScoreTab.AddLowestPossibleNote(startTick, duration, rootPitch);
+        }
+        else
+        {
+            var harmony = new MusicScore.Harmony(chordType, null, null) { RootPitch = rootPitch, BassPitch = rootPitch };
+            tabEvent = musicScoreTab.AddCowboyChordEvent(startTick, duration, harmony);
+        }
+
+        if (tabEvent != null && allowMeasureSpilling && tabEvent.Duration > measure.GetMeasureDurationInTicks(ticksPerQuarter))
+        {
+            musicScoreTab.SplitTabEventByMeasures(tabEvent, eighthNoteInTicks);
+        }
+    }
+
+    int AudioTimeToTick(TimeSpan audioTime)
+    {
+        return (int)Math.Round(CoordsToAudioAndExerciseTimeConverter.AudioTimeToBeats(audioTime) * musicScoreTab.TicksPerQuarter);
+    }
+
+    /// <summary>The x position of every measure's start, first measure first.</summary>
+    public List<float> GetMeasureXPositions()
+    {
+        return (from measure in musicScoreTab.TabMeasures
+                select CoordsToExerciseTimeConverter.TickToXCoord(measure.MeasureStartTick)).ToList();
+    }
+
+    float GetLastMeasureLengthInSeconds()
+    {
+        var lastMeasure = musicScoreTab.TabMeasures.Last();
+        var start = CoordsToAudioAndExerciseTimeConverter.BeatsToAudioTime(musicScoreTab.GetBeatsFromTick(lastMeasure.MeasureStartTick));
+        var end = CoordsToAudioAndExerciseTimeConverter.BeatsToAudioTime(musicScoreTab.GetBeatsFromTick(lastMeasure.GetMeasureEndTick(GetTicksPerQuarter())));
+        return (float)(end - start).TotalSeconds;
+    }
+
+    /// <summary>
+    /// Adds empty measures at the end of the tab until it fits the audio wave form.
+    /// </summary>
+    public int AddScoreLength(float scoreLengthInSeconds, bool redraw = true)
+    {
+        float measureLengthInSeconds = GetLastMeasureLengthInSeconds();
+        // The seconds are rounded up, then divided by the last measure's length and rounded away
+        // from zero. For example, 61.3 s with 2 s measures gives 62 / 2 = 31 measures appended.
+        int desiredMeasuresCount = (int)Math.Ceiling(scoreLengthInSeconds);
+        int lengthInMeasures = (int)Math.Round(desiredMeasuresCount / measureLengthInSeconds, MidpointRounding.AwayFromZero);
+        for (int i = 0; i < lengthInMeasures; i++)
+        {
+            musicScoreTab.TabMeasures.Add(new TabMeasure(TimeSignature));
+        }
+
+        musicScoreTab.UpdateMeasureStartTicks();
+        if (redraw)
+        {
+            notationObjectController.ReCreateMeasureAndGridLines(musicScoreTab, TicksPerGridDivision);
+        }
+        // BarsModified is raised even when redraw is false.
+        TriggerBarEvent();
+        return lengthInMeasures;
+    }
+
+    /// <summary>
+    /// Removes empty measures from the end of the tab, at most as many as fit in the given
+    /// seconds; returns how many were removed.
+    /// </summary>
+    public int TrimScoreLength(float scoreLengthInSeconds, bool redraw = true)
+    {
+        float lastMeasureLengthInSeconds = GetLastMeasureLengthInSeconds();
+        // A requested length shorter than one measure trims nothing.
+        if (lastMeasureLengthInSeconds > scoreLengthInSeconds)
+        {
+            return 0;
+        }
+        MusicScore.Score newScore = musicScoreTab.ConvertToScore();
+        int cropCount = 0;
+        // At most the number of whole last-measure lengths that fit in the given seconds are
+        // cropped. For example, 6 s with 2 s measures gives 3.
+        int cropCountInMeasures = (int)Math.Floor(scoreLengthInSeconds / lastMeasureLengthInSeconds);
+        int measureStartCountIndex = newScore.Parts[0].Measures.Count - 1;
+        for (int i = measureStartCountIndex; i >= measureStartCountIndex - (cropCountInMeasures - 1) && i >= 0; i--)
+        {
+            MusicScore.Measure measure = newScore.Parts[0].Measures[i];
+            bool hasNotes = measure.Notes.Any(note => note.NotePitch != null);
+            // Cropping walks back from the last measure and stops at the first measure that has a
+            // tempo change or a pitched note, so music is never trimmed.
+            if (measure.TempoChanges.Count() > 0 || hasNotes)
+            {
+                break;
+            }
+            cropCount++;
+        }
+        if (cropCount == 0)
+        {
+            return 0;
+        }
+
+        musicScoreTab.TabMeasures.RemoveRange(musicScoreTab.TabMeasures.Count - cropCount, cropCount);
+        FinalizeMeasureUpdate(musicScoreTab, redraw);
+        return cropCount;
+    }
+
     public void FinalizeTranscriptionCreation()
     {
         notationObjectController.ReDraw();
@@ -1314,7 +1436,7 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
             Chroma avgChromaOfNote = Chroma.AverageChromaForPeriod(chromaData.ChromaFrames, chromaData.Parameters, timeRange.Start, timeRange.Duration);
             // The pitch class with the strongest averaged chroma bin wins. The bin index is cast
             // straight to PitchClass, so bin order must match that enum.
-            var recognizedPitchClass = (PitchClass)avgChromaOfNote.Data.Range(0, avgChromaOfNote.Length).FindMaxValueIndex();
+            var recognizedPitchClass = (PitchClass)VectorAPI.FindMaxValueIndex(avgChromaOfNote.Data.Range(0, avgChromaOfNote.Length));
 
             var note = bigChord.Frets.Notes.First();
             var openStringPitch = Tuning.OpenStringMidiNotes[note.StringAndFret.StringIndex];
@@ -1338,8 +1460,8 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
             // Chords in editor notation can span multiple octaves, but the guessed result will always
             // be restricted within one octave. 
             var originalChromaFrames = chromaData.ChromaFrames.GetRange(startFrame, frameCount);
-            var hackyChordRecognizer = new ChordRecognizerThatDoesNotUseBassNoteEst();
-            var guessedChord = hackyChordRecognizer.RecognizeChord(originalChromaFrames);
+            var hackyChordRecognizer = new ChromaHarmonyConverter();
+            var guessedChord = hackyChordRecognizer.GetHarmony(originalChromaFrames);
 
             // A null result leaves root and chord type as they were.
             if (guessedChord == null)
@@ -1364,7 +1486,7 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
 
         if (editorSynth != null)
         {
-            var midiNoteNumber = Tuning.GetMidiNoteForStringAndFret(stringAndFret);
+            var midiNoteNumber = stringAndFret.ToMidi(Tuning);
             // Each preview plays for one second at full velocity with no delay.
             editorSynth.PlayMidiNote(Mathf.RoundToInt(midiNoteNumber), TimeSpan.Zero, TimeSpan.FromSeconds(1), 1.0f);
         }
@@ -1404,7 +1526,7 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
         musicScoreTab.UpdateMeasureStartTicks();
 
         var alignmentMetaData = ScoreDataAdjuster.AdjustMeasures(musicScoreTab, AlignmentMetaDataInfo);
-        EditorUICanvas.Instance.ScoreData.AlignScore(alignmentMetaData);
+        EditorUICanvas.Instance.ExerciseData.SetAlignmentMetaData(alignmentMetaData);
 
         if (reDraw)
         {
@@ -1441,7 +1563,7 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
     {
         get
         {
-            var scoreData = EditorUICanvas.Instance.ScoreData;
+            var scoreData = EditorUICanvas.Instance.ExerciseData;
             // Null when no score data is loaded yet.
             return scoreData != null ? scoreData.AlignmentMetaDataInfo : null;
         }

@@ -175,7 +175,7 @@ tab, Func<double, TimeSpan> beatsToTime)
                 // string.
                 if (note.StringAndFret.IsMuted) { continue; }
                 var midiNote =
-tab.Tuning.GetMidiNoteForStringAndFret(note.StringAndFret);
+note.StringAndFret.ToMidi(tab.Tuning);
                 var scheduledNote = new ScheduledNote
                 {
                     Position =

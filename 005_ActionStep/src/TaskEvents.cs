@@ -12,4 +12,15 @@ public static class TaskEvents
             OnTaskCompleted(task);
         }
     }
+
+    /// <summary>Raised when a task's video has been watched to the end.</summary>
+    public static event Action<Task> OnVideoFinished;
+
+    public static void SendFinishedVideoEvent(Task task)
+    {
+        if (OnVideoFinished != null)
+        {
+            OnVideoFinished(task);
+        }
+    }
 }

@@ -24,13 +24,13 @@ public static class TaskExtensionMethods
 
 		// The licence check runs only when a result callback is supplied, and only for song tasks.
 		// Free song tasks and unlicensed songs skip the upsell.
-		if(licensedCheckResultAction != null && task is PlaySongTask)
+		if(licensedCheckResultAction != null && task is SongTask)
 		{
-			PlaySongTask playSongTask = task as PlaySongTask;
+			SongTask playSongTask = task as SongTask;
 
 			if(!playSongTask.IsFreeSongTask && playSongTask.SongData.SongMeta.IsLicensed && !SongDataManager.IsUserAllowedToPlaySong (playSongTask.SongData))
 			{
-				LicensedPremiumMenuPage.Show (licensedCheckResultAction, null, campaignId: "LicensedSongInTask", upsellVariation: LicensedPremiumMenuPage.UpsellVariation.UNLOCK_FROM_MISSION);
+				LicensedPremiumMenuPage.Show (licensedCheckResultAction, null, source: "LicensedSongInTask", mode: LicensedPremiumMenuPage.Mode.UNLOCK_FROM_MISSION);
 				return;
 			}
 		}
@@ -38,17 +38,17 @@ public static class TaskExtensionMethods
 		// These are set before the type switch. They update even if content loading later fails or
 		// the type is unknown.
 		MissionManager.CurrentTask = task;
-        TaskPlayTracker.OnTaskPlayStarted(task);
-        TaskUI.OnTaskPlayStarted(task);
+        TaskAnalytics.TrackTaskStarted(task);
+        TaskUI.OnTaskPlayStarted(task.Id);
 
-		var welEvaluator = LanleTor.DspEngineHolder.GetInstance().GetWelEvaluator();
+		var welEvaluator = LanleTor.Instance.GetExerciseSong().GetWelEvaluator();
 		
 		switch(task.Type)
         {
             case "action":
                 // A load error still calls the handler, with false. OnScriptChanged and OnMiniGame
                 // then return without showing anything.
-                TaskContentLoader.Load(true).Subscribe(_ =>
+                ScreenCurtainController.ClosePage(true).Subscribe(_ =>
 					OnScriptChanged(task as ActionTask, true, visualTheme)
 					,
 					(exception) =>
@@ -58,43 +58,43 @@ public static class TaskExtensionMethods
 				);
                 break;
             case "minigame":
-                TaskContentLoader.Load(true).Subscribe(_ =>
-					OnMiniGame(task as MiniGameTask, welEvaluator, partID, true)
+                ScreenCurtainController.ClosePage(true).Subscribe(_ =>
+					OnMiniGame(task as MinigameTask, welEvaluator, partID, true)
 					,
 					(exception) =>
 					{
-						OnMiniGame(task as MiniGameTask, welEvaluator, partID, false);
+						OnMiniGame(task as MinigameTask, welEvaluator, partID, false);
 					}
 				);
                 break;
 			case "tutorial_video":
             {
-                PlayVideo(task as VideoTask);
+                PlayVideo(task as TutorialVideoTask);
                 break;
             }
             case "skilltest":
             {
-                (task as SkillTestTask).Play();
+                (task as SkilltestMissionTask).StartSkilltestSong();
                 break;
             }
             case "onboarding":
 			{
-				OnboardingManager.RequestOnboardingStart(OnboardingEntryPoint.Unknown);
+				OnboardingManager.Play();
 				break;
 			}
 			case "play_song":
-				OnSongStart(task as PlaySongTask, enableNoteDurationVisualisation, visualTheme);
+				OnSongStart(task as SongTask, enableNoteDurationVisualisation, visualTheme);
 				break;
 			case "practice_song":
-				OnSongStart(task as PlaySongTask, true, visualTheme);
+				OnSongStart(task as SongTask, true, visualTheme);
 				break;
 			case "interactive_video":
-				OnInteractiveVideoStart(task as InteractiveVideoTask, welEvaluator);
+				OnInteractiveVideoStart(task as InteractiveTutorialVideoTask, welEvaluator);
 				break;
 			case "teacher_selection":
-				if(((TeacherSelectionTask)task).TaskData != null)
+				if(((TeacherTask)task).TaskData != null)
 				{
-					VoiceTeacherSelectionMenuPage.Show(((TeacherSelectionTask)task).TaskData, (TeacherSelectionTask)task);
+					VoiceTeacherSelectionMenuPage.Show(((TeacherTask)task).TaskData, (TeacherTask)task);
 				}
 				break;
 			default:
@@ -107,15 +107,15 @@ public static class TaskExtensionMethods
 	/// The page opens only once the asset loader has finished. Content-load errors are ignored, so
 	/// on failure nothing opens.
 	/// </summary>
-	private static void OnInteractiveVideoStart(InteractiveVideoTask interactiveVideoTask, WelEvaluator welEvaluator)
+	private static void OnInteractiveVideoStart(InteractiveTutorialVideoTask interactiveVideoTask, WelEvaluator welEvaluator)
 	{
 		Action start = () =>
 		{
 			if(interactiveVideoTask.TaskData != null)
 			{
-				TaskContentLoader.Load(true).Subscribe
+				ScreenCurtainController.ClosePage(true).Subscribe
 				(
-					(_) => InteractiveVideoMenuPage.Show(interactiveVideoTask.TaskData, interactiveVideoTask, welEvaluator, false), 
+					(_) => InteractiveVideoMenuPage.Show(interactiveVideoTask.TaskData, interactiveVideoTask, false), 
 					(e) => { }
 				);
 			}
@@ -130,7 +130,7 @@ public static class TaskExtensionMethods
 		}
 	}
 
-	private static void OnMiniGame(MiniGameTask miniGameTask, WelEvaluator welEvaluator, int? partID, bool success)
+	private static void OnMiniGame(MinigameTask miniGameTask, WelEvaluator welEvaluator, int? partID, bool success)
 	{
 		if(!success)
 			return;
@@ -153,7 +153,7 @@ public static class TaskExtensionMethods
 				VibratoVisualizer.Show(welEvaluator);
 				break;
 			case MinigameType.DeliveryVoiceTrainer:
-				ShowIfDrasarenAssetLoaded(() => DeliveryVoiceTrainerMenuPage.Show(miniGameTask, welEvaluator));
+				ShowIfDrasarenAssetLoaded(() => DeliveryVoiceTrainerMenuPage.Show(miniGameTask));
 				break;
 			case MinigameType.VoiceBreakOut:
 				ShowIfDrasarenAssetLoaded(() => BreakOutMenuPage.Show(welEvaluator, miniGameTask));
@@ -172,10 +172,8 @@ public static class TaskExtensionMethods
 	{
 		Action start = () =>
 		{
-			PlayReadinessCheck.Check(isReady =>
+			MicrophonePermission.RequirePermission().Subscribe(_ =>
 			{
-				if(!isReady)
-					return;
 				show();
 			});
 		};
@@ -189,14 +187,14 @@ public static class TaskExtensionMethods
 		}
 	}
 
-	private static void OnSongStart(PlaySongTask playSongTask, bool enableNoteDurationVisualisation, VisualTheme visualTheme)
+	private static void OnSongStart(SongTask playSongTask, bool enableNoteDurationVisualisation, VisualTheme visualTheme)
 	{
-		SongData song = playSongTask.SongData;
+		Song song = playSongTask.SongData;
 		// The task's own setting goes to a separate SongStarter argument from the caller's
 		// enableNoteDurationVisualisation. "practice_song" passes true for the caller's flag.
 		bool enableNoteDuration = playSongTask.CurrentSongTaskData.IsNoteDurationVisualisationEnabled;
 
-		SongStarter.StartSong(song, null, enableNoteDurationVisualisation, false, playSongTask.CurrentSongTaskData.IsBallBouncingBeforeSongDisabled, enableNoteDuration, visualTheme, playSongTask.CurrentSongTaskData.UseGentleTimingTexts);
+		SongLoader.PlaySong(song, enableNoteDurationVisualisation, false, playSongTask.CurrentSongTaskData.UseGentleTimingTexts, isBallBouncingBeforeSongDisabled: playSongTask.CurrentSongTaskData.IsBallBouncingBeforeSongDisabled, noteDurationVisualisationEnabled: enableNoteDuration);
 	}
 
     private static void OnScriptChanged(ActionTask actionTask, bool isReady, VisualTheme visualTheme)
@@ -212,13 +210,13 @@ public static class TaskExtensionMethods
 
 			// The script starts after FADE_DURATION (0.3 s). The back button is re-enabled at 1 s,
 			// so it stays blocked about 0.7 s after the script starts.
-			UtilMethods.DelayClosure(SingletonBehaviour<CoroutineRunner>.Instance, FADE_DURATION, () =>
+			CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, FADE_DURATION, () =>
 			{
 				ScriptRunner scriptRunner = SingletonBehaviour<ScriptRunner>.Instance;
 				if(scriptRunner != null)
 				{
-					scriptRunner.Init(actionTask);
-					scriptRunner.Run(visualTheme);
+					scriptRunner.Init(actionTask.Script, actionTask);
+					scriptRunner.Run();
 				}
 
 				if(MenuPage<GenericLoadingScreen>.Instance != null)
@@ -227,7 +225,7 @@ public static class TaskExtensionMethods
 				}
 			});
 
-			UtilMethods.DelayClosure(SingletonBehaviour<CoroutineRunner>.Instance, 1f, () => SingletonBehaviour<MenuManager>.Instance.BackButtonDisabled = false);
+			CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, 1f, () => SingletonBehaviour<MenuManager>.Instance.BackButtonDisabled = false);
 
 			if(GuidedMissionMenuPage.Visible.Value)
 			{
@@ -236,14 +234,14 @@ public static class TaskExtensionMethods
 		}
 	}
 
-	private static void PlayVideo(VideoTask videoTask)
+	private static void PlayVideo(TutorialVideoTask videoTask)
     {
 		string videoName = videoTask.Url;
 
-		VideoCallbackManager.PlayVideo(videoName, () => OnVideoFinished(videoTask));
+		PrivarenMoviePlayer.PlayFullScreenVideo(videoName, () => OnVideoFinished(videoTask));
 	}
 
-	private static void OnVideoFinished(VideoTask videoTask)
+	private static void OnVideoFinished(TutorialVideoTask videoTask)
 	{
 		if(ShouldShowRatingPopup(videoTask))
 		{
@@ -259,22 +257,22 @@ public static class TaskExtensionMethods
 		}
 	}
 	
-	private static void VideoTaskFinished(VideoTask videoTask)
+	private static void VideoTaskFinished(TutorialVideoTask videoTask)
 	{
 		videoTask.SetCompletion(1.0f, true, true);
-		TaskEventHelper.SendFinishedVideoEvent(null);
+		TaskEvents.SendFinishedVideoEvent(null);
 	}
 	
 	private static bool ShouldShowRatingPopup(Task task)
 	{
-		if(StageRunner.IsStageRunning)
+		if(DailyLesson.IsStageRunning)
 			return false;
 		
 		if(IsShowingRatingPopupWhenFinishedVideo)
 			return false;
 		
-		// The popup is offered only if the rating campaign was never shown for this task.
-		if (RateMyAppStars.GetCampaignLastShownCount(task) != 0)
+		// The popup is offered only if the task was never rated.
+		if (RatingRepository.GetRating(task) != 0)
 			return false;
 		
 		// Random.Range with ints excludes the upper bound. It yields 0..4, so there is a 1 in 5

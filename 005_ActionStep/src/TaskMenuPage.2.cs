@@ -31,7 +31,7 @@ public class TaskMenuPage : AnimatedMenuPage<TaskMenuPage> {
 		Open();
 
 		// This runs before the task is stored, so it happens before any title or panel update.
-		task.YRJfEHA();
+		MissionManager.CurrentTask = task;
 
 		taskProperty.Value = task;
 		if(Task.Type == "skilltest"){

@@ -154,7 +154,7 @@ public abstract class TaskUI : MonoBehaviour {
 		
 		if(shouldShowMissionEnd) {
 			Mission parentMission = Task.ParentMission;
-			XGGIQZe.XZWXHRB(() => EndMission(parentMission));
+			SongRatingGiver.PostRoutine(() => EndMission(parentMission));
 			// Cleared so the mission end is shown once per completion.
 			shouldShowMissionEnd = false;
 		}

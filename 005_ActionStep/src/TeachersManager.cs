@@ -157,8 +157,8 @@ public class TeachersManager : SingletonBehaviour<TeachersManager>, cRCGEfA
 		}
 		Debug.Log("Successfully accepted teacher invitation");
 		UpdateStudentStatus();
-		// The subscription only triggers the clear; its result is ignored.
-		PushNotificationService.ClearNotification(EduPushIds.EduNotifications, PushNotificationTypes.TeacherInvite).Subscribe(delegate
+		// The subscription only triggers the push prompt for teacher notices; its result is ignored.
+		PushNotificationsManager.TryPromptPushNotifications(PKICHAA.EduNotifications, JcZQHMf.TeacherInvite, false).Subscribe(delegate
 		{
 		});
 	}

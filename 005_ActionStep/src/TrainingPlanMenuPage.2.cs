@@ -143,8 +143,8 @@ public class TrainingPlanMenuPage : AnimatedMenuPage<TrainingPlanMenuPage>
 
         valueSequence.AppendCallback(() =>
         {
-            AudioPlayer.Create(AudioEngine.Instance, AudioPlayer.AudioPlayerIdentifier.Star).
-            Play(UserPreferences.SoundEffectVolume, false, false);            
+            AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.Star).
+            Play(PrivarenSettings.SoundEffectVolume, false, false);            
         });
         
         valueSequence.AppendInterval(0.5f);

@@ -13,7 +13,7 @@ using Pitch = MusicXMLUtils.Structure.Pitch;
 using Harmony = MusicScore.Harmony;
 using UnityEngine;
 
-public static class TranscriptionService
+public static partial class TranscriptionService
 {
     private enum ChordSectionSegmentationStrategy
     {
@@ -26,16 +26,6 @@ public static class TranscriptionService
         Ready = 0
     ,   Queued = 1
     ,   Error = 2
-    }
-
-    public enum TranscriptionMode
-    {
-        Chords,
-        ChordBasedMelody,
-        Melody,
-        Bass,
-        TransposedBass,
-        Undefined,
     }
 
     public struct ChordTranscribeProcessResult

@@ -1,7 +1,6 @@
 using System;
 using Drasaren;
-using Drasaren.WelEvaluator.Legacy;
-using Drasaren.WelEvaluator.Tuner;
+using static Drasaren.WelEvaluator.Tuner;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -631,7 +630,7 @@ public class TunerHistory : SingletonBehaviour<TunerHistory>
 
                 // Guitar tutorial only. String 5 is highlighted while string 3 is picked and the
                 // offset is at least 600.
-                if(TuningTutorialMenuPage.Instance != null && tuningsAndInstruments.instrument == TuningsAndInstruments.Instrument.Guitar) {
+                if(TuningTutorialMenuPage.Instance != null && tuningsAndInstruments.instrument == TuningsAndInstruments.InstrumentType.Guitar) {
                     if(readStringActive == false) {
                         if(this.notePressed == 3 && _freqDiff >= 600) {
                             readStringActive = true;
@@ -727,7 +726,7 @@ public class TunerHistory : SingletonBehaviour<TunerHistory>
             return;
         }
         AudioEngine engine = AudioEngine.Instance;
-        _soundStorage_ = new NativeAudioClip[] { engine.Create(SoundRefs.TunerBlink), };
+        _soundStorage_ = new NativeAudioClip[] { engine.LoadSoundClip(SoundClips.ClipId.TunerBlink), };
     }
 
 

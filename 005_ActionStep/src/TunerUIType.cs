@@ -3,5 +3,6 @@
 /// </summary>
 public enum TunerUIType
 {
-	Onboarding
+	Onboarding,
+	Gameplay
 }

@@ -41,6 +41,16 @@ public static class UIRectTransformUtility
 	}
 
 	/// <summary>
+	/// Sets localEulerAngles.z of a transform (its rotation in the plane of the UI), keeping x and y.
+	/// </summary>
+	public static void SetZRotation(this Transform transform, float degrees)
+	{
+		Vector3 angles = transform.localEulerAngles;
+		angles.z = degrees;
+		transform.localEulerAngles = angles;
+	}
+
+	/// <summary>
 	/// This function just alters localPosition component values
 	/// </summary>
 	/// <param name="index"> index of vector 0 - Vector.x, 1 - Vector.y, 2 - Vector.z</param>

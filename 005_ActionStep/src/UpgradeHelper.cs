@@ -4,12 +4,12 @@ using UnityEngine;
 
 public static class UpgradeHelper
 {
-    private static Action<AccountServiceResponse> bos;
+    private static Action<ApiResponse> bos;
 
     public static void SendUpgradeEmail()
     {
-        var request = new AccountServiceRequest("/payment/upgrade/mobile", HTTPMethods.Post, null, true);
-        request.SetParameter("platform", GetPlatformName());
+        var request = new ApiRequest("/payment/upgrade/mobile", HTTPMethods.Post, null, true);
+        request.AddParameter("platform", GetPlatformName());
         request.Execute(SendEmailCb);
     }
 
@@ -35,7 +35,7 @@ public static class UpgradeHelper
     /// Success shows a confirmation popup. Any failure logs the response and shows a generic error,
     /// with no retry.
     /// </summary>
-    private static void SendEmailCb(AccountServiceResponse response)
+    private static void SendEmailCb(ApiResponse response)
     {
         if (response.IsSuccess)
         {

@@ -79,7 +79,7 @@ public class UsePracticeSectionProcessor : AnnotationProcessingBase
 	private readonly Regex _itemRegex = new Regex(@"^\s*(\[.+\])\s*(.+)\s*", RegexOptions.Singleline);
 
     private readonly IObserver<AnnotationProcessor.KeytimeChangedEventArgs> _keytimeChangedObserver;
-    private readonly IObserver<IEvaluationBuffer> _bufferObserver;
+    private readonly IObserver<IEvaluationTask> _bufferObserver;
 	private readonly IObserver<InteractiveVideoPositionData> _interactiveVideoObserver;
 
     /// <summary>
@@ -120,7 +120,7 @@ public class UsePracticeSectionProcessor : AnnotationProcessingBase
 
     public UsePracticeSectionProcessor(
         IObserver<AnnotationProcessor.KeytimeChangedEventArgs> keytimeChangedObserver,
-        IObserver<IEvaluationBuffer> bufferObserver,
+        IObserver<IEvaluationTask> bufferObserver,
         IObserver<InteractiveVideoPositionData> interactiveVideoObserver)
     {
         _prefixes = new[]
@@ -406,7 +406,7 @@ public class UsePracticeSectionProcessor : AnnotationProcessingBase
 			}
 		};
 		// The buffer spans from the /starteval time to the /endeval time.
-		EvalPathData evalPath = new EvalPathData (TimeRange.FromStartAndEnd (startEvalAnnotation.Time, data.Annotation.Time), callback);
+		SectionScoreEvaluator evalPath = new SectionScoreEvaluator (TimeRange.FromStartAndEnd (startEvalAnnotation.Time, data.Annotation.Time), callback);
 		_bufferObserver.OnNext (evalPath);
 	}
 

@@ -9,7 +9,7 @@ public class VoiceBeatGridObjects : MonoBehaviour
 	
 	TempoTrack tempoTrack;
 	ITimeToPosition<float> timeToPositionMapper;
-	BeatGridLine.Factory beatGridLinePool;
+	BeatGridLine.Pool beatGridLinePool;
 
 	readonly KeyedList<int, BeatGridLine> shownBeats = new KeyedList<int, BeatGridLine>();
 	IntRange previouslyRenderedBeats;
@@ -23,7 +23,7 @@ public class VoiceBeatGridObjects : MonoBehaviour
 	}
 	
 	[Inject]
-	public void Initialize(TempoTrack tempoTrack, ITimeToPosition<float> mapper, BeatGridLine.Factory beatFactory)
+	public void Initialize(TempoTrack tempoTrack, ITimeToPosition<float> mapper, BeatGridLine.Pool beatFactory)
 	{
 		this.tempoTrack = tempoTrack;
 		timeToPositionMapper = mapper;
@@ -123,7 +123,7 @@ public class VoiceBeatGridObjects : MonoBehaviour
 		if (isMeasureBeat)
 		{
 			bool isEvenMeasure = (measureIndex % 2) == 0;
-			beatRenderer.SetDisplayMode(BeatGridLine.BeatDisplayMode.BackgroundBlock, isEvenMeasure);
+			beatRenderer.SetDisplayMode(BeatGridLine.DisplayMode.BackgroundBlock, isEvenMeasure);
 			if (isEvenMeasure)
 			{
 				// Determine beat block width
@@ -144,7 +144,7 @@ public class VoiceBeatGridObjects : MonoBehaviour
 		}
 		else
 		{
-			beatRenderer.SetDisplayMode(BeatGridLine.BeatDisplayMode.GridLine, false);
+			beatRenderer.SetDisplayMode(BeatGridLine.DisplayMode.GridLine, false);
 		}
 
 		shownBeats.Update(beatId, beatRenderer);

@@ -48,7 +48,7 @@ public class VoiceBlocks : MGPMBlocks
 
 	private VoiceNoteHelper voiceNoteHelper;
 
-	private IEvaluationBuffer evaluationBuffer;
+	private IEvaluationTask evaluationBuffer;
 
 	private VideoPlayer videoPlayer;
 
@@ -57,7 +57,7 @@ public class VoiceBlocks : MGPMBlocks
 	private bool ignoreOctave = true;
 
 	[Inject]
-	public void Initialize(DiContainer diContainer, ISongConfiguration songConfiguration, IObservable<ExerciseData> observableExerciseData, TempoTrack tempoTrack, WelEvaluator wel, VoiceEvaluator voiceEvaluator, IBackingTrackStateProvider backingTrackState, eHGUSLe playtimeManager, ExerciseAudioTrack exerciseAudioTrack, VoiceNoteHelper voiceNoteHelper)
+	public void Initialize(DiContainer diContainer, EvaluationInput songConfiguration, IObservable<ExerciseData> observableExerciseData, TempoTrack tempoTrack, WelEvaluator wel, VoiceEvaluator voiceEvaluator, IBackingTrackStateProvider backingTrackState, eHGUSLe playtimeManager, ExerciseAudioTrack exerciseAudioTrack, VoiceNoteHelper voiceNoteHelper)
 	{
 		base.Args = songConfiguration;
 		TempoTrack = tempoTrack;
@@ -75,7 +75,7 @@ public class VoiceBlocks : MGPMBlocks
 			// Start prepares it instead.
 			if (newExerciseData != null && BallPositionInterpolator != null)
 			{
-				PrepareBallPositionInterpolator(inProgress: false, timeToPositionMapper);
+				PrepareBallPositionInterpolator(false, timeToPositionMapper);
 			}
 		}));
 	}
@@ -85,11 +85,11 @@ public class VoiceBlocks : MGPMBlocks
 		NoteFillingEnabled = true;
 		// Half the x scale, so a scale of 0.8 gives a radius of 0.4.
 		BallRadius = 0.5f * BallTransform.localScale.x;
-		BallPositionInterpolator = new CatmullRomInterpolation();
+		BallPositionInterpolator = new Vector3Interpolator();
 		// Two flat points at ±MaxExerciseExtent give the interpolator a valid range before any
 		// exercise data is applied.
-		BallPositionInterpolator.AddPoint(new CatmullRomInterpolation.Point(0f - MaxExerciseExtent, Vector3.zero));
-		BallPositionInterpolator.AddPoint(new CatmullRomInterpolation.Point(MaxExerciseExtent, Vector3.zero));
+		BallPositionInterpolator.Add(new Vector3Interpolator.Sample(-MaxExerciseExtent, Vector3.zero));
+		BallPositionInterpolator.Add(new Vector3Interpolator.Sample(MaxExerciseExtent, Vector3.zero));
 		voiceNotePool.prototype = voiceNoteGameObjectPool.prototype;
 		voiceNotePool.storageRoot = voiceNoteGameObjectPool.gameObject.transform;
 		// From here on the generic pool is the only pool used. It keeps the prototype and storage
@@ -109,12 +109,12 @@ public class VoiceBlocks : MGPMBlocks
 		voiceLyrics.OneLinePositionZ = voiceCameraController.GetLyricsOnOneLinePosition();
 		PrepareBallPositionInterpolator(Args.IsBallBouncingBeforeSongDisabled, timeToPositionMapper);
 		VoiceBeatGridRef.Setup();
-		VoiceGameplayEvents.BallVisible.Subscribe(SetBallVisible).AddTo(this);
-		VoiceGameplayEvents.CameraStopped.Subscribe(voiceCameraController.SetCameraStopped).AddTo(this);
-		VoiceGameplayEvents.CameraOffsetChanged.Subscribe(voiceCameraController.SetCameraToPlaybackPosition).AddTo(this);
-		VoiceGameplayEvents.CurrentKeytimeChanged.Subscribe(CurrentKeytimeChanged).AddTo(this);
-		VoiceGameplayEvents.ReceivedEvaluationBuffer.Subscribe(ReceivedEvaluationBuffer).AddTo(this);
-		VoiceGameplayEvents.PrototypeOctaveShiftChanged(exerciseAudioTrack);
+		AnnotationProcessor.BallVisible.Subscribe(SetBallVisible).AddTo(this);
+		AnnotationProcessor.CameraStopped.Subscribe(voiceCameraController.SetCameraStopped).AddTo(this);
+		AnnotationProcessor.CameraOffsetChanged.Subscribe(voiceCameraController.SetCameraToPlaybackPosition).AddTo(this);
+		AnnotationProcessor.CurrentKeytimeChanged.Subscribe(CurrentKeytimeChanged).AddTo(this);
+		AnnotationProcessor.ReceivedEvaluationBuffer.Subscribe(ReceivedEvaluationBuffer).AddTo(this);
+		AnnotationProcessor.SetAudioTrack(exerciseAudioTrack);
 		VocalTransposer.OnSongTransposed += HandleOnSongTransposed;
 		MainGameplayController.OnSongRestarted += voiceCameraController.SetCameraInitialPosition;
 		OptionsMenu.OnLyricsModeSwitched += HandleOnLyricModeSwitched;
@@ -143,7 +143,7 @@ public class VoiceBlocks : MGPMBlocks
 		videoPlayer.transform.rotation = Quaternion.identity;
 		videoPlayer.transform.localScale = new Vector3(11f, 11f, 1f);
 		this.videoPlayer = videoPlayer;
-		VoiceGameplayEvents.InteractiveVideoStatusChanged.Subscribe(HandleInteractiveVideoStatusChanged).AddTo(this);
+		AnnotationProcessor.InteractiveVideoStatusChanged.Subscribe(HandleInteractiveVideoStatusChanged).AddTo(this);
 		interactiveVideoTrack.DeferredPlaybackSource.ApplyTo(videoPlayer);
 	}
 
@@ -153,7 +153,7 @@ public class VoiceBlocks : MGPMBlocks
 		// colour.
 		if (!ExerciseEventTypeExtensions.IsMetaEvent(evaluation.Event.Type) && !evaluation.TimingFeedbackAlreadyGiven)
 		{
-			SetEventColor(evaluation.Event, BubbleColors.GetColor(evaluation), evaluation.Success);
+			SetEventColor(evaluation.Event, KeyboardFingerColor.ChordBlockColor(evaluation), evaluation.Success);
 		}
 	}
 
@@ -256,7 +256,7 @@ public class VoiceBlocks : MGPMBlocks
 	{
 		// The argument is replaced on purpose. The ball shows only while both visibility flags are
 		// true, whichever of them emitted.
-		visible = VoiceGameplayEvents.BallVisible.Value && SongTimeLineUI.BallVisible.Value;
+		visible = AnnotationProcessor.BallVisible.Value && SongTimeLineUI.BallVisible.Value;
 		BallTransform.gameObject.SetActive(visible);
 	}
 
@@ -360,7 +360,7 @@ public class VoiceBlocks : MGPMBlocks
 	{
 		if (noteBlock != null)
 		{
-			Color color = (inRange ? BubbleColors.FrontBlockNextColor() : OutOfLoopRangeColor);
+			Color color = (inRange ? KeyboardFingerColor.VoiceNoteColor() : OutOfLoopRangeColor);
 			noteBlock.SetNoteColor(color);
 		}
 	}
@@ -441,9 +441,9 @@ public class VoiceBlocks : MGPMBlocks
 		}
 	}
 
-	private void CurrentKeytimeChanged(VoiceGameplayEvents.KeytimeState values)
+	private void CurrentKeytimeChanged(AnnotationProcessor.KeytimeChangedEventArgs values)
 	{
-		onsetNotation[] keytimeArray = values.KeytimeArray;
+		UsePracticeSectionProcessor.KeytimeData[] keytimeArray = values.KeytimeArray;
 		int currentKeytimeIndex = values.CurrentKeytimeIndex;
 		if (keytimeArray != null && keytimeArray.Length != 0)
 		{
@@ -457,14 +457,14 @@ public class VoiceBlocks : MGPMBlocks
 		}
 	}
 
-	private void ReceivedEvaluationBuffer(IEvaluationBuffer nullableBuffer)
+	private void ReceivedEvaluationBuffer(IEvaluationTask nullableBuffer)
 	{
 		// A null buffer stops the per-frame buffer updates in Update.
 		nullableBuffer?.StartEvaluation(Wel);
 		evaluationBuffer = nullableBuffer;
 	}
 
-	private void HandleInteractiveVideoStatusChanged(InteractiveVideoStatus status)
+	private void HandleInteractiveVideoStatusChanged(InteractiveVideoPositionData status)
 	{
 		if (!(videoPlayer == null))
 		{

@@ -438,7 +438,7 @@ public class VoiceCameraController : MonoBehaviour
 
             // Prediction covers 30 fixed steps at the first speed. Example: 30 * 0.02 s * 2 = 1.2
             // units ahead.
-            futureBallXPos = currentBallXPos + (numExtraTerms * Time.fixedDeltaTime * timeToPositionMapper.speeds[0]);
+            futureBallXPos = currentBallXPos + (float)(numExtraTerms * Time.fixedDeltaTime * timeToPositionMapper.speeds[0]);
 
             leftEdgePos = cameraXPos - screenWorldWidth / 2;
 
@@ -521,7 +521,7 @@ public class VoiceCameraController : MonoBehaviour
     void SetCameraPositionX(Single x)
     {
         // Camera is continuously tracking playback position
-        main3DCameraTransform.SetX(x);
+        main3DCameraTransform.SetLocalPositionX(x);
     }
 
     /// <summary>

@@ -21,7 +21,7 @@ public class VoiceLyrics : MonoBehaviour
 
     public float OneLinePositionZ;
     
-    private ObjectPool<VoiceLyric> pool;
+    private Pool<VoiceLyric> pool;
     private List<VoiceLyric> lyricsList;
 
     private int exercisePitchShiftSemitones;
@@ -56,7 +56,7 @@ public class VoiceLyrics : MonoBehaviour
         // Replaces the serialized parent with this object's own RectTransform.
         voiceLyricPoolParent = base.GetComponent<RectTransform>();
         
-        pool = new ObjectPool<VoiceLyric>(GetVoiceLyric, 5, 0);
+        pool = new Pool<VoiceLyric>(GetVoiceLyric, 5, 0);
         
         lyricsList = new List<VoiceLyric>();
     }
@@ -153,13 +153,13 @@ public class VoiceLyrics : MonoBehaviour
 
         for (int i = 0; i < notes.Count; i++)
         {
-            if (notes[i].NoteLyric != null)
+            if (notes[i].Lyrics != null)
             {
-                for (int j = 0; j < notes[i].NoteLyric.ItemsElementName.Length; j++)
+                for (int j = 0; j < notes[i].Lyrics.Length; j++)
                 {
-                    if (notes[i].NoteLyric.ItemsElementName[j] == LyricItem.text)
+                    if (notes[i].Lyrics[j].Text != null)
                     {
-                        string lyric = notes[i].NoteLyric.Items[j].ToString();
+                        string lyric = notes[i].Lyrics[j].Text;
 
                         lyrics.Add(lyric);
                     }
@@ -186,13 +186,13 @@ public class VoiceLyrics : MonoBehaviour
         {
             MusicScore.Note note = notes[i];
 
-            if (note.NoteLyric != null)
+            if (note.Lyrics != null)
             {
-                for (int j = 0; j < note.NoteLyric.ItemsElementName.Length; j++)
+                for (int j = 0; j < note.Lyrics.Length; j++)
                 {
-                    if (note.NoteLyric.ItemsElementName[j] == LyricItem.syllabic)
+                    if (note.Lyrics[j].Syllabic != null)
                     {
-                        string syllabicString = note.NoteLyric.Items[j].ToString();
+                        string syllabicString = note.Lyrics[j].Syllabic;
 
                         switch (syllabicString)
                         {
@@ -259,7 +259,7 @@ public class VoiceLyrics : MonoBehaviour
 
                     float overlap = leftX - prevRightX;
 
-                    prevLyric.gameObject.transform.SetX(lyricLocalPos.x + overlap - XPosMargin);
+                    prevLyric.gameObject.transform.SetLocalPositionX(lyricLocalPos.x + overlap - XPosMargin);
                 }
             }
         }

@@ -69,7 +69,7 @@ public class VoiceNote3DBlock : SingleNote3DBlock
     
     public override void SetGradualFillerParameters(PlaybackTimeTo3DPositionMapper timeToPositionMapper, float musicScoreWidth, float playbackFetchInterval) 
     {
-        TargetColor = (Color32) ColorPalette.GetVoiceSuccessColor();
+        TargetColor = (Color32) KeyboardFingerColor.SuccessfullChordColor();
 
         // Gradual filling needs filling enabled and an interval above 150: 200 fills gradually,
         // 100 does not.

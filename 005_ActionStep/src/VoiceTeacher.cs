@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Utilities;
 
 public class VoiceTeacher
 {
@@ -33,7 +32,7 @@ public class VoiceTeacher
             return;
         }
         
-        TextureLoader.LoadTextureFromURL(url, false, (loadedTexture) =>
+        ProfileImageLoader.LoadImage(url, false, (loadedTexture) =>
         {
             // Cache image for next use, and store URL being loaded
             // so we don't ask again if we already have it cached.

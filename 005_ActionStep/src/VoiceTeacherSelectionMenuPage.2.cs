@@ -15,14 +15,14 @@ public class VoiceTeacherSelectionMenuPage : AnimatedMenuPage<VoiceTeacherSelect
     [SerializeField] private VoiceTeacherButton voiceTeacherButtonPrefab;
     
     private VoiceTeachersList teachersData;
-    private GuidedMissionTask task;
+    private Task task;
 
-    public static void Show(VoiceTeachersList teachers, GuidedMissionTask missionTask)
+    public static void Show(VoiceTeachersList teachers, Task missionTask)
     {
         CreateInstance().ShowInstance(teachers, missionTask);
     }
 
-    private void ShowInstance(VoiceTeachersList teachers, GuidedMissionTask missionTask)
+    private void ShowInstance(VoiceTeachersList teachers, Task missionTask)
     {
         teachersData = teachers;
         task = missionTask;

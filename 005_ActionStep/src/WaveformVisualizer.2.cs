@@ -53,7 +53,7 @@ public class WaveformVisualizer : MonoBehaviour {
     internal Action<TimeSpan?> UpdateAudioMoveAmountTextCallback;
 
     internal CoordsToAudioAndExerciseTimeConverter CoordsToAudioAndExerciseTimeConverter;
-    internal BackgroundEventDetectorRouter ScrollEventDetecterRouter;
+    internal TabEditorCanvas ScrollEventDetecterRouter;
     private Func<TimeSpan, TimeSpan, float> amplitudeAtPixelMethod;
     private TimeSpan audioTotalLength;
 	private int snippetTextureWidth = 512;
@@ -119,7 +119,7 @@ public class WaveformVisualizer : MonoBehaviour {
         return amplitude;
     }
 
-    public void InjectDependencies(CoordsToAudioAndExerciseTimeConverter coordsToAudioAndExerciseTimeConverter, BackgroundEventDetectorRouter scrollEventDetecter, Camera viewingCamera, Func<float> xScaleCallback, Action<TimeSpan> waveformMovedCallback, Action<int, TimeSpan, TimeSpan, double?> syncPointMovedCallback, Action exitManualAlignModeCallback, Action<TimeSpan?> updateAudioMoveAmountTextCallback) {
+    public void InjectDependencies(CoordsToAudioAndExerciseTimeConverter coordsToAudioAndExerciseTimeConverter, TabEditorCanvas scrollEventDetecter, Camera viewingCamera, Func<float> xScaleCallback, Action<TimeSpan> waveformMovedCallback, Action<int, TimeSpan, TimeSpan, double?> syncPointMovedCallback, Action exitManualAlignModeCallback, Action<TimeSpan?> updateAudioMoveAmountTextCallback) {
         CoordsToAudioAndExerciseTimeConverter = coordsToAudioAndExerciseTimeConverter;
         ScrollEventDetecterRouter = scrollEventDetecter;
         ViewingCamera = viewingCamera;
@@ -170,7 +170,7 @@ public class WaveformVisualizer : MonoBehaviour {
         ResizeWaveformTextures(audioDataTotalWidthStatic, audioDataTotalWidthBeginningToEndInPixels, audioOffsetInPixels, IsDrawWaveformOn);
 
         if (IsDrawWaveformOn) {
-            GenericWaitingScreen.StartWaiting(gameObject, "Loading...", true, false, null);
+            GenericWaitingScreen.StartWaiting(gameObject, "Loading...", false, null);
 			try
 			{
 				// This is the number of beats covered by one texture column; for example, 100
@@ -231,7 +231,7 @@ public class WaveformVisualizer : MonoBehaviour {
 	public void DrawAudioSyncLines() {
         ClearAudioSyncLines();
 
-        MusicScoreTimeGrid timeGrid = MusicScore.MusicScore.TimeGrid;
+        MusicScoreTimeGrid timeGrid = MusicScoreAlignmentUtility.TimeGrid;
         List<MusicScoreTimeGrid.MusicScoreTimeSyncPoint> syncPoint = timeGrid.synchronizationPoints;
 
         // This is compared with the absolute change in beatsPerSecond between neighbouring sync
@@ -384,7 +384,7 @@ public class WaveformVisualizer : MonoBehaviour {
             WaveformMovedCallback(audioMoveAmount);
 
             // Actually move the Waveform back
-            if (dragStartPointX.HasValue) { waveformImageRoot.transform.ResetLocalPositionX(dragStartPointX.Value); }
+            if (dragStartPointX.HasValue) { waveformImageRoot.transform.SetLocalPositionX(dragStartPointX.Value); }
 
             // Reset the Start Position
             dragStartPointX = null;
@@ -552,7 +552,7 @@ public class WaveformVisualizer : MonoBehaviour {
 
         waveformSnippetTexture.Apply();
         waveformSnippetGo.GetComponent<RawImage>().texture = waveformSnippetTexture;
-        waveformSnippetGo.GetComponent<RawImage>().color = ColorScheme.Colors.Purple;
+        waveformSnippetGo.GetComponent<RawImage>().color = Colors.Badges.Purple;
     }
     private bool HasWaveformSnippet() {
         return waveformSnippetGo.GetComponent<RawImage>() != null;

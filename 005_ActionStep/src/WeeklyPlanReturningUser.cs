@@ -89,21 +89,21 @@ public class WeeklyPlanReturningUser : SimpleMenuPage<WeeklyPlanReturningUser>
 
     public void SetupBackground()
     {
-        var ad = AppController.Instance.adsManager.GetOnboardingAd();
+        var ad = AdLessonController.Instance.adsManager.GetOnboardingAd();
         // Without an onboarding ad, the background is left unchanged.
         if (ad == null)
         {
             return;
         }
 
-        if (ad.IsContentLoaded())
+        if (ad.HaveAllAssetsBeenDownloaded())
         {
             FillAdBackground(ad);
         }
         else
         {
             // Fills the background once the content loads. The subscription is disposed in Close.
-            adContentSubscription = ad.ContentLoaded()
+            adContentSubscription = ad.OnIconTextureDownloaded()
                 .Subscribe(FillAdBackground);
         }
     }
@@ -123,19 +123,19 @@ public class WeeklyPlanReturningUser : SimpleMenuPage<WeeklyPlanReturningUser>
         if (allInstrumentsSelected)
         {
             // The same source string is used for both products on this page.
-            shopManager.Products[1].Purchase("ReturningWeeklyUserPopUp");
+            shopManager.Products[1].Buy("ReturningWeeklyUserPopUp");
         }
         else
         {
-            shopManager.Products[0].Purchase("ReturningWeeklyUserPopUp");
+            shopManager.Products[0].Buy("ReturningWeeklyUserPopUp");
         }
     }
 
     public static bool ShouldBeShown()
     {
         var subscriptionStatus = ProfileManager.Instance.Current.Subscription;
-        return FeatureOverride.WeeklyPlan.IsEnabled
-            && subscriptionStatus.HadFreeTrial
-            && !subscriptionStatus.IsPremium();
+        return FeatureToggles.WeeklyPlan.IsEnabled
+            && subscriptionStatus.FreeTrialStarted
+            && !subscriptionStatus.IsPremiumActive();
     }
 }

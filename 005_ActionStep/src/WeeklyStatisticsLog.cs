@@ -10,7 +10,7 @@ public class WeeklyStatisticsLog<T> : OREJFRA where T : HistoryEntry, new() {
 	public List<T> Log { get; private set; }
 
 	[JsonProperty("stats")]
-	public aaWPFRe Stats { get; private set; }
+	public HighscoreEntry Stats { get; private set; }
 
 	/// <summary>
 	/// The entry at index 0 is today; older days follow in order.

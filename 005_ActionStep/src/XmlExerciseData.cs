@@ -22,7 +22,7 @@ public class XmlExerciseData : ExerciseScoreData
         InitializeTimeSections(exercise);
     }
     
-    public XmlExerciseData(Score score, int exerciseTrackId, StrummingDisplayMode strummingDisplayMode = StrummingDisplayMode.Plain, AlignmentMetaData alignmentMetaData = null) : base(exerciseTrackId, strummingDisplayMode, alignmentMetaData) {
+    public XmlExerciseData(Score score, int exerciseTrackId, StrummingDisplayMode strummingDisplayMode = StrummingDisplayMode.Normal, AlignmentMetaData alignmentMetaData = null) : base(exerciseTrackId, strummingDisplayMode, alignmentMetaData) {
         MusicXmlScore = score;
         RefreshTimeSections();
     }
@@ -39,16 +39,16 @@ public class XmlExerciseData : ExerciseScoreData
     /// Reads the stave count from the first measure only; the part must have at least one measure.
     /// </summary>
     public override bool IsPossibleToSwitchStaves {
-        get { return MusicXmlScore.Parts[ExerciseTrackId].Measures[0].Attributes.Staves == 2; }
+        get { return MusicXmlScore.Parts[ExerciseTrackId].StaffCount == 2; }
     }
 
     /// <summary>
-    /// A missing or non-numeric capo value leaves result at 0.
+    /// The capo of the part's string tuning; 0 without a tuning.
     /// </summary>
     public override int CapoHeight {
         get {
             int result = 0;
-            Int32.TryParse(MusicXmlScore.Parts[ExerciseTrackId].StaffDetails.Capo, out result);
+            result = MusicXmlScore.CapoHeight(ExerciseTrackId);
             return result;
         }
     }
@@ -71,11 +71,10 @@ public class XmlExerciseData : ExerciseScoreData
     /// </summary>
     public override sbyte[] GetTuningNotes() {
         Part part = MusicXmlScore.Parts[ExerciseTrackId];
-        if (part.StaffDetails.StaffTuning != null) {
-            int[] openStringMidiNotes = part.StaffDetails.OpenStringMidiNotes.ToArray();
-            if (!string.IsNullOrEmpty(part.StaffDetails.Capo)) {
-                // Unlike CapoHeight, Int32.Parse throws on a non-numeric capo value.
-                int capo = Int32.Parse(part.StaffDetails.Capo);
+        if (part.StringTuning != null) {
+            int[] openStringMidiNotes = part.StringTuning.OpenStringMidiNotes.ToArray();
+            if (part.StringTuning.Capo != 0) {
+                int capo = part.StringTuning.Capo;
                 openStringMidiNotes = Array.ConvertAll(openStringMidiNotes, (Converter<int, int>)(arg => arg + capo));
             }
             return openStringMidiNotes.Select((Func<int, sbyte>)(arg => (sbyte)arg)).ToArray();
@@ -84,13 +83,9 @@ public class XmlExerciseData : ExerciseScoreData
     }
 
     public override List<MusicScoreTimeSection> GetOriginalScoreTimeSections() {
-        if (AlignmentMetaDataInfo != null) {
-            return MusicScoreTimeSection.GetSections(
-                           MusicXmlScore.Parts[ExerciseTrackId].Measures.ToArray(),
-                           AlignmentMetaDataInfo.measureIndexes);
-        }
-        int[] array = MusicScoreTimeGrid.RolloutMeasureIndicesForMusicXml(MusicXmlScore);
-        return MusicScoreTimeSection.GetSections(MusicXmlScore.Parts[ExerciseTrackId].Measures.ToArray(), array);
+        // Sections named by the part's rehearsal marks, over the aligned measures or, without
+        // alignment data, the rolled-out ones.
+        return MusicXmlScore.CreateTimeSections(AlignmentMetaDataInfo, ExerciseTrackId);
     }
 
     public override void ProcessFingeringInformation() {
@@ -101,13 +96,13 @@ public class XmlExerciseData : ExerciseScoreData
     /// The audio offset is applied only when there is no alignment data.
     /// </summary>
     public override MusicScoreTimeGrid CreateTimeGrid(TimeSpan? audioOffset = null) {
-        MusicScoreTimeGrid musicScoreTimeGrid = new MusicScoreTimeGrid();
+        MusicScoreTimeGrid musicScoreTimeGrid;
         if (AlignmentMetaDataInfo == null) {
-            musicScoreTimeGrid.CreateTimeGridFromMusicXmlFile(MusicXmlScore);
+            musicScoreTimeGrid = new MusicScoreTimeGrid(MusicXmlScore);
             musicScoreTimeGrid.OffsetAllAudioSyncPoints(audioOffset ?? TimeSpan.Zero);
         }
         else {
-            musicScoreTimeGrid.CreateTimeGridForMeasures(MusicXmlScore, AlignmentMetaDataInfo.measureIndexes, AlignmentMetaDataInfo.measureStartTimesInAudioSec);
+            musicScoreTimeGrid = new MusicScoreTimeGrid(MusicXmlScore, AlignmentMetaDataInfo.measureIndexes, AlignmentMetaDataInfo.measureStartTimesInAudioSec.Select(seconds => TimeSpan.FromSeconds(seconds)).ToList());
         }
         return musicScoreTimeGrid;
     }
@@ -117,8 +112,7 @@ public class XmlExerciseData : ExerciseScoreData
     /// entry is named "content.xml" when no file name is given.
     /// </summary>
     public override byte[] GetFileData() {
-        var xmlDocument = ZSPLAWe.CJCQFef(MusicXmlScore);
-        var xmlContent    = ZSPLAWe.UeBZPUe(xmlDocument);
+        var xmlContent    = MusicXmlScore.GetXmlBytes();
         string xmlFileName = (!string.IsNullOrEmpty(fileName) ? (fileName + ".xml") : "content.xml");
         return Utilities.CompressMusicXmlToMxl(xmlFileName, xmlContent);
     }

@@ -4,7 +4,6 @@ using Analysis;
 using BestHTTP;
 using Networking;
 using Newtonsoft.Json;
-using Utilities;
 
 /// <summary>
 /// Static backend queries. On failure every callback still runs, receiving null, 0 or the failed
@@ -16,7 +15,7 @@ public static class YmApiDataModelsQueries
     /// Only Search and SearchVideos go through this controller. The other queries execute their
     /// request directly.
     /// </summary>
-    private static QueryController GetQueriesController = new QueryController();
+    private static ApiRequestQueue GetQueriesController = new ApiRequestQueue();
 
     // ALL SONGS
 
@@ -50,7 +49,7 @@ public static class YmApiDataModelsQueries
         GetQueriesController.Execute<AllSongsResponse>(request, r => OnAllSongsGet(r, callback));
     }
 
-    private static void OnAllSongsGet(XhrRequestResult<AllSongsResponse> result, Action<AllSongsResponse> callback)
+    private static void OnAllSongsGet(ApiResponse<AllSongsResponse> result, Action<AllSongsResponse> callback)
     {
         if (!result.IsSuccess)
         {
@@ -70,7 +69,7 @@ public static class YmApiDataModelsQueries
         // The song id is inserted into the path. A failure returns null without logging a warning,
         // unlike the other queries.
         var request = new ApiRequest("/songs/{id}", HTTPMethods.Post);
-        request.AddInsertValue("id", songId);
+        request.AddUrlSegment("id", songId);
         request.Execute<Song>(r =>
         {
             if (!r.IsSuccess)
@@ -97,7 +96,7 @@ public static class YmApiDataModelsQueries
         request.Execute<FavoriteSongsResponse>(result => GetUserFavorites(result, callback));
     }
 
-    private static void GetUserFavorites(XhrRequestResult<FavoriteSongsResponse> songList, Action<List<string>> callback)
+    private static void GetUserFavorites(ApiResponse<FavoriteSongsResponse> songList, Action<List<string>> callback)
     {
         if (!songList.IsSuccess)
         {
@@ -200,7 +199,7 @@ public static class YmApiDataModelsQueries
         GetQueriesController.Execute<YoutubeResponse>(request, r => OnVideosGet(r, callback));
     }
 
-    private static void OnVideosGet(XhrRequestResult<YoutubeResponse> result, Action<YoutubeResponse> callback)
+    private static void OnVideosGet(ApiResponse<YoutubeResponse> result, Action<YoutubeResponse> callback)
     {
         if (!result.IsSuccess)
         {

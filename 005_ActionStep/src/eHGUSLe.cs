@@ -2,7 +2,7 @@ using UniRx;
 
 /// <summary>
 /// The playtime of the free lessons as the gameplay sees it: whether feedback is shown to the
-/// user now, and the restart of the current lesson's day. LessonAdSystem is the one that keeps it.
+/// user now, and the restart of the current lesson's day. AdLessonController keeps it.
 /// </summary>
 public interface eHGUSLe
 {

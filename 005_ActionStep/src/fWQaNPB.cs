@@ -171,7 +171,7 @@ public class fWQaNPB
 				}
 				else
 				{
-					QCEIBUA.DIGDYMf();
+					UpgradeHelper.SendUpgradeEmail();
 				}
 				return;
 

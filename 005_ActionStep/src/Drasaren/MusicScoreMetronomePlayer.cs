@@ -41,7 +41,7 @@ public class MusicScoreMetronomePlayer : System.IDisposable
             return (MidiUtilities.MidiInstrument) program;
         }
 
-        return MidiUtilities.MidiInstrument.CLASSIC_FORM;
+        return MidiUtilities.MidiInstrument.Acoustic_Guitar_Nylon;
     }
 
     ~MusicScoreMetronomePlayer()
@@ -85,11 +85,11 @@ public class MusicScoreMetronomePlayer : System.IDisposable
         // update.
         if (PlayNotes && notePlayer != null)
         {
-            notePlayer.SetPlaybackPosition(position, speed);
+            notePlayer.SetPlaybackPosition(position, speed, null, null);
         }
         if (PlayMetronome && metronomePlayer != null)
         {
-            metronomePlayer.SetPlaybackPosition(position, speed);
+            metronomePlayer.SetPlaybackPosition(position, speed, null, null);
         }
     }
 
@@ -104,11 +104,11 @@ public class MusicScoreMetronomePlayer : System.IDisposable
             
         foreach (var measure in score.TabMeasures)
         {
-            var beatLengthInTicks = measure.Time.GetTimeSignatureNumeratorLengthInTicks(score.TicksPerQuarter);
+            var beatLengthInTicks = measure.Time.NumeratorInTicks(score.TicksPerQuarter);
             var beatTick = measure.MeasureStartTick;
             // One click per numerator beat, each lasting one beat. beatTick carries each end into
             // the next start.
-            for (int beat = 0; beat < measure.GetTimeSignatureNumerator(); beat++)
+            for (int beat = 0; beat < measure.Time.Numerator; beat++)
             {
                 var beatStart = tickToTime(beatTick);
                 beatTick += beatLengthInTicks;
@@ -140,7 +140,7 @@ public class MusicScoreMetronomePlayer : System.IDisposable
                 {
                     continue;
                 }
-                int midiNote = score.Tuning.GetMidiNoteForStringAndFret(note.StringAndFret);
+                int midiNote = note.StringAndFret.ToMidi(score.Tuning);
                 var synthNote = new NotePlayer.SynthNote(TimeRange.FromStartAndEnd(start, end), midiNote, note.StringAndFret.StringIndex);
                 notes.Add(synthNote);
             }
@@ -168,8 +168,8 @@ public class MusicScoreMetronomePlayer : System.IDisposable
                     continue;
                 }
 
-                // Any BendType value selects the release amounts.
-                var bendAmounts = note.Bend.BendType.HasValue ? NotePlayer.DefaultReleaseBendAmounts : NotePlayer.DefaultBendAmounts;
+                // A pre-bend or release on the bend selects the release amounts.
+                var bendAmounts = note.Bend.Item != null ? NotePlayer.DefaultReleaseBendAmounts : NotePlayer.DefaultBendAmounts;
                 var stringIndex = note.StringAndFret.StringIndex;
                 if (pitchBends[stringIndex] == null)
                 {
@@ -177,7 +177,7 @@ public class MusicScoreMetronomePlayer : System.IDisposable
                 }
 
                 var range = TimeRange.FromStartAndEnd(start, end);
-                pitchBends[stringIndex].AddRange(NotePlayer.CreatePitchBends(NotePlayer.DefaultBendPointPositions.ToList(), bendAmounts.ToList(), note.Bend.BendAlter, range));
+                pitchBends[stringIndex].AddRange(NotePlayer.CreatePitchBends(NotePlayer.DefaultBendPointPositions.ToList(), bendAmounts.ToList(), (float)note.Bend.BendAlter, range));
             }
         }
 

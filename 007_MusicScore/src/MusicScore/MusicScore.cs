@@ -316,6 +316,14 @@ namespace MusicScore
 			}
 		}
 
+		/// <summary>
+		/// The note's first MusicXML bend, or null without a bend.
+		/// </summary>
+		public MusicXMLUtils.Structure.Bend Bend
+		{
+			get { return _bends == null ? null : _bends[0]; }
+		}
+
 		public TabNote(TabNote watcher)
 		{
 			this.StringAndFret = new StringAndFret(watcher.StringAndFret);

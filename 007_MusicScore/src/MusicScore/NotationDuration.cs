@@ -18,6 +18,13 @@ namespace MusicScore
         public readonly TimeModification Modification;
         private readonly Fraction facit;
 
+        /// <summary>The note type drawn (Type), as the renderers and the writer name it.</summary>
+        public NoteTypeValue GraphicNoteType { get { return Type; } }
+        /// <summary>The number of dots (Dots).</summary>
+        public int DotCount { get { return Dots; } }
+        /// <summary>The tuplet's time modification (Modification), or null.</summary>
+        public TimeModification TimeModifier { get { return Modification; } }
+
 		/// <summary>
 		/// FromTicks returns the first candidate in this order that fits, so the order decides
 		/// which notation wins when several match.

@@ -85,6 +85,18 @@ namespace MusicScore
         /// </summary>
         public ReadOnlyCollection<Measure> Measures { get; }
 
+        /// <summary>
+        /// Links the tied notes of every measure to the notes they are tied to, in this measure or
+        /// the next. Ties already linked are kept, so calling it again changes nothing.
+        /// </summary>
+        public void CreateTiedNoteReferences()
+        {
+            for (int i = 0; i < Measures.Count; i++)
+            {
+                Measures[i].CreateTiedNoteReferences(i > 0 ? Measures[i - 1] : null);
+            }
+        }
+
         private readonly List<Measure> _measures;
 
         /// <summary>

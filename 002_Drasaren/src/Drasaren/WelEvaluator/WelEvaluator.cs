@@ -81,6 +81,86 @@ namespace Drasaren.WelEvaluator
         public bool PauseEvaluation { get; set; }
         public TimeSpan CurrentLatencyCompensation { get; set; }
 
+        /// <summary>
+        /// Developer tool: whether played performances are kept for sending (the dev menu turns it on).
+        /// </summary>
+        public bool recordPerformances { get; private set; }
+
+        /// <summary>
+        /// How far the evaluator's own estimate of the playback-to-mic delay can be trusted, 0 to 1.
+        /// This evaluator makes no estimate of its own (the delay comes from the latency
+        /// measurement), so it stays 0.
+        /// </summary>
+        public float roundTripLatencyEstimateReliability { get; private set; }
+
+        public void SetRecordPerformances(bool record)
+        {
+            recordPerformances = record;
+        }
+
+        /// <summary>The results of the events evaluated while recording, kept until sent (dev menu).</summary>
+        private readonly List<Dictionary<string, object>> recordedPerformance = new List<Dictionary<string, object>>();
+
+        public bool HasRecordedPerformanceData()
+        {
+            return recordedPerformance.Count > 0;
+        }
+
+        /// <summary>
+        /// data: the kept results ("events": index, success, timing offset in ms, mode of each);
+        /// files: the audio of the expected notes, of which this evaluator keeps none (empty).
+        /// Both null when nothing was recorded.
+        /// </summary>
+        public void GetRecordedPerformanceData(out Dictionary<string, object> data, out Dictionary<string, object>[] files)
+        {
+            if (recordedPerformance.Count == 0)
+            {
+                data = null;
+                files = null;
+                return;
+            }
+            data = new Dictionary<string, object> { { "events", new List<Dictionary<string, object>>(recordedPerformance) } };
+            files = new Dictionary<string, object>[0];
+        }
+
+        public void ClearRecordedPerformanceDataStash()
+        {
+            recordedPerformance.Clear();
+        }
+
+        /// <summary>
+        /// Whether a neural-network evaluator is loaded for the piano. This evaluator has none; it
+        /// evaluates from the analysis frames and MIDI presses alone.
+        /// </summary>
+        public bool DNNEvaluatorExists()
+        {
+            return false;
+        }
+
+        /// <summary>The song being evaluated (id, title, level) and who plays it; kept with the development data.</summary>
+        public string SongId { get; private set; }
+        public string SongTitle { get; private set; }
+        public int SongLevel { get; private set; }
+        public string PlayerName { get; private set; }
+
+        public void SetSongMetaData(string songId, string title, int level, string username)
+        {
+            SongId = songId;
+            SongTitle = title;
+            SongLevel = level;
+            PlayerName = username;
+        }
+
+        /// <summary>
+        /// Told that the player is heard only faintly: the low salience threshold the singing
+        /// evaluation registers notes from is halved (down to a floor), so quieter playing still
+        /// counts.
+        /// </summary>
+        public void InformEvaluatorThatPlayerAudioLevelIsLow()
+        {
+            salienceLoThreshCurrentlyRegistered = Math.Max(0.005f, salienceLoThreshCurrentlyRegistered * 0.5f);
+        }
+
         private List<EvaluatorEvent> stashedEvents;
         private readonly List<MidiNoteEvent> midiBuffer = new List<MidiNoteEvent>();
 
@@ -555,7 +635,17 @@ namespace Drasaren.WelEvaluator
         internal void PublishEvaluated(int eventIndex, EvaluationMode mode)
         {
             var evaluatorEvent = events[eventIndex];
-            eventEvaluatedSubject.OnNext(new EventSuccessAndTiming(eventIndex, evaluatorEvent, tuning, mode));
+            var result = new EventSuccessAndTiming(eventIndex, evaluatorEvent, tuning, mode);
+            if (recordPerformances)
+            {
+                recordedPerformance.Add(new Dictionary<string, object>
+                {
+                    { "index", eventIndex }, { "success", result.Success },
+                    { "timing_offset_ms", result.TimingOffset.HasValue ? (object)result.TimingOffset.Value.TotalMilliseconds : null },
+                    { "mode", mode.ToString() }
+                });
+            }
+            eventEvaluatedSubject.OnNext(result);
             eventTimingSubject.OnNext(new EventTiming(eventIndex, evaluatorEvent, mode));
         }
 

@@ -17,5 +17,7 @@ namespace MusicXMLUtils.Structure
         ForwardHook,
         [XmlEnum("backward hook")]
         BackwardHook,
+        /// <summary>No beam (never read from a file; the renderer skips it).</summary>
+        NONE,
     }
 }

@@ -50,6 +50,18 @@ namespace MusicXMLUtils.Structure
             return new Clef { Sign = ClefSign.F, Line = 4 };
         }
 
+        /// <summary>The guitar's treble clef: sounds an octave lower than written.</summary>
+        public static Clef CreateGuitarTrebleClef()
+        {
+            return new Clef { Sign = ClefSign.G, Line = 2, OctaveChange = -1 };
+        }
+
+        /// <summary>The bass guitar's bass clef: sounds an octave lower than written.</summary>
+        public static Clef CreateBassGuitarClef()
+        {
+            return new Clef { Sign = ClefSign.F, Line = 4, OctaveChange = -1 };
+        }
+
         public static Clef CreateTabClef()
         {
             return new Clef { Sign = ClefSign.TAB, Line = 5 };

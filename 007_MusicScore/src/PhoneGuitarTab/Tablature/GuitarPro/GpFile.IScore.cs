@@ -43,6 +43,12 @@ namespace PhoneGuitarTab.Tablature.GuitarPro
             return Body.Tracks[trackIndex].IsDrumsTrack;
         }
 
+        /// <summary>The number of strings of a track (e.g. 7 for a seven-string guitar).</summary>
+        public int GetStringCount(int trackIndex)
+        {
+            return Body.Tracks[trackIndex].StringNumber;
+        }
+
         public sbyte[] GetTuningNotes(int staffIndex)
         {
             return GuitarProFileTool.GetTuningNotes(Body.Tracks[staffIndex]);

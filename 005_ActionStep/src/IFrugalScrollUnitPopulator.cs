@@ -1,7 +1,7 @@
 /// <summary>
 /// What a FrugalScrollRect shows: fills the unit placed at the given index with that item.
 /// </summary>
-public interface IFrugalScrollRectSource
+public interface IFrugalScrollUnitPopulator
 {
-    void PopulateUnit(FrugalScrollRectUnit unit, int index);
+    void PopulateUnit(IFrugalScrollUnit unit, int index);
 }

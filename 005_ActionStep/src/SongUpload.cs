@@ -1,0 +1,65 @@
+using ChromaSources;
+using MusicScore;
+using PhoneGuitarTab.Tablature.GuitarPro;
+
+/// <summary>
+/// What the song editor opens (EditorUICanvas.ShowSong): a user song, its exercise (the score to
+/// edit) and the backing track loaded for it (null until one is loaded). Made for a new empty song
+/// or from an imported score, keeping the chosen track.
+/// </summary>
+public class SongUpload
+{
+    public Song Song { get; private set; }
+    public ExerciseScoreData Exercise { get; private set; }
+    public ReferenceCounted<BackingTrackSong> BackingTrack { get; private set; }
+
+    private SongUpload(Song song, ExerciseScoreData exercise)
+    {
+        Song = song;
+        Exercise = exercise;
+    }
+
+    /// <summary>The score being edited; a Guitar Pro import is converted to a score.</summary>
+    public Score Score
+    {
+        get
+        {
+            var gpExercise = Exercise as GpExerciseData;
+            if (gpExercise != null)
+            {
+                return GuitarProToMusicScoreConverter.ConvertGuitarProToMusicScore(gpExercise.GuitarProFile);
+            }
+            return ((XmlExerciseData)Exercise).MusicXmlScore;
+        }
+    }
+
+    /// <summary>A new user song for the instrument with an empty four-bar score.</summary>
+    public static SongUpload CreateNewForInstrument(Instrument instrument)
+    {
+        var song = Song.CreateEmptyUserSong();
+        song.Instrument = instrument;
+        song.EFType = Song.EditableFormatType.MXL;
+        var score = MusicScore.Utilities.CreateDefaultEmptyScore(4, 96, instrument);
+        return new SongUpload(song, new XmlExerciseData(song, score));
+    }
+
+    /// <summary>
+    /// A new user song for the current instrument from an imported MusicXML score or Guitar Pro
+    /// file, exercising the given track; its level is the difficulty estimate (rounded down).
+    /// </summary>
+    public static SongUpload CreateFromScoreMaintainingTrackIndex(IScore score, int trackIndex, float difficultyEstimate)
+    {
+        var song = Song.CreateEmptyUserSong();
+        song.Instrument = ProfileManager.CurrentInstrument;
+        song.ExerciseTrackId = trackIndex;
+        song.Level = (int)difficultyEstimate;
+        var gpFile = score as GpFile;
+        if (gpFile != null)
+        {
+            song.EFType = Song.EditableFormatType.GP;
+            return new SongUpload(song, new GpExerciseData(song, gpFile));
+        }
+        song.EFType = Song.EditableFormatType.MXL;
+        return new SongUpload(song, new XmlExerciseData(song, (Score)score));
+    }
+}

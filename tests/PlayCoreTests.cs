@@ -1,0 +1,47 @@
+using UnityEngine;
+using Xunit;
+
+// Gameplay core of the start chain's knot (third wave): what the practice controls keep of a song
+// session and how they lay their toggles out.
+public class PlayCoreTests
+{
+    public PlayCoreTests() { EngineLoop.Reset(); }
+
+    // Job: the practice controls count a session's evaluated chords and the right ones by name.
+    [Fact]
+    public void SessionStatsCountRightChordsByName()
+    {
+        var stats = new SessionMetrics.SongSessionEventStats();
+        stats.AddSuccessfulChord("C");
+        stats.AddSuccessfulChord("G");
+        stats.AddSuccessfulChord("C");
+
+        Assert.Equal(3, stats.SuccessfulChords);
+        Assert.Equal(2, stats.SuccessfulChordsPerKind["C"]);
+        Assert.Equal(1, stats.SuccessfulChordsPerKind["G"]);
+    }
+
+    // Job: three toggles 100 apart, starting at -100, sit at -100, 0 and 100.
+    [Fact]
+    public void ToggleRowIsLaidOutFromItsStart()
+    {
+        var toggles = new[] { new GameObject("a"), new GameObject("b"), new GameObject("c") };
+
+        LayoutUtils.ArrangeTransformGrid(toggles, new Vector3(100f, 0f, 0f), new Vector3(-100f, 0f, 0f));
+
+        Assert.Equal(-100f, toggles[0].transform.localPosition.x);
+        Assert.Equal(0f, toggles[1].transform.localPosition.x);
+        Assert.Equal(100f, toggles[2].transform.localPosition.x);
+    }
+
+    // Rule: a metrics value set twice keeps the last one.
+    [Fact]
+    public void EventParameterSetTwiceKeepsTheLastValue()
+    {
+        var parameters = new EventParameters(null);
+        parameters.Set("duration", 10L);
+        parameters.Set("duration", 12L);
+
+        Assert.Equal(12L, parameters.ToDictionary()["duration"]);
+    }
+}
