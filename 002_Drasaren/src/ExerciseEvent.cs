@@ -23,6 +23,7 @@ public class ExerciseEvent : IFretsAndActions, IClienDataHolder, ITimed, IIntrus
             TiedNotes   = jsonObject.ScoreReference.TiedNotes;
             AllNotes    = jsonObject.ScoreReference.AllNotes;
             ScoreRegion = Notes.Select(n => n.ScoreRegion).FirstOrDefault(s => s != null);
+            GpBeat      = (jsonObject.ScoreReference as GpScoreData)?.Beat;
         }
 
         // A type of none is replaced by one inferred from the frets and actions, so Type is never
@@ -173,6 +174,8 @@ public class ExerciseEvent : IFretsAndActions, IClienDataHolder, ITimed, IIntrus
     public readonly System.Collections.ObjectModel.ReadOnlyCollection<Note>  TiedNotes;
     public readonly System.Collections.ObjectModel.ReadOnlyCollection<Note>  AllNotes;
     public readonly ScoreRegion ScoreRegion;
+    /// <summary>The Guitar Pro beat the event was read from; null for events of other scores.</summary>
+    public readonly PhoneGuitarTab.Tablature.GuitarPro.Beat GpBeat;
 
     /// <summary>
     /// Returns the first bend found in order; later bends are ignored.

@@ -78,7 +78,7 @@ public static class AudioDecoder
 
 	private static string GetTemporaryDirectory ()
 	{
-		return TemporaryStorage.GetBaseDirectory ();
+		return FileStorage.GetTempPath ();
 	}
 
 	private static void CreateTemporaryDirectory ()

@@ -86,7 +86,7 @@ public class BackgroundTrackSynthesizer : MonoBehaviour
 		DestroyTrackPlayers();
 		if (score != null)
 		{
-			MusicScore.Utilities.CalculateMeasureTickableTimesInSeconds(score, measureStartTimeCalculator);
+			MusicScore.Utilities.CalculateMeasureTickableTimesInSeconds(score, score.CreateTimeGrid(null));
 			exerciseTrackId = exerciseTrackIndex;
 			for (int i = 0; i < score.Parts.Count; i++)
 			{

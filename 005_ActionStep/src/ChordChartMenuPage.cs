@@ -68,13 +68,11 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 
 	private Tweener scrollTweener;
 
-	private UserRevenueConsumer playtimeConsumer;
-
-	private RevenueController revenueController;
+	private PlaytimeConsumer playtimeConsumer;
 
 	public ReactiveProperty<PlaybackController.PlaybackState> AudioState => playbackController.AudioState;
 
-	public ReactiveProperty<PlaybackPosition> Position => playbackController.Position;
+	public ReactiveProperty<MusicScorePosition> Position => playbackController.Position;
 
 	public class MusicData
 	{
@@ -93,10 +91,9 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 	}
 
 	[Inject]
-	public void Initialize(UserRevenueConsumer playtimeConsumer, RevenueController revenueController)
+	public void Initialize(PlaytimeConsumer playtimeConsumer)
 	{
 		this.playtimeConsumer = playtimeConsumer;
-		this.revenueController = revenueController;
 	}
 
 	/// <summary>
@@ -150,7 +147,7 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 			Log.Error("Data should not be null");
 			return;
 		}
-		SimpleMenuPageBase<ChordChartMenuPage>.Show();
+		SimpleMenuPage<ChordChartMenuPage>.Show();
 		MenuPage<ChordChartMenuPage>.Instance.Populate(data);
 		AnalyticsEvents.ChordChartOpened(data.SongAndScore.Song);
 	}
@@ -218,11 +215,11 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 
 	private void InitializePositionIndicator(SongAndScore songAndScore, List<SongPartData> songPartsData)
 	{
-		timeGrid = songAndScore.Score.CreateTimeGrid(songAndScore.Song.AlignmentMetaDataInfo, songAndScore.Song.ExerciseTrackId);
-		playbackController.Initialize(songAndScore, timeGrid, songPartsData, playtimeConsumer, revenueController);
+		timeGrid = ((MusicRepresentations.IScore)songAndScore.Score).CreateTimeGrid(songAndScore.Song.AlignmentMetaDataInfo, songAndScore.Song.ExerciseTrackId);
+		playbackController.Initialize(new ExerciseDataNew(songAndScore.Song, songAndScore.Score), timeGrid, songPartsData, playtimeConsumer);
 		// Drops subscriptions from an earlier Populate so the page does not react twice.
 		subscriptions.Clear();
-		playbackController.AudioState.CombineLatest(playbackController.Position, (PlaybackController.PlaybackState state, PlaybackPosition position) => new PlaybackStateAndPosition<PlaybackController.PlaybackState, int, int>(state, position.Beat, position.Measure)).Subscribe(delegate(PlaybackStateAndPosition<PlaybackController.PlaybackState, int, int> current)
+		playbackController.AudioState.CombineLatest(playbackController.Position, (PlaybackController.PlaybackState state, MusicScorePosition position) => new PlaybackStateAndPosition<PlaybackController.PlaybackState, int, int>(state, position.Beat, position.Measure)).Subscribe(delegate(PlaybackStateAndPosition<PlaybackController.PlaybackState, int, int> current)
 		{
 			UpdatePositionIndicator(current.State, current.Beat, current.Measure);
 		}).AddTo(subscriptions);
@@ -246,7 +243,7 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 		{
 			return;
 		}
-		WelEvaluator welEvaluator = evaluatedPlaybackController.GetWelEvaluator();
+		WelEvaluator welEvaluator = evaluatedPlaybackController.GetWelEvalutor();
 		subscriptions.Add(welEvaluator.EventEvaluated.Subscribe(HandleExerciseEventEvaluationsChanged));
 	}
 
@@ -254,7 +251,7 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 	{
 		// Only successful evaluations flash. In the timing-free mode, events that already gave
 		// timing feedback are skipped.
-		if (LegacySingleton<GameSettings>.Instance.NoFeedbackToUser || (UserSettingsManager.Instance.ChordChartEvaluationMode == UserSettingsManager.ChordChartEvaluationModeE.ShowChordsWithoutTimingFeedback && evaluation.TimingFeedbackAlreadyGiven) || !evaluation.Success)
+		if (AdLessonController.Instance.NoFeedbackToUser || (UserSettingsManager.Instance.ChordChartEvaluationMode == UserSettingsManager.ChordChartEvaluationModeE.ShowChordsWithoutTimingFeedback && evaluation.TimingFeedbackAlreadyGiven) || !evaluation.Success)
 		{
 			return;
 		}

@@ -92,7 +92,7 @@ public class ChordChartPattern : MonoBehaviour
 			}
 		})
 			.AddTo(this);
-		songPart.MenuPage.Position.Select((PlaybackPosition position) => position.Measure).Subscribe(UpdateCurrentMeasure)
+		songPart.MenuPage.Position.Select((MusicScorePosition position) => position.Measure).Subscribe(UpdateCurrentMeasure)
 			.AddTo(this);
 	}
 

@@ -70,10 +70,18 @@ public class ContentListRow : PagedListRow<IContentData>
     [System.NonSerialized]
     public bool InPublicProfile;
 
+    /// <summary>
+    /// Set after Initialize (which clears it) by a page that picks a song (e.g. the editor's song
+    /// search): playing a song row hands the song to it instead.
+    /// </summary>
+    [System.NonSerialized]
+    public System.Action<ISongInfo> OnContentDataSelection;
+
     public override void Initialize(IContentData value)
     {
         contentDataProperty.Value = value;
         InPublicProfile = false;
+        OnContentDataSelection = null;
         IsInEditMode = false;
         Populate();
     }
@@ -122,7 +130,7 @@ public class ContentListRow : PagedListRow<IContentData>
 
     private void PopulateSongStars(SongData songData)
     {
-        StarDisplay.Populate(HighScoreService.GetBestStarCount(songData.SongId, songData.AuxData.PartCount));
+        StarDisplay.Populate(SongProgress.GetStars(songData.SongId, songData.AuxData.PartCount));
     }
 
     private void PopulateSongScore(SongData songData)
@@ -165,7 +173,11 @@ public class ContentListRow : PagedListRow<IContentData>
 
     public void OnPlaySelected()
     {
-        if (ContentData is SongData)
+        if (OnContentDataSelection != null && ContentData is ISongInfo)
+        {
+            OnContentDataSelection((ISongInfo)ContentData);
+        }
+        else if (ContentData is SongData)
         {
             PlaySong(ContentData as SongData);
         }

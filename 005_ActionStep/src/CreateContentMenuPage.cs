@@ -358,13 +358,13 @@ public class CreateContentMenuPage : SimpleMenuPage<CreateContentMenuPage>
             var scenesForCurrentInstrument = MainGameplayController.ScenesForCurrentInstrument();
 
             var song = upload.Song;
-            var exerciseInfo = ExerciseScoreSource.Create(song, scoreBeingImported);
-            ExerciseData exerciseData = exerciseInfo.SelectRange(null, null, false, null, true);
+            var exerciseInfo = ExerciseDataNew.CustomSongFromScore(song, scoreBeingImported);
+            ExerciseData exerciseData = exerciseInfo.ToExerciseEvents(null, null, false, null, true);
             
-            var request = new MainGameplayController.MainGameplayRequest(song, exerciseInfo, null, exerciseData);
+            var request = new LoadedSongData(song, exerciseInfo, null, exerciseData, null, null);
             
             // The menus close only once EnterMainGameplay emits.
-            MainGameplayController.Instance.EnterMainGameplay(new MainGameplayController.MainGameplayRequestWithScenes(request, scenesForCurrentInstrument) { ImportPreviewMode = true}).Subscribe(_ => closeMenus());
+            MainGameplayController.Instance.EnterMainGameplay(new EvaluationInput(request, scenesForCurrentInstrument) { ImportPreviewMode = true}).Subscribe(_ => closeMenus());
         }
     }
 

@@ -149,20 +149,20 @@ public static class DailyLesson {
     }
 
     /**
-     * Handles skip notes event.
+     * Pauses the running stage's progress clock.
      */
     public static void SkipNotes() {
         if (IsStageRunning) {
-            CurrentStage.SkipNotes();
+            CurrentStage.Progress.Pause(false);
         }
     }
 
     /**
-     * Handles skip chords event.
+     * Resumes the running stage's progress clock.
      */
     public static void SkipChords() {
         if (IsStageRunning) {
-            CurrentStage.SkipChords();
+            CurrentStage.Progress.Resume();
         }
     }
 

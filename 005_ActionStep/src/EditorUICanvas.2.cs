@@ -422,7 +422,7 @@ public class EditorUICanvas : MonoBehaviour
         {
             Disposable.SafeDispose(ref loadedBackingTrack);
             AudioTrack.ClearAllAudioData();
-            YMAssetCacheManagerGame.ClearAssets();
+            cYZcICe.KASDeDA();
         }
 
         RemoveEventTriggers();
@@ -1580,7 +1580,7 @@ public class EditorUICanvas : MonoBehaviour
         ExerciseData.SetAlignmentMetaData(null);
 
         SongAudioLink audioLink = SongAudioLink.FromUrl(audioUrl);
-        var audioLoader = Either.SelectRight(YMAssetCacheManagerGame.LoadBackingTrack(audioLink, MenuPage<GenericWaitingScreen>.Instance))
+        var audioLoader = cYZcICe.RJdEEJf(audioLink, null, null, GenericWaitingScreen.FloatProgressListener)
             .ToYieldInstruction(false);
 
         yield return audioLoader;

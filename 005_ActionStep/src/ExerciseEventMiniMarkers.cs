@@ -33,14 +33,14 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
   }
   private MarkerDrawing markerDrawing;
 
-  private JfRaWbB<int> leftHandMidiNoteRange;
-  private JfRaWbB<int> rightHandMidiNoteRange;
-  private JfRaWbB<int> voiceNoteRange;
+  private Range<int> leftHandMidiNoteRange;
+  private Range<int> rightHandMidiNoteRange;
+  private Range<int> voiceNoteRange;
 
-  private eEccWbA voiceNoteHelper;
+  private EvaluationEventsState voiceNoteHelper;
 
   [Inject]
-  public void Initialize ([InjectOptional]  eEccWbA helper) {
+  public void Initialize ([InjectOptional]  EvaluationEventsState helper) {
   	voiceNoteHelper = helper;
   }
   /// <summary>
@@ -54,13 +54,13 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
     if (ProfileManager.CurrentInstrument == Instrument.Piano)
     {
       rowCount = 6;
-      PianoKeysLighter.GetCurrentExerciseEventsMidiNoteRanges(exercise, out leftHandMidiNoteRange, out rightHandMidiNoteRange);
+      PianoKeysLighter.GetCurrentExerciseEventsMidiNoteRanges(LanleTor.Instance.GetExerciseSong(), out leftHandMidiNoteRange, out rightHandMidiNoteRange);
       markerDrawing = new MarkerDrawing(GetPianoColor, GetMidiNoteVerticalTexturePosition);
     }
     else if (ProfileManager.CurrentInstrument == Instrument.Voice)
     {
       rowCount = 6;
-      voiceNoteHelper.OTGQfJB(out voiceNoteRange);
+      voiceNoteHelper.FindExtremumMidiValues(out voiceNoteRange);
       markerDrawing = new MarkerDrawing(GetVoiceColor, GetVoiceNoteVerticalTexturePosition);
     }
     else
@@ -203,7 +203,7 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
     var beatsPerTick = 1d / tab.TicksPerQuarter;
 
     // The first measure carrying a rehearsal mark gets no line.
-    var positions = tab.TabMeasures.Where(measure => !string.IsNullOrEmpty(measure.GetRehearsalMark())).Skip(1)
+    var positions = tab.TabMeasures.Where(measure => !string.IsNullOrEmpty(measure.RehearsalMark)).Skip(1)
       .Select(measure => timeGrid.GetAudioTimeForRolledOutBeatTime(measure.MeasureStartTick*beatsPerTick))
       .Select(time => (float)range.PositionToFractionOfRange(time)).ToList();
 
@@ -228,7 +228,7 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
       {
         foreach (var note in tabFrets.Notes)
         {
-          var color = ScHJVXB.WFRfHaf();
+          var color = KeyboardFingerColor.SuccessfullChordColor();
           rect.y = StringIndexToTextureVerticalPosition(note.StringAndFret.StringIndex, texture.height);
           FillRectangle(texture, rect, color, true);
         }
@@ -292,7 +292,7 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
 
     var action = FretsAndActions.GetActions(exerciseEvent)[stringIndex];
     if (action == ActionType.Choke)
-      return ScHJVXB.ObIcOWf();
+      return KeyboardFingerColor.XChordColor();
 
     return KeyboardFingerColor.FingeredPluckedStringNoteColor(exerciseEvent.Fingers[stringIndex]);
   }

@@ -10,6 +10,7 @@ public abstract class FilteredSongListView : PagedListView<ContentListRow, ICont
 	public int? RatingLevel { get; private set; }
 	public List<SongFilterOption> SongTypeFilterOptions { get; private set; }
 	public List<SongFilterOption> BackingTrackFilterOptions { get; private set; }
+	public List<SongFilterOption> PitchRangeFilterOptions { get; private set; }
 
 	public bool IsFilterSelected {
 		get {
@@ -55,10 +56,18 @@ public abstract class FilteredSongListView : PagedListView<ContentListRow, ICont
 			Reload ();
 	}
 
+	public void SetPitchRangeFilters (List<SongFilterOption> filterOptions, bool reloadContent = true) {
+		PitchRangeFilterOptions.Clear ();
+		PitchRangeFilterOptions.AddRange (filterOptions);
+		if (reloadContent)
+			Reload ();
+	}
+
 	protected override void Awake () {
 		base.Awake ();
 		SongTypeFilterOptions = new List<SongFilterOption> ();
 		BackingTrackFilterOptions = new List<SongFilterOption> ();
+		PitchRangeFilterOptions = new List<SongFilterOption> ();
 	}
 
 	private bool IsLevelFilterSelected () {
@@ -73,6 +82,6 @@ public abstract class FilteredSongListView : PagedListView<ContentListRow, ICont
 	}
 
 	private bool IsFilterOptionSelected () {
-		return SongTypeFilterOptions.Count > 0 || BackingTrackFilterOptions.Count > 0;
+		return SongTypeFilterOptions.Count > 0 || BackingTrackFilterOptions.Count > 0 || PitchRangeFilterOptions.Count > 0;
 	}
 }

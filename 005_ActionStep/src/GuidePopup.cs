@@ -10,6 +10,16 @@ public class GuidePopup : MonoBehaviour
 {
 	private const float FadeSpeed = 8.0f;
 
+	/// <summary>The looks a guide popup can take: a small dialog, or a large one for longer text.</summary>
+	public enum GuidePopupType
+	{
+		SmallDialog,
+		LargeText
+	}
+
+	/// <summary>The look the popup shows in; GuideStepsContent sets it before the steps.</summary>
+	public GuidePopupType PopupType { get; set; }
+
 	[SerializeField] private CanvasGroup canvasGroup;
 	[SerializeField] private Transform pointer;
 	[SerializeField] private Text text;

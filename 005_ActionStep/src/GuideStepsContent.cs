@@ -28,6 +28,28 @@ public class GuideStepsContent : MonoBehaviour
 	private int stepIndex;
 	private Subject<Unit> completeSubject;
 
+	/// <summary>What the dimmed background lets through: nothing, or clicks on the highlighted object.</summary>
+	public enum BackgroundType
+	{
+		All,
+		HighlightsClickable
+	}
+
+	/// <summary>
+	/// Shows the steps with the popup in the given look; with HighlightsClickable the hole over the
+	/// highlighted object lets its clicks through.
+	/// </summary>
+	public IObservable<Unit> Show (List<GuideStep> steps, GuidePopup.GuidePopupType popupType, BackgroundType backgroundType = BackgroundType.All)
+	{
+		guidePopup.PopupType = popupType;
+		var centre = centerBlocker.GetComponent<Image>();
+		if (centre != null)
+		{
+			centre.raycastTarget = backgroundType != BackgroundType.HighlightsClickable;
+		}
+		return Show(steps);
+	}
+
 	public IObservable<Unit> Show (List<GuideStep> steps)
 	{
 		// Each Show gets a new subject, and Close completes it.

@@ -1,7 +1,6 @@
 #pragma warning disable 0649
 using System.Collections.Generic;
 using System.Linq;
-using SelfProgressionContent;
 using UnityEngine;
 
 public class HomeLearningRow : MonoBehaviour
@@ -28,31 +27,31 @@ public class HomeLearningRow : MonoBehaviour
 
         itemsRoot.InstantiateAndPrepare(dailyLessonPrefab);
 
-        var missions = new List<MissionData>();
-        var categories = new List<SelfProgressionCategory>();
+        var missions = new List<Mission>();
+        var categories = new List<MissionCategory>();
 
-        // The Start category is requested only when master level is at least 1.
-        if (LegacySingleton<MainGameInformation>.Instance.Current.MasterLevel >= 1f)
+        // The categories listed here are left out: Start once the master level is at least 1,
+        // Lead on drums and Knowledge on bass.
+        if (SingletonBehaviour<ProfileManager>.Instance.Current.MasterLevel >= 1f)
         {
-            categories.Add(SelfProgressionCategory.Start);
+            categories.Add(MissionCategory.Start);
         }
 
-        if (MainGameInformation.LegacyCurrentInstrument == Instrument.Drums)
+        if (ProfileManager.CurrentInstrument == Instrument.Drums)
         {
-            categories.Add(SelfProgressionCategory.Lead);
+            categories.Add(MissionCategory.Lead);
         }
-        else if (MainGameInformation.LegacyCurrentInstrument == Instrument.Bass)
+        else if (ProfileManager.CurrentInstrument == Instrument.Bass)
         {
-            categories.Add(SelfProgressionCategory.Knowledge);
+            categories.Add(MissionCategory.Knowledge);
         }
 
-        // Only categories that are unlocked produce a mission. An empty list yields just the daily
-        // lesson.
-        var unlockedCategories = SelfProgressionManager.GetUnlockedCategories(categories.ToArray());
+        // Every category not left out gives its furthest mission.
+        var unlockedCategories = MissionProgress.GetAllCategoriesExcept(categories.ToArray());
 
         foreach (var category in unlockedCategories)
         {
-            var mission = SelfProgressionManager.GetNextGuidedMission(category, false);
+            var mission = MissionProgress.GetFurthestMission(category, false);
             // Different categories can return the same next mission, so duplicates are skipped.
             if (!missions.Contains(mission))
             {
@@ -61,9 +60,9 @@ public class HomeLearningRow : MonoBehaviour
         }
 
         // Move rhythm Category on drums to first if possible
-        if (MainGameInformation.LegacyCurrentInstrument == Instrument.Drums)
+        if (ProfileManager.CurrentInstrument == Instrument.Drums)
         {
-            var rhythmMission = missions.FirstOrDefault(e => e.Category == SelfProgressionCategory.Rhythm.ToString());
+            var rhythmMission = missions.FirstOrDefault(e => e.Category == MissionCategory.Rhythm.ToString());
             if (rhythmMission != null)
             {
                 missions.Remove(rhythmMission);

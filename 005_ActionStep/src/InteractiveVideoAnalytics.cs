@@ -4,7 +4,7 @@ using Privaren.Models;
 
 public static class InteractiveVideoAnalytics {
 
-    public static void TrackVideoPlayed(AfJEMSe task, CcUeGfB video, InteractiveVideoMenuPage.KeEJREe playbackData) {
+    public static void TrackVideoPlayed(Task task, SceneData video, InteractiveVideoMenuPage.AnalyticsData playbackData) {
         // A null task sends no event. The video must not be null.
         if (task == null) {
             return;

@@ -209,7 +209,7 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
 	protected override void Close() {
 		// endAction is every processed action concatenated without separators, in click order.
 		analyticsData.endAction = actionSequence.ToString();
-		SegmentTracker.TrackInteractiveVideoCompleted(task, currentVideoData, analyticsData);
+		InteractiveVideoAnalytics.TrackVideoPlayed(task, currentVideoData, analyticsData);
 
 		Disposable.SafeDispose(ref subscription);
 		base.Close();

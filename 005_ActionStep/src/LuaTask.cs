@@ -1,6 +1,14 @@
 using System.Collections.Generic;
 
 /// <summary>
+/// A lesson task whose data the lesson scripts give; each kind of task (e.g. an interactive video)
+/// derives from it with its own data.
+/// </summary>
+public abstract class LuaTask
+{
+}
+
+/// <summary>
 /// VideoData is keyed by video key; the lesson list builds one button per key.
 /// </summary>
 public class InteractiveVideoLuaTask : LuaTask
@@ -29,7 +37,7 @@ public class LessonVideoData
 		set;
 	}
 
-	public LessonVideoOptions VideoOptions
+	public VideoOptions VideoOptions
 	{
 		get;
 		set;

@@ -1,6 +1,6 @@
 using System;
 
-public class LyricsModeSwitcher : SingletonMonoBehaviour<LyricsModeSwitcher>
+public class LyricsModeSwitcher : SingletonBehaviour<LyricsModeSwitcher>
 {
 
     public static event Action OnLyricsModeSwitched;
@@ -11,17 +11,17 @@ public class LyricsModeSwitcher : SingletonMonoBehaviour<LyricsModeSwitcher>
     /// </summary>
     public void SwitchMode()
     {
-        var mode = ActiveUserSettings.VoiceKaraokeLyricsMode;
-        if (mode == KaraokeLyricsModes.Karaoke)
+        var mode = PrivarenSettings.VoiceKaraokeLyricsMode;
+        if (mode == VoiceLyricsMode.Karaoke)
         {
-            mode = KaraokeLyricsModes.Aligned;
+            mode = VoiceLyricsMode.Aligned;
         }
         else
         {
-            mode = KaraokeLyricsModes.Karaoke;
+            mode = VoiceLyricsMode.Karaoke;
         }
 
-        ActiveUserSettings.VoiceKaraokeLyricsMode = mode;
+        PrivarenSettings.VoiceKaraokeLyricsMode = mode;
 
         if (OnLyricsModeSwitched != null)
         {

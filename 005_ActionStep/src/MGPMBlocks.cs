@@ -169,14 +169,14 @@ public class MGPMBlocks : MonoBehaviour
 
     public bool IsEventInLoopRange(ExerciseEvent exerciseEvent)
     {
-        // Without a timeline UI, or outside practice mode while the loop range UI is off, every
+        // Without a timeline UI, or outside practice mode while mastery mode (which loops parts) is off, every
         // event counts as inside the range.
         if (SongTimeLineUI.Instance == null)
         {
             return true;
         }
 
-        if (!MainGameplayController.Instance.InPracticeMode && !LoopRangeUiController.Enabled)
+        if (!MainGameplayController.Instance.InPracticeMode && !MasteryMode.Enabled)
         {
             return true;
         }

@@ -410,7 +410,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
         if (InSkillTest)
         {
-            var task = GAVQdQA.CurrentTask as PfdERFe;
+            var task = MissionManager.CurrentTask as SkilltestMissionTask;
             if (task == null)
             {
                 Debug.LogError("SkillTestTask was null after finishing song");
@@ -954,7 +954,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
         // Skill tests replace the exercise data before anything else uses it.
         if (song.IsSkillTest)
-            exerciseData = exerciseData.CCBPIHB();
+            exerciseData = exerciseData.CreateRandomMixdown();
 
         exerciseData.ProcessFingeringInformation();
 

@@ -1,6 +1,6 @@
 /// <summary>
 /// The skill categories of the syllabus missions (Mission.Category names them as text; MissionProgress
-/// parses them). None: no category has stars yet.
+/// parses them). None: no category has stars yet; Start: the beginners' start-up missions.
 /// </summary>
 public enum MissionCategory
 {
@@ -9,4 +9,5 @@ public enum MissionCategory
     Lead,
     Rhythm,
     BassKnowledge,
+    Start,
 }

@@ -1,13 +1,17 @@
 /// <summary>
 /// A backing track that is an audio file of its own (downloaded and decoded): a song with such a
 /// track contains audio, so no synthesized background tracks play with it. The player plays a
-/// clone of AudioFile; disposing the song releases the file.
+/// clone of AudioFile; disposing the song releases the file and then runs the cleanup (e.g.
+/// deleting a decoded temporary file).
 /// </summary>
 public class Mp3Song : BackingTrackSong
 {
-    public Mp3Song(NativeAudioFile audioFile)
+    private System.Action cleanupAction;
+
+    public Mp3Song(NativeAudioFile audioFile, System.Action cleanupAction = null)
     {
         AudioFile = audioFile;
+        this.cleanupAction = cleanupAction;
     }
 
     public NativeAudioFile AudioFile { get; set; }
@@ -24,6 +28,11 @@ public class Mp3Song : BackingTrackSong
         {
             AudioFile.Dispose();
             AudioFile = null;
+        }
+        if (cleanupAction != null)
+        {
+            cleanupAction();
+            cleanupAction = null;
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Analysis;
-using NativeInterop;
 using LanleTor;
 using UnityEngine;
 
@@ -31,7 +30,7 @@ public class MusicScoreTrackSynthesizer : MonoBehaviour, ITrackSynthesizer
         int bank = isDrumKit ? 1 : 10;
         Func<ISynth> synthFactory =
           IsPercussion ?
-            new Func<ISynth>(() => SynthFactory.SynthForPercussion(16))
+            new Func<ISynth>(() => SynthFactory.SynthForInstrument(MidiUtilities.MidiInstrument.Percussion, 16))
           : new Func<ISynth>(() =>
                     SynthFactory.SynthForInstrument((MidiUtilities.MidiInstrument)program,
                                                     bank));
@@ -50,23 +49,23 @@ public class MusicScoreTrackSynthesizer : MonoBehaviour, ITrackSynthesizer
         public TimeSpan Duration;
         public float MidiNote;
         public float Gain;
-        public MusicScore.Bend PitchBend;
+        public PhoneGuitarTab.Tablature.GuitarPro.Bend PitchBend;
     }
 
     static List<TriggerableNote> GetNotesFromPart(MusicScore.Part part)
     {
         var hasDeadFret = new Predicate<MusicScore.Note>(
           note => note.StringAndFret != null
-              && (note.StringAndFret.IsMuted || note.Head.HasValue && note.Head.Value == global::MusicScore.NoteHead.X));
+              && (note.StringAndFret.IsMuted || note.Head != null && note.Head.Value == MusicXMLUtils.Structure.NoteheadValue.X));
         // Tied continuations, notes with no pitch and dead or muted frets are dropped. The rest
         // are sorted by onset, which the index scan depends on.
-        return part.Measures.SelectMany(m => m.GetNotes())
+        return part.Measures.SelectMany(m => m.Notes)
             .Where(note => note.NotePitch != null
-                && MusicScore.Utilities.IsOnsettingNoteByTies(note) && (!hasDeadFret(note)))
+                && note.IsOnsettingNoteByTies() && (!hasDeadFret(note)))
             .Select(note => new TriggerableNote
             {
                 Onset = note.AudioOnset,
-                Duration = MusicScore.Utilities.TiedAudioEndTimeSeconds(note) - note.AudioOnset,
+                Duration = note.TiedAudioEndTimeSeconds() - note.AudioOnset,
                 MidiNote = note.NotePitch.GetMidiPitch(),
                 Gain = 1,
                 PitchBend = note.Bend
@@ -101,7 +100,7 @@ public class MusicScoreTrackSynthesizer : MonoBehaviour, ITrackSynthesizer
         // Skip every note whose onset is already behind the position, so a jump or rewind does not
         // sound notes that should have started earlier.
         TraverseNotes(note => { }, position);
-        var playbackSpeed = DspPlugin.Singleton.PlaybackSpeedInverse;
+        var playbackSpeed = LanleTor.Instance.GetExerciseAudioTrack().PlaybackSpeedInverse;
         // Schedule only notes starting within the next 0.1 s. Each one is handed to the synth
         // once, because the index moves past it here.
         TraverseNotes(note => {
@@ -113,7 +112,7 @@ public class MusicScoreTrackSynthesizer : MonoBehaviour, ITrackSynthesizer
             var midiPart = 0;
             midiPlayer.PlayMidiNote(midiPart, (int)note.MidiNote, relPlaybackStart, playbackDuration, midiGain);
             if (note.PitchBend != null) {
-                var gpBend = note.PitchBend.ToGpBend();
+                var gpBend = note.PitchBend;
                 StartCoroutine(PhoneGuitarTab.Tablature.GuitarPro.GuitarProTrackSynthesizer.ChangeBendPitchWhilePlaying(
                   midiPlayer, midiPart, gpBend,
                   (float)relPlaybackStart.TotalSeconds, (float)playbackDuration.TotalSeconds));

@@ -66,14 +66,14 @@ public class NotificationsSettingsMenuPage : TopMenuPage<NotificationsSettingsMe
             {
                 // The switch goes back to the device's value, and the user changes the setting in
                 // the device settings. The new state comes back through ArePushEnabled.
-                PushSwitch.SetValueSilent(ProfilePushNotifications.ArePushEnabledOnDevice, true);
-                ProfilePushNotifications.OpenDeviceNotificationSettings();
+                PushSwitch.SetValueSilent(PushNotificationsManager.ArePushEnabledOnDevice, true);
+                PushNotificationsManager.OpenDeviceNotificationSettings();
             });
 
             // The earlier subscription is disposed before a new one is made, so only one
             // subscription updates the switch.
             Disposable.SafeDispose(ref pushSwitchAutoTogglingSubscription);
-            pushSwitchAutoTogglingSubscription = ProfilePushNotifications.ArePushEnabled
+            pushSwitchAutoTogglingSubscription = PushNotificationsManager.ArePushEnabled
                 .DistinctUntilChanged()
                 .Subscribe(arePushEnabled =>
                 {

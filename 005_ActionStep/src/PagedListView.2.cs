@@ -38,6 +38,9 @@ public abstract class PagedListView<TView, TModel> : MonoBehaviour where TView :
     /// List of rows currently shown
     protected List<TView> Items { get; private set; }
 
+    /// <summary>Called with each row and its item right after the row was initialized with it.</summary>
+    public System.Action<TView, TModel> OnRowInitialized;
+
     /// Page size the view should use. Default size is 10. View does not support variable page sizes at the moment.
     public int PageSize = 10;
 
@@ -153,6 +156,10 @@ public abstract class PagedListView<TView, TModel> : MonoBehaviour where TView :
             // Pooled rows were deactivated by Clear.
             view.gameObject.SetActive(true);
             view.Initialize(item);
+            if (OnRowInitialized != null)
+            {
+                OnRowInitialized(view, item);
+            }
 
             if (toBeginning)
             {
@@ -282,7 +289,7 @@ public abstract class PagedListView<TView, TModel> : MonoBehaviour where TView :
     protected abstract void HideNoResults();
 
     /// Clean up all row instances
-    private void Clear()
+    protected void Clear()
     {
         foreach (TView view in Items)
         {

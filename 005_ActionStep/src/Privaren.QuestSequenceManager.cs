@@ -44,7 +44,7 @@ public class QuestSequenceManager
     /// </summary>
     private const float DEFAULT_MAX_SCORE_CATEGORY = 3f;
 
-    private readonly List<SyllabusTask> queue;
+    private readonly List<SongTask> queue;
     private readonly ContentSource contentSource;
     private readonly Range requestedRange;
     private readonly int requestCount;
@@ -59,7 +59,7 @@ public class QuestSequenceManager
     /// <summary>
     /// Api accessor type. If not available we default to searching.
     /// </summary>
-    private readonly ApiAccessorStrategy? accessorStrategy;
+    private readonly CollectionAlgorithm? accessorStrategy;
 
     public struct Range
     {
@@ -78,10 +78,10 @@ public class QuestSequenceManager
     {
         contentSource = source;
         requestCount = maxSongs;
-        queue = new List<SyllabusTask>();
+        queue = new List<SongTask>();
         this.maxScoreCategory = maxScoreCategory;
 
-        int userCurrentLevel = (int) LegacySingleton<PlayerProgressManager>.Instance.Current.MasterLevel;
+        int userCurrentLevel = (int) SingletonBehaviour<ProfileManager>.Instance.Current.MasterLevel;
         // At level 5 with offsets 2 and 3 the range is 3..8. At level 1 with offset 2 the minimum
         // clamps to 0.
         requestedRange = new Range(userCurrentLevel - minLevelOffset, userCurrentLevel + maxLevelOffset);
@@ -93,13 +93,13 @@ public class QuestSequenceManager
             case ContentSource.CompletedSongs:
             case ContentSource.MissingGoldStars:
                 // needs: syllabus, last played, gold stars
-                accessorStrategy = ApiAccessorStrategy.SongsCompleted;
+                accessorStrategy = CollectionAlgorithm.SongsCompleted;
                 effectScheme = EffectOnSequence.Reverse;
                 break;
 
             case ContentSource.TopSongs:
                 // needs: syllabus, last played, gold stars
-                accessorStrategy = ApiAccessorStrategy.TopSongs;
+                accessorStrategy = CollectionAlgorithm.TopSongs;
                 effectScheme = EffectOnSequence.Shuffle;
                 break;
         }
@@ -159,9 +159,9 @@ public class QuestSequenceManager
     /// </summary>
     /// <param name="count">Amount to remove and return from the beginning of queue.</param>
     /// <returns></returns>
-    public IList<SyllabusTask> ExtractSongs(int count)
+    public IList<SongTask> ExtractSongs(int count)
     {
-        List<SyllabusTask> songs = queue.Take(count).ToList();
+        List<SongTask> songs = queue.Take(count).ToList();
 
         if (songs.Count > 0)
         {
@@ -184,11 +184,11 @@ public class QuestSequenceManager
         {
             if (accessorStrategy.HasValue)
             {
-                SongCollectionApi.GetSongs(accessorStrategy.Value, new SongCollectionFilter(), 0, requestCount, UpdatePapi(), songs => PerformRequest(observer, songs));
+                CollectionsApi.GetSmartCollectionItems(accessorStrategy.Value, new CollectionDetails(), 0, requestCount, UpdatePapi(), songs => PerformRequest(observer, songs));
             }
             else
             {
-                SongSearchApi.Search(string.Empty, 0, requestCount, response => FillQueue(observer, response.Songs), UpdatePapi());
+                YmApiDataModelsQueries.Search(string.Empty, 0, requestCount, response => FillQueue(observer, response.Songs), UpdatePapi());
             }
         }
         else
@@ -200,7 +200,7 @@ public class QuestSequenceManager
         return Disposable.FromAction(() => { });
     }
 
-    private void PerformRequest(IObserver<Unit> observer, ICollection<CollectionSong> songs)
+    private void PerformRequest(IObserver<Unit> observer, ICollection<CollectionSongWithDetailsOrTaskWithDetailsDTO> songs)
     {
         // A null collection is an error, while an empty one completes with an empty queue.
         if (songs == null)
@@ -213,7 +213,7 @@ public class QuestSequenceManager
         }
     }
 
-    private void FillQueue(IObserver<Unit> observer, List<SongInformation> songs)
+    private void FillQueue(IObserver<Unit> observer, List<Song> songs)
     {
         if (songs == null)
         {
@@ -227,15 +227,15 @@ public class QuestSequenceManager
                 // Also those song types are not meant to be played during flow.
                 // This is here to prevent onboarding and skilltest songs being played as a reward. Because SyllabusManager doesn't provide a way to query multiple
                 // types with Type enum.
-                songs.RemoveAll(s => s.Type == SongInformation.TypeEnum.PrivarenSkilltestSong || s.Type == SongInformation.TypeEnum.PrivarenOnboardingSong);
+                songs.RemoveAll(s => s.Type == Song.SongType.PrivarenSkilltestSong || s.Type == Song.SongType.PrivarenOnboardingSong);
                 // Songs that are action tasks of the master syllabus are excluded. Every such task
-                // is cast to SyllabusSongItem. The query is deferred and runs again for each song
+                // is cast to ActionTask. The query is deferred and runs again for each song
                 // RemoveAll checks.
-                var masterSyllabusSongIds = SyllabusManager.Instance.Syllabus.Tasks.Values.Where(t => t.Type == "action").Select(t => ((SyllabusSongItem)t).SongId);
+                var masterSyllabusSongIds = SyllabusManager.Instance.Syllabus.Tasks.Values.Where(t => t.Type == "action").Select(t => ((ActionTask)t).SongId);
                 songs.RemoveAll(s => masterSyllabusSongIds.Contains(s.SongId));
 
                 // Fill the queue.
-                foreach (SongInformation song in songs)
+                foreach (Song song in songs)
                 {
                     queue.Add(CreateAnonymousSyllabusTask(song));
                 }
@@ -294,7 +294,7 @@ public class QuestSequenceManager
                     parameters.Add("skip", 0);
                     parameters.Add("count", requestCount);
 
-                    if (LegacySingleton<LicensingManager>.Instance.IsLicensedSongFeatureAvailable())
+                    if (SongDataManager.IsLicensedSongFeatureAvailable())
                     {
                         parameters.Add("licensed", false);
                     }
@@ -338,9 +338,9 @@ public class QuestSequenceManager
 
     /// <summary>
     /// Builds a standalone play_song task with no parent. Both id and song are the SongId, and it
-    /// is initialized before returning.
+    /// is unlocked (playable) before returning.
     /// </summary>
-    private static SyllabusTask CreateAnonymousSyllabusTask(SongInformation song)
+    private static SongTask CreateAnonymousSyllabusTask(Song song)
     {
         string type = "play_song";
 
@@ -352,8 +352,8 @@ public class QuestSequenceManager
         taskAttributes.Add("song", song.SongId);
         taskAttributes.Add("level", song.Level);
 
-        SyllabusTask task = new SyllabusTask(null, type, taskAttributes, song);
-        task.Initialize();
+        SongTask task = new SongTask(null, type, taskAttributes, song);
+        task.SetUnlocked();
         return task;
     }
 

@@ -522,6 +522,16 @@ public class PrivarenSettings
     }
 
     /// <summary>
+    /// Where the voice gameplay shows the lyrics (LyricsModeSwitcher switches it); karaoke until the
+    /// player switches.
+    /// </summary>
+    public static VoiceLyricsMode VoiceKaraokeLyricsMode
+    {
+        get { return (VoiceLyricsMode)PlayerPrefs.GetInt("voiceLyricsMode", (int)VoiceLyricsMode.Karaoke); }
+        set { PlayerPrefs.SetInt("voiceLyricsMode", (int)value); }
+    }
+
+    /// <summary>
     /// The singer's calibrated range; until a calibration is saved it is the whole MIDI range.
     /// </summary>
     public static int VoiceLowestMidiValue
@@ -597,6 +607,23 @@ public class PrivarenSettings
         set
         {
             PlayerPrefs.SetString(PrivarenSettings.LastMissionKey, value);
+            PlayerPrefs.Save();
+        }
+    }
+
+    /// <summary>
+    /// Whether the player has opened the catalog of daily activity goals; until then the goal dial
+    /// shows a hint. Kept under "WasDailyGoalCatalogAccessed".
+    /// </summary>
+    public static bool WasDailyGoalCatalogAccessed
+    {
+        get
+        {
+            return PlayerPrefs.GetInt("WasDailyGoalCatalogAccessed", 0) == 1;
+        }
+        set
+        {
+            PlayerPrefs.SetInt("WasDailyGoalCatalogAccessed", value ? 1 : 0);
             PlayerPrefs.Save();
         }
     }

@@ -46,7 +46,7 @@ public class ProfileActivityGoalDial : GenericMetricDial {
 		bool playBadgeSound = true) {
 
 		Initialize(
-			KcRUDVf.RoundedValue,
+			DisplayMode.RoundedValue,
 			activity.TargetScaled.Value,
 			0f);
 		goalActivity = activity;
@@ -136,8 +136,8 @@ public class ProfileActivityGoalDial : GenericMetricDial {
 								if (gameObject.activeInHierarchy &&
 									shouldPlayBadgeSound)
 								{
-									fJCRaeA.AYKfAcA(
-										fJCRaeA.baeQcUf.Stamp, 1f, false);
+									MenuSounds.Play(
+										MenuSounds.Sound.Stamp, 1f, false);
 								}
 							}))
 				.Join(completionBadge.DOFade(1f, 0.5f));

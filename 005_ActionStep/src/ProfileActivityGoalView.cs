@@ -1,5 +1,4 @@
 using static ActivityData;
-using MeacCOe;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -30,7 +29,7 @@ public class ProfileActivityGoalView : MonoBehaviour
 
 	private QXdEKSA catalog;
 
-	private YHFACHe onboardingAnnotation;
+	private YUIAnnotation onboardingAnnotation;
 
 	public void Initialize(WeeklyGoal hunk, Dictionary<ActivityType, BGSRbcA> activities)
 	{
@@ -85,14 +84,14 @@ public class ProfileActivityGoalView : MonoBehaviour
 			return;
 		}
 
-		onboardingAnnotation = JcLAeFe.QXQVBVf(
+		onboardingAnnotation = YUIAnnotationExtensions.Annotate(
 			(RectTransform)dialInstance.transform,
 			string.Format(
 				"<b>NEW!</b> {0} the dial to customize your activity goal.",
 				PlatformDefines.Standalone ? "Click on" : "Tap"),
-			TVITZBB.Top,
+			YUIFloatingBoxAnchor.Side.Top,
 			0f,
-			FIFYPSf.ShowOnStart | FIFYPSf.PlayPointingAnimation,
+			YUIFloatingBoxOptions.ShowOnStart | YUIFloatingBoxOptions.PlayPointingAnimation,
 			null);
 		// Take(1) limits the handler to the first close, so the flag is set and the hint is
 		// disposed only once; AddTo ties the subscription to this view's lifetime.

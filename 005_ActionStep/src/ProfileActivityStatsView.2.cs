@@ -30,11 +30,11 @@ public class ProfileActivityStatsView : MonoBehaviour
         activitySelector.Initialize((int)activity.GoalActivity.Type);
         activitySelector.SelectedIndex.Subscribe(index => ProfileActivityView.ActivityType.Value = (ActivityType)index);
 
-        subheading.rectTransform.TryAttachInfoTag(string.Format("Play min. <b>{0}</b> days / week\nfor the best learning results.", ActivityData.ActiveDaysTarget), InfoTag.Placement.Bottom, 0, NotificationBadges.ShouldShowRedDotForProfileActivity ? ContentType.Text : ContentType.Invisible);
+        subheading.rectTransform.AnnotateOnHover(string.Format("Play min. <b>{0}</b> days / week\nfor the best learning results.", ActivityData.ActiveDaysTarget), YUIFloatingBoxAnchor.Side.Bottom, 0, TopMenuPage<ProfileActivityMenuPage>.NotificationHandler.NotificationCount > 0 ? YUIFloatingBoxOptions.ShowOnStart : YUIFloatingBoxOptions.None);
 
         // ReactiveProperty emits its current value on subscribe, so the graph is plotted once
         // immediately. It replots on either change, even though Plot only takes granularity.
-        Observable.CombineLatest(ProfileActivityView.Granularity, ProfileActivityView.ActivityType, (granularity, activityType) => new GraphSelection<ActivityGranularity, ActivityType>(granularity, activityType))
+        Observable.CombineLatest(ProfileActivityView.Granularity, ProfileActivityView.ActivityType, (granularity, activityType) => new { Granularity = granularity, ActivityType = activityType })
         .Subscribe(selection =>
         {
             graph.Plot(activity, selection.Granularity);

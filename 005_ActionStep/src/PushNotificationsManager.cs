@@ -25,6 +25,15 @@ public static class PushNotificationsManager
 
     public static BoolReactiveProperty ArePushEnabled { get; private set; }
 
+    /// <summary>
+    /// Opens the device's settings of the app, where its notifications are switched on or off
+    /// (the settings page only opens on iOS).
+    /// </summary>
+    public static void OpenDeviceNotificationSettings()
+    {
+        NativeAppSettings.OpenApplicationSettings();
+    }
+
     public static IObservable<bool> TryPromptPushNotifications(PKICHAA reason, JcZQHMf context = JcZQHMf.Any, bool ignoreConstraints = false)
     {
         if (!PlatformDefines.Mobile)

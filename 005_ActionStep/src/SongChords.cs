@@ -92,11 +92,11 @@ public class SongChords : MonoBehaviour {
     }
 
     public void OnPlayClicked() {
-        SongPlayer.PlaySong(SongData);
+        SongLoader.PlaySong(SongData);
     }
 
     public void OnPracticeClicked() {
-        SongPlayer.PlaySong(SongData, practice: true);
+        SongLoader.PlaySong(SongData, inPracticeMode: true);
     }
 
     public void OnChordClicked() {

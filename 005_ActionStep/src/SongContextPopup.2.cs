@@ -100,7 +100,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
         if (ShowMessageAndReturnIfUnSupportedYouTubeSong(SongData))
             return;
 
-        var originalExerciseDataObservable = Util.GetOriginalExerciseDataForEditing(SongData);
+        var originalExerciseDataObservable = ExerciseDataLoader.LoadExerciseData(SongData);
         // A spinner shows while the data loads. Any error ends in a popup and no copy is made.
         GenericWaitingScreen.ShowFor(originalExerciseDataObservable, OnOriginalExerciseDataLoaded,
             _ =>
@@ -109,7 +109,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
             }, "Creating a copy...");
     }
 
-    void OnOriginalExerciseDataLoaded(SongExerciseData songData)
+    void OnOriginalExerciseDataLoaded(ExerciseDataNew songData)
     {
         // The popup may have been destroyed while loading. A destroyed Unity object compares equal
         // to null.

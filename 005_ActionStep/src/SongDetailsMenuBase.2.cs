@@ -36,6 +36,16 @@ public abstract class SongDetailsMenuBase<T> : AnimatedMenuPage<T> where T : Son
         SongAnalytics.SongDetailsOpened(songData, source);
     }
 
+    /// <summary>
+    /// The page for a song whose data (score and all) is loaded first, behind the loading screen; a
+    /// song that cannot be loaded is logged and opens no page.
+    /// </summary>
+    public static void Show(Song song, string source)
+    {
+        GenericLoadingScreen.ShowFor(SongDataCache.Load(song), songData => Show(songData, source),
+            error => Debug.LogError("Could not load song " + song.SongId + ": " + error.Message), "Loading song...");
+    }
+
     protected virtual void ShowInstance(SongData songData)
     {
         OpenedFromPublicProfile = false;

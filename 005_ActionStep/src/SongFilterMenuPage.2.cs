@@ -31,6 +31,20 @@ public class SongFilterMenuPage : SimpleMenuPage<SongFilterMenuPage>
 
     Action<MinMaxSlider, int?, List<Type>, List<Type>> onCloseCallback;
 
+    /// <summary>A close callback of five values (Action takes at most four here).</summary>
+    public delegate void CloseCallback<T1, T2, T3, T4, T5>(T1 first, T2 second, T3 third, T4 fourth, T5 fifth);
+
+    /// <summary>
+    /// For lists that also filter by pitch range: this page offers no pitch range choices, so the
+    /// list's pitch range options are handed back as they were.
+    /// </summary>
+    public static void Show(FilteredSongListView filteredSongList, CloseCallback<MinMaxSlider, int?, List<Type>, List<Type>, List<Type>> onCloseCallback)
+    {
+        var pitchRangeOptions = new List<Type>(filteredSongList.PitchRangeFilterOptions);
+        Show(filteredSongList, (levelFilter, ratingLevel, songTypes, backingTracks) =>
+            onCloseCallback(levelFilter, ratingLevel, songTypes, backingTracks, pitchRangeOptions));
+    }
+
     public static void Show(FilteredSongListView filteredSongList, Action<MinMaxSlider, int?, List<Type>, List<Type>> onCloseCallback)
     {
         // Show() runs first so Instance exists before the callback and filters are set on it.

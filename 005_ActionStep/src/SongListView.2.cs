@@ -35,6 +35,20 @@ public class SongListView : FilteredSongListView {
 	private string searchPhrase;
 	private SongPageType songPageType = SongPageType.Home;
 
+	/// <summary>
+	/// Whether the list shows search results; each page load sets it again from the phrase.
+	/// </summary>
+	public bool IsInSearchMode {
+		get {
+			return isInSearchMode;
+		}
+		set {
+			isInSearchMode = value;
+		}
+	}
+
+	private bool isLoadingCancelled;
+
 	public bool IsLoading {
 		get {
 			return LoadingIndicator.gameObject.activeSelf;
@@ -125,8 +139,30 @@ public class SongListView : FilteredSongListView {
 		}
 	}
 
+	/// <summary>
+	/// No further pages are fetched (the one in flight still ends); nothing clears this.
+	/// </summary>
+	public void CancelLoading () {
+		isLoadingCancelled = true;
+	}
+
+	/// <summary>
+	/// Empties the list: no more pages, no collections, header or count row, and an empty phrase.
+	/// </summary>
+	public void ClearSearchResults () {
+		nextSkip = -1;
+		collectionsListInstance.Clear ();
+		collectionsListInstance.gameObject.SetActive (false);
+		UpdateSongListHeader (false);
+		if (countRowInstance != null)
+			countRowInstance.gameObject.SetActive (false);
+		Clear ();
+		searchPhrase = string.Empty;
+		ShowItems (new List<IContentData> (), false);
+	}
+
 	public override void ShowMore () {
-		if (nextSkip < 0)
+		if (nextSkip < 0 || isLoadingCancelled)
 			return;
 
 		// Songs load only after collections load successfully. A failed collection load ends the

@@ -11,8 +11,7 @@ using SongAudio = BackingTrackSong;
 using LyricsData = LyricsFile;
 using LocalSongAudio = TOMeKcB;
 using AnnotationResourceLoader = WdZWUQB;
-using EditorSongConverter = HeDEDfB;
-using AudioSourceInfo = cVVJOVA.aDbWJWf;
+using AudioSourceInfo = SongAudioLink.AudioMetaData;
 
 public static class SongLoader
 {
@@ -127,7 +126,7 @@ public static class SongLoader
     {
         ShowLoadingScreenAndErrors(LoadSongForGameplay(songData), songData, loadedSongData =>
         {
-            EditorUICanvas.ShowSong(EditorSongConverter.UAATFae(loadedSongData, useEditor), loadedSongData.BackingTrack);
+            EditorUICanvas.ShowSong(SongUpload.FromLoadedSong(loadedSongData));
         });
     }
 

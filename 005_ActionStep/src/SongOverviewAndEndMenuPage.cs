@@ -21,13 +21,13 @@ public class SongOverviewAndEndMenuPage : AnimatedMenuPage<SongOverviewAndEndMen
 	private SongActionSuggestionBase suggestionManager;	
 	private AdLessonController playtimeManager;
 
-	private SongTaskData songTask;
+	private SongTask songTask;
 	private SongData songData;
 	private bool isSongTaskAndStartedIncomplete;
 
 	public DisplayMode Mode { get; private set; }
 
-	public static void ShowOverview(SongTaskData songTask)
+	public static void ShowOverview(SongTask songTask)
 	{
 		// CreateInstance runs before Instance is used, so each static entry can be called with no
 		// page open.
@@ -77,7 +77,7 @@ public class SongOverviewAndEndMenuPage : AnimatedMenuPage<SongOverviewAndEndMen
 		secondaryActionButton.gameObject.SetActive(shouldShowSecondaryButton);
 	}
 
-	private void ShowInstanceAsOverview(SongTaskData task)
+	private void ShowInstanceAsOverview(SongTask task)
 	{
 		songTask = task;
 		if (songTask != null)

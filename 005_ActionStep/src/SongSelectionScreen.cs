@@ -5,47 +5,47 @@ using UnityEngine;
 
 public static class AccuracyUtils
 {
-    public const SkillType DefaultCategory = SkillType.Lead;
+    public const MissionCategory DefaultCategory = MissionCategory.Lead;
 
-    public static MissionSong GetCurrentMission(SkillType category = SkillType.Lead)
+    public static Mission GetCurrentMission(MissionCategory category = MissionCategory.Lead)
     {
-        if (SyllabusState.CurrentSyllabus == null)
+        if (Syllabi.CurrentSyllabus == null)
         {
             return null;
         }
         // A clicked mission takes priority, and the category argument is then ignored.
-        if (!string.IsNullOrEmpty(MenuManager.LastMissionClicked))
+        if (!string.IsNullOrEmpty(PrivarenSettings.LastMissionClicked))
         {
-            var mission = SyllabusState.CurrentSyllabus.GetMission(MenuManager.LastMissionClicked);
+            var mission = Syllabi.CurrentSyllabus.GetMission(PrivarenSettings.LastMissionClicked);
             return mission;
         }
-        var currentMission = MissionProgress.LatestUnlockedMission[category.ToString()];
+        var currentMission = MissionProgress.GetFurthestMission(category);
         if (currentMission == null)
         {
             // This falls back to the first track that has an unlocked mission. First throws if
             // every value is null.
-            currentMission = MissionProgress.LatestUnlockedMission.First(kv => kv.Value != null).Value;
+            currentMission = MissionProgress.GetAllCategories().Select(c => MissionProgress.GetFurthestMission(c)).First(m => m != null);
         }
         return currentMission;
     }
 
-    public static SkillType GetCurrentSkillType()
+    public static MissionCategory GetCurrentSkillType()
     {
-        return StringToSkillType(SyllabusUtils.GetSkillTypeName(SingletonBehaviour<SyllabusManager>.Instance.Syllabus));
+        return StringToSkillType(MissionProgress.GetCurrentCategory().ToString());
     }
 
-    public static IEnumerable<SkillType> AllSkillTypes()
+    public static IEnumerable<MissionCategory> AllSkillTypes()
     {
-        return Enum.GetValues(typeof(SkillType)).Cast<SkillType>();
+        return Enum.GetValues(typeof(MissionCategory)).Cast<MissionCategory>();
     }
 
-    public static IEnumerable<SkillType> ExceptSkillTypes(params SkillType[] skilltypes)
+    public static IEnumerable<MissionCategory> ExceptSkillTypes(params MissionCategory[] skilltypes)
     {
         // With no arguments this returns every skill type.
         return AccuracyUtils.AllSkillTypes().Except(skilltypes);
     }
 
-    public static float? GetPercentLearned(SkillType SkillType)
+    public static float? GetPercentLearned(MissionCategory SkillType)
     {
         return GetPercentLearned(SkillType.ToString());
     }
@@ -53,20 +53,20 @@ public static class AccuracyUtils
     public static float? GetPercentLearned(string SkillType)
     {
         // Null means there is no active profile, which callers can tell apart from 0% learned.
-        return String.IsNullOrEmpty(ProfileManager.CurrentProfileId) ? default(float?) : (float?)SingletonBehaviour<ProfileManager>.Instance.Current.GetPercentLearned(SkillType);
+        return String.IsNullOrEmpty(ProfileManager.CurrentProfileId) ? default(float?) : (float?)SingletonBehaviour<ProfileManager>.Instance.Current.GetCategoryStars(SkillType);
     }
 
-    public static SkillType StringToSkillType(string skillType)
+    public static MissionCategory StringToSkillType(string skillType)
     {
         try
         {
             // Enum.Parse is case-sensitive here. Null, empty or unknown names all fall back to
             // Lead.
-            return (SkillType)Enum.Parse(typeof(SkillType), skillType);
+            return (MissionCategory)Enum.Parse(typeof(MissionCategory), skillType);
         }
         catch
         {
-            return SkillType.Lead;
+            return MissionCategory.Lead;
         }
     }
 }

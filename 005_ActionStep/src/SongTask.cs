@@ -28,6 +28,12 @@ public class SongTask : Task
         }
     }
 
+    /// <summary>A task made around a song already at hand (a daily lesson playlist's song).</summary>
+    public SongTask(Mission parentMission, string type, Dictionary<string, object> data, Song song) : this(parentMission, type, data)
+    {
+        this.song = song;
+    }
+
     // The task's own song first, then its "alternative_songs": each with its song id, "genres" and play settings.
     private readonly List<GenreVariant> genreVariants = new List<GenreVariant>();
 

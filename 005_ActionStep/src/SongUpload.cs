@@ -33,6 +33,17 @@ public class SongUpload
         }
     }
 
+    /// <summary>
+    /// A song loaded for play, opened in the editor: its exercise and its backing track (the
+    /// loaded data keeps owning the track; the editor takes its own reference).
+    /// </summary>
+    public static SongUpload FromLoadedSong(LoadedSongData loaded)
+    {
+        var upload = new SongUpload(loaded.Song, loaded.Exercise);
+        upload.BackingTrack = loaded.BackingTrack;
+        return upload;
+    }
+
     /// <summary>A new user song for the instrument with an empty four-bar score.</summary>
     public static SongUpload CreateNewForInstrument(Instrument instrument)
     {

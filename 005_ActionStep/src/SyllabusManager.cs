@@ -153,7 +153,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
     private void ResetLoadedData()
     {
         AudioLoader.EmptyCache();
-        LicensedSongData.Reset();
+        ExerciseDataLoader.ClearExerciseCache();
     }
 
     private void OnGetSyllabusFinished(ApiResponse response)

@@ -187,7 +187,7 @@ public class UIVideoPlayer : MonoBehaviour {
 
   public void OnControlsHidden() {
     // The controls are only deactivated at the end of the hide animation, not the show animation.
-    if (controlsArea.Direction == DOTweenPosition.AnimationDirection.Reverse) {
+    if (controlsArea.Direction == DOTweenPosition.PlayDirection.Reverse) {
       controlsArea.gameObject.SetActive(false);
     }
   }

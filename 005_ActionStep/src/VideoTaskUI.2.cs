@@ -10,8 +10,8 @@ public class VideoTaskUI : TaskUI
     public Image Icon;
     public Fader Content;
 
-    public static event Action<VideoTask> OnVideoOpened;
-    public static event Action<VideoTask> OnVideoClosed;
+    public static event Action<TutorialVideoTask> OnVideoOpened;
+    public static event Action<TutorialVideoTask> OnVideoClosed;
 
     public static bool VideoRatedInSession = false;
 
@@ -24,13 +24,13 @@ public class VideoTaskUI : TaskUI
         this.Content.Show();
         // The play button is enabled only for "tutorial_video" tasks, and locked ones are playable
         // only in development mode.
-        bool enablePlayButton = this.Task.Type == ("tutorial_video") && (!Task.IsLocked || CloudConfig.DevelopmentMode);
+        bool enablePlayButton = this.Task.Type == ("tutorial_video") && (!Task.IsLocked || PrivarenSettings.DevelopmentMode);
 
         EnablePlayButton(enablePlayButton);
 
         if (Icon != null)
         {
-            var iconColor = (Task.IsLocked ? Color.Grey6 : Color.White);
+            var iconColor = (Task.IsLocked ? Colors.Grey6 : Colors.White);
             ButtonAnimator.ChangeGraphicColor(Icon, iconColor);
         }
     }
@@ -45,14 +45,14 @@ public class VideoTaskUI : TaskUI
         }
         else
         {
-            var videoTask = Task as VideoTask;
+            var videoTask = Task as TutorialVideoTask;
 
             if (OnVideoOpened != null)
             {
-                OnVideoOpened(Task as VideoTask);
+                OnVideoOpened(Task as TutorialVideoTask);
             }
 
-            VideoPlugin.Play(videoTask.Url,
+            PrivarenMoviePlayer.PlayFullScreenVideo(videoTask.Url,
                             () =>
                             {
                                 if (this == null) // when we play the tutorial the first time this object is already deleted
@@ -76,7 +76,7 @@ public class VideoTaskUI : TaskUI
                                 // triggered, so listeners see the task in that state.
                                 if (OnVideoClosed != null)
                                 {
-                                    OnVideoClosed(Task as VideoTask);
+                                    OnVideoClosed(Task as TutorialVideoTask);
                                 }
                             });
 
@@ -86,7 +86,7 @@ public class VideoTaskUI : TaskUI
 
     private void CompleteTask()
     {
-        Task.Finish(1f, true, true);
+        Task.SetCompletion(1f, true, true);
     }
 
     /// <summary>
@@ -95,7 +95,7 @@ public class VideoTaskUI : TaskUI
     /// </summary>
     private bool ShouldShowRating()
     {
-        if (StageManager.IsStageRunning)
+        if (DailyLesson.IsStageRunning)
         {
             return false;
         }
@@ -105,7 +105,7 @@ public class VideoTaskUI : TaskUI
             return false;
         }
 
-        if (EvaluationManager.GetRateCountForTask(Task) != 0)
+        if (RatingRepository.GetRating(Task) != 0)
         {
             return false;
         }

@@ -49,8 +49,8 @@ public class VocalTransposer : MonoBehaviour
 
     private VoiceEvaluator voiceEvaluator;
     private ExerciseAudioTrack exerciseAudioTrack;
-    private IFYHZRe args;
-    private eEccWbA voiceNoteHelper;
+    private EvaluationInput args;
+    private Vx_TranspositionCommon voiceNoteHelper;
 
     /// <summary>
     /// Stored on a static of TransposeMenuPage, so it is shared and outlives this component. Only
@@ -78,11 +78,11 @@ public class VocalTransposer : MonoBehaviour
 
     private float SongTransposedMiddleNote
     {
-        get { return voiceNoteHelper.JOLJfVB(SongTransposedMinNote, SongTransposedMaxNote); }
+        get { return voiceNoteHelper.GetMiddleNote(SongTransposedMinNote, SongTransposedMaxNote); }
     }
 
     [Inject]
-    public void Initialize(VoiceEvaluator evaluator, ExerciseAudioTrack audioTrack, IFYHZRe songArgs, eEccWbA noteHelper)
+    public void Initialize(VoiceEvaluator evaluator, ExerciseAudioTrack audioTrack, EvaluationInput songArgs, Vx_TranspositionCommon noteHelper)
     {
         voiceEvaluator = evaluator;
         exerciseAudioTrack = audioTrack;
@@ -97,10 +97,10 @@ public class VocalTransposer : MonoBehaviour
     {
         userMaxNote = PrivarenSettings.VoiceHighestMidiValue;
         userMinNote = PrivarenSettings.VoiceLowestMidiValue;
-        userMiddleNote = voiceNoteHelper.JOLJfVB(userMinNote, userMaxNote);
+        userMiddleNote = voiceNoteHelper.GetMiddleNote(userMinNote, userMaxNote);
 
-        exerciseMiddleNote = voiceNoteHelper.BMNXDSA();
-        voiceNoteHelper.VPdTMBA(ref exerciseMinNote, ref exerciseMaxNote);
+        exerciseMiddleNote = voiceNoteHelper.GetDeviceMedialVoiceNote();
+        voiceNoteHelper.GetExerciseNoteRange(ref exerciseMinNote, ref exerciseMaxNote);
 
         // Only guesses an octave when nothing is set yet, so an earlier semitone or octave choice
         // is kept.
@@ -180,8 +180,8 @@ public class VocalTransposer : MonoBehaviour
     /// </summary>
     private void UpdateSelectedTranspositionTexts(Part part, bool animate = true)
     {
-        KeySignature originalKey = part.Measures.First().Attributes.Key;
-        string originalMode = part.Measures.First().Attributes.Key.Mode;
+        KeySignature originalKey = part.Measures.First().StartKeys[0];
+        string originalMode = part.Measures.First().StartKeys[0].Mode;
 
         var instrumentKey = new KeySignature(originalKey.Fifths, originalKey.Mode);
 

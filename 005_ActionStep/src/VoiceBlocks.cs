@@ -46,7 +46,7 @@ public class VoiceBlocks : MGPMBlocks
 
 	private ExerciseAudioTrack exerciseAudioTrack;
 
-	private VoiceNoteHelper voiceNoteHelper;
+	private EvaluationEventsState voiceNoteHelper;
 
 	private IEvaluationTask evaluationBuffer;
 
@@ -57,7 +57,7 @@ public class VoiceBlocks : MGPMBlocks
 	private bool ignoreOctave = true;
 
 	[Inject]
-	public void Initialize(DiContainer diContainer, EvaluationInput songConfiguration, IObservable<ExerciseData> observableExerciseData, TempoTrack tempoTrack, WelEvaluator wel, VoiceEvaluator voiceEvaluator, IBackingTrackStateProvider backingTrackState, eHGUSLe playtimeManager, ExerciseAudioTrack exerciseAudioTrack, VoiceNoteHelper voiceNoteHelper)
+	public void Initialize(DiContainer diContainer, EvaluationInput songConfiguration, IObservable<ExerciseData> observableExerciseData, TempoTrack tempoTrack, WelEvaluator wel, VoiceEvaluator voiceEvaluator, IBackingTrackStateProvider backingTrackState, eHGUSLe playtimeManager, ExerciseAudioTrack exerciseAudioTrack, EvaluationEventsState voiceNoteHelper)
 	{
 		base.Args = songConfiguration;
 		TempoTrack = tempoTrack;
@@ -117,7 +117,7 @@ public class VoiceBlocks : MGPMBlocks
 		AnnotationProcessor.SetAudioTrack(exerciseAudioTrack);
 		VocalTransposer.OnSongTransposed += HandleOnSongTransposed;
 		MainGameplayController.OnSongRestarted += voiceCameraController.SetCameraInitialPosition;
-		OptionsMenu.OnLyricsModeSwitched += HandleOnLyricModeSwitched;
+		LyricsModeSwitcher.OnLyricsModeSwitched += HandleOnLyricModeSwitched;
 		voiceEvaluator.ResetTransposition();
 		// Places the ball before the first Update, so it never appears at the prefab position.
 		BallTransform.localPosition = GetBallTrajectoryPositionAtTime(CameraPlaybackPosition);
@@ -174,7 +174,7 @@ public class VoiceBlocks : MGPMBlocks
 					// of the current note. This changes the array in place before the pitch curve
 					// reads it.
 					float input = voiceEvaluationState.latestPitchCurvePointsMidi[i] - voiceEvaluator.ExerciseTranspositionSemitonesInstance;
-					int octaveToSet = voiceNoteHelper.GetFirstMatchingExerciseEventOfTopLine(exerciseEvent2);
+					int octaveToSet = voiceNoteHelper.GetMidiNoteValue(exerciseEvent2);
 					input = VoiceEvaluator.TransposeToTargetNoteOctave(input, octaveToSet);
 					voiceEvaluationState.latestPitchCurvePointsMidi[i] = input;
 				}
@@ -193,7 +193,7 @@ public class VoiceBlocks : MGPMBlocks
 		// The static events would otherwise keep calling into this destroyed view.
 		MainGameplayController.OnSongRestarted -= voiceCameraController.SetCameraInitialPosition;
 		VocalTransposer.OnSongTransposed -= HandleOnSongTransposed;
-		OptionsMenu.OnLyricsModeSwitched -= HandleOnLyricModeSwitched;
+		LyricsModeSwitcher.OnLyricsModeSwitched -= HandleOnLyricModeSwitched;
 		Subscriptions.Clear();
 	}
 
@@ -237,7 +237,7 @@ public class VoiceBlocks : MGPMBlocks
 
 	private void UpdateLyricsMode()
 	{
-		bool value = OldRecordSettings.VoiceKaraokeLyricsMode == VoiceLyricsMode.Karaoke;
+		bool value = PrivarenSettings.VoiceKaraokeLyricsMode == VoiceLyricsMode.Karaoke;
 		// The lyrics track is hidden while karaoke mode is selected.
 		voiceLyrics.Show(!value);
 	}
@@ -291,7 +291,7 @@ public class VoiceBlocks : MGPMBlocks
 		// Pooled blocks keep their previous Y and Z, so both are reset before use.
 		UIRectTransformUtility.SetLocalPositionY(transform, 0f);
 		UIRectTransformUtility.SetLocalPositionZ(transform, 0f);
-		int firstMatchingExerciseEventOfTopLine = voiceNoteHelper.GetFirstMatchingExerciseEventOfTopLine(ev);
+		int firstMatchingExerciseEventOfTopLine = voiceNoteHelper.GetMidiNoteValue(ev);
 		float noteVerticalPosition = voiceCameraController.GetNoteVerticalPosition(firstMatchingExerciseEventOfTopLine);
 		float blockWidth = GetBlockWidth(ev, timeToPositionMapper);
 		fromPool.ReserveNote();
@@ -396,7 +396,7 @@ public class VoiceBlocks : MGPMBlocks
 		SetOriginalBlockColorsForEvent(noteBlock, inLoopRange);
 		float? eventXPosition = GetEventXPosition(ev, timeToPositionMapper);
 		float xPositionEnd = GetEventXPositionEnd(ev);
-		int firstMatchingExerciseEventOfTopLine = voiceNoteHelper.GetFirstMatchingExerciseEventOfTopLine(ev);
+		int firstMatchingExerciseEventOfTopLine = voiceNoteHelper.GetMidiNoteValue(ev);
 		if (eventXPosition.HasValue)
 		{
 			voiceLyrics.ShowLyricsForEvent(ev, firstMatchingExerciseEventOfTopLine, eventXPosition.Value, xPositionEnd);

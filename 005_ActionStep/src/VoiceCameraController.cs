@@ -68,7 +68,7 @@ public class VoiceCameraController : MonoBehaviour
 
     readonly CompositeDisposable subscriptions = new CompositeDisposable();
 
-    VoiceNoteHelper voiceNoteHelper;
+    EvaluationEventsState voiceNoteHelper;
 
     Boolean cameraStopped;
 
@@ -91,7 +91,7 @@ public class VoiceCameraController : MonoBehaviour
     Single exerciseCenterNote;
 
     [Inject]
-    public void Initialize(IObservable<ExerciseData> exerciseDataObservable, VoiceNoteHelper noteHelper)
+    public void Initialize(IObservable<ExerciseData> exerciseDataObservable, EvaluationEventsState noteHelper)
     {
         // Start reads exerciseData, so a value must have arrived before Start runs.
         subscriptions.Add(exerciseDataObservable.Subscribe(data => { this.exerciseData = data; }));
@@ -106,7 +106,7 @@ public class VoiceCameraController : MonoBehaviour
     /// </summary>
     void Start()
     {
-        exerciseCenterNote = voiceNoteHelper.GetExerciseCenterNote();
+        exerciseCenterNote = voiceNoteHelper.GetCenterNoteBetweenMinAndMaxNotes();
 
         screenWorldWidth = GetScreenWorldWidth();
 
@@ -140,13 +140,13 @@ public class VoiceCameraController : MonoBehaviour
     /// </summary>
     Single GetVerticalOffset()
     {
-        Int32 tonic = 0, 
-              bottomNote = 0;
+        Int32 bottomNote = 0, 
+              topNote = 0;
 
-        voiceNoteHelper.GetTonicAndBottomNote(ref tonic, ref bottomNote);
+        voiceNoteHelper.GetMinAndMaxNoteValues(ref bottomNote, ref topNote);
 
         // Refreshed here because GetNoteVerticalPosition reads it.
-        exerciseCenterNote = voiceNoteHelper.GetExerciseCenterNote();
+        exerciseCenterNote = voiceNoteHelper.GetCenterNoteBetweenMinAndMaxNotes();
 
         Single bottomNoteVerticalPosition = GetNoteVerticalPosition(bottomNote);
 

@@ -42,9 +42,9 @@ public class VoiceLyrics : MonoBehaviour
     }
 
     [Inject]
-    public void Initialize(VoiceNoteHelper noteHelper)
+    public void Initialize(EvaluationEventsState noteHelper)
     {
-        exerciseCenterNote = noteHelper.GetExerciseCenterNote();
+        exerciseCenterNote = noteHelper.GetCenterNoteBetweenMinAndMaxNotes();
     }
 
     private void Awake()
@@ -145,7 +145,7 @@ public class VoiceLyrics : MonoBehaviour
     /// </summary>
     public static List<string> GetEventLyrics(ExerciseEvent exerciseEvent)
     {
-        List<MusicScore.Note> notes = VoiceNoteHelper.GetEventNotes(exerciseEvent);
+        IList<MusicScore.Note> notes = exerciseEvent.Notes;
 
         if (notes == null) { return null; }
 
@@ -178,7 +178,7 @@ public class VoiceLyrics : MonoBehaviour
     {
         SyllabicType syllabic = SyllabicType.Single;
 
-        List<MusicScore.Note> notes = VoiceNoteHelper.GetEventNotes(exerciseEvent);
+        IList<MusicScore.Note> notes = exerciseEvent.Notes;
 
         if (notes == null || notes.Count == 0) { return syllabic; }
 

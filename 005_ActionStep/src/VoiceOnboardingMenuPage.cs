@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public class VoiceOnboardingMenuPage : VoiceRangeGenericMenuPage<VoiceOnboardingMenuPage>
 {
-    public static void Show( InteractiveVideoTaskData taskData, Drasaren.WelEvaluator.WelEvaluator wel, System.Action callback = null )
+    public static void Show( InteractiveVideoLuaTask taskData, Drasaren.WelEvaluator.WelEvaluator wel, System.Action callback = null )
     {
         MenuPage<VoiceOnboardingMenuPage>.CreateInstance( container =>
             container.BindInstance( wel ).AsSingle() );
@@ -23,7 +23,7 @@ public class VoiceOnboardingMenuPage : VoiceRangeGenericMenuPage<VoiceOnboarding
             } );
     }
 
-	public void SetupOnboarding(InteractiveVideoTaskData taskData, System.Action<bool> callback)
+	public void SetupOnboarding(InteractiveVideoLuaTask taskData, System.Action<bool> callback)
 	{
 		this.taskData = taskData;
 		// Must run before the visualizer is touched below, because Open creates
@@ -34,7 +34,7 @@ public class VoiceOnboardingMenuPage : VoiceRangeGenericMenuPage<VoiceOnboarding
 		voiceRangeVisualizer.StartWithHello();
 	}
 
-	public void SetupVideoData(InteractiveVideoData videoData)
+	public void SetupVideoData(LessonVideoData videoData)
 	{
         if (videoPlayer == null)
             return;
@@ -147,7 +147,7 @@ public class VoiceOnboardingMenuPage : VoiceRangeGenericMenuPage<VoiceOnboarding
 	    {
             if (videoData.Events[i].MiniGame != null)
 	        {
-	            InteractiveVideoEvent interactiveVideoEvent = videoData.Events[i];
+	            VideoEvent interactiveVideoEvent = videoData.Events[i];
 
 	            eventIndex = i + 1;
 	            System.Collections.Generic.List<float> pauseOffsets = interactiveVideoEvent.PauseOffsets;
@@ -171,8 +171,8 @@ public class VoiceOnboardingMenuPage : VoiceRangeGenericMenuPage<VoiceOnboarding
     [SerializeField]
     private UIVideoPlayer videoPlayer = null;
     private System.Action callbackOnboarding = null;
-    private InteractiveVideoTaskData taskData = null;
-    private InteractiveVideoData videoData = null;
+    private InteractiveVideoLuaTask taskData = null;
+    private LessonVideoData videoData = null;
     private System.Collections.Generic.List<System.TimeSpan> pauseTimes = null;
     private System.TimeSpan previousCurrentTimespan = System.TimeSpan.FromSeconds(0);
     private int pauseIndex = 0;

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
-using YouTubeSettings;
 
 /// <summary>
 /// Menu page for picking how a video is transcribed. Each of the four buttons maps to a
@@ -65,7 +64,7 @@ public class YouTubeTranscriptionLevelMenuPage : SimpleMenuPage<YouTubeTranscrip
         Instance.intermediateMelodyMode = TranscriptionService.TranscriptionMode.Undefined;
         Instance.advancedMelodyMode = TranscriptionService.TranscriptionMode.Undefined;
 
-        switch ((YouTubeTranscriptionChoicesMode)RemoteConfig.Flags.YouTubeTranscriptionChoicesMode.Value)
+        switch ((YouTubeTranscriptionChoicesMode)VariableDeclarations.Retention.YouTubeTranscriptionChoicesMode.Value)
         {
             // Any flag value outside the enum falls through to here, so an unknown remote value
             // behaves like Default.

@@ -46,6 +46,13 @@ public class AlignmentMetaData {
         return measureStartTimesInAudioSec.Select(TimeExtensions.SecondsToTimeSpan).Select((t, i) => new ScorePositioned<TimeSpan>(new ScorePosition(labelIndexOffset + i, 0, 0), t));
     }
 
+    /// <summary>A copy with its own arrays, so that changing the copy leaves this one as it is.</summary>
+    public AlignmentMetaData DeepClone() {
+        return new AlignmentMetaData((int[])measureIndexes.Clone(),
+                                     (float[])measureStartTimesInAudioSec.Clone(),
+                                     (float[])alignmentConfidences.Clone());
+    }
+
     public override string ToString() {
         System.Text.StringBuilder sb = new System.Text.StringBuilder();
         for (int i = 0; i < measureIndexes.Length; i++) {

@@ -63,4 +63,57 @@ public class MusicScoreTimeSection
 
         return output;
     }
+
+    /// <summary>
+    /// The Guitar Pro document as one track played straight through: the measures of each section
+    /// (rolled-out measure indices, as CreateTimeSections gives them) in play order, each section's
+    /// beats taken from the track chosen for it (trackIndices, one a section). The copied measures keep
+    /// their time signature, key and marker but no repeat signs, and the header has no jump
+    /// directions, since the measures are already in play order. The single track's settings (name,
+    /// strings, capo) are those of the first section's track.
+    /// </summary>
+    public static PhoneGuitarTab.Tablature.GuitarPro.GpFile MixdownTracksFromSections(PhoneGuitarTab.Tablature.GuitarPro.GpFile file, List<MusicScoreTimeSection> timeSections, List<int> trackIndices)
+    {
+        int[] rolledOut = file.RolledOutMeasureIndices();
+        var measures = new List<PhoneGuitarTab.Tablature.GuitarPro.Measure>();
+        var pairs = new List<PhoneGuitarTab.Tablature.GuitarPro.MeasureTrackPair>();
+        for (int sectionIndex = 0; sectionIndex < timeSections.Count; sectionIndex++)
+        {
+            MusicScoreTimeSection section = timeSections[sectionIndex];
+            for (int measureIndex = section.FirstMeasureIndex; measureIndex <= section.LastMeasureIndex && measureIndex < rolledOut.Length; measureIndex++)
+            {
+                PhoneGuitarTab.Tablature.GuitarPro.Measure source = file.Body.Measures[rolledOut[measureIndex]];
+                measures.Add(new PhoneGuitarTab.Tablature.GuitarPro.Measure
+                {
+                    Numerator = source.Numerator,
+                    Denominator = source.Denominator,
+                    PresenceMarker = source.PresenceMarker,
+                    TonalityMeasure = source.TonalityMeasure,
+                    IsMinorKey = source.IsMinorKey,
+                    DoubleBar = source.DoubleBar
+                });
+                pairs.Add(new PhoneGuitarTab.Tablature.GuitarPro.MeasureTrackPair
+                {
+                    MeasureIndex = measures.Count - 1,
+                    TrackIndex = 0,
+                    Beats = GuitarProFileTool.GetBeatsFromMeasure(file.Body, trackIndices[sectionIndex], rolledOut[measureIndex])
+                });
+            }
+        }
+
+        var mixdown = new PhoneGuitarTab.Tablature.GuitarPro.GpFile();
+        mixdown.Header.Version = file.Header.Version;
+        mixdown.Header.MajorVersion = file.Header.MajorVersion;
+        mixdown.Header.Tablature = file.Header.Tablature;
+        mixdown.Header.Lyrics = file.Header.Lyrics;
+        mixdown.Header.TripletFeel = file.Header.TripletFeel;
+        mixdown.Header.AdditionalInfo.Tempo = file.Header.AdditionalInfo.Tempo;
+        mixdown.Header.AdditionalInfo.MidiChannels = file.Header.AdditionalInfo.MidiChannels;
+        mixdown.Header.AdditionalInfo.MeasuresNumber = measures.Count;
+        mixdown.Header.AdditionalInfo.TracksNumber = 1;
+        mixdown.Body.Tracks = new[] { file.Body.Tracks[trackIndices.Count > 0 ? trackIndices[0] : 0] };
+        mixdown.Body.Measures = measures.ToArray();
+        mixdown.Body.MeasureTrackPairs = pairs.ToArray();
+        return mixdown;
+    }
 }

@@ -1,0 +1,17 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// The record of the push permission requests (obfuscated name, no plain declaration; its plain
+/// twin in LantetiaPushMediator is PermissionRequest.RecordTriggerTime): fZSGDJB notes the time a
+/// request was made, the time JePBRXA's frequency cap counts its seven days from.
+/// </summary>
+public static class XBVfYTf
+{
+    private const string LastPromptTimeKey = "LastPushPermissionTime";
+
+    public static void fZSGDJB()
+    {
+        PlayerPrefs.SetString(LastPromptTimeKey, DateTime.Now.ToString());
+    }
+}

@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using MusicScore;
+using UnityEngine;
+using Xunit;
+
+// The song editor (part 005, third wave): the score alignment kept in step with bars added or
+// removed in the tab editor, and the smoothing of the pitch line.
+public class Editor3Tests
+{
+    static MusicScoreTab TabWithMeasures(int count)
+    {
+        var tab = new MusicScoreTab(96, StringTuning.GetStandardGuitarTuning(), "Guitar");
+        for (int i = 0; i < count; i++)
+        {
+            tab.TabMeasures.Add(new TabMeasure(new TimeSignature(4, 4)) { MeasureStartTick = i * 384 });
+        }
+        return tab;
+    }
+
+    // Job: two bars added after three aligned ones (2 s a bar) get start times at the same pace.
+    [Fact]
+    public void AddedBarsContinueTheAlignmentAtItsPace()
+    {
+        var alignment = new AlignmentMetaData(new[] { 0, 1, 2 }, new[] { 1f, 3f, 5f }, new[] { 1f, 1f, 1f });
+
+        var adjusted = ScoreDataAdjuster.AdjustMeasures(TabWithMeasures(5), alignment);
+
+        Assert.Equal(new[] { 0, 1, 2, 3, 4 }, adjusted.measureIndexes);
+        Assert.Equal(new[] { 1f, 3f, 5f, 7f, 9f }, adjusted.measureStartTimesInAudioSec);
+        Assert.Equal(new[] { 1f, 1f, 1f, 0f, 0f }, adjusted.alignmentConfidences);
+    }
+
+    [Fact]
+    public void RemovedBarsLeaveTheAlignmentAndNoAlignmentStaysNone()
+    {
+        var alignment = new AlignmentMetaData(new[] { 0, 1, 2 }, new[] { 1f, 3f, 5f }, new[] { 1f, 1f, 1f });
+
+        var adjusted = ScoreDataAdjuster.AdjustMeasures(TabWithMeasures(2), alignment);
+
+        Assert.Equal(new[] { 0, 1 }, adjusted.measureIndexes);
+        Assert.Equal(new[] { 1f, 3f }, adjusted.measureStartTimesInAudioSec);
+        Assert.Null(ScoreDataAdjuster.AdjustMeasures(TabWithMeasures(2), null));
+    }
+
+    // Job: the pitch line is drawn through a curve that starts and ends at the first and last
+    // control points of each Bézier segment.
+    [Fact]
+    public void SplineRunsThroughTheEndsOfItsCurves()
+    {
+        var spline = new Spline { SegmentsPerCurve = 4 };
+        spline.SetControlPoints(new[] { new Vector2(0, 0), new Vector2(1, 2), new Vector2(2, 2), new Vector2(3, 0) });
+
+        List<Vector2> points = spline.GetDrawingPoints0();
+
+        Assert.Equal(5, points.Count);
+        Assert.Equal(new Vector2(0, 0), points[0]);
+        Assert.Equal(new Vector2(3, 0), points[4]);
+        Assert.Equal(1.5f, points[2].x, 3);
+        Assert.Equal(1.5f, points[2].y, 3);
+    }
+}
