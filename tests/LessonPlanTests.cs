@@ -48,4 +48,27 @@ public class LessonPlanTests
         Assert.Equal(1f, task.localScale.y, 2);
         EngineLoop.Reset();
     }
+
+    // Job: a tutorial on the guide overlay shows its popup in the asked look and, with
+    // HighlightsClickable, lets clicks through to the highlighted control.
+    [Fact]
+    public void GuideOverlayTakesThePopupLookAndLetsHighlightsBeClicked()
+    {
+        EngineLoop.Reset();
+        var content = new GameObject("guide").AddComponent<GuideStepsContent>();
+        EngineLoop.FillPlaceholders(content);
+        var centre = (RectTransform)typeof(GuideStepsContent)
+            .GetField("centerBlocker", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .GetValue(content);
+        var centreImage = centre.gameObject.AddComponent<UnityEngine.UI.Image>();
+        var popup = (GuidePopup)typeof(GuideStepsContent)
+            .GetField("guidePopup", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .GetValue(content);
+
+        content.Show(new List<GuideStep>(), GuidePopup.GuidePopupType.LargeText, GuideStepsContent.BackgroundType.HighlightsClickable);
+
+        Assert.Equal(GuidePopup.GuidePopupType.LargeText, popup.PopupType);
+        Assert.False(centreImage.raycastTarget);
+        EngineLoop.Reset();
+    }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text;
 using MusicXMLUtils.Structure;
 using UniRx;
 using Xunit;
@@ -59,6 +61,32 @@ public class NotationTests
         Assert.Equal("B", MusicalScoreGlyphs.GetOctaveShiftGlyph(new OctaveShift { Type = UpDownStopContinue.Down }));
         Assert.Equal(string.Empty, MusicalScoreGlyphs.GetOctaveShiftGlyph(new OctaveShift { Type = UpDownStopContinue.Stop }));
         Assert.Throws<NotImplementedException>(() => MusicalScoreGlyphs.GetOctaveShiftGlyph(new OctaveShift { Type = UpDownStopContinue.Up, Size = "22" }));
+    }
+
+    // One measure of a part: a rehearsal mark and a whole note (one division a quarter, 4/4).
+    static string Measure(int number, string mark, string step, int octave) =>
+        "<measure number=\"" + number + "\">" + (number == 1 ? "<attributes><divisions>1</divisions><time><beats>4</beats><beat-type>4</beat-type></time><clef><sign>G</sign><line>2</line></clef></attributes>" : "")
+        + "<direction><direction-type><rehearsal>" + mark + "</rehearsal></direction-type></direction>"
+        + "<note><pitch><step>" + step + "</step><octave>" + octave + "</octave></pitch><duration>4</duration><voice>1</voice><type>whole</type></note></measure>";
+
+    // Job: the random mixdown of a MusicXML exercise plays each section from its chosen part, in
+    // one part (XmlExerciseData.MixDown); the source score stays as it was.
+    [Fact]
+    public void MixdownTakesEachSectionFromItsPart()
+    {
+        string xml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><score-partwise version=\"3.0\"><part-list>"
+            + "<score-part id=\"P1\"><part-name>Low</part-name></score-part><score-part id=\"P2\"><part-name>High</part-name></score-part></part-list>"
+            + "<part id=\"P1\">" + Measure(1, "A", "C", 4) + Measure(2, "B", "D", 4) + "</part>"
+            + "<part id=\"P2\">" + Measure(1, "A", "E", 5) + Measure(2, "B", "F", 5) + "</part></score-partwise>";
+        MusicScore.Score score = MusicScore.PrivarenMusicXmlParser.LoadMusicXml(Encoding.UTF8.GetBytes(xml));
+        List<MusicScoreTimeSection> sections = score.CreateTimeSections(null, 0);
+
+        MusicScore.Score mixed = MusicScoreTimeSection.MixdownTracksFromSections(score, sections, new List<int> { 1, 0 });
+
+        Assert.Equal(new[] { "A", "B" }, sections.Select(section => section.SectionId));
+        Assert.Single(mixed.Parts);
+        Assert.Equal(new[] { 76, 62 }, mixed.Parts[0].Measures.SelectMany(m => m.Notes).Select(n => (int)n.NotePitch.GetRoundedMidiPitch()));
+        Assert.Equal(2, score.Parts.Count);
     }
 
     // The voice camera glides between pages: slow start, fast middle, slow end, from 0 to 1.

@@ -177,6 +177,8 @@ public class ExerciseData
         public readonly TimeRange Range;
         public readonly MusicScoreTimeSection TimeSection;
         public readonly int EventCount;
+        /// <summary>The part's events that are played (meta events left out).</summary>
+        public readonly int NonMetaEventCount;
         public readonly ExerciseEvent FirstEvent;
         public readonly ExerciseEvent LastEvent;
 
@@ -192,6 +194,8 @@ public class ExerciseData
             for (; evt != null && evt.Onset < range.End; evt = evt.NextEvent)
             {
                 EventCount++;
+                if (!Drasaren.WelEvaluator.ExerciseEventTypeExtensions.IsMetaEvent(evt.Type))
+                    NonMetaEventCount++;
                 LastEvent = evt;
             }
             // TimeSections is indexed by part id, so every id must be a valid index into it.

@@ -145,6 +145,21 @@ public static class TypeHelpers
         else return otherwiseFunc(obj);
     }
 
+    public static TResult Match<TResult, TObj, T1, T2, T3>(this TObj obj,
+        Func<T1, TResult> func1, Func<T2, TResult> func2, Func<T3, TResult> func3, Func<TObj, TResult> otherwiseFunc)
+        where T1 : TObj
+        where T2 : TObj
+        where T3 : TObj
+    {
+        if (obj is T1)
+            return func1((T1)obj);
+        else if (obj is T2)
+            return func2((T2)obj);
+        else if (obj is T3)
+            return func3((T3)obj);
+        else return otherwiseFunc(obj);
+    }
+
     public static TResult Match<TResult, TObj, T1, T2, T3, T4>(this TObj obj,
         Func<T1, TResult> func1, Func<T2, TResult> func2, Func<T3, TResult> func3, Func<T4, TResult> func4, Func<TObj, TResult> otherwiseFunc)
         where T1 : TObj

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 public class ActionSequence {
-    private System.Collections.Generic.List<ActionStep.TQcfdCe> steps;
+    private System.Collections.Generic.List<ActionStep.ActionStep> steps;
     public ActionSequence(System.Collections.Generic.Dictionary<string, object> data) {
         steps = ParseSteps(ConversionHelper.Get<System.Collections.Generic.List<object>>(data, "steps", false, (System.Collections.Generic.List<object>)null));
     }
@@ -10,20 +10,20 @@ public class ActionSequence {
     /// Each mapped type needs a public constructor taking one Dictionary&lt;string, object&gt;,
     /// because ParseStep creates it through Activator with exactly that argument.
     /// </summary>
-    private static readonly System.Collections.Generic.Dictionary<string, System.Type> StepTypes = new System.Collections.Generic.Dictionary<string, System.Type>(){{ "stop", typeof(ActionStep.CPcZTNf) }, { "waitTime", typeof(ActionStep.LUSUAWf) }, { "highlight", typeof(ActionStep.VOTNFXf) }, { "unhighlight", typeof(ActionStep.CHVPSbe) }, { "openVideo", typeof(ActionStep.OXLXEQe) }, { "goTo", typeof(ActionStep.FDOUXTe) }, { "openMenu", typeof(ActionStep.LeIBTVB) }, { "enableGameObject", typeof(ActionStep.PcKYSZe) }, { "moveGameObject", typeof(ActionStep.OJdSedA) }, { "scaleGameObject", typeof(ActionStep.JHXbLdA) }, { "playSound", typeof(ActionStep.QbecLBB) }, { "instantiate", typeof(ActionStep.dCVYTAA) }, { "removeGameObject", typeof(ActionStep.ESMKAGe) }, { "setComponentProperty", typeof(ActionStep.FDEYeJf) }, { "addNewComponent", typeof(ActionStep.LHQdJZB) }, { "jumpTo", typeof(ActionStep.WXdIVSe) }, { "jumpOnClick", typeof(ActionStep.ZLKBIAe) }, { "goBackToPreviousJump", typeof(ActionStep.cCCMWMB) }, { "sendGameEvent", typeof(ActionStep.WFeHBRf) }, { "playVoiceover", typeof(ActionStep.PWbVXBe) }, { "mission_completeTask", typeof(ActionStep.Mission.ZBRJMNe) }, { "mission_start", typeof(ActionStep.Mission.acBBQTA) }, { "minigame_start", typeof(ActionStep.Mission.KHFGNFA) }, { "minigame_complete", typeof(ActionStep.Mission.GQFSFHe) }};
-    private System.Collections.Generic.List<ActionStep.TQcfdCe> ParseSteps(System.Collections.Generic.List<object> data) {
-        System.Collections.Generic.List<ActionStep.TQcfdCe> result = new System.Collections.Generic.List<ActionStep.TQcfdCe>();
+    private static readonly System.Collections.Generic.Dictionary<string, System.Type> StepTypes = new System.Collections.Generic.Dictionary<string, System.Type>(){{ "stop", typeof(ActionStep.CPcZTNf) }, { "waitTime", typeof(ActionStep.LUSUAWf) }, { "highlight", typeof(ActionStep.VOTNFXf) }, { "unhighlight", typeof(ActionStep.CHVPSbe) }, { "openVideo", typeof(ActionStep.OXLXEQe) }, { "goTo", typeof(ActionStep.FDOUXTe) }, { "openMenu", typeof(ActionStep.LeIBTVB) }, { "enableGameObject", typeof(ActionStep.PcKYSZe) }, { "moveGameObject", typeof(ActionStep.OJdSedA) }, { "scaleGameObject", typeof(ActionStep.JHXbLdA) }, { "playSound", typeof(ActionStep.QbecLBB) }, { "instantiate", typeof(ActionStep.dCVYTAA) }, { "removeGameObject", typeof(ActionStep.ESMKAGe) }, { "setComponentProperty", typeof(ActionStep.FDEYeJf) }, { "addNewComponent", typeof(ActionStep.LHQdJZB) }, { "jumpTo", typeof(ActionStep.JumpToAction) }, { "jumpOnClick", typeof(ActionStep.JumpOnClick) }, { "goBackToPreviousJump", typeof(ActionStep.GoBackToPreviousJump) }, { "sendGameEvent", typeof(ActionStep.WFeHBRf) }, { "playVoiceover", typeof(ActionStep.PWbVXBe) }, { "mission_completeTask", typeof(ActionStep.Mission.CompleteTaskStep) }, { "mission_start", typeof(ActionStep.Mission.acBBQTA) }, { "minigame_start", typeof(ActionStep.Mission.KHFGNFA) }, { "minigame_complete", typeof(ActionStep.Mission.GQFSFHe) }};
+    private System.Collections.Generic.List<ActionStep.ActionStep> ParseSteps(System.Collections.Generic.List<object> data) {
+        System.Collections.Generic.List<ActionStep.ActionStep> result = new System.Collections.Generic.List<ActionStep.ActionStep>();
         // A null list throws here. Steps that fail to parse are dropped, so a step's position in
         // the result can be lower than in the source data.
         foreach (object item in data) {
-            ActionStep.TQcfdCe step = ParseStep(ConversionHelper.Get<System.Collections.Generic.Dictionary<string, object>>(item, false, (System.Collections.Generic.Dictionary<string, object>)null));
+            ActionStep.ActionStep step = ParseStep(ConversionHelper.Get<System.Collections.Generic.Dictionary<string, object>>(item, false, (System.Collections.Generic.Dictionary<string, object>)null));
             if (step != null) {
                 result.Add(step);
             }
         }
         return result;
     }
-    private ActionStep.TQcfdCe ParseStep(System.Collections.Generic.Dictionary<string, object> data) {
+    private ActionStep.ActionStep ParseStep(System.Collections.Generic.Dictionary<string, object> data) {
         // A step is an object whose first key names its type and whose value holds its settings,
         // e.g. {"waitTime": {...}}. Any later keys are ignored, and an empty object yields null.
         foreach (KeyValuePair<string, object> entry in data) {
@@ -36,12 +36,12 @@ public class ActionSequence {
                 Debug.LogError($"The key '{entry.Key}' does not exist!");
                 return null;
             }
-            ActionStep.TQcfdCe step = (ActionStep.TQcfdCe)Activator.CreateInstance(StepTypes[entry.Key], args);
+            ActionStep.ActionStep step = (ActionStep.ActionStep)Activator.CreateInstance(StepTypes[entry.Key], args);
             return step;
         }
         return null;
     }
-    public System.Collections.Generic.List<ActionStep.TQcfdCe> GetSteps() {
+    public System.Collections.Generic.List<ActionStep.ActionStep> GetSteps() {
         return steps;
     }
     /// <summary>
@@ -49,17 +49,17 @@ public class ActionSequence {
     /// </summary>
     public int IndexOfStep(string stepId) {
         int result = 0;
-        foreach (ActionStep.TQcfdCe item in steps) {
-            if (item.CXfPJdA() == stepId) {
+        foreach (ActionStep.ActionStep item in steps) {
+            if (item.Id == stepId) {
                 return result;
             }
             result++;
         }
         return -1;
     }
-    public int IndexOfStep(ActionStep.TQcfdCe step) {
+    public int IndexOfStep(ActionStep.ActionStep step) {
         int result = 0;
-        foreach (ActionStep.TQcfdCe item in steps) {
+        foreach (ActionStep.ActionStep item in steps) {
             if (item == step) {
                 return result;
             }

@@ -110,10 +110,10 @@ public class BackingTrackMenuPage : SimpleMenuPage<BackingTrackMenuPage>
         // then the track is loaded into it.
         if (!EditorUICanvas.HasSongData)
         {
-            EditorUICanvas.ShowSong(SongDataHelper.MakeEmptySongData(ProfileManager.CurrentInstrument));
+            EditorUICanvas.ShowSong(SongUpload.CreateNewForInstrument(ProfileManager.CurrentInstrument));
         }
 
-        EditorUICanvas.Instance.LoadBackingTrack(link, contour, loadDefault);
+        EditorUICanvas.Instance.LoadBackingTrack(link, contour == MusicTyping.ChordContours.Chords);
         Close();
     }
 }

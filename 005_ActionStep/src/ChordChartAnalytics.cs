@@ -5,9 +5,9 @@ public static class ChordChartAnalytics
     /// <summary>
     /// Duration is sent as given, so its unit is whatever the caller measured.
     /// </summary>
-    public static void TrackChordChartPlayed(SongInfo song, long duration, int successfulChords)
+    public static void TrackChordChartPlayed(Song song, long duration, int successfulChords)
     {
-        AnalyticsManager.TrackEvent("Chord Chart Played", new Dictionary<string, object>()
+        AnalyticsManager.Track("Chord Chart Played", new Dictionary<string, object>()
         {
             { "Song Id", song.SongId },
             { "Duration", duration },
@@ -15,9 +15,9 @@ public static class ChordChartAnalytics
         });
     }
 
-    public static void TrackChordChartViewed(SongInfo song)
+    public static void TrackChordChartViewed(Song song)
     {
-        AnalyticsManager.TrackScreenView("Chord Chart", new Dictionary<string, object>()
+        AnalyticsManager.TrackScreenChange("Chord Chart", new Dictionary<string, object>()
         {
             { "Song Id", song.SongId }
         });

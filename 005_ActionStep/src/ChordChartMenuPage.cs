@@ -149,7 +149,7 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 		}
 		SimpleMenuPage<ChordChartMenuPage>.Show();
 		MenuPage<ChordChartMenuPage>.Instance.Populate(data);
-		AnalyticsEvents.ChordChartOpened(data.SongAndScore.Song);
+		ChordChartAnalytics.TrackChordChartViewed(data.SongAndScore.Song);
 	}
 
 	/// <summary>
@@ -539,7 +539,7 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 	{
 		double totalSeconds = playTime.TotalSeconds;
 		// Play time is truncated to whole seconds.
-		AnalyticsEvents.ChordChartPlayed(playbackController.Song, (long)totalSeconds, successfulChords);
+		ChordChartAnalytics.TrackChordChartPlayed(playbackController.Song, (long)totalSeconds, successfulChords);
 		GameStatistics.AddLocalStatistic(GameStatistics.StatisticsLocalCategory.Time, (int)totalSeconds);
 		GameStatistics.AddLocalStatistic(GameStatistics.StatisticsLocalCategory.Chords, successfulChords);
 	}

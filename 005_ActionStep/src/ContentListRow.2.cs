@@ -204,7 +204,7 @@ public class ContentListRow : PagedListRow<IContentData>
         }
         else
         {
-            CrossPromotion.ShowPopup(true);
+            ShopMenuPage.Show(true, null);
         }
     }
 

@@ -148,6 +148,16 @@ public static class DailyLesson {
         CurrentStage.UpdateLearnPath(selectedPath);
     }
 
+    /// <summary>
+    /// A song has ended (its end page opens): the running stage stops its clock until its next
+    /// task starts.
+    /// </summary>
+    public static void OnSongEnded() {
+        if (IsStageRunning && CurrentStage != null) {
+            CurrentStage.UpdateProgress();
+        }
+    }
+
     /**
      * Pauses the running stage's progress clock.
      */

@@ -418,7 +418,7 @@ public class EditorUICanvas : MonoBehaviour
 
         // Only YouTube tracks are released and the asset cache cleared. Other track types stay
         // loaded.
-        if (loadedBackingTrack != null && loadedBackingTrack.Target is YYoutubeBackingTrack)
+        if (loadedBackingTrack != null && loadedBackingTrack.Target is YouTubeMediaPlaybackSource)
         {
             Disposable.SafeDispose(ref loadedBackingTrack);
             AudioTrack.ClearAllAudioData();
@@ -1243,12 +1243,12 @@ public class EditorUICanvas : MonoBehaviour
     {
         // Created once, on the first play with a YouTube track. LoadBackingTrackFromUrl,
         // ExitEditor and OnDestroy dispose it, so the next play creates one for the current track.
-        if (ytGuiPositioner != null || !(BackingTrack is YYoutubeBackingTrack))
+        if (ytGuiPositioner != null || !(BackingTrack is YouTubeMediaPlaybackSource))
         {
             return;
         }
 
-        var ytTrack = (YYoutubeBackingTrack)BackingTrack;
+        var ytTrack = (YouTubeMediaPlaybackSource)BackingTrack;
         ytGuiPositioner = ytTrack.PlaybackSource.GetGUIPositioner();
         if (ytGuiPositioner != null)
         {

@@ -67,11 +67,11 @@ public class EvaluatedPlaybackController : PlaybackController
 
     public override void ChangeState(PlaybackState newState)
     {
-        // While Unloaded, the state change waits for fTNRKGe.BKWefBA(false) to emit and runs once
+        // While Unloaded, the state change waits for MicrophonePermission.RequirePermission(false) to emit and runs once
         // for each emission.
         if (AudioState.Value == PlaybackState.Unloaded)
         {
-            fTNRKGe.BKWefBA(false).Subscribe(_ =>
+            MicrophonePermission.RequirePermission(false).Subscribe(_ =>
             {
                 base.ChangeState(newState);
             });
@@ -95,7 +95,7 @@ public class EvaluatedPlaybackController : PlaybackController
 
         if (!exerciseLoadedToEvaluator)
         {
-            ExerciseData exerciseData = ChordChartToExercise.Convert(songPartsData, songAndScore.Score, songAndScore.ExerciseTrackId, timeGrid, songAndScore.AlignmentMetaDataInfo, (int)VariableDeclarations.Retention.ChordChartEvaluationMode);
+            ExerciseData exerciseData = ChordChartToExercise.Convert(songPartsData, songAndScore.Score, songAndScore.ExerciseTrackId, songAndScore.Score.CreateTimeGrid(songAndScore.AlignmentMetaDataInfo), songAndScore.AlignmentMetaDataInfo, songAndScore.Song.Instrument, (int)VariableDeclarations.Retention.ChordChartEvaluationMode);
             exerciseSong.LoadExercise(exerciseData);
             exerciseSong.GetWelEvaluator().SetOpenStringMidiNotes(exerciseData.TuningNotes);
             exerciseSong.ApplyTimingThresholdsBasedOnSongLevel(1);
@@ -126,7 +126,7 @@ public class EvaluatedPlaybackController : PlaybackController
     public override void Restart()
     {
         base.Restart();
-        exerciseSong.ResetPosition();
+        exerciseSong.ResetExerciseEvaluation();
     }
 
     public override void Seek(int measure, int beat, int beatsPerMeasure)

@@ -136,7 +136,7 @@ public class ExerciseLevelManager : IDisposable {
 		if (currentSection == null || SingletonBehaviour<MainGameplayController>.Instance.LoadedSongData == null) {
 			sectionEventCount = 0;
 		} else {
-			sectionEventCount = SingletonBehaviour<MainGameplayController>.Instance.LoadedExerciseData.TimeSections[currentSection.Value].GetNonMetaExerciseEventsCount();
+			sectionEventCount = LanleTor.Instance.GetExerciseSong().Exercise.PartInfoById(currentSection.Value).NonMetaEventCount;
 		}
 	}
 

@@ -79,6 +79,12 @@ public partial class ExerciseSong : MonoBehaviour
     }
 
     /// <summary>The events of the loaded exercise, in order.</summary>
+    /// <summary>The exercise loaded into the song (its events, parts and sections); null before one is loaded.</summary>
+    public ExerciseData Exercise
+    {
+        get { return exercise; }
+    }
+
     public ExerciseEvent this[int eventIndex]
     {
         get { return exercise[eventIndex]; }
@@ -114,6 +120,23 @@ public partial class ExerciseSong : MonoBehaviour
             }
         }
         welEvaluator.ebXfeOf();
+    }
+
+    private ReferenceCounted<Privaren.Analysis.SpectrumFilePreloader> crosstalkData;
+
+    /// <summary>
+    /// The crosstalk data (the spectra of the backing track) of the song being played, with which
+    /// the playback heard by the microphone is told apart from the player; null when the song has
+    /// none. The song keeps its own reference, released when other data is set.
+    /// </summary>
+    public ReferenceCounted<Privaren.Analysis.SpectrumFilePreloader> CrosstalkData
+    {
+        get { return crosstalkData; }
+    }
+
+    public void SetCrosstalkData(ReferenceCounted<Privaren.Analysis.SpectrumFilePreloader> data)
+    {
+        ReferenceCounted.Assign(ref crosstalkData, data);
     }
 
     /// <summary>Forgets the exercise: no events are evaluated until one is loaded again.</summary>

@@ -31,7 +31,7 @@ public class GpExerciseData : ExerciseScoreData
     /// Used for derived exercises such as mixdowns; no server exercise is involved, so section
     /// initialisation and the part count report are skipped.
     /// </summary>
-    public GpExerciseData(GpFile guitarProFile, int exerciseTrackId, StrummingDisplayMode strummingDisplayMode = StrummingDisplayMode.Normal, AlignmentMetaData alignmentMetaData = null) : base(exerciseTrackId, strummingDisplayMode, alignmentMetaData) {
+    public GpExerciseData(GpFile guitarProFile, int exerciseTrackId, StrummingDisplayMode strummingDisplayMode = StrummingDisplayMode.Off, AlignmentMetaData alignmentMetaData = null) : base(exerciseTrackId, strummingDisplayMode, alignmentMetaData) {
         GuitarProFile = guitarProFile;
         RefreshTimeSections();
     }

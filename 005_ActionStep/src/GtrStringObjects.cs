@@ -112,7 +112,7 @@ public class GtrStringObjects : StringObjects
 
 	private MeshRenderer GetStringPrefab(int stringIndex)
 	{
-		if (GameSettings.MirroredMode)
+		if (PrivarenSettings.MirroredMode)
 		{
 			// In mirrored mode the prefab and thickness follow the flipped index. For a 6-string
 			// instrument, index 0 is treated as 5.
@@ -136,7 +136,7 @@ public class GtrStringObjects : StringObjects
 
 	private float GetStringThickness(int stringIndex)
 	{
-		if (GameSettings.MirroredMode)
+		if (PrivarenSettings.MirroredMode)
 		{
 			stringIndex = ProfileManager.CurrentInstrument.GetStringCount() - 1 - stringIndex;
 		}

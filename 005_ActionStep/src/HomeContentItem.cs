@@ -1,11 +1,9 @@
 using System;
 using Zenject;
-using UIAnimations;
 using UnityEngine;
 using UnityEngine.UI;
 using Privaren.Models;
 using Analysis;
-using Utilities;
 
 /// <summary>
 /// Home screen tile for a song or a task; Populate must run before a tap, because the click handler
@@ -64,7 +62,7 @@ public class HomeContentItem : MonoBehaviour
                 itemId = new NewHomeMenuPage.ContentIdentifier(songId: item.SongDetails.SongId);
                 break;
             case HomeContentRowItem.ContentType.Task:
-                var taskDetails = CompleteTaskDetails.FromTaskData(item.TaskDetails);
+                var taskDetails = Task.ParseTask(item.TaskDetails);
                 PopulateTask(taskDetails);
                 // PopulateTask has already destroyed this object when details are null; returning
                 // keeps itemType and itemId unset.
@@ -80,7 +78,7 @@ public class HomeContentItem : MonoBehaviour
         }
     }
 
-    private static void PlayTask(CompleteTaskDetails taskDetails)
+    private static void PlayTask(Task taskDetails)
     {
         // Fix-and-practice lessons start directly; every other task opens its task page.
         var fixAndPracticeLesson = taskDetails as FixAndPracticeLesson;
@@ -94,30 +92,30 @@ public class HomeContentItem : MonoBehaviour
         }
     }
 
-    private void PlaySong(TaskDetails song, string source)
+    private void PlaySong(Song song, string source)
     {
         ChallengeStatusHelper.PlaySong(song, source, "Home", shopManager);
     }
 
-    private void PopulateSong(TaskDetails song)
+    private void PopulateSong(Song song)
     {
         ShowSongDetails(song);
         SetupOnClickListener(() => PlaySong(song, SongPlaySource));
     }
 
-    private void ShowSongDetails(TaskDetails song)
+    private void ShowSongDetails(Song song)
     {
         title.text = song.Title;
         artist.text = song.Artist;
         difficulty.Reset(song.Level);
         ShowLicensedElements(song.SongMeta.IsLicensed);
         // Without a thumbnail URL the cover is left as the prefab shows it.
-        if(!string.IsNullOrEmpty(song.SquareThumbnailUrl)) {
-            CoverLoader.LoadCover(song.SquareThumbnailUrl, SetCover);
+        if(!string.IsNullOrEmpty(song.ThumbnailUrl)) {
+            ProfileImageLoader.LoadImage(song.ThumbnailUrl, true, SetCover);
         }
     }
 
-    private void PopulateTask(CompleteTaskDetails taskDetails)
+    private void PopulateTask(Task taskDetails)
     {
         if (taskDetails == null)
         {
@@ -125,7 +123,7 @@ public class HomeContentItem : MonoBehaviour
             return;
         }
 
-        var lesson = taskDetails as Lesson;
+        var lesson = taskDetails as SongTask;
         if (lesson != null)
         {
             // Lessons show their song's details, including its licensing badge.

@@ -2,7 +2,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
 /// <summary>
-/// One item of a home screen row: what kind of content it is, its id and, for a song, the song.
+/// One item of a home screen row: what kind of content it is, its id and, for a song, the song
+/// (for a task, the task's data).
 /// </summary>
 public class HomeContentRowItem
 {
@@ -18,4 +19,7 @@ public class HomeContentRowItem
     public string Id { get; set; }
 
     public Song SongDetails { get; set; }
+
+    /// <summary>For a task, its data as the syllabus gives a task (read by Task.ParseTask).</summary>
+    public System.Collections.Generic.Dictionary<string, object> TaskDetails { get; set; }
 }

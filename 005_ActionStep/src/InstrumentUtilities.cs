@@ -8,11 +8,7 @@ public static partial class InstrumentUtilities
     /// <summary>The current instrument is played on strings with frets (guitar, bass, ukulele).</summary>
     public static bool IsStringInstrumentUser
     {
-        get
-        {
-            var instrument = ProfileManager.CurrentInstrument;
-            return instrument == Instrument.Guitar || instrument == Instrument.Bass || instrument == Instrument.Ukulele;
-        }
+        get { return ProfileManager.CurrentInstrument.IsPluckedStringInstrument(); }
     }
 
     /// <summary>

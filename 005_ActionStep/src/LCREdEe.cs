@@ -38,7 +38,7 @@ public class LCREdEe : QXAGLFe
                 // Master needs exactly four stars. A missing count reads as 0 here, so it never
                 // matches.
                 if (starCount.GetValueOrDefault() == 4 && starCount.HasValue) {
-                    if (PfYPOWf.BEbYXMe(songContext)) {
+                    if (MasteryMode.IsAvailable(songContext)) {
                         return GWaLRbB.Master;
                     }
                 }

@@ -117,7 +117,7 @@ public class MGLickLogic : MonoBehaviour
         // With no exercise data loaded, lickMaxCorrect keeps its previous value.
         if (SingletonBehaviour<MainGameplayController>.Instance.LoadedExerciseData != null)
         {
-            lickMaxCorrect = SingletonBehaviour<MainGameplayController>.Instance.LoadedExerciseData.PartInfoById(level).NonMetaEventCount;
+            lickMaxCorrect = LanleTor.Instance.GetExerciseSong().Exercise.PartInfoById(level).NonMetaEventCount;
         }
 
         CurrentSpeed = GetLick(level).min;

@@ -77,7 +77,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             Disposable.SafeDispose(ref ytGuiPositioner);
             // LoadedBackingTrack was just replaced by SetSongData, so the positioner is built for
             // the song being entered, not the previous one.
-            var cSWXMBf = LoadedBackingTrack == null ? null : LoadedBackingTrack.Target as cSWXMBf;
+            var cSWXMBf = LoadedBackingTrack == null ? null : LoadedBackingTrack.Target as YouTubeMediaPlaybackSource;
             if (cSWXMBf != null)
             {
                 ytGuiPositioner = cSWXMBf.PlaybackSource.GetGUIPositioner();
@@ -1103,9 +1103,9 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
         UnloadExerciseAudioTrack();
 
-        // Only cSWXMBf backing tracks and the latest settings' song data are released here. Other
+        // Only YouTube backing tracks and the latest settings' song data are released here. Other
         // backing tracks stay referenced until ClearSongData or the next SetSongData.
-        if (LoadedBackingTrack != null && LoadedBackingTrack.Target is cSWXMBf)
+        if (LoadedBackingTrack != null && LoadedBackingTrack.Target is YouTubeMediaPlaybackSource)
         {
             Disposable.SafeDispose(ref loadedBackingTrackBackingField);
             Disposable.SafeDispose(ref EvaluationInput.Latest.LoadedSongData);

@@ -25,6 +25,9 @@ public class MainMenuInstaller : MonoInstaller<MainMenuInstaller>
 
                 Container.BindInstance<GameplayServices>(exerciseTypeManager).WhenInjectedInto<MainGameplayController>();
                 Container.BindInstance<GameplayServices>(exerciseTypeManager).WhenInjectedInto<TunerHistory>();
+                // How the player is heard in gameplay (the status notifier reads it), from the
+                // evaluator the gameplay services publish.
+                Container.BindInterfacesAndSelfTo<PlayerAudioLevel>().AsSingle();
 
                 Container.BindInterfacesAndSelfTo<CDMBCBA>().AsSingle();
                 // NonLazy creates it at install even if nothing injects it.

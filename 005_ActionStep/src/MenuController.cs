@@ -1,6 +1,6 @@
 /// <summary>
-/// What the menus do with a song: play it (one part of it, or the whole song; in practice mode or not)
-/// and mark it a favourite or not.
+/// What the menus do with a song: play it (one part of it, or the whole song; in practice mode or not),
+/// mark it a favourite or not, and remember the task it is played from.
 /// </summary>
 public static class MenuController
 {
@@ -13,5 +13,14 @@ public static class MenuController
     public static void ToggleFavorite(SongData song)
     {
         song.Song.ToggleFavorite();
+    }
+
+    /// <summary>
+    /// Remembers the task a song is played from (it becomes the current task), so that leaving the
+    /// song goes back to it.
+    /// </summary>
+    public static void OnTaskGoBack(Task task)
+    {
+        MissionManager.CurrentTask = task;
     }
 }

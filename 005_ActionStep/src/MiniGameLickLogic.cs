@@ -237,7 +237,7 @@ public class MiniGameLickLogic : MonoBehaviour
         {
             // lickMaxCorrect is refreshed only when exercise data is loaded; otherwise the
             // previous lick's count stays in use for the 80% threshold.
-            lickMaxCorrect = MainGameplayController.Instance.LoadedExerciseData.TimeSections[level].GetNonMetaExerciseEventsCount();
+            lickMaxCorrect = LanleTor.Instance.GetExerciseSong().Exercise.PartInfoById(level).NonMetaEventCount;
         }
 
         if (OnSetMaxRepeats != null)
@@ -281,7 +281,7 @@ public class MiniGameLickLogic : MonoBehaviour
 
         amountOfCorrectAnswers = 0;
 
-        lickMaxCorrect = MainGameplayController.Instance.LoadedExerciseData.TimeSections[level].GetNonMetaExerciseEventsCount();
+        lickMaxCorrect = LanleTor.Instance.GetExerciseSong().Exercise.PartInfoById(level).NonMetaEventCount;
 
         currentSpeed = GetLick(level).min;
 

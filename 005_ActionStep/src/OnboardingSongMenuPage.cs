@@ -36,7 +36,7 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
     [SerializeField]
     private Text continueButtonLabel;
 
-    private SyllabusTask songTask;
+    private SongTask songTask;
     private Action<Genre?> callback;
     private OnboardingSongMenuItem selectedItem;
     private OnboardingSongMenuItem lastItemPreviewed;
@@ -52,7 +52,7 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
         Show(null, callback, DefaultButtonLabel);
     }
 
-    public static void Show(SyllabusTask task, Action<Genre?> callback, string premiumButtonLabel)
+    public static void Show(SongTask task, Action<Genre?> callback, string premiumButtonLabel)
     {
         LoadingInfoScreen.ShowInfoText();
         MenuPage<OnboardingSongMenuPage>.CreateInstance();

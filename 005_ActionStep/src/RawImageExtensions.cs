@@ -17,4 +17,10 @@ public static class RawImageExtensions
 		float num3 = rectTransform.rect.width / num - rectTransform.rect.height;
 		rawImage.uvRect = new Rect(0f, 0.5f * num * num3 / rectTransform.rect.width, 1f, num / num2);
 	}
+
+	/// <summary>A texture that exists and has a size (a failed download gives none).</summary>
+	public static bool IsValid(this Texture2D texture)
+	{
+		return texture != null && texture.height > 0 && texture.width > 0;
+	}
 }

@@ -29,6 +29,24 @@ public partial class ScoringHandler
         return SongStoppedDueToUserFailing || currentSongRecords.Exists(record => record.StarCount == 0);
     }
 
+    /// <summary>
+    /// Stars earned in the song just played over the most its played parts can earn (three a
+    /// part, as the star display shows), from 0 to 1; 0 when no part was played.
+    /// </summary>
+    public float GetLatestStarRatio()
+    {
+        if (currentSongRecords.Count == 0)
+        {
+            return 0f;
+        }
+        int stars = 0;
+        foreach (var record in currentSongRecords)
+        {
+            stars += record.StarCount;
+        }
+        return (float)stars / (currentSongRecords.Count * 3);
+    }
+
     public int GetLatestTotalScore()
     {
         return ScoreCalculator.TotalScore;

@@ -58,7 +58,7 @@ public class ScriptRunner : SingletonBehaviour<ScriptRunner>
         {
             switch (actionStep)
             {
-                case ActionStep.PlayVoiceoverAction voiceOver:
+                case ActionStep.PWbVXBe voiceOver:
                     voiceovers.Add(voiceOver.Name);
                     break;
             }
@@ -90,7 +90,7 @@ public class ScriptRunner : SingletonBehaviour<ScriptRunner>
         // Records where the jump started, so GoBackToPreviousJump can resume there and run that
         // step again. Reusing a name overwrites the earlier entry.
         _jumps[actionName] = _script.IndexOfStep(_currentStep);
-        _nextStepJumpTo = _script.IndexOfAction(actionName);
+        _nextStepJumpTo = _script.IndexOfStep(actionName);
         Debug.Log("next step id: " + _nextStepJumpTo);
     }
 

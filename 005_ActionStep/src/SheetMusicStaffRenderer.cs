@@ -1040,7 +1040,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
             // Fade to color and fill gradually
             ForEachNoteInGraphicsPool(notesForEvent, graphicsPool, g => {
                                                                             g.FadeToColor(color.Value, EvaluationColorFadeSpeed);
-                                                                            g.SetNoteFillerParameters(ballSpeedX, ballOffsetX, isLastEvent, timeTopositionMapper, midiMatch, advancedFillingEnabled);
+                                                                            g.SetNoteFillerParameters(ballSpeedX, ballOffsetX, isLastEvent, timeTopositionMapper, midiMatch);
                                                                         });
         }
     }

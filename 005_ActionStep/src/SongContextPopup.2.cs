@@ -89,7 +89,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
         if (ShowMessageAndReturnIfUnSupportedYouTubeSong(SongData))
             return;
 
-        Repository.DownloadSongForEditing(SongData);
+        SongLoader.OpenInEditor(SongData);
         Close();
     }
 
@@ -142,7 +142,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
         // The original id is cleared here but stays reachable through ParentSongId.
         copySongData.SongId = null;
 
-        Repository.DownloadSongForEditing(copySongData);
+        SongLoader.OpenInEditor(copySongData);
 
         Close();
     }

@@ -92,6 +92,77 @@ public class SongData : IContentData, IRateable, IPropertyChangedNotifier
 	}
 		
 	/// <summary>
+	/// One page of a song search: the songs, the skip to send for the next page, the number of all
+	/// matching songs and the collections the phrase matches.
+	/// </summary>
+	public class SongCountsList
+	{
+		public List<Song> Songs { get; set; }
+		[JsonProperty("next_skip")] public int NextSkip { get; set; }
+		[JsonProperty("total_count")] public int TotalCount { get; set; }
+		public CollectionsApi.CollectionSearchResults Collections { get; set; }
+	}
+
+	/// <summary>Searches all songs; the callback gets null when the request fails.</summary>
+	public static void GetSongsCount(string phrase, int skip, int count, int minLevel, int maxLevel, Action<SongCountsList> callback, int? averageRating = null, bool onlyAudio = false, bool onlyVideo = false, bool userCreated = false)
+	{
+		SearchSongs("/songs/filter/search", phrase, skip, count, minLevel, maxLevel, callback, averageRating, onlyAudio, onlyVideo, userCreated);
+	}
+
+	/// <summary>Searches the songs of the weekly challenges.</summary>
+	public static void GetChallengeSongsCount(string phrase, int skip, int count, int minLevel, int maxLevel, Action<SongCountsList> callback, int? averageRating = null, bool onlyAudio = false, bool onlyVideo = false, bool userCreated = false)
+	{
+		SearchSongs("/songs/weekly_challenges/filter/search", phrase, skip, count, minLevel, maxLevel, callback, averageRating, onlyAudio, onlyVideo, userCreated);
+	}
+
+	/// <summary>Searches the songs of the syllabus.</summary>
+	public static void GetSyllabusSongsCount(string phrase, int skip, int count, int minLevel, int maxLevel, Action<SongCountsList> callback, int? averageRating = null, bool onlyAudio = false, bool onlyVideo = false, bool userCreated = false)
+	{
+		SearchSongs("/songs/syllabus/filter/search", phrase, skip, count, minLevel, maxLevel, callback, averageRating, onlyAudio, onlyVideo, userCreated);
+	}
+
+	/// <summary>
+	/// The filters the searches share: level bounds of 0 and 15 mean no limit and are not sent; the
+	/// phrase is sent trimmed; the current instrument always.
+	/// </summary>
+	private static void SearchSongs(string resource, string phrase, int skip, int count, int minLevel, int maxLevel, Action<SongCountsList> callback, int? averageRating, bool onlyAudio, bool onlyVideo, bool userCreated)
+	{
+		var request = new ApiRequest(resource, BestHTTP.HTTPMethods.Get);
+		request.AddParameter("skip", skip);
+		request.AddParameter("count", count);
+		request.AddParameter("instrument", ProfileManager.CurrentInstrument.ApiString());
+		if (!string.IsNullOrEmpty(phrase))
+		{
+			request.AddParameter("phrase", phrase.Trim());
+		}
+		if (minLevel > 0)
+		{
+			request.AddParameter("min_level", minLevel);
+		}
+		if (maxLevel < 15)
+		{
+			request.AddParameter("max_level", maxLevel);
+		}
+		if (averageRating.HasValue)
+		{
+			request.AddParameter("average_rating", (float)averageRating.Value);
+		}
+		if (onlyAudio)
+		{
+			request.AddParameter("only_audio", true);
+		}
+		if (onlyVideo)
+		{
+			request.AddParameter("only_video", true);
+		}
+		if (userCreated)
+		{
+			request.AddParameter("user_created", true);
+		}
+		request.Execute<SongCountsList>(response => callback(response.IsSuccess ? response.Data : null));
+	}
+
+	/// <summary>
 	/// Same conversion as SongDataCache.FromGuitarPro but without the client-side fingering pass.
 	/// </summary>
 	public static SongData FromGpFile(Song song, PhoneGuitarTab.Tablature.GuitarPro.GpFile gpFile) {

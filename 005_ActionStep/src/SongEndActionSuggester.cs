@@ -93,7 +93,7 @@ public class SongEndActionSuggester : SongActionSuggester
 				}
 				break;
 			case 4:
-				flag &= PfYPOWf.BEbYXMe(songSession);
+				flag &= MasteryMode.IsAvailable(songSession);
 				break;
 		}
 		if (hasNextPart)

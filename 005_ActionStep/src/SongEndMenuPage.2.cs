@@ -119,7 +119,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 
 	private void ShowInstance(SongData songData, Song exerciseData, int? part)
 	{
-		DailyLessonStageCollection.OnSongEnded();
+		DailyLesson.OnSongEnded();
 		SongData = songData;
 		ExerciseData = exerciseData;
 		Part = part;

@@ -204,13 +204,13 @@ public class SongListView : FilteredSongListView {
 			// InChallenge takes precedence over InSyllabus. Only the general query receives the
 			// user-created flag.
 			if (SongTypeFilterOptions.Contains (SongFilterOption.InChallenge)) {
-				SongManager.SearchOnlineSongsWeekly (searchPhrase, nextSkip, PageSize, MinLevel, MaxLevel, ShowMoreFinished, RatingLevel, backingTrack, backingVideo, false);
+				SongData.GetChallengeSongsCount (searchPhrase, nextSkip, PageSize, MinLevel, MaxLevel, ShowMoreFinished, RatingLevel, backingTrack, backingVideo, false);
 			}
 			else if (SongTypeFilterOptions.Contains (SongFilterOption.InSyllabus)) {
-				SongManager.SearchDLCSongs (searchPhrase, nextSkip, PageSize, MinLevel, MaxLevel, ShowMoreFinished, RatingLevel, backingTrack, backingVideo, false);
+				SongData.GetSyllabusSongsCount (searchPhrase, nextSkip, PageSize, MinLevel, MaxLevel, ShowMoreFinished, RatingLevel, backingTrack, backingVideo, false);
 			}
 			else {
-				SongManager.SearchOnlineSongs (searchPhrase, nextSkip, PageSize, MinLevel, MaxLevel, ShowMoreFinished, RatingLevel, backingTrack, backingVideo, userCreated);
+				SongData.GetSongsCount (searchPhrase, nextSkip, PageSize, MinLevel, MaxLevel, ShowMoreFinished, RatingLevel, backingTrack, backingVideo, userCreated);
 			}
 
 		} else {
@@ -219,7 +219,7 @@ public class SongListView : FilteredSongListView {
 		}
 	}
 
-	private void ShowMoreFinished (SongManager.OnlineSongData songData) {
+	private void ShowMoreFinished (SongData.SongCountsList songData) {
 		if (songData != null) {
 			// Logged for the first page only. This must run before nextSkip is overwritten below.
 			if (nextSkip == 0 && isInSearchMode)

@@ -66,7 +66,7 @@ public class SongOverview : TaskUI
 	}
 
 	private float descriptionHeight = 0f;
-	private ExerciseDataNew exerciseData = null;
+	private SongData exerciseData = null;
 
 	private bool isBallBouncingBeforeSongDisabled = false;
 	private bool isNoteDurationVisualisationEnabled = false;
@@ -121,7 +121,7 @@ public class SongOverview : TaskUI
 		}
 
 		// A null result means the song is not cached yet and must be loaded asynchronously below.
-		exerciseData = ExerciseDataLoader.GetLoadedExerciseData(newData);
+		exerciseData = SongDataCache.GetIfLoaded(newData);
 		songDataProperty.Value = newData;
 		Part = part;
 		ViewOptions = viewOptions;
@@ -148,7 +148,7 @@ public class SongOverview : TaskUI
 		LoadingFailed.Hide();
 		Content.Hide();
 
-		ExerciseDataLoader.LoadExerciseData(SongData)
+		SongDataCache.Load(SongData)
 			.Subscribe((newData) =>
 			{
 				exerciseData = newData;

@@ -20,8 +20,10 @@ public class SongOverviewMenuPage : SongDetailsMenuBase<SongOverviewMenuPage>
 	private void ShowInstance(SongTask task)
 	{
 		this.songTask = task;
-		// Stored before the base call so that ShowOverview can use the task overload.
-		ShowInstance(songTask.SongData);
+		// Stored before the base call so that ShowOverview can use the task overload. The song's
+		// data loads first, behind the loading screen.
+		GenericLoadingScreen.ShowFor(SongDataCache.Load(songTask.SongData), ShowInstance,
+			error => UnityEngine.Debug.LogError("Could not load song " + songTask.SongId + ": " + error.Message), "Loading song...");
 	}
 
 	protected override void ShowInstance(SongData songData)

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class SongPartItem : PartItem<SongData>
 {
-	public void Initialize(SongData songData, ExerciseDataNew exerciseData, int part, int? currentPart, bool showStars = false, float animationDelay = 0)
+	public void Initialize(SongData songData, SongData exerciseData, int part, int? currentPart, bool showStars = false, float animationDelay = 0)
 	{
 		Populate(songData, part, currentPart, showStars, animationDelay);
 		// When incomplete sections exist, the part label becomes the section ID, so the list needs

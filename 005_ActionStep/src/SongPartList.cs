@@ -3,10 +3,10 @@ using System.Linq;
 public class SongPartList : PartList<SongPartItem, SongData>
 {
     public SongData SongData { get; private set; }
-    public ExerciseDataNew ExerciseData { get; private set; }
+    public SongData ExerciseData { get; private set; }
     protected override int PartCount { get { return SongData.AuxData.PartCount; } }
 
-    public void Initialize(SongData songData, ExerciseDataNew exerciseData, bool locked, int? currentPart, bool endScreen)
+    public void Initialize(SongData songData, SongData exerciseData, bool locked, int? currentPart, bool endScreen)
     {
         SongData = songData;
         ExerciseData = exerciseData;

@@ -22,7 +22,7 @@ public abstract class StringObjects : MonoBehaviour
 	/// </summary>
 	protected GameObject GetString(int stringIndex)
 	{
-		if (GameSettings.MirroredMode)
+		if (PrivarenSettings.MirroredMode)
 		{
 			stringIndex = ProfileManager.CurrentInstrument.GetStringCount() - 1 - stringIndex;
 		}

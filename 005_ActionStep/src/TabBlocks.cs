@@ -315,7 +315,7 @@ public class TabBlocks : MGPMBlocks {
 	}
 
 	void SetBallVisibility() {
-		// The ball shows only when both toggles are on and IntroController.Level is negative.
+		// The ball shows only when both toggles are on and mastery mode is off (MasteryMode.Level is negative).
 		var ballVisibility = AnnotationProcessor.BallVisible.Value && SongTimeLineUI.BallVisible.Value && MasteryMode.Level < 0;
 		BallTransform.gameObject.SetActive(ballVisibility);
 		if(ballTrajectoryParticles != null) {

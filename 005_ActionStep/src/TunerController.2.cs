@@ -62,6 +62,16 @@ public class TunerController : SingletonBehaviour<TunerController> {
 		latestRequiredTuning = GetRequiredTuning();
 	}
 
+	/// <summary>
+	/// Tells the player to put a capo on the given fret before the song plays: the tuning
+	/// information popup with the capo and the tuning of the song's exercise track; onDone runs
+	/// when the player goes on.
+	/// </summary>
+	public void ShowCapoInfo(ExerciseDataNew song, int capoHeight, Action onDone) {
+		sbyte[] tuning = song.Score.GetStringTuning(song.ExerciseTrackId).GetOldFormat();
+		TuningInformationPopup.Show(false, capoHeight, false, false, Tuning.GetName(tuning), Tuning.GetTuning(tuning).HumanReadableStrings(" "), onDone);
+	}
+
 	public void CloseTuningInfos(TunerController.TuningInfoPopupStatus tInfoStatus) {
 		tuningInfoPopupStatus = tInfoStatus;
 		SimpleMenuPage<TuningInformationPopup>.Hide();

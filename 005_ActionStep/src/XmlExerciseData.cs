@@ -22,7 +22,7 @@ public class XmlExerciseData : ExerciseScoreData
         InitializeTimeSections(exercise);
     }
     
-    public XmlExerciseData(Score score, int exerciseTrackId, StrummingDisplayMode strummingDisplayMode = StrummingDisplayMode.Normal, AlignmentMetaData alignmentMetaData = null) : base(exerciseTrackId, strummingDisplayMode, alignmentMetaData) {
+    public XmlExerciseData(Score score, int exerciseTrackId, StrummingDisplayMode strummingDisplayMode = StrummingDisplayMode.Off, AlignmentMetaData alignmentMetaData = null) : base(exerciseTrackId, strummingDisplayMode, alignmentMetaData) {
         MusicXmlScore = score;
         RefreshTimeSections();
     }

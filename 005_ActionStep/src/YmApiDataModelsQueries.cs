@@ -22,7 +22,7 @@ public static class YmApiDataModelsQueries
     public class AllSongsResponse
     {
         public List<Song> Songs { get; set; }
-        public YouTubeCollectionJson.CollectionsResponse Collections { get; set; }
+        public CollectionsApi.CollectionSearchResults Collections { get; set; }
         [JsonProperty("next_skip")]
         public int NextSkip { get; set; }
         [JsonProperty("total_count")]
@@ -170,7 +170,7 @@ public static class YmApiDataModelsQueries
 
     public class YoutubeResponse
     {
-        public List<YoutubeData.ItemJson> Items { get; set; }
+        public List<VideoInfo> Items { get; set; }
 
         [JsonProperty("total_results")]
         public int TotalCount { get; set; }

@@ -6,7 +6,7 @@ using BestHTTP;
 /// <summary>
 /// Represents a video playback source of a YouTube video.
 /// </summary>
-public class YouTubeMediaPlaybackSource : MediaPlaybackSource {
+public class YouTubeMediaPlaybackSource : BackingTrackSong {
     /// <summary>
     /// Reads through the wrapped source, so it needs that source to be present.
     /// </summary>

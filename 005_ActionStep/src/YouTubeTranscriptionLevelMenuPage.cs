@@ -299,7 +299,7 @@ public class YouTubeTranscriptionLevelMenuPage : SimpleMenuPage<YouTubeTranscrip
         Close();
 
         if(continueToLooping){
-            SongMenuPage.GoToMySongs(true);
+            SongMenuPage.Show(SongPageType.MySongs);
         }
     }
 }

@@ -65,6 +65,55 @@ public class MusicScoreTimeSection
     }
 
     /// <summary>
+    /// The MusicXML score as one part played straight through: the measures of each section (plain
+    /// measure indices, as Score.CreateTimeSections gives them) in play order, each section's
+    /// measures taken from the part chosen for it (trackIndices, one a section), renumbered from 1.
+    /// The source score is not changed (its document is copied). The part's name and instrument are
+    /// those of the first section's part; a section taken from a part with other attributes (clef,
+    /// divisions) keeps only those its own measures state.
+    /// </summary>
+    public static MusicScore.Score MixdownTracksFromSections(MusicScore.Score score, List<MusicScoreTimeSection> timeSections, List<int> trackIndices)
+    {
+        System.Xml.XmlDocument document = MusicScore.PrivarenMusicXmlParser.GetXmlDocumentFromXmlBytes(score.GetXmlBytes());
+        MusicXMLUtils.ScorePartwise copy;
+        using (var reader = new System.Xml.XmlNodeReader(document))
+        {
+            copy = (MusicXMLUtils.ScorePartwise)new System.Xml.Serialization.XmlSerializer(typeof(MusicXMLUtils.ScorePartwise)).Deserialize(reader);
+        }
+
+        var measures = new List<MusicXMLUtils.Structure.ScorePartwisePartMeasure>();
+        for (int sectionIndex = 0; sectionIndex < timeSections.Count; sectionIndex++)
+        {
+            MusicScoreTimeSection section = timeSections[sectionIndex];
+            List<MusicXMLUtils.Structure.ScorePartwisePartMeasure> source = copy.Part[trackIndices[sectionIndex]].Measure;
+            for (int measureIndex = section.FirstMeasureIndex; measureIndex <= section.LastMeasureIndex && measureIndex < source.Count; measureIndex++)
+            {
+                MusicXMLUtils.Structure.ScorePartwisePartMeasure measure = source[measureIndex];
+                measure.Number = (measures.Count + 1).ToString();
+                measures.Add(measure);
+            }
+        }
+
+        var mixed = new MusicXMLUtils.Structure.ScorePartwisePart
+        {
+            Id = copy.Part[trackIndices.Count > 0 ? trackIndices[0] : 0].Id,
+            Measure = measures
+        };
+        copy.Part = new[] { mixed };
+        var partListItems = new List<object>();
+        foreach (object item in copy.PartList.Items)
+        {
+            var scorePart = item as MusicXMLUtils.Structure.ScorePart;
+            if (scorePart == null || scorePart.Id == mixed.Id)
+            {
+                partListItems.Add(item);
+            }
+        }
+        copy.PartList.Items = partListItems.ToArray();
+        return new MusicScore.Score(copy);
+    }
+
+    /// <summary>
     /// The Guitar Pro document as one track played straight through: the measures of each section
     /// (rolled-out measure indices, as CreateTimeSections gives them) in play order, each section's
     /// beats taken from the track chosen for it (trackIndices, one a section). The copied measures keep

@@ -56,8 +56,8 @@ namespace ActionStep
 
             // The target block's name travels as the name of a throwaway ScriptableObject, passed
             // as the first argument to the runner's JumpToActionObject.
-            GameObjectArg arg = new GameObjectArg(ScriptRunner.Instance, "JumpToActionObject");
-            GameObjectArg.MonoMethodArgument[] args = arg.parameters;
+            EventDelegate arg = new EventDelegate(ScriptRunner.Instance, "JumpToActionObject");
+            EventDelegate.Parameter[] args = arg.parameters;
             args[0].obj = ScriptableObject.CreateInstance<ScriptableObject>();
             args[0].obj.name = _to_block;
 

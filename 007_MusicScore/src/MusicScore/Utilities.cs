@@ -504,6 +504,30 @@ namespace MusicScore
             }
             return false;
         }
+
+        /// <summary>
+        /// Gives each note that continues a tie the fingering of the note the tie comes from, where it
+        /// has none of its own (a fingering is written on the first note of a tie). Needs the tie
+        /// references (Tie.TiedNote) made first.
+        /// </summary>
+        public static void CopyFingerInfoForNotesInPart(Part part)
+        {
+            foreach (Measure measure in part.Measures)
+            {
+                foreach (Note note in measure.Notes)
+                {
+                    if (note.Finger != null)
+                    {
+                        continue;
+                    }
+                    Tie stop = note.Ties.FirstOrDefault(tie => tie.Type == StartStop.Stop && tie.TiedNote != null);
+                    if (stop != null)
+                    {
+                        note.Finger = stop.TiedNote.Finger;
+                    }
+                }
+            }
+        }
 		 
 	    /// <summary>
 	    /// Go through MeasureTickables from staffStartIndex to staffEndIndex and

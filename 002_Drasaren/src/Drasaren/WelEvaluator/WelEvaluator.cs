@@ -152,6 +152,63 @@ namespace Drasaren.WelEvaluator
         }
 
         /// <summary>
+        /// Octaves between what the player plays and the notes of the events sounding at the
+        /// evaluated song time, judged on the newest analysis frame: the shift (-3 to 3 octaves)
+        /// whose notes sound at least twice as strong as the expected ones, the strongest of them;
+        /// 0 when no shift does; null before any frame or while no pitched event sounds.
+        /// </summary>
+        public int? UserOctaveRelativeToCorrect
+        {
+            get
+            {
+                if (lastEvalFrameId < 0)
+                    return null;
+                float[] noteSals = evaluationFrames[lastEvalFrameId].noteSals;
+                var expected = new List<int>();
+                for (int index = 0; index < events.Count; index++)
+                {
+                    var evaluatorEvent = events[index];
+                    if (evaluatorEvent.Event == null || !scoreState.IsActive(index))
+                        continue;
+                    if (scoreState.currentTime < evaluatorEvent.OnsetTime || scoreState.currentTime >= evaluatorEvent.OnsetTime + evaluatorEvent.Duration)
+                        continue;
+                    for (int s = 0; s < evaluatorEvent.Event.StringCount && s < tuning.Length; s++)
+                    {
+                        if (evaluatorEvent.FretsAndActions.StringHasPitch(s))
+                            expected.Add(FretsAndActions.GetMidiOnString(evaluatorEvent.FretsAndActions, tuning, s) - vMinMidi);
+                    }
+                }
+                if (expected.Count == 0)
+                    return null;
+                float expectedSalience = SalienceOfNotes(noteSals, expected, 0);
+                int best = 0;
+                float bestSalience = 2f * expectedSalience;
+                for (int octave = -3; octave <= 3; octave++)
+                {
+                    float salience = SalienceOfNotes(noteSals, expected, 12 * octave);
+                    if (octave != 0 && salience > bestSalience)
+                    {
+                        best = octave;
+                        bestSalience = salience;
+                    }
+                }
+                return best;
+            }
+        }
+
+        private static float SalienceOfNotes(float[] noteSals, List<int> notes, int shift)
+        {
+            float sum = 0f;
+            foreach (int note in notes)
+            {
+                int shifted = note + shift;
+                if (shifted >= 0 && shifted < noteSals.Length)
+                    sum += noteSals[shifted];
+            }
+            return sum;
+        }
+
+        /// <summary>
         /// Told that the player is heard only faintly: the low salience threshold the singing
         /// evaluation registers notes from is halved (down to a floor), so quieter playing still
         /// counts.

@@ -13,7 +13,7 @@ namespace ActionStep.Mission
         /// <summary>
         /// This only logs and finishes in the same frame. The mission argument is not used.
         /// </summary>
-        public override IEnumerator Run(NOYDTCB mission = null)
+        public override IEnumerator Run(object mission = null)
         {
             Debug.Log("Completing task.");
 
