@@ -42,6 +42,15 @@ public class Editor3Tests
         Assert.Null(ScoreDataAdjuster.AdjustMeasures(TabWithMeasures(2), null));
     }
 
+    // The tab editor takes its instrument from the tab's MIDI program (MusicXML numbers from 1).
+    [Fact]
+    public void TabInstrumentComesFromItsMidiProgram()
+    {
+        Assert.Equal(Instrument.Bass, TabEditorUtility.GetDominantMusicInstrumentType(new MusicXMLUtils.Structure.MidiInstrument { MidiProgram = "34" }));
+        Assert.Equal(Instrument.Guitar, TabEditorUtility.GetDominantMusicInstrumentType(new MusicXMLUtils.Structure.MidiInstrument { MidiProgram = "25" }));
+        Assert.Equal(Instrument.Guitar, TabEditorUtility.GetDominantMusicInstrumentType(null));
+    }
+
     // Job: the pitch line is drawn through a curve that starts and ends at the first and last
     // control points of each Bézier segment.
     [Fact]

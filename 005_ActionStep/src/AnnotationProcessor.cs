@@ -8,7 +8,7 @@ using UnityEngine;
 /// <summary>
 /// Static class that contains all logic that is necessary to parse and handle song annotations.
 /// </summary>
-public static class AnnotationProcessor
+public static partial class AnnotationProcessor
 {
     /// <summary>
     /// BallVisible starts as true, hands its latest value to each new subscriber and skips repeats

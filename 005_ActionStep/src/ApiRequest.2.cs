@@ -19,6 +19,9 @@ public class ApiRequest
 
 	private Dictionary<string, string> headers = new Dictionary<string, string>();
 
+	/// <summary>Files to send as a multipart form, by field name: (content, file name).</summary>
+	private Dictionary<string, KeyValuePair<byte[], string>> multiparts = new Dictionary<string, KeyValuePair<byte[], string>>();
+
 	protected string Resource
 	{
 		get;
@@ -107,6 +110,19 @@ public class ApiRequest
 		headers.Add(key, value.ToString());
 	}
 
+	/// <summary>
+	/// Adds a file to send as a multipart form field (a picture upload); a request with files sends
+	/// them instead of the JSON body.
+	/// </summary>
+	public void AddMultipartData(string name, byte[] data, string fileName)
+	{
+		if (Request != null)
+		{
+			throw new Exception("Request already executed");
+		}
+		multiparts.Add(name, new KeyValuePair<byte[], string>(data, fileName));
+	}
+
 	public virtual void Execute(Action<ApiResponse> callback = null)
 	{
 		ExecuteRequest(delegate(HTTPRequest request, HTTPResponse response)
@@ -170,7 +186,14 @@ public class ApiRequest
 		{
 			Request.AddHeader(header.Key, header.Value);
 		}
-		if (method != HTTPMethods.Get)
+		if (method != HTTPMethods.Get && multiparts.Count > 0)
+		{
+			foreach (KeyValuePair<string, KeyValuePair<byte[], string>> part in multiparts)
+			{
+				Request.AddBinaryData(part.Key, part.Value.Key, part.Value.Value);
+			}
+		}
+		else if (method != HTTPMethods.Get)
 		{
 			Request.SetHeader("Content-Type", "application/json");
 			string value = JsonConvert.SerializeObject(parameters);

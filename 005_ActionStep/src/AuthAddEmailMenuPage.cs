@@ -75,7 +75,7 @@ public class AuthAddEmailMenuPage : SimpleMenuPage<AuthAddEmailMenuPage>
 			this.Close();
 			if (MenuPage<ShopMenuPage>.Instance != null)
 			{
-				ShopManager.PostUpdateProfile();
+				UpgradeHelper.SendUpgradeEmail();
 			}
 			else
 			{

@@ -188,11 +188,11 @@ public class BackingTrackPlayer : MonoBehaviour, IBackingTrackPlayer
               mp3Song.AudioFile = (NativeAudioFile)mp3Song.AudioFile.Clone();
               if (useStretching)
               {
-                  ret = new TimeStretchingFilePlaybackSource(mp3Song.AudioFile, true);
+                  ret = new TimeStretchingFilePlaybackSource(new System.Collections.Generic.List<NativeAudioFile> { mp3Song.AudioFile }, true);
               }
               else
               {
-                  ret = new FilePlaybackSource(mp3Song.AudioFile);
+                  ret = new NativeAudioFilePlaybackSource(mp3Song.AudioFile);
               }
               return ret;
           },

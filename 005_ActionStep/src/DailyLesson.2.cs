@@ -158,6 +158,16 @@ public static class DailyLesson {
         }
     }
 
+    /// <summary>
+    /// A song is started from a song list (PlaylistSongExtensions.Play): the running stage's clock
+    /// runs again, as OnSongEnded stopped it. Obfuscated name, written from that caller.
+    /// </summary>
+    public static void QNTAIOf() {
+        if (IsStageRunning && CurrentStage != null) {
+            CurrentStage.UpdateIntroduced();
+        }
+    }
+
     /**
      * Pauses the running stage's progress clock.
      */

@@ -558,7 +558,7 @@ public static class DeepLinkManager
     // Song Creator
     private static void OpenSongCreator(string[] segments)
     {
-        if (!ProfileManager.CurrentInstrument.IsPluckedStringInstrument())
+        if (!InstrumentUtilities.IsStringInstrumentUser)
         {
             // Shown when the current instrument is not one the song creator supports.
             GenericChoicePopup.Show("This feature is not available on " + ProfileManager.CurrentInstrument.DisplayString(), "Song Creator is currently only available for guitar, bass and ukulele.", new string[] { "OK" });

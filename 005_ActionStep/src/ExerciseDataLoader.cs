@@ -9,7 +9,6 @@ using UniRx;
 
 using MusicScore;
 using MusicRepresentations;
-using ScoreAlignment;
 
 public static class ExerciseDataLoader
 {
@@ -96,7 +95,7 @@ public static class ExerciseDataLoader
         Score score = PrivarenMusicXmlParser.GetScoreFromXmlDocument(musicXmlContent);
         foreach (Part part in score.Parts)
         {
-            Utilities.CreateTiedNoteReferences(part);
+            part.CreateTiedNoteReferences();
             Utilities.CopyFingerInfoForNotesInPart(part);
         }
         return new ExerciseDataNew(song, score);
@@ -108,12 +107,11 @@ public static class ExerciseDataLoader
         // Pro parser.
         var parser = song.EFType == Song.EditableFormatType.MXL ? (Func<Song, byte[], ExerciseDataNew>)ParseBytesMxlToExerciseData : ParseBytesEfToExerciseData;
         Uri songEfUri = GetSongEfUri(song);
-        Action<BestHTTP.HTTPRequest> onProgress = HTTP.ListenToProgress(progress);
 
         // Parsing and the part-count update run on the thread pool, and results arrive on the main
         // thread. Errors are logged and still reach the subscriber.
         return HTTP
-            .RequestBytes(songEfUri, onProgress: onProgress)
+            .RequestBytes(new BasicRequest(songEfUri), progress)
             .ObserveOn(Scheduler.ThreadPool)
             .Select(r => parser(song, r.Data))
             .Do(a => UpdateSongsAuxData(a))
@@ -123,7 +121,7 @@ public static class ExerciseDataLoader
 
     private static Uri GetSongEfUri(Song song)
     {
-        var uri = UrlBuilder.FromFormatWithBaseUrl(ConfigVariables.ApiAddress, "/songs/{0}/{1}", song.EFType.ToString().ToLower(), SongId(song));
+        var uri = UrlBuilder.FromFormatWithBaseUrl(ApiAddresses.ApiAddress, "/songs/{0}/{1}", song.EFType.ToString().ToLower(), SongId(song));
         SyllabusManager.AddSyllabusVersionParameters(uri);
         return (Uri)uri;
     }
@@ -142,10 +140,10 @@ public static class ExerciseDataLoader
         // count locally stops later loads of the same song from posting again.
         if (song.SongId != null && song.AuxData.PartCount != exerciseData.IncompleteTimeSections.Count)
         {
-            RequestQueue queue = new RequestQueue("/songs/{songId}/auxdata", HTTPMethods.Post, null, false);
-            queue.AddPathParameter("songId", song.SongId);
-            queue.AddBodyParameter("part_count", exerciseData.IncompleteTimeSections.Count);
-            queue.Execute();
+            ApiRequest queue = new ApiRequest("/songs/{songId}/auxdata", HTTPMethods.Post, null, false);
+            queue.AddUrlSegment("songId", song.SongId);
+            queue.AddParameter("part_count", exerciseData.IncompleteTimeSections.Count);
+            queue.Execute(null);
 
             song.AuxData.PartCount = exerciseData.IncompleteTimeSections.Count;
         }

@@ -53,7 +53,7 @@ public class ExercisePartLevelEstimator : LevelEstimator
             partEventCount = 0;
             return;
         }
-        partEventCount = MainGameplayController.Instance.LoadedExerciseData.PartInfoById(currentSection.Value).NonMetaEventCount;
+        partEventCount = LanleTor.Instance.GetExerciseSong().Exercise.PartInfoById(currentSection.Value).NonMetaEventCount;
     }
 
     protected override void OnNoteHit(ExerciseSong song, EventSuccessAndTiming successAndTiming)

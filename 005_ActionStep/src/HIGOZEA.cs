@@ -9,6 +9,12 @@ public class HIGOZEA
 {
     private readonly List<Beat> beats = new List<Beat>();
 
+    /// <summary>The beats in play order (one per exercise event, as the bend minigame reads them).</summary>
+    public List<Beat> LoadedGuitarProBeats
+    {
+        get { return beats; }
+    }
+
     public void Add(Beat beat)
     {
         beats.Add(beat);

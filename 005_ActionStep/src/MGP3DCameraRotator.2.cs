@@ -46,6 +46,18 @@ public class MGP3DCameraRotator : MonoBehaviour
         get { return cameraTransform.localPosition.y; }
     }
 
+    /// <summary>
+    /// Default is the gameplay view of the current notation; RecordingWithWebcam is the view while a
+    /// webcam viewer is on screen (WebCamViewerManager switches between them).
+    /// </summary>
+    public enum CameraMode
+    {
+        Default,
+        RecordingWithWebcam
+    }
+
+    public CameraMode CurrentCameraMode { get; private set; }
+
     void Awake()
     {
         if (cameraTransform == null)
@@ -60,6 +72,30 @@ public class MGP3DCameraRotator : MonoBehaviour
     private void OnDestroy()
     {
         NotationSettings.OnNotationChanged -= SetCameraPosition;
+    }
+
+    /// <summary>
+    /// Keeps the mode the camera is in. No other camera placement is known for recording, so both
+    /// modes place the camera as the current notation says; animated and time are not used.
+    /// </summary>
+    public void SetCameraMode(CameraMode mode, bool animated, float time)
+    {
+        CurrentCameraMode = mode;
+        SetCameraPosition();
+    }
+
+    /// <summary>
+    /// Width and height of the area the camera sees on the plane at localZ in front of it (local to
+    /// the camera, where the webcam viewer sits): the orthographic size, or the view cone's section
+    /// at that depth.
+    /// </summary>
+    public Vector2 CalculateAvailableSizeAtZPlane(float localZ)
+    {
+        Camera cam = GetComponent<Camera>();
+        float height = cam.orthographic
+            ? 2f * cam.orthographicSize
+            : 2f * localZ * Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
+        return new Vector2(height * cam.aspect, height);
     }
 
     /// <summary>

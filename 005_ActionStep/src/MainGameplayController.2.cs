@@ -424,7 +424,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         {
             // A part index is passed only when exactly one part was played.
             var firstPartToIndexIfApplicable = LoadedPartIds.Length == 1 ? LoadedPartIds[0] : (int?)null;
-            SongEndMenuPage.Show(LoadedSongData, LoadedExerciseData, firstPartToIndexIfApplicable);
+            SongEndMenuPage.Show(new SongData(LoadedSongData, EvaluationInput.Latest.LoadedSongData.SongAndScore.Score), LanleTor.Instance.GetExerciseSong().Exercise, firstPartToIndexIfApplicable);
         }
 
         PrivarenMenuManager.PushMenuToStackIfOpen("ChordNotifierUI");
@@ -735,7 +735,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
         if (InMainGamePlay && audioTrack != null)
         {
-            WdZWUQB.Update(audioTrack.CurrentPlaybackPosition);
+            AnnotationProcessor.Update(audioTrack.CurrentPlaybackPosition);
         }
     }
 

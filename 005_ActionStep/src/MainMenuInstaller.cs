@@ -30,6 +30,8 @@ public class MainMenuInstaller : MonoInstaller<MainMenuInstaller>
                 Container.BindInterfacesAndSelfTo<PlayerAudioLevel>().AsSingle();
 
                 Container.BindInterfacesAndSelfTo<CDMBCBA>().AsSingle();
+                // The third-party service status the public profile page waits for (asked when first injected).
+                Container.Bind<NbRcWHe>().AsSingle();
                 // NonLazy creates it at install even if nothing injects it.
                 Container.BindInterfacesAndSelfTo<JNEcEdf>().AsSingle().NonLazy();
 

@@ -5,7 +5,7 @@ using BestHTTP;
 
 public class NativeProfileImage : NativeGalleryImage
 {
-    private static Action<OperationResult> sm_completion;
+    private static Action<ApiResponse> sm_completion;
 
     // Ends with no trailing slash.
     const string ProfilePictureResource = "/users/form/profile/picture";
@@ -71,8 +71,8 @@ public class NativeProfileImage : NativeGalleryImage
 
     private static void PostProfilePicture(byte[] bytes, string filename)
     {
-        var http = new WebRequester(ProfilePictureResource, HTTPMethods.Post, null, true);
-        http.MakeMultiPartForm(ProfilePictureKey, bytes, filename);
+        var http = new ApiRequest(ProfilePictureResource, HTTPMethods.Post, null, true);
+        http.AddMultipartData(ProfilePictureKey, bytes, filename);
         http.Execute(result =>
         {
             // Only a successful response notifies ProfileManager; failures are dropped without

@@ -217,13 +217,17 @@ public class NotationManager : INotationSettings, IDisposable, INotationProvider
     {
         get
         {
-            // The key is per profile, and also per mission category while a mission is active. For
-            // example, with a "Solo" mission it is "PianoNotation_Solo_" followed by the profile
-            // id.
+            // The key is per profile, and also per mission category while a mission is active
+            // (otherwise per category of the song played last). For example, with a "Solo" mission
+            // it is "PianoNotation_Solo_" followed by the profile id.
             string id = string.Empty;
             if (MissionManager.CurrentMission != null)
             {
                 id = MissionManager.CurrentMission.Category + "_";
+            }
+            else if (!string.IsNullOrEmpty(playedSongCategory))
+            {
+                id = playedSongCategory + "_";
             }
 
             return "PianoNotation_" + id + SingletonBehaviour<ProfileManager>.Instance.Current.Id;
@@ -251,6 +255,23 @@ public class NotationManager : INotationSettings, IDisposable, INotationProvider
         // value stays.
         if (GuitarLikeInstrument)
         { guitarNotation = (GuitarNotation)songTask.RecommendedNotation; }
+    }
+
+    /// <summary>The category of the song being played, which keys the saved piano notation outside missions.</summary>
+    private static string playedSongCategory;
+
+    /// <summary>
+    /// A song is played: outside a mission the saved piano notation is the one of the song's category,
+    /// so the piano takes the notation saved for that category (none saved: the current one stays).
+    /// Not announced; the sheet music that calls it draws the song afterwards.
+    /// </summary>
+    public static void SetSongCategoryFromPlayedSong(Song song)
+    {
+        playedSongCategory = song.Category;
+        if (ProfileManager.CurrentInstrument == Instrument.Piano && PlayerPrefs.HasKey(PianoPrefKey))
+        {
+            SetPianoNotation((PianoNotation)PlayerPrefs.GetInt(PianoPrefKey), false, false);
+        }
     }
 
     public static void InitPianoNotation(Mission mission)

@@ -1,12 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using NativeInterop;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
-using MusicRepresentations.MusicExercise;
 
 /// <summary>
 /// Select initial song to learn page
@@ -199,7 +197,7 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
         int i = 0;
         foreach (Genre currentGenre in GenresForView)
         {
-            SyllabusExerciseTask task = songTask.GetExercise(currentGenre, true);
+            SongTask.GenreVariant task = songTask.GetExercise(currentGenre, true);
             if (task == null)
             {
                 continue;

@@ -9,7 +9,7 @@ public static class PlaylistSongExtensions
     public static void Play(this Song playlistSong, int? instrumentIndex = null,
                             bool useCommonMix = false, bool restartAutolearnMode = false, bool isFreeplayMode = false)
     {
-        dNAJaNA.QNTAIOf();
+        DailyLesson.QNTAIOf();
         MicrophonePermissions.AskPermissionsFromUser((isReady) =>
                         {
                             if (!isReady) return;
@@ -48,9 +48,9 @@ public static class PlaylistSongExtensions
                                 // A single chosen instrument is wrapped in a one-element array;
                                 // with no index the array stays null rather than empty.
                                 int[] instrumentIndices = instrumentIndex == null ? null : new[] { instrumentIndex.Value };
-                                DffOQcB.FdDSJCB(playlistSong, useCommonMix, true, instrumentIndices, restartAutolearnMode, isFreeplayMode);
+                                SongLoader.PlaySong(playlistSong, false, false, false, instrumentIndices);
                                 
-                                aWZHcff.BEMMdcA(playlistSong, instrumentIndex, useCommonMix);
+                                SongAnalytics.SongPlayStarted(playlistSong, instrumentIndex, false);
                             }
                         });
     }

@@ -39,7 +39,7 @@ public class ProfileActivityMenuPage : TopMenuPage<ProfileActivityMenuPage> {
 
 		// (Removes the badge on the Home screen menu button for notification.)
 		NotificationHandler.NotificationCount = 0;
-		ZTLSOKe.IYEAUde();
+		ProfileActivityNotifications.MarkAsSeen();
 	}
 
 	#endregion

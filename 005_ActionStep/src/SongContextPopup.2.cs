@@ -61,7 +61,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
         ReportButton.gameObject.SetActive(SongData.IsUserSong && !ownsSong);
         DeleteButton.gameObject.SetActive(ownsSong);
 
-        EditButton.gameObject.SetActive(Util.IsUgcStringInstrumentEditorUser && SongData.CurrentUserIsOwner);
+        EditButton.gameObject.SetActive(InstrumentUtilities.IsUgcStringInstrumentEditorUser && SongData.CurrentUserIsOwner);
         CreateCopyButton.gameObject.SetActive(IsCopyButtonEnabled(SongData));
         // Kept always active so the Last lookup below always finds a match, provided this button
         // sits under the same parent. Last throws when nothing matches.
@@ -245,7 +245,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
     {
         // Copy is offered only for public, copy-allowed songs to editor users who don't own them.
         // Owners get Edit instead.
-        return songData.PublicSong && songData.CopyAllowed && Util.IsUgcStringInstrumentEditorUser && !songData.CurrentUserIsOwner;
+        return songData.PublicSong && songData.CopyAllowed && InstrumentUtilities.IsUgcStringInstrumentEditorUser && !songData.CurrentUserIsOwner;
     }
 
 }

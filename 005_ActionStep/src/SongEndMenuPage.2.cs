@@ -62,7 +62,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 
 	private List<string> sentAnalyticsEvents = new List<string>();
 
-	public Song ExerciseData
+	public ExerciseData ExerciseData
 	{
 		get;
 		private set;
@@ -102,7 +102,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 		}
 	}
 
-	public static void Show(SongData songData, Song exerciseData, int? part)
+	public static void Show(SongData songData, ExerciseData exerciseData, int? part)
 	{
 		// The instance must exist before ShowInstance is called on it.
 		MenuPage<SongEndMenuPage>.CreateInstance();
@@ -117,7 +117,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 		}
 	}
 
-	private void ShowInstance(SongData songData, Song exerciseData, int? part)
+	private void ShowInstance(SongData songData, ExerciseData exerciseData, int? part)
 	{
 		DailyLesson.OnSongEnded();
 		SongData = songData;

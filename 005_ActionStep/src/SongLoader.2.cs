@@ -10,7 +10,7 @@ using ExerciseFileData = ExerciseDataNew;
 using SongAudio = BackingTrackSong;
 using LyricsData = LyricsFile;
 using LocalSongAudio = TOMeKcB;
-using AnnotationResourceLoader = WdZWUQB;
+using AnnotationResourceLoader = AnnotationProcessor;
 using AudioSourceInfo = SongAudioLink.AudioMetaData;
 
 public static class SongLoader
@@ -183,14 +183,14 @@ public static class SongLoader
         // error handler; other exceptions are thrown to the caller.
         try
         {
-            AnnotationResourceLoader.LTADCOe(exerciseData.Annotations);
+            AnnotationResourceLoader.ParseAnnotations(exerciseData.Annotations);
         }
         catch (AnnotationException exception)
         {
             return UniRx.Observable.Throw<UniRx.Unit>(exception);
         }
 
-        return AnnotationResourceLoader.BFfAeYf(progress);
+        return AnnotationResourceLoader.LoadPracticeSectionResources(progress);
     }
 
     /// <summary>

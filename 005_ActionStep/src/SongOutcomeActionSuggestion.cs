@@ -66,7 +66,7 @@ public class SongOutcomeActionSuggestion : SongActionSuggestionBase
 					return SongActionSuggestion.Perfect;
 				break;
 			case 4:
-				canMaster &= MasteryLevel.ThresholdMet();
+				canMaster &= EvaluationInput.Latest.LoadedSongData != null && MasteryMode.IsAvailable(EvaluationInput.Latest.LoadedSongData.SongAndScore);
 				break;
 		}
 

@@ -95,7 +95,7 @@ public class SongOverview : TaskUI
 			isBallBouncingBeforeSongDisabled = task.CurrentSongTaskData.IsBallBouncingBeforeSongDisabled;
 			isNoteDurationVisualisationEnabled = task.CurrentSongTaskData.IsNoteDurationVisualisationEnabled;
 
-			SongData song;
+			Song song;
 			if (task.SongData != null)
 			{
 				song = task.SongData;
@@ -107,7 +107,10 @@ public class SongOverview : TaskUI
 				// report a task start.
 				song.IsFromSyllabus = true;
 			}
-			Initialize(song, SongOverviewMode.Task);
+			// The song's data (its score) loads first, as SongDetailsMenuBase's Show(Song) does.
+			SongDataCache.Load(song)
+				.Subscribe(songData => Initialize(songData, SongOverviewMode.Task), error => LoadingFailed.Show())
+				.AddTo(this);
 		}
 	}
 

@@ -85,7 +85,9 @@ public class SongOverviewAndEndMenuPage : AnimatedMenuPage<SongOverviewAndEndMen
 			// This flag is kept on the instance and later passed to the outcome suggestion.
 			isSongTaskAndStartedIncomplete = songTask.Completion < 1f;
 		}
-		ShowInstanceAsOverview(songTask.SongData, null);
+		// The song's data loads first, behind the loading screen.
+		GenericLoadingScreen.ShowFor(SongDataCache.Load(songTask.SongData), song => ShowInstanceAsOverview(song, null),
+			error => UnityEngine.Debug.LogError("Could not load song " + songTask.SongId + ": " + error.Message), "Loading song...");
 	}
 	private void ShowInstanceAsOverview(SongData song, string source)
 	{

@@ -53,6 +53,25 @@ public class SongTask : Task
         CurrentSongTaskData = variant.Settings;
     }
 
+    /// <summary>
+    /// The variant made for the genre: an alternative song whose "genres" name it, else the task's own song
+    /// when it names it (a song without genres counts for Genre.None). Unless exclusive, the task's own song
+    /// stands in for any genre; exclusive and with no fitting variant, null.
+    /// </summary>
+    public GenreVariant GetExercise(Genre genre, bool exclusive)
+    {
+        string genreName = GenreConverter.GenreToString(genre);
+        System.Predicate<GenreVariant> fits = v => v.Genres.Count == 0 ? genre == Genre.None : v.Genres.Contains(genreName);
+        for (int i = 1; i < genreVariants.Count; i++)
+        {
+            if (fits(genreVariants[i]))
+            {
+                return genreVariants[i];
+            }
+        }
+        return fits(genreVariants[0]) || !exclusive ? genreVariants[0] : null;
+    }
+
     public string SongId { get; private set; }
 
     /// <summary>How the task's song is played (timing texts, ball bouncing, note durations).</summary>
@@ -90,7 +109,8 @@ public class SongTask : Task
         stars = Mathf.Clamp(stars, 0, 4);
     }
 
-    private class GenreVariant
+    /// <summary>One song the task may play: its own or one of its "alternative_songs".</summary>
+    public class GenreVariant
     {
         public GenreVariant(Dictionary<string, object> data)
         {

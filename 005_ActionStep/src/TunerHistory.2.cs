@@ -521,7 +521,8 @@ public class TunerHistory : SingletonBehaviour<TunerHistory>
                 OnTunedString(activeNote, true);
             }
             blingSoundPlayed = true;
-            _soundStorage_[0].Play(1f, false, false);
+            if(!TunerAudio.TuningSoundsSwapped)
+                _soundStorage_[0].Play(1f, false, false);
             letterDisplay.color = Colors.Green;
             letterOnDisplayAnimation.Play();
             tuningsAndInstruments.SameStringCompletedAndAnimate();

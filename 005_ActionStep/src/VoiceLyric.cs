@@ -17,12 +17,12 @@ public class VoiceLyric : MonoBehaviour
 
     public void SetPositionX(float x)
     {
-        transform.SetX(x);   
+        transform.SetLocalPositionX(x);   
     }
 
     public void SetPositionZ(float z)
     {
-        transform.SetZ(z);
+        transform.SetLocalPositionZ(z);
     }
 
     /// <summary>

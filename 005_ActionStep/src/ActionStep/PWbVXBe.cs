@@ -29,7 +29,7 @@ namespace ActionStep
 			Debug.Log("Play voiceover: " + Name);
 			// The step ends in the same frame this call returns; nothing here waits for playback
 			// to finish.
-			RJAPdPf.FMYHGYB(Name);
+			VoiceOverPlayer.Play(Name);
 			yield break;
 		}
 	}

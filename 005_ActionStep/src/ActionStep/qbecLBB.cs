@@ -26,7 +26,7 @@ namespace ActionStep
 			
 			// The integer from data is cast straight to the sound enum, so it must follow that
 			// enum's numbering.
-			fJCRaeA.AYKfAcA((fJCRaeA.baeQcUf) sound, 1f, false);
+			MenuSounds.Play((MenuSounds.Sound) sound, 1f, false);
 			yield break;
 		}
 	}

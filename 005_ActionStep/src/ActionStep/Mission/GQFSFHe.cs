@@ -1,0 +1,24 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace ActionStep.Mission
+{
+    /// <summary>
+    /// The script's "minigame_complete" step. Like "mission_completeTask" (CompleteTaskStep) it only
+    /// logs and ends in the same frame: a minigame reports its own end to its task.
+    /// Obfuscated name with no plain declaration, written from ActionSequence's step table.
+    /// </summary>
+    public class GQFSFHe : ActionStep
+    {
+        public GQFSFHe(Dictionary<string, object> data) : base(data)
+        {
+        }
+
+        public override IEnumerator Run(object context)
+        {
+            Debug.Log("Completing minigame.");
+            yield break;
+        }
+    }
+}

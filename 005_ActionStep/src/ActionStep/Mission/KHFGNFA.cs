@@ -1,0 +1,24 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace ActionStep.Mission
+{
+    /// <summary>
+    /// The script's "minigame_start" step. Like "mission_completeTask" (CompleteTaskStep) it only
+    /// logs and ends in the same frame: a minigame is started by its own task page, not by the script.
+    /// Obfuscated name with no plain declaration, written from ActionSequence's step table.
+    /// </summary>
+    public class KHFGNFA : ActionStep
+    {
+        public KHFGNFA(Dictionary<string, object> data) : base(data)
+        {
+        }
+
+        public override IEnumerator Run(object context)
+        {
+            Debug.Log("Starting minigame.");
+            yield break;
+        }
+    }
+}
