@@ -178,6 +178,27 @@ public class ExerciseEvent : IFretsAndActions, IClienDataHolder, ITimed, IIntrus
     public readonly PhoneGuitarTab.Tablature.GuitarPro.Beat GpBeat;
 
     /// <summary>
+    /// The chord area (arpeggio or strumming region event) this event is played in: the nearest
+    /// chord-area event before it in the same score region. Null for events outside a score
+    /// region and for the chord areas themselves.
+    /// </summary>
+    public ExerciseEvent ParentChordArea
+    {
+        get
+        {
+            if (ScoreRegion == null || Type.IsChordAreaEvent())
+                return null;
+
+            for (var previous = PreviousEvent; previous != null && previous.ScoreRegion == ScoreRegion; previous = previous.PreviousEvent)
+            {
+                if (previous.Type.IsChordAreaEvent())
+                    return previous;
+            }
+            return null;
+        }
+    }
+
+    /// <summary>
     /// Returns the first bend found in order; later bends are ignored.
     /// </summary>
     public Expression GetBendExpressionIfAny()

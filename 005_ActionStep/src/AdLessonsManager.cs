@@ -103,7 +103,7 @@ public class AdLessonsManager : MZRFdPf, IDisposable
         AdLesson currentLesson = GetCurrentLesson();
         if (currentLesson != null)
         {
-            currentLesson.Scheduler.ODNSCee(0);
+            currentLesson.Scheduler.SetCurrentAdForAppearance(0);
             _notifications.UpdateCurrentLessonStartDay();
         }
         // Caps the stored number at int.MaxValue - 1, so the increment cannot overflow.

@@ -19,4 +19,21 @@ public static class AppSettings
     {
         return PlayerPrefs.GetString(MidiSensitivityKey, "High") == "Low" ? LowMidiSensitivity : HighMidiSensitivity;
     }
+
+    /// <summary>
+    /// A UTC time kept in PlayerPrefs as round-trip text; DateTime.MinValue when none is stored or
+    /// the text is not a time.
+    /// </summary>
+    public static System.DateTime GetDateTime(string key)
+    {
+        System.DateTime time;
+        return System.DateTime.TryParseExact(PlayerPrefs.GetString(key, string.Empty), "o",
+            System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind, out time)
+            ? time.ToUniversalTime() : System.DateTime.MinValue;
+    }
+
+    public static void SetDateTime(string key, System.DateTime value)
+    {
+        PlayerPrefs.SetString(key, value.ToUniversalTime().ToString("o", System.Globalization.CultureInfo.InvariantCulture));
+    }
 }

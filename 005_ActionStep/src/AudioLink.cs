@@ -32,7 +32,7 @@ public class AudioLink : IEquatable<AudioLink>
 
 	public struct TrackInfo
 	{
-		public TrackInfo(UGCFileLoader.SoundCloudTrack track) : this()
+		public TrackInfo(cYZcICe.BXWHCBA track) : this()
 		{
 			Title = track.Title;
 			Artist = track.User == null ? null : track.User.Username;
@@ -97,7 +97,9 @@ public class AudioLink : IEquatable<AudioLink>
 
 	public static AudioLink FromUrl(string url)
 	{
-		return UrlHelpers.CreateAudioLink(url);
+		// Classified as SongAudioLink does it; both have the same link and domain types.
+		SongAudioLink link = MediaUrlProcessor.ProcessUrl(url);
+		return new AudioLink { AudioURL = link.AudioURL, AudioUrlType = (AudioUrlTypes)link.AudioUrlType, DomainType = (DomainTypes)link.DomainType };
 	}
 
 	/// <summary>

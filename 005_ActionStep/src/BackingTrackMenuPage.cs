@@ -76,7 +76,7 @@ public class BackingTrackMenuPage : SimpleMenuPage<BackingTrackMenuPage>
                 urlDomain = audioUrlResult.DomainType.ToString().ToLower();
             }
 
-            AnalyticsManager.RecordBackingTrackOpen(urlDomain);
+            SongAnalytics.SongNewBackingTrack(urlDomain);
 
             if (chordTranscriptionSwitch.Value)
             {

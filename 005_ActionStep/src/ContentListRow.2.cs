@@ -1,5 +1,4 @@
 using System;
-using Cloud;
 using DG.Tweening;
 using UniRx;
 using UnityEngine;
@@ -138,7 +137,7 @@ public class ContentListRow : PagedListRow<IContentData>
         ScoreDisplay.Value = 0;
         string songId = songData.SongId;
 
-        LeaderboardService.GetSongRank(songId, null, (int currentScore) =>
+        ScoresHelper.FetchHighscore(songId, null, (int currentScore) =>
         {
             // Unity's null check is true once the row is destroyed, so a late leaderboard reply
             // does not touch a dead object.
@@ -196,7 +195,7 @@ public class ContentListRow : PagedListRow<IContentData>
         // for an allowed user.
         if (isUnsupportedYouTubeSong)
         {
-            GenericUpdatePopup.ShowOnInfo();
+            DspApiManager.ShowStreamingNotAvailableOnLinuxDialog();
         }
         else if (IsUserAllowedToPlaySong)
         {

@@ -64,7 +64,7 @@ public static class DailyLesson {
 
     public static bool CanUserPlayAnotherLesson => SingletonBehaviour<ProfileManager>.Instance.Current.CanAcquireDailyLesson();
 
-    public static bool CanReminderBeScheduled => PlatformDefines.Mobile && !PersistentModel.DailyLessonReminderScheduled;
+    public static bool CanReminderBeScheduled => PlatformDefines.Mobile && !NotificationScheduler.DailyLessonReminderScheduled;
 
     public static bool CanLessonBePlayed => FeatureToggles.DailyLesson.IsEnabled && (StatusCode.Value != DailyLessonStatusCode.Completed || CanUserPlayAnotherLesson);
 
@@ -202,7 +202,7 @@ public static class DailyLesson {
             case DailyLessonState.ReminderScheduling:
                 // A reminder is set only when a positive reminder time was chosen.
                 if (ScheduledReminder > TimeSpan.Zero) {
-                    NotificationManager.SetAlarm(UserPreferences.DailyLessonReminder, NotificationIds.DailyLesson).Subscribe(x => { });
+                    NotificationScheduler.ScheduleReminder(PushPermissionContext.DailyLessonReminder, PushPermissionSource.DailyLesson, ScheduledReminder);
                 }
 
                 State.Value = DailyLessonState.Done;

@@ -5,9 +5,9 @@ using UnityEngine;
 /// <summary>
 /// Starts a song as soon as the event runs. It has no timed behaviour and nothing to clean up.
 /// </summary>
-public class IVSongEvent : InteractiveVideoMenuPage.InteractiveVideoEvent
+public class IVSongEvent : InteractiveVideoMenuPage.IInteractiveEvent
 {
-	public EVSongData SongData;
+	public SongSelectionData SongData;
 	public System.TimeSpan JumpPosition;
 
 	//Loop

@@ -8,7 +8,7 @@ using UnityEngine;
 /// Pulls the video player's right edge in to reveal a pooled song list, and pauses the video at set
 /// times.
 /// </summary>
-public class IVSongSelectionEvent : InteractiveVideoMenuPage.InteractiveVideoEvent
+public class IVSongSelectionEvent : InteractiveVideoMenuPage.IInteractiveEvent
 {
 	private const float MoveDuration = 0.5f;
 
@@ -25,7 +25,7 @@ public class IVSongSelectionEvent : InteractiveVideoMenuPage.InteractiveVideoEve
 	public bool HasLoop { get; set; }
 
 	public List<TimeSpan> PauseTimes;
-	public List<EVSongData> DisplayedSongData;
+	public List<SongSelectionData> DisplayedSongData;
 
 	InteractiveVideoSongPooledListView _instantiatedPooledListView;
 

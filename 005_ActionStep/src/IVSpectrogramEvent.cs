@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// Moves the video over and shows a live spectrogram in the left half of the widget area. A
 /// microphone icon counts down to the drawing window.
 /// </summary>
-public class IVSpectrogramEvent : InteractiveVideoMenuPage.InteractiveVideoEvent
+public class IVSpectrogramEvent : InteractiveVideoMenuPage.IInteractiveEvent
 {
 	const float AnimationDuration = 0.5f;
 	const float MicrophonePopSizeChange = 1f;
@@ -87,7 +87,7 @@ public class IVSpectrogramEvent : InteractiveVideoMenuPage.InteractiveVideoEvent
 		_spectrogram = InstantiateExtensions.InstantiateAndPrepare<InteractiveVideoSpectrogram>(widgetArea, menuPage.SpectrogramPrefab);
 		if (_spectrogram != null)
 		{
-			_spectrogram.Initialize(menuPage.Wel, SweepDuration);
+			_spectrogram.Initialize(menuPage.Wel, (float)SweepDuration.TotalSeconds);
 			// Starts fully transparent and fades in over AnimationDuration.
 			_spectrogram.MainCanvasGroup.alpha = 0;
 			_spectrogram.MainCanvasGroup.DOFade(1,AnimationDuration);

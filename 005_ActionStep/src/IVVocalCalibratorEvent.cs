@@ -8,7 +8,7 @@ using DG.Tweening;
 /// Shrinks the video player so the vocal range calibrator fits beside it. While active, it loops
 /// the video or pauses it at set times.
 /// </summary>
-public class IVVocalCalibratorEvent : InteractiveVideoMenuPage.InteractiveVideoEvent
+public class IVVocalCalibratorEvent : InteractiveVideoMenuPage.IInteractiveEvent
 {
 	const float MoveDuration = 1f;
 

@@ -8,7 +8,7 @@ using DG.Tweening;
 /// Raises the video player's bottom edge to show option widgets below it. While shown, it loops the
 /// video or pauses it at set times.
 /// </summary>
-public class IVWidgetListAnimationEvent : InteractiveVideoMenuPage.InteractiveVideoEvent
+public class IVWidgetListAnimationEvent : InteractiveVideoMenuPage.IInteractiveEvent
 {	
 	const float MoveDuration = 1f;
 
@@ -22,7 +22,7 @@ public class IVWidgetListAnimationEvent : InteractiveVideoMenuPage.InteractiveVi
 	public bool HasLoop { get; set; }
 
 	public List<TimeSpan> PauseTimes;
-	public List<InteractiveVideoWidgetElement> DisplayedOptions;
+	public List<EventActionButtonData> DisplayedOptions;
 
 	TimeSpan _lastPlayheadPosition;
 	int _currentPauseTimeIndex;

@@ -9,9 +9,9 @@ public static class InteractiveVideoEventActionConverter
     /// A null list gives an empty list. Events that convert to null are left out, so output
     /// positions can differ from input positions.
     /// </summary>
-    public static List<InteractiveVideoMenuPage.EventBase> Convert(List<InteractiveVideoEvent> events)
+    public static List<InteractiveVideoMenuPage.IInteractiveEvent> Convert(List<EventData> events)
     {
-        List<InteractiveVideoMenuPage.EventBase> EventBaseList = new List<InteractiveVideoMenuPage.EventBase>();
+        List<InteractiveVideoMenuPage.IInteractiveEvent> EventBaseList = new List<InteractiveVideoMenuPage.IInteractiveEvent>();
         if (events == null)
             return EventBaseList;
         for (int index = 0; index < events.Count; index++)
@@ -29,7 +29,7 @@ public static class InteractiveVideoEventActionConverter
     /// <summary>
     /// Takes every event with GenericActionData, whatever other payloads it also has.
     /// </summary>
-    public static List<GenericActionEventBase> ConvertGeneric(List<InteractiveVideoEvent> events)
+    public static List<GenericActionEventBase> ConvertGeneric(List<EventData> events)
 	{
 		List<GenericActionEventBase> list = new List<GenericActionEventBase>();
         if (events == null)
@@ -53,7 +53,7 @@ public static class InteractiveVideoEventActionConverter
 	/// Only the first non-null payload in this order is used. An event carrying only
 	/// GenericActionData yields null here and is handled by ConvertGeneric instead.
 	/// </summary>
-	public static InteractiveVideoMenuPage.EventBase Convert(InteractiveVideoEvent gameEvent)
+	public static InteractiveVideoMenuPage.IInteractiveEvent Convert(EventData gameEvent)
     {
         if (gameEvent.Options != null)
         {
@@ -91,7 +91,7 @@ public static class InteractiveVideoEventActionConverter
     /// Pause offsets are added to EventStart to give absolute video times. For example, start 30 s
     /// with offsets 2 s and 5 s gives 32 s and 35 s.
     /// </summary>
-    private static List<TimeSpan> GetPauseTimes(InteractiveVideoEvent gameEvent)
+    private static List<TimeSpan> GetPauseTimes(EventData gameEvent)
     {
         var pauseTimes = new List<TimeSpan>();
         if (gameEvent.PauseOffsets != null)
@@ -104,11 +104,11 @@ public static class InteractiveVideoEventActionConverter
         return pauseTimes;
     }
 
-    public static InteractiveVideoMenuPage.EventBase Convert_Options(InteractiveVideoEvent gameEvent)
+    public static InteractiveVideoMenuPage.IInteractiveEvent Convert_Options(EventData gameEvent)
     {
         // LoopStart becomes EventStart plus the stored LoopStart. LoopDuration receives EventStart
         // + LoopStart + LoopDuration. For example, 10 s, 2 s and 3 s give 12 s and 15 s.
-        return new MultipleChoiceEvent()
+        return new IVWidgetListAnimationEvent()
         {
             ActiveTimeRange = TimeRange.FromStartAndEnd(gameEvent.EventStart, gameEvent.EventEnd),
             PauseTimes = GetPauseTimes(gameEvent),
@@ -120,9 +120,9 @@ public static class InteractiveVideoEventActionConverter
         };
     }
 
-    public static InteractiveVideoMenuPage.EventBase Convert_Minigame(InteractiveVideoEvent gameEvent)
+    public static InteractiveVideoMenuPage.IInteractiveEvent Convert_Minigame(EventData gameEvent)
     {
-        return new MinigameEvent()
+        return new IVVocalCalibratorEvent()
         {
             ActiveTimeRange = TimeRange.FromStartAndEnd(gameEvent.EventStart, gameEvent.EventEnd),
             PauseTimes = GetPauseTimes(gameEvent),
@@ -132,7 +132,7 @@ public static class InteractiveVideoEventActionConverter
         };
     }
 
-	public static InteractiveVideoMenuPage.EventBase Convert_PitchDrawer(InteractiveVideoEvent gameEvent)
+	public static InteractiveVideoMenuPage.IInteractiveEvent Convert_PitchDrawer(EventData gameEvent)
     {
         return new PitchDrawerEvent()
         {
@@ -141,7 +141,7 @@ public static class InteractiveVideoEventActionConverter
         };
     }
 
-	public static InteractiveVideoMenuPage.EventBase Convert_ChaseVoiceNote(InteractiveVideoEvent gameEvent)
+	public static InteractiveVideoMenuPage.IInteractiveEvent Convert_ChaseVoiceNote(EventData gameEvent)
 	{
 		// No loop fields are set for chase notes, only pauses.
 		return new WideModeEvent()
@@ -152,9 +152,9 @@ public static class InteractiveVideoEventActionConverter
 		};
 	}
 
-	public static InteractiveVideoMenuPage.EventBase Convert_SongData(InteractiveVideoEvent gameEvent)
+	public static InteractiveVideoMenuPage.IInteractiveEvent Convert_SongData(EventData gameEvent)
 	{
-		return new SongDataEvent()
+		return new IVSongEvent()
 		{
 			SongData = gameEvent.SongData,
 			ActiveTimeRange = TimeRange.FromStartAndEnd(gameEvent.EventStart, gameEvent.EventEnd),
@@ -162,9 +162,9 @@ public static class InteractiveVideoEventActionConverter
 		};
 	}
 
-	public static InteractiveVideoMenuPage.EventBase Convert_SongSelection(InteractiveVideoEvent gameEvent)
+	public static InteractiveVideoMenuPage.IInteractiveEvent Convert_SongSelection(EventData gameEvent)
 	{
-		return new SongSelectionEvent()
+		return new IVSongSelectionEvent()
 		{
 			ActiveTimeRange = TimeRange.FromStartAndEnd(gameEvent.EventStart, gameEvent.EventEnd),
 			DisplayedSongData = gameEvent.SongSelectionData,
@@ -175,9 +175,9 @@ public static class InteractiveVideoEventActionConverter
 		};
 	}
 
-	public static InteractiveVideoMenuPage.EventBase Convert_SpectrogramData(InteractiveVideoEvent gameEvent)
+	public static InteractiveVideoMenuPage.IInteractiveEvent Convert_SpectrogramData(EventData gameEvent)
 	{
-		return new SpectrogramEvent()
+		return new IVSpectrogramEvent()
 		{
 			SweepDuration = gameEvent.SpectrogramData.SweepDuration,
 			ActiveTimeRange = TimeRange.FromStartAndEnd(gameEvent.EventStart, gameEvent.EventEnd),
@@ -185,7 +185,7 @@ public static class InteractiveVideoEventActionConverter
 		};
 	}
 
-	public static GenericActionEventBase Convert_GenericAction(InteractiveVideoEvent gameEvent)
+	public static GenericActionEventBase Convert_GenericAction(EventData gameEvent)
 	{
 		return new GenericActionEventBase()
 		{

@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using Zenject;
 
-public class WideModeEvent : InteractiveVideoMenuPage.EventBase
+public class WideModeEvent : InteractiveVideoMenuPage.IInteractiveEvent
 {
     private const float Alpha = 0.33f;
 
@@ -14,7 +14,7 @@ public class WideModeEvent : InteractiveVideoMenuPage.EventBase
 	private int pauseIndex = 0;
 	private bool checkForNextPauses = true;
 
-	public VoiceChaseData ChaseNotedata { get; set; }
+	public ChaseNoteData ChaseNotedata { get; set; }
 
 	public TimeRange ActiveTimeRange { get; set; }
 
@@ -89,7 +89,7 @@ public class WideModeEvent : InteractiveVideoMenuPage.EventBase
 	}
 }
 
-public class PitchDrawerEvent : InteractiveVideoMenuPage.EventBase
+public class PitchDrawerEvent : InteractiveVideoMenuPage.IInteractiveEvent
 {
 	private const float SHOW_ALPHA = 0.5f;
 	private const float HIDE_ALPHA = 0.25f;
@@ -116,7 +116,7 @@ public class PitchDrawerEvent : InteractiveVideoMenuPage.EventBase
 			return;
 		}
 
-		drawer = InteractiveVideoPitchDrawer.InstantiateAndPrepare<InteractiveVideoPitchDrawer>(editor.Content, editor.PitchDrawerPrefab, false);
+		drawer = InstantiateExtensions.InstantiateAndPrepare<InteractiveVideoPitchDrawer>(editor.Content, editor.PitchDrawerPrefab, false);
 		if (drawer != null)
 		{
 			drawer.Initialize(editor.Wel);

@@ -268,7 +268,7 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
 			return;
 		// Events are replaced before the stream changes. The old active event is not cleared here;
 		// the next playing Update finds a different event (or none) and clears it then.
-		events = _videoData.Events.ConvertAll().ToArray();
+		events = InteractiveVideoEventActionConverter.Convert(_videoData.Events).ToArray();
 		// With no filename, the current stream keeps playing but its events and currentVideoData
 		// are swapped.
 		if (_videoData.VideoFilename != null)
@@ -338,7 +338,7 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
 		uiVideoPlayer.OnPlayButtonPressed();
 	}
 
-	public void SetupChaseVoiceNote(VoiceRangeScreenData _voiceRangeData, float _width)
+	public void SetupChaseVoiceNote(ChaseNoteData _voiceRangeData, float _width)
 	{
 		SetupWidgetArea(_width);
 

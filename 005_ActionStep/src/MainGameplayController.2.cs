@@ -511,7 +511,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
         if (practiceMode && LoadedSongData != null)
         {
-            aWZHcff.fBUHVdA(LoadedSongData);
+            SongAnalytics.SongPracticeModeAccessed(LoadedSongData);
         }
     }
 

@@ -9,7 +9,7 @@ public class MainMenuInstaller : MonoInstaller<MainMenuInstaller>
                 Container.BindInterfacesAndSelfTo<AcMEHGf>().AsSingle();
                 Container.BindInterfacesAndSelfTo<fWQaNPB>().AsSingle();
                 Container.BindInterfacesTo<AdLessonController>().AsSingle();
-                Container.BindInterfacesTo<RPGGNQf>().AsSingle();
+                Container.BindInterfacesTo<AdLessonsManager>().AsSingle();
                 Container.BindInterfacesTo<NotationManager>().AsSingle();
                 Container.BindInterfacesTo<EKXbXGe>().AsSingle();
 

@@ -64,6 +64,7 @@ public class MenuManager : SingletonBehaviour<MenuManager>
     public NewsMenuPage NewsMenuPage;
     public NoInternetPopup NoInternetPopup;
     public PianoNotationMenuPage PianoNotationMenuPage;
+    public ComputerKeyboardMenuPage ComputerKeyboardMenuPage;
     public PortraitErrorPopup PortraitErrorPopup;
     public RatingMenuPage RatingMenuPage;
     public SkillTestEndMenuPage SkillTestEndMenuPage;

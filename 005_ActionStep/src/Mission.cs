@@ -267,6 +267,19 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
         }
     }
 
+    /// <summary>
+    /// The children are the missions named by the unlock ids, all parsed with the syllabus
+    /// (ParseMissions), so they are loaded once the syllabus is; an id the syllabus lacks is logged.
+    /// </summary>
+    public void EnsureChildrenLoaded()
+    {
+        foreach (object id in unlockIds)
+        {
+            if (Syllabus.GetMission(id as string) == null)
+                UnityEngine.Debug.LogWarning("Mission " + Id + ": unlock id " + id + " is not in the syllabus");
+        }
+    }
+
     public List<Mission> GetChildren(bool withPlaceholders = false)
     {
         List<Mission> children = unlockIds

@@ -83,14 +83,14 @@ public static class NotificationScheduler
 		}
 	}
 
-	public static void ScheduleReminder(NotificationType notificationType, NotificationSource source, TimeSpan delay)
+	public static void ScheduleReminder(PushPermissionContext notificationType, PushPermissionSource source, TimeSpan delay)
 	{
 		switch (notificationType)
 		{
-		case NotificationType.FreeLessonReminder:
+		case PushPermissionContext.FreeLessonReminder:
 			ScheduleLocalNotification("Your free " + ProfileManager.CurrentInstrument + " lesson is now available", delay);
 			break;
-		case NotificationType.DailyLessonReminder:
+		case PushPermissionContext.DailyLessonReminder:
 			ScheduleLocalNotification("Time to play your daily lesson!", delay);
 			ReminderTracker.Record(ReminderEvent.ScheduledReminder);
 			break;
@@ -122,13 +122,13 @@ public static class NotificationScheduler
 		}
 	}
 
-	public static UniRx.IObservable<bool> AskPermission(NotificationType notificationType, NotificationSource source)
+	public static UniRx.IObservable<bool> AskPermission(PushPermissionContext notificationType, PushPermissionSource source)
 	{
 		// Counted before the popup shows, so asks that are dismissed still count toward the limit.
 		PermissionPopupCount++;
 		return GenericChoicePopup.ShowAsObservable(notificationType.GetTitle(), notificationType.GetMessage(), new string[2]
 		{
-			notificationType.GetButtonText(),
+			notificationType.GetConfirmButtonText(),
 			"No thanks"
 		}, true).Select(delegate(int? choice)
 		{
@@ -145,7 +145,7 @@ public static class NotificationScheduler
 
 	private static void ShowEnableNotificationsPopup()
 	{
-		if (DeviceSettings.CanOpenApplicationSettings)
+		if (NativeAppSettings.CanOpenApplicationSettings)
 		{
 			GenericChoicePopup.ShowAsObservable("Enable notifications", "To receive notifications please enable them on your device", new string[2]
 			{
@@ -188,7 +188,7 @@ public static class NotificationScheduler
 		// Only "OK" (button 0) opens the settings; Cancel or closing the popup does nothing.
 		if (choice.HasValue && choice.Value == 0)
 		{
-			DeviceSettings.OpenApplicationSettings();
+			NativeAppSettings.OpenApplicationSettings();
 		}
 	}
 }

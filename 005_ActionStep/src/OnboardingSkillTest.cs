@@ -76,6 +76,14 @@ public class OnboardingSkillTest
         }
     }
 
+    /// <summary>Set when a song of the test was paused for missing most of a section, so a hint may be offered.</summary>
+    public bool HintSuggestionEnabled { get; private set; }
+
+    public void EnableHintSuggestion()
+    {
+        HintSuggestionEnabled = true;
+    }
+
     public void Begin(OnboardingState state, System.Action callback)
     {
         this.state = state;

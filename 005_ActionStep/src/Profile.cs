@@ -127,6 +127,13 @@ public partial class Profile
     /// <summary>The data of the syllabus being played (tasks, songs, levels), sent back on save.</summary>
     public DictionaryData CurrentSyllabusData { get; private set; }
 
+    /// <summary>The syllabus data is read with the profile; a profile read without it gets an empty one here.</summary>
+    public void RefreshSyllabusData()
+    {
+        if (CurrentSyllabusData == null)
+            CurrentSyllabusData = new DictionaryData(true);
+    }
+
     /// <summary>Set once an advertisement was shown to the player in this session.</summary>
     public bool AdWasShown { get; set; }
 

@@ -176,7 +176,7 @@ public static class PushNotificationsManager
                 PushAnalytics.OnFreeLessonReminderScheduled(AdLessonController.Instance.NextLessonAvailableUTC);
                 break;
             case PKICHAA.InstrumentReminder:
-                RHXOAGe.WYfXVNA();
+                InstrumentReminder.OnPushPermissionGranted();
                 break;
         }
     }

@@ -82,7 +82,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
 
     public void OnEditClicked()
     {
-        AnalyticsFacade.SongContextPopupEditButtonClicked( SongData );
+        SongAnalytics.SongEditClick( SongData );
 
         // The YouTube check runs before any download starts, so unsupported songs never open in
         // the editor.
@@ -95,7 +95,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
 
     public void OnCreateCopyClicked()
     {
-        AnalyticsFacade.SongContextPopupCreateCopyButtonClicked( SongData );
+        SongAnalytics.SongCreateCopyClick( SongData );
 
         if (ShowMessageAndReturnIfUnSupportedYouTubeSong(SongData))
             return;
@@ -235,7 +235,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
     {
         if (SongDataManager.IsUnsupportedYouTubeSong(SongData))
         {
-            Util.ShowYouTubeSupportErrorMessage();
+            DspApiManager.ShowStreamingNotAvailableOnLinuxDialog();
             return true;
         }
         return false;

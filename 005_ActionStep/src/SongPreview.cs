@@ -88,7 +88,7 @@ public class SongPreview : IDisposable
     {
         var Score = session.Score;
         var exerciseTrackId = session.ExerciseTrackId;
-        var synthOption = eEccWbA.bKGZRHA(session.ToExerciseEvents(null, null, false, null));
+        var synthOption = EvaluationEventsState.GetFirstNoteValue(session.ToExerciseEvents(null, null, false, null));
 
         if (Score == null)
         {

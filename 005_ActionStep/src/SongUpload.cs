@@ -13,6 +13,9 @@ public class SongUpload
     public ExerciseScoreData Exercise { get; private set; }
     public ReferenceCounted<BackingTrackSong> BackingTrack { get; private set; }
 
+    /// <summary>The web source a transcribed song was made from (a SongFile name); null for other songs.</summary>
+    public string SourceFileName { get; private set; }
+
     private SongUpload(Song song, ExerciseScoreData exercise)
     {
         Song = song;
@@ -72,5 +75,22 @@ public class SongUpload
         }
         song.EFType = Song.EditableFormatType.MXL;
         return new SongUpload(song, new XmlExerciseData(song, (Score)score));
+    }
+
+    /// <summary>
+    /// Marks the song as made from a transcription of sourceFileName: its meta says whether notes
+    /// were transcribed, and whether as chords or as a melody (by the mode).
+    /// </summary>
+    public void StartTracking(string sourceFileName, bool transcribed, TranscriptionService.TranscriptionMode mode)
+    {
+        SourceFileName = sourceFileName;
+        if (Song.SongMeta == null)
+        {
+            Song.SongMeta = new SongSongMeta();
+        }
+        Song.SongMeta.IsTranscribed = transcribed;
+        Song.SongMeta.IsChordsTranscribed = transcribed && mode == TranscriptionService.TranscriptionMode.Chords;
+        Song.SongMeta.IsMelodyTranscribed = transcribed && mode != TranscriptionService.TranscriptionMode.Chords
+            && mode != TranscriptionService.TranscriptionMode.Undefined;
     }
 }

@@ -55,6 +55,15 @@ public class Task : Rateable, IProfileProperty
     /// </summary>
     public bool IsCompleted { get { return Completion >= 1.0f; } }
     public bool IsLocked { get; protected set; }
+
+    /// <summary>How many running activities depend on this task (a minigame adds one once it is set up).</summary>
+    public int DependencyCount { get; private set; }
+
+    public void AddDependency()
+    {
+        DependencyCount++;
+    }
+
     public int Estimate { get; protected set; }
     public int GoldEstimate { get; protected set; }
     public TaskMetaData MetaData { get; set; }

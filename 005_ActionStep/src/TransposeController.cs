@@ -19,7 +19,7 @@ public class TransposeController
     private readonly VoiceEvaluator voiceEvaluator;
     private readonly ExerciseAudioTrack playableTrack;
     private readonly MidiSongPlayback midiSongPlayback;
-    private readonly Vx_TranspositionCommon vx_TranspositionCommon;
+    private readonly EvaluationEventsState vx_TranspositionCommon;
     /// <summary>
     /// Semitone shift is kept within plus or minus this value; moving past it rolls over into the
     /// octave shift.
@@ -40,7 +40,7 @@ public class TransposeController
         VoiceEvaluator voiceEvaluator,
         ExerciseAudioTrack playableTrack,
         MidiSongPlayback midiSongPlayback,
-        Vx_TranspositionCommon vx_TranspositionCommon
+        EvaluationEventsState vx_TranspositionCommon
     )
     {
         this.voiceEvaluator = voiceEvaluator;
@@ -51,11 +51,11 @@ public class TransposeController
         // User range comes from saved settings as MIDI note numbers.
         UserMaxNote = GlobalModelHolder.GlobalInstance.ModifyingUserSettingsModel.VoiceHighestMidi.Value;
         UserMinNote = GlobalModelHolder.GlobalInstance.ModifyingUserSettingsModel.VoiceLowestMidi.Value;
-        UserMiddleNote = vx_TranspositionCommon.GetMiddleNote(UserMinNote, UserMaxNote);
+        UserMiddleNote = vx_TranspositionCommon.GetCenterBetween(UserMinNote, UserMaxNote);
 
-        DeviceMedialVoiceNote = vx_TranspositionCommon.GetDeviceMedialVoiceNote();
+        DeviceMedialVoiceNote = vx_TranspositionCommon.GetMedianNoteValue();
 
-        vx_TranspositionCommon.GetExerciseNoteRange(ref ExerciseMinNote, ref ExerciseMaxNote);
+        vx_TranspositionCommon.GetMinAndMaxNoteValues(ref ExerciseMinNote, ref ExerciseMaxNote);
 
         // Only seeds the octave shift when the song is out of range and no shift is stored yet, so
         // a shift chosen earlier is kept.
@@ -90,7 +90,7 @@ public class TransposeController
 
     public int SongTransposedMinNote => ExerciseMinNote + voiceEvaluator.ExerciseTranspositionSemitonesInstance;
 
-    public float SongTransposedMiddleNote => vx_TranspositionCommon.GetMiddleNote(SongTransposedMinNote, SongTransposedMaxNote);
+    public float SongTransposedMiddleNote => vx_TranspositionCommon.GetCenterBetween(SongTransposedMinNote, SongTransposedMaxNote);
 
     private void ApplyTransposition(int semitonesTransposition)
     {

@@ -50,7 +50,7 @@ public class VocalTransposer : MonoBehaviour
     private VoiceEvaluator voiceEvaluator;
     private ExerciseAudioTrack exerciseAudioTrack;
     private EvaluationInput args;
-    private Vx_TranspositionCommon voiceNoteHelper;
+    private EvaluationEventsState voiceNoteHelper;
 
     /// <summary>
     /// Stored on a static of TransposeMenuPage, so it is shared and outlives this component. Only
@@ -78,11 +78,11 @@ public class VocalTransposer : MonoBehaviour
 
     private float SongTransposedMiddleNote
     {
-        get { return voiceNoteHelper.GetMiddleNote(SongTransposedMinNote, SongTransposedMaxNote); }
+        get { return voiceNoteHelper.GetCenterBetween(SongTransposedMinNote, SongTransposedMaxNote); }
     }
 
     [Inject]
-    public void Initialize(VoiceEvaluator evaluator, ExerciseAudioTrack audioTrack, EvaluationInput songArgs, Vx_TranspositionCommon noteHelper)
+    public void Initialize(VoiceEvaluator evaluator, ExerciseAudioTrack audioTrack, EvaluationInput songArgs, EvaluationEventsState noteHelper)
     {
         voiceEvaluator = evaluator;
         exerciseAudioTrack = audioTrack;
@@ -97,10 +97,10 @@ public class VocalTransposer : MonoBehaviour
     {
         userMaxNote = PrivarenSettings.VoiceHighestMidiValue;
         userMinNote = PrivarenSettings.VoiceLowestMidiValue;
-        userMiddleNote = voiceNoteHelper.GetMiddleNote(userMinNote, userMaxNote);
+        userMiddleNote = voiceNoteHelper.GetCenterBetween(userMinNote, userMaxNote);
 
-        exerciseMiddleNote = voiceNoteHelper.GetDeviceMedialVoiceNote();
-        voiceNoteHelper.GetExerciseNoteRange(ref exerciseMinNote, ref exerciseMaxNote);
+        exerciseMiddleNote = voiceNoteHelper.GetMedianNoteValue();
+        voiceNoteHelper.GetMinAndMaxNoteValues(ref exerciseMinNote, ref exerciseMaxNote);
 
         // Only guesses an octave when nothing is set yet, so an earlier semitone or octave choice
         // is kept.

@@ -144,7 +144,7 @@ public class VoiceBlocks : MGPMBlocks
 		videoPlayer.transform.localScale = new Vector3(11f, 11f, 1f);
 		this.videoPlayer = videoPlayer;
 		AnnotationProcessor.InteractiveVideoStatusChanged.Subscribe(HandleInteractiveVideoStatusChanged).AddTo(this);
-		interactiveVideoTrack.DeferredPlaybackSource.ApplyTo(videoPlayer);
+		interactiveVideoTrack.DeferredPlaybackSource.SetVideoPlayerSource(videoPlayer);
 	}
 
 	private void HandleExerciseEventEvaluationsChanged(EventSuccessAndTiming evaluation)

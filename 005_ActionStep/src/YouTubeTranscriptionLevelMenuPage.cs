@@ -270,7 +270,7 @@ public class YouTubeTranscriptionLevelMenuPage : SimpleMenuPage<YouTubeTranscrip
         Action<Transcription.TranscribeVideoOutput> onCompleteCallback = (transcribeVideoOutput) => {
             // Tracking is told whether at least one event was transcribed.
             transcribeVideoOutput.EditorScoreData.StartTracking(fileName, transcribeVideoOutput.TranscribedEventCount > 0, mode);
-            SongSavePage.ShowForSong(transcribeVideoOutput.EditorScoreData.SaveToSongFile(), true, onAfterImportCallback);
+            SongSavePage.ShowForSong(transcribeVideoOutput.EditorScoreData.Song, transcribeVideoOutput.EditorScoreData.Exercise as XmlExerciseData);
         };
         var transcription = YouTubeController.ProcessYoutubeUtility(fileName, mode, ProfileManager.CurrentInstrument, GenericWaitingScreen.StringProgressListener);
         // Results are moved to the main thread because the callbacks touch UI. AddTo ties the

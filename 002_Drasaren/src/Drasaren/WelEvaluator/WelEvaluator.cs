@@ -32,6 +32,16 @@ namespace Drasaren.WelEvaluator
         public readonly float sampleRate;
         public readonly int hopSize;
 
+        /// <summary>
+        /// The magnitude spectrum of the newest microphone frame (the spectrogram pages read it on
+        /// each VoiceEvaluationUpdated): hopSize + 1 bins of specBinSize Hz from 0 Hz. The mic frames
+        /// are analysed by the native engine, which hands the evaluator no spectrum here, so it stays 0.
+        /// </summary>
+        public readonly float[] micSpec;
+
+        /// <summary>Width in Hz of a bin of micSpec: the sample rate over the frame of two hops.</summary>
+        public double specBinSize => sampleRate / (2.0 * hopSize);
+
         internal readonly SalienceFrame[] evaluationFrames;
         /// <summary>Index of the newest frame in evaluationFrames; -1 while none has come.</summary>
         internal int lastEvalFrameId = -1;
@@ -244,6 +254,7 @@ namespace Drasaren.WelEvaluator
         {
             this.sampleRate = sampleRate;
             hopSize = DefaultHopSize;
+            micSpec = new float[hopSize + 1];
             evaluationFrames = new SalienceFrame[FrameBufferLength];
             for (int i = 0; i < evaluationFrames.Length; i++)
                 evaluationFrames[i] = new SalienceFrame(NoteCount, NoteCount * BinsPerNote, CriticalBandCount);
