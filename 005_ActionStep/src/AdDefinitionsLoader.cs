@@ -28,7 +28,7 @@ public class AdDefinitionsLoader
         string filename2 = AdDefinitionsPaths.GetRemoteDefaultAdsPath(instrument);
         // Passes both the variant-specific remote path and the plain Definitions path for the same
         // instrument.
-        FDYfGLB download = new FDYfGLB(filename, filename2, HTTPMethods.Get, ApiAddresses.CloudFrontBaseUrl);
+        OverrideCacheControlFetchBeforeFetchCondition download = new OverrideCacheControlFetchBeforeFetchCondition(filename, filename2, HTTPMethods.Get, ApiAddresses.CloudFrontBaseUrl);
         download.Execute(delegate(ApiResponse request)
         {
             OnDownloadFinished(request, instrument);

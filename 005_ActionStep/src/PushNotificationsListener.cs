@@ -12,7 +12,7 @@ public class PushNotificationsListener : MonoBehaviour
 	private void Start()
 	{
 		// Initial push check
-		AppLifecycle.IsAppReady.Subscribe(_ =>
+		DeepLinkRouter.IsAppReady.Subscribe(_ =>
 		{
 			ForwardDeepLinking();
 		});
@@ -25,7 +25,7 @@ public class PushNotificationsListener : MonoBehaviour
 		{
 			if (!paused)
 			{
-				((IReactiveProperty<bool>)PushNotificationState.ArePushEnabledOnDevice).Value = ArePushEnabledOnDevice;
+				((IReactiveProperty<bool>)PushNotificationsManager.ArePushEnabled).Value = ArePushEnabledOnDevice;
 				ForwardDeepLinking();
 			}
 		}
@@ -48,7 +48,7 @@ public class PushNotificationsListener : MonoBehaviour
 		if (!string.IsNullOrEmpty(pushData.DeepLink))
 		{
 			// Send new deep links to the game
-			AppLifecycle.HandleDeepLink(pushData.DeepLink, DeepLinkSource.PushNotification);
+			DeepLinkRouter.OpenLink(pushData.DeepLink, FKRBeUf.Hyperlink);
 		}
 	}
 }

@@ -235,6 +235,16 @@ public class Subscription
         return VariableDeclarations.Revenue.FreeTrialEnabled;
     }
 
+    /// <summary>
+    /// Whether the profile was once eligible for the free trial. The premium payload says only
+    /// whether a trial was started ("free_trial"): a started trial means it was; otherwise this
+    /// cannot tell and answers no.
+    /// </summary>
+    public bool WasFreeTrialEligible()
+    {
+        return FreeTrialStarted;
+    }
+
     public bool IsLicensedPremiumActive()
     {
         return IsPremiumActive() && LicensedContent;

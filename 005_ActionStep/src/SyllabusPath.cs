@@ -8,6 +8,21 @@ public class SyllabusPath : InstrumentPath
     public SyllabusPath(string instrumentName, string missionId) : base(instrumentName) { MissionId = missionId; }
     public SyllabusPath(string instrumentName, string missionId, string taskId) : this(instrumentName, missionId) { TaskId = taskId; }
 
+    /// <summary>
+    /// The API form of a syllabus path (a mission category such as "Rhythm"): lower case, as the
+    /// server names categories ("rhythm"); with withInstrument, led by the instrument's API name
+    /// ("guitar/rhythm").
+    /// </summary>
+    public static string ToApiString(string path, Instrument instrument, bool withInstrument)
+    {
+        if (string.IsNullOrEmpty(path))
+        {
+            return path;
+        }
+        string apiPath = path.ToLowerInvariant();
+        return withInstrument ? instrument.ApiString() + "/" + apiPath : apiPath;
+    }
+
     public string MissionId { get; protected set; }
     public string TaskId { get; protected set; }
 
