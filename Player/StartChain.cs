@@ -30,6 +30,9 @@ namespace Player
         /// <summary>The MainMenu scene's root behaviours.</summary>
         public static readonly string[] RootBehaviours = { "PrivarenInitializer", "MenuManager" };
 
+        /// <summary>Root behaviours whose engine-object fields are a prefab table (MenuManager's pages): blank prefabs, not scene objects.</summary>
+        public static readonly string[] PrefabTables = { "MenuManager" };
+
         public ProjectContext ProjectContext { get; private set; }
         public SceneContext SceneContext { get; private set; }
         public List<GameObject> Roots { get; private set; }
@@ -80,7 +83,9 @@ namespace Player
             {
                 var go = new GameObject(type.Name);
                 go.SetActive(false);
-                EngineLoop.FillPlaceholders(go.AddComponent(type));
+                Component root = go.AddComponent(type);
+                if (PrefabTables.Contains(type.Name)) GivePagesACanvas(EngineLoop.FillPrefabPlaceholders(root));
+                else EngineLoop.FillPlaceholders(root);
                 chain.Roots.Add(go);
             }
 
@@ -104,6 +109,16 @@ namespace Player
                 go.SetActive(true);
             }
             return chain;
+        }
+
+        /// <summary>Every page prefab has its own Canvas (the page sorts and shows through it): the blank pages get one.</summary>
+        static void GivePagesACanvas(IEnumerable<Component> prefabs)
+        {
+            foreach (Component prefab in prefabs)
+            {
+                if (prefab != null && prefab.GetComponentInChildren<Canvas>() == null)
+                    prefab.gameObject.AddComponent<Canvas>();
+            }
         }
 
         List<Type> Find(Assembly game, IEnumerable<string> names, Action<string> log)

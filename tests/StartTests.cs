@@ -11,23 +11,28 @@ public class StartTests : IDisposable
 {
     public StartTests() { EngineLoop.Reset(); }
 
-    public void Dispose() { EngineLoop.Reset(); }
+    // The start makes the app's MIDI input feeder, which lives as long as the process; each test ends it.
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        if (MidiInputFeeder.Instance != null) MidiInputFeeder.Instance.Dispose();
+    }
 
-    // Job: the start installs the ProjectContext and the MainMenu scene context and runs frames; with no MIDI
-    // device and no microphone running, the user's input type the app sees is NONE.
+    // Job: the start installs the ProjectContext and the MainMenu scene context, and PrivarenInitializer's Start
+    // opens the first screens: InitialMenuPage, then, with no signed-in user, AuthStartUpMenuPage.
     [Fact]
-    public void StartRunsTheMainMenuContextsAndTheInputTypeIsNone()
+    public void StartOpensTheInitialPageThenTheSignInStartPage()
     {
         var log = new List<string>();
         Player.StartChain.SetApiAddress("http://127.0.0.1:8080");
         Player.StartChain chain = Player.StartChain.Start(log.Add);
+        var opened = new List<string>();
+        SingletonBehaviour<MenuManager>.Instance.MenuOpened += page => opened.Add(page.GetType().Name);
         EngineLoop.Run(10);
 
-        DiContainer scene = chain.SceneContext.Container;
-        var seen = new List<UserInputType>();
-        scene.Resolve<UniRx.IObservable<UserInputType>>().Subscribe(seen.Add);
-        Assert.Equal(new[] { UserInputType.None }, seen);
+        Assert.Empty(chain.Missing.FindAll(name => name != "PrefabLinkInstaller"));
         Assert.Contains("ProjectContext: installing ProjectInstaller", log);
+        Assert.Equal(new[] { "InitialMenuPage", "AuthStartUpMenuPage" }, opened.FindAll(name => name.EndsWith("MenuPage")));
     }
 
     // Rule: each context has its own player synth, the one that code outside injection reaches: the app's

@@ -10,6 +10,6 @@ public class AssignmentsPath : DeepLinkPath
         // Only students get the assignments page, and other profiles get nothing.
         if (!SingletonBehaviour<ProfileManager>.Instance.Current.IsStudent) return;
 
-        SimpleMenuPageBase<AssignmentsMenuPage>.Show();
+        TopMenuPage<AssignmentsMenuPage>.Show();
     }
 }

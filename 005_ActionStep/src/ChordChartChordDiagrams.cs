@@ -17,7 +17,7 @@ public class ChordChartChordDiagrams : MonoBehaviour
     private RectTransform rectTransform;
     private Sequence expansion;
 
-    private List<ChordFingering> chords;
+    private List<ReadonlyFretAction> chords;
     private sbyte[] tuningNotes;
 
     private string displayedCurrentChordName;
@@ -114,8 +114,8 @@ public class ChordChartChordDiagrams : MonoBehaviour
             ? null
             : chords.FirstOrDefault(c => c.ChordName.TrimEnd('\0') == name);
 
-        chord = chord ?? new ChordFingering(new sbyte[0], new sbyte[0], new ActionType[0], string.Empty);
-        diagramView.ShowChord(chord, tuningNotes);
+        chord = chord ?? new ReadonlyFretAction(new sbyte[0], new sbyte[0], new ActionType[0], string.Empty);
+        diagramView.ShowChord(chord, chord.Fingers.ToArray(), tuningNotes);
     }
 
     private Tweener Fade(CanvasGroup canvasGroup, float value)

@@ -128,7 +128,7 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 		{
 			return null;
 		}
-		MeasureUtilities.PrepareMeasures(measures);
+		RepeatedChordHarmonyResolver.AddMissingHarmonies(measures);
 		List<MusicScoreTimeSection> musicScoreTimeSections = songAndScore.Score.CreateTimeSections(null, songAndScore.Song.ExerciseTrackId);
 		List<SongPartData> songParts = GetSongParts(musicScoreTimeSections, measures, part);
 		// Fill is chords per beat. For example, 28 chords over 32 beats gives 87.5 and passes the

@@ -2,7 +2,7 @@ using Zenject;
 
 public class ClassroomPath : DeepLinkPath
 {
-    private QUGFJFe classroom;
+    private TeacherProfileManager classroom;
 
     public ClassroomPath() { }
 
@@ -10,7 +10,7 @@ public class ClassroomPath : DeepLinkPath
     /// Zenject supplies the classroom service, and the section key is fixed to "syllabus".
     /// </summary>
     [Inject]
-    public ClassroomPath(string studentId, QUGFJFe classroom) : this(studentId, "syllabus")
+    public ClassroomPath(string studentId, TeacherProfileManager classroom) : this(studentId, "syllabus")
     {
         this.classroom = classroom;
     }
@@ -29,7 +29,7 @@ public class ClassroomPath : DeepLinkPath
         // Only teachers get the classroom page.
         if (!classroom.IsTeacher) return;
 
-        SimpleMenuPageBase<ClassroomMenuPage>.Show();
+        ClassroomMenuPage.Show();
 
         // Without a student id, only the classroom page is shown.
         if (string.IsNullOrEmpty(StudentId)) return;
@@ -38,7 +38,7 @@ public class ClassroomPath : DeepLinkPath
         classroom.GetStudentProfile(StudentId, true, OnStudentProfileLoaded);
     }
 
-    private static void ShowStudent(cOcJIJB student, string sectionKey = null)
+    private static void ShowStudent(Student student, string sectionKey = null)
     {
         // A missing or failed student lookup shows an error instead of a page.
         if (student == null)
@@ -51,15 +51,15 @@ public class ClassroomPath : DeepLinkPath
         switch (sectionKey)
         {
             case "assignments":
-                StudentSyllabusMenuPage.Show(student, 1);
+                StudentSyllabusMenuPage.Show(student); MenuPage<StudentSyllabusMenuPage>.Instance.ShowAssignments();
                 break;
             case "syllabus":
             default:
-                StudentSyllabusMenuPage.Show(student, 0);
+                StudentSyllabusMenuPage.Show(student); MenuPage<StudentSyllabusMenuPage>.Instance.ShowSyllabus();
                 break;
         }
     }
-    private void OnStudentProfileLoaded(cOcJIJB student)
+    private void OnStudentProfileLoaded(Student student)
     {
         ShowStudent(student, SectionKey);
         // The loading screen opened in Follow is hidden after the student page or error is shown.

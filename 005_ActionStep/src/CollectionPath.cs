@@ -10,7 +10,7 @@ public class CollectionPath : DeepLinkPath
         // A bare "collection" link opens the song menu.
         if (string.IsNullOrEmpty(CollectionKeyOrId))
         {
-            SimpleMenuPageBase<SongMenuPage>.Show();
+            TopMenuPage<SongMenuPage>.Show();
         }
         else
         {

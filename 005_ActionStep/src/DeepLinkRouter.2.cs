@@ -109,6 +109,6 @@ public static class DeepLinkRouter
     /// </summary>
     private static bool IsLinkableInstrument(Instrument instrument)
     {
-        return instrument != Instrument.Turing && instrument != Instrument.Custom;
+        return instrument != Instrument.Voice && instrument != Instrument.None;
     }
 }

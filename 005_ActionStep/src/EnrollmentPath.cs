@@ -14,7 +14,7 @@ public class EnrollmentPath : DeepLinkPath
         switch (TypeOfEnrollment)
         {
             case EnrollmentType.Teacher:
-                SimpleMenuPageBase<TeacherEnrollmentForm>.Show();
+                SimpleMenuPage<TeacherEnrollmentForm>.Show();
                 break;
         }
     }

@@ -60,6 +60,7 @@ public static class FeatureToggles
     public static readonly Feature DontSuggestPracticeLevel0 = new Feature("dont_suggest_practice_level_0", true);
     public static readonly Feature SuggestBackToPerform = new Feature("suggest_back_to_perform", true);
     public static readonly Feature AutoAutoPractice = new Feature("auto_auto_practice", true);
+    public static readonly Feature PublicProfile = new Feature("public_profile", true);
 
     public static bool IsFeatureToggled(Feature feature)
     {

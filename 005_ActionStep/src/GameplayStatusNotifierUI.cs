@@ -28,6 +28,11 @@ public class GameplayStatusNotifierUI : MonoBehaviour
 	/// </summary>
 	public static event DisplayMixerNotification DisplayMixer = delegate { };
 
+	/// <summary>
+	/// Raised with true when a pop-up is shown and with false when it is closed.
+	/// </summary>
+	public static event Action<bool> OnDisplayingPopup = delegate { };
+
 	public PopupInfo popupInfo;
 
 	/// <summary>
@@ -377,6 +382,7 @@ public class GameplayStatusNotifierUI : MonoBehaviour
 
         _lastTimePopupVisible = Time.realtimeSinceStartup;
         popupInfo.ShowPopup();
+        OnDisplayingPopup(true);
 
         // The background fades to gray only outside tuning and practice modes.
         if (!tuningMode && !practiceMode)
@@ -481,6 +487,7 @@ public class GameplayStatusNotifierUI : MonoBehaviour
         if (IsCurrentlyShowingPopup())
         {
             popupInfo.HidePopup(immediately);
+            OnDisplayingPopup(false);
 
             // In tuning mode the background colour is not restored here.
             if (!tuningMode)

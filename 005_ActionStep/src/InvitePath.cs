@@ -13,7 +13,7 @@ public class InvitePath : DeepLinkPath
         switch (TypeOfInvite)
         {
             case InviteType.Teacher:
-                SimpleMenuPageBase<ProfileSettingsMenuPage>.Show();
+                TopMenuPage<ProfileSettingsMenuPage>.Show();
                 // Toggles the teachers list on the page just shown.
                 MenuPage<ProfileSettingsMenuPage>.Instance.TeachersList.ToggleExpandedState();
                 break;

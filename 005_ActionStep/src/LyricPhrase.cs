@@ -8,7 +8,7 @@ using System.Collections.Generic;
 /// </summary>
 public class LyricPhrase
 {
-    public List<Privaren.Utilities.TimeRange> TimeRanges
+    public List<TimeRange> TimeRanges
     {
         get; private set;
     }
@@ -35,7 +35,7 @@ public class LyricPhrase
         }
     }
 
-    public LyricPhrase(List<string> wordList, List<MusicXMLUtils.Structure.Syllabic> syllabicList, List<Privaren.Utilities.TimeRange> timeRangeList)
+    public LyricPhrase(List<string> wordList, List<VoiceLyrics.SyllabicType> syllabicList, List<TimeRange> timeRangeList)
     {
         // LyricPhraseSlot pairs Words[i] with TimeRanges[i]. Both drop empty syllables and close a
         // word only on End, so they stay aligned.
@@ -47,7 +47,7 @@ public class LyricPhrase
     /// <summary>
     /// Gets the phrase that this word combination is used in.
     /// </summary>
-    string BuildPhraseString(List<string> words, List<MusicXMLUtils.Structure.Syllabic> syllabics)
+    string BuildPhraseString(List<string> words, List<VoiceLyrics.SyllabicType> syllabics)
     {
         var count = words.Count;
 
@@ -73,22 +73,22 @@ public class LyricPhrase
             // For example, "lo"(Begin) "ve"(End) "you"(Single) gives "love you".
             switch (syllabic)
             {
-                case MusicXMLUtils.Structure.Syllabic.Single:
+                case VoiceLyrics.SyllabicType.Single:
                     {
                         phrase += " " + word;
                         break;
                     }
-                case MusicXMLUtils.Structure.Syllabic.Begin:
+                case VoiceLyrics.SyllabicType.Begin:
                     {
                         phrase += " " + word;
                         break;
                     }
-                case MusicXMLUtils.Structure.Syllabic.Middle:
+                case VoiceLyrics.SyllabicType.Middle:
                     {
                         phrase += word;
                         break;
                     }
-                case MusicXMLUtils.Structure.Syllabic.End:
+                case VoiceLyrics.SyllabicType.End:
                     {
                         phrase += word;
                         break;
@@ -104,14 +104,14 @@ public class LyricPhrase
     /// <param name="words">Words.</param>
     /// <param name="syllabics">Syllabic.</param>
     /// <param name="ranges">Ranges.</param>
-    List<string> JoinWords(List<string> words, List<MusicXMLUtils.Structure.Syllabic> syllabics, List<Privaren.Utilities.TimeRange> ranges)
+    List<string> JoinWords(List<string> words, List<VoiceLyrics.SyllabicType> syllabics, List<TimeRange> ranges)
     {
         var count = words.Count;
 
         var newList = new List<string>();
-        var newRanges = new List<Privaren.Utilities.TimeRange>();
+        var newRanges = new List<TimeRange>();
         string infoString = string.Empty;
-        var infoRange = new Privaren.Utilities.TimeRange();
+        var infoRange = new TimeRange();
 
         for (int i = 0; i < count; ++i)
         {
@@ -128,33 +128,33 @@ public class LyricPhrase
             // not added.
             switch (syllabic)
             {
-                case MusicXMLUtils.Structure.Syllabic.Single:
+                case VoiceLyrics.SyllabicType.Single:
                     {
                         newList.Add(word);
                         newRanges.Add(range);
                         break;
                     }
 
-                case MusicXMLUtils.Structure.Syllabic.Begin:
+                case VoiceLyrics.SyllabicType.Begin:
                     {
                         infoString += word;
                         infoRange = infoRange.Union(range);
                         break;
                     }
-                case MusicXMLUtils.Structure.Syllabic.Middle:
+                case VoiceLyrics.SyllabicType.Middle:
                     {
                         infoString += word;
                         infoRange = infoRange.Union(range);
                         break;
                     }
-                case MusicXMLUtils.Structure.Syllabic.End:
+                case VoiceLyrics.SyllabicType.End:
                     {
                         infoString += word;
                         infoRange = infoRange.Union(range);
                         newList.Add(infoString);
                         newRanges.Add(infoRange);
                         infoString = string.Empty;
-                        infoRange = new Privaren.Utilities.TimeRange();
+                        infoRange = new TimeRange();
                         break;
                     }
             }
@@ -169,13 +169,13 @@ public class LyricPhrase
     /// <param name="words">Words.</param>
     /// <param name="syllabics">Syllabic.</param>
     /// <param name="ranges">Ranges.</param>
-    private List<Privaren.Utilities.TimeRange> JoinTimeRanges(List<string> words, List<MusicXMLUtils.Structure.Syllabic> syllabics, List<Privaren.Utilities.TimeRange> ranges)
+    private List<TimeRange> JoinTimeRanges(List<string> words, List<VoiceLyrics.SyllabicType> syllabics, List<TimeRange> ranges)
     {
         var count = words.Count;
 
-        List<Privaren.Utilities.TimeRange> newRanges = new List<Privaren.Utilities.TimeRange>();
+        List<TimeRange> newRanges = new List<TimeRange>();
 
-        Privaren.Utilities.TimeRange timeRangeBuilder = new Privaren.Utilities.TimeRange();
+        TimeRange timeRangeBuilder = new TimeRange();
 
         for (int i = 0; i < count; ++i)
         {
@@ -199,13 +199,13 @@ public class LyricPhrase
 
             switch (syllabic)
             {
-                case MusicXMLUtils.Structure.Syllabic.Single:
+                case VoiceLyrics.SyllabicType.Single:
                     {
                         newRanges.Add(range);
                         break;
                     }
 
-                case MusicXMLUtils.Structure.Syllabic.Begin:
+                case VoiceLyrics.SyllabicType.Begin:
                     {
                         // Begin restarts the builder, discarding anything left from a word that
                         // never ended.
@@ -213,19 +213,19 @@ public class LyricPhrase
                         break;
                     }
 
-                case MusicXMLUtils.Structure.Syllabic.Middle:
+                case VoiceLyrics.SyllabicType.Middle:
                     {
                         timeRangeBuilder = timeRangeBuilder.Union(range);
                         break;
                     }
 
-                case MusicXMLUtils.Structure.Syllabic.End:
+                case VoiceLyrics.SyllabicType.End:
                     {
                         // When the builder has no duration, such as an End without a Begin, the
                         // End's own range is used alone.
                         timeRangeBuilder = timeRangeBuilder.Duration <= TimeSpan.Zero ? range : timeRangeBuilder.Union(range);
                         newRanges.Add(timeRangeBuilder);
-                        timeRangeBuilder = new Privaren.Utilities.TimeRange();
+                        timeRangeBuilder = new TimeRange();
                         break;
                     }
             }

@@ -72,11 +72,11 @@ public class LyricPhraseSlot : MonoBehaviour
 
     List<LyricPhraseWordSlot> wordSlots = new List<LyricPhraseWordSlot>();
 
-    readonly Dictionary<ViewMode, Color> colorPalettes = new Dictionary<ViewMode, Color>
+    readonly Dictionary<LyricColorPalette, Color> colorPalettes = new Dictionary<LyricColorPalette, Color>
     {
-        {ViewMode.PerformMode, PerformModeLyricsColor},
-        {ViewMode.PracticeMode, PracticeModeLyricsColor},
-        {ViewMode.ShowingPopup, ShowingPopupLyricsColor}
+        {LyricColorPalette.Default, PerformModeLyricsColor},
+        {LyricColorPalette.PracticeMode, PracticeModeLyricsColor},
+        {LyricColorPalette.ShowingPopup, ShowingPopupLyricsColor}
     };
 
     #endregion Private properties
@@ -86,7 +86,7 @@ public class LyricPhraseSlot : MonoBehaviour
     /// <summary>
     /// Sets up initial state and creates children slots.
     /// </summary>
-    public void Initialize(float linePosition, int currentFontSize, int nextFontSize, int wordSlotAmount, ViewMode colorPalette, RectTransform parent)
+    public void Initialize(float linePosition, int currentFontSize, int nextFontSize, int wordSlotAmount, LyricColorPalette colorPalette, RectTransform parent)
     {
         currentLinePosition = linePosition;
         currentPhraseFontSize = currentFontSize;
@@ -121,11 +121,11 @@ public class LyricPhraseSlot : MonoBehaviour
         progress = 0f;
     }
 
-    public void SetColorPalette(ViewMode colorPalette)
+    public void SetColorPalette(LyricColorPalette colorPalette)
     {
         for (int i = 0; i < wordSlots.Count; i++)
         {
-            // Throws for a ViewMode that has no palette entry.
+            // Throws for a LyricColorPalette that has no palette entry.
             wordSlots[i].SetColor(colorPalettes[colorPalette]);
         }
     }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using VerticalColorGradientSpace;
 
 /// <summary>
 /// This represents the soon-to-be-visible progress indicator of a linked phrase.
@@ -41,18 +40,18 @@ public class LyricPhraseSlotMask : MonoBehaviour
 
     public float LastUpdateTimeStamp { get; private set; }
 
-    readonly Dictionary<ViewMode, Color> gradientColorPalette = new Dictionary<ViewMode, Color>
+    readonly Dictionary<LyricColorPalette, Color> gradientColorPalette = new Dictionary<LyricColorPalette, Color>
     {
-        {ViewMode.PerformMode, PerformModeMaskGradientBottomColor},
-        {ViewMode.PracticeMode, PracticeModeMaskGradientBottomColor},
-        {ViewMode.ShowingPopup, ShowingPopupGradientBottomColor}
+        {LyricColorPalette.Default, PerformModeMaskGradientBottomColor},
+        {LyricColorPalette.PracticeMode, PracticeModeMaskGradientBottomColor},
+        {LyricColorPalette.ShowingPopup, ShowingPopupGradientBottomColor}
     };
 
-    readonly Dictionary<ViewMode, Color> shadowColorPalette = new Dictionary<ViewMode, Color>
+    readonly Dictionary<LyricColorPalette, Color> shadowColorPalette = new Dictionary<LyricColorPalette, Color>
     {
-        {ViewMode.PerformMode, PerformModeMaskShadowColor},
-        {ViewMode.PracticeMode, PracticeModeMaskShadowColor},
-        {ViewMode.ShowingPopup, ShowingPopupMaskShadowColor}
+        {LyricColorPalette.Default, PerformModeMaskShadowColor},
+        {LyricColorPalette.PracticeMode, PracticeModeMaskShadowColor},
+        {LyricColorPalette.ShowingPopup, ShowingPopupMaskShadowColor}
     };
 
     /// <summary>
@@ -71,10 +70,10 @@ public class LyricPhraseSlotMask : MonoBehaviour
         phrase.text = text;
         textRect.SetSizeDeltaX(length);
         // Shifts left by half the length. For example, length 600 gives x = -300.
-        rect.SetPositionX(-(length / 2));
+        rect.SetPosX(-(length / 2));
     }
 
-    public void SetColorPalette(ViewMode colorPalette)
+    public void SetColorPalette(LyricColorPalette colorPalette)
     {
         verticalColorGradient.BottomColor = gradientColorPalette[colorPalette];
     }

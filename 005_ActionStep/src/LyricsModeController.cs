@@ -9,7 +9,7 @@ using System;
 /// Holds the karaoke-or-off lyrics choice for play; every change, including the reset on gameplay
 /// entry, is pushed to LyricsModeSwitched.
 /// </summary>
-public class LyricsModeController : JHJdCde, IDisposable, IInitializable
+public class LyricsModeController : ILyricsModeSwitcher, IDisposable, IInitializable
 {
 	/// <summary>
 	/// Static, so listeners hear switches from any instance; this subject is never completed or
@@ -18,14 +18,8 @@ public class LyricsModeController : JHJdCde, IDisposable, IInitializable
 	private static readonly Subject<LyricsMode> lyricsModeSwitched = new Subject<LyricsMode>();
 	public static readonly UniRx.IObservable<LyricsMode> LyricsModeSwitched = lyricsModeSwitched;
 
-	private KLOAIdB instrumentSelection;
 	private LyricsMode currentMode = LyricsMode.Karaoke;
-	private readonly CompositeDisposable disposables = new CompositeDisposable();
-
-	public LyricsModeController(KLOAIdB instrumentSelection)
-	{
-		this.instrumentSelection = instrumentSelection;
-	}
+	private readonly UniRx.CompositeDisposable disposables = new UniRx.CompositeDisposable();
 
 	public LyricsMode CurrentMode { get => currentMode; }
 
@@ -53,7 +47,7 @@ public class LyricsModeController : JHJdCde, IDisposable, IInitializable
 	{
 		// The microphone gets its own voice lyrics page; every other instrument shares the 2D
 		// page.
-		if (instrumentSelection.CurrentInstrument == Instrument.Microphone)
+		if (ProfileManager.CurrentInstrument == Instrument.Voice)
 		{
 			VoiceLyricsMenuPage.Show();
 		}

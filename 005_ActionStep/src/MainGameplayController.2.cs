@@ -157,6 +157,11 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         }
     }
 
+    private static readonly UniRx.Subject<UniRx.Unit> mainGameplayEntered = new UniRx.Subject<UniRx.Unit>();
+
+    /// <summary>One Unit each time main gameplay is entered (its scene loaded and gameplay mode on).</summary>
+    public static UniRx.IObservable<UniRx.Unit> MainGameplayEntered { get { return mainGameplayEntered; } }
+
     /// <summary>OnExitMainGameplay as a stream: one Unit each time main gameplay is left.</summary>
     public static UniRx.IObservable<UniRx.Unit> MainGameplayExited
     {
@@ -1038,6 +1043,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         UpdateVisibleNotations();
 
         InMainGamePlay = true;
+        mainGameplayEntered.OnNext(UniRx.Unit.Default);
 
         if (!MiniGameMain.GameplayGame)
         {

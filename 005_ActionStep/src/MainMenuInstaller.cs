@@ -11,7 +11,7 @@ public class MainMenuInstaller : MonoInstaller<MainMenuInstaller>
                 Container.BindInterfacesTo<AdLessonController>().AsSingle();
                 Container.BindInterfacesTo<AdLessonsManager>().AsSingle();
                 Container.BindInterfacesTo<NotationManager>().AsSingle();
-                Container.BindInterfacesTo<EKXbXGe>().AsSingle();
+                Container.BindInterfacesTo<LyricsModeController>().AsSingle();
 
                 Container.Bind<MicSignalFeeder>().AsSingle();
                 // Both AsSingle bindings share one instance, so the feeder disposed as IDisposable
@@ -29,7 +29,12 @@ public class MainMenuInstaller : MonoInstaller<MainMenuInstaller>
                 // evaluator the gameplay services publish.
                 Container.BindInterfacesAndSelfTo<PlayerAudioLevel>().AsSingle();
 
-                Container.BindInterfacesAndSelfTo<CDMBCBA>().AsSingle();
+                Container.BindInterfacesAndSelfTo<NotificationsManager>().AsSingle();
+                // What the notifications manager is built with: the notification socket, and the teachers and
+                // assignments it waits for (scene singletons, each made on its own GameObject).
+                Container.Bind<NotificationWebSocket>().AsSingle();
+                Container.Bind<TeachersManager>().FromNewComponentOnNewGameObject().AsSingle();
+                Container.Bind<AssignmentsManager>().FromNewComponentOnNewGameObject().AsSingle();
                 // The third-party service status the public profile page waits for (asked when first injected).
                 Container.Bind<NbRcWHe>().AsSingle();
                 // NonLazy creates it at install even if nothing injects it.

@@ -34,6 +34,12 @@ public static class NativeAudioClipManager
         return returnValue;
     }
 
+    /// <summary>Every clip loaded so far.</summary>
+    public static System.Collections.Generic.List<NativeAudioClip> GetAllLoaded()
+    {
+        return cache.GetAllCached();
+    }
+
     public static void ClearCache()
     {
         cache.Clear();

@@ -12,19 +12,19 @@ public class ProfilePath : DeepLinkPath
         {
             case "follower":
             case "followers":
-                SimpleMenuPageBase<FollowerMenuPage>.Show();
+                TopMenuPage<FollowerMenuPage>.Show();
                 break;
             case "following":
             case "followee":
             case "followees":
-                SimpleMenuPageBase<FollowingMenuPage>.Show();
+                TopMenuPage<FollowingMenuPage>.Show();
                 break;
             case "activity":
                 // The activity page receives the origin, which is null for router links.
                 ProfileActivityMenuPage.Show(origin);
                 break;
             default:
-                PublicProfileAccessControl.TryShowUserProfile(ProfileIdOrSectionKey, AWSXMWe.DeepLink);
+                PublicProfileAccessControl.TryShowUserProfile(ProfileIdOrSectionKey, Analytics.Source.DeepLink);
                 break;
         }
     }

@@ -49,6 +49,8 @@ public class ProjectInstaller : MonoInstaller<ProjectInstaller>
 
         // The instance must exist before AudioEngine.Instance is read below.
         AudioEngine.EnsureInstance();
+        // The scenes' MicSignalFeeder takes the engine from the container.
+        Container.BindInstance(AudioEngine.Instance);
         // MIDI takes precedence over the microphone. With MIDI enabled and the microphone running,
         // the result is MIDI.
         var combinedInputType = Observable.CombineLatest(

@@ -51,7 +51,7 @@ public class PublicProfileAccessControl : MonoBehaviour
         }
     }
 
-    ProfileOwnerData sourceOwnerData;
+    ContentOwnerData sourceOwnerData;
 
 
 
@@ -109,7 +109,7 @@ public class PublicProfileAccessControl : MonoBehaviour
     /// Returns false when the control was deactivated with the given reaction, which happens for
     /// null data or forced deactivation.
     /// </summary>
-    public bool Initialize(ProfileOwnerData data, Analytics.Source source, System.Action onMoveToProfileMenusAction = null, DeactivateReaction reaction = DeactivateReaction.DeactivateGameObject, bool byForceDeactivation = false)
+    public bool Initialize(ContentOwnerData data, Analytics.Source source, System.Action onMoveToProfileMenusAction = null, DeactivateReaction reaction = DeactivateReaction.DeactivateGameObject, bool byForceDeactivation = false)
     {
         if (data == null || byForceDeactivation)
         {
@@ -136,7 +136,7 @@ public class PublicProfileAccessControl : MonoBehaviour
             Label.text = sourceOwnerData.Username;
         }
 
-        if (LicenseManager.Active.PublicProfile)
+        if (FeatureToggles.PublicProfile.IsEnabled)
         {
             if (Button == null)
             {

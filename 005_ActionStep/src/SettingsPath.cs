@@ -13,18 +13,18 @@ public class SettingsPath : DeepLinkPath
         switch (SectionKey)
         {
             case "profile":
-                SimpleMenuPageBase<ProfileSettingsMenuPage>.Show();
+                TopMenuPage<ProfileSettingsMenuPage>.Show();
                 break;
             case "notifications":
-                SimpleMenuPageBase<NotificationsSettingsMenuPage>.Show();
+                TopMenuPage<NotificationsSettingsMenuPage>.Show();
                 break;
             case "support":
-                SimpleMenuPageBase<SupportMenuPage>.Show();
+                TopMenuPage<SupportMenuPage>.Show();
                 break;
             case "game":
             // Unknown section keys also fall back to game settings.
             default:
-                SimpleMenuPageBase<GameSettingsMenuPage>.Show();
+                TopMenuPage<GameSettingsMenuPage>.Show();
                 break;
         }
     }

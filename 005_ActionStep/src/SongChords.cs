@@ -21,8 +21,8 @@ public class SongChords : MonoBehaviour {
 
     public SongData SongData { get; private set; }
 
-    private SongDataAndScore songAndScore;
-    private List<IExercise> chordData;
+    private SongData songAndScore;
+    private List<ReadonlyFretAction> chordData;
 
     public void Initialize(SongData songData) {
         SongData = songData;
@@ -37,8 +37,8 @@ public class SongChords : MonoBehaviour {
 
         // DoOnTerminate hides the indicator on both success and error. AddTo(this) ends the
         // subscription when this component is destroyed.
-        SongExercises
-            .GetExercisesForSong(SongData)
+        SongDataCache
+            .Load(SongData)
             .DoOnTerminate(loadingIndicator.Hide)
             .Subscribe(
                 HandleExerciseDataLoaded,
@@ -49,11 +49,11 @@ public class SongChords : MonoBehaviour {
             .AddTo(this);
     }
 
-    void HandleExerciseDataLoaded(SongDataAndScore dataAndScore) {
+    void HandleExerciseDataLoaded(SongData dataAndScore) {
         songAndScore = dataAndScore;
         // Content shows even without chords, so the no-chord label is visible.
         content.Show();
-        chordData = songAndScore.GetChordProgressions();
+        chordData = SongDataUtility.GetChords(songAndScore);
         var hasChords = chordData != null && chordData.Count > 0;
         ShowChordObjects(hasChords);
 
@@ -105,7 +105,7 @@ public class SongChords : MonoBehaviour {
             var selectedId = long.Parse(chordList.SelectedItem);
             // Find gives null when no exercise has this id.
             var chordData = this.chordData.Find(cho => Frets.UniqueIdForFrets(cho) == selectedId);
-            chordVisualizer.ShowChord(chordData, songAndScore.GetMapAttributes());
+            chordVisualizer.ShowChord(chordData, chordData.Fingers.ToArray(), SongDataUtility.GetTuningNotes(songAndScore));
         }
     }
 }

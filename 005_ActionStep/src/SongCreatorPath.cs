@@ -14,7 +14,7 @@ public class SongCreatorPath : DeepLinkPath
     {
         // Availability is checked before the function key, so unsupported users always see the
         // popup.
-        if (!GEaJDTf.IsStringInstrumentUser)
+        if (!InstrumentUtilities.IsStringInstrumentUser)
         {
             GenericChoicePopup.Show("This feature is not available on " + ProfileManager.CurrentInstrument.DisplayString(), "Song Creator is currently only available for guitar, bass and ukulele.", new[] { "OK" }, null, false);
             return;
@@ -25,7 +25,7 @@ public class SongCreatorPath : DeepLinkPath
 
         if (FunctionKey == "upload")
         {
-            aWZHcff.IEHGafB();
+            SongAnalytics.SongCreateClick();
             BackingTrackMenuPage.Show(null, MusicTyping.ChordContours.Chords, true);
         }
     }

@@ -5,7 +5,7 @@ public class TeachersPath : DeepLinkPath
         // Only students see the teachers list, and other profiles get nothing.
         if (!SingletonBehaviour<ProfileManager>.Instance.Current.IsStudent) return;
 
-        SimpleMenuPageBase<ProfileSettingsMenuPage>.Show();
+        TopMenuPage<ProfileSettingsMenuPage>.Show();
         MenuPage<ProfileSettingsMenuPage>.Instance.TeachersList.ToggleExpandedState();
     }
 }

@@ -4,5 +4,6 @@
 public enum TunerUIType
 {
 	Onboarding,
-	Gameplay
+	Gameplay,
+	DeepLink
 }

@@ -12,7 +12,7 @@ using UniRx;
 public class VoiceLyricsMenuPage : MenuPage<VoiceLyricsMenuPage>
 {
 	[Inject]
-	public void Initialize(IMainGameplayArgs mainGameplayArgs, UniRx.IObservable<ExerciseData> exerciseDataSource, IBackingTrackState backingTrackState, ILyricsManager lyricsManager, IMainGameplayEvents mainGameplayEvents)
+	public void Initialize(EvaluationInput mainGameplayArgs, UniRx.IObservable<ExerciseData> exerciseDataSource, IBackingTrackStateProvider backingTrackState, ILyricsModeSwitcher lyricsManager, MainGameplayEvents mainGameplayEvents)
 	{
 		this.mainGameplayArgs = mainGameplayArgs;
 		this.exerciseDataSource = exerciseDataSource;
@@ -47,7 +47,7 @@ public class VoiceLyricsMenuPage : MenuPage<VoiceLyricsMenuPage>
 		{
 			Hide();
 		}).AddTo(this);
-		LyricsModeSwitcher.LyricsModeSwitched.Subscribe(HandleOnLyricsModeChanged).AddTo(this);
+		LyricsModeController.LyricsModeSwitched.Subscribe(HandleOnLyricsModeChanged).AddTo(this);
 		// This is a static event, so it is removed again in OnDestroy.
 		GameplayStatusNotifierUI.OnDisplayingPopup += HandleOnShowingPopup;
 		// Null exercise data is filtered out so loading only happens for real data.
@@ -212,9 +212,9 @@ public class VoiceLyricsMenuPage : MenuPage<VoiceLyricsMenuPage>
 	{
 		for (int num = 0; num < lyricsCount; num++)
 		{
-			if (Range.Contains(window, lyricPhraseTimeRanges[num].Start) && !lyricPhraseIndexBuffer.Any((LyricPhrase.IndexEntry entry) => entry.Value == num))
+			if (Range.Contains(window, lyricPhraseTimeRanges[num].Start) && !lyricPhraseIndexBuffer.Any((LyricPhrase.SettableValue entry) => entry.Value == num))
 			{
-				lyricPhraseIndexBuffer.Add(new LyricPhrase.IndexEntry(num));
+				lyricPhraseIndexBuffer.Add(new LyricPhrase.SettableValue(num));
 			}
 		}
 	}
@@ -224,7 +224,7 @@ public class VoiceLyricsMenuPage : MenuPage<VoiceLyricsMenuPage>
 		// Iterates backwards because entries are removed from the list during the loop.
 		for (int num = lyricPhraseIndexBuffer.Count - 1; num >= 0; num--)
 		{
-			LyricPhrase.IndexEntry entry = lyricPhraseIndexBuffer[num];
+			LyricPhrase.SettableValue entry = lyricPhraseIndexBuffer[num];
 			// A buffered phrase is dropped only when its span and the 6 s window share no point:
 			// neither end of the phrase lies in the window and neither end of the window lies in
 			// the phrase. A phrase longer than the window that surrounds it is kept.
@@ -268,7 +268,7 @@ public class VoiceLyricsMenuPage : MenuPage<VoiceLyricsMenuPage>
 	{
 		// Clearing HasBeenSet here has no lasting effect, since ClearPhraseSlots empties the
 		// buffer right afterwards.
-		lyricPhraseIndexBuffer = lyricPhraseIndexBuffer.OrderBy((LyricPhrase.IndexEntry entry) => entry.Value).ToList();
+		lyricPhraseIndexBuffer = lyricPhraseIndexBuffer.OrderBy((LyricPhrase.SettableValue entry) => entry.Value).ToList();
 		for (int i = 0; i < lyricPhraseIndexBuffer.Count; i++)
 		{
 			lyricPhraseIndexBuffer[i].HasBeenSet = false;
@@ -349,15 +349,15 @@ public class VoiceLyricsMenuPage : MenuPage<VoiceLyricsMenuPage>
     [SerializeField]
     private LyricPhraseSlotMask phraseSlotMask;
 
-	private IBackingTrackState backingTrackState;
+	private IBackingTrackStateProvider backingTrackState;
 
 	private UniRx.IObservable<ExerciseData> exerciseDataSource;
 
-    private IMainGameplayArgs mainGameplayArgs;
+    private EvaluationInput mainGameplayArgs;
 
-	private ILyricsManager lyricsManager;
+	private ILyricsModeSwitcher lyricsManager;
 
-	private IMainGameplayEvents mainGameplayEvents;
+	private MainGameplayEvents mainGameplayEvents;
 
     private List<LyricPhraseSlot> lyricPhraseSlots = new List<LyricPhraseSlot>(2);
 
@@ -365,7 +365,7 @@ public class VoiceLyricsMenuPage : MenuPage<VoiceLyricsMenuPage>
 
     private List<LyricPhrase> lyricPhrases;
 
-    private List<LyricPhrase.IndexEntry> lyricPhraseIndexBuffer = new List<LyricPhrase.IndexEntry>();
+    private List<LyricPhrase.SettableValue> lyricPhraseIndexBuffer = new List<LyricPhrase.SettableValue>();
 
     private List<TimeRange> lyricPhraseTimeRanges = new List<TimeRange>();
 

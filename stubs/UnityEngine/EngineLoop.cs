@@ -619,6 +619,15 @@ namespace UnityEngine
             Placeholders.Fill(target, Placeholders.Depth);
         }
 
+        /// <summary>
+        /// As FillPlaceholders, for a component whose engine-object fields reference prefabs (a prefab table):
+        /// each gets a blank prefab, outside the scene, not a scene object. Returns the component prefabs made.
+        /// </summary>
+        public static List<Component> FillPrefabPlaceholders(Component target)
+        {
+            return Placeholders.Fill(target, Placeholders.Depth, true);
+        }
+
         /// <summary>Makes the named scene the active, loaded one at once (the player's first scene) and raises
         /// SceneManager.sceneLoaded.</summary>
         public static void BeginScene(string sceneName)

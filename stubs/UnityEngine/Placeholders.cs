@@ -69,13 +69,15 @@ namespace UnityEngine
             return go;
         }
 
-        internal static void Fill(Component target, int depth)
+        internal static List<Component> Fill(Component target, int depth, bool fieldsArePrefabs = false)
         {
-            if (ReferenceEquals(target, null) || target.isDestroyed) return;
-            FillObject(target, target.transform, depth);
+            var made = new List<Component>();
+            if (ReferenceEquals(target, null) || target.isDestroyed) return made;
+            FillObject(target, target.transform, depth, fieldsArePrefabs, made);
+            return made;
         }
 
-        static void FillObject(object target, Transform owner, int depth)
+        static void FillObject(object target, Transform owner, int depth, bool fieldsArePrefabs = false, List<Component> made = null)
         {
             if (Cloner.IsEngineType(target.GetType())) return;   // only the game's own fields
             foreach (FieldInfo f in Cloner.SerializedFields(target.GetType()))
@@ -85,8 +87,9 @@ namespace UnityEngine
                 if (typeof(Object).IsAssignableFrom(ft))
                 {
                     if (value != null) continue;
-                    Object blank = Blank(ft, f.Name, owner, depth - 1);
+                    Object blank = Blank(ft, f.Name, owner, depth - 1, fieldsArePrefabs);
                     if (!ReferenceEquals(blank, null)) f.SetValue(target, blank);
+                    if (made != null && blank is Component) made.Add((Component)blank);
                     continue;
                 }
                 if (value == null)
@@ -109,10 +112,10 @@ namespace UnityEngine
         }
 
         /// <summary>A blank object of an engine-object type, or null where the type can't have one.</summary>
-        internal static Object Blank(Type type, string name, Transform owner, int depth)
+        internal static Object Blank(Type type, string name, Transform owner, int depth, bool prefab = false)
         {
             if (type.IsAbstract || type.IsInterface || type == typeof(Object)) return null;
-            bool prefab = LooksLikePrefab(name);
+            prefab = prefab || LooksLikePrefab(name);
             Transform parent = prefab ? null : owner;
             if (type == typeof(GameObject)) return NewGameObject(name, parent, prefab);
             if (type == typeof(Transform) || type == typeof(RectTransform)) return NewGameObject(name, parent, prefab).transform;
