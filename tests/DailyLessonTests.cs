@@ -5,7 +5,7 @@ using Xunit;
 // Learning, third wave (learning3a): what the daily goal popup reports when it shows and hides,
 // and how the task launcher waits for the voice engine before it opens a voice game.
 [Collection("Engine")]
-public class Learning3aTests
+public class DailyLessonTests
 {
     // Job: the daily goal popup's content going on and off screen is reported with its variant.
     [Fact]

@@ -2,7 +2,7 @@ using System.Linq;
 using System.Text;
 using Xunit;
 
-public class Finish6Tests
+public class ChordListTests
 {
     static string Note(string step, int octave, int stringNumber, int fret, bool chord) =>
         $"<note>{(chord ? "<chord/>" : "")}<pitch><step>{step}</step><octave>{octave}</octave></pitch><duration>1</duration><voice>1</voice><type>quarter</type>" +

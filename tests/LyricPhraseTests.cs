@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
-public class Finish8Tests
+public class LyricPhraseTests
 {
     static TimeRange Seconds(double start, double end) => TimeRange.FromStartAndEnd(TimeSpan.FromSeconds(start), TimeSpan.FromSeconds(end));
 

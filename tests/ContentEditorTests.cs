@@ -5,7 +5,7 @@ using Xunit;
 
 // The song editor (part 005, third wave): the score alignment kept in step with bars added or
 // removed in the tab editor, and the smoothing of the pitch line.
-public class Editor3Tests
+public class ContentEditorTests
 {
     static MusicScoreTab TabWithMeasures(int count)
     {

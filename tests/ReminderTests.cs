@@ -2,7 +2,7 @@ using System;
 using Xunit;
 
 // The reminder times the notification scheduler keeps in the settings.
-public class Finish3Tests
+public class ReminderTests
 {
     [Fact]
     public void ReminderTimeIsKeptAsUtcAndMissingOneIsMinValue()

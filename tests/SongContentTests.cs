@@ -3,7 +3,7 @@ using Xunit;
 
 // Song pages: the song overview's progress estimate, from the signed-in profile's song stars.
 [Collection("Engine")]
-public class Content3Tests
+public class SongContentTests
 {
     // The overview suggests Practice or Play from the weakest part of the song (0 to 4 stars).
     [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 // The script's "sendGameEvent" step (part 005, ActionStep/WFeHBRf) and the depth line the webcam
 // viewer is moved along (FretboardDepthline).
 [Collection("Engine")]
-public class FinishTests
+public class ScriptStepTests
 {
     static void Run(ActionStep.ActionStep step)
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 // The song annotations' guitar passages ("/letguitarspeak ADDRESS"): their clips are the resources
 // loaded before the song starts.
-public class Finish2Tests
+public class GuitarPassageTests
 {
     [Fact]
     public void SongWithoutGuitarPassagesHasItsResourcesAtOnce()
