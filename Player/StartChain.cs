@@ -107,8 +107,25 @@ namespace Player
             {
                 log("scene root: " + go.name);
                 go.SetActive(true);
+                foreach (Component root in go.GetComponents<Component>()) LogPagesOpened(root, log);
             }
             return chain;
+        }
+
+        /// <summary>Logs each page the root's MenuOpened event reports (MenuManager), so the log shows the screens that open.</summary>
+        static void LogPagesOpened(Component root, Action<string> log)
+        {
+            EventInfo opened = root == null ? null : root.GetType().GetEvent("MenuOpened");
+            if (opened == null) return;
+            var logger = new PageLogger(log);
+            opened.AddEventHandler(root, Delegate.CreateDelegate(opened.EventHandlerType, logger, typeof(PageLogger).GetMethod("Opened")));
+        }
+
+        sealed class PageLogger
+        {
+            readonly Action<string> log;
+            public PageLogger(Action<string> log) { this.log = log; }
+            public void Opened(object page) { log("page opened: " + page.GetType().Name); }
         }
 
         /// <summary>Every page prefab has its own Canvas (the page sorts and shows through it): the blank pages get one.</summary>

@@ -161,6 +161,8 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
         // Both managers are parented under this object, so they are destroyed with it.
         diContainer.InstantiateComponentOnNewGameObject<ProfileManager>("ProfileManager").gameObject.
         transform.parent = this.transform;
+        // Objects made later with the container (MixerController) take the profile manager from it.
+        diContainer.BindInstance(SingletonBehaviour<ProfileManager>.Instance);
         
         diContainer.InstantiateComponentOnNewGameObject<SessionMetrics>("SessionMetrics").gameObject.
         transform.parent = this.transform;
