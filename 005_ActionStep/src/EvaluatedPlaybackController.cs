@@ -111,7 +111,7 @@ public class EvaluatedPlaybackController : PlaybackController
         }
 
 		// Evaluation stays paused when ChordChartEvaluationMode is None.
-		exerciseSong.GetWelEvaluator().PauseEvaluation =  (OIMkiHa)(int)VariableDeclarations.Retention.ChordChartEvaluationMode == OIMkiHa.None;
+		exerciseSong.GetWelEvaluator().PauseEvaluation =  UserSettingsManager.Instance.ChordChartEvaluationMode == UserSettingsManager.ChordChartEvaluationModeE.None;
         exerciseSong.Play(false);
     }
 
