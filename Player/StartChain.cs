@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Zenject;
 
 namespace Player
@@ -12,7 +13,9 @@ namespace Player
     /// What the Unity player does at launch with the build's first scene (MainMenu): the ProjectContext with
     /// ProjectInstaller, then the scene's root behaviours (created inactive, their serialized engine-object fields
     /// given blank placeholders), then the scene's context with its installers, then the roots switched on.
-    /// The game's classes are named here as the scene and the ProjectContext prefab name them; one that is not
+    /// Each scene the game loads later (SceneManager.LoadScene/LoadSceneAsync, ZenjectSceneLoader) is set going the
+    /// same way from the scene table (Scenes), as the engine stand-in loads it.
+    /// The game's classes are named here as the scenes and the ProjectContext prefab name them; one that is not
     /// in the build yet is left out of the start and reported in Missing.
     /// </summary>
     public sealed class StartChain
@@ -33,6 +36,44 @@ namespace Player
         /// <summary>Root behaviours whose engine-object fields are a prefab table (MenuManager's pages): blank prefabs, not scene objects.</summary>
         public static readonly string[] PrefabTables = { "MenuManager" };
 
+        /// <summary>One scene the game loads: its SceneContext's installers and its root behaviours.</summary>
+        public sealed class SceneEntry
+        {
+            public string Name;
+            /// <summary>The scene whose context is the parent of this one (Zenject's parent contract name), else the ProjectContext.</summary>
+            public string Parent;
+            public string[] MonoInstallers = new string[0];
+            public string[] NormalInstallers = new string[0];
+            public string[] ScriptableObjectInstallers = new string[0];
+            public string[] RootBehaviours = new string[0];
+            public string[] PrefabTables = new string[0];
+        }
+
+        /// <summary>
+        /// The scene table: the build's scenes (SceneNames.BuildScenes) and the gameplay scenes loaded additively by
+        /// MainGameplayController and MiniGameController (AsyncScene), with what the game's code implies they hold.
+        /// </summary>
+        public static readonly SceneEntry[] Scenes =
+        {
+            new SceneEntry
+            {
+                Name = SceneName, MonoInstallers = SceneMonoInstallers, NormalInstallers = SceneNormalInstallers,
+                ScriptableObjectInstallers = SceneScriptableObjectInstallers, RootBehaviours = RootBehaviours, PrefabTables = PrefabTables,
+            },
+            // The gameplay backgrounds: the camera whose colour follows the score multiplier
+            // (MainGameplayController.UpdateBackgroundColor and the status pop-ups find it in either one).
+            new SceneEntry { Name = "BackgroundScene", RootBehaviours = new[] { "BackgroundSceneCameraController" } },
+            new SceneEntry { Name = "VideoKeyingBackgroundScene", RootBehaviours = new[] { "BackgroundSceneCameraController" } },
+            // The 3D gameplay of the guitar-like instruments (tablature), on top of a background: its installer binds the
+            // lesson's song, evaluator and exercise for the tab blocks; its context's parent is the MainMenu's (the blocks
+            // inject the notation and playtime state bound there) and it registers with the MenuManager.
+            new SceneEntry { Name = "Gameplay3DElements", Parent = SceneName, MonoInstallers = new[] { "TabSceneInstaller" }, RootBehaviours = new[] { "TabBlocks" } },
+            // The 3D gameplay of the voice (SceneVariables.VoiceMainGameplayScene; loaded by MainGameplayController.cs, the
+            // other version of the kept controller), on top of a background: the voice blocks with their camera, beat grid
+            // and lyrics.
+            new SceneEntry { Name = "Gameplay3DVoice", Parent = SceneName, MonoInstallers = new[] { "VoiceSceneInstaller" }, RootBehaviours = new[] { "VoiceBlocks" } },
+        };
+
         public ProjectContext ProjectContext { get; private set; }
         public SceneContext SceneContext { get; private set; }
         public List<GameObject> Roots { get; private set; }
@@ -40,8 +81,13 @@ namespace Player
         /// <summary>The chain's classes that are not in the build, so were not started.</summary>
         public List<string> Missing { get; private set; }
 
-        StartChain()
+        readonly Assembly game;
+        readonly Action<string> log;
+
+        StartChain(Action<string> log)
         {
+            this.log = log;
+            game = Assembly.Load("Assembly-CSharp");
             Roots = new List<GameObject>();
             Missing = new List<string>();
         }
@@ -58,58 +104,82 @@ namespace Player
             File.WriteAllText(Path.Combine(resources, "api_url.txt"), apiAddress);
         }
 
-        /// <summary>Creates the contexts and the root behaviours; the frames are run by the caller (EngineLoop.Run).</summary>
+        /// <summary>Creates the contexts and the root behaviours; the frames are run by the caller (EngineLoop.Run).
+        /// From then on each scene the engine loads is set going from the scene table.</summary>
         public static StartChain Start(Action<string> log)
         {
-            var chain = new StartChain();
-            Assembly game = Assembly.Load("Assembly-CSharp");
-
+            var chain = new StartChain(log);
+            SceneManager.SceneContent = chain.SetGoing;
             EngineLoop.BeginScene(SceneName);
+            return chain;
+        }
 
-            var projectObject = new GameObject("ProjectContext");
-            chain.ProjectContext = projectObject.AddComponent<ProjectContext>();
-            var projectInstallers = new List<MonoInstaller>();
-            foreach (Type type in chain.Find(game, ProjectMonoInstallers, log))
+        /// <summary>What the engine does as a scene loads: its root behaviours, then its context with its installers,
+        /// then the roots switched on. The ProjectContext is made first, once.</summary>
+        void SetGoing(string sceneName)
+        {
+            SceneEntry scene = Scenes.FirstOrDefault(s => s.Name == sceneName);
+            if (scene == null)
             {
-                var installer = (MonoInstaller)projectObject.AddComponent(type);
-                EngineLoop.FillPlaceholders(installer);
-                projectInstallers.Add(installer);
+                log("scene " + sceneName + " is not in the scene table: nothing set going");
+                return;
             }
-            chain.ProjectContext.Installers = projectInstallers;
-            log("ProjectContext: installing " + Names(projectInstallers.Select(i => i.GetType())));
-            chain.ProjectContext.EnsureIsInitialized();
+            if (ProjectContext == null) MakeProjectContext();
 
-            foreach (Type type in chain.Find(game, RootBehaviours, log))
+            var roots = new List<GameObject>();
+            foreach (Type type in Find(scene.RootBehaviours))
             {
                 var go = new GameObject(type.Name);
                 go.SetActive(false);
                 Component root = go.AddComponent(type);
-                if (PrefabTables.Contains(type.Name)) GivePagesACanvas(EngineLoop.FillPrefabPlaceholders(root));
+                if (scene.PrefabTables.Contains(type.Name)) GivePagesACanvas(EngineLoop.FillPrefabPlaceholders(root));
                 else EngineLoop.FillPlaceholders(root);
-                chain.Roots.Add(go);
+                roots.Add(go);
             }
 
             var sceneObject = new GameObject("SceneContext");
-            chain.SceneContext = sceneObject.AddComponent<SceneContext>();
-            var sceneInstallers = chain.Find(game, SceneMonoInstallers, log).Select(t => (MonoInstaller)sceneObject.AddComponent(t)).ToList();
+            var context = sceneObject.AddComponent<SceneContext>();
+            context.ContractNames = new[] { sceneName };
+            if (scene.Parent != null) context.ParentContractNames = new[] { scene.Parent };
+            var sceneInstallers = Find(scene.MonoInstallers).Select(t => (MonoInstaller)sceneObject.AddComponent(t)).ToList();
             foreach (var installer in sceneInstallers)
                 EngineLoop.FillPlaceholders(installer);
-            chain.SceneContext.Installers = sceneInstallers;
-            List<Type> normal = chain.Find(game, SceneNormalInstallers, log);
-            chain.SceneContext.NormalInstallerTypes = normal;
-            List<ScriptableObjectInstaller> scriptable = chain.Find(game, SceneScriptableObjectInstallers, log)
+            context.Installers = sceneInstallers;
+            List<Type> normal = Find(scene.NormalInstallers);
+            context.NormalInstallerTypes = normal;
+            List<ScriptableObjectInstaller> scriptable = Find(scene.ScriptableObjectInstallers)
                 .Select(t => (ScriptableObjectInstaller)ScriptableObject.CreateInstance(t)).ToList();
-            chain.SceneContext.ScriptableObjectInstallers = scriptable;
-            log("SceneContext " + SceneName + ": installing " + Names(sceneInstallers.Select(i => i.GetType()).Concat(normal).Concat(scriptable.Select(s => s.GetType()))));
-            chain.SceneContext.Run();
+            context.ScriptableObjectInstallers = scriptable;
+            log("SceneContext " + sceneName + ": installing " + Names(sceneInstallers.Select(i => i.GetType()).Concat(normal).Concat(scriptable.Select(s => s.GetType()))));
+            context.Run();
+            if (sceneName == SceneName)
+            {
+                SceneContext = context;
+                Roots = roots;
+            }
 
-            foreach (var go in chain.Roots)
+            foreach (var go in roots)
             {
                 log("scene root: " + go.name);
                 go.SetActive(true);
                 foreach (Component root in go.GetComponents<Component>()) LogPagesOpened(root, log);
             }
-            return chain;
+        }
+
+        void MakeProjectContext()
+        {
+            var projectObject = new GameObject("ProjectContext");
+            ProjectContext = projectObject.AddComponent<ProjectContext>();
+            var projectInstallers = new List<MonoInstaller>();
+            foreach (Type type in Find(ProjectMonoInstallers))
+            {
+                var installer = (MonoInstaller)projectObject.AddComponent(type);
+                EngineLoop.FillPlaceholders(installer);
+                projectInstallers.Add(installer);
+            }
+            ProjectContext.Installers = projectInstallers;
+            log("ProjectContext: installing " + Names(projectInstallers.Select(i => i.GetType())));
+            ProjectContext.EnsureIsInitialized();
         }
 
         /// <summary>Logs each page the root's MenuOpened event reports (MenuManager), so the log shows the screens that open.</summary>
@@ -138,7 +208,7 @@ namespace Player
             }
         }
 
-        List<Type> Find(Assembly game, IEnumerable<string> names, Action<string> log)
+        List<Type> Find(IEnumerable<string> names)
         {
             var found = new List<Type>();
             foreach (string name in names)
@@ -146,7 +216,7 @@ namespace Player
                 Type type = game.GetType(name);
                 if (type == null)
                 {
-                    Missing.Add(name);
+                    if (!Missing.Contains(name)) Missing.Add(name);
                     log(name + " is not in the build yet: left out of the start");
                 }
                 else

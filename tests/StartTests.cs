@@ -19,20 +19,43 @@ public class StartTests : IDisposable
     }
 
     // Job: the start installs the ProjectContext and the MainMenu scene context, and PrivarenInitializer's Start
-    // opens the first screens: InitialMenuPage, then, with no signed-in user, AuthStartUpMenuPage.
+    // opens the first screens (InitialMenuPage, then, with no signed-in user, AuthStartUpMenuPage) and runs to its
+    // last step: the app is marked initialized and the LyricsLoader made.
     [Fact]
-    public void StartOpensTheInitialPageThenTheSignInStartPage()
+    public void StartOpensTheInitialPageThenTheSignInStartPageAndRunsToItsEnd()
     {
         var log = new List<string>();
         Player.StartChain.SetApiAddress("http://127.0.0.1:8080");
         Player.StartChain chain = Player.StartChain.Start(log.Add);
         var opened = new List<string>();
         SingletonBehaviour<MenuManager>.Instance.MenuOpened += page => opened.Add(page.GetType().Name);
-        EngineLoop.Run(10);
+        EngineLoop.Run(30);
 
         Assert.Empty(chain.Missing.FindAll(name => name != "PrefabLinkInstaller"));
         Assert.Contains("ProjectContext: installing ProjectInstaller", log);
         Assert.Equal(new[] { "InitialMenuPage", "AuthStartUpMenuPage" }, opened.FindAll(name => name.EndsWith("MenuPage")));
+        Assert.True(SingletonBehaviour<PrivarenInitializer>.Instance.Initialized);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<LyricsLoader>());
+    }
+
+    // Job: a scene the game loads additively is set going from the Player's scene table as it loads (its root
+    // behaviours made and switched on under its own context), and its objects go when it is unloaded.
+    [Fact]
+    public void ALoadedSceneIsSetGoingAndGoesWhenUnloaded()
+    {
+        Player.StartChain.Start(_ => { });
+        var background = new AsyncScene("BackgroundScene", UnityEngine.SceneManagement.LoadSceneMode.Additive);
+        background.Show().Subscribe();
+        EngineLoop.Run(3);
+
+        var camera = UnityEngine.Object.FindObjectOfType<BackgroundSceneCameraController>();
+        Assert.NotNull(camera);
+        Assert.True(camera.isActiveAndEnabled);
+
+        background.Hide().Subscribe();
+        EngineLoop.Run(3);
+        Assert.Null(UnityEngine.Object.FindObjectOfType<BackgroundSceneCameraController>());
+        Assert.NotNull(SingletonBehaviour<MenuManager>.Instance);
     }
 
     // Rule: each context has its own player synth, the one that code outside injection reaches: the app's

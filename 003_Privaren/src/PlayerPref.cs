@@ -190,6 +190,15 @@ public abstract class PlayerPref : IDisposable
     }
   #endregion
 
+  /// <summary>
+  /// Deletes the stored value, so the pref reads its default again.
+  /// </summary>
+  public void Reset()
+     {
+     PlayerPrefs.DeleteKey( keyForValue );
+     ClearCachedValue();
+     }
+
   #region Change Unity PlayerPrefs
   /// <summary>
   /// Set a preference value with the given key in the Unity engine PlayerPrefs system .

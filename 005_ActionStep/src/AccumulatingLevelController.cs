@@ -53,7 +53,7 @@ public static class AccumulatingLevelController
 		UpdateCurrentLevels();
 	}
 
-	private static void OnTaskChanged(SongTask task)
+	private static void OnTaskChanged(Task task)
 	{
 		// A new task clears the flag, so the certificate offer can appear again after the next
 		// song.

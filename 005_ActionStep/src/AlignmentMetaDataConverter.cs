@@ -2,7 +2,6 @@ using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Converters;
-using MusicRepresentations.Utils;
 using UnityEngine;
 
 public class AlignmentMetaDataConverter : CustomCreationConverter<AlignmentMetaData>
@@ -23,10 +22,9 @@ public class AlignmentMetaDataConverter : CustomCreationConverter<AlignmentMetaD
              if((string) jArr["alignerVersion"] != "0.2")
                 return null;
             
-            var target = new AlignmentMetaData();
-            // The payload sits under "data", beside the version field.
-            serializer.Populate(jArr["data"].CreateReader(), target);
-                return target;
+            // The payload sits under "data", beside the version field; read without this converter,
+            // through the type's own constructor.
+            return jArr["data"].ToObject<AlignmentMetaData>();
         } catch {
             return null;
         }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// <summary>
 /// Task data for one find-the-note level.
 /// </summary>
-public class AmpTuneTask : ProficiencyTaskData
+public class AmpTuneTask : MinigameTaskBase
 {
 	public string Title { get; set; }
 	public List<int> Notes { get; set; }

@@ -57,15 +57,15 @@ public abstract class AudioPreset
 		AudioEffectsManager.Volume = value;
 	}
 
-	public void ApplyCalibrationState(AFJRDBA state)
+	public void ApplyCalibrationState(Calibration state)
 	{
 		switch(state)
 		{
-		case AFJRDBA.Default:
+		case Calibration.Default:
 			gainRange = defaultGain;
 			volumeRange = defaultVolume;
 			break;
-		case AFJRDBA.Calibrated:
+		case Calibration.Calibrated:
 			gainRange = calibratedGain;
 			volumeRange = calibratedVolume;
 			break;

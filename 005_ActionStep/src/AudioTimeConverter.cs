@@ -10,9 +10,9 @@ using Zenject;
 public class AudioTimeConverter
 {
     private System.Func<float> widthPerQuarter;
-    private Func<HeDEDfB> getExercise;
+    private Func<EditableSong> getExercise;
 
-    public AudioTimeConverter(Func<HeDEDfB> getExercise, System.Func<float> widthPerQuarter)
+    public AudioTimeConverter(Func<EditableSong> getExercise, System.Func<float> widthPerQuarter)
     {
         this.widthPerQuarter = widthPerQuarter;
         this.getExercise = getExercise;

@@ -7,7 +7,7 @@ using LanleTor;
 /// <summary>
 /// Plays the backing track in Unity 
 /// </summary>
-public class BackingTrackPlayer : MonoBehaviour, IBackingTrackPlayer
+public class BackingTrackPlayer : MonoBehaviour, IBackingTrackPlayer, IBackingTrackStateProvider
 {
     public BackingTrackPlayer() { }
 
@@ -25,6 +25,15 @@ public class BackingTrackPlayer : MonoBehaviour, IBackingTrackPlayer
     /// </summary>
     private readonly Subject<TimeSpan> seekRequestsSubject = new Subject<TimeSpan>();
     public IObservable<TimeSpan> SeekRequested { get { return seekRequestsSubject.AsObservable(); } }
+
+    /// <summary>The playhead's jumps: the seek positions.</summary>
+    public IObservable<TimeSpan> PlayheadJumped { get { return SeekRequested; } }
+
+    /// <summary>PlaybackStateChanged as a stream.</summary>
+    public IObservable<PlaybackState> PlaybackStates
+    {
+        get { return Observable.FromEvent<PlaybackState>(h => PlaybackStateChanged += h, h => PlaybackStateChanged -= h); }
+    }
 
     private const float Volume = 1.0f;
 
@@ -95,6 +104,12 @@ public class BackingTrackPlayer : MonoBehaviour, IBackingTrackPlayer
     {
         get { return loopEndTime; }
         set { loopEndTime = value; }
+    }
+
+    /// <summary>The range played over and over while looping; null when not looping.</summary>
+    public TimeRange? PlaybackLoopRange
+    {
+        get { return Loop ? TimeRange.FromStartAndEnd(LoopStartTime, LoopEndTime) : (TimeRange?)null; }
     }
 
     /// <summary>

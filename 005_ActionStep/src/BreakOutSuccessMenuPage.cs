@@ -64,7 +64,7 @@ public class BreakOutSuccessMenuPage : AnimatedMenuPage<BreakOutSuccessMenuPage>
 		}
 		titleText.text = newTitleText;
 
-		if (!LegacySingleton<Profile>.Instance.IsDummyProfile)
+		if (!ProfileManager.Instance.IsDummyProfile)
 		{
 			Progress.LoadMinigameScore(task, LoadPreviousScore, false);
 		}
@@ -106,6 +106,6 @@ public class BreakOutSuccessMenuPage : AnimatedMenuPage<BreakOutSuccessMenuPage>
 	public void OnGoAgainButtonPressed()
 	{
 		Close();
-		BreakOutMenuPage.Show(task);
+		BreakOutMenuPage.Show(LanleTor.Instance.GetExerciseSong().GetWelEvaluator(), task as MinigameTask);
 	}
 }

@@ -3,14 +3,14 @@ using UnityEngine;
 
 public static class BuildUtils {
 
-    private static SematicVersion s_currentVersion;
+    private static VersionNumber s_currentVersion;
     private static string s_lastBuildRevision;
     private static string s_lastBuildName;
 
     /// <summary>
     /// Takes the revision from its first digit up to the first '-', e.g. "v1.4.2-37" gives "1.4.2".
     /// </summary>
-    public static SematicVersion CurrentVersion() {
+    public static VersionNumber CurrentVersion() {
         string revision = CurrentRevision();
         if (revision == null) {
             return null;
@@ -23,7 +23,7 @@ public static class BuildUtils {
         }
 
         string revisionNumberString = revision.Substring(index).Split('-').First();
-        s_currentVersion = new SematicVersion(revisionNumberString, '.');
+        s_currentVersion = new VersionNumber(revisionNumberString, '.');
         return s_currentVersion;
     }
 

@@ -24,7 +24,7 @@ public class CalibrationMaximumMeasurement : InputCalibration
     private Color targetColor;
     private float colorFade = 0f;
     private string message = string.Empty;
-    private Color currentColor = RGBColor.Green;
+    private Color currentColor = Colors.Green;
 
     private float inputMaximumMeasurementProgress = 0f;
     private float lastWiggleTime;
@@ -134,23 +134,23 @@ public class CalibrationMaximumMeasurement : InputCalibration
         if (inputMaximumMeasurementProgress < measurementProgressRanges[1])
         {
             message = "Strum!";
-            targetColor = currentColor = RGBColor.Green;
+            targetColor = currentColor = Colors.Green;
         }
         else if (inputMaximumMeasurementProgress >= measurementProgressRanges[1] &&
                  inputMaximumMeasurementProgress < measurementProgressRanges[2])
         {
             message = "Keep going!";
             scaleRange = new Vector2(measurementProgressRanges[1], measurementProgressRanges[2]);
-            currentColor = RGBColor.Green;
-            targetColor = RGBColor.Orange;
+            currentColor = Colors.Green;
+            targetColor = Colors.Orange;
         }
         else if (inputMaximumMeasurementProgress >= measurementProgressRanges[2] &&
                  inputMaximumMeasurementProgress <= measurementProgressRanges[3])
         {
             message = "Yeah!";
             scaleRange = new Vector2(measurementProgressRanges[2], measurementProgressRanges[3]);
-            currentColor = RGBColor.Orange;
-            targetColor = RGBColor.Red;
+            currentColor = Colors.Orange;
+            targetColor = Colors.Red;
             wigglePositionDelta = 10f;
         }
         else if (inputMaximumMeasurementProgress > measurementProgressRanges[3] &&
@@ -158,7 +158,7 @@ public class CalibrationMaximumMeasurement : InputCalibration
         {
             message = "Perfect!";
             scaleRange = new Vector2(measurementProgressRanges[3], measurementProgressRanges[4]);
-            targetColor = currentColor = RGBColor.Red;
+            targetColor = currentColor = Colors.Red;
             wigglePositionDelta = 15f;
         }
         else

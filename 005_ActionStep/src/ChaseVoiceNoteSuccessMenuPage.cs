@@ -35,7 +35,7 @@ public class ChaseVoiceNoteSuccessMenuPage : AnimatedMenuPage<ChaseVoiceNoteSucc
 	public void OnGoAgainButtonPressed()
 	{
 		// The task kept from Show reopens the same exercise before this page closes.
-		ChaseVoiceNoteMenuPage.Show(task);
+		ChaseVoiceNoteMenuPage.Show(task as MinigameTask, LanleTor.Instance.GetExerciseSong().GetWelEvaluator());
 		Close();
 	}
 }

@@ -52,6 +52,6 @@ public static class Constants
     private static bool IsSingingTutorialOnImprovedRangeMethod()
     {
         var calibrationPending = !PrivarenSettings.IsFirstVoiceCalibrationDone;
-        return calibrationPending && ProfileManager.CurrentInstrument == Instrument.Singing;
+        return calibrationPending && ProfileManager.CurrentInstrument == Instrument.Voice;
     }
 }

@@ -15,7 +15,7 @@ public class DailyGoalActivityView : MonoBehaviour
     /// <summary>
     /// The best value is shown in bold through rich-text markup.
     /// </summary>
-    public void Initialize(DailyGoal.Status status)
+    public void Initialize(ActivityData.DailyGoalProgress status)
     {
         dial.Initialize(status.CurrentCountScaled, status.TargetScaled);
         heading.text = "Today’s goal";

@@ -1,5 +1,4 @@
 using System.Collections;
-using TGRDIYg;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -48,7 +48,7 @@ public class DailyGoalGraph : BarGraphView<DailyGoalBar, DailyGoalLabel> {
 	public void UpdateScale(int goal, int maxCount) {
 		// Integer division, so goal must be nonzero; count 25 with goal 10 gives 3 goal lines.
 		maxCompletionMultiplier = maxCount / goal + 1;
-		float graphHeight = ((RectTransform)LineProto.transform.parent).HJeOcWA();
+		float graphHeight = ((RectTransform)LineProto.transform.parent).GetHeight();
 
 		//Destroy all existing lines
 		foreach(Transform t in LineProto.transform.parent) {
@@ -73,14 +73,14 @@ public class DailyGoalGraph : BarGraphView<DailyGoalBar, DailyGoalLabel> {
 			createdLines++;
 			DailyGoalGraphLine graphLine = LineProto.transform.parent.InstantiateAndPrepare(LineProto);
 			RectTransform lineRect = (RectTransform)graphLine.transform;
-			lineRect.GaZdUKf(graphParentTransform);
+			lineRect.CopyFrom(graphParentTransform);
 
 			float lineHeight = AdjustCompletion(i);
-			lineRect.GZORFIe(lineHeight * graphHeight);
+			lineRect.SetAnchoredPositionY(lineHeight * graphHeight);
 
 			graphLine.Label.text = (i * goal).ToString();
 			// Later lines get smaller label scales, 1, 1/2, 1/3 and so on.
-			graphLine.Label.BaBGbJA(1.0f / createdLines);
+			graphLine.Label.transform.SetScale(1.0f / createdLines);
 
 			if (i == 1) {
 				graphLine.Label.color = Colors.Green;

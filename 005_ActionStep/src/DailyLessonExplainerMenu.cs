@@ -21,7 +21,7 @@ public class DailyLessonExplainerMenu : DailyLessonMenu
 			block.alpha = 0;
 		}
 
-		ColorEx.SetTextAlpha(ClosingLineText, 0);
+		ColorExtensions.SetAlpha(ClosingLineText, 0);
 	}
 
 	private IEnumerator Start()

@@ -3,7 +3,7 @@ using UniRx;
 /// <summary>
 /// Maps evaluation markers to a flag: true means scoring is off.
 /// </summary>
-public class EvaluationAnnotationHandler : IOIRDGB
+public class EvaluationAnnotationHandler : AnnotationProcessingBase
 {
     private const string DisableEvaluation = "/disableevaluation";
     private const string EnableEvaluation = "/enableevaluation";
@@ -12,8 +12,8 @@ public class EvaluationAnnotationHandler : IOIRDGB
 
     // Observes evaluation enabled or disabled annotations and outputs a boolean.
     public EvaluationAnnotationHandler(IObserver<bool> evaluationDisabledObserver)
-        : base(new[] { EnableEvaluation, DisableEvaluation })
     {
+        _prefixes = new[] { EnableEvaluation, DisableEvaluation };
         this.evaluationDisabledObserver = evaluationDisabledObserver;
     }
 

@@ -106,6 +106,14 @@ public partial class ExerciseSong : MonoBehaviour
         return eventIndex >= 0 && eventIndex < GetExerciseEventCount();
     }
 
+    private readonly BehaviorSubject<ExerciseData> exercises = new BehaviorSubject<ExerciseData>(null);
+
+    /// <summary>The loaded exercise now and each one loaded after it (null when the song forgets it).</summary>
+    public IObservable<ExerciseData> Exercises
+    {
+        get { return exercises; }
+    }
+
     /// <summary>Hands every event of the exercise to the evaluator, replacing what it had.</summary>
     public void LoadExercise(ExerciseData exerciseData)
     {
@@ -120,6 +128,7 @@ public partial class ExerciseSong : MonoBehaviour
             }
         }
         welEvaluator.ebXfeOf();
+        exercises.OnNext(exerciseData);
     }
 
     private ReferenceCounted<Privaren.Analysis.SpectrumFilePreloader> crosstalkData;

@@ -57,7 +57,7 @@ public class FacebookImplPortal : FacebookImpl
 		request.Execute<FacebookLoginInitResponse>(OnFacebookLoginInitCompleted);
 	}
 
-	private void OnFacebookLoginInitCompleted(GenericResponse<FacebookLoginInitResponse> response)
+	private void OnFacebookLoginInitCompleted(ApiResponse<FacebookLoginInitResponse> response)
 	{
 		if (!response.IsSuccess)
 		{
@@ -81,7 +81,7 @@ public class FacebookImplPortal : FacebookImpl
 
 		// The browser page and the polling share this token, which is how the server links the web
 		// login to this client.
-		var url = AddressSettings.WebSiteAddress + "/facebooklogin?t=" + response.Data.Token;
+		var url = ApiAddresses.WebSiteAddress + "/facebooklogin?t=" + response.Data.Token;
 
 		Application.OpenURL(url);
 
@@ -142,7 +142,7 @@ public class FacebookImplPortal : FacebookImpl
 	/// <summary>
 	/// Failed or not-yet-valid responses leave the status unchanged, which keeps the loop polling.
 	/// </summary>
-	private void OnPollingResponse(GenericResponse<FacebookLoginCheckResponse> response)
+	private void OnPollingResponse(ApiResponse<FacebookLoginCheckResponse> response)
 	{
 		if (response.IsSuccess && response.Data.Valid)
 		{

@@ -19,7 +19,7 @@ public class FinalCheckScreen : TroubleshootCanvasUpdater<FinalCheckScreen>
 
         // The input troubleshooter supplies the type in the input menu. Every other menu type uses
         // the clipping one.
-        instrumentType = menuType == TroubleshootCanvasOpener.MenuType.InputTroubleshoot? troubleshootInput.instrumentType : troubleshootClipping.instrumentType;
+        instrumentType = menuType == InputTroubleshootMenuType.InputTroubleshoot? troubleshootInput.instrumentType : troubleshootClipping.instrumentType;
 
         UpdateFinalCheckScreenCanvas();
     }
@@ -33,16 +33,16 @@ public class FinalCheckScreen : TroubleshootCanvasUpdater<FinalCheckScreen>
         string instrumentStr;
         switch (ProfileManager.CurrentInstrument)
         {
-            case Instrument.GUITAR:
+            case Instrument.Guitar:
                 instrumentStr = "Strum your guitar to see if we can hear you.";
                 break;
-            case Instrument.BASS:
+            case Instrument.Bass:
                 instrumentStr = "Strum your bass to see if we can hear you.";
                 break;
-            case Instrument.UKULELE:
+            case Instrument.Ukulele:
                 instrumentStr = "Strum your ukelele to see if we can hear you.";
                 break;
-            case Instrument.KEYBOARD:
+            case Instrument.Piano:
                 instrumentStr = "Play your piano to see if we can hear you.";
                 break;
             default:

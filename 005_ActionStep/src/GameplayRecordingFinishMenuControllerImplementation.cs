@@ -71,7 +71,7 @@ public class GameplayRecordingFinishMenuControllerImplementation : GameplayRecor
                                             
                                             notificationData.OnNext(new GameplayRecordingFinishNotification.NotificationData()
                                             {
-                                                Color = MajorityColorsGuide.Green,
+                                                Color = Theme.Green,
                                                 Text = "Video saved to gallery"
                                             });
                                         }
@@ -79,7 +79,7 @@ public class GameplayRecordingFinishMenuControllerImplementation : GameplayRecor
                                         {
                                             notificationData.OnNext(new GameplayRecordingFinishNotification.NotificationData()
                                             {
-                                                Color = MajorityColorsGuide.Red,
+                                                Color = Theme.Red,
                                                 Text = "Video could not be saved",
                                                 Icon = GameplayRecordingFinishNotification.NotificationData.Icons.Error
                                             });
@@ -106,7 +106,7 @@ public class GameplayRecordingFinishMenuControllerImplementation : GameplayRecor
                                             
                                             notificationData.OnNext(new GameplayRecordingFinishNotification.NotificationData()
                                             {
-                                                Color = MajorityColorsGuide.Green,
+                                                Color = Theme.Green,
                                                 Text = "Video shared"
                                             });
                                         }
@@ -114,7 +114,7 @@ public class GameplayRecordingFinishMenuControllerImplementation : GameplayRecor
                                         {
                                             notificationData.OnNext(new GameplayRecordingFinishNotification.NotificationData()
                                             {
-                                                Color = MajorityColorsGuide.Red,
+                                                Color = Theme.Red,
                                                 Text = "Video wasn't shared",
                                                 Icon = GameplayRecordingFinishNotification.NotificationData.Icons.Error
                                             });
@@ -139,7 +139,7 @@ public class GameplayRecordingFinishMenuControllerImplementation : GameplayRecor
                                             
                                             notificationData.OnNext(new GameplayRecordingFinishNotification.NotificationData()
                                             {
-                                                Color = MajorityColorsGuide.Red,
+                                                Color = Theme.Red,
                                                 Text = "Video deleted",
                                                 Icon = GameplayRecordingFinishNotification.NotificationData.Icons.Error
                                             });
@@ -152,7 +152,7 @@ public class GameplayRecordingFinishMenuControllerImplementation : GameplayRecor
                                             
                                             notificationData.OnNext(new GameplayRecordingFinishNotification.NotificationData()
                                             {
-                                                Color = MajorityColorsGuide.Red,
+                                                Color = Theme.Red,
                                                 Text = "Video could not be deleted",
                                                 Icon = GameplayRecordingFinishNotification.NotificationData.Icons.Error
                                             });

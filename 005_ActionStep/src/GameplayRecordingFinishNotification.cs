@@ -148,7 +148,7 @@ public class GameplayRecordingFinishNotification : MonoBehaviour
 
         public Icons Icon;
         public string Text = string.Empty;
-        public Color Color = MajorityColorsGuide.Green;
+        public Color Color = Theme.Green;
         public float AnimationTime = 0.5f;
         public float StayTime = 1;
     }

@@ -29,7 +29,7 @@ public static class GenresService
 
 	public class GenreEntry
 	{
-		public ULGIARe Genre;
+		public Genre Genre;
 
 		public string Title;
 

@@ -52,7 +52,7 @@ public static class GoogleAnalyticsUtil
     {
         AnalyticsUtil.LogEvent("Onboarding Genre Selected", new Dictionary<string, object>
         {
-            {"genre", UnlockedGenresPopup.GenreToString(genre)}
+            {"genre", GenreConverter.GenreToString(genre)}
         }, true, false);
     }
 

@@ -47,8 +47,8 @@ public class GuitarProBeatLoader
         if (note == null) return false;
         if (note.Effects == null) return false;
         Slide s = note.Effects.Slide;
-        // Both fast and slow slides count here.
-        return (s == Slide.FastSlide || s == Slide.SlowSlide);
+        // Both shift and legato slides count here.
+        return (s == Slide.ShiftSlide || s == Slide.LegatoSlide);
     }
 
     public static bool HasHammerOrPull(Note note)
@@ -62,8 +62,8 @@ public class GuitarProBeatLoader
     {
         if (note == null) return false;
         if (note.Effects == null) return false;
-        // Unlike IsSlide, only a fast slide counts here; a slow slide returns false.
-        return note.Effects.HammerOnPullOff || note.Effects.Slide == Slide.FastSlide;
+        // Unlike IsSlide, only a shift slide counts here; a legato slide returns false.
+        return note.Effects.HammerOnPullOff || note.Effects.Slide == Slide.ShiftSlide;
     }
 
 }

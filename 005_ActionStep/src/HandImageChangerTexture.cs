@@ -16,36 +16,36 @@ public class HandImageChangerTexture : MonoBehaviour
     /// Start at the enum's default value and false. The assigned texture and rotation must match
     /// those defaults.
     /// </summary>
-    private GameState.ColorBlindness prevColorBlindness;
+    private PrivarenSettings.ColorBlindness prevColorBlindness;
     private bool prevLeftHandedMode;
 
     private void OnEnable()
     {
-        if (GameState.ColorBlindnessMode != prevColorBlindness)
+        if (PrivarenSettings.ColorBlindnessMode != prevColorBlindness)
         {
             HandImage.mainTexture = SelectHand();
-            prevColorBlindness = GameState.ColorBlindnessMode;
+            prevColorBlindness = PrivarenSettings.ColorBlindnessMode;
         }
 
-        if (GameState.LeftHandedMode.Value != prevLeftHandedMode)
+        if (PrivarenSettings.leftHandMode != prevLeftHandedMode)
         {
             // 180° about Y mirrors the image horizontally.
-            HandImage.transform.localEulerAngles = GameState.LeftHandedMode.Value ? new Vector3(0f, 180f, 0f) : Vector3.zero;
-            prevLeftHandedMode = GameState.LeftHandedMode.Value;
+            HandImage.transform.localEulerAngles = PrivarenSettings.leftHandMode ? new Vector3(0f, 180f, 0f) : Vector3.zero;
+            prevLeftHandedMode = PrivarenSettings.leftHandMode;
         }
     }
 
     private Texture2D SelectHand()
     {
-        switch (GameState.ColorBlindnessMode)
+        switch (PrivarenSettings.ColorBlindnessMode)
         {
-            case GameState.ColorBlindness.Off:
+            case PrivarenSettings.ColorBlindness.Off:
                 return DefaultHand;
-            case GameState.ColorBlindness.Protanopia:
+            case PrivarenSettings.ColorBlindness.Protanopia:
                 return ProtanopiaHand;
-            case GameState.ColorBlindness.Deuteranopia:
+            case PrivarenSettings.ColorBlindness.Deuteranopia:
                 return DeuteranopiaHand;
-            case GameState.ColorBlindness.Tritanopia:
+            case PrivarenSettings.ColorBlindness.Tritanopia:
                 return TritanopiaHand;
         }
 

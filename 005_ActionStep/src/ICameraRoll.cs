@@ -5,7 +5,7 @@ using UniRx;
 /// </summary>
 public interface ICameraRoll
 {
-	IObservable<dcPeGEB> SaveFileToPhotoGallery(string filePath);
-	IObservable<dcPeGEB> DiscardFile(string filePath);
-	IObservable<dcPeGEB> LaunchShareModalForFile(string filePath);
+	IObservable<NativePluginSingleArgResult> SaveFileToPhotoGallery(string filePath);
+	IObservable<NativePluginSingleArgResult> DiscardFile(string filePath);
+	IObservable<NativePluginSingleArgResult> LaunchShareModalForFile(string filePath);
 }

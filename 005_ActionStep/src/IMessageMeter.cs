@@ -15,12 +15,12 @@ public static class IMessageMeterExtensions
     {
         // An invalid value skips both the label and the fill, so they keep their previous contents
         // and the meter is only hidden.
-        bool hasValue = value.isPossibleDifficulty();
+        bool hasValue = MusicPieceDifficulty2D.HasEstimate(value);
 
         if (hasValue)
         {
-            meter.SetLabel(value.toDifficultyString());
-            meter.SetNormalizedDifficulty(value.normalizedPossibleDifficulty());
+            meter.SetLabel(MusicPieceDifficulty2D.ToDisplayString(value));
+            meter.SetNormalizedDifficulty(MusicPieceDifficulty2D.FloatValue(value));
         }
 
         // Runs in both cases, so a valid value also re-shows a meter hidden earlier.

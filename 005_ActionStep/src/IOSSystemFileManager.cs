@@ -7,7 +7,7 @@ using UnityEngine;
 /// Completes save, discard and share requests by matching a per-call token between the request and
 /// the result JSON pushed into a subject.
 /// </summary>
-public class IOSSystemFileManager: MonoBehaviour, ISystemFileManager 
+public class IOSSystemFileManager: MonoBehaviour, ICameraRoll 
 {
     private readonly Subject<string> saveFileToPhotoGalleryFinished = new Subject<string>();
     private readonly Subject<string> discardFileFinished = new Subject<string>();

@@ -5,7 +5,7 @@
 public interface IPermissionAnalytics
 {
 	void TrackPermissionRequested(PermissionType permissionType);
-	void TrackPermissionRequestResult(PermissionType permissionType, WbNLYOB result);
+	void TrackPermissionRequestResult(PermissionType permissionType, PermissionStatus result);
 	void TrackPermissionRetryDialog(PermissionType permissionType);
 	void TrackOpenApplicationSettings();
 }

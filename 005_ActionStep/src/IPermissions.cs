@@ -5,18 +5,18 @@ public interface IPermissions
 	/// <summary>
 	/// The three fixed-type properties match For with the matching PermissionType.
 	/// </summary>
-	WbNLYOB ForMicrophone { get; }
-	WbNLYOB ForVideoCapture { get; }
-	WbNLYOB ForSystemPhotoGallery { get; }
+	PermissionStatus ForMicrophone { get; }
+	PermissionStatus ForVideoCapture { get; }
+	PermissionStatus ForSystemPhotoGallery { get; }
 
-	WbNLYOB For(PermissionType permissionType);
+	PermissionStatus For(PermissionType permissionType);
 
-	IObservable<WbNLYOB> RequestPermissionForMicrophone();
-	IObservable<WbNLYOB> RequestPermissionForVideoCapture();
-	IObservable<WbNLYOB> RequestPermissionForSystemPhotoGallery();
+	IObservable<PermissionStatus> RequestPermissionForMicrophone();
+	IObservable<PermissionStatus> RequestPermissionForVideoCapture();
+	IObservable<PermissionStatus> RequestPermissionForSystemPhotoGallery();
 	/// <summary>
 	/// The request is returned as an observable that yields the resulting status.
 	/// </summary>
-	IObservable<WbNLYOB> RequestPermissionFor(PermissionType permissionType);
+	IObservable<PermissionStatus> RequestPermissionFor(PermissionType permissionType);
 	void OpenApplicationSettings();
 }

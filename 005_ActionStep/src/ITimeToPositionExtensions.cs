@@ -21,7 +21,7 @@ public static class ITimeToPositionExtensions {
     public static void SetPositionAndWidth(this ITimeToPosition<float> timeToPosition, GameObject gameObject, ITimed timed)
     {
         float startPosition = timeToPosition.GetPositionForStart(timed);
-        RectTransformTools.SetXPosition(gameObject.transform, startPosition);
+        VisualsEpoch.RectTransformLayout.SetAnchoredX(gameObject.transform, startPosition);
     }
 
     public static float GetPositionForStart(this ITimeToPosition<float> timeToPosition, ITimed timed)

@@ -26,7 +26,7 @@ public class InstrumentBackgroundManager: System.IDisposable
     public InstrumentBackgroundManager()
     {
         noiseTexture = Resources.Load<Texture2D>(NoiseTextureName);
-        InstrumentState.InstrumentSwitched += OnInstrumentSwitched;
+        ProfileManager.InstrumentSwitched += OnInstrumentSwitched;
         // Runs once at construction so the materials are set up before any instrument switch
         // happens.
         OnInstrumentSwitched();
@@ -73,7 +73,7 @@ public class InstrumentBackgroundManager: System.IDisposable
         {
             if (currentBackground == null)
             {
-                currentBackground = GetBackgroundForInstrument(InstrumentState.LegacyCurrentInstrument);
+                currentBackground = GetBackgroundForInstrument(ProfileManager.CurrentInstrument);
             }
 
             return currentBackground;
@@ -130,12 +130,12 @@ public class InstrumentBackgroundManager: System.IDisposable
 	/// </summary>
 	public void Dispose()
     {
-        InstrumentState.InstrumentSwitched -= OnInstrumentSwitched;
+        ProfileManager.InstrumentSwitched -= OnInstrumentSwitched;
     }
 
     public void OnInstrumentSwitched()
     {
-        CurrentBackground = GetBackgroundForInstrument(InstrumentState.LegacyCurrentInstrument);
+        CurrentBackground = GetBackgroundForInstrument(ProfileManager.CurrentInstrument);
     }
 
     public Texture2D GetBackgroundForInstrument(Instrument instrument)

@@ -29,7 +29,7 @@ public class InstrumentTypeScreen : TroubleshootCanvasUpdater<InstrumentTypeScre
         LabelInstrument.GetComponent<Text>().text = "What kind of " + selectedInstrument.DisplayString().ToLower() + " are you using right now?";
 
         // Show bullet menu configurations
-        if (menuType == TroubleshootSections.InputTroubleshoot && selectedInstrument == Instrument.Piano)
+        if (menuType == InputTroubleshootMenuType.InputTroubleshoot && selectedInstrument == Instrument.Piano)
         {
             MidiButton.SetActive(true);
         }

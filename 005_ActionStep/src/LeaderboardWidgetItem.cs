@@ -16,8 +16,8 @@ public class LeaderboardWidgetItem : MonoBehaviour
 			border.color = borderColor.Value;
 		}
 
-		var profileImageUrl = userId.GetImageUrl(ProfileImageUtils.ImageType.S);
-		profileImageUrl.DownloadImage(texture2d =>
+		var profileImageUrl = ProfileImageLoader.GetProfileImageUrl(userId, ProfileImageLoader.ImageSize.S);
+		ProfileImageLoader.LoadProfileImage(profileImageUrl, texture2d =>
 		{
 			if (texture2d == null)
 				return;

@@ -16,7 +16,7 @@ public class LineWave : MonoBehaviour {
 	public bool centCrest = true;
 	public float walkAuto;
 
-	private fTEJRLe updater;
+	private IUpdater updater;
 
 	float walkShift;
 	LineRenderer lrComp;
@@ -56,7 +56,7 @@ public class LineWave : MonoBehaviour {
 		_walkShiftChangePerSeconds = walkAuto / size;
 	}
 
-    public void SetUpdater(fTEJRLe newUpdater)
+    public void SetUpdater(IUpdater newUpdater)
     {
         this.updater = newUpdater;
         this.updater.AddUpdateCallback(ExecuteUpdate);

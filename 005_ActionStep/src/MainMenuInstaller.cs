@@ -10,7 +10,7 @@ public class MainMenuInstaller : MonoInstaller<MainMenuInstaller>
                 Container.BindInterfacesAndSelfTo<fWQaNPB>().AsSingle();
                 Container.BindInterfacesTo<AdLessonController>().AsSingle();
                 Container.BindInterfacesTo<AdLessonsManager>().AsSingle();
-                Container.BindInterfacesTo<NotationManager>().AsSingle();
+                Container.BindInterfacesAndSelfTo<NotationManager>().AsSingle();
                 Container.BindInterfacesTo<LyricsModeController>().AsSingle();
 
                 Container.Bind<MicSignalFeeder>().AsSingle();
@@ -43,5 +43,10 @@ public class MainMenuInstaller : MonoInstaller<MainMenuInstaller>
                 // Built by hand because it needs AudioEngine.Instance.
                 var feedbackDetector = new FeedbackDetector();
                 Container.BindInterfacesAndSelfTo<FeedbackDetector>().FromInstance(feedbackDetector);
+
+                // What the mixer (MixerController, the mixer pages, the voice lyrics page) is injected with: the
+                // gameplay controller's song events as streams and the mixer's analytics events.
+                Container.Bind<MainGameplayEvents>().AsSingle();
+                Container.Bind<InstrumentMixerAnalytics>().AsSingle();
         }
 }

@@ -12,7 +12,7 @@ public static class MeasureExtensionHelpers
 	public static int AddMeasuresToCoverDuration(MusicScore.MusicScoreTab tab, TimeSpan duration, MusicScoreTimeGrid timeGrid)
 	{
 		MusicScore.TabMeasure TabMeasure = tab.TabMeasures.Last();
-		float lengthInQuarterNotesMultiplier = TabMeasure.DurationInQuarterNotes();
+		float lengthInQuarterNotesMultiplier = (float)TabMeasure.MeasureDurationInQuarterNotes();
 		double num = tab.TicksToQuarterNoteBeats(TabMeasure.GetMeasureEndTick(tab.TicksPerQuarter));
 		TimeSpan audioTimeForRolledOutBeatTime = timeGrid.GetAudioTimeForRolledOutBeatTime(num);
 		int result = 0;

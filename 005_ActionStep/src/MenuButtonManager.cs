@@ -16,6 +16,8 @@ public class MenuButtonManager : MonoBehaviour
     public CanvasGroup MenuBarCanvasGroup;
     /// <summary>Where the buttons are placed; this object when not set.</summary>
     public RectTransform ButtonContainer;
+    /// <summary>The bottom row's search button, shown only while a page offers search; may be unset.</summary>
+    public UnityEngine.UI.Button SearchButton;
 
     public TopMenuButton TopMenuButtonPrefab;
     public BottomMenuButton BottomMenuButtonPrefab;

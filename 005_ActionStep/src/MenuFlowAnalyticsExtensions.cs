@@ -9,11 +9,11 @@ public static class MenuFlowAnalyticsExtensions
 	/// </summary>
 	public static void SettingsAccessed(string action)
 	{
-		AnalyticsAdapter.LogEvent("Settings Accessed", "Menu", string.Empty, new Dictionary<string, string>() { { "Settings Accessed Action", action } }, true, false);
+		Analytics.LogEvent("Settings Accessed", "Menu", string.Empty, new Dictionary<string, string>() { { "Settings Accessed Action", action } }, true, false);
 	}
 
 	public static void ProfileAccessed(string action)
 	{
-		AnalyticsAdapter.LogEvent("Profile Accessed", "Menu", string.Empty, new Dictionary<string, string>() { { "Profile Accessed Action", action } }, true, true);
+		Analytics.LogEvent("Profile Accessed", "Menu", string.Empty, new Dictionary<string, string>() { { "Profile Accessed Action", action } }, true, true);
 	}
 }

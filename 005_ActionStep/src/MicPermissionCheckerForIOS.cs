@@ -29,10 +29,10 @@ public static class MicPermissionCheckerForIOS
     static extern int iOSGetMicrophonePermissionStatus();
     /// <summary>
     /// There is no platform check here. The native int is cast directly, so its numbering must
-    /// match MicPermissionStatus.
+    /// match MicrophonePermission.PermissionState.
     /// </summary>
-    public static MicPermissionStatus GetMicPermissionStatus()
+    public static MicrophonePermission.PermissionState GetMicPermissionStatus()
     {
-        return (MicPermissionStatus)iOSGetMicrophonePermissionStatus();
+        return (MicrophonePermission.PermissionState)iOSGetMicrophonePermissionStatus();
     }
 }

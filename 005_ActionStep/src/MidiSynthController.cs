@@ -4,9 +4,9 @@ using UniRx;
 using Privaren;
 
 public class MidiSynthController {
-    private MidiSettings m_Settings;
+    private MidiFeaturesService m_Settings;
 
-    public MidiSynthController(MidiSettings settings, PlayerSynthProxy synthProxy) {
+    public MidiSynthController(MidiFeaturesService settings, PlayerSynthProxy synthProxy) {
         // Every emitted value, repeats included, toggles the enabled state on whatever synth is
         // loaded; the load and unload below react only to changes.
         settings.MidiEnabled.Do(delegate (bool enabled) {
@@ -23,9 +23,9 @@ public class MidiSynthController {
         if (enabled) {
             // Loading happens before the DoWithSynth call so sensitivity, volume and the enabled
             // state apply to the newly loaded piano.
-            synthProxy.LoadSynth(Privaren.AudioEngine.Instance, SynthFactory.SFZFilename("PianoSmall"), 70f);
+            synthProxy.LoadSynth(AudioEngine.Instance, SynthFactory.SFZFilename("PianoSmall"), 70f);
             synthProxy.DoWithSynth(delegate (PlayerSynth synth) {
-                synth.SetSensitivity(MidiSensitivitySettings.GetSensitivity());
+                synth.SetSensitivity(AppSettings.GetMidiSensitivity());
                 synth.SetVolume(1f);
                 synth.SetEnabled(enabled);
             });

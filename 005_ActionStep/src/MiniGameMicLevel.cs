@@ -29,7 +29,7 @@ public class MiniGameMicLevel : MonoBehaviour
 	/// </summary>
 	private void Init()
 	{
-		exerSong = LanleTor.AboutThisPlay.GetDefaultExerciseSong();
+		exerSong = LanleTor.Instance.GetExerciseSong();
 
 		if (exerSong == null)
 		{
@@ -53,11 +53,11 @@ public class MiniGameMicLevel : MonoBehaviour
 		// Levels below 0.05 show red; anything at or above shows green.
 		if (slider.value < redMicValue)
 		{
-			sliderImage.color = VisualConstants.redColor;
+			sliderImage.color = MiniGame.redMic;
 		}
 		else
 		{
-			sliderImage.color = VisualConstants.greenColor;
+			sliderImage.color = MiniGame.greenMic;
 		}
 	}
 }

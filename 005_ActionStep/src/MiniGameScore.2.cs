@@ -46,7 +46,7 @@ public class MiniGameScore : MonoBehaviour
 	{
 		Init();
 
-		if(MiniGameMain.syllabus == Instrument.Piano && MiniGameMain.gameType == MiniGame.Types.Lick_Play)
+		if(MiniGameMain.syllabus == Instrument.Piano && MiniGameMain.gameType == MiniGame.Content.Lick_Play)
 		{
 			scoreText.fontSize = 70;
 			if(boldFont != null)
@@ -56,7 +56,7 @@ public class MiniGameScore : MonoBehaviour
 
 	private void Init()
 	{
-		if(MiniGameMain.gameType == MiniGame.Types.Lick_Play)
+		if(MiniGameMain.gameType == MiniGame.Content.Lick_Play)
 		{
 			icon.gameObject.SetActive(true);
 			// Lick games use a smaller repeat icon at a fixed spot and return before the
@@ -75,9 +75,9 @@ public class MiniGameScore : MonoBehaviour
 
 			switch (MiniGameMain.syllabus)
 			{
-				case Instrument.guitar:
+				case Instrument.Guitar:
 				case Instrument.Bass:
-				case Instrument.ukulele:
+				case Instrument.Ukulele:
 					icon.spriteName = "IconChordDiagrams";
 					break;
 					
@@ -103,7 +103,7 @@ public class MiniGameScore : MonoBehaviour
 		// appear, since a null suffix concatenates as nothing.
 		this.maxScore = maxScore;
 
-		if(MiniGameMain.gameType == MiniGame.Types.Lick_Play)
+		if(MiniGameMain.gameType == MiniGame.Content.Lick_Play)
 		{
 			extraString = " of " + maxScore;
 		}
@@ -111,14 +111,14 @@ public class MiniGameScore : MonoBehaviour
 		{
 			switch (MiniGameMain.gameMode)
 			{
-				case MiniGame.Modes.None:
-				case MiniGame.Modes.Combo:
+				case MiniGame.GameMode.None:
+				case MiniGame.GameMode.Combo:
 					extraString = string.Empty;
 					break;
 
-				case MiniGame.Modes.Practice:
-				case MiniGame.Modes.Once:
-				case MiniGame.Modes.Round:
+				case MiniGame.GameMode.Practice:
+				case MiniGame.GameMode.Once:
+				case MiniGame.GameMode.Round:
 					extraString = " / " + maxScore;
 					break;
 
@@ -135,10 +135,10 @@ public class MiniGameScore : MonoBehaviour
 
 		switch (MiniGameMain.gameMode)
 		{
-			case MiniGame.Modes.None:
-			case MiniGame.Modes.Combo:
+			case MiniGame.GameMode.None:
+			case MiniGame.GameMode.Combo:
 			default:
-				if(MiniGameMain.gameType == MiniGame.Types.Lick_Play)
+				if(MiniGameMain.gameType == MiniGame.Content.Lick_Play)
 					scoreText.text = score + 1 + extraString; // We need this to react on the next beat
 				else
 					scoreText.text = score + extraString;
@@ -146,9 +146,9 @@ public class MiniGameScore : MonoBehaviour
 
 			// These modes show the number of the item being played, one ahead of the score, e.g.
 			// "3 / 8" after two correct; at a score of 8 of 8 it stays "8 / 8".
-			case MiniGame.Modes.Practice:
-			case MiniGame.Modes.Once:
-			case MiniGame.Modes.Round:
+			case MiniGame.GameMode.Practice:
+			case MiniGame.GameMode.Once:
+			case MiniGame.GameMode.Round:
 				// Make sure we don't add too many score (can happen at the end, when we want to show "Finish")
 				if(score + 1 <= maxScore)
 					scoreText.text = score + 1 + extraString;

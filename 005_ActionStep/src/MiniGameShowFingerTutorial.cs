@@ -5,6 +5,6 @@ public class MiniGameShowFingerTutorial : MonoBehaviour
     public void ShowFingerColorsPopupPage()
     {
         // Opens the finger-colours popup; intended as a button handler.
-        SimpleMenuPageBase<FingerColorsPopup>.Show();
+        SimpleMenuPage<FingerColorsPopup>.Show();
     }
 }

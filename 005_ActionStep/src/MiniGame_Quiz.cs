@@ -140,7 +140,7 @@ public class MiniGame_Quiz : MonoBehaviour {
                 imageQuestionGO.transform.parent.localPosition = new Vector3(0, 0, 0);
 
                 // load image
-                Texture texture = miniGameMain.ListOfTexturesForQuiz[current.questionLink];
+                Texture texture = miniGameMain.listOfTexturesForQuiz[current.questionLink];
 
                 // Fits the texture into the box while keeping its aspect ratio. With an 800x600
                 // box, a 400x400 texture becomes 600x600 (height-bound), and a 1600x800 texture
@@ -175,7 +175,7 @@ public class MiniGame_Quiz : MonoBehaviour {
                 audioQuestionGO.transform.parent.localPosition = new Vector3(0, 0, 0);
 
                 // get audio clip
-                miniGameMain.ListOfAudiosForQuiz.TryGetValue(current.questionLink, out audioQuestion);
+                miniGameMain.listOfAudiosForQuiz.TryGetValue(current.questionLink, out audioQuestion);
                 // The clip plays one second after the question appears. If no clip was found for
                 // the link, only the speaker animation plays.
                 StartCoroutine(PlaySound());

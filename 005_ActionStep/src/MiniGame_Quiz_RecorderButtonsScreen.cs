@@ -1,4 +1,3 @@
-using MusicBricks.Foundation;
 using UnityEngine;
 
 public class MiniGame_Quiz_RecorderButtonsScreen : MonoBehaviour

@@ -311,6 +311,11 @@ public class Mission : Graph.TreeNode<Mission>, IVisitable<Mission>, IRateable, 
         return Tasks != null && Tasks.Contains(task) && Tasks.All(t => t.IsCompleted);
     }
 
+    public bool HasTask(Task task)
+    {
+        return Tasks.Contains(task);
+    }
+
     public bool IsLastTask(Task task)
     {
         // For a task not in this mission, IndexOf gives -1, so this is true only when Tasks is

@@ -5,24 +5,24 @@ using System.Collections.Generic;
 /// </summary>
 public static class MissionAnalyticsUtil {
     
-    public static void MissionStarted(SyllabusMission mission) {
+    public static void MissionStarted(Mission mission) {
         // The same event is sent twice with opposite flag pairs, and the id key differs: "id" in
         // the first call, "mission_id" in the second. Change both calls together.
-        AnalyticsManager.SendEventWithProperties("Mission Started", "Game", string.Empty, new Dictionary<string, string> { {"name", mission.Title}, {"id", mission.Id}, { "Mission Started Skill Test", mission.IsSkillTest.ToString() } }, false, true);
-        AnalyticsManager.SendEventWithProperties("Mission Started", "Game", string.Empty, new Dictionary<string, string> { {"name", mission.Title}, {"mission_id", mission.Id}, { "Mission Started Skill Test", mission.IsSkillTest.ToString() } }, true, false);
+        Analytics.LogEvent("Mission Started", "Game", string.Empty, new Dictionary<string, string> { {"name", mission.Title}, {"id", mission.Id}, { "Mission Started Skill Test", mission.IsSkillTest.ToString() } }, false, true);
+        Analytics.LogEvent("Mission Started", "Game", string.Empty, new Dictionary<string, string> { {"name", mission.Title}, {"mission_id", mission.Id}, { "Mission Started Skill Test", mission.IsSkillTest.ToString() } }, true, false);
     }
 
-    public static void MissionFinished(SyllabusMission mission) {
-        AnalyticsManager.SendEventWithProperties("Mission Finished", "Game", string.Empty, new Dictionary<string, string> { {"name", mission.Title}, {"id", mission.Id}, { "Mission Finished Skill Test", mission.IsSkillTest.ToString() } }, false, true);
-        AnalyticsManager.SendEventWithProperties("Mission Finished", "Game", string.Empty, new Dictionary<string, string> { {"name", mission.Title}, {"mission_id", mission.Id}, { "Mission Finished Skill Test", mission.IsSkillTest.ToString() } }, true, false);
+    public static void MissionFinished(Mission mission) {
+        Analytics.LogEvent("Mission Finished", "Game", string.Empty, new Dictionary<string, string> { {"name", mission.Title}, {"id", mission.Id}, { "Mission Finished Skill Test", mission.IsSkillTest.ToString() } }, false, true);
+        Analytics.LogEvent("Mission Finished", "Game", string.Empty, new Dictionary<string, string> { {"name", mission.Title}, {"mission_id", mission.Id}, { "Mission Finished Skill Test", mission.IsSkillTest.ToString() } }, true, false);
     }
 
     /// <summary>
     /// choice is true when the player accepted the suggestion. It is sent once, with both flags
     /// true, as bool.ToString() text ("True" or "False").
     /// </summary>
-    public static void SkillTestSuggested(SyllabusMission lockedMission, SyllabusMission skillTest, bool choice) {
-        AnalyticsManager.SendEventWithProperties(
+    public static void SkillTestSuggested(Mission lockedMission, Mission skillTest, bool choice) {
+        Analytics.LogEvent(
             "Skill Test Suggested",
             "Game",
             string.Empty,

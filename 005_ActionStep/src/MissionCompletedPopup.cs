@@ -16,8 +16,8 @@ public class MissionCompletedPopup : AnimatedMenuPage<MissionCompletedPopup> {
         base.Awake();
         // The highscore sound is loaded and played as soon as the page wakes, before Show chooses
         // the instrument.
-        levelUpSound = AudioEngine.Instance.LoadSoundEffect(AudioEngineExtensions.SoundEffect.SES_Highscore);
-        levelUpSound.Play(GameSettings.SoundEffectVolume, false, false);
+        levelUpSound = AudioEngine.Instance.LoadSoundClip(SoundClips.ClipId.SES_Highscore);
+        levelUpSound.Play(PrivarenSettings.SoundEffectVolume, false, false);
     }
 
     protected override void OnDestroy() {
@@ -62,7 +62,7 @@ public class MissionCompletedPopup : AnimatedMenuPage<MissionCompletedPopup> {
         Sounds.PlayEndSound();
         // The level sound follows the end sound by one second.
         yield return new WaitForSeconds(1.0f);
-        Sounds.PlayLevelSound(EvaluationMenuSounds.LevelSound.Privaren);
+        Sounds.PlayLevelSound(EvaluationMenuSounds.SkillGroup.Privaren);
     }
 
     public void OkayButtonClicked() {

@@ -15,10 +15,10 @@ public class MockBackingTrackStateProvider : MonoBehaviour, IBackingTrackStatePr
     /// </summary>
     private IObservable<TimeSpan> playheadJumped = Observable.Never<TimeSpan>(); 
     /// <summary>
-    /// Replays the latest state to new subscribers; it reports Busy until Update publishes a
+    /// Replays the latest state to new subscribers; it reports Buffering until Update publishes a
     /// change.
     /// </summary>
-    private readonly BehaviorSubject<PlaybackState> playbackState = new BehaviorSubject<PlaybackState>(PlaybackState.Busy);
+    private readonly BehaviorSubject<PlaybackState> playbackState = new BehaviorSubject<PlaybackState>(PlaybackState.Buffering);
 
     public void Update()
     {
@@ -57,7 +57,7 @@ public class MockBackingTrackStateProvider : MonoBehaviour, IBackingTrackStatePr
         {
             // Playing while InAir is at or below SongLength. Example: with SongLength 10 s,
             // playback stops once InAir reaches 12 s.
-            return CurrentPlaybackPositionInAir <= SongLength ? PlaybackState.Playing : PlaybackState.Stopped;
+            return CurrentPlaybackPositionInAir <= SongLength ? PlaybackState.Playing : PlaybackState.ReachedEnd;
         }
     }
 

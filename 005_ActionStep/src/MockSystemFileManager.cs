@@ -5,7 +5,7 @@ using UniRx;
 /// Each operation alternates its result, failing first, then succeeding, then failing again, so
 /// both UI paths can be exercised.
 /// </summary>
-public class MockSystemFileManager:ISystemFileManager
+public class MockSystemFileManager:ICameraRoll
 {
 
     private bool shareSuccess = false;

@@ -34,10 +34,10 @@ public static class NVPermissionStatus
 	}
 
 	/// <summary>
-	/// The native int is cast directly, so its values must match the MicPermissionStatus member
+	/// The native int is cast directly, so its values must match the PermissionState member
 	/// values.
 	/// </summary>
-	public static MicrophonePermissionManager.MicPermissionStatus GetMicrophonePermissionStatus() {
-		return (MicrophonePermissionManager.MicPermissionStatus)iOSGetMicrophonePermissionStatus();
+	public static MicrophonePermission.PermissionState GetMicrophonePermissionStatus() {
+		return (MicrophonePermission.PermissionState)iOSGetMicrophonePermissionStatus();
 	}
 }

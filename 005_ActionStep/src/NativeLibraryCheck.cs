@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Reflection;
-using PrivarenNative;
+using static PrivarenNative;
 
 internal static class NativeLibraryCheck
 {
@@ -44,7 +44,7 @@ internal static class NativeLibraryCheck
             {
                 "Contact support"
             }, (Action<int?>)OnProblemPopupClosed, false);
-            StartupErrorReporter.Report("Unknown issue");
+            ErrorReporter.ReportStartupFailure("Unknown issue");
             return false;
         }
         return true;

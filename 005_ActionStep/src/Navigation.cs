@@ -84,7 +84,7 @@ public class PageItem : NavigationItem
     /// <summary>
     /// Found once through reflection and then kept, so the count event is subscribed only once.
     /// </summary>
-    private aNTPdfB notificationHandler;
+    private BindableInt notificationHandler;
     
     #region Public Properties
     public string Text { get; private set; }
@@ -120,8 +120,8 @@ public class PageItem : NavigationItem
                 return 0;
             }
 
-            notificationHandler = fieldInfo.GetValue(null) as aNTPdfB;
-            notificationHandler.NotificationCountChanged += OnNotificationCountChanged;
+            notificationHandler = fieldInfo.GetValue(null) as BindableInt;
+            notificationHandler.BindOnValueChangeCallback(OnNotificationCountChanged);
         }
 
         return notificationHandler.NotificationCount;

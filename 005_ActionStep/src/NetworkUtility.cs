@@ -52,12 +52,12 @@ public static class NetworkUtility {
 
     private static NativeAudioFile CreateNativeFile(NativeFileRegion.Handle fileHandle) {
         // Half the engine rate, e.g. 48000 gives 24000.
-        var sampleRate = AudioEngine.Instance.SampleRate() / 2;
+        var sampleRate = AudioEngine.SampleRate / 2;
         return new NativeAudioFile(fileHandle, sampleRate, true, null);
     }
 
     private static string TemporaryDirectory {
-        get { return PathUtils.TemporaryDirectory(); }
+        get { return FileStorage.GetTempPath(); }
     }
 
     /// <summary>

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using Drasaren.AudioUtilities;
 
 /// <summary>
 /// This is not a MonoBehaviour, so its coroutines run on the shared CoroutineRunner.
@@ -23,29 +22,29 @@ public class NotesResultEffect
 
 	public void PlaySuccessSound()
 	{		
-		ShowResultSounds( NGaSVFf.WOVOAbB.SES_SuccessSound, NGaSVFf.WOVOAbB.SES_SuccessLoop, 0.7f);
+		ShowResultSounds( SoundClips.ClipId.SES_SuccessSound, SoundClips.ClipId.SES_SuccessLoop, 0.7f);
 	}
 
 	public void PlayFailSound()
 	{
-		ShowResultSounds( NGaSVFf.WOVOAbB.SES_FailSound, NGaSVFf.WOVOAbB.SES_FailLoop, 0.6f );
+		ShowResultSounds( SoundClips.ClipId.SES_FailSound, SoundClips.ClipId.SES_FailLoop, 0.6f );
 	}
 
 	public void PlaySuccess80PrecisionSound()
 	{
-		ShowResultSounds( NGaSVFf.WOVOAbB.SES_SuccessSound, NGaSVFf.WOVOAbB.SES_NormalLoop );
+		ShowResultSounds( SoundClips.ClipId.SES_SuccessSound, SoundClips.ClipId.SES_NormalLoop );
 	}
 
 	/// <summary>
 	/// firstSoundTimePercent is the share of the first clip that plays before the loop starts. For
 	/// a 2 s clip at 0.7, the loop starts at 1.4 s, overlapping the tail.
 	/// </summary>
-	protected void ShowResultSounds( NGaSVFf.WOVOAbB firstSound, NGaSVFf.WOVOAbB secondSound, float firstSoundTimePercent = 0.7f )
+	protected void ShowResultSounds( SoundClips.ClipId firstSound, SoundClips.ClipId secondSound, float firstSoundTimePercent = 0.7f )
 	{
 		this._playSoundsCoroutine = SingletonBehaviour<CoroutineRunner>.Instance.StartCoroutine( this.PlayResultSounds( firstSound, secondSound, firstSoundTimePercent ) );
 	}
 
-	private IEnumerator PlayResultSounds( NGaSVFf.WOVOAbB firstSound, NGaSVFf.WOVOAbB secondSound, float firstSoundTimePercent = 0.7f )
+	private IEnumerator PlayResultSounds( SoundClips.ClipId firstSound, SoundClips.ClipId secondSound, float firstSoundTimePercent = 0.7f )
 	{
 		// Nothing plays while the advertisement page is visible. This is checked once, before the
 		// sounds start.
@@ -58,8 +57,8 @@ public class NotesResultEffect
 
 		var audioEngine = AudioEngine.Instance;
 
-		this.clip = NGaSVFf.EaSdGBe( audioEngine, firstSound );
-		this.loopClip = NGaSVFf.EaSdGBe( audioEngine, secondSound );
+		this.clip = SoundClips.LoadSoundClip( audioEngine, firstSound );
+		this.loopClip = SoundClips.LoadSoundClip( audioEngine, secondSound );
 
 		this.clip.Play( PrivarenSettings.SoundEffectVolume, false );
 		yield return new WaitForSeconds( ( float )this.clip.Length.TotalSeconds * firstSoundTimePercent );
@@ -67,7 +66,7 @@ public class NotesResultEffect
 		this.loopClip.Play( PrivarenSettings.SoundEffectVolume, true );
 	}
 
-	public void PlayFullCircleEffect( NGaSVFf.WOVOAbB sound, float delay, bool loop = false )
+	public void PlayFullCircleEffect( SoundClips.ClipId sound, float delay, bool loop = false )
 	{
 		// An effect that is still playing is not interrupted, and the new request is dropped. A
 		// finished clip is disposed before it is replaced.
@@ -79,7 +78,7 @@ public class NotesResultEffect
 			this.effectClip.Dispose();
 		}
 
-		this.effectClip = NGaSVFf.EaSdGBe( AudioEngine.Instance, sound );
+		this.effectClip = SoundClips.LoadSoundClip( AudioEngine.Instance, sound );
 				
 		this._playSoundsNotMuteCoroutine = SingletonBehaviour<CoroutineRunner>.Instance.StartCoroutine( this.PlaySoundAfterDelayNotMute( delay, loop ) );
 	}

@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// Subclasses raise the event whenever GetNotificationCount may return a new value.
 /// </summary>
-public abstract class NotificationCounter : COECeDA
+public abstract class NotificationCounter : BaseAction
 {
 	public event Action NotificationCountChanged;
 

@@ -20,7 +20,7 @@ public class TabEditorYToStringConverter
     public int StringCount
     {
         // Falls back to six strings when no score has been set.
-        get { return musicScoreData != null ? musicScoreData.Tuning.OpenStringMidiNotes.Count : 6; }
+        get { return musicScoreData != null ? musicScoreData.Tuning.OpenStringMidiNotes.Length : 6; }
     }
 
     public void SetMusicScoreData(MusicScoreTab musicScoreData)
@@ -53,7 +53,7 @@ public class TabEditorYToStringConverter
     {
         // The strings share 360 units, so 6 strings are 60 apart. Throws or divides by zero if
         // there is no tuning or no strings.
-        return (360.0f / musicScoreData.Tuning.OpenStringMidiNotes.Count);
+        return (360.0f / musicScoreData.Tuning.OpenStringMidiNotes.Length);
     }
 
     public List<int> GetStringsIntersectedByLine(Vector2 p1, Vector2 p2)

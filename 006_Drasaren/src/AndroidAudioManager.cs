@@ -117,9 +117,9 @@ public class AndroidAudioManager : PlatformAudioManager
 		}
 		else
 		{
-			// Requires Initialize to have run first; handle stays null in the editor or if
-			// Initialize was never called.
-			handle.Call("onAppResume");
+			// handle stays null in the editor, off Android or if Initialize was never called: then
+			// there is no Java side to tell.
+			if (handle != null) handle.Call("onAppResume");
 			AudioEngine.Instance.Resume().Subscribe();
 		}
 	}

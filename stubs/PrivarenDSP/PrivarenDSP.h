@@ -93,8 +93,12 @@ int64_t dsp_now(void);
 typedef struct DspRingBuffer DspRingBuffer;
 void dsp_ring_retain(DspRingBuffer *ring);
 void dsp_ring_release(DspRingBuffer *ring);
-int dsp_ring_write_zeros(DspRingBuffer *ring, int count);
+/* Appends count samples (zeros when samples is NULL) as far as there is room; returns how many. */
+int dsp_ring_write(DspRingBuffer *ring, const float *samples, int count);
 int dsp_ring_discard(DspRingBuffer *ring, int count);
+
+/* In-place complex FFT without scaling (vector.c): sign -1 forward, +1 inverse; any n. */
+void dsp_fft(double *re, double *im, int n, int sign);
 
 /* 16-bit PCM WAV (audio.c): decoded to float channels at rate; returns 0 on anything else. */
 typedef struct {

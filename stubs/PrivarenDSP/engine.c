@@ -1,12 +1,17 @@
 /* Stand-in for PrivarenDSP (the game's native audio library): the audio engine (AudioEngine) and what
- * hangs on it. The engine has one silent input device and one output device that plays nothing. Once
- * started, a thread runs its buffers in real time: input, output and mixdown consumers get silence,
- * producers' samples are taken and dropped, files played by a producer advance. States, selected
- * devices, device types and settings go to the managed side as JSON, as the wrappers expect. Effects,
- * synths and reverb take their settings and make silence; metering of the silent input reads zero and
- * never clips; no feedback is detected; MIDI has no devices. */
+ * hangs on it. The engine has one input device and one output device that plays nothing. The input is
+ * the 16-bit PCM WAV named by the setting (environment variable) PRIVAREN_INPUT_WAV, read when the
+ * engine starts and converted to the engine's rate: it starts when something first records (the first
+ * input consumer) and runs in real time from then, channel 0 the left (or only) channel, channel 1 the
+ * right, then silence; without the setting the input is silent. Once started, a thread runs the buffers
+ * in real time: input consumers get the input's samples, output and mixdown consumers get silence,
+ * producers' samples are taken and dropped, files played by a producer advance. The input level, the RMS
+ * monitors and the clipping detectors read the input's samples. States, selected devices, device types
+ * and settings go to the managed side as JSON, as the wrappers expect. Effects, synths and reverb take
+ * their settings and make silence; no feedback is detected. MIDI is in midi.c. */
 #include "PrivarenDSP.h"
 
+#include <math.h>
 #include <pthread.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -34,9 +39,14 @@ typedef struct {
     int threadStarted;
     int stopThread;
     DspLimiterSettings limiter;
+    DspPcm input;         /* the PRIVAREN_INPUT_WAV file at the engine's rate (no frames without it) */
+    char inputPath[1024];
+    int inputPosition;    /* frames of the input already delivered */
+    int inputStarted;     /* set by the first input consumer */
+    float inputLevel;     /* RMS of the latest buffer of channel 0 */
 } DspEngine;
 
-enum { NODE_INPUT, NODE_OUTPUT, NODE_MIXDOWN, NODE_PRODUCER, NODE_FILE_PRODUCER };
+enum { NODE_INPUT, NODE_OUTPUT, NODE_MIXDOWN, NODE_PRODUCER, NODE_FILE_PRODUCER, NODE_RMS, NODE_CLIPPING };
 
 typedef struct DspNode {
     int kind;
@@ -47,6 +57,14 @@ typedef struct DspNode {
     int paused;
     float volume;
     size_t filter;
+    int channel;           /* input channel of a consumer (its slot) or a meter */
+    double attack, release; /* RMS monitor: seconds; a clipping detector's decay time is in attack */
+    double on, off;        /* clipping detector: seconds over the threshold to clip, under it to stop */
+    float threshold;
+    double meanSquare;     /* RMS monitor's smoothed mean square */
+    float peak;            /* RMS monitor's decaying peak; clipping detector's decaying envelope */
+    double over, under;    /* clipping detector: seconds over and under the threshold so far */
+    int clipping;
     struct DspNode *next;
 } DspNode;
 
@@ -89,12 +107,74 @@ static void publish_states(DspEngine *engine)
 
 /* ---- the buffer thread ---- */
 
+/* The decay factor over dt seconds for a time constant (0 when there is no time constant). */
+static double decay(double dt, double seconds) { return seconds > 0 ? exp(-dt / seconds) : 0; }
+
+/* Meters take one buffer of their channel (call under the lock). */
+static void meter_update(DspNode *node, const float *x, int n)
+{
+    double dt = (double)n / DSP_SAMPLE_RATE, sum = 0;
+    float peak = 0;
+    if (node->kind == NODE_RMS) {
+        for (int i = 0; i < n; ++i) {
+            sum += (double)x[i] * x[i];
+            peak = fabsf(x[i]) > peak ? fabsf(x[i]) : peak;
+        }
+        double meanSquare = n > 0 ? sum / n : 0;
+        double a = decay(dt, meanSquare > node->meanSquare ? node->attack : node->release);
+        node->meanSquare = a * node->meanSquare + (1 - a) * meanSquare;
+        float held = (float)(node->peak * decay(dt, node->release));
+        node->peak = peak > held ? peak : held;
+        return;
+    }
+    double perSample = decay(1.0 / DSP_SAMPLE_RATE, node->attack);
+    float highest = 0;
+    for (int i = 0; i < n; ++i) {
+        float held = (float)(node->peak * perSample);
+        node->peak = fabsf(x[i]) > held ? fabsf(x[i]) : held;
+        highest = node->peak > highest ? node->peak : highest;
+    }
+    if (highest >= node->threshold) {
+        node->over += dt;
+        node->under = 0;
+        if (node->over >= node->on)
+            node->clipping = 1;
+    } else {
+        node->under += dt;
+        node->over = 0;
+        if (node->under >= node->off)
+            node->clipping = 0;
+    }
+}
+
+/* Fills the buffer of each input channel from the input file (silence before it starts and after its
+ * end) and advances it (call under the lock). */
+static void engine_read_input(DspEngine *engine, float *left, float *right, int n)
+{
+    memset(left, 0, n * sizeof(float));
+    memset(right, 0, n * sizeof(float));
+    if (!engine->inputStarted)
+        for (DspNode *node = nodes; node; node = node->next)
+            if (node->engine == engine && node->kind == NODE_INPUT)
+                engine->inputStarted = 1;
+    if (!engine->inputStarted || engine->inputPosition >= engine->input.frames)
+        return;
+    int count = engine->input.frames - engine->inputPosition < n ? engine->input.frames - engine->inputPosition : n;
+    memcpy(left, engine->input.left + engine->inputPosition, count * sizeof(float));
+    memcpy(right, engine->input.right + engine->inputPosition, count * sizeof(float));
+    engine->inputPosition += count;
+}
+
 static void *engine_thread(void *argument)
 {
     DspEngine *engine = argument;
+    dsp_lock();
+    int bufferSize = engine->bufferSize;
+    dsp_unlock();
+    float *left = malloc(bufferSize * sizeof(float)), *right = malloc(bufferSize * sizeof(float));
     for (;;) {
         dsp_lock();
-        int bufferSize = engine->bufferSize, stop = engine->stopThread;
+        int stop = engine->stopThread;
         dsp_unlock();
         if (stop)
             break;
@@ -102,14 +182,21 @@ static void *engine_thread(void *argument)
         nanosleep(&period, NULL);
         dsp_lock();
         if (!engine->stopThread) {
+            engine_read_input(engine, left, right, bufferSize);
+            double sum = 0;
+            for (int i = 0; i < bufferSize; ++i)
+                sum += (double)left[i] * left[i];
+            engine->inputLevel = (float)sqrt(sum / bufferSize);
             for (DspNode *node = nodes; node; node = node->next) {
                 if (node->engine != engine)
                     continue;
                 switch (node->kind) {
                 case NODE_INPUT:
+                    dsp_ring_write(node->first, node->channel == 1 ? right : left, bufferSize);
+                    break;
                 case NODE_OUTPUT:
                 case NODE_MIXDOWN:
-                    dsp_ring_write_zeros(node->first, bufferSize);
+                    dsp_ring_write(node->first, NULL, bufferSize);
                     break;
                 case NODE_PRODUCER:
                     dsp_ring_discard(node->first, bufferSize);
@@ -119,12 +206,18 @@ static void *engine_thread(void *argument)
                     if (!node->paused)
                         dsp_audio_file_advance(node->file, bufferSize);
                     break;
+                case NODE_RMS:
+                case NODE_CLIPPING:
+                    meter_update(node, node->channel == 1 ? right : left, bufferSize);
+                    break;
                 }
             }
             engine->lastProcessTime = dsp_now();
         }
         dsp_unlock();
     }
+    free(left);
+    free(right);
     return NULL;
 }
 
@@ -139,10 +232,32 @@ static void engine_stop_thread(DspEngine *engine)
         pthread_join(engine->thread, NULL);
 }
 
+/* Reads the input file named by PRIVAREN_INPUT_WAV when it names another file than the one read
+ * (call under the lock); a file that can't be read leaves the input silent. */
+static void engine_load_input(DspEngine *engine)
+{
+    const char *path = getenv("PRIVAREN_INPUT_WAV");
+    if (!path)
+        path = "";
+    if (!strcmp(path, engine->inputPath))
+        return;
+    dsp_pcm_free(&engine->input);
+    snprintf(engine->inputPath, sizeof engine->inputPath, "%s", path);
+    engine->inputPosition = 0;
+    engine->inputStarted = 0;
+    if (!*path)
+        return;
+    if (dsp_wav_read_file(path, 0, 0, DSP_SAMPLE_RATE, &engine->input))
+        dsp_log(0, "Audio input: %s, %.2f s", path, (double)engine->input.frames / DSP_SAMPLE_RATE);
+    else
+        dsp_log(1, "Audio input: can't read %s (only 16-bit PCM WAV is read); the input is silent", path);
+}
+
 static void engine_run(DspEngine *engine, int bufferSize, const unsigned char *mapping, int count)
 {
     engine_stop_thread(engine);
     dsp_lock();
+    engine_load_input(engine);
     engine->bufferSize = bufferSize > 0 ? bufferSize : DEFAULT_BUFFER_SIZE;
     engine->channelCount = 0;
     if (mapping) {
@@ -204,6 +319,7 @@ DSP_EXPORT void AudioEngineDestroy(size_t handle)
             node->engine = NULL;
     dsp_unlock();
     dsp_subscriptions_orphan(engine);
+    dsp_pcm_free(&engine->input);
     free(engine);
 }
 
@@ -372,11 +488,14 @@ DSP_EXPORT float AudioEngineGetMasterVolume(size_t handle) { return ((DspEngine 
 
 DSP_EXPORT void AudioEngineSetMasterVolume(size_t handle, float volume) { ((DspEngine *)handle)->masterVolume = volume; }
 
-/* The input is silent. */
+/* The RMS of the latest buffer of input channel 0. */
 DSP_EXPORT float AudioEngineGetInputLevel(size_t handle)
 {
-    (void)handle;
-    return 0;
+    DspEngine *engine = (DspEngine *)handle;
+    dsp_lock();
+    float level = engine->inputLevel;
+    dsp_unlock();
+    return level;
 }
 
 DSP_EXPORT void AudioEngineEnableInputMonitoring(size_t handle, int32_t enabled)
@@ -393,10 +512,12 @@ DSP_EXPORT void AudioEngineApplyOutputLimiterSettings(size_t handle, DspLimiterS
 
 /* ---- consumers and producers ---- */
 
-static size_t add_node(int kind, size_t engine, DspRingBuffer *first, DspRingBuffer *second, void *file)
+static size_t add_node(int kind, size_t engine, DspRingBuffer *first, DspRingBuffer *second, void *file,
+                       int channel)
 {
     DspNode *node = calloc(1, sizeof *node);
     node->kind = kind;
+    node->channel = channel;
     node->engine = (DspEngine *)engine;
     node->first = first;
     node->second = second;
@@ -434,7 +555,7 @@ static void remove_node(size_t handle)
 
 DSP_EXPORT size_t AudioEngineAddBufferProducer(size_t engine, size_t inputBuffer, size_t outputBuffer)
 {
-    return add_node(NODE_PRODUCER, engine, (DspRingBuffer *)inputBuffer, (DspRingBuffer *)outputBuffer, NULL);
+    return add_node(NODE_PRODUCER, engine, (DspRingBuffer *)inputBuffer, (DspRingBuffer *)outputBuffer, NULL, 0);
 }
 
 DSP_EXPORT void AudioEngineRemoveBufferProducer(size_t producer) { remove_node(producer); }
@@ -446,10 +567,10 @@ DSP_EXPORT void AudioEngineSetBufferProducerFilter(size_t converter, size_t filt
     dsp_unlock();
 }
 
+/* The slot is the input channel the consumer records (0 left, 1 right). */
 DSP_EXPORT size_t AudioEngineAddBufferConsumer(size_t engine, size_t buffer, int32_t slot)
 {
-    (void)slot;
-    return add_node(NODE_INPUT, engine, (DspRingBuffer *)buffer, NULL, NULL);
+    return add_node(NODE_INPUT, engine, (DspRingBuffer *)buffer, NULL, NULL, slot);
 }
 
 DSP_EXPORT void AudioEngineRemoveBufferConsumer(size_t consumer) { remove_node(consumer); }
@@ -457,21 +578,21 @@ DSP_EXPORT void AudioEngineRemoveBufferConsumer(size_t consumer) { remove_node(c
 DSP_EXPORT size_t AudioEngineAddOutputConsumer(size_t engine, size_t buffer, int32_t slot)
 {
     (void)slot;
-    return add_node(NODE_OUTPUT, engine, (DspRingBuffer *)buffer, NULL, NULL);
+    return add_node(NODE_OUTPUT, engine, (DspRingBuffer *)buffer, NULL, NULL, 0);
 }
 
 DSP_EXPORT void AudioEngineRemoveOutputConsumer(size_t consumer) { remove_node(consumer); }
 
 DSP_EXPORT size_t AudioEngineAddMixdownConsumer(size_t engine, size_t buffer)
 {
-    return add_node(NODE_MIXDOWN, engine, (DspRingBuffer *)buffer, NULL, NULL);
+    return add_node(NODE_MIXDOWN, engine, (DspRingBuffer *)buffer, NULL, NULL, 0);
 }
 
 DSP_EXPORT void AudioEngineRemoveMixdownConsumer(size_t consumer) { remove_node(consumer); }
 
 DSP_EXPORT size_t AudioDriverAddAudioFileProducer(size_t engine, size_t file)
 {
-    return add_node(NODE_FILE_PRODUCER, engine, NULL, NULL, (void *)file);
+    return add_node(NODE_FILE_PRODUCER, engine, NULL, NULL, (void *)file, 0);
 }
 
 DSP_EXPORT void AudioDriverRemoveAudioFileProducer(size_t producer) { remove_node(producer); }
@@ -615,44 +736,65 @@ DSP_EXPORT void PlayerSynthSetEnabled(size_t handle, int32_t enabled) { ((DspSyn
 DSP_EXPORT void PlayerSynthSetSensitivity(size_t handle, float sensitivity) { ((DspSynth *)handle)->sensitivity = sensitivity; }
 DSP_EXPORT void PlayerSynthSetVolume(size_t handle, float volume) { ((DspSynth *)handle)->volume = volume; }
 
-/* ---- metering of the (silent) input ---- */
-
-typedef struct {
-    size_t engine;
-    int channel;
-} DspMeter;
-
-static size_t meter_init(size_t engine, int channel)
-{
-    DspMeter *meter = calloc(1, sizeof *meter);
-    meter->engine = engine;
-    meter->channel = channel;
-    return (size_t)meter;
-}
+/* ---- metering of the input: RMS with attack and release, clipping with hold times ---- */
 
 DSP_EXPORT size_t RmsMonitorInit(size_t engine, int32_t channel, double attackTime, double releaseTime)
 {
-    (void)attackTime;
-    (void)releaseTime;
-    return meter_init(engine, channel);
+    DspNode *node = (DspNode *)add_node(NODE_RMS, engine, NULL, NULL, NULL, channel);
+    dsp_lock();
+    node->attack = attackTime;
+    node->release = releaseTime;
+    dsp_unlock();
+    return (size_t)node;
 }
 
-DSP_EXPORT void RmsMonitorDestroy(size_t instance) { free((void *)instance); }
-DSP_EXPORT float RmsMonitorLevel(size_t instance) { (void)instance; return 0; }
-DSP_EXPORT float RmsMonitorPeak(size_t instance) { (void)instance; return 0; }
+DSP_EXPORT void RmsMonitorDestroy(size_t instance) { remove_node(instance); }
 
+DSP_EXPORT float RmsMonitorLevel(size_t instance)
+{
+    dsp_lock();
+    float level = (float)sqrt(((DspNode *)instance)->meanSquare);
+    dsp_unlock();
+    return level;
+}
+
+DSP_EXPORT float RmsMonitorPeak(size_t instance)
+{
+    dsp_lock();
+    float peak = ((DspNode *)instance)->peak;
+    dsp_unlock();
+    return peak;
+}
+
+/* The envelope (peaks decaying with tauDecay) clips once it has stayed at the threshold or above for
+ * durationOn and stops once it has stayed below for durationOff; durationSilence is kept unused. */
 DSP_EXPORT size_t ClippingDetectorInit(size_t engine, int32_t channel, float thresholdLinear, double tauDecay,
                                        double durationOn, double durationOff, double durationSilence)
 {
-    (void)thresholdLinear; (void)tauDecay; (void)durationOn; (void)durationOff; (void)durationSilence;
-    return meter_init(engine, channel);
+    (void)durationSilence;
+    DspNode *node = (DspNode *)add_node(NODE_CLIPPING, engine, NULL, NULL, NULL, channel);
+    dsp_lock();
+    node->threshold = thresholdLinear;
+    node->attack = tauDecay;
+    node->on = durationOn;
+    node->off = durationOff;
+    dsp_unlock();
+    return (size_t)node;
 }
 
-DSP_EXPORT void ClippingDetectorDestroy(size_t instance) { free((void *)instance); }
-DSP_EXPORT int32_t ClippingDetectorIsClipping(size_t instance) { (void)instance; return 0; }
+DSP_EXPORT void ClippingDetectorDestroy(size_t instance) { remove_node(instance); }
 
-/* ---- synced measurement: plays the input while recording the (silent) microphone into the output;
- * done once the longer of the two has passed in real time ---- */
+DSP_EXPORT int32_t ClippingDetectorIsClipping(size_t instance)
+{
+    dsp_lock();
+    int clipping = ((DspNode *)instance)->clipping;
+    dsp_unlock();
+    return clipping;
+}
+
+/* ---- synced measurement: plays the input while recording the microphone into the output; the
+ * output plays nothing, so nothing of it comes back and the recording is silence; done once the longer
+ * of the two has passed in real time ---- */
 
 typedef struct {
     int64_t start;
@@ -680,39 +822,6 @@ DSP_EXPORT int32_t SyncedMeasurementIsDone(size_t handle)
 {
     DspMeasurement *measurement = (DspMeasurement *)handle;
     return dsp_now() - measurement->start >= measurement->duration;
-}
-
-/* ---- MIDI: supported, but there are no devices and no events ---- */
-
-DSP_EXPORT int32_t DeviceSupportsMidi(void) { return 1; }
-
-DSP_EXPORT size_t MidiDeviceObserverInit(void) { return dsp_disposable_noop(); }
-
-DSP_EXPORT void MidiDeviceObserverDestroy(size_t instance)
-{
-    dsp_subscriptions_orphan((void *)instance);
-    DisposableDestroy(instance, 0);
-}
-
-/* Sends one snapshot { devices, added, removed } of empty string lists (the managed side frees them). */
-DSP_EXPORT size_t MidiDeviceObserverSubscribe(size_t instance, DspCallbacks callbacks)
-{
-    size_t subscription = dsp_subscribe(DSP_SUB_MIDI_DEVICES, (void *)instance, callbacks);
-    struct {
-        size_t devices, added, removed;
-    } snapshot = {dsp_string_list_make(NULL, 0), dsp_string_list_make(NULL, 0), dsp_string_list_make(NULL, 0)};
-    if (callbacks.onNext)
-        callbacks.onNext(callbacks.id, (size_t)&snapshot);
-    return subscription;
-}
-
-DSP_EXPORT size_t MidiConsumerInit(void) { return dsp_disposable_noop(); }
-DSP_EXPORT void MidiConsumerDestroy(size_t handle) { DisposableDestroy(handle, 0); }
-
-DSP_EXPORT int32_t MidiConsumerPop(size_t handle, void *events, size_t eventsOff, size_t eventsLen)
-{
-    (void)handle; (void)events; (void)eventsOff; (void)eventsLen;
-    return 0;
 }
 
 /* ---- Android-only hooks, reached on every platform: no device model, no output changes ---- */

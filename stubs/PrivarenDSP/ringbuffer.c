@@ -119,8 +119,9 @@ DSP_EXPORT void RingBufferCommitWrite(size_t handle, int32_t count)
     dsp_unlock();
 }
 
-/* Engine side: appends count zeros (as far as there is room); returns how many were written. */
-int dsp_ring_write_zeros(DspRingBuffer *ring, int count)
+/* Engine side: appends count samples, or zeros when samples is NULL (as far as there is room); returns
+ * how many were written. */
+int dsp_ring_write(DspRingBuffer *ring, const float *samples, int count)
 {
     int written = 0;
     dsp_lock();
@@ -128,7 +129,10 @@ int dsp_ring_write_zeros(DspRingBuffer *ring, int count)
         count = min_int(count, ring->capacity - ring->filled);
         while (written < count) {
             int chunk = min_int(count - written, ring->capacity - ring->writeIndex);
-            memset(ring->data + ring->writeIndex, 0, chunk * sizeof(float));
+            if (samples)
+                memcpy(ring->data + ring->writeIndex, samples + written, chunk * sizeof(float));
+            else
+                memset(ring->data + ring->writeIndex, 0, chunk * sizeof(float));
             ring->writeIndex = (ring->writeIndex + chunk) % ring->capacity;
             ring->filled += chunk;
             written += chunk;

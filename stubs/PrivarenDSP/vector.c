@@ -244,8 +244,8 @@ typedef struct {
 
 static int is_power_of_two(int n) { return n > 0 && (n & (n - 1)) == 0; }
 
-/* In-place complex transform without scaling; sign -1 forward, +1 inverse. */
-static void complex_transform(double *re, double *im, int n, int sign)
+/* In-place complex transform without scaling; sign -1 forward, +1 inverse (also used by the analysers). */
+void dsp_fft(double *re, double *im, int n, int sign)
 {
     if (is_power_of_two(n)) {
         for (int i = 1, j = 0; i < n; ++i) {
@@ -318,7 +318,7 @@ DSP_EXPORT void FFTForwardReal(size_t handle, float *data, size_t offset, size_t
         fft->re[i] = x[i];
         fft->im[i] = 0;
     }
-    complex_transform(fft->re, fft->im, n, -1);
+    dsp_fft(fft->re, fft->im, n, -1);
     x[0] = (float)(fft->re[0] / n);
     x[1] = n % 2 == 0 ? (float)(fft->re[n / 2] / n) : 0.0f;
     for (int k = 1; 2 * k + 1 < n; ++k) {
@@ -345,7 +345,7 @@ DSP_EXPORT void FFTInverseReal(size_t handle, float *data, size_t offset, size_t
         fft->re[n - k] = x[2 * k];
         fft->im[n - k] = -x[2 * k + 1];
     }
-    complex_transform(fft->re, fft->im, n, +1);
+    dsp_fft(fft->re, fft->im, n, +1);
     for (int i = 0; i < n; ++i)
         x[i] = (float)fft->re[i];
 }

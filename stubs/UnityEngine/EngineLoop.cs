@@ -1,6 +1,7 @@
 // The frame loop of the Unity engine stand-in (what the Unity player does every frame): Step runs one frame
 // (time advances, pending Start, FixedUpdate, Update, coroutines and Invoke, LateUpdate, end-of-frame coroutines,
-// then the objects destroyed during the frame go); Run runs frames until Application.Quit; Reset clears everything.
+// then the objects destroyed during the frame go); Run runs frames until Application.Quit; PressKey runs one frame with a
+// key down (the input device); Reset clears everything.
 // It also keeps the registry of live objects and the MonoBehaviour lifecycle (messages found by name, cached per type).
 using System;
 using System.Collections;
@@ -78,6 +79,17 @@ namespace UnityEngine
         {
             for (int i = 0; i < frames && !Application.quitRequested; i++) Step();
             if (Application.quitRequested) Quit();
+        }
+
+        /// <summary>Whether the game has asked to quit (Application.Quit); Run then stops.</summary>
+        public static bool QuitRequested { get { return Application.quitRequested; } }
+
+        /// <summary>One frame with the key down from its start (GetKeyDown and GetKey true during it), then up: a press of a device's key.</summary>
+        public static void PressKey(KeyCode key)
+        {
+            Input.keysDown.Add(key);
+            try { Step(); }
+            finally { Input.keysDown.Clear(); }
         }
 
         static bool quitSent;

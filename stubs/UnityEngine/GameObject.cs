@@ -15,6 +15,7 @@ namespace UnityEngine
         internal bool dontDestroyOnLoad;
         internal bool beingDestroyed;
         internal bool notInScene;       // a prefab/resource asset, or a clone still being built: no lifecycle
+        internal readonly string sceneName = SceneManagement.SceneManager.SceneOfNewObjects;   // the scene it belongs to
         string gameObjectName;
         string gameObjectTag = "Untagged";
 

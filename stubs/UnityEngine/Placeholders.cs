@@ -52,6 +52,9 @@ namespace UnityEngine
             GameObject go = new GameObject(name, true, true);
             if (!ReferenceEquals(parent, null)) go.transform.SetParent(parent, false);
             Component c = go.AddComponentDeferred(type);
+            // What a scene gives every scroll view (its own or one its component requires): the content it scrolls.
+            foreach (UI.ScrollRect scroll in go.GetComponents<UI.ScrollRect>())
+                if (ReferenceEquals(scroll.content, null)) scroll.content = (RectTransform)NewGameObject("Content", go.transform, asAsset).transform;
             if (!ReferenceEquals(c, null) && depth > 0) FillObject(c, go.transform, depth);
             if (!asAsset)
             {

@@ -1,13 +1,13 @@
 namespace DSPLib
 {
-    public class ClassicAmp : SoundPreset
+    public class ClassicAmp : AmpPreset
     {
         private float gain;
         private float volume;
 
         public ClassicAmp()
-            : base("Clean", new Attribute(1f, 10f, 0f),
-            new Attribute(0f, 3f, 0f), new Attribute(1f, 3f, 2f), new Attribute(1f, 3f, 2f), null, null)
+            : base("Clean", new CrossScaledValue(1f, 10f, 0f),
+            new CrossScaledValue(0f, 3f, 0f), new CrossScaledValue(1f, 3f, 2f), new CrossScaledValue(1f, 3f, 2f), null, null)
         {
         }
 

@@ -5,14 +5,14 @@ namespace DSPLib
 	/// <summary>
 	/// Overrides nothing, so SoundPreset behaviour applies to all six attributes.
 	/// </summary>
-	public class CowboyAmp : SoundPreset
+	public class CowboyAmp : AmpPreset
 	{
-		public CowboyAmp() : base ("Cowboy", new Attribute (1f, 2f, 0f), 
-											 new Attribute (0f, 0.05f, 0f), 
-											 new Attribute (0.05f, 0.075f, 0f), 
-											 new Attribute (0f, 0.2f, 0f),
-											 new Attribute (300, 700, 370), 
-											 new Attribute (2500, 10000, 8000))
+		public CowboyAmp() : base ("Cowboy", new CrossScaledValue(1f, 2f, 0f), 
+											 new CrossScaledValue(0f, 0.05f, 0f), 
+											 new CrossScaledValue(0.05f, 0.075f, 0f), 
+											 new CrossScaledValue(0f, 0.2f, 0f),
+											 new CrossScaledValue(300, 700, 370), 
+											 new CrossScaledValue(2500, 10000, 8000))
 		{
 			
 		}

@@ -5,15 +5,18 @@ namespace LanleTor
     /// </summary>
     public static partial class Instance
     {
+        /// <summary>The song's audio track; null when there is no song (before Initialize, after Shutdown).</summary>
         public static ExerciseAudioTrack GetExerciseAudioTrack()
         {
-            return GetExerciseSong().GetExerciseAudioTrack();
+            ExerciseSong song = GetExerciseSong();
+            return song == null ? null : song.GetExerciseAudioTrack();
         }
 
         /// <summary>Whether the song's audio track is playing now.</summary>
         public static bool IsPlaying()
         {
-            return GetExerciseAudioTrack().PlaybackState == PlaybackState.Playing;
+            ExerciseAudioTrack track = GetExerciseAudioTrack();
+            return track != null && track.PlaybackState == PlaybackState.Playing;
         }
     }
 }

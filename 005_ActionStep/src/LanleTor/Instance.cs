@@ -35,10 +35,10 @@ namespace LanleTor
             return testSong;
         }
 
-        /// <summary>The song the DSP side plays and evaluates: there is one, made on first use.</summary>
+        /// <summary>The song the DSP side plays and evaluates: there is one, made on first use; none before Initialize or after Shutdown.</summary>
         public static ExerciseSong GetExerciseSong()
         {
-            return CreateTestSong();
+            return Initialized ? CreateTestSong() : null;
         }
 
         /// <summary>The microphone feeder the scene's container binds; null before Initialize.</summary>

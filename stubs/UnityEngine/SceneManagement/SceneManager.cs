@@ -1,7 +1,9 @@
 // Stand-in for UnityEngine.SceneManagement.SceneManager (the Unity engine's scene loading). Scenes are known by name
-// and by index (in the order they are first named); their content is not written, so loading one creates nothing.
-// A load happens at the start of the next frame: a single load destroys the objects of the scenes before (except
-// those kept with DontDestroyOnLoad), then sceneLoaded is raised.
+// and by index (in the order they are first named); their content is not written: a loading scene's objects are made
+// by SceneContent (the start's scene table), if set, else loading one creates nothing. A GameObject belongs to the
+// scene loading when it is made, else to the active one. A load happens at the start of the next frame: a single load
+// destroys the objects of the scenes before (except those kept with DontDestroyOnLoad), the scene's content is made,
+// then sceneLoaded is raised; an unload destroys the scene's objects.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -13,6 +15,14 @@ namespace UnityEngine.SceneManagement
         static readonly List<string> names = new List<string>();
         static readonly List<string> loaded = new List<string>();
         static string active;
+        static string loading;
+
+        /// <summary>Not Unity's: makes what the named scene holds as it loads (its context and root objects), since
+        /// scenes are not written. Set by the start from its scene table.</summary>
+        public static Action<string> SceneContent;
+
+        /// <summary>The scene a GameObject made now belongs to: the one loading, else the active one.</summary>
+        internal static string SceneOfNewObjects { get { return loading ?? active; } }
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
@@ -33,7 +43,16 @@ namespace UnityEngine.SceneManagement
             loaded.Clear();
             loaded.Add(name);
             active = name;
+            MakeContent(name);
             Raise(name, LoadSceneMode.Single);
+        }
+
+        static void MakeContent(string name)
+        {
+            if (SceneContent == null) return;
+            loading = name;
+            try { SceneContent(name); }
+            finally { loading = null; }
         }
 
         static void Raise(string name, LoadSceneMode mode)
@@ -74,12 +93,15 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        /// <summary>Unloads an additively loaded scene at the start of the next frame (its content is not written, so nothing is destroyed).</summary>
+        /// <summary>Unloads an additively loaded scene at the start of the next frame, destroying its objects.</summary>
         public static AsyncOperation UnloadSceneAsync(string sceneName)
         {
             bool done = false;
             EngineLoop.beforeFrame += () =>
             {
+                foreach (GameObject go in EngineLoop.AllGameObjects())
+                    if (!go.isDestroyed && !go.notInScene && ReferenceEquals(go.transform.parent, null) && !go.dontDestroyOnLoad && go.sceneName == sceneName)
+                        EngineLoop.DestroyNow(go);
                 loaded.Remove(sceneName);
                 done = true;
             };
@@ -111,6 +133,7 @@ namespace UnityEngine.SceneManagement
             }
             if (!loaded.Contains(sceneName)) loaded.Add(sceneName);
             if (active == null) active = sceneName;
+            MakeContent(sceneName);
             Raise(sceneName, mode);
         }
 
@@ -119,7 +142,9 @@ namespace UnityEngine.SceneManagement
             names.Clear();
             loaded.Clear();
             active = null;
+            loading = null;
             sceneLoaded = null;
+            SceneContent = null;
         }
     }
 }

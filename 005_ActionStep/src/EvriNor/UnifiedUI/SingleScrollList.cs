@@ -64,12 +64,12 @@ namespace EvriNor.UnifiedUI
                 {
                     // Disabled items are appended after the enabled options. A null result from
                     // AddItem is skipped.
-                    ScrollListItem disabledListItem = scrollList.AddItem(disabledOption);
+                    ScrollListItem disabledListItem = scrollList.AddItem(disabledOption, null);
                     if (disabledListItem != null)
                     {
                         disabledListItem.button.interactable = false;
                         disabledListItem.image.enabled = false;
-                        disabledListItem.text.color = Common.Grey6;
+                        disabledListItem.text.color = Colors.Grey6;
                     }
                 }
             }

@@ -1,0 +1,363 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using Debug = UnityEngine.Debug;
+using Object = UnityEngine.Object;
+
+namespace Player
+{
+    /// <summary>
+    /// A user's input, one command a line, doing what the page prefabs' buttons, fields, toggles and sliders and the
+    /// input device do in the Unity player, and the screen as a user reads it:
+    ///   frames N                       run N frames
+    ///   press Type.Method [argument]   call the handler Method on the active Type (or click its Button / invoke its UnityEvent field)
+    ///   type Type.path text            type text into the InputField (or set the Text) the path of fields reaches
+    ///   toggle Type.path on|off        set the Toggle the path reaches
+    ///   slide Type.path value          set the Slider the path reaches
+    ///   key KeyCode                    hold the key down for one frame (Escape is the back button)
+    ///   screen                         the pages MenuManager has open, top first, and what the active ones show
+    /// press, type, toggle and slide each take one frame: the input lands, then the frame runs; frames take their time
+    /// (FrameTime each), as on the player, so that answers from the network come in step. A line that reaches
+    /// nothing says why and the input goes on; '#' lines are comments.
+    /// </summary>
+    public sealed class InputCommands
+    {
+        const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        readonly Action<string> output;
+        readonly Assembly[] assemblies = { Assembly.Load("Assembly-CSharp"), typeof(GameObject).Assembly };
+
+        public InputCommands(Action<string> output)
+        {
+            this.output = output;
+        }
+
+        /// <summary>Does one line; false once the game has asked to quit (Application.Quit).</summary>
+        public bool Do(string line)
+        {
+            line = line.TrimEnd('\r');
+            string trimmed = line.Trim();
+            if (trimmed.Length == 0 || trimmed.StartsWith("#")) return !EngineLoop.QuitRequested;
+
+            output("> " + trimmed);
+            string verb = Word(line.TrimStart(), out string rest);
+            switch (verb)
+            {
+                case "frames": Frames(rest); break;
+                case "press": Press(rest); break;
+                case "type": TypeInto(rest); break;
+                case "toggle": SetToggle(rest); break;
+                case "slide": SetSlider(rest); break;
+                case "key": HoldKey(rest); break;
+                case "screen": ShowScreen(); break;
+                default: output("unknown command '" + verb + "' (frames, press, type, toggle, slide, key, screen)"); break;
+            }
+            if (!EngineLoop.QuitRequested) return true;
+            output("the game quit (Application.Quit)");
+            EngineLoop.Run(0);
+            return false;
+        }
+
+        void Frames(string rest)
+        {
+            if (!int.TryParse(rest.Trim(), out int frames) || frames < 0) { output("frames needs a number of frames, not '" + rest.Trim() + "'"); return; }
+            for (int i = 0; i < frames && !EngineLoop.QuitRequested; i++) Frame(EngineLoop.Step);
+        }
+
+        /// <summary>One frame, taking its time (FrameTime) as the player does, so the network and the devices keep pace.</summary>
+        static void Frame(Action step)
+        {
+            var clock = Stopwatch.StartNew();
+            step();
+            int left = (int)(EngineLoop.FrameTime * 1000f - clock.ElapsedMilliseconds);
+            if (left > 0) Thread.Sleep(left);
+        }
+
+        void Press(string rest)
+        {
+            string target = Word(rest, out string argument);
+            int dot = target.LastIndexOf('.');
+            if (dot < 0) { output("press needs Type.Method, not '" + target + "'"); return; }
+            string name = target.Substring(dot + 1);
+            object owner = Reach(target.Substring(0, dot), out string why);
+            if (owner == null) { output(why); return; }
+
+            List<MethodInfo> handlers = owner.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public)
+                .Where(m => m.Name == name && !m.IsGenericMethodDefinition).ToList();
+            if (handlers.Count > 0)
+            {
+                foreach (MethodInfo handler in handlers)
+                {
+                    if (!Arguments(handler.GetParameters(), argument, out object[] args)) continue;
+                    Land(() => handler.Invoke(handler.IsStatic ? null : owner, args));
+                    return;
+                }
+                output(owner.GetType().Name + "." + name + " takes " + string.Join(" or ", handlers.Select(Signature).ToArray()) +
+                       ", not " + (argument.Length == 0 ? "no argument" : "'" + argument + "'"));
+                return;
+            }
+
+            object field = Member(owner, name, out why);
+            if (field is Button button)
+            {
+                if (!button.IsActive() || !button.IsInteractable()) { output(Path(owner, name) + " is not active or not interactable: nothing happens"); return; }
+                Land(() => button.OnPointerClick(null));
+            }
+            else if (field is UnityEventBase unityEvent)
+            {
+                MethodInfo invoke = unityEvent.GetType().GetMethod("Invoke");
+                if (!Arguments(invoke.GetParameters(), argument, out object[] args)) { output(Path(owner, name) + " takes " + Signature(invoke) + ", not '" + argument + "'"); return; }
+                Land(() => invoke.Invoke(unityEvent, args));
+            }
+            else
+            {
+                output(field == null && why != null && why.EndsWith(" is empty") ? why : Path(owner, name) + " is no public method, Button or UnityEvent");
+            }
+        }
+
+        void TypeInto(string rest)
+        {
+            string target = Word(rest, out string text);
+            object reached = Reach(target, out string why);
+            if (reached == null) { output(why); return; }
+            InputField field = reached as InputField ?? ComponentOf<InputField>(reached);
+            if (field != null)
+            {
+                if (!field.IsActive() || !field.IsInteractable()) { output(target + " is not active or not interactable: it takes no typing"); return; }
+                Land(() =>
+                {
+                    // What a user's typing does: the field takes the focus from the one that had it, its text
+                    // changes, the edit ends.
+                    foreach (InputField other in Object.FindObjectsOfType<InputField>())
+                        if (other != field && other.isFocused) other.DeactivateInputField();
+                    field.ActivateInputField();
+                    field.text = text;
+                    if (field.isFocused) field.DeactivateInputField();
+                    else field.onEndEdit.Invoke(field.text);
+                });
+                return;
+            }
+            Text label = reached as Text ?? ComponentOf<Text>(reached);
+            if (label != null) { Land(() => label.text = text); return; }
+            output(target + " is a " + reached.GetType().Name + ": no InputField or Text to type into");
+        }
+
+        void SetToggle(string rest)
+        {
+            string target = Word(rest, out string value);
+            value = value.Trim();
+            if (value != "on" && value != "off") { output("toggle needs on or off, not '" + value + "'"); return; }
+            UnityEngine.UI.Toggle toggle = Control<UnityEngine.UI.Toggle>(target);
+            if (toggle != null) Land(() => toggle.isOn = value == "on");
+        }
+
+        void SetSlider(string rest)
+        {
+            string target = Word(rest, out string value);
+            if (!float.TryParse(value.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out float number)) { output("slide needs a number, not '" + value.Trim() + "'"); return; }
+            Slider slider = Control<Slider>(target);
+            if (slider != null) Land(() => slider.value = number);
+        }
+
+        void HoldKey(string rest)
+        {
+            string name = rest.Trim();
+            KeyCode key;
+            if (!Enum.TryParse(name, true, out key) || name.Length == 0 || char.IsDigit(name[0])) { output("no key named '" + name + "' (e.g. Escape, Return, Space, Tab)"); return; }
+            Frame(() => EngineLoop.PressKey(key));
+        }
+
+        /// <summary>The pages MenuManager has open, top first; for each active one, what its serialized fields show.</summary>
+        void ShowScreen()
+        {
+            MenuManager manager = Object.FindObjectOfType<MenuManager>();
+            if (manager == null) { output("screen: no active MenuManager"); return; }
+            List<string> open = manager.GetOpenMenuNames().Reverse().ToList();
+            List<MenuPage> active = Object.FindObjectsOfType<MenuPage>().ToList();
+            var lines = new List<string>();
+            foreach (MenuPage page in active.Where(p => !open.Contains(p.gameObject.name)))
+                Page(lines, page.gameObject.name, page, " (active, not in MenuManager's stack)");
+            foreach (string name in open)
+                Page(lines, name, active.FirstOrDefault(p => p.gameObject.name == name), "");
+            output("screen at frame " + Time.frameCount + ", the pages open, top first:" + (lines.Count == 0 ? " none" : ""));
+            foreach (string line in lines) output(line);
+        }
+
+        void Page(List<string> lines, string name, MenuPage page, string note)
+        {
+            if (page == null) { lines.Add("  " + name + note + " (inactive)"); return; }
+            lines.Add("  " + name + note);
+            var shown = new HashSet<Text>();
+            for (Type type = page.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(Members).Where(Serialized))
+                {
+                    object value = field.GetValue(page);
+                    if (value is IList list && !(value is string))
+                        for (int i = 0; i < list.Count; i++) Show(lines, field.Name + "[" + i + "]", list[i], shown);
+                    else
+                        Show(lines, field.Name, value, shown);
+                }
+            }
+            // Other texts the page shows now (messages the page puts up, e.g. a form's error hint).
+            foreach (Text text in page.GetComponentsInChildren<Text>())
+                if (!shown.Contains(text) && !string.IsNullOrEmpty(text.text)) lines.Add("    shows: \"" + text.text + "\"");
+        }
+
+        static void Show(List<string> lines, string name, object value, HashSet<Text> shown)
+        {
+            Object unityObject = value as Object;
+            if (value == null || unityObject == null) return;
+            if (value is GameObject go) { lines.Add("    " + name + ": " + (go.activeInHierarchy ? "active" : "not active")); return; }
+            Component component = value as Component;
+            if (component == null) return;
+            string kind = component is Button || component is Text || component is InputField || component is UnityEngine.UI.Toggle || component is Slider
+                ? "" : " (" + component.GetType().Name + ")";
+            Component control = (Component)(component as Button) ?? component.GetComponent<InputField>() ?? component.GetComponent<UnityEngine.UI.Toggle>()
+                                ?? (Component)component.GetComponent<Slider>() ?? component.GetComponent<Text>();
+            if (control == null) return;
+            string state = control.gameObject.activeInHierarchy ? "" : " (not active)";
+            if (control is Button button) lines.Add("    " + name + kind + ": button" + (button.IsActive() && button.IsInteractable() ? " active" : " not active"));
+            else if (control is InputField field) lines.Add("    " + name + kind + ": field \"" + field.text + "\"" + (field.isFocused ? " (focused)" : "") + state);
+            else if (control is UnityEngine.UI.Toggle toggle) lines.Add("    " + name + kind + ": toggle " + (toggle.isOn ? "on" : "off") + state);
+            else if (control is Slider slider) lines.Add("    " + name + kind + ": slider " + slider.value.ToString(CultureInfo.InvariantCulture) + state);
+            else if (control is Text text) { shown.Add(text); lines.Add("    " + name + kind + ": text \"" + text.text + "\"" + state); }
+        }
+
+        /// <summary>The input lands (a handler's exception is logged, as the engine does), then the frame runs.</summary>
+        void Land(Action action)
+        {
+            try { action(); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+            catch (Exception e) { Debug.LogException(e); }
+            Frame(EngineLoop.Step);
+        }
+
+        T Control<T>(string target) where T : Component
+        {
+            object reached = Reach(target, out string why);
+            if (reached == null) { output(why); return null; }
+            T control = reached as T ?? ComponentOf<T>(reached);
+            if (control == null) { output(target + " is a " + reached.GetType().Name + ": no " + typeof(T).Name); return null; }
+            if (!(control is Selectable selectable) || selectable.IsActive() && selectable.IsInteractable()) return control;
+            output(target + " is not active or not interactable: nothing happens");
+            return null;
+        }
+
+        static T ComponentOf<T>(object reached) where T : Component
+        {
+            if (reached is GameObject go) return go.GetComponent<T>();
+            return reached is Component c ? c.GetComponent<T>() : null;
+        }
+
+        /// <summary>What "Type.field.field…" names: the active instance of the component Type, then each serialized field (or property) in turn.</summary>
+        object Reach(string target, out string why)
+        {
+            string[] parts = target.Split('.');
+            for (int n = parts.Length; n > 0; n--)
+            {
+                string typeName = string.Join(".", parts, 0, n);
+                List<Type> types = assemblies.SelectMany(a => a.GetTypes())
+                    .Where(t => (t.FullName == typeName || t.Name == typeName) && typeof(Component).IsAssignableFrom(t)).ToList();
+                if (types.Count == 0) continue;
+                // The newest active instance: the page or object the user sees last opened.
+                object reached = types.SelectMany(t => Object.FindObjectsOfType(t)).LastOrDefault();
+                if (reached == null) { why = "no active " + typeName; return null; }
+                for (int i = n; i < parts.Length; i++)
+                {
+                    object next = Member(reached, parts[i], out why);
+                    if (next == null) return null;
+                    reached = next;
+                }
+                why = null;
+                return reached;
+            }
+            why = "no component type named '" + parts[0] + "'";
+            return null;
+        }
+
+        /// <summary>The serialized field, the public property, or (on a GameObject or component) the component of that type on the same object.</summary>
+        static object Member(object owner, string name, out string why)
+        {
+            why = null;
+            object value = null;
+            bool found = false;
+            for (Type type = owner.GetType(); type != null && !found; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, Members);
+                if (field != null && Serialized(field)) { value = field.GetValue(owner); found = true; }
+            }
+            PropertyInfo property = found ? null : owner.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.Public);
+            if (property != null && property.GetIndexParameters().Length == 0) { value = property.GetValue(owner, null); found = true; }
+            if (!found && (owner is GameObject || owner is Component))
+            {
+                GameObject go = owner as GameObject ?? ((Component)owner).gameObject;
+                value = go.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == name);
+                found = value != null;
+            }
+            if (!found) why = owner.GetType().Name + " has no field '" + name + "'";
+            else if (value == null || (value is Object o && o == null)) { why = owner.GetType().Name + "." + name + " is empty"; value = null; }
+            return value;
+        }
+
+        static bool Serialized(FieldInfo field)
+        {
+            return field.IsPublic || field.IsDefined(typeof(SerializeField), true);
+        }
+
+        static bool Arguments(ParameterInfo[] parameters, string argument, out object[] args)
+        {
+            args = null;
+            int required = parameters.Count(p => !p.IsOptional);
+            int given = argument.Length == 0 ? 0 : 1;
+            if (given < required || given > parameters.Length) return false;
+            args = parameters.Select(p => p.IsOptional ? p.DefaultValue : null).ToArray();
+            if (given == 0) return true;
+            object value = Convert(parameters[0].ParameterType, argument);
+            if (value == null) return false;
+            args[0] = value;
+            return true;
+        }
+
+        static object Convert(Type type, string text)
+        {
+            if (type == typeof(string)) return text;
+            if (type.IsEnum)
+            {
+                try { return Enum.Parse(type, text.Trim(), true); }
+                catch (ArgumentException) { return null; }
+            }
+            if (type == typeof(bool) && bool.TryParse(text.Trim(), out bool b)) return b;
+            if (type == typeof(int) && int.TryParse(text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out int i)) return i;
+            if (type == typeof(float) && float.TryParse(text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out float f)) return f;
+            return null;
+        }
+
+        static string Signature(MethodInfo method)
+        {
+            ParameterInfo[] parameters = method.GetParameters();
+            return parameters.Length == 0 ? "no argument" : "(" + string.Join(", ", parameters.Select(p => p.ParameterType.Name).ToArray()) + ")";
+        }
+
+        static string Path(object owner, string name)
+        {
+            return owner.GetType().Name + "." + name;
+        }
+
+        /// <summary>The first word of text, and the rest after one space.</summary>
+        static string Word(string text, out string rest)
+        {
+            int space = text.IndexOf(' ');
+            rest = space < 0 ? "" : text.Substring(space + 1);
+            return space < 0 ? text : text.Substring(0, space);
+        }
+    }
+}
