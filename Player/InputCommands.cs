@@ -33,7 +33,8 @@ namespace Player
         const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         readonly Action<string> output;
-        readonly Assembly[] assemblies = { Assembly.Load("Assembly-CSharp"), typeof(GameObject).Assembly };
+        readonly Type[] componentTypes = new[] { Assembly.Load("Assembly-CSharp"), typeof(GameObject).Assembly }
+            .SelectMany(a => a.GetTypes()).Where(t => typeof(Component).IsAssignableFrom(t)).ToArray();
 
         public InputCommands(Action<string> output)
         {
@@ -221,8 +222,8 @@ namespace Player
             if (component == null) return;
             string kind = component is Button || component is Text || component is InputField || component is UnityEngine.UI.Toggle || component is Slider
                 ? "" : " (" + component.GetType().Name + ")";
-            Component control = (Component)(component as Button) ?? component.GetComponent<InputField>() ?? component.GetComponent<UnityEngine.UI.Toggle>()
-                                ?? (Component)component.GetComponent<Slider>() ?? component.GetComponent<Text>();
+            Component control = (Component)(component as Button) ?? ComponentOf<InputField>(component) ?? ComponentOf<UnityEngine.UI.Toggle>(component)
+                                ?? (Component)ComponentOf<Slider>(component) ?? ComponentOf<Text>(component);
             if (control == null) return;
             string state = control.gameObject.activeInHierarchy ? "" : " (not active)";
             if (control is Button button) lines.Add("    " + name + kind + ": button" + (button.IsActive() && button.IsInteractable() ? " active" : " not active"));
@@ -252,10 +253,11 @@ namespace Player
             return null;
         }
 
+        // What the object holds (GetComponents: on a placeholder, GetComponent would give a blank one its prefab held).
         static T ComponentOf<T>(object reached) where T : Component
         {
-            if (reached is GameObject go) return go.GetComponent<T>();
-            return reached is Component c ? c.GetComponent<T>() : null;
+            if (reached is GameObject go) return go.GetComponents<T>().FirstOrDefault();
+            return reached is Component c ? c.GetComponents<T>().FirstOrDefault() : null;
         }
 
         /// <summary>What "Type.field.field…" names: the active instance of the component Type, then each serialized field (or property) in turn.</summary>
@@ -265,8 +267,7 @@ namespace Player
             for (int n = parts.Length; n > 0; n--)
             {
                 string typeName = string.Join(".", parts, 0, n);
-                List<Type> types = assemblies.SelectMany(a => a.GetTypes())
-                    .Where(t => (t.FullName == typeName || t.Name == typeName) && typeof(Component).IsAssignableFrom(t)).ToList();
+                List<Type> types = componentTypes.Where(t => t.FullName == typeName || t.Name == typeName).ToList();
                 if (types.Count == 0) continue;
                 // The newest active instance: the page or object the user sees last opened.
                 object reached = types.SelectMany(t => Object.FindObjectsOfType(t)).LastOrDefault();

@@ -198,13 +198,15 @@ namespace Player
             public void Opened(object page) { log("page opened: " + page.GetType().Name); }
         }
 
-        /// <summary>Every page prefab has its own Canvas (the page sorts and shows through it): the blank pages get one.</summary>
+        /// <summary>Every page prefab has its own Canvas with its CanvasScaler (the page sorts, scales and shows through
+        /// them): the blank pages get them.</summary>
         static void GivePagesACanvas(IEnumerable<Component> prefabs)
         {
             foreach (Component prefab in prefabs)
             {
-                if (prefab != null && prefab.GetComponentInChildren<Canvas>() == null)
-                    prefab.gameObject.AddComponent<Canvas>();
+                if (prefab == null) continue;
+                if (prefab.GetComponentInChildren<Canvas>() == null) prefab.gameObject.AddComponent<Canvas>();
+                if (prefab.GetComponentInChildren<UnityEngine.UI.CanvasScaler>() == null) prefab.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
             }
         }
 

@@ -26,7 +26,7 @@ public class AdminControlHider : MonoBehaviour
     {
         // This is checked every frame, so cheat mode hides the control even after the rights
         // callback has shown it.
-        if(GameState.CheatModeWithPerfectScores)
+        if(PrivarenSettings.CheatModeWithPerfectScores)
         {
             this.gameObject.SetActive(false);
         }
@@ -48,6 +48,6 @@ public class AdminControlHider : MonoBehaviour
 
     private void UpdateVisibility()
     {
-        gameObject.SetActive((adminUserRights.HasAdminRight(requiredRights)) && !GameState.CheatModeWithPerfectScores);
+        gameObject.SetActive((adminUserRights.HasAdminRight(requiredRights)) && !PrivarenSettings.CheatModeWithPerfectScores);
     }
 }

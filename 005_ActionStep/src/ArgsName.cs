@@ -25,7 +25,7 @@ public static class ArgsName
     private static Dictionary<string, int> limitLoadDictionary;
 
     /// <summary>
-    /// Runs once before first use. The derived string colours follow ThemeColors only when
+    /// Runs once before first use. The derived string colours follow Theme only when
     /// UpdateColors is called again.
     /// </summary>
     static ArgsName()
@@ -35,10 +35,10 @@ public static class ArgsName
 
     public static void UpdateColors()
     {
-        greenColor = ThemeColors.GetGreenColor();
+        greenColor = Theme.Green;
         // Keeps the theme hue but sets its own alpha, 0.9 for green and 0.3 for red.
         greenString = new Color(greenColor.r, greenColor.g, greenColor.b, 0.9f);
-        redColor = ThemeColors.GetRedColor();
+        redColor = Theme.Red;
         redString = new Color(redColor.r, redColor.g, redColor.b, 0.3f);
     }
 
@@ -64,7 +64,7 @@ public static class ArgsName
     /// </summary>
     public static int GetNoteFromTuningForCurrentScene(int stringNumber, int fretNumber, int firstFret)
     {
-        sbyte[] nes = GlobalGameInfo.LegacyCurrentInstrument.GetStandardOpenStringNotes();
+        sbyte[] nes = ProfileManager.CurrentInstrument.GetStandardOpenStringNotes();
         if (firstFret > 1 && fretNumber != 0)
         {
             return nes[stringNumber] + firstFret + fretNumber - 1;
@@ -151,7 +151,7 @@ public static class ArgsName
         int[] basicNoteOctaves = new int[0];
         string clef = string.Empty;
 
-        switch (GlobalGameInfo.LegacyCurrentInstrument)
+        switch (ProfileManager.CurrentInstrument)
         {
             case Instrument.Guitar:
                 offsets = new int[]
@@ -191,7 +191,7 @@ public static class ArgsName
                 };
                 clef = "g";
                 break;
-            case Instrument.Bass4:
+            case Instrument.Bass:
                 offsets = new int[]
                 {
                     7,

@@ -1,4 +1,3 @@
-using SavableData;
 using MusicRepresentations;
 
 public class ChordFretsAndActions : IFretsAndActions
@@ -28,8 +27,8 @@ public class ChordFretsAndActions : IFretsAndActions
 
 	public string ChordName { get; private set; }
 
-	sbyte MusicRepresentations.IFrets.this[int index] => Frets[index];
-	int MusicRepresentations.IFrets.Length => Frets.Length;
+	sbyte IFrets.this[int index] => Frets[index];
+	int IFrets.Length => Frets.Length;
 
 	/// <summary>
 	/// Counted from Frets alone; nothing here checks that Fingers and Actions have the same length.

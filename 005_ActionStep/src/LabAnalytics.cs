@@ -31,7 +31,7 @@ public static class LabAnalytics
             { "outputDevice", selectedOutput}
         };
 
-        AnalyticsWrapper.RecordCustomEvent("Instrument mixer opened", LabParams, true, false);
+        AnalyticsUtil.LogEvent("Instrument mixer opened", LabParams, true, false);
     }
 
     public static void RecordLabClose(int notesNumber, float timeSpent, bool fxEnabled, float gainValue, float volumeValue)
@@ -45,12 +45,12 @@ public static class LabAnalytics
             { "Volume", Mathf.Round(volumeValue * 10f) / 10f }
         };
 
-        AnalyticsWrapper.RecordCustomEvent("Instrument mixer closed", LabParams, true, false);
+        AnalyticsUtil.LogEvent("Instrument mixer closed", LabParams, true, false);
     }
 
     public static void RecordFeedbackLoop()
     {
-        AnalyticsWrapper.RecordCustomEvent("Feedback loop detected", null, true, true);
+        AnalyticsUtil.LogEvent("Feedback loop detected", null, true, true);
     }
 
 	public static void RecordEffectState(string presetName, bool newState)
@@ -61,7 +61,7 @@ public static class LabAnalytics
 			{ "State", newState}
 		};
 
-		AnalyticsWrapper.RecordCustomEvent("Effect state changed", LabParams, true, false);
+		AnalyticsUtil.LogEvent("Effect state changed", LabParams, true, false);
 	}
 
 	public static void RecordFxOnSongStart(string presetName, bool newState)
@@ -72,7 +72,7 @@ public static class LabAnalytics
 			{ "State", newState}
 		};
 
-		AnalyticsWrapper.RecordCustomEvent("Effects on Song Start", LabParams, true, false);
+		AnalyticsUtil.LogEvent("Effects on Song Start", LabParams, true, false);
 	}
 
 	public static void RecordFxOnSongEnd(string presetName, bool newState)
@@ -83,6 +83,6 @@ public static class LabAnalytics
 			{ "State", newState}
 		};
 
-		AnalyticsWrapper.RecordCustomEvent("Effects on Song End", LabParams, true, false);
+		AnalyticsUtil.LogEvent("Effects on Song End", LabParams, true, false);
 	}
 }

@@ -3,15 +3,15 @@ using System;
 /// <summary>
 /// Publishes the string number to light, or null to clear the light.
 /// </summary>
-public class LitStringAnnotationHandler : IOIRDGB
+public class LitStringAnnotationHandler : AnnotationProcessingBase
 {
     private const string LitStringPrefix = "/litstring ";
     private const string UnlitStringPrefix = "/unlitstring";
     private readonly Subject<int?> litStringSubject;
 
     public LitStringAnnotationHandler(Subject<int?> litStringSubject)
-        : base(LitStringPrefix, UnlitStringPrefix)
     {
+        _prefixes = new[] { LitStringPrefix, UnlitStringPrefix };
         this.litStringSubject = litStringSubject;
     }
 

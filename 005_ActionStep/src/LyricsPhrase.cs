@@ -26,7 +26,7 @@ public class LyricsPhrase
     public List<TimeRange> TimeRanges { get; private set; }
     public string PhraseString { get; private set; }
 		
-    public LyricsPhrase(List<string> phraseParts, List<VoiceLyrics.Position> positions, List<TimeRange> timeRanges)
+    public LyricsPhrase(List<string> phraseParts, List<VoiceLyrics.SyllabicType> positions, List<TimeRange> timeRanges)
     {
         // Words[i] and TimeRanges[i] describe the same word as long as every Begin run closes with
         // End. A run without an End adds to neither list.
@@ -35,7 +35,7 @@ public class LyricsPhrase
         PhraseString = GeneratePhrase(phraseParts, positions);
     }
 
-    private string GeneratePhrase(List<string> phraseParts, List<VoiceLyrics.Position> positions)
+    private string GeneratePhrase(List<string> phraseParts, List<VoiceLyrics.SyllabicType> positions)
     {
         var count = phraseParts.Count;
         string phrase = string.Empty;
@@ -61,16 +61,16 @@ public class LyricsPhrase
                 switch (position)
                 {
 
-                    case VoiceLyrics.Position.Single:
+                    case VoiceLyrics.SyllabicType.Single:
                         phrase += " " + phrasePart;
                         break;
-                    case VoiceLyrics.Position.Begin:
+                    case VoiceLyrics.SyllabicType.Begin:
                         phrase += " " + phrasePart;
                         break;
-                    case VoiceLyrics.Position.Middle:
+                    case VoiceLyrics.SyllabicType.Middle:
                         phrase += phrasePart;
                         break;
-                    case VoiceLyrics.Position.End:
+                    case VoiceLyrics.SyllabicType.End:
                         phrase += phrasePart;
                         break;
                 }
@@ -80,7 +80,7 @@ public class LyricsPhrase
     }
 
 
-    private List<string> CombinePhrasesIntoWords(List<string> phraseParts, List<VoiceLyrics.Position> positions, List<TimeRange> timeRanges)
+    private List<string> CombinePhrasesIntoWords(List<string> phraseParts, List<VoiceLyrics.SyllabicType> positions, List<TimeRange> timeRanges)
     {
         var count = phraseParts.Count;
         List<string> words = new List<string>();
@@ -100,16 +100,16 @@ public class LyricsPhrase
             switch (position)
             {
 
-                case VoiceLyrics.Position.Single:
+                case VoiceLyrics.SyllabicType.Single:
                     words.Add(phrasePart);
                     break;
-                case VoiceLyrics.Position.Begin:
+                case VoiceLyrics.SyllabicType.Begin:
                     combinedWord += phrasePart;
                     break;
-                case VoiceLyrics.Position.Middle:
+                case VoiceLyrics.SyllabicType.Middle:
                     combinedWord += phrasePart;
                     break;
-                case VoiceLyrics.Position.End:
+                case VoiceLyrics.SyllabicType.End:
                     combinedWord += phrasePart;
                     words.Add(combinedWord);
                     combinedWord = string.Empty;
@@ -119,7 +119,7 @@ public class LyricsPhrase
         return words;
     }
 
-    private List<TimeRange> CombineTimeRange(List<string> phraseParts, List<VoiceLyrics.Position> positions, List<TimeRange> timeRanges)
+    private List<TimeRange> CombineTimeRange(List<string> phraseParts, List<VoiceLyrics.SyllabicType> positions, List<TimeRange> timeRanges)
     {
         var count = phraseParts.Count;
         List<TimeRange> combinedTimeRanges = new List<TimeRange>();
@@ -129,7 +129,7 @@ public class LyricsPhrase
         for (int i = 0; i < count; i++)
         {
             string phrasePart = phraseParts[i];
-            VoiceLyrics.Position position = positions[i];
+            VoiceLyrics.SyllabicType position = positions[i];
             TimeRange timeRange = timeRanges[i];
 
             // An empty part stretches the previous word's range, e.g. a word at 1–2 s followed by
@@ -145,17 +145,17 @@ public class LyricsPhrase
 
             switch (position)
             {
-                case VoiceLyrics.Position.Single:
+                case VoiceLyrics.SyllabicType.Single:
                     combinedTimeRanges.Add(timeRange);
                     break;
-                case VoiceLyrics.Position.Begin:
+                case VoiceLyrics.SyllabicType.Begin:
                     // Begin replaces any range still being built.
                     combinedTimeRange = timeRange;
                     break;
-                case VoiceLyrics.Position.Middle:
+                case VoiceLyrics.SyllabicType.Middle:
                     combinedTimeRange = combinedTimeRange.Union(timeRange);
                     break;
-                case VoiceLyrics.Position.End:
+                case VoiceLyrics.SyllabicType.End:
                     combinedTimeRange = combinedTimeRange.Union(timeRange);
                     combinedTimeRanges.Add(combinedTimeRange);
                     combinedTimeRange = new TimeRange();

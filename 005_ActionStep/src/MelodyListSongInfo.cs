@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class MelodyListSongInfo : UnassignedMidiInfo
+public class MelodyListSongInfo : MinigameTaskBase
 {
 	public ChainingType ChainingType { get; set; }
 
@@ -26,7 +26,7 @@ public class MelodyListNote
 			case MelodyListNoteType.C:
 				return _midiValueCDefault + MidiOffset;
 			case MelodyListNoteType.OffsetFromBase:
-				int bestC = MidiKeyInfo.GetBestCMidiInKey(0, lowestMidi, highestMidi);
+				int bestC = VoiceRangeHelper.GetOctaveStartClosestToRangeCenter(0, lowestMidi, highestMidi);
 				return bestC + MidiOffset;
 		}
 

@@ -92,10 +92,10 @@ public class PrivarenSettings
     };
 
     /// <summary>
-    /// Starts at the build's configured API URL. Assigning ApiAddress at runtime also changes
-    /// WebSiteAddress, WebSocketAddress and IsUsingProductionApi.
+    /// Starts at the build's configured API URL (the api_url setting that ApiAddresses reads). Assigning
+    /// ApiAddress at runtime also changes WebSiteAddress, WebSocketAddress and IsUsingProductionApi.
     /// </summary>
-    private static string _apiAddress = ApiSettings.apiUrl;
+    private static string _apiAddress = ApiAddresses.ApiAddress;
 
     private static string ProductionApiAddress = "https://api.privaren.example";
 

@@ -24,7 +24,7 @@ namespace Drasaren.WelEvaluator
             bool CanHearANote { get; }
             /// <summary>Where the next reading goes in TuningOutputs; the latest is the one before.</summary>
             int CurrentTuningOutputId { get; }
-            /// <summary>How far the heard note is off its string, in tenths of a cent.</summary>
+            /// <summary>How far the heard note is off its string, in cents.</summary>
             float FrequencyDifference { get; }
             /// <summary>How much of the recent time the string was in tune, 0 to 1.</summary>
             float InTuneRatio { get; }

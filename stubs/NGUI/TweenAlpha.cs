@@ -10,20 +10,20 @@ public class TweenAlpha : UITweener
     {
         get
         {
-            var rect = GetComponent<UIRect>();
+            var rect = ComponentAsIs<UIRect>();
             if (rect != null) return rect.alpha;
-            var group = GetComponent<CanvasGroup>();
+            var group = ComponentAsIs<CanvasGroup>();
             if (group != null) return group.alpha;
-            var graphic = GetComponent<UnityEngine.UI.Graphic>();
+            var graphic = ComponentAsIs<UnityEngine.UI.Graphic>();
             return graphic != null ? graphic.color.a : 1f;
         }
         set
         {
-            var rect = GetComponent<UIRect>();
+            var rect = ComponentAsIs<UIRect>();
             if (rect != null) { rect.alpha = value; return; }
-            var group = GetComponent<CanvasGroup>();
+            var group = ComponentAsIs<CanvasGroup>();
             if (group != null) { group.alpha = value; return; }
-            var graphic = GetComponent<UnityEngine.UI.Graphic>();
+            var graphic = ComponentAsIs<UnityEngine.UI.Graphic>();
             if (graphic != null) { Color c = graphic.color; c.a = value; graphic.color = c; }
         }
     }

@@ -10,16 +10,16 @@ public class TweenColor : UITweener
     {
         get
         {
-            var widget = GetComponent<UIWidget>();
+            var widget = ComponentAsIs<UIWidget>();
             if (widget != null) return widget.color;
-            var graphic = GetComponent<UnityEngine.UI.Graphic>();
+            var graphic = ComponentAsIs<UnityEngine.UI.Graphic>();
             return graphic != null ? graphic.color : Color.black;
         }
         set
         {
-            var widget = GetComponent<UIWidget>();
+            var widget = ComponentAsIs<UIWidget>();
             if (widget != null) { widget.color = value; return; }
-            var graphic = GetComponent<UnityEngine.UI.Graphic>();
+            var graphic = ComponentAsIs<UnityEngine.UI.Graphic>();
             if (graphic != null) graphic.color = value;
         }
     }

@@ -136,7 +136,7 @@ public abstract class UITweener : MonoBehaviour
 
     public static T Begin<T>(GameObject go, float duration) where T : UITweener
     {
-        T comp = go.GetComponent<T>();
+        T comp = go.ComponentAsIs<T>();
         if (comp == null) comp = go.AddComponent<T>();
         comp.mStarted = false;
         comp.duration = duration;

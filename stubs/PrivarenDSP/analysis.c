@@ -684,6 +684,8 @@ typedef struct {
     float minSeconds, maxSeconds;
     float threshold;
     float halfLifeSeconds;
+    int per;                           /* samples an envelope value */
+    double envelopeRate;               /* envelope values a second: rate / per, about LATENCY_RATE */
     float envelope[2][LATENCY_LENGTH]; /* 0 microphone, 1 playback: rings of mean absolute values */
     long written[2];
     double sum[2];
@@ -701,6 +703,8 @@ DSP_EXPORT size_t LatencyEstimator_Init(float fsInt, float minSumGT, float maxSu
     estimator->maxSeconds = maxSumGT;
     estimator->threshold = thresholdReliability;
     estimator->halfLifeSeconds = estimateHalfLifeSeconds;
+    estimator->per = fsInt / LATENCY_RATE >= 1 ? (int)lround(fsInt / LATENCY_RATE) : 1;
+    estimator->envelopeRate = fsInt > 0 ? (double)fsInt / estimator->per : LATENCY_RATE;
     return (size_t)estimator;
 }
 
@@ -726,9 +730,7 @@ DSP_EXPORT void LatencyEstimator_ResetAudioBuffers(size_t handle)
 /* Samples at the estimator's rate join the signal's envelope. */
 static void latency_add(DspLatencyEstimator *estimator, int which, const float *x, size_t n)
 {
-    int per = (int)lround(estimator->rate / LATENCY_RATE);
-    if (per < 1)
-        per = 1;
+    int per = estimator->per;
     for (size_t i = 0; i < n; ++i) {
         estimator->sum[which] += fabsf(x[i]);
         if (++estimator->count[which] == per) {
@@ -785,8 +787,8 @@ DSP_EXPORT void LatencyEstimator_UpdateRoundTripLatency(size_t handle, float *ta
         *rejectReason = REJECT_TIME_TO_BECOME_RELIABLE;
         return;
     }
-    long offset = lround((tocSeconds - ticSeconds) * LATENCY_RATE);
-    long low = (long)ceil(e->minSeconds * LATENCY_RATE), high = (long)floor(e->maxSeconds * LATENCY_RATE);
+    long offset = lround((tocSeconds - ticSeconds) * e->envelopeRate);
+    long low = (long)ceil(e->minSeconds * e->envelopeRate), high = (long)floor(e->maxSeconds * e->envelopeRate);
     long best = -1;
     double bestCorrelation = -2, below = 0, above = 0;
     for (long lag = low; lag <= high; ++lag) {
@@ -810,7 +812,7 @@ DSP_EXPORT void LatencyEstimator_UpdateRoundTripLatency(size_t handle, float *ta
     double curvature = below - 2 * bestCorrelation + above, shift = 0;
     if (below > -2 && above > -2 && curvature < 0)
         shift = 0.5 * (below - above) / curvature;
-    *tau = (float)((best + shift) / LATENCY_RATE);
+    *tau = (float)((best + shift) / e->envelopeRate);
     *relevance = (float)bestCorrelation;
     *rejectReason = REJECT_NONE;
 }

@@ -1,6 +1,7 @@
 /* Stand-in for PrivarenDSP (the game's native audio library): the vector arithmetic of VectorAPI, the
- * real FFT of FFTHandle, the resonator bank of Resonators, the resampler of NativeResampler and the
- * biquad of BiquadFilter (its coefficients; the engine's output is not heard), computed for real. Arrays come as (pointer, offset, count). */
+ * real FFT of FFTHandle (its complex transform also serves the analysers), the resonator bank of
+ * Resonators, the resampler of NativeResampler and the biquad of BiquadFilter (its coefficients; the
+ * engine's output is not heard), computed for real. Arrays come as (pointer, offset, count). */
 #include "PrivarenDSP.h"
 
 #include <math.h>

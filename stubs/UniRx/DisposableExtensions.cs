@@ -26,7 +26,7 @@ namespace UniRx
                 disposable.Dispose();
                 return disposable;
             }
-            var trigger = gameObject.GetComponent<ObservableDestroyTrigger>();
+            var trigger = gameObject.ComponentAsIs<ObservableDestroyTrigger>();
             if (trigger == null) trigger = gameObject.AddComponent<ObservableDestroyTrigger>();
             trigger.AddDisposableOnDestroy(disposable);
             return disposable;

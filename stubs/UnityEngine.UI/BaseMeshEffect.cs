@@ -9,7 +9,7 @@ namespace UnityEngine.UI
 
         protected Graphic graphic
         {
-            get { if (m_Graphic == null) m_Graphic = GetComponent<Graphic>(); return m_Graphic; }
+            get { if (m_Graphic == null) m_Graphic = ComponentAsIs<Graphic>(); return m_Graphic; }
         }
 
         protected override void OnEnable()

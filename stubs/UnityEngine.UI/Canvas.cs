@@ -26,7 +26,7 @@ namespace UnityEngine
             get
             {
                 for (Transform t = transform.parent; t != null; t = t.parent)
-                    if (t.GetComponent<Canvas>() != null) return false;
+                    if (t.ComponentAsIs<Canvas>() != null) return false;
                 return true;
             }
         }
@@ -38,7 +38,7 @@ namespace UnityEngine
                 Canvas root = this;
                 for (Transform t = transform.parent; t != null; t = t.parent)
                 {
-                    var c = t.GetComponent<Canvas>();
+                    var c = t.ComponentAsIs<Canvas>();
                     if (c != null) root = c;
                 }
                 return root;

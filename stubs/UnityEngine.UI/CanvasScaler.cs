@@ -29,7 +29,7 @@ namespace UnityEngine.UI
         protected override void OnEnable()
         {
             base.OnEnable();
-            m_Canvas = GetComponent<Canvas>();
+            m_Canvas = ComponentAsIs<Canvas>();
             Handle();
         }
 
@@ -41,7 +41,7 @@ namespace UnityEngine.UI
         // Sets the Canvas's scale factor from the screen size, as the scale mode says.
         protected virtual void Handle()
         {
-            if (m_Canvas == null) m_Canvas = GetComponent<Canvas>();
+            if (m_Canvas == null) m_Canvas = ComponentAsIs<Canvas>();
             if (m_Canvas == null || !m_Canvas.isRootCanvas) return;
             switch (m_UiScaleMode)
             {

@@ -32,7 +32,7 @@ namespace UnityEngine.UI
         {
             get
             {
-                if (m_RectTransform == null) m_RectTransform = GetComponent<RectTransform>();
+                if (m_RectTransform == null) m_RectTransform = ComponentAsIs<RectTransform>();
                 return m_RectTransform;
             }
         }
@@ -43,7 +43,7 @@ namespace UnityEngine.UI
             {
                 if (m_CanvasRenderer == null)
                 {
-                    m_CanvasRenderer = GetComponent<CanvasRenderer>();
+                    m_CanvasRenderer = ComponentAsIs<CanvasRenderer>();
                     if (m_CanvasRenderer == null) m_CanvasRenderer = gameObject.AddComponent<CanvasRenderer>();
                 }
                 return m_CanvasRenderer;

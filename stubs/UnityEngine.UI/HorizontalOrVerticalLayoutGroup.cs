@@ -23,7 +23,7 @@ namespace UnityEngine.UI
 
         private static float ChildSize(RectTransform child, int axis)
         {
-            var le = child.GetComponent<LayoutElement>();
+            var le = child.ComponentAsIs<LayoutElement>();
             if (le != null && le.enabled)
             {
                 if (le.ignoreLayout) return -1f;

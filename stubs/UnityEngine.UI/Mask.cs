@@ -10,7 +10,7 @@ namespace UnityEngine.UI
 
         public bool showMaskGraphic { get { return m_ShowMaskGraphic; } set { m_ShowMaskGraphic = value; } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
-        public Graphic graphic { get { return GetComponent<Graphic>(); } }
+        public Graphic graphic { get { return ComponentAsIs<Graphic>(); } }
 
         public virtual bool MaskEnabled() { return IsActive() && graphic != null; }
     }

@@ -48,7 +48,7 @@ namespace UnityEngine.UI
             if (!m_Interactable) return false;
             for (Transform t = transform; t != null; t = t.parent)
             {
-                var group = t.GetComponent<CanvasGroup>();
+                var group = t.ComponentAsIs<CanvasGroup>();
                 if (group != null && group.enabled)
                 {
                     if (!group.interactable) return false;
@@ -76,7 +76,7 @@ namespace UnityEngine.UI
         protected override void Awake()
         {
             base.Awake();
-            if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Graphic>();
+            if (m_TargetGraphic == null) m_TargetGraphic = ComponentAsIs<Graphic>();
         }
 
         protected override void OnEnable()

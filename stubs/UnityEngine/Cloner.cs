@@ -63,6 +63,7 @@ namespace UnityEngine
                 if (from == null || from is Transform) continue;
                 CopyFields(from, pair.Value, map, MaxDepth);
             }
+            Placeholders.FillInstance(built);
             clone.name = source.name + "(Clone)";
 
             Transform ct = clone.transform;
@@ -91,6 +92,7 @@ namespace UnityEngine
             GameObject clone = new GameObject(source.name, true, source.transform is RectTransform);
             built.Add(clone);
             clone.selfActive = source.selfActive;
+            clone.placeholder = source.placeholder;
             clone.tag = source.tag;
             clone.layer = source.layer;
             map[source] = clone;
@@ -100,6 +102,7 @@ namespace UnityEngine
             {
                 if (c is Transform || c.isDestroyed) continue;
                 Component copy = clone.CreateComponent(c.GetType());
+                copy.placeholder = c.placeholder;
                 Behaviour b = copy as Behaviour;
                 if (b != null) b.isEnabled = ((Behaviour)c).isEnabled;
                 map[c] = copy;

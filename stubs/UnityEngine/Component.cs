@@ -7,6 +7,7 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject owner;
+        internal bool placeholder;      // made by the placeholder rules (or cloned from such): its fields are filled (see Placeholders)
 
         public Component()
         {
@@ -31,6 +32,7 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) { return owner.GetComponent(type); }
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
+        internal T ComponentAsIs<T>() { return owner.ComponentAsIs<T>(); }
         public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
         public void GetComponents<T>(List<T> results) { owner.GetComponents(results); }
         public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(false); }

@@ -105,8 +105,10 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (GameObject go in gameObjects.ToArray())
-                if (!go.isDestroyed && ReferenceEquals(go.transform.parentTransform, null)) Guard(() => DestroyNow(go));
+            // Objects made while others are destroyed (an OnDestroy handing work to a dispatcher it makes anew) go too.
+            for (int pass = 0; pass < 5 && gameObjects.Exists(go => !go.isDestroyed && ReferenceEquals(go.transform.parentTransform, null)); pass++)
+                foreach (GameObject go in gameObjects.ToArray())
+                    if (!go.isDestroyed && ReferenceEquals(go.transform.parentTransform, null)) Guard(() => DestroyNow(go));
             foreach (ScriptableObject so in scriptableObjects.ToArray()) so.isDestroyed = true;
             gameObjects.Clear();
             behaviours.Clear();
@@ -310,6 +312,15 @@ namespace UnityEngine
                 MonoBehaviour b = c as MonoBehaviour;
                 if (!ReferenceEquals(b, null) && b.enableCalled) Send(b, Msg.OnRectTransformDimensionsChange);
             }
+        }
+
+        /// <summary>Runs Start now on a behaviour that has not had it: one that was on its object since the object
+        /// started and is only found now (a placeholder's held component, see Placeholders).</summary>
+        internal static void StartNow(MonoBehaviour b)
+        {
+            if (b.startCalled || b.isDestroyed || !b.isActiveAndEnabled) return;
+            b.startCalled = true;
+            Send(b, Msg.Start);
         }
 
         static void RunStarts()

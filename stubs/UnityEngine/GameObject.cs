@@ -15,6 +15,7 @@ namespace UnityEngine
         internal bool dontDestroyOnLoad;
         internal bool beingDestroyed;
         internal bool notInScene;       // a prefab/resource asset, or a clone still being built: no lifecycle
+        internal bool placeholder;      // stands for a scene or prefab object whose art is missing (see Placeholders)
         internal readonly string sceneName = SceneManagement.SceneManager.SceneOfNewObjects;   // the scene it belongs to
         string gameObjectName;
         string gameObjectTag = "Untagged";
@@ -138,7 +139,7 @@ namespace UnityEngine
             {
                 RequireComponent rc = (RequireComponent)a;
                 foreach (Type required in new Type[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (required != null && GetComponent(required) == null) AddComponentDeferred(required);
+                    if (required != null && ComponentAsIs(required) == null) AddComponentDeferred(required);
             }
             return CreateComponent(type);
         }
@@ -167,12 +168,22 @@ namespace UnityEngine
             return (T)AddComponent(typeof(T));
         }
 
+        // On a placeholder, a component the game asks for and the object lacks is one its prefab held: a blank one.
         public Component GetComponent(Type type)
+        {
+            Component found = ComponentAsIs(type);
+            return ReferenceEquals(found, null) && placeholder ? Placeholders.HeldComponent(this, type) : found;
+        }
+
+        // The engine's and the libraries' own lookups: only what the object holds.
+        internal Component ComponentAsIs(Type type)
         {
             foreach (Component c in components)
                 if (type.IsInstanceOfType(c) && !c.isDestroyed) return c;
             return null;
         }
+
+        internal T ComponentAsIs<T>() { return (T)(object)ComponentAsIs(typeof(T)); }
 
         // By type name, as Unity's GetComponent(string): the first live component whose class is named so.
         public Component GetComponent(string type)
@@ -186,7 +197,7 @@ namespace UnityEngine
         {
             foreach (Component c in components)
                 if (c is T && !c.isDestroyed) return (T)(object)c;
-            return default(T);
+            return placeholder ? (T)(object)Placeholders.HeldComponent(this, typeof(T)) : default(T);
         }
 
         public T[] GetComponents<T>()

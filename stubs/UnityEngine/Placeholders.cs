@@ -1,12 +1,23 @@
 // Part of the Unity engine stand-in: blank placeholders for the art and prefabs that are not here (engine scenes
-// and prefabs are not written). A null prefab instantiated or a missing resource loaded becomes a blank GameObject
-// holding the component asked for; the serialized engine-object fields of what a scene or prefab would have
-// supplied get blank objects of their declared types, a few levels deep. Placeholder objects carry a RectTransform
-// (a Transform that is also a UI rectangle), since the scenes and prefabs of this game are mostly UI.
+// and prefabs are not written). A placeholder stands for a scene or prefab object whose art is missing, so what the
+// game's code asks of it is answered as the prefab would answer, with blanks of the declared types:
+// - a null prefab instantiated or a missing resource loaded becomes a blank GameObject holding the component asked for;
+// - the serialized engine-object fields of what a scene or prefab would have supplied (the scene's root behaviours
+//   and the placeholders themselves) get blank objects of their declared types, Depth levels deep; a placeholder
+//   instantiated comes in as a prefab instance, its components' empty fields filled Depth levels below it again;
+// - an array or list of engine objects stays empty, unless the class's own code reads it at a fixed index
+//   (`buttons[1]`): the prefab held at least that many, so it gets as many blanks;
+// - GetComponent of a component that a placeholder object lacks gives one its prefab held: a blank of that type,
+//   filled and alive as AddComponent makes it (the engine's and the libraries' own lookups see only what is there);
+// - GetChild of an index past a placeholder's children gives the children its prefab held: blank ones up to it.
+// Objects the game's code makes itself (new GameObject, AddComponent, Instantiate of its own objects) get none of this.
+// Placeholder objects carry a RectTransform (a Transform that is also a UI rectangle), since the scenes and prefabs
+// of this game are mostly UI.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Reflection.Emit;
 
 namespace UnityEngine
 {
@@ -19,12 +30,14 @@ namespace UnityEngine
             if (type == null || type == typeof(Object) || type == typeof(GameObject))
             {
                 GameObject go = new GameObject("Placeholder", false, true);
+                go.placeholder = true;
                 if (!ReferenceEquals(parent, null)) go.transform.SetParent(parent, false);
                 return go;
             }
             if (type == typeof(Transform) || type == typeof(RectTransform))
             {
                 GameObject go = new GameObject("Placeholder", false, true);
+                go.placeholder = true;
                 if (!ReferenceEquals(parent, null)) go.transform.SetParent(parent, false);
                 return go.transform;
             }
@@ -50,12 +63,9 @@ namespace UnityEngine
         internal static Component NewObjectWith(Type type, string name, Transform parent, bool asAsset, int depth)
         {
             GameObject go = new GameObject(name, true, true);
+            go.placeholder = true;
             if (!ReferenceEquals(parent, null)) go.transform.SetParent(parent, false);
-            Component c = go.AddComponentDeferred(type);
-            // What a scene gives every scroll view (its own or one its component requires): the content it scrolls.
-            foreach (UI.ScrollRect scroll in go.GetComponents<UI.ScrollRect>())
-                if (ReferenceEquals(scroll.content, null)) scroll.content = (RectTransform)NewGameObject("Content", go.transform, asAsset).transform;
-            if (!ReferenceEquals(c, null) && depth > 0) FillObject(c, go.transform, depth);
+            Component c = AddHeld(go, type, asAsset, depth);
             if (!asAsset)
             {
                 go.notInScene = false;
@@ -64,9 +74,53 @@ namespace UnityEngine
             return c;
         }
 
+        static Component AddHeld(GameObject go, Type type, bool asAsset, int depth)
+        {
+            Component c = go.AddComponentDeferred(type);
+            if (!ReferenceEquals(c, null)) c.placeholder = true;
+            // What a scene gives every scroll view (its own or one its component requires): the content it scrolls.
+            foreach (UI.ScrollRect scroll in go.GetComponents<UI.ScrollRect>())
+                if (ReferenceEquals(scroll.content, null)) scroll.content = (RectTransform)NewGameObject("Content", go.transform, asAsset).transform;
+            if (!ReferenceEquals(c, null) && depth > 0) FillObject(c, go.transform, depth);
+            return c;
+        }
+
+        /// <summary>A component the game's code asks of a placeholder object that lacks it: one its prefab held,
+        /// blank, its fields filled, alive as AddComponent makes it. Null where the type can't have a blank.</summary>
+        internal static Component HeldComponent(GameObject go, Type type)
+        {
+            if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface || typeof(Transform).IsAssignableFrom(type)
+                || type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour) || go.isDestroyed)
+                return null;
+            bool started = false;
+            foreach (Component other in go.components)
+                if (other is MonoBehaviour && ((MonoBehaviour)other).startCalled) started = true;
+            Component c = AddHeld(go, type, go.notInScene, Depth);
+            EngineLoop.ActivateTree(go);
+            // On an object that has started, the component held since has had its Start too.
+            if (started && c is MonoBehaviour) EngineLoop.StartNow((MonoBehaviour)c);
+            return c;
+        }
+
+        /// <summary>The children a placeholder's prefab held, blank, up to the count the game's code indexes.</summary>
+        internal static void HeldChildren(Transform parent, int count)
+        {
+            while (parent.childCount < count) NewGameObject("Child " + parent.childCount, parent, false);
+        }
+
+        /// <summary>A placeholder instantiated comes into the scene as its prefab's instance: the empty fields of
+        /// its placeholder components are filled Depth levels below it.</summary>
+        internal static void FillInstance(List<GameObject> built)
+        {
+            foreach (GameObject go in built)
+                foreach (Component c in go.components.ToArray())
+                    if (c.placeholder && !(c is Transform)) FillObject(c, go.transform, Depth);
+        }
+
         internal static GameObject NewGameObject(string name, Transform parent, bool asAsset)
         {
             GameObject go = new GameObject(name, true, true);
+            go.placeholder = true;
             if (!ReferenceEquals(parent, null)) go.transform.SetParent(parent, false);
             go.notInScene = asAsset;
             return go;
@@ -76,6 +130,8 @@ namespace UnityEngine
         {
             var made = new List<Component>();
             if (ReferenceEquals(target, null) || target.isDestroyed) return made;
+            target.placeholder = true;
+            target.gameObject.placeholder = true;
             FillObject(target, target.transform, depth, fieldsArePrefabs, made);
             return made;
         }
@@ -93,6 +149,23 @@ namespace UnityEngine
                     Object blank = Blank(ft, f.Name, owner, depth - 1, fieldsArePrefabs);
                     if (!ReferenceEquals(blank, null)) f.SetValue(target, blank);
                     if (made != null && blank is Component) made.Add((Component)blank);
+                    continue;
+                }
+                Type element = ft.IsArray && ft.GetArrayRank() == 1 ? ft.GetElementType()
+                    : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
+                if (element != null && typeof(Object).IsAssignableFrom(element) && (value == null || ((IList)value).Count == 0))
+                {
+                    // Engine objects in a list: as many blanks as the class's own code reads at fixed indices.
+                    int count = IndexedCount(target.GetType(), f);
+                    if (value != null && count == 0) continue;
+                    IList list = ft.IsArray ? (IList)Array.CreateInstance(element, count) : (IList)Activator.CreateInstance(ft);
+                    for (int i = 0; i < count; i++)
+                    {
+                        Object blank = Blank(element, f.Name + " " + i, owner, depth - 1, fieldsArePrefabs);
+                        if (ft.IsArray) list[i] = blank; else list.Add(blank);
+                        if (made != null && blank is Component) made.Add((Component)blank);
+                    }
+                    f.SetValue(target, list);
                     continue;
                 }
                 if (value == null)
@@ -171,6 +244,117 @@ namespace UnityEngine
             }
             if (!ReferenceEquals(asset, null)) asset.name = name;
             return asset;
+        }
+
+        // ---- what the code reads of a list: `field[constant]` in the methods of the class, its bases and nested classes
+
+        static readonly Dictionary<Type, Dictionary<string, int>> indexedCounts = new Dictionary<Type, Dictionary<string, int>>();
+        static readonly OpCode[] oneByteOps = new OpCode[0x100], twoByteOps = new OpCode[0x100];
+        static bool opsKnown;
+
+        /// <summary>1 + the highest fixed index at which the code of the type (and of its game bases) reads the field, else 0.</summary>
+        internal static int IndexedCount(Type type, FieldInfo field)
+        {
+            string key = field.Module.Name + ":" + field.MetadataToken;
+            int count = 0, n;
+            for (Type t = type; t != null && !Cloner.IsEngineType(t) && t != typeof(object); t = t.BaseType)
+                if (ReadIndices(t).TryGetValue(key, out n) && n > count) count = n;
+            return count;
+        }
+
+        static Dictionary<string, int> ReadIndices(Type type)
+        {
+            Dictionary<string, int> found;
+            if (indexedCounts.TryGetValue(type, out found)) return found;
+            found = new Dictionary<string, int>();
+            indexedCounts[type] = found;
+            var types = new List<Type> { type };
+            for (int i = 0; i < types.Count; i++)
+                types.AddRange(types[i].GetNestedTypes(BindingFlags.Public | BindingFlags.NonPublic));
+            const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            foreach (Type t in types)
+            {
+                var methods = new List<MethodBase>(t.GetMethods(all));
+                methods.AddRange(t.GetConstructors(all));
+                foreach (MethodBase m in methods) ReadIndices(m, found);
+            }
+            return found;
+        }
+
+        // ldfld F, ldc.i4 N, then ldelem/ldelema or a list's get_Item: F is read at index N.
+        static void ReadIndices(MethodBase method, Dictionary<string, int> found)
+        {
+            MethodBody body = method.GetMethodBody();
+            if (body == null) return;
+            byte[] il = body.GetILAsByteArray();
+            Type[] typeArgs = method.DeclaringType.IsGenericType ? method.DeclaringType.GetGenericArguments() : null;
+            Type[] methodArgs = method.IsGenericMethod ? method.GetGenericArguments() : null;
+            var ops = new List<OpCode>();
+            var operands = new List<long>();
+            for (int pos = 0; pos < il.Length;)
+            {
+                OpCode op = ReadOpCode(il, ref pos);
+                long operand = 0;
+                int size = OperandSize(op, il, pos);
+                for (int b = Math.Min(size, 8) - 1; b >= 0; b--) operand = (operand << 8) | il[pos + b];
+                if (op.OperandType == OperandType.ShortInlineI) operand = (sbyte)il[pos];
+                pos += size;
+                ops.Add(op);
+                operands.Add(operand);
+            }
+            for (int i = 0; i + 2 < ops.Count; i++)
+            {
+                if (ops[i] != OpCodes.Ldfld) continue;
+                int index = ConstantOf(ops[i + 1], operands[i + 1]);
+                if (index < 0) continue;
+                try
+                {
+                    OpCode read = ops[i + 2];
+                    bool reads = read.Name.StartsWith("ldelem")
+                        || (read == OpCodes.Callvirt || read == OpCodes.Call) && method.Module.ResolveMethod((int)operands[i + 2], typeArgs, methodArgs).Name == "get_Item";
+                    if (!reads) continue;
+                    FieldInfo f = method.Module.ResolveField((int)operands[i], typeArgs, methodArgs);
+                    string key = f.Module.Name + ":" + f.MetadataToken;
+                    int n;
+                    if (!found.TryGetValue(key, out n) || n < index + 1) found[key] = index + 1;
+                }
+                catch (Exception) { }   // a token this method's context can't resolve: not a field read here
+            }
+        }
+
+        static int ConstantOf(OpCode op, long operand)
+        {
+            if (op == OpCodes.Ldc_I4_S || op == OpCodes.Ldc_I4) return (int)operand;
+            OpCode[] small = { OpCodes.Ldc_I4_0, OpCodes.Ldc_I4_1, OpCodes.Ldc_I4_2, OpCodes.Ldc_I4_3, OpCodes.Ldc_I4_4, OpCodes.Ldc_I4_5, OpCodes.Ldc_I4_6, OpCodes.Ldc_I4_7, OpCodes.Ldc_I4_8 };
+            return Array.IndexOf(small, op);
+        }
+
+        static OpCode ReadOpCode(byte[] il, ref int pos)
+        {
+            if (!opsKnown)
+            {
+                foreach (FieldInfo f in typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static))
+                {
+                    OpCode code = (OpCode)f.GetValue(null);
+                    if (code.Size == 1) oneByteOps[(ushort)code.Value] = code; else twoByteOps[(ushort)code.Value & 0xff] = code;
+                }
+                opsKnown = true;
+            }
+            byte first = il[pos++];
+            return first == 0xFE ? twoByteOps[il[pos++]] : oneByteOps[first];
+        }
+
+        static int OperandSize(OpCode op, byte[] il, int pos)
+        {
+            switch (op.OperandType)
+            {
+                case OperandType.InlineNone: return 0;
+                case OperandType.ShortInlineBrTarget: case OperandType.ShortInlineI: case OperandType.ShortInlineVar: return 1;
+                case OperandType.InlineVar: return 2;
+                case OperandType.InlineI8: case OperandType.InlineR: return 8;
+                case OperandType.InlineSwitch: return 4 + 4 * BitConverter.ToInt32(il, pos);
+                default: return 4;
+            }
         }
     }
 }

@@ -164,8 +164,10 @@ namespace UnityEngine
 
         public int childCount { get { return children.Count; } }
 
+        // On a placeholder, a child the game's code indexes is one its prefab held: blank children up to it.
         public Transform GetChild(int index)
         {
+            if (owner.placeholder && index >= children.Count) Placeholders.HeldChildren(this, index + 1);
             if (index < 0 || index >= children.Count) throw new UnityException("Transform child out of bounds");
             return children[index];
         }

@@ -715,7 +715,7 @@ namespace Zenject
 
         static void CollectBehaviours(GameObject gameObject, List<MonoBehaviour> result)
         {
-            var context = gameObject.GetComponent<GameObjectContext>();
+            var context = gameObject.ComponentAsIs<GameObjectContext>();
             if (context != null)
             {
                 result.Add(context);

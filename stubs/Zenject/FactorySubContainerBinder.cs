@@ -23,8 +23,8 @@ namespace Zenject
             info.Creator = (parentContainer, concrete, context, args, store) =>
             {
                 var clone = parentContainer.CloneUnderHolder(prefab, info.GameObjectName);
-                var gameObjectContext = clone.GetComponent<GameObjectContext>() ?? clone.AddComponent<GameObjectContext>();
-                var installer = clone.GetComponent<TInstaller>() ?? clone.AddComponent<TInstaller>();
+                var gameObjectContext = clone.ComponentAsIs<GameObjectContext>() ?? clone.AddComponent<GameObjectContext>();
+                var installer = clone.ComponentAsIs<TInstaller>() ?? clone.AddComponent<TInstaller>();
                 gameObjectContext.AddMonoInstaller(installer);
                 gameObjectContext.Install(parentContainer, args);
                 DiContainer.ReleaseFromHolder(clone, info.ParentTransform);

@@ -71,7 +71,7 @@ namespace Zenject
             foreach (GameObject go in EngineLoop.AllGameObjects())
             {
                 if (go.isDestroyed) continue;
-                var other = go.GetComponent<SceneContext>();
+                var other = go.ComponentAsIs<SceneContext>();
                 if (other != null && other != this && other.HasInstalled && other.contractNames.Any(parentContractNames.Contains))
                     return other.Container;
             }

@@ -23,7 +23,7 @@ namespace ActionStep
 			}
 	    }
 
-	    public override IEnumerator Run (Database database = null)
+	    public override IEnumerator Run (object context)
 	    {
 			Debug.Log("AddNewComponent " + componentName);
 			GameObject foundObject = GameObject.Find(objectName);

@@ -12,7 +12,7 @@ namespace ActionStep
             MenuName = ConversionHelper.Get<string>(actionStepDefinition, "name", false, null);
         }
     
-        public override IEnumerator Run (Database database = null)
+        public override IEnumerator Run (object context)
         {
             UnityEngine.Debug.Log( "GoTo event: " + MenuName);
 

@@ -15,7 +15,7 @@ namespace ActionStep
 	        resourcesPath = ConversionHelper.Get<string>(actionStepDefinition, "path", false, null);
 	    }
 
-		public override IEnumerator Run (Database database = null)
+		public override IEnumerator Run (object context)
 		{
 			Debug.Log( "Instantiating: " + resourcesPath);
 

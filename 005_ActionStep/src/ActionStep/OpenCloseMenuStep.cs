@@ -27,7 +27,7 @@ namespace ActionStep
 				finished = true;
 			}
 		}		
-        public override IEnumerator Run (Database database = null)
+        public override IEnumerator Run (object context)
         {
 			UnityEngine.Debug.Log( "OpenMenu: " + menuName);
 

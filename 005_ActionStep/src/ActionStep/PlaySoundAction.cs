@@ -13,12 +13,12 @@ namespace ActionStep
 	        soundEnum = ConversionHelper.Get<int>(actionStepDefinition, "sound", false, 0);
 	    }
 
-	    public override IEnumerator Run (Database database = null)
+	    public override IEnumerator Run (object context)
     	{
 			Debug.Log( "Play sound: " + soundEnum);
             // The integer is cast directly to the sound enum, so it depends on the enum's numeric
             // values. A missing key gives 0.
-            FabricManager.PlayFabricSound((FabricManager.Sound)soundEnum, 1f, false);
+            MenuSounds.Play((MenuSounds.Sound)soundEnum, 1f, false);
             yield break;
 	    }
 	}

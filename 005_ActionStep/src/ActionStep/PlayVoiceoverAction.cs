@@ -21,11 +21,11 @@ namespace ActionStep
 	    	voiceoverName = ConversionHelper.Get<string>(actionStepDefinition, "name", false, null);
 	    }
 
-		public override IEnumerator Run (Database database = null)
+		public override IEnumerator Run (object context)
 		{
 			Debug.Log("Play voiceover: " + voiceoverName);
 			// Returns at once; the step doesn't wait for the voiceover to finish.
-			VoiceoverManager.PlayVoiceover(voiceoverName);
+			VoiceOverPlayer.Play(voiceoverName);
 			yield break;
 		}
 	}

@@ -13,7 +13,7 @@ namespace ActionStep
 	        objectName = ConversionHelper.Get<string>(actionStepDefinition, "name", false, null);
 	    }
 
-	    public override IEnumerator Run (Database database = null)
+	    public override IEnumerator Run (object context)
     	{
 			Debug.Log( "removing game object: " + objectName);
 

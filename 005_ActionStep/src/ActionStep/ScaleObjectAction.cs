@@ -19,7 +19,7 @@ namespace ActionStep
 			z = ConversionHelper.Get<float>(actionStepDefinition, "z", false, 0f);
 	    }
 
-		public override IEnumerator Run (Database database = null)
+		public override IEnumerator Run (object context)
 		{
 
 			Debug.Log( "Scaling object: " + objectName + " of " + x + "/" + y + "/" + z);

@@ -20,7 +20,7 @@ namespace ActionStep
 		/// Path segments are matched from the leaf upward, and the first match wins. Matching stops
 		/// once all segments are used, so "B/C" also matches Root/A/B/C.
 		/// </summary>
-		public override IEnumerator Run (Database database = null)
+		public override IEnumerator Run (object context)
 		{
 			if (aActive)
 			{

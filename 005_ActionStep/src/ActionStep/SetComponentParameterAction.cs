@@ -27,7 +27,7 @@ namespace ActionStep
 			}
 	    }
 
-	    public override IEnumerator Run (Database database = null)
+	    public override IEnumerator Run (object context)
     	{
 			Debug.Log( "SetcomponentParameter" );
 			GameObject foundObject = GameObject.Find(objectName);

@@ -9,7 +9,7 @@ namespace UniRx.Triggers
     {
         private static T GetOrAddComponent<T>(GameObject gameObject) where T : Component
         {
-            var component = gameObject.GetComponent<T>();
+            var component = gameObject.ComponentAsIs<T>();
             if (component == null) component = gameObject.AddComponent<T>();
             return component;
         }

@@ -47,7 +47,7 @@ namespace Privaren.Analysis
         private static extern int ChromaChordEstimatorGetResultChordsCount(UIntPtr results);
 
         [DllImport("PrivarenDSP", EntryPoint = "ChromaChordEstimatorGetChordEstimates")]
-        private static extern void ChromaChordEstimatorGetChordEstimates(UIntPtr results, NativeChordEstimate[] estimates, UIntPtr count);
+        private static extern void ChromaChordEstimatorGetChordEstimates(UIntPtr results, [Out] NativeChordEstimate[] estimates, UIntPtr count);
 
         /// <summary>
         /// ChordEstimate represents a musical chord within an A/V file after being analyzed.

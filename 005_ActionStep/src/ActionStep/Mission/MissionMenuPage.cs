@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace ActionStep.Mission
 {
-    public class ToggleLoadingCurtainAction : UriActionStep
+    public class ToggleLoadingCurtainAction : ActionStep
     {
         public ToggleLoadingCurtainAction(System.Collections.Generic.Dictionary<string, object> data) : base(data)
         {
@@ -15,29 +15,29 @@ namespace ActionStep.Mission
         public override IEnumerator Run(object caller)
         {
             UnityEngine.Debug.Log("Completing task.");
-            if (ABTestingManager.CurrentTask != null)
+            if (MissionManager.CurrentTask != null)
             {
-                ABTestingManager.CurrentTask.CompleteProgress();
+                MissionManager.CurrentTask.SetCompletion(1f, true, true);
             }
             yield break;
         }
     }
 
-    public class ShowMissionAction : UriActionStep
+    public class ShowMissionAction : ActionStep
     {
         private string _missionId;
 
         public ShowMissionAction(System.Collections.Generic.Dictionary<string, object> data) : base(data)
         {
-            // The id is read once at construction; a missing key is handled by Web.Response.Get.
-            _missionId = Web.Response.Get<string>(data, "missionId");
+            // The id is read once at construction; a missing key is handled by ConversionHelper.Get.
+            _missionId = ConversionHelper.Get<string>(data, "missionId");
         }
 
         public override IEnumerator Run(object caller)
         {
             UnityEngine.Debug.Log("Starting mission " + _missionId);
             
-            var syllabus = ABTestingManager.CurrentSyllabus;
+            var syllabus = Syllabi.CurrentSyllabus;
             // Without a syllabus or a matching mission, the step logs a warning and ends without
             // opening a page.
             if (syllabus == null)
@@ -46,7 +46,7 @@ namespace ActionStep.Mission
                 yield break;
             }
             
-            var mission = syllabus.GetMissionById(_missionId);
+            var mission = syllabus.GetMission(_missionId);
             if (mission == null)
             {
                 UnityEngine.Debug.LogWarning("Couldn't find mission " + _missionId + " in the current sillabus.");

@@ -2,26 +2,25 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using RSG;
-using P31.ActionForge.ActionCore;
 
 namespace ActionStep.Mission
 {
-    public class StartMissionCommandHandler : CommandHandler
+    public class StartMissionCommandHandler : ActionStep
     {
         private string missionId;
 
         public StartMissionCommandHandler(Dictionary<string, object> data) : base(data)
         {
             // The mission id is read once, when the command is built from its data.
-            missionId = DictionaryReader.Get<string>(data, "missionId", false, null);
+            missionId = ConversionHelper.Get<string>(data, "missionId", false, null);
         }
 
-        public override IEnumerator Run(CommandContext context = null)
+        public override IEnumerator Run(object context)
         {
             Debug.Log("Starting mission " + missionId);
             // A missing syllabus or unknown mission only logs a warning. The command still ends
             // normally, without opening any menu.
-            var syllabus = LessonContext.CurrentSyllabus;
+            var syllabus = Syllabi.CurrentSyllabus;
             if (syllabus == null)
             {
                 Debug.LogWarning("There is no syllabus!");
