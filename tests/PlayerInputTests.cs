@@ -27,7 +27,9 @@ press AuthLogInMenuPage.OnLogInButtonClicked
 screen
 frames 60
 screen
-# The back button
+# The back button, then on the start page the exit question
+key Escape
+screen
 key Escape
 screen";
 
@@ -40,8 +42,9 @@ screen";
     }
 
     // Job: a user logs in from the start screen. The log-in button opens the log-in page; with the address left
-    // empty the page sends nothing; with both fields it waits "Signing in...", and when the request fails (no
-    // server at the address) it clears the password; the back button closes it.
+    // empty the page sends nothing and shows its error; with both fields it waits "Signing in...", and when the
+    // request fails (no server at the address) it clears the password and says so; the back button closes it, and
+    // on the start page asks whether to exit.
     [Fact]
     public void LogInStepsRunThroughTheRealPages()
     {
@@ -56,17 +59,22 @@ screen";
         foreach (string line in Steps.Split('\n')) Assert.True(input.Do(line));
 
         List<List<string>> screens = Screens(output);
-        Assert.Equal(6, screens.Count);
+        Assert.Equal(7, screens.Count);
         Assert.Equal("AuthStartUpMenuPage", Top(screens[0]));
         Assert.Equal("AuthLogInMenuPage", Top(screens[1]));
         Assert.Equal("AuthLogInMenuPage", Top(screens[2]));
         Assert.Contains("    InputPassword (NativeEditBox): field \"secret\"", screens[2]);
+        Assert.Contains("    shows: \"Please enter your email or username\"", screens[2]);
         Assert.Equal("GenericWaitingScreen", Top(screens[3]));
         Assert.Contains("    LoadingText: text \"Signing in...\"", screens[3]);
         Assert.Equal("AuthLogInMenuPage", Top(screens[4]));
         Assert.Contains("    InputEmailUsername (NativeEditBox): field \"user@example.com\"", screens[4]);
         Assert.Contains("    InputPassword (NativeEditBox): field \"\"", screens[4]);
+        Assert.Contains("    shows: \"Failed to log in.\r\nPlease check your email or password.\"", screens[4]);
         Assert.Equal("AuthStartUpMenuPage", Top(screens[5]));
+        Assert.Equal("GenericChoicePopup", Top(screens[6]));
+        Assert.Contains("    title: text \"Exit Privaren\"", screens[6]);
+        Assert.Contains("    shows: \"No\"", screens[6]);
     }
 
     static List<List<string>> Screens(List<string> output)

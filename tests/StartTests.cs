@@ -11,16 +11,19 @@ public class StartTests : IDisposable
 {
     public StartTests() { EngineLoop.Reset(); }
 
-    // The start makes the app's MIDI input feeder, which lives as long as the process; each test ends it.
+    // The start makes the app's MIDI input feeder and audio engine, which live as long as the process; each test
+    // ends them.
     public void Dispose()
     {
         EngineLoop.Reset();
         if (MidiInputFeeder.Instance != null) MidiInputFeeder.Instance.Dispose();
+        if (AudioEngine.Instance != null) AudioEngine.Instance.Dispose();
     }
 
     // Job: the start installs the ProjectContext and the MainMenu scene context, and PrivarenInitializer's Start
-    // opens the first screens (InitialMenuPage, then, with no signed-in user, AuthStartUpMenuPage) and runs to its
-    // last step: the app is marked initialized and the LyricsLoader made.
+    // opens the first screens (InitialMenuPage, then, with no signed-in user, AuthStartUpMenuPage, which shows the
+    // loading page again while it looks for a stored sign-in and, with none, closes it) and runs to its last step:
+    // the app is marked initialized and the LyricsLoader made.
     [Fact]
     public void StartOpensTheInitialPageThenTheSignInStartPageAndRunsToItsEnd()
     {
@@ -33,28 +36,34 @@ public class StartTests : IDisposable
 
         Assert.Empty(chain.Missing.FindAll(name => name != "PrefabLinkInstaller"));
         Assert.Contains("ProjectContext: installing ProjectInstaller", log);
-        Assert.Equal(new[] { "InitialMenuPage", "AuthStartUpMenuPage" }, opened.FindAll(name => name.EndsWith("MenuPage")));
+        Assert.Equal(new[] { "InitialMenuPage", "AuthStartUpMenuPage", "InitialMenuPage" }, opened.FindAll(name => name.EndsWith("MenuPage")));
+        Assert.True(MenuPage<AuthStartUpMenuPage>.IsTopmost());
         Assert.True(SingletonBehaviour<PrivarenInitializer>.Instance.Initialized);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<LyricsLoader>());
     }
 
-    // Job: a scene the game loads additively is set going from the Player's scene table as it loads (its root
-    // behaviours made and switched on under its own context), and its objects go when it is unloaded.
+    // Job: a scene the game loads additively is set going from the Player's scene table as it loads: its root
+    // behaviours are made and injected from its context, whose installers ran into a child of the MainMenu's
+    // container; its objects go when it is unloaded.
     [Fact]
     public void ALoadedSceneIsSetGoingAndGoesWhenUnloaded()
     {
-        Player.StartChain.Start(_ => { });
-        var background = new AsyncScene("BackgroundScene", UnityEngine.SceneManagement.LoadSceneMode.Additive);
-        background.Show().Subscribe();
+        var log = new List<string>();
+        Player.StartChain.Start(log.Add);
+        EngineLoop.Run(30);
+        var tab = new AsyncScene("Gameplay3DElements", UnityEngine.SceneManagement.LoadSceneMode.Additive);
+        tab.Show().Subscribe();
         EngineLoop.Run(3);
 
-        var camera = UnityEngine.Object.FindObjectOfType<BackgroundSceneCameraController>();
-        Assert.NotNull(camera);
-        Assert.True(camera.isActiveAndEnabled);
+        Assert.Contains("SceneContext Gameplay3DElements: installing TabSceneInstaller", log);
+        var blocks = UnityEngine.Object.FindObjectOfType<TabBlocks>();
+        Assert.NotNull(blocks);
+        Assert.Same(LanleTor.Instance.GetExerciseSong().GetWelEvaluator(), blocks.Wel);
+        Assert.NotNull(blocks.Args);
 
-        background.Hide().Subscribe();
+        tab.Hide().Subscribe();
         EngineLoop.Run(3);
-        Assert.Null(UnityEngine.Object.FindObjectOfType<BackgroundSceneCameraController>());
+        Assert.Null(UnityEngine.Object.FindObjectOfType<TabBlocks>());
         Assert.NotNull(SingletonBehaviour<MenuManager>.Instance);
     }
 

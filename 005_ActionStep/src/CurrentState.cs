@@ -1,12 +1,11 @@
 using System;
-using Syllabus;
 
 public static class CurrentState
 {
-    public static FXQSCCf CurrentSyllabus { get; private set; }
-    public static DBWBAAA CurrentMission { get; set; }
+    public static Syllabus CurrentSyllabus { get; private set; }
+    public static Mission CurrentMission { get; set; }
 
-    public static EGKTaBB CurrentTask
+    public static Task CurrentTask
     {
         get => currentTask;
         // The event fires on every assignment, including null or the same task.
@@ -15,7 +14,7 @@ public static class CurrentState
             currentTask = value;
             // Copied to a local so an unsubscribe between the check and the call can't leave a
             // null handler.
-            Action<EGKTaBB> handler = OnTaskChanged;
+            Action<Task> handler = OnTaskChanged;
             if (handler != null)
             {
                 handler(value);
@@ -24,11 +23,11 @@ public static class CurrentState
     }
 
     public static Song CurrentSong { get; set; }
-    private static EGKTaBB currentTask;
+    private static Task currentTask;
 
-    public static event Action<EGKTaBB> OnTaskChanged;
+    public static event Action<Task> OnTaskChanged;
 
-    public static void SetSyllabus(FXQSCCf syllabus, Profile progress)
+    public static void SetSyllabus(Syllabus syllabus, Profile progress)
     {
         // The syllabus must be assigned first because ApplyProgress reads CurrentSyllabus.
         CurrentState.CurrentSyllabus = syllabus;
@@ -51,7 +50,7 @@ public static class CurrentState
             return;
         }
 
-        syllabus.fIBKBLf(progress);
+        syllabus.LoadProgress(progress);
     }
 
     public static void ClearMission()

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 public static class PlayerPreferences
 {
 	private static readonly Dictionary<string, object> Prefs = new Dictionary<string, object>();
-	private static eedHcBA _backend = new ServerPrefsBackend();
+	private static IProfileManager _backend = new ServerPrefsBackend();
 
 	public static T Get<T>(string key, T defaultValue)
 	{

@@ -177,6 +177,14 @@ public partial class Profile
         Email = email;
     }
 
+    /// <summary>Sets the daily reminder's days (which turns it on) and saves them to the server.</summary>
+    public void SetDailyReminderDays(int[] days)
+    {
+        Settings.dailyReminderDays = days;
+        Settings.dailyReminderEnabled = true;
+        SingletonBehaviour<ProfileManager>.Instance.SaveReminder();
+    }
+
     /// <summary>A placeholder address given to accounts made without one: "NA_…" with no "@".</summary>
     public bool HasTemporaryEmail()
     {

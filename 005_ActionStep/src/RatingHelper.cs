@@ -29,7 +29,7 @@ public static class RatingHelper
                  ((song.SongMeta.RatingsCount.Value >= (song.IsFromSyllabus
                                                                ? MinRatingCountForSyllabusSongs
                                                                : MinRatingCountForSongs))) ||
-                 (song.MyRating() != 0));
+                 (RatingRepository.GetRating(song) != 0));
     }
 
     static bool TryShowRating(IRateable rateable,

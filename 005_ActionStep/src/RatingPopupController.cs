@@ -17,8 +17,8 @@ public static class RatingPopupController
 	private static bool ShouldAskForRating(Song song)
 	{
 		// Ask only non-owners, only while the song has fewer than 20 ratings (50 for syllabus
-		// songs), and only when AXQRCRA.HOUAcNe gives 0.
-		return (!song.CurrentUserIsOwner && song.SongMeta.RatingsCount.Value < ((!song.IsFromSyllabus) ? 20f : 50f) && AXQRCRA.HOUAcNe(song) == 0);
+		// songs), and only when the user has not rated it (0).
+		return (!song.CurrentUserIsOwner && song.SongMeta.RatingsCount.Value < ((!song.IsFromSyllabus) ? 20f : 50f) && RatingRepository.GetRating(song) == 0);
 	}
 
 	private static bool TryShow(IRateable rateable, string source = null, Action onDone = null, bool shouldShow = true)

@@ -13,6 +13,6 @@ public class RemoteProfileManager : IProfileManager {
 	{
 		// A failed save is only logged. The local values keep the change either way.
 		if (rsp.IsSuccess == false)
-			rsp.LogError(string.Format("Error when posting ProfilePrefs: {0}", rsp));
+			rsp.LogIfNoOcurred(string.Format("Error when posting ProfilePrefs: {0}", rsp));
 	}
 }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using BestHTTP;
 
-public class ServerPrefsBackend : eedHcBA
+public class ServerPrefsBackend : IProfileManager
 {
 	public void SaveProfilePrefs(Dictionary<string, object> preferences)
 	{

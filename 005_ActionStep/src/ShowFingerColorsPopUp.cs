@@ -6,7 +6,7 @@ public class ShowFingerColorsPopUp : MonoBehaviour {
 	{
 		// Both the click collider and the sprite are off for ukulele, so the button is hidden and
 		// cannot be clicked.
-		bool show = ProfileManager.CurrentInstrument != Instrument.UKELELE;	
+		bool show = ProfileManager.CurrentInstrument != Instrument.Ukulele;	
 		DoShowFingerPopup(show);		
 	}
 

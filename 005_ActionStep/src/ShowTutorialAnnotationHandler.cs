@@ -1,6 +1,6 @@
 using UniRx;
 
-public class ShowTutorialAnnotationHandler : IOIRDGB
+public class ShowTutorialAnnotationHandler : AnnotationProcessingBase
 {
     /// <summary>
     /// The trailing space is part of the prefix, so a bare "/showtutorial" with no name never
@@ -12,8 +12,8 @@ public class ShowTutorialAnnotationHandler : IOIRDGB
     private readonly IObserver<TutorialType> tutorialObserver;
 
     public ShowTutorialAnnotationHandler(IObserver<TutorialType> tutorialObserver)
-        : base(new[] { ShowTutorial })
     {
+        _prefixes = new[] { ShowTutorial };
         this.tutorialObserver = tutorialObserver;
     }
 

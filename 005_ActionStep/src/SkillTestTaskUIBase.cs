@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public class SkillTestTaskUIBase : TaskUI
+public abstract class SkillTestTaskUIBase : TaskUI
 {
     public Image Icon;
     public Fader Content;

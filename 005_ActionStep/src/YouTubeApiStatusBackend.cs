@@ -21,7 +21,7 @@ public class YouTubeApiStatusBackend : Backend {
     }
 
     private IObservable<ClientTransferable> Request_YouTubeApiStatus () {
-        return HTTP.RequestJson<YouTubeApiStatus> (new YSAPIRequest ("/third_party_service_status", HTTPMethod.GET), null)
+        return HTTP.RequestJson<YouTubeApiStatus> (new YSAPIRequest ("/third_party_service_status", HTTPMethod.Get), null)
             .Select<ObjectResponse<YouTubeApiStatus>, ClientTransferable> (response => response.Data);
     }
 }

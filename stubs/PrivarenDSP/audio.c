@@ -239,7 +239,14 @@ DSP_EXPORT size_t AudioClipsAdd(size_t handle, const char *path)
     (void)handle;
     DspPcm pcm;
     if (!dsp_wav_read_file(path, 0, 0, 0, &pcm)) {
-        dsp_log(1, "AudioClip: can't decode %s (only 16-bit PCM WAV is read)", path ? path : "(no name)");
+        FILE *file = path ? fopen(path, "rb") : NULL;
+        if (!file) {
+            /* A sound file that is not there is missing art: it loads as a silent clip (pcm is empty). */
+            dsp_log(1, "AudioClip: %s is not there: a silent clip", path ? path : "(no name)");
+            return clip_from_pcm(&pcm);
+        }
+        fclose(file);
+        dsp_log(1, "AudioClip: can't decode %s (only 16-bit PCM WAV is read)", path);
         return 0;
     }
     return clip_from_pcm(&pcm);

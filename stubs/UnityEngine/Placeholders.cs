@@ -92,6 +92,7 @@ namespace UnityEngine
             if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface || typeof(Transform).IsAssignableFrom(type)
                 || type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour) || go.isDestroyed)
                 return null;
+            if (!AskedAsHeld(type)) return null;
             bool started = false;
             foreach (Component other in go.components)
                 if (other is MonoBehaviour && ((MonoBehaviour)other).startCalled) started = true;
@@ -246,9 +247,12 @@ namespace UnityEngine
             return asset;
         }
 
-        // ---- what the code reads of a list: `field[constant]` in the methods of the class, its bases and nested classes
+        // ---- what the game's code does with what it asks for, read from its IL
+
+        struct Op { public OpCode Code; public long Operand; }
 
         static readonly Dictionary<Type, Dictionary<string, int>> indexedCounts = new Dictionary<Type, Dictionary<string, int>>();
+        static readonly Dictionary<MethodBase, Dictionary<Type, bool>> probes = new Dictionary<MethodBase, Dictionary<Type, bool>>();
         static readonly OpCode[] oneByteOps = new OpCode[0x100], twoByteOps = new OpCode[0x100];
         static bool opsKnown;
 
@@ -262,6 +266,8 @@ namespace UnityEngine
             return count;
         }
 
+        // `field[constant]` in the methods of the type and its nested types (lambdas, coroutines): ldfld F, ldc.i4 N,
+        // then ldelem/ldelema or a list's get_Item.
         static Dictionary<string, int> ReadIndices(Type type)
         {
             Dictionary<string, int> found;
@@ -276,61 +282,134 @@ namespace UnityEngine
             {
                 var methods = new List<MethodBase>(t.GetMethods(all));
                 methods.AddRange(t.GetConstructors(all));
-                foreach (MethodBase m in methods) ReadIndices(m, found);
+                foreach (MethodBase m in methods)
+                {
+                    List<Op> ops = Decode(m);
+                    for (int i = 0; i + 2 < ops.Count; i++)
+                    {
+                        int index = ops[i].Code == OpCodes.Ldfld ? ConstantOf(ops[i + 1]) : -1;
+                        if (index < 0) continue;
+                        bool reads = ops[i + 2].Code.Name.StartsWith("ldelem") || Callee(m, ops[i + 2]) is MethodBase get && get.Name == "get_Item";
+                        if (!reads) continue;
+                        FieldInfo f = Resolve(() => m.Module.ResolveField((int)ops[i].Operand, TypeArgs(m), MethodArgs(m)));
+                        if (f == null) continue;
+                        string key = f.Module.Name + ":" + f.MetadataToken;
+                        int n;
+                        if (!found.TryGetValue(key, out n) || n < index + 1) found[key] = index + 1;
+                    }
+                }
             }
             return found;
         }
 
-        // ldfld F, ldc.i4 N, then ldelem/ldelema or a list's get_Item: F is read at index N.
-        static void ReadIndices(MethodBase method, Dictionary<string, int> found)
+        /// <summary>Whether the game's code that asks a placeholder for the component uses it as one the prefab must
+        /// have held: false when the asking method tests what GetComponent gives for null (`?? AddComponent`,
+        /// `if (x == null)`, `x?.`), or when the engine's or a library's own code asks.</summary>
+        static bool AskedAsHeld(Type type)
         {
+            foreach (System.Diagnostics.StackFrame frame in new System.Diagnostics.StackTrace(false).GetFrames())
+            {
+                MethodBase m = frame.GetMethod();
+                if (m == null) return true;
+                Type t = m.DeclaringType;
+                if (t == typeof(Placeholders) || t == typeof(GameObject) || t == typeof(Component)) continue;
+                if (t != null && Cloner.IsEngineType(t)) return false;
+                return !Probes(m, type);
+            }
+            return true;
+        }
+
+        static bool Probes(MethodBase method, Type type)
+        {
+            Dictionary<Type, bool> known;
+            if (!probes.TryGetValue(method, out known)) probes[method] = known = new Dictionary<Type, bool>();
+            bool probing;
+            if (known.TryGetValue(type, out probing)) return probing;
+            List<Op> ops = Decode(method);
+            for (int i = 0; i < ops.Count && !probing; i++)
+            {
+                MethodBase callee = Callee(method, ops[i]);
+                if (callee == null || callee.Name != "GetComponent" || !Cloner.IsEngineType(callee.DeclaringType)) continue;
+                Type asked = callee.IsGenericMethod ? callee.GetGenericArguments()[0]
+                    : i >= 2 && ops[i - 2].Code == OpCodes.Ldtoken ? Resolve(() => method.Module.ResolveType((int)ops[i - 2].Operand, TypeArgs(method), MethodArgs(method))) : null;
+                if (asked == type) probing = ResultTested(method, ops, i + 1);
+            }
+            known[type] = probing;
+            return probing;
+        }
+
+        // The result tested at once, or kept in a local, field or property that the method tests.
+        static bool ResultTested(MethodBase method, List<Op> ops, int next)
+        {
+            if (next >= ops.Count) return false;
+            if (NullTest(method, ops, next)) return true;
+            Op store = ops[next];
+            int local = LocalIndex(store, "stloc");
+            MethodBase setter = Callee(method, store);
+            string getter = setter != null && setter.Name.StartsWith("set_") ? "get_" + setter.Name.Substring(4) : null;
+            if (local < 0 && store.Code != OpCodes.Stfld && getter == null) return false;
+            for (int k = 0; k + 1 < ops.Count; k++)
+            {
+                bool load = local >= 0 ? LocalIndex(ops[k], "ldloc") == local
+                    : store.Code == OpCodes.Stfld ? ops[k].Code == OpCodes.Ldfld && ops[k].Operand == store.Operand
+                    : Callee(method, ops[k]) is MethodBase get && get.Name == getter && get.DeclaringType == setter.DeclaringType;
+                if (load && NullTest(method, ops, k + 1)) return true;
+            }
+            return false;
+        }
+
+        // brtrue/brfalse (also after dup: `??`, `?.`), `== null` / `!= null`, or the bool conversion of an engine object.
+        static bool NullTest(MethodBase method, List<Op> ops, int k)
+        {
+            if (k < ops.Count && ops[k].Code == OpCodes.Dup) k++;
+            if (k >= ops.Count) return false;
+            OpCode c = ops[k].Code;
+            if (c == OpCodes.Brtrue || c == OpCodes.Brtrue_S || c == OpCodes.Brfalse || c == OpCodes.Brfalse_S) return true;
+            if (c == OpCodes.Ldnull && k + 1 < ops.Count)
+            {
+                MethodBase compare = Callee(method, ops[k + 1]);
+                return ops[k + 1].Code == OpCodes.Ceq || ops[k + 1].Code == OpCodes.Cgt_Un
+                       || compare != null && (compare.Name == "op_Equality" || compare.Name == "op_Inequality" || compare.Name == "Equals");
+            }
+            MethodBase convert = Callee(method, ops[k]);
+            return convert != null && convert.Name == "op_Implicit" && ((MethodInfo)convert).ReturnType == typeof(bool);
+        }
+
+        static int LocalIndex(Op op, string kind)
+        {
+            string name = op.Code.Name;
+            if (!name.StartsWith(kind) || name.StartsWith(kind + "a")) return -1;
+            return name.Length == kind.Length + 2 && char.IsDigit(name[name.Length - 1]) ? name[name.Length - 1] - '0' : (int)op.Operand;
+        }
+
+        static MethodBase Callee(MethodBase method, Op op)
+        {
+            if (op.Code != OpCodes.Call && op.Code != OpCodes.Callvirt) return null;
+            return Resolve(() => method.Module.ResolveMethod((int)op.Operand, TypeArgs(method), MethodArgs(method)));
+        }
+
+        static Type[] TypeArgs(MethodBase m) { return m.DeclaringType != null && m.DeclaringType.IsGenericType ? m.DeclaringType.GetGenericArguments() : null; }
+        static Type[] MethodArgs(MethodBase m) { return m.IsGenericMethod ? m.GetGenericArguments() : null; }
+
+        static T Resolve<T>(Func<T> resolve) where T : class
+        {
+            try { return resolve(); }
+            catch (Exception) { return null; }   // a token this method's context can't resolve
+        }
+
+        static int ConstantOf(Op op)
+        {
+            if (op.Code == OpCodes.Ldc_I4_S || op.Code == OpCodes.Ldc_I4) return (int)op.Operand;
+            string name = op.Code.Name;   // ldc.i4.0 … ldc.i4.8
+            return name.StartsWith("ldc.i4.") && name.Length == 8 && char.IsDigit(name[7]) ? name[7] - '0' : -1;
+        }
+
+        static List<Op> Decode(MethodBase method)
+        {
+            var ops = new List<Op>();
             MethodBody body = method.GetMethodBody();
-            if (body == null) return;
+            if (body == null) return ops;
             byte[] il = body.GetILAsByteArray();
-            Type[] typeArgs = method.DeclaringType.IsGenericType ? method.DeclaringType.GetGenericArguments() : null;
-            Type[] methodArgs = method.IsGenericMethod ? method.GetGenericArguments() : null;
-            var ops = new List<OpCode>();
-            var operands = new List<long>();
-            for (int pos = 0; pos < il.Length;)
-            {
-                OpCode op = ReadOpCode(il, ref pos);
-                long operand = 0;
-                int size = OperandSize(op, il, pos);
-                for (int b = Math.Min(size, 8) - 1; b >= 0; b--) operand = (operand << 8) | il[pos + b];
-                if (op.OperandType == OperandType.ShortInlineI) operand = (sbyte)il[pos];
-                pos += size;
-                ops.Add(op);
-                operands.Add(operand);
-            }
-            for (int i = 0; i + 2 < ops.Count; i++)
-            {
-                if (ops[i] != OpCodes.Ldfld) continue;
-                int index = ConstantOf(ops[i + 1], operands[i + 1]);
-                if (index < 0) continue;
-                try
-                {
-                    OpCode read = ops[i + 2];
-                    bool reads = read.Name.StartsWith("ldelem")
-                        || (read == OpCodes.Callvirt || read == OpCodes.Call) && method.Module.ResolveMethod((int)operands[i + 2], typeArgs, methodArgs).Name == "get_Item";
-                    if (!reads) continue;
-                    FieldInfo f = method.Module.ResolveField((int)operands[i], typeArgs, methodArgs);
-                    string key = f.Module.Name + ":" + f.MetadataToken;
-                    int n;
-                    if (!found.TryGetValue(key, out n) || n < index + 1) found[key] = index + 1;
-                }
-                catch (Exception) { }   // a token this method's context can't resolve: not a field read here
-            }
-        }
-
-        static int ConstantOf(OpCode op, long operand)
-        {
-            if (op == OpCodes.Ldc_I4_S || op == OpCodes.Ldc_I4) return (int)operand;
-            OpCode[] small = { OpCodes.Ldc_I4_0, OpCodes.Ldc_I4_1, OpCodes.Ldc_I4_2, OpCodes.Ldc_I4_3, OpCodes.Ldc_I4_4, OpCodes.Ldc_I4_5, OpCodes.Ldc_I4_6, OpCodes.Ldc_I4_7, OpCodes.Ldc_I4_8 };
-            return Array.IndexOf(small, op);
-        }
-
-        static OpCode ReadOpCode(byte[] il, ref int pos)
-        {
             if (!opsKnown)
             {
                 foreach (FieldInfo f in typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static))
@@ -340,21 +419,26 @@ namespace UnityEngine
                 }
                 opsKnown = true;
             }
-            byte first = il[pos++];
-            return first == 0xFE ? twoByteOps[il[pos++]] : oneByteOps[first];
-        }
-
-        static int OperandSize(OpCode op, byte[] il, int pos)
-        {
-            switch (op.OperandType)
+            for (int pos = 0; pos < il.Length;)
             {
-                case OperandType.InlineNone: return 0;
-                case OperandType.ShortInlineBrTarget: case OperandType.ShortInlineI: case OperandType.ShortInlineVar: return 1;
-                case OperandType.InlineVar: return 2;
-                case OperandType.InlineI8: case OperandType.InlineR: return 8;
-                case OperandType.InlineSwitch: return 4 + 4 * BitConverter.ToInt32(il, pos);
-                default: return 4;
+                byte first = il[pos++];
+                Op op = new Op { Code = first == 0xFE ? twoByteOps[il[pos++]] : oneByteOps[first] };
+                int size;
+                switch (op.Code.OperandType)
+                {
+                    case OperandType.InlineNone: size = 0; break;
+                    case OperandType.ShortInlineBrTarget: case OperandType.ShortInlineI: case OperandType.ShortInlineVar: size = 1; break;
+                    case OperandType.InlineVar: size = 2; break;
+                    case OperandType.InlineI8: case OperandType.InlineR: size = 8; break;
+                    case OperandType.InlineSwitch: size = 4 + 4 * BitConverter.ToInt32(il, pos); break;
+                    default: size = 4; break;
+                }
+                for (int b = Math.Min(size, 8) - 1; b >= 0; b--) op.Operand = (op.Operand << 8) | il[pos + b];
+                if (op.Code.OperandType == OperandType.ShortInlineI) op.Operand = (sbyte)il[pos];
+                pos += size;
+                ops.Add(op);
             }
+            return ops;
         }
     }
 }

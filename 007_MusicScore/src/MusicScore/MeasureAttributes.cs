@@ -12,7 +12,7 @@ namespace MusicScore
 		{
 		}
 
-		public MeasureAttributes(int divisions) : this(divisions, new KeySignature(), new TimeSignature(4,4,TimeSymbol.Normal), 1)
+		public MeasureAttributes(int divisions) : this(divisions, new KeySignature(0, "major"), new TimeSignature(4,4), 1)
 		{
 		}
 
