@@ -1,6 +1,5 @@
 using UnityEngine;
 using static MidiUtilities;
-using DSPBase;
 using System;
 
 /// <summary>
@@ -79,7 +78,7 @@ public class BendMinigameIntro : MonoBehaviour
     {
         if (bendGraph == null)
         {
-            GameObject bendGraphObj = UIObjectFactory.AddChild(bendGraphContainer, bendGraphPrefab, false, null);
+            GameObject bendGraphObj = ObjectFactory.Instantiate(bendGraphContainer.transform, bendGraphPrefab, false);
             bendGraph = bendGraphObj.GetComponent<BendGraph>();
             bendGraph.mainPanel.depth = 5;
         }

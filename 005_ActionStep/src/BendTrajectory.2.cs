@@ -47,6 +47,6 @@ public class BendTrajectory : MonoBehaviour
 			sampleTime += delta;
 		}
 
-		meshFilter.mesh = MeshUtils.CreateTrajectory(points, thickness);
+		meshFilter.mesh = MeshHelper.GenerateSegments(points, thickness);
 	}
 }

@@ -1,4 +1,4 @@
-public class FieldPrefs<T> : LAQfdOA<T>
+public class FieldPrefs<T> : IPreferenceCache<T>
 {
     public FieldPrefs(string key, T defaultValue = default(T))
     {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
-public class ProfileUpdateEvent : eDVHEJe
+public class ProfileUpdateEvent : NotificationData
 {
 	public ProfileUpdateEvent()
 	{

@@ -16,6 +16,8 @@ public class RestRequest
     private readonly Dictionary<string, string> urlParams = new Dictionary<string, string>();
     private readonly List<KeyValuePair<string, string>> query = new List<KeyValuePair<string, string>>();
     private readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+    private readonly string baseUrl;
+    private readonly bool keepAlive;
 
     public RestRequest(string resource)
         : this(resource, HTTPMethods.Get)
@@ -23,9 +25,19 @@ public class RestRequest
     }
 
     public RestRequest(string resource, HTTPMethods method)
+        : this(resource, method, null, true)
+    {
+    }
+
+    /// <summary>
+    /// baseUrl null sends to the game's server; keepAlive as ApiRequest takes it.
+    /// </summary>
+    public RestRequest(string resource, HTTPMethods method, string baseUrl, bool keepAlive)
     {
         this.resource = resource;
         Method = method;
+        this.baseUrl = baseUrl;
+        this.keepAlive = keepAlive;
     }
 
     public HTTPMethods Method { get; set; }
@@ -105,7 +117,7 @@ public class RestRequest
             path += (path.Contains("?") ? "&" : "?")
                 + string.Join("&", query.Select(q => Uri.EscapeDataString(q.Key) + "=" + Uri.EscapeDataString(q.Value)).ToArray());
         }
-        var request = new ApiRequest(path, Method, null, true);
+        var request = new ApiRequest(path, Method, baseUrl, keepAlive);
         foreach (var parameter in parameters)
         {
             request.AddParameter(parameter.Key, parameter.Value);

@@ -7,6 +7,6 @@ public class SongMenuHomePage : SongMenuPage
     public static void Show()
     {
         // Opens the page on the home song listing.
-        Show(FetchSongsType.Home);
+        Show(SongPageType.Home);
     }
 }

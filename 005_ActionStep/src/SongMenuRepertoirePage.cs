@@ -8,6 +8,6 @@ public class SongMenuRepertoirePage : SongMenuPage
     /// </summary>
     public static void Show()
     {
-        SongMenuPage.Show(SongEntryPoint.MySongs);
+        SongMenuPage.Show(SongPageType.MySongs);
     }
 }

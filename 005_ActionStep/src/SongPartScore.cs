@@ -6,8 +6,8 @@ using Newtonsoft.Json;
 /// Score for one played song part. The correct-event total and star count are fixed in the
 /// constructor.
 /// </summary>
-public class SongPartScore : PartScoreBase {
-	private TimingHistogram timingRecord = null;
+public class SongPartScore : AbstractSongPlayInformation {
+	private KochavaMissionResultCollection timingRecord = null;
 	private const float PartiallyCorrectEventWeight = 0.5f;
 
 	public SongPartScore(Song song, int songPartIndex, int score, int eventsInPart, DateTime playedAt, bool finished, int[]timing, int? fullyCorrectEvents = null)
@@ -62,11 +62,11 @@ public class SongPartScore : PartScoreBase {
 	[JsonProperty("instrument")]
 	private string SongInstrument { get; set; }
 
-	public TimingHistogram TimingRecord {
+	public KochavaMissionResultCollection TimingRecord {
 		get {
 			// Built lazily. It stays null when there is no timing data.
 			if (timingRecord == null && CorrectlyPlayedEventsByTiming != null && CorrectlyPlayedEventsByTiming.Length > 0) {
-				timingRecord = new TimingHistogram (CorrectlyPlayedEventsByTiming);
+				timingRecord = new KochavaMissionResultCollection (CorrectlyPlayedEventsByTiming);
 			}
 			return timingRecord;
 		}

@@ -32,7 +32,7 @@ public class StaffNotesFadeout : MonoBehaviour
 	public float Height
 	{
 		// The height is applied to this object's own RectTransform.
-		set { McCCQXf.NWGKUTB(RectTransform, value); }
+		set { RectTransform.SetSizeDeltaY(value); }
 	}
 
 	public float GradientWidth
@@ -40,7 +40,7 @@ public class StaffNotesFadeout : MonoBehaviour
 		set
 		{
 			// The width is applied to the gradient image's RectTransform, not to this object's.
-			McCCQXf.fbeFAaB(gradient.rectTransform, value);
+			gradient.rectTransform.SetSizeDeltaX(value);
 		}
 	}
 }

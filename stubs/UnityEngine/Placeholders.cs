@@ -8,7 +8,9 @@
 // - an array or list of engine objects stays empty, unless the class's own code reads it at a fixed index
 //   (`buttons[1]`): the prefab held at least that many, so it gets as many blanks;
 // - GetComponent of a component that a placeholder object lacks gives one its prefab held: a blank of that type,
-//   filled and alive as AddComponent makes it (the engine's and the libraries' own lookups see only what is there);
+//   filled and alive as AddComponent makes it (started at once if the object has started). Not when the asking
+//   method tests the answer for null (`?? AddComponent`, `if (x == null)`, `x?.`): the prefab may lack it; nor to the
+//   engine's and the libraries' own lookups: those see only what is there;
 // - GetChild of an index past a placeholder's children gives the children its prefab held: blank ones up to it.
 // Objects the game's code makes itself (new GameObject, AddComponent, Instantiate of its own objects) get none of this.
 // Placeholder objects carry a RectTransform (a Transform that is also a UI rectangle), since the scenes and prefabs
@@ -338,7 +340,8 @@ namespace UnityEngine
             return probing;
         }
 
-        // The result tested at once, or kept in a local, field or property that the method tests.
+        // The result tested at once, or kept in a local, field or property that the method tests after (a test before,
+        // as in a getter that caches it, is no test of the result).
         static bool ResultTested(MethodBase method, List<Op> ops, int next)
         {
             if (next >= ops.Count) return false;
@@ -348,7 +351,7 @@ namespace UnityEngine
             MethodBase setter = Callee(method, store);
             string getter = setter != null && setter.Name.StartsWith("set_") ? "get_" + setter.Name.Substring(4) : null;
             if (local < 0 && store.Code != OpCodes.Stfld && getter == null) return false;
-            for (int k = 0; k + 1 < ops.Count; k++)
+            for (int k = next + 1; k + 1 < ops.Count; k++)
             {
                 bool load = local >= 0 ? LocalIndex(ops[k], "ldloc") == local
                     : store.Code == OpCodes.Stfld ? ops[k].Code == OpCodes.Ldfld && ops[k].Operand == store.Operand
