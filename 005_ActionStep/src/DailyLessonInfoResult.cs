@@ -15,16 +15,16 @@ public class DailyLessonInfoResult
     public DateTime NextLessonUTC { get; private set; }
 
     [JsonProperty("stages")]
-    public Dictionary<DailyLessonStage, DailyLessonStageInfo> StageStatuses { get; private set; }
+    public Dictionary<DailyLessonKey, DailyLessonStageInfo> StageStatuses { get; private set; }
 
     [JsonProperty("metrics")]
-    public DailyLessonMetricsHolder Metrics { get; private set; }
+    public DailyLessonMetrics Metrics { get; private set; }
 }
 
 public class DailyLessonStageInfo
 {
     [JsonConstructor]
-    public DailyLessonStageInfo(float length, float runtime, SyllabusPath? path = default(SyllabusPath?), int? variant = default(int?))
+    public DailyLessonStageInfo(float length, float runtime, LearnPathType? path = default(LearnPathType?), int? variant = default(int?))
     {
         // Length and runtime arrive as seconds; 90.5 becomes a TimeSpan of 1 minute 30.5 seconds.
         this.Length = TimeSpan.FromSeconds(length);
@@ -35,6 +35,6 @@ public class DailyLessonStageInfo
 
     public TimeSpan Length { get; private set; }
     public TimeSpan Runtime { get; private set; }
-    public SyllabusPath? Path { get; private set; }
+    public LearnPathType? Path { get; private set; }
     public int? Variant { get; private set; }
 }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 public class DailyLessonStatus {
 	[JsonProperty("status_code")]
-	public DYfTQWf StatusCode {
+	public DailyLessonStatusCode StatusCode {
 		get;
 		private set;
 	}
@@ -16,13 +16,13 @@ public class DailyLessonStatus {
 	}
 
 	[JsonProperty("stages")]
-	public Dictionary<ISHNDTA, DailyLessonStageStatus> StageStatuses {
+	public Dictionary<DailyLessonKey, DailyLessonStageStatus> StageStatuses {
 		get;
 		private set;
 	}
 
 	[JsonProperty("metrics")]
-	public XGeeZVf Metrics {
+	public DailyLessonMetrics Metrics {
 		get;
 		private set;
 	}

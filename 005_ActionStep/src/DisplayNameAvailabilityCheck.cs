@@ -13,16 +13,16 @@ public static class DisplayNameAvailabilityCheck
     /// </summary>
     public static void ByUser(string userPart, Action<bool> onResult)
     {
-        var request = new AuthenticatedRequest("/profile/available", BestHTTP.HTTPMethods.Post, null, true);
-        request.AddBodyField("username", userPart);
+        var request = new ApiRequest("/profile/available", BestHTTP.HTTPMethods.Post, null, true);
+        request.AddParameter("username", userPart);
 
         request.Execute<Data>(result => OnResult(result, onResult));
     }
 
     public static void ByEmail(string email, Action<bool> onResult)
     {
-        var request = new AuthenticatedRequest("/profile/available", BestHTTP.HTTPMethods.Post, null, true);
-        request.AddBodyField("email", email);
+        var request = new ApiRequest("/profile/available", BestHTTP.HTTPMethods.Post, null, true);
+        request.AddParameter("email", email);
  
         request.Execute<Data>(result => OnResult(result, onResult));
     }
@@ -30,7 +30,7 @@ public static class DisplayNameAvailabilityCheck
     /// <summary>
     /// Data is read only when IsSuccess is true, because the || short-circuits on failure.
     /// </summary>
-    private static void OnResult(AuthenticatedResult<Data> result, Action<bool> onResult)
+    private static void OnResult(ApiResponse<Data> result, Action<bool> onResult)
     {
         // We return true on failure.
         // Server will validate and return possible errors independently, so this is just to prevent

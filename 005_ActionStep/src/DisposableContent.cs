@@ -4,16 +4,16 @@ using Privaren.Analysis;
 public class DisposableContent : IDisposable
 {
     public readonly Song Song;
-    public readonly Exercise Exercise;
-    public readonly ReferenceCounted<SongAudio> BackingTrack;
+    public readonly ExerciseDataNew Exercise;
+    public readonly ReferenceCounted<BackingTrackSong> BackingTrack;
     public readonly ReferenceCounted<SpectrumFilePreloader> CrosstalkData;
 
     /// <summary>
     /// Takes its own reference on each non-null shared resource; a null argument leaves the field
     /// null and Dispose skips it.
     /// </summary>
-    public DisposableContent(Song song, Exercise exercise,
-        ReferenceCounted<SongAudio> backingTrack,
+    public DisposableContent(Song song, ExerciseDataNew exercise,
+        ReferenceCounted<BackingTrackSong> backingTrack,
         ReferenceCounted<SpectrumFilePreloader> crosstalkData = null)
     {
         Song = song;

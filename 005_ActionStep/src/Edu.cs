@@ -38,7 +38,7 @@ public class EduStudent
     }
 
     public List<Assignment> Assignments { get; set; }
-    public Progression Progression { get; set; }
+    public GuitarFreaksMissionCollection Progression { get; set; }
 }
 
 public class EduStudentList

@@ -24,23 +24,23 @@ public class TabEditorXToBeatConverter
         // For example, x 300 at width 100 gives 3 rolled-out beats. A zero width yields infinity
         // or NaN.
         float rolledOutBeats = worldX / WidthPerQuarter;
-        return RhythmVisualizationController.TimeGrid.GetAudioTimeForRolledOutBeatTime(rolledOutBeats);
+        return MusicScoreAlignmentUtility.TimeGrid.GetAudioTimeForRolledOutBeatTime(rolledOutBeats);
     }
 
     public double GetBeatsForTime(TimeSpan targetTime)
     {
-        return RhythmVisualizationController.GetBeatsForTime(targetTime);
+        return MusicScoreAlignmentUtility.TimeGrid.GetRolledOutBeatForAudioTime(targetTime);
     }
 
     public TimeSpan GetTimeForBeats(double beats)
     {
-        return RhythmVisualizationController.GetTimeForBeats(beats);
+        return MusicScoreAlignmentUtility.TimeGrid.GetAudioTimeForRolledOutBeatTime(beats);
     }
 
     float GetXPosFromTime(TimeSpan targetTime)
     {
         // Get the rolled out beats for the time
-        double rolledOutBeats = RhythmVisualizationController.TimeGrid.GetRolledOutBeatForAudioTime(targetTime);
+        double rolledOutBeats = MusicScoreAlignmentUtility.TimeGrid.GetRolledOutBeatForAudioTime(targetTime);
         // Convert the number of beats to x offset: number of beats * beat width = units from origin point
         float xPos = (float)(rolledOutBeats * WidthPerQuarter);
         return xPos;

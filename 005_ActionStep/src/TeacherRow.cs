@@ -59,7 +59,7 @@ public class TeacherRow : MonoBehaviour
 		}
 		if (!string.IsNullOrEmpty(teacher.Avatar))
 		{
-			MusicShareHelper.GetImageTexture(teacher.Avatar, SetPortrait);
+			AvatarLoadHelper.LoadTexture(teacher.Avatar, SetPortrait);
 		}
 	}
 

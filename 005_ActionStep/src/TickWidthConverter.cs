@@ -102,7 +102,7 @@ public class TickWidthConverter
 
     public bool IsOutsideHorizontally(RectTransform rectTransform)
     {
-        float centerX = rectTransform.anchoredPosition.x + McCCQXf.MbQSecf(rectTransform) / 2f;
+        float centerX = rectTransform.anchoredPosition.x + rectTransform.GetSizeDeltaX() / 2f;
         
         // this measurement ensures if any edge / side of the tab event is out of the scope of the tab editor view (from left / right sides)
 
