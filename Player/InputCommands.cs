@@ -24,6 +24,7 @@ namespace Player
     ///   slide Type.path value          set the Slider the path reaches
     ///   key KeyCode                    hold the key down for one frame (Escape is the back button)
     ///   screen                         the pages MenuManager has open, top first, and what the active ones show
+    /// Type may be written Type[label]: the active one that shows the label (a tab or menu button by what it says).
     /// press, type, toggle and slide each take one frame: the input lands, then the frame runs; frames take their time
     /// (FrameTime each), as on the player, so that answers from the network come in step. A line that reaches
     /// nothing says why and the input goes on; '#' lines are comments.
@@ -97,8 +98,8 @@ namespace Player
             {
                 foreach (MethodInfo handler in handlers)
                 {
-                    if (!Arguments(handler.GetParameters(), argument, out object[] args)) continue;
-                    Land(() => handler.Invoke(handler.IsStatic ? null : owner, args));
+                    if (!Arguments(handler.GetParameters(), argument, owner, out object[] args)) continue;
+                    Land(() => { Tap(args); handler.Invoke(handler.IsStatic ? null : owner, args); });
                     return;
                 }
                 output(owner.GetType().Name + "." + name + " takes " + string.Join(" or ", handlers.Select(Signature).ToArray()) +
@@ -115,8 +116,8 @@ namespace Player
             else if (field is UnityEventBase unityEvent)
             {
                 MethodInfo invoke = unityEvent.GetType().GetMethod("Invoke");
-                if (!Arguments(invoke.GetParameters(), argument, out object[] args)) { output(Path(owner, name) + " takes " + Signature(invoke) + ", not '" + argument + "'"); return; }
-                Land(() => invoke.Invoke(unityEvent, args));
+                if (!Arguments(invoke.GetParameters(), argument, owner, out object[] args)) { output(Path(owner, name) + " takes " + Signature(invoke) + ", not '" + argument + "'"); return; }
+                Land(() => { Tap(args); invoke.Invoke(unityEvent, args); });
             }
             else
             {
@@ -197,27 +198,43 @@ namespace Player
             if (page == null) { lines.Add("  " + name + note + " (inactive)"); return; }
             lines.Add("  " + name + note);
             var shown = new HashSet<Text>();
-            for (Type type = page.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(Members).Where(Serialized))
+            Fields(lines, page, "    ", shown);
+            // The parts the page's prefab holds (StartChain.PageParts), with what their fields show.
+            string[] parts;
+            if (StartChain.PageParts.TryGetValue(page.GetType().Name, out parts))
+                foreach (MonoBehaviour part in page.GetComponentsInChildren<MonoBehaviour>().Where(b => parts.Contains(b.GetType().Name)))
                 {
-                    object value = field.GetValue(page);
-                    if (value is IList list && !(value is string))
-                        for (int i = 0; i < list.Count; i++) Show(lines, field.Name + "[" + i + "]", list[i], shown);
-                    else
-                        Show(lines, field.Name, value, shown);
+                    var partLines = new List<string>();
+                    Fields(partLines, part, "      ", shown);
+                    if (partLines.Count == 0) continue;
+                    lines.Add("    " + part.GetType().Name + ":");
+                    lines.AddRange(partLines);
                 }
-            }
             // Other texts the page shows now (messages the page puts up, e.g. a form's error hint).
             foreach (Text text in page.GetComponentsInChildren<Text>())
                 if (!shown.Contains(text) && !string.IsNullOrEmpty(text.text)) lines.Add("    shows: \"" + text.text + "\"");
+        }
+
+        static void Fields(List<string> lines, Component component, string indent, HashSet<Text> shown)
+        {
+            for (Type type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(Members).Where(Serialized))
+                {
+                    object value = field.GetValue(component);
+                    if (value is IList list && !(value is string))
+                        for (int i = 0; i < list.Count; i++) Show(lines, indent + field.Name + "[" + i + "]", list[i], shown);
+                    else
+                        Show(lines, indent + field.Name, value, shown);
+                }
+            }
         }
 
         static void Show(List<string> lines, string name, object value, HashSet<Text> shown)
         {
             Object unityObject = value as Object;
             if (value == null || unityObject == null) return;
-            if (value is GameObject go) { lines.Add("    " + name + ": " + (go.activeInHierarchy ? "active" : "not active")); return; }
+            if (value is GameObject go) { lines.Add(name + ": " + (go.activeInHierarchy ? "active" : "not active")); return; }
             Component component = value as Component;
             if (component == null) return;
             string kind = component is Button || component is Text || component is InputField || component is UnityEngine.UI.Toggle || component is Slider
@@ -226,11 +243,11 @@ namespace Player
                                 ?? (Component)ComponentOf<Slider>(component) ?? ComponentOf<Text>(component);
             if (control == null) return;
             string state = control.gameObject.activeInHierarchy ? "" : " (not active)";
-            if (control is Button button) lines.Add("    " + name + kind + ": button" + (button.IsActive() && button.IsInteractable() ? " active" : " not active"));
-            else if (control is InputField field) lines.Add("    " + name + kind + ": field \"" + field.text + "\"" + (field.isFocused ? " (focused)" : "") + state);
-            else if (control is UnityEngine.UI.Toggle toggle) lines.Add("    " + name + kind + ": toggle " + (toggle.isOn ? "on" : "off") + state);
-            else if (control is Slider slider) lines.Add("    " + name + kind + ": slider " + slider.value.ToString(CultureInfo.InvariantCulture) + state);
-            else if (control is Text text) { shown.Add(text); lines.Add("    " + name + kind + ": text \"" + text.text + "\"" + state); }
+            if (control is Button button) lines.Add(name + kind + ": button" + (button.IsActive() && button.IsInteractable() ? " active" : " not active"));
+            else if (control is InputField field) lines.Add(name + kind + ": field \"" + field.text + "\"" + (field.isFocused ? " (focused)" : "") + state);
+            else if (control is UnityEngine.UI.Toggle toggle) lines.Add(name + kind + ": toggle " + (toggle.isOn ? "on" : "off") + state);
+            else if (control is Slider slider) lines.Add(name + kind + ": slider " + slider.value.ToString(CultureInfo.InvariantCulture) + state);
+            else if (control is Text text) { shown.Add(text); lines.Add(name + kind + ": text \"" + text.text + "\"" + state); }
         }
 
         /// <summary>The input lands (a handler's exception is logged, as the engine does), then the frame runs.</summary>
@@ -260,18 +277,27 @@ namespace Player
             return reached is Component c ? c.GetComponents<T>().FirstOrDefault() : null;
         }
 
-        /// <summary>What "Type.field.field…" names: the active instance of the component Type, then each serialized field (or property) in turn.</summary>
+        /// <summary>What "Type.field.field…" names: the active instance of the component Type, then each serialized field (or property) in turn.
+        /// "Type[label]" is the one that shows the label (a Text on it or below it reads so), as the user picks a button by what it says.</summary>
         object Reach(string target, out string why)
         {
             string[] parts = target.Split('.');
             for (int n = parts.Length; n > 0; n--)
             {
                 string typeName = string.Join(".", parts, 0, n);
+                string label = null;
+                int open = typeName.IndexOf('[');
+                if (open > 0 && typeName.EndsWith("]"))
+                {
+                    label = typeName.Substring(open + 1, typeName.Length - open - 2);
+                    typeName = typeName.Substring(0, open);
+                }
                 List<Type> types = componentTypes.Where(t => t.FullName == typeName || t.Name == typeName).ToList();
                 if (types.Count == 0) continue;
                 // The newest active instance: the page or object the user sees last opened.
-                object reached = types.SelectMany(t => Object.FindObjectsOfType(t)).LastOrDefault();
-                if (reached == null) { why = "no active " + typeName; return null; }
+                object reached = types.SelectMany(t => Object.FindObjectsOfType(t))
+                    .LastOrDefault(o => label == null || ((Component)o).GetComponentsInChildren<Text>().Any(text => text.text == label));
+                if (reached == null) { why = "no active " + typeName + (label == null ? "" : " showing \"" + label + "\""); return null; }
                 for (int i = n; i < parts.Length; i++)
                 {
                     object next = Member(reached, parts[i], out why);
@@ -314,7 +340,7 @@ namespace Player
             return field.IsPublic || field.IsDefined(typeof(SerializeField), true);
         }
 
-        static bool Arguments(ParameterInfo[] parameters, string argument, out object[] args)
+        static bool Arguments(ParameterInfo[] parameters, string argument, object owner, out object[] args)
         {
             args = null;
             int required = parameters.Count(p => !p.IsOptional);
@@ -322,7 +348,7 @@ namespace Player
             if (given < required || given > parameters.Length) return false;
             args = parameters.Select(p => p.IsOptional ? p.DefaultValue : null).ToArray();
             if (given == 0) return true;
-            object value = Convert(parameters[0].ParameterType, argument);
+            object value = Convert(parameters[0].ParameterType, argument) ?? ControlWithValue(owner, parameters[0].ParameterType, argument);
             if (value == null) return false;
             args[0] = value;
             return true;
@@ -342,6 +368,40 @@ namespace Player
             return null;
         }
 
+        /// <summary>
+        /// A handler that takes one of the page's controls carrying a value (a prefab's toggle hands itself to the
+        /// handler it is wired to): the control of that type under the page whose value field is the argument, tapped
+        /// (Tap) as the user's tap does before the handler runs. Where the prefab's control is missing art, the one the
+        /// prefab held: a child of the page holding it, with that value.
+        /// </summary>
+        static object ControlWithValue(object owner, Type type, string text)
+        {
+            Component page = owner as Component;
+            if (page == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract) return null;
+            FieldInfo valueField = type.GetField("value", BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase);
+            object value = valueField == null ? null : Convert(valueField.FieldType, text);
+            if (value == null) return null;
+            Component control = page.GetComponentsInChildren(type, true).FirstOrDefault(c => Equals(valueField.GetValue(c), value));
+            if (control == null)
+            {
+                var holder = new GameObject(type.Name + " " + value);
+                holder.transform.SetParent(page.transform, false);
+                control = EngineLoop.AddSceneComponent(holder, type);
+                valueField.SetValue(control, value);
+            }
+            return control;
+        }
+
+        /// <summary>The user's tap on a control handed to a handler (pointer down, then up), before the handler runs.</summary>
+        static void Tap(object[] args)
+        {
+            foreach (object control in args)
+            {
+                (control as UnityEngine.EventSystems.IPointerDownHandler)?.OnPointerDown(null);
+                (control as UnityEngine.EventSystems.IPointerUpHandler)?.OnPointerUp(null);
+            }
+        }
+
         static string Signature(MethodInfo method)
         {
             ParameterInfo[] parameters = method.GetParameters();
@@ -353,10 +413,11 @@ namespace Player
             return owner.GetType().Name + "." + name;
         }
 
-        /// <summary>The first word of text, and the rest after one space.</summary>
+        /// <summary>The first word of text (spaces inside a [label] belong to it), and the rest after one space.</summary>
         static string Word(string text, out string rest)
         {
-            int space = text.IndexOf(' ');
+            int close = text.IndexOf(']');
+            int space = text.IndexOf(' ', text.IndexOf('[') >= 0 && close > 0 && text.IndexOf('[') < text.IndexOf(' ') ? close : 0);
             rest = space < 0 ? "" : text.Substring(space + 1);
             return space < 0 ? text : text.Substring(0, space);
         }

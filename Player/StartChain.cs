@@ -31,10 +31,40 @@ namespace Player
         public static readonly string[] SceneScriptableObjectInstallers = { "PrefabLinkInstaller" };
 
         /// <summary>The MainMenu scene's root behaviours.</summary>
-        public static readonly string[] RootBehaviours = { "PrivarenInitializer", "MenuManager" };
+        public static readonly string[] RootBehaviours = { "PrivarenInitializer", "MenuManager", "PrivarenMenuManager" };
 
         /// <summary>Root behaviours whose engine-object fields are a prefab table (MenuManager's pages): blank prefabs, not scene objects.</summary>
         public static readonly string[] PrefabTables = { "MenuManager" };
+
+        /// <summary>
+        /// What page prefabs hold besides the page and its Canvas, as the game's code implies: parts it finds there (as
+        /// singletons) while the page is open. The tuner page's: the microphone's tuner (MicrophoneHandler, injected with
+        /// the microphone feeder as the page is instantiated), the tuning and instrument it shows (TuningsAndInstruments)
+        /// and its needle, letter and history (TunerHistory), which find each other in Start; the microphone's last, as the
+        /// history switches its listening off when it goes (OnDestroy).
+        /// </summary>
+        public static readonly Dictionary<string, string[]> PageParts = new Dictionary<string, string[]>
+        {
+            { "TunerMenuPage", new[] { "TunerHistory", "TuningsAndInstruments", "MicrophoneHandler" } },
+        };
+
+        /// <summary>
+        /// Page prefabs that are overlays (MenuPage.Overlay on: the pages under them stay shown), as the game's code
+        /// implies: the tuning tutorial's page shares the screen with the tuner page, which makes room for it on its left
+        /// (TunerMenuPage.ShowTutorial).
+        /// </summary>
+        public static readonly string[] OverlayPages = { "TuningTutorialMenuPage" };
+
+        /// <summary>
+        /// The menus of PrivarenMenuManager's prefab table (menuDefinitions), by id: those the game's code opens, closes or
+        /// names in its menu transitions. A menu named after a behaviour of the build that is no page holds it (the score
+        /// and multiplier shown while a song plays, the practice controls, the mini game).
+        /// </summary>
+        public static readonly string[] MenuIds =
+        {
+            "PauseMenuTrigger", "SongTimeLineUI", "ChordNotifierUI", "Karaoke2DLyrics", "MainGamePlayScoreUI", "PracticeModeControlsUI",
+            "TunerMenu", "MiniGame", "PaymentMenu", "AndroidPaymentMenu", "AddTeacherEmailMenu",
+        };
 
         /// <summary>One scene the game loads: its SceneContext's installers and its root behaviours.</summary>
         public sealed class SceneEntry
@@ -94,7 +124,8 @@ namespace Player
 
         /// <summary>
         /// The API address setting: the game reads its server's address from the text resource "api_url"; the
-        /// start writes it into the engine's data folder before anything reads it.
+        /// start writes it into the engine's data folder before anything reads it. The server stand-in serves the
+        /// content CDN's files too, so the CDN's address (the text resource "cdn_url") is set to the same.
         /// </summary>
         public static void SetApiAddress(string apiAddress)
         {
@@ -102,6 +133,7 @@ namespace Player
             string resources = Path.Combine(dataFolder, "Resources");
             Directory.CreateDirectory(resources);
             File.WriteAllText(Path.Combine(resources, "api_url.txt"), apiAddress);
+            File.WriteAllText(Path.Combine(resources, "cdn_url.txt"), apiAddress);
         }
 
         /// <summary>Creates the contexts and the root behaviours; the frames are run by the caller (EngineLoop.Run).
@@ -132,8 +164,14 @@ namespace Player
                 var go = new GameObject(type.Name);
                 go.SetActive(false);
                 Component root = go.AddComponent(type);
-                if (scene.PrefabTables.Contains(type.Name)) GivePagesACanvas(EngineLoop.FillPrefabPlaceholders(root));
+                if (scene.PrefabTables.Contains(type.Name))
+                {
+                    List<Component> prefabs = EngineLoop.FillPrefabPlaceholders(root);
+                    GivePagesACanvas(prefabs);
+                    GivePagesTheirParts(prefabs);
+                }
                 else EngineLoop.FillPlaceholders(root);
+                GiveMenus(root);
                 roots.Add(go);
             }
 
@@ -208,6 +246,38 @@ namespace Player
                 if (prefab.GetComponentInChildren<Canvas>() == null) prefab.gameObject.AddComponent<Canvas>();
                 if (prefab.GetComponentInChildren<UnityEngine.UI.CanvasScaler>() == null) prefab.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
             }
+        }
+
+        /// <summary>The parts page prefabs hold (PageParts), each on a child of the blank prefab; the overlays (OverlayPages).</summary>
+        void GivePagesTheirParts(IEnumerable<Component> prefabs)
+        {
+            foreach (Component prefab in prefabs)
+            {
+                if (prefab is MenuPage page && OverlayPages.Contains(page.GetType().Name)) page.Overlay = true;
+                string[] parts;
+                if (prefab == null || !PageParts.TryGetValue(prefab.GetType().Name, out parts)) continue;
+                foreach (Type part in Find(parts)) EngineLoop.AddPrefabPart(prefab.gameObject, part);
+            }
+        }
+
+        /// <summary>A menu manager's prefab table of menus by id (MenuIds): a blank prefab for each, holding the behaviour
+        /// named after it where the build has one that is no page.</summary>
+        void GiveMenus(Component root)
+        {
+            FieldInfo table = root.GetType().GetField("menuDefinitions");
+            if (table == null || !table.FieldType.IsArray) return;
+            Type menuType = table.FieldType.GetElementType();
+            Array menus = Array.CreateInstance(menuType, MenuIds.Length);
+            for (int i = 0; i < MenuIds.Length; i++)
+            {
+                Component menu = EngineLoop.CreatePrefab(menuType, MenuIds[i]);
+                menuType.GetField("menuId").SetValue(menu, MenuIds[i]);
+                Type held = game.GetType(MenuIds[i]);
+                if (held != null && typeof(MonoBehaviour).IsAssignableFrom(held) && !typeof(MenuPage).IsAssignableFrom(held))
+                    EngineLoop.AddPrefabPart(menu.gameObject, held);
+                menus.SetValue(menu, i);
+            }
+            table.SetValue(root, menus);
         }
 
         List<Type> Find(IEnumerable<string> names)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Amp = PresetEnum;
 
 /// <summary>
 /// Holds one instance of each preset, so switching amps keeps every preset's slider state in
@@ -23,7 +24,7 @@ public class AmpConfig
 
     public AmpConfig()
     {
-        AudioEffectsManager.Init();
+        AudioEffectsManager.InitGuitarEffects();
         // Goes through the setter so CurrentPreset is never null after construction.
         CurrentPresetEnum = Amp.Feedthrough;  // initial settings
     }

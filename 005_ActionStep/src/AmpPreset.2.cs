@@ -1,4 +1,4 @@
-public enum AmpPreset
+public enum PresetEnum
 {
 	/// <summary>
 	/// Feedthrough is 0 and so is the default preset.

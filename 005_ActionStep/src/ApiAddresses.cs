@@ -48,10 +48,11 @@ public static class ApiAddresses
         }
     }
     
-    public static string CloudFrontBaseUrl
-    {
-        get { return "https://cdn.privaren.example"; }
-    }
+    /// <summary>
+    /// The content CDN: the production one unless the build names another in the bundled cdn_url text asset, read as
+    /// api_url is.
+    /// </summary>
+    public static string CloudFrontBaseUrl { get; set; }
 
     private static void Reset()
     {
@@ -60,5 +61,8 @@ public static class ApiAddresses
             ApiAddress = url.text.Trim();
         else
             ApiAddress = ProductionApiAddress;
+
+        var cdn = Resources.Load("cdn_url") as TextAsset;
+        CloudFrontBaseUrl = cdn != null && !string.IsNullOrEmpty(cdn.text) ? cdn.text.Trim() : "https://cdn.privaren.example";
     }
 }

@@ -11,7 +11,7 @@ public class ChaseNoteCommand : InteractiveVideoMenuPage.ICommand
     private int lastPauseTime;
     private bool pauseOffsetsEnabled = true;
 
-    public ChaseNote ChaseNotedata { get; set; }
+    public TrainingPianoRollStepVisualization ChaseNotedata { get; set; }
     public TimeRange ActiveTimeRange { get; set; }
     public System.TimeSpan LoopStart { get; set; }
     public System.TimeSpan LoopDuration { get; set; }

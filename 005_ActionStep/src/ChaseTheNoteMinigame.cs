@@ -35,7 +35,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
     private readonly List<ExerciseStepStats> stepStatsBuffer = new List<ExerciseStepStats> ();
     private readonly List<MidiNoteStats> noteStatsBuffer = new List<MidiNoteStats> ();
 
-    private ChaseNoteData data;
+    private TrainingPianoRollRangeComputer data;
     private int currentStepIndex;
     private int waitForMidiIndex;
 
@@ -105,12 +105,12 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         pool.Return (indicator);
     }
 
-    public void Initialize (ChaseNoteData data, WelEvaluator welEvaluator) {
+    public void Initialize (TrainingPianoRollRangeComputer data, WelEvaluator welEvaluator) {
         this.data = data;
         this.currentStepIndex = 0;
         // Computed once for the whole workout. Every step's layout and the cursor height use this
         // same area.
-        visibleMidiArea = data.GetVisibleMidiArea (0f, 0f);
+        visibleMidiArea = data.RecomputePianoRollRange(0f, 0f);
         CreateExerciseRunner (welEvaluator);
         InitializeSynth ();
 
@@ -142,7 +142,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         Disposable.SafeDispose (ref sustainedSynth);
     }
 
-    private void PlayMidiNote (MidiInformation midiData, bool doSustain = false) {
+    private void PlayMidiNote (TrainingPianoRollMidiValue midiData, bool doSustain = false) {
         if (synth == null) {
             Debug.LogError ("Could not play midi note. Synthethizer is not initialized.");
             return;
@@ -154,7 +154,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
 
         exerciseRunner.PauseEvaluating ();
 
-        int midiVal = midiData.GenerateMidiValue();
+        int midiVal = midiData.GetMidiValue();
 
         if (doSustain) {
             // NoteOn has no duration. The note rings until StopSustainedMidiNotes, which NextStep
@@ -166,7 +166,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
 
     }
 
-    private void PlaySustainedMidiNote (List<MidiInformation> midiDataList) {
+    private void PlaySustainedMidiNote (List<TrainingPianoRollMidiValue> midiDataList) {
         // All root notes start at once, with no wait between them, so they sound as a chord.
         for (int i = 0; i < midiDataList.Count; i++) {
             var midiData = midiDataList[i];
@@ -184,7 +184,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
     /// <summary>
     /// Notes play back to back, each waiting its own duration, then the step advances on its own.
     /// </summary>
-    private IEnumerator PlayMidiNoteAction (List<MidiInformation> midiDataList) {
+    private IEnumerator PlayMidiNoteAction (List<TrainingPianoRollMidiValue> midiDataList) {
         for (int i = 0; i < midiDataList.Count; i++) {
             var midiData = midiDataList[i];
             PlayMidiNote (midiData);
@@ -193,7 +193,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         NextStep ();
     }
 
-    private IEnumerator PlayAndWaitForMidiNoteAction (List<MidiInformation> midiDataList) {
+    private IEnumerator PlayAndWaitForMidiNoteAction (List<TrainingPianoRollMidiValue> midiDataList) {
         if (midiDataList.Count > 0) {
             for (int i = 0; i < midiDataList.Count; i++) {
                 var midiData = midiDataList[i];
@@ -208,7 +208,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         }
     }
 
-    private void StartWaitingForMidiNotes (List<MidiInformation> midiDataList, bool useHarmony = false) {
+    private void StartWaitingForMidiNotes (List<TrainingPianoRollMidiValue> midiDataList, bool useHarmony = false) {
         // An empty note list skips straight to the next step.
         if (midiDataList.Count <= 0) {
             NextStep ();
@@ -226,7 +226,7 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         var firstMidiNote = midiDataList[waitForMidiIndex];
 
         // In harmony mode the first target is the interval above the root, not the root itself.
-        int midiVal = useHarmony ? firstMidiNote.GenerateHarmonyMidiValue() : firstMidiNote.GenerateMidiValue();
+        int midiVal = useHarmony ? firstMidiNote.GetHarmonyMidiValue() : firstMidiNote.GetMidiValue();
 
         float duration = firstMidiNote.Duration;
         StartWaitingForMidiNote (midiVal, duration);
@@ -240,8 +240,8 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         exerciseRunner.SetupMidiNodeToDetect (midiValue, duration);
     }
 
-    private void StartWaitingForMidiNote (MidiInformation midiData) {
-        int midiValue = midiData.GenerateMidiValue();
+    private void StartWaitingForMidiNote (TrainingPianoRollMidiValue midiData) {
+        int midiValue = midiData.GetMidiValue();
         float duration = midiData.Duration;
         StartWaitingForMidiNote (midiValue, duration);
     }
@@ -343,13 +343,13 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         RootNotesLayoutSetup.gameObject.SetActive (showHarmony);
     }
 
-    private void SetupVisibleMidiNotes (List<MidiInformation> midiPitchDataList) {
+    private void SetupVisibleMidiNotes (List<TrainingPianoRollMidiValue> midiPitchDataList) {
         var visibleNoteRectList = CreateVisibleNoteRectList (midiPitchDataList);
         SetupLayoutAgents (visibleNoteRectList);
         HideRequiredNotes (midiPitchDataList);
     }
 
-    private void SetupHarmonyMidiNotes (List<MidiInformation> midiPitchDataList) {
+    private void SetupHarmonyMidiNotes (List<TrainingPianoRollMidiValue> midiPitchDataList) {
         var rootNoteRectList = new List<Rect> ();
         var harmonyNoteRectList = new List<Rect> ();
 
@@ -359,11 +359,11 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         SetNoteLabels (midiPitchDataList);
     }
 
-    private void CreateHarmonyNoteRectLists (List<MidiInformation> midiDataList, List<Rect> rootNoteRectList, List<Rect> harmonyNoteRectList) {
+    private void CreateHarmonyNoteRectLists (List<TrainingPianoRollMidiValue> midiDataList, List<Rect> rootNoteRectList, List<Rect> harmonyNoteRectList) {
         for (int i = 0; i < midiDataList.Count; i++) {
             var midiData = midiDataList[i];
-            int midiVal = midiData.GenerateMidiValue();
-            int harmonyMidiVal = midiData.GenerateHarmonyMidiValue();
+            int midiVal = midiData.GetMidiValue();
+            int harmonyMidiVal = midiData.GetHarmonyMidiValue();
 
             // Root and harmony rects all start at x = 0 and overlap in time. y is the MIDI number,
             // and the height is one semitone.
@@ -374,12 +374,12 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         }
     }
 
-    private List<Rect> CreateVisibleNoteRectList (List<MidiInformation> midiDataList) {
+    private List<Rect> CreateVisibleNoteRectList (List<TrainingPianoRollMidiValue> midiDataList) {
         var rectList = new List<Rect> ();
         float pos = 0f;
         for (int i = 0; i < midiDataList.Count; i++) {
             var midiData = midiDataList[i];
-            int midiVal = midiData.GenerateMidiValue();
+            int midiVal = midiData.GetMidiValue();
             // Notes are laid end to end. For durations 1, 0.5 and 2, x is 0, 1 and 1.5.
             var rect = new Rect (pos, midiVal, midiData.Duration, 1f);
             rectList.Add (rect);
@@ -417,20 +417,20 @@ public class ChaseTheNoteMinigame : MonoBehaviour, VoiceExerciseRunner.IClient {
         );
     }
 
-    private void SetNoteLabels (List<MidiInformation> midiDataList) {
+    private void SetNoteLabels (List<TrainingPianoRollMidiValue> midiDataList) {
         for (int i = 0; i < midiDataList.Count; i++) {
             RootNotesLayoutSetup.SetLabel (i, "Root");
             ChasedNotesLayoutSetup.SetLabel (i, midiDataList[i].HarmonyOffset.ToString());
         }
     }
 
-    private void ColorizeRootNotes (List<MidiInformation> midiDataList) {
+    private void ColorizeRootNotes (List<TrainingPianoRollMidiValue> midiDataList) {
         for (int i = 0; i < midiDataList.Count; i++) {
             RootNotesLayoutSetup.SetNoteColor (i, rootNoteColor);
         }
     }
 
-    private void HideRequiredNotes (List<MidiInformation> midiDataList) {
+    private void HideRequiredNotes (List<TrainingPianoRollMidiValue> midiDataList) {
         for (int i = 0; i < midiDataList.Count; i++) {
             // A hidden note still counts in the sequence. Only its element is deactivated.
             ChasedNotesLayoutSetup.GetElementAtIndex (i).gameObject.SetActive (!midiDataList[i].IsHidden);

@@ -213,7 +213,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>,
 
 		waitForMidiIndex = 0;
 		currentStepIndex = 0;
-		visibleMidiArea = chaseData.GetVisibleMidiArea(0, 0);
+		visibleMidiArea = chaseData.RecomputePianoRollRange(0, 0);
 		CalculateStepsAndRange();
 		CreateExerciseRunner();
 		ResetTransposingData();
@@ -385,7 +385,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>,
 
 	private void HandleScreenResolutionChange()
 	{
-		visibleMidiArea = chaseData.GetVisibleMidiArea(0, 0);
+		visibleMidiArea = chaseData.RecomputePianoRollRange(0, 0);
 		noteRange.Initialize(GetComponent<RectTransform>().rect.height);
 		noteRange.UpdateNoteRangeLabels();
 		TargetNotesLayoutSetup.SuggestedNoteAreaHeight = noteRange.NoteAreaHeight;

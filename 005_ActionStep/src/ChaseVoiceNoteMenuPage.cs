@@ -31,7 +31,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
     public ChaseVoiceNoteIndicator SingleNoteSuccessIndicatorPrefab;
     public ChaseVoiceNoteIndicator MelodySuccessIndicatorPrefab;
 
-    private ChaseNoteData data;
+    private TrainingPianoRollRangeComputer data;
     private int currentStepIndex;
 
     private readonly List<TrainingNoteEvaluation> stepStatsBuffer = new List<TrainingNoteEvaluation>();
@@ -74,12 +74,12 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         MinigameTask task)
     {
         Initialize(task);
-        data = task.GameData as ChaseNoteData;
+        data = task.GameData as TrainingPianoRollRangeComputer;
 
         currentStepIndex = 0;
         // The visible MIDI range is read once per exercise and shared by all steps for note layout
         // and marker height.
-        visibleMidiArea = data.GetVisibleMidiArea(0f, 0f);
+        visibleMidiArea = data.RecomputePianoRollRange(0f, 0f);
 
         Open();
 
@@ -225,7 +225,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
     #endregion
 
     #region Minigame flow control
-    private void SetupVisibleMidiNotes(List<MidiInformation> midiInfoList)
+    private void SetupVisibleMidiNotes(List<TrainingPianoRollMidiValue> midiInfoList)
     {
         var nodeRects = CreateVisibleNoteRectList(midiInfoList);
 
@@ -233,7 +233,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         HideRequiredNotes(midiInfoList);
     }
 
-    private void SetupHarmonyMidiNotes(List<MidiInformation> midiInfoList)
+    private void SetupHarmonyMidiNotes(List<TrainingPianoRollMidiValue> midiInfoList)
     {
         var rootRects = new List<Rect>();
         var chasedRects = new List<Rect>();
@@ -244,13 +244,13 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         SetNoteLabels(midiInfoList);
     }
 
-    private void CreateHarmonyNoteRectLists(List<MidiInformation> midiInfoList, List<Rect> rootRects, List<Rect> chasedRects)
+    private void CreateHarmonyNoteRectLists(List<TrainingPianoRollMidiValue> midiInfoList, List<Rect> rootRects, List<Rect> chasedRects)
     {
         for (int i = 0; i < midiInfoList.Count; i++)
         {
             var midiInfo = midiInfoList[i];
-            var rootMidi = midiInfo.GenerateMidiValue();
-            var chasedMidi = midiInfo.GenerateHarmonyMidiValue();
+            var rootMidi = midiInfo.GetMidiValue();
+            var chasedMidi = midiInfo.GetHarmonyMidiValue();
 
             // Root and chased rects all start at x 0. Each pair overlaps in time, and index i of
             // both lists belongs to the same entry.
@@ -262,7 +262,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         }
     }
 
-    private List<Rect> CreateVisibleNoteRectList(List<MidiInformation> midiInfoList)
+    private List<Rect> CreateVisibleNoteRectList(List<TrainingPianoRollMidiValue> midiInfoList)
     {
         var nodeRects = new List<Rect>();
         float xOffset = 0.0f;
@@ -270,7 +270,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         {
             var midiInfo = midiInfoList[i];
 
-            Int32 midiNote = midiInfo.GenerateMidiValue();
+            Int32 midiNote = midiInfo.GetMidiValue();
             // Notes are laid end to end in time. Durations 1 and 0.5 give x positions 0 and 1,
             // with y equal to the MIDI number and a height of one semitone.
             var nodeRect = new Rect(xOffset, midiNote, midiInfo.Duration, 1);
@@ -312,7 +312,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         });
     }
 
-    private void SetNoteLabels(List<MidiInformation> midiInfoList)
+    private void SetNoteLabels(List<TrainingPianoRollMidiValue> midiInfoList)
     {
         for (int i = 0; i < midiInfoList.Count; i++)
         {
@@ -321,7 +321,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         }
     }
 
-    private void ColorizeRootNotes(List<MidiInformation> midiInfoList)
+    private void ColorizeRootNotes(List<TrainingPianoRollMidiValue> midiInfoList)
     {
         for (int i = 0; i < midiInfoList.Count; i++)
         {
@@ -329,7 +329,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         }
     }
 
-    private void HideRequiredNotes(List<MidiInformation> midiInfoList)
+    private void HideRequiredNotes(List<TrainingPianoRollMidiValue> midiInfoList)
     {
         for (var i = 0; i < midiInfoList.Count; i++)
         {
@@ -339,7 +339,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         }
     }
 
-    private void PlayMidiNote(MidiInformation midiInfoEntry, bool sustained = false)
+    private void PlayMidiNote(TrainingPianoRollMidiValue midiInfoEntry, bool sustained = false)
     {
         if (synth == null)
         {
@@ -352,7 +352,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         // StartWaitingForMidiNotes.
         exerciseRunner.PauseEvaluating();
 
-        Int32 midi = midiInfoEntry.GenerateMidiValue();
+        Int32 midi = midiInfoEntry.GetMidiValue();
         if (sustained)
         {
             // Sustained notes get NoteOn with no NoteOff. They ring until AllNotesOff in
@@ -365,7 +365,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         }
     }
 
-    private void PlaySustainedMidiNote(List<MidiInformation> midiInfoList)
+    private void PlaySustainedMidiNote(List<TrainingPianoRollMidiValue> midiInfoList)
     {
         for (int i = 0; i < midiInfoList.Count; i++)
         {
@@ -383,7 +383,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         sustainedSynth.AllNotesOff();
     }
 
-    private IEnumerator PlayMidiNoteAction(List<MidiInformation> midiInfoList)
+    private IEnumerator PlayMidiNoteAction(List<TrainingPianoRollMidiValue> midiInfoList)
     {
         for (int i = 0; i < midiInfoList.Count; i++)
         {
@@ -394,7 +394,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         NextStep();
     }
 
-    private IEnumerator PlayAndWaitForMidiNoteAction(List<MidiInformation> midiInfoList)
+    private IEnumerator PlayAndWaitForMidiNoteAction(List<TrainingPianoRollMidiValue> midiInfoList)
     {
         if (midiInfoList.Count <= 0)
         {
@@ -410,7 +410,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         StartWaitingForMidiNotes(midiInfoList);
     }
 
-    private void StartWaitingForMidiNotes(List<MidiInformation> midiInfoList, bool waitForHarmonyNotes = false)
+    private void StartWaitingForMidiNotes(List<TrainingPianoRollMidiValue> midiInfoList, bool waitForHarmonyNotes = false)
     {
         // An empty note list skips straight to the next step.
         if (midiInfoList.Count <= 0)
@@ -432,7 +432,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         var midiInfo = midiInfoList[waitForMidiIndex];
         // Harmony steps detect the chased note, while the root is played as a held drone. Other
         // steps detect the root note itself.
-        var midi = waitForHarmonyNotes ? midiInfo.GenerateHarmonyMidiValue() : midiInfo.GenerateMidiValue();
+        var midi = waitForHarmonyNotes ? midiInfo.GetHarmonyMidiValue() : midiInfo.GetMidiValue();
         var eventDuration = midiInfo.Duration;
 
         StartWaitingForMidiNote(midi, eventDuration);
@@ -448,9 +448,9 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         exerciseRunner.SetupMidiNodeToDetect(midi, eventDuration);
     }
 
-    private void StartWaitingForMidiNote(MidiInformation midiInfo)
+    private void StartWaitingForMidiNote(TrainingPianoRollMidiValue midiInfo)
     {
-        var midi = midiInfo.GenerateMidiValue();
+        var midi = midiInfo.GetMidiValue();
         var eventDuration = midiInfo.Duration;
 
         StartWaitingForMidiNote(midi, eventDuration);
@@ -499,7 +499,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         });
     }
 
-    private void DisplayMessages(List<MessageInformation> messageInformationList)
+    private void DisplayMessages(List<TrainingPianoRollMessage> messageInformationList)
     {
         if (messageInformationList.Count <= 0)
         {
@@ -512,7 +512,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         DisplayMessageAtIndex(messageInformationList, 0);
     }
 
-    private void DisplayMessageAtIndex(List<MessageInformation> messageInformationList, int index)
+    private void DisplayMessageAtIndex(List<TrainingPianoRollMessage> messageInformationList, int index)
     {
         if (index < messageInformationList.Count)
         {

@@ -6,11 +6,11 @@ using UnityEngine.UI;
 /// A Button is intended to serve as a UI component for user's
 /// domain-level choice, not for layout purposes.
 /// </summary>
-public class DLChoiceButton : DLChoiceButton<DLChoice>
+public class DLChoiceButton : DLChoiceButton<SchedulingOption>
 {
 	public Text Label;
 	
-	public override void Initialize(DLChoice model, Color accentColor, Action<DLChoice> callback = null)
+	public override void Initialize(SchedulingOption model, Color accentColor, Action<SchedulingOption> callback = null)
 	{
 		// Initialize
 		base.Initialize(model, accentColor, callback);
@@ -23,7 +23,7 @@ public class DLChoiceButton : DLChoiceButton<DLChoice>
 /// The static current control is per closed type, so DLChoice and DLExtent buttons each keep their
 /// own.
 /// </summary>
-public abstract class DLChoiceButton<T> : MonoBehaviour where T : DLChoice
+public abstract class DLChoiceButton<T> : MonoBehaviour where T : SchedulingOption
 {
 	/// <summary>
 	/// To ensure that only a single control is toggled on at a time.
@@ -48,7 +48,7 @@ public abstract class DLChoiceButton<T> : MonoBehaviour where T : DLChoice
 		set
 		{
 			// Setting either value makes this the current control.
-			this.BorderImage.color = value ? this.accentColor : (Color)GameColor.Grey5;
+			this.BorderImage.color = value ? this.accentColor : Theme.Grey5;
 			this.toggledOn = value;
 			
 			if (CurrentToggledControl != null && CurrentToggledControl != this)

@@ -1,7 +1,7 @@
 /// <summary>
 /// A premium extent is locked unless the user has an active subscription.
 /// </summary>
-public class DLExtent : DLChoice
+public class DLExtent : SchedulingOption
 {
 	public DLExtent(int value, string name, bool premium) : base(value, name)
 	{

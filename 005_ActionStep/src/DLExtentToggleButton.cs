@@ -43,15 +43,15 @@ public class DLExtentToggleButton : DLChoiceButton<DLExtent>
 	private void CheckIfLocked()
 	{
 		// Before Initialize sets a Model, the button is unlocked.
-		this.Lock (this.Model != null && this.Model.Premium && !ProfileManager.Instance.Current.Subscription.ActiveForUser ());
+		this.Lock (this.Model != null && this.Model.Premium && !ProfileManager.Instance.Current.Subscription.IsPremiumActive ());
 	}
 
 	private void Lock (bool isLocked)
 	{
 		this.LockedRoot.SetActive (isLocked);
 		// Locked text is drawn at half alpha.
-		SharedUIComponents.ColorFade(this.Length, isLocked ? 0.5f : 1.0f);
-		SharedUIComponents.ColorFade(this.Name, isLocked ? 0.5f : 1.0f);
+		ColorExtensions.SetAlpha(this.Length, isLocked ? 0.5f : 1.0f);
+		ColorExtensions.SetAlpha(this.Name, isLocked ? 0.5f : 1.0f);
 	}
 
 	public override void OnClicked()
@@ -60,12 +60,12 @@ public class DLExtentToggleButton : DLChoiceButton<DLExtent>
 		// selection or logging.
 		if (this.LockedRoot.activeSelf)
 		{
-			this.shopManager.ShowShop();
+			this.shopManager.HGMGQKB();
 		}
 		else
 		{
 			base.OnClicked ();
-			Analytics.LogSelection ("Daily Lesson Length " + this.Model.Value, new Dictionary<string, object> { { "Source", "Daily Lesson Time Selection" } }, true, true);
+			Analytics.TrackEvent ("Daily Lesson Length " + this.Model.Value, new Dictionary<string, object> { { "Source", "Daily Lesson Time Selection" } }, true, true);
 		}
 	}
 }

@@ -11,8 +11,8 @@ public static class DailyLessonProgressTracker
 {
     static DailyLessonProgressTracker()
     {
-        DailyLesson.OnLessonStart.Subscribe(HandleLessonStart);
-        DailyLesson.OnLessonEnd.Subscribe(HandleLessonEnd);
+        DailyLesson.LessonStart.Subscribe(HandleLessonStart);
+        DailyLesson.LessonEnd.Subscribe(HandleLessonEnd);
         Reset();
     }
 
@@ -28,16 +28,16 @@ public static class DailyLessonProgressTracker
         CurrentSessionRuntime = TimeSpan.Zero;
     }
 
-    public static void TrackProgress(DailyLessonStage stage, SessionMetrics metrics)
+    public static void TrackProgress(DailyLessonStage stage, DailyLessonMetrics metrics)
     {
         ApiRequest request = CreateRequest("/profile/daily_lesson/track");
-        request.AddParam("stage_key", stage.Key.ToString());
+        request.AddParameter("stage_key", stage.Key.ToString());
         // Sent in seconds.
-        request.AddParam("time_delta", stage.Progress.LastPlayTimeDelta.TotalSeconds);
-        request.AddParam("metrics", metrics);
+        request.AddParameter("time_delta", stage.Progress.LastPlayTimeDelta.TotalSeconds);
+        request.AddParameter("metrics", metrics);
         if (stage.Path.HasValue)
         {
-            request.AddParam("stage_path", (int)stage.Path.Value);
+            request.AddParameter("stage_path", (int)stage.Path.Value);
         }
         request.Execute(null);
 
@@ -45,11 +45,11 @@ public static class DailyLessonProgressTracker
         // runtime with a 30 s delta reports StageStarted.
         if (stage.Progress.Runtime.Value - stage.Progress.LastPlayTimeDelta == TimeSpan.Zero)
         {
-            DailyLessonAnalytics.StageStarted(stage.Key);
+            DailyLessonAnalytics.LogDailyLessonPartStarted(stage.Key);
         }
         if (stage.IsCompleted.Value)
         {
-            DailyLessonAnalytics.StageCompleted(stage.Key);
+            DailyLessonAnalytics.LogDailyLessonPartFinished(stage.Key);
         }
         // Only this method adds to the session total; Reset sets it back to zero.
         CurrentSessionRuntime += stage.Progress.LastPlayTimeDelta;
@@ -59,10 +59,10 @@ public static class DailyLessonProgressTracker
     private static void TrackLessonStart(List<Dictionary<string, object>> stages)
     {
         ApiRequest request = CreateRequest("/profile/daily_lesson/start");
-        request.AddParam("stages", stages);
+        request.AddParameter("stages", stages);
         request.Execute(null);
         Debug.Log("[DailyLessonProgressTracker] Tracked the start of the lesson.");
-        DailyLessonAnalytics.LessonStarted(DailyLesson.Blueprint.ExpectedLength.Value);
+        DailyLessonAnalytics.LogDailyLessonStarted(DailyLesson.Blueprint.ExpectedLength.Value);
     }
 
     private static void TrackLessonEnd()
@@ -70,7 +70,7 @@ public static class DailyLessonProgressTracker
         ApiRequest request = CreateRequest("/profile/daily_lesson/end");
         request.Execute(null);
         Debug.Log("[DailyLessonProgressTracker] Tracked the end of the lesson.");
-        DailyLessonAnalytics.LessonEnded(DailyLesson.Blueprint.ExpectedLength.Value);
+        DailyLessonAnalytics.LogDailyLessonFinished(DailyLesson.Blueprint.ExpectedLength.Value);
     }
 
     private static ApiRequest CreateRequest(string path)
@@ -81,7 +81,7 @@ public static class DailyLessonProgressTracker
 
     private static void HandleLessonStart(Unit unit)
     {
-        TrackLessonStart(DailyLesson.Blueprint.ToStageDictionaries());
+        TrackLessonStart(DailyLesson.Blueprint.DataSignature());
     }
 
     private static void HandleLessonEnd(Unit unit)

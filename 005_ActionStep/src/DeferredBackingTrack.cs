@@ -1,10 +1,10 @@
 using System;
 
-public class DeferredBackingTrack : BackingTrackAudio
+public class DeferredBackingTrack : BackingTrackSong
 {
-    public readonly DeferredSource DeferredPlaybackSource;
+    public readonly VideoPlaybackSource DeferredPlaybackSource;
 
-    public DeferredBackingTrack(DeferredSource source)
+    public DeferredBackingTrack(VideoPlaybackSource source)
     {
         DeferredPlaybackSource = source;
     }

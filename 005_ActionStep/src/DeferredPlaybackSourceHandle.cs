@@ -1,10 +1,10 @@
 using System;
 
-public class DeferredPlaybackSourceHandle: PlaybackSourceHandle
+public class DeferredPlaybackSourceHandle: BackingTrackSong
 {
-	public readonly DeferredPlaybackSource DeferredPlaybackSource;
+	public readonly VideoPlaybackSource DeferredPlaybackSource;
 
-	public DeferredPlaybackSourceHandle(DeferredPlaybackSource source) {
+	public DeferredPlaybackSourceHandle(VideoPlaybackSource source) {
 		DeferredPlaybackSource = source;
 	}
 

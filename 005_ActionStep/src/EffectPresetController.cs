@@ -27,7 +27,7 @@ public class EffectPresetController
         else
         {
             Add(PresetEnum.Feedthrough, new Feedthrough());
-            Add(PresetEnum.Pop, new PopMenu());
+            Add(PresetEnum.CleanTube, new PopMenu());
             Add(PresetEnum.Rock, new RockMenu());
             Add(PresetEnum.Cowboy, new Cowboy());
         }

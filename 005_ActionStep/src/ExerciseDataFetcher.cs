@@ -66,7 +66,7 @@ public static class ExerciseDataFetcher {
         using (var enumerator = score.Parts.GetEnumerator()) {
             while (enumerator.MoveNext()) {
                 var current = enumerator.Current;
-                Utilities.CreateTiedNoteReferences(current);
+                current.CreateTiedNoteReferences();
             }
         }
         return new XmlExerciseData(exercise, score);
@@ -80,7 +80,7 @@ public static class ExerciseDataFetcher {
 
         // Parsing runs on the thread pool and the result goes back to the main thread, so
         // subscribers can touch Unity objects. Errors are logged and still passed on.
-        return HTTP.RequestBytes(GetExerciseUrl(exercise))
+        return HTTP.RequestBytes(new BasicRequest(GetExerciseUrl(exercise)))
             .ContinueWith(response =>
                           Observable.Start(() => createExerciseData(exercise, response.Data),
                                            Scheduler.ThreadPool))

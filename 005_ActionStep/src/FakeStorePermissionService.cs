@@ -1,5 +1,6 @@
 using UniRx;
 using UnityEngine;
+using Permission = PermissionType;
 
 /// <summary>
 /// Outside the editor every permission reads as granted; in the editor the per-permission fields

@@ -9,6 +9,7 @@ public class FileAudioPlaybackSource : IDisposable, IPlaybackSource
 {
     private NativeAudioFile audioFile;
     private AudioEngine.AudioFileProducer fileProducer;
+    private readonly Subject<TimeSpan> playheadJumped = new Subject<TimeSpan>();
 
     public FileAudioPlaybackSource(NativeAudioFile audioFile)
     {
@@ -46,6 +47,7 @@ public class FileAudioPlaybackSource : IDisposable, IPlaybackSource
         audioFile.SeekTo(playbackPosition);
         // Holds the estimate at the seek target until the native position moves past it.
         mSeek = true;
+        playheadJumped.OnNext(playbackPosition);
     }
     public void SetFilter(BiquadFilter filter)
     {
@@ -62,6 +64,11 @@ public class FileAudioPlaybackSource : IDisposable, IPlaybackSource
     float mVolume = 1.0f;
 
     public PlaybackState PlaybackState { get; private set; }
+
+    // The file plays through once: a loop range is kept but never reached, so Looped never fires.
+    public TimeRange? LoopRange { get; set; }
+    public IObservable<TimeSpan> Looped { get { return Observable.Never<TimeSpan>(); } }
+    public IObservable<TimeSpan> PlayheadJumped { get { return playheadJumped; } }
 
     public bool Mute
     {

@@ -6,20 +6,20 @@ using Privaren.Extensions;
 /// <summary>
 /// Simple implementation for base functions that are the same for all platforms.
 /// </summary>
-public abstract class GameplayRecorderBase : MonoBehaviour, IGameplayRecorder
+public abstract class GameplayRecorderBase : MonoBehaviour, IRecordingService
 {
 	private IDisposable waitingForSongEndScreenToEnd;
 
 	public abstract string VideoURL { get; }
     public abstract bool ShouldDisplayEndRecordingPopup { get; }
 
-	public ReactiveProperty<RecordingStatus> Status { get { return this.status; } }
+	public ReactiveProperty<GameplayRecorderStatus> Status { get { return this.status; } }
 	public Subject<string> OnRecordingDidFail { get { return onRecordingDidFail; } }
 
-	private readonly ReactiveProperty<RecordingStatus> status = new ReactiveProperty<RecordingStatus>(RecordingStatus.Idle);
+	private readonly ReactiveProperty<GameplayRecorderStatus> status = new ReactiveProperty<GameplayRecorderStatus>(GameplayRecorderStatus.Idle);
 	private readonly UniRx.Subject<string> onRecordingDidFail = new UniRx.Subject<string>();
 
-	public virtual bool CanRecord { get { return (bool)Features.GameplayRecordingAvailability.GameplayRecording; } }
+	public virtual bool CanRecord { get { return (bool)VariableDeclarations.Retention.GameplayRecording; } }
 	public bool ShouldDisplayRecordingInstructions { get; private set; }
 
 	public GameplayRecordingSession Session { get; private set; }
@@ -27,13 +27,13 @@ public abstract class GameplayRecorderBase : MonoBehaviour, IGameplayRecorder
 	/// <summary>
 	/// Determines whether recording option should be displayed on the given song
 	/// </summary>
-    public bool ShouldDisplayRecordOptionForSong(SongMediatorData song)
+    public bool ShouldDisplayRecordOptionForSong(Song song)
     {
 		// Recording is offered only for unlicensed songs on plucked-string instruments, and only
 		// when the platform can record.
 		return CanRecord && song != null 
 			&& !song.SongMeta.IsLicensed
-			&& !song.IsPendingUnlock() // Recording option is not displayed on songs pending to be unlocked.
+			&& SongDataManager.IsUserAllowedToPlaySong(song) // Recording option is not displayed on songs pending to be unlocked.
 			&& song.Instrument.IsPluckedStringInstrument();
 	}
 
@@ -69,7 +69,7 @@ public abstract class GameplayRecorderBase : MonoBehaviour, IGameplayRecorder
         onRecordingDidFail.Subscribe(HandleReceivedError).AddTo(this);
 	}
 
-	private void HandleStatusChange(RecordingStatus status)
+	private void HandleStatusChange(GameplayRecorderStatus status)
 	{
         // With no session, status changes are not logged and FinishSession is never called from
         // here.
@@ -82,21 +82,21 @@ public abstract class GameplayRecorderBase : MonoBehaviour, IGameplayRecorder
 
 		switch (status)
 		{
-			case RecordingStatus.Recording:
+			case GameplayRecorderStatus.Recording:
                 Session.RecordStart();
 				break;
 
-			case RecordingStatus.Stopping:
+			case GameplayRecorderStatus.Stopping:
                 // The finish popup is shown only for a user-initiated stop; in that case the
                 // session is kept at Finished, so something else must call FinishSession.
                 if (ShouldDisplayEndRecordingPopup && Session.WasStoppedByUserInput)
                 {
-                    SimpleMenuPageBase<GameplayRecordingFinishMenuPage>.Show();
+                    SimpleMenuPage<GameplayRecordingFinishMenuPage>.Show();
                 }
                 Session.RecordEnd();
 				break;
 
-            case RecordingStatus.Finished:
+            case GameplayRecorderStatus.Finished:
                 // This is the inverse of the Stopping check, so the session is cleared here
                 // exactly when no finish popup was shown.
                 if (!ShouldDisplayEndRecordingPopup || !Session.WasStoppedByUserInput)
@@ -123,7 +123,7 @@ public abstract class GameplayRecorderBase : MonoBehaviour, IGameplayRecorder
         ShouldDisplayRecordingInstructions = true;
 
         // If recording is not happening, do not need to do anything
-        if (Status.Value != RecordingStatus.Recording)
+        if (Status.Value != GameplayRecorderStatus.Recording)
         {
 			return;
         }
@@ -142,7 +142,7 @@ public abstract class GameplayRecorderBase : MonoBehaviour, IGameplayRecorder
             .Subscribe (_ =>
             {
 				// Only if we're still recording, let's stop recording
-				if (Status.Value == RecordingStatus.Recording)
+				if (Status.Value == GameplayRecorderStatus.Recording)
 				{
                     // Marking the stop as automatic means Stopping skips the finish popup and
                     // Finished clears the session.
@@ -156,7 +156,7 @@ public abstract class GameplayRecorderBase : MonoBehaviour, IGameplayRecorder
 	private static IObservable<bool> TryWaitForSongEndScreenToStopRecording()
 	{
         // Return visibility of the SongOverviewAndEndMenu if possible
-        if ((bool)Features.SongOverview.SongOverviewAndEndMenu)
+        if (VariableDeclarations.Engagement.SongOverviewAndEndMenu.Value)
         {
             // In overview mode, the page counts as the end screen only while it is visible in
             // Outcome mode.

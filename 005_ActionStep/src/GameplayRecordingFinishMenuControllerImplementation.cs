@@ -8,8 +8,8 @@ using UniRx;
 public class GameplayRecordingFinishMenuControllerImplementation : GameplayRecordingFinishMenuController
 {
     // dependencies
-    private readonly GameplayRecordingFileHandler gameplayRecordingFileHandler;
-    private readonly GameplayRecorder gameplayRecorder;
+    private readonly ICameraRoll gameplayRecordingFileHandler;
+    private readonly IRecordingService gameplayRecorder;
     
     // state
     private readonly ReactiveProperty<bool> processing = new ReactiveProperty<bool>(false);
@@ -27,7 +27,7 @@ public class GameplayRecordingFinishMenuControllerImplementation : GameplayRecor
     private readonly ReactiveProperty<RecordingPanels> visibleRecordingPanel = new ReactiveProperty<RecordingPanels>(RecordingPanels.DefaultPanel);
     private readonly Subject<GameplayRecordingFinishNotification.NotificationData> notificationData = new Subject<GameplayRecordingFinishNotification.NotificationData>();
 
-    public GameplayRecordingFinishMenuControllerImplementation(GameplayRecorder gameplayRecorder, GameplayRecordingFileHandler gameplayRecordingFileHandler)
+    public GameplayRecordingFinishMenuControllerImplementation(IRecordingService gameplayRecorder, ICameraRoll gameplayRecordingFileHandler)
     {
         this.gameplayRecorder = gameplayRecorder;
         this.gameplayRecordingFileHandler = gameplayRecordingFileHandler;

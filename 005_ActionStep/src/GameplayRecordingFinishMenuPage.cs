@@ -43,14 +43,16 @@ public class GameplayRecordingFinishMenuPage : SimpleMenuPage<GameplayRecordingF
     [SerializeField] 
     private CanvasGroup[] allOptions;
     
-    private GameplayRecorder gameplayRecorder;
-    private GameplayRecordingPermissions permissions;
+    private IRecordingService gameplayRecorder;
+    private IPermissions permissions;
     private GameplayRecordingFinishMenuController controller;
+    /// <summary>The source the page's button presses are reported under.</summary>
+    protected string analyticsMenuSource = GameplayTrackingManager.SourceRecordingFinishedPopup;
     
     
     
     [Inject]
-    public void Initialize(GameplayRecordingFileHandler gameplayRecordingFileHandler , GameplayRecorder gameplayRecorder, GameplayRecordingPermissions permissions)
+    public void Initialize(ICameraRoll gameplayRecordingFileHandler , IRecordingService gameplayRecorder, IPermissions permissions)
     {
         this.gameplayRecorder = gameplayRecorder;
         this.permissions = permissions;
@@ -65,11 +67,11 @@ public class GameplayRecordingFinishMenuPage : SimpleMenuPage<GameplayRecordingF
     {
         base.Close();
         
-        if (gameplayRecorder.Status.Value != GameplayRecorder.Statuses.Idle)
+        if (gameplayRecorder.Status.Value != GameplayRecorderStatus.Idle)
             gameplayRecorder.FinishSession();
     }
 
-    private void Start()
+    protected virtual void Start()
     {
         notification.gameObject.SetActive(false);
         
@@ -83,7 +85,7 @@ public class GameplayRecordingFinishMenuPage : SimpleMenuPage<GameplayRecordingF
         
         // ----------      Subscribing
         
-        var isRecording = gameplayRecorder.Status.Select(status => status != GameplayRecorder.Statuses.Finished);
+        var isRecording = gameplayRecorder.Status.Select(status => status != GameplayRecorderStatus.Finished);
 
         // The loading panel shows and buttons are locked while the controller works or while the
         // recorder has any status other than Finished.
@@ -109,13 +111,13 @@ public class GameplayRecordingFinishMenuPage : SimpleMenuPage<GameplayRecordingF
         controller.VisiblePanel.Subscribe(HandleVisiblePanel).AddTo(this);
         
         // The recorder returning to Idle closes the page, whether from Close or from elsewhere.
-        gameplayRecorder.Status.Where(_ => _ == GameplayRecorder.Statuses.Idle).Subscribe(_ => OnBackPressed()).AddTo(this);
+        gameplayRecorder.Status.Where(_ => _ == GameplayRecorderStatus.Idle).Subscribe(_ => OnBackPressed()).AddTo(this);
     }
 
     public void OnSaveVideoPress()
     {
         // request permissions if not granted yet
-        if (permissions.ForSystemPhotoGallery == GameplayRecordingPermissions.AccessLevels.NotDetermined)
+        if (permissions.ForSystemPhotoGallery == PermissionStatus.NotDetermined)
         {
             // After the prompt answers, the press is retried with the new level, which then saves
             // or returns on Denied.
@@ -131,41 +133,41 @@ public class GameplayRecordingFinishMenuPage : SimpleMenuPage<GameplayRecordingF
         }
         
         // early return if access is denied
-        if (permissions.ForSystemPhotoGallery == GameplayRecordingPermissions.AccessLevels.Denied)
+        if (permissions.ForSystemPhotoGallery == PermissionStatus.Denied)
         {
             return;
         }
         
         // usually just reaching this point
-        Analysis.TrackEvent("Download", "Recording Finished Popup", gameplayRecorder.Session);
+        GameplayTrackingManager.MissionGameplayScreenInteraction("Download", analyticsMenuSource, gameplayRecorder.Session);
         
         controller.SaveRecordedVideo();
     }
     
     public void OnShareVideoPress()
     {
-        Analysis.TrackEvent("Share", "Recording Finished Popup", gameplayRecorder.Session);
+        GameplayTrackingManager.MissionGameplayScreenInteraction("Share", analyticsMenuSource, gameplayRecorder.Session);
         
         controller.ShareRecordedVideo();
     }
     
     public void OnDiscardVideoPress()
     {
-        Analysis.TrackEvent("Discard", "Recording Finished Popup", gameplayRecorder.Session);
+        GameplayTrackingManager.MissionGameplayScreenInteraction("Discard", analyticsMenuSource, gameplayRecorder.Session);
         
         controller.StartDiscardAttempt();
     }
     
     public void OnKeepVideoPress()
     {
-        Analysis.TrackEvent("Discard No", "Recording Finished Popup", gameplayRecorder.Session);
+        GameplayTrackingManager.MissionGameplayScreenInteraction("Discard No", analyticsMenuSource, gameplayRecorder.Session);
         
         controller.CancelDiscardAttempt();
     }
     
     public void OnConfirmDiscardVideoPress()
     {
-        Analysis.TrackEvent("Discard Yes", "Recording Finished Popup", gameplayRecorder.Session);
+        GameplayTrackingManager.MissionGameplayScreenInteraction("Discard Yes", analyticsMenuSource, gameplayRecorder.Session);
         
         controller.DiscardRecordedVideo();
     }
@@ -173,11 +175,11 @@ public class GameplayRecordingFinishMenuPage : SimpleMenuPage<GameplayRecordingF
     
     // == Private Methods
     
-    private void SetupVisibleOptions(bool isRecordingSaved, GameplayRecordingPermissions.AccessLevels galleryPermissions)
+    private void SetupVisibleOptions(bool isRecordingSaved, PermissionStatus galleryPermissions)
     {
         // NotDetermined counts as accessible, so the download option is shown before the player
         // has been asked.
-        var canAccessPhotoGallery = galleryPermissions != GameplayRecordingPermissions.AccessLevels.Denied && galleryPermissions != GameplayRecordingPermissions.AccessLevels.Restricted;
+        var canAccessPhotoGallery = galleryPermissions != PermissionStatus.Denied && galleryPermissions != PermissionStatus.Restricted;
         
         SetCanvasGroupVisibility(shareOptionCanvasGroup, true);
         SetCanvasGroupVisibility(downloadOptionCanvasGroup, !isRecordingSaved && canAccessPhotoGallery);

@@ -79,11 +79,11 @@ public class GameplayRecordingMenuPage : AnimatedMenuPage<GameplayRecordingMenuP
 		set { hitRecordInfoPanel.SetActive(value); }
 	}
 	
-	private SongSelectArgs args;
+	private EvaluationInput args;
 	private WebCamViewerManager webCamViewerManager;
-	private GameplayRecorder gameplayRecorder;
-	private NotationState notationState;
-	private PermissionManager permissions;
+	private IRecordingService gameplayRecorder;
+	private NotationManager notationState;
+	private IPermissions permissions;
 	private IPermissionAnalytics permissionAnalytics;
 	
 	private Sequence optionsMenuAnimation;
@@ -99,7 +99,7 @@ public class GameplayRecordingMenuPage : AnimatedMenuPage<GameplayRecordingMenuP
 		Open();
 		// The camera is turned on automatically only in tab view, since the viewer is hidden in
 		// other notations.
-		bool isTabView = notationState.CurrentVisibleNotations == NotationFlags.Tab;
+		bool isTabView = notationState.CurrentVisibleNotations == NotationManager.VisibleNotations.Tab;
 		if (setupCamera && isTabView) {
 			ToggleCamera();	
 		}
@@ -124,8 +124,8 @@ public class GameplayRecordingMenuPage : AnimatedMenuPage<GameplayRecordingMenuP
 	}
 	
 	[Inject]
-	public void Initialize(SongSelectArgs args, NotationState notationState, GameplayRecorder gameplayRecorder,
-		PermissionManager permissions, IPermissionAnalytics permissionAnalytics, WebCamViewerManager webCamViewerManager) {
+	public void Initialize(EvaluationInput args, NotationManager notationState, IRecordingService gameplayRecorder,
+		IPermissions permissions, IPermissionAnalytics permissionAnalytics, WebCamViewerManager webCamViewerManager) {
 		this.args = args;
 		this.notationState = notationState;
 		this.gameplayRecorder = gameplayRecorder;
@@ -281,7 +281,7 @@ public class GameplayRecordingMenuPage : AnimatedMenuPage<GameplayRecordingMenuP
 		}
 		webCamViewerManager.ToggleMirroring();
 		Analytics.CustomEvent("Toggle Mirroring", "MGPM Recording Menu", args.LoadedSongData.Song.SongId, null);
-		Analytics.CustomEvent_MgpmOptionSelect(args.LoadedSongData.Song.SongId, webCamViewerManager.IsWebCamMirrored);
+		GameplayTrackingManager.GameplayRecordingMirroringChanged(args.LoadedSongData.Song.SongId, webCamViewerManager.IsWebCamMirrored);
 	}
 
 	public void AspectRatioButtonPressed() {
@@ -291,7 +291,7 @@ public class GameplayRecordingMenuPage : AnimatedMenuPage<GameplayRecordingMenuP
 
 		webCamViewerManager.ToggleAspectRatio();
 		Analytics.CustomEvent("Toggle Aspect Ratio", "MGPM Recording Menu", args.LoadedSongData.Song.SongId, null);
-		Analytics.CustomEvent_MgpmOptionSelect(args.LoadedSongData.Song.SongId, webCamViewerManager.WebCamAspectRatio);
+		GameplayTrackingManager.GameplayRecordingAspectRatioChanged(args.LoadedSongData.Song.SongId, webCamViewerManager.WebCamAspectRatio);
 	}
 
 	public override void OnBackPressed() {
@@ -303,8 +303,7 @@ public class GameplayRecordingMenuPage : AnimatedMenuPage<GameplayRecordingMenuP
 
 		if (MainGameplayController.Instance != null) {
 			Analytics.CustomEvent("Back To Mission", "MGPM Recording Menu", args.LoadedSongData.Song.SongId, null);
-			// Subscribe is needed to start the exit; the result is discarded.
-			MainGameplayController.Instance.ExitMainGameplay().Subscribe();
+			MainGameplayController.Instance.ExitMainGameplay();
 		}
 
 		base.OnBackPressed();
@@ -375,7 +374,7 @@ public class GameplayRecordingMenuPage : AnimatedMenuPage<GameplayRecordingMenuP
 		// enabled state. The options menu is only force-closed if the options button was enabled
 		// until now.
 		bool webCamPossible = webCamControl.Enabled;
-		bool isTabView = notationState.CurrentVisibleNotations == NotationFlags.Tab;
+		bool isTabView = notationState.CurrentVisibleNotations == NotationManager.VisibleNotations.Tab;
 		bool optionsPossible = optionsControl.Enabled;
 		bool webCamOnScreen = isTabView && webCamViewerManager != null && webCamViewerManager.IsWebCamViewerVisible.Value;
 
@@ -398,7 +397,7 @@ public class GameplayRecordingMenuPage : AnimatedMenuPage<GameplayRecordingMenuP
 	}
 
 	private void UpdateWelcomeMessage() {
-		bool isTabView = notationState.CurrentVisibleNotations == NotationFlags.Tab;
+		bool isTabView = notationState.CurrentVisibleNotations == NotationManager.VisibleNotations.Tab;
 		UpdateWelcomeMessage(gameplayRecorder.ShouldDisplayRecordingInstructions && isTabView,
 			webCamViewerManager != null && webCamViewerManager.IsWebCamViewerOnScreen.Value);
 	}

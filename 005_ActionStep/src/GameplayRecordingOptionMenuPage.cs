@@ -2,7 +2,7 @@ using Zenject;
 
 public class GameplayRecordingOptionMenuPage : AnimatedMenuPage<GameplayRecordingOptionMenuPage> {
 	private MainGameplayController gameplayController;
-	private SongSelectArgs args;
+	private EvaluationInput args;
 
 	public static void Show(MainGameplayController gameplayController) {
 		CreateInstance().ShowInstance(gameplayController);
@@ -14,7 +14,7 @@ public class GameplayRecordingOptionMenuPage : AnimatedMenuPage<GameplayRecordin
 	}
 	
 	[Inject]
-	public void Initialize(SongSelectArgs args) {
+	public void Initialize(EvaluationInput args) {
 		this.args = args;
 	}
 	

@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public class GameplayRecordingSession
 {
-    public readonly SongMediatorData RecordedSong;
+    public readonly Song RecordedSong;
 
     /// <summary>
     /// Both times come from Time.time, so they are in seconds since the game started.
@@ -37,7 +37,7 @@ public class GameplayRecordingSession
         }
     }
 
-    public GameplayRecordingSession(SongMediatorData recordedSong = null)
+    public GameplayRecordingSession(Song recordedSong = null)
     {
         RecordedSong = recordedSong;
     }
@@ -47,7 +47,7 @@ public class GameplayRecordingSession
         StartRecordingTime = Time.time;
         // RecordedSong must not be null here and in the other logging calls, even though the
         // constructor allows null.
-        Recording.RecordingDidStart(RecordedSong.SongId, IsWebCamActive, WebCamMode, IsWebCamMirrored);
+        GameplayTrackingManager.GameplayRecordingStarted(RecordedSong.SongId, IsWebCamActive, WebCamMode, IsWebCamMirrored);
     }
 
     public void RecordEnd()
@@ -57,17 +57,25 @@ public class GameplayRecordingSession
         // If RecordStart never ran, there is no start time, so the end is stored but not logged.
         if (RecordingTime.HasValue)
         {
-            Recording.RecordingDidEnd(RecordedSong.SongId, WasStoppedByUserInput, RecordingTime.Value);
+            GameplayTrackingManager.GameplayRecordingStopped(RecordedSong.SongId, WasStoppedByUserInput, RecordingTime.Value);
         }
     }
 
     public void RecordingDidFail(string errorMessage)
     {
-        Recording.RecordingDidFail(RecordedSong.SongId, errorMessage);
+        GameplayTrackingManager.GameplayRecordingFailed(RecordedSong.SongId, errorMessage);
+    }
+
+    /// <summary>
+    /// The activity is the share target the video was sent to, as the share sheet reports it.
+    /// </summary>
+    public void MarkAsSentToSocial(string activity)
+    {
+        GameplayTrackingManager.GameplayRecordingActions(RecordedSong.SongId, activity);
     }
 
     public void RecordingDidUpload(string videoId)
     {
-        Recording.VideoDidFinishUploadingToProxy(RecordedSong.SongId, videoId);
+        GameplayTrackingManager.GameplayRecordingUploaded(RecordedSong.SongId, videoId);
     }
 }

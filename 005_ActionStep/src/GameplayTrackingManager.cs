@@ -88,6 +88,18 @@ public static class GameplayTrackingManager
         Analytics.LogEvent("Gameplay Recording Actions", eventProps, addTimestamp: true);
     }
 
+    public static void GameplayRecordingUploaded(string songId, string videoId)
+    {
+        var eventProps =
+            new Dictionary<string, object>
+            {
+                { "video_id", videoId },
+                { "song_id", songId }
+            };
+
+        Analytics.LogEvent("Gameplay Recording Uploaded", eventProps, addTimestamp: true);
+    }
+
     public static void GameplayRecordingMirroringChanged(string songId, bool mirrored)
     {
         var eventProps =
@@ -118,7 +130,7 @@ public static class GameplayTrackingManager
     /// Reads gameplayController.RecordedSong.SongId directly, so a null controller or a null
     /// RecordedSong throws here.
     /// </summary>
-    public static void MissionGameplayScreenInteraction(string screenName, string source, MissionGameplayController gameplayController)
+    public static void MissionGameplayScreenInteraction(string screenName, string source, GameplayRecordingSession gameplayController)
     {
         ScreenInteraction(screenName, source, gameplayController.RecordedSong.SongId);
     }

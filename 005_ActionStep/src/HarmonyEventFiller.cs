@@ -34,7 +34,7 @@ public static class HarmonyEventFiller
                 if (harmonyEvent != null)
                 {
                     lastFrets = Utilities.GetFrets(notes);
-                    lastHarmony = harmonyEvent.Harmony;
+                    lastHarmony = harmonyEvent.Item;
                 }
                 else if (lastFrets != null)
                 {
@@ -44,7 +44,7 @@ public static class HarmonyEventFiller
                     {
                         // The copy is placed at the first note's staff and onset tick.
                         HarmonyEvent newHarmonyEvent = new HarmonyEvent(lastHarmony, notes.First().Staff, notes.First().OnsetTick);
-                        measure.Add(newHarmonyEvent);
+                        measure.AddHarmony(newHarmonyEvent);
                     }
                 }
             }

@@ -14,7 +14,7 @@ public class WideModeEvent : InteractiveVideoMenuPage.IInteractiveEvent
 	private int pauseIndex = 0;
 	private bool checkForNextPauses = true;
 
-	public ChaseNoteData ChaseNotedata { get; set; }
+	public TrainingPianoRollRangeComputer ChaseNotedata { get; set; }
 
 	public TimeRange ActiveTimeRange { get; set; }
 

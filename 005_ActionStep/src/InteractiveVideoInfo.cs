@@ -333,7 +333,7 @@ public class InteractiveVideoInfo
     {
         VideoEvent newEvent = CreateVideoEvent(eventStart, eventEnd, pauseOffsets, 0f, 0f);
 
-        ChaseNote chaseNote = new ChaseNote();
+        TrainingPianoRollStepVisualization chaseNote = new TrainingPianoRollStepVisualization();
 
         chaseNote.Steps = new List<ChaseStep>();
 

@@ -338,7 +338,7 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
 		uiVideoPlayer.OnPlayButtonPressed();
 	}
 
-	public void SetupChaseVoiceNote(ChaseNoteData _voiceRangeData, float _width)
+	public void SetupChaseVoiceNote(TrainingPianoRollRangeComputer _voiceRangeData, float _width)
 	{
 		SetupWidgetArea(_width);
 

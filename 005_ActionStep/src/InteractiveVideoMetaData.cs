@@ -46,7 +46,7 @@ public class EventData
     public List<EventActionButtonData> Options { get; set; }
     public MinigameData MiniGame { get; set; }
     public PitchDrawingData PitchDrawingData { get; set; }
-    public ChaseNoteData ChaseNote { get; set; }
+    public TrainingPianoRollRangeComputer ChaseNote { get; set; }
     public List<SongSelectionData> SongSelectionData { get; set; }
     public SongSelectionData SongData { get; set; }
     public SpectrogramData SpectrogramData { get; set; }

@@ -122,7 +122,7 @@ public class VideoEvent
 		set;
 	}
 
-	public ChaseNoteData ChaseNote
+	public TrainingPianoRollRangeComputer ChaseNote
 	{
 		get;
 		set;

@@ -66,13 +66,13 @@ public static class MasteryModeManager
 		{
 			return false;
 		}
-		var song = MainGameplayController.Instance.SongAndScore;
+		var song = EvaluationInput.Latest.LoadedSongData.SongAndScore;
 		if (song.Song.Type == Song.SongType.PrivarenUserSong || song.Song.Level == 0)
 		{
 			return false;
 		}
 		// only songs without any chords
-		var chords = ASChordsAvailableManager.GetChordList(song);
+		var chords = ASdaaPf.cMYLaKf(song);
 		return chords.Count == 0;
 	}
 }

@@ -1,5 +1,5 @@
 /// <summary>
-/// How a chase-the-note step's MidiInformation gives its note: not set yet (Invalid), a fraction of
+/// How a chase-the-note step's TrainingPianoRollMidiValue gives its note: not set yet (Invalid), a fraction of
 /// the singer's range (Normalized), semitones from the range's bottom, middle or top or from the
 /// best-fitting C, or an absolute MIDI note.
 /// </summary>

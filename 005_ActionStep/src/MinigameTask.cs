@@ -79,7 +79,7 @@ public class MinigameTask : Task
             case MinigameType.VoiceBreakOut:
                 return Convert<BreakOutGameData>(gameData);
             case MinigameType.ChaseVoiceNote:
-                return Convert<ChaseNoteData>(gameData);
+                return Convert<TrainingPianoRollRangeComputer>(gameData);
             default:
                 return new MinigameTaskBase();
         }

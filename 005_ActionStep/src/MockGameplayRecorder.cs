@@ -10,7 +10,7 @@ public class MockGameplayRecorder : GameplayRecorderBase
     public override bool CanRecord => PlatformDefines.Editor;
     public override bool ShouldDisplayEndRecordingPopup => true;
     
-    public override void StartRecording(bool recordUserInput, MissionGameplayController gameplayController)
+    public override void StartRecording(bool recordUserInput, GameplayRecordingSession gameplayController)
     {
         base.StartRecording(recordUserInput, gameplayController);
         videoURL = null;

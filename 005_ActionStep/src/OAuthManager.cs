@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BestHTTP;
+using BestHTTP.Cookies;
 using Facebook.Unity;
 using UnityEngine;
 
@@ -97,10 +98,10 @@ namespace Networking
             }
         }
 
-        /// <summary>Signs in again with the token kept from the last session; fails with status 0 when there is none.</summary>
+        /// <summary>Signs in again with the token or session cookie kept from the last session; fails with status 0 when there is neither.</summary>
         public static void TrySilentLogin(Action<bool, int> onFinish)
         {
-            if (string.IsNullOrEmpty(PlayerPrefs.GetString(TokenKey, string.Empty)))
+            if (string.IsNullOrEmpty(PlayerPrefs.GetString(TokenKey, string.Empty)) && CookieJar.Get(new Uri(ApiAddresses.ApiAddress)).Count == 0)
             {
                 onFinish(false, 0);
                 return;

@@ -44,10 +44,10 @@ public class PaymentDetailsMenuPage : AnimatedMenuPage<PaymentDetailsMenuPage> {
     private float? monthlyAmountMoreExpensive;
     private string currency;
 
-    private IProfileManager profileManager;
+    private ProfileManager profileManager;
 
     [Inject]
-    public void InjectDependencies(IProfileManager profileManager) {
+    public void InjectDependencies(ProfileManager profileManager) {
         this.profileManager = profileManager;
     }
 
@@ -85,17 +85,17 @@ public class PaymentDetailsMenuPage : AnimatedMenuPage<PaymentDetailsMenuPage> {
 
         // The YearlyM checks come before the iOS checks, so with YearlyM on, iOS users also get
         // the instalment wording.
-        if (Features.Payments.YearlyM && monthlyAmount != null && monthlyAmountMoreExpensive != null && currency != null) {
+        if (VariableDeclarations.Revenue.YearlyM && monthlyAmount != null && monthlyAmountMoreExpensive != null && currency != null) {
             Header.text = YearlyMSubscriptionTextHeader;
             // The trial end date is taken as seven days from today, as in "Mar 05, 2025"; the
             // amounts are formatted with the default float formatting of the current culture.
             ContentText.text = String.Format(YearlyMSusbcriptionTextTwoOptions, DateTime.Now.AddDays(7).ToString("MMM dd, yyyy"), monthlyAmount, monthlyAmountMoreExpensive, currency);
             HeaderInner.gameObject.SetActive(false);
             Line.SetActive(false);
-        } else if (Features.Payments.YearlyM && monthlyAmount != null && currency != null) {
+        } else if (VariableDeclarations.Revenue.YearlyM && monthlyAmount != null && currency != null) {
             // Only the one-price branch tells trial and paid users apart; the two-price text
             // always talks about the trial.
-            if (profileManager.Current.Subscription.IsFreeTrial()) {
+            if (profileManager.Current.Subscription.OnFreeTrial) {
                 Header.text = YearlyMFreeTrialTextHeader;
                 ContentText.text = String.Format(YearlyMFreeTrialTextContent, DateTime.Now.AddDays(7).ToString("MMM dd, yyyy"), monthlyAmount, currency);
                 HeaderInner.gameObject.SetActive(false);
@@ -107,13 +107,13 @@ public class PaymentDetailsMenuPage : AnimatedMenuPage<PaymentDetailsMenuPage> {
                 HeaderInner.gameObject.SetActive(false);
                 Line.SetActive(false);
             }
-        } else if (Features.Payments.YearlyM) {
+        } else if (VariableDeclarations.Revenue.YearlyM) {
             // This branch also covers a price given without a currency, since line 75 needs both.
             Header.text = YearlyMSubscriptionTextHeader;
             ContentText.text = YearlyMSubscriptionTextContentNoValue;
             HeaderInner.gameObject.SetActive(false);
             Line.SetActive(false);
-        } else if (PlatformDefines.IOS && profileManager.Current.Subscription.IsFreeTrial()) {
+        } else if (PlatformDefines.IOS && profileManager.Current.Subscription.OnFreeTrial) {
             Header.text = IosFreeTrialTextHeader;
             ContentText.text = IosFreeTrialTextContent;
             HeaderInner.gameObject.SetActive(false);
@@ -134,6 +134,6 @@ public class PaymentDetailsMenuPage : AnimatedMenuPage<PaymentDetailsMenuPage> {
         }
 
         // Reported on every open, whichever text was chosen.
-        AnalyticsPageView.ReportPageViewToAll("Billing Details");
+        Analytics.LogPageView("Billing Details");
     }
 }

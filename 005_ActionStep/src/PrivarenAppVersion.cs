@@ -19,7 +19,7 @@ public static class PrivarenAppVersion
 		    yield return null;
 
 		if ( !isValidVersion() ) {
-			DebugLog.Trace ("Incorrect version");
+			Debug.Log ("Incorrect version");
 			showForceUpgradePopup();
 			// Never finishes, so anything waiting on this coroutine stays blocked behind the
 			// upgrade popup.
@@ -65,7 +65,7 @@ public static class PrivarenAppVersion
 	
 	static bool isValidVersion()
 	{
-		var currRunningVersion = BuildInfo.GetAppVersion();
+		var currRunningVersion = BuildInfo.GetBuildVersion();
 		if (currRunningVersion == null) {
 			Debug.LogError("Current app version info is null! Required version " + appRequiredVersion);
 			// An unknown running version is let through rather than blocked.
@@ -79,7 +79,7 @@ public static class PrivarenAppVersion
 		GenericChoicePopup.Show(
 			"Privaren needs to be updated",
 			string.Format("Your current Privaren version {0} does not support the latest features, please update to version {1}",
-                BuildInfo.GetAppVersion(), appRequiredVersion),
+                BuildInfo.GetBuildVersion(), appRequiredVersion),
 			new[] { "Update" },
 			onClickHandler );
 	}

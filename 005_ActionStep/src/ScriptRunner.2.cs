@@ -58,7 +58,7 @@ public class ScriptRunner : SingletonBehaviour<ScriptRunner>
         {
             switch (actionStep)
             {
-                case ActionStep.PWbVXBe voiceOver:
+                case ActionStep.PlayVoiceoverAction voiceOver:
                     voiceovers.Add(voiceOver.Name);
                     break;
             }

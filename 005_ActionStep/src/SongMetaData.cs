@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 /// <summary>
 /// Song tuning, capo, play counts and the transcribed flag, read from a song entry's "meta" object.
 /// </summary>
-public class SongMetaData : MusicPlangRecommendations
+public class SongMetaData : RatingMeta
 {
     public SongMetaData()
         : base() { }
@@ -22,42 +22,42 @@ public class SongMetaData : MusicPlangRecommendations
             return;
         }
 
-        var meta = Helpers.JsonHelper.Get<System.Collections.Generic.Dictionary<string, System.Object>>(songDict, "meta", requireValidValue: false, defaultValue: null);
+        var meta = ConversionHelper.Get<System.Collections.Generic.Dictionary<string, System.Object>>(songDict, "meta", false, null);
 
         if (meta.ContainsKey("tuning"))
         {
-            var tuningJson = Helpers.JsonHelper.Get<List<object>>(meta, "tuning", requireValidValue: false, defaultValue: null);
+            var tuningJson = ConversionHelper.Get<List<object>>(meta, "tuning", false, null);
 
             this.Tuning = new sbyte[tuningJson.Count];
             for (int i = 0; i < tuningJson.Count; ++i)
             {
                 // In the default unchecked context, values outside -128..127 wrap, e.g. 200
                 // becomes -56.
-                this.Tuning[i] = (sbyte)Helpers.JsonHelper.Get<int>((tuningJson)[i], requireValidValue: false, defaultValue: 0);
+                this.Tuning[i] = (sbyte)ConversionHelper.Get<int>((tuningJson)[i], false, 0);
             }
         }
 
         if (meta.ContainsKey("capo"))
         {
-            var capoHeight = Helpers.JsonHelper.Get<int>(meta, "capo", requireValidValue: false, defaultValue: 0);
+            var capoHeight = ConversionHelper.Get<int>(meta, "capo", false, 0);
             this.capoHeight = capoHeight;
         }
 
         if (meta.ContainsKey("playCount"))
         {
-            var playCount = Helpers.JsonHelper.Get<int>(meta, "playCount", requireValidValue: false, defaultValue: 0);
+            var playCount = ConversionHelper.Get<int>(meta, "playCount", false, 0);
             this.playCount = playCount;
         }
 
         if (meta.ContainsKey("simplePlayCount"))
         {
-            var simplePlayCount = Helpers.JsonHelper.Get<int>(meta, "simplePlayCount", requireValidValue: false, defaultValue: 0);
+            var simplePlayCount = ConversionHelper.Get<int>(meta, "simplePlayCount", false, 0);
             this.simplePlayCount = simplePlayCount;
         }
 
         if (meta.ContainsKey("isTranscribed"))
         {
-            var isTranscribed = Helpers.JsonHelper.Get<bool>(meta, "isTranscribed", requireValidValue: true, defaultValue: false);
+            var isTranscribed = ConversionHelper.Get<bool>(meta, "isTranscribed", true, false);
             this.isTranscribed = isTranscribed;
         }
     }

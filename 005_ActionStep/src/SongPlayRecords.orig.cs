@@ -24,27 +24,27 @@ public static class SongPlayRecords
 	/// <summary>
 	/// Clears first, so a null provider or a missing "songs" section leaves the history empty.
 	/// </summary>
-	public static void InitializeFromSyllabusData(SyllabusProvider syllabusProvider)
+	public static void InitializeFromSyllabusData(Profile syllabusProvider)
 	{
 		ResetSongPlays();
 		if (syllabusProvider == null)
 		{
 			return;
 		}
-		SyllabusData dictionary = syllabusProvider.CurrentSyllabusData.GetDictionaryForTopLevelKey("songs");
+		DictionaryData dictionary = syllabusProvider.CurrentSyllabusData.GetChild("songs");
 		if (dictionary == null)
 		{
 			return;
 		}
 		foreach (KeyValuePair<string, object> item2 in dictionary)
 		{
-			SyllabusData dictionaryForTopLevelKey = dictionary.GetDictionaryForTopLevelKey(item2.Key);
+			DictionaryData dictionaryForTopLevelKey = dictionary.GetChild(item2.Key);
 			foreach (KeyValuePair<string, object> item3 in dictionaryForTopLevelKey)
 			{
-				SyllabusData dictionaryForTopLevelKey2 = dictionaryForTopLevelKey.GetDictionaryForTopLevelKey(item3.Key);
+				DictionaryData dictionaryForTopLevelKey2 = dictionaryForTopLevelKey.GetChild(item3.Key);
 				// Only parts with stars become records, with score 0. Each part key must convert
 				// to an int.
-				int num = (int)dictionaryForTopLevelKey2.SafeLookup("stars", 0L);
+				int num = (int)dictionaryForTopLevelKey2.GetLong("stars", 0L);
 				if (num > 0)
 				{
 					AbstractSongPlayInformation item = new AbstractSongPlayInformation(item2.Key, System.Convert.ToInt32(item3.Key), 0, num);

@@ -76,7 +76,7 @@ public class StageConfiguration
     /// <summary>
     /// Initial stage path
     /// </summary>
-    public StagePath? StartPath { get; set; }
+    public LearnPathType? StartPath { get; set; }
 
     /// <summary>
     /// Optional identifier of particular supported feature (like UGC in explore)

@@ -5,6 +5,7 @@ using UniRx;
 using UnityEngine;
 using Zenject;
 using Observable = UniRx.Observable;
+using Permission = PermissionType;
 
 /// <summary>
 /// Bridges permission queries and requests to native iOS code and turns the native callback into an
@@ -18,7 +19,7 @@ public class StoreIOSPermissionService : StorePermissionServiceBase
     /// </summary>
     private static StoreIOSPermissionService instance;
 
-    private readonly INativePermissionsAnalyticsService permissionsAnalyticsService;
+    private readonly IPermissionAnalytics permissionsAnalyticsService;
     
     private delegate void IOSPermissionCallback(Permission permission, PermissionStatus status);
     
@@ -34,7 +35,7 @@ public class StoreIOSPermissionService : StorePermissionServiceBase
     private event Action<IOSPermissionCallbackArgs> permissionReceived;
 
     [Inject]
-    public StoreIOSPermissionService(INativePermissionsAnalyticsService permissionsAnalyticsService)
+    public StoreIOSPermissionService(IPermissionAnalytics permissionsAnalyticsService)
     {
         this.permissionsAnalyticsService = permissionsAnalyticsService;
     }

@@ -119,6 +119,8 @@ public class TabBlocks : MGPMBlocks {
 				}));
 
 		ClearAllCurrentlyShownEvents();
+		// The 3D strings are made for the song's tuning (its open strings) before anything is placed on them.
+		gtrStringsRef.SetStringCount(Wel.GetOpenStringMidiNotes().CountEntriesGreaterThan((sbyte)-1));
 		// The mapping must exist before the ball path and chord labels are prepared, since both
 		// read positions from it.
 		timeToPositionMapper.CreateMappingFromExerciseSong(LanleTor.Instance.GetExerciseSong());

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using MusicScore;
 
 public class TabPlaybackScheduler
 {
@@ -128,11 +129,11 @@ tab, Func<double, TimeSpan> beatsToTime)
         foreach (var tabMeasure in tab.TabMeasures)
         {
             var tickDuration =
-tabMeasure.Time.GetTimeSignatureNumeratorLengthInTicks(tab.TicksPerQuarter);
+tabMeasure.Time.NumeratorInTicks(tab.TicksPerQuarter);
             var tabMeasureTimeStart = tabMeasure.MeasureStartTick;
 
             for (var beat = 0; beat <
-tabMeasure.GetTimeSignatureNumerator(); beat++)
+tabMeasure.Numerator; beat++)
             {
                 var timeStart = TicksToTime(tabMeasureTimeStart);
                 // Clicks are laid out back to back from the measure start, one per numerator beat,
@@ -196,7 +197,7 @@ tab, Func<double, TimeSpan> beatsToTime)
         var beatsPerTick = 1 / (double)tab.TicksPerQuarter;
         // Holds one slot per open string, left null until a bend on that string creates its list.
         var bendsPerString = Enumerable.Repeat<List<PitchBendSegment>>(null,
-tab.Tuning.OpenStringMidiNotes.Count).ToList();
+tab.Tuning.OpenStringMidiNotes.Length).ToList();
 
         TimeSpan TicksToTime(int ticks)
         {
@@ -227,7 +228,7 @@ endSemitones)
             {
                 if (note.StringAndFret.IsMuted || note.Bend == null)
 { continue; }
-                var shape = note.Bend.BendType.HasValue ? releaseShape :
+                var shape = note.Bend.Item != null ? releaseShape :
 bendShape;
                 // The list has to exist before AddSegment runs, because AddSegment ignores strings
                 // whose list is null.
@@ -239,7 +240,7 @@ bendShape;
 duration.ScaleBy(segmentFractions[i - 1]);
                     var segmentEnd = timeStart +
 duration.ScaleBy(segmentFractions[i]);
-                    var bendAlter = note.Bend.BendAlter;
+                    var bendAlter = (float)note.Bend.BendAlter;
                     AddSegment(note.StringAndFret.StringIndex,
 TimeRange.FromStartAndEnd(segmentStart, segmentEnd), bendAlter * shape[i - 1],
 bendAlter * shape[i]);

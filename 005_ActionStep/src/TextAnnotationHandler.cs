@@ -1,11 +1,11 @@
-public class TextAnnotationHandler : AnnotationHandler
+public class TextAnnotationHandler : AnnotationProcessingBase
 {
 	const string SHOW_TEXT_PREFIX = "/showtext ";
 	const string HIDE_TEXT_STRING = "/hidetext";
 
 	public TextAnnotationHandler()
 	{
-		annotationPrefixStrings = new[] { SHOW_TEXT_PREFIX, HIDE_TEXT_STRING };
+		_prefixes = new[] { SHOW_TEXT_PREFIX, HIDE_TEXT_STRING };
 	}
 
 	protected override void CurrentIndexChanged()

@@ -19,9 +19,9 @@ public class TextTimeGrid : MonoBehaviour
 	/// </summary>
 	public void SetTexts(IList<string> texts, IList<float> xPositions, float yPosition = 0.0f)
 		{
-		GameObjectArrayExtensions.DestroyAll(textsPool);
-		GameObjectArrayExtensions.Fill(ref textsPool, textPrototype, texts.Count, true, false);
-		textMeshReferences = GameObjectArrayExtensions.GetComponentFromEach<TextMesh>(textsPool);
+		GameObjectUtils.DestroyAll(textsPool);
+		GameObjectUtils.CreateCopies(ref textsPool, textPrototype, texts.Count, true, false);
+		textMeshReferences = GameObjectUtils.GetComponentFromEach<TextMesh>(textsPool);
 
 		for (int i = 0; i < textsPool.Length; i++)
 			{
@@ -45,7 +45,7 @@ public class TextTimeGrid : MonoBehaviour
 
 	public void ClearTexts()
 		{
-		GameObjectArrayExtensions.DestroyAll(textsPool);
+		GameObjectUtils.DestroyAll(textsPool);
 		textMeshReferences = null;
 		}
 }

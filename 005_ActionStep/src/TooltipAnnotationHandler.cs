@@ -1,7 +1,6 @@
-using ExerciseEvaluators;
 using UniRx;
 
-public class TooltipAnnotationHandler : AnnotationHandler
+public class TooltipAnnotationHandler : AnnotationProcessingBase
 {
 	private const string line1Prefix = "/litstring ";
 	private const string line2Prefix = "/unlitstring";
@@ -10,7 +9,7 @@ public class TooltipAnnotationHandler : AnnotationHandler
 
 	public TooltipAnnotationHandler(Subject<int?> fretboardHintSubject)
 	{
-		annotationPrefixStrings = new[] { line1Prefix, line2Prefix };
+		_prefixes = new[] { line1Prefix, line2Prefix };
 
 		this.fretboardHintSubject = fretboardHintSubject;
 	}

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
-public class TrainingPianoRollRangeComputer : TrainingPhraseInfo
+public class TrainingPianoRollRangeComputer : MinigameTaskBase
 {
     public List<TrainingPianoRollStepVisualization> Steps { get; set; }
 
@@ -72,14 +72,14 @@ public class TrainingPianoRollRangeComputer : TrainingPhraseInfo
 
 public class TrainingPianoRollStepVisualization
 {
-	public TrainingPianoRollStepType Type { get; set; }
+	public WorkoutStepType Type { get; set; }
 	public List<TrainingPianoRollMidiValue> MidiInfo { get; set; }
     public List<TrainingPianoRollMessage> MessageInfo { get; set; }
 }
 
 public class TrainingPianoRollMidiValue
 {
-	public TrainingPianoRollMidiValueType Type { get; set; }
+	public MidiValueType Type { get; set; }
 	public float NormalizedOffset { get; set; }
 	public int MidiValue { get; set; }
 	public int MidiOffset { get; set; }
@@ -95,25 +95,25 @@ public class TrainingPianoRollMidiValue
 	{
         switch (Type)
         {
-            case TrainingPianoRollMidiValueType.Invalid:
+            case MidiValueType.Invalid:
                 // Invalid and unknown types both fall back to 48.
                 return 48;
-            case TrainingPianoRollMidiValueType.Normalized:
+            case MidiValueType.Normalized:
                 var lengthOfMidiRange = highestMidiNoteInStep - lowestMidiNoteInStep;
                 return lowestMidiNoteInStep + Mathf.RoundToInt(lengthOfMidiRange * NormalizedOffset);
-            case TrainingPianoRollMidiValueType.OffsetFromBase:
+            case MidiValueType.OffsetFromBase:
                 return lowestMidiNoteInStep + MidiOffset;
-            case TrainingPianoRollMidiValueType.OffsetFromMiddle:
+            case MidiValueType.OffsetFromMiddle:
                 // Integer division rounds down: (48 + 73) / 2 = 60.
                 var middle = (lowestMidiNoteInStep + highestMidiNoteInStep) / 2;
                 return middle + MidiOffset;
-            case TrainingPianoRollMidiValueType.OffsetFromTop:
+            case MidiValueType.OffsetFromTop:
                 // Counted downward from the top, unlike the other offsets.
                 return highestMidiNoteInStep - MidiOffset;
-            case TrainingPianoRollMidiValueType.OffsetFromBestC:
-                var bestC = Utils.ClosestValueInScale(VoiceInfo.Scale.Infinite, lowestMidiNoteInStep, highestMidiNoteInStep);
+            case MidiValueType.OffsetFromBestC:
+                var bestC = VoiceRangeHelper.GetOctaveStartClosestToRangeCenter(0, lowestMidiNoteInStep, highestMidiNoteInStep);
                 return bestC + MidiOffset;
-            case TrainingPianoRollMidiValueType.Absolute:
+            case MidiValueType.Absolute:
                 return MidiValue;
             default:
                 return 48;
@@ -123,7 +123,7 @@ public class TrainingPianoRollMidiValue
     public int GetMidiValue()
     {
         // Uses the singer's saved range, so results change when the preferences change.
-        return GetMidiValue(Preferences.VoiceLowestMidiValue, Preferences.VoiceHighestMidiValue);
+        return GetMidiValue(PrivarenSettings.VoiceLowestMidiValue, PrivarenSettings.VoiceHighestMidiValue);
     }
 
 	public int GetHarmonyMidiValue()

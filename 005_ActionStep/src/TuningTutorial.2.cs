@@ -159,7 +159,7 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
         {
             return;
         }
-        TunerMenuPage.ShowTutorial();
+        TunerMenuPage.ShowTutorial().Subscribe();
         SimpleMenuPage<TuningTutorialMenuPage>.Show();
         MenuPage<TuningTutorialMenuPage>.Instance.VideoUrl = GetTuningVideo();
         // The string buttons are hidden one frame after the pages are shown, not in the same

@@ -1,14 +1,14 @@
 using System.Collections.Generic;
 using UniRx;
 
-public class TutorialAnnotationHandler : IOIRDGB
+public class TutorialAnnotationHandler : AnnotationProcessingBase
 {
     private const string Tutorial = "/tutorial";
     private readonly IObserver<bool> tutorialObserver;
 
     public TutorialAnnotationHandler(IObserver<bool> tutorialObserver)
-        : base(new[] { Tutorial })
     {
+        _prefixes = new[] { Tutorial };
         this.tutorialObserver = tutorialObserver;
     }
 

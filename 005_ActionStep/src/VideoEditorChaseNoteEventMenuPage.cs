@@ -24,8 +24,8 @@ public class VideoEditorChaseNoteEventMenuPage : AnimatedMenuPage<VideoEditorCha
     /// Nothing is ever removed, so the indices stay valid.
     /// </summary>
     List<Button> buttonsCreated;
-    List<MidiInformation> midiInfo;
-    MidiInformation currentMidiInfo;
+    List<TrainingPianoRollMidiValue> midiInfo;
+    TrainingPianoRollMidiValue currentMidiInfo;
 
     readonly static VideoEditorMenuPage.SliderFlags config =  VideoEditorMenuPage.SliderFlags.EventSlider | 
                                                                  VideoEditorMenuPage.SliderFlags.PauseHandler;
@@ -42,7 +42,7 @@ public class VideoEditorChaseNoteEventMenuPage : AnimatedMenuPage<VideoEditorCha
     void ShowInstance(VideoEditorDataHandler dataHandler, Action callback)
     {
         buttonsCreated = new List<Button>();
-        midiInfo = new List<MidiInformation>();
+        midiInfo = new List<TrainingPianoRollMidiValue>();
         onEndCallback = callback;
         editorDataHandler = dataHandler;
         Open();
@@ -68,7 +68,7 @@ public class VideoEditorChaseNoteEventMenuPage : AnimatedMenuPage<VideoEditorCha
 
     #region Interface
     // event methods
-    public static float GetMidiValue(MidiInformation information)
+    public static float GetMidiValue(TrainingPianoRollMidiValue information)
     {
         // The field that is read depends on Type. Invalid and any other type give 0, so that value
         // is only meaningful once a type is set.
@@ -100,7 +100,7 @@ public class VideoEditorChaseNoteEventMenuPage : AnimatedMenuPage<VideoEditorCha
         VideoEditorChaseNotePopupMenuPage.Show(currentMidiInfo, false, AddNote);
     }
 
-    public void AddNote(string title, MidiInformation info)
+    public void AddNote(string title, TrainingPianoRollMidiValue info)
     {
         // Null means the popup was backed out of. Clearing the selection makes the next add create
         // a new note.
@@ -185,14 +185,14 @@ public class VideoEditorChaseNoteEventMenuPage : AnimatedMenuPage<VideoEditorCha
 
     void LoadButtons()
     {
-        // Steps are flattened. Every MidiInformation of every step becomes one button, and saving
+        // Steps are flattened. Every TrainingPianoRollMidiValue of every step becomes one button, and saving
         // passes back one flat array.
         for (int i = 0; i < editorDataHandler.CurrentEvent.ChaseNote.Steps.Count; i++)
         {
-            ChaseNote step = editorDataHandler.CurrentEvent.ChaseNote.Steps[i];
+            TrainingPianoRollStepVisualization step = editorDataHandler.CurrentEvent.ChaseNote.Steps[i];
             for (int j = 0; j < step.MidiInfo.Count; j++)
             {
-                MidiInformation info = step.MidiInfo[j];
+                TrainingPianoRollMidiValue info = step.MidiInfo[j];
                 float value = GetMidiValue(info);
                 // An Invalid type shows as an empty label, e.g. ", 0, 1".
                 string type = info.Type != MidiValueType.Invalid ? info.Type.ToString() : string.Empty;

@@ -19,24 +19,24 @@ public class VideoEditorChaseNotePopupMenuPage : AnimatedMenuPage<VideoEditorCha
     [SerializeField] InputField durationInput = null;
     [SerializeField] InputField harmonyInput = null;
 
-    Action<string, MidiInformation> onActionCallback;
-    MidiInformation currentMidiInfo;
+    Action<string, TrainingPianoRollMidiValue> onActionCallback;
+    TrainingPianoRollMidiValue currentMidiInfo;
     bool isHarmony;
 
     #region Open/Close
-    public static void Show(MidiInformation info, bool harmonyPopup, Action<string, MidiInformation> callback)
+    public static void Show(TrainingPianoRollMidiValue info, bool harmonyPopup, Action<string, TrainingPianoRollMidiValue> callback)
     {
         VideoEditorChaseNotePopupMenuPage menu = MenuPage<VideoEditorChaseNotePopupMenuPage>.CreateInstance();
         menu.ShowInstance(info, harmonyPopup, callback);
     }
 
-    void ShowInstance(MidiInformation info, bool harmonyPopup, Action<string, MidiInformation> callback)
+    void ShowInstance(TrainingPianoRollMidiValue info, bool harmonyPopup, Action<string, TrainingPianoRollMidiValue> callback)
     {
         isHarmony = harmonyPopup;
         if (info == null)
         {
             // A new note starts as Invalid, so Apply refuses it until a type is chosen.
-            currentMidiInfo = new MidiInformation();
+            currentMidiInfo = new TrainingPianoRollMidiValue();
             currentMidiInfo.Type = MidiValueType.Invalid;
         }
         else

@@ -153,12 +153,12 @@ public class VideoEditorDataHandler
         SaveEvent(start, end, null, TimeSpan.Zero, TimeSpan.Zero).PitchDrawingData = new PitchDrawingData { Duration = duration };
     }
 
-    public void SetChaseTheNoteData(TimeSpan start, TimeSpan end, List<TimeSpan> pauseTimes, MidiInformation[] notes)
+    public void SetChaseTheNoteData(TimeSpan start, TimeSpan end, List<TimeSpan> pauseTimes, TrainingPianoRollMidiValue[] notes)
     {
         // The notes are kept as one step that waits for them in order.
-        var step = new ChaseNote { MidiInfo = new List<MidiInformation>(notes) };
+        var step = new TrainingPianoRollStepVisualization { MidiInfo = new List<TrainingPianoRollMidiValue>(notes) };
         SaveEvent(start, end, pauseTimes, TimeSpan.Zero, TimeSpan.Zero).ChaseNote =
-            new ChaseNoteData { Steps = new List<ChaseNote> { step } };
+            new TrainingPianoRollRangeComputer { Steps = new List<TrainingPianoRollStepVisualization> { step } };
     }
 
     public void AddSpectrogramEvent(TimeSpan start, TimeSpan end, TimeSpan drawStart, TimeSpan drawEnd, TimeSpan sweepDuration)

@@ -1,3 +1,4 @@
+using UniRx;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -17,7 +18,7 @@ public class VoiceAnnotationsGroup : AnnotationGroup {
     protected override void CurrentIndexChanged() {
         ExerciseAnnotation? annotation = CurrentAnnotation;
 
-        RJAPdPf.YeQHJKB();
+        VoiceOverPlayer.StopAll();
         playingClip = null;
 
         // A clip only starts within 1 s of its cue. A cue at 10 s plays at 10.4 s but not at 11.2
@@ -28,7 +29,7 @@ public class VoiceAnnotationsGroup : AnnotationGroup {
             playingClip = clipName;
             // Every new clip starts unpaused, whatever state the previous clip was in.
             isPaused = false;
-            RJAPdPf.FMYHGYB(playingClip, delegate { OnClipFinished(clipName); });
+            VoiceOverPlayer.Play(playingClip, delegate { OnClipFinished(clipName); });
         }
     }
 
@@ -46,11 +47,11 @@ public class VoiceAnnotationsGroup : AnnotationGroup {
 
         // The list from the previous Reset is handed back before the new one replaces it.
         if (preloadedClips != null) {
-            RJAPdPf.QfJKcNB(preloadedClips);
+            VoiceOverPlayer.UnloadKeys(preloadedClips);
         }
 
         preloadedClips = Annotations.Select(SelectClipName).ToList();
-        RJAPdPf.FGcBXJf(preloadedClips);
+        VoiceOverPlayer.LoadKeys(preloadedClips).Subscribe();
     }
 
     private string GetClipName(ExerciseAnnotation annotation) {
@@ -70,12 +71,12 @@ public class VoiceAnnotationsGroup : AnnotationGroup {
 
         // Pause follows PauseMenuPage visibility and is only checked while a clip is playing.
         // isPaused makes each call happen once per change.
-        if (!isPaused && InterpolatedMenuPage<PauseMenuPage>.Visible) {
-            RJAPdPf.fPeEYaB(playingClip);
+        if (!isPaused && InterpolatedMenuPage<PauseMenuPage>.Visible.Value) {
+            VoiceOverPlayer.Pause(playingClip);
             isPaused = true;
         }
-        else if (isPaused && !InterpolatedMenuPage<PauseMenuPage>.Visible) {
-            RJAPdPf.TBYcJEe(playingClip);
+        else if (isPaused && !InterpolatedMenuPage<PauseMenuPage>.Visible.Value) {
+            VoiceOverPlayer.Resume(playingClip);
             isPaused = false;
         }
     }

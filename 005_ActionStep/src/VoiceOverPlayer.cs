@@ -332,6 +332,10 @@ public static class VoiceOverPlayer
                 return (ProfileManager.CurrentInstrument==Instrument.Piano)? "missionPassedPiano" : "missionPassed";
             case VXOMTUe.NotationSelected:
                 return "notationSelected";
+            case VXOMTUe.TunerIntro:
+                return "tunerIntro";
+            case VXOMTUe.NewbieTunerIntro:
+                return "newbieTunerIntro";
             default:
                 // Commands that are not mapped throw, so each new command needs a case here.
                 throw new NotSupportedException(command.ToString());

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using QG.Client.Audio;
 using LanleTor;
-using Drasaren.Requests;
 using UniRx;
 using UnityEngine;
 
-public class VoiceoverAnnotationHandler : AnnotationHandler
+public class VoiceoverAnnotationHandler : AnnotationProcessingBase
 {
 	private const string VOICE_PREFIX = "/voiceover ";
 
@@ -17,7 +15,7 @@ public class VoiceoverAnnotationHandler : AnnotationHandler
 
 	public VoiceoverAnnotationHandler()
 	{
-		annotationPrefixStrings = new[] { VOICE_PREFIX };
+		_prefixes = new[] { VOICE_PREFIX };
 	}
 
 	protected override void CurrentIndexChanged()
@@ -26,7 +24,7 @@ public class VoiceoverAnnotationHandler : AnnotationHandler
 
 		// The previous voiceover is always stopped first, so moving to another annotation, or to
 		// none, cuts it off.
-		VoiceoverSoundPlayer.Stop();
+		VoiceOverPlayer.StopAll();
 
 		currentlyPlayingVoiceAssetPath = null;
 		// This skips annotations reached a second or more late. For an annotation at 10.0 s,
@@ -40,7 +38,7 @@ public class VoiceoverAnnotationHandler : AnnotationHandler
 			// pause the new sound afresh.
 			isPlaying = false;
 
-			VoiceoverSoundPlayer.Play(assetPath, () =>
+			VoiceOverPlayer.Play(assetPath, () =>
 			{
 				// If the user has left a lesson very quickly, the callback might be called 
 				// too late to affect the voiceover for the next lesson.
@@ -64,7 +62,7 @@ public class VoiceoverAnnotationHandler : AnnotationHandler
 			return Observable.ReturnUnit();
 		}
 
-		return VoiceoverSoundPlayer.PreloadSoundsAsync(vocalAssetPaths, progressCallback);
+		return VoiceOverPlayer.LoadKeys(vocalAssetPaths, progressCallback);
 	}
 
 	public override void ParseAnnotations(List<ExerciseAnnotation> annotations)
@@ -80,7 +78,7 @@ public class VoiceoverAnnotationHandler : AnnotationHandler
 
 		if (vocalAssetPaths != null)
 		{
-			VoiceoverSoundPlayer.UnloadSounds(vocalAssetPaths);
+			VoiceOverPlayer.UnloadKeys(vocalAssetPaths);
 		}
 	}
 
@@ -105,12 +103,12 @@ public class VoiceoverAnnotationHandler : AnnotationHandler
 		// once per change.
 		if (!isPlaying && MenuPage<PauseMenuPage>.Visible.Value)
 		{
-			VoiceoverSoundPlayer.Pause(currentlyPlayingVoiceAssetPath);
+			VoiceOverPlayer.Pause(currentlyPlayingVoiceAssetPath);
 			isPlaying = true;
 		}
 		else if (isPlaying && !MenuPage<PauseMenuPage>.Visible.Value)
 		{
-			VoiceoverSoundPlayer.Unpause(currentlyPlayingVoiceAssetPath);
+			VoiceOverPlayer.Resume(currentlyPlayingVoiceAssetPath);
 			isPlaying = false;
 		}
 	}

@@ -237,6 +237,8 @@ namespace BestHTTP
                 using (webResponse)
                 {
                     var response = ReadResponse(webResponse, attempt);
+                    if (webResponse.Headers["Set-Cookie"] != null)
+                        CookieJar.Persist(webResponse.ResponseUri);
                     lock (locker)
                     {
                         if (Ended(attempt))

@@ -22,6 +22,7 @@ namespace GameServer
             Scores(server);
             Teachers(server);
             Payments(server);
+            Cdn(server);
         }
 
         static void Accounts(Server server)

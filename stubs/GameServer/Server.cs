@@ -398,7 +398,8 @@ namespace GameServer
 
         public Reply WithSession(string token)
         {
-            Cookies.Add(Server.SessionCookie + "=" + token + "; Path=/; HttpOnly");
+            // Kept 30 days, so the client finds it at its next start and signs in again with it.
+            Cookies.Add(Server.SessionCookie + "=" + token + "; Path=/; Expires=" + DateTime.UtcNow.AddDays(30).ToString("R") + "; HttpOnly");
             return this;
         }
     }

@@ -34,6 +34,8 @@ namespace GameServer
         public readonly Dictionary<string, Dictionary<string, JsonObject>> Syllabi = new Dictionary<string, Dictionary<string, JsonObject>>();
         /// <summary>One-time tokens for the account web pages (/token/new).</summary>
         public readonly Dictionary<string, string> WebTokens = new Dictionary<string, string>();
+        /// <summary>The content CDN's files made for the run (data/cdn), by path ("onboarding/tuningTutorials.json").</summary>
+        public readonly Dictionary<string, byte[]> CdnFiles = new Dictionary<string, byte[]>();
         /// <summary>Stored settings: the A/B groups handed out in turn, features off for every account, the profile's "config", activity targets.</summary>
         public JsonObject Settings = new JsonObject();
 
@@ -114,6 +116,10 @@ namespace GameServer
                     Colors = new[] { (string)c["background_color"], (string)c["accent_color"] },
                 });
             }
+            string cdn = Path.Combine(folder, "cdn");
+            if (Directory.Exists(cdn))
+                foreach (string file in Directory.GetFiles(cdn, "*", SearchOption.AllDirectories))
+                    CdnFiles[Path.GetRelativePath(cdn, file).Replace('\\', '/')] = File.ReadAllBytes(file);
         }
 
         static JsonNode ReadJson(string folder, string name)

@@ -92,6 +92,15 @@ namespace UnityEngine
             finally { Input.keysDown.Clear(); }
         }
 
+        /// <summary>The application paused (true) or resumed (false), as a device does while something else has the
+        /// screen (Handheld's full-screen movie): OnApplicationPause to every started behaviour.</summary>
+        internal static void PauseApplication(bool paused)
+        {
+            object[] args = { paused };
+            foreach (MonoBehaviour b in behaviours.ToArray())
+                if (b.startCalled && !b.isDestroyed) Send(b, Msg.OnApplicationPause, args);
+        }
+
         static bool quitSent;
 
         static void Quit()
@@ -188,14 +197,14 @@ namespace UnityEngine
             return methods;
         }
 
-        static void Send(MonoBehaviour b, Msg msg)
+        static void Send(MonoBehaviour b, Msg msg, object[] args = null)
         {
             MethodInfo m = MessagesOf(b.GetType())[(int)msg];
             if (m == null) return;
             object result;
             try
             {
-                result = m.Invoke(b, msg == Msg.OnApplicationFocus ? FocusArgs : msg == Msg.OnApplicationPause ? PauseArgs : NoArgs);
+                result = m.Invoke(b, args ?? (msg == Msg.OnApplicationFocus ? FocusArgs : msg == Msg.OnApplicationPause ? PauseArgs : NoArgs));
             }
             catch (TargetInvocationException e)
             {
@@ -665,6 +674,23 @@ namespace UnityEngine
         public static Component CreateSceneObject(Type componentType)
         {
             return Placeholders.NewObjectWith(componentType, componentType.Name, null, false, Placeholders.Depth);
+        }
+
+        /// <summary>A blank prefab outside the scene holding the component, its serialized engine-object fields filled
+        /// with placeholders as the prefab's would be (for a prefab table that is no set of typed fields).</summary>
+        public static Component CreatePrefab(Type componentType, string name)
+        {
+            return Placeholders.NewObjectWith(componentType, name, null, true, Placeholders.Depth);
+        }
+
+        /// <summary>
+        /// Adds to a prefab (a blank one outside the scene) a part it holds besides its own component: a child object
+        /// named after the type holding the component, its serialized engine-object fields filled with placeholders as
+        /// the prefab's would be. It comes alive with the prefab's instances (Instantiate clones it with them).
+        /// </summary>
+        public static Component AddPrefabPart(GameObject prefab, Type componentType)
+        {
+            return Placeholders.NewObjectWith(componentType, componentType.Name, prefab.transform, true, Placeholders.Depth);
         }
 
         /// <summary>

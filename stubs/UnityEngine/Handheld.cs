@@ -1,12 +1,15 @@
-// Stand-in for UnityEngine.Handheld (the Unity engine's phone features): there is no handheld device here,
-// so a full-screen movie is not played and the call returns at once.
+// Stand-in for UnityEngine.Handheld (the Unity engine's phone features). A full-screen movie takes the screen from
+// the app as on a phone: the app is paused (OnApplicationPause(true)) while it plays and resumed when it ends. The
+// movies are missing art, so nothing is shown and each ends at once: the app resumes as the next frame starts.
 namespace UnityEngine
 {
     public static class Handheld
     {
         public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode)
         {
-            return false;
+            EngineLoop.PauseApplication(true);
+            EngineLoop.beforeFrame += () => EngineLoop.PauseApplication(false);
+            return true;
         }
     }
 }

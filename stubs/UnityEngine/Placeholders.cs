@@ -11,7 +11,14 @@
 //   filled and alive as AddComponent makes it (started at once if the object has started). Not when the asking
 //   method tests the answer for null (`?? AddComponent`, `if (x == null)`, `x?.`): the prefab may lack it; nor to the
 //   engine's and the libraries' own lookups: those see only what is there;
-// - GetChild of an index past a placeholder's children gives the children its prefab held: blank ones up to it.
+// - GetChild of an index past a placeholder's children gives the children its prefab held: blank ones up to it;
+// - a placeholder scroll view holds its content, a placeholder renderer its (shared) material, blank;
+// - a field of an abstract engine component type (Graphic, Selectable) gets a blank of its nearest concrete kind
+//   (Graphic -> Image), as the prefab held one of them;
+// - one control the prefab wires to two fields: a held component's reference to a control (a validator's InputField
+//   `field`) is the control that another field of the same component requires on its object (`[RequireComponent]`,
+//   an edit box's InputField), when the two fields are named for the same thing (`EmailValidation`, `EmailInput`)
+//   or each is the only one of its kind there.
 // Objects the game's code makes itself (new GameObject, AddComponent, Instantiate of its own objects) get none of this.
 // Placeholder objects carry a RectTransform (a Transform that is also a UI rectangle), since the scenes and prefabs
 // of this game are mostly UI.
@@ -83,8 +90,69 @@ namespace UnityEngine
             // What a scene gives every scroll view (its own or one its component requires): the content it scrolls.
             foreach (UI.ScrollRect scroll in go.GetComponents<UI.ScrollRect>())
                 if (ReferenceEquals(scroll.content, null)) scroll.content = (RectTransform)NewGameObject("Content", go.transform, asAsset).transform;
+            // ... and every renderer: the material it draws with (a blank one, missing art).
+            foreach (Renderer renderer in go.GetComponents<Renderer>())
+                if (ReferenceEquals(renderer.sharedMaterial, null)) renderer.sharedMaterial = new Material((Shader)null);
             if (!ReferenceEquals(c, null) && depth > 0) FillObject(c, go.transform, depth);
+            if (!ReferenceEquals(c, null) && depth > 0) WireSharedControls(c);
             return c;
+        }
+
+        /// <summary>A control the prefab wires to two of the component's fields: a held component's reference to a
+        /// control is the one that the field named for the same thing (or the only such field) requires on its object.</summary>
+        static void WireSharedControls(Component target)
+        {
+            if (Cloner.IsEngineType(target.GetType())) return;
+            var fields = new List<FieldInfo>();
+            foreach (FieldInfo f in Cloner.SerializedFields(target.GetType()))
+                if (typeof(Component).IsAssignableFrom(f.FieldType)) fields.Add(f);
+            foreach (FieldInfo f in fields)
+            {
+                Component holder = f.GetValue(target) as Component;
+                if (ReferenceEquals(holder, null) || !holder.placeholder || Cloner.IsEngineType(holder.GetType())) continue;
+                foreach (FieldInfo reference in Cloner.SerializedFields(holder.GetType()))
+                {
+                    Component blank = reference.GetValue(holder) as Component;
+                    if (ReferenceEquals(blank, null) || !blank.placeholder || blank is Transform) continue;
+                    FieldInfo named = null, only = null;
+                    int owners = 0, holders = 0;
+                    foreach (FieldInfo g in fields)
+                    {
+                        if (g != f && Requires(g.FieldType, reference.FieldType))
+                        {
+                            owners++;
+                            only = g;
+                            if (FirstWord(g.Name) == FirstWord(f.Name)) named = g;
+                        }
+                        Component other = g.GetValue(target) as Component;
+                        if (!ReferenceEquals(other, null) && Array.IndexOf(Cloner.SerializedFields(other.GetType()), reference) >= 0) holders++;
+                    }
+                    FieldInfo match = named ?? (owners == 1 && holders == 1 ? only : null);
+                    Component box = match == null ? null : match.GetValue(target) as Component;
+                    if (ReferenceEquals(box, null)) continue;
+                    Component control = box.gameObject.ComponentAsIs(reference.FieldType) ?? AddHeld(box.gameObject, reference.FieldType, box.gameObject.notInScene, 0);
+                    if (!ReferenceEquals(control, null)) reference.SetValue(holder, control);
+                }
+            }
+        }
+
+        static bool Requires(Type type, Type control)
+        {
+            foreach (object a in type.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                RequireComponent rc = (RequireComponent)a;
+                foreach (Type required in new Type[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                    if (required != null && control.IsAssignableFrom(required)) return true;
+            }
+            return false;
+        }
+
+        // The first word of a field's name (`EmailValidation`: "email").
+        static string FirstWord(string name)
+        {
+            int end = 1;
+            while (end < name.Length && !char.IsUpper(name[end]) && name[end] != '_') end++;
+            return name.Substring(0, end).ToLowerInvariant();
         }
 
         /// <summary>A component the game's code asks of a placeholder object that lacks it: one its prefab held,
@@ -193,7 +261,8 @@ namespace UnityEngine
         /// <summary>A blank object of an engine-object type, or null where the type can't have one.</summary>
         internal static Object Blank(Type type, string name, Transform owner, int depth, bool prefab = false)
         {
-            if (type.IsAbstract || type.IsInterface || type == typeof(Object)) return null;
+            if (type.IsAbstract && typeof(Component).IsAssignableFrom(type)) type = ConcreteKind(type);
+            if (type == null || type.IsAbstract || type.IsInterface || type == typeof(Object)) return null;
             prefab = prefab || LooksLikePrefab(name);
             Transform parent = prefab ? null : owner;
             if (type == typeof(GameObject)) return NewGameObject(name, parent, prefab);
@@ -210,6 +279,24 @@ namespace UnityEngine
                 return so;
             }
             return BlankAsset(type, name);
+        }
+
+        /// <summary>What a field of an abstract engine component type (Graphic, Selectable, ...) held in the prefab: one of
+        /// its concrete kinds, the nearest below it that the engine declares (by name among equals: Graphic -> Image).
+        /// Null for the game's own abstract types and for Component, Behaviour and MonoBehaviour.</summary>
+        static Type ConcreteKind(Type type)
+        {
+            if (!Cloner.IsEngineType(type) || type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour)) return null;
+            Type best = null;
+            int bestDepth = int.MaxValue;
+            foreach (Type t in type.Assembly.GetTypes())
+            {
+                if (t.IsAbstract || t.IsGenericTypeDefinition || !t.IsSubclassOf(type)) continue;
+                int d = 0;
+                for (Type b = t; b != type; b = b.BaseType) d++;
+                if (d < bestDepth || d == bestDepth && string.CompareOrdinal(t.Name, best.Name) < 0) { best = t; bestDepth = d; }
+            }
+            return best;
         }
 
         /// <summary>An empty asset (Texture2D, Sprite, Material, AudioClip, ...) made with its plainest constructor.</summary>

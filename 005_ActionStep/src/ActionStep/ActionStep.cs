@@ -4,25 +4,25 @@ using UnityEngine;
 
 namespace ActionStep
 {
-    public class BaseActionStep
+    public class BaseActionStep : ActionStep
     {
         private string id;
 
         protected bool cancelled = false;
 
-        public BaseActionStep(Dictionary<string, object> opts)
+        public BaseActionStep(Dictionary<string, object> opts) : base(opts)
         {
-            id = OptionUtils.Get<string>(opts, "id", true);
+            id = ConversionHelper.Get<string>(opts, "id", true);
         }
 
-        public virtual IEnumerator Run(BasicTask task = null)
+        public override IEnumerator Run(object context)
         {
-            // Resetting here lets a step run again after an earlier Cancel.
+            // Resetting here lets a step run again after an earlier Interrupt.
             cancelled = false;
             yield break;
         }
 
-        public void Cancel()
+        public override void Interrupt()
         {
             cancelled = true;
         }
@@ -40,10 +40,10 @@ namespace ActionStep
         public WaitActionStep(Dictionary<string, object> opts) : base(opts)
         {
             // With the default of 0, the loop never runs and Run returns at once.
-            waitSeconds = OptionUtils.Get<float>(opts, "seconds", false, 0.0f);
+            waitSeconds = ConversionHelper.Get<float>(opts, "seconds", false, 0.0f);
         }
 
-        public override IEnumerator Run(BasicTask task = null)
+        public override IEnumerator Run(object context)
         {
             Debug.Log("Waiting " + waitSeconds + " seconds.");
             cancelled = false;
@@ -71,7 +71,7 @@ namespace ActionStep
         {
         }
 
-        public override IEnumerator Run(BasicTask task = null)
+        public override IEnumerator Run(object context)
         {
             SingletonBehaviour<ScriptRunner>.Instance.Stop();
             yield break;
@@ -86,7 +86,7 @@ namespace ActionStep
             Debug.LogWarning("Highlight action step no longer supported.");
         }
 
-        public override IEnumerator Run(BasicTask task = null)
+        public override IEnumerator Run(object context)
         {
             yield break;
         }
@@ -100,7 +100,7 @@ namespace ActionStep
             Debug.LogWarning("Unhighlight action step no longer supported.");
         }
 
-        public override IEnumerator Run(BasicTask task = null)
+        public override IEnumerator Run(object context)
         {
             yield break;
         }
@@ -113,10 +113,10 @@ namespace ActionStep
 
         public OpenVideoActionStep(Dictionary<string, object> opts) : base(opts)
         {
-            url = OptionUtils.Get<string>(opts, "url");
+            url = ConversionHelper.Get<string>(opts, "url");
         }
 
-        public override IEnumerator Run(BasicTask task = null)
+        public override IEnumerator Run(object context)
         {
             Debug.Log("Opening video: " + url);
 
@@ -124,13 +124,13 @@ namespace ActionStep
             videoFinished = false;
 
             // Only an existing current task is paused.
-            BasicTask currentTask = HighlightsGraph.CurrentTask;
+            Task currentTask = MissionManager.CurrentTask;
             if (currentTask != null)
                 HighlightsSystem.PauseTask(currentTask);
 
-            MediaFileDownloader.PlayVideo(url, OnVideoFinished);
+            PrivarenMoviePlayer.PlayFullScreenVideo(url, OnVideoFinished);
 
-            // Cancel is not checked here, so Run ends only when OnVideoFinished is called.
+            // Interrupt is not checked here, so Run ends only when OnVideoFinished is called.
             while (!videoFinished)
             {
                 yield return null;

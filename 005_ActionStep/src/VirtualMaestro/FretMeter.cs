@@ -39,7 +39,7 @@ namespace VirtualMaestro
         private ProfileManager profileManager;
 
         [Inject]
-        public void Initialize(WelEvaluator welEvaluator, MidiManager midiManager, ProfileManager profileManager)
+        public void Initialize(WelEvaluator welEvaluator, MidiFeaturesService midiManager, ProfileManager profileManager)
         {
             // WithLatestFrom drops events until MidiEnabled has emitted once. With MIDI on, the
             // flicker filter is skipped.
@@ -142,7 +142,7 @@ namespace VirtualMaestro
             else if (Mathf.Abs(maxValue) == 2)
                 color = Colors.Orange;
             else
-                color = Colors.Palette.Gold;
+                color = Colors.Badges.Gold;
             FretCircleImage.DOColor(color, 0.30f);
             lastWrongFretIndex = maxValue;
         }

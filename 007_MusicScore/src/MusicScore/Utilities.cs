@@ -516,7 +516,8 @@ namespace MusicScore
             {
                 foreach (Note note in measure.Notes)
                 {
-                    if (note.Finger != null)
+                    // A note without ties has no list (Measure drops an emptied one).
+                    if (note.Finger != null || note.Ties == null)
                     {
                         continue;
                     }

@@ -16,7 +16,7 @@ namespace Privaren.Extensions
         /// For example Throttle(202ms).Where(x => x == State.PlayingSong) would only pass through the PlayingSong state if it's been active for at least 202ms.
 		/// This is useful when chaining throttle to make sure that the returned state is the same as when the throttle expires.
 		/// </summary>
-		public static IObservable<PlaybackState> ThrottleFilter(this DevPlaybackManager playbackManager, PlaybackState filter, TimeSpan timespan)
+		public static IObservable<PlaybackState> ThrottleFilter(this IBackingTrackStateProvider playbackManager, PlaybackState filter, TimeSpan timespan)
 		{
             // Throttle emits only the last state after a quiet period, so the filter checks the
             // state that was still current when the wait expired, not one that merely passed
