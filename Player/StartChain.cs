@@ -41,11 +41,13 @@ namespace Player
         /// singletons) while the page is open. The tuner page's: the microphone's tuner (MicrophoneHandler, injected with
         /// the microphone feeder as the page is instantiated), the tuning and instrument it shows (TuningsAndInstruments)
         /// and its needle, letter and history (TunerHistory), which find each other in Start; the microphone's last, as the
-        /// history switches its listening off when it goes (OnDestroy).
+        /// history switches its listening off when it goes (OnDestroy). The audio set-up page's: its settings (AudioSetup,
+        /// injected with the MIDI devices, binding the device, channel, buffer and volume controls).
         /// </summary>
         public static readonly Dictionary<string, string[]> PageParts = new Dictionary<string, string[]>
         {
             { "TunerMenuPage", new[] { "TunerHistory", "TuningsAndInstruments", "MicrophoneHandler" } },
+            { "AudioSetupMenuPage", new[] { "AudioSetup" } },
         };
 
         /// <summary>
@@ -54,6 +56,12 @@ namespace Player
         /// (TunerMenuPage.ShowTutorial).
         /// </summary>
         public static readonly string[] OverlayPages = { "TuningTutorialMenuPage" };
+
+        /// <summary>
+        /// Page prefabs that are not stacked (MenuPage.PushToStack off), as the game's code implies: the menu bar stays up
+        /// under the top pages, which close every stacked page as they open (TopMenuPage: MenuManager.HideMenus).
+        /// </summary>
+        public static readonly string[] UnstackedPages = { "MenuBar" };
 
         /// <summary>
         /// The menus of PrivarenMenuManager's prefab table (menuDefinitions), by id: those the game's code opens, closes or
@@ -248,12 +256,13 @@ namespace Player
             }
         }
 
-        /// <summary>The parts page prefabs hold (PageParts), each on a child of the blank prefab; the overlays (OverlayPages).</summary>
+        /// <summary>The parts page prefabs hold (PageParts), each on a child of the blank prefab; the overlays (OverlayPages) and the unstacked pages (UnstackedPages).</summary>
         void GivePagesTheirParts(IEnumerable<Component> prefabs)
         {
             foreach (Component prefab in prefabs)
             {
                 if (prefab is MenuPage page && OverlayPages.Contains(page.GetType().Name)) page.Overlay = true;
+                if (prefab is MenuPage unstacked && UnstackedPages.Contains(unstacked.GetType().Name)) unstacked.PushToStack = false;
                 string[] parts;
                 if (prefab == null || !PageParts.TryGetValue(prefab.GetType().Name, out parts)) continue;
                 foreach (Type part in Find(parts)) EngineLoop.AddPrefabPart(prefab.gameObject, part);

@@ -43,7 +43,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 
 	public event Action AssignmentsUpdatedEvent;
 
-	public event Action<ZQDCOZe.KfLEJNA, ZQDCOZe.cGEJbQe> DependencyUpdatedEvent;
+	public event Action<NotificationStore.NotificationCategory, NotificationStore.FetchResult> DependencyUpdatedEvent;
 
 	public void Awake()
 	{
@@ -93,7 +93,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 		if (!response.IsSuccess)
 		{
 			Debug.LogWarning("Could not fetch assignments! " + response);
-			OnDependencyUpdate(ZQDCOZe.cGEJbQe.Failure);
+			OnDependencyUpdate(NotificationStore.FetchResult.Failure);
 			return;
 		}
 		// Lessons from the previous list are locked before the list is replaced, so missions
@@ -108,7 +108,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 		{
 			assignmentDictionary.Add(Assignments[i].Id, i);
 		}
-		OnDependencyUpdate(ZQDCOZe.cGEJbQe.Success);
+		OnDependencyUpdate(NotificationStore.FetchResult.Success);
 		UnlockMissions(isUnlocked: true);
 		OnAssignmentsChanged();
 	}
@@ -218,11 +218,11 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 		return null;
 	}
 
-	public void OnDependencyUpdate(ZQDCOZe.cGEJbQe status)
+	public void OnDependencyUpdate(NotificationStore.FetchResult status)
 	{
 		if (this.DependencyUpdatedEvent != null)
 		{
-			this.DependencyUpdatedEvent(ZQDCOZe.KfLEJNA.Assignments, status);
+			this.DependencyUpdatedEvent(NotificationStore.NotificationCategory.Assignments, status);
 		}
 	}
 

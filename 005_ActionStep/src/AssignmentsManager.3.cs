@@ -28,7 +28,7 @@ public class AssignmentsManager : cRCGEfA, IDisposable
 
     public event Action AssignmentsUpdatedEvent;
 
-    public event Action<ZQDCOZe.KfLEJNA, ZQDCOZe.cGEJbQe> DependencyUpdatedEvent;
+    public event Action<NotificationStore.NotificationCategory, NotificationStore.FetchResult> DependencyUpdatedEvent;
 
     public List<XOIfWUA> Assignments
     {
@@ -105,7 +105,7 @@ public class AssignmentsManager : cRCGEfA, IDisposable
         if (!response.IsSuccess)
         {
             Debug.LogWarning("Could not fetch assignments! " + response);
-            OnDependencyUpdate(ZQDCOZe.cGEJbQe.Failure);
+            OnDependencyUpdate(NotificationStore.FetchResult.Failure);
             return;
         }
 
@@ -122,7 +122,7 @@ public class AssignmentsManager : cRCGEfA, IDisposable
             assignmentIndexById.Add(Assignments[i].Id, i);
         }
 
-        OnDependencyUpdate(ZQDCOZe.cGEJbQe.Success);
+        OnDependencyUpdate(NotificationStore.FetchResult.Success);
         SetSyllabusTopicsAssigned(true);
         RaiseAssignmentsUpdated();
     }
@@ -248,11 +248,11 @@ public class AssignmentsManager : cRCGEfA, IDisposable
         return null;
     }
 
-    public void OnDependencyUpdate(ZQDCOZe.cGEJbQe state)
+    public void OnDependencyUpdate(NotificationStore.FetchResult state)
     {
         if (this.DependencyUpdatedEvent != null)
         {
-            this.DependencyUpdatedEvent(ZQDCOZe.KfLEJNA.Assignments, state);
+            this.DependencyUpdatedEvent(NotificationStore.NotificationCategory.Assignments, state);
         }
     }
 

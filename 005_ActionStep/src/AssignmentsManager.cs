@@ -8,7 +8,7 @@ using UnityEngine;
 public class AssignmentsManager : cRCGEfA, System.IDisposable
 {
     public event System.Action AssignmentsUpdatedEvent;
-    public event System.Action<ZQDCOZe.KfLEJNA, ZQDCOZe.cGEJbQe> DependencyUpdatedEvent;
+    public event System.Action<NotificationStore.NotificationCategory, NotificationStore.FetchResult> DependencyUpdatedEvent;
 
     /// <summary>
     /// Null before the first successful fetch and again after a profile change. Null means "no
@@ -117,7 +117,7 @@ public class AssignmentsManager : cRCGEfA, System.IDisposable
         {
             Debug.LogWarning("Could not fetch assignments! " + response);
             // Continue using cached assignments
-            OnDependencyUpdate(ZQDCOZe.cGEJbQe.Failure);
+            OnDependencyUpdate(NotificationStore.FetchResult.Failure);
             return;
         }
 
@@ -133,7 +133,7 @@ public class AssignmentsManager : cRCGEfA, System.IDisposable
             // Add throws on a duplicate Id, so ids from the server must be unique.
             assignmentIndices.Add(Assignments[i].Id, i);
         }
-        OnDependencyUpdate(ZQDCOZe.cGEJbQe.Success);
+        OnDependencyUpdate(NotificationStore.FetchResult.Success);
         SetMissionLinksEnabled(true);
         RaiseAssignmentsUpdated();
     }
@@ -248,11 +248,11 @@ public class AssignmentsManager : cRCGEfA, System.IDisposable
     }
 
     ///<summary>Dispatch the DependencyUpdatedEvent event.</summary>
-    public void OnDependencyUpdate(ZQDCOZe.cGEJbQe status)
+    public void OnDependencyUpdate(NotificationStore.FetchResult status)
     {
         if (DependencyUpdatedEvent != null)
         {
-            DependencyUpdatedEvent(ZQDCOZe.KfLEJNA.Assignments, status);
+            DependencyUpdatedEvent(NotificationStore.NotificationCategory.Assignments, status);
         }
     }
 

@@ -66,7 +66,7 @@ public class BreakOutEditorMenuPage : AnimatedMenuPage<BreakOutEditorMenuPage>
 
         // Starts with the full MIDI note range of 0 to 127.
         noteRange.SetRangeManually(0, 127);
-        data.VoiceRangeFrom = IntervalRange.Low;
+        data.VoiceRangeFrom = VocalRange.Low;
         UpdateNoteRange();
     }
 
@@ -131,7 +131,7 @@ public class BreakOutEditorMenuPage : AnimatedMenuPage<BreakOutEditorMenuPage>
     {
         // The dropdown index is cast straight to VoiceRange, so the order of the options must
         // follow the order of the enum.
-        data.VoiceRangeFrom = (IntervalRange)value;
+        data.VoiceRangeFrom = (VocalRange)value;
         UpdateNoteRange();
     }
 

@@ -8,6 +8,6 @@ using System.Collections.Generic;
 public class BreakOutGameData : MinigameTaskBase {
   public int NumRows { get; set; }
   public int NumCols { get; set; }
-  public IntervalRange VoiceRangeFrom { get; set; }
+  public VocalRange VoiceRangeFrom { get; set; }
   public List<int> Steps { get; set; }
 }

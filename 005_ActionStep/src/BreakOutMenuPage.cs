@@ -148,15 +148,15 @@ public class BreakOutMenuPage : VoiceMinigame<BreakOutMenuPage> {
     var numRows = UnityEngine.Random.Range(1, 5);
     var distToWall = UnityEngine.Random.Range(10f, 100f);
     var distBetweenBlocks = UnityEngine.Random.Range(10f, 50f);
-    var noteRange = (IntervalRange) UnityEngine.Random.Range(1, 4);
+    var noteRange = (VocalRange) UnityEngine.Random.Range(1, 4);
     int lowestNote = 0;
     int highestNote = 0;
     var numOfNotes = UnityEngine.Random.Range(2, 7);
     var steps = new int[numOfNotes];
     // at least one in range. Randomly set below or above range.
-    steps[0] = noteRange == IntervalRange.Low ? UnityEngine.Random.Range(0, 3) : UnityEngine.Random.Range(-3, 0);
+    steps[0] = noteRange == VocalRange.Low ? UnityEngine.Random.Range(0, 3) : UnityEngine.Random.Range(-3, 0);
     for (var i = 1; i < steps.Length; i++) {
-      steps[i] = noteRange == IntervalRange.High ? UnityEngine.Random.Range(-3, 0) : UnityEngine.Random.Range(0, 3);
+      steps[i] = noteRange == VocalRange.High ? UnityEngine.Random.Range(-3, 0) : UnityEngine.Random.Range(0, 3);
     }
     this.NoteRange.GetNoteRange(noteRange, steps, out lowestNote, out highestNote);
     this.Paddle.SetNoteRange(lowestNote, highestNote);
@@ -178,7 +178,7 @@ public class BreakOutMenuPage : VoiceMinigame<BreakOutMenuPage> {
     var numRows = 3;
     var distToWall = 50f;
     var distBetweenBlocks = 30f;
-    var noteRange = IntervalRange.Low;
+    var noteRange = VocalRange.Low;
     int lowestNote = 0;
     int highestNote = 0;
     // Starting at 0 and adding 2 and 2 gives the user's lowest note up to four semitones above it.

@@ -19,7 +19,7 @@ public class BreakOutNoteRange : MonoBehaviour {
   private int lowestNote;
   private int highestNote;
   private int[] steps;
-  private IntervalRange rangeFrom;
+  private VocalRange rangeFrom;
 
   private float playAreaHeight;
 
@@ -40,7 +40,7 @@ public class BreakOutNoteRange : MonoBehaviour {
   /// and steps {0, 2, 2}, the range is 48 to 52. Empty steps leave both offsets at 0. Middle uses
   /// the integer part of the average, so 48 and 60 give 54.
   /// </summary>
-  public void GetNoteRange(IntervalRange intervalRange, int[] steps, out int rangeLowestNote, out int rangeHighestNote) {
+  public void GetNoteRange(VocalRange intervalRange, int[] steps, out int rangeLowestNote, out int rangeHighestNote) {
     this.rangeFrom = intervalRange;
     this.steps = steps;
 
@@ -55,18 +55,18 @@ public class BreakOutNoteRange : MonoBehaviour {
     }
 
     switch (intervalRange) {
-      case IntervalRange.Middle:
+      case VocalRange.Middle:
         var middleNote = (this.userLowestNote + this.userHighestNote) / 2f;
         intervalLowestNote = (int) middleNote + userRangeStepsBottom;
         intervalHighestNote = intervalLowestNote + userRangeStepsTop;
         break;
       // For High the first step sets the highest note, and negative later steps extend the range
       // downwards.
-      case IntervalRange.High:
+      case VocalRange.High:
         intervalHighestNote = this.userHighestNote + userRangeStepsBottom;
         intervalLowestNote = this.userHighestNote + userRangeStepsTop;
         break;
-      case IntervalRange.Low:
+      case VocalRange.Low:
         intervalLowestNote = this.userLowestNote + userRangeStepsBottom;
         intervalHighestNote = this.userLowestNote + userRangeStepsTop;
         break;
@@ -99,7 +99,7 @@ public class BreakOutNoteRange : MonoBehaviour {
     var heightOfOneLabel = this.playAreaHeight / this.steps.Length;
     var halfHeightOfOneLabel = heightOfOneLabel / 2;
 
-    var note = this.rangeFrom == IntervalRange.High ? this.highestNote : this.lowestNote;
+    var note = this.rangeFrom == VocalRange.High ? this.highestNote : this.lowestNote;
     for (var i = 0; i < this.steps.Length; i++) {
       if (i != 0) {
         note += this.steps[i];
@@ -110,7 +110,7 @@ public class BreakOutNoteRange : MonoBehaviour {
       noteRangeLabel.SetNoteName(NoteNames.MidiNoteToNoteName(note));
       noteRangeLabel.SetBackground(opacity, heightOfOneLabel);
       switch (this.rangeFrom) {
-        case IntervalRange.High:
+        case VocalRange.High:
           noteRangeLabel.SetPosition(this.playAreaHeight - distanceToEdge);
           break;
         default:

@@ -4,8 +4,8 @@ using System.IO;
 using UnityEngine.UI;
 
 /// <summary>
-/// Editor page that builds an ExerciseData step by step; each section or message row maps to one
-/// StepData, and each note row to one MidiInfoData, so removal can find the data.
+/// Editor page that builds an TrainingPianoRollRangeComputer step by step; each section or message row maps to one
+/// TrainingPianoRollStepVisualization, and each note row to one TrainingPianoRollMidiValue, so removal can find the data.
 /// </summary>
 public class ChaseVoiceNoteEditorMenuPage : AnimatedMenuPage<ChaseVoiceNoteEditorMenuPage>
 {
@@ -20,18 +20,18 @@ public class ChaseVoiceNoteEditorMenuPage : AnimatedMenuPage<ChaseVoiceNoteEdito
     [SerializeField]
     private ChaseSectionEditor chaseSectionPrefab;
 
-    private ExerciseData exerciseData;
-    private MidiInfoData currentMidiInfo;
-    private List<MidiInfoData> midiInfo;
+    private TrainingPianoRollRangeComputer exerciseData;
+    private TrainingPianoRollMidiValue currentMidiInfo;
+    private List<TrainingPianoRollMidiValue> midiInfo;
 
 
     private List<Button> buttonsCreated;
 
     private bool insideSection;
     private ChaseSectionEditor currentSection;
-    private StepData currentStep;
-    private Dictionary<ChaseSectionEditor, StepData> sectionMap;
-    private Dictionary<ChaseEditorNote, MidiInfoData> notesMap;
+    private TrainingPianoRollStepVisualization currentStep;
+    private Dictionary<ChaseSectionEditor, TrainingPianoRollStepVisualization> sectionMap;
+    private Dictionary<ChaseEditorNote, TrainingPianoRollMidiValue> notesMap;
 
     private const string SectionTitleText = "Section Title"; 
     private const string MessageTitleText = "Message"; 
@@ -47,10 +47,10 @@ public class ChaseVoiceNoteEditorMenuPage : AnimatedMenuPage<ChaseVoiceNoteEdito
     {
         // Fresh data and maps on every show, so a reopened editor never carries steps from an
         // earlier session.
-        exerciseData = new ExerciseData();
-        exerciseData.Steps = new List<StepData>();
-        sectionMap = new Dictionary<ChaseSectionEditor, StepData>();
-        notesMap = new Dictionary<ChaseEditorNote, MidiInfoData>();
+        exerciseData = new TrainingPianoRollRangeComputer();
+        exerciseData.Steps = new List<TrainingPianoRollStepVisualization>();
+        sectionMap = new Dictionary<ChaseSectionEditor, TrainingPianoRollStepVisualization>();
+        notesMap = new Dictionary<ChaseEditorNote, TrainingPianoRollMidiValue>();
 
         Open();
     }
@@ -66,10 +66,10 @@ public class ChaseVoiceNoteEditorMenuPage : AnimatedMenuPage<ChaseVoiceNoteEdito
 
         // The harmony flag comes from the current section's step type, so the popup matches how
         // the section was created.
-        VideoEditorChaseNotePopupMenuPage.Show(currentMidiInfo, currentStep.Type == StepData.StepType.PlayHarmonyAndWaitTarget, AddNote);
+        VideoEditorChaseNotePopupMenuPage.Show(currentMidiInfo, currentStep.Type == WorkoutStepType.PlayRootAndWaitHarmony, AddNote);
     }
 
-    public void AddNote(string text, MidiInfoData midiInfo)
+    public void AddNote(string text, TrainingPianoRollMidiValue midiInfo)
     {
         // Clears any pending note info even when nothing is added, so a cancelled or late popup
         // leaves no stale value behind.
@@ -105,11 +105,11 @@ public class ChaseVoiceNoteEditorMenuPage : AnimatedMenuPage<ChaseVoiceNoteEdito
     {
         ChaseSectionEditor newSection = buttonsArea.InstantiateAndPrepare(chaseSectionPrefab, false);
         newSection.Initialize(title, RemoveSection, true);
-        currentStep = new StepData();
+        currentStep = new TrainingPianoRollStepVisualization();
         // The popup switch decides whether the step plays harmony before waiting for the target.
-        currentStep.Type = harmony ? StepData.StepType.PlayHarmonyAndWaitTarget : StepData.StepType.PlayAndWaitTarget;
+        currentStep.Type = harmony ? WorkoutStepType.PlayRootAndWaitHarmony : WorkoutStepType.PlayAndWaitForMidi;
         currentStep.SectionTitle = title;
-        currentStep.MidiInfo = new List<MidiInfoData>();
+        currentStep.MidiInfo = new List<TrainingPianoRollMidiValue>();
         exerciseData.Steps.Add(currentStep);
         sectionMap.Add(newSection, currentStep);
         insideSection = true;
@@ -128,15 +128,15 @@ public class ChaseVoiceNoteEditorMenuPage : AnimatedMenuPage<ChaseVoiceNoteEdito
     {
         ChaseSectionEditor newSection = buttonsArea.InstantiateAndPrepare(chaseSectionPrefab, false);
         newSection.Initialize(title, RemoveMessage, false);
-        currentStep = new StepData();
-        currentStep.Type = StepData.StepType.InfoMessage;
-        currentStep.MessageInfo = new List<MessageInfoData>();
+        currentStep = new TrainingPianoRollStepVisualization();
+        currentStep.Type = WorkoutStepType.InfoMessage;
+        currentStep.MessageInfo = new List<TrainingPianoRollMessage>();
         exerciseData.Steps.Add(currentStep);
         sectionMap.Add(newSection, currentStep);
         // A message closes the open section, so later notes need a new section first.
         insideSection = false;
         currentSection = null;
-        MessageInfoData newMessage = new MessageInfoData();
+        TrainingPianoRollMessage newMessage = new TrainingPianoRollMessage();
         newMessage.Text = title;
         currentStep.MessageInfo.Add(newMessage);
     }
@@ -147,8 +147,8 @@ public class ChaseVoiceNoteEditorMenuPage : AnimatedMenuPage<ChaseVoiceNoteEdito
         // data.
         if (this.sectionMap.ContainsKey(section) && this.notesMap.ContainsKey(note))
         {
-            StepData stepData = this.sectionMap[section];
-            MidiInfoData midiInfoData = this.notesMap[note];
+            TrainingPianoRollStepVisualization stepData = this.sectionMap[section];
+            TrainingPianoRollMidiValue midiInfoData = this.notesMap[note];
             // Map entries stay after removal; only the step's MidiInfo list changes.
             stepData.MidiInfo.Remove(midiInfoData);
         }
@@ -163,7 +163,7 @@ public class ChaseVoiceNoteEditorMenuPage : AnimatedMenuPage<ChaseVoiceNoteEdito
     {
         if (this.sectionMap.ContainsKey(section))
         {
-            StepData stepData = this.sectionMap[section];
+            TrainingPianoRollStepVisualization stepData = this.sectionMap[section];
             this.exerciseData.Steps.Remove(stepData);
         }
 
@@ -174,7 +174,7 @@ public class ChaseVoiceNoteEditorMenuPage : AnimatedMenuPage<ChaseVoiceNoteEdito
     {
         if (this.sectionMap.ContainsKey(section))
         {
-            StepData stepData = this.sectionMap[section];
+            TrainingPianoRollStepVisualization stepData = this.sectionMap[section];
             this.exerciseData.Steps.Remove(stepData);
         }
 

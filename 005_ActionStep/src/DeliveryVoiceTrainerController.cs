@@ -49,8 +49,8 @@ public class DeliveryVoiceTrainerController : MonoBehaviour, VoiceExerciseRunner
     private readonly float? PitchPointSelectionDelaySeconds;
 
     private DeliveryVoiceTrainerLevelData data;
-    private Action<DeliveryVoiceTrainerGameResult> onMinigameFinished;
-    private DeliveryVoiceTrainerGameResult statistics;
+    private Action<TrainingScoreStats> onMinigameFinished;
+    private TrainingScoreStats statistics;
 
     private readonly List<DeliveryVoiceTrainerPlatform> activeStaticPlatforms = new List<DeliveryVoiceTrainerPlatform>();
     private readonly List<DeliveryVoiceTrainerPlatform> activeMovingPlatforms = new List<DeliveryVoiceTrainerPlatform>();
@@ -100,10 +100,10 @@ public class DeliveryVoiceTrainerController : MonoBehaviour, VoiceExerciseRunner
         DisposeExerciseRunner();
     }
 
-    public void SetupLevelData(DeliveryVoiceTrainerLevelData levelData, Action<DeliveryVoiceTrainerGameResult> callback)
+    public void SetupLevelData(DeliveryVoiceTrainerLevelData levelData, Action<TrainingScoreStats> callback)
     {
         data = levelData;
-        statistics = new DeliveryVoiceTrainerGameResult();
+        statistics = new TrainingScoreStats();
         onMinigameFinished = callback;
 
         ScoreController = new ChainingScore(levelData.ChainingType, MidiNoteToLocalCoordinate, 100f);

@@ -9,7 +9,7 @@ public class DeliveryVoiceTrainerEndContent : MonoBehaviour
     public Text ScoreLabel;
     public Text DescriptionLabel;
 
-    public void Initialize(Task task, DeliveryVoiceTrainerGameResult gameData)
+    public void Initialize(Task task, TrainingScoreStats gameData)
     {
         // Mean accuracy per result, e.g. a sum of 2.4 over 3 results gives 0.8. With no results
         // the bar shows 0 instead of dividing by zero.

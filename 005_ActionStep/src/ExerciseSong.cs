@@ -64,6 +64,7 @@ public partial class ExerciseSong : MonoBehaviour
         {
             initializedSong = null;
         }
+        StopListeningToInput();
         welEvaluator.Dispose();
     }
 
@@ -235,6 +236,8 @@ public partial class ExerciseSong : MonoBehaviour
     {
         welEvaluator.ResetEvaluationAndTuning(welEvaluator.GetOpenStringMidiNotes());
         evaluatedSongTime = TimeSpan.Zero;
+        welEvaluator.ClearMidiBuffer();
+        DropCapturedInput();
     }
 
     /// <summary>In step mode the song waits at each event until the user plays it.</summary>

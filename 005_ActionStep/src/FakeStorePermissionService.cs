@@ -6,7 +6,7 @@ using Permission = PermissionType;
 /// Outside the editor every permission reads as granted; in the editor the per-permission fields
 /// decide, and they default to the enum's first value.
 /// </summary>
-public class FakeStorePermissionService : StorePermissionServiceBase
+public class FakeStorePermissionService : PermissionsProvider
 {
 	private PermissionStatus micPermissionStatus;
 	private PermissionStatus photoGalleryPermissionStatus;

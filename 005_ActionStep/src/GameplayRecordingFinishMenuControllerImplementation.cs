@@ -24,7 +24,7 @@ public class GameplayRecordingFinishMenuControllerImplementation : GameplayRecor
     /// Starts on DefaultPanel; as a ReactiveProperty it replays this to new subscribers, so the
     /// page sets its title on subscribe.
     /// </summary>
-    private readonly ReactiveProperty<RecordingPanels> visibleRecordingPanel = new ReactiveProperty<RecordingPanels>(RecordingPanels.DefaultPanel);
+    private readonly ReactiveProperty<GameplayRecordingFinishMenuController.RecordingPanels> visibleRecordingPanel = new ReactiveProperty<GameplayRecordingFinishMenuController.RecordingPanels>(GameplayRecordingFinishMenuController.RecordingPanels.DefaultPanel);
     private readonly Subject<GameplayRecordingFinishNotification.NotificationData> notificationData = new Subject<GameplayRecordingFinishNotification.NotificationData>();
 
     public GameplayRecordingFinishMenuControllerImplementation(IRecordingService gameplayRecorder, ICameraRoll gameplayRecordingFileHandler)
@@ -36,7 +36,7 @@ public class GameplayRecordingFinishMenuControllerImplementation : GameplayRecor
         VideoWasSaved = new ReadOnlyReactiveProperty<bool>(videoWasSaved);
         VideoWasDeleted = new ReadOnlyReactiveProperty<bool>(videoWasDeleted);
         VideoWasShared = videoWasShared;
-        VisiblePanel = new ReadOnlyReactiveProperty<RecordingPanels>(visibleRecordingPanel);
+        VisiblePanel = new ReadOnlyReactiveProperty<GameplayRecordingFinishMenuController.RecordingPanels>(visibleRecordingPanel);
         NotificationData = notificationData;
     }
     
@@ -45,7 +45,7 @@ public class GameplayRecordingFinishMenuControllerImplementation : GameplayRecor
     public IObservable<bool> VideoWasSaved { get; private set; }
     public IObservable<bool> VideoWasDeleted { get; private set; }
     public IObservable<string> VideoWasShared { get; private set; }
-    public IObservable<RecordingPanels> VisiblePanel { get; private set; }
+    public IObservable<GameplayRecordingFinishMenuController.RecordingPanels> VisiblePanel { get; private set; }
     public IObservable<GameplayRecordingFinishNotification.NotificationData> NotificationData { get; private set; }
     
     
@@ -162,12 +162,12 @@ public class GameplayRecordingFinishMenuControllerImplementation : GameplayRecor
     
     public void StartDiscardAttempt()
     {
-        visibleRecordingPanel.Value = RecordingPanels.DiscardPanel;
+        visibleRecordingPanel.Value = GameplayRecordingFinishMenuController.RecordingPanels.DiscardPanel;
     }
     
     public void CancelDiscardAttempt()
     {
-        visibleRecordingPanel.Value = RecordingPanels.DefaultPanel;
+        visibleRecordingPanel.Value = GameplayRecordingFinishMenuController.RecordingPanels.DefaultPanel;
     }
     
 }

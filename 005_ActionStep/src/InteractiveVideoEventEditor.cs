@@ -138,7 +138,7 @@ public class InteractiveVideoEventEditor
             videoData.VideoWidth = 1920;
             videoData.VideoHeight = 1080;
 			videoData.OnEndVideoAction = null;
-    		videoData.VideoOptions = VideoOptions.HasWideVideo | VideoOptions.HasCloseupVideo;
+    		videoData.VideoOptions = LessonVideoFlags.HasWideVideo | LessonVideoFlags.HasCloseupVideo;
 
             VideoTaskData.VideoData[currentVideoFilename] = videoData;
 	    }

@@ -124,7 +124,7 @@ public class InteractiveVideoInfo
             videoData.VideoWidth = 1920;
             videoData.VideoHeight = 1080;
             videoData.OnEndVideoAction = null;
-            videoData.VideoOptions = VideoOptions.HasCloseupVideo | VideoOptions.HasWideVideo;
+            videoData.VideoOptions = LessonVideoFlags.HasCloseupVideo | LessonVideoFlags.HasWideVideo;
             
             VideoTaskData.VideoData[videoFilename] = videoData;
         }

@@ -346,11 +346,11 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
         {
             // we need to fill in the video source for wide/closeup video
             string videoSourceStr = string.Empty;
-            if (TryUseWideVideo && (videoData.VideoOptions & VideoOptions.HasWideVideo) != 0)
+            if (TryUseWideVideo && (videoData.VideoOptions & LessonVideoFlags.HasWideVideo) != 0)
             {
                 videoSourceStr = WideVideoFileSuffix;
             }
-            else if ((videoData.VideoOptions & VideoOptions.HasCloseupVideo) != 0)
+            else if ((videoData.VideoOptions & LessonVideoFlags.HasCloseupVideo) != 0)
             {
                 videoSourceStr = CloseupVideoFileSuffix;
             }

@@ -19,7 +19,7 @@ public class InteractiveVideoMetaData : VersionedStructure
 public class SceneData
 {
     public string VideoFilename { get; set; }
-    public VideoOptions VideoOptions { get; set; }
+    public LessonVideoFlags VideoOptions { get; set; }
     public int VideoWidth { get; set; }
     public int VideoHeight { get; set; }
     public string OnEndVideoAction { get; set; }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using AppAuth;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -29,7 +28,7 @@ public class LeaderboardMenuPage : TabbedMenuPage<LeaderboardMenuPage>
 		// with the same song once that completes.
 		if (ProfileManager.Instance.IsDummyProfile)
 		{
-			AuthNoProfilePageTracking.OnAuthOptionsShowInvoked("Leaderboard Menu Page");
+			Analytics.LogImpression("Leaderboard Menu Page");
 
 			AuthSignUpMenuBase<CreateAccountMenuPage>.Show(() => Show(songData));
 		}
@@ -67,29 +66,29 @@ public class LeaderboardMenuPage : TabbedMenuPage<LeaderboardMenuPage>
 
 	private void InitializeButtonManager(SongData songData)
 	{
-		List<ButtonGroup> buttonGroups = new List<ButtonGroup>();
-		List<ButtonManagerElementData> rightHorizontalButtonGroup = new List<ButtonManagerElementData>();
+		List<MenuButtonAction> buttonGroups = new List<MenuButtonAction>();
+		List<OnClickMenuButtonAction> rightHorizontalButtonGroup = new List<OnClickMenuButtonAction>();
 
-		rightHorizontalButtonGroup.Add(new ButtonManagerElementData("My Level", () => ShowTab(() =>
+		rightHorizontalButtonGroup.Add(new OnClickMenuButtonAction("My Level", () => ShowTab(() =>
 		{
-			ShowLeaderboards(LeaderboardScope.MyLevel);
+			ShowLeaderboards(LeaderboardType.MyLevel);
 		}), false));
 		
-		rightHorizontalButtonGroup.Add(new ButtonManagerElementData("Global", () => ShowTab(() =>
+		rightHorizontalButtonGroup.Add(new OnClickMenuButtonAction("Global", () => ShowTab(() =>
 		{
-			ShowLeaderboards(LeaderboardScope.Global);
+			ShowLeaderboards(LeaderboardType.Global);
 		}), songData.WeeklyChallenge != null));
 
-		rightHorizontalButtonGroup.Add(new ButtonManagerElementData("Friends", () => ShowTab(() =>
+		rightHorizontalButtonGroup.Add(new OnClickMenuButtonAction("Friends", () => ShowTab(() =>
 		{
-			ShowLeaderboards(LeaderboardScope.Friends);
+			ShowLeaderboards(LeaderboardType.Friends);
 		}), false));
 
-		buttonGroups.Add(new HorizontalButtonGroup("Leaderboards", true, rightHorizontalButtonGroup.ToArray()));
+		buttonGroups.Add(new OnClickMenuExpandableButtonAction("Leaderboards", rightHorizontalButtonGroup.ToArray()));
 		ButtonManager.ReplaceButtons(buttonGroups.ToArray());
 	}
 
-	private void ShowLeaderboards(LeaderboardScope leaderboardScope)
+	private void ShowLeaderboards(LeaderboardType leaderboardScope)
 	{
 		// One leaderboard instance is reused across tabs and only re-initialised with the new
 		// scope.

@@ -37,7 +37,7 @@ public class LessonVideoData
 		set;
 	}
 
-	public VideoOptions VideoOptions
+	public LessonVideoFlags VideoOptions
 	{
 		get;
 		set;

@@ -48,5 +48,8 @@ public class MainMenuInstaller : MonoInstaller<MainMenuInstaller>
                 // gameplay controller's song events as streams and the mixer's analytics events.
                 Container.Bind<MainGameplayEvents>().AsSingle();
                 Container.Bind<InstrumentMixerAnalytics>().AsSingle();
+                // Whether MIDI input is used (the audio set-up page, the gameplay status notifier and the chord
+                // minigame are injected with it).
+                Container.Bind<MidiAvailability>().AsSingle();
         }
 }

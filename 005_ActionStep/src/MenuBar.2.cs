@@ -30,9 +30,6 @@ public class MenuBar : MenuPage<MenuBar>
 
     public MenuBar()
     {
-        // The bar stays up under the top pages: it is no stacked page, which HideMenus would close.
-        PushToStack = false;
-
         // Every entry that the layout, startAccess or Awake can name needs a key here, because
         // lookups index the dictionary directly and throw KeyNotFoundException on a missing key.
         // The Syllabus label reads the DailyLesson toggle once, when the bar is constructed.

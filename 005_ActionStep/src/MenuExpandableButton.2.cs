@@ -28,8 +28,9 @@ public class MenuExpandableButton : MenuButtonBase<OnClickMenuExpandableButtonAc
 
     protected override void FireCallback()
     {
-        // Focusing the group clicks its first child. With no actions, this index throws.
-        buttons[0].OnClicked();
+        // Focusing the group clicks its default child, else its first. With no actions, this index throws.
+        int index = System.Array.FindIndex(ButtonAction.Actions, action => action.IsDefault);
+        buttons[index >= 0 ? index : 0].OnClicked();
     }
 
     void Update()

@@ -201,7 +201,7 @@ public class MenuPrefabs : ScriptableObject, IMenuPrefabs
 
 	public OnboardingEvaluationMenuPage OnboardingEvaluationMenuPage;
 
-	public GenreSelectionMenuPage GenreSelectionMenuPage;
+	public OnboardingSongMenuPage GenreSelectionMenuPage;
 
 	[Header("Settings")]
 	public AudioSetupMenuPage AudioSetupMenuPage;

@@ -1,15 +1,15 @@
-public class MissionResultOrchestration : BNRVSdA {
+public class MissionResultOrchestration : NotesResultEffect {
 	public void PlayWellDone () {
-		FIdMELe (NGaSVFf.WOVOAbB.SES_WellDone, 0, false);
+		PlayFullCircleEffect (SoundClips.ClipId.SES_WellDone, 0, false);
 	}
 
 	public void PlayMissionPassed () {
-		RJAPdPf.NDBSCYf (VXOMTUe.MissionPassed);
+		VoiceOverPlayer.Play (VXOMTUe.MissionPassed);
 		// The looping flag is true here only, for the success loop sound.
-		FIdMELe (NGaSVFf.WOVOAbB.SES_SuccessLoop, 0, true);
+		PlayFullCircleEffect (SoundClips.ClipId.SES_SuccessLoop, 0, true);
 	}
 
 	public void PlayHighscore () {
-		XWMVNHA (NGaSVFf.WOVOAbB.SES_Highscore, NGaSVFf.WOVOAbB.SES_SuccessLoop, 0);
+		ShowResultSounds (SoundClips.ClipId.SES_Highscore, SoundClips.ClipId.SES_SuccessLoop, 0);
 	}
 }

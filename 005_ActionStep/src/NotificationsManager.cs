@@ -44,7 +44,7 @@ public class NotificationsManager : System.IDisposable
 	/// <summary>
 	/// Holds one entry per DependencyId value, filled in Initialize.
 	/// </summary>
-	private Dictionary<ZQDCOZe.KfLEJNA, Dependency> dependencies = new Dictionary<ZQDCOZe.KfLEJNA, Dependency>();
+	private Dictionary<NotificationStore.NotificationCategory, Dependency> dependencies = new Dictionary<NotificationStore.NotificationCategory, Dependency>();
 	private List<Notification> notifications = new List<Notification>();
 
 	public event Action NotificationsReady;
@@ -85,7 +85,7 @@ public class NotificationsManager : System.IDisposable
 
 	private void Initialize()
 	{
-		foreach (ZQDCOZe.KfLEJNA dependencyId in Enum.GetValues(typeof(ZQDCOZe.KfLEJNA)))
+		foreach (NotificationStore.NotificationCategory dependencyId in Enum.GetValues(typeof(NotificationStore.NotificationCategory)))
 		{
 			dependencies.Add(dependencyId, new Dependency());
 		}
@@ -108,7 +108,7 @@ public class NotificationsManager : System.IDisposable
 
 	public void Dispose()
 	{
-		dependencies = new Dictionary<ZQDCOZe.KfLEJNA, Dependency>();
+		dependencies = new Dictionary<NotificationStore.NotificationCategory, Dependency>();
 		notifications.Clear();
 		ProfileManager.OnProfileLoadedFirstTime -= OnProfileLoadedFirstTime;
 		notificationWebSocket.OnNewNotification -= OnNewNotificationRecieved;
@@ -206,10 +206,10 @@ public class NotificationsManager : System.IDisposable
 				switch (Notification)
 				{
 					case DataNotification<TeacherInvitationData> _:
-						OnDependencyOrphanNotification(Notification, ZQDCOZe.KfLEJNA.Teachers);
+						OnDependencyOrphanNotification(Notification, NotificationStore.NotificationCategory.Teachers);
 						break;
 					case DataNotification<AssignmentData> _:
-						OnDependencyOrphanNotification(Notification, ZQDCOZe.KfLEJNA.Assignments);
+						OnDependencyOrphanNotification(Notification, NotificationStore.NotificationCategory.Assignments);
 						break;
 				}
 				break;
@@ -217,7 +217,7 @@ public class NotificationsManager : System.IDisposable
 				switch (Notification)
 				{
 					case DataNotification<AssignmentData> _:
-						OnDependencyOrphanNotification(Notification, ZQDCOZe.KfLEJNA.Assignments);
+						OnDependencyOrphanNotification(Notification, NotificationStore.NotificationCategory.Assignments);
 						break;
 				}
 				break;
@@ -279,17 +279,17 @@ public class NotificationsManager : System.IDisposable
 		}
 	}
 
-	private void HandleUnsatisfiedDependency(ZQDCOZe.KfLEJNA Id)
+	private void HandleUnsatisfiedDependency(NotificationStore.NotificationCategory Id)
 	{
 		// Any state other than Ready, including CurrentlyFetching, starts another fetch.
 		if (dependencies[Id].CurrentState != Dependency.State.Ready)
 		{
 			switch (Id)
 			{
-				case ZQDCOZe.KfLEJNA.Teachers:
+				case NotificationStore.NotificationCategory.Teachers:
 					teacherDependency.TryFetchTeachers();
 					break;
-				case ZQDCOZe.KfLEJNA.Assignments:
+				case NotificationStore.NotificationCategory.Assignments:
 					assignmentDependency.TryFetchAssignments();
 					break;
 			}
@@ -301,13 +301,13 @@ public class NotificationsManager : System.IDisposable
 	private void QueryForMissingDependencies()
 	{
 		currentState = State.WaitingForDependencies;
-		foreach (ZQDCOZe.KfLEJNA dependencyId in Enum.GetValues(typeof(ZQDCOZe.KfLEJNA)))
+		foreach (NotificationStore.NotificationCategory dependencyId in Enum.GetValues(typeof(NotificationStore.NotificationCategory)))
 		{
 			HandleUnsatisfiedDependency(dependencyId);
 		}
 	}
 
-	private void OnDependencyOrphanNotification(Notification Notification, ZQDCOZe.KfLEJNA Id)
+	private void OnDependencyOrphanNotification(Notification Notification, NotificationStore.NotificationCategory Id)
 	{
 		// Queued before the fetch is triggered, so the notification is already in the stack when
 		// the success arrives.
@@ -318,11 +318,11 @@ public class NotificationsManager : System.IDisposable
 		}
 	}
 
-	private void OnDependencyUpdated(ZQDCOZe.KfLEJNA Id, ZQDCOZe.cGEJbQe Result)
+	private void OnDependencyUpdated(NotificationStore.NotificationCategory Id, NotificationStore.FetchResult Result)
 	{
 		switch (Result)
 		{
-			case ZQDCOZe.cGEJbQe.Success:
+			case NotificationStore.FetchResult.Success:
 				dependencies[Id].CurrentState = Dependency.State.Ready;
 				if (dependencies[Id].Stack.Count != 0)
 				{
@@ -334,7 +334,7 @@ public class NotificationsManager : System.IDisposable
 					OnAllDependenciesReady();
 				}
 				break;
-			case ZQDCOZe.cGEJbQe.Failure:
+			case NotificationStore.FetchResult.Failure:
 				dependencies[Id].CurrentState = Dependency.State.Failed;
 				CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, DependencyRetryDelaySeconds, () => { this.HandleUnsatisfiedDependency(Id); });
 				break;

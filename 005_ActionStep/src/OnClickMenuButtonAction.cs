@@ -3,11 +3,15 @@
 /// </summary>
 public class OnClickMenuButtonAction : MenuButtonAction
 {
-    public OnClickMenuButtonAction(string text, System.Action action)
+    public OnClickMenuButtonAction(string text, System.Action action, bool isDefault = false)
         : base(text)
     {
         Action = action;
+        IsDefault = isDefault;
     }
 
     public System.Action Action { get; private set; }
+
+    /// <summary>In an expandable button's row, the child clicked when the row is focused.</summary>
+    public bool IsDefault { get; private set; }
 }

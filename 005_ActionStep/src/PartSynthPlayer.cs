@@ -72,7 +72,7 @@ public class PartSynthPlayer : NotePlayer, IDisposable
     // instrument setting.
     if (part.MidiInstrument != null && part.MidiInstrument.Length > 0 && (part.MidiInstrument[0] != null && !string.IsNullOrEmpty(part.MidiInstrument[0].MidiProgram)) && int.TryParse(part.MidiInstrument[0].MidiProgram, out result))
       return (MidiUtilities.MidiInstrument) result;
-    switch (InstrumentSettings.LegacyCurrentInstrument)
+    switch (ProfileManager.CurrentInstrument)
     {
       case Instrument.Guitar:
         return MidiUtilities.MidiInstrument.AcousticGuitarNylon;
@@ -84,7 +84,7 @@ public class PartSynthPlayer : NotePlayer, IDisposable
       case Instrument.Voice:
         if (voiceType.HasValue)
           return SynthFactory.MidiInstrumentForVoice(voiceType.Value);
-        return MidiUtilities.MidiInstrument.Voice;
+        return MidiUtilities.MidiInstrument.VoiceOohs;
       default:
         return MidiUtilities.MidiInstrument.AcousticGrandPiano;
     }

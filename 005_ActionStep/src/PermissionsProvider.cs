@@ -4,20 +4,20 @@ using UniRx;
 /// Subclasses implement the three abstract members; the named shortcuts only pass a fixed
 /// permission type.
 /// </summary>
-public abstract class PermissionsProvider : FRZDReB
+public abstract class PermissionsProvider : IPermissions
 {
-    public abstract WbNLYOB For(CAAROWA permissionType);
+    public abstract PermissionStatus For(PermissionType permissionType);
     /// <summary>
     /// The request result arrives through the observable.
     /// </summary>
-    public abstract IObservable<WbNLYOB> RequestPermissionFor(CAAROWA permissionType);
+    public abstract IObservable<PermissionStatus> RequestPermissionFor(PermissionType permissionType);
     public abstract void OpenApplicationSettings();
 
-    public WbNLYOB ForMicrophone => For(CAAROWA.Microphone);
-    public WbNLYOB ForVideoCapture => For(CAAROWA.VideoCapture);
-    public WbNLYOB ForSystemPhotoGallery => For(CAAROWA.SystemPhotoGallery);
+    public PermissionStatus ForMicrophone => For(PermissionType.Microphone);
+    public PermissionStatus ForVideoCapture => For(PermissionType.VideoCapture);
+    public PermissionStatus ForSystemPhotoGallery => For(PermissionType.SystemPhotoGallery);
 
-    public IObservable<WbNLYOB> RequestPermissionForMicrophone() => RequestPermissionFor(CAAROWA.Microphone);
-    public IObservable<WbNLYOB> RequestPermissionForVideoCapture() => RequestPermissionFor(CAAROWA.VideoCapture);
-    public IObservable<WbNLYOB> RequestPermissionForSystemPhotoGallery() => RequestPermissionFor(CAAROWA.SystemPhotoGallery);
+    public IObservable<PermissionStatus> RequestPermissionForMicrophone() => RequestPermissionFor(PermissionType.Microphone);
+    public IObservable<PermissionStatus> RequestPermissionForVideoCapture() => RequestPermissionFor(PermissionType.VideoCapture);
+    public IObservable<PermissionStatus> RequestPermissionForSystemPhotoGallery() => RequestPermissionFor(PermissionType.SystemPhotoGallery);
 }

@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class PlaySoundOnTrigger : MonoBehaviour
 {
-	public SoundManager.Sounds sound;
+	public MenuSounds.Sound sound;
 	public bool trigger;
     private int replayCounter = 0;
     public float volume = 1.0f;
@@ -16,7 +16,7 @@ public class PlaySoundOnTrigger : MonoBehaviour
 	{
 		if(trigger && replayCounter == 0)
 		{
-            SoundManager.PlaySound(sound, volume, false);
+            MenuSounds.Play(sound, volume, false);
 			trigger = false;
             replayCounter = replayTimeout;
 		} 

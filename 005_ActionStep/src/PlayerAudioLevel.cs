@@ -33,6 +33,9 @@ public class PlayerAudioLevel : IDisposable
 
     public float LastTimeReallyHeardSomething { get; private set; }
 
+    /// <summary>The level last reported (0 before any).</summary>
+    public float playerAudioLevel { get; private set; }
+
     public float LastTimeLow()
     {
         return lastTimeLow;
@@ -61,6 +64,7 @@ public class PlayerAudioLevel : IDisposable
     private void OnLevel(float level)
     {
         float now = Time.realtimeSinceStartup;
+        playerAudioLevel = level;
         if (level > LowLevel)
         {
             lastTimeLow = now;

@@ -112,6 +112,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
         SetupEnvironment();
 
         LocalSettings.Initialize();
+        PrivarenSettings.LoadFromPlayerPrefs();
         // Each time the engine reports running, its current settings string is stored, so a
         // watchdog restart reuses the last configuration that ran.
         AudioEngine.Instance.Running.WhereTrue().SelectMany(_ => AudioEngine.Instance.GetSettingsString()).Subscribe(s => {
@@ -247,6 +248,8 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
                 transform.parent = this.transform;
 
                 ComponentExtensions.CreateGameObjectWithComponent<SyllabusManager>(transform);
+                // The teacher side of the profile (the settings page's teacher rows listen to it).
+                ComponentExtensions.CreateGameObjectWithComponent<TeacherProfileManager>(transform);
                 yield return null;
 
                 ComponentExtensions.CreateGameObjectWithComponent<KeyboardInputHandler>(transform);
@@ -328,6 +331,8 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
         LanleTor.Instance.Shutdown();
         monniHandler.Disconnect();
         UnregisterSingleton();
+        // The MIDI feeder made in Awake goes with this object; a reloaded scene's initializer makes its own.
+        MidiInputFeeder.Instance?.Dispose();
 
         SessionTimer.Shutdown();
         DownloadQueue.Shutdown();

@@ -306,6 +306,8 @@ public class PrivarenSettings
             // reset to 1 during loading.
             PrivarenSettings.UserInputGain = PlayerPrefs.GetFloat("inputLevelMax", 1f);
             PrivarenSettings.UserInputNoiseFloor = PlayerPrefs.GetFloat("inputLevelMin", 1f);
+            // The finger and note colours take the stored colour-blindness mode.
+            KeyboardFingerColor.CacheCurrentColorBlindnessMode();
         }
         catch (System.Exception ex)
         {
@@ -796,7 +798,7 @@ public class PrivarenSettings
     public static ColorBlindness ColorBlindnessMode
     {
         get { return colorBlindness.Value; }
-        set { colorBlindness.Value = value; }
+        set { colorBlindness.Value = value; KeyboardFingerColor.CacheCurrentColorBlindnessMode(); }
     }
 
     /// <summary>Whether the push toggle's first switch-on (and its delayed refresh) is still to come.</summary>

@@ -91,7 +91,7 @@ public class ProfileActivityGoalView : MonoBehaviour
 				PlatformDefines.Standalone ? "Click on" : "Tap"),
 			YUIFloatingBoxAnchor.Side.Top,
 			0f,
-			YUIFloatingBoxOptions.ShowOnStart | YUIFloatingBoxOptions.PlayPointingAnimation,
+			TooltipOptions.ShowOnStart | TooltipOptions.PlayPointingAnimation,
 			null);
 		// Take(1) limits the handler to the first close, so the flag is set and the hint is
 		// disposed only once; AddTo ties the subscription to this view's lifetime.

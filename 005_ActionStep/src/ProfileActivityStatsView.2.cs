@@ -30,7 +30,7 @@ public class ProfileActivityStatsView : MonoBehaviour
         activitySelector.Initialize((int)activity.GoalActivity.Type);
         activitySelector.SelectedIndex.Subscribe(index => ProfileActivityView.ActivityType.Value = (ActivityType)index);
 
-        subheading.rectTransform.AnnotateOnHover(string.Format("Play min. <b>{0}</b> days / week\nfor the best learning results.", ActivityData.ActiveDaysTarget), YUIFloatingBoxAnchor.Side.Bottom, 0, TopMenuPage<ProfileActivityMenuPage>.NotificationHandler.NotificationCount > 0 ? YUIFloatingBoxOptions.ShowOnStart : YUIFloatingBoxOptions.None);
+        subheading.rectTransform.AnnotateOnHover(string.Format("Play min. <b>{0}</b> days / week\nfor the best learning results.", ActivityData.ActiveDaysTarget), YUIFloatingBoxAnchor.Side.Bottom, 0, TopMenuPage<ProfileActivityMenuPage>.NotificationHandler.NotificationCount > 0 ? TooltipOptions.ShowOnStart : TooltipOptions.None);
 
         // ReactiveProperty emits its current value on subscribe, so the graph is plotted once
         // immediately. It replots on either change, even though Plot only takes granularity.

@@ -36,8 +36,8 @@ public class ProfileImageDownloader : MonoBehaviour
 			return;
 		}
 
-		ProfileImageRequest.Create(null, ProfileImageRequest.ImageLoadingSize.S)
-			.Process(tex =>
+		ProfileImageLoader.LoadProfileImage(ProfileImageLoader.GetProfileImageUrl(null, ProfileImageLoader.ImageSize.S),
+			tex =>
 			{
 				// Unity's null check: the component may be destroyed before the download finishes.
 				if (this != null)

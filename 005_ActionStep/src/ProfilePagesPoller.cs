@@ -80,7 +80,7 @@ public class ProfilePagesPoller : MonoBehaviour
         yield return new WaitForSeconds(PollingIntervalInSeconds);
 
         // Polling the profile changes from server.
-        var request = new JsonApiRequest("/users/profile/updated", HTTPMethods.Post, null, true);
+        var request = new RestRequest("/users/profile/updated", HTTPMethods.Post, null, true);
         request.Execute<UpdatedResponse>(OnPollRequestResponse);
     }
 
@@ -101,13 +101,13 @@ public class ProfilePagesPoller : MonoBehaviour
             //Update the profile provider with new data.
             if (changes.Email != null)
             {
-                SingletonBehaviour<ProfileManager>.Instance.Current.Email = changes.Email;
+                SingletonBehaviour<ProfileManager>.Instance.Current.SetEmail(changes.Email);
                 refreshNeeded = true;
             }
 
             if (changes.Username != null)
             {
-                SingletonBehaviour<ProfileManager>.Instance.Current.Username = changes.Username;
+                SingletonBehaviour<ProfileManager>.Instance.Current.SetUsername(changes.Username);
                 refreshNeeded = true;
             }
 

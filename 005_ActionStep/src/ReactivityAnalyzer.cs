@@ -1,5 +1,4 @@
 using System;
-using Drasaren.Evaluation;
 using Drasaren.WelEvaluator;
 using UniRx;
 using UnityEngine;
@@ -34,7 +33,7 @@ public abstract class ReactivityAnalyzer : IDisposable
 	{
 		totalEventCount = exerciseData.ReadOnlyEvents.Count;
 		// Reset is registered here and unregistered in Dispose with the same delegate.
-		SYAaOCA.JWYZJFe(SYAaOCA.ZZfffQe.ExerciseEvaluationReset, Reset);
+		GlobalEventSystem.RegisterListener(GlobalEventSystem.GlobalEvent.ExerciseEvaluationReset, Reset);
 		ExerciseSong.DoWithSongAndEvaluatorWhenInitialized((song, evaluator) =>
 		{
 			// Drops any earlier subscription so repeated initialization doesn't count events
@@ -46,7 +45,7 @@ public abstract class ReactivityAnalyzer : IDisposable
 
 	public virtual void Dispose()
 	{
-		SYAaOCA.cXbHAMe(SYAaOCA.ZZfffQe.ExerciseEvaluationReset, Reset);
+		GlobalEventSystem.UnregisterListener(GlobalEventSystem.GlobalEvent.ExerciseEvaluationReset, Reset);
 		DisposeSubscription();
 	}
 
@@ -85,17 +84,17 @@ public abstract class ReactivityAnalyzer : IDisposable
 		Disposable.SafeDispose(ref evaluationSubscription);
 	}
 
-	protected static float GetTimingScore(WIYAHGB timing)
+	protected static float GetTimingScore(GradeBitTimings timing)
 	{
 		switch (timing)
 		{
-			case (WIYAHGB.Perfect):
+			case (GradeBitTimings.Perfect):
 				return 1.0f;
-			case (WIYAHGB.BitEarly):
-			case (WIYAHGB.BitLate):
+			case (GradeBitTimings.BitEarly):
+			case (GradeBitTimings.BitLate):
 				return 0.85f;
-			case (WIYAHGB.Early):
-			case (WIYAHGB.Late):
+			case (GradeBitTimings.Early):
+			case (GradeBitTimings.Late):
 				return 0.7f;
 			default:
 				return 0.0f;

@@ -74,7 +74,7 @@ public class ReplayKitGameplayRecorder : GameplayRecorderBase
         privateSharedInstance.OnRecordingDidFail.OnNext(description);
         // Session may be null when no session is active, and then only OnRecordingDidFail sees the
         // failure.
-        privateSharedInstance.Session?.OnError($"{reason}::{description}");
+        privateSharedInstance.Session?.RecordingDidFail($"{reason}::{description}");
     }
     #endregion
 
@@ -111,7 +111,7 @@ public class ReplayKitGameplayRecorder : GameplayRecorderBase
         }
     }
 
-    public override void StartRecording(bool recordUserInput, MissionGameplayController gameplayController)
+    public override void StartRecording(bool recordUserInput, GameplayRecordingSession gameplayController)
     {
         base.StartRecording(recordUserInput, gameplayController);
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using DSP2;
 
 public class ResultMusicPlayer
 {
@@ -16,35 +15,35 @@ public class ResultMusicPlayer
 
     public void PlaySuccessMusic()
     {
-        PlayResultMusic(NGaSVFf.WOVOAbB.SES_SuccessSound, NGaSVFf.WOVOAbB.SES_SuccessLoop);
+        PlayResultMusic(SoundClips.ClipId.SES_SuccessSound, SoundClips.ClipId.SES_SuccessLoop);
     }
 
     public void PlayFailMusic()
     {
-        PlayResultMusic(NGaSVFf.WOVOAbB.SES_FailSound, NGaSVFf.WOVOAbB.SES_FailLoop, 0.6f);
+        PlayResultMusic(SoundClips.ClipId.SES_FailSound, SoundClips.ClipId.SES_FailLoop, 0.6f);
     }
 
     public void PlayNormalMusic()
     {
-        PlayResultMusic(NGaSVFf.WOVOAbB.SES_SuccessSound, NGaSVFf.WOVOAbB.SES_NormalLoop);
+        PlayResultMusic(SoundClips.ClipId.SES_SuccessSound, SoundClips.ClipId.SES_NormalLoop);
     }
 
-    private void PlayResultMusic(NGaSVFf.WOVOAbB introSound, NGaSVFf.WOVOAbB loopSound, float loopStartFraction = 0.7f)
+    private void PlayResultMusic(SoundClips.ClipId introSound, SoundClips.ClipId loopSound, float loopStartFraction = 0.7f)
     {
         musicRoutine = CoroutineRunner.Instance.StartCoroutine(PlayMusicRoutine(introSound, loopSound, loopStartFraction));
     }
 
-    private IEnumerator PlayMusicRoutine(NGaSVFf.WOVOAbB introSound, NGaSVFf.WOVOAbB loopSound, float loopStartFraction = 0.7f)
+    private IEnumerator PlayMusicRoutine(SoundClips.ClipId introSound, SoundClips.ClipId loopSound, float loopStartFraction = 0.7f)
     {
         // While an advert is shown, nothing is loaded or played for this request.
-        if (InterpolatedMenuPage<AdvertisementMenuPage>.Visible)
+        if (InterpolatedMenuPage<AdvertisementMenuPage>.Visible.Value)
         {
             yield break;
         }
         yield return new WaitForSeconds(0.1f);
         AudioEngine instance = AudioEngine.Instance;
-        introClip = RRHKFWA.dUQAPKe(instance, introSound);
-        loopClip = RRHKFWA.dUQAPKe(instance, loopSound);
+        introClip = SoundClips.LoadSoundClip(instance, introSound);
+        loopClip = SoundClips.LoadSoundClip(instance, loopSound);
         introClip.Play(1f, false);
         // The loop starts at a fraction of the intro's length and overlaps its tail: a 4 s intro
         // at the default 0.7 starts the loop at 2.8 s.
@@ -52,7 +51,7 @@ public class ResultMusicPlayer
         loopClip.Play(1f, true);
     }
 
-    public void PlayDelayedSound(NGaSVFf.WOVOAbB sound, float delay)
+    public void PlayDelayedSound(SoundClips.ClipId sound, float delay)
     {
         if (delayedClip != null)
         {
@@ -66,7 +65,7 @@ public class ResultMusicPlayer
             delayedClip.Dispose();
         }
 
-        delayedClip = RRHKFWA.dUQAPKe(AudioEngine.Instance, sound);
+        delayedClip = SoundClips.LoadSoundClip(AudioEngine.Instance, sound);
         delayedSoundRoutine = CoroutineRunner.Instance.StartCoroutine(DelayedSoundRoutine(delay));
     }
 
@@ -74,7 +73,7 @@ public class ResultMusicPlayer
     {
         yield return new WaitForSeconds(delay);
         // The advert is checked again after the wait, since one may have opened in the meantime.
-        if (delayedClip != null && !InterpolatedMenuPage<AdvertisementMenuPage>.Visible)
+        if (delayedClip != null && !InterpolatedMenuPage<AdvertisementMenuPage>.Visible.Value)
         {
             delayedClip.Play();
         }

@@ -13,7 +13,7 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 
 	public const string MainSyllabusVersionDraft = "draft";
 
-	private VeOPTIf _sillabus;
+	private Syllabus _sillabus;
 
 	private bool _loaded;
 
@@ -21,7 +21,7 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 
 	private string _syllabusVersion = "main";
 
-	public VeOPTIf Sillabus => _sillabus;
+	public Syllabus Sillabus => _sillabus;
 
 	public string SyllabusVersion => _syllabusVersion;
 
@@ -105,7 +105,7 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 	private void ResetLoadedData()
 	{
 		cYZcICe.KASDeDA();
-		YMKKWae.aWLKZaf();
+		ExerciseDataLoader.ClearExerciseCache();
 	}
 
 	private void OnGetSillabusFinished(ApiResponse response)
@@ -131,7 +131,7 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 		_sillabus = null;
 		try
 		{
-			_sillabus = VeOPTIf.cOWHCEf(ProfileManager.CurrentInstrument, data);
+			_sillabus = new Syllabus(ProfileManager.CurrentInstrument, data);
 			List<object> songs = ConversionHelper.Get<List<object>>(data, "songs", false);
 			if (songs == null)
 			{
@@ -153,7 +153,7 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 		}
 		// Saved progress is applied only once songs are parsed, before the syllabus is marked as
 		// loaded.
-		GAVQdQA.HYZcSNe(_sillabus, SingletonBehaviour<ProfileManager>.Instance.Current);
+		_sillabus.LoadProgress(SingletonBehaviour<ProfileManager>.Instance.Current);
 		_loaded = true;
 		_loading = false;
 		if (SillabusManager.OnSillabusLoadFinished != null)

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using InputType = TroubleshootInstrumentType;
 
 /// <summary>
 /// Shows the too-loud hints that fit the current instrument, the input type picked in clippingMenu
@@ -56,9 +57,9 @@ public class SolveScreenTroubleshootClipping : MonoBehaviour
 
         Instrument instrument = ProfileManager.CurrentInstrument;
         string instrumentName = instrument.ToString().ToLower();
-        // A MIDI keyboard on MIDI input is labelled "keyboard"; everything else uses the
-        // lower-case enum name.
-        if (instrument == Instrument.MidiKeyboard && instrumentType == InputType.MIDI)
+        // A piano on MIDI input is labelled "keyboard"; everything else uses the lower-case
+        // enum name.
+        if (instrument == Instrument.Piano && instrumentType == InputType.MIDI)
             LabelInstrument.GetComponent<Text>().text = "keyboard";
         else
             LabelInstrument.GetComponent<Text>().text = instrumentName;
@@ -82,7 +83,7 @@ public class SolveScreenTroubleshootClipping : MonoBehaviour
                     PlayingLoud.SetActive(true);
                     HighInput.SetActive(true);
                 }
-                else if (instrument == Instrument.MidiKeyboard)
+                else if (instrument == Instrument.Piano)
                 {
                     PlayingLoud.SetActive(true);
                     HighInput.SetActive(true);
@@ -102,7 +103,7 @@ public class SolveScreenTroubleshootClipping : MonoBehaviour
                     PlayingLoud.SetActive(true);
                 }
 
-                if (instrument == Instrument.MidiKeyboard)
+                if (instrument == Instrument.Piano)
                 {
                     PlayingLoud.SetActive(true);
                 }
@@ -117,7 +118,7 @@ public class SolveScreenTroubleshootClipping : MonoBehaviour
         if (instrumentType == InputType.Electric)
         {
             // Built from the unlowered enum name, e.g. "Adjust Bass volume"; for a keyboard this
-            // gives "Adjust MidiKeyboard volume".
+            // gives "Adjust Piano volume".
             string strumentIs = "Adjust " + instrument + " volume";
             string reason = "The volume knob of your\n Electric " + instrument + " might be turned too loud. Turn it slighthly lower.";
             #region PC
@@ -133,7 +134,7 @@ public class SolveScreenTroubleshootClipping : MonoBehaviour
 
                 }
 
-                if (instrument == Instrument.MidiKeyboard)
+                if (instrument == Instrument.Piano)
                 {
                     HighInput.SetActive(true);
                     AdjustSynthVolume.SetActive(true);
@@ -155,7 +156,7 @@ public class SolveScreenTroubleshootClipping : MonoBehaviour
                     HighInputGuitarAdapter.SetActive(true);
                 }
 
-                if (instrument == Instrument.MidiKeyboard)
+                if (instrument == Instrument.Piano)
                 {
                     AdjustSynthVolume.SetActive(true);
                 }

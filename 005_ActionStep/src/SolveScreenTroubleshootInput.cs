@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using InputType = TroubleshootInstrumentType;
 
 /// <summary>
 /// Shows the no-input or too-quiet hints that fit the current instrument, the input type picked in
@@ -77,9 +78,9 @@ public class SolveScreenTroubleshootInput : MonoBehaviour
 
         Instrument instrument = ProfileManager.CurrentInstrument;
         string instrumentName = instrument.ToString().ToLower();
-        // A MIDI keyboard on MIDI input is labelled "keyboard"; everything else uses the
-        // lower-case enum name.
-        if(instrument == Instrument.MidiKeyboard && instrumentType == InputType.MIDI)
+        // A piano on MIDI input is labelled "keyboard"; everything else uses the lower-case
+        // enum name.
+        if(instrument == Instrument.Piano && instrumentType == InputType.MIDI)
             LabelInstrument.GetComponent<Text>().text = "keyboard";
         else
             LabelInstrument.GetComponent<Text>().text = instrumentName;
@@ -106,7 +107,7 @@ public class SolveScreenTroubleshootInput : MonoBehaviour
                     WrongInput.SetActive(true);
                     LowInput.SetActive(true);
                 }
-                else if (instrument == Instrument.MidiKeyboard)
+                else if (instrument == Instrument.Piano)
                 {
                     WrongInput.SetActive(true);
                     LowInput.SetActive(true);
@@ -127,7 +128,7 @@ public class SolveScreenTroubleshootInput : MonoBehaviour
                     QuietLocation.SetActive(true);
                 }
 
-                else if (instrument == Instrument.MidiKeyboard)
+                else if (instrument == Instrument.Piano)
                 {
                     PlayingSoftly.SetActive(true);
                 }
@@ -164,7 +165,7 @@ public class SolveScreenTroubleshootInput : MonoBehaviour
                     notRecognizedTextObject.text = notRecognizedText;
                 }
 
-                else if (instrument == Instrument.MidiKeyboard)
+                else if (instrument == Instrument.Piano)
                 {
                     // Keyboards on electric input get synth volume and effect hints instead of
                     // plug hints.
@@ -194,7 +195,7 @@ public class SolveScreenTroubleshootInput : MonoBehaviour
                     adjustGuitarVolumeTextObject.text = adjustReason;
                 }
 
-                if (instrument == Instrument.MidiKeyboard)
+                if (instrument == Instrument.Piano)
                 {
                     AdjustSynthVolume.SetActive(true);
                     SynthEffect.SetActive(true);

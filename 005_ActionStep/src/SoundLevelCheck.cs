@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
+using InstrumentType = TroubleshootInstrumentType;
 
 /// <summary>
 /// Shows a gray check mark until the player's audio is heard after the last reset. It then turns

@@ -11,7 +11,7 @@ using Permission = PermissionType;
 /// Bridges permission queries and requests to native iOS code and turns the native callback into an
 /// observable result per request.
 /// </summary>
-public class StoreIOSPermissionService : StorePermissionServiceBase
+public class StoreIOSPermissionService : PermissionsProvider
 {
     /// <summary>
     /// Native callbacks are static, so this holds the service they report to; set on each request,

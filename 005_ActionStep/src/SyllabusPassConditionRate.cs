@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public class SyllabusPassConditionRate
 {
-    private SyllabusPassConditionRate(List<SyllabusPassCondition> conditions, float ratio)
+    private SyllabusPassConditionRate(List<SongPlayInformation> conditions, float ratio)
     {
         this.ratio = ratio;
 
@@ -21,7 +21,7 @@ public class SyllabusPassConditionRate
 
     public int TotalEvents { get; private set; }
 
-    public static SyllabusPassConditionRate Parse(List<SyllabusPassCondition> conditions, float ratio)
+    public static SyllabusPassConditionRate Parse(List<SongPlayInformation> conditions, float ratio)
     {
         SyllabusPassConditionRate partRate = new SyllabusPassConditionRate(conditions, ratio);
         partRate.ComputeRatio();

@@ -1,8 +1,6 @@
 using UnityEngine;
 using Zenject;
 
-using Utilities;
-
 
 public class SyllabusVersionLoader
 {
@@ -24,19 +22,19 @@ public class SyllabusVersionLoader
 
     private bool SwitchInstrumentIfNeeded(Instrument instrument)
     {
-        if (instrument == LegacySingleton<InstrumentManager>.Instance.CurrentInstrument)
+        if (instrument == ProfileManager.CurrentInstrument)
         {
             return false;
         }
 
         SyllabusManager.OnSyllabusLoadFinished += OnSyllabusLoadFinished;
-        LegacySingleton<InstrumentManager>.Instance.SwitchInstrument(instrument, null);
+        SingletonBehaviour<ProfileManager>.Instance.SwitchInstrument(instrument, null);
         return true;
     }
 
     private void LoadSyllabusVersion(string version)
     {
-        SingletonBehaviour<SyllabusManager>.Instance.LoadManuallySyllabusVersion(version, false);
+        SingletonBehaviour<SyllabusManager>.Instance.LoadSpecificVersion(version, false);
     }
 
     private void OnSyllabusLoadFinished(bool success)

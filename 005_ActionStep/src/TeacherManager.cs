@@ -27,7 +27,7 @@ public class TeacherManager : cRCGEfA, IDisposable
 
 	public event Action TeachersUpdatedEvent;
 
-	public event Action<ZQDCOZe.KfLEJNA, ZQDCOZe.cGEJbQe> DependencyUpdatedEvent;
+	public event Action<NotificationStore.NotificationCategory, NotificationStore.FetchResult> DependencyUpdatedEvent;
 
 	public List<TeacherInfo> Teachers { get; private set; }
 
@@ -131,14 +131,14 @@ public class TeacherManager : cRCGEfA, IDisposable
 			TopMenuPage<ProfileSettingsMenuPage>.NotificationHandler.NotificationCount += pendingInvitations - lastPendingInvitations;
 			lastPendingInvitations = pendingInvitations;
 			// Dependency listeners hear Success before TeachersUpdatedEvent fires.
-			OnDependencyUpdate(ZQDCOZe.cGEJbQe.Success);
+			OnDependencyUpdate(NotificationStore.FetchResult.Success);
 			OnTeachersUpdated();
 		}
 		else
 		{
 			// On failure the list and the badge count stay as they were.
 			Debug.LogWarning("Could not fetch teachers! " + response);
-			OnDependencyUpdate(ZQDCOZe.cGEJbQe.Failure);
+			OnDependencyUpdate(NotificationStore.FetchResult.Failure);
 		}
 	}
 
@@ -201,12 +201,12 @@ public class TeacherManager : cRCGEfA, IDisposable
 		}
 	}
 
-	public void OnDependencyUpdate(ZQDCOZe.cGEJbQe status)
+	public void OnDependencyUpdate(NotificationStore.FetchResult status)
 	{
 		// Raised only when someone is subscribed.
 		if (DependencyUpdatedEvent != null)
 		{
-			DependencyUpdatedEvent(ZQDCOZe.KfLEJNA.Teachers, status);
+			DependencyUpdatedEvent(NotificationStore.NotificationCategory.Teachers, status);
 		}
 	}
 

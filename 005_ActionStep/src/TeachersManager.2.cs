@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UniRx;
-using ZQDCOZe;
 
 /// <summary>
 /// Singleton that loads the learner's teachers, handles invitation and revoke requests, and keeps
@@ -12,7 +11,7 @@ using ZQDCOZe;
 public class TeachersManager : cRCGEfA, IDisposable
 {
     public event Action TeachersUpdatedEvent;
-    public event Action<KfLEJNA, cGEJbQe> DependencyUpdatedEvent;
+    public event Action<NotificationStore.NotificationCategory, NotificationStore.FetchResult> DependencyUpdatedEvent;
 
     public List<YNECHIe> Teachers { get; private set; }
 
@@ -109,7 +108,7 @@ public class TeachersManager : cRCGEfA, IDisposable
         {
             UnityEngine.Debug.LogWarning("Could not fetch teachers! " + response);
             // On failure the list and the badge are left as they were.
-            OnDependencyUpdate(cGEJbQe.Failure);
+            OnDependencyUpdate(NotificationStore.FetchResult.Failure);
             return;
         }
 
@@ -127,7 +126,7 @@ public class TeachersManager : cRCGEfA, IDisposable
         notifiedPendingInvitations = pendingInvitations;
 
         // Listeners are told only after the list is sorted and the badge is updated.
-        OnDependencyUpdate(cGEJbQe.Success);
+        OnDependencyUpdate(NotificationStore.FetchResult.Success);
 
         NotifyTeachersUpdated();
     }
@@ -189,9 +188,9 @@ public class TeachersManager : cRCGEfA, IDisposable
         }
     }
 
-    public void OnDependencyUpdate(cGEJbQe status)
+    public void OnDependencyUpdate(NotificationStore.FetchResult status)
     {
-        DependencyUpdatedEvent?.Invoke(KfLEJNA.Teachers, status);
+        DependencyUpdatedEvent?.Invoke(NotificationStore.NotificationCategory.Teachers, status);
     }
 
     private void NotifyTeachersUpdated()

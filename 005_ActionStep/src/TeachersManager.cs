@@ -47,7 +47,7 @@ public class TeachersManager : SingletonBehaviour<TeachersManager>, cRCGEfA
 
 	public event Action TeachersUpdatedEvent;
 
-	public event Action<ZQDCOZe.KfLEJNA, ZQDCOZe.cGEJbQe> DependencyUpdatedEvent;
+	public event Action<NotificationStore.NotificationCategory, NotificationStore.FetchResult> DependencyUpdatedEvent;
 
 	private void Awake()
 	{
@@ -126,7 +126,7 @@ public class TeachersManager : SingletonBehaviour<TeachersManager>, cRCGEfA
 		{
 			Debug.LogWarning("Could not fetch teachers! " + result);
 			// On failure the previous list stays in place and no teachers-updated event fires.
-			OnDependencyUpdate(ZQDCOZe.cGEJbQe.Failure);
+			OnDependencyUpdate(NotificationStore.FetchResult.Failure);
 			return;
 		}
 		Teachers = result.Data.Teachers;
@@ -139,7 +139,7 @@ public class TeachersManager : SingletonBehaviour<TeachersManager>, cRCGEfA
 		// now subtracts 2.
 		TopMenuPage<ProfileSettingsMenuPage>.NotificationHandler.NotificationCount += pendingInvitations - lastPendingInvitationsCount;
 		lastPendingInvitationsCount = pendingInvitations;
-		OnDependencyUpdate(ZQDCOZe.cGEJbQe.Success);
+		OnDependencyUpdate(NotificationStore.FetchResult.Success);
 		OnTeachersChanged();
 	}
 
@@ -200,11 +200,11 @@ public class TeachersManager : SingletonBehaviour<TeachersManager>, cRCGEfA
 		}
 	}
 
-	public void OnDependencyUpdate(ZQDCOZe.cGEJbQe newState)
+	public void OnDependencyUpdate(NotificationStore.FetchResult newState)
 	{
 		if (this.DependencyUpdatedEvent != null)
 		{
-			this.DependencyUpdatedEvent(ZQDCOZe.KfLEJNA.Teachers, newState);
+			this.DependencyUpdatedEvent(NotificationStore.NotificationCategory.Teachers, newState);
 		}
 	}
 

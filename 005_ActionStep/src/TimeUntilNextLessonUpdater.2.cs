@@ -15,7 +15,7 @@ public class TimeUntilNextLessonUpdater : MonoBehaviour
 		// timeLabel wins over label.
 		if (seconds != lastSecondsUpdated)
 		{
-			string formatTime = PlaytimeManager.FormatSecondsToHoursMinutesAndSeconds( seconds );
+			string formatTime = AdLessonController.FormatTime( seconds );
 			
 			if (timeLabel != null)
 			{

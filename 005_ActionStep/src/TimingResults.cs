@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using JsonFx.Json;
+using DurationBasedSongProgressInfo = SongPlayInformation;
+using TimingCategory = GradeBitTimings;
 
 /// <summary>
 /// Holds five counters, indexed by TimingCategory cast to int.

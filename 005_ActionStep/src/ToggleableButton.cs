@@ -33,12 +33,12 @@ public class ToggleableButton : MonoBehaviour
         IsActivated = isActive;
         if (IsActivated)
         {
-            text.color = Dalvarel.Colors.Grey1;
+            text.color = Colors.Grey1;
             backgroundImage.sprite = activeBgSprite;
         }
         else
         {
-            text.color = Dalvarel.Colors.Green;
+            text.color = Colors.Green;
             backgroundImage.sprite = inActiveBgSprite;
         }
     }

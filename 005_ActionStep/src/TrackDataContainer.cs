@@ -1,4 +1,6 @@
 using System;
+using SongWithScore = ExerciseDataNew;
+using BackingTrackAudio = BackingTrackSong;
 
 public class TrackDataContainer : IDisposable
 {

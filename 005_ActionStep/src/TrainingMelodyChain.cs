@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine;
+using TrainingPhraseInfo = MinigameTaskBase;
+using MelodyChaining = ChainingType;
+using TrainingMelodyChainMidiNoteType = MelodyListNoteType;
 
 public class TrainingMelodyChain : TrainingPhraseInfo
 {
@@ -23,10 +26,10 @@ public class TrainingMelodyChainMidiInfo
         switch (Type)
         {
             default:
-            case TrainingMelodyChainMidiNoteType.Static:
+            case TrainingMelodyChainMidiNoteType.C:
                 return BestCMidiNote + MidiOffset;
-            case TrainingMelodyChainMidiNoteType.RelativeToDeviationCenter:
-                return Utils.ClosestValueInScale(VoiceInfo.Scale.Infinite, lowestMidiValue, heighestMidiValie) + MidiOffset;
+            case TrainingMelodyChainMidiNoteType.OffsetFromBase:
+                return VoiceRangeHelper.GetOctaveStartClosestToRangeCenter(0, lowestMidiValue, heighestMidiValie) + MidiOffset;
         }
     }
 }

@@ -79,7 +79,7 @@ public class TrainingPianoRollStepVisualization
 
 public class TrainingPianoRollMidiValue
 {
-	public MidiValueType Type { get; set; }
+	public GridPositionMode Type { get; set; }
 	public float NormalizedOffset { get; set; }
 	public int MidiValue { get; set; }
 	public int MidiOffset { get; set; }
@@ -95,25 +95,25 @@ public class TrainingPianoRollMidiValue
 	{
         switch (Type)
         {
-            case MidiValueType.Invalid:
+            case GridPositionMode.Invalid:
                 // Invalid and unknown types both fall back to 48.
                 return 48;
-            case MidiValueType.Normalized:
+            case GridPositionMode.Normalized:
                 var lengthOfMidiRange = highestMidiNoteInStep - lowestMidiNoteInStep;
                 return lowestMidiNoteInStep + Mathf.RoundToInt(lengthOfMidiRange * NormalizedOffset);
-            case MidiValueType.OffsetFromBase:
+            case GridPositionMode.OffsetFromBase:
                 return lowestMidiNoteInStep + MidiOffset;
-            case MidiValueType.OffsetFromMiddle:
+            case GridPositionMode.OffsetFromMiddle:
                 // Integer division rounds down: (48 + 73) / 2 = 60.
                 var middle = (lowestMidiNoteInStep + highestMidiNoteInStep) / 2;
                 return middle + MidiOffset;
-            case MidiValueType.OffsetFromTop:
+            case GridPositionMode.OffsetFromTop:
                 // Counted downward from the top, unlike the other offsets.
                 return highestMidiNoteInStep - MidiOffset;
-            case MidiValueType.OffsetFromBestC:
+            case GridPositionMode.OffsetFromBestC:
                 var bestC = VoiceRangeHelper.GetOctaveStartClosestToRangeCenter(0, lowestMidiNoteInStep, highestMidiNoteInStep);
                 return bestC + MidiOffset;
-            case MidiValueType.Absolute:
+            case GridPositionMode.Absolute:
                 return MidiValue;
             default:
                 return 48;

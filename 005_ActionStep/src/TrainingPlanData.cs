@@ -9,7 +9,7 @@ public class PlanSkillData
 /// <summary>
 /// Skills map by index to graph axes and title labels.
 /// </summary>
-public class TrainingPlanData : UfXTcHB
+public class TrainingPlanData : ApiModel
 {
     public string TrainingPlanOverview { get; set; }
     public List<PlanSkillData> UserSkills { get; set; }

@@ -1,6 +1,7 @@
 using System.Xml.Serialization;
 using UniRx;
 using UnityEngine;
+using MelodyChaining = ChainingType;
 
 /// <summary>
 /// Points go into BufferedScore per hit and reach Score only when a chain ends, multiplied by the

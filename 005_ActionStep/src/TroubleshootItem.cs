@@ -16,7 +16,7 @@ public class TroubleshootItem : UnityEngine.MonoBehaviour
 
 	private void OnEnable()
 	{
-		bool flag = LegacyProfile.LegacyCurrentInstrument == Instrument.Voice;
+		bool flag = ProfileManager.CurrentInstrument == Instrument.Voice;
 		if (!flag)
 		{
 			return;

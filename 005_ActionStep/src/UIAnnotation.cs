@@ -7,6 +7,8 @@ using UniRx.Triggers;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using UIAnnotationAnchor = YUIFloatingBoxAnchor.Side;
+using UIAnnotationGroupAttrs = AnnotationGroupProperties;
 
 /// <summary>
 /// Hint bubble placed beside a control. Annotations can be tagged into groups with shared
@@ -23,7 +25,7 @@ public sealed class UIAnnotation : MonoBehaviour
     /// OnDestroy calls.
     /// </summary>
     private static readonly Dictionary<string, List<UIAnnotation>>      TaggedGroups     = new Dictionary<string, List<UIAnnotation>>();
-    private static readonly Dictionary<string, AnnotationGroupProperties> GroupAttributes  = new Dictionary<string, AnnotationGroupProperties>();
+    private static readonly Dictionary<string, UIAnnotationGroupAttrs> GroupAttributes  = new Dictionary<string, UIAnnotationGroupAttrs>();
 
     private static UIAnnotation prototype;
     
@@ -41,7 +43,7 @@ public sealed class UIAnnotation : MonoBehaviour
     private Image[] arrowImages;
 
     private RectTransform parent;
-    private YUIFloatingBoxAnchor.Side anchor;
+    private UIAnnotationAnchor anchor;
     private float anchorOffset;
 
     private Vector3 defaultLocalPosition;
@@ -92,7 +94,7 @@ public sealed class UIAnnotation : MonoBehaviour
         set { label.text = value; }
     }
 
-    public static UIAnnotation Create(RectTransform parent, string message, YUIFloatingBoxAnchor.Side anchor, bool usePointingAnimation, float anchorOffset = 0F, Color32? color = null)
+    public static UIAnnotation Create(RectTransform parent, string message, UIAnnotationAnchor anchor, bool usePointingAnimation, float anchorOffset = 0F, Color32? color = null)
     {
         // Position and visibility are applied one frame later in Setup, after layout has run.
         var annotation = parent.InstantiateUGUI(Prototype);
@@ -112,7 +114,7 @@ public sealed class UIAnnotation : MonoBehaviour
 
         return annotation;
     }
-    public static UIAnnotation Create(Selectable owner, string message, YUIFloatingBoxAnchor.Side anchor, bool isShownOnStart, bool usePointingAnimation, float anchorOffset = 0F, Color32? color = null)
+    public static UIAnnotation Create(Selectable owner, string message, UIAnnotationAnchor anchor, bool isShownOnStart, bool usePointingAnimation, float anchorOffset = 0F, Color32? color = null)
     {
         var annotation = Create(owner.GetComponent<RectTransform>(), message, anchor, usePointingAnimation, anchorOffset, color);
         annotation.isShownOnStart = isShownOnStart;
@@ -127,7 +129,7 @@ public sealed class UIAnnotation : MonoBehaviour
     /// Must run before Tag. Re-registering replaces the attributes but keeps existing members.
     /// Returns the tag for chaining.
     /// </summary>
-    public static string RegisterGroup(string groupTag, AnnotationGroupProperties attributes)
+    public static string RegisterGroup(string groupTag, UIAnnotationGroupAttrs attributes)
     {
         if (!TaggedGroups.ContainsKey(groupTag))
         {
@@ -178,7 +180,7 @@ public sealed class UIAnnotation : MonoBehaviour
 
         // With SingleMemberDismissesAll the group path dismisses every member, this one included,
         // so it must not be dismissed again here.
-        var shouldDismiss = !TryApplyingGroupAttribute(AnnotationGroupProperties.SingleMemberDismissesAll);
+        var shouldDismiss = !TryApplyingGroupAttribute(UIAnnotationGroupAttrs.SingleMemberDismissesAll);
 
         if (shouldDismiss)
         {
@@ -244,10 +246,10 @@ public sealed class UIAnnotation : MonoBehaviour
 
         switch (anchor)
         {
-            case YUIFloatingBoxAnchor.Side.Top: pointingPosition += Vector3.down * PointingOffset; break;
-            case YUIFloatingBoxAnchor.Side.Right: pointingPosition += Vector3.left * PointingOffset; break;
-            case YUIFloatingBoxAnchor.Side.Bottom: pointingPosition += Vector3.up * PointingOffset; break;
-            case YUIFloatingBoxAnchor.Side.Left: pointingPosition += Vector3.right * PointingOffset; break;
+            case UIAnnotationAnchor.Top: pointingPosition += Vector3.down * PointingOffset; break;
+            case UIAnnotationAnchor.Right: pointingPosition += Vector3.left * PointingOffset; break;
+            case UIAnnotationAnchor.Bottom: pointingPosition += Vector3.up * PointingOffset; break;
+            case UIAnnotationAnchor.Left: pointingPosition += Vector3.right * PointingOffset; break;
         }
 
         // Killing the old loop prevents two sequences fighting over the position.
@@ -293,28 +295,28 @@ public sealed class UIAnnotation : MonoBehaviour
         
         switch (anchor)
         {
-            case YUIFloatingBoxAnchor.Side.Top:
+            case UIAnnotationAnchor.Top:
                 
                 rectTransform.pivot = new Vector2(0.5F, 0F);
                 rectTransform.localPosition += Vector3.Scale(parentSize, new Vector3(0F, 1F - parentPivot.y)) + (Vector3.up * anchorOffset);
                 mainLayoutGroup.childAlignment = TextAnchor.MiddleCenter;
                 break;
                
-            case YUIFloatingBoxAnchor.Side.Right:
+            case UIAnnotationAnchor.Right:
                 
                 rectTransform.pivot = new Vector2(0F, 0.5F);
                 rectTransform.localPosition += Vector3.Scale(parentSize, new Vector3(1F - parentPivot.x, 0F)) + (Vector3.right * anchorOffset);
                 mainLayoutGroup.childAlignment = TextAnchor.MiddleLeft;
                 break;
             
-            case YUIFloatingBoxAnchor.Side.Bottom:
+            case UIAnnotationAnchor.Bottom:
                 
                 rectTransform.pivot = new Vector2(0.5F, 1F);
                 rectTransform.localPosition += -Vector3.Scale(parentSize, new Vector3(0F, parentPivot.y)) + (Vector3.down * anchorOffset);
                 mainLayoutGroup.childAlignment = TextAnchor.MiddleCenter;
                 break;
             
-            case YUIFloatingBoxAnchor.Side.Left:
+            case UIAnnotationAnchor.Left:
                 
                 rectTransform.pivot = new Vector2(1F, 0.5F);
                 rectTransform.localPosition += -Vector3.Scale(parentSize, new Vector3(parentPivot.x, 0F)) + (Vector3.left * anchorOffset);
@@ -328,7 +330,7 @@ public sealed class UIAnnotation : MonoBehaviour
 
         // Only the arrow facing the control is shown. Arrows are indexed by enum value, so the
         // array order must follow the enum: Top, Right, Bottom, Left.
-        foreach (YUIFloatingBoxAnchor.Side valAnchor in Enum.GetValues(typeof(YUIFloatingBoxAnchor.Side)))
+        foreach (UIAnnotationAnchor valAnchor in Enum.GetValues(typeof(UIAnnotationAnchor)))
         {
             arrows[(int) valAnchor].gameObject.SetActive(valAnchor == oppositeAnchor);
         }
@@ -402,7 +404,7 @@ public sealed class UIAnnotation : MonoBehaviour
         disposables.Add(trigger.OnPointerExitAsObservable().Subscribe(_ => Dismiss()));
     }
     
-    private bool TryApplyingGroupAttribute(AnnotationGroupProperties attributeValue)
+    private bool TryApplyingGroupAttribute(UIAnnotationGroupAttrs attributeValue)
     {
         if (string.IsNullOrEmpty(annotationTag))
         {
@@ -422,7 +424,7 @@ public sealed class UIAnnotation : MonoBehaviour
         
         switch (attributeValue)
         {
-            case AnnotationGroupProperties.SingleMemberDismissesAll:
+            case UIAnnotationGroupAttrs.SingleMemberDismissesAll:
             {
                 // Hidden members return early from Show(false) but are still marked dismissed.
                 // Removal from the list happens in OnDestroy after the fade, not during this loop.

@@ -3,10 +3,11 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using UIAnnotationAnchor = YUIFloatingBoxAnchor.Side;
 
 public static class UIAnnotationAnchorExtensions
 {
-    public static UIAnnotation Annotate(this GameObject gameObject, string message, YUIFloatingBoxAnchor.Side anchor = YUIFloatingBoxAnchor.Side.Top, bool usePointingAnimation = false, float anchorOffset = 0F, Color32? color = null)
+    public static UIAnnotation Annotate(this GameObject gameObject, string message, UIAnnotationAnchor anchor = UIAnnotationAnchor.Top, bool usePointingAnimation = false, float anchorOffset = 0F, Color32? color = null)
     {
         // Returns null for objects without a RectTransform.
         var rectTransform = gameObject.GetComponent<RectTransform>();
@@ -19,7 +20,7 @@ public static class UIAnnotationAnchorExtensions
         return rectTransform.Annotate(message, anchor, usePointingAnimation, anchorOffset, color);
     }
 
-    public static UIAnnotation Annotate(this RectTransform rectTransform, string message, YUIFloatingBoxAnchor.Side anchor = YUIFloatingBoxAnchor.Side.Top, bool usePointingAnimation = false, float anchorOffset = 0F, Color32? color = null)
+    public static UIAnnotation Annotate(this RectTransform rectTransform, string message, UIAnnotationAnchor anchor = UIAnnotationAnchor.Top, bool usePointingAnimation = false, float anchorOffset = 0F, Color32? color = null)
     {
         var annotation = UIAnnotation.Create(rectTransform, message, anchor, usePointingAnimation, anchorOffset, color);
         var button = rectTransform.gameObject.GetComponent<Button>();
@@ -33,7 +34,7 @@ public static class UIAnnotationAnchorExtensions
         return annotation;
     }
     
-    public static UIAnnotation Hint(this RectTransform hotspot, string message, YUIFloatingBoxAnchor.Side anchor = YUIFloatingBoxAnchor.Side.Top, bool isShownOnStart = false, bool usePointingAnimation = false, float anchorOffset = 0F, Color32? color = null)
+    public static UIAnnotation Hint(this RectTransform hotspot, string message, UIAnnotationAnchor anchor = UIAnnotationAnchor.Top, bool isShownOnStart = false, bool usePointingAnimation = false, float anchorOffset = 0F, Color32? color = null)
     {
         // A Selectable is needed to act as the hint's trigger.
         var hotspotControl = hotspot.GetComponent<Selectable>();
@@ -53,25 +54,25 @@ public static class UIAnnotationAnchorExtensions
         return hotspotControl.Hint(message, anchor, isShownOnStart, usePointingAnimation, anchorOffset, color);
     }
 
-    public static UIAnnotation Hint(this Selectable hotspotControl, string message, YUIFloatingBoxAnchor.Side anchor = YUIFloatingBoxAnchor.Side.Top, bool isShownOnStart = false, bool usePointingAnimation = false, float anchorOffset = 0F, Color32? color = null)
+    public static UIAnnotation Hint(this Selectable hotspotControl, string message, UIAnnotationAnchor anchor = UIAnnotationAnchor.Top, bool isShownOnStart = false, bool usePointingAnimation = false, float anchorOffset = 0F, Color32? color = null)
     {
         var annotation = UIAnnotation.Create(hotspotControl, message, anchor, isShownOnStart, usePointingAnimation, anchorOffset, color);
 
         return annotation;
     }
 
-    public static YUIFloatingBoxAnchor.Side GetOppposite(this YUIFloatingBoxAnchor.Side anchor)
+    public static UIAnnotationAnchor GetOppposite(this UIAnnotationAnchor anchor)
     {
         switch (anchor)
         {
-          case YUIFloatingBoxAnchor.Side.Top:
-            return YUIFloatingBoxAnchor.Side.Bottom;
-          case YUIFloatingBoxAnchor.Side.Right:
-            return YUIFloatingBoxAnchor.Side.Left;
-          case YUIFloatingBoxAnchor.Side.Bottom:
-            return YUIFloatingBoxAnchor.Side.Top;
-          case YUIFloatingBoxAnchor.Side.Left:
-            return YUIFloatingBoxAnchor.Side.Right;
+          case UIAnnotationAnchor.Top:
+            return UIAnnotationAnchor.Bottom;
+          case UIAnnotationAnchor.Right:
+            return UIAnnotationAnchor.Left;
+          case UIAnnotationAnchor.Bottom:
+            return UIAnnotationAnchor.Top;
+          case UIAnnotationAnchor.Left:
+            return UIAnnotationAnchor.Right;
             
           default:
               // Only the four sides have opposites. Any other value throws, which Anchor would

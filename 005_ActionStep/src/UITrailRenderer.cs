@@ -73,10 +73,10 @@ public class UITrailRenderer : MaskableGraphic
         // straight segments.
         if (linePoints.Length > 3)
         {
-            var bezier = new Bezier();
+            var bezier = new Spline();
             bezier.SetControlPoints(linePoints);
             bezier.SegmentsPerCurve = bezierSegmentsPerCurve; // how smooth is the curve in 0 - inf?
-            var bp = bezier.GetDrawingPoints2();
+            var bp = bezier.GetDrawingPoints0();
             linePoints = bp.ToArray();
         }
 

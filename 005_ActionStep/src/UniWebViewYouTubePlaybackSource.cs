@@ -164,11 +164,11 @@ public class UniWebViewYouTubePlaybackSource : YouTubePlaybackSource {
 	/// widthToAdd 406, rightInset 1514.
 	/// </summary>
 	private static UniWebViewEdgeInsets GetVideoInsets() {
-		int bottomInset  = (int)(Utils.screenHeight * 0.145f);
-		int heightOnAxis = (int)(Utils.screenHeight * 0.55f);
-		int widthOnAxis  = Utils.screenHeight - heightOnAxis - bottomInset;
+		int bottomInset  = (int)(Screen.height * 0.145f);
+		int heightOnAxis = (int)(Screen.height * 0.55f);
+		int widthOnAxis  = Screen.height - heightOnAxis - bottomInset;
 		int widthToAdd   = 4 * widthOnAxis / 3;
-		int rightInset   = Utils.screenWidth - widthToAdd;
+		int rightInset   = Screen.width - widthToAdd;
 		var result       = new UniWebViewEdgeInsets(bottomInset, rightInset, heightOnAxis, 0);
 
 		return result;
@@ -176,8 +176,8 @@ public class UniWebViewYouTubePlaybackSource : YouTubePlaybackSource {
 	
 	private Vector2 SetVideoInsetsBasedOnUICoords(Vector2 guiElementPosition, Vector2 guiElementSize, Vector2 fretboardControlsDistanceFromCenter) {
 		// (0, 0) is lower-left corner of the screen
-		double screenToWorldWidthFactor  = (double)Utils.screenWidth / guiElementSize.x;
-		double screenToWorldHeightFactor = (double)Utils.screenHeight / guiElementSize.y;
+		double screenToWorldWidthFactor  = (double)Screen.width / guiElementSize.x;
+		double screenToWorldHeightFactor = (double)Screen.height / guiElementSize.y;
 
 		// With the canvas equal to the screen, position (400,225) and previous position (-400,-80)
 		// give insets 80, 800, 595 and 400.
@@ -188,8 +188,8 @@ public class UniWebViewYouTubePlaybackSource : YouTubePlaybackSource {
 
 		// (0, 0) is upper-left corner of the WebView here
 		int leftInset   = -targetY2;
-		int rightInset  = Utils.screenWidth  + targetX2 - targetX1;
-		int bottomInset = Utils.screenHeight + targetY2 - targetY1;
+		int rightInset  = Screen.width  + targetX2 - targetX1;
+		int bottomInset = Screen.height + targetY2 - targetY1;
 		int topInset    = -targetX2;
 
 		if (webView != null) {
@@ -198,8 +198,8 @@ public class UniWebViewYouTubePlaybackSource : YouTubePlaybackSource {
 
 		// These work out to targetX1 and targetY1, so the returned size is the GUI position in
 		// screen pixels (400x225 in the example above).
-		int insetLeft   = Utils.screenWidth - rightInset - topInset;
-		int insetBottom = Utils.screenHeight - leftInset - bottomInset;
+		int insetLeft   = Screen.width - rightInset - topInset;
+		int insetBottom = Screen.height - leftInset - bottomInset;
 
 		if (PlatformDefines.Android) {
 			// Divided by the page's devicePixelRatio, which is 1 until the player reports ready.
@@ -211,7 +211,7 @@ public class UniWebViewYouTubePlaybackSource : YouTubePlaybackSource {
 
 	private static UniWebViewEdgeInsets GetHiddenVideoInsets() {
 		// With the size arithmetic of SetVideoInsetsBasedOnUICoords this leaves a 1x1 pixel area.
-		return new UniWebViewEdgeInsets(0, Utils.screenWidth - 1, Utils.screenHeight - 1, 0);
+		return new UniWebViewEdgeInsets(0, Screen.width - 1, Screen.height - 1, 0);
 	}
 
 	public static IObservable<YouTubePlaybackSource> Open(string videoId, Vector2 guiPositionOffset = default(Vector2)) {
@@ -221,8 +221,8 @@ public class UniWebViewYouTubePlaybackSource : YouTubePlaybackSource {
 
 	private IObservable<YouTubePlaybackSource> OpenVideo(string videoId) {
 		webView.insets = GetVideoInsets();
-		var height     = Utils.screenHeight - (webView.insets.bottom + webView.insets.top);
-		var width      = Utils.screenWidth - (webView.insets.left + webView.insets.right);
+		var height     = Screen.height - (webView.insets.bottom + webView.insets.top);
+		var width      = Screen.width - (webView.insets.left + webView.insets.right);
 		playerReady    = false;
 
 		webView.SetHeaderField ("Referer", "https://privaren.com");

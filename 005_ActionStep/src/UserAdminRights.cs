@@ -36,7 +36,7 @@ public class UserAdminRights
     {
         // The request is sent as soon as the object is built. Until its response arrives,
         // HasAdminRight returns false for every right.
-        var request = new AuthorizedPrivarenAPIRequest("/profile/dev/rights", HTTPMethods.Get, null, true);
+        var request = new ApiRequest("/profile/dev/rights", HTTPMethods.Get, null, true);
 
         request.Execute<UserAdminRightsResponse>(response =>
         {

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using MusicRepresentations;
 using Evaluation;
+using Level = MissionCategory;
+using SongInformation = Song;
 
 
 /// <summary>
@@ -21,7 +23,7 @@ public class UserRequestResult
 
     public Dictionary<Instrument, Dictionary<Level, float>> Levels { get; set; }
 
-    public Dictionary<Instrument, StatsResponse.Stats> Stats { get; set; }
+    public Dictionary<Instrument, ProfileStats.InstrumentStats> Stats { get; set; }
 
     public List<SongInformation> History { get; set; }
 

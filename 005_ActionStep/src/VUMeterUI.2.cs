@@ -100,8 +100,8 @@ public class VUMeterUI : MonoBehaviour
             num3 += ((i != 0) ? (num2 + spacing) : 0f);
             Image image = segmentProto.transform.parent.InstantiateAndPrepare<Image>(segmentProto, true);
             RectTransform rectTransform = image.transform as RectTransform;
-            UnityHelpers.SetRectTransformWidth(rectTransform, num2);
-            UnityHelpers.SetRectTransformLeftPos(rectTransform, num3);
+            rectTransform.SetWidth(num2);
+            TransformExtentions.SetAnchoredPositionX(rectTransform, num3);
             image.color = inactiveColor;
             segments[i] = image;
         }

@@ -76,16 +76,16 @@ public class VideoEditorChaseNoteEventMenuPage : AnimatedMenuPage<VideoEditorCha
 
         switch (information.Type)
         {
-            case MidiValueType.OffsetFromBase:
-            case MidiValueType.OffsetFromMiddle:
-            case MidiValueType.OffsetFromTop:
-            case MidiValueType.OffsetFromBestC:
+            case GridPositionMode.OffsetFromBase:
+            case GridPositionMode.OffsetFromMiddle:
+            case GridPositionMode.OffsetFromTop:
+            case GridPositionMode.OffsetFromBestC:
                 ret = information.MidiOffset;
                 break;
-            case MidiValueType.Absolute:
+            case GridPositionMode.Absolute:
                 ret = information.MidiValue;
                 break;
-            case MidiValueType.Normalized:
+            case GridPositionMode.Normalized:
                 ret = information.NormalizedOffset;
                 break;
         }
@@ -195,7 +195,7 @@ public class VideoEditorChaseNoteEventMenuPage : AnimatedMenuPage<VideoEditorCha
                 TrainingPianoRollMidiValue info = step.MidiInfo[j];
                 float value = GetMidiValue(info);
                 // An Invalid type shows as an empty label, e.g. ", 0, 1".
-                string type = info.Type != MidiValueType.Invalid ? info.Type.ToString() : string.Empty;
+                string type = info.Type != GridPositionMode.Invalid ? info.Type.ToString() : string.Empty;
                 string noteInfo = string.Format("{0}, {1}, {2}", type, value, info.Duration);
                 AddNote(noteInfo, info);
             }

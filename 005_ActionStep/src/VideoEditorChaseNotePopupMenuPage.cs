@@ -37,7 +37,7 @@ public class VideoEditorChaseNotePopupMenuPage : AnimatedMenuPage<VideoEditorCha
         {
             // A new note starts as Invalid, so Apply refuses it until a type is chosen.
             currentMidiInfo = new TrainingPianoRollMidiValue();
-            currentMidiInfo.Type = MidiValueType.Invalid;
+            currentMidiInfo.Type = GridPositionMode.Invalid;
         }
         else
         {
@@ -67,7 +67,7 @@ public class VideoEditorChaseNotePopupMenuPage : AnimatedMenuPage<VideoEditorCha
     public void Apply()
     {
         // Types, see if they are convertible to float for sanity check
-        if (currentMidiInfo.Type == MidiValueType.Invalid)
+        if (currentMidiInfo.Type == GridPositionMode.Invalid)
         {
             InteractiveVideosService.defaultPlaySound();
             return;
@@ -113,17 +113,17 @@ public class VideoEditorChaseNotePopupMenuPage : AnimatedMenuPage<VideoEditorCha
         currentMidiInfo.HarmonyOffset = harmony;
         switch (currentMidiInfo.Type)
         {
-            case MidiValueType.OffsetFromBase:
-            case MidiValueType.OffsetFromMiddle:
-            case MidiValueType.OffsetFromTop:
-            case MidiValueType.OffsetFromBestC:
+            case GridPositionMode.OffsetFromBase:
+            case GridPositionMode.OffsetFromMiddle:
+            case GridPositionMode.OffsetFromTop:
+            case GridPositionMode.OffsetFromBestC:
                 // Offsets and absolute values are floored: 2.7 becomes 2 and -0.5 becomes -1.
                 currentMidiInfo.MidiOffset = Mathf.FloorToInt(mode);
                 break;
-            case MidiValueType.Absolute:
+            case GridPositionMode.Absolute:
                 currentMidiInfo.MidiValue = Mathf.FloorToInt(mode);
                 break;
-            case MidiValueType.Normalized:
+            case GridPositionMode.Normalized:
                 currentMidiInfo.NormalizedOffset = mode;
                 break;
         }
@@ -131,16 +131,16 @@ public class VideoEditorChaseNotePopupMenuPage : AnimatedMenuPage<VideoEditorCha
 
     public void SetMidiInfoType(int type)
     {
-        // The int is cast straight to MidiValueType. The title and the input labels follow the new
+        // The int is cast straight to GridPositionMode. The title and the input labels follow the new
         // type.
-        currentMidiInfo.Type = (MidiValueType)type;
+        currentMidiInfo.Type = (GridPositionMode)type;
         UpdateNoteText();
         UpdateMidiConfigText();
     }
 
     public void UpdateNoteText()
     {
-        string type = currentMidiInfo.Type != MidiValueType.Invalid ? currentMidiInfo.Type.ToString() : string.Empty;
+        string type = currentMidiInfo.Type != GridPositionMode.Invalid ? currentMidiInfo.Type.ToString() : string.Empty;
         // e.g. "Absolute, 60, 1.5, H:0".
         noteCreated.text = string.Format("{0}, {1}, {2}, H:{3}", type, midiConfigInput.text, durationInput.text, harmonyInput.text);
     }
@@ -151,22 +151,22 @@ public class VideoEditorChaseNotePopupMenuPage : AnimatedMenuPage<VideoEditorCha
     {
         switch (currentMidiInfo.Type)
         {
-            case MidiValueType.OffsetFromBase:
-            case MidiValueType.OffsetFromMiddle:
-            case MidiValueType.OffsetFromTop:
-            case MidiValueType.OffsetFromBestC:
+            case GridPositionMode.OffsetFromBase:
+            case GridPositionMode.OffsetFromMiddle:
+            case GridPositionMode.OffsetFromTop:
+            case GridPositionMode.OffsetFromBestC:
                 midiConfigTitleLabel.text = "Midi offset";
                 midiConfigPlaceholderLabel.text = "Enter offset";
                 // Integer types restrict input to whole numbers and Normalized allows decimals.
                 // Invalid leaves the labels unchanged.
                 midiConfigInput.contentType = InputField.ContentType.IntegerNumber;
                 break;
-            case MidiValueType.Absolute:
+            case GridPositionMode.Absolute:
                 midiConfigTitleLabel.text = "Midi value";
                 midiConfigPlaceholderLabel.text = "Enter midi";
                 midiConfigInput.contentType = InputField.ContentType.IntegerNumber;
                 break;
-            case MidiValueType.Normalized:
+            case GridPositionMode.Normalized:
                 midiConfigTitleLabel.text = "Normalized value";
                 midiConfigPlaceholderLabel.text = "Enter value";
                 midiConfigInput.contentType = InputField.ContentType.DecimalNumber;

@@ -84,7 +84,7 @@ public class VideoEditorDataHandler
             VideoWidth = 1920,
             VideoHeight = 1080,
             OnEndVideoAction = null,
-            VideoOptions = VideoOptions.HasCloseupVideo | VideoOptions.HasWideVideo
+            VideoOptions = LessonVideoFlags.HasCloseupVideo | LessonVideoFlags.HasWideVideo
         };
         return true;
     }

@@ -1,7 +1,6 @@
 using UnityEngine;
-using static AudioEffectPreset;
 
-public class VocalMixerAudioEffectPreset : AudioEffectPreset
+public class VocalMixerAudioEffectPreset : AmpPreset
 {
     private float EffectGain = 0f;
     private float OutputVolume = 0f;
@@ -9,7 +8,7 @@ public class VocalMixerAudioEffectPreset : AudioEffectPreset
     //VOCAL MIXER VOLUMES
     public VocalMixerAudioEffectPreset() : base(
         "Vocal Mixer",
-        new Bounds(1.0f, 10.0f, 0.0f), new Bounds(0.0f, 3.0f, 0.0f), new Bounds(1.0f, 3.0f, 2.0f), new Bounds(1.0f, 3.0f, 2.0f), null, null)
+        new CrossScaledValue(1.0f, 10.0f, 0.0f), new CrossScaledValue(0.0f, 3.0f, 0.0f), new CrossScaledValue(1.0f, 3.0f, 2.0f), new CrossScaledValue(1.0f, 3.0f, 2.0f), null, null)
     { }
 
     override public void AdjustVolume(float newVolume)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-public class WeightedPointCurve3D : KeyValueTimeCurve<Vector3>
+public class WeightedPointCurve3D : ITimeToPosition<Vector3>
 {
 	public List<WeightedVector3Point> points;
 

@@ -1,7 +1,7 @@
 /// <summary>
 /// Mission-complete feedback: the well-done sound and the MissionPassed event.
 /// </summary>
-public class XPCompleteLevelAnalyticsEvent : BNRVSdA
+public class XPCompleteLevelAnalyticsEvent : NotesResultEffect
 {
     public XPCompleteLevelAnalyticsEvent()
     {
@@ -9,11 +9,11 @@ public class XPCompleteLevelAnalyticsEvent : BNRVSdA
 
     public void PlayWellDoneSound()
     {
-        FIdMELe(NGaSVFf.WOVOAbB.SES_WellDone, 0f, false);
+        PlayFullCircleEffect(SoundClips.ClipId.SES_WellDone, 0f, false);
     }
 
     public void SendMissionPassedEvent()
     {
-        RJAPdPf.NDBSCYf(VXOMTUe.MissionPassed, null, null);
+        VoiceOverPlayer.Play(VXOMTUe.MissionPassed, null, null);
     }
 }

@@ -46,7 +46,7 @@ public abstract class YUIAbstractFloatingBox : MonoBehaviour
     protected YUIFloatingBoxAnchor anchor;
 
 
-    protected YUIFloatingBoxOptions options;
+    protected TooltipOptions options;
 
 
     /// <summary>
@@ -156,7 +156,7 @@ public abstract class YUIAbstractFloatingBox : MonoBehaviour
     }
 
 
-    protected void Initialize(YUIFloatingBoxAnchor newAnchor, YUIFloatingBoxOptions newOptions, float alpha)
+    protected void Initialize(YUIFloatingBoxAnchor newAnchor, TooltipOptions newOptions, float alpha)
     {
         this.anchor = newAnchor;
         this.options = newOptions;
@@ -246,7 +246,7 @@ public abstract class YUIAbstractFloatingBox : MonoBehaviour
                 this.selfLayoutGroup.childAlignment = TextAnchor.MiddleCenter;
                 break;
         }
-        if (!this.options.HasOption(YUIFloatingBoxOptions.IgnoreViewportOverflow))
+        if (!this.options.HasOption(TooltipOptions.IgnoreViewportOverflow))
         {
             // The pivot is fixed after the position is set, because GetPivotOffset reads the world
             // position that results from it.

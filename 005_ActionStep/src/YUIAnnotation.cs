@@ -24,16 +24,16 @@ public sealed class YUIAnnotation : YUIFloatingBox<YUIAnnotationView>
     private string annotationTag;
 
 
-    private YUIFloatingBoxOptions options;
+    private TooltipOptions options;
 
 
-    public YUIAnnotation(string text, YUIFloatingBoxAnchor newAnchor, YUIFloatingBoxOptions newOptions, string groupTag = null) : base(newAnchor)
+    public YUIAnnotation(string text, YUIFloatingBoxAnchor newAnchor, TooltipOptions newOptions, string groupTag = null) : base(newAnchor)
     {
         this.text = text;
         this.options = newOptions;
         this.annotationTag = groupTag;
         this.color = Colors.Badges.Blue;
-        if (this.options.HasOption(YUIFloatingBoxOptions.ShowOnStart))
+        if (this.options.HasOption(TooltipOptions.ShowOnStart))
         {
             // Shows the box on the target's first Update, so the target's layout exists by then.
             // AddTo ties the subscription to the target's lifetime.
@@ -132,7 +132,7 @@ public sealed class YUIAnnotation : YUIFloatingBox<YUIAnnotationView>
     {
 
 
-        if (!this.options.HasOption(YUIFloatingBoxOptions.Sticky))
+        if (!this.options.HasOption(TooltipOptions.Sticky))
         {
             return;
         }
@@ -183,7 +183,7 @@ public sealed class YUIAnnotation : YUIFloatingBox<YUIAnnotationView>
     private void AnimateIn(Unit _)
     {
         this.Show(true);
-        if (this.options.HasOption(YUIFloatingBoxOptions.PlayPointingAnimation))
+        if (this.options.HasOption(TooltipOptions.PlayPointingAnimation))
         {
             base.view.AnimatePointing();
         }

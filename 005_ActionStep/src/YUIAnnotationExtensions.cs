@@ -5,7 +5,7 @@ using UnityEngine.UI;
 public static class YUIAnnotationExtensions
 {
 
-    public static YUIAnnotation Annotate(this GameObject cObject, string text, YUIFloatingBoxAnchor.Side anchor = YUIFloatingBoxAnchor.Side.Top, float offset = 0f, YUIFloatingBoxOptions options = YUIFloatingBoxOptions.None, string groupTag = null, RectTransform targetParent = null)
+    public static YUIAnnotation Annotate(this GameObject cObject, string text, YUIFloatingBoxAnchor.Side anchor = YUIFloatingBoxAnchor.Side.Top, float offset = 0f, TooltipOptions options = TooltipOptions.None, string groupTag = null, RectTransform targetParent = null)
     {
         RectTransform component = cObject.GetComponent<RectTransform>();
         // Returns null when the object has no RectTransform.
@@ -22,18 +22,18 @@ public static class YUIAnnotationExtensions
         return result;
     }
 
-    public static YUIAnnotation Annotate(this RectTransform cObject, string text, YUIFloatingBoxAnchor.Side anchor = YUIFloatingBoxAnchor.Side.Top, float offset = 0f, YUIFloatingBoxOptions options = YUIFloatingBoxOptions.None, string groupTag = null, RectTransform targetParent = null)
+    public static YUIAnnotation Annotate(this RectTransform cObject, string text, YUIFloatingBoxAnchor.Side anchor = YUIFloatingBoxAnchor.Side.Top, float offset = 0f, TooltipOptions options = TooltipOptions.None, string groupTag = null, RectTransform targetParent = null)
     {
         // ShowOnStart is always added, so this overload shows the box as soon as the target
         // updates. The target also serves as the parent unless another one is given.
-        YUIAnnotation result = new YUIAnnotation(text, new YUIFloatingBoxAnchor(cObject, targetParent ?? cObject, anchor, offset), options | YUIFloatingBoxOptions.ShowOnStart, groupTag);
+        YUIAnnotation result = new YUIAnnotation(text, new YUIFloatingBoxAnchor(cObject, targetParent ?? cObject, anchor, offset), options | TooltipOptions.ShowOnStart, groupTag);
         return result;
     }
 
 
 
 
-    public static YUIAnnotation AnnotateOnHover(this GameObject cObject, string text, YUIFloatingBoxAnchor.Side anchor = YUIFloatingBoxAnchor.Side.Top, float offset = 0f, YUIFloatingBoxOptions options = YUIFloatingBoxOptions.None, string groupTag = null)
+    public static YUIAnnotation AnnotateOnHover(this GameObject cObject, string text, YUIFloatingBoxAnchor.Side anchor = YUIFloatingBoxAnchor.Side.Top, float offset = 0f, TooltipOptions options = TooltipOptions.None, string groupTag = null)
     {
         RectTransform component = cObject.GetComponent<RectTransform>();
         bool flag = component == null;
@@ -49,7 +49,7 @@ public static class YUIAnnotationExtensions
         return result;
     }
 
-    public static YUIAnnotation AnnotateOnHover(this RectTransform cObject, string text, YUIFloatingBoxAnchor.Side anchor = YUIFloatingBoxAnchor.Side.Top, float offset = 0f, YUIFloatingBoxOptions options = YUIFloatingBoxOptions.None, string groupTag = null)
+    public static YUIAnnotation AnnotateOnHover(this RectTransform cObject, string text, YUIFloatingBoxAnchor.Side anchor = YUIFloatingBoxAnchor.Side.Top, float offset = 0f, TooltipOptions options = TooltipOptions.None, string groupTag = null)
     {
         Selectable selectable = cObject.GetComponent<Selectable>();
         bool flag = selectable == null;
@@ -68,10 +68,10 @@ public static class YUIAnnotationExtensions
 
 
 
-    public static YUIAnnotation AnnotateOnHover(this Selectable cObject, string text, YUIFloatingBoxAnchor.Side anchor = YUIFloatingBoxAnchor.Side.Top, float offset = 0f, YUIFloatingBoxOptions options = YUIFloatingBoxOptions.None, string groupTag = null)
+    public static YUIAnnotation AnnotateOnHover(this Selectable cObject, string text, YUIFloatingBoxAnchor.Side anchor = YUIFloatingBoxAnchor.Side.Top, float offset = 0f, TooltipOptions options = TooltipOptions.None, string groupTag = null)
     {
         // Sticky is always added, so the box follows hover or click instead of showing on start.
-        return new YUIAnnotation(text, new YUIFloatingBoxAnchor(cObject, anchor, offset), options | YUIFloatingBoxOptions.Sticky, groupTag);
+        return new YUIAnnotation(text, new YUIFloatingBoxAnchor(cObject, anchor, offset), options | TooltipOptions.Sticky, groupTag);
     }
 
 
@@ -104,9 +104,9 @@ public static class YUIAnnotationExtensions
 
 
 
-    public static bool HasOption(this YUIFloatingBoxOptions options, YUIFloatingBoxOptions checkOption)
+    public static bool HasOption(this TooltipOptions options, TooltipOptions checkOption)
     {
-        return (options & checkOption) != YUIFloatingBoxOptions.None;
+        return (options & checkOption) != TooltipOptions.None;
     }
 
 

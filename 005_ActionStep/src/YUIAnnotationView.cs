@@ -55,14 +55,14 @@ public sealed class YUIAnnotationView : YUIBubbleBoxView
 
 
 
-    public static YUIAnnotationView Create(string text, YUIFloatingBoxAnchor newAnchor, YUIFloatingBoxOptions newOptions, string tag, Color color)
+    public static YUIAnnotationView Create(string text, YUIFloatingBoxAnchor newAnchor, TooltipOptions newOptions, string tag, Color color)
     {
         YUIAnnotationView annotationView = YUIFloatingBoxView.Instantiate<YUIAnnotationView>(YUIAnnotationView.prototype, newAnchor, newOptions);
         annotationView.name = "[YUIAnnotation]";
         annotationView.label.text = text;
         annotationView.annotationTag = tag;
         annotationView.Color = color;
-        bool hasOption = newOptions.HasOption(YUIFloatingBoxOptions.AllowContentOverflow);
+        bool hasOption = newOptions.HasOption(TooltipOptions.AllowContentOverflow);
         if (hasOption)
         {
             // Lets the box grow to the text's preferred width instead of being fixed.

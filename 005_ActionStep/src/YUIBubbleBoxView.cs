@@ -47,7 +47,7 @@ public class YUIBubbleBoxView : YUIFloatingBoxView
     /// <returns>The newly created bubble box instance.</returns>
     public static YUIBubbleBoxView Create(YUIFloatingBoxAnchor anchor)
     {
-        return Create<YUIBubbleBoxView>(prototype, anchor, YUIFloatingBoxOptions.None);
+        return Create<YUIBubbleBoxView>(prototype, anchor, TooltipOptions.None);
     }
 
     /// <inheritdoc />

@@ -38,7 +38,7 @@ public class YUIFloatingBoxView : YUIAbstractFloatingBox
     /// <returns>The newly created floating box instance.</returns>
     public static YUIFloatingBoxView Create(YUIFloatingBoxAnchor anchor)
     {
-        return Create(prototype, anchor, options: YUIFloatingBoxOptions.None);
+        return Create(prototype, anchor, options: TooltipOptions.None);
     }
 
     /// <summary>
@@ -48,7 +48,7 @@ public class YUIFloatingBoxView : YUIAbstractFloatingBox
     /// <param name="anchor">Container with the target to anchor the floating box to as well as parameters to aid in the position, offset, size, and arrow size.</param>
     /// <param name="options">How to behave as content is added.</param>
     /// <returns>The newly created floating box instance.</returns>
-    public static T Create<T>(GameObjectPrototype<T> prototype, YUIFloatingBoxAnchor anchor, YUIFloatingBoxOptions options = YUIFloatingBoxOptions.None) where T : YUIFloatingBoxView
+    public static T Create<T>(GameObjectPrototype<T> prototype, YUIFloatingBoxAnchor anchor, TooltipOptions options = TooltipOptions.None) where T : YUIFloatingBoxView
     {
         var view = Instantiate(prototype, anchor, options);
         view.Setup();
@@ -84,7 +84,7 @@ public class YUIFloatingBoxView : YUIAbstractFloatingBox
         return this;
     }
 
-    protected static T Instantiate<T>(GameObjectPrototype<T> prototype, YUIFloatingBoxAnchor anchor, YUIFloatingBoxOptions options = YUIFloatingBoxOptions.None) where T : YUIFloatingBoxView
+    protected static T Instantiate<T>(GameObjectPrototype<T> prototype, YUIFloatingBoxAnchor anchor, TooltipOptions options = TooltipOptions.None) where T : YUIFloatingBoxView
     {
         // The view is created under the given parent or the default one, and the options are
         // stored after Initialize.

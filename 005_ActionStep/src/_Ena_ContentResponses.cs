@@ -16,7 +16,7 @@ public class ContentCollection
     [JsonProperty("owner_username")]
     public string OwnerUsername { get; set; }
     public bool Public { get; set; }
-    public ContentOrigin Origin { get; set; }
+    public LineageType Origin { get; set; }
     [JsonProperty("thumb_image")]
     public string ThumbUrl { get; set; }
     [JsonProperty("cover_image")]
@@ -26,7 +26,7 @@ public class ContentCollection
     [JsonProperty("show_title")]
     public bool ShowTitle { get; set; }
     [JsonProperty("type")]
-    public ContentCollectionType CollectionType { get; set; }
+    public CollectionType CollectionType { get; set; }
     [JsonProperty("link_target")]
     public string LinkTarget { get; set; }
 }

@@ -5,5 +5,5 @@ using System;
 /// </summary>
 public interface cRCGEfA
 {
-    event Action<ZQDCOZe.KfLEJNA, ZQDCOZe.cGEJbQe> DependencyUpdatedEvent;
+    event Action<NotificationStore.NotificationCategory, NotificationStore.FetchResult> DependencyUpdatedEvent;
 }

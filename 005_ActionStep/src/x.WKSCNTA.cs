@@ -1,12 +1,13 @@
 using System;
 using Object = UnityEngine.Object;
 using UniRx;
+using SongContextualActionKey = SongContextAction;
 
     /// <summary>
     /// Menu entry for one song action; the icon and label come from the key, so adding a key means
     /// extending both switches.
     /// </summary>
-    public sealed class SongContextualActionItem : ToggleFilteredContextualActionItem<SongContextualActionKey>
+    public sealed class SongContextualActionItem : ContextualAction<SongContextualActionKey>
     {
         public SongContextualActionItem(SongContextualActionKey dispatchKey, Action<IObserver<Unit>> dispatch)
             : base(dispatchKey, dispatch, GetIconFor(dispatchKey), GetStateTextFor(dispatchKey))

@@ -5,8 +5,8 @@
 // - the serialized engine-object fields of what a scene or prefab would have supplied (the scene's root behaviours
 //   and the placeholders themselves) get blank objects of their declared types, Depth levels deep; a placeholder
 //   instantiated comes in as a prefab instance, its components' empty fields filled Depth levels below it again;
-// - an array or list of engine objects stays empty, unless the class's own code reads it at a fixed index
-//   (`buttons[1]`): the prefab held at least that many, so it gets as many blanks;
+// - an array or list of engine objects (or an array of values, e.g. colours) stays empty, unless the class's own code
+//   reads it at a fixed index (`buttons[1]`): the prefab held at least that many, so it gets as many blanks;
 // - GetComponent of a component that a placeholder object lacks gives one its prefab held: a blank of that type,
 //   filled and alive as AddComponent makes it (started at once if the object has started). Not when the asking
 //   method tests the answer for null (`?? AddComponent`, `if (x == null)`, `x?.`): the prefab may lack it; nor to the
@@ -87,9 +87,13 @@ namespace UnityEngine
         {
             Component c = go.AddComponentDeferred(type);
             if (!ReferenceEquals(c, null)) c.placeholder = true;
-            // What a scene gives every scroll view (its own or one its component requires): the content it scrolls.
+            // What a scene gives every scroll view (its own or one its component requires): the content it scrolls and
+            // the viewport it shows it through.
             foreach (UI.ScrollRect scroll in go.GetComponents<UI.ScrollRect>())
+            {
                 if (ReferenceEquals(scroll.content, null)) scroll.content = (RectTransform)NewGameObject("Content", go.transform, asAsset).transform;
+                if (ReferenceEquals(scroll.viewport, null)) scroll.viewport = (RectTransform)NewGameObject("Viewport", go.transform, asAsset).transform;
+            }
             // ... and every renderer: the material it draws with (a blank one, missing art).
             foreach (Renderer renderer in go.GetComponents<Renderer>())
                 if (ReferenceEquals(renderer.sharedMaterial, null)) renderer.sharedMaterial = new Material((Shader)null);
@@ -242,7 +246,8 @@ namespace UnityEngine
                 if (value == null)
                 {
                     if (ft == typeof(string)) f.SetValue(target, string.Empty);
-                    else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+                    // Other values in an array (colours, numbers): as many blanks as the class's own code reads at fixed indices.
+                    else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), ft.GetElementType().IsValueType ? IndexedCount(target.GetType(), f) : 0));
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
                     else if (depth > 0 && Cloner.IsSerializableClass(ft) && !Cloner.IsEngineType(ft))
                     {

@@ -16,7 +16,7 @@ namespace ContentTest {
             if(exerciseAudioTrack.PlaybackState == PlaybackState.Playing) {
                 // Checked every tick only while playing; a paused track is left alone, so resuming
                 // past the end pauses again on the next tick.
-                if (exerciseAudioTrack.CurrentPlaybackPosition > exerciseSong.ActivePlaybackRange.End) {
+                if (exerciseAudioTrack.CurrentPlaybackPosition > exerciseSong.PlaybackRange.End) {
                     exerciseAudioTrack.Pause(); //temp hack to block song end in content test and stop exercise playback when reaching end. Ideally should be prevented from within exercise logic        
                 }
             }

@@ -1,0 +1,221 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+// The accounts, onboarding and profile jobs as a user runs them: the game started as the Player starts it, the user's
+// input through the Player's commands (Player.InputCommands), the game's server stand-in in-process on a free port.
+[Collection("Engine")]
+public class AccountsJobTests : IDisposable
+{
+    readonly GameServer.Server server;
+
+    public AccountsJobTests()
+    {
+        EngineLoop.Reset();
+        Forget();
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        server = new GameServer.Server(GameServer.Store.Load(Path.Combine(AppContext.BaseDirectory, "data")), "http://127.0.0.1:" + port);
+        server.Start();
+        Player.StartChain.SetApiAddress(server.Address);
+        // The game reads the setting once a process, which an earlier test may have done: point it here again.
+        ApiAddresses.ApiAddress = server.Address;
+        PrivarenSettings.ApiAddress = server.Address;
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        server.Dispose();
+        Forget();
+        if (MidiInputFeeder.Instance != null) MidiInputFeeder.Instance.Dispose();
+    }
+
+    // No sign-in kept from an earlier run.
+    static void Forget()
+    {
+        PlayerPrefs.DeleteKey("oauth_access_token");
+        BestHTTP.Cookies.CookieJar.Clear();
+    }
+
+    // An account that has chosen the guitar and finished its onboarding.
+    GameServer.User Onboarded(string email, string username, string password)
+    {
+        GameServer.User user = server.Store.AddUser(email, username, password);
+        user.LastInstrument = "guitar";
+        user.Onboarded.Add("guitar");
+        return user;
+    }
+
+    // Starts the game and runs the steps; the screens they print, each a list of lines.
+    static List<List<string>> Run(string steps)
+    {
+        Player.StartChain.Start(_ => { });
+        var output = new List<string>();
+        var input = new Player.InputCommands(output.Add);
+        foreach (string line in steps.Split('\n')) Assert.True(input.Do(line));
+        var screens = new List<List<string>>();
+        foreach (string line in output)
+        {
+            if (line == "> screen") screens.Add(new List<string>());
+            else if (line.StartsWith("> ")) screens.Add(null);
+            else if (screens.Count > 0 && screens[screens.Count - 1] != null) screens[screens.Count - 1].Add(line);
+        }
+        return screens.Where(s => s != null).ToList();
+    }
+
+    // The topmost page of MenuManager's stack.
+    static string Top(List<string> screen)
+    {
+        return screen.First(l => l.StartsWith("  ") && !l.StartsWith("    ") && !l.Contains("not in MenuManager's stack")).Trim();
+    }
+
+    const string LogIn = @"
+press AuthStartUpMenuPage.OnLogInButtonClick
+type AuthLogInMenuPage.InputEmailUsername ann@example.com
+type AuthLogInMenuPage.InputPassword secret
+press AuthLogInMenuPage.OnLogInButtonClicked
+frames 100";
+
+    // Job: a new player signs up on the sign-up page: an e-mail without its domain is refused by the page itself, the
+    // right one goes on through password and username; the account is made on the server and signed in, and the
+    // next screen is the instrument choice.
+    [Fact]
+    public void APlayerSignsUpAndIsAskedForAnInstrument()
+    {
+        List<List<string>> screens = Run(@"
+frames 20
+press AuthStartUpMenuPage.OnCreateAccountButtonClick
+type AuthSignUpMenuPage.EmailInput ann@example
+press AuthSignUpMenuPage.OnEmailEntered
+screen
+type AuthSignUpMenuPage.EmailInput ann@example.com
+press AuthSignUpMenuPage.OnEmailEntered
+type AuthSignUpMenuPage.PasswordInput secret
+press AuthSignUpMenuPage.OnPasswordEntered
+type AuthSignUpMenuPage.UsernameInput ann
+press AuthSignUpMenuPage.OnUsernameEntered
+frames 60
+screen");
+        Assert.Equal("AuthSignUpMenuPage", Top(screens[0]));
+        Assert.Contains("    shows: \"You have to enter a valid email address\"", screens[0]);
+        Assert.Equal("OnboardingInstrumentMenuPage", Top(screens[1]));
+        Assert.Equal("ann", server.Store.FindByEmailOrUsername("ann@example.com").Username);
+        Assert.Equal("ann", ProfileManager.Instance.Current.Username);
+    }
+
+    // Rule: a username another account has is refused by the server (409), and the sign-up page marks the username.
+    [Fact]
+    public void ATakenUsernameIsMarkedOnTheSignUpPage()
+    {
+        server.Store.AddUser("bob@example.com", "ann", "secret");
+        List<List<string>> screens = Run(@"
+frames 20
+press AuthStartUpMenuPage.OnCreateAccountButtonClick
+type AuthSignUpMenuPage.EmailInput ann@example.com
+press AuthSignUpMenuPage.OnEmailEntered
+type AuthSignUpMenuPage.PasswordInput secret
+press AuthSignUpMenuPage.OnPasswordEntered
+type AuthSignUpMenuPage.UsernameInput ann
+press AuthSignUpMenuPage.OnUsernameEntered
+frames 40
+screen");
+        Assert.Equal("AuthSignUpMenuPage", Top(screens[0]));
+        Assert.Contains("    shows: \"This username is already in use, please choose a different one.\"", screens[0]);
+        Assert.Null(server.Store.FindByEmailOrUsername("ann@example.com"));
+    }
+
+    // Job: log out from the profile settings (Settings, Profile in the menu bar), then log in with a wrong password
+    // (the page says so) and the right one: the menu bar comes back with the player's name.
+    [Fact]
+    public void APlayerLogsOutAndLogsInWithAWrongThenTheRightPassword()
+    {
+        Onboarded("ann@example.com", "ann", "secret");
+        List<List<string>> screens = Run("frames 20" + LogIn + @"
+press TopMenuButton[Settings].OnClicked
+press BottomMenuButton[Profile].OnClicked
+screen
+press ProfileSettingsMenuPage.Logout
+frames 40
+press AuthStartUpMenuPage.OnLogInButtonClick
+type AuthLogInMenuPage.InputEmailUsername ann@example.com
+type AuthLogInMenuPage.InputPassword wrong
+press AuthLogInMenuPage.OnLogInButtonClicked
+frames 40
+screen
+type AuthLogInMenuPage.InputPassword secret
+press AuthLogInMenuPage.OnLogInButtonClicked
+frames 100
+screen");
+        Assert.Equal("ProfileSettingsMenuPage", Top(screens[0]));
+        Assert.Contains("    profileEmail: text \"ann@example.com\"", screens[0]);
+        Assert.Equal("AuthLogInMenuPage", Top(screens[1]));
+        Assert.Contains("    shows: \"Failed to log in.\r\nPlease check your email or password.\"", screens[1]);
+        Assert.Contains("  MenuBar (active, not in MenuManager's stack)", screens[2]);
+        Assert.Contains("    ProfileName: text \"ann\"", screens[2]);
+    }
+
+    // Job: the next start signs in by itself with the session kept from the last one (its cookie, kept on disk).
+    [Fact]
+    public void TheNextStartSignsInWithTheKeptSession()
+    {
+        Onboarded("ann@example.com", "ann", "secret");
+        Run("frames 20" + LogIn);
+        Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(Application.dataPath), "Cookies")));
+        EngineLoop.Reset();
+        List<List<string>> screens = Run(@"
+frames 100
+screen");
+        Assert.Contains("    ProfileName: text \"ann\"", screens[0]);
+        Assert.Equal("ann", ProfileManager.Instance.Current.Username);
+    }
+
+    // Job: a forgotten password. An address that is no e-mail is refused by the page; an unknown one is marked at the
+    // field; a known one is refused by the server, which sends no mail, and the page says so in a pop-up.
+    [Fact]
+    public void AForgottenPasswordIsAskedForByEmail()
+    {
+        server.Store.AddUser("ann@example.com", "ann", "secret");
+        List<List<string>> screens = Run(@"
+frames 20
+press AuthStartUpMenuPage.OnLogInButtonClick
+press AuthLogInMenuPage.OnForgotPassLinkClicked
+type AuthForgotPassMenuPage.InputEmail nobody
+press AuthForgotPassMenuPage.OnResetPasswordClick
+screen
+type AuthForgotPassMenuPage.InputEmail nobody@example.com
+press AuthForgotPassMenuPage.OnResetPasswordClick
+frames 20
+screen
+type AuthForgotPassMenuPage.InputEmail ann@example.com
+press AuthForgotPassMenuPage.OnResetPasswordClick
+frames 20
+screen");
+        Assert.Contains("    shows: \"You have to enter a valid email\"", screens[0]);
+        Assert.Contains("    shows: \"Email not found. Please verify your email and try again.\"", screens[1]);
+        Assert.Equal("GenericErrorPopup", Top(screens[2]));
+        Assert.Contains("    Message: text \"Failed to send email. Please try again later.\"", screens[2]);
+    }
+
+    // Job: sign-in with Facebook, which the SDK's stand-in refuses: nobody is signed in and the start page stays, its
+    // "play now" not offered (the remote setting is off).
+    [Fact]
+    public void AFacebookSignInIsRefused()
+    {
+        List<List<string>> screens = Run(@"
+frames 20
+press AuthStartUpMenuPage.OnFacebookLogInButtonClick
+frames 20
+screen");
+        Assert.Equal("AuthStartUpMenuPage", Top(screens[0]));
+        Assert.Contains("    PlayNowButton: not active", screens[0]);
+        Assert.Null(ProfileManager.Instance.Current);
+    }
+}
