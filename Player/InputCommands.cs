@@ -241,6 +241,10 @@ namespace Player
                 ? "" : " (" + component.GetType().Name + ")";
             Component control = (Component)(component as Button) ?? ComponentOf<InputField>(component) ?? ComponentOf<UnityEngine.UI.Toggle>(component)
                                 ?? (Component)ComponentOf<Slider>(component) ?? ComponentOf<Text>(component);
+            // The game's own on/off controls (a Switch): their Value.
+            PropertyInfo onOff = control == null ? component.GetType().GetProperty("Value", BindingFlags.Instance | BindingFlags.Public) : null;
+            if (onOff != null && onOff.PropertyType == typeof(bool))
+                lines.Add(name + kind + ": " + ((bool)onOff.GetValue(component, null) ? "on" : "off") + (component.gameObject.activeInHierarchy ? "" : " (not active)"));
             if (control == null) return;
             string state = control.gameObject.activeInHierarchy ? "" : " (not active)";
             if (control is Button button) lines.Add(name + kind + ": button" + (button.IsActive() && button.IsInteractable() ? " active" : " not active"));

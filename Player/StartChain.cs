@@ -30,8 +30,9 @@ namespace Player
         public static readonly string[] SceneNormalInstallers = { "UIScopeForMainMenuRootUIPlaceholders", "PerksAndControlsForMenuInstantiation", "NativeDebugInstaller" };
         public static readonly string[] SceneScriptableObjectInstallers = { "PrefabLinkInstaller" };
 
-        /// <summary>The MainMenu scene's root behaviours.</summary>
-        public static readonly string[] RootBehaviours = { "PrivarenInitializer", "MenuManager", "PrivarenMenuManager" };
+        /// <summary>The MainMenu scene's root behaviours (TextureHelper: the singleton holding the collections' stand-in
+        /// textures, which nothing in the code makes).</summary>
+        public static readonly string[] RootBehaviours = { "PrivarenInitializer", "MenuManager", "PrivarenMenuManager", "TextureHelper" };
 
         /// <summary>Root behaviours whose engine-object fields are a prefab table (MenuManager's pages): blank prefabs, not scene objects.</summary>
         public static readonly string[] PrefabTables = { "MenuManager" };

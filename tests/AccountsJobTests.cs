@@ -204,6 +204,55 @@ screen");
         Assert.Contains("    Message: text \"Failed to send email. Please try again later.\"", screens[2]);
     }
 
+    // Job: the onboarding after the first sign-in, on the piano: the instrument, no notifications, a newbie, an
+    // acoustic piano; the server keeps the instrument and the finished onboarding, and the home screen opens.
+    [Fact]
+    public void APlayerOnboardsOnThePianoToTheHomeScreen()
+    {
+        server.Store.AddUser("ann@example.com", "ann", "secret");
+        List<List<string>> screens = Run("frames 20" + LogIn.Replace("frames 100", "frames 40") + @"
+press OnboardingInstrumentMenuPage.SetInstrument Piano
+frames 10
+press GenericChoicePopup.OnButtonClicked 1
+frames 40
+press OnboardingSkillsMenuPage.SetSkillLevel Newbie
+frames 10
+screen
+press WhatIsYourPianoSetupScreen.UserPressedAcousticPiano
+frames 100
+screen");
+        Assert.Equal("WhatIsYourPianoSetupScreen", Top(screens[0]));
+        Assert.Contains("  MenuBar (active, not in MenuManager's stack)", screens[1]);
+        GameServer.User user = server.Store.FindByEmailOrUsername("ann");
+        Assert.Equal("piano", user.LastInstrument);
+        Assert.Contains("piano", user.Onboarded);
+    }
+
+    // Job: the profile's settings: the social notifications switched off (kept on the server), then the instrument
+    // switched to the piano in the game settings: its syllabus too, and the piano's onboarding begins.
+    [Fact]
+    public void APlayerChangesNotificationsAndSwitchesTheInstrument()
+    {
+        Onboarded("ann@example.com", "ann", "secret");
+        List<List<string>> screens = Run("frames 20" + LogIn + @"
+press TopMenuButton[Settings].OnClicked
+press BottomMenuButton[Notifications].OnClicked
+press NotificationsSettingsMenuPage.SocialSwitch.Toggle
+press NotificationsSettingsMenuPage.OnNotificationTypeToggled
+frames 10
+screen
+press BottomMenuButton[Game].OnClicked
+press GameSettingsMenuPage.SelectInstrument Piano
+frames 80
+screen");
+        Assert.Contains("    SocialSwitch (Switch): off", screens[0]);
+        GameServer.User user = server.Store.FindByEmailOrUsername("ann");
+        Assert.DoesNotContain("social", user.NotificationTopics);
+        Assert.Contains("wc", user.NotificationTopics);
+        Assert.Equal("piano", user.LastInstrument);
+        Assert.Equal("OnboardingSkillsMenuPage", Top(screens[1]));
+    }
+
     // Job: sign-in with Facebook, which the SDK's stand-in refuses: nobody is signed in and the start page stays, its
     // "play now" not offered (the remote setting is off).
     [Fact]

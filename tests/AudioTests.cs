@@ -564,19 +564,19 @@ public class AudioTests : IDisposable
         Assert.Null(MidiInputFeeder.Instance);
     }
 
-    // Job 12: the platform audio manager registers itself, lists no ports on a desktop, and the latency
-    // check reads its state; decoding through Android fails here.
+    // Job 12: the platform audio manager registers itself, lists the device's own ports (the output reports its
+    // speaker at half volume), and the latency check reads its state; decoding through Android fails here.
     [Fact]
-    public void PlatformAudioManagerRegistersAndReportsNoPorts()
+    public void PlatformAudioManagerRegistersAndReportsTheBuiltInPorts()
     {
         var manager = new GameObject("audio").AddComponent<AndroidAudioManager>();
         EngineLoop.Step();
         Assert.Same(manager, SingletonBehaviour<PlatformAudioManager>.Instance);
-        Assert.Empty(manager.Inputs);
+        Assert.Equal(new[] { PlatformAudioManager.InputPortType.BuiltInMic }, manager.Inputs);
         bool? external = null;
         manager.DeviceHasExternalInput().Subscribe(value => external = value);
         Assert.False(external);
-        Assert.Equal(LatencyMeasurement.DeviceState.VolumeTooLow, LatencyMeasurement.CheckDeviceState());
+        Assert.Equal(LatencyMeasurement.DeviceState.ReadyToMeasure, LatencyMeasurement.CheckDeviceState());
 
         Exception error = null;
         AndroidAudioDecoder.DecodeFileToWav("in.mp3", "out.wav").Subscribe(_ => { }, e => error = e);

@@ -798,7 +798,8 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             evaluator.SetSongMetaData(LoadedSongData.SongId, LoadedSongData.Title, LoadedSongData.Level, username);
 
             // Scoring and the chord reminder are attached to the evaluator on every restart, not
-            // only when the song loads.
+            // only when the song loads; each play is scored from zero.
+            SingletonBehaviour<ScoringHandler>.Instance.Reset();
             SingletonBehaviour<ScoringHandler>.Instance.ListenToEvaluation(evaluator);
 
             if (ChordReminder != null)

@@ -194,7 +194,11 @@ public class MenuBar : MenuPage<MenuBar>
 
     void Start()
     {
-        NewsMenu.Show(true);
+        // The news page opens when there is unread news, on every session but the first.
+        if (!AnalyticsManager.FirstSession)
+        {
+            NewsMenuPage.Show(true);
+        }
 
         // Builds the top row even before a profile exists; the argument is not used.
         UpdateProfile(null);

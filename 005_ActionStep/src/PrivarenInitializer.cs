@@ -275,6 +275,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
                 NotificationCenter.Initialize();
                 ChallengeManager.Initialize();
                 SessionTimer.Initialize();
+                RatingRepository.Initialize();
 
                 // This is set one frame before LyricsLoader is created, so Initialized being true
                 // does not mean LyricsLoader exists yet.

@@ -103,6 +103,9 @@ public class ProfileStats
 				case StatType.NotesCorrectlyPlayed:
 					FormattedStats.Add(statType, FormatCount(NotesCorreclyPlayed));
 					break;
+				case StatType.NotesAndChordsSuccessfullyPlayed:
+					FormattedStats.Add(statType, FormatCount(NotesCorreclyPlayed + ChordsCorreclyPlayed));
+					break;
 				}
 			}
 		}

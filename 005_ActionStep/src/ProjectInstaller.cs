@@ -15,6 +15,10 @@ public class ProjectInstaller : MonoInstaller<ProjectInstaller>
             .FromInstance(new NativeLogging());
 
         Privaren.Networking.RequestStats.Initialize(ApiAddresses.ApiAddress);
+        // YSAPIRequest reads both on every request it builds: the address as ApiRequest takes it,
+        // and no parameters beyond the request's own (ApiRequest adds none either).
+        Privaren.Networking.YSAPISettings.ApiAdressGenerator = () => ApiAddresses.ApiAddress;
+        Privaren.Networking.YSAPIRequest.ExtraParameters = () => new System.Collections.Generic.KeyValuePair<string, object>[0];
 
         if (PlatformDefines.Android && !PlatformDefines.Editor)
         {

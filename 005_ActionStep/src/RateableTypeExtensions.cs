@@ -20,6 +20,11 @@ public static class RateableTypeExtensions
     /// </summary>
     public static RateableType GetRateableType(this IRateable rateable)
     {
+        // A song's data (the song with its score) rates the song.
+        if (rateable is SongData)
+        {
+            return RateableType.Song;
+        }
         return TypeHelpers.Match(rateable,
                                  (Song song) => RateableType.Song,
                                  (Mission mission) => RateableType.Mission,
@@ -37,8 +42,9 @@ public static class RateableTypeExtensions
     /// </summary>
     public static string GetApiIdentifier(this IRateable rateable)
     {
-        return rateable is Song ? SongApiString +
-                                  (((Song) rateable).IsFromSyllabus ? "_syllabus" : string.Empty) :
+        Song song = rateable is SongData ? ((SongData) rateable).Song : rateable as Song;
+        return song != null ? SongApiString +
+                                  (song.IsFromSyllabus ? "_syllabus" : string.Empty) :
                    rateable.GetRateableType().ToApiString();
     }
 

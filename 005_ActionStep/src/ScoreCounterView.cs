@@ -11,7 +11,7 @@ public class ScoreCounterView : MonoBehaviour
 	public Text ScoreLabel;
 	private NativeAudioClip clip;
 	
-	public void CountToValue( int scoreFrom, int scoreTo = 0, float countTime = 0 )
+	public void CountToValue( int scoreTo, int scoreFrom = 0, float countTime = 0 )
 	{
 		// The final value is written first. The label is then correct when no animation runs:
 		// equal values, or an inactive object that cannot start coroutines.

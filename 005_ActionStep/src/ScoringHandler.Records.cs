@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 /// <summary>
@@ -12,6 +13,71 @@ public partial class ScoringHandler
     public List<SongPlayInformation> CurrentSongRecords
     {
         get { return currentSongRecords; }
+    }
+
+    /// <summary>What an evaluated event of the play brought: where it starts, played or not, its timing, the points it scored.</summary>
+    private struct EvaluatedEvent
+    {
+        public readonly TimeSpan Start;
+        public readonly bool Played;
+        public readonly bool Timed;
+        public readonly GradeBitTimings Grade;
+        public readonly int Points;
+
+        public EvaluatedEvent(TimeSpan start, bool played, bool timed, GradeBitTimings grade, int points)
+        {
+            Start = start;
+            Played = played;
+            Timed = timed;
+            Grade = grade;
+            Points = points;
+        }
+    }
+
+    private readonly List<EvaluatedEvent> evaluatedEvents = new List<EvaluatedEvent>();
+
+    /// <summary>
+    /// The song has ended (before its end screen opens): one record a part played, from the events
+    /// evaluated in it (its points, its events, the played ones by timing, Early to Late), kept in
+    /// the player's history (SongPlayRecords) and sent to the server.
+    /// </summary>
+    private void RecordPlayedParts()
+    {
+        var controller = MainGameplayController.Instance;
+        var exercise = LanleTor.Instance.GetExerciseSong().Exercise;
+        if (controller == null || controller.LoadedSongData == null || controller.LoadedPartIds == null || exercise == null)
+        {
+            return;
+        }
+        var song = new SongData(controller.LoadedSongData, EvaluationInput.Latest.LoadedSongData.SongAndScore.Score);
+        var sent = new List<AbstractSongPlayInformation>();
+        foreach (int partId in controller.LoadedPartIds)
+        {
+            var part = exercise.PartInfoById(partId);
+            if (part == null)
+            {
+                continue;
+            }
+            int points = 0;
+            var timing = new int[5];
+            foreach (var evaluated in evaluatedEvents)
+            {
+                if (evaluated.Start < part.Range.Start || evaluated.Start >= part.Range.End)
+                {
+                    continue;
+                }
+                points += evaluated.Points;
+                if (evaluated.Played)
+                {
+                    timing[(int)(evaluated.Timed ? evaluated.Grade : GradeBitTimings.Perfect)]++;
+                }
+            }
+            var record = new SongPlayInformation(song, partId, points, part.NonMetaEventCount, DateTime.UtcNow, !SongStoppedDueToUserFailing, timing);
+            currentSongRecords.Add(record);
+            SongPlayRecords.RecordSongPlay(record);
+            sent.Add(record);
+        }
+        ScoresHelper.SendScores(sent);
     }
 
     partial void ResetSongRecords()

@@ -24,10 +24,12 @@ public partial class ScoringHandler : SingletonBehaviour<ScoringHandler>
 	{
 		RegisterSingleton();
 		ScoreCalculator = new ScoreCalculator();
+		MainGameplayController.OnSongEnded += RecordPlayedParts;
 	}
 
 	private void OnDestroy()
 	{
+		MainGameplayController.OnSongEnded -= RecordPlayedParts;
 		StopListeningToEvaluation();
 		UnregisterSingleton();
 	}
@@ -53,6 +55,7 @@ public partial class ScoringHandler : SingletonBehaviour<ScoringHandler>
 	{
 		ScoreCalculator.Reset();
 		ResetSongRecords();
+		evaluatedEvents.Clear();
 	}
 
 	/// <summary>Clears the records of the song (ScoringHandler.Records.cs), where they are kept.</summary>
@@ -63,7 +66,12 @@ public partial class ScoringHandler : SingletonBehaviour<ScoringHandler>
 		bool timed = result.TimingOffset.HasValue;
 		GradeBitTimings grade = timed ? GradeTiming(result.TimingOffset.Value) : GradeBitTimings.Late;
 		bool singleNote = result.Event == null || result.Event.Type != ExerciseEventType.chord;
+		int scoreBefore = ScoreCalculator.TotalScore;
 		ScoreCalculator.AddScore(result.Success, timed, grade, singleNote);
+		if (result.Event != null)
+		{
+			evaluatedEvents.Add(new EvaluatedEvent(result.Event.Time.Start, result.Success, timed, grade, ScoreCalculator.TotalScore - scoreBefore));
+		}
 	}
 
 	/// <summary>Negative offsets are early, positive ones late.</summary>

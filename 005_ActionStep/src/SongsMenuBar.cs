@@ -240,7 +240,7 @@ public class SongsMenuBar : CustomMenuBar
 		}
 		list.Add(new GuideStep("Add your own songs by clicking on the plus icon.", createContentButton.gameObject));
 		list.Add(new GuideStep("Switch this toggle to \"My\" to see your songs, collections, favorites, and more.", songPageToggle.gameObject));
-		GuideMenuPage.Show(list);
+		SongsGuideMenuPage.Show(list);
 		// Cleared once shown, so first-time users see the tour only once.
 		PrivarenSettings.IsFirstTimeSongsEntry = false;
 	}

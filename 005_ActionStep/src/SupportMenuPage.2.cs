@@ -47,7 +47,7 @@ public class SupportMenuPage : TopMenuPage<SupportMenuPage> {
 
     public void ShowNewFeatures() {
         Analytics.LogPageView("News Menu Manually");
-        NewsMenu.Show(false);
+        NewsMenuPage.Show(false);
     }
 
     public void ShowLicenses() {

@@ -13,22 +13,17 @@ public abstract class TreeLayoutGroup<T> : MonoBehaviour where T : Graph.TreeNod
 	public HorizontalLayoutGroup HorizontalLayoutPrefab;
 	public VerticalLayoutGroup VerticalLayoutPrefab;
 
-	public Dictionary<int, HorizontalLayoutGroup> DepthGoups { get; private set; }
+	/// <summary>
+	/// Made with the layout rather than in Awake: the page holding it may populate it from its own
+	/// OnEnable, before this layout's Awake has run.
+	/// </summary>
+	public Dictionary<int, HorizontalLayoutGroup> DepthGoups { get; private set; } = new Dictionary<int, HorizontalLayoutGroup>();
 	
 #region prefab methods
 	protected abstract GameObject CreateView (T node, VerticalLayoutGroup layout);
 	protected abstract void Connect (GameObject source, GameObject target);
 #endregion
 
-#region unity hooks
-	/// <summary>
-	/// DepthGoups exists only after Awake, so Populate must not run before it.
-	/// </summary>
-	void Awake() {
-		DepthGoups = new Dictionary<int, HorizontalLayoutGroup>();
-	}
-#endregion
-	
 #region population methods
 	/// <summary>
 	/// Nodes are taken from the back of the queue. Same-depth children go to the back, so they are

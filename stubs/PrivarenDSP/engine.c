@@ -824,7 +824,7 @@ DSP_EXPORT int32_t SyncedMeasurementIsDone(size_t handle)
     return dsp_now() - measurement->start >= measurement->duration;
 }
 
-/* ---- Android-only hooks, reached on every platform: no device model, no output changes ---- */
+/* ---- Android-only hooks, reached on every platform: no device model; the output's parameters ---- */
 
 DSP_EXPORT NativeStringHandle DeviceId(void)
 {
@@ -832,7 +832,17 @@ DSP_EXPORT NativeStringHandle DeviceId(void)
     return none;
 }
 
+/* The output's parameters as AndroidAudioManager reads them ({ outputType, volume, isMuted }): the one output is the
+ * device's speaker (type 1), at half volume, not muted; reported once on subscription, as they never change. */
 DSP_EXPORT size_t AudioOutputParametersSubscribe(DspCallbacks callbacks)
 {
-    return dsp_subscribe(DSP_SUB_OUTPUT_PARAMETERS, NULL, callbacks);
+    static const struct {
+        int32_t outputType;
+        float volume;
+        uint8_t isMuted;
+    } speaker = {1, 0.5f, 0};
+    size_t subscription = dsp_subscribe(DSP_SUB_OUTPUT_PARAMETERS, NULL, callbacks);
+    if (callbacks.onNext)
+        callbacks.onNext(callbacks.id, (size_t)&speaker);
+    return subscription;
 }

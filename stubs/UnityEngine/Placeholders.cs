@@ -6,19 +6,25 @@
 //   and the placeholders themselves) get blank objects of their declared types, Depth levels deep; a placeholder
 //   instantiated comes in as a prefab instance, its components' empty fields filled Depth levels below it again;
 // - an array or list of engine objects (or an array of values, e.g. colours) stays empty, unless the class's own code
-//   reads it at a fixed index (`buttons[1]`): the prefab held at least that many, so it gets as many blanks;
+//   reads it at a fixed index (`buttons[1]`): the prefab held at least that many, so it gets as many blanks (one
+//   where the code reads it modulo its own length, `textures[n % textures.Length]`);
 // - GetComponent of a component that a placeholder object lacks gives one its prefab held: a blank of that type,
 //   filled and alive as AddComponent makes it (started at once if the object has started). Not when the asking
 //   method tests the answer for null (`?? AddComponent`, `if (x == null)`, `x?.`): the prefab may lack it; nor to the
 //   engine's and the libraries' own lookups: those see only what is there;
 // - GetChild of an index past a placeholder's children gives the children its prefab held: blank ones up to it;
-// - a placeholder scroll view holds its content, a placeholder renderer its (shared) material, blank;
+// - a field's blank object whose parent the class's own code reaches (`field.transform.parent`) sits under a blank
+//   holder of its own, as the prefab's rows hold their controls, not under the component's object itself;
+// - a placeholder scroll view holds its content, viewport and scrollbars, a placeholder renderer its (shared)
+//   material, a placeholder animation player its clip, blank;
 // - a field of an abstract engine component type (Graphic, Selectable) gets a blank of its nearest concrete kind
 //   (Graphic -> Image), as the prefab held one of them;
 // - one control the prefab wires to two fields: a held component's reference to a control (a validator's InputField
 //   `field`) is the control that another field of the same component requires on its object (`[RequireComponent]`,
 //   an edit box's InputField), when the two fields are named for the same thing (`EmailValidation`, `EmailInput`)
-//   or each is the only one of its kind there.
+//   or each is the only one of its kind there;
+// - a field of the game's own abstract component type (no blank can be made of it) is the one component of that type
+//   that the same prefab holds (a filter panel's list view is its page's list).
 // Objects the game's code makes itself (new GameObject, AddComponent, Instantiate of its own objects) get none of this.
 // Placeholder objects carry a RectTransform (a Transform that is also a UI rectangle), since the scenes and prefabs
 // of this game are mostly UI.
@@ -93,13 +99,40 @@ namespace UnityEngine
             {
                 if (ReferenceEquals(scroll.content, null)) scroll.content = (RectTransform)NewGameObject("Content", go.transform, asAsset).transform;
                 if (ReferenceEquals(scroll.viewport, null)) scroll.viewport = (RectTransform)NewGameObject("Viewport", go.transform, asAsset).transform;
+                if (ReferenceEquals(scroll.verticalScrollbar, null)) scroll.verticalScrollbar = NewGameObject("Scrollbar Vertical", go.transform, asAsset).AddComponent<UI.Scrollbar>();
+                if (ReferenceEquals(scroll.horizontalScrollbar, null)) scroll.horizontalScrollbar = NewGameObject("Scrollbar Horizontal", go.transform, asAsset).AddComponent<UI.Scrollbar>();
             }
+            // ... every animation player the clip it plays (blank, missing art) ...
+            foreach (Animation animation in go.GetComponents<Animation>())
+                if (ReferenceEquals(animation.clip, null)) animation.clip = new AnimationClip { name = "Placeholder" };
             // ... and every renderer: the material it draws with (a blank one, missing art).
             foreach (Renderer renderer in go.GetComponents<Renderer>())
                 if (ReferenceEquals(renderer.sharedMaterial, null)) renderer.sharedMaterial = new Material((Shader)null);
             if (!ReferenceEquals(c, null) && depth > 0) FillObject(c, go.transform, depth);
             if (!ReferenceEquals(c, null) && depth > 0) WireSharedControls(c);
+            if (!ReferenceEquals(c, null) && depth > 0) WireAbstractReferences(go);
             return c;
+        }
+
+        /// <summary>One component the prefab wires to two fields: a field of the game's own abstract component type,
+        /// which can have no blank, is the component of that type that the same prefab holds, when it holds just one.</summary>
+        static void WireAbstractReferences(GameObject root)
+        {
+            Component[] held = root.GetComponentsInChildren(typeof(Component), true);
+            foreach (Component c in held)
+            {
+                if (!c.placeholder || Cloner.IsEngineType(c.GetType())) continue;
+                foreach (FieldInfo f in Cloner.SerializedFields(c.GetType()))
+                {
+                    if (!f.FieldType.IsAbstract || !typeof(Component).IsAssignableFrom(f.FieldType) || Cloner.IsEngineType(f.FieldType)
+                        || !ReferenceEquals(f.GetValue(c), null)) continue;
+                    Component only = null;
+                    int count = 0;
+                    foreach (Component other in held)
+                        if (other != c && f.FieldType.IsInstanceOfType(other)) { only = other; count++; }
+                    if (count == 1) f.SetValue(c, only);
+                }
+            }
         }
 
         /// <summary>A control the prefab wires to two of the component's fields: a held component's reference to a
@@ -221,7 +254,10 @@ namespace UnityEngine
                 if (typeof(Object).IsAssignableFrom(ft))
                 {
                     if (value != null) continue;
-                    Object blank = Blank(ft, f.Name, owner, depth - 1, fieldsArePrefabs);
+                    // An object whose parent the class's code reaches (`row.transform.parent`) gets a holder of its own.
+                    Transform holder = !fieldsArePrefabs && !ReferenceEquals(owner, null) && !LooksLikePrefab(f.Name) && ParentRead(target.GetType(), f)
+                        ? NewGameObject(f.Name + " holder", owner, false).transform : owner;
+                    Object blank = Blank(ft, f.Name, holder, depth - 1, fieldsArePrefabs);
                     if (!ReferenceEquals(blank, null)) f.SetValue(target, blank);
                     if (made != null && blank is Component) made.Add((Component)blank);
                     continue;
@@ -350,6 +386,15 @@ namespace UnityEngine
         static readonly OpCode[] oneByteOps = new OpCode[0x100], twoByteOps = new OpCode[0x100];
         static bool opsKnown;
 
+        /// <summary>Whether the code of the type (and of its game bases) reaches the parent of the field's object.</summary>
+        static bool ParentRead(Type type, FieldInfo field)
+        {
+            string key = field.Module.Name + ":" + field.MetadataToken + " parent";
+            for (Type t = type; t != null && !Cloner.IsEngineType(t) && t != typeof(object); t = t.BaseType)
+                if (ReadIndices(t).ContainsKey(key)) return true;
+            return false;
+        }
+
         /// <summary>1 + the highest fixed index at which the code of the type (and of its game bases) reads the field, else 0.</summary>
         internal static int IndexedCount(Type type, FieldInfo field)
         {
@@ -381,6 +426,22 @@ namespace UnityEngine
                     List<Op> ops = Decode(m);
                     for (int i = 0; i + 2 < ops.Count; i++)
                     {
+                        if (ops[i].Code == OpCodes.Ldfld && Callee(m, ops[i + 1]) is MethodBase toTransform && toTransform.Name == "get_transform"
+                            && Callee(m, ops[i + 2]) is MethodBase toParent && toParent.Name == "get_parent")
+                        {
+                            // `field.transform.parent`: the object sits in a holder of its own in the prefab.
+                            FieldInfo held = Resolve(() => m.Module.ResolveField((int)ops[i].Operand, TypeArgs(m), MethodArgs(m)));
+                            if (held != null) found[held.Module.Name + ":" + held.MetadataToken + " parent"] = 1;
+                            continue;
+                        }
+                        if (ops[i].Code == OpCodes.Ldfld && ops[i + 1].Code == OpCodes.Ldlen && i + 3 < ops.Count
+                            && (ops[i + 2].Code == OpCodes.Rem || ops[i + 2].Code == OpCodes.Conv_I4 && ops[i + 3].Code == OpCodes.Rem))
+                        {
+                            // `field[n % field.Length]`: an array the code indexes modulo its own length held at least one.
+                            FieldInfo cycled = Resolve(() => m.Module.ResolveField((int)ops[i].Operand, TypeArgs(m), MethodArgs(m)));
+                            if (cycled != null && !found.ContainsKey(cycled.Module.Name + ":" + cycled.MetadataToken)) found[cycled.Module.Name + ":" + cycled.MetadataToken] = 1;
+                            continue;
+                        }
                         int index = ops[i].Code == OpCodes.Ldfld ? ConstantOf(ops[i + 1]) : -1;
                         if (index < 0) continue;
                         bool reads = ops[i + 2].Code.Name.StartsWith("ldelem") || Callee(m, ops[i + 2]) is MethodBase get && get.Name == "get_Item";

@@ -13,11 +13,11 @@ namespace Drasaren.WelEvaluator
     /// </summary>
     internal class MicFrameAnalyser
     {
-        /// <summary>Samples a frame looks at: about 85 ms at 48 kHz, fine enough for the low strings.</summary>
-        public const int WindowSize = 4096;
+        /// <summary>Samples a frame looks at: about 170 ms at 48 kHz, fine enough to tell the low strings' semitones apart.</summary>
+        public const int WindowSize = 8192;
 
         /// <summary>Frames back that a rise is measured from: about half a window.</summary>
-        public const int RiseHops = 5;
+        public const int RiseHops = 9;
 
         /// <summary>The windowed spectrum's magnitude of a sine is its amplitude times this (Hann window, one side).</summary>
         private const float AmplitudeScale = 4f;
