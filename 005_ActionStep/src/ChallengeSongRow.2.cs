@@ -1,8 +1,8 @@
 using UnityEngine.UI;
 
-public class ChallengeSongRow : PagedListRow<SongData>
+public class ChallengeSongRow : PagedListRow<Song>
 {
-    public SongData SongData { get; private set; }
+    public Song SongData { get; private set; }
 
     public Text Title;
     public Text Artist;
@@ -13,13 +13,13 @@ public class ChallengeSongRow : PagedListRow<SongData>
     /// <summary>
     /// line: whether to show the separator under this row.
     /// </summary>
-    public void Initialize(SongData song, bool line)
+    public void Initialize(Song song, bool line)
     {
         Line.SetActive(line);
         Initialize(song);
     }
 
-    public override void Initialize(SongData song)
+    public override void Initialize(Song song)
     {
         // Passing the same song again is skipped, so the texts and difficulty are not reset.
         if (this.SongData == song)

@@ -30,6 +30,9 @@ public class MainMenuInstaller : MonoInstaller<MainMenuInstaller>
                 Container.BindInterfacesAndSelfTo<PlayerAudioLevel>().AsSingle();
 
                 Container.BindInterfacesAndSelfTo<NotificationsManager>().AsSingle();
+                // Listens from the start for the server's subscription notices (subscribed, upgraded, incident
+                // cleared); the payment page is injected with it.
+                Container.Bind<SubscriptionNotificationHandler>().AsSingle().NonLazy();
                 // What the notifications manager is built with: the notification socket, and the teachers and
                 // assignments it waits for (scene singletons, each made on its own GameObject).
                 Container.Bind<NotificationWebSocket>().AsSingle();

@@ -680,6 +680,7 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
             StatsManager = new ProfileStatsFetcher(
                 ConversionHelper.Get<Dictionary<string, object>>(json, "stats", true, null));
             ServerConfig.Load(json);
+            FeatureToggles.LoadFromProfile(json);
         }
         catch (Exception e)
         {

@@ -43,7 +43,7 @@ public class WeeklyChallenge
     /// client attaches them.
     /// </summary>
     [JsonIgnore]
-    public List<SongData> Songs { get; set; }
+    public List<Song> Songs { get; set; }
 
     [JsonIgnore]
     public Color32 BackgroundColor { get { return ParseHex(BackgroundColorHex); } }

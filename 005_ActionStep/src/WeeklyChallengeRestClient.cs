@@ -48,7 +48,7 @@ public static class WeeklyChallengeRestClient
     public class WeeklyChallenge
     {
         public global::WeeklyChallenge Challenge { get; set; }
-        public List<SongData> Songs { get; set; }
+        public List<Song> Songs { get; set; }
     }
 
     public static void GetWeeklyChallenges(int skip, int count, Action<List<global::WeeklyChallenge>> callback)

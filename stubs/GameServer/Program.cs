@@ -2,9 +2,12 @@
 // game's client calls, computed from the request and an in-memory store seeded from data/.
 //   dotnet run --project stubs/GameServer [-- address]
 // The address is http://127.0.0.1:8080 (the Player's default), or PRIVAREN_API_ADDRESS, or the first
-// argument; an address that is not on this machine is refused (exit 2).
+// argument; an address that is not on this machine is refused (exit 2). PRIVAREN_SERVER_FEATURES (a comma list)
+// names the features toggled for each new account instead of the stored ones (data/settings.json "disabled_features").
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading;
 
 namespace GameServer
@@ -24,6 +27,10 @@ namespace GameServer
             }
 
             var store = Store.Load(Path.Combine(AppContext.BaseDirectory, "data"));
+            // The features toggled for every new account (the stored "disabled_features"), or PRIVAREN_SERVER_FEATURES.
+            string features = Environment.GetEnvironmentVariable("PRIVAREN_SERVER_FEATURES");
+            if (features != null)
+                store.Settings["disabled_features"] = new JsonArray(features.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(f => (JsonNode)f).ToArray());
             using (var server = new Server(store, address, Console.WriteLine))
             {
                 server.Start();

@@ -138,10 +138,9 @@ namespace GameServer
                     : store.Challenges.FirstOrDefault(x => x.Id == r["id"]);
                 if (c == null)
                     return Reply.Error(404, "No weekly challenge");
-                // The challenge's songs are named by id; SongData is made by the client from a song and its score.
-                var json = challenge(c);
-                json["song_ids"] = new JsonArray(c.Songs.Select(s => (JsonNode)s).ToArray());
-                return Reply.Json(new JsonObject { ["challenge"] = json, ["songs"] = new JsonArray() });
+                // The challenge's songs go next to it, as the song lists send them.
+                var songs = c.Songs.Select(store.FindSong).Where(s => s != null);
+                return Reply.Json(new JsonObject { ["challenge"] = challenge(c), ["songs"] = Views.Songs(store, songs, r.User) });
             });
             server.On("GET", "/weeklyChallenge", r =>
             {

@@ -9,7 +9,8 @@
 //   reads it at a fixed index (`buttons[1]`): the prefab held at least that many, so it gets as many blanks (one
 //   where the code reads it modulo its own length, `textures[n % textures.Length]`);
 // - GetComponent of a component that a placeholder object lacks gives one its prefab held: a blank of that type,
-//   filled and alive as AddComponent makes it (started at once if the object has started). Not when the asking
+//   filled and alive as AddComponent makes it (started at once if the object has started), and so are the
+//   components it requires (`[RequireComponent]`), which the prefab held with it. Not when the asking
 //   method tests the answer for null (`?? AddComponent`, `if (x == null)`, `x?.`): the prefab may lack it; nor to the
 //   engine's and the libraries' own lookups: those see only what is there;
 // - GetChild of an index past a placeholder's children gives the children its prefab held: blank ones up to it;
@@ -17,6 +18,8 @@
 //   holder of its own, as the prefab's rows hold their controls, not under the component's object itself;
 // - a placeholder scroll view holds its content, viewport and scrollbars, a placeholder renderer its (shared)
 //   material, a placeholder animation player its clip, blank;
+// - a blank component that switches its own object off once hidden (its Update: `gameObject.SetActive(false)`, a
+//   fader) starts with its object off, as the prefab saved it; it switches it on when shown;
 // - a field of an abstract engine component type (Graphic, Selectable) gets a blank of its nearest concrete kind
 //   (Graphic -> Image), as the prefab held one of them;
 // - one control the prefab wires to two fields: a held component's reference to a control (a validator's InputField
@@ -81,6 +84,8 @@ namespace UnityEngine
             go.placeholder = true;
             if (!ReferenceEquals(parent, null)) go.transform.SetParent(parent, false);
             Component c = AddHeld(go, type, asAsset, depth);
+            // A component that switches its own object off once hidden (a fader's Update) was saved hidden: off.
+            if (!ReferenceEquals(c, null) && HidesItself(type)) go.SetActive(false);
             if (!asAsset)
             {
                 go.notInScene = false;
@@ -91,8 +96,17 @@ namespace UnityEngine
 
         static Component AddHeld(GameObject go, Type type, bool asAsset, int depth)
         {
+            int had = go.components.Count;
             Component c = go.AddComponentDeferred(type);
             if (!ReferenceEquals(c, null)) c.placeholder = true;
+            // The components it requires came with it in the prefab: held and filled the same way.
+            List<Component> required = go.components.GetRange(had, go.components.Count - had);
+            required.Remove(c);
+            foreach (Component r in required)
+            {
+                r.placeholder = true;
+                if (depth > 0) FillObject(r, go.transform, depth);
+            }
             // What a scene gives every scroll view (its own or one its component requires): the content it scrolls and
             // the viewport it shows it through.
             foreach (UI.ScrollRect scroll in go.GetComponents<UI.ScrollRect>())
@@ -385,6 +399,26 @@ namespace UnityEngine
         static readonly Dictionary<MethodBase, Dictionary<Type, bool>> probes = new Dictionary<MethodBase, Dictionary<Type, bool>>();
         static readonly OpCode[] oneByteOps = new OpCode[0x100], twoByteOps = new OpCode[0x100];
         static bool opsKnown;
+
+        static readonly Dictionary<Type, bool> hidesItself = new Dictionary<Type, bool>();
+
+        /// <summary>Whether the type's own Update (or its game bases') switches its object off: `gameObject.SetActive(false)`.</summary>
+        static bool HidesItself(Type type)
+        {
+            bool hides;
+            if (hidesItself.TryGetValue(type, out hides)) return hides;
+            for (Type t = type; t != null && !hides && !Cloner.IsEngineType(t) && t != typeof(object); t = t.BaseType)
+            {
+                MethodInfo update = t.GetMethod("Update", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                if (update == null) continue;
+                List<Op> ops = Decode(update);
+                for (int i = 0; i + 2 < ops.Count && !hides; i++)
+                    hides = Callee(update, ops[i]) is MethodBase get && get.Name == "get_gameObject" && ConstantOf(ops[i + 1]) == 0
+                            && Callee(update, ops[i + 2]) is MethodBase set && set.Name == "SetActive";
+            }
+            hidesItself[type] = hides;
+            return hides;
+        }
 
         /// <summary>Whether the code of the type (and of its game bases) reaches the parent of the field's object.</summary>
         static bool ParentRead(Type type, FieldInfo field)
