@@ -18,12 +18,17 @@ namespace Player
     /// A user's input, one command a line, doing what the page prefabs' buttons, fields, toggles and sliders and the
     /// input device do in the Unity player, and the screen as a user reads it:
     ///   frames N                       run N frames
-    ///   press Type.Method [argument]   call the handler Method on the active Type (or click its Button / invoke its UnityEvent field)
+    ///   press Type.Method [argument]   call the handler Method on the active Type (or click its Button / invoke its UnityEvent field;
+    ///                                  OnClick/OnPress: the message NGUI sends a tapped widget)
     ///   type Type.path text            type text into the InputField (or set the Text) the path of fields reaches
     ///   toggle Type.path on|off        set the Toggle the path reaches
     ///   slide Type.path value          set the Slider the path reaches
     ///   key KeyCode                    hold the key down for one frame (Escape is the back button)
-    ///   screen                         the pages MenuManager has open, top first, and what the active ones show
+    ///   tap Type.path [x y [N]]        the pointer goes down on the object (at screen point x y; held N frames) and up: a tap
+    ///   drag Type.path x1 y1 x2 y2 [N] the pointer goes down at x1 y1 (held N frames first), drags to x2 y2 and goes up
+    ///   link URL                       the platform hands the game a link the player opened (DeepLinkListener.OnDeepLink)
+    ///   push JSON                      the player opens a push notification (its Pushwoosh payload): the app resumes with it
+    ///   screen                         the pages MenuManager has open, top first, and what the active ones show; the gameplay menus open
     /// Type may be written Type[label]: the active one that shows the label (a tab or menu button by what it says).
     /// press, type, toggle and slide each take one frame: the input lands, then the frame runs; frames take their time
     /// (FrameTime each), as on the player, so that answers from the network come in step. A line that reaches
@@ -32,6 +37,7 @@ namespace Player
     public sealed class InputCommands
     {
         const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        static readonly string[] NguiMessages = { "OnPress", "OnClick" };
 
         readonly Action<string> output;
         readonly Type[] componentTypes = new[] { Assembly.Load("Assembly-CSharp"), typeof(GameObject).Assembly }
@@ -59,8 +65,12 @@ namespace Player
                 case "toggle": SetToggle(rest); break;
                 case "slide": SetSlider(rest); break;
                 case "key": HoldKey(rest); break;
+                case "tap": TapAt(rest); break;
+                case "drag": DragAt(rest); break;
+                case "link": OpenLink(rest); break;
+                case "push": OpenPush(rest); break;
                 case "screen": ShowScreen(); break;
-                default: output("unknown command '" + verb + "' (frames, press, type, toggle, slide, key, screen)"); break;
+                default: output("unknown command '" + verb + "' (frames, press, type, toggle, slide, key, tap, drag, link, push, screen)"); break;
             }
             if (!EngineLoop.QuitRequested) return true;
             output("the game quit (Application.Quit)");
@@ -94,6 +104,10 @@ namespace Player
 
             List<MethodInfo> handlers = owner.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public)
                 .Where(m => m.Name == name && !m.IsGenericMethodDefinition).ToList();
+            // A tap on an NGUI widget: NGUI's UICamera sends the object under the finger its OnPress/OnClick messages,
+            // which the components take however they declare them.
+            if (handlers.Count == 0 && NguiMessages.Contains(name))
+                handlers = owner.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic).Where(m => m.Name == name).ToList();
             if (handlers.Count > 0)
             {
                 foreach (MethodInfo handler in handlers)
@@ -177,6 +191,113 @@ namespace Player
             Frame(() => EngineLoop.PressKey(key));
         }
 
+        /// <summary>A tap, as the event system hands it on: the pointer goes down on the object (at the screen point, if
+        /// given), the frame runs (and as many more as it is held: a long press), then it goes up and clicks there. Each
+        /// event goes to the nearest object, from the one reached up through its parents, that handles it
+        /// (ExecuteEvents.ExecuteHierarchy).</summary>
+        void TapAt(string rest)
+        {
+            string target = Word(rest, out string point);
+            GameObject go = Pointed(target, point, 3, out Vector2[] at);
+            if (go == null) return;
+            int held = at.Length > 1 ? (int)at[1].x : 0;
+            var data = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current)
+                { position = at[0], pressPosition = at[0], clickCount = 1, eligibleForClick = true, pointerPress = go, rawPointerPress = go };
+            Land(() => Send<UnityEngine.EventSystems.IPointerDownHandler>(go, h => h.OnPointerDown(data)));
+            for (int i = 0; i < held && !EngineLoop.QuitRequested; i++) Frame(EngineLoop.Step);
+            Land(() =>
+            {
+                Send<UnityEngine.EventSystems.IPointerUpHandler>(go, h => h.OnPointerUp(data));
+                Send<UnityEngine.EventSystems.IPointerClickHandler>(go, h => h.OnPointerClick(data));
+            });
+        }
+
+        /// <summary>A drag: the pointer goes down at the first point and is held (N frames, as a long press), the drag
+        /// begins there, moves to the second point, ends, and the pointer goes up there (no click).</summary>
+        void DragAt(string rest)
+        {
+            string target = Word(rest, out string points);
+            GameObject go = Pointed(target, points, 5, out Vector2[] at);
+            if (go == null) return;
+            int held = at.Length > 2 ? (int)at[2].x : 0;
+            var data = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current)
+                { position = at[0], pressPosition = at[0], pointerPress = go, rawPointerPress = go, pointerDrag = go };
+            Land(() => Send<UnityEngine.EventSystems.IPointerDownHandler>(go, h => h.OnPointerDown(data)));
+            for (int i = 0; i < held && !EngineLoop.QuitRequested; i++) Frame(EngineLoop.Step);
+            Land(() => Send<UnityEngine.EventSystems.IBeginDragHandler>(go, h => h.OnBeginDrag(data)));
+            Land(() =>
+            {
+                data.delta = at[1] - data.position;
+                data.position = at[1];
+                Send<UnityEngine.EventSystems.IDragHandler>(go, h => h.OnDrag(data));
+            });
+            Land(() =>
+            {
+                Send<UnityEngine.EventSystems.IEndDragHandler>(go, h => h.OnEndDrag(data));
+                Send<UnityEngine.EventSystems.IPointerUpHandler>(go, h => h.OnPointerUp(data));
+            });
+        }
+
+        /// <summary>The object a pointer command reaches, and its points: "x y" pairs (a last lone number is a count).</summary>
+        GameObject Pointed(string target, string text, int most, out Vector2[] points)
+        {
+            points = new[] { Vector2.zero };
+            object reached = Reach(target, out string why);
+            if (reached == null) { output(why); return null; }
+            GameObject go = reached as GameObject ?? (reached as Component)?.gameObject;
+            if (go == null || !go.activeInHierarchy) { output(target + " is no active object: the pointer finds nothing there"); return null; }
+            string[] words = text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            var numbers = new List<float>();
+            foreach (string word in words)
+            {
+                if (!float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out float n)) { output("'" + word + "' is no number"); return null; }
+                numbers.Add(n);
+            }
+            if (numbers.Count > most || most == 3 && numbers.Count == 1 || most == 5 && numbers.Count < 4)
+            {
+                output(most == 3 ? "tap takes Type.path, an optional point x y and frames held" : "drag takes Type.path x1 y1 x2 y2 and optional frames held");
+                return null;
+            }
+            var list = new List<Vector2>();
+            for (int i = 0; i + 1 < numbers.Count; i += 2) list.Add(new Vector2(numbers[i], numbers[i + 1]));
+            if (numbers.Count % 2 == 1) list.Add(new Vector2(numbers[numbers.Count - 1], 0));
+            if (list.Count == 0) list.Add(Vector2.zero);
+            points = list.ToArray();
+            return go;
+        }
+
+        /// <summary>The event to the nearest object, the one given or a parent of it, with a handler of it.</summary>
+        static void Send<T>(GameObject go, Action<T> handle) where T : class
+        {
+            for (Transform t = go.transform; t != null; t = t.parent)
+            {
+                T[] handlers = t.gameObject.GetComponents<Component>().OfType<T>().ToArray();
+                if (handlers.Length == 0) continue;
+                foreach (T handler in handlers) if (!(handler is Behaviour b) || b.isActiveAndEnabled) handle(handler);
+                return;
+            }
+        }
+
+        /// <summary>What the platform does with a link the player opened (a web page's or another app's): it hands the URL to
+        /// the scene's deep link receiver, DeepLinkListener.OnDeepLink (a native plugin's UnitySendMessage).</summary>
+        void OpenLink(string rest)
+        {
+            string url = rest.Trim();
+            if (url.Length == 0) { output("link needs a URL, e.g. privaren://song"); return; }
+            DeepLinkListener listener = Object.FindObjectOfType<DeepLinkListener>();
+            if (listener == null) { output("link: no active DeepLinkListener in the scene"); return; }
+            Land(() => listener.OnDeepLink(url));
+        }
+
+        /// <summary>What the platform does when the player opens a push notification: the push SDK keeps its payload as the
+        /// launch notification and the app comes back from the background (Pushwoosh.NotificationOpened).</summary>
+        void OpenPush(string rest)
+        {
+            string payload = rest.Trim();
+            if (payload.Length == 0) { output("push needs the notification's payload (JSON)"); return; }
+            Land(() => Pushwoosh.Instance.NotificationOpened(payload));
+        }
+
         /// <summary>The pages MenuManager has open, top first; for each active one, what its serialized fields show.</summary>
         void ShowScreen()
         {
@@ -189,11 +310,39 @@ namespace Player
                 Page(lines, page.gameObject.name, page, " (active, not in MenuManager's stack)");
             foreach (string name in open)
                 Page(lines, name, active.FirstOrDefault(p => p.gameObject.name == name), "");
+            // The screens the game shows outside MenuManager's pages while their canvas is on: the song editor's.
+            foreach (Type type in componentTypes.Where(t => OtherScreens.Contains(t.Name)))
+                foreach (Component other in Object.FindObjectsOfType(type).Cast<Component>().Where(c => c.GetComponents<Canvas>().Any(canvas => canvas.enabled)))
+                {
+                    Page(lines, other.gameObject.name, other, " (no MenuManager page)");
+                    // The pop-ups open on it, with what their fields show.
+                    foreach (MonoBehaviour popup in other.GetComponentsInChildren<MonoBehaviour>().Where(b => b.GetType().Name.EndsWith("Popup")))
+                    {
+                        var popupLines = new List<string>();
+                        Fields(popupLines, popup, "      ", new HashSet<Text>());
+                        lines.Add("    " + popup.GetType().Name + ":" + (popupLines.Count == 0 ? " open" : ""));
+                        lines.AddRange(popupLines);
+                    }
+                }
+            // The gameplay's menus, shown over the pages while a song plays (PrivarenMenuManager's, by id): each one open, and
+            // the labels (NGUI) of what it holds, e.g. the score and the multiplier.
+            PrivarenMenuManager menus = Object.FindObjectOfType<PrivarenMenuManager>();
+            if (menus != null)
+                foreach (KeyValuePair<string, PrivarenMenu> menu in menus.GetInstantiatedMenus().Where(m => m.Value != null && m.Value.gameObject.activeInHierarchy))
+                {
+                    lines.Add("  menu " + menu.Key + " (PrivarenMenuManager)");
+                    foreach (UILabel label in menu.Value.GetComponentsInChildren<UILabel>().Where(l => l.text.Length > 0))
+                        lines.Add("    " + label.gameObject.name + ": label \"" + label.text + "\"");
+                }
             output("screen at frame " + Time.frameCount + ", the pages open, top first:" + (lines.Count == 0 ? " none" : ""));
             foreach (string line in lines) output(line);
         }
 
-        void Page(List<string> lines, string name, MenuPage page, string note)
+        /// <summary>The screens the game shows outside MenuManager's pages: the song editor's two canvases (its bars and
+        /// popups, and the tab), switched on while the editor is open (EditorUICanvas.ShowEditor).</summary>
+        static readonly string[] OtherScreens = { "EditorUICanvas", "TabEditorCanvas" };
+
+        void Page(List<string> lines, string name, Component page, string note)
         {
             if (page == null) { lines.Add("  " + name + note + " (inactive)"); return; }
             lines.Add("  " + name + note);
@@ -245,6 +394,9 @@ namespace Player
             PropertyInfo onOff = control == null ? component.GetType().GetProperty("Value", BindingFlags.Instance | BindingFlags.Public) : null;
             if (onOff != null && onOff.PropertyType == typeof(bool))
                 lines.Add(name + kind + ": " + ((bool)onOff.GetValue(component, null) ? "on" : "off") + (component.gameObject.activeInHierarchy ? "" : " (not active)"));
+            // The game's own button kinds (a menu's context button, whose prefab holds the Button): whether it is shown.
+            else if (control == null && component.GetType().Name.EndsWith("Button") && component.GetType().Assembly != typeof(Button).Assembly)
+                lines.Add(name + kind + ": " + (component.gameObject.activeInHierarchy ? "active" : "not active"));
             if (control == null) return;
             string state = control.gameObject.activeInHierarchy ? "" : " (not active)";
             if (control is Button button) lines.Add(name + kind + ": button" + (button.IsActive() && button.IsInteractable() ? " active" : " not active"));
@@ -282,7 +434,7 @@ namespace Player
         }
 
         /// <summary>What "Type.field.field…" names: the active instance of the component Type, then each serialized field (or property) in turn.
-        /// "Type[label]" is the one that shows the label (a Text on it or below it reads so), as the user picks a button by what it says.</summary>
+        /// "Type[label]" is the one that shows the label (a Text on it or below it reads so, a line break read as a space), as the user picks a button by what it says.</summary>
         object Reach(string target, out string why)
         {
             string[] parts = target.Split('.');
@@ -300,7 +452,7 @@ namespace Player
                 if (types.Count == 0) continue;
                 // The newest active instance: the page or object the user sees last opened.
                 object reached = types.SelectMany(t => Object.FindObjectsOfType(t))
-                    .LastOrDefault(o => label == null || ((Component)o).GetComponentsInChildren<Text>().Any(text => text.text == label));
+                    .LastOrDefault(o => label == null || ((Component)o).GetComponentsInChildren<Text>().Any(text => text.text == label || text.text.Replace('\n', ' ') == label));
                 if (reached == null) { why = "no active " + typeName + (label == null ? "" : " showing \"" + label + "\""); return null; }
                 for (int i = n; i < parts.Length; i++)
                 {

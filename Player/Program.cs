@@ -62,6 +62,10 @@ namespace Player
             }
             Console.WriteLine("Player: " + Time.frameCount + " frames run" + (chain.Missing.Count > 0 ? "; not in the build yet: " + string.Join(", ", chain.Missing.ToArray()) : ""));
             EngineLoop.Reset();
+            // The process ends here, as the Unity player's does when it quits, whatever threads the game left running
+            // (an audio source's output pipeline that nothing disposed).
+            Console.Out.Flush();
+            Environment.Exit(0);
             return 0;
         }
 

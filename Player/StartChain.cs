@@ -31,8 +31,15 @@ namespace Player
         public static readonly string[] SceneScriptableObjectInstallers = { "PrefabLinkInstaller" };
 
         /// <summary>The MainMenu scene's root behaviours (TextureHelper: the singleton holding the collections' stand-in
-        /// textures, which nothing in the code makes).</summary>
-        public static readonly string[] RootBehaviours = { "PrivarenInitializer", "MenuManager", "PrivarenMenuManager", "TextureHelper" };
+        /// textures, which nothing in the code makes; PrefabLinks: the singleton holding the prefabs that the song editor,
+        /// the sheet music and the piano keys instantiate; MenuSpriteMap: the singleton holding the task badges that the
+        /// task cards show, which nothing in the code makes either; DeepLinkListener: the object the platform hands an
+        /// opened link to, OnDeepLink, which nothing in the code makes).</summary>
+        public static readonly string[] RootBehaviours = { "PrivarenInitializer", "MenuManager", "PrivarenMenuManager", "TextureHelper", "PrefabLinks", "MenuSpriteMap", "DeepLinkListener" };
+
+        /// <summary>The MainMenu scene's root object, found by its tag: the song editor puts its canvases under it
+        /// (EditorUICanvas.Instance).</summary>
+        public const string SceneRootTag = "MainMenuSceneRoot";
 
         /// <summary>Root behaviours whose engine-object fields are a prefab table (MenuManager's pages): blank prefabs, not scene objects.</summary>
         public static readonly string[] PrefabTables = { "MenuManager" };
@@ -49,14 +56,34 @@ namespace Player
         {
             { "TunerMenuPage", new[] { "TunerHistory", "TuningsAndInstruments", "MicrophoneHandler" } },
             { "AudioSetupMenuPage", new[] { "AudioSetup" } },
+            // The collection form's hints (EditCollectionPage's checks show them through FormValidation.ShowError, which
+            // clones the template of the form enabled last).
+            { "EditCollectionPage", new[] { "FormValidation" } },
+            // The song save page's form: its title and artist checks show their hints the same way.
+            { "SongSavePage", new[] { "FormValidation" } },
+        };
+
+        /// <summary>
+        /// The prefabs that a root behaviour links by field (Type.field), each holding the behaviour the game's code asks
+        /// of its clone and named after it, as the code finds the clone by that name: the song editor's canvases
+        /// (EditorUICanvas.Instance instantiates both, names each clone after its prefab, and the editor finds its tab
+        /// canvas with GameObject.Find("TabEditorCanvas")).
+        /// </summary>
+        public static readonly Dictionary<string, string> LinkedPrefabs = new Dictionary<string, string>
+        {
+            { "PrefabLinks.editorUIPrefab", "EditorUICanvas" },
+            { "PrefabLinks.tabCanvasPrefab", "TabEditorCanvas" },
         };
 
         /// <summary>
         /// Page prefabs that are overlays (MenuPage.Overlay on: the pages under them stay shown), as the game's code
         /// implies: the tuning tutorial's page shares the screen with the tuner page, which makes room for it on its left
-        /// (TunerMenuPage.ShowTutorial).
+        /// (TunerMenuPage.ShowTutorial); the song filters and the song and collection menus reload the list under them while
+        /// they are up (SongsMenuBar.UpdateFilters, SongContextPopup and CollectionContextPopup: ReloadSongPages); the dummy
+        /// page, which PrivarenMenuManager opens while any of its gameplay menus is up only to take the back button (it
+        /// pauses the song) and shows nothing: the pages under it (the song end screen) stay shown.
         /// </summary>
-        public static readonly string[] OverlayPages = { "TuningTutorialMenuPage" };
+        public static readonly string[] OverlayPages = { "TuningTutorialMenuPage", "SongFilterMenuPage", "SongContextPopup", "CollectionContextPopup", "DummyMenuPage" };
 
         /// <summary>
         /// Page prefabs that are not stacked (MenuPage.PushToStack off), as the game's code implies: the menu bar stays up
@@ -134,7 +161,8 @@ namespace Player
         /// <summary>
         /// The API address setting: the game reads its server's address from the text resource "api_url"; the
         /// start writes it into the engine's data folder before anything reads it. The server stand-in serves the
-        /// content CDN's files too, so the CDN's address (the text resource "cdn_url") is set to the same.
+        /// content CDN's files too, so the CDN's address (the text resource "cdn_url") is set to the same, and it
+        /// stands for the public sites the diagnostic page checks the Internet against (the text resource "ping_urls").
         /// </summary>
         public static void SetApiAddress(string apiAddress)
         {
@@ -143,6 +171,8 @@ namespace Player
             Directory.CreateDirectory(resources);
             File.WriteAllText(Path.Combine(resources, "api_url.txt"), apiAddress);
             File.WriteAllText(Path.Combine(resources, "cdn_url.txt"), apiAddress);
+            File.WriteAllText(Path.Combine(resources, "ping_urls.txt"), string.Join("\n",
+                new[] { "www.google.com", "www.wikipedia.org", "www.yahoo.com", "www.baidu.com" }.Select(site => apiAddress + "/sites/" + site)));
         }
 
         /// <summary>Creates the contexts and the root behaviours; the frames are run by the caller (EngineLoop.Run).
@@ -181,8 +211,11 @@ namespace Player
                 }
                 else EngineLoop.FillPlaceholders(root);
                 GiveMenus(root);
+                GiveLinkedPrefabs(root);
                 roots.Add(go);
             }
+
+            if (sceneName == SceneName) MakeSceneObjects();
 
             var sceneObject = new GameObject("SceneContext");
             var context = sceneObject.AddComponent<SceneContext>();
@@ -211,6 +244,17 @@ namespace Player
                 go.SetActive(true);
                 foreach (Component root in go.GetComponents<Component>()) LogPagesOpened(root, log);
             }
+        }
+
+        /// <summary>The MainMenu scene's objects that the game's code finds rather than is handed: its root object, found by
+        /// its tag (SceneRootTag), and the NGUI camera (a Camera with NGUI's UICamera), which PrivarenMenuManager finds as
+        /// it wakes and the song editor switches off while it is open.</summary>
+        static void MakeSceneObjects()
+        {
+            new GameObject(SceneRootTag).tag = SceneRootTag;
+            var nguiCamera = new GameObject("NGUICamera");
+            nguiCamera.AddComponent<Camera>();
+            nguiCamera.AddComponent<UICamera>();
         }
 
         void MakeProjectContext()
@@ -288,6 +332,26 @@ namespace Player
                 menus.SetValue(menu, i);
             }
             table.SetValue(root, menus);
+        }
+
+        /// <summary>The root's linked prefabs (LinkedPrefabs): a blank prefab named after the behaviour it holds, with the
+        /// Canvas the editor's canvases show through (EditorUICanvas.IsOpen reads it).</summary>
+        void GiveLinkedPrefabs(Component root)
+        {
+            foreach (KeyValuePair<string, string> link in LinkedPrefabs)
+            {
+                string[] typeAndField = link.Key.Split('.');
+                if (typeAndField[0] != root.GetType().Name) continue;
+                FieldInfo field = root.GetType().GetField(typeAndField[1]);
+                foreach (Type held in Find(new[] { link.Value }))
+                {
+                    Component prefab = EngineLoop.CreatePrefab(held, held.Name);
+                    GivePagesACanvas(new[] { prefab });
+                    // A root canvas's rectangle is the screen (the Canvas drives it): the tab editor's view is as wide.
+                    ((RectTransform)prefab.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+                    field.SetValue(root, prefab.gameObject);
+                }
+            }
         }
 
         List<Type> Find(IEnumerable<string> names)

@@ -133,7 +133,8 @@ screen");
     }
 
     // Job: log out from the profile settings (Settings, Profile in the menu bar), then log in with a wrong password
-    // (the page says so) and the right one: the menu bar comes back with the player's name.
+    // (the page says so) and the right one: the menu bar comes back with the player's name, and the missions page
+    // with the seeded syllabus.
     [Fact]
     public void APlayerLogsOutAndLogsInWithAWrongThenTheRightPassword()
     {
@@ -160,6 +161,8 @@ screen");
         Assert.Contains("    shows: \"Failed to log in.\r\nPlease check your email or password.\"", screens[1]);
         Assert.Contains("  MenuBar (active, not in MenuManager's stack)", screens[2]);
         Assert.Contains("    ProfileName: text \"ann\"", screens[2]);
+        // The seeded syllabus: the guitar's first mission.
+        Assert.Contains("    shows: \"Welcome\"", screens[2]);
     }
 
     // Job: the next start signs in by itself with the session kept from the last one (its cookie, kept on disk).
@@ -219,7 +222,7 @@ press OnboardingSkillsMenuPage.SetSkillLevel Newbie
 frames 10
 screen
 press WhatIsYourPianoSetupScreen.UserPressedAcousticPiano
-frames 100
+frames 180
 screen");
         Assert.Equal("WhatIsYourPianoSetupScreen", Top(screens[0]));
         Assert.Contains("  MenuBar (active, not in MenuManager's stack)", screens[1]);

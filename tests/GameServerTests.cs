@@ -163,7 +163,7 @@ public class GameServerTests : IDisposable
         Answer<object>(done => ProfileManager.Instance.ReloadProfile((ok, status) => done(ok)));
         Assert.False(ProfileManager.Instance.Current.IsSubscribed());
 
-        var user = server.Store.Users.Single();
+        var user = server.Store.Users.Single(u => u.Email == "ann@example.com");
         server.Store.GrantSubscription(user, "monthly_all", "all", DateTime.UtcNow.AddDays(30));
         Answer<object>(done => ProfileManager.Instance.ReloadProfile((ok, status) => done(ok)));
         Assert.True(ProfileManager.Instance.Current.IsSubscribed());

@@ -92,7 +92,7 @@ public abstract class AbstractSubscriptionsMenuPage<T> : AnimatedMenuPage<T> whe
         {
                 // The actual close and the callbacks wait for this observable to emit. The handler
                 // below is removed straight away.
-                PushNotificationsManager.TryPromptPushNotifications(PKICHAA.FreePlaytimeReminder, JcZQHMf.PremiumAd, false).Subscribe(_ =>
+                PushNotificationsManager.TryPromptPushNotifications(PushPermissionType.FreePlaytimeReminder, PushPermissionSource.PremiumAd, false).Subscribe(_ =>
                 {
                         base.Close();
                         PerformCallbacks();

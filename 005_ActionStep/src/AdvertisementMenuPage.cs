@@ -46,7 +46,7 @@ public class AdvertisementMenuPage : AnimatedMenuPage<AdvertisementMenuPage>
     {
         // The page closes and the callback runs only once this load emits. The emitted value is
         // not used.
-        PushNotificationsManager.TryPromptPushNotifications(PKICHAA.FreePlaytimeReminder, JcZQHMf.PremiumAd, false).Subscribe(dontShowAgain =>
+        PushNotificationsManager.TryPromptPushNotifications(PushPermissionType.FreePlaytimeReminder, PushPermissionSource.PremiumAd, false).Subscribe(dontShowAgain =>
         {
             base.Close();
 

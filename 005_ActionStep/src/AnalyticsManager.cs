@@ -239,4 +239,14 @@ public static class AnalyticsManager
 			}
 		}, true, true);
 	}
+
+	/// <summary>The player's answer to the push-notification permission prompt, with the screen it was asked from.</summary>
+	public static void SendPushPermissionEvent(PushPermissionSource source, bool granted)
+	{
+		Track("Push Permission Asked", new Dictionary<string, object>
+		{
+			{ "Source", source.ToAnalyticsName() },
+			{ "Granted", granted }
+		});
+	}
 }

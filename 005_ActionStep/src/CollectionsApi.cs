@@ -306,6 +306,8 @@ public static class CollectionsApi {
                 return "songs_completed";
             case CollectionAlgorithm.SongsUncompleted:
                 return "songs_uncompleted";
+            case CollectionAlgorithm.SongsFavorites:
+                return "songs_favorites";
             default:
                 throw new NotImplementedException("No API string defined for " + algorithm);
         }

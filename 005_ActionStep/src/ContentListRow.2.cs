@@ -86,7 +86,7 @@ public class ContentListRow : PagedListRow<IContentData>
     }
 
     /// <summary>
-    /// Only SongData and Task are rendered; any other content type leaves the row as it was.
+    /// Only songs (Song) and tasks are rendered; any other content type leaves the row as it was.
     /// </summary>
     private void Populate()
     {
@@ -94,9 +94,9 @@ public class ContentListRow : PagedListRow<IContentData>
         {
             return;
         }
-        if (ContentData is SongData)
+        if (ContentData is Song)
         {
-            PopulateSongData(ContentData as SongData);
+            PopulateSongData(ContentData as Song);
         }
         else if (ContentData is Task)
         {
@@ -104,12 +104,12 @@ public class ContentListRow : PagedListRow<IContentData>
         }
     }
 
-    private void PopulateSongData(SongData songData)
+    private void PopulateSongData(Song songData)
     {
         BackingTrackTag.SetActive(songData.ContainsAudio);
         FreeTag.SetActive(SongDataManager.IsFreeSong(songData));
-        CapoTag.SetActive(songData.HasCapo());
-        AltTag.SetActive(songData.HasAlt());
+        CapoTag.SetActive(songData.IsCapoInUse());
+        AltTag.SetActive(songData.IsSongInWeirdTuning());
         Title.text = songData.Title;
         Artist.text = songData.Artist;
         UserName.text = songData.OwnerUserName;
@@ -127,12 +127,12 @@ public class ContentListRow : PagedListRow<IContentData>
         PopulateSongStars(songData);
     }
 
-    private void PopulateSongStars(SongData songData)
+    private void PopulateSongStars(Song songData)
     {
         StarDisplay.Populate(SongProgress.GetStars(songData.SongId, songData.AuxData.PartCount));
     }
 
-    private void PopulateSongScore(SongData songData)
+    private void PopulateSongScore(Song songData)
     {
         ScoreDisplay.Value = 0;
         string songId = songData.SongId;
@@ -176,9 +176,9 @@ public class ContentListRow : PagedListRow<IContentData>
         {
             OnContentDataSelection((ISongInfo)ContentData);
         }
-        else if (ContentData is SongData)
+        else if (ContentData is Song)
         {
-            PlaySong(ContentData as SongData);
+            PlaySong(ContentData as Song);
         }
         else if (ContentData is Task)
         {
@@ -186,7 +186,7 @@ public class ContentListRow : PagedListRow<IContentData>
         }
     }
 
-    private void PlaySong(SongData song)
+    private void PlaySong(Song song)
     {
         bool isUnsupportedYouTubeSong = SongDataManager.IsUnsupportedYouTubeSong(song);
         bool IsUserAllowedToPlaySong = SongDataManager.IsUserAllowedToPlaySong(song);
@@ -215,11 +215,11 @@ public class ContentListRow : PagedListRow<IContentData>
     public void OnMoreSelected()
     {
         Type CurrentType = ContentData.GetType();
-        // Exact type comparison, so subclasses of SongData get no popup, unlike the is checks in
+        // Exact type comparison, so subclasses of Song get no popup, unlike the is checks in
         // Populate.
-        if (CurrentType == typeof(SongData))
+        if (CurrentType == typeof(Song))
         {
-            SongContextPopup.Show(ContentData as SongData);
+            SongContextPopup.Show(ContentData as Song);
         }
     }
 
@@ -242,13 +242,13 @@ public class ContentListRow : PagedListRow<IContentData>
     public void OnRatingSelected()
     {
         Type CurrentType = ContentData.GetType();
-        if (CurrentType == typeof(SongData))
+        if (CurrentType == typeof(Song))
         {
-            bool IsUserAllowedToPlaySong = SongDataManager.IsUserAllowedToPlaySong(ContentData as SongData);
+            bool IsUserAllowedToPlaySong = SongDataManager.IsUserAllowedToPlaySong(ContentData as Song);
 
             if (IsUserAllowedToPlaySong)
             {
-                RatingMenuPage.Show(ContentData as SongData, "SongList");
+                RatingMenuPage.Show(ContentData as Song, "SongList");
             }
             else
             {
@@ -263,13 +263,13 @@ public class ContentListRow : PagedListRow<IContentData>
     {
         Type CurrentType = ContentData.GetType();
 
-        if (CurrentType == typeof(SongData))
+        if (CurrentType == typeof(Song))
         {
             // Get collection
             CollectionDetails collection = MenuPage<CollectionMenuPage>.Instance.CollectionListView.Collection;
 
             // Get song id
-            SongData song = ContentData as SongData;
+            Song song = ContentData as Song;
             string[] songIds = { song.SongId };
 
             // Remove song from song collection

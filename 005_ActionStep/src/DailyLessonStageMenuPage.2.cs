@@ -95,7 +95,7 @@ public class DailyLessonStageMenuPage : TaskListMenuPage<DailyLessonStageMenuPag
 
 		if (stage.Key == DailyLessonKey.Learn)
 		{
-            if (stage.CurrentTask.IsCompleted)
+            if (stage.LatestTask.IsCompleted)
             {
                 repopulateOnRefresh = stage.UpdateTasks();
             }
@@ -106,7 +106,7 @@ public class DailyLessonStageMenuPage : TaskListMenuPage<DailyLessonStageMenuPag
 				return;
 			}
 
-			MissionManager.CurrentTask = stage.CurrentTask;
+			MissionManager.CurrentTask = stage.LatestTask;
 		}
 
 		Refresh(false);
@@ -178,10 +178,10 @@ public class DailyLessonStageMenuPage : TaskListMenuPage<DailyLessonStageMenuPag
 
 	void TaskUI_TaskPlayStartedEvent(string obj)
 	{
-		if(stage.CurrentTask.ParentMission != null)
+		if(stage.LatestTask.ParentMission != null)
 		{
-            MissionManager.CurrentMission = stage.CurrentTask.ParentMission;
-            MissionManager.CurrentTask = stage.CurrentTask;
+            MissionManager.CurrentMission = stage.LatestTask.ParentMission;
+            MissionManager.CurrentTask = stage.LatestTask;
 		}
 
 		stage.UpdateIntroduced();
@@ -208,7 +208,7 @@ public class DailyLessonStageMenuPage : TaskListMenuPage<DailyLessonStageMenuPag
 	{
         // Completions of anything but the current task, or arriving once the stage is done or
         // waiting on a path choice, must not advance the stage.
-        if(completedId != stage.CurrentTask.Id || stage.IsCompleted.Value || stage.RequiresPathSelection.Value)
+        if(completedId != stage.LatestTask.Id || stage.IsCompleted.Value || stage.RequiresPathSelection.Value)
         {
             return;
         }

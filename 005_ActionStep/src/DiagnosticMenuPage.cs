@@ -31,7 +31,11 @@ public class DiagnosticMenuPage : AnimatedMenuPage<DiagnosticMenuPage> {
 
     private const string DiagnosticOk = "Everything seems fine now. You can continue using Privaren.";
 
-	private static readonly string[] PingAddresses = {
+	/// <summary>
+	/// The public sites whose reachability stands for the Internet's, unless the build names others in the bundled
+	/// ping_urls text asset (one address a line), read on each Awake as api_url is.
+	/// </summary>
+	private static string[] PingAddresses = {
 		"https://www.google.com",
 		"https://www.wikipedia.org",
 		"https://www.yahoo.com/",
@@ -99,6 +103,10 @@ public class DiagnosticMenuPage : AnimatedMenuPage<DiagnosticMenuPage> {
 
 	protected override void Awake() {
 		base.Awake();
+		var pingUrls = Resources.Load("ping_urls") as TextAsset;
+		if (pingUrls != null && !string.IsNullOrEmpty(pingUrls.text.Trim())) {
+			PingAddresses = pingUrls.text.Trim().Split('\n');
+		}
 		YSAddresses = new[] {
 			ApiAddresses.ApiAddress + "/health",
 		};

@@ -1100,7 +1100,7 @@ public class EditorUICanvas : MonoBehaviour
             return;
         }
         songTimeline = (SongTimeline)Instantiate(timelinePrefab);
-
+        songTimeline.InjectDependencies(() => AudioTrack, tabEditorCanvas.SetScrollPosition);
 
         songTimeline.transform.SetParent(transform, true);
         songTimeline.transform.localScale = Vector3.one;

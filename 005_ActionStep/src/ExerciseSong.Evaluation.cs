@@ -53,7 +53,7 @@ public partial class ExerciseSong
         TimeSpan evaluateUntil;
         if (welEvaluator.InputType == UserInputType.MIDI)
         {
-            evaluateUntil = track.CurrentPlaybackPositionInAir;
+            evaluateUntil = track.CurrentPlaybackPosition;
         }
         else
         {

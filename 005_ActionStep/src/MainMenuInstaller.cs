@@ -54,5 +54,8 @@ public class MainMenuInstaller : MonoInstaller<MainMenuInstaller>
                 // Whether MIDI input is used (the audio set-up page, the gameplay status notifier and the chord
                 // minigame are injected with it).
                 Container.Bind<MidiAvailability>().AsSingle();
+                // The evaluator of the exercise song the DSP side plays, for the pages that listen to the player
+                // outside a song (the interactive video lessons); asked for once the start has made the song.
+                Container.Bind<Drasaren.WelEvaluator.WelEvaluator>().FromMethod(_ => global::LanleTor.Instance.GetExerciseSong().GetWelEvaluator()).AsSingle();
         }
 }

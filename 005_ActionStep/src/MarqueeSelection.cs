@@ -1,14 +1,16 @@
 using UnityEngine;
 
 /// <summary>
-/// The rectangle dragged over the tab editor to select events. It spans from the drag's start by
-/// the drag's offset (either way); when the drag ends, the editor selects the events under it.
+/// The rectangle dragged over the tab editor to select events. It spans from the drag's start to
+/// where the pointer is now (either way); when the drag ends, the editor selects the events under it.
 /// </summary>
 public class MarqueeSelection : MonoBehaviour
 {
-    /// <summary>Spans the given marquee from origin by size; negative sizes extend left or down.</summary>
-    public void ResizeMarquee(MarqueeSelection marquee, Vector2 origin, Vector2 size)
+    /// <summary>Spans the given marquee from origin to current (both in the tab's root coordinates); a point left of
+    /// or below the origin extends it left or down.</summary>
+    public void ResizeMarquee(MarqueeSelection marquee, Vector2 origin, Vector2 current)
     {
+        var size = current - origin;
         var rect = marquee.GetComponent<RectTransform>();
         rect.pivot = Vector2.zero;
         rect.localPosition = new Vector3(origin.x + Mathf.Min(0f, size.x), origin.y + Mathf.Min(0f, size.y));

@@ -167,6 +167,7 @@ public class MenuManager : SingletonBehaviour<MenuManager>
     public DailyLessonMenuPage DailyLessonMenuPage;
     public DailyLessonStageCarouselMenuPage DailyLessonStageCarouselMenuPage;
     public DailyLessonStagePlaylistMenuPage DailyLessonStagePlaylistMenuPage;
+    public DailyLessonStageMenuPage DailyLessonStageMenuPage;
 
     //certificates
     [Header("Certificates")]

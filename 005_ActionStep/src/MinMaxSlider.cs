@@ -13,8 +13,10 @@ public class MinMaxSlider : MonoBehaviour, IBeginDragHandler, IEndDragHandler
     [Serializable]
     public class ValueChangedEvent : UnityEvent<float> { }
 
+    // A slider starts at the whole range of song levels, as the level filters are placed in the pages (no level
+    // filtered); the song timeline sets its own 0..1 range.
     [SerializeField] private float lowerValue;
-    [SerializeField] private float upperValue;
+    [SerializeField] private float upperValue = LevelRange.MaxLevel;
 
     /// <summary>Told the new lower value when it changes.</summary>
     public ValueChangedEvent MinValueChanged = new ValueChangedEvent();

@@ -58,7 +58,8 @@ public class MiniGameTaskUI : TaskUI
     }
 
     /// <summary>
-    /// As the other task panels: the paywall when it is due, else the minigame task opens its game.
+    /// As the other task panels: the paywall when it is due, else the minigame task opens its game
+    /// and an action task runs its script (Task.Play).
     /// </summary>
     protected override void Play()
     {
@@ -68,11 +69,10 @@ public class MiniGameTaskUI : TaskUI
             return;
         }
 
-        if (MiniGameTask != null)
+        // Task.Play opens the minigame of its type (or runs the action's script) and reports the start.
+        if (MiniGameTask != null || Task is ActionTask)
         {
-            MiniGameTask.Replay();
+            Task.Play();
         }
-
-        OnTaskPlayStarted();
     }
 }

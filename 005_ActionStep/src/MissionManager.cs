@@ -33,17 +33,17 @@ public static class MissionManager
         }
     }
 
-    /// <summary>The mission the player is on, or null.</summary>
+    /// <summary>The mission the player is on (the last one opened), or null before any.</summary>
     public static Mission CurrentMission
     {
         get { return currentMission; }
         set { currentMission = value; }
     }
 
-    /// <summary>Forgets the current task and mission (when the page that set them closes).</summary>
+    /// <summary>Forgets the current task (when the page that set it closes); the mission stays the last one the
+    /// player was on, which the course map highlights when it shows again.</summary>
     public static void Clear()
     {
         CurrentTask = null;
-        currentMission = null;
     }
 }

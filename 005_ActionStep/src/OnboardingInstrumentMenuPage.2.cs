@@ -10,7 +10,7 @@ public class OnboardingInstrumentMenuPage : SimpleMenuPage<OnboardingInstrumentM
 		instrument = instrumentToggle.Value;
 		// The instrument switch waits for the push request to emit, and runs once for each emitted
 		// value.
-		PushNotificationsManager.TryPromptPushNotifications(PKICHAA.InstrumentReminder, JcZQHMf.Any, false).Subscribe(delegate
+		PushNotificationsManager.TryPromptPushNotifications(PushPermissionType.InstrumentReminder, PushPermissionSource.Any, false).Subscribe(delegate
 		{
 			OnInstrumentSet();
 		});

@@ -310,6 +310,11 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
     {
         UnityThreadSynced.Update();
         UnityObjectDestroyer.ManualUpdate();
+        // The MIDI feeder made in Awake is no container's tickable: its events are handed on here, each frame.
+        if (MidiInputFeeder.Instance != null)
+        {
+            MidiInputFeeder.Instance.Tick();
+        }
     }
 
     bool applicationIsShuttingDown = false;

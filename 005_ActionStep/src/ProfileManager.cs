@@ -601,7 +601,7 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
         if (initiallyLoaded)
         {
             OnProfileLoadedFirstTime(value);
-            DailyLessonTracker.UpdateProdDataForSyllabus(value.DailyLessonStatus);
+            DailyLesson.SetState(value.DailyLessonStatus);
         }
 
         if (value != null)

@@ -6,7 +6,7 @@ using UnityEngine;
 /// Maps each push-permission source to the label sent to analytics. Any source not listed falls
 /// back to its enum member name.
 /// </summary>
-public static class PushPermissionSourceExtensions
+public static partial class PushPermissionSourceExtensions
 {
     public static string ToAnalyticsName(this PushPermissionSource source)
     {
@@ -123,7 +123,7 @@ public static class PushNotificationPermissionPopup
     {
         // Returns false without showing anything when the native layer cannot open settings and
         // the platform is not Android.
-        if (!HazelnutUnityNative.CanOpenApplicationSettings && !PlatformDefines.Android)
+        if (!NativeAppSettings.CanOpenApplicationSettings && !PlatformDefines.Android)
         {
             return Observable.Return(false);
         }
@@ -144,7 +144,7 @@ public static class PushNotificationPermissionPopup
         {
             if (PlatformDefines.IOS)
             {
-                HazelnutUnityNative.OpenApplicationSettings();
+                NativeAppSettings.OpenApplicationSettings();
             }
             else
             {

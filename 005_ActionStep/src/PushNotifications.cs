@@ -1,8 +1,10 @@
+using Newtonsoft.Json;
 using UnityEngine;
 
 /// <summary>
 /// Push notifications on mobile devices: started once at app start; the start sequence waits
-/// (WaitUntilInitialized) until they are set up before it goes on.
+/// (WaitUntilInitialized) until they are set up before it goes on. A notification the player opens
+/// takes the app to its link (the payload's "dl"), once the app is ready (DeepLinkRouter).
 /// </summary>
 public static class PushNotifications
 {
@@ -10,11 +12,26 @@ public static class PushNotifications
 
     public static void Initialize()
     {
+        if (Initialized)
+        {
+            return;
+        }
+        Pushwoosh.Instance.OnPushNotificationsOpened += OnNotificationOpened;
         Initialized = true;
     }
 
     public static CustomYieldInstruction WaitUntilInitialized()
     {
         return new WaitUntil(() => Initialized);
+    }
+
+    private static void OnNotificationOpened(string payload)
+    {
+        PushNotificationData data = JsonConvert.DeserializeObject<PushNotificationData>(payload);
+        // A notification without a link only brings the app back.
+        if (!string.IsNullOrEmpty(data.DeepLink))
+        {
+            DeepLinkRouter.OpenLink(data.DeepLink, FKRBeUf.Hyperlink);
+        }
     }
 }

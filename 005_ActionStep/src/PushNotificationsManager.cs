@@ -21,7 +21,7 @@ public static class PushNotificationsManager
     /// <summary>
     /// Queried live on every access. ArePushEnabled is the cached copy that subscribers watch.
     /// </summary>
-    public static bool ArePushEnabledOnDevice => JePBRXA.AndroidActivityInstance.CallStatic<bool>("areNotificationsEnabled");
+    public static bool ArePushEnabledOnDevice => PushNotificationPermissionPopup.AndroidActivityInstance.CallStatic<bool>("areNotificationsEnabled");
 
     public static BoolReactiveProperty ArePushEnabled { get; private set; }
 
@@ -34,7 +34,7 @@ public static class PushNotificationsManager
         NativeAppSettings.OpenApplicationSettings();
     }
 
-    public static IObservable<bool> TryPromptPushNotifications(PKICHAA reason, JcZQHMf context = JcZQHMf.Any, bool ignoreConstraints = false)
+    public static IObservable<bool> TryPromptPushNotifications(PushPermissionType reason, PushPermissionSource context = PushPermissionSource.Any, bool ignoreConstraints = false)
     {
         if (!PlatformDefines.Mobile)
         {
@@ -54,7 +54,7 @@ public static class PushNotificationsManager
             : Observable.Return(false);
     }
 
-    public static IObservable<bool> PromptPushNotifications(PKICHAA reason, JcZQHMf context = JcZQHMf.Any, bool ignoreConstraints = false)
+    public static IObservable<bool> PromptPushNotifications(PushPermissionType reason, PushPermissionSource context = PushPermissionSource.Any, bool ignoreConstraints = false)
     {
         if (!PlatformDefines.Mobile)
         {
@@ -71,7 +71,7 @@ public static class PushNotificationsManager
 
         // When the popup is accepted, iOS push is prepared. After 0.25 s the cached flag is
         // refreshed and enabling proceeds.
-        return JePBRXA.dcJCcQA(reason, context).Do(OnPermissionPopupResult)
+        return PushNotificationPermissionPopup.ShowPermissionPopup(reason, context).Do(OnPermissionPopupResult)
             .Delay(TimeBeforeMediation)
             .ContinueWith(RefreshAndEnableIfAccepted);
     }
@@ -108,18 +108,18 @@ public static class PushNotificationsManager
         enablePushNotifications.Subscribe();
     }
 
-    public static bool CanPromptWhenPermissionPopupAppear(PKICHAA reason, JcZQHMf context)
+    public static bool CanPromptWhenPermissionPopupAppear(PushPermissionType reason, PushPermissionSource context)
     {
-        if (!PlatformDefines.Mobile || !JePBRXA.CanShowPermissionPopup)
+        if (!PlatformDefines.Mobile || !PushNotificationPermissionPopup.CanShowPermissionPopup)
         {
             return false;
         }
 
         switch (reason)
         {
-            case PKICHAA.SecondLessonConsent:
+            case PushPermissionType.SecondLessonConsent:
                 // Allowed only on the syllabus loading page while the current lesson index is 1.
-                return context == JcZQHMf.SyllabusLoadingMenuPage &&
+                return context == PushPermissionSource.SyllabusLoadingMenuPage &&
                        AdLessonController.Instance.adsManager.CurrentLessonIndex == 1;
 
             default:
@@ -127,11 +127,11 @@ public static class PushNotificationsManager
         }
     }
 
-    private static bool CanTryShowPrompt(PKICHAA reason, JcZQHMf context)
+    private static bool CanTryShowPrompt(PushPermissionType reason, PushPermissionSource context)
     {
         switch (reason)
         {
-            case PKICHAA.FreePlaytimeReminder:
+            case PushPermissionType.FreePlaytimeReminder:
                 if (!NotificationsManager.ShouldAllowAlertForTopic("lesson_reminder") ||
                     SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.IsPremiumActive() ||
                     (bool)VariableDeclarations.Revenue.OneLessonPay2Play)
@@ -141,7 +141,7 @@ public static class PushNotificationsManager
 
                 switch (context)
                 {
-                    case JcZQHMf.PremiumAd:
+                    case PushPermissionSource.PremiumAd:
                         // From a premium ad, this is allowed only while the next lesson is still
                         // locked. Other contexts pass.
                         return DateTime.UtcNow < AdLessonController.Instance.NextLessonAvailableUTC;
@@ -160,7 +160,7 @@ public static class PushNotificationsManager
         // and the current state is reported.
         if (shouldBeEnabled != ArePushEnabledOnDevice)
         {
-            return JePBRXA.WMAReKA(shouldBeEnabled);
+            return PushNotificationPermissionPopup.ShowSettingsPopup(shouldBeEnabled);
         }
 
         PrivarenSettings.IsFirstTimePushToggling = false;
@@ -168,14 +168,14 @@ public static class PushNotificationsManager
         return Observable.Return(ArePushEnabledOnDevice);
     }
 
-    private static void OnPushEnabledForReason(PKICHAA reason, JcZQHMf context)
+    private static void OnPushEnabledForReason(PushPermissionType reason, PushPermissionSource context)
     {
         switch (reason)
         {
-            case PKICHAA.FreePlaytimeReminder:
+            case PushPermissionType.FreePlaytimeReminder:
                 PushAnalytics.OnFreeLessonReminderScheduled(AdLessonController.Instance.NextLessonAvailableUTC);
                 break;
-            case PKICHAA.InstrumentReminder:
+            case PushPermissionType.InstrumentReminder:
                 InstrumentReminder.OnPushPermissionGranted();
                 break;
         }

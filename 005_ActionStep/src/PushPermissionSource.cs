@@ -8,4 +8,6 @@ public enum PushPermissionSource
     PremiumAd,
     TeacherInvite,
     WelcomeBackScreen,
+    Any,
+    SyllabusLoadingMenuPage,
 }

@@ -1,4 +1,4 @@
-public static class PushPermissionSourceExtensions
+public static partial class PushPermissionSourceExtensions
 {
     public static string ToAnalyticsString(
         this PushPermissionSource source)

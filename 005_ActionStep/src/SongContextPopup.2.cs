@@ -45,6 +45,16 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
         Instance.ShowInstance(songData);
     }
 
+    /// <summary>
+    /// The menu for a song of a list (its metadata), whose data is loaded first behind the loading
+    /// screen; a song that cannot be loaded is logged and opens no menu.
+    /// </summary>
+    public static void Show(Song song)
+    {
+        GenericLoadingScreen.ShowFor(SongDataCache.Load(song), songData => Show(songData),
+            error => Debug.LogError("Could not load song " + song.SongId + ": " + error.Message), "Loading song...");
+    }
+
     private void ShowInstance(SongData songData)
     {
         SongData = songData;

@@ -128,7 +128,7 @@ public class SyllabusLoadingMenuPage : AnimatedMenuPage<SyllabusLoadingMenuPage>
         base.Close();
 
         // The callback runs only once the consent stream emits, whatever the answer.
-        PushNotificationsManager.TryPromptPushNotifications(PKICHAA.SecondLessonConsent, JcZQHMf.SyllabusLoadingMenuPage).Subscribe(
+        PushNotificationsManager.TryPromptPushNotifications(PushPermissionType.SecondLessonConsent, PushPermissionSource.SyllabusLoadingMenuPage).Subscribe(
             hasConsented =>
             {
                 if (callback != null)

@@ -213,6 +213,9 @@ public class TabStringLine : MonoBehaviour
 
         TabEditorCanvas.Instance.GuessFretOrChord(newNote);
         TabEditorCanvas.Instance.OpenFretSelectionPopup(newNote);
+
+        // The new note enters the score once it has its length (it was created with none).
+        TabEditorCanvas.Instance.InsertAndOverrideExistingNotes(new List<EditorTabEvent>() {newNote});
     }
 
     private void HandleDragEnd()
@@ -234,10 +237,8 @@ public class TabStringLine : MonoBehaviour
             TabEditorCanvas.Instance.OpenChordSelectionPopup(draggedNewNote);
         }
 
-        if (TabEditorCanvas.Instance.IsGraphicallyOverlappingExistingTabEvents(draggedNewNote))
-        {
-            TabEditorCanvas.Instance.InsertAndOverrideExistingNotes(new List<EditorTabEvent>() {draggedNewNote});
-        }
+        // The new note enters the score once it has its length, overriding what it overlaps.
+        TabEditorCanvas.Instance.InsertAndOverrideExistingNotes(new List<EditorTabEvent>() {draggedNewNote});
 
         // Reset so that a later pointer up does not finalize this note a second time.
         draggedNewNote = null;

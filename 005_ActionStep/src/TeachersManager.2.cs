@@ -147,7 +147,7 @@ public class TeachersManager : cRCGEfA, IDisposable
         UnityEngine.Debug.Log("Successfully accepted teacher invitation");
         ReloadTeachers();
 
-        QKaYDJe.YIEQWKe(PKICHAA.EduNotifications, JcZQHMf.TeacherInvite, false).Subscribe(IgnoreNotificationResult);
+        QKaYDJe.YIEQWKe(PushPermissionType.EduNotifications, PushPermissionSource.TeacherInvite, false).Subscribe(IgnoreNotificationResult);
     }
 
     private void OnInvitationRefused(ApiResponse response)

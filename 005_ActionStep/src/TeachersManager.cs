@@ -158,7 +158,7 @@ public class TeachersManager : SingletonBehaviour<TeachersManager>, cRCGEfA
 		Debug.Log("Successfully accepted teacher invitation");
 		UpdateStudentStatus();
 		// The subscription only triggers the push prompt for teacher notices; its result is ignored.
-		PushNotificationsManager.TryPromptPushNotifications(PKICHAA.EduNotifications, JcZQHMf.TeacherInvite, false).Subscribe(delegate
+		PushNotificationsManager.TryPromptPushNotifications(PushPermissionType.EduNotifications, PushPermissionSource.TeacherInvite, false).Subscribe(delegate
 		{
 		});
 	}

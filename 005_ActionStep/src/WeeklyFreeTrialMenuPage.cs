@@ -119,7 +119,7 @@ public class WeeklyFreeTrialMenuPage : AnimatedMenuPage<WeeklyFreeTrialMenuPage>
     {
         // The page only closes, and the callback only runs, after the reminder emits. The
         // ProductsUpdated handler is removed right away.
-        PushNotificationsManager.TryPromptPushNotifications(PKICHAA.FreePlaytimeReminder, JcZQHMf.PremiumAd, false).Subscribe(_ =>
+        PushNotificationsManager.TryPromptPushNotifications(PushPermissionType.FreePlaytimeReminder, PushPermissionSource.PremiumAd, false).Subscribe(_ =>
         {
             base.Close();
             // In blocking mode the callback is withheld here, because OnSubscribeClicked hands it

@@ -128,7 +128,7 @@ public class WelcomeBackScreen : AnimatedMenuPage<WelcomeBackScreen>
 
         // The callback runs inside the subscription, so it can fire after Close has returned.
         // StartUpCompletedEvent below does not wait for consent.
-        PushNotificationsManager.TryPromptPushNotifications(PKICHAA.SecondLessonConsent, JcZQHMf.WelcomeBackScreen, false).Subscribe((bool value) =>
+        PushNotificationsManager.TryPromptPushNotifications(PushPermissionType.SecondLessonConsent, PushPermissionSource.WelcomeBackScreen, false).Subscribe((bool value) =>
         {
             if (callback != null)
             {

@@ -59,9 +59,13 @@ namespace GameServer
             {
                 if (r.Has("utc_offset"))
                     r.User.UtcOffset = r.Str("utc_offset");
+                // The account's first log-in (the one right after its sign-up) marks it new.
+                bool newAccount = r.Bool("track_login") && r.User.LastLogin == default(DateTime);
                 if (r.Bool("track_login"))
                     r.User.LastLogin = DateTime.UtcNow;
-                return Reply.Json(Views.Profile(store, r.User)).WithSession(r.Token);
+                JsonObject profile = Views.Profile(store, r.User);
+                profile["new_account"] = newAccount;
+                return Reply.Json(profile).WithSession(r.Token);
             });
 
             server.On("POST", "/authenticated", r => Reply.Json(new JsonObject { ["authenticated"] = true, ["_id"] = r.User.Id }));

@@ -1,6 +1,7 @@
 // The content CDN (the game's CloudFrontBaseUrl, pointed here by the cdn_url setting): the files made for the
-// run (data/cdn, e.g. the tuning tutorials of the onboarding) and the voice-overs. The voice-overs are recordings
-// that are not here (missing art): each is answered with a silent clip, as a missing sound file loads as one.
+// run (data/cdn, e.g. the tuning tutorials of the onboarding and the in-house ads) and the voice-overs. The
+// voice-overs are recordings that are not here (missing art): each is answered with a silent clip, as a missing
+// sound file loads as one.
 using System;
 using System.IO;
 
@@ -23,6 +24,18 @@ namespace GameServer
             }, signedIn: false);
 
             server.On("GET", "/voiceovers/{file}", r => Reply.Bytes(SilentClip(), "audio/wav"), signedIn: false);
+
+            // The in-house ads (Premium/Definitions/*Defs.json: the ads, their sets and the ad lessons; Premium/Ads:
+            // their pictures). The definitions name their media by "{cdn}", the address this CDN is reached at.
+            server.On("GET", "/Premium/{folder}/{file}", r =>
+            {
+                byte[] file;
+                if (!store.CdnFiles.TryGetValue("Premium/" + r["folder"] + "/" + r["file"], out file))
+                    return Reply.Error(404, "No such file");
+                return r["file"].EndsWith(".json")
+                    ? Reply.Bytes(System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(file).Replace("{cdn}", r.BaseAddress)), "application/json; charset=utf-8")
+                    : Reply.Bytes(file, r["file"].EndsWith(".png") ? "image/png" : "application/octet-stream");
+            }, signedIn: false);
         }
 
         /// <summary>A tenth of a second of silence, a mono 16-bit PCM WAV.</summary>

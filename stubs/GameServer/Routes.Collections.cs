@@ -183,7 +183,7 @@ namespace GameServer
             return new JsonObject
             {
                 ["total_count"] = list.Count,
-                ["next_skip"] = skip + found.Count,
+                ["next_skip"] = skip + found.Count < list.Count ? skip + found.Count : -1,
                 ["items"] = new JsonArray(found.Select(c => (JsonNode)Views.CollectionEntry(store, c, r.User)).ToArray()),
             };
         }

@@ -36,6 +36,11 @@ namespace GameServer
                 SongRecord song = store.FindSong(r["id"]);
                 return song?.Audio == null ? Reply.Error(404, "No audio for this song") : Reply.Bytes(song.Audio, "audio/wav");
             }, signedIn: false);
+            server.On("GET", "/songs/lyrics/{id}", r =>
+            {
+                SongRecord song = store.FindSong(r["id"]);
+                return song?.Lyrics == null ? Reply.Error(404, "No lyrics for this song") : Reply.Bytes(song.Lyrics, "text/plain; charset=utf-8");
+            }, signedIn: false);
             server.On("GET", "/songs/audio/preview/ogg/{id}", r =>
             {
                 SongRecord song = store.FindSong(r["id"]);
@@ -196,7 +201,7 @@ namespace GameServer
             return new JsonObject
             {
                 ["songs"] = Views.Songs(store, found, r.User),
-                ["next_skip"] = skip + found.Count,
+                ["next_skip"] = skip + found.Count < list.Count ? skip + found.Count : -1,
                 ["total_count"] = list.Count,
                 ["collections"] = SearchCollections(store, r, 0, 0),
             };

@@ -2,6 +2,7 @@
 // notifications and their topics, ratings and feedback, what's new, measurements.
 using System;
 using System.Linq;
+using System.Text;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -201,6 +202,10 @@ namespace GameServer
             }), signedIn: false);
 
             server.On("GET", "/health", r => Reply.Json(new JsonObject { ["status"] = "ok", ["songs"] = store.Songs.Count, ["users"] = store.Users.Count }), signedIn: false);
+
+            // The public sites the diagnostic page checks the Internet against (its ping_urls setting points here): no run
+            // calls outside hosts, so this machine answers for them.
+            server.On("GET", "/sites/{site}", r => Reply.Bytes(Encoding.UTF8.GetBytes(r["site"]), "text/plain; charset=utf-8"), signedIn: false);
         }
     }
 }

@@ -16,12 +16,14 @@ namespace GameServer
             Func<Request, IEnumerable<User>, Reply> page = (r, users) =>
             {
                 int skip = Math.Max(0, r.Int("skip")), limit = Math.Max(1, r.Int("limit", 20));
-                var list = users.OrderBy(u => u.Username, StringComparer.OrdinalIgnoreCase).Skip(skip).Take(limit).ToList();
+                var all = users.OrderBy(u => u.Username, StringComparer.OrdinalIgnoreCase).ToList();
+                var list = all.Skip(skip).Take(limit).ToList();
                 string instrument = r.Str("syllabus");
                 return Reply.Json(new JsonObject
                 {
                     ["profiles"] = new JsonArray(list.Select(u => (JsonNode)Views.Friend(r.User, u, instrument)).ToArray()),
-                    ["next_skip"] = skip + list.Count,
+                    // Where the next page starts, or -1 when this page is the last (the lists stop asking).
+                    ["next_skip"] = skip + list.Count < all.Count ? skip + list.Count : -1,
                 });
             };
 

@@ -63,9 +63,11 @@ namespace GameServer
                     Data = song,
                     File = File.ReadAllBytes(Path.Combine(folder, (string)song["file"])),
                     Audio = song["audio_file"] == null ? null : File.ReadAllBytes(Path.Combine(folder, (string)song["audio_file"])),
+                    Lyrics = song["lyrics_file"] == null ? null : File.ReadAllBytes(Path.Combine(folder, (string)song["lyrics_file"])),
                 };
                 song.Remove("file");
                 song.Remove("audio_file");
+                song.Remove("lyrics_file");
                 Songs.Add(record);
             }
             var collections = (JsonObject)ReadJson(folder, "collections.json");
@@ -89,7 +91,9 @@ namespace GameServer
                         Instrument = g.Instrument,
                         Public = true,
                         Created = DateTime.UtcNow,
-                        Items = ((JsonArray)c["items"]).Select(i => (string)i).ToList(),
+                        Items = ((JsonArray)c["items"] ?? new JsonArray()).Select(i => (string)i).ToList(),
+                        Type = (string)c["type"] ?? "Regular",
+                        LinkTarget = (string)c["link_target"],
                     };
                     Collections.Add(collection);
                     g.CollectionIds.Add(collection.Id);
@@ -120,6 +124,25 @@ namespace GameServer
             if (Directory.Exists(cdn))
                 foreach (string file in Directory.GetFiles(cdn, "*", SearchOption.AllDirectories))
                     CdnFiles[Path.GetRelativePath(cdn, file).Replace('\\', '/')] = File.ReadAllBytes(file);
+        }
+
+        /// <summary>
+        /// The accounts made for a run (data/users.json), as each one's earlier use left it: its instrument and
+        /// onboarding, its subscription as the payment provider last reported it, its notifications. The server's
+        /// start adds them; a test's store has only the accounts the test makes.
+        /// </summary>
+        public void AddSeedAccounts(string folder)
+        {
+            foreach (JsonObject u in (JsonArray)ReadJson(folder, "users.json"))
+            {
+                var user = AddUser((string)u["email"], (string)u["username"], (string)u["password"]);
+                user.LastInstrument = (string)u["instrument"];
+                foreach (var instrument in (JsonArray)u["onboarded"] ?? new JsonArray())
+                    user.Onboarded.Add((string)instrument);
+                user.Premium = (JsonObject)Views.Copy(u["premium"]);
+                foreach (JsonObject n in (JsonArray)u["notifications"] ?? new JsonArray())
+                    Notify(user, (string)n["type"], (JsonObject)Views.Copy(n["data"]));
+            }
         }
 
         static JsonNode ReadJson(string folder, string name)
@@ -302,6 +325,8 @@ namespace GameServer
         public byte[] File;
         /// <summary>16-bit PCM WAV audio, or null for a song without audio.</summary>
         public byte[] Audio;
+        /// <summary>The lyrics as the client reads them (numbered SubRip blocks: times and text), or null.</summary>
+        public byte[] Lyrics;
         public string Owner { get { return (string)Data["owner"]; } }
         public string Instrument { get { return (string)Data["instrument"]; } }
         public int Level { get { return (int?)Data["level"] ?? 0; } }
@@ -331,6 +356,9 @@ namespace GameServer
         public bool Public;
         public DateTime Created;
         public List<string> Items = new List<string>();
+        /// <summary>"Regular", or "Link" for a seeded entry that opens the client's deep link LinkTarget (e.g. the favourites).</summary>
+        public string Type = "Regular";
+        public string LinkTarget;
     }
 
     public sealed class Challenge

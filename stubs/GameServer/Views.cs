@@ -209,8 +209,9 @@ namespace GameServer
                 ["public"] = c.Public,
                 ["origin"] = c.Owner == null ? "Admin_pages" : "User",
                 ["show_title"] = true,
-                ["type"] = "Regular",
+                ["type"] = c.Type,
             };
+            if (c.LinkTarget != null) details["link_target"] = c.LinkTarget;
             if (c.Owner != null)
             {
                 details["owner_username"] = store.FindUser(c.Owner)?.Username;

@@ -86,6 +86,10 @@ void dsp_log(int level, const char *format, ...) __attribute__((format(printf, 2
 /* DSP clock in nanoseconds. */
 int64_t dsp_now(void);
 
+/* The MIDI file starts again from its beginning now (midi.c; the engine calls it, under the lock, when it
+ * starts listening again). */
+void dsp_midi_restart(void);
+
 /* Engine sample rate. */
 #define DSP_SAMPLE_RATE 48000
 

@@ -1,10 +1,13 @@
 /* Stand-in for PrivarenDSP (the game's native audio library): the audio engine (AudioEngine) and what
  * hangs on it. The engine has one input device and one output device that plays nothing. The input is
  * the 16-bit PCM WAV named by the setting (environment variable) PRIVAREN_INPUT_WAV, read when the
- * engine starts and converted to the engine's rate: it starts when something first records (the first
- * input consumer) and runs in real time from then, channel 0 the left (or only) channel, channel 1 the
- * right, then silence; without the setting the input is silent. Once started, a thread runs the buffers
- * in real time: input consumers get the input's samples, output and mixdown consumers get silence,
+ * engine starts and converted to the engine's rate: it starts when something records (an input consumer or
+ * synced measurement) and runs in real time from then, channel 0 the left (or only) channel, channel 1 the
+ * right, then silence; when nothing records any more it stops, and it starts again from its beginning
+ * (and the MIDI file with it, midi.c) the next time something records, as a player plays along again each
+ * time the game listens (each song); without the setting the input is silent. Once started, a
+ * thread runs the buffers in real time (each buffer at its time on the clock): input consumers and synced
+ * measurements get the input's samples, output and mixdown consumers get silence,
  * producers' samples are taken and dropped, files played by a producer advance. The input level, the RMS
  * monitors and the clipping detectors read the input's samples. States, selected devices, device types
  * and settings go to the managed side as JSON, as the wrappers expect. Effects, synths and reverb take
@@ -46,7 +49,8 @@ typedef struct {
     float inputLevel;     /* RMS of the latest buffer of channel 0 */
 } DspEngine;
 
-enum { NODE_INPUT, NODE_OUTPUT, NODE_MIXDOWN, NODE_PRODUCER, NODE_FILE_PRODUCER, NODE_RMS, NODE_CLIPPING };
+enum { NODE_INPUT, NODE_OUTPUT, NODE_MIXDOWN, NODE_PRODUCER, NODE_FILE_PRODUCER, NODE_RMS, NODE_CLIPPING,
+       NODE_MEASUREMENT };
 
 typedef struct DspNode {
     int kind;
@@ -65,6 +69,8 @@ typedef struct DspNode {
     float peak;            /* RMS monitor's decaying peak; clipping detector's decaying envelope */
     double over, under;    /* clipping detector: seconds over and under the threshold so far */
     int clipping;
+    float *recording;      /* synced measurement: where the input is recorded, its length, frames so far */
+    size_t recordingCount, length, elapsed;
     struct DspNode *next;
 } DspNode;
 
@@ -148,21 +154,32 @@ static void meter_update(DspNode *node, const float *x, int n)
 }
 
 /* Fills the buffer of each input channel from the input file (silence before it starts and after its
- * end) and advances it (call under the lock). */
-static void engine_read_input(DspEngine *engine, float *left, float *right, int n)
+ * end) and advances it (call under the lock); answers 1 when the input starts with this buffer. */
+static int engine_read_input(DspEngine *engine, float *left, float *right, int n)
 {
+    int starts = 0, listening = 0;
     memset(left, 0, n * sizeof(float));
     memset(right, 0, n * sizeof(float));
-    if (!engine->inputStarted)
-        for (DspNode *node = nodes; node; node = node->next)
-            if (node->engine == engine && node->kind == NODE_INPUT)
-                engine->inputStarted = 1;
-    if (!engine->inputStarted || engine->inputPosition >= engine->input.frames)
-        return;
+    for (DspNode *node = nodes; node; node = node->next)
+        if (node->engine == engine && (node->kind == NODE_INPUT || node->kind == NODE_MEASUREMENT))
+            listening = 1;
+    if (!listening) {
+        /* Nobody records: the input stops, to start again from its beginning when something records. */
+        engine->inputStarted = 0;
+        engine->inputPosition = 0;
+        return 0;
+    }
+    if (!engine->inputStarted) {
+        engine->inputStarted = starts = 1;
+        dsp_midi_restart();
+    }
+    if (engine->inputPosition >= engine->input.frames)
+        return starts;
     int count = engine->input.frames - engine->inputPosition < n ? engine->input.frames - engine->inputPosition : n;
     memcpy(left, engine->input.left + engine->inputPosition, count * sizeof(float));
     memcpy(right, engine->input.right + engine->inputPosition, count * sizeof(float));
     engine->inputPosition += count;
+    return starts;
 }
 
 static void *engine_thread(void *argument)
@@ -172,17 +189,24 @@ static void *engine_thread(void *argument)
     int bufferSize = engine->bufferSize;
     dsp_unlock();
     float *left = malloc(bufferSize * sizeof(float)), *right = malloc(bufferSize * sizeof(float));
+    struct timespec next;
+    clock_gettime(CLOCK_MONOTONIC, &next);
     for (;;) {
         dsp_lock();
         int stop = engine->stopThread;
         dsp_unlock();
         if (stop)
             break;
-        struct timespec period = {0, (long)(1e9 * bufferSize / DSP_SAMPLE_RATE)};
-        nanosleep(&period, NULL);
+        next.tv_nsec += (long)(1e9 * bufferSize / DSP_SAMPLE_RATE);
+        if (next.tv_nsec >= 1000000000L) {
+            next.tv_sec += 1;
+            next.tv_nsec -= 1000000000L;
+        }
+        clock_nanosleep(CLOCK_MONOTONIC, TIMER_ABSTIME, &next, NULL);
+        int starts = 0;
         dsp_lock();
         if (!engine->stopThread) {
-            engine_read_input(engine, left, right, bufferSize);
+            starts = engine_read_input(engine, left, right, bufferSize);
             double sum = 0;
             for (int i = 0; i < bufferSize; ++i)
                 sum += (double)left[i] * left[i];
@@ -210,11 +234,22 @@ static void *engine_thread(void *argument)
                 case NODE_CLIPPING:
                     meter_update(node, node->channel == 1 ? right : left, bufferSize);
                     break;
+                case NODE_MEASUREMENT:
+                    if (node->elapsed < node->recordingCount) {
+                        size_t count = node->recordingCount - node->elapsed < (size_t)bufferSize
+                                           ? node->recordingCount - node->elapsed
+                                           : (size_t)bufferSize;
+                        memcpy(node->recording + node->elapsed, left, count * sizeof(float));
+                    }
+                    node->elapsed += bufferSize;
+                    break;
                 }
             }
             engine->lastProcessTime = dsp_now();
         }
         dsp_unlock();
+        if (starts && engine->input.frames)
+            dsp_log(0, "Audio input: the file starts playing");
     }
     free(left);
     free(right);
@@ -792,36 +827,37 @@ DSP_EXPORT int32_t ClippingDetectorIsClipping(size_t instance)
     return clipping;
 }
 
-/* ---- synced measurement: plays the input while recording the microphone into the output; the
- * output plays nothing, so nothing of it comes back and the recording is silence; done once the longer
- * of the two has passed in real time ---- */
-
-typedef struct {
-    int64_t start;
-    int64_t duration;
-} DspMeasurement;
+/* ---- synced measurement: plays the input while recording the microphone (input channel 0) into the
+ * output from the engine's next buffer on; the output plays nothing, so what is recorded is what the input
+ * device delivers (the input file, if any); done once the engine has run the longer of the two ---- */
 
 DSP_EXPORT size_t SyncedMeasurementInit(size_t engineHandle, const float *input, size_t inputOffset, size_t inputCount,
                                         float *output, size_t outputOffset, size_t outputCount)
 {
-    (void)engineHandle;
     (void)input;
     (void)inputOffset;
-    DspMeasurement *measurement = calloc(1, sizeof *measurement);
     if (output)
         memset(output + outputOffset, 0, outputCount * sizeof(float));
-    size_t longer = inputCount > outputCount ? inputCount : outputCount;
-    measurement->start = dsp_now();
-    measurement->duration = (int64_t)(1e9 * (double)longer / DSP_SAMPLE_RATE);
-    return (size_t)measurement;
+    size_t handle = add_node(NODE_MEASUREMENT, 0, NULL, NULL, NULL, 0);
+    DspNode *node = (DspNode *)handle;
+    dsp_lock();
+    node->recording = output ? output + outputOffset : NULL;
+    node->recordingCount = output ? outputCount : 0;
+    node->length = inputCount > outputCount ? inputCount : outputCount;
+    node->engine = (DspEngine *)engineHandle;
+    dsp_unlock();
+    return handle;
 }
 
-DSP_EXPORT void SyncedMeasurementDestroy(size_t handle) { free((void *)handle); }
+DSP_EXPORT void SyncedMeasurementDestroy(size_t handle) { remove_node(handle); }
 
 DSP_EXPORT int32_t SyncedMeasurementIsDone(size_t handle)
 {
-    DspMeasurement *measurement = (DspMeasurement *)handle;
-    return dsp_now() - measurement->start >= measurement->duration;
+    DspNode *node = (DspNode *)handle;
+    dsp_lock();
+    int done = node->elapsed >= node->length;
+    dsp_unlock();
+    return done;
 }
 
 /* ---- Android-only hooks, reached on every platform: no device model; the output's parameters ---- */

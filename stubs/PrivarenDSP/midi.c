@@ -3,7 +3,9 @@
  * file (format 0 or 1, ticks per quarter note, tempo changes honoured), one input device named after the
  * file is listed; the first consumer opens it, and from then on its note-ons and note-offs come at their
  * times in the file, each consumer taking those due since it was made (a note-off, or a note-on of
- * velocity 0, arrives with velocity 0). Without the setting, or with a file that can't be read, there is
+ * velocity 0, arrives with velocity 0). Each time the engine starts listening again (engine.c: something
+ * records after nothing did, as when a song starts), the file starts again from its beginning, for every
+ * consumer. Without the setting, or with a file that can't be read, there is
  * no device and no event. */
 #include "PrivarenDSP.h"
 
@@ -24,7 +26,8 @@ typedef struct {
     char name[1100];
     int count;
     DspMidiEvent *events;
-    int64_t openedAt; /* DSP clock when the first consumer opened the device, 0 before */
+    int64_t openedAt; /* DSP clock when the first consumer opened the device (or it started again), 0 before */
+    int generation;   /* how many times it started again */
 } DspMidiFile;
 
 static DspMidiFile midi_file;
@@ -215,9 +218,18 @@ DSP_EXPORT size_t MidiDeviceObserverSubscribe(size_t instance, DspCallbacks call
     return subscription;
 }
 
-/* A consumer: the next event of the file it takes. */
+void dsp_midi_restart(void)
+{
+    if (!midi_device())
+        return;
+    midi_file.openedAt = dsp_now();
+    midi_file.generation++;
+}
+
+/* A consumer: the next event of the file it takes (of the file's start it knows). */
 typedef struct {
     int next;
+    int generation;
 } DspMidiConsumer;
 
 DSP_EXPORT size_t MidiConsumerInit(void)
@@ -231,6 +243,7 @@ DSP_EXPORT size_t MidiConsumerInit(void)
         while (consumer->next < midi_file.count && midi_file.openedAt + midi_file.events[consumer->next].time < now)
             consumer->next++;
     }
+    consumer->generation = midi_file.generation;
     dsp_unlock();
     return (size_t)consumer;
 }
@@ -244,6 +257,10 @@ DSP_EXPORT int32_t MidiConsumerPop(size_t handle, DspMidiEvent *events, size_t e
     int32_t popped = 0;
     dsp_lock();
     int64_t now = dsp_now();
+    if (consumer->generation != midi_file.generation) {
+        consumer->generation = midi_file.generation;
+        consumer->next = 0;
+    }
     while ((size_t)popped < eventsLen && consumer->next < midi_file.count && midi_file.openedAt &&
            midi_file.openedAt + midi_file.events[consumer->next].time <= now) {
         DspMidiEvent event = midi_file.events[consumer->next++];

@@ -462,10 +462,14 @@ namespace UniRx
         {
             return Create<TR>(o =>
             {
+                // The source's subscription is held in place before it is made, so a source that completes while it is
+                // subscribed (Return) hands over to the continuation without the continuation being disposed after.
                 var serial = new SerialDisposable();
+                var first = new SingleAssignmentDisposable();
+                serial.Disposable = first;
                 bool has = false;
                 T last = default(T);
-                serial.Disposable = source.Subscribe(new AnonymousObserver<T>(x => { has = true; last = x; }, o.OnError, () =>
+                first.Disposable = source.Subscribe(new AnonymousObserver<T>(x => { has = true; last = x; }, o.OnError, () =>
                 {
                     if (!has) { o.OnCompleted(); return; }
                     IObservable<TR> next;

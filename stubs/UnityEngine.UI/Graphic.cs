@@ -54,8 +54,13 @@ namespace UnityEngine.UI
 
         public int depth { get { return 0; } }
 
-        // No shaders are loaded here: a graphic without its own material has none.
-        public virtual Material defaultMaterial { get { return null; } }
+        // A graphic without its own material draws with the canvas's default material, one shared by all (no shader is
+        // loaded here; it keeps what is set on it, e.g. a texture).
+        static Material defaultGraphicMaterial;
+        public virtual Material defaultMaterial
+        {
+            get { return defaultGraphicMaterial ?? (defaultGraphicMaterial = new Material((Shader)null) { name = "Default UI Material" }); }
+        }
 
         public virtual Material material
         {

@@ -246,16 +246,17 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
+        // On a placeholder, a component that neither it nor anything below holds is one its prefab held (as GetComponent).
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             foreach (Component c in Matching(SelfAndDescendants(includeInactive), typeof(T))) return (T)(object)c;
-            return default(T);
+            return placeholder ? (T)(object)Placeholders.HeldComponentInChild(this, typeof(T)) : default(T);
         }
 
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             foreach (Component c in Matching(SelfAndDescendants(includeInactive), type)) return c;
-            return null;
+            return placeholder ? Placeholders.HeldComponentInChild(this, type) : null;
         }
 
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }

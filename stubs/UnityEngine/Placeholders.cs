@@ -7,25 +7,41 @@
 //   instantiated comes in as a prefab instance, its components' empty fields filled Depth levels below it again;
 // - an array or list of engine objects (or an array of values, e.g. colours) stays empty, unless the class's own code
 //   reads it at a fixed index (`buttons[1]`): the prefab held at least that many, so it gets as many blanks (one
-//   where the code reads it modulo its own length, `textures[n % textures.Length]`);
-// - GetComponent of a component that a placeholder object lacks gives one its prefab held: a blank of that type,
+//   where the code reads it modulo its own length, `textures[n % textures.Length]`; one for each value of an enum
+//   where the code indexes it by a value of that enum, `icons[(int)link.Icon]`);
+// - GetComponent (or GetComponentInChildren, nothing below holding one: then on a blank child, so that what it does to
+//   its own object stays there) of a component that a placeholder object lacks gives one its prefab held: a blank of that type,
 //   filled and alive as AddComponent makes it (started at once if the object has started), and so are the
 //   components it requires (`[RequireComponent]`), which the prefab held with it. Not when the asking
 //   method tests the answer for null (`?? AddComponent`, `if (x == null)`, `x?.`): the prefab may lack it; nor to the
 //   engine's and the libraries' own lookups: those see only what is there;
 // - GetChild of an index past a placeholder's children gives the children its prefab held: blank ones up to it;
+//   Find of a child name that a placeholder lacks gives the child of that name its prefab held, blank (not when the
+//   asking method tests what Find answers for null);
 // - a field's blank object whose parent the class's own code reaches (`field.transform.parent`) sits under a blank
-//   holder of its own, as the prefab's rows hold their controls, not under the component's object itself;
-// - a placeholder scroll view holds its content, viewport and scrollbars, a placeholder renderer its (shared)
-//   material, a placeholder animation player its clip, blank;
+//   holder of its own, as the prefab's rows hold their controls, not under the component's object itself; the
+//   class's other fields of that type sit in the same holder when it is the only one of its type the code reaches
+//   the parent of (a menu's buttons, all in the one list the code takes from there); a field named
+//   after a panel that shows and hides itself (`NoResultsSearchTerm` after the fader `NoResultsSearch`) sits inside it;
+// - a placeholder scroll view holds its content, viewport and scrollbars, a placeholder slider its fill and handle,
+//   a placeholder button its label (a Text child),
+//   a placeholder renderer its (shared)
+//   material, a placeholder animation player its clip, a placeholder raw image its texture, blank;
+// - a field named as a prefab, template or prototype is one of the object's parts when the class's own code adds it
+//   to one of its lists (`staves.Add(staffPrototype)`: a live child that is also cloned);
+// - a part's reference to the game's object that holds it (a field typed as one of the components being filled
+//   above it: a staff's reference to its sheet music) is that object, not a new blank (which would hold a part again);
 // - a blank component that switches its own object off once hidden (its Update: `gameObject.SetActive(false)`, a
-//   fader) starts with its object off, as the prefab saved it; it switches it on when shown;
+//   fader), held in a field whose being on the class's code reads (`field.gameObject.activeSelf`, a list's loading
+//   indicator), was saved hidden: its object starts off (no Awake until it is shown);
 // - a field of an abstract engine component type (Graphic, Selectable) gets a blank of its nearest concrete kind
 //   (Graphic -> Image), as the prefab held one of them;
 // - one control the prefab wires to two fields: a held component's reference to a control (a validator's InputField
 //   `field`) is the control that another field of the same component requires on its object (`[RequireComponent]`,
 //   an edit box's InputField), when the two fields are named for the same thing (`EmailValidation`, `EmailInput`)
 //   or each is the only one of its kind there;
+// - a prefab held in a field (named prefab/template/proto) is filled Depth levels below itself, as its instances are
+//   (a pool reverts its instances to the prefab's colours and sizes), unless a prefab of its type is being filled;
 // - a field of the game's own abstract component type (no blank can be made of it) is the one component of that type
 //   that the same prefab holds (a filter panel's list view is its page's list).
 // Objects the game's code makes itself (new GameObject, AddComponent, Instantiate of its own objects) get none of this.
@@ -84,8 +100,6 @@ namespace UnityEngine
             go.placeholder = true;
             if (!ReferenceEquals(parent, null)) go.transform.SetParent(parent, false);
             Component c = AddHeld(go, type, asAsset, depth);
-            // A component that switches its own object off once hidden (a fader's Update) was saved hidden: off.
-            if (!ReferenceEquals(c, null) && HidesItself(type)) go.SetActive(false);
             if (!asAsset)
             {
                 go.notInScene = false;
@@ -116,12 +130,24 @@ namespace UnityEngine
                 if (ReferenceEquals(scroll.verticalScrollbar, null)) scroll.verticalScrollbar = NewGameObject("Scrollbar Vertical", go.transform, asAsset).AddComponent<UI.Scrollbar>();
                 if (ReferenceEquals(scroll.horizontalScrollbar, null)) scroll.horizontalScrollbar = NewGameObject("Scrollbar Horizontal", go.transform, asAsset).AddComponent<UI.Scrollbar>();
             }
+            // ... every slider the fill and the handle it moves ...
+            foreach (UI.Slider slider in go.GetComponents<UI.Slider>())
+            {
+                if (ReferenceEquals(slider.fillRect, null)) slider.fillRect = (RectTransform)NewGameObject("Fill", go.transform, asAsset).transform;
+                if (ReferenceEquals(slider.handleRect, null)) slider.handleRect = (RectTransform)NewGameObject("Handle", go.transform, asAsset).transform;
+            }
+            // ... every button its label (a Text child, as the engine's button has; the code writes what it says) ...
+            foreach (UI.Button button in go.GetComponents<UI.Button>())
+                if (go.GetComponentsInChildren<UI.Text>(true).Length == 0) NewGameObject("Text", go.transform, asAsset).AddComponent<UI.Text>();
             // ... every animation player the clip it plays (blank, missing art) ...
             foreach (Animation animation in go.GetComponents<Animation>())
                 if (ReferenceEquals(animation.clip, null)) animation.clip = new AnimationClip { name = "Placeholder" };
             // ... and every renderer: the material it draws with (a blank one, missing art).
             foreach (Renderer renderer in go.GetComponents<Renderer>())
                 if (ReferenceEquals(renderer.sharedMaterial, null)) renderer.sharedMaterial = new Material((Shader)null);
+            // ... and every raw image: the texture it shows (a blank one, missing art).
+            foreach (UI.RawImage raw in go.GetComponents<UI.RawImage>())
+                if (ReferenceEquals(raw.texture, null)) raw.texture = (Texture)BlankAsset(typeof(Texture2D), "Texture");
             if (!ReferenceEquals(c, null) && depth > 0) FillObject(c, go.transform, depth);
             if (!ReferenceEquals(c, null) && depth > 0) WireSharedControls(c);
             if (!ReferenceEquals(c, null) && depth > 0) WireAbstractReferences(go);
@@ -224,10 +250,42 @@ namespace UnityEngine
             return c;
         }
 
+        /// <summary>A component the game's code asks of a placeholder's children that none holds: one a child of its prefab
+        /// held (on a blank child, so that what the component does to its own object stays there).</summary>
+        internal static Component HeldComponentInChild(GameObject go, Type type)
+        {
+            if (!AskedAsHeld(type)) return null;
+            GameObject child = NewGameObject(type.Name, go.transform, go.notInScene);
+            Component c = HeldComponent(child, type);
+            if (ReferenceEquals(c, null)) Object.DestroyImmediate(child);
+            return c;
+        }
+
         /// <summary>The children a placeholder's prefab held, blank, up to the count the game's code indexes.</summary>
         internal static void HeldChildren(Transform parent, int count)
         {
             while (parent.childCount < count) NewGameObject("Child " + parent.childCount, parent, false);
+        }
+
+        /// <summary>The child of that name a placeholder's prefab held, which the game's code finds by name
+        /// (`transform.Find("StringLineRoot")`): a blank one. Null when the asking method tests what Find answers for null
+        /// (the prefab may lack it).</summary>
+        internal static Transform HeldChild(Transform parent, string name)
+        {
+            foreach (System.Diagnostics.StackFrame frame in new System.Diagnostics.StackTrace(false).GetFrames())
+            {
+                MethodBase m = frame.GetMethod();
+                if (m == null) break;
+                Type t = m.DeclaringType;
+                if (t == typeof(Placeholders) || t == typeof(Transform)) continue;
+                if (t != null && Cloner.IsEngineType(t)) return null;
+                List<Op> ops = Decode(m);
+                for (int i = 0; i < ops.Count; i++)
+                    if (Callee(m, ops[i]) is MethodBase find && find.Name == "Find" && find.DeclaringType == typeof(Transform) && ResultTested(m, ops, i + 1))
+                        return null;
+                break;
+            }
+            return NewGameObject(name, parent, false).transform;
         }
 
         /// <summary>A placeholder instantiated comes into the scene as its prefab's instance: the empty fields of
@@ -258,9 +316,31 @@ namespace UnityEngine
             return made;
         }
 
+        /// <summary>The components being filled, outermost first: the objects that hold the parts being made.</summary>
+        [ThreadStatic] static List<Component> filling;
+
         static void FillObject(object target, Transform owner, int depth, bool fieldsArePrefabs = false, List<Component> made = null)
         {
             if (Cloner.IsEngineType(target.GetType())) return;   // only the game's own fields
+            if (filling == null) filling = new List<Component>();
+            Component holdingTarget = target as Component;
+            if (!ReferenceEquals(holdingTarget, null)) filling.Add(holdingTarget);
+            try { FillFields(target, owner, depth, fieldsArePrefabs, made); }
+            finally { if (!ReferenceEquals(holdingTarget, null)) filling.RemoveAt(filling.Count - 1); }
+        }
+
+        static void FillFields(object target, Transform owner, int depth, bool fieldsArePrefabs, List<Component> made)
+        {
+            // The objects whose parent the class's code reaches, by type; where it reaches only one of a type's (a list
+            // the code takes from that one's parent), the others of the type share its holder.
+            var holders = new Dictionary<Type, Transform>();
+            var parentRead = new List<FieldInfo>();
+            if (!fieldsArePrefabs && !ReferenceEquals(owner, null))
+                foreach (FieldInfo g in Cloner.SerializedFields(target.GetType()))
+                    if (typeof(Object).IsAssignableFrom(g.FieldType) && !LooksLikePrefab(g.Name) && ParentRead(target.GetType(), g))
+                        parentRead.Add(g);
+            foreach (FieldInfo g in parentRead)
+                if (parentRead.FindAll(other => other.FieldType == g.FieldType).Count == 1) holders[g.FieldType] = null;
             foreach (FieldInfo f in Cloner.SerializedFields(target.GetType()))
             {
                 Type ft = f.FieldType;
@@ -268,10 +348,30 @@ namespace UnityEngine
                 if (typeof(Object).IsAssignableFrom(ft))
                 {
                     if (value != null) continue;
-                    // An object whose parent the class's code reaches (`row.transform.parent`) gets a holder of its own.
-                    Transform holder = !fieldsArePrefabs && !ReferenceEquals(owner, null) && !LooksLikePrefab(f.Name) && ParentRead(target.GetType(), f)
-                        ? NewGameObject(f.Name + " holder", owner, false).transform : owner;
-                    Object blank = Blank(ft, f.Name, holder, depth - 1, fieldsArePrefabs);
+                    // A part's reference to the object that holds it (a staff's to its sheet music) is that object.
+                    Component holding = typeof(Component).IsAssignableFrom(ft) ? Holding(ft, target) : null;
+                    if (!ReferenceEquals(holding, null)) { f.SetValue(target, holding); continue; }
+                    // An object whose parent the class's code reaches (`row.transform.parent`) gets a holder of its own,
+                    // which the class's other objects of its type share (the prefab's row of buttons).
+                    Transform holder = owner;
+                    if (!LooksLikePrefab(f.Name) && holders.TryGetValue(ft, out holder))
+                    {
+                        if (ReferenceEquals(holder, null)) holders[ft] = holder = NewGameObject(f.Name + " holder", owner, false).transform;
+                    }
+                    else if (parentRead.Contains(f)) holder = NewGameObject(f.Name + " holder", owner, false).transform;
+                    else holder = PanelNamed(target, f) ?? owner;
+                    // A fader whose being shown the class's code reads (`field.gameObject.activeSelf`) was saved hidden: off.
+                    bool off = typeof(Component).IsAssignableFrom(ft) && HidesItself(ft) && ActiveRead(target.GetType(), f);
+                    // A template that the class's code also adds to its live parts is one of them (a child), not a prefab.
+                    bool part = !fieldsArePrefabs && LooksLikePrefab(f.Name) && UsedAsPart(target.GetType(), f);
+                    Object blank = off ? Blank(ft, f.Name, null, depth - 1, true) : Blank(ft, f.Name, holder, depth - 1, fieldsArePrefabs, part);
+                    if (off && blank is Component)
+                    {
+                        GameObject held = ((Component)blank).gameObject;
+                        held.SetActive(false);
+                        held.notInScene = fieldsArePrefabs;
+                        if (!ReferenceEquals(holder, null)) held.transform.SetParent(holder, false);
+                    }
                     if (!ReferenceEquals(blank, null)) f.SetValue(target, blank);
                     if (made != null && blank is Component) made.Add((Component)blank);
                     continue;
@@ -299,10 +399,11 @@ namespace UnityEngine
                     // Other values in an array (colours, numbers): as many blanks as the class's own code reads at fixed indices.
                     else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), ft.GetElementType().IsValueType ? IndexedCount(target.GetType(), f) : 0));
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
-                    else if (depth > 0 && Cloner.IsSerializableClass(ft) && !Cloner.IsEngineType(ft))
+                    else if (Cloner.IsSerializableClass(ft) && (depth > 0 || Cloner.IsEngineType(ft)))
                     {
+                        // The engine's own serializable classes (a UnityEvent) come new too, as deserialization makes them.
                         object instance = Cloner.NewInstance(ft);
-                        FillObject(instance, owner, depth - 1);
+                        if (depth > 0 && !Cloner.IsEngineType(ft)) FillObject(instance, owner, depth - 1);
                         f.SetValue(target, instance);
                     }
                 }
@@ -313,18 +414,35 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The nearest component being filled above the target that the field's type takes, if any.</summary>
+        static Component Holding(Type fieldType, object target)
+        {
+            for (int i = filling.Count - 1; i >= 0; i--)
+                if (!ReferenceEquals(filling[i], target) && fieldType.IsInstanceOfType(filling[i]) && !Cloner.IsEngineType(filling[i].GetType()))
+                    return filling[i];
+            return null;
+        }
+
         /// <summary>A blank object of an engine-object type, or null where the type can't have one.</summary>
-        internal static Object Blank(Type type, string name, Transform owner, int depth, bool prefab = false)
+        internal static Object Blank(Type type, string name, Transform owner, int depth, bool prefab = false, bool part = false)
         {
             if (type.IsAbstract && typeof(Component).IsAssignableFrom(type)) type = ConcreteKind(type);
             if (type == null || type.IsAbstract || type.IsInterface || type == typeof(Object)) return null;
-            prefab = prefab || LooksLikePrefab(name);
+            prefab = !part && (prefab || LooksLikePrefab(name));
             Transform parent = prefab ? null : owner;
+
             if (type == typeof(GameObject)) return NewGameObject(name, parent, prefab);
             if (type == typeof(Transform) || type == typeof(RectTransform)) return NewGameObject(name, parent, prefab).transform;
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour)) return null;
+                // A prefab held in a field is a prefab of its own: filled Depth levels below itself, as its instances are
+                // (the code reads it to revert a pooled instance to it); one of a type already being filled so keeps depth.
+                if (prefab && LooksLikePrefab(name) && depth < Depth && fillingPrefabs.Add(type))
+                {
+                    try { return NewObjectWith(type, name, null, true, Depth); }
+                    finally { fillingPrefabs.Remove(type); }
+                }
                 return NewObjectWith(type, name, parent, prefab, depth);
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
@@ -400,7 +518,21 @@ namespace UnityEngine
         static readonly OpCode[] oneByteOps = new OpCode[0x100], twoByteOps = new OpCode[0x100];
         static bool opsKnown;
 
+        /// <summary>The object of a panel that shows and hides itself (a fader) whose field names the start of this field's
+        /// name (`NoResultsSearch` for `NoResultsSearchTerm`): the prefab holds the field's object inside the panel.</summary>
+        static Transform PanelNamed(object target, FieldInfo field)
+        {
+            foreach (FieldInfo panel in Cloner.SerializedFields(target.GetType()))
+            {
+                if (panel == field || panel.Name.Length >= field.Name.Length || !field.Name.StartsWith(panel.Name, StringComparison.OrdinalIgnoreCase)) continue;
+                Component held = panel.GetValue(target) as Component;
+                if (!ReferenceEquals(held, null) && held.placeholder && HidesItself(held.GetType())) return held.transform;
+            }
+            return null;
+        }
+
         static readonly Dictionary<Type, bool> hidesItself = new Dictionary<Type, bool>();
+        static readonly HashSet<Type> fillingPrefabs = new HashSet<Type>();
 
         /// <summary>Whether the type's own Update (or its game bases') switches its object off: `gameObject.SetActive(false)`.</summary>
         static bool HidesItself(Type type)
@@ -418,6 +550,24 @@ namespace UnityEngine
             }
             hidesItself[type] = hides;
             return hides;
+        }
+
+        /// <summary>Whether the code of the type (and of its game bases) reads whether the field's object is active.</summary>
+        static bool ActiveRead(Type type, FieldInfo field)
+        {
+            string key = field.Module.Name + ":" + field.MetadataToken + " active";
+            for (Type t = type; t != null && !Cloner.IsEngineType(t) && t != typeof(object); t = t.BaseType)
+                if (ReadIndices(t).ContainsKey(key)) return true;
+            return false;
+        }
+
+        /// <summary>Whether the class's own code adds the field's object to one of its lists (`staves.Add(staffPrototype)`).</summary>
+        static bool UsedAsPart(Type type, FieldInfo field)
+        {
+            string key = field.Module.Name + ":" + field.MetadataToken + " part";
+            for (Type t = type; t != null && !Cloner.IsEngineType(t) && t != typeof(object); t = t.BaseType)
+                if (ReadIndices(t).ContainsKey(key)) return true;
+            return false;
         }
 
         /// <summary>Whether the code of the type (and of its game bases) reaches the parent of the field's object.</summary>
@@ -468,12 +618,38 @@ namespace UnityEngine
                             if (held != null) found[held.Module.Name + ":" + held.MetadataToken + " parent"] = 1;
                             continue;
                         }
+                        if (ops[i].Code == OpCodes.Ldfld && Callee(m, ops[i + 1]) is MethodBase add && add.Name == "Add"
+                            && add.DeclaringType != null && add.DeclaringType.IsGenericType && add.DeclaringType.GetGenericTypeDefinition() == typeof(List<>))
+                        {
+                            // `list.Add(field)`: the object is one of the class's live parts, whatever its name says.
+                            FieldInfo part = Resolve(() => m.Module.ResolveField((int)ops[i].Operand, TypeArgs(m), MethodArgs(m)));
+                            if (part != null) found[part.Module.Name + ":" + part.MetadataToken + " part"] = 1;
+                            continue;
+                        }
                         if (ops[i].Code == OpCodes.Ldfld && ops[i + 1].Code == OpCodes.Ldlen && i + 3 < ops.Count
                             && (ops[i + 2].Code == OpCodes.Rem || ops[i + 2].Code == OpCodes.Conv_I4 && ops[i + 3].Code == OpCodes.Rem))
                         {
                             // `field[n % field.Length]`: an array the code indexes modulo its own length held at least one.
                             FieldInfo cycled = Resolve(() => m.Module.ResolveField((int)ops[i].Operand, TypeArgs(m), MethodArgs(m)));
                             if (cycled != null && !found.ContainsKey(cycled.Module.Name + ":" + cycled.MetadataToken)) found[cycled.Module.Name + ":" + cycled.MetadataToken] = 1;
+                            continue;
+                        }
+                        if (ops[i].Code == OpCodes.Ldfld && Callee(m, ops[i + 1]) is MethodBase toObject && toObject.Name == "get_gameObject"
+                            && Callee(m, ops[i + 2]) is MethodBase isActive && isActive.Name == "get_activeSelf")
+                        {
+                            // `field.gameObject.activeSelf`: the class reads its state from the object being on.
+                            FieldInfo shown = Resolve(() => m.Module.ResolveField((int)ops[i].Operand, TypeArgs(m), MethodArgs(m)));
+                            if (shown != null) found[shown.Module.Name + ":" + shown.MetadataToken + " active"] = 1;
+                            continue;
+                        }
+                        int byEnum = ops[i].Code == OpCodes.Ldfld ? EnumIndexCount(m, ops, i) : 0;
+                        if (byEnum > 0)
+                        {
+                            // `field[(int)value]` with an enum value: the array held one for each value of the enum.
+                            FieldInfo byValue = Resolve(() => m.Module.ResolveField((int)ops[i].Operand, TypeArgs(m), MethodArgs(m)));
+                            string valueKey = byValue == null ? null : byValue.Module.Name + ":" + byValue.MetadataToken;
+                            int had;
+                            if (valueKey != null && (!found.TryGetValue(valueKey, out had) || had < byEnum)) found[valueKey] = byEnum;
                             continue;
                         }
                         int index = ops[i].Code == OpCodes.Ldfld ? ConstantOf(ops[i + 1]) : -1;
@@ -518,7 +694,7 @@ namespace UnityEngine
             for (int i = 0; i < ops.Count && !probing; i++)
             {
                 MethodBase callee = Callee(method, ops[i]);
-                if (callee == null || callee.Name != "GetComponent" || !Cloner.IsEngineType(callee.DeclaringType)) continue;
+                if (callee == null || callee.Name != "GetComponent" && callee.Name != "GetComponentInChildren" || !Cloner.IsEngineType(callee.DeclaringType)) continue;
                 Type asked = callee.IsGenericMethod ? callee.GetGenericArguments()[0]
                     : i >= 2 && ops[i - 2].Code == OpCodes.Ldtoken ? Resolve(() => method.Module.ResolveType((int)ops[i - 2].Operand, TypeArgs(method), MethodArgs(method))) : null;
                 if (asked == type) probing = ResultTested(method, ops, i + 1);
@@ -570,6 +746,28 @@ namespace UnityEngine
             string name = op.Code.Name;
             if (!name.StartsWith(kind) || name.StartsWith(kind + "a")) return -1;
             return name.Length == kind.Length + 2 && char.IsDigit(name[name.Length - 1]) ? name[name.Length - 1] - '0' : (int)op.Operand;
+        }
+
+        /// <summary>For `ldfld array, (a value of an enum type), ldelem`: 1 + the enum's highest value, else 0.</summary>
+        static int EnumIndexCount(MethodBase m, List<Op> ops, int i)
+        {
+            for (int j = i + 2; j < ops.Count && j <= i + 4; j++)
+            {
+                if (!ops[j].Code.Name.StartsWith("ldelem")) continue;
+                Op before = ops[j - 1];
+                Type valueType = null;
+                if (Callee(m, before) is MethodInfo getter) valueType = getter.ReturnType;
+                else if (before.Code == OpCodes.Ldfld || before.Code == OpCodes.Ldsfld)
+                {
+                    FieldInfo value = Resolve(() => m.Module.ResolveField((int)before.Operand, TypeArgs(m), MethodArgs(m)));
+                    if (value != null) valueType = value.FieldType;
+                }
+                if (valueType == null || !valueType.IsEnum) return 0;
+                int count = 0;
+                foreach (object v in Enum.GetValues(valueType)) count = Math.Max(count, Convert.ToInt32(v) + 1);
+                return count;
+            }
+            return 0;
         }
 
         static MethodBase Callee(MethodBase method, Op op)

@@ -182,6 +182,7 @@ namespace UnityEngine
                 Transform found = null;
                 foreach (Transform c in t.children)
                     if (c.owner.name == part) { found = c; break; }
+                if (ReferenceEquals(found, null) && t.owner.placeholder && part != "..") found = Placeholders.HeldChild(t, part);
                 if (ReferenceEquals(found, null)) return null;
                 t = found;
             }

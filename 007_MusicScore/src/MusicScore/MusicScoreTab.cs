@@ -635,7 +635,15 @@ namespace MusicScore
                 var startTick = tm.MeasureStartTick;
                 var endTick = tm.GetMeasureEndTick(TicksPerQuarter);
 
-                pm.Items.AddRange(TempoChanges.SkipWhile(tc => tc.OnsetTick < startTick).TakeWhile(tc => tc.OnsetTick < endTick).Select(tc => new MusicChangeEvent<Tempo>(tc.Item, 0, tc.OnsetTick - startTick)).ToMeasureItems("1"));
+                var tempoItems = TempoChanges.SkipWhile(tc => tc.OnsetTick < startTick).TakeWhile(tc => tc.OnsetTick < endTick).Select(tc => new MusicChangeEvent<Tempo>(tc.Item, 0, tc.OnsetTick - startTick)).ToMeasureItems("1").ToList();
+                pm.Items.AddRange(tempoItems);
+                // A tempo change at the measure's start states divisions of its own: the tab's come back for the notes.
+                if (tempoItems.OfType<Attributes>().Any())
+                {
+                    var tabDivisions = new Attributes();
+                    tabDivisions.SetDivisions(TicksPerQuarter);
+                    pm.Add(tabDivisions);
+                }
                 return pm;
             });
         }

@@ -666,6 +666,16 @@ namespace Drasaren.WelEvaluator
                         }
                     }
                 }
+                else if (evaluatorEvent.Type == ExerciseEventType.chord)
+                {
+                    var input = InputType == UserInputType.MIDI ? UserInputType.MIDI : UserInputType.Audio;
+                    if (input == UserInputType.Audio && lastEvalFrameId < 0)
+                        return;
+                    ChordEvaluator.Evaluate(i, mode, input, this);
+                    // waiting for the chord: a wrong one is no result, the player goes on trying
+                    if (mode == EvaluationMode.waitForNote)
+                        windowPassed = false;
+                }
                 else if (evaluatorEvent.Type == ExerciseEventType.singleNoteWithBend)
                 {
                     if (lastEvalFrameId < 0)

@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+// The settings and information pages, deep links, push notifications, analytics with the server's feature flags and
+// A/B groups, and a tutorial script, as a user reaches them: the game started as the Player starts it, the input
+// through the Player's commands, the game's server stand-in in-process on a free port.
+[Collection("Engine")]
+public class SettingsJobTests : IDisposable
+{
+    readonly GameServer.Server server;
+
+    public SettingsJobTests()
+    {
+        EngineLoop.Reset();
+        ForgetDevice();
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        string address = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        server = new GameServer.Server(GameServer.Store.Load(Path.Combine(AppContext.BaseDirectory, "data")), address);
+        server.Start();
+        Player.StartChain.SetApiAddress(address);
+        ApiAddresses.ApiAddress = PrivarenSettings.ApiAddress = address;
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        server.Dispose();
+        ForgetDevice();
+        if (MidiInputFeeder.Instance != null) MidiInputFeeder.Instance.Dispose();
+    }
+
+    // What the device kept from earlier runs: the sign-in, and the push prompts shown this week.
+    static void ForgetDevice()
+    {
+        PlayerPrefs.DeleteKey("oauth_access_token");
+        PlayerPrefs.DeleteKey("PushPermissionAskedCount");
+        PlayerPrefs.DeleteKey("LastPushPermissionTime");
+        BestHTTP.Cookies.CookieJar.Clear();
+    }
+
+    // An account named ann; onboarded on the guitar unless asked otherwise.
+    GameServer.User Ann(bool onboarded = true)
+    {
+        GameServer.User user = server.Store.AddUser("ann@example.com", "ann", "secret");
+        if (onboarded)
+        {
+            user.LastInstrument = "guitar";
+            user.Onboarded.Add("guitar");
+        }
+        return user;
+    }
+
+    // Starts the game, logs ann in and runs the steps; each screen they print, as its lines.
+    static List<string[]> Play(string steps)
+    {
+        Player.StartChain.Start(_ => { });
+        var output = new List<string>();
+        var input = new Player.InputCommands(output.Add);
+        string logIn = "frames 20\npress AuthStartUpMenuPage.OnLogInButtonClick\ntype AuthLogInMenuPage.InputEmailUsername ann\n" +
+                       "type AuthLogInMenuPage.InputPassword secret\npress AuthLogInMenuPage.OnLogInButtonClicked\nframes 90\n";
+        foreach (string line in (logIn + steps).Split('\n')) Assert.True(input.Do(line));
+        var screens = new List<string[]>();
+        for (int i = 0; i < output.Count; i++)
+            if (output[i] == "> screen")
+                screens.Add(output.Skip(i + 1).TakeWhile(l => !l.StartsWith("> ")).ToArray());
+        return screens;
+    }
+
+    // The page on top of MenuManager's stack.
+    static string Top(string[] screen)
+    {
+        return screen.Where(l => l.StartsWith("  ") && !l.StartsWith("    ") && !l.Contains("not in MenuManager's stack")).First().Trim();
+    }
+
+    // Job: the settings: the game settings refuse an instrument the server has no syllabus for and clear the song
+    // data cache; the credits list the team; the support page shows the version.
+    [Fact]
+    public void TheSettingsPagesShowWhatTheGameKeeps()
+    {
+        Ann();
+        List<string[]> screens = Play(@"
+press TopMenuButton[Settings].OnClicked
+press GameSettingsMenuPage.SelectInstrument Bass
+frames 30
+screen
+key Escape
+press GameSettingsMenuPage.ClearCache
+frames 90
+screen
+press BottomMenuButton[Credits].OnClicked
+screen
+press BottomMenuButton[Support].OnClicked
+screen");
+        Assert.Equal("GenericErrorPopup", Top(screens[0]));
+        Assert.Contains("    Message: text \"Could not change the instrument\"", screens[0]);
+        Assert.Equal(Instrument.Guitar, ProfileManager.CurrentInstrument);
+        Assert.Contains("    cacheStatusText: text \"Song data cache (0 B used)\"", screens[1]);
+        Assert.Contains("    shows: \"Aaron Brightwell\"", screens[2]);
+        Assert.Contains("    versionLabel: text \"Version 1.0.0 (LinuxPlayer)\"", screens[3]);
+    }
+
+    // Job: links handed to the game as the platform does: each opens its page; a song the server does not have opens
+    // nothing, and a link no route knows is let be. A push notification the player opens takes the app to its link;
+    // one without a link leaves the page as it is.
+    [Fact]
+    public void ALinkOrAPushOpensItsPage()
+    {
+        Ann();
+        List<string[]> screens = Play(@"
+link privaren://collection/favorites
+frames 30
+screen
+link privaren://song/0123456789abcdef01234567
+frames 30
+link https://example.com/somewhere
+screen
+push {""u"":{""id"":""n1"",""dl"":""privaren://settings/support""}}
+frames 5
+push {""title"":""Time to play""}
+frames 5
+screen");
+        Assert.Equal("CollectionMenuPage", Top(screens[0]));
+        Assert.Contains("    shows: \"This collection is empty\"", screens[0]);
+        Assert.Equal("CollectionMenuPage", Top(screens[1]));
+        Assert.Equal("SupportMenuPage", Top(screens[2]));
+    }
+
+    // Job: choosing the instrument asks for push notifications (the game's own prompt); agreed to, it sends the player
+    // to the device settings, where notifications are off.
+    [Fact]
+    public void TheGameAsksForPushNotifications()
+    {
+        Ann(onboarded: false);
+        List<string[]> screens = Play(@"
+press OnboardingInstrumentMenuPage.SetInstrument Guitar
+frames 10
+screen
+press GenericChoicePopup.OnButtonClicked 0
+frames 30
+screen");
+        Assert.Contains("    title: text \"Notifications\"", screens[0]);
+        Assert.Contains("    shows: \"Okay\"", screens[0]);
+        Assert.Contains("    title: text \"Enable notifications\"", screens[1]);
+        Assert.Contains("    shows: \"Take me there\"", screens[1]);
+        Assert.Contains(AnalyticsService.LoggedEvents, e => e.Name == "Push Permission Asked" && (bool)e.Attributes["Granted"]);
+    }
+
+    // Rule: the prompt is shown at most twice in seven days, counted when shown; a week after the last period began
+    // it may be shown again.
+    [Fact]
+    public void ThePushPromptIsShownTwiceAWeekAtMost()
+    {
+        Player.StartChain.Start(_ => { });
+        EngineLoop.Run(20);
+        Assert.True(PushNotificationPermissionPopup.CanShowPermissionPopup);
+        PushNotificationPermissionPopup.ShowPermissionPopup(PushPermissionType.InstrumentReminder, PushPermissionSource.Any);
+        PushNotificationPermissionPopup.ShowPermissionPopup(PushPermissionType.InstrumentReminder, PushPermissionSource.Any);
+        PlayerDataStorage.LastPushPermissionTime = DateTime.Now.AddDays(-1);
+        Assert.False(PushNotificationPermissionPopup.CanShowPermissionPopup);
+        PlayerDataStorage.LastPushPermissionTime = DateTime.Now.AddDays(-8);
+        Assert.True(PushNotificationPermissionPopup.CanShowPermissionPopup);
+    }
+
+    // Job: what the server stores for the account switches the game: a feature toggled for it shows the game settings'
+    // note-duration row, and its A/B group goes with the sign-up event of its first log-in.
+    [Fact]
+    public void TheServersFeatureFlagsAndGroupReachTheGame()
+    {
+        GameServer.User ann = Ann();
+        ann.DisabledFeatures.Add("note_duration_visualisation_guitar");
+        TextWriter console = Console.Out;
+        var log = new StringWriter();
+        List<string[]> screens;
+        Console.SetOut(log);
+        try
+        {
+            screens = Play(@"
+press TopMenuButton[Settings].OnClicked
+screen");
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.Contains("    noteDurationVisualisationRow: active", screens[0]);
+        Assert.Contains("Analytics: Sign Up group=" + ann.Group, log.ToString());
+    }
+
+    // Job: a mission's action task runs its script: a sound, the next mission's page opened and moved, then it waits
+    // for a click on that page and goes on there, where it names a mission the syllabus does not have (let be).
+    [Fact]
+    public void AnActionTaskRunsItsScript()
+    {
+        Ann();
+        List<string[]> screens = Play(@"
+press MissionView[Welcome].OnClicked
+frames 10
+press GuidedMissionTaskView[A tour].OnClicked
+press MiniGameTaskUI.OnPlayClicked
+frames 60
+screen
+press UIEventTrigger.OnClick
+frames 90");
+        Assert.Equal("MissionMenuPage", Top(screens[0]));
+        Assert.Contains("    heading: text \"FIRST NOTES\"", screens[0]);
+        Assert.Equal(120f, GameObject.Find("MissionMenuPage").transform.localPosition.y);
+        Assert.False(ScriptRunner.Instance.Running);
+        Assert.Equal("MissionMenuPage", MenuManager.Instance.GetOpenMenuNames().Last());
+    }
+}

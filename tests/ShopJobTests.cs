@@ -1,0 +1,246 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+// Plans, the shop, paywalls and in-house ads as a user meets them: the game started as the Player starts it, the
+// user's input through the Player's commands, the game's server stand-in in-process on a free port. Nothing but a
+// test's own call to the server's store sets a paid state.
+[Collection("Engine")]
+public class ShopJobTests : IDisposable
+{
+    readonly GameServer.Server server;
+    readonly string data = Path.Combine(AppContext.BaseDirectory, "data");
+
+    public ShopJobTests()
+    {
+        EngineLoop.Reset();
+        Forget();
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        server = new GameServer.Server(GameServer.Store.Load(data), "http://127.0.0.1:" + port);
+        server.Start();
+        Player.StartChain.SetApiAddress(server.Address);
+        // The game reads the settings once a process, which an earlier test may have done: point them here again.
+        ApiAddresses.ApiAddress = server.Address;
+        ApiAddresses.CloudFrontBaseUrl = server.Address;
+        PrivarenSettings.ApiAddress = server.Address;
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        server.Dispose();
+        Forget();
+        if (MidiInputFeeder.Instance != null) MidiInputFeeder.Instance.Dispose();
+    }
+
+    // No sign-in kept from an earlier run.
+    static void Forget()
+    {
+        PlayerPrefs.DeleteKey("oauth_access_token");
+        BestHTTP.Cookies.CookieJar.Clear();
+    }
+
+    GameServer.User Onboarded()
+    {
+        GameServer.User user = server.Store.AddUser("ann@example.com", "ann", "secret");
+        user.LastInstrument = "guitar";
+        user.Onboarded.Add("guitar");
+        return user;
+    }
+
+    // Logs in as the given account and runs the steps; the screens they print.
+    static List<List<string>> Run(string name, string steps)
+    {
+        Player.StartChain.Start(_ => { });
+        var output = new List<string>();
+        var input = new Player.InputCommands(output.Add);
+        foreach (string line in (@"frames 20
+press AuthStartUpMenuPage.OnLogInButtonClick
+type AuthLogInMenuPage.InputEmailUsername " + name + @"
+type AuthLogInMenuPage.InputPassword secret
+press AuthLogInMenuPage.OnLogInButtonClicked
+frames 100").Split('\n')) Assert.True(input.Do(line.Trim()));
+        // What's new opens after the sign-in unless it was seen in an earlier run: the back button closes it.
+        if (MenuPage<NewsMenuPage>.Instance != null && MenuPage<NewsMenuPage>.Instance.gameObject.activeInHierarchy)
+            input.Do("key Escape");
+        foreach (string line in steps.Split('\n')) Assert.True(input.Do(line.Trim()));
+        var screens = new List<List<string>>();
+        foreach (string line in output)
+        {
+            if (line == "> screen") screens.Add(new List<string>());
+            else if (line.StartsWith("> ")) screens.Add(null);
+            else if (screens.Count > 0 && screens[screens.Count - 1] != null) screens[screens.Count - 1].Add(line);
+        }
+        return screens.Where(s => s != null).ToList();
+    }
+
+    static string Top(List<string> screen)
+    {
+        return screen.First(l => l.StartsWith("  ") && !l.StartsWith("    ") && !l.Contains("not in MenuManager's stack")).Trim();
+    }
+
+    const string Payment = @"
+type AndroidPaymentUI.FullNameInput Ann Lee
+type AndroidPaymentUI.CardNumberInput 4111 1111 1111 1111
+type AndroidPaymentUI.ExpirationMonthInput 12
+type AndroidPaymentUI.ExpirationYearInput 2030
+type AndroidPaymentUI.CvcInput 123
+press AndroidPaymentUI.OnPurchaseClicked
+frames 60
+screen";
+
+    // Job: a free player opens the shop from the profile: the plans and prices come from the server; buying the
+    // monthly plan with a card number that fails its check is stopped by the page, with a good one the server
+    // declines the payment, the page says so and the player stays without premium.
+    [Fact]
+    public void TheShopListsTheServersPlansAndAPurchaseIsDeclined()
+    {
+        GameServer.User user = Onboarded();
+        List<List<string>> screens = Run("ann@example.com", @"
+press TopMenuButton[Settings].OnClicked
+press BottomMenuButton[Profile].OnClicked
+frames 10
+press ProfileSettingsMenuPage.OpenShop
+frames 60
+screen
+press ShopItemView[12.99].OnButtonClick
+frames 60
+type AndroidPaymentUI.FullNameInput Ann Lee
+type AndroidPaymentUI.CardNumberInput 4111 1111 1111 1112
+press AndroidPaymentUI.OnPurchaseClicked
+frames 10
+screen
+key Escape
+frames 10" + Payment);
+        Assert.Equal("ShopMenuPage", Top(screens[0]));
+        Assert.Contains("    shows: \"12.99\"", screens[0]);
+        Assert.Contains("    shows: \"15.00\"", screens[0]);
+        Assert.Contains("    Message: text \"Please enter valid credit card number\"", screens[1]);
+        Assert.Contains("    Message: text \"Purchase failed: This server takes no payment\"", screens[2]);
+        Assert.Null(user.Premium);
+        Assert.False(ProfileManager.Instance.Current.Subscription.IsPremiumActive());
+    }
+
+    const string RockCollection = @"
+press TopMenuButton[Songs].OnClicked
+frames 30
+press CollectionGridItem[Rock].EnterCollection
+frames 60";
+
+    // Job: in a song list the free song opens its overview, the premium one the shop, for a free player.
+    [Fact]
+    public void APremiumSongOpensTheShopForAFreePlayer()
+    {
+        Onboarded();
+        List<List<string>> screens = Run("ann@example.com", RockCollection + @"
+press ContentListRow[Open A].OnPlaySelected
+frames 60
+screen
+key Escape
+frames 30
+press ContentListRow[Open D].OnPlaySelected
+frames 60
+screen");
+        Assert.Equal("SongOverviewMenuPage", Top(screens[0]));
+        Assert.Equal("ShopMenuPage", Top(screens[1]));
+    }
+
+    // Rule: the premium song opens once the player has a subscription, and only the store's grant (a test's own
+    // call) gives one.
+    [Fact]
+    public void OnlyAGrantedSubscriptionOpensThePremiumSong()
+    {
+        server.Store.GrantSubscription(Onboarded(), "monthly", "guitar", DateTime.UtcNow.AddDays(30));
+        List<List<string>> screens = Run("ann@example.com", RockCollection + @"
+press ContentListRow[Open D].OnPlaySelected
+frames 60
+screen");
+        Assert.Equal("SongOverviewMenuPage", Top(screens[0]));
+    }
+
+    // Job: a player whose card was declined until the subscription ran out is told so on the first top page; the
+    // button asks the server for a one-time token for the payment web page; premium songs stay locked.
+    [Fact]
+    public void APlayerWhosePaymentFailedIsToldAndStaysLocked()
+    {
+        server.Store.AddSeedAccounts(data);
+        List<List<string>> screens = Run("lapsed", @"
+screen
+press FailedPaymentsNotificationPage.DoAction
+frames 30");
+        Assert.Equal("FailedPaymentsNotificationPage", Top(screens[0]));
+        Assert.Contains(screens[0], l => l.Contains("your card has been declined after many attempts"));
+        Assert.Contains(server.Store.FindByEmailOrUsername("lapsed").Id, server.Store.WebTokens.Values);
+        Song premium = new Song { SongId = "guitar-open-d", Availability = Song.AvailabilityType.Premium };
+        Assert.False(SongDataManager.IsUserAllowedToPlaySong(premium));
+    }
+
+    // Job: with the "block after onboarding" feature a new free player meets the trial paywall after choosing the
+    // instrument, with the server's prices and no close button; subscribing is declined and the paywall stays.
+    [Fact]
+    public void TheOnboardingPaywallBlocksAFreePlayer()
+    {
+        server.Store.Settings["disabled_features"] = new System.Text.Json.Nodes.JsonArray("block_after_onboarding");
+        Player.StartChain.Start(_ => { });
+        var output = new List<string>();
+        var input = new Player.InputCommands(output.Add);
+        foreach (string line in (@"frames 20
+press AuthStartUpMenuPage.OnCreateAccountButtonClick
+type AuthSignUpMenuPage.EmailInput kim@example.com
+press AuthSignUpMenuPage.OnEmailEntered
+type AuthSignUpMenuPage.PasswordInput secret
+press AuthSignUpMenuPage.OnPasswordEntered
+type AuthSignUpMenuPage.UsernameInput kim
+press AuthSignUpMenuPage.OnUsernameEntered
+frames 60
+press OnboardingInstrumentMenuPage.SetInstrument Guitar
+frames 20
+press GenericChoicePopup.OnButtonClicked 1
+frames 60
+screen
+press WeeklyFreeTrialMenuPage.OnSubscribeClicked
+frames 60" + Payment + @"
+key Escape
+frames 30
+key Escape
+frames 30
+screen").Split('\n')) Assert.True(input.Do(line.Trim()));
+        string all = string.Join("\n", output);
+        Assert.Contains("WeeklyPriceSingleInstrument: text \"12.99 USD\"", all);
+        Assert.Contains("CloseButton: not active", all);
+        Assert.Contains("Purchase failed: This server takes no payment", all);
+        Assert.Equal("WeeklyFreeTrialMenuPage", Top(output.Skip(output.LastIndexOf("> screen") + 1).ToList()));
+    }
+
+    // Job: the ad lessons load from the server's content CDN; a free player's lesson starts with an ad due, and the
+    // ad page shows the ad of the lesson's set.
+    [Fact]
+    public void AFreePlayersLessonStartsWithAnAd()
+    {
+        Onboarded();
+        Run("ann@example.com", "frames 30");
+        Assert.False(AdLessonController.Instance.IsPlaybackAllowed());
+        AdLessonController.Instance.ShowAd();
+        EngineLoop.Run(30);
+        Assert.True(InterpolatedMenuPage<AdvertisementMenuPage>.Visible.Value);
+        Assert.Equal("Play every song", MenuPage<AdvertisementMenuPage>.Instance.AdvertisementUI.titleText.text);
+    }
+
+    // Rule: a subscribed player's playback is never held for an ad.
+    [Fact]
+    public void ASubscribedPlayerIsShownNoAd()
+    {
+        server.Store.GrantSubscription(Onboarded(), "monthly", "guitar", DateTime.UtcNow.AddDays(30));
+        Run("ann@example.com", "frames 30");
+        Assert.True(AdLessonController.Instance.adsManager.LessonsAvailable);
+        Assert.True(AdLessonController.Instance.IsPlaybackAllowed());
+    }
+}
