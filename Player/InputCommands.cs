@@ -84,12 +84,21 @@ namespace Player
             for (int i = 0; i < frames && !EngineLoop.QuitRequested; i++) Frame(EngineLoop.Step);
         }
 
-        /// <summary>One frame, taking its time (FrameTime) as the player does, so the network and the devices keep pace.</summary>
+        static readonly Stopwatch pace = Stopwatch.StartNew();
+        static double nextFrameAt;
+
+        /// <summary>
+        /// One frame, taking its time (FrameTime) as the player does, so the network and the devices keep pace: frames
+        /// keep to the display's rate, the ones after a slow frame taking less time to catch up with it (a frame more
+        /// than a quarter of a second behind starts the rate again from now).
+        /// </summary>
         static void Frame(Action step)
         {
-            var clock = Stopwatch.StartNew();
+            double now = pace.Elapsed.TotalSeconds;
+            if (now - nextFrameAt > 0.25) nextFrameAt = now;
             step();
-            int left = (int)(EngineLoop.FrameTime * 1000f - clock.ElapsedMilliseconds);
+            nextFrameAt += EngineLoop.FrameTime;
+            int left = (int)((nextFrameAt - pace.Elapsed.TotalSeconds) * 1000.0);
             if (left > 0) Thread.Sleep(left);
         }
 

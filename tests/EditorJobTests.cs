@@ -88,39 +88,35 @@ frames 10
 press SongsMenuBar.OnAddSongClick
 frames 10
 press CreateContentMenuPage.OnCreateNewSongClicked
-frames 60
+frames 20
 tap TabStringLine 50 130
 tap Button[3]
-frames 20
 tap TabStringLine 150 70
 tap Button[5]
-frames 20
 drag TabStringLine 10 150 190 60 50
 tap GroupSelectionPopup.copyButton
-frames 20
 tap BackgroundObjectController 450 0 50
 tap PasteSelectionPopup.pasteButton
-frames 30
+frames 15
 screen
 tap EditorUICanvas.saveSongButton
-frames 30
 press SongSavePage.OnSaveButtonClicked
 frames 5
 screen
 type SongSavePage.nameInput First Riff
 press SongSavePage.OnSaveButtonClicked
-frames 60
+frames 30
 screen
 press GenericChoicePopup.OnButtonClicked 0
-frames 30
+frames 10
 type SongsMenuBar.inputField First Riff
 press SongsMenuBar.OnSearchPhraseChanged First Riff
 press SongsMenuBar.OnSearchPhraseEndEdit
-frames 90
+frames 40
 press ContentListRow[First Riff].OnMoreSelected
-frames 20
+frames 10
 press SongContextPopup.OnEditClicked
-frames 150
+frames 60
 screen");
         string[] riff = { "    shows: \"3\"", "    shows: \"5\"", "    shows: \"3\"", "    shows: \"5\"" };
         Assert.Equal(riff, Tab(screens[0]).Where(l => riff.Contains(l)).ToArray());

@@ -511,7 +511,7 @@ public class EditorUICanvas : MonoBehaviour
             case EditorAction.EditBackingTrack:
                 if (currentAudioLink != null)
                 {
-                    BackingTrackMenuPage.Show(currentAudioLink.AudioURL, showTranscriptionOption: false);
+                    BackingTrackMenuPage.Show(currentAudioLink.AudioURL, MusicTyping.ChordContours.Undefined);
                 }
                 else
                 {

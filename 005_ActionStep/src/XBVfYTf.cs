@@ -4,7 +4,8 @@ using UnityEngine;
 /// <summary>
 /// The record of the push permission requests (obfuscated name, no plain declaration; its plain
 /// twin in LantetiaPushMediator is PermissionRequest.RecordTriggerTime): fZSGDJB notes the time a
-/// request was made, the time PushNotificationPermissionPopup's frequency cap (PlayerDataStorage.LastPushPermissionTime) counts its seven days from.
+/// request was made, the time PushNotificationPermissionPopup's frequency cap counts its seven days
+/// from (PlayerDataStorage.LastPushPermissionTime).
 /// </summary>
 public static class XBVfYTf
 {
