@@ -22,7 +22,7 @@ namespace Player
     ///                                  OnClick/OnPress: the message NGUI sends a tapped widget)
     ///   type Type.path text            type text into the InputField (or set the Text) the path of fields reaches
     ///   toggle Type.path on|off        set the Toggle the path reaches
-    ///   slide Type.path value          set the Slider the path reaches
+    ///   slide Type.path value          set the Slider (or NGUI UISlider) the path reaches
     ///   key KeyCode                    hold the key down for one frame (Escape is the back button)
     ///   tap Type.path [x y [N]]        the pointer goes down on the object (at screen point x y; held N frames) and up: a tap
     ///   drag Type.path x1 y1 x2 y2 [N] the pointer goes down at x1 y1 (held N frames first), drags to x2 y2 and goes up
@@ -188,6 +188,8 @@ namespace Player
         {
             string target = Word(rest, out string value);
             if (!float.TryParse(value.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out float number)) { output("slide needs a number, not '" + value.Trim() + "'"); return; }
+            // The gameplay's menus are NGUI: their sliders run their onChange as the value changes.
+            if (Reach(target, out string _) is UISlider ngui) { Land(() => ngui.value = number); return; }
             Slider slider = Control<Slider>(target);
             if (slider != null) Land(() => slider.value = number);
         }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Holds one preset object of each kind for an instrument (guitar: the four amps; voice: the
-/// reverb), the one selected and the calibration it works in. Each preset keeps its slider state
+/// vocal mixer), the one selected and the calibration it works in. Each preset keeps its slider state
 /// while another one is selected. Its saved levels live in PlayerPrefs under keys built from the
 /// instrument and the preset name.
 /// </summary>
@@ -22,7 +22,7 @@ public class EffectPresetController
         this.instrument = instrument;
         if (instrument == Instrument.Voice)
         {
-            Add(PresetEnum.FeedthroughReverb, new ReverbPreset());
+            Add(PresetEnum.FeedthroughReverb, new VocalMixerAudioEffectPreset());
         }
         else
         {
@@ -146,26 +146,5 @@ public class EffectPresetController
     private string KeyPrefix()
     {
         return InstrumentEx.DisplayString(instrument).ToLower() + CurrentPresetEnum;
-    }
-
-    /// <summary>
-    /// The voice preset: the input through the reverb, with the same gain and volume ranges as the
-    /// clean guitar preset and no filters.
-    /// </summary>
-    private class ReverbPreset : AmpPreset
-    {
-        public ReverbPreset() : base("Reverb",
-            new CrossScaledValue(1, 10),
-            new CrossScaledValue(0, 3),
-            new CrossScaledValue(1, 3, 2),
-            new CrossScaledValue(1, 3, 2))
-        {
-        }
-
-        /// <summary>Skips the base version, which sets the amp filters this preset lacks.</summary>
-        public override void SetPreset()
-        {
-            AudioEffectsManager.EnableFeedthroughReverb(false);
-        }
     }
 }

@@ -33,6 +33,8 @@ public class MainMenuInstaller : MonoInstaller<MainMenuInstaller>
                 // Listens from the start for the server's subscription notices (subscribed, upgraded, incident
                 // cleared); the payment page is injected with it.
                 Container.Bind<SubscriptionNotificationHandler>().AsSingle().NonLazy();
+                // The free trial the trial page starts; it waits on the notifications for the subscription.
+                Container.Bind<FreeTrial>().AsSingle();
                 // What the notifications manager is built with: the notification socket, and the teachers and
                 // assignments it waits for (scene singletons, each made on its own GameObject).
                 Container.Bind<NotificationWebSocket>().AsSingle();

@@ -164,6 +164,7 @@ public class MenuManager : SingletonBehaviour<MenuManager>
     //Home
     [Header("Home / Daily Lesson")]
     public HomeMenuPage HomeMenuPage;
+    public NewHomeMenuPage NewHomeMenuPage;
     public DailyLessonMenuPage DailyLessonMenuPage;
     public DailyLessonStageCarouselMenuPage DailyLessonStageCarouselMenuPage;
     public DailyLessonStagePlaylistMenuPage DailyLessonStagePlaylistMenuPage;

@@ -33,10 +33,20 @@ public static class MissionManager
         }
     }
 
-    /// <summary>The mission the player is on (the last one opened), or null before any.</summary>
+    /// <summary>The mission the player is on: the last one opened, or before any, the one the player's progress has
+    /// reached in the loaded syllabus (MissionProgress.GetCurrentMission, which a "current" mission link and the course
+    /// map's highlight take); null while no syllabus with missions is loaded.</summary>
     public static Mission CurrentMission
     {
-        get { return currentMission; }
+        get
+        {
+            if (currentMission == null && SyllabusManager.Instance != null && SyllabusManager.Instance.Loaded
+                && Syllabi.CurrentSyllabus != null && Syllabi.CurrentSyllabus.Missions.Count > 0)
+            {
+                return MissionProgress.GetCurrentMission();
+            }
+            return currentMission;
+        }
         set { currentMission = value; }
     }
 

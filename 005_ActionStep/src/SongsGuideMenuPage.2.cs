@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Zenject;
 
 /// <summary>
-/// Asks whether to start the tour. Yes hands the steps to GuideHelper for the MenuBar page.
+/// Asks whether to start the tour. Yes hands the steps to GuideStepsPresenter for the MenuBar page.
 /// </summary>
 public class SongsGuideMenuPage : AnimatedMenuPage<SongsGuideMenuPage> 
 {
@@ -17,15 +17,7 @@ public class SongsGuideMenuPage : AnimatedMenuPage<SongsGuideMenuPage>
     [SerializeField]
     private Button noButton;
 
-    private GuideHelper guideHelper;
-
     private List<GuideStep> steps;
-
-    [Inject]
-    private void InjectDependencies(GuideHelper guideHelper)
-    {
-        this.guideHelper = guideHelper;
-    }
 
 
     public static void Show(List<GuideStep> steps)
@@ -44,7 +36,7 @@ public class SongsGuideMenuPage : AnimatedMenuPage<SongsGuideMenuPage>
         yesButton.gameObject.SetActive(false);
         noButton.gameObject.SetActive(false);
         textElement.gameObject.SetActive(false);
-        guideHelper.AttachGuideStepsToMenuPage(MenuPage<MenuBar>.Instance, steps);
+        GuideStepsPresenter.ShowSteps(MenuPage<MenuBar>.Instance, steps);
         Close();    
     }
 

@@ -7,7 +7,7 @@ using Random = UnityEngine.Random;
 /// <summary>
 /// One lesson step: completion, stars and lock state, owned by a mission or standing alone.
 /// </summary>
-public class Task : Rateable, IProfileProperty
+public class Task : Rateable, IProfileProperty, IContentData
 {
     /// <summary>
     /// New tasks start locked, with no progress.

@@ -131,7 +131,7 @@ namespace BestHTTP
             binaryFields.Add(new BinaryField { Name = fieldName, Content = content, FileName = fileName, MimeType = mimeType });
         }
 
-        /// <summary>Starts the request on a worker thread; may be called again once it has ended (a resend).</summary>
+        /// <summary>Starts the request on a thread of its own; may be called again once it has ended (a resend).</summary>
         public virtual HTTPRequest Send()
         {
             int attempt;
@@ -146,7 +146,9 @@ namespace BestHTTP
                 DownloadLength = 0;
             }
             HTTPManager.EnsureDispatcher();
-            ThreadPool.QueueUserWorkItem(_ => Run(attempt));
+            // A thread of its own, as BestHTTP's connections have: the request blocks while it waits for the answer, and
+            // blocked pool threads would hold back every other request (and the loopback server) for seconds.
+            new Thread(() => Run(attempt)) { IsBackground = true, Name = "HTTPRequest" }.Start();
             return this;
         }
 

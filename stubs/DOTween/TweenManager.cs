@@ -1,4 +1,5 @@
-// Part of the DOTween stand-in (DG.Tweening): the list of running tweens, advanced each frame by DOTweenComponent.
+// Part of the DOTween stand-in (DG.Tweening): the list of running tweens, advanced each frame by DOTweenComponent;
+// a tween that throws is killed with a warning, as DOTween's safe mode (on by default) does.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -49,7 +50,14 @@ namespace DG.Tweening
             foreach (var t in tweens.ToArray())
             {
                 if (!t.active || t.updateType != type) continue;
-                t.Advance(t.isIndependentUpdate ? unscaledDelta : scaledDelta);
+                // DOTween's safe mode: a tween whose target or getter/setter fails (a target missing) is killed
+                // with a warning instead of failing every frame.
+                try { t.Advance(t.isIndependentUpdate ? unscaledDelta : scaledDelta); }
+                catch (System.Exception e)
+                {
+                    Debug.LogWarning("DOTween safe mode: a tween failed (target missing?) and has been killed: " + e.Message);
+                    t.Kill();
+                }
             }
         }
     }

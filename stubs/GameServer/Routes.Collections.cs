@@ -1,5 +1,6 @@
-// Collections and the home screen: the seeded collection groups of each page, the users' own
-// collections, the smart collections computed from the scores and favourites, and the home rows.
+// Collections and the home screen: the seeded collection groups of each page (their items songs, or syllabus tasks
+// such as a workout's exercises), the users' own collections, the smart collections computed from the scores and
+// favourites, and the home rows.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,7 +29,7 @@ namespace GameServer
                         ["collections"] = new JsonArray(g.CollectionIds.Select(store.FindCollection).Where(c => c != null).Select(c =>
                         {
                             var entry = Views.CollectionEntry(store, c, r.User);
-                            if (!noItems) entry["items"] = Views.SongItems(store, ItemsOf(store, c, r.User), r.User);
+                            if (!noItems) entry["items"] = WithTaskItems(store, c, Views.SongItems(store, ItemsOf(store, c, r.User), r.User));
                             return (JsonNode)entry;
                         }).ToArray()),
                     }).ToArray();
@@ -43,7 +44,8 @@ namespace GameServer
                 int minLevel = r.Int("min_level", 0), maxLevel = r.Int("max_level", int.MaxValue);
                 var songs = ItemsOf(store, c, r.User).Where(s => s.Level >= minLevel && s.Level <= maxLevel)
                     .Skip(Math.Max(0, r.Int("skip"))).Take(Math.Max(0, r.Int("count", 20)));
-                return Reply.Json(new JsonObject { ["items"] = Views.SongItems(store, songs, r.User) });
+                var items = Views.SongItems(store, songs, r.User);
+                return Reply.Json(new JsonObject { ["items"] = r.Int("skip") > 0 ? items : WithTaskItems(store, c, items) });
             });
 
             server.On("POST", "/content/collections/smart/items", r =>
@@ -165,6 +167,22 @@ namespace GameServer
         static string PageName(string page)
         {
             return page == "mysongs" ? "MySongs" : page == "workouts" ? "Workouts" : "Home";
+        }
+
+        /// <summary>The syllabus tasks that a collection names among its items (a workout's exercises) follow its songs, as
+        /// the Task items the client reads: the task's details as the syllabus holds them.</summary>
+        static JsonArray WithTaskItems(Store store, Collection c, JsonArray items)
+        {
+            var tasks = store.Syllabi.Values.SelectMany(versions => versions.Values)
+                .SelectMany(s => (s["missions"] as JsonObject ?? new JsonObject()).Select(m => m.Value?["tasks"] as JsonArray ?? new JsonArray()))
+                .SelectMany(list => list).OfType<JsonObject>().ToList();
+            foreach (string id in c.Items)
+            {
+                JsonObject task = tasks.FirstOrDefault(t => (string)t["id"] == id);
+                if (task != null)
+                    items.Add(new JsonObject { ["id"] = id, ["type"] = "Task", ["task_details"] = Views.Copy(task) });
+            }
+            return items;
         }
 
         static IEnumerable<SongRecord> ItemsOf(Store store, Collection c, User viewer)

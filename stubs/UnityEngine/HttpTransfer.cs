@@ -1,5 +1,5 @@
 // Part of the Unity engine stand-in's WWW and UnityWebRequest: one HTTP request done for real with
-// System.Net.HttpWebRequest on a worker thread; the frame loop only polls whether it is done.
+// System.Net.HttpWebRequest on a thread of its own; the frame loop only polls whether it is done.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,7 +23,8 @@ namespace UnityEngine
 
         public HttpTransfer(string url, string method, byte[] body, Dictionary<string, string> headers, int timeoutSeconds)
         {
-            ThreadPool.QueueUserWorkItem(_ => Run(url, method, body, headers, timeoutSeconds));
+            // A thread of its own: the request blocks while it waits, which on pool threads holds back the others.
+            new Thread(() => Run(url, method, body, headers, timeoutSeconds)) { IsBackground = true, Name = "HttpTransfer" }.Start();
         }
 
         void Run(string url, string method, byte[] body, Dictionary<string, string> headers, int timeoutSeconds)

@@ -11,10 +11,11 @@ namespace BestHTTP.Caching
     {
         static string folder;
 
-        /// <summary>Where the bodies are kept; a folder under the system's temp path unless set.</summary>
+        /// <summary>Where the bodies are kept: a folder in the app's cache folder (its data folder's), as BestHTTP keeps
+        /// its cache with the app's files, unless set. Runs with their own data folders keep their caches apart.</summary>
         public static string CacheFolder
         {
-            get { return folder ?? (folder = Path.Combine(Path.GetTempPath(), "privaren-http-cache")); }
+            get { return folder ?? Path.Combine(UnityEngine.Application.temporaryCachePath, "privaren-http-cache"); }
             set { folder = value; }
         }
 
