@@ -335,6 +335,11 @@ namespace Player
                         lines.AddRange(popupLines);
                     }
                 }
+            // The scene objects that the scene's root behaviours hold (StartChain.HeldParts) while they are on: the gameplay
+            // status notifier's pop-up, with what it shows.
+            foreach (Type type in componentTypes.Where(t => StartChain.HeldParts.ContainsValue(t.Name)))
+                foreach (Component held in Object.FindObjectsOfType(type).Cast<Component>())
+                    Page(lines, type.Name, held, " (scene object)");
             // The gameplay's menus, shown over the pages while a song plays (PrivarenMenuManager's, by id): each one open, and
             // the labels (NGUI) of what it holds, e.g. the score and the multiplier.
             PrivarenMenuManager menus = Object.FindObjectOfType<PrivarenMenuManager>();
@@ -362,7 +367,7 @@ namespace Player
             // The parts the page's prefab holds (StartChain.PageParts), with what their fields show.
             string[] parts;
             if (StartChain.PageParts.TryGetValue(page.GetType().Name, out parts))
-                foreach (MonoBehaviour part in page.GetComponentsInChildren<MonoBehaviour>().Where(b => parts.Contains(b.GetType().Name)))
+                foreach (MonoBehaviour part in page.GetComponentsInChildren<MonoBehaviour>().Where(b => parts.Any(p => p == b.GetType().Name || p.EndsWith(":" + b.GetType().Name))))
                 {
                     var partLines = new List<string>();
                     Fields(partLines, part, "      ", shown);
@@ -445,7 +450,7 @@ namespace Player
         }
 
         /// <summary>What "Type.field.field…" names: the active instance of the component Type, then each serialized field (or property) in turn.
-        /// "Type[label]" is the one that shows the label (a Text on it or below it reads so, a line break read as a space), as the user picks a button by what it says.</summary>
+        /// "Type[label]" is the one that shows the label (a Text or an NGUI UILabel on it or below it reads so, a line break read as a space), as the user picks a button by what it says.</summary>
         object Reach(string target, out string why)
         {
             string[] parts = target.Split('.');
@@ -463,7 +468,8 @@ namespace Player
                 if (types.Count == 0) continue;
                 // The newest active instance: the page or object the user sees last opened.
                 object reached = types.SelectMany(t => Object.FindObjectsOfType(t))
-                    .LastOrDefault(o => label == null || ((Component)o).GetComponentsInChildren<Text>().Any(text => text.text == label || text.text.Replace('\n', ' ') == label));
+                    .LastOrDefault(o => label == null || ((Component)o).GetComponentsInChildren<Text>().Any(text => text.text == label || text.text.Replace('\n', ' ') == label)
+                        || ((Component)o).GetComponentsInChildren<UILabel>().Any(text => text.text == label));
                 if (reached == null) { why = "no active " + typeName + (label == null ? "" : " showing \"" + label + "\""); return null; }
                 for (int i = n; i < parts.Length; i++)
                 {

@@ -34,12 +34,25 @@ namespace Player
         /// textures, which nothing in the code makes; PrefabLinks: the singleton holding the prefabs that the song editor,
         /// the sheet music and the piano keys instantiate; MenuSpriteMap: the singleton holding the task badges that the
         /// task cards show, which nothing in the code makes either; DeepLinkListener: the object the platform hands an
-        /// opened link to, OnDeepLink, which nothing in the code makes).</summary>
-        public static readonly string[] RootBehaviours = { "PrivarenInitializer", "MenuManager", "PrivarenMenuManager", "TextureHelper", "PrefabLinks", "MenuSpriteMap", "DeepLinkListener" };
+        /// opened link to, OnDeepLink, which nothing in the code makes; GameplayStatusNotifierController: the gameplay status
+        /// notifier, which the gameplay's, the tuner's and the practice controls' code reach as a scene object and nothing
+        /// makes).</summary>
+        public static readonly string[] RootBehaviours = { "PrivarenInitializer", "MenuManager", "PrivarenMenuManager", "TextureHelper", "PrefabLinks", "MenuSpriteMap", "DeepLinkListener", "GameplayStatusNotifierController" };
 
         /// <summary>The MainMenu scene's root object, found by its tag: the song editor puts its canvases under it
         /// (EditorUICanvas.Instance).</summary>
         public const string SceneRootTag = "MainMenuSceneRoot";
+
+        /// <summary>
+        /// The scene objects that a root behaviour holds by field (Type.field), with the behaviour the game's code finds on
+        /// them, there before the scene's context injects it: the gameplay status notifier's pop-up
+        /// (GameplayStatusNotifierController, a MainMenu scene object injected with the MainMenu's bindings, listens to the
+        /// gameplay and the tuner and shows through the GameplayStatusNotifierUI on the object it holds).
+        /// </summary>
+        public static readonly Dictionary<string, string> HeldParts = new Dictionary<string, string>
+        {
+            { "GameplayStatusNotifierController.GameplayStatusNotifier", "GameplayStatusNotifierUI" },
+        };
 
         /// <summary>Root behaviours whose engine-object fields are a prefab table (MenuManager's pages): blank prefabs, not scene objects.</summary>
         public static readonly string[] PrefabTables = { "MenuManager" };
@@ -61,6 +74,13 @@ namespace Player
             { "EditCollectionPage", new[] { "FormValidation" } },
             // The song save page's form: its title and artist checks show their hints the same way.
             { "SongSavePage", new[] { "FormValidation" } },
+            // The troubleshooting pages' screens, paged through by their controller: the instrument type question, the
+            // hints for the type chosen and the final check (the input page's hints are of a quiet input, the clipping
+            // page's of a loud one), whose check marks listen to the input (Part.field:Type: on the object the field holds).
+            { "TroubleshootInputMenu", new[] { "TroubleshootInputMenuController", "InstrumentTypeScreen", "SolveScreenTroubleshootInput", "FinalCheckScreen",
+                "TroubleshootInputMenuController.volumeCheckMark:SoundLevelCheck", "TroubleshootInputMenuController.midiCheckMark:MidiCheckmark" } },
+            { "TroubleshootClippingMenu", new[] { "TroubleshootClippingMenuController", "InstrumentTypeScreen", "SolveScreenTroubleshootClipping", "FinalCheckScreen",
+                "TroubleshootClippingMenuController.volumeCheckMark:SoundLevelCheck", "TroubleshootClippingMenuController.midiCheckMark:MidiCheckmark" } },
         };
 
         /// <summary>
@@ -81,9 +101,10 @@ namespace Player
         /// (TunerMenuPage.ShowTutorial); the song filters and the song and collection menus reload the list under them while
         /// they are up (SongsMenuBar.UpdateFilters, SongContextPopup and CollectionContextPopup: ReloadSongPages); the dummy
         /// page, which PrivarenMenuManager opens while any of its gameplay menus is up only to take the back button (it
-        /// pauses the song) and shows nothing: the pages under it (the song end screen) stay shown.
+        /// pauses the song) and shows nothing: the pages under it (the song end screen) stay shown; the songs tour's question,
+        /// whose steps point at the songs page's search field, collections and buttons under it (SongMenuPage.ShowSongsGuide).
         /// </summary>
-        public static readonly string[] OverlayPages = { "TuningTutorialMenuPage", "SongFilterMenuPage", "SongContextPopup", "CollectionContextPopup", "DummyMenuPage" };
+        public static readonly string[] OverlayPages = { "TuningTutorialMenuPage", "SongFilterMenuPage", "SongContextPopup", "CollectionContextPopup", "DummyMenuPage", "SongsGuideMenuPage" };
 
         /// <summary>
         /// Page prefabs that are not stacked (MenuPage.PushToStack off), as the game's code implies: the menu bar stays up
@@ -212,6 +233,7 @@ namespace Player
                 else EngineLoop.FillPlaceholders(root);
                 GiveMenus(root);
                 GiveLinkedPrefabs(root);
+                GiveHeldParts(root);
                 roots.Add(go);
             }
 
@@ -310,7 +332,22 @@ namespace Player
                 if (prefab is MenuPage unstacked && UnstackedPages.Contains(unstacked.GetType().Name)) unstacked.PushToStack = false;
                 string[] parts;
                 if (prefab == null || !PageParts.TryGetValue(prefab.GetType().Name, out parts)) continue;
-                foreach (Type part in Find(parts)) EngineLoop.AddPrefabPart(prefab.gameObject, part);
+                foreach (string name in parts)
+                {
+                    // "Part.field:Type": the Type on the object that another part's field holds.
+                    string[] onField = name.Split(':');
+                    foreach (Type part in Find(new[] { onField[onField.Length - 1] }))
+                    {
+                        GameObject on = null;
+                        if (onField.Length == 2)
+                        {
+                            string[] partAndField = onField[0].Split('.');
+                            Component holder = prefab.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(b => b.GetType().Name == partAndField[0]);
+                            on = holder == null ? null : holder.GetType().GetField(partAndField[1]).GetValue(holder) as GameObject;
+                        }
+                        EngineLoop.AddPrefabPart(prefab.gameObject, part, on);
+                    }
+                }
             }
         }
 
@@ -351,6 +388,19 @@ namespace Player
                     ((RectTransform)prefab.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
                     field.SetValue(root, prefab.gameObject);
                 }
+            }
+        }
+
+        /// <summary>The root's held parts (HeldParts): the behaviour on the scene object its field holds.</summary>
+        void GiveHeldParts(Component root)
+        {
+            foreach (KeyValuePair<string, string> held in HeldParts)
+            {
+                string[] typeAndField = held.Key.Split('.');
+                if (typeAndField[0] != root.GetType().Name) continue;
+                var holder = root.GetType().GetField(typeAndField[1]).GetValue(root) as GameObject;
+                foreach (Type part in Find(new[] { held.Value }))
+                    if (holder != null) EngineLoop.AddSceneComponent(holder, part);
             }
         }
 

@@ -1,89 +1,13 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
 // The accounts, onboarding and profile jobs as a user runs them: the game started as the Player starts it, the user's
 // input through the Player's commands (Player.InputCommands), the game's server stand-in in-process on a free port.
 [Collection("Engine")]
-public class AccountsJobTests : IDisposable
+public class AccountsJobTests : JobRun
 {
-    readonly GameServer.Server server;
-
-    public AccountsJobTests()
-    {
-        EngineLoop.Reset();
-        Forget();
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        server = new GameServer.Server(GameServer.Store.Load(Path.Combine(AppContext.BaseDirectory, "data")), "http://127.0.0.1:" + port);
-        server.Start();
-        Player.StartChain.SetApiAddress(server.Address);
-        // The game reads the setting once a process, which an earlier test may have done: point it here again.
-        ApiAddresses.ApiAddress = server.Address;
-        PrivarenSettings.ApiAddress = server.Address;
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        server.Dispose();
-        Forget();
-        if (MidiInputFeeder.Instance != null) MidiInputFeeder.Instance.Dispose();
-    }
-
-    // No sign-in kept from an earlier run.
-    static void Forget()
-    {
-        PlayerPrefs.DeleteKey("oauth_access_token");
-        BestHTTP.Cookies.CookieJar.Clear();
-    }
-
-    // An account that has chosen the guitar and finished its onboarding.
-    GameServer.User Onboarded(string email, string username, string password)
-    {
-        GameServer.User user = server.Store.AddUser(email, username, password);
-        user.LastInstrument = "guitar";
-        user.Onboarded.Add("guitar");
-        return user;
-    }
-
-    // Starts the game and runs the steps; the screens they print, each a list of lines.
-    static List<List<string>> Run(string steps)
-    {
-        Player.StartChain.Start(_ => { });
-        var output = new List<string>();
-        var input = new Player.InputCommands(output.Add);
-        foreach (string line in steps.Split('\n')) Assert.True(input.Do(line));
-        var screens = new List<List<string>>();
-        foreach (string line in output)
-        {
-            if (line == "> screen") screens.Add(new List<string>());
-            else if (line.StartsWith("> ")) screens.Add(null);
-            else if (screens.Count > 0 && screens[screens.Count - 1] != null) screens[screens.Count - 1].Add(line);
-        }
-        return screens.Where(s => s != null).ToList();
-    }
-
-    // The topmost page of MenuManager's stack.
-    static string Top(List<string> screen)
-    {
-        return screen.First(l => l.StartsWith("  ") && !l.StartsWith("    ") && !l.Contains("not in MenuManager's stack")).Trim();
-    }
-
-    const string LogIn = @"
-press AuthStartUpMenuPage.OnLogInButtonClick
-type AuthLogInMenuPage.InputEmailUsername ann@example.com
-type AuthLogInMenuPage.InputPassword secret
-press AuthLogInMenuPage.OnLogInButtonClicked
-frames 100";
-
     // Job: a new player signs up on the sign-up page: an e-mail without its domain is refused by the page itself, the
     // right one goes on through password and username; the account is made on the server and signed in, and the
     // next screen is the instrument choice.
@@ -138,8 +62,8 @@ screen");
     [Fact]
     public void APlayerLogsOutAndLogsInWithAWrongThenTheRightPassword()
     {
-        Onboarded("ann@example.com", "ann", "secret");
-        List<List<string>> screens = Run("frames 20" + LogIn + @"
+        Onboarded("ann");
+        List<List<string>> screens = Run(LogIn("ann@example.com") + @"
 press TopMenuButton[Settings].OnClicked
 press BottomMenuButton[Profile].OnClicked
 screen
@@ -169,8 +93,8 @@ screen");
     [Fact]
     public void TheNextStartSignsInWithTheKeptSession()
     {
-        Onboarded("ann@example.com", "ann", "secret");
-        Run("frames 20" + LogIn);
+        Onboarded("ann");
+        Run(LogIn("ann@example.com"));
         Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(Application.dataPath), "Cookies")));
         EngineLoop.Reset();
         List<List<string>> screens = Run(@"
@@ -213,7 +137,7 @@ screen");
     public void APlayerOnboardsOnThePianoToTheHomeScreen()
     {
         server.Store.AddUser("ann@example.com", "ann", "secret");
-        List<List<string>> screens = Run("frames 20" + LogIn.Replace("frames 100", "frames 40") + @"
+        List<List<string>> screens = Run(LogIn("ann@example.com", frames: 40) + @"
 press OnboardingInstrumentMenuPage.SetInstrument Piano
 frames 10
 press GenericChoicePopup.OnButtonClicked 1
@@ -236,8 +160,8 @@ screen");
     [Fact]
     public void APlayerChangesNotificationsAndSwitchesTheInstrument()
     {
-        Onboarded("ann@example.com", "ann", "secret");
-        List<List<string>> screens = Run("frames 20" + LogIn + @"
+        Onboarded("ann");
+        List<List<string>> screens = Run(LogIn("ann@example.com") + @"
 press TopMenuButton[Settings].OnClicked
 press BottomMenuButton[Notifications].OnClicked
 press NotificationsSettingsMenuPage.SocialSwitch.Toggle

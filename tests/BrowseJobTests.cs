@@ -1,72 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using UnityEngine;
 using Xunit;
 
 // Home, songs, collections, search and the social screens as a user reaches them from the menu bar: the game started
 // as the Player starts it, the input through the Player's commands, the game's server stand-in in-process.
 [Collection("Engine")]
-public class BrowseJobTests : IDisposable
+public class BrowseJobTests : JobRun
 {
-    readonly GameServer.Server server;
-
-    public BrowseJobTests()
-    {
-        EngineLoop.Reset();
-        PlayerPrefs.DeleteKey("oauth_access_token");
-        BestHTTP.Cookies.CookieJar.Clear();
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        string address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        server = new GameServer.Server(GameServer.Store.Load(Path.Combine(AppContext.BaseDirectory, "data")), address);
-        server.Start();
-        Player.StartChain.SetApiAddress(address);
-        ApiAddresses.ApiAddress = PrivarenSettings.ApiAddress = address;
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        server.Dispose();
-        PlayerPrefs.DeleteKey("oauth_access_token");
-        BestHTTP.Cookies.CookieJar.Clear();
-        if (MidiInputFeeder.Instance != null) MidiInputFeeder.Instance.Dispose();
-    }
-
-    // A guitar player who has finished the onboarding.
-    GameServer.User Guitarist(string name, params string[] features)
-    {
-        GameServer.User user = server.Store.AddUser(name + "@example.com", name, "secret");
-        user.LastInstrument = "guitar";
-        user.Onboarded.Add("guitar");
-        user.DisabledFeatures.AddRange(features);
-        return user;
-    }
-
-    // Starts the game, logs the player in and runs the steps: the screens they print.
-    static List<List<string>> Play(string name, string steps)
-    {
-        Player.StartChain.Start(_ => { });
-        var output = new List<string>();
-        var input = new Player.InputCommands(output.Add);
-        string logIn = "frames 20\npress AuthStartUpMenuPage.OnLogInButtonClick\ntype AuthLogInMenuPage.InputEmailUsername " + name +
-                       "\ntype AuthLogInMenuPage.InputPassword secret\npress AuthLogInMenuPage.OnLogInButtonClicked\nframes 100\n";
-        foreach (string line in (logIn + steps).Split('\n')) Assert.True(input.Do(line));
-        var screens = new List<List<string>>();
-        List<string> current = null;
-        foreach (string line in output)
-        {
-            if (line.StartsWith("> ")) screens.Add(current = line == "> screen" ? new List<string>() : null);
-            else if (current != null) current.Add(line);
-        }
-        return screens.Where(s => s != null).ToList();
-    }
-
     // The screen's lines of one open page (its name line left out).
     static List<string> Page(List<string> screen, string page)
     {
@@ -78,8 +19,8 @@ public class BrowseJobTests : IDisposable
     [Fact]
     public void ACollectionIsBrowsedAndASongPutIntoANewOne()
     {
-        GameServer.User sam = Guitarist("sam");
-        List<List<string>> screens = Play("sam", @"
+        GameServer.User sam = Onboarded("sam");
+        List<List<string>> screens = Run(LogIn("sam") + @"
 press TopMenuButton[Songs].OnClicked
 frames 30
 screen
@@ -118,8 +59,8 @@ screen");
     [Fact]
     public void SongsAreFoundByAPhraseAndFiltered()
     {
-        Guitarist("sue");
-        List<List<string>> screens = Play("sue", @"
+        Onboarded("sue");
+        List<List<string>> screens = Run(LogIn("sue") + @"
 press TopMenuButton[Songs].OnClicked
 frames 20
 type SongsMenuBar.inputField open
@@ -150,9 +91,9 @@ screen");
     [Fact]
     public void APlayerFindsAnotherAndFollowsHer()
     {
-        GameServer.User ann = Guitarist("ann");
-        GameServer.User bo = Guitarist("bo");
-        List<List<string>> screens = Play("bo", @"
+        GameServer.User ann = Onboarded("ann");
+        GameServer.User bo = Onboarded("bo");
+        List<List<string>> screens = Run(LogIn("bo") + @"
 press MenuBar.ProfileButton.OnClicked
 press MenuButton.OnClicked
 frames 20
@@ -177,8 +118,8 @@ screen");
     [Fact]
     public void TheHomePageAndWhatsNewShow()
     {
-        Guitarist("hal", "enable_daily_lesson");
-        List<List<string>> screens = Play("hal", @"
+        Onboarded("hal").DisabledFeatures.Add("enable_daily_lesson");
+        List<List<string>> screens = Run(LogIn("hal") + @"
 press TopMenuButton[Home].OnClicked
 frames 20
 screen

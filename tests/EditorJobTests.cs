@@ -1,68 +1,18 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using MusicScore;
-using UnityEngine;
 using Xunit;
 
 // The song editor's job as a user runs it: the game started as the Player starts it, the user's input through the
 // Player's commands (Player.InputCommands), the game's server stand-in in-process on a free port.
 [Collection("Engine")]
-public class EditorJobTests : IDisposable
+public class EditorJobTests : JobRun
 {
-    readonly GameServer.Server server;
-
     public EditorJobTests()
     {
-        EngineLoop.Reset();
-        Forget();
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        server = new GameServer.Server(GameServer.Store.Load(Path.Combine(AppContext.BaseDirectory, "data")), "http://127.0.0.1:" + port);
-        server.Start();
-        Player.StartChain.SetApiAddress(server.Address);
-        // The game reads the setting once a process, which an earlier test may have done: point it here again.
-        ApiAddresses.ApiAddress = server.Address;
-        PrivarenSettings.ApiAddress = server.Address;
-        GameServer.User user = server.Store.AddUser("tab@example.com", "tabby", "secret");
-        user.LastInstrument = "guitar";
-        user.Onboarded.Add("guitar");
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        server.Dispose();
-        Forget();
-        if (MidiInputFeeder.Instance != null) MidiInputFeeder.Instance.Dispose();
-    }
-
-    static void Forget()
-    {
-        PlayerPrefs.DeleteKey("oauth_access_token");
-        BestHTTP.Cookies.CookieJar.Clear();
-    }
-
-    // Starts the game and runs the steps; the screens they print, each a list of lines.
-    static List<List<string>> Run(string steps)
-    {
-        Player.StartChain.Start(_ => { });
-        var output = new List<string>();
-        var input = new Player.InputCommands(output.Add);
-        foreach (string line in steps.Split('\n')) Assert.True(input.Do(line));
-        var screens = new List<List<string>>();
-        foreach (string line in output)
-        {
-            if (line == "> screen") screens.Add(new List<string>());
-            else if (line.StartsWith("> ")) screens.Add(null);
-            else if (screens.Count > 0 && screens[screens.Count - 1] != null) screens[screens.Count - 1].Add(line);
-        }
-        return screens.Where(s => s != null).ToList();
+        Onboarded("tabby", email: "tab@example.com");
+        // A fresh install: the Songs tab's first visit asks whether to take its tour.
+        PrivarenSettings.IsFirstTimeSongsEntry = true;
     }
 
     // What the tab editor's canvas shows, from its line to the next screen part.
@@ -71,19 +21,15 @@ public class EditorJobTests : IDisposable
         return screen.SkipWhile(l => !l.StartsWith("  TabEditorCanvas")).Skip(1).TakeWhile(l => l.StartsWith("    ")).ToList();
     }
 
-    // Job: a new song in the editor: two notes tapped on the strings with their frets, copied and pasted to bar 2,
+    // Job: a new song in the editor (the Songs tab's tour declined): two notes tapped on the strings with their frets, copied and pasted to bar 2,
     // saved (no title first: the page's check), then found again and opened in the editor from the server.
     [Fact]
     public void ASongWrittenInTheEditorIsSavedAndOpensAgain()
     {
-        List<List<string>> screens = Run(@"
-frames 20
-press AuthStartUpMenuPage.OnLogInButtonClick
-type AuthLogInMenuPage.InputEmailUsername tab@example.com
-type AuthLogInMenuPage.InputPassword secret
-press AuthLogInMenuPage.OnLogInButtonClicked
-frames 100
+        List<List<string>> screens = Run(LogIn("tab@example.com") + @"
 press TopMenuButton[Songs].OnClicked
+frames 60
+press SongsGuideMenuPage.HandleNoTourClick
 frames 10
 press SongsMenuBar.OnAddSongClick
 frames 10
@@ -100,6 +46,7 @@ tap PasteSelectionPopup.pasteButton
 frames 15
 screen
 tap EditorUICanvas.saveSongButton
+frames 30
 press SongSavePage.OnSaveButtonClicked
 frames 5
 screen
@@ -108,15 +55,15 @@ press SongSavePage.OnSaveButtonClicked
 frames 30
 screen
 press GenericChoicePopup.OnButtonClicked 0
-frames 10
+frames 30
 type SongsMenuBar.inputField First Riff
 press SongsMenuBar.OnSearchPhraseChanged First Riff
 press SongsMenuBar.OnSearchPhraseEndEdit
-frames 40
+frames 90
 press ContentListRow[First Riff].OnMoreSelected
-frames 10
+frames 20
 press SongContextPopup.OnEditClicked
-frames 60
+frames 150
 screen");
         string[] riff = { "    shows: \"3\"", "    shows: \"5\"", "    shows: \"3\"", "    shows: \"5\"" };
         Assert.Equal(riff, Tab(screens[0]).Where(l => riff.Contains(l)).ToArray());

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using BestHTTP;
 using UniRx;
@@ -12,35 +10,13 @@ using Xunit;
 // The game's server stand-in (stubs/GameServer), started in the test on a free loopback port with the game's
 // API address pointed at it; the game is started as the Player starts it and signs in through its own classes.
 [Collection("Engine")]
-public class GameServerTests : IDisposable
+public class GameServerTests : JobRun
 {
-    readonly GameServer.Server server;
-
     public GameServerTests()
     {
-        EngineLoop.Reset();
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        server = new GameServer.Server(GameServer.Store.Load(Path.Combine(AppContext.BaseDirectory, "data")), "http://127.0.0.1:" + port);
-        server.Start();
-        Player.StartChain.SetApiAddress(server.Address);
-        // The game reads the setting once a process, which an earlier test may have done: point it here again.
-        ApiAddresses.ApiAddress = server.Address;
-        PrivarenSettings.ApiAddress = server.Address;
         Player.StartChain.Start(_ => { });
         EngineLoop.Run(30);
-        PlayerPrefs.DeleteKey("oauth_access_token");
-        BestHTTP.Cookies.CookieJar.Clear();
-    }
-
-    public void Dispose()
-    {
-        server.Dispose();
-        BestHTTP.Cookies.CookieJar.Clear();
-        EngineLoop.Reset();
-        if (MidiInputFeeder.Instance != null) MidiInputFeeder.Instance.Dispose();
+        Forget();
     }
 
     // Runs frames (the engine's loop hands the HTTP answers on) until the call answers.

@@ -1,15 +1,10 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using UnityEngine;
 using Xunit;
 
 // A user's input through the Player (Player/InputCommands.cs): the steps of the README's example, from the start
 // screen to the log-in page and back.
 [Collection("Engine")]
-public class PlayerInputTests : IDisposable
+public class PlayerInputTests : JobRun
 {
     const string Steps = @"
 # From the start screen to the log-in page
@@ -33,14 +28,6 @@ screen
 key Escape
 screen";
 
-    public PlayerInputTests() { EngineLoop.Reset(); }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        if (MidiInputFeeder.Instance != null) MidiInputFeeder.Instance.Dispose();
-    }
-
     // Job: a user logs in from the start screen. The log-in button opens the log-in page; with the address left
     // empty the page sends nothing and shows its error; with both fields it waits "Signing in...", and when the
     // request fails (no server at the address) it clears the password and says so; the back button closes it, and
@@ -48,17 +35,9 @@ screen";
     [Fact]
     public void LogInStepsRunThroughTheRealPages()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        Player.StartChain.SetApiAddress("http://127.0.0.1:" + port);
-        Player.StartChain.Start(_ => { });
-        var output = new List<string>();
-        var input = new Player.InputCommands(output.Add);
-        foreach (string line in Steps.Split('\n')) Assert.True(input.Do(line));
-
-        List<List<string>> screens = Screens(output);
+        // No server at the address.
+        server.Dispose();
+        List<List<string>> screens = Run(Steps);
         Assert.Equal(7, screens.Count);
         Assert.Equal("AuthStartUpMenuPage", Top(screens[0]));
         Assert.Equal("AuthLogInMenuPage", Top(screens[1]));
@@ -75,23 +54,5 @@ screen";
         Assert.Equal("GenericChoicePopup", Top(screens[6]));
         Assert.Contains("    title: text \"Exit Privaren\"", screens[6]);
         Assert.Contains("    shows: \"No\"", screens[6]);
-    }
-
-    static List<List<string>> Screens(List<string> output)
-    {
-        var screens = new List<List<string>>();
-        foreach (string line in output)
-        {
-            if (line == "> screen") screens.Add(new List<string>());
-            else if (line.StartsWith("> ")) screens.Add(null);
-            else if (screens.Count > 0 && screens[screens.Count - 1] != null) screens[screens.Count - 1].Add(line);
-        }
-        return screens.Where(s => s != null).ToList();
-    }
-
-    // The topmost page of MenuManager's stack.
-    static string Top(List<string> screen)
-    {
-        return screen.First(l => l.StartsWith("  ") && !l.StartsWith("    ") && !l.Contains("not in MenuManager's stack")).Trim();
     }
 }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
@@ -11,73 +9,21 @@ using Xunit;
 // A/B groups, and a tutorial script, as a user reaches them: the game started as the Player starts it, the input
 // through the Player's commands, the game's server stand-in in-process on a free port.
 [Collection("Engine")]
-public class SettingsJobTests : IDisposable
+public class SettingsJobTests : JobRun
 {
-    readonly GameServer.Server server;
+    public SettingsJobTests() { ForgetPrompts(); }
 
-    public SettingsJobTests()
+    public override void Dispose()
     {
-        EngineLoop.Reset();
-        ForgetDevice();
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        string address = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        server = new GameServer.Server(GameServer.Store.Load(Path.Combine(AppContext.BaseDirectory, "data")), address);
-        server.Start();
-        Player.StartChain.SetApiAddress(address);
-        ApiAddresses.ApiAddress = PrivarenSettings.ApiAddress = address;
+        base.Dispose();
+        ForgetPrompts();
     }
 
-    public void Dispose()
+    // The push prompts the device kept from earlier runs, shown this week.
+    static void ForgetPrompts()
     {
-        EngineLoop.Reset();
-        server.Dispose();
-        ForgetDevice();
-        if (MidiInputFeeder.Instance != null) MidiInputFeeder.Instance.Dispose();
-    }
-
-    // What the device kept from earlier runs: the sign-in, and the push prompts shown this week.
-    static void ForgetDevice()
-    {
-        PlayerPrefs.DeleteKey("oauth_access_token");
         PlayerPrefs.DeleteKey("PushPermissionAskedCount");
         PlayerPrefs.DeleteKey("LastPushPermissionTime");
-        BestHTTP.Cookies.CookieJar.Clear();
-    }
-
-    // An account named ann; onboarded on the guitar unless asked otherwise.
-    GameServer.User Ann(bool onboarded = true)
-    {
-        GameServer.User user = server.Store.AddUser("ann@example.com", "ann", "secret");
-        if (onboarded)
-        {
-            user.LastInstrument = "guitar";
-            user.Onboarded.Add("guitar");
-        }
-        return user;
-    }
-
-    // Starts the game, logs ann in and runs the steps; each screen they print, as its lines.
-    static List<string[]> Play(string steps)
-    {
-        Player.StartChain.Start(_ => { });
-        var output = new List<string>();
-        var input = new Player.InputCommands(output.Add);
-        string logIn = "frames 20\npress AuthStartUpMenuPage.OnLogInButtonClick\ntype AuthLogInMenuPage.InputEmailUsername ann\n" +
-                       "type AuthLogInMenuPage.InputPassword secret\npress AuthLogInMenuPage.OnLogInButtonClicked\nframes 90\n";
-        foreach (string line in (logIn + steps).Split('\n')) Assert.True(input.Do(line));
-        var screens = new List<string[]>();
-        for (int i = 0; i < output.Count; i++)
-            if (output[i] == "> screen")
-                screens.Add(output.Skip(i + 1).TakeWhile(l => !l.StartsWith("> ")).ToArray());
-        return screens;
-    }
-
-    // The page on top of MenuManager's stack.
-    static string Top(string[] screen)
-    {
-        return screen.Where(l => l.StartsWith("  ") && !l.StartsWith("    ") && !l.Contains("not in MenuManager's stack")).First().Trim();
     }
 
     // Job: the settings: the game settings refuse an instrument the server has no syllabus for and clear the song
@@ -85,8 +31,8 @@ public class SettingsJobTests : IDisposable
     [Fact]
     public void TheSettingsPagesShowWhatTheGameKeeps()
     {
-        Ann();
-        List<string[]> screens = Play(@"
+        Onboarded("ann");
+        List<List<string>> screens = Run(LogIn("ann", frames: 90) + @"
 press TopMenuButton[Settings].OnClicked
 press GameSettingsMenuPage.SelectInstrument Bass
 frames 30
@@ -113,8 +59,8 @@ screen");
     [Fact]
     public void ALinkOrAPushOpensItsPage()
     {
-        Ann();
-        List<string[]> screens = Play(@"
+        Onboarded("ann");
+        List<List<string>> screens = Run(LogIn("ann", frames: 90) + @"
 link privaren://collection/favorites
 frames 30
 screen
@@ -138,8 +84,8 @@ screen");
     [Fact]
     public void TheGameAsksForPushNotifications()
     {
-        Ann(onboarded: false);
-        List<string[]> screens = Play(@"
+        server.Store.AddUser("ann@example.com", "ann", "secret");
+        List<List<string>> screens = Run(LogIn("ann", frames: 90) + @"
 press OnboardingInstrumentMenuPage.SetInstrument Guitar
 frames 10
 screen
@@ -174,15 +120,15 @@ screen");
     [Fact]
     public void TheServersFeatureFlagsAndGroupReachTheGame()
     {
-        GameServer.User ann = Ann();
+        GameServer.User ann = Onboarded("ann");
         ann.DisabledFeatures.Add("note_duration_visualisation_guitar");
         TextWriter console = Console.Out;
         var log = new StringWriter();
-        List<string[]> screens;
+        List<List<string>> screens;
         Console.SetOut(log);
         try
         {
-            screens = Play(@"
+            screens = Run(LogIn("ann", frames: 90) + @"
 press TopMenuButton[Settings].OnClicked
 screen");
         }
@@ -199,8 +145,8 @@ screen");
     [Fact]
     public void AnActionTaskRunsItsScript()
     {
-        Ann();
-        List<string[]> screens = Play(@"
+        Onboarded("ann");
+        List<List<string>> screens = Run(LogIn("ann", frames: 90) + @"
 press MissionView[Welcome].OnClicked
 frames 10
 press GuidedMissionTaskView[A tour].OnClicked

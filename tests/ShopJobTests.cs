@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
@@ -11,99 +9,15 @@ using Xunit;
 // user's input through the Player's commands, the game's server stand-in in-process on a free port. Nothing but a
 // test's own call to the server's store sets a paid state.
 [Collection("Engine")]
-public class ShopJobTests : IDisposable
+public class ShopJobTests : JobRun
 {
-    readonly GameServer.Server server;
-    readonly string data = Path.Combine(AppContext.BaseDirectory, "data");
-
-    public ShopJobTests()
-    {
-        EngineLoop.Reset();
-        Forget();
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        server = new GameServer.Server(GameServer.Store.Load(data), "http://127.0.0.1:" + port);
-        server.Start();
-        Player.StartChain.SetApiAddress(server.Address);
-        // The game reads the settings once a process, which an earlier test may have done: point them here again.
-        ApiAddresses.ApiAddress = server.Address;
-        ApiAddresses.CloudFrontBaseUrl = server.Address;
-        PrivarenSettings.ApiAddress = server.Address;
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        server.Dispose();
-        Forget();
-        if (MidiInputFeeder.Instance != null) MidiInputFeeder.Instance.Dispose();
-    }
-
-    // No sign-in kept from an earlier run.
-    static void Forget()
-    {
-        PlayerPrefs.DeleteKey("oauth_access_token");
-        BestHTTP.Cookies.CookieJar.Clear();
-    }
-
-    GameServer.User Onboarded()
-    {
-        GameServer.User user = server.Store.AddUser("ann@example.com", "ann", "secret");
-        user.LastInstrument = "guitar";
-        user.Onboarded.Add("guitar");
-        return user;
-    }
-
-    // Logs in as the given account and runs the steps; the screens they print.
-    static List<List<string>> Run(string name, string steps)
-    {
-        Player.StartChain.Start(_ => { });
-        var output = new List<string>();
-        var input = new Player.InputCommands(output.Add);
-        foreach (string line in (@"frames 20
-press AuthStartUpMenuPage.OnLogInButtonClick
-type AuthLogInMenuPage.InputEmailUsername " + name + @"
-type AuthLogInMenuPage.InputPassword secret
-press AuthLogInMenuPage.OnLogInButtonClicked
-frames 100").Split('\n')) Assert.True(input.Do(line.Trim()));
-        // What's new opens after the sign-in unless it was seen in an earlier run: the back button closes it.
-        if (MenuPage<NewsMenuPage>.Instance != null && MenuPage<NewsMenuPage>.Instance.gameObject.activeInHierarchy)
-            input.Do("key Escape");
-        foreach (string line in steps.Split('\n')) Assert.True(input.Do(line.Trim()));
-        var screens = new List<List<string>>();
-        foreach (string line in output)
-        {
-            if (line == "> screen") screens.Add(new List<string>());
-            else if (line.StartsWith("> ")) screens.Add(null);
-            else if (screens.Count > 0 && screens[screens.Count - 1] != null) screens[screens.Count - 1].Add(line);
-        }
-        return screens.Where(s => s != null).ToList();
-    }
-
-    static string Top(List<string> screen)
-    {
-        return screen.First(l => l.StartsWith("  ") && !l.StartsWith("    ") && !l.Contains("not in MenuManager's stack")).Trim();
-    }
-
-    const string Payment = @"
-type AndroidPaymentUI.FullNameInput Ann Lee
-type AndroidPaymentUI.CardNumberInput 4111 1111 1111 1111
-type AndroidPaymentUI.ExpirationMonthInput 12
-type AndroidPaymentUI.ExpirationYearInput 2030
-type AndroidPaymentUI.CvcInput 123
-press AndroidPaymentUI.OnPurchaseClicked
-frames 60
-screen";
-
     // Job: a free player opens the shop from the profile: the plans and prices come from the server; buying the
     // monthly plan with a card number that fails its check is stopped by the page, with a good one the server
     // declines the payment, the page says so and the player stays without premium.
     [Fact]
     public void TheShopListsTheServersPlansAndAPurchaseIsDeclined()
     {
-        GameServer.User user = Onboarded();
+        GameServer.User user = Onboarded("ann");
         List<List<string>> screens = Run("ann@example.com", @"
 press TopMenuButton[Settings].OnClicked
 press BottomMenuButton[Profile].OnClicked
@@ -139,7 +53,7 @@ frames 60";
     [Fact]
     public void APremiumSongOpensTheShopForAFreePlayer()
     {
-        Onboarded();
+        Onboarded("ann");
         List<List<string>> screens = Run("ann@example.com", RockCollection + @"
 press ContentListRow[Open A].OnPlaySelected
 frames 60
@@ -158,7 +72,7 @@ screen");
     [Fact]
     public void OnlyAGrantedSubscriptionOpensThePremiumSong()
     {
-        server.Store.GrantSubscription(Onboarded(), "monthly", "guitar", DateTime.UtcNow.AddDays(30));
+        server.Store.GrantSubscription(Onboarded("ann"), "monthly", "guitar", DateTime.UtcNow.AddDays(30));
         List<List<string>> screens = Run("ann@example.com", RockCollection + @"
 press ContentListRow[Open D].OnPlaySelected
 frames 60
@@ -171,7 +85,7 @@ screen");
     [Fact]
     public void APlayerWhosePaymentFailedIsToldAndStaysLocked()
     {
-        server.Store.AddSeedAccounts(data);
+        server.Store.AddSeedAccounts(Path.Combine(AppContext.BaseDirectory, "data"));
         List<List<string>> screens = Run("lapsed", @"
 screen
 press FailedPaymentsNotificationPage.DoAction
@@ -189,10 +103,8 @@ frames 30");
     public void TheOnboardingPaywallBlocksAFreePlayer()
     {
         server.Store.Settings["disabled_features"] = new System.Text.Json.Nodes.JsonArray("block_after_onboarding");
-        Player.StartChain.Start(_ => { });
-        var output = new List<string>();
-        var input = new Player.InputCommands(output.Add);
-        foreach (string line in (@"frames 20
+        Start();
+        Do(@"frames 20
 press AuthStartUpMenuPage.OnCreateAccountButtonClick
 type AuthSignUpMenuPage.EmailInput kim@example.com
 press AuthSignUpMenuPage.OnEmailEntered
@@ -212,7 +124,7 @@ key Escape
 frames 30
 key Escape
 frames 30
-screen").Split('\n')) Assert.True(input.Do(line.Trim()));
+screen");
         string all = string.Join("\n", output);
         Assert.Contains("WeeklyPriceSingleInstrument: text \"12.99 USD\"", all);
         Assert.Contains("CloseButton: not active", all);
@@ -225,7 +137,7 @@ screen").Split('\n')) Assert.True(input.Do(line.Trim()));
     [Fact]
     public void AFreePlayersLessonStartsWithAnAd()
     {
-        Onboarded();
+        Onboarded("ann");
         Run("ann@example.com", "frames 30");
         Assert.False(AdLessonController.Instance.IsPlaybackAllowed());
         AdLessonController.Instance.ShowAd();
@@ -238,7 +150,7 @@ screen").Split('\n')) Assert.True(input.Do(line.Trim()));
     [Fact]
     public void ASubscribedPlayerIsShownNoAd()
     {
-        server.Store.GrantSubscription(Onboarded(), "monthly", "guitar", DateTime.UtcNow.AddDays(30));
+        server.Store.GrantSubscription(Onboarded("ann"), "monthly", "guitar", DateTime.UtcNow.AddDays(30));
         Run("ann@example.com", "frames 30");
         Assert.True(AdLessonController.Instance.adsManager.LessonsAvailable);
         Assert.True(AdLessonController.Instance.IsPlaybackAllowed());

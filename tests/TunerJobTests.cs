@@ -1,12 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
-using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
 using UnityEngine;
 using Xunit;
 
@@ -14,74 +6,21 @@ using Xunit;
 // stand-in in-process (the onboarding's tuning tutorial comes from its CDN files), and the input device playing the
 // WAV made for the tuner's steps (Player/steps/tuner-open-a-sharp.wav: the A string 16 cents sharp).
 [Collection("Engine")]
-public class TunerJobTests : IDisposable
+public class TunerJobTests : JobRun
 {
-    readonly GameServer.Server server;
-    readonly List<string> output = new List<string>();
-    readonly Player.InputCommands input;
-
-    [DllImport("libc")] static extern int setenv(string name, string value, int overwrite);
-    [DllImport("libc")] static extern int unsetenv(string name);
-
     public TunerJobTests()
     {
-        EngineLoop.Reset();
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        server = new GameServer.Server(GameServer.Store.Load(Path.Combine(AppContext.BaseDirectory, "data")), "http://127.0.0.1:" + port);
-        server.Start();
-        Player.StartChain.SetApiAddress(server.Address);
-        // The game reads the settings once a process, which an earlier test may have done: point them here again.
-        ApiAddresses.ApiAddress = server.Address;
-        ApiAddresses.CloudFrontBaseUrl = server.Address;
-        PrivarenSettings.ApiAddress = server.Address;
-        setenv("PRIVAREN_INPUT_WAV", StepsFile("tuner-open-a-sharp.wav"), 1);
-        PlayerPrefs.DeleteKey("oauth_access_token");
         LatencyMeasurement.Suppress = false;
-        BestHTTP.Cookies.CookieJar.Clear();
         // The voice-overs are cached for the process: one an earlier test left downloading from its server, gone now,
         // would keep the tutorial's loading screen up.
         VoiceOverPlayer.Unload(new[] { VXOMTUe.NewbieRightString, VXOMTUe.NewbieTuneComplete, VXOMTUe.TuningExperienced });
-        Player.StartChain.Start(_ => { });
-        input = new Player.InputCommands(output.Add);
+        Start("tuner-open-a-sharp.wav");
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
-        server.Dispose();
-        BestHTTP.Cookies.CookieJar.Clear();
-        EngineLoop.Reset();
-        unsetenv("PRIVAREN_INPUT_WAV");
-        if (MidiInputFeeder.Instance != null) MidiInputFeeder.Instance.Dispose();
-        if (AudioEngine.Instance != null) AudioEngine.Instance.Dispose();
-        // The onboarding keeps its answers for the process (a static of OnboardingManager): the next test's starts anew.
-        typeof(OnboardingManager).GetField("m_PretestResults", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        OnboardingState.ClearState();
-    }
-
-    static string StepsFile(string name, [CallerFilePath] string here = "")
-    {
-        return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "Player", "steps", name));
-    }
-
-    // Runs frames, ten at a time, until the page is up (the network and the tutorial's video take their time).
-    void FramesUntil(Func<bool> up)
-    {
-        for (int i = 0; i < 60 && !up(); i++) input.Do("frames 10");
-        Assert.True(up());
-    }
-
-    List<string> Run(string steps, bool keep = false)
-    {
-        if (!keep) output.Clear();
-        foreach (string line in steps.Split('\n')) Assert.True(input.Do(line));
-        var screens = new List<string>();
-        foreach (string line in output)
-            if (line == "> screen") screens.Add("");
-            else if (!line.StartsWith("> ") && !line.StartsWith("screen at frame") && screens.Count > 0) screens[screens.Count - 1] += line + "\n";
-        return screens;
+        base.Dispose();
+        ForgetOnboarding();
     }
 
     // Job: a new guitarist signs up, chooses to tune now and plays the A string where the tuning tutorial asks for
@@ -91,24 +30,10 @@ public class TunerJobTests : IDisposable
     [Fact]
     public void TheTuningTutorialShowsTheWrongStringAndSkippingGoesOnWithTheOnboarding()
     {
-        Run(@"
-frames 20
-press AuthStartUpMenuPage.OnCreateAccountButtonClick
-type AuthSignUpMenuPage.EmailInput bob@example.com
-press AuthSignUpMenuPage.OnEmailEntered
-type AuthSignUpMenuPage.PasswordInput secret12
-press AuthSignUpMenuPage.OnPasswordEntered
-type AuthSignUpMenuPage.UsernameInput bob
-press AuthSignUpMenuPage.OnUsernameEntered");
-        FramesUntil(() => MenuPage<OnboardingInstrumentMenuPage>.IsTopmost());
-        Run("press OnboardingInstrumentMenuPage.SetInstrument Guitar");
-        // The question whether to send notifications (asked once a process): no thanks.
-        FramesUntil(() => MenuPage<GenericChoicePopup>.IsTopmost() || MenuPage<OnboardingSkillsMenuPage>.IsTopmost());
-        if (MenuPage<GenericChoicePopup>.IsTopmost()) Run("press GenericChoicePopup.OnButtonClicked 1");
-        FramesUntil(() => MenuPage<OnboardingSkillsMenuPage>.IsTopmost());
-        Run("press OnboardingSkillsMenuPage.SetSkillLevel Beginner\nframes 5\npress TunerIntroMenuPage.OnContinueClicked");
+        SignUpOnPages("bob", "secret12", "Guitar");
+        Texts("press OnboardingSkillsMenuPage.SetSkillLevel Beginner\nframes 5\npress TunerIntroMenuPage.OnContinueClicked");
         FramesUntil(() => MenuPage<TuningTutorialMenuPage>.IsTopmost());
-        List<string> screens = Run(@"
+        List<string> screens = Texts(@"
 frames 60
 screen
 press TuningTutorialMenuPage.OnSkipPressed
@@ -138,7 +63,7 @@ screen");
     {
         EngineLoop.Run(30);
         TunerMenuPage.Show("Home", null);
-        List<string> screens = Run("frames 40\nscreen");
+        List<string> screens = Texts("frames 40\nscreen");
 
         Assert.StartsWith("  TunerMenuPage\n    TunerHistory:\n", screens[0]);
         Assert.Contains("      letterDisplay: text \"A\"\n", screens[0]);
@@ -156,10 +81,9 @@ screen");
     {
         EngineLoop.Run(30);
         // A latency an earlier test stored for this device (PlayerPrefs are kept on disk) would spare the calibration.
-        PlayerPrefs.DeleteKey((string)typeof(LatencyMeasurement).GetMethod("GetKeyForSettings", BindingFlags.NonPublic | BindingFlags.Static)
-            .Invoke(null, new object[] { AudioEngine.Instance }));
+        PlayerPrefs.DeleteKey(LatencyKey());
         TunerMenuPage.Show("Home", null);
-        List<string> screens = Run("frames 5\npress TunerMenuPage.OpenAudioSetup\nframes 20\nscreen\nkey Escape\nframes 80\nscreen");
+        List<string> screens = Texts("frames 5\npress TunerMenuPage.OpenAudioSetup\nframes 20\nscreen\nkey Escape\nframes 80\nscreen");
 
         Assert.StartsWith("  AudioSetupMenuPage\n    AudioSetup:\n", screens[0]);
         Assert.Contains("      inputDeviceObject: active\n", screens[0]);

@@ -20,9 +20,11 @@ public class EffectPresetController
     public EffectPresetController(ProfileManager profileManager, Instrument instrument)
     {
         this.instrument = instrument;
+        // The presets drive the instrument's native effects, made here (the voice's reverb, the guitar's amp).
         if (instrument == Instrument.Voice)
         {
             Add(PresetEnum.FeedthroughReverb, new VocalMixerAudioEffectPreset());
+            AudioEffectsManager.InitVoiceEffects();
         }
         else
         {
@@ -30,6 +32,7 @@ public class EffectPresetController
             Add(PresetEnum.CleanTube, new PopMenu());
             Add(PresetEnum.Rock, new RockMenu());
             Add(PresetEnum.Cowboy, new Cowboy());
+            AudioEffectsManager.InitGuitarEffects();
         }
     }
 

@@ -42,7 +42,12 @@ public partial class ExerciseSong
     private void Update()
     {
         ExerciseAudioTrack track = exerciseAudioTrack;
-        if (track == null || exercise == null || track.PlaybackState != PlaybackState.Playing)
+        if (track == null || track.PlaybackState == PlaybackState.NotLoaded)
+        {
+            ListenOutsideSong();
+            return;
+        }
+        if (exercise == null || track.PlaybackState != PlaybackState.Playing)
         {
             DropCapturedInput();
             return;
@@ -65,10 +70,25 @@ public partial class ExerciseSong
         EvaluateUntil(evaluateUntil);
     }
 
-    /// <summary>Song time heard at a DSP time: the playback started at the track's SongStartTime, at its speed.</summary>
+    /// <summary>
+    /// Outside a song (no track loaded) the microphone still goes to the evaluator while a page
+    /// records it (a voice minigame waiting for a sung note, a trainer following the voice): its
+    /// frames are stamped on the DSP clock and the evaluator waits for its active notes.
+    /// </summary>
+    private void ListenOutsideSong()
+    {
+        ListenToInput();
+        welEvaluator.InputType = UserInputType.Audio;
+        TimeSpan? newestBefore = newestFrameTime;
+        AnalyseCapturedSamples(null);
+        if (newestFrameTime.HasValue && newestFrameTime != newestBefore)
+            welEvaluator.Evaluate(newestFrameTime.Value, EvaluationMode.waitForNote);
+    }
+
+    /// <summary>Song time heard at a DSP time: the playback started at the track's SongStartTime, at its speed (outside a song, the DSP clock).</summary>
     private TimeSpan SongTimeAt(ExerciseAudioTrack track, DSPTime time)
     {
-        return (time - track.SongStartTime).ScaleBy(track.PlaybackSpeed);
+        return track == null ? time - default(DSPTime) : (time - track.SongStartTime).ScaleBy(track.PlaybackSpeed);
     }
 
     private void ListenToInput()
@@ -116,7 +136,7 @@ public partial class ExerciseSong
             {
                 DSPTime hopEnd = chunk.End - TimeSpan.FromSeconds((chunk.Samples.Length - 1 - lastSample) / sampleRate);
                 frame.timeStamp = SongTimeAt(track, hopEnd - micAnalyser.Delay) - welEvaluator.CurrentLatencyCompensation;
-                welEvaluator.AddEvaluationFrame(frame, exerciseStepMode ? EvaluationMode.waitForNote : EvaluationMode.performingExercise);
+                welEvaluator.AddEvaluationFrame(frame, exerciseStepMode || track == null ? EvaluationMode.waitForNote : EvaluationMode.performingExercise);
                 newestFrameTime = frame.timeStamp;
             });
         }

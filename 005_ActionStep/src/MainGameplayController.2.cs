@@ -555,6 +555,16 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     private bool isTunerOpenFromSongEndScreen;
 
+    /// <summary>The evaluator of the song played is published here from its start to its exit (the gameplay status
+    /// notifier, the player's audio level and the active instrument listen to it).</summary>
+    private GameplayServices gameplayServices;
+
+    [Zenject.Inject]
+    void Construct(GameplayServices gameplayServices_)
+    {
+        gameplayServices = gameplayServices_;
+    }
+
     void Awake()
     {
         TrackSynthesizers = gameObject.AddComponent<BackgroundTrackSynthesizer>();
@@ -1055,6 +1065,9 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         // Play starts the song.
         SetPracticeMode(StartInPracticeMode);
 
+        // The evaluator is published last, after every UI piece is set up.
+        gameplayServices.MainGameplayEvaluator.OnNext(LanleTor.Instance.GetExerciseSong().GetWelEvaluator());
+
         if (!MiniGameMain.GameplayGame)
         {
             Play();
@@ -1098,6 +1111,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
     {
         Disposable.SafeDispose(ref recordingHandle);
         Disposable.SafeDispose(ref ytGuiPositioner);
+        gameplayServices.MainGameplayEvaluator.OnNext(null);
 
         MidiInputFeeder.Instance.NewMidiEvent -= HandleMidiTransportControls;
 

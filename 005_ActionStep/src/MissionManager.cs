@@ -2,7 +2,8 @@ using System;
 
 /// <summary>
 /// The mission and task of the syllabus the player is on (set when a mission page opens and when a task is
-/// opened or scrolled to; setting a task also makes its mission current); OnTaskChanged tells the
+/// opened or scrolled to; setting a task also makes its mission current, setting a mission forgets a task that is
+/// not one of its own); OnTaskChanged tells the
 /// listeners (notation, level display) when another task is set.
 /// </summary>
 public static class MissionManager
@@ -47,7 +48,15 @@ public static class MissionManager
             }
             return currentMission;
         }
-        set { currentMission = value; }
+        set
+        {
+            currentMission = value;
+            // A task of another mission (a task page opened outside any) is not the task the player is on in this one.
+            if (value != null && currentTask != null && currentTask.ParentMission != value)
+            {
+                CurrentTask = null;
+            }
+        }
     }
 
     /// <summary>Forgets the current task (when the page that set it closes); the mission stays the last one the

@@ -10,7 +10,7 @@ namespace BestHTTP
     public static class HTTPManager
     {
         static readonly object locker = new object();
-        static readonly List<Action> pending = new List<Action>();
+        static readonly List<KeyValuePair<int, Action>> pending = new List<KeyValuePair<int, Action>>();
 
         /// <summary>Default connect timeout of new requests.</summary>
         public static TimeSpan ConnectTimeout = TimeSpan.FromSeconds(20);
@@ -27,20 +27,29 @@ namespace BestHTTP
         /// <summary>Queues work for the main thread (the next frame).</summary>
         internal static void Enqueue(Action action)
         {
+            Enqueue(action, 0);
+        }
+
+        /// <summary>Queues work for the main thread, to run in that frame (Time.frameCount) or a later one.</summary>
+        internal static void Enqueue(Action action, int notBeforeFrame)
+        {
             lock (locker)
-                pending.Add(action);
+                pending.Add(new KeyValuePair<int, Action>(notBeforeFrame, action));
         }
 
         /// <summary>Runs what the worker threads queued; called by HTTPUpdateDelegator each frame.</summary>
         public static void OnUpdate()
         {
-            Action[] work;
+            var work = new List<Action>();
+            int frame = UnityEngine.Time.frameCount;
             lock (locker)
             {
                 if (pending.Count == 0)
                     return;
-                work = pending.ToArray();
-                pending.Clear();
+                foreach (var item in pending)
+                    if (item.Key <= frame)
+                        work.Add(item.Value);
+                pending.RemoveAll(item => item.Key <= frame);
             }
             foreach (var action in work)
             {

@@ -24,6 +24,10 @@ namespace BestHTTP
         HttpWebRequest webRequest;
         Uri currentUri;
         int sendCount;
+        // The first frame the answer may reach the game in: the one after the frame the request was sent in (a request
+        // sent between frames, as the input that made it lands, belongs to the next one). Even a refused connection
+        // takes a frame to be heard of, so what a page shows while it waits is on screen for a frame at least.
+        int answerFrame;
 
         sealed class BinaryField
         {
@@ -138,6 +142,7 @@ namespace BestHTTP
             lock (locker)
             {
                 attempt = ++sendCount;
+                answerFrame = UnityEngine.Time.frameCount + 2;
                 State = HTTPRequestStates.Processing;
                 Response = null;
                 Exception = null;
@@ -186,7 +191,7 @@ namespace BestHTTP
                 if (attempt != sendCount)
                     return;
                 CallCallback();
-            });
+            }, answerFrame);
         }
 
         bool Ended(int attempt)

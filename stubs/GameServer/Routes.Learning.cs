@@ -16,7 +16,7 @@ namespace GameServer
         {
             Store store = server.Store;
 
-            // A syllabus version: its missions and the songs its tasks play. An unknown version is
+            // A syllabus version: its missions and the songs its tasks play (and its skill tests). An unknown version is
             // answered with the main one only when the client asks for that ("default_to_main").
             server.On("POST", "/syllabus/{instrument}", r =>
             {
@@ -32,7 +32,9 @@ namespace GameServer
                     version = MainVersion;
                     syllabus = versions[MainVersion];
                 }
-                var songs = SongIdsOf(syllabus).Distinct().Select(store.FindSong).Where(s => s != null);
+                // With them the instrument's skill test songs: a skill test plays one of its category and level.
+                var songs = SongIdsOf(syllabus).Distinct().Select(store.FindSong).Where(s => s != null)
+                    .Concat(store.Songs.Where(s => s.Instrument == r["instrument"] && (string)s.Data["type"] == "PrivarenSkilltestSong"));
                 return Reply.Json(new JsonObject
                 {
                     ["version"] = version,

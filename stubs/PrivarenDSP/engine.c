@@ -868,17 +868,24 @@ DSP_EXPORT NativeStringHandle DeviceId(void)
     return none;
 }
 
-/* The output's parameters as AndroidAudioManager reads them ({ outputType, volume, isMuted }): the one output is the
- * device's speaker (type 1), at half volume, not muted; reported once on subscription, as they never change. */
+/* The output's parameters as AndroidAudioManager reads them ({ outputType, volume, isMuted }): the device's audio
+ * route (the setting PRIVAREN_AUDIO_ROUTE: BluetoothA2dp, Speaker, WiredHeadset, WiredHeadsetWithMic, HDMI, in the
+ * order of the managed OutputType; WiredHeadsetWithMic is what an instrument cable on the headset jack reports), the
+ * speaker (type 1) without it, at half volume, not muted; reported once on subscription, as they never change. */
 DSP_EXPORT size_t AudioOutputParametersSubscribe(DspCallbacks callbacks)
 {
-    static const struct {
+    static const char *routes[] = {"BluetoothA2dp", "Speaker", "WiredHeadset", "WiredHeadsetWithMic", "HDMI"};
+    struct {
         int32_t outputType;
         float volume;
         uint8_t isMuted;
-    } speaker = {1, 0.5f, 0};
+    } parameters = {1, 0.5f, 0};
+    const char *route = getenv("PRIVAREN_AUDIO_ROUTE");
+    for (int i = 0; route && i < 5; i++)
+        if (strcmp(route, routes[i]) == 0)
+            parameters.outputType = i;
     size_t subscription = dsp_subscribe(DSP_SUB_OUTPUT_PARAMETERS, NULL, callbacks);
     if (callbacks.onNext)
-        callbacks.onNext(callbacks.id, (size_t)&speaker);
+        callbacks.onNext(callbacks.id, (size_t)&parameters);
     return subscription;
 }

@@ -686,11 +686,12 @@ namespace UnityEngine
         /// <summary>
         /// Adds to a prefab (a blank one outside the scene) a part it holds besides its own component: a child object
         /// named after the type holding the component, its serialized engine-object fields filled with placeholders as
-        /// the prefab's would be. It comes alive with the prefab's instances (Instantiate clones it with them).
+        /// the prefab's would be (or, given one, on an object of the prefab: a part's). It comes alive with the prefab's
+        /// instances (Instantiate clones it with them).
         /// </summary>
-        public static Component AddPrefabPart(GameObject prefab, Type componentType)
+        public static Component AddPrefabPart(GameObject prefab, Type componentType, GameObject on = null)
         {
-            return Placeholders.NewObjectWith(componentType, componentType.Name, prefab.transform, true, Placeholders.Depth);
+            return Placeholders.PartOf(prefab, componentType, on);
         }
 
         /// <summary>

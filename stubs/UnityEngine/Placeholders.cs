@@ -30,10 +30,15 @@
 // - a field named as a prefab, template or prototype is one of the object's parts when the class's own code adds it
 //   to one of its lists (`staves.Add(staffPrototype)`: a live child that is also cloned);
 // - a part's reference to the game's object that holds it (a field typed as one of the components being filled
-//   above it: a staff's reference to its sheet music) is that object, not a new blank (which would hold a part again);
+//   above it: a staff's reference to its sheet music; a page prefab's part's to its page) is that object, not a new
+//   blank (which would hold a part again); its reference to another version of that object (a sibling class closed
+//   over the same generic base: the clipping menu where the input menu holds the part) stays empty;
 // - a blank component that switches its own object off once hidden (its Update: `gameObject.SetActive(false)`, a
 //   fader), held in a field whose being on the class's code reads (`field.gameObject.activeSelf`, a list's loading
 //   indicator), was saved hidden: its object starts off (no Awake until it is shown);
+// - a blank component with an Update of its own, held in a field whose object the class's code switches both off and
+//   on (`field.gameObject.SetActive(false)` … `SetActive(true)`: a part it shows once it has set it up, the player's
+//   own row of a leaderboard), was saved hidden too;
 // - a field of an abstract engine component type (Graphic, Selectable) gets a blank of its nearest concrete kind
 //   (Graphic -> Image), as the prefab held one of them;
 // - one control the prefab wires to two fields: a held component's reference to a control (a validator's InputField
@@ -292,9 +297,19 @@ namespace UnityEngine
         /// its placeholder components are filled Depth levels below it.</summary>
         internal static void FillInstance(List<GameObject> built)
         {
-            foreach (GameObject go in built)
-                foreach (Component c in go.components.ToArray())
-                    if (c.placeholder && !(c is Transform)) FillObject(c, go.transform, Depth);
+            // The instance's own components hold its parts, as when the prefab's parts were filled.
+            if (filling == null) filling = new List<Component>();
+            int had = filling.Count;
+            if (built.Count > 0)
+                foreach (Component c in built[0].components)
+                    if (!ReferenceEquals(c, null) && !Cloner.IsEngineType(c.GetType())) filling.Add(c);
+            try
+            {
+                foreach (GameObject go in built)
+                    foreach (Component c in go.components.ToArray())
+                        if (c.placeholder && !(c is Transform)) FillObject(c, go.transform, Depth);
+            }
+            finally { filling.RemoveRange(had, filling.Count - had); }
         }
 
         internal static GameObject NewGameObject(string name, Transform parent, bool asAsset)
@@ -351,6 +366,9 @@ namespace UnityEngine
                     // A part's reference to the object that holds it (a staff's to its sheet music) is that object.
                     Component holding = typeof(Component).IsAssignableFrom(ft) ? Holding(ft, target) : null;
                     if (!ReferenceEquals(holding, null)) { f.SetValue(target, holding); continue; }
+                    // A reference to another version of the object that holds it (its sibling class, e.g. the clipping
+                    // menu where the input menu holds the part) stays empty: the prefab holds its own version only.
+                    if (typeof(Component).IsAssignableFrom(ft) && HoldsSibling(ft, target)) continue;
                     // An object whose parent the class's code reaches (`row.transform.parent`) gets a holder of its own,
                     // which the class's other objects of its type share (the prefab's row of buttons).
                     Transform holder = owner;
@@ -362,6 +380,8 @@ namespace UnityEngine
                     else holder = PanelNamed(target, f) ?? owner;
                     // A fader whose being shown the class's code reads (`field.gameObject.activeSelf`) was saved hidden: off.
                     bool off = typeof(Component).IsAssignableFrom(ft) && HidesItself(ft) && ActiveRead(target.GetType(), f);
+                    // A part with its own Update that the class's code switches off and on (shown once set up): hidden too.
+                    off = off || typeof(Component).IsAssignableFrom(ft) && HasOwnUpdate(ft) && SwitchedOffAndOn(target.GetType(), f);
                     // A template that the class's code also adds to its live parts is one of them (a child), not a prefab.
                     bool part = !fieldsArePrefabs && LooksLikePrefab(f.Name) && UsedAsPart(target.GetType(), f);
                     Object blank = off ? Blank(ft, f.Name, null, depth - 1, true) : Blank(ft, f.Name, holder, depth - 1, fieldsArePrefabs, part);
@@ -421,6 +441,38 @@ namespace UnityEngine
                 if (!ReferenceEquals(filling[i], target) && fieldType.IsInstanceOfType(filling[i]) && !Cloner.IsEngineType(filling[i].GetType()))
                     return filling[i];
             return null;
+        }
+
+        /// <summary>Whether a component being filled above the target is another version of the field's type: both
+        /// closed over the same generic base class of the game's (TroubleshootMenu&lt;TroubleshootInputMenu&gt; and
+        /// TroubleshootMenu&lt;TroubleshootClippingMenu&gt;), the nearest generic base of each.</summary>
+        static bool HoldsSibling(Type fieldType, object target)
+        {
+            Type fieldBase = NearestGenericBase(fieldType);
+            if (fieldBase == null) return false;
+            for (int i = filling.Count - 1; i >= 0; i--)
+                if (!ReferenceEquals(filling[i], target) && !Cloner.IsEngineType(filling[i].GetType()) && NearestGenericBase(filling[i].GetType()) == fieldBase)
+                    return true;
+            return false;
+        }
+
+        static Type NearestGenericBase(Type type)
+        {
+            for (Type t = type.BaseType; t != null && !Cloner.IsEngineType(t); t = t.BaseType)
+                if (t.IsGenericType) return t.GetGenericTypeDefinition();
+            return null;
+        }
+
+        /// <summary>A part of a prefab (a behaviour on a child of it, or on the given object of the prefab), filled as a
+        /// prefab's part is: its references to the prefab's own components (a page's part's to its page) are those.</summary>
+        internal static Component PartOf(GameObject prefab, Type type, GameObject on = null)
+        {
+            if (filling == null) filling = new List<Component>();
+            int had = filling.Count;
+            foreach (Component c in prefab.components)
+                if (!ReferenceEquals(c, null) && !Cloner.IsEngineType(c.GetType())) filling.Add(c);
+            try { return ReferenceEquals(on, null) ? NewObjectWith(type, type.Name, prefab.transform, true, Depth) : AddHeld(on, type, true, Depth); }
+            finally { filling.RemoveRange(had, filling.Count - had); }
         }
 
         /// <summary>A blank object of an engine-object type, or null where the type can't have one.</summary>
@@ -552,6 +604,28 @@ namespace UnityEngine
             return hides;
         }
 
+        /// <summary>Whether the game's type (or a game base) declares an Update.</summary>
+        static bool HasOwnUpdate(Type type)
+        {
+            for (Type t = type; t != null && !Cloner.IsEngineType(t) && t != typeof(object); t = t.BaseType)
+                if (t.GetMethod("Update", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) != null)
+                    return true;
+            return false;
+        }
+
+        /// <summary>Whether the code of the type (and of its game bases) switches the field's object both off and on.</summary>
+        static bool SwitchedOffAndOn(Type type, FieldInfo field)
+        {
+            string key = field.Module.Name + ":" + field.MetadataToken;
+            bool on = false, off = false;
+            for (Type t = type; t != null && !Cloner.IsEngineType(t) && t != typeof(object); t = t.BaseType)
+            {
+                on |= ReadIndices(t).ContainsKey(key + " on");
+                off |= ReadIndices(t).ContainsKey(key + " off");
+            }
+            return on && off;
+        }
+
         /// <summary>Whether the code of the type (and of its game bases) reads whether the field's object is active.</summary>
         static bool ActiveRead(Type type, FieldInfo field)
         {
@@ -632,6 +706,15 @@ namespace UnityEngine
                             // `field[n % field.Length]`: an array the code indexes modulo its own length held at least one.
                             FieldInfo cycled = Resolve(() => m.Module.ResolveField((int)ops[i].Operand, TypeArgs(m), MethodArgs(m)));
                             if (cycled != null && !found.ContainsKey(cycled.Module.Name + ":" + cycled.MetadataToken)) found[cycled.Module.Name + ":" + cycled.MetadataToken] = 1;
+                            continue;
+                        }
+                        if (ops[i].Code == OpCodes.Ldfld && i + 3 < ops.Count && Callee(m, ops[i + 1]) is MethodBase ofObject && ofObject.Name == "get_gameObject"
+                            && (ConstantOf(ops[i + 2]) == 0 || ConstantOf(ops[i + 2]) == 1)
+                            && Callee(m, ops[i + 3]) is MethodBase setActive && setActive.Name == "SetActive")
+                        {
+                            // `field.gameObject.SetActive(false|true)`: the class switches the object off or on.
+                            FieldInfo switched = Resolve(() => m.Module.ResolveField((int)ops[i].Operand, TypeArgs(m), MethodArgs(m)));
+                            if (switched != null) found[switched.Module.Name + ":" + switched.MetadataToken + (ConstantOf(ops[i + 2]) == 1 ? " on" : " off")] = 1;
                             continue;
                         }
                         if (ops[i].Code == OpCodes.Ldfld && Callee(m, ops[i + 1]) is MethodBase toObject && toObject.Name == "get_gameObject"

@@ -628,6 +628,16 @@ namespace Drasaren.WelEvaluator
                 evaluatorEvent.SetEvaluationInProgress(true);
                 voiceEvaluator.EvaluateNote(i, mode, UserInputType.Audio, ref feedbackStatus, this);
                 bool decided = !evaluatorEvent.evaluationInProgress;
+                if (mode == EvaluationMode.waitForNote)
+                {
+                    // waiting for a sung note: each pass's result is told and forgotten, so the note is
+                    // heard again with the next frames (its singing time rises while it is held); the
+                    // one waiting for it decides when it is done
+                    if (decided)
+                        PublishEvaluated(i, mode);
+                    evaluatorEvent.resetEvaluation(false);
+                    return;
+                }
                 if (!decided)
                 {
                     evaluatorEvent.status = ExEventEvaluationStatus.notEvaluated;
