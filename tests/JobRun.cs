@@ -55,6 +55,9 @@ public abstract class JobRun : IDisposable
         EngineLoop.Reset();
         server.Dispose();
         Forget();
+        // The song data the game keeps for the process: this test's songs link to its server, gone now.
+        SongDataCache.Clear();
+        ExerciseDataLoader.ClearExerciseCache();
         unsetenv("PRIVAREN_INPUT_WAV");
         unsetenv("PRIVAREN_MIDI_INPUT");
         if (MidiInputFeeder.Instance != null) MidiInputFeeder.Instance.Dispose();
@@ -82,12 +85,12 @@ public abstract class JobRun : IDisposable
             .Invoke(null, new object[] { AudioEngine.Instance });
     }
 
-    // An account that has chosen the guitar and finished its onboarding.
-    protected GameServer.User Onboarded(string username, string password = "secret", string email = null)
+    // An account that has chosen the instrument (the guitar unless told) and finished its onboarding.
+    protected GameServer.User Onboarded(string username, string password = "secret", string email = null, string instrument = "guitar")
     {
         GameServer.User user = server.Store.AddUser(email ?? username + "@example.com", username, password);
-        user.LastInstrument = "guitar";
-        user.Onboarded.Add("guitar");
+        user.LastInstrument = instrument;
+        user.Onboarded.Add(instrument);
         return user;
     }
 

@@ -11,14 +11,6 @@ using Xunit;
 [Collection("Engine")]
 public class PlayJobTests : JobRun
 {
-    public override void Dispose()
-    {
-        base.Dispose();
-        // The song data the game keeps for the process: this test's songs link to its server, gone now.
-        SongDataCache.Clear();
-        ExerciseDataLoader.ClearExerciseCache();
-    }
-
     // Job: an onboarded guitarist whose best on "Open A" was 200 logs in, opens the song from the Songs tab and plays
     // it; the input plays both its notes right. The end screen counts the score the evaluation gave (two right notes,
     // four stars, a new highscore over the 200 it shows), the server keeps it, and the rate button opens the song's

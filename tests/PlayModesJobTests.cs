@@ -12,9 +12,7 @@ public class PlayModesJobTests : JobRun
     // instrument's seed song from the Songs tab ("Start here").
     void PlaySong(string instrument, string song, string wav = null, string midi = null)
     {
-        GameServer.User user = server.Store.AddUser("lee@example.com", "lee", "secret12");
-        user.LastInstrument = instrument;
-        user.Onboarded.Add(instrument);
+        Onboarded("lee", "secret12", instrument: instrument);
         Start(wav, midi);
         Texts(LogIn("lee", "secret12", 0));
         FramesUntil(() => MenuPage<MenuBar>.Visible.Value, 60);

@@ -14,8 +14,6 @@ public class SoundsGameplayJobTests : JobRun
     {
         base.Dispose();
         unsetenv("PRIVAREN_AUDIO_ROUTE");
-        SongDataCache.Clear();
-        ExerciseDataLoader.ClearExerciseCache();
     }
 
     // Starts the game (the guitar's cable on the headset jack when asked), signs in an onboarded guitarist and starts

@@ -614,40 +614,21 @@ namespace UnityEngine
         }
 
         /// <summary>Whether the code of the type (and of its game bases) switches the field's object both off and on.</summary>
-        static bool SwitchedOffAndOn(Type type, FieldInfo field)
-        {
-            string key = field.Module.Name + ":" + field.MetadataToken;
-            bool on = false, off = false;
-            for (Type t = type; t != null && !Cloner.IsEngineType(t) && t != typeof(object); t = t.BaseType)
-            {
-                on |= ReadIndices(t).ContainsKey(key + " on");
-                off |= ReadIndices(t).ContainsKey(key + " off");
-            }
-            return on && off;
-        }
+        static bool SwitchedOffAndOn(Type type, FieldInfo field) { return Marked(type, field, "on") && Marked(type, field, "off"); }
 
         /// <summary>Whether the code of the type (and of its game bases) reads whether the field's object is active.</summary>
-        static bool ActiveRead(Type type, FieldInfo field)
-        {
-            string key = field.Module.Name + ":" + field.MetadataToken + " active";
-            for (Type t = type; t != null && !Cloner.IsEngineType(t) && t != typeof(object); t = t.BaseType)
-                if (ReadIndices(t).ContainsKey(key)) return true;
-            return false;
-        }
+        static bool ActiveRead(Type type, FieldInfo field) { return Marked(type, field, "active"); }
 
         /// <summary>Whether the class's own code adds the field's object to one of its lists (`staves.Add(staffPrototype)`).</summary>
-        static bool UsedAsPart(Type type, FieldInfo field)
-        {
-            string key = field.Module.Name + ":" + field.MetadataToken + " part";
-            for (Type t = type; t != null && !Cloner.IsEngineType(t) && t != typeof(object); t = t.BaseType)
-                if (ReadIndices(t).ContainsKey(key)) return true;
-            return false;
-        }
+        static bool UsedAsPart(Type type, FieldInfo field) { return Marked(type, field, "part"); }
 
         /// <summary>Whether the code of the type (and of its game bases) reaches the parent of the field's object.</summary>
-        static bool ParentRead(Type type, FieldInfo field)
+        static bool ParentRead(Type type, FieldInfo field) { return Marked(type, field, "parent"); }
+
+        /// <summary>Whether the code of the type (or of a game base) does to the field what the mark names (ReadIndices' "field mark" keys).</summary>
+        static bool Marked(Type type, FieldInfo field, string mark)
         {
-            string key = field.Module.Name + ":" + field.MetadataToken + " parent";
+            string key = field.Module.Name + ":" + field.MetadataToken + " " + mark;
             for (Type t = type; t != null && !Cloner.IsEngineType(t) && t != typeof(object); t = t.BaseType)
                 if (ReadIndices(t).ContainsKey(key)) return true;
             return false;
