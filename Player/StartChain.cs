@@ -33,11 +33,12 @@ namespace Player
         /// <summary>The MainMenu scene's root behaviours (TextureHelper: the singleton holding the collections' stand-in
         /// textures, which nothing in the code makes; PrefabLinks: the singleton holding the prefabs that the song editor,
         /// the sheet music and the piano keys instantiate; MenuSpriteMap: the singleton holding the task badges that the
-        /// task cards show, which nothing in the code makes either; DeepLinkListener: the object the platform hands an
+        /// task cards show, which nothing in the code makes either; InstrumentIconMap: the singleton holding the instruments'
+        /// icons that the instrument buttons show, nor that; DeepLinkListener: the object the platform hands an
         /// opened link to, OnDeepLink, which nothing in the code makes; GameplayStatusNotifierController: the gameplay status
         /// notifier, which the gameplay's, the tuner's and the practice controls' code reach as a scene object and nothing
         /// makes).</summary>
-        public static readonly string[] RootBehaviours = { "PrivarenInitializer", "MenuManager", "PrivarenMenuManager", "TextureHelper", "PrefabLinks", "MenuSpriteMap", "DeepLinkListener", "GameplayStatusNotifierController" };
+        public static readonly string[] RootBehaviours = { "PrivarenInitializer", "MenuManager", "PrivarenMenuManager", "TextureHelper", "PrefabLinks", "MenuSpriteMap", "InstrumentIconMap", "DeepLinkListener", "GameplayStatusNotifierController" };
 
         /// <summary>The MainMenu scene's root object, found by its tag: the song editor puts its canvases under it
         /// (EditorUICanvas.Instance).</summary>
@@ -219,6 +220,7 @@ namespace Player
             if (ProjectContext == null) MakeProjectContext();
 
             var roots = new List<GameObject>();
+            var tablePrefabs = new List<Component>();
             foreach (Type type in Find(scene.RootBehaviours))
             {
                 var go = new GameObject(type.Name);
@@ -227,6 +229,7 @@ namespace Player
                 if (scene.PrefabTables.Contains(type.Name))
                 {
                     List<Component> prefabs = EngineLoop.FillPrefabPlaceholders(root);
+                    tablePrefabs.AddRange(prefabs);
                     GivePagesACanvas(prefabs);
                     GivePagesTheirParts(prefabs);
                 }
@@ -251,6 +254,8 @@ namespace Player
             context.NormalInstallerTypes = normal;
             List<ScriptableObjectInstaller> scriptable = Find(scene.ScriptableObjectInstallers)
                 .Select(t => (ScriptableObjectInstaller)ScriptableObject.CreateInstance(t)).ToList();
+            foreach (ScriptableObjectInstaller installer in scriptable)
+                FillAsset(installer, tablePrefabs, 2);
             context.ScriptableObjectInstallers = scriptable;
             log("SceneContext " + sceneName + ": installing " + Names(sceneInstallers.Select(i => i.GetType()).Concat(normal).Concat(scriptable.Select(s => s.GetType()))));
             context.Run();
@@ -309,6 +314,29 @@ namespace Player
             readonly Action<string> log;
             public PageLogger(Action<string> log) { this.log = log; }
             public void Opened(object page) { log("page opened: " + page.GetType().Name); }
+        }
+
+        /// <summary>
+        /// An asset's references (a ScriptableObject installer's: PrefabLinkInstaller's) are assets too: a ScriptableObject
+        /// field gets a blank asset of its type, filled the same way (MenuPrefabs, the page table as an asset, GuideHelper);
+        /// a component field the prefab of that type the scene's page table holds (the same page prefabs), else a blank prefab.
+        /// </summary>
+        static void FillAsset(ScriptableObject asset, List<Component> tablePrefabs, int depth)
+        {
+            for (Type type = asset.GetType(); type.Assembly.GetName().Name == "Assembly-CSharp"; type = type.BaseType)
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    Type fieldType = field.FieldType;
+                    if (field.GetValue(asset) != null || fieldType.IsAbstract || !field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) continue;
+                    if (typeof(ScriptableObject).IsAssignableFrom(fieldType) && depth > 0)
+                    {
+                        ScriptableObject held = ScriptableObject.CreateInstance(fieldType);
+                        FillAsset(held, tablePrefabs, depth - 1);
+                        field.SetValue(asset, held);
+                    }
+                    else if (typeof(Component).IsAssignableFrom(fieldType))
+                        field.SetValue(asset, tablePrefabs.FirstOrDefault(p => p != null && p.GetType() == fieldType) ?? EngineLoop.CreatePrefab(fieldType, field.Name));
+                }
         }
 
         /// <summary>Every page prefab has its own Canvas with its CanvasScaler (the page sorts, scales and shows through

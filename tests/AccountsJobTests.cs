@@ -155,8 +155,9 @@ screen");
         Assert.Contains("piano", user.Onboarded);
     }
 
-    // Job: the profile's settings: the social notifications switched off (kept on the server), then the instrument
-    // switched to the piano in the game settings: its syllabus too, and the piano's onboarding begins.
+    // Job: the profile's settings: the social notifications switched off (kept on the server); the daily goal page
+    // with the week's activity and the goal; then the instrument switched to the piano in the game settings: its
+    // syllabus too, and the piano's onboarding begins.
     [Fact]
     public void APlayerChangesNotificationsAndSwitchesTheInstrument()
     {
@@ -168,6 +169,11 @@ press NotificationsSettingsMenuPage.SocialSwitch.Toggle
 press NotificationsSettingsMenuPage.OnNotificationTypeToggled
 frames 10
 screen
+press TopMenuButton[Home].OnClicked
+press BottomMenuButton[Daily goal].OnClicked
+frames 30
+screen
+press TopMenuButton[Settings].OnClicked
 press BottomMenuButton[Game].OnClicked
 press GameSettingsMenuPage.SelectInstrument Piano
 frames 80
@@ -176,8 +182,31 @@ screen");
         GameServer.User user = server.Store.FindByEmailOrUsername("ann");
         Assert.DoesNotContain("social", user.NotificationTopics);
         Assert.Contains("wc", user.NotificationTopics);
+        Assert.Contains("    shows: \"This week\"", screens[1]);
+        Assert.Contains("    shows: \"Best: <b>0</b>\"", screens[1]);
         Assert.Equal("piano", user.LastInstrument);
-        Assert.Equal("OnboardingSkillsMenuPage", Top(screens[1]));
+        Assert.Equal("OnboardingSkillsMenuPage", Top(screens[2]));
+    }
+
+    // Job: another player's profile from the link that player shares: the public profile page with the player's name;
+    // followed (kept on the server); a link to a player the server does not have: the game's error pop-up.
+    [Fact]
+    public void APlayerOpensAnotherPlayersProfileAndFollows()
+    {
+        GameServer.User ann = Onboarded("ann");
+        GameServer.User bo = Onboarded("bo");
+        List<List<string>> screens = Run("ann", "link privaren://profile/" + bo.Id + @"
+frames 60
+screen
+press PublicProfileMenuPage.OnFollowToggled
+frames 20
+link privaren://profile/5eed000000000000000000ff
+frames 60
+screen");
+        Assert.Equal("PublicProfileMenuPage", Top(screens[0]));
+        Assert.Contains("    NameLabel: text \"bo\"", screens[0]);
+        Assert.Contains(bo.Id, ann.Following);
+        Assert.Equal("GenericErrorPopup", Top(screens[1]));
     }
 
     // Job: sign-in with Facebook, which the SDK's stand-in refuses: nobody is signed in and the start page stays, its

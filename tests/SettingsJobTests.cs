@@ -34,7 +34,7 @@ public class SettingsJobTests : JobRun
         Onboarded("ann");
         List<List<string>> screens = Run(LogIn("ann", frames: 90) + @"
 press TopMenuButton[Settings].OnClicked
-press GameSettingsMenuPage.SelectInstrument Bass
+press GameSettingsMenuPage.SelectInstrument Ukulele
 frames 30
 screen
 key Escape
@@ -138,6 +138,38 @@ screen");
         }
         Assert.Contains("    noteDurationVisualisationRow: active", screens[0]);
         Assert.Contains("Analytics: Sign Up group=" + ann.Group, log.ToString());
+    }
+
+    // Job: the server's announcement of changed terms reaches the account made: its notifications are fetched at the
+    // sign-in (the fetch refused before it does not hold them back) and the terms open; a cancelled confirmation opens
+    // them again, an agreed one marks the announcement read on the server.
+    [Fact]
+    public void ChangedTermsOpenAtSignInUntilAgreed()
+    {
+        server.Store.Settings["disabled_features"] = new System.Text.Json.Nodes.JsonArray("terms_of_service_screen");
+        List<List<string>> screens = Run(@"frames 30
+press AuthStartUpMenuPage.OnCreateAccountButtonClick
+type AuthSignUpMenuPage.EmailInput terry@example.com
+press AuthSignUpMenuPage.OnEmailEntered
+type AuthSignUpMenuPage.PasswordInput secret
+press AuthSignUpMenuPage.OnPasswordEntered
+type AuthSignUpMenuPage.UsernameInput terry
+press AuthSignUpMenuPage.OnUsernameEntered
+frames 90
+screen
+press TermsOfServiceMenuPage.OnAgreeClicked
+press GenericChoicePopup.OnButtonClicked 1
+frames 10
+screen
+press TermsOfServiceMenuPage.OnAgreeClicked
+press GenericChoicePopup.OnButtonClicked 0
+frames 30
+screen");
+        Assert.Equal("TermsOfServiceMenuPage", Top(screens[0]));
+        Assert.Contains("    MainText: text \"<b>PRIVAREN OY (LTD.) TERMS OF SERVICE</b>\"", screens[0]);
+        Assert.Equal("TermsOfServiceMenuPage", Top(screens[1]));
+        Assert.Equal("OnboardingInstrumentMenuPage", Top(screens[2]));
+        Assert.NotNull(server.Store.Notifications.Single(n => n.Type == "Announcement").Read);
     }
 
     // Job: a mission's action task runs its script: a sound, the next mission's page opened and moved, then it waits

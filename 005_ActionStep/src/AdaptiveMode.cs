@@ -63,11 +63,10 @@ public class AdaptiveMode : IDisposable, ITickable, IPlaybackRangeEndHandler
 
     public static bool ValidAdaptiveMode()
     {
-        // All three must hold: the static toggle, the level's AdaptiveMode flag and guitar as the
-        // instrument. LevelManager.CurrentLevel is dereferenced here, so it must exist whenever
-        // this runs.
-        return AdaptiveModeToggle && (bool)LevelManager.CurrentLevel.AdaptiveMode &&
-               UserSettingsManager.LegacyCurrentInstrument == Instrument.Guitar;
+        // All three must hold: the static toggle, the remote AdaptiveMode setting and guitar as
+        // the instrument.
+        return AdaptiveModeToggle && (bool)VariableDeclarations.Retention.AdaptiveMode &&
+               ProfileManager.CurrentInstrument == Instrument.Guitar;
     }
 
     private readonly CompositeDisposable subscriptions = new CompositeDisposable();
@@ -97,7 +96,7 @@ public class AdaptiveMode : IDisposable, ITickable, IPlaybackRangeEndHandler
             ScoringHandler.Instance.AdaptiveMode = this;
             // Dispose removes this handler; without that the score calculator would keep this
             // instance alive and keep changing playback speed.
-            ScoringHandler.Instance.ScoreCalculator.MultiplierChanged += RefreshMultiplier;
+            ScoringHandler.Instance.ScoreCalculator.MultiplierChanged += HandleMultiplierChanged;
         }
 
         tabBlocks = GetGuitarTabTrack();
@@ -116,7 +115,7 @@ public class AdaptiveMode : IDisposable, ITickable, IPlaybackRangeEndHandler
     {
         if (ScoringHandler.Instance != null)
         {
-            ScoringHandler.Instance.ScoreCalculator.MultiplierChanged -= RefreshMultiplier;
+            ScoringHandler.Instance.ScoreCalculator.MultiplierChanged -= HandleMultiplierChanged;
         }
 
         subscriptions.Dispose();
@@ -174,6 +173,11 @@ public class AdaptiveMode : IDisposable, ITickable, IPlaybackRangeEndHandler
         TextAnnotationPopup.Hide();
 
         exerciseSong.UpdatePhrasePlaybackRange(exerciseSong.GetSectionsRange());
+    }
+
+    private void HandleMultiplierChanged(object sender, EventArgs e)
+    {
+        RefreshMultiplier(((ScoreCalculator)sender).Multiplier);
     }
 
     // Sets the playback speed according to the score multiplier
@@ -369,8 +373,8 @@ public class AdaptiveMode : IDisposable, ITickable, IPlaybackRangeEndHandler
                     CurrentPhrasePassed = true;
 
                     // Play a sound effect to represent the phrase success
-                    SoundEffectAudioFile generatedSoundEffectAudioFile = AudioResourceInitializer.FindSoundEffectAudioFile(AudioEngine.Instance, AudioResourceInitializer.SoundEffectType.GenericSuccess);
-                    generatedSoundEffectAudioFile.Play(VolumeConfig.SoundEffectVolume, false, false);
+                    NativeAudioClip generatedSoundEffectAudioFile = SoundClips.LoadSoundClip(AudioEngine.Instance, SoundClips.ClipId.GenericSuccess);
+                    generatedSoundEffectAudioFile.Play(PrivarenSettings.SoundEffectVolume, false, false);
                 }
             }
         }

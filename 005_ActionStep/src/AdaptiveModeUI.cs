@@ -15,10 +15,10 @@ public class AdaptiveModeUI : MenuPage<AdaptiveModeUI>
 
     private AdaptiveModeUIInstanceData args;
     private VoiceEvaluator voiceEvaluator;
-    private BackingTrackStateProvider backingTrackStateProvider;
+    private IBackingTrackStateProvider backingTrackStateProvider;
 
     [Inject]
-    void Initialize(BackingTrackStateProvider backingTrackStateProvider)
+    void Initialize(IBackingTrackStateProvider backingTrackStateProvider)
     {
         this.backingTrackStateProvider = backingTrackStateProvider;
     }

@@ -6,17 +6,17 @@ using UnityEngine;
 /// Turns "/adaptive &lt;type&gt;" annotations into adaptive feature events at the annotation's
 /// time.
 /// </summary>
-public class AnnotationChartSource : ChartSourceBase
+public class AnnotationChartSource : AnnotationProcessingBase
 {
     private const string AnnotationIdentifier = "/adaptive";
     private const string TempoAnnotationIdentifier = "tempo";
     private const string PhraseAnnotationIdentifier = "phrase";
 
-    private readonly IObserver<Loops3dFbExternalSyncManager.AdaptiveFeature> adaptiveFeatureObserver;
+    private readonly IObserver<GPT_Events.AdaptiveModeMessage> adaptiveFeatureObserver;
 
-    public AnnotationChartSource(IObserver<Loops3dFbExternalSyncManager.AdaptiveFeature> adaptiveFeatureObserver)
-    :base(new []{ AnnotationIdentifier })
+    public AnnotationChartSource(IObserver<GPT_Events.AdaptiveModeMessage> adaptiveFeatureObserver)
     {
+        _prefixes = new []{ AnnotationIdentifier };
         this.adaptiveFeatureObserver = adaptiveFeatureObserver;
     }
     
@@ -38,17 +38,17 @@ public class AnnotationChartSource : ChartSourceBase
         
         // The prefix is not checked for a word boundary, so "/adaptiveX tempo" also matches.
         string activeType = annotation.Substring(annotation.IndexOf(' ')).Trim().ToLower();
-        AdaptiveTempoSync.AdaptiveFeatureType type = AdaptiveTempoSync.AdaptiveFeatureType.None;
+        AdaptiveMode.AdaptivePlaybackType type = AdaptiveMode.AdaptivePlaybackType.None;
         if (activeType == PhraseAnnotationIdentifier)
         {
-            type = AdaptiveTempoSync.AdaptiveFeatureType.Phrase;
+            type = AdaptiveMode.AdaptivePlaybackType.Phrase;
         }
         else if (activeType == TempoAnnotationIdentifier)
         {
-            type = AdaptiveTempoSync.AdaptiveFeatureType.Tempo;
+            type = AdaptiveMode.AdaptivePlaybackType.Tempo;
         }
 
         // Unrecognised types are still sent, as None.
-        adaptiveFeatureObserver.OnNext(new Loops3dFbExternalSyncManager.AdaptiveFeature(type, CurrentAnnotation.Value.Time));
+        adaptiveFeatureObserver.OnNext(new GPT_Events.AdaptiveModeMessage(type, CurrentAnnotation.Value.Time));
     }
 }

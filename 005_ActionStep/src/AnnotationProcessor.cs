@@ -100,7 +100,9 @@ public static partial class AnnotationProcessor
 
             new StringHighlightAnnotationProcessor(_stringHighlightChanged),
 
-            new UsePracticeSectionProcessor(_currentKeytimeChanged, _receivedEvaluationBuffer, _interactiveVideoStatusChanged)
+            new UsePracticeSectionProcessor(_currentKeytimeChanged, _receivedEvaluationBuffer, _interactiveVideoStatusChanged),
+
+            new AnnotationChartSource(GPT_Events.AdaptiveMode)
         };
     }
 

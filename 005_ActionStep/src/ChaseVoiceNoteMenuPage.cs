@@ -47,6 +47,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
     private bool activityIsAccepted;
 
     private VoiceExerciseRunner exerciseRunner;
+    private bool testExercise;
 
     private ISynth sustainedSynth;
 
@@ -70,11 +71,26 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         Instance.ShowInstance(task);
     }
 
+    /// <summary>
+    /// A test run of steps made in the editor (ChaseVoiceNoteEditorMenuPage), with no task: a test run closes at the
+    /// end without keeping a result.
+    /// </summary>
+    public static void ShowStandalone(TrainingPianoRollRangeComputer chaseData, bool testExercise = false)
+    {
+        if (Visible.Value)
+        {
+            return;
+        }
+        CreateInstance();
+        Instance.testExercise = testExercise;
+        Instance.ShowInstance(null, chaseData);
+    }
+
     private void ShowInstance(
-        MinigameTask task)
+        MinigameTask task, TrainingPianoRollRangeComputer chaseData = null)
     {
         Initialize(task);
-        data = task.GameData as TrainingPianoRollRangeComputer;
+        data = chaseData ?? task.GameData as TrainingPianoRollRangeComputer;
 
         currentStepIndex = 0;
         // The visible MIDI range is read once per exercise and shared by all steps for note layout
@@ -528,6 +544,11 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
 
     private void FinishMinigame(TrainingStepEvaluation exerciseCompletion)
     {
+        if (testExercise)
+        {
+            Hide();
+            return;
+        }
         task.SetTaskStatus(exerciseCompletion.Completion, exerciseCompletion.Stars, true, true, false);
         MinigameEndMenuPage.Show(task);
         // The end content is optional. Stars and completion are passed only if the end page has

@@ -287,7 +287,7 @@ public class CreateContentMenuPage : SimpleMenuPage<CreateContentMenuPage>
     /// <summary>
     /// The field names must match the server's JSON keys "data_base64" and "format".
     /// </summary>
-    private class GpxProcessorResponse {
+    public class GpxProcessorResponse {
         [JsonProperty("data_base64")]
         public string Base64DataString;
         

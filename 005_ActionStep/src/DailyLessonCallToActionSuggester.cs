@@ -6,18 +6,15 @@ using Privaren.Models;
 /// Picks up to three on-screen actions for the daily lesson. Finished or path-selection stages
 /// always get Continue alone.
 /// </summary>
-public class DailyLessonCallToActionSuggester : CallToActionSuggester
+public class DailyLessonCallToActionSuggester : SongActionSuggester
 {
-    private readonly GuidedPracticeUnitCycle stageCycle;
     private readonly Func<bool> isContinuingPrevious;
-    private readonly Func<SongOverviewAndEndMenuPage.LessonState> lessonStateEvaluator;
+    private readonly Func<SongOverviewAndEndMenuPage.DisplayMode> lessonStateEvaluator;
 
     public DailyLessonCallToActionSuggester(
-        GuidedPracticeUnitCycle stageCycle,
         Func<bool> isContinuingPrevious,
-        Func<SongOverviewAndEndMenuPage.LessonState> lessonStateEvaluator)
+        Func<SongOverviewAndEndMenuPage.DisplayMode> lessonStateEvaluator)
     {
-        this.stageCycle = stageCycle;
         this.isContinuingPrevious = isContinuingPrevious;
         this.lessonStateEvaluator = lessonStateEvaluator;
     }
@@ -32,64 +29,64 @@ public class DailyLessonCallToActionSuggester : CallToActionSuggester
         }
     }
 
-    private GuidedPracticeUnit CurrentStage => stageCycle.CurrentStage;
+    private DailyLessonStage CurrentStage => DailyLesson.CurrentStage;
 
-    private Task CurrentTask => stageCycle.CurrentStage.LatestTask;
+    private Task CurrentTask => CurrentStage.LatestTask;
 
-    private DailyLessonTaskCompletion CurrentTaskCompletion => stageCycle.GetInLessonCompletionForTask(CurrentTask);
+    private DailyLessonTaskCompletion CurrentTaskCompletion => DailyLesson.TaskRepository.GetCompletion(CurrentTask);
 
     private bool CanSkip => CurrentStage.CanUserSkip.Value;
 
-    private bool IsCurrentTaskASong => CurrentTask is Song;
+    private bool IsCurrentTaskASong => CurrentTask is SongTask;
 
-    public override UniRx.Tuple<CallToAction.Action, CallToAction.Action, CallToAction.Action> GetCallToAction()
+    public override UniRx.Tuple<SongActionSuggestion, SongActionSuggestion, SongActionSuggestion> GetCallToAction()
     {
         if (ShouldMoveForward)
         {
-            return UniRx.Tuple.Create(CallToAction.Action.Continue, CallToAction.Action.None, CallToAction.Action.None);
+            return UniRx.Tuple.Create(SongActionSuggestion.Continue, SongActionSuggestion.None, SongActionSuggestion.None);
         }
 
         // With no game played yet, offer Play first, Practice only for songs, and Skip only when
         // the stage allows it.
-        if (lessonStateEvaluator() == SongOverviewAndEndMenuPage.LessonState.NoGame)
+        if (lessonStateEvaluator() == SongOverviewAndEndMenuPage.DisplayMode.Overview)
         {
             return UniRx.Tuple.Create(
-                CallToAction.Action.Play,
-                IsCurrentTaskASong ? CallToAction.Action.Practice : CallToAction.Action.None,
-                CanSkip ? CallToAction.Action.Skip : CallToAction.Action.None);
+                SongActionSuggestion.Play,
+                IsCurrentTaskASong ? SongActionSuggestion.Practice : SongActionSuggestion.None,
+                CanSkip ? SongActionSuggestion.Skip : SongActionSuggestion.None);
         }
 
         return base.GetCallToAction();
     }
 
-    protected override CallToAction.Action GetPrimarySuggestion()
+    protected override SongActionSuggestion GetPrimarySuggestion()
     {
         return IsCurrentTaskASong ? GetSongPrimarySuggestion() : GetExercisePrimarySuggestion();
     }
 
-    protected override CallToAction.Action GetSecondarySuggestion(CallToAction.Action primarySuggestion)
+    protected override SongActionSuggestion GetSecondarySuggestion(SongActionSuggestion primarySuggestion)
     {
         return IsCurrentTaskASong ? GetSongSecondarySuggestion(primarySuggestion) : GetExerciseSecondarySuggestion();
     }
 
-    protected override CallToAction.Action GetTertiarySuggestion(
-        CallToAction.Action primarySuggestion, CallToAction.Action secondarySuggestion)
+    protected override SongActionSuggestion GetTertiarySuggestion(
+        SongActionSuggestion primarySuggestion, SongActionSuggestion secondarySuggestion)
     {
         // Continue as primary already moves on, so a third button would be redundant.
-        if (primarySuggestion.Type == CallToAction.ActionType.Continue)
+        if (primarySuggestion.Type == SongActionType.Continue)
         {
-            return CallToAction.Action.None;
+            return SongActionSuggestion.None;
         }
 
         return CurrentTaskCompletion.IsCompleted
-            ? CallToAction.Action.Continue
-            : (CanSkip ? CallToAction.Action.Skip : CallToAction.Action.None);
+            ? SongActionSuggestion.Continue
+            : (CanSkip ? SongActionSuggestion.Skip : SongActionSuggestion.None);
     }
 
-    private CallToAction.Action GetSongPrimarySuggestion()
+    private SongActionSuggestion GetSongPrimarySuggestion()
     {
-        CallToAction.Action unsupportedPrimarySuggestion = GetUnsupportedPrimarySuggestion();
-        if (unsupportedPrimarySuggestion.Type != CallToAction.ActionType.None)
+        SongActionSuggestion unsupportedPrimarySuggestion = GetStatusSuggestion();
+        if (unsupportedPrimarySuggestion.Type != SongActionType.None)
         {
             return unsupportedPrimarySuggestion;
         }
@@ -102,40 +99,40 @@ public class DailyLessonCallToActionSuggester : CallToActionSuggester
                 // In the Learn stage a fresh start with no stars suggests Practice. When resuming
                 // an unfinished task it suggests Play; otherwise PlayAgain.
                 return CurrentStage.Key == DailyLessonKey.Learn && !isContinuingPrevious()
-                    ? CallToAction.Action.Practice
-                    : (isContinuingPrevious() && !CurrentTaskCompletion.IsCompleted) ? CallToAction.Action.Play : CallToAction.Action.PlayAgain;
+                    ? SongActionSuggestion.Practice
+                    : (isContinuingPrevious() && !CurrentTaskCompletion.IsCompleted) ? SongActionSuggestion.Play : SongActionSuggestion.PlayAgain;
 
             case 1:
-                return (isContinuingPrevious() && !CurrentTaskCompletion.IsCompleted) ? CallToAction.Action.Play : CallToAction.Action.PlayAgain;
+                return (isContinuingPrevious() && !CurrentTaskCompletion.IsCompleted) ? SongActionSuggestion.Play : SongActionSuggestion.PlayAgain;
 
             // Four stars carries the perfect classification. Two, three or any other count falls
             // to plain Continue.
             case 4:
-                return CallToAction.Action.WithClassification(CallToAction.Action.Continue, LessonQualityClassifier.Classification.SES_Perfect);
+                return SongActionSuggestion.Customize(SongActionSuggestion.Continue, Voiceovers.Voice.SES_Perfect);
 
             default:
-                return CallToAction.Action.Continue;
+                return SongActionSuggestion.Continue;
         }
     }
 
-    private CallToAction.Action GetExercisePrimarySuggestion()
+    private SongActionSuggestion GetExercisePrimarySuggestion()
     {
-        return CurrentTaskCompletion.IsCompleted ? CallToAction.Action.Continue : CallToAction.Action.PlayAgain;
+        return CurrentTaskCompletion.IsCompleted ? SongActionSuggestion.Continue : SongActionSuggestion.PlayAgain;
     }
 
-    private CallToAction.Action GetSongSecondarySuggestion(CallToAction.Action primarySuggestion)
+    private SongActionSuggestion GetSongSecondarySuggestion(SongActionSuggestion primarySuggestion)
     {
-        if (primarySuggestion.Type == CallToAction.ActionType.Play)
+        if (primarySuggestion.Type == SongActionType.Play)
         {
             // Practice sits beside Play only when resuming an unfinished task.
-            return (isContinuingPrevious() && !CurrentTaskCompletion.IsCompleted) ? CallToAction.Action.Practice : CallToAction.Action.None;
+            return (isContinuingPrevious() && !CurrentTaskCompletion.IsCompleted) ? SongActionSuggestion.Practice : SongActionSuggestion.None;
         }
 
-        return CallToAction.Action.PlayAgain;
+        return SongActionSuggestion.PlayAgain;
     }
 
-    private CallToAction.Action GetExerciseSecondarySuggestion()
+    private SongActionSuggestion GetExerciseSecondarySuggestion()
     {
-        return CurrentTaskCompletion.IsCompleted ? CallToAction.Action.PlayAgain : CallToAction.Action.None;
+        return CurrentTaskCompletion.IsCompleted ? SongActionSuggestion.PlayAgain : SongActionSuggestion.None;
     }
 }

@@ -19,7 +19,8 @@ public class ExerciseAudioTrack : BackingTrackPlayer
         NotPaused,
         StepModePause,
         ManualPause,
-        ManualPauseFromStepMode
+        ManualPauseFromStepMode,
+        PhrasePause
     };
     private ExerciseAudioPauseState pauseState = ExerciseAudioPauseState.NotPaused;
 
@@ -52,6 +53,10 @@ public class ExerciseAudioTrack : BackingTrackPlayer
             if (underlyingState == PlaybackState.PausedForStepMode && pauseState == ExerciseAudioPauseState.StepModePause)
             {
                 return PlaybackState.Paused;   // Currently stepping while paused, only one frame will get rendered.
+            }
+            if (underlyingState == PlaybackState.Paused && pauseState == ExerciseAudioPauseState.PhrasePause)
+            {
+                return PlaybackState.PausedForPhrase;
             }
             return underlyingState;
         }
@@ -172,6 +177,21 @@ public class ExerciseAudioTrack : BackingTrackPlayer
     public override void Pause()
     {
         Pause(false);
+    }
+
+    /// <summary>
+    /// Pauses the backing track while the player goes through a phrase at their own pace: the song
+    /// counts as PausedForPhrase and is still listened to. false plays it on.
+    /// </summary>
+    public void PauseForPhrase(bool pause)
+    {
+        if (!pause)
+        {
+            Play();
+            return;
+        }
+        base.Pause();
+        pauseState = ExerciseAudioPauseState.PhrasePause;
     }
 
     public void SeekPlaybackPosition(TimeSpan playbackPosition, bool canBePaused, bool resetExerciseEvaluation)

@@ -68,7 +68,7 @@ public static class ExerciseDataLoader
         cache.Clear();
     }
 
-    private static ExerciseDataNew ParseBytesEfToExerciseData(Song song, byte[] bytes)
+    public static ExerciseDataNew ParseBytesEfToExerciseData(Song song, byte[] bytes)
     {
         GpFile file = GuitarProFileTool.ImportGuitarProData(bytes);
 
@@ -88,7 +88,7 @@ public static class ExerciseDataLoader
         return exerciseData;
     }
 
-    private static ExerciseDataNew ParseBytesMxlToExerciseData(Song song, byte[] bytes)
+    public static ExerciseDataNew ParseBytesMxlToExerciseData(Song song, byte[] bytes)
     {
         byte[] musicXmlBytes = Utilities.ExtractMusicXmlFromCompressedMxl(bytes);
         var musicXmlContent = PrivarenMusicXmlParser.GetXmlDocumentFromXmlBytes(musicXmlBytes);

@@ -47,7 +47,7 @@ public partial class ExerciseSong
             ListenOutsideSong();
             return;
         }
-        if (exercise == null || track.PlaybackState != PlaybackState.Playing)
+        if (exercise == null || (track.PlaybackState != PlaybackState.Playing && track.PlaybackState != PlaybackState.PausedForPhrase))
         {
             DropCapturedInput();
             return;
@@ -146,9 +146,20 @@ public partial class ExerciseSong
     {
         ExerciseAudioTrack track = exerciseAudioTrack;
         // A note-off comes as velocity 0; only presses are played notes.
-        if (track == null || midiEvent.Velocity == 0 || track.PlaybackState != PlaybackState.Playing)
+        if (track == null || midiEvent.Velocity == 0 || (track.PlaybackState != PlaybackState.Playing && track.PlaybackState != PlaybackState.PausedForPhrase))
             return;
         welEvaluator.AddMidiNote(SongTimeAt(track, midiEvent.TimeStamp), midiEvent.MidiNote, midiEvent.Velocity);
+    }
+
+    /// <summary>
+    /// Paused for a phrase, the song stands at the event the evaluator waits for, so that what is
+    /// played now is heard at that event.
+    /// </summary>
+    private void MoveToWaitedEvent(AutoPauseArgs args)
+    {
+        ExerciseAudioTrack track = exerciseAudioTrack;
+        if (track != null && args.Waiting && track.PlaybackState == PlaybackState.PausedForPhrase)
+            track.SeekPlaybackPosition(args.Event.Time.Start, true);
     }
 
     /// <summary>Input captured while the song is not playing (paused, stopped, sought) is not played along with it.</summary>

@@ -24,10 +24,10 @@ public partial class ExerciseSong
         GetExerciseAudioTrack().Play(smoothFadeIn);
     }
 
-    /// <summary>Moves the audio track to the start of the playback range, evaluation reset.</summary>
+    /// <summary>Moves the audio track to the start of the part being played (a phrase, or the playback range), evaluation reset.</summary>
     public void ResetPlaybackPosition()
     {
-        GetExerciseAudioTrack().SeekPlaybackPosition(PlaybackRange.Start, true, true);
+        GetExerciseAudioTrack().SeekPlaybackPosition(ActivePlaybackRange.Start, true, true);
     }
 
     /// <summary>Plays the song from the start of its playback range.</summary>

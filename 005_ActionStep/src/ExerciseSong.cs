@@ -49,6 +49,7 @@ public partial class ExerciseSong : MonoBehaviour
     private void Awake()
     {
         welEvaluator = new WelEvaluator(AudioEngine.SampleRate);
+        welEvaluator.WaitingForEventChanged.Subscribe(MoveToWaitedEvent);
         initializedSong = this;
         var waiting = songAndEvaluatorInitialized;
         songAndEvaluatorInitialized = null;
@@ -71,6 +72,12 @@ public partial class ExerciseSong : MonoBehaviour
     public WelEvaluator GetWelEvaluator()
     {
         return welEvaluator;
+    }
+
+    /// <summary>The evaluator of the sung notes, the one this song's evaluator hears a singer with.</summary>
+    public VoiceEvaluator GetVoiceEvaluator()
+    {
+        return welEvaluator.VoiceEvaluator;
     }
 
     /// <summary>The input the evaluator listens to (microphone or MIDI).</summary>
@@ -161,6 +168,20 @@ public partial class ExerciseSong : MonoBehaviour
     /// <summary>The part of the song that plays: the span of its time sections.</summary>
     public TimeRange PlaybackRange { get; private set; }
 
+    private TimeRange? phrasePlaybackRange;
+
+    /// <summary>The part being played now: the phrase range while one is set, else the PlaybackRange.</summary>
+    public TimeRange ActivePlaybackRange
+    {
+        get { return phrasePlaybackRange ?? PlaybackRange; }
+    }
+
+    /// <summary>Narrows what is being played to a phrase (or another part of the song).</summary>
+    public void UpdatePhrasePlaybackRange(TimeRange range)
+    {
+        phrasePlaybackRange = range;
+    }
+
     public int GetSectionsCount()
     {
         return exercise == null || exercise.TimeSections == null ? 0 : exercise.TimeSections.Count;
@@ -214,6 +235,7 @@ public partial class ExerciseSong : MonoBehaviour
     public void UpdateSongPlaybackRange(bool changeLoopTimes)
     {
         PlaybackRange = GetSectionsRange();
+        phrasePlaybackRange = null;
     }
 
     /// <summary>Only the given events are evaluated; null evaluates them all.</summary>
@@ -238,6 +260,27 @@ public partial class ExerciseSong : MonoBehaviour
         evaluatedSongTime = TimeSpan.Zero;
         welEvaluator.ClearMidiBuffer();
         DropCapturedInput();
+    }
+
+    /// <summary>
+    /// Starts the evaluation again at the audio track's position: the events from there on are
+    /// forgotten, so they are played again. keepEarlierResults leaves the results before the
+    /// position as they were (a part played again); otherwise every result is forgotten.
+    /// </summary>
+    public void ResetExerciseAtPlaybackPosition(bool keepEarlierResults)
+    {
+        TimeSpan position = GetExerciseAudioTrack().CurrentPlaybackPosition;
+        if (keepEarlierResults)
+        {
+            welEvaluator.ResetEvaluationFrom(position);
+            welEvaluator.ClearMidiBuffer();
+            DropCapturedInput();
+        }
+        else
+        {
+            ResetExerciseEvaluation();
+        }
+        evaluatedSongTime = position;
     }
 
     /// <summary>In step mode the song waits at each event until the user plays it.</summary>

@@ -7,16 +7,12 @@ using UniRx;
 using UniRx.Triggers;
 using UnityEngine;
 using UnityEngine.UI;
-using Privaren.DailyMissions;
-using Privaren.Menu.Suggestions;
-using Privaren.Menu.TaskOverview;
 using Privaren.Models;
-using PrivarenLib.ChordLib;
 
 public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonStageMenuPage>
 {
     [SerializeField]
-    private SongOverviewBase songOverviewPrefab;
+    private SongOverview songOverviewPrefab;
     [SerializeField]
     private MinigameTaskUIBase miniGameOverviewPrefab;
     [SerializeField]
@@ -87,7 +83,7 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
     private SongOverviewAndEndMenuPage.DisplayMode displayMode;
     private TaskUI taskOverview;
     private ScoreWidget scoreWidget;
-    private SuggestionManager suggestionManager;
+    private DailyLessonCallToActionSuggester suggestionManager;
     private OutcomeFeedbackHelper feedbackHelper;
 
     private RectTransform bottomButtonRoot;
@@ -102,9 +98,9 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
     private TimeSpan delayBeforeScoreAnimation = TimeSpan.Zero;
     private TimeSpan delayBeforeAudioFeedback = TimeSpan.Zero;
 
-    private InLessonCompletion InLessonCompletionForLatestTask
+    private DailyLessonTaskCompletion InLessonCompletionForLatestTask
     {
-        get { return lessonController.GetInLessonCompletionForTask(stage.LatestTask); }
+        get { return DailyLesson.TaskRepository.GetCompletion(stage.LatestTask); }
     }
 
     private string AnalyticsSource
@@ -119,7 +115,7 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
         TaskUI.TaskPlayStartedEvent += OnTaskStarted;
 
         scoringHandler = ScoringHandler.Instance;
-        suggestionManager = new SuggestionManager(lessonController, () => StaticTask.Latest.Part.HasValue, () => displayMode);
+        suggestionManager = new DailyLessonCallToActionSuggester(() => StaticTask.Latest.Part.HasValue, () => displayMode);
 
         scoreWidget = widgetWrapper.InstantiateAndPrepare<ScoreWidget>(scoreWidgetPrefab, false);
         bottomButtonRoot = bottomButtonsCanvasGroup.transform as RectTransform;
@@ -132,9 +128,9 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
         lifetimeDisposables.Add(refresh.Take(1).Zip(
             Observable.Merge(
                 this.OnEnableAsObservable(),
-                Observable.FromEvent(
-                    h => VideoTaskUI.VideoTaskPlaybackFinished += h,
-                    h => VideoTaskUI.VideoTaskPlaybackFinished -= h)).Take(1),
+                Observable.FromEvent<TutorialVideoTask>(
+                    h => VideoTaskUI.OnVideoClosed += h,
+                    h => VideoTaskUI.OnVideoClosed -= h).AsUnitObservable()).Take(1),
             (r, _) => Unit.Default).First().Repeat().Subscribe(_ => Refresh(true)));
 
         doOnErrorButton.onClick.AddListener(() =>
@@ -163,7 +159,7 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
         Build(Observer.Create<Unit>(_ => { }, Populate));
     }
 
-    protected override void OnEnable()
+    private void OnEnable()
     {
         // Runs on every enable, including when the page comes back after a task has been played.
         stage.SaveScreenshot();
@@ -205,7 +201,7 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
         {
             PopulateSongHeaderFromTask(songTask);
 
-            ownerButton.Initialize(songTask.SongData.OwnerData, MenuSource.GuidedLesson);
+            ownerButton.Initialize(songTask.SongData.OwnerData, Analytics.Source.GuidedLesson);
             favoriteButton.Initialize(songTask.SongData.IsFavoriteSong, () => FavoriteButton.ToggleFavoriteStatus(songTask.SongData, AnalyticsSource));
 
             favoriteButton.gameObject.SetActive(true);
@@ -253,7 +249,7 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
         {
             // Hide controls & continue flow on completed non-song tasks
             ShowControls(false);
-            perTaskDisposables.Add(Observable.Timer(TimeSpan.FromSeconds(0.5)).Subscribe(_ => OnActionSuggestionSelected(SongActionSuggestionOption.Continue)));
+            perTaskDisposables.Add(Observable.Timer(TimeSpan.FromSeconds(0.5)).Subscribe(_ => OnActionSuggestionSelected(SongActionSuggestion.Continue)));
         }
         else
         {
@@ -261,7 +257,7 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
         }
     }
 
-    protected override void EvalProgress(NeighborTask task, InLessonCompletion completion)
+    protected override void EvalProgress(Task task, DailyLessonTaskCompletion completion)
     {
         // Override intentionally empty
     }
@@ -315,7 +311,7 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
         {
             // When the stage has no further task, the stage is exited and the observable never
             // completes, so Populate is not called.
-            if (stage.Feed())
+            if (stage.UpdateTasks())
             {
                 Build(o);
             }
@@ -365,7 +361,7 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
         overviewRefreshHandler = builder.Item2;
     }
 
-    private Tuple<IObservable<TaskUI>, Action> InstantiateAndPrepareTaskOverview(NeighborTask task)
+    private Tuple<IObservable<TaskUI>, Action> InstantiateAndPrepareTaskOverview(Task task)
     {
         var taskItem = default(Tuple<IObservable<TaskUI>, Action>);
 
@@ -375,14 +371,14 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
         task.Match(
             (SongTask t) => taskItem = InstantiateAndPrepareSongOverview(t),
             (MinigameTask t) => taskItem = InstantiateAndPrepareMinigameOverview(t),
-            (ExerciseTask t) => taskItem = InstantiateAndPrepareMinigameOverview(t),
-            (VideoTask t) =>
+            (ActionTask t) => taskItem = InstantiateAndPrepareMinigameOverview(t),
+            (TutorialVideoTask t) =>
             {
                 var w = taskOverviewWrapper.InstantiateAndPrepare<VideoTaskUIBase>(videoOverviewPrefab, true);
                 w.Initialize(t);
                 assign(w, null);
             },
-            (SkillTestTask t) =>
+            (SkilltestMissionTask t) =>
             {
                 var w = taskOverviewWrapper.InstantiateAndPrepare<SkillTestTaskUIBase>(skillTestOverviewPrefab, true);
                 w.Initialize(t);
@@ -395,13 +391,13 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
 
     private Tuple<IObservable<TaskUI>, Action> InstantiateAndPrepareSongOverview(SongTask task)
     {
-        var overview = taskOverviewWrapper.InstantiateAndPrepare<SongOverviewBase>(songOverviewPrefab, true);
+        var overview = taskOverviewWrapper.InstantiateAndPrepare<SongOverview>(songOverviewPrefab, true);
 
         return Tuple.Create<IObservable<TaskUI>, Action>(Observable.Create<TaskUI>(o =>
         {
             // The song overview counts as ready only once its contextual actions have loaded; on
             // failure the half-built overview is destroyed and the error is passed on.
-            overview.Initialize(task, SongOverviewBase.DisplayType.NoDetails, Observer.Create<SongContextualActionResult>(result =>
+            overview.Initialize(task, SongOverview.SongOverviewMode.NoDetails, Observer.Create<SongContextualActionResult>(result =>
             {
 #pragma warning disable 618
                 extrasButton.Initialize(result, task, SongContextualActions, AnalyticsSource);
@@ -425,14 +421,14 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
             // When the stage has moved forward, the end screen omits progress info.
             if (suggestionManager.ShouldMoveForward)
             {
-                overview.Initialize(task.SongData, SongOverviewBase.DisplayType.EndScreen, StaticTask.Latest.Part);
+                overview.Initialize(task.SongData, SongOverview.SongOverviewMode.EndScreen, StaticTask.Latest.Part);
             }
             else
             {
                 // Initialize End screen overview w/ progress info
                 overview.Initialize(
                     task.SongData,
-                    SongOverviewBase.DisplayType.EndScreen,
+                    SongOverview.SongOverviewMode.EndScreen,
                     StaticTask.Latest.Part,
                     null,
                     InLessonCompletionForLatestTask.IsCompleted ? 1 : 0);
@@ -454,7 +450,7 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
         });
     }
 
-    private Tuple<IObservable<TaskUI>, Action> InstantiateAndPrepareMinigameOverview(NeighborTask task)
+    private Tuple<IObservable<TaskUI>, Action> InstantiateAndPrepareMinigameOverview(Task task)
     {
         var overview = taskOverviewWrapper.InstantiateAndPrepare<MinigameTaskUIBase>(miniGameOverviewPrefab, true);
         overview.Initialize(task);
@@ -515,22 +511,22 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
         feedbackHelper.WaitBeforePlayingAudioFeedback(delayBeforeAudioFeedback);
     }
 
-    private void OnActionSuggestionButtonClicked(SongActionSuggestionOption option)
+    private void OnActionSuggestionButtonClicked(SongActionSuggestion option)
     {
         TrackAnalyticsForActionSuggestionButtonClicked(option, stage.LatestTask);
 
         OnActionSuggestionSelected(option);
     }
 
-    private void OnActionSuggestionSelected(SongActionSuggestionOption option)
+    private void OnActionSuggestionSelected(SongActionSuggestion option)
     {
         switch (option.Type)
         {
-            case SongActionSuggestionType.Play:
+            case SongActionType.Play:
                 taskOverview.OnPlayClicked();
                 break;
-            case SongActionSuggestionType.Practice:
-                var songOverview = taskOverview as SongOverviewBase;
+            case SongActionType.Practice:
+                var songOverview = taskOverview as SongOverview;
                 if (songOverview != null)
                 {
                     songOverview.PlaySong(new SongStartupOptions { StartInPracticeMode = true, WasStartedFromGuidedLesson = true });
@@ -540,7 +536,7 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
                     Log.Error("Offering 'Practice' for a non-song Task.");
                 }
                 break;
-            case SongActionSuggestionType.Continue:
+            case SongActionType.Continue:
                 // When the stage's time is up it is exited, and controls still fade out before
                 // Feed runs.
                 if (suggestionManager.ShouldMoveForward)
@@ -550,10 +546,10 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
 
                 ShowControls(false).OnComplete(Feed);
                 break;
-            case SongActionSuggestionType.Skip:
+            case SongActionType.Skip:
                 ShowControls(false).OnComplete(Feed);
                 break;
-            case SongActionSuggestionType.Troubleshoot:
+            case SongActionType.Troubleshoot:
                 TroubleshootMenu<TroubleshootInputMenu>.Show();
                 break;
             default:
@@ -604,7 +600,7 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
             {
                 // Content slides in from 30 units below its resting position while fading in;
                 // hiding only fades.
-                contentWrapper.SetAnchorPosY(targetContentWrapperAnchoredPos.y - 30f);
+                contentWrapper.SetAnchoredPositionY(targetContentWrapperAnchoredPos.y - 30f);
                 contentTweenSequence.Join(contentWrapper.DOAnchorPos(targetContentWrapperAnchoredPos, duration)).SetEase(Ease.OutCubic);
             }
 
@@ -655,10 +651,10 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
         {
             // Sets the controls to a Y of 0 before tweening; the tween target is read after that
             // reset.
-            bottomButtonRoot.SetAnchorPosY(0f);
+            bottomButtonRoot.SetAnchoredPositionY(0f);
             bottomButtonsCanvasGroup.alpha = 1f;
 
-            controlsTween = bottomButtonRoot.DOAnchorPosY(bottomButtonRoot.GetAnchorPosY(), 0.4f).SetDelay(0.4f).SetEase(Ease.OutQuart);
+            controlsTween = bottomButtonRoot.DOAnchorPosY(bottomButtonRoot.anchoredPosition.y, 0.4f).SetDelay(0.4f).SetEase(Ease.OutQuart);
         }
         else
         {
@@ -687,11 +683,11 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
         return loadingIndicatorTween;
     }
 
-    private void TrackAnalyticsForActionSuggestionButtonClicked(SongActionSuggestionOption option, NeighborTask task)
+    private void TrackAnalyticsForActionSuggestionButtonClicked(SongActionSuggestion option, Task task)
     {
         // Analytics context lists the labels of the buttons now offered, skipping those of type
         // None, joined by commas.
-        var visibleButtonLabels = suggestionManager.GetCallToAction().ToSeq().Where(o => o.Type != SongActionSuggestionType.None).Select(o => o.Label).ToArray();
+        var visibleButtonLabels = SongActionSuggester.ToEnumerable(suggestionManager.GetCallToAction()).Where(o => o.Type != SongActionType.None).Select(o => o.Label).ToArray();
         var buttonContext = string.Join(",", visibleButtonLabels);
 
         var analyticsParameters = new Dictionary<string, object>
@@ -708,6 +704,6 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
         }
 
         // The event is named after the clicked option's label.
-        AnalyticsProvider.LogCustomEvent(option.Label, analyticsParameters);
+        AnalyticsLogger.LogCustomEvent(option.Label, analyticsParameters);
     }
 }

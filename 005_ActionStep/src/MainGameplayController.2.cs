@@ -162,6 +162,12 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
     /// <summary>One Unit each time main gameplay is entered (its scene loaded and gameplay mode on).</summary>
     public static UniRx.IObservable<UniRx.Unit> MainGameplayEntered { get { return mainGameplayEntered; } }
 
+    /// <summary>Set, it may take over what happens when playback passes the end of the playback range.</summary>
+    public IPlaybackRangeEndHandler PlaybackRangeEndHandler { get; set; }
+
+    /// <summary>The adaptive gameplay mode of the song being played, when there is one.</summary>
+    public AdaptiveMode AdaptiveMode { get; set; }
+
     /// <summary>OnExitMainGameplay as a stream: one Unit each time main gameplay is left.</summary>
     public static UniRx.IObservable<UniRx.Unit> MainGameplayExited
     {
@@ -699,8 +705,9 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             var timeSpan = audioTrack.CurrentPlaybackPosition;
             var timedRangeEnd = LanleTor.Instance.GetExerciseSong().PlaybackRange.End;
 
-            // Let's check if we should wrap around
-            if (timeSpan > timedRangeEnd)
+            // Let's check if we should wrap around (unless a range-end handler takes it over)
+            if (timeSpan > timedRangeEnd &&
+                (PlaybackRangeEndHandler == null || !PlaybackRangeEndHandler.ShouldOverrideEndHandling()))
             {
                 Debug.Log ("Playback time (in air) "+ timeSpan + " reached the song playback end time " + timedRangeEnd);
                 // Reaching the end loops back to the start in practice mode or when a restart is

@@ -32,7 +32,7 @@ public class MainMenuInstaller : MonoInstaller<MainMenuInstaller>
                 Container.BindInterfacesAndSelfTo<NotificationsManager>().AsSingle();
                 // Listens from the start for the server's subscription notices (subscribed, upgraded, incident
                 // cleared); the payment page is injected with it.
-                Container.Bind<SubscriptionNotificationHandler>().AsSingle().NonLazy();
+                Container.BindInterfacesAndSelfTo<SubscriptionNotificationHandler>().AsSingle().NonLazy();
                 // The free trial the trial page starts; it waits on the notifications for the subscription.
                 Container.Bind<FreeTrial>().AsSingle();
                 // What the notifications manager is built with: the notification socket, and the teachers and

@@ -14,11 +14,11 @@ public class MinigameTaskUIBase : TaskUI
     public Fader Content;
     public EarPuzzleDescription PuzzleDescription;
 
-    public MiniGameTask MiniGameTask
+    public MinigameTask MiniGameTask
     {
         get
         {
-            return Task as MiniGameTask;
+            return Task as MinigameTask;
         }
     }
 
@@ -29,7 +29,7 @@ public class MinigameTaskUIBase : TaskUI
 
         // A task that is not a MiniGameTask falls back to the plain text description.
         if (MiniGameTask != null &&
-            MiniGameTask.GameType == MiniGameTask.Type.Puzzle)
+            MiniGameTask.GameType == MinigameType.Puzzle)
         {
             Description.gameObject.SetActive(false);
             PuzzleDescription.gameObject.SetActive(true);
@@ -49,10 +49,10 @@ public class MinigameTaskUIBase : TaskUI
         ButtonAnimator.ChangeGraphicColor(MinigameIcon, color);
 
         PartList.gameObject.SetActive(!showIcon);
-        PartList.Initialize(Task, Task.IsLocked);
+        PartList.Initialize(Task, Task.IsLocked, null, false);
 
         // The gold badge stays hidden while a guided lesson stage is running.
-        ExtraGoldBadge.SetActive(!guidedLessonState.IsStageRunning && Task.HasGoldStars);
+        ExtraGoldBadge.SetActive(!DailyLesson.IsStageRunning && Task.HasGoldStars);
 
         if (!showIcon)
         {
@@ -63,6 +63,14 @@ public class MinigameTaskUIBase : TaskUI
 
     public virtual void Refresh(bool force)
     {
-        PartList.Initialize(Task, Task.IsLocked, null, true, true);
+        PartList.Initialize(Task, Task.IsLocked, null, false);
+    }
+
+    /// <summary>
+    /// The minigame task opens its game through Task.Play (the paywall when it is due).
+    /// </summary>
+    protected override void Play()
+    {
+        Task.Play();
     }
 }

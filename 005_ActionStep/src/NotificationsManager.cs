@@ -79,8 +79,11 @@ public class NotificationsManager : System.IDisposable
 		TermsOfServiceMenuPage.notificationsManager = this;
 		WeeklyChallengePage.notificationsManager = this;
 		EditorUICanvas.notificationsManager = this;
+		StudentManager.notificationsManager = this;
 
 		Initialize();
+		// The teacher's student list, refetched on the invitation notices this manager receives.
+		StudentManager.Init();
 	}
 
 	private void Initialize()
@@ -122,6 +125,7 @@ public class NotificationsManager : System.IDisposable
 			assignmentDependency.DependencyUpdatedEvent -= OnDependencyUpdated;
 		}
 
+		StudentManager.Deinit();
 		Disposable.SafeDispose(ref incomingNotificationsSubject);
 		Disposable.SafeDispose(ref pauseSubscription);
 	}
@@ -148,8 +152,8 @@ public class NotificationsManager : System.IDisposable
 
 	private void StartFetchingNotifications(DateTime? fromTime = null)
 	{
-		// currentState only leaves FetchingNotifications through QueryForMissingDependencies, on a
-		// successful response.
+		// currentState leaves FetchingNotifications through QueryForMissingDependencies on a
+		// successful response, and back to Idle on a failed one.
 		if (currentState == State.FetchingNotifications)
 		{
 			// we're already fetching - dont start again
@@ -173,6 +177,7 @@ public class NotificationsManager : System.IDisposable
 	{
 		if (!Response.IsSuccess)
 		{
+			currentState = State.Idle;
 			return;
 		}
 

@@ -4,7 +4,6 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
-using Utilities;
 using Privaren.Networking;
 using Zenject;
 
@@ -136,9 +135,9 @@ public class PaywallMenuPage : AnimatedMenuPage<PaywallMenuPage>
 		}
 	};
 
-	private ProductDetails oneInstrProduct;
+	private ShopItem oneInstrProduct;
 
-	private ProductDetails allInstrProduct;
+	private ShopItem allInstrProduct;
 
 	private IDisposable lessonCounter;
 
@@ -146,10 +145,10 @@ public class PaywallMenuPage : AnimatedMenuPage<PaywallMenuPage>
 
 	private IDisposable notificationSubscription;
 
-	private IManagingProfileInfo profileManager;
+	private ProfileManager profileManager;
 
 	[Inject]
-	private void Initialize(IManagingProfileInfo profileManager, IManagingSubscription subscriptionManager)
+	private void Initialize(ProfileManager profileManager, IManagingSubscription subscriptionManager)
 	{
 		this.profileManager = profileManager;
 		// Only the Subscribed notification closes the page; other notifications are filtered out.
@@ -159,12 +158,12 @@ public class PaywallMenuPage : AnimatedMenuPage<PaywallMenuPage>
 		});
 	}
 
-	public static void Show(PaywallSource source, ProductDetails oneInstrumentProduct, ProductDetails allInstrumentsProduct, Action confirm = null)
+	public static void Show(PaywallSource source, ShopItem oneInstrumentProduct, ShopItem allInstrumentsProduct, Action confirm = null)
 	{
 		MenuPage<PaywallMenuPage>.CreateInstance().ShowInstance(source, oneInstrumentProduct, allInstrumentsProduct, confirm);
 	}
 
-	private void ShowInstance(PaywallSource source, ProductDetails oneInstrumentProduct, ProductDetails allInstrumentsProduct, Action confirm)
+	private void ShowInstance(PaywallSource source, ShopItem oneInstrumentProduct, ShopItem allInstrumentsProduct, Action confirm)
 	{
 		oneInstrProduct = oneInstrumentProduct;
 		allInstrProduct = allInstrumentsProduct;
@@ -176,7 +175,7 @@ public class PaywallMenuPage : AnimatedMenuPage<PaywallMenuPage>
 		BulletPoints.SetActive(source != PaywallSource.Onboarding);
 		CloseButton.SetActive(source != PaywallSource.Onboarding);
 		string format = ((source == PaywallSource.Onboarding) ? "Join FREE for {0} days" : "Try Premium FREE for {0} days");
-		Title.text = string.Format(format, SubscriptionInfo.FreeTrialLength);
+		Title.text = string.Format(format, Subscription.FreeTrialLength);
 		if (source == PaywallSource.SoftEndLesson)
 		{
 			// Called once before the interval starts so the label is filled at once and not blank
@@ -202,7 +201,7 @@ public class PaywallMenuPage : AnimatedMenuPage<PaywallMenuPage>
 
 	private static IObservable<Texture2D> TextureDownloader(string instrName, IProgress<float> progress = null)
 	{
-		Uri bgUrl = new Uri($"{ServerEndPoints.CloudFrontBaseUrl}/Premium/Images/{BgNames[instrName]}");
+		Uri bgUrl = new Uri($"{ApiAddresses.CloudFrontBaseUrl}/Premium/Images/{BgNames[instrName]}");
 		// Fails after 30 seconds with no image; the error is logged and nothing is shown.
 		return Observable.Timeout(HTTP.DownloadImage(new BasicRequest(bgUrl)), TimeSpan.FromSeconds(30.0)).DoOnError(delegate(Exception e)
 		{
@@ -213,22 +212,22 @@ public class PaywallMenuPage : AnimatedMenuPage<PaywallMenuPage>
 	private void SetupPlanInfo(bool showAll)
 	{
 		// Both products must be non-null, since this reads the chosen one without a check.
-		ProductDetails productDetails = ((!showAll) ? oneInstrProduct : allInstrProduct);
-		string arg = (showAll ? "all" : profileManager.CurrentInstrument.ApiString());
-		string format = ((!ServerManagedVariables.NewProducts.YearlyM) ? "Billed yearly ({0} {1})" : "Yearly plan billed monthly");
+		ShopItem productDetails = ((!showAll) ? oneInstrProduct : allInstrProduct);
+		string arg = (showAll ? "all" : ProfileManager.CurrentInstrument.ApiString());
+		string format = ((!VariableDeclarations.Revenue.YearlyM) ? "Billed yearly ({0} {1})" : "Yearly plan billed monthly");
 		if (showAll)
 		{
-			InstrumentLabel.text = ((!ServerManagedVariables.VoiceAccess.AllowAccess) ? "Guitar, Piano, Ukulele and Bass" : "Guitar, Piano, Ukulele, Bass and Voice");
+			InstrumentLabel.text = ((!VariableDeclarations.Voice.AllowAccess) ? "Guitar, Piano, Ukulele and Bass" : "Guitar, Piano, Ukulele, Bass and Voice");
 		}
 		else
 		{
-			InstrumentLabel.text = profileManager.CurrentInstrument.ToString();
+			InstrumentLabel.text = ProfileManager.CurrentInstrument.ToString();
 		}
 		BgCache.Get(arg).Subscribe(ShowBg);
 		IconOneInstrument.SetActive(!showAll);
 		IconAllInstruments.SetActive(showAll);
 		// The button names the plan that is not shown, because pressing it toggles to that plan.
-		ButtonInstrumentLabel.text = (showAll ? profileManager.CurrentInstrument.ToString() : "Get All Instruments");
+		ButtonInstrumentLabel.text = (showAll ? ProfileManager.CurrentInstrument.ToString() : "Get All Instruments");
 		PriceTag.text = productDetails.MonthlyAmount.ToString();
 		CurrencyTag.text = productDetails.Currency;
 		BillingTag.text = string.Format(format, productDetails.TotalAmount, productDetails.Currency);
@@ -238,7 +237,7 @@ public class PaywallMenuPage : AnimatedMenuPage<PaywallMenuPage>
 
 	private void UpdateLessonTimer()
 	{
-		TimeSpan timeSpan = TimeSpan.FromSeconds(LegacySingleton<LessonAvailability>.Instance.SecondsUntilNextLessonAvailable);
+		TimeSpan timeSpan = TimeSpan.FromSeconds(AdLessonController.Instance.SecondsUntilNextLessonAvailable);
 		// TotalHours is cast, not Hours, so waits of a day or more read as 27:05:09, not 03:05:09.
 		LessonTimer.text = string.Format("Next lesson in\n{0:D2}:{1:D2}:{2:D2}", (int)timeSpan.TotalHours, timeSpan.Minutes, timeSpan.Seconds);
 	}
@@ -280,13 +279,13 @@ public class PaywallMenuPage : AnimatedMenuPage<PaywallMenuPage>
 
 	public void PurchaseClicked()
 	{
-		ProductDetails productDetails = (isShowingAllInstruments ? allInstrProduct : oneInstrProduct);
-		productDetails.Purchase(null, true, purchaseCallback, null, null, null);
+		ShopItem productDetails = (isShowingAllInstruments ? allInstrProduct : oneInstrProduct);
+		productDetails.Buy(null, true, purchaseCallback, null, null, null);
 	}
 
 	public void DetailsClicked()
 	{
-		ProductDetails productDetails = (isShowingAllInstruments ? allInstrProduct : oneInstrProduct);
+		ShopItem productDetails = (isShowingAllInstruments ? allInstrProduct : oneInstrProduct);
 		PaymentDetailsMenuPage.Show(productDetails.MonthlyAmount, null, productDetails.Currency);
 	}
 
@@ -319,8 +318,8 @@ public class PaywallMenuPage : AnimatedMenuPage<PaywallMenuPage>
 	private void SetBackgroundTexture(Texture2D bgTexture)
 	{
 		Vector2 fullScreenImageSize = GetFullScreenImageSize(bgTexture.width, bgTexture.height);
-		RectTransformExtensions.SetWidth(AdBackground.rectTransform, fullScreenImageSize.x);
-		RectTransformExtensions.SetHeight(AdBackground.rectTransform, fullScreenImageSize.y);
+		TransformExtentions.SetWidth(AdBackground.rectTransform, fullScreenImageSize.x);
+		TransformExtentions.SetHeight(AdBackground.rectTransform, fullScreenImageSize.y);
 		AdBackground.texture = bgTexture;
 	}
 

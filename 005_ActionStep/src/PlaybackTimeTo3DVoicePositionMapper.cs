@@ -9,7 +9,7 @@ using static TimeExtensions;
 /// Maps the playback time to the 3D position of the passing track, with an extra certain amount of
 /// bars. The amount of extra bars will be chosen based on event density.
 /// </summary>
-public class PlaybackTimeTo3DVoicePositionMapper : PlaybackTimeTo3DPositionMapper {
+public class PlaybackTimeTo3DVoicePositionMapper : PlaybackTimeTo3DPositionMapper, ITimeToPosition<float> {
     private enum EventDensity {
         High, Low
     };

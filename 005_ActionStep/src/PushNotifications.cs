@@ -1,4 +1,3 @@
-using Newtonsoft.Json;
 using UnityEngine;
 
 /// <summary>
@@ -16,22 +15,12 @@ public static class PushNotifications
         {
             return;
         }
-        Pushwoosh.Instance.OnPushNotificationsOpened += OnNotificationOpened;
+        Pushwoosh.Instance.OnPushNotificationsOpened += PushNotificationsListener.OpenNotificationLink;
         Initialized = true;
     }
 
     public static CustomYieldInstruction WaitUntilInitialized()
     {
         return new WaitUntil(() => Initialized);
-    }
-
-    private static void OnNotificationOpened(string payload)
-    {
-        PushNotificationData data = JsonConvert.DeserializeObject<PushNotificationData>(payload);
-        // A notification without a link only brings the app back.
-        if (!string.IsNullOrEmpty(data.DeepLink))
-        {
-            DeepLinkRouter.OpenLink(data.DeepLink, FKRBeUf.Hyperlink);
-        }
     }
 }

@@ -37,7 +37,12 @@ public class PushNotificationsListener : MonoBehaviour
 
 		notificationData = Pushwoosh.Instance.GetLaunchNotification();
 		Pushwoosh.Instance.ClearLaunchNotification();
+		OpenNotificationLink(notificationData);
+	}
 
+	// A notification the player opens takes the app to its link (the payload's "dl"); one without a link only brings the app back.
+	internal static void OpenNotificationLink(string notificationData)
+	{
 		if (string.IsNullOrEmpty(notificationData))
 		{
 			return;

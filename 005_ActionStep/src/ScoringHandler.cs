@@ -20,6 +20,22 @@ public partial class ScoringHandler : SingletonBehaviour<ScoringHandler>
 
 	public ScoreCalculator ScoreCalculator { get; private set; }
 
+	/// <summary>The adaptive gameplay mode of the song being scored, when there is one.</summary>
+	public AdaptiveMode AdaptiveMode { get; set; }
+
+	/// <summary>
+	/// A tempo run (adaptive Tempo mode) is failed while the player has not brought the multiplier,
+	/// and with it the playback speed, up to full.
+	/// </summary>
+	public bool PlayerFailedTempoMode
+	{
+		get
+		{
+			return AdaptiveMode != null && AdaptiveMode.PlaybackType == AdaptiveMode.AdaptivePlaybackType.Tempo &&
+				ScoreCalculator.Multiplier < ScoreCalculator.MaxMultiplier;
+		}
+	}
+
 	private void Awake()
 	{
 		RegisterSingleton();

@@ -40,10 +40,10 @@ public abstract class SongActionSuggester
 	{
 		switch (GameplayStatusNotifierUI.LastNotification)
 		{
-			case GameplayStatusNotifierUI.GDJXedf.BacktrackTooLoud:
-				return SongActionSuggestion.Customize(SongActionSuggestion.PlayAgain, NGaSVFf.WOVOAbB.SES_TooLoud);
-			case GameplayStatusNotifierUI.GDJXedf.NoMic:
-			case GameplayStatusNotifierUI.GDJXedf.CannotHear:
+			case GameplayStatusNotifierUI.GamplayStatus.BacktrackTooLoud:
+				return SongActionSuggestion.Customize(SongActionSuggestion.PlayAgain, Voiceovers.Voice.SES_TooLoud);
+			case GameplayStatusNotifierUI.GamplayStatus.NoMic:
+			case GameplayStatusNotifierUI.GamplayStatus.CannotHear:
 				return SongActionSuggestion.Troubleshoot;
 		}
 		return SongActionSuggestion.None;

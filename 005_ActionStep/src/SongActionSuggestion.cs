@@ -23,6 +23,7 @@ public class SongActionSuggestion
 
     public static readonly SongActionSuggestion ContinuePersonalizedLesson = new SongActionSuggestion(SongActionType.Continue, "Continue lesson");
     public static readonly SongActionSuggestion FinishMission = new SongActionSuggestion(SongActionType.Continue, "Finish mission");
+    public static readonly SongActionSuggestion Skip = new SongActionSuggestion(SongActionType.Skip, "Skip");
 
     /// <summary>
     /// The label defaults to the enum name, e.g. "Practice".
@@ -30,15 +31,29 @@ public class SongActionSuggestion
     public SongActionSuggestion(SongActionType type) : this(type, type.ToString())
     { }
 
-    public SongActionSuggestion(SongActionType type, string label)
+    public SongActionSuggestion(SongActionType type, string label, Voiceovers.Voice? voiceoverClipId = null)
     {
 		Type = type;
         Label = label;
+        VoiceoverClipId = voiceoverClipId;
     }
 
     public SongActionType Type { get; private set; }
 
     public string Label { get; private set; }
+
+    /// <summary>
+    /// The voice-over said with this suggestion, when one was given (Customize); null otherwise.
+    /// </summary>
+    public Voiceovers.Voice? VoiceoverClipId { get; private set; }
+
+    /// <summary>
+    /// A copy of the suggestion (same Type and Label, so equal to it) that says the given voice-over.
+    /// </summary>
+    public static SongActionSuggestion Customize(SongActionSuggestion suggestion, Voiceovers.Voice? voiceoverClipId = null)
+    {
+        return new SongActionSuggestion(suggestion.Type, suggestion.Label, voiceoverClipId);
+    }
 
     /// <summary>
     /// Equal when Type and Label match, even if they are different instances.

@@ -28,18 +28,18 @@ public class SongActionSuggestionButton : YUIAbstractButton {
 
 		label.text = suggestion.Label;
 
-		var isPractice = suggestion.Type == SongActionSuggestionType.Practice;
+		var isPractice = suggestion.Type == SongActionType.Practice;
 		// Stop recording shares the red of recording.
-		var isRecord = suggestion.Type == SongActionSuggestionType.Record || suggestion.Type == SongActionSuggestionType.StopRecording;
+		var isRecord = suggestion.Type == SongActionType.Record || suggestion.Type == SongActionType.StopRecording;
 		if (isPractice) {
-			SetColor(DesignSystemPalette.Color.Blue);
+			SetColor(Colors.Badges.Blue);
 		}
 		else if(isRecord) {
-			SetColor(DesignSystemPalette.Red);
+			SetColor(Colors.Red);
 		}
 		else {
 			// The green flag only applies to suggestions that are neither practice nor recording.
-			SetColor(green ? DesignSystemPalette.Green : DesignSystemPalette.Grey6);
+			SetColor(green ? Colors.Green : Colors.Grey6);
 		}
 	}
 

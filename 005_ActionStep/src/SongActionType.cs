@@ -8,5 +8,8 @@ public enum SongActionType
 	Play,
 	Practice,
 	Master,
-	Troubleshoot
+	Troubleshoot,
+	Record,
+	StopRecording,
+	Skip
 }

@@ -6,12 +6,17 @@ using Zenject;
 /// <summary>
 /// Reacts to DataNotification&lt;SubscriptionInfoData&gt; notifications. OfType drops every other notification type.
 /// </summary>
-public class SubscriptionNotificationHandler {
+public class SubscriptionNotificationHandler : IManagingSubscription {
     private ZenjectSceneLoader sceneLoader;
     private NotificationsManager notificationService;
     private fWQaNPB premiumService;
+    private readonly Subject<SubscriptionNotification> subscriptionNotifications = new Subject<SubscriptionNotification>();
 
     public Action SubscribedCallBack;
+
+    public IObservable<SubscriptionNotification> SubscriptionNotifications {
+        get { return subscriptionNotifications; }
+    }
 
     public SubscriptionNotificationHandler(ZenjectSceneLoader sceneLoader, NotificationsManager notificationService, fWQaNPB premiumService) {
         this.sceneLoader = sceneLoader;
@@ -31,16 +36,20 @@ public class SubscriptionNotificationHandler {
             if (SubscribedCallBack != null) {
                 SubscribedCallBack();
             }
+            subscriptionNotifications.OnNext(SubscriptionNotification.Subscribed);
         } else if (notification.Data.Type == "unsubscribed") {
             if (LicensedPremiumMenuPage.LicensedContentPlansSupported()) {
                 // The scene is reloaded by name through the Zenject loader, and only when licensed
                 // content plans are supported.
                 ReloadActiveScene();
             }
+            subscriptionNotifications.OnNext(SubscriptionNotification.Unsubscribed);
         } else if (notification.Data.Type == "upgraded") {
             ShowPlanUpgraded(null);
+            subscriptionNotifications.OnNext(SubscriptionNotification.Upgraded);
         } else if (notification.Data.Type == "incident_cleared") {
             FailedPaymentsNotificationPage.Hide();
+            subscriptionNotifications.OnNext(SubscriptionNotification.PaymentIncidentCleared);
         }
 
         // Runs for every notification, including unknown types.

@@ -557,10 +557,24 @@ public class TabBlocks : MGPMBlocks {
 
 	static float[] noteZPositions = new float[6];
 
+	private TimeRange? phraseFocus;
+
+	/// <summary>
+	/// While a phrase is focused, the events outside its range are shown greyed like those outside
+	/// the loop range.
+	/// </summary>
+	public void SetPhraseFocus(bool focused, TimeRange range) {
+		phraseFocus = focused ? range : (TimeRange?)null;
+		foreach(var ee in CurrentlyShowingEvents) {
+			SetOriginalBlockColorsForEvent(ee);
+		}
+	}
+
 	public override void SetOriginalBlockColorsForEvent(ExerciseEvent ee) {
 		var chordBlock = ee.ClientData.Get<TabChordBlock>(this);
 		var singleNoteGroup = ee.ClientData.Get<SingleNoteGroup>(this);
-		bool isEventInLoopRange = IsEventInLoopRange(ee);
+		bool isEventInLoopRange = IsEventInLoopRange(ee) &&
+			(!phraseFocus.HasValue || (ee.Time.Start >= phraseFocus.Value.Start && ee.Time.Start <= phraseFocus.Value.End));
 		if(chordBlock != null) {
 			// Out-of-range colour is used as is. The alpha adjustment applies only inside the loop
 			// range.

@@ -73,6 +73,7 @@ public class TrainingPianoRollRangeComputer : MinigameTaskBase
 public class TrainingPianoRollStepVisualization
 {
 	public WorkoutStepType Type { get; set; }
+	public string SectionTitle { get; set; }
 	public List<TrainingPianoRollMidiValue> MidiInfo { get; set; }
     public List<TrainingPianoRollMessage> MessageInfo { get; set; }
 }

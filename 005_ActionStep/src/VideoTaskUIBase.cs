@@ -17,4 +17,12 @@ public class VideoTaskUIBase : TaskUI
 			ButtonAnimator.ChangeGraphicColor(Icon, color);
 		}
 	}
+
+	/// <summary>
+	/// The task plays through Task.Play (the paywall when it is due, else the task's video).
+	/// </summary>
+	protected override void Play()
+	{
+		Task.Play();
+	}
 }

@@ -1,10 +1,8 @@
-using Main;
 using Privaren;
 using Drasaren.WelEvaluator;
 using LanleTor;
 using UniRx;
 using UnityEngine;
-using Utilities;
 using Zenject;
 
 public class VoiceSceneInstaller : MonoInstaller<VoiceSceneInstaller>
@@ -18,7 +16,7 @@ public class VoiceSceneInstaller : MonoInstaller<VoiceSceneInstaller>
 		Container.Install<LessonTabInstaller>();
 		// The exercise song is read once, at install time, and its evaluator is bound as the
 		// single instance for this scene.
-		var exerciseSong = ExerciseSongProvider.GetCurrentExerciseSong();
+		var exerciseSong = LanleTor.Instance.GetExerciseSong();
 		Container.BindInstance<VoiceEvaluator>(exerciseSong.GetVoiceEvaluator()).AsSingle();
 		Container.BindInstance<ITimeToPosition<float>>(playbackTimeTo3DVoicePositionMapper).AsSingle();
 		Container.Bind<Timewarp3DVoice>().AsSingle();

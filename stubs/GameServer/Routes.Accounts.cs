@@ -42,7 +42,7 @@ namespace GameServer
                     dummy.Email = "NA_" + dummy.Id;
                     dummy.Dummy = true;
                     dummy.DeviceId = device;
-                    return SignedIn(store, dummy);
+                    return SignedIn(store, Announced(store, dummy));
                 }
                 string email = (r.Str("email") ?? string.Empty).Trim();
                 string username = (r.Str("username") ?? string.Empty).Trim();
@@ -50,7 +50,7 @@ namespace GameServer
                 Reply invalid = CheckAccountFields(store, email, username, password, null);
                 if (invalid != null)
                     return invalid;
-                return SignedIn(store, store.AddUser(email, username, password));
+                return SignedIn(store, Announced(store, store.AddUser(email, username, password)));
             }, signedIn: false);
 
             // The sign-in: Basic credentials make a new session (Server.Authenticate); the cookie
@@ -136,6 +136,15 @@ namespace GameServer
                 store.WebTokens[token] = r.User.Id;
                 return Reply.Json(new JsonObject { ["token"] = token });
             });
+        }
+
+        /// <summary>The announcements the server has published (settings "announcements", e.g. changed terms of service)
+        /// reach the account signed up.</summary>
+        static User Announced(Store store, User user)
+        {
+            foreach (JsonObject announcement in (JsonArray)store.Settings["announcements"] ?? new JsonArray())
+                store.Notify(user, "Announcement", (JsonObject)Views.Copy(announcement));
+            return user;
         }
 
         /// <summary>A new session for the user: its token in the answer and in the session cookie.</summary>

@@ -28,7 +28,8 @@ namespace GameServer
                 user.ClaimsTeacher = "yes";
                 user.TeacherProfile = new JsonObject
                 {
-                    ["entitlements"] = "free",
+                    // The enrolled teacher may invite students: the one entitlement the client reads (IsTeacher).
+                    ["entitlements"] = "invite_students",
                     ["supportedInstruments"] = new JsonArray(teaches.Where(store.Syllabi.ContainsKey).Select(t => (JsonNode)Views.EnumName(t)).ToArray()),
                     ["teaches"] = new JsonArray(teaches.Select(t => (JsonNode)t).ToArray()),
                     ["worksAs"] = Views.Copy(r.Value("works_as")) ?? new JsonArray(),

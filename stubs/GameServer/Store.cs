@@ -128,7 +128,7 @@ namespace GameServer
 
         /// <summary>
         /// The accounts made for a run (data/users.json), as each one's earlier use left it: its instrument and
-        /// onboarding, its subscription as the payment provider last reported it, its notifications. The server's
+        /// onboarding, its subscription as the payment provider last reported it, its notifications, its enrolment as a teacher. The server's
         /// start adds them; a test's store has only the accounts the test makes.
         /// </summary>
         public void AddSeedAccounts(string folder)
@@ -136,10 +136,15 @@ namespace GameServer
             foreach (JsonObject u in (JsonArray)ReadJson(folder, "users.json"))
             {
                 var user = AddUser((string)u["email"], (string)u["username"], (string)u["password"]);
+                // The id its profile link names, where one is given.
+                user.Id = (string)u["id"] ?? user.Id;
                 user.LastInstrument = (string)u["instrument"];
                 foreach (var instrument in (JsonArray)u["onboarded"] ?? new JsonArray())
                     user.Onboarded.Add((string)instrument);
                 user.Premium = (JsonObject)Views.Copy(u["premium"]);
+                // A teacher enrolled earlier (POST /teacher): the teacher id and profile the enrolment made.
+                user.TeacherProfile = (JsonObject)Views.Copy(u["teacher_profile"]);
+                if (user.TeacherProfile != null) { user.TeacherId = NewId(); user.ClaimsTeacher = "yes"; }
                 foreach (JsonObject n in (JsonArray)u["notifications"] ?? new JsonArray())
                     Notify(user, (string)n["type"], (JsonObject)Views.Copy(n["data"]));
             }

@@ -23,7 +23,9 @@
 //   class's other fields of that type sit in the same holder when it is the only one of its type the code reaches
 //   the parent of (a menu's buttons, all in the one list the code takes from there); a field named
 //   after a panel that shows and hides itself (`NoResultsSearchTerm` after the fader `NoResultsSearch`) sits inside it;
-// - a placeholder scroll view holds its content, viewport and scrollbars, a placeholder slider its fill and handle,
+// - a placeholder scroll view holds its content, viewport and scrollbars (an object made for the scroll view has the
+//   size the engine gives a new scroll view, 200 x 200, its viewport stretched over it: wider than a row or bar of the
+//   list it shows, as the prefab's are), a placeholder slider its fill and handle,
 //   a placeholder button its label (a Text child),
 //   a placeholder renderer its (shared)
 //   material, a placeholder animation player its clip, a placeholder raw image its texture, blank;
@@ -116,6 +118,11 @@ namespace UnityEngine
         static Component AddHeld(GameObject go, Type type, bool asAsset, int depth)
         {
             int had = go.components.Count;
+            // A component it requires of an abstract engine type (a Graphic) was one of its concrete kinds (an Image).
+            foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (Type kind in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                    if (kind != null && kind.IsAbstract && ConcreteKind(kind) != null && ReferenceEquals(go.ComponentAsIs(kind), null))
+                        go.AddComponentDeferred(ConcreteKind(kind));
             Component c = go.AddComponentDeferred(type);
             if (!ReferenceEquals(c, null)) c.placeholder = true;
             // The components it requires came with it in the prefab: held and filled the same way.
@@ -127,11 +134,19 @@ namespace UnityEngine
                 if (depth > 0) FillObject(r, go.transform, depth);
             }
             // What a scene gives every scroll view (its own or one its component requires): the content it scrolls and
-            // the viewport it shows it through.
+            // the viewport it shows it through, stretched over a scroll view of the engine's own size (200 x 200) when
+            // the object is made for it.
             foreach (UI.ScrollRect scroll in go.GetComponents<UI.ScrollRect>())
             {
                 if (ReferenceEquals(scroll.content, null)) scroll.content = (RectTransform)NewGameObject("Content", go.transform, asAsset).transform;
                 if (ReferenceEquals(scroll.viewport, null)) scroll.viewport = (RectTransform)NewGameObject("Viewport", go.transform, asAsset).transform;
+                if (had == 1 && scroll.viewport.gameObject.placeholder && scroll.viewport.parent == go.transform && go.transform is RectTransform view)
+                {
+                    view.sizeDelta = new Vector2(200f, 200f);
+                    scroll.viewport.anchorMin = Vector2.zero;
+                    scroll.viewport.anchorMax = Vector2.one;
+                    scroll.viewport.sizeDelta = Vector2.zero;
+                }
                 if (ReferenceEquals(scroll.verticalScrollbar, null)) scroll.verticalScrollbar = NewGameObject("Scrollbar Vertical", go.transform, asAsset).AddComponent<UI.Scrollbar>();
                 if (ReferenceEquals(scroll.horizontalScrollbar, null)) scroll.horizontalScrollbar = NewGameObject("Scrollbar Horizontal", go.transform, asAsset).AddComponent<UI.Scrollbar>();
             }
@@ -812,12 +827,13 @@ namespace UnityEngine
             return name.Length == kind.Length + 2 && char.IsDigit(name[name.Length - 1]) ? name[name.Length - 1] - '0' : (int)op.Operand;
         }
 
-        /// <summary>For `ldfld array, (a value of an enum type), ldelem`: 1 + the enum's highest value, else 0.</summary>
+        /// <summary>For `ldfld array, (a value of an enum type), ldelem` (or a list's get_Item): 1 + the enum's highest
+        /// value, else 0.</summary>
         static int EnumIndexCount(MethodBase m, List<Op> ops, int i)
         {
             for (int j = i + 2; j < ops.Count && j <= i + 4; j++)
             {
-                if (!ops[j].Code.Name.StartsWith("ldelem")) continue;
+                if (!ops[j].Code.Name.StartsWith("ldelem") && !(Callee(m, ops[j]) is MethodBase item && item.Name == "get_Item")) continue;
                 Op before = ops[j - 1];
                 Type valueType = null;
                 if (Callee(m, before) is MethodInfo getter) valueType = getter.ReturnType;

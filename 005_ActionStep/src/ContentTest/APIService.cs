@@ -5,6 +5,7 @@ using BestHTTP.Authentication;
 using UnityEngine;
 using UniRx;
 using Privaren.Networking;
+using Networking;
 
 namespace ContentTest
 {
@@ -13,13 +14,13 @@ namespace ContentTest
 		/// <summary>
 		/// Login with the specified credentials
 		/// </summary>
-		public IObservable<UserInfo> Login(string clientId, string clientSecret)
+		public IObservable<ApiResponse> Login(string clientId, string clientSecret)
 		{
 			// Observable.Create runs per subscription, so each subscriber sends its own login
 			// request.
-			return Observable.Create<UserInfo>(observer =>
+			return Observable.Create<ApiResponse>(observer =>
 			{
-				var request = new JSONRequest("/profile", HTTPMethods.Post, null, true);
+				var request = new ApiRequest("/profile", HTTPMethods.Post, null, true);
 
 				// Set authentication if given
 				if (!string.IsNullOrEmpty(clientId) && !string.IsNullOrEmpty(clientSecret))
@@ -33,10 +34,10 @@ namespace ContentTest
 				var timeZone = System.TimeZone.CurrentTimeZone;
 				// TimeSpan formatting gives, for example, -05:00:00 for five hours behind UTC.
 				// "n/a" is sent only when no time zone is available.
-				request.AppendParameter("utc_offset", timeZone?.GetUtcOffset(DateTime.Now).ToString() ?? "n/a");
+				request.AddParameter("utc_offset", timeZone?.GetUtcOffset(DateTime.Now).ToString() ?? "n/a");
 				
 				// add authorization header to any script requests
-				ServerUser.AddRequestAuthorizationHeader(request);
+				OAuthManager.SignRequest(request);
 
 				// A single response value is emitted, then the stream completes.
 				request.Execute(response=>{
@@ -45,7 +46,7 @@ namespace ContentTest
 				});
 
 				// Dispose request if the subscriber is disposed
-				return Disposable.FromAction(request.ClearDelegates);
+				return Disposable.FromAction(request.Abort);
 			});
 		}
 
@@ -55,7 +56,7 @@ namespace ContentTest
 		public void LoginExistingUser(Action<bool> onComplete)
 		{
 			// Only the success flag reaches the caller; the error code is dropped.
-			ServerUser.LoadUserLogin((success, errorCode) => { onComplete(success); });
+			OAuthManager.TrySilentLogin((success, errorCode) => { onComplete(success); });
 		}
 
 		/// <summary>
@@ -63,7 +64,7 @@ namespace ContentTest
 		/// </summary>
 		public void Logout(Action<bool> onComplete)
 		{
-			ServerUser.LogoutUser(onComplete);
+			OAuthManager.Logout(onComplete);
 		}
 	}
 }

@@ -19,17 +19,17 @@ namespace ContentTest {
     public Text ClickFilePathText; // path to clicks.txt
     public Text ErrorText;
 
-    private IContentLoader contentLoader;
+    private IPrivarenContentApi contentLoader;
     private IContentConsumer contentConsumer;
-    private AuthenticationSystem userAuthentication;
-    private ContentTestAuthenticationResultHandler authenticationResultHandler;
+    private APIService userAuthentication;
+    private ContentTestMenuPage authenticationResultHandler;
     private FileSelectionDialogFactory fileSelectionDialogFactory;
-    private readonly ContentTestFileMenuPageSource contentSource = new ContentTestFileMenuPageSource();
+    private readonly ExerciseAndTrackSettings contentSource = new ExerciseAndTrackSettings();
 
     [Inject]
-    public void Initialize(IContentLoader contentLoader, IContentConsumer contentConsumer,
-      AuthenticationSystem userAuthentication, 
-      ContentTestAuthenticationResultHandler authenticationResultHandler, 
+    public void Initialize(IPrivarenContentApi contentLoader, IContentConsumer contentConsumer,
+      APIService userAuthentication, 
+      ContentTestMenuPage authenticationResultHandler, 
       FileSelectionDialogFactory fileSelectionDialogFactory) {
       this.contentConsumer = contentConsumer;
       this.contentLoader = contentLoader;
@@ -121,12 +121,12 @@ namespace ContentTest {
     public void ConfirmInputs() {
       // The previous error is cleared so only the result of this attempt is shown.
       ErrorText.text = string.Empty;
-	  GenericWaitingScreen.ShowFor<ContentTestExercise>(
+	  GenericWaitingScreen.ShowFor<LoadedContent>(
 		this.contentLoader.LoadContent(this.contentSource), this.HandleContentLoadDone,
         this.HandleContentLoadError, "Processing...");
     }
 
-    private void HandleContentLoadDone(ContentTestExercise exercise) {
+    private void HandleContentLoadDone(LoadedContent exercise) {
       this.contentConsumer.Consume(exercise);
     }
 

@@ -33,10 +33,10 @@ namespace ContentTest
 
 			// Bind the adapters, so users can use various services
 			Container.BindInterfacesAndSelfTo<INotationSettingsAdapter>().FromInstance(notationSettingsAdapter);
-			Container.BindInstance<IFeedbackAdapter>(feedbackAdapter).AsSingle();
-            Container.BindInstance<IGameplayStateAdapter>(gameplayStateAdapter).AsSingle();
+			Container.BindInstance<eHGUSLe>(feedbackAdapter).AsSingle();
+            Container.BindInstance<ISkillLevel>(gameplayStateAdapter).AsSingle();
             Container.BindInterfacesAndSelfTo<MockTrainingProfile>().AsSingle();
-			Container.BindInstance<IGameplayEvaluationAdapter>(gameplayEvaluationAdapter).AsSingle();
+			Container.BindInstance<IGameplayServices>(gameplayEvaluationAdapter).AsSingle();
 			Container.Bind<MicSignalFeeder>().AsSingle();
 			// Bound a second time as IDisposable so the container disposes the feeder when the
 			// scene context is torn down.
@@ -51,7 +51,7 @@ namespace ContentTest
 			Container.BindInstance<UniRx.IObserver<UserInputType>>(userInputSubject).WhenInjectedInto<ExerciseSong>();
 
 			var analytics = new MockAnalytics();
-			Container.BindInterfacesAndSelfTo<IAnalyticsAdapter>().FromInstance(analytics).AsSingle();
+			Container.BindInterfacesAndSelfTo<IShopAnalytics>().FromInstance(analytics).AsSingle();
 			Container.BindInterfacesAndSelfTo<MainController>().FromNewComponentOnNewGameObject().AsSingle();
 			Container.BindInterfacesAndSelfTo<CurrentSongDownloader>().AsSingle();
 			Container.BindInterfacesAndSelfTo<PauseToggle>().AsSingle();
@@ -67,7 +67,7 @@ namespace ContentTest
 			Container.BindInterfacesAndSelfTo<MainMenu>().AsSingle();
 			
 			Container.BindInterfacesAndSelfTo<ExerciseLogic>().AsSingle();
-			Container.BindInterfacesAndSelfTo<ApiSelection>().AsSingle();
+			Container.BindInterfacesAndSelfTo<PrivarenApi>().AsSingle();
 
 			// NonLazy makes the bootstrapper and playback screen resolve at install time even
 			// though nothing asks for them.

@@ -15,18 +15,18 @@ namespace ContentTest {
 
     public Dropdown ApiSelectionDropdown;
 
-    private AuthenticationSystem userAuthentication;
-    private ContentTestAuthenticationResultHandler authenticationResultHandler;
-    private ApiSelection apiSelection;
+    private APIService userAuthentication;
+    private ContentTestMenuPage authenticationResultHandler;
+    private PrivarenApi apiSelection;
 
     private void Start() {
       UserIdInput.SetFocus(true);
     }
 
     [Inject]
-    public void Initialize(AuthenticationSystem userAuthentication,
-      ContentTestAuthenticationResultHandler authenticationResultHandler, 
-      ApiSelection apiSelection) {
+    public void Initialize(APIService userAuthentication,
+      ContentTestMenuPage authenticationResultHandler, 
+      PrivarenApi apiSelection) {
       this.userAuthentication = userAuthentication;
       this.authenticationResultHandler = authenticationResultHandler;
       this.apiSelection = apiSelection;
@@ -40,7 +40,7 @@ namespace ContentTest {
 
     public void ConfirmInputs() {
       // Only the user id is trimmed; the password is sent exactly as typed.
-      GenericWaitingScreen.ShowFor<AuthenticationResult>(userAuthentication.Login(UserIdInput.text.Trim(),
+      GenericWaitingScreen.ShowFor<ApiResponse>(userAuthentication.Login(UserIdInput.text.Trim(),
         PasswordInput.text), OnLoginFinished, e => ErrorMessage.text = e.Message,
         "Logging in...");
     }
@@ -54,7 +54,7 @@ namespace ContentTest {
       apiSelection.SelectApi(index);
     }
 
-    private void OnLoginFinished(AuthenticationResult result) {
+    private void OnLoginFinished(ApiResponse result) {
       if (result.IsSuccess) {
         SimpleMenuPage<ContentTestLoginMenuPage>.Hide();
         authenticationResultHandler.HandleSuccess();

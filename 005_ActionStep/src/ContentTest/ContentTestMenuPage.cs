@@ -15,7 +15,7 @@ namespace ContentTest
 		public void HandleSuccess()
 		{
 			// Both handlers switch pages through the static Show of the target page type.
-			SimpleMenuPageBase<ContentTestFileMenuPage>.Show();
+			SimpleMenuPage<ContentTestFileMenuPage>.Show();
 		}
 
 		/// <summary>
@@ -23,7 +23,7 @@ namespace ContentTest
 		/// </summary>
 		public void HandleLogout()
 		{
-			SimpleMenuPageBase<ContentTestLoginMenuPage>.Show();
+			SimpleMenuPage<ContentTestLoginMenuPage>.Show();
 		}
 	}
 }

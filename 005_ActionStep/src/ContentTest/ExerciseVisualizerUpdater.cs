@@ -5,7 +5,7 @@ namespace ContentTest
 {
 	/// <summary>
 	/// Ticked every frame; it pushes the track's playback position into the static
-	/// ExerciseVisualizer only while updating is switched on.
+	/// annotation processing (AnnotationProcessor) only while updating is switched on.
 	/// </summary>
 	public class ExerciseVisualizerUpdater : ITickable 
 	{
@@ -16,12 +16,13 @@ namespace ContentTest
 		public void Initialize(ExerciseAudioTrack exerciseAudioTrack) 
 		{
 			_exerciseAudioTrack = exerciseAudioTrack;
-			ExerciseVisualizer.Initialize(new Progress<float>(_ => { })); // We don't care about the loading process
+			AnnotationProcessor.Initialize();
+			AnnotationProcessor.LoadPracticeSectionResources(new Progress<float>(_ => { })).Subscribe(); // We don't care about the loading process
 		}
 
 		public void SetExerciseData(List<ExerciseAnnotation> exerciseAnnotations)
 		{
-			ExerciseVisualizer.SetExerciseData(exerciseAnnotations);
+			AnnotationProcessor.ParseAnnotations(exerciseAnnotations);
 		}
 
 		public void SetShouldUpdateVisualizer(bool enabled) 
@@ -35,7 +36,7 @@ namespace ContentTest
 			// stays still after injection.
 			if (_shouldUpdateVisualizer) 
 			{
-				ExerciseVisualizer.Update(_exerciseAudioTrack.CurrentPlaybackPosition);
+				AnnotationProcessor.Update(_exerciseAudioTrack.CurrentPlaybackPosition);
 			}		
 		}
 	}

@@ -8,17 +8,17 @@ namespace ContentTest
 {
 	public class Initializer : MonoBehaviour
 	{
-		private UserAuthentication userAuthentication;
-		private ApiSelection apiSelection;
+		private APIService userAuthentication;
+		private PrivarenApi apiSelection;
 
 		[Inject]
-		public void Initialize(UserAuthentication userAuthentication, ApiSelection apiSelection) {
+		public void Initialize(APIService userAuthentication, PrivarenApi apiSelection) {
 			this.apiSelection = apiSelection;
 			this.userAuthentication = userAuthentication;
 		}
 
 		private IEnumerator Start() {
-			GameObjectCreator.CreateGameObjectWithComponent<CoroutineRunner>(transform);
+			ComponentExtensions.CreateGameObjectWithComponent<CoroutineRunner>(transform);
 
 			// Waits one frame so the CoroutineRunner created above exists before the menu and
 			// login use it.
@@ -42,8 +42,8 @@ namespace ContentTest
 		void OnDestroy()
 		{
 			// Shuts DSP down before the audio engine, the reverse of the start-up order.
-			LanleTorInstaller.Deinitialize();
-			AudioEngine.Deinitialize();
+			LanleTor.Instance.Shutdown();
+			AudioEngine.Instance?.Dispose();
 		}
 	}
 }

@@ -13,10 +13,10 @@ namespace ContentTest {
     public class MainController : MonoBehaviour, IContentConsumer, IExerciseDataProvider {
         public IObservable<ExerciseData> ExerciseDataLoaded => onExerciseDataLoaded;
         
-        public IObservable<Tuple<InstrumentSongData, ExerciseData>> LegacyExerciseDataLoadedWithSongData { get; private set; }
+        public IObservable<Tuple<Song, ExerciseData>> LegacyExerciseDataLoadedWithSongData { get; private set; }
 
-        public ExerciseData LoadedExerciseData => loadedSongData?.ExerciseData;
-        public InstrumentSongData SongData { get; private set; }
+        public ExerciseData LoadedExerciseData => loadedSongData?.ExerciseEvents;
+        public Song SongData { get; private set; }
 
         private readonly Subject<ExerciseData> onExerciseDataLoaded = new Subject<ExerciseData>();
 
@@ -25,18 +25,18 @@ namespace ContentTest {
         private GameObject mainGameplay3D;
 
         private DiContainer mainContainer;
-        private AnnotationRunner annotationRunner;
+        private ExerciseVisualizerUpdater annotationRunner;
         private ExerciseAudioTrack exerciseAudioTrack;
         private ExerciseSong exerciseSong;
-        private IContentLoader contentLoader;
-        private SongAndInstrumentData loadedSongData;
+        private IPrivarenContentApi contentLoader;
+        private LoadedSongData loadedSongData;
 
         private MainStateKeyboardInputController mainStateKeyboardInputController;
 
         [Inject]
-        public void Initialize(DiContainer projectContainer, AnnotationRunner annotationRunner,
+        public void Initialize(DiContainer projectContainer, ExerciseVisualizerUpdater annotationRunner,
             ExerciseAudioTrack exerciseAudioTrack,
-            ExerciseSong exerciseSong, IContentLoader contentLoader) {
+            ExerciseSong exerciseSong, IPrivarenContentApi contentLoader) {
             mainContainer = projectContainer;
             container = projectContainer.CreateSubContainer();
             this.annotationRunner = annotationRunner;
@@ -45,14 +45,14 @@ namespace ContentTest {
             this.contentLoader = contentLoader;
         }
 
-        public void Consume(ContentTestExercise exercise) {
+        public void Consume(LoadedContent exercise) {
             SimpleMenuPage<ContentTestFileMenuPage>.Hide();
             ContentTestMainOverlay.Show();
 
             StartCoroutine(LoadDataAndRun(exercise));
         }
 
-        private IEnumerator LoadDataAndRun(ContentTestExercise exercise,
+        private IEnumerator LoadDataAndRun(LoadedContent exercise,
             Instrument instrument = Instrument.Guitar) {
             // Drops the previous exercise's bindings before the container reference is replaced by
             // a new child container.
@@ -70,10 +70,10 @@ namespace ContentTest {
             SongData = exercise.LoadedSongData.Song;
             onExerciseDataLoaded.OnNext(exercise.ExerciseData);
 
-            container.BindInterfacesAndSelfTo<SongAndInstrumentData>().FromInstance(loadedSongData).AsSingle();
+            container.BindInterfacesAndSelfTo<LoadedSongData>().FromInstance(loadedSongData).AsSingle();
 
-            annotationRunner.LoadAnnotationsFromExerciseData(loadedSongData.ExerciseData.Annotations);
-            annotationRunner.IsEnabled = true;
+            annotationRunner.SetExerciseData(loadedSongData.ExerciseEvents.Annotations);
+            annotationRunner.SetShouldUpdateVisualizer(true);
 
             var songStringTuning = exercise.SongAndScore.Score.GetStringTuning(exercise.SongAndScore.ExerciseTrackId);
 
@@ -146,7 +146,7 @@ namespace ContentTest {
 
             // Ensure old exercise tracks are unloaded
             exerciseAudioTrack.SetAudioSource(null);
-            annotationRunner.IsEnabled = false;
+            annotationRunner.SetShouldUpdateVisualizer(false);
 
             // hide all old 3D data
             if (mainGameplay3D != null) {

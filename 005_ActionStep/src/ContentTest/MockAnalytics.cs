@@ -5,7 +5,7 @@ namespace ContentTest
 	/// <summary>
 	/// Every analytics call is accepted and dropped.
 	/// </summary>
-	public class MockAnalytics : IAnalyticsAdapter
+	public class MockAnalytics : IShopAnalytics
 	{
 		public void SettingsOpened(string entryPoint) {}
 		public void ProfileOpened(string entryPoint) {}

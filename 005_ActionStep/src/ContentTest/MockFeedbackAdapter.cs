@@ -3,7 +3,7 @@ using System;
 
 namespace ContentTest
 {
-	public class MockFeedbackAdapter : IFeedbackAdapter
+	public class MockFeedbackAdapter : eHGUSLe
 	{
 		/// <summary>
 		/// A new property is built on every read, each holding false.

@@ -3,7 +3,7 @@ using Drasaren.WelEvaluator;
 
 namespace ContentTest
 {
-	public class MockGameplayEvaluationAdapter : IGameplayEvaluationAdapter
+	public class MockGameplayEvaluationAdapter : IGameplayServices
 	{
 		/// <summary>
 		/// Never emits and never completes, so subscribers wait indefinitely without receiving an

@@ -1,6 +1,6 @@
 namespace ContentTest
 {
-	public class MockGameplayStateAdapter : IGameplayStateAdapter
+	public class MockGameplayStateAdapter : ISkillLevel
 	{
 		/// <summary>
 		/// Both properties stay at their defaults because nothing sets them.

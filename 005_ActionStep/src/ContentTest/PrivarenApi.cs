@@ -48,7 +48,7 @@ namespace ContentTest
 		{
 			_selectedApiType = selectedApi;
 			// This is a static address, so it applies to every later APIRequest.
-			APIRequest.ApiAddress = _apiAddresses[selectedApi];
+			ApiAddresses.ApiAddress = _apiAddresses[selectedApi];
 
 			// Save the selected Api to player prefs for later use
 			SelectedApiKey.Value = _selectedApiType.ToString();

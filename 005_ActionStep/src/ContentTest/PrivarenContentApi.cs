@@ -1,5 +1,4 @@
 using BestHTTP;
-using DSPBase;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -38,22 +37,22 @@ namespace ContentTest
 				Observable.Return(files.TrackId),
 				(backingTrack, scoreFile, alignmentMetaData, trackId) =>
 				{
-					var exerciseInfo = new ExerciseInfo
+					var exerciseInfo = new Song
 					{
 						ExerciseTrackId = trackId,
 						AlignmentMetaDataInfo = alignmentMetaData,
 						ContainsAudio = true
 					};
 
-					SongAndScore songAndScore;
+					ExerciseDataNew songAndScore;
 
 					switch (scoreFile.ScoreType)
 					{
 						// The .gpx files arrive here already converted to gp5 bytes and tagged
 						// GpFile.
-						case ScoreType.GpFile: songAndScore = AppCore.LoadScore(exerciseInfo, scoreFile.ScoreFileBytes); break;
-						case ScoreType.Xml: songAndScore = AppCore.LoadMusicXmlScore(exerciseInfo, scoreFile.ScoreFileBytes); break;
-						case ScoreType.Mxl: songAndScore = AppCore.LoadMxlScore(exerciseInfo, scoreFile.ScoreFileBytes); break;
+						case ScoreType.GpFile: songAndScore = ExerciseDataLoader.ParseBytesEfToExerciseData(exerciseInfo, scoreFile.ScoreFileBytes); break;
+						case ScoreType.Xml: songAndScore = ExerciseDataLoader.ParseBytesMxlToExerciseData(exerciseInfo, MusicScore.Utilities.CompressMusicXmlToMxl("score.xml", scoreFile.ScoreFileBytes)); break;
+						case ScoreType.Mxl: songAndScore = ExerciseDataLoader.ParseBytesMxlToExerciseData(exerciseInfo, scoreFile.ScoreFileBytes); break;
 						default: throw new NotSupportedException("score type not supported: " + scoreFile.ScoreType);
 					}
 
@@ -72,8 +71,8 @@ namespace ContentTest
 					if (exerciseInfo.AlignmentMetaDataInfo != null && exerciseInfo.AlignmentMetaDataInfo.measureIndexes.Length > songAndScore.Score.Parts[trackId].Measures.Count)
 						throw new Exception("alignment(click.txt) cannot have more measures than actual score");
 
-					var exerciseSequence = songAndScore.CreateExerciseData();
-					var songData = new SongData(songAndScore.Song, songAndScore, backingTrack, exerciseSequence);
+					var exerciseSequence = songAndScore.ToExerciseEvents();
+					var songData = new LoadedSongData(songAndScore.Song, songAndScore, backingTrack, exerciseSequence, null, null);
 					var loadedContent = new LoadedContent
 					{
 						BackingTrack = backingTrack,
@@ -104,7 +103,7 @@ namespace ContentTest
 		/// <summary>
 		/// Load content backing audio file to backing track
 		/// </summary>
-		IObservable<ReferenceCounted<BackingTrack>> LoadBackingTrack(
+		IObservable<ReferenceCounted<BackingTrackSong>> LoadBackingTrack(
 			string path)
 		{
 			return Observable.Defer(() =>
@@ -115,8 +114,8 @@ namespace ContentTest
 
 				// The track receives nativeAudioFile.Dispose. LoadedContent.Dispose releases this
 				// reference.
-				var referenceCounted = ReferenceCounted<BackingTrack>.Create(
-					new ExerciseAudioTrack(nativeAudioFile, nativeAudioFile.Dispose, null, PlayType.CompleteTrack));
+				var referenceCounted = ReferenceCounted<BackingTrackSong>.Create(
+					new Mp3Song(nativeAudioFile));
 
 				return Observable.Return(referenceCounted);
 			});
@@ -149,7 +148,7 @@ namespace ContentTest
 
 					// The server sends the gp5 bytes back as base64. The original .gpx bytes are
 					// only the upload payload.
-					return HTTP.RequestJson<CreateContentMenuPage.GpxToGpResponse>(
+					return HTTP.RequestJson<CreateContentMenuPage.GpxProcessorResponse>(
 						new APIParameterBuilder().UsingMethod(HTTPMethod.Post)
 							.WithAPIParameter("data_base64", scoreFileBase64)
 							.WithAPIParameter("input_format", "gpx")
@@ -221,10 +220,10 @@ namespace ContentTest
 	/// </summary>
 	public class LoadedContent : IDisposable
 	{
-		public ReferenceCounted<BackingTrack> BackingTrack { get; set; }
-		public SongAndScore SongAndScore { get; set; }
+		public ReferenceCounted<BackingTrackSong> BackingTrack { get; set; }
+		public ExerciseDataNew SongAndScore { get; set; }
 		public ExerciseData ExerciseData { get; set; }
-		public SongData LoadedSongData { get; set; }
+		public LoadedSongData LoadedSongData { get; set; }
 
 		/// <summary>
 		/// Only the backing track is released here; the other members are left as they are.

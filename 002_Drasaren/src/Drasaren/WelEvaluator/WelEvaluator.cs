@@ -89,6 +89,14 @@ namespace Drasaren.WelEvaluator
         public Instrument CurrentInstrument => SelectedInstrument;
         public UserInputType InputType = UserInputType.MIDI;
         public bool PauseEvaluation { get; set; }
+
+        /// <summary>
+        /// While set (a phrase the player goes through at their own pace), the events are waited
+        /// for one at a time, in order from the song time: the first active event not decided yet
+        /// is the waited one (told on WaitingForEventChanged), and once it is decided the next one is.
+        /// </summary>
+        public bool AutoCycleThroughWaitedEvents { get; set; }
+        private int waitedEventIndex = -1;
         public TimeSpan CurrentLatencyCompensation { get; set; }
 
         /// <summary>
@@ -233,6 +241,12 @@ namespace Drasaren.WelEvaluator
 
         private readonly MidiPercEvaluator percussionEvaluator = new MidiPercEvaluator();
         private VoiceEvaluator voiceEvaluator;
+
+        /// <summary>The evaluator of sung notes (made on first use, as the first frame of a sung song makes it).</summary>
+        public VoiceEvaluator VoiceEvaluator
+        {
+            get { return voiceEvaluator ?? (voiceEvaluator = new VoiceEvaluator(this)); }
+        }
         private readonly OZRdJDA singleNoteEvaluator = new OZRdJDA(0f, 1f);
         /// <summary>Follows the bends of the events, several at once.</summary>
         internal readonly HIXfEcB polyBendEvaluator;
@@ -378,6 +392,18 @@ namespace Drasaren.WelEvaluator
         }
 
         /// <summary>Forgets every result; with a tuning given, it becomes the open strings.</summary>
+        /// <summary>Forgets the results of the events from the given time on; earlier ones keep theirs.</summary>
+        public void ResetEvaluationFrom(TimeSpan time)
+        {
+            foreach (var evaluatorEvent in events)
+            {
+                if (evaluatorEvent.Event == null || evaluatorEvent.OnsetTime < time)
+                    continue;
+                evaluatorEvent.Reset();
+                eventsResetSubject.OnNext(new EvaluationResetArgs(evaluatorEvent.Event));
+            }
+        }
+
         public void ResetEvaluationAndTuning(sbyte[] openStringMidiNotes)
         {
             if (openStringMidiNotes != null)
@@ -601,6 +627,11 @@ namespace Drasaren.WelEvaluator
                 return;
             scoreState.currentTime = songTime;
             scoreState.tolerance = evalTimeTolerance;
+            if (AutoCycleThroughWaitedEvents)
+            {
+                EvaluateWaitedEvent(songTime);
+                return;
+            }
             for (int i = 0; i < events.Count; i++)
             {
                 if (!scoreState.IsActive(i))
@@ -612,6 +643,27 @@ namespace Drasaren.WelEvaluator
                     continue;
                 EvaluateEvent(i, songTime, mode);
             }
+        }
+
+        private void EvaluateWaitedEvent(TimeSpan songTime)
+        {
+            int waited = -1;
+            for (int i = 0; i < events.Count && waited < 0; i++)
+            {
+                var evaluatorEvent = events[i];
+                if (scoreState.IsActive(i) && evaluatorEvent.Event != null &&
+                    evaluatorEvent.status == ExEventEvaluationStatus.notEvaluated &&
+                    evaluatorEvent.OnsetTime >= songTime - evalTimeTolerance)
+                    waited = i;
+            }
+            if (waited != waitedEventIndex)
+            {
+                waitedEventIndex = waited;
+                if (waited >= 0)
+                    waitingSubject.OnNext(new AutoPauseArgs(0, events[waited].Event, true));
+            }
+            if (waited >= 0)
+                EvaluateEvent(waited, songTime, EvaluationMode.waitForNote);
         }
 
         private void EvaluateEvent(int i, TimeSpan songTime, EvaluationMode mode)

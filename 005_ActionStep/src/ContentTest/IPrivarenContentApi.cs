@@ -1,0 +1,12 @@
+using UniRx;
+
+namespace ContentTest
+{
+	/// <summary>
+	/// Loads a piece of content from the files the user picked (PrivarenContentApi).
+	/// </summary>
+	public interface IPrivarenContentApi
+	{
+		IObservable<LoadedContent> LoadContent(UserSelectedContentSources files);
+	}
+}

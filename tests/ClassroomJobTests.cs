@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Xunit;
+
+// The classroom as a teacher reaches it from the menu bar: the game started as the Player starts it, the input through
+// the Player's commands, the game's server stand-in in-process.
+[Collection("Engine")]
+public class ClassroomJobTests : JobRun
+{
+    // Job: a teacher (her teacher profile lets her invite students) opens the Edu entry: her classroom has no students.
+    // She looks for a student: a name nobody has finds no one, "ann" finds ann; the invitation form sends only once an
+    // instrument is picked; the guitar: the invitation goes to the server, pending until ann accepts.
+    [Fact]
+    public void ATeacherFindsAStudentAndInvitesHer()
+    {
+        GameServer.User ann = Onboarded("ann");
+        GameServer.User tess = Onboarded("tess");
+        tess.TeacherId = server.Store.NewId();
+        tess.TeacherProfile = new JsonObject { ["entitlements"] = "invite_students", ["teaches"] = new JsonArray("guitar") };
+        List<List<string>> screens = Run("tess", @"
+press TopMenuButton[Edu].OnClicked
+frames 30
+screen
+press ClassroomMenuPage.OnAddStudentClicked
+type StudentInviteMenuPage.SearchInput nobody
+press StudentInviteMenuPage.OnSearchClicked
+frames 30
+screen
+type StudentInviteMenuPage.SearchInput ann
+press StudentInviteMenuPage.OnSearchClicked
+frames 30
+screen
+press StudentSearchListItem[ann].OnInviteClicked
+screen
+press StudentInviteFormInstrument[Guitar].OnClick
+press StudentInviteForm.RefreshSubmitButton
+press StudentInviteForm.OnInviteClicked
+frames 30
+screen");
+        Assert.Equal("ClassroomMenuPage", Top(screens[0]));
+        Assert.Contains("    NoStudentsLabel: text \"You do not have any students.\"", screens[0]);
+        Assert.DoesNotContain("    shows: \"ann\"", screens[1]);
+        Assert.Contains("    shows: \"ann\"", screens[2]);
+        Assert.Equal("StudentInviteForm", Top(screens[3]));
+        Assert.Contains("    SubmitButton: button not active", screens[3]);
+        Assert.Contains("    messageText: text \"Invitation was sent to ann\"", screens[4]);
+        GameServer.Invite invite = Assert.Single(server.Store.Invites);
+        Assert.Equal((tess.Id, ann.Id, "guitar", false), (invite.TeacherUserId, invite.StudentUserId, invite.Instrument, invite.Accepted));
+    }
+}
