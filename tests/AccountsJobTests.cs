@@ -188,8 +188,8 @@ screen");
         Assert.Equal("OnboardingSkillsMenuPage", Top(screens[2]));
     }
 
-    // Job: another player's profile from the link that player shares: the public profile page with the player's name;
-    // followed (kept on the server); a link to a player the server does not have: the game's error pop-up.
+    // Job: another player's profile from the link that player shares: the public profile page with the player's name
+    // and statistics; followed (kept on the server); a link to a player the server does not have: the game's error pop-up.
     [Fact]
     public void APlayerOpensAnotherPlayersProfileAndFollows()
     {
@@ -205,6 +205,7 @@ frames 60
 screen");
         Assert.Equal("PublicProfileMenuPage", Top(screens[0]));
         Assert.Contains("    NameLabel: text \"bo\"", screens[0]);
+        Assert.Contains("    shows: \"Statistics\"", screens[0]);
         Assert.Contains(bo.Id, ann.Following);
         Assert.Equal("GenericErrorPopup", Top(screens[1]));
     }

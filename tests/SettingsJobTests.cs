@@ -159,7 +159,6 @@ frames 90
 screen
 press TermsOfServiceMenuPage.OnAgreeClicked
 press GenericChoicePopup.OnButtonClicked 1
-frames 10
 screen
 press TermsOfServiceMenuPage.OnAgreeClicked
 press GenericChoicePopup.OnButtonClicked 0

@@ -20,7 +20,8 @@ public static class Analytics
         SongDetails,
         SongEnd,
         SongList,
-        UserList
+        UserList,
+        GuidedLesson
     }
 
     static readonly Dictionary<string, float> timedEventStarts = new Dictionary<string, float>();

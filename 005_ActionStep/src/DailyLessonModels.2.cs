@@ -335,6 +335,12 @@ public class DailyLessonStage
         Tasks.Clear();
     }
 
+    /// <summary>Keeps a picture of the screen as the stage shows it now, one file a stage.</summary>
+    public void SaveScreenshot()
+    {
+        Application.CaptureScreenshot(string.Format("DailyLesson{0}.png", Key));
+    }
+
     void AdjustQuota(int amount)
     {
         // The clamp keeps the quota between 0 and 3. With a quota of 3, a refund leaves it at 3.

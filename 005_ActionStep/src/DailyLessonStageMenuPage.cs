@@ -120,7 +120,7 @@ public abstract class DailyLessonStageMenuPage<T> : SimpleMenuPage<T> where T : 
         stage.Progress.Resume();
     }
 
-    private static void ReturnToLesson()
+    protected static void ReturnToLesson()
     {
         if (MenuPage<T>.Instance != null)
         {

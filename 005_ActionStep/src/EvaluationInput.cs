@@ -24,6 +24,9 @@ public class EvaluationInput
 
     public static EvaluationInput Latest { get; private set; }
 
+    /// <summary>The part played, when the play was of one part only (else null).</summary>
+    public int? Part { get { return TimeSectionIds != null && TimeSectionIds.Length == 1 ? TimeSectionIds[0] : (int?)null; } }
+
     /// <summary>
     /// Latest is never null. It starts as an empty instance with an empty Scenes array.
     /// </summary>

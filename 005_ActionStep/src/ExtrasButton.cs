@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UniRx;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -8,7 +9,7 @@ using Privaren.Models;
 [RequireComponent(typeof(CanvasGroup))]
 public class ExtrasButton : YUIAbstractButton
 {
-	private ExtrasContextualMenu contextualMenu;
+	private YUIContextualMenu<SongContextAction> contextualMenu;
 
 	protected override void Awake()
 	{
@@ -17,12 +18,13 @@ public class ExtrasButton : YUIAbstractButton
 		SetInteractable(false);
 	}
 
-	public void Initialize(SongEntry songEntry, Mission mission, List<ExtrasAction> actions, string analyticsId = null)
+	/// <summary>The menu of the song's actions among those asked for; task is the task the song is played for.</summary>
+	public void Initialize(SongContextualActionResult songActions, Task task, List<SongContextAction> actions, string analyticsId = null)
 	{
 		// The previous menu is disposed before a new one is built, so calling Initialize again
 		// leaves no stale menu behind.
 		Disposable.SafeDispose(ref contextualMenu);
-		contextualMenu = ExtrasContextualMenuFactory.InitAndPopulate(this, songEntry, mission, actions, ContextualMenu.MenuPosition.Top, -5f);
+		contextualMenu = new YUIContextualMenu<SongContextAction>(songActions.GetActions(actions, analyticsId), new YUIFloatingBoxAnchor(this, null, YUIFloatingBoxAnchor.Side.Top, -5f));
 
 		if (!string.IsNullOrEmpty(analyticsId))
 		{

@@ -8,5 +8,6 @@ public enum Genre
 	Free,
 	Rock,
 	Pop,
-	Country
+	Country,
+	Classical
 }

@@ -70,14 +70,14 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
     private ScoringHandler scoringHandler;
     private Action overviewRefreshHandler;
 
-    private static readonly List<SongContextualAction> SongContextualActions = new List<SongContextualAction>()
+    private static readonly List<SongContextAction> SongContextualActions = new List<SongContextAction>()
         {
-            SongContextualAction.ViewChordChart,
-            SongContextualAction.AddToCollection,
-            SongContextualAction.Rate,
-            SongContextualAction.Copy,
-            SongContextualAction.GiveAsAssignment,
-            SongContextualAction.Report,
+            SongContextAction.ViewChordChart,
+            SongContextAction.AddToCollection,
+            SongContextAction.Rate,
+            SongContextAction.Copy,
+            SongContextAction.GiveAsAssignment,
+            SongContextAction.Report,
         };
 
     private SongOverviewAndEndMenuPage.DisplayMode displayMode;
@@ -115,7 +115,7 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
         TaskUI.TaskPlayStartedEvent += OnTaskStarted;
 
         scoringHandler = ScoringHandler.Instance;
-        suggestionManager = new DailyLessonCallToActionSuggester(() => StaticTask.Latest.Part.HasValue, () => displayMode);
+        suggestionManager = new DailyLessonCallToActionSuggester(() => EvaluationInput.Latest.Part.HasValue, () => displayMode);
 
         scoreWidget = widgetWrapper.InstantiateAndPrepare<ScoreWidget>(scoreWidgetPrefab, false);
         bottomButtonRoot = bottomButtonsCanvasGroup.transform as RectTransform;
@@ -169,8 +169,13 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
         if (displayMode == SongOverviewAndEndMenuPage.DisplayMode.Overview &&
             suggestionManager.ShouldMoveForward)
         {
-            ExitStage();
+            ReturnToLesson();
         }
+    }
+
+    public override void OnSkipClicked()
+    {
+        OnActionSuggestionSelected(SongActionSuggestion.Skip);
     }
 
     protected override void Feed()
@@ -201,8 +206,9 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
         {
             PopulateSongHeaderFromTask(songTask);
 
-            ownerButton.Initialize(songTask.SongData.OwnerData, Analytics.Source.GuidedLesson);
-            favoriteButton.Initialize(songTask.SongData.IsFavoriteSong, () => FavoriteButton.ToggleFavoriteStatus(songTask.SongData, AnalyticsSource));
+            var owner = songTask.SongData.OwnerData;
+            ownerButton.Initialize(owner == null ? null : new ContentOwnerData(owner.UserId, owner.Username, owner.IsProfilePrivate, owner.IsBondedToCurrentUser), Analytics.Source.GuidedLesson);
+            favoriteButton.Initialize(songTask.SongData.IsFavoriteSong, () => { songTask.SongData.ToggleFavorite(); return songTask.SongData.IsFavoriteSong; });
 
             favoriteButton.gameObject.SetActive(true);
         }, task =>
@@ -317,7 +323,7 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
             }
             else
             {
-                ExitStage();
+                ReturnToLesson();
             }
 
             return Disposable.FromAction(() => { });
@@ -421,15 +427,15 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
             // When the stage has moved forward, the end screen omits progress info.
             if (suggestionManager.ShouldMoveForward)
             {
-                overview.Initialize(task.SongData, SongOverview.SongOverviewMode.EndScreen, StaticTask.Latest.Part);
+                overview.Initialize(overview.SongData, SongOverview.SongOverviewMode.EndScreen, EvaluationInput.Latest.Part);
             }
             else
             {
                 // Initialize End screen overview w/ progress info
                 overview.Initialize(
-                    task.SongData,
+                    overview.SongData,
                     SongOverview.SongOverviewMode.EndScreen,
-                    StaticTask.Latest.Part,
+                    EvaluationInput.Latest.Part,
                     null,
                     InLessonCompletionForLatestTask.IsCompleted ? 1 : 0);
 
@@ -462,7 +468,7 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
     {
         // The "made famous by" prefix applies only to licensed songs when the user's genre is not
         // classical.
-        var metadataText = task.SongData.SongMeta.IsLicensed && UserManager.Genre != MusicGenre.classical
+        var metadataText = task.SongData.SongMeta.IsLicensed && GenrePreferences.Genre != Genre.Classical
             ? "<size=21>MADE FAMOUS BY</size> {0}"
             : "{0}";
 
@@ -482,17 +488,19 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
         // perRefreshDisposables and is removed on the next refresh.
         if (suggestionManager.ShouldMoveForward)
         {
-            perRefreshDisposables
-                .Add(TooltipCreationService.ShowRelativeTo(primaryActionButton.gameObject,
-                       string.Format("<i>{0}</i> time is up!", stage.Title))
-                    .SetBackgroundColor(InterfacePalette.Grey5));
+            var tooltip = primaryActionButton.gameObject.Annotate(
+                string.Format("<i>{0}</i> time is up!", stage.Title), color: Colors.Grey5);
+            perRefreshDisposables.Add(Disposable.FromAction(tooltip.Dismiss));
         }
     }
 
     private void RefreshScoreWidget(SongTask task)
     {
-        perRefreshDisposables.Add(ScoreWidget
-            .GetAccumulatedScoreForSongAsync(task.SongData.SongId)
+        perRefreshDisposables.Add(Observable.Create<int>(o =>
+            {
+                ScoresHelper.FetchHighscore(task.SongData.SongId, null, o.OnNext);
+                return Disposable.FromAction(() => { });
+            })
             .Subscribe(totalScore => scoreWidget.Initialize(InLessonCompletionForLatestTask.LatestScore, totalScore, delayBeforeScoreAnimation)));
     }
 
@@ -529,7 +537,7 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
                 var songOverview = taskOverview as SongOverview;
                 if (songOverview != null)
                 {
-                    songOverview.PlaySong(new SongStartupOptions { StartInPracticeMode = true, WasStartedFromGuidedLesson = true });
+                    songOverview.OnPracticeClicked();
                 }
                 else
                 {
@@ -541,7 +549,7 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
                 // Feed runs.
                 if (suggestionManager.ShouldMoveForward)
                 {
-                    ExitStage();
+                    ReturnToLesson();
                 }
 
                 ShowControls(false).OnComplete(Feed);

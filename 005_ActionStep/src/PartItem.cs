@@ -16,11 +16,14 @@ public abstract class PartItem<T> : MonoBehaviour
 
     public T Item { get; private set; }
     public int PartID { get; private set; }
+    /// <summary>The stars shown, or null for a locked part.</summary>
+    public int? StarCount { get; private set; }
 
     protected void Populate(T item, int partId, int? stars, bool animate, float delay)
     {
         Item = item;
         PartID = partId;
+        StarCount = stars;
         // A part with no star value is shown as locked.
         locked = !stars.HasValue;
 

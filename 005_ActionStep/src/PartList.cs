@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Zenject;
@@ -12,14 +13,17 @@ public abstract class PartList<TView, TModel> : MonoBehaviour where TView : Part
 
     private DynamicScrollRect scrollRect;
     private List<TView> partItems = new List<TView>();
+    private UIAnnotation annotation;
 
     public bool Locked { get; private set; }
     public int? Part { get; private set; }
     public bool EndScreen { get; private set; }
+    /// <summary>The stars a part needs for the parts after it to stay open (1 unless Populate is told otherwise).</summary>
+    public int MinRequiredStarCount { get; private set; }
 
     protected abstract int PartCount { get; }
 
-    protected void Populate(bool locked, int? part, bool endScreen)
+    protected void Populate(bool locked, int? part, bool endScreen, int minRequiredStarCount = 1)
     {
         // The scroll rect is initialized before items are filled and arranged after, so the layout
         // sees the final item count.
@@ -27,6 +31,7 @@ public abstract class PartList<TView, TModel> : MonoBehaviour where TView : Part
         Locked = locked;
         Part = part;
         EndScreen = endScreen;
+        MinRequiredStarCount = minRequiredStarCount;
 
         scrollRect.Initialize();
         if (Part != null)
@@ -80,7 +85,23 @@ public abstract class PartList<TView, TModel> : MonoBehaviour where TView : Part
         // The star animation is staggered by index, e.g. part 2 starts at 0.7 + 2 × 0.6 = 1.9 s.
         PopulatePartItem(item, partIndex, stars, endScreen, TimeBeforeAnimations + partIndex * TimeBetweenPartAnimations);
 
-        return locked || stars == 0;
+        return locked || stars < MinRequiredStarCount;
+    }
+
+    /// <summary>Points a tooltip at the item the filter picks (none if it picks none); Deannotate removes it.</summary>
+    public void Annotate(string message, Func<IList<TView>, TView> filter)
+    {
+        Deannotate();
+        var item = filter(partItems);
+        if (item != null)
+            annotation = UIAnnotationAnchorExtensions.Annotate(item.gameObject, message);
+    }
+
+    public void Deannotate()
+    {
+        if (annotation != null)
+            annotation.Dismiss();
+        annotation = null;
     }
 
     protected abstract void PopulatePartItem(TView item, int partIndex, int? stars, bool endScreen, float delay);

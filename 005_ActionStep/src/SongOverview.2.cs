@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using DG.Tweening;
 using UniRx;
 using UnityEngine;
@@ -70,6 +72,7 @@ public class SongOverview : TaskUI
 
 	private bool isBallBouncingBeforeSongDisabled = false;
 	private bool isNoteDurationVisualisationEnabled = false;
+	private int minRequiredStarCount = 1;
 
 	protected override void Awake()
 	{
@@ -114,11 +117,45 @@ public class SongOverview : TaskUI
 		}
 	}
 
+	/// <summary>
+	/// The task's song in the given mode; once the song's data has loaded, the observer gets the song's
+	/// contextual actions (or the load's error).
+	/// </summary>
+	public void Initialize(SongTask task, SongOverviewMode viewOptions, IObserver<SongContextualActionResult> onActionsLoaded)
+	{
+		base.Initialize(task);
+		isBallBouncingBeforeSongDisabled = task.CurrentSongTaskData.IsBallBouncingBeforeSongDisabled;
+		isNoteDurationVisualisationEnabled = task.CurrentSongTaskData.IsNoteDurationVisualisationEnabled;
+		SongDataCache.Load(task.SongData)
+			.Subscribe(songData =>
+			{
+				Initialize(songData, viewOptions);
+				onActionsLoaded.OnNext(new SongContextualActionResult(songData));
+				onActionsLoaded.OnCompleted();
+			}, onActionsLoaded.OnError)
+			.AddTo(this);
+	}
+
+	/// <summary>
+	/// As the three-argument Initialize, with the stars a part needs for the parts after it to stay
+	/// open; onLoaded, when given, gets the song once its data has loaded.
+	/// </summary>
+	public void Initialize(SongData newData, SongOverviewMode viewOptions, int? part, IObserver<SongData> onLoaded, int minRequiredStarCount)
+	{
+		this.minRequiredStarCount = minRequiredStarCount;
+		// Shown again in full even for the same song and part, as a play since has changed the stars.
+		songDataProperty.Value = null;
+		Initialize(newData, viewOptions, part);
+		if (onLoaded != null)
+		{
+			SongDataCache.Load(newData).Subscribe(onLoaded).AddTo(this);
+		}
+	}
+
 	public void Initialize(SongData newData, SongOverviewMode viewOptions, int? part = null)
 	{
-		// Same song and part means nothing is redone, so a call that changes only viewOptions is
-		// ignored.
-		if (SongData == newData && Part == part)
+		// Same song, part and mode means nothing is redone.
+		if (SongData == newData && Part == part && ViewOptions == viewOptions)
 		{
 			return;
 		}
@@ -143,6 +180,17 @@ public class SongOverview : TaskUI
 		{
 			PopulateSong(true);
 		}
+	}
+
+	/// <summary>Points a tooltip at the part the filter picks; ClearPartAnnotation removes it.</summary>
+	public void InitializePartAnnotation(string annotation, Func<IList<SongPartItem>, SongPartItem> filterFunction)
+	{
+		SongPartList.Annotate(annotation, filterFunction);
+	}
+
+	public void ClearPartAnnotation()
+	{
+		SongPartList.Deannotate();
 	}
 
 	public void Reload()
@@ -194,7 +242,7 @@ public class SongOverview : TaskUI
 			return;
 		}
 
-		SongPartList.Initialize(SongData, exerciseData, Locked, Part, ViewOptions == SongOverviewMode.EndScreen);
+		SongPartList.Initialize(SongData, exerciseData, Locked, Part, ViewOptions == SongOverviewMode.EndScreen, minRequiredStarCount);
 
 		// Rating is hidden on the end screen and while a predefined task or lesson stage runs.
 		RatingDisplay.gameObject.SetActive(IsRatingAllowed);

@@ -6,11 +6,11 @@ public class SongPartList : PartList<SongPartItem, SongData>
     public SongData ExerciseData { get; private set; }
     protected override int PartCount { get { return SongData.AuxData.PartCount; } }
 
-    public void Initialize(SongData songData, SongData exerciseData, bool locked, int? currentPart, bool endScreen)
+    public void Initialize(SongData songData, SongData exerciseData, bool locked, int? currentPart, bool endScreen, int minRequiredStarCount = 1)
     {
         SongData = songData;
         ExerciseData = exerciseData;
-        Populate(locked, currentPart, endScreen);
+        Populate(locked, currentPart, endScreen, minRequiredStarCount);
     }
 
     protected override void PopulatePartItem(SongPartItem item, int part, int? currentPart, bool endScreen,

@@ -90,6 +90,15 @@ public class SongTimeLineUI : MenuPage<SongTimeLineUI>
         Instance.Open();
     }
 
+    /// <summary>
+    /// Opens the timeline injected from the container the MenuManager instantiates pages from (the
+    /// registered scene container), which binds its range and backing track.
+    /// </summary>
+    public static void Show()
+    {
+        CreateInstance().Open();
+    }
+
     [Inject]
     public void Initialize(TimeRange vRange, ExerciseAudioTrack vBackingTrack)
     {

@@ -53,6 +53,9 @@ namespace UnityEngine
 
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
 
+        /// <summary>Nothing is rendered here, so no picture is written.</summary>
+        public static void CaptureScreenshot(string filename) { }
+
         public static void Quit() { quitRequested = true; }
 
         public static void CancelQuit() { quitRequested = false; }

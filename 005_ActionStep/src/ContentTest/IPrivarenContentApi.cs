@@ -8,5 +8,10 @@ namespace ContentTest
 	public interface IPrivarenContentApi
 	{
 		IObservable<LoadedContent> LoadContent(UserSelectedContentSources files);
+
+		/// <summary>
+		/// Loads the last loaded content again from its files.
+		/// </summary>
+		IObservable<LoadedContent> ReloadContent();
 	}
 }

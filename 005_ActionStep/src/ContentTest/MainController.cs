@@ -31,7 +31,7 @@ namespace ContentTest {
         private IPrivarenContentApi contentLoader;
         private LoadedSongData loadedSongData;
 
-        private MainStateKeyboardInputController mainStateKeyboardInputController;
+        private PlaybackOptionsMenuController mainStateKeyboardInputController;
 
         [Inject]
         public void Initialize(DiContainer projectContainer, ExerciseVisualizerUpdater annotationRunner,
@@ -78,10 +78,9 @@ namespace ContentTest {
             var songStringTuning = exercise.SongAndScore.Score.GetStringTuning(exercise.SongAndScore.ExerciseTrackId);
 
             var oldFormatSongStringTuning = songStringTuning.GetOldFormat();
-            var songStatsCalculator = new ExerciseStatsCalculator(loadedSongData, new AsyncScene[0],
-                ActiveExerciseMarkersContainer.Instance, oldFormatSongStringTuning);
+            var evaluationInput = new EvaluationInput(loadedSongData, new AsyncScene[0], oldFormatSongStringTuning);
 
-            container.BindInterfacesAndSelfTo<ExerciseStatsCalculator>().FromInstance(songStatsCalculator).AsSingle();
+            container.BindInterfacesAndSelfTo<EvaluationInput>().FromInstance(evaluationInput).AsSingle();
 
             // Waits one frame before the evaluator and playback setup; the rest of the load runs
             // on the next frame.
@@ -128,10 +127,10 @@ namespace ContentTest {
             if (activateWhenNoFeedback != null) activateWhenNoFeedback.gameObject.SetActive(false);
             var handImageChanger = MenuPage<SongTimeLineUI>.Instance.GetComponentInChildren<HandImageChanger>();
             if (handImageChanger != null) handImageChanger.gameObject.SetActive(false);
-            exerciseSong.Restart();
+            exerciseSong.StartSong();
             container.BindInterfacesAndSelfTo<PostHitLogicSequenceSender>().AsSingle();
-            container.BindInterfacesAndSelfTo<MainStateKeyboardInputController>().AsSingle();
-            mainStateKeyboardInputController = container.Resolve<MainStateKeyboardInputController>();
+            container.BindInterfacesAndSelfTo<PlaybackOptionsMenuController>().AsSingle();
+            mainStateKeyboardInputController = container.Resolve<PlaybackOptionsMenuController>();
 
             // The exercise is disposed only after every binding that used its data has been made.
             exercise.Dispose();
