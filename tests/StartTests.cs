@@ -34,7 +34,7 @@ public class StartTests : IDisposable
         SingletonBehaviour<MenuManager>.Instance.MenuOpened += page => opened.Add(page.GetType().Name);
         EngineLoop.Run(30);
 
-        Assert.Empty(chain.Missing.FindAll(name => name != "PrefabLinkInstaller"));
+        Assert.Empty(chain.Missing);
         Assert.Contains("ProjectContext: installing ProjectInstaller", log);
         Assert.Equal(new[] { "InitialMenuPage", "AuthStartUpMenuPage", "InitialMenuPage" }, opened.FindAll(name => name.EndsWith("MenuPage")));
         Assert.True(MenuPage<AuthStartUpMenuPage>.IsTopmost());
