@@ -375,6 +375,10 @@ namespace Player
                     lines.Add("    " + part.GetType().Name + ":");
                     lines.AddRange(partLines);
                 }
+            // The videos the page shows: the clip, where it is and whether it plays.
+            foreach (UnityEngine.Video.VideoPlayer video in page.GetComponentsInChildren<UnityEngine.Video.VideoPlayer>().Where(v => v.url != null))
+                lines.Add("    video \"" + video.url + "\" at " + video.time.ToString("0.0", CultureInfo.InvariantCulture) + " s" +
+                          (video.isPlaying ? ", playing" : video.isPrepared ? ", paused" : ", preparing"));
             // Other texts the page shows now (messages the page puts up, e.g. a form's error hint).
             foreach (Text text in page.GetComponentsInChildren<Text>())
                 if (!shown.Contains(text) && !string.IsNullOrEmpty(text.text)) lines.Add("    shows: \"" + text.text + "\"");

@@ -27,11 +27,13 @@ public abstract class JobRun : IDisposable
         EngineLoop.Reset();
         Forget();
         // What the game keeps for the process, which a fresh launch has not: an earlier test's songs (linked to its
-        // server, gone), the Songs tab's page and an onboarding or a mini game left half done.
+        // server, gone), the Songs tab's page, the instrument an earlier account chose and an onboarding or a mini game
+        // left half done.
         SongDataCache.Clear();
         SongMenuPage.CurrentPage = SongPageType.Home;
         ExerciseDataLoader.ClearExerciseCache();
         typeof(OnboardingManager).GetProperty("InOnboardingMode").SetValue(null, false);
+        typeof(ProfileManager).GetProperty("CurrentInstrument").SetValue(null, default(Instrument));
         MiniGameMain.GameplayGame = false;
         MiniGameMain.gameType = 0;
         // Each page type's shown flag (a static of MenuPage<T>), left on by a page open when an earlier test ended.
@@ -62,6 +64,11 @@ public abstract class JobRun : IDisposable
         unsetenv("PRIVAREN_MIDI_INPUT");
         if (MidiInputFeeder.Instance != null) MidiInputFeeder.Instance.Dispose();
         if (AudioEngine.Instance != null) AudioEngine.Instance.Dispose();
+        // The onboarding's answers and the task and mission the player was on (a task page outside a mission leaves
+        // its task there) are kept for the process: the next test's start anew.
+        ForgetOnboarding();
+        MissionManager.CurrentTask = null;
+        MissionManager.CurrentMission = null;
     }
 
     // No sign-in kept from an earlier run.

@@ -15,16 +15,6 @@ public class LearnJobTests : JobRun
         Start("sing-a.wav");
     }
 
-    public override void Dispose()
-    {
-        base.Dispose();
-        // The onboarding's answers and the task and mission the player was on (a task page outside a mission leaves
-        // its task there) are kept for the process: the next test's start anew.
-        ForgetOnboarding();
-        MissionManager.CurrentTask = null;
-        MissionManager.CurrentMission = null;
-    }
-
     // Signs up, chooses the instrument (no notifications; a guitarist is a newbie who skips tuning) and waits for the
     // course map under the menu bar, the news page closed.
     void SignUp(string name, string instrument)

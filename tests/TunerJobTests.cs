@@ -17,12 +17,6 @@ public class TunerJobTests : JobRun
         Start("tuner-open-a-sharp.wav");
     }
 
-    public override void Dispose()
-    {
-        base.Dispose();
-        ForgetOnboarding();
-    }
-
     // Job: a new guitarist signs up, chooses to tune now and plays the A string where the tuning tutorial asks for
     // the low E: the tuner (the tutorial's page beside it) shows the low E with the needle five semitones sharp, the
     // wrong string. Back on the skip page keeps tuning; skip ends the tutorial and the onboarding goes on to the

@@ -4,8 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// The player's daily goals, one log a goal type (today's count toward the goal first, then the days
-/// before): read from the server once a day and kept until the day changes. Nothing is read while the
-/// daily goal feature is off.
+/// before): read from the server once a day and kept until the day changes, what is earned since counted
+/// in it. Nothing is read while the daily goal feature is off.
 /// </summary>
 public static class DailyGoalManager
 {
@@ -42,6 +42,19 @@ public static class DailyGoalManager
             readOn[type] = DateTime.Today;
             onLoaded(response.Data);
         });
+    }
+
+    /// <summary>
+    /// What the player earned since today's log was read (the stars of a song played) counts in it, as the server
+    /// counts it; with no log read today the next read brings it.
+    /// </summary>
+    public static void AddCount(DailyGoalType type, int amount)
+    {
+        DailyGoalLog log;
+        if (logs.TryGetValue(type, out log) && readOn[type] == DateTime.Today && log.Log != null && log.Log.Count > 0)
+        {
+            log.AddCount(amount);
+        }
     }
 
     /// <summary>Whether today's count of the goal, as last read, has reached the goal.</summary>

@@ -168,9 +168,9 @@ public class DailyLessonTaskRepository : IDisposable
             int currentIndex = dailyList.GetNextTaskIndex();
             MissionCategory taskPath = MissionProgress.GetTaskCategory(excludeTaskId);
             bool hasPathChanged = currentPath != taskPath;
-            // While on the same path with a valid index, the list's current task is used; after a
-            // path change the task is looked up by id instead.
-            if (!hasPathChanged && currentIndex != -1)
+            // While on the same path with a valid index, the list's current task is used (unless it is
+            // the one excluded); after a path change the task is looked up by id instead.
+            if (!hasPathChanged && currentIndex != -1 && dailyList.Tasks[currentIndex].Id != excludeTaskId)
             {
                 task = dailyList.Tasks[currentIndex];
             }

@@ -23,9 +23,11 @@ public partial class ScoringHandler
         public readonly bool Timed;
         public readonly GradeBitTimings Grade;
         public readonly int Points;
+        public readonly bool Chord;
 
-        public EvaluatedEvent(TimeSpan start, bool played, bool timed, GradeBitTimings grade, int points)
+        public EvaluatedEvent(TimeSpan start, bool played, bool timed, GradeBitTimings grade, int points, bool chord)
         {
+            Chord = chord;
             Start = start;
             Played = played;
             Timed = timed;
@@ -76,6 +78,24 @@ public partial class ScoringHandler
             currentSongRecords.Add(record);
             SongPlayRecords.RecordSongPlay(record);
             sent.Add(record);
+        }
+        // The song task being played (a mission's or the daily lesson's) takes its progress from the parts.
+        var task = MissionManager.CurrentTask as SongTask;
+        if (task != null && task.SongId == controller.LoadedSongData.SongId)
+        {
+            task.UpdateProgress(currentSongRecords);
+        }
+        // Its stars count toward today's goal, as the server counts the scores sent.
+        int stars = 0;
+        sent.ForEach(record => stars += record.StarCount);
+        DailyGoalManager.AddCount(DailyGoalType.Stars, stars);
+        // A song of the daily lesson adds its events (those of the parts played, the right ones) and of them the
+        // chords to the lesson's metrics.
+        if (DailyLesson.IsStageRunning)
+        {
+            int events = 0;
+            currentSongRecords.ForEach(record => events += record.EventsInPart);
+            DailyLesson.UpdateMetrics(events, CurrentSongTotalCorrectlyPlayedEvents, evaluatedEvents.FindAll(e => e.Chord).Count, evaluatedEvents.FindAll(e => e.Chord && e.Played).Count);
         }
         ScoresHelper.SendScores(sent);
     }

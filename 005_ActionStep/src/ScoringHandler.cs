@@ -86,7 +86,7 @@ public partial class ScoringHandler : SingletonBehaviour<ScoringHandler>
 		ScoreCalculator.AddScore(result.Success, timed, grade, singleNote);
 		if (result.Event != null)
 		{
-			evaluatedEvents.Add(new EvaluatedEvent(result.Event.Time.Start, result.Success, timed, grade, ScoreCalculator.TotalScore - scoreBefore));
+			evaluatedEvents.Add(new EvaluatedEvent(result.Event.Time.Start, result.Success, timed, grade, ScoreCalculator.TotalScore - scoreBefore, !singleNote));
 		}
 	}
 

@@ -102,6 +102,36 @@ public class SongTask : Task
         get { return SongData != null && SongData.SongMeta != null && SongData.SongMeta.IsLicensed; }
     }
 
+    /// <summary>
+    /// The task's progress from its song's parts, each at its best (the profile's stars or the plays just made):
+    /// completion is the share of the parts that have a star, the stars those of the weakest part (0 while no
+    /// part has one). Part stars 3,2,0 give completion 2/3 and 0 stars; 3,2,3 give completion 1 and 2 stars.
+    /// </summary>
+    public void UpdateProgress(List<SongPlayInformation> plays)
+    {
+        int partCount = SongData == null || SongData.AuxData == null ? 0 : SongData.AuxData.PartCount;
+        if (partCount == 0)
+        {
+            return;
+        }
+        int completedParts = 0;
+        int minimumStars = 4;
+        for (int part = 0; part < partCount; part++)
+        {
+            int stars = SongProgress.GetPartStars(SongId, part);
+            foreach (var play in plays.FindAll(p => p.SongId == SongId && p.SongPartIndex == part))
+            {
+                stars = Mathf.Max(stars, play.StarCount);
+            }
+            if (stars > 0)
+            {
+                completedParts++;
+            }
+            minimumStars = Mathf.Min(minimumStars, stars);
+        }
+        SetTaskStatus((float)completedParts / partCount, completedParts > 0 ? minimumStars : 0);
+    }
+
     /// <summary>Keeps progress read from the profile in range: completion 0 to 1, 0 to 4 stars (4 is gold).</summary>
     public void AdjustLoadedProgress(ref float completion, ref int stars)
     {
