@@ -50,8 +50,8 @@ public static class DailyGoalManager
     /// </summary>
     public static void AddCount(DailyGoalType type, int amount)
     {
-        DailyGoalLog log;
-        if (logs.TryGetValue(type, out log) && readOn[type] == DateTime.Today && log.Log != null && log.Log.Count > 0)
+        DailyGoalLog log = ReadToday(type);
+        if (log != null)
         {
             log.AddCount(amount);
         }
@@ -60,8 +60,14 @@ public static class DailyGoalManager
     /// <summary>Whether today's count of the goal, as last read, has reached the goal.</summary>
     public static bool HasReachedGoal(DailyGoalType type)
     {
+        DailyGoalLog log = ReadToday(type);
+        return FeatureToggles.DailyGoal.IsEnabled && log != null && log.Current.TimesReached > 0;
+    }
+
+    /// <summary>The goal's log as read today, with today's count in it; null when none was.</summary>
+    private static DailyGoalLog ReadToday(DailyGoalType type)
+    {
         DailyGoalLog log;
-        return FeatureToggles.DailyGoal.IsEnabled && logs.TryGetValue(type, out log) && readOn[type] == DateTime.Today
-            && log.Log != null && log.Log.Count > 0 && log.Current.TimesReached > 0;
+        return logs.TryGetValue(type, out log) && readOn[type] == DateTime.Today && log.Log != null && log.Log.Count > 0 ? log : null;
     }
 }

@@ -427,7 +427,7 @@ public class GuidedLessonStageMenuPage : DailyLessonStageMenuPage<GuidedLessonSt
             // When the stage has moved forward, the end screen omits progress info.
             if (suggestionManager.ShouldMoveForward)
             {
-                overview.Initialize(overview.SongData, SongOverview.SongOverviewMode.EndScreen, EvaluationInput.Latest.Part);
+                overview.Initialize(overview.SongData, SongOverview.SongOverviewMode.EndScreen, EvaluationInput.Latest.Part, null, 1);
             }
             else
             {

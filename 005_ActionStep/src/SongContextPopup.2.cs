@@ -197,7 +197,13 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
     
     public void OnReportClicked()
     {
-        var url = ApiAddresses.WebSiteAddress + ReportRightInfrigmentUrl + "?songid=" + SongData.SongId;
+        OpenReportPage(SongData);
+    }
+
+    /// <summary>The web site's copyright report form for the song.</summary>
+    internal static void OpenReportPage(SongData songData)
+    {
+        var url = ApiAddresses.WebSiteAddress + ReportRightInfrigmentUrl + "?songid=" + songData.SongId;
         Application.OpenURL(url);
     }
 
@@ -211,28 +217,28 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
 
     public void OnAddToCollectionClicked()
     {
-        SelectCollectionPage.Show("Add to collection", "Add song", OnCollectionSelectedForSong);
+        SelectCollectionPage.Show("Add to collection", "Add song", collectionData => AddSongToCollection(collectionData, SongData));
         // The popup closes at once. The collection choice arrives later through the callback.
         Close();
     }
 
-    private void OnCollectionSelectedForSong(CollectionDetails collectionData)
+    internal static void AddSongToCollection(CollectionDetails collectionData, SongData songData)
     {
         //if null it's a new collection
         if (collectionData == null)
         {
-            EditCollectionPage.Show(new CollectionDetails(), SongData);
+            EditCollectionPage.Show(new CollectionDetails(), songData);
             return;
         }
         // Checked only after the new-collection case, which still passes SongData along even when
         // it is null.
-        if (SongData == null)
+        if (songData == null)
         {
             return;
         }
 
         //Add song to collection
-        CollectionsApi.AddSongToCollection( collectionData, SongData, null );
+        CollectionsApi.AddSongToCollection( collectionData, songData, null );
     }
 
     public void OnAssignClicked()
@@ -251,7 +257,7 @@ public class SongContextPopup : AnimatedMenuPage<SongContextPopup>
         return false;
     }
 
-    private static bool IsCopyButtonEnabled(Song songData)
+    internal static bool IsCopyButtonEnabled(Song songData)
     {
         // Copy is offered only for public, copy-allowed songs to editor users who don't own them.
         // Owners get Edit instead.

@@ -13,8 +13,6 @@ using UnityEngine;
 /// </summary>
 public class SongContextualActionResult
 {
-    private const string ReportRightInfrigmentUrl = "/copyrightInfrigment.html";
-
     public SongData Song { get; private set; }
 
     public SongContextualActionResult(SongData song)
@@ -36,7 +34,7 @@ public class SongContextualActionResult
             case SongContextAction.ViewChordChart:
                 return VariableDeclarations.Retention.ChordChart.Value && Song.ChordChartData != null;
             case SongContextAction.Copy:
-                return Song.PublicSong && Song.CopyAllowed && InstrumentUtilities.IsUgcStringInstrumentEditorUser && !Song.CurrentUserIsOwner;
+                return SongContextPopup.IsCopyButtonEnabled(Song);
             case SongContextAction.GiveAsAssignment:
                 return FeatureToggles.TeacherDashboard.IsEnabled && SingletonBehaviour<TeacherProfileManager>.Instance.IsTeacher;
             case SongContextAction.Report:
@@ -53,7 +51,7 @@ public class SongContextualActionResult
             case SongContextAction.ViewChordChart:
                 return Completing(() => ChordChartMenuPage.Show(Song.ChordChartData));
             case SongContextAction.AddToCollection:
-                return Completing(() => SelectCollectionPage.Show("Add to collection", "Add song", AddToCollection));
+                return Completing(() => SelectCollectionPage.Show("Add to collection", "Add song", collection => SongContextPopup.AddSongToCollection(collection, Song)));
             case SongContextAction.Rate:
                 return Completing(() => RatingMenuPage.Show(Song, source));
             case SongContextAction.Copy:
@@ -66,7 +64,7 @@ public class SongContextualActionResult
             case SongContextAction.GiveAsAssignment:
                 return Completing(() => MassAssignmentForm.Show(Song));
             case SongContextAction.Report:
-                return Completing(() => Application.OpenURL(ApiAddresses.WebSiteAddress + ReportRightInfrigmentUrl + "?songid=" + Song.SongId));
+                return Completing(() => SongContextPopup.OpenReportPage(Song));
             default:
                 throw new ArgumentException(string.Format("No song action is defined for '{0}'.", key));
         }
@@ -79,16 +77,5 @@ public class SongContextualActionResult
             action();
             observer.OnCompleted();
         };
-    }
-
-    /// <summary>No collection chosen means a new one, which the song goes into once it is made.</summary>
-    private void AddToCollection(CollectionDetails collection)
-    {
-        if (collection == null)
-        {
-            EditCollectionPage.Show(new CollectionDetails(), Song);
-            return;
-        }
-        CollectionsApi.AddSongToCollection(collection, Song);
     }
 }

@@ -137,8 +137,8 @@ public class SongOverview : TaskUI
 	}
 
 	/// <summary>
-	/// As the three-argument Initialize, with the stars a part needs for the parts after it to stay
-	/// open; onLoaded, when given, gets the song once its data has loaded.
+	/// As the three-argument Initialize, but always redone (the mode too), with the stars a part needs for
+	/// the parts after it to stay open; onLoaded, when given, gets the song once its data has loaded.
 	/// </summary>
 	public void Initialize(SongData newData, SongOverviewMode viewOptions, int? part, IObserver<SongData> onLoaded, int minRequiredStarCount)
 	{
@@ -154,8 +154,9 @@ public class SongOverview : TaskUI
 
 	public void Initialize(SongData newData, SongOverviewMode viewOptions, int? part = null)
 	{
-		// Same song, part and mode means nothing is redone.
-		if (SongData == newData && Part == part && ViewOptions == viewOptions)
+		// Same song and part means nothing is redone, so a call that changes only viewOptions is
+		// ignored.
+		if (SongData == newData && Part == part)
 		{
 			return;
 		}

@@ -391,7 +391,6 @@ namespace Drasaren.WelEvaluator
             scoreState.SetActiveEvents(null);
         }
 
-        /// <summary>Forgets every result; with a tuning given, it becomes the open strings.</summary>
         /// <summary>Forgets the results of the events from the given time on; earlier ones keep theirs.</summary>
         public void ResetEvaluationFrom(TimeSpan time)
         {
@@ -404,6 +403,7 @@ namespace Drasaren.WelEvaluator
             }
         }
 
+        /// <summary>Forgets every result; with a tuning given, it becomes the open strings.</summary>
         public void ResetEvaluationAndTuning(sbyte[] openStringMidiNotes)
         {
             if (openStringMidiNotes != null)
