@@ -556,7 +556,10 @@ namespace Player
             Component page = owner as Component;
             if (page == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract) return null;
             FieldInfo valueField = type.GetField("value", BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase);
-            object value = valueField == null ? null : Convert(valueField.FieldType, text);
+            // A card without a value (its tap hands it to the handler the page's code wires it to): the one showing the argument.
+            if (valueField == null)
+                return page.GetComponentsInChildren(type, false).FirstOrDefault(c => c.GetComponentsInChildren<Text>().Any(t => t.text == text || t.text.Replace('\n', ' ') == text));
+            object value = Convert(valueField.FieldType, text);
             if (value == null) return null;
             Component control = page.GetComponentsInChildren(type, true).FirstOrDefault(c => Equals(valueField.GetValue(c), value));
             if (control == null)

@@ -129,6 +129,18 @@ public abstract class JobRun : IDisposable
         Texts("press OnboardingInstrumentMenuPage.SetInstrument " + instrument);
     }
 
+    // Signs a new account up on the pages with the instrument (no notifications; not the guitar, which asks the skill
+    // level) and waits for the course map under the menu bar, the news page closed.
+    protected void SignUpToCourseMap(string name, string instrument)
+    {
+        SignUpAndChoose(name, "secret12", instrument);
+        Texts("frames 20");
+        if (MenuPage<GenericChoicePopup>.IsTopmost()) Texts("press GenericChoicePopup.OnButtonClicked 1");
+        FramesUntil(() => MenuPage<SyllabusMenuPage>.IsTopmost() || MenuPage<NewsMenuPage>.IsTopmost(), 80);
+        Texts("frames 20");
+        if (MenuPage<NewsMenuPage>.IsTopmost()) Texts("key Escape\nframes 5");
+    }
+
     // What's new opens after the sign-in unless it was seen in an earlier run: the back button closes it.
     protected void CloseNews()
     {

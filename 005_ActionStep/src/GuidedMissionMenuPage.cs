@@ -738,9 +738,9 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	}
 
 	private void Populate(List<Task> tasks) {
-		// Views are rebuilt only when the task count or genre changes. Otherwise the existing
-		// views are kept as they are.
-		if (taskList.Count != tasks.Count || activeGenre != UserData.Genre) {
+		// Views are rebuilt only when the task count, the mission or the genre changes. Otherwise
+		// the existing views are kept as they are.
+		if (taskList.Count != tasks.Count || (tasks.Count > 0 && taskList[0].Task != tasks[0]) || activeGenre != UserData.Genre) {
 			foreach (GuidedMissionTaskView item in taskList) {
 				Destroy(item.gameObject);
 			}

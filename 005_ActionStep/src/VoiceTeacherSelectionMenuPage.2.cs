@@ -51,7 +51,7 @@ public class VoiceTeacherSelectionMenuPage : AnimatedMenuPage<VoiceTeacherSelect
 
             // Marks the task fully done. If the guided mission page is open, it is flagged so it
             // can react to the completion.
-            task.Completion = 1.0f;
+            task.SetCompletion(1.0f);
             if (MenuPage<GuidedMissionMenuPage>.Instance != null)
             {
                 MenuPage<GuidedMissionMenuPage>.Instance.TaskRecentlyCompleted = true;

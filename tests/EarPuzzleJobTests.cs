@@ -1,0 +1,51 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The ear puzzle as a user reaches it: the Player's start chain and input, the game's server stand-in in-process with
+// its seed (the voice syllabus's "Ear puzzles" mission, opened by its link), a new singer signed up through the pages.
+[Collection("Engine")]
+public class EarPuzzleJobTests : JobRun
+{
+    public EarPuzzleJobTests()
+    {
+        Start();
+    }
+
+    // Job: the puzzle's first level, its notes in rising order, is solved when played and the next one shows; the
+    // second's notes are not falling: its check fails at the second slot; skipped once its tries are used up, the end
+    // page counts one level of two and the task keeps the first level's bit.
+    [Fact]
+    public void TheEarPuzzleChecksThePlayedNotes()
+    {
+        SignUpAndChoose("ear", "secret12", "Voice");
+        Texts("frames 20");
+        if (MenuPage<GenericChoicePopup>.IsTopmost()) Texts("press GenericChoicePopup.OnButtonClicked 1");
+        FramesUntil(() => MenuPage<SyllabusMenuPage>.IsTopmost() || MenuPage<NewsMenuPage>.IsTopmost(), 80);
+        Texts("frames 20");
+        if (MenuPage<NewsMenuPage>.IsTopmost()) Texts("key Escape\nframes 5");
+        Texts("link privaren://mission/5eed0000000000000000ea01");
+        FramesUntil(() => MenuPage<GuidedMissionMenuPage>.IsTopmost(), 30);
+        Texts("press GuidedMissionTaskView[Ear puzzle].OnClicked");
+        FramesUntil(() => MenuPage<MinigameOverviewMenuPage>.IsTopmost(), 30);
+        Texts("press TaskUI.OnPlayClicked\nframes 30");
+        EarPuzzleMenuPage page = MenuPage<EarPuzzleMenuPage>.Instance;
+        Assert.Equal("Going up", page.Header.text);
+
+        Texts("press EarPuzzleLevel.OnPlayButtonPressed");
+        FramesUntil(() => page.Header.text == "Going down", 30);
+        Assert.Equal(EarPuzzleLevelState.Completed, page.PuzzleLevels[0].LevelState);
+
+        Texts("press EarPuzzleLevel.OnPlayButtonPressed\nframes 120");
+        EarPuzzleNote g = Object.FindObjectsOfType<EarPuzzleNote>().Single(n => n.Pitch == 67);
+        Assert.Equal(EarPuzzleSlot.SlotStatus.Error, g.ActiveSlot.SlotState);
+        Assert.Equal(EarPuzzleLevel.GameState.Idle, page.ActiveLevel.GameFSM.ActiveState);
+        Texts("press EarPuzzleLevel.OnPlayButtonPressed\nframes 120\npress EarPuzzleLevel.OnPlayButtonPressed\nframes 120");
+        Assert.True(page.NextLevelButton.activeSelf);
+        Texts("press EarPuzzleMenuPage.NextLevelClicked\nframes 30");
+
+        Assert.True(MenuPage<MinigameEndMenuPage>.IsTopmost());
+        Assert.Contains("shows: \"Completed 1 out of 2 Puzzles!\"", Texts("screen")[0]);
+        Assert.Equal(1f / 1024, Syllabi.CurrentSyllabus.Missions.Values.SelectMany(m => m.Tasks).Single(t => t.Id == "task-voice-ear-puzzle").Completion);
+    }
+}
