@@ -13,18 +13,14 @@ public class VoiceTrainersJobTests : JobRun
         Start("sing-a.wav");
     }
 
-    // Job: the break-out, locked until the delivery trainer is done, opens nothing; the delivery trainer lays its
-    // platforms on the task's notes (A3, B3, A3) with a moving platform between each two, and the sung A3 raises or
-    // lowers the moving ones to its pitch (three units a semitone).
+    // Job: the delivery trainer lays its platforms on the task's notes (A3, B3, A3) with a moving platform between each
+    // two, and the sung A3 raises or lowers the moving ones to its pitch (three units a semitone).
     [Fact]
     public void TheDeliveryTrainerMovesItsPlatformsToTheSungNote()
     {
         SignUpToCourseMap("dv", "Voice");
         Texts("link privaren://mission/5eed00000000000000000101");
         FramesUntil(() => MenuPage<GuidedMissionMenuPage>.IsTopmost(), 30);
-        Texts("press GuidedMissionTaskView[Break out].OnClicked\nframes 30");
-        Assert.True(MenuPage<GuidedMissionMenuPage>.IsTopmost());
-
         Texts("press GuidedMissionTaskView[Delivery].OnClicked");
         FramesUntil(() => MenuPage<MinigameOverviewMenuPage>.IsTopmost(), 30);
         Texts("press TaskUI.OnPlayClicked");

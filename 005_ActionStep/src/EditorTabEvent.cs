@@ -49,9 +49,37 @@ public class EditorTabEvent : MonoBehaviour
 
     public TabEvent parentTabEvent;
 
-    public Pitch RootPitch { get; set; }
-    public Pitch BassPitch { get; set; }
-    public KindValue ChordType { get; set; } = KindValue.None;
+    // The chord's root, bass and kind are the event's harmony in the score (made when first set), so a
+    // chord picked here is saved and drawn again.
+    public Pitch RootPitch
+    {
+        get { return Harmony == null ? null : Harmony.RootPitch; }
+        set { ChordHarmony().RootPitch = value; }
+    }
+
+    public Pitch BassPitch
+    {
+        get { return Harmony == null ? null : Harmony.BassPitch; }
+        set { ChordHarmony().BassPitch = value; }
+    }
+
+    public KindValue ChordType
+    {
+        get { return Harmony == null ? KindValue.None : Harmony.ChordType; }
+        set { ChordHarmony().ChordType = value; }
+    }
+
+    private MusicScore.Harmony Harmony
+    {
+        get { return parentTabEvent.Frets.Harmony; }
+    }
+
+    private MusicScore.Harmony ChordHarmony()
+    {
+        if (parentTabEvent.Frets.Harmony == null)
+            parentTabEvent.Frets.Harmony = new MusicScore.Harmony(KindValue.None, null, null);
+        return parentTabEvent.Frets.Harmony;
+    }
 
     private EventType eventType;
     private bool isSelected;
@@ -178,6 +206,9 @@ public class EditorTabEvent : MonoBehaviour
         parentTabEvent.Frets.Notes = stringIndexes.Select(index => new TabNote(new StringAndFret(index, 0, false))).ToList();
         NoteHeight = coordsToStringIndexMapper.GetTotalHeight(stringIndexes.Count);
         SetType(stringIndexes.Count > 1 ? EventType.Chord : EventType.SingleNote);
+        // A chord block is a chord of the score: its harmony, which the chord pop-up fills in.
+        if (IsChordBlock)
+            ChordHarmony();
         var position = transform.localPosition;
         position.y = GetCenterPositionBasedOnStrings();
         transform.localPosition = position;

@@ -128,8 +128,9 @@ namespace GameServer
 
         /// <summary>
         /// The accounts made for a run (data/users.json), as each one's earlier use left it: its instrument and
-        /// onboarding, its subscription as the payment provider last reported it, its notifications, its enrolment as a teacher. The server's
-        /// start adds them; a test's store has only the accounts the test makes.
+        /// onboarding, its subscription as the payment provider last reported it, its syllabus progress, its
+        /// notifications, its enrolment as a teacher. The server's start adds them; a test's store has only the
+        /// accounts the test makes.
         /// </summary>
         public void AddSeedAccounts(string folder)
         {
@@ -142,6 +143,10 @@ namespace GameServer
                 foreach (var instrument in (JsonArray)u["onboarded"] ?? new JsonArray())
                     user.Onboarded.Add((string)instrument);
                 user.Premium = (JsonObject)Views.Copy(u["premium"]);
+                // The syllabus progress its last save left, by instrument (what the game keeps there, e.g. when its
+                // free lesson time is up: NextLessonAvailableUTC).
+                foreach (var progress in (JsonObject)u["progress"] ?? new JsonObject())
+                    user.SyllabusData[progress.Key] = (JsonObject)Views.Copy(progress.Value);
                 // A teacher enrolled earlier (POST /teacher): the teacher id and profile the enrolment made.
                 user.TeacherProfile = (JsonObject)Views.Copy(u["teacher_profile"]);
                 if (user.TeacherProfile != null) { user.TeacherId = NewId(); user.ClaimsTeacher = "yes"; }

@@ -26,7 +26,8 @@
 // - a placeholder scroll view holds its content, viewport and scrollbars (an object made for the scroll view has the
 //   size the engine gives a new scroll view, 200 x 200, its viewport stretched over it: wider than a row or bar of the
 //   list it shows, as the prefab's are), a placeholder slider its fill and handle,
-//   a placeholder button its label (a Text child),
+//   a placeholder button its label (a Text child) and the graphic it tints (its object's own, else an Image, as the
+//   editor wires a button it adds),
 //   a placeholder renderer its (shared)
 //   material, a placeholder animation player its clip, a placeholder raw image its texture, blank;
 // - a field named as a prefab, template or prototype is one of the object's parts when the class's own code adds it
@@ -35,6 +36,9 @@
 //   above it: a staff's reference to its sheet music; a page prefab's part's to its page) is that object, not a new
 //   blank (which would hold a part again); its reference to another version of that object (a sibling class closed
 //   over the same generic base: the clipping menu where the input menu holds the part) stays empty;
+// - a part's reference to a component of the game's that an object being filled above it holds in its one field of
+//   that type (the break-out paddle's to the voice magnet that its page holds and drives) is that component, filled
+//   already, not a second blank (not for prefabs or templates: the prefab's own instances are other objects);
 // - a blank component that switches its own object off once hidden (its Update: `gameObject.SetActive(false)`, a
 //   fader), held in a field whose being on the class's code reads (`field.gameObject.activeSelf`, a list's loading
 //   indicator), was saved hidden: its object starts off (no Awake until it is shown);
@@ -158,7 +162,16 @@ namespace UnityEngine
             }
             // ... every button its label (a Text child, as the engine's button has; the code writes what it says) ...
             foreach (UI.Button button in go.GetComponents<UI.Button>())
+            {
                 if (go.GetComponentsInChildren<UI.Text>(true).Length == 0) NewGameObject("Text", go.transform, asAsset).AddComponent<UI.Text>();
+                // ... and the graphic it tints: its object's own (an Image), as the editor wires a button it adds.
+                if (ReferenceEquals(button.targetGraphic, null)) button.targetGraphic = go.ComponentAsIs<UI.Graphic>();
+                if (ReferenceEquals(button.targetGraphic, null))
+                {
+                    button.targetGraphic = (UI.Graphic)go.AddComponentDeferred(typeof(UI.Image));
+                    button.targetGraphic.placeholder = true;
+                }
+            }
             // ... every animation player the clip it plays (blank, missing art) ...
             foreach (Animation animation in go.GetComponents<Animation>())
                 if (ReferenceEquals(animation.clip, null)) animation.clip = new AnimationClip { name = "Placeholder" };
@@ -384,6 +397,10 @@ namespace UnityEngine
                     // A reference to another version of the object that holds it (its sibling class, e.g. the clipping
                     // menu where the input menu holds the part) stays empty: the prefab holds its own version only.
                     if (typeof(Component).IsAssignableFrom(ft) && HoldsSibling(ft, target)) continue;
+                    // A part's reference to what an object above it holds in its one field of the type (the page's
+                    // voice magnet that its paddle follows) is that one.
+                    Component shared = typeof(Component).IsAssignableFrom(ft) && !LooksLikePrefab(f.Name) ? HeldAbove(ft, target) : null;
+                    if (!ReferenceEquals(shared, null)) { f.SetValue(target, shared); continue; }
                     // An object whose parent the class's code reaches (`row.transform.parent`) gets a holder of its own,
                     // which the class's other objects of its type share (the prefab's row of buttons).
                     Transform holder = owner;
@@ -455,6 +472,25 @@ namespace UnityEngine
             for (int i = filling.Count - 1; i >= 0; i--)
                 if (!ReferenceEquals(filling[i], target) && fieldType.IsInstanceOfType(filling[i]) && !Cloner.IsEngineType(filling[i].GetType()))
                     return filling[i];
+            return null;
+        }
+
+        /// <summary>The component of the game's type that the nearest component being filled above the target holds in
+        /// its one field of that type (not a prefab's field), if it is filled already.</summary>
+        static Component HeldAbove(Type fieldType, object target)
+        {
+            if (Cloner.IsEngineType(fieldType)) return null;
+            for (int i = filling.Count - 1; i >= 0; i--)
+            {
+                if (ReferenceEquals(filling[i], target) || Cloner.IsEngineType(filling[i].GetType())) continue;
+                FieldInfo only = null;
+                int count = 0;
+                foreach (FieldInfo g in Cloner.SerializedFields(filling[i].GetType()))
+                    if (g.FieldType == fieldType) { only = g; count++; }
+                if (count != 1) continue;
+                Component held = LooksLikePrefab(only.Name) ? null : only.GetValue(filling[i]) as Component;
+                if (!ReferenceEquals(held, null) && held.placeholder && !ReferenceEquals(held, target)) return held;
+            }
             return null;
         }
 

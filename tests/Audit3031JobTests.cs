@@ -1,0 +1,98 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Xunit;
+
+// The daily goal reached, the top search, a song's details and an own collection deleted, as a user reaches them: the
+// Player's start chain and input, the game's server stand-in in-process (its daily goal of ten stars) and, for the
+// song played, the input device playing Player/steps/play-guitar-open-a.wav.
+[Collection("Engine")]
+public class Audit3031JobTests : JobRun
+{
+    // Job: a guitarist with eight stars today plays "Open A" right (four stars): the end screen counts twelve of ten,
+    // and its back button first congratulates (DailyGoalCongratsPopup with the goal reached once); closing the
+    // pop-up goes on where the back button goes (the song's rating page).
+    [Fact]
+    public void TheDaysStarsReachingTheGoalBringTheCongratulationsBeforeTheEndScreenGoesOn()
+    {
+        // The goal's log is kept for the day by the process: an earlier test's account is not this one.
+        ((IDictionary)typeof(DailyGoalManager).GetField("logs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        GameServer.User dee = Onboarded("dee");
+        server.Store.Scores.Add(new GameServer.Score { UserId = dee.Id, SongId = "guitar-open-e", Points = 900, Stars = 8, Finished = true, Instrument = "guitar", Time = DateTime.UtcNow });
+        Start("play-guitar-open-a.wav");
+        Do(LogIn("dee", frames: 0));
+        FramesUntil(() => MenuPage<MenuBar>.Instance != null && MenuPage<MenuBar>.Instance.gameObject.activeInHierarchy);
+        CloseNews();
+        OpenSong("Open A");
+        Do("press SongOverview.OnPlayClicked");
+        FramesUntil(() => MenuPage<SongEndMenuPage>.IsTopmost());
+        FramesUntil(() => DailyGoalManager.HasReachedGoal(DailyGoalType.Stars));
+
+        Do("press SongEndMenuPage.OnBackPressed\nframes 40\nscreen");
+        Assert.True(MenuPage<DailyGoalCongratsPopup>.IsTopmost());
+        Assert.Contains("    heading: text \"Congratulations! You’ve reached your daily goal\"", output);
+        Assert.Contains("    shows: \"12\"", output);
+        Do("key Escape\nframes 10");
+        Assert.True(MenuPage<RatingMenuPage>.IsTopmost());
+    }
+
+    // Job: the link to the songs in a singer's range (privaren://songs/voiceDiscover, which the voice home offers)
+    // opens the top search page; a phrase typed there lists the songs the server finds for it.
+    [Fact]
+    public void TheVoiceDiscoverLinkOpensTheTopSearchWhichFindsSongsByAPhrase()
+    {
+        Onboarded("dora");
+        string search = "type SearchInputField.inputField open\npress SearchInputField.OnSearchPhraseChanged open\npress SearchInputField.OnSearchPhraseEndEdit";
+        List<string> found = Run("dora", "link privaren://songs/voiceDiscover\nframes 30\n" + search + "\nframes 60\nscreen")[0];
+        Assert.Equal("TopSearchMenuPage", Top(found));
+        Assert.Subset(new HashSet<string>(found), new HashSet<string> { "    shows: \"Open A\"", "    shows: \"Open E\"" });
+    }
+
+    // Job: a song's overview, its details button: the song's details page (its title, the tabs and leaderboards, not
+    // the overview's own tab); back: the overview again.
+    [Fact]
+    public void TheOverviewsDetailsButtonOpensTheSongsDetails()
+    {
+        Onboarded("dex");
+        Start();
+        Do(LogIn("dex"));
+        CloseNews();
+        OpenSong("Open A");
+        Do("press SongOverview.OnDetailsClicked\nframes 30\nscreen");
+        List<string> details = Screens().Last();
+        Assert.Equal("SongDetailsMenuPage", Top(details));
+        Assert.Contains("    Title: text \"OPEN A\"", details);
+        Assert.Contains("    shows: \"Leaderboards\"", details);
+        Assert.DoesNotContain("    shows: \"Overview\"", details);
+        Do("key Escape\nframes 20");
+        Assert.True(MenuPage<SongOverviewMenuPage>.IsTopmost());
+    }
+
+    // Job: the player's own collection, its menu (CollectionContextPopup): delete, "No" keeps it; delete, "Yes": the
+    // server deletes it, the collection page closes and the My tab no longer lists it.
+    [Fact]
+    public void AnOwnCollectionIsDeletedFromItsMenuOnlyWhenConfirmed()
+    {
+        GameServer.User col = Onboarded("col");
+        server.Store.Collections.Add(new GameServer.Collection { Id = "5eed0000000000000000c011", Title = "Warm-ups", Description = "The open strings", Instrument = "guitar", Owner = col.Id, Public = true, Created = DateTime.UtcNow, Items = { "guitar-open-e" } });
+        Start();
+        Do(LogIn("col"));
+        CloseNews();
+        Do("press TopMenuButton[Songs].OnClicked\nframes 30");
+        if (MenuPage<SongsGuideMenuPage>.Visible.Value) Do("press SongsGuideMenuPage.HandleNoTourClick\nframes 20");
+        Do("press SongsMenuBar.OnSongPageToggle\nframes 90\npress CollectionGridItem[Warm-ups].button");
+        FramesUntil(() => MenuPage<CollectionMenuPage>.IsTopmost());
+        Do("press CollectionMenuPage.OnMoreClicked\nframes 20\npress CollectionContextPopup.OnDeleteClicked\nframes 10\npress GenericChoicePopup.OnButtonClicked 1\nframes 20");
+        Assert.True(MenuPage<CollectionContextPopup>.IsTopmost());
+        Assert.Contains(server.Store.Collections, c => c.Title == "Warm-ups");
+        Do("press CollectionContextPopup.OnDeleteClicked\nframes 10\npress GenericChoicePopup.OnButtonClicked 0");
+        FramesUntil(() => MenuPage<SongMenuPage>.IsTopmost());
+        Assert.DoesNotContain(server.Store.Collections, c => c.Title == "Warm-ups");
+        Do("frames 60\nscreen");
+        List<string> my = Screens().Last();
+        Assert.Contains("    shows: \"My Collections\"", my);
+        Assert.DoesNotContain("    shows: \"Warm-ups\"", my);
+    }
+}
