@@ -203,11 +203,12 @@ public class MusicScoreTests
         Assert.True(ChordRegionAnnotations.AnnotationParser.IsRegionEnd("Am}"));
         Assert.Equal("Am", ChordRegionAnnotations.AnnotationParser.RemoveStrummingRegionAnnotations("{Am}"));
 
-        var annotations = ExerciseAnnotation.Parse(new[] { "0.5 /pause/", "bad line here", "x /y" }, TimeSpan.FromSeconds(1)).ToList();
+        var annotations = ExerciseAnnotation.Parse(new[] { "0.5 /pause/", "bad line here", "x /y", "1 /showimage guitar_neck" }, TimeSpan.FromSeconds(1)).ToList();
 
-        Assert.Single(annotations);
+        Assert.Equal(2, annotations.Count);
         Assert.Equal(TimeSpan.FromSeconds(31), annotations[0].Time);
         Assert.True(annotations[0].IsAutoPauseAnnotation());
+        Assert.Equal("/showimage guitar_neck", annotations[1].Annotation);
     }
 
     // Job 4/5: a Guitar Pro document serves the score interfaces (sections, tuning, chroma notes).

@@ -106,7 +106,7 @@ public class SongData : IContentData, IRateable, IPropertyChangedNotifier
 	/// <summary>Searches all songs; the callback gets null when the request fails.</summary>
 	public static void GetSongsCount(string phrase, int skip, int count, int minLevel, int maxLevel, Action<SongCountsList> callback, int? averageRating = null, bool onlyAudio = false, bool onlyVideo = false, bool userCreated = false)
 	{
-		SearchSongs("/songs/filter/search", phrase, skip, count, minLevel, maxLevel, callback, averageRating, onlyAudio, onlyVideo, userCreated);
+		SearchSongs("/songs/filter/search", phrase, skip, count, minLevel, maxLevel, callback, averageRating, onlyAudio, onlyVideo, userCreated, 4);
 	}
 
 	/// <summary>Searches the songs of the weekly challenges.</summary>
@@ -123,11 +123,16 @@ public class SongData : IContentData, IRateable, IPropertyChangedNotifier
 
 	/// <summary>
 	/// The filters the searches share: level bounds of 0 and 15 mean no limit and are not sent; the
-	/// phrase is sent trimmed; the current instrument always.
+	/// phrase is sent trimmed; the current instrument always. Only the general search asks for the
+	/// collections the phrase matches (the search preview's first ones, and whether there are more).
 	/// </summary>
-	private static void SearchSongs(string resource, string phrase, int skip, int count, int minLevel, int maxLevel, Action<SongCountsList> callback, int? averageRating, bool onlyAudio, bool onlyVideo, bool userCreated)
+	private static void SearchSongs(string resource, string phrase, int skip, int count, int minLevel, int maxLevel, Action<SongCountsList> callback, int? averageRating, bool onlyAudio, bool onlyVideo, bool userCreated, int collectionCount = 0)
 	{
 		var request = new ApiRequest(resource, BestHTTP.HTTPMethods.Get);
+		if (collectionCount > 0)
+		{
+			request.AddParameter("collection_count", collectionCount);
+		}
 		request.AddParameter("skip", skip);
 		request.AddParameter("count", count);
 		request.AddParameter("instrument", ProfileManager.CurrentInstrument.ApiString());

@@ -57,7 +57,8 @@ public class TunerController : SingletonBehaviour<TunerController> {
     }
 	public void ShowTuningInfos() {
 		tuningInfoPopupStatus = TunerController.TuningInfoPopupStatus.Showing;
-		SimpleMenuPage<TuningInformationPopup>.Show();
+		sbyte[] required = GetRequiredTuning();
+		TuningInformationPopup.Show(UseAlternateTuning(), GetCapoHeight(), IsTranspositionPossible(), ShouldTune(), Tuning.GetName(required), Tuning.GetTuning(required).HumanReadableStrings(" "));
 
 		latestRequiredTuning = GetRequiredTuning();
 	}

@@ -82,9 +82,8 @@ public struct ExerciseAnnotation
         // Annotation Format: "TIME_MINUTE_IN_DECIMAL ANNOTATION"
         foreach (string line in lines)
         {
-            // The line is split on single spaces, so annotations containing spaces, or runs of
-            // double spaces, have a part count other than 2 and are dropped without a warning.
-            string[] parts = line.Split(' ');
+            // The time ends at the first space; the rest of the line, spaces and all, is the annotation.
+            string[] parts = line.Split(new[] { ' ' }, 2);
             if (parts.Length != 2)
             {
                 continue;

@@ -124,10 +124,7 @@ namespace GameServer
                     songs = songs.Where(s => store.Challenges.Any(c => c.Songs.Contains(s.Id)));
                 if (filters["audio"] != null && Views.Number(filters["audio"]) != 0)
                     songs = songs.Where(s => s.Audio != null);
-                var result = SearchSongs(store, r, songs);
-                int collectionCount = r.Int("collection_count", 0);
-                result["collections"] = SearchCollections(store, r, 0, collectionCount);
-                return Reply.Json(result);
+                return Reply.Json(SearchSongs(store, r, songs));
             });
 
             // Songs users make in the editor: stored with their score file, played like the others.
@@ -203,7 +200,7 @@ namespace GameServer
                 ["songs"] = Views.Songs(store, found, r.User),
                 ["next_skip"] = skip + found.Count < list.Count ? skip + found.Count : -1,
                 ["total_count"] = list.Count,
-                ["collections"] = SearchCollections(store, r, 0, 0),
+                ["collections"] = SearchCollections(store, r, 0, r.Int("collection_count", 0)),
             };
         }
 

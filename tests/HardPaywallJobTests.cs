@@ -7,7 +7,7 @@ using Xunit;
 // Player's commands, the game's server stand-in in-process on a free port with its seed accounts. The free-trial
 // switch is set as the game's own variables menu sets it (an override) and cleared after the test.
 [Collection("Engine")]
-public class Audit3637JobTests : JobRun
+public class HardPaywallJobTests : JobRun
 {
     public override void Dispose()
     {

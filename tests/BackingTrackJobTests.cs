@@ -4,7 +4,7 @@ using Xunit;
 // A new song's backing track as a user gives it (Player/steps/backing-track.txt): the game started as the Player starts
 // it, the user's input through the Player's commands, the game's server stand-in in-process on a free port.
 [Collection("Engine")]
-public class Audit3233JobTests : JobRun
+public class BackingTrackJobTests : JobRun
 {
     // Job: the editor's backing-track options open the link page; no link is refused by its check, the link of a song's
     // audio on the server becomes the song's backing track (its length read from the audio), and the chord analysis the

@@ -9,9 +9,9 @@ using Xunit;
 // The song editor's tools and the bass's tuner as a user runs them: their steps files (Player/steps/) through the
 // Player's commands in the game started as the Player starts it, the game's server stand-in in-process on a free port.
 [Collection("Engine")]
-public class Audit3435JobTests : JobRun
+public class EditorToolsAndBassTunerJobTests : JobRun
 {
-    public Audit3435JobTests()
+    public EditorToolsAndBassTunerJobTests()
     {
         // The editor's job after its sign-up: the account onboarded, the Songs tab's first visit (its tour question).
         Onboarded("cora", email: "cora@example.com");

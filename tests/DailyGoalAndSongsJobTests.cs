@@ -9,7 +9,7 @@ using Xunit;
 // Player's start chain and input, the game's server stand-in in-process (its daily goal of ten stars) and, for the
 // song played, the input device playing Player/steps/play-guitar-open-a.wav.
 [Collection("Engine")]
-public class Audit3031JobTests : JobRun
+public class DailyGoalAndSongsJobTests : JobRun
 {
     // Job: a guitarist with eight stars today plays "Open A" right (four stars): the end screen counts twelve of ten,
     // and its back button first congratulates (DailyGoalCongratsPopup with the goal reached once); closing the

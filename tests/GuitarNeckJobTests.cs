@@ -1,0 +1,31 @@
+using Xunit;
+
+// A song whose score shows the guitar neck, played as a user plays it: the Player's start chain and input, the game's
+// server stand-in in-process ("Neck Map" of the Pop collection, its MusicXML holding the direction
+// "0 /showimage guitar_neck" at its first note) and the input playing Player/steps/play-guitar-open-a.wav.
+[Collection("Engine")]
+public class GuitarNeckJobTests : JobRun
+{
+    // Job: the score's annotation reaches the gameplay's annotation processors, which show the guitar neck popup at
+    // the first note, while the song plays.
+    [Fact]
+    public void ASongsAnnotationShowsTheGuitarNeckWhileItPlays()
+    {
+        Onboarded("nia");
+        Start("play-guitar-open-a.wav");
+        Do(LogIn("nia", frames: 0));
+        FramesUntil(() => MenuPage<MenuBar>.Instance != null && MenuPage<MenuBar>.Instance.gameObject.activeInHierarchy);
+        CloseNews();
+        Do("press TopMenuButton[Songs].OnClicked\nframes 60");
+        if (MenuPage<SongsGuideMenuPage>.IsTopmost()) Do("press SongsGuideMenuPage.HandleNoTourClick\nframes 30");
+        Do("press CollectionGridItem[Pop].button");
+        FramesUntil(() => MenuPage<CollectionMenuPage>.IsTopmost());
+        Do("frames 30\npress ContentListRow[Neck Map].OnPlaySelected");
+        FramesUntil(() => MenuPage<SongOverviewMenuPage>.IsTopmost());
+        Do("press SongOverview.OnPlayClicked");
+
+        FramesUntil(() => MenuPage<GuitarNeckPopup>.Visible.Value);
+        Assert.Contains("  GuitarNeckPopup", Texts("screen")[0].Split('\n'));
+        Assert.False(MenuPage<SongEndMenuPage>.IsTopmost());
+    }
+}
