@@ -1,8 +1,6 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Xunit;
 
 // The daily goal reached, the top search, a song's details and an own collection deleted, as a user reaches them: the
@@ -17,8 +15,6 @@ public class DailyGoalAndSongsJobTests : JobRun
     [Fact]
     public void TheDaysStarsReachingTheGoalBringTheCongratulationsBeforeTheEndScreenGoesOn()
     {
-        // The goal's log is kept for the day by the process: an earlier test's account is not this one.
-        ((IDictionary)typeof(DailyGoalManager).GetField("logs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         GameServer.User dee = Onboarded("dee");
         server.Store.Scores.Add(new GameServer.Score { UserId = dee.Id, SongId = "guitar-open-e", Points = 900, Stars = 8, Finished = true, Instrument = "guitar", Time = DateTime.UtcNow });
         Start("play-guitar-open-a.wav");

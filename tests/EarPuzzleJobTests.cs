@@ -18,12 +18,7 @@ public class EarPuzzleJobTests : JobRun
     [Fact]
     public void TheEarPuzzleChecksThePlayedNotes()
     {
-        SignUpAndChoose("ear", "secret12", "Voice");
-        Texts("frames 20");
-        if (MenuPage<GenericChoicePopup>.IsTopmost()) Texts("press GenericChoicePopup.OnButtonClicked 1");
-        FramesUntil(() => MenuPage<SyllabusMenuPage>.IsTopmost() || MenuPage<NewsMenuPage>.IsTopmost(), 80);
-        Texts("frames 20");
-        if (MenuPage<NewsMenuPage>.IsTopmost()) Texts("key Escape\nframes 5");
+        SignUpToCourseMap("ear", "Voice");
         Texts("link privaren://mission/5eed0000000000000000ea01");
         FramesUntil(() => MenuPage<GuidedMissionMenuPage>.IsTopmost(), 30);
         Texts("press GuidedMissionTaskView[Ear puzzle].OnClicked");

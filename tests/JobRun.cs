@@ -34,6 +34,8 @@ public abstract class JobRun : IDisposable
         ExerciseDataLoader.ClearExerciseCache();
         typeof(OnboardingManager).GetProperty("InOnboardingMode").SetValue(null, false);
         typeof(ProfileManager).GetProperty("CurrentInstrument").SetValue(null, default(Instrument));
+        // The daily goal's logs, read for the day by an earlier test's account.
+        ((System.Collections.IDictionary)typeof(DailyGoalManager).GetField("logs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         MiniGameMain.GameplayGame = false;
         MiniGameMain.gameType = 0;
         // Each page type's shown flag (a static of MenuPage<T>), left on by a page open when an earlier test ended.

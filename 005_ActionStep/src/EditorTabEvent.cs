@@ -76,9 +76,9 @@ public class EditorTabEvent : MonoBehaviour
 
     private MusicScore.Harmony ChordHarmony()
     {
-        if (parentTabEvent.Frets.Harmony == null)
+        if (Harmony == null)
             parentTabEvent.Frets.Harmony = new MusicScore.Harmony(KindValue.None, null, null);
-        return parentTabEvent.Frets.Harmony;
+        return Harmony;
     }
 
     private EventType eventType;

@@ -60,7 +60,7 @@ public class TunerController : SingletonBehaviour<TunerController> {
 		sbyte[] required = GetRequiredTuning();
 		TuningInformationPopup.Show(UseAlternateTuning(), GetCapoHeight(), IsTranspositionPossible(), ShouldTune(), Tuning.GetName(required), Tuning.GetTuning(required).HumanReadableStrings(" "));
 
-		latestRequiredTuning = GetRequiredTuning();
+		latestRequiredTuning = required;
 	}
 
 	/// <summary>
