@@ -18,12 +18,16 @@ public abstract class JobRun : IDisposable
     protected readonly GameServer.Server server;
     protected readonly List<string> output = new List<string>();
     protected Player.InputCommands input;
+    // What the game logged to the error stream during the test (errors and exceptions), kept beside the console.
+    protected readonly StringWriter errors = new StringWriter();
+    readonly TextWriter console = Console.Error;
 
     [DllImport("libc")] protected static extern int setenv(string name, string value, int overwrite);
     [DllImport("libc")] protected static extern int unsetenv(string name);
 
     protected JobRun()
     {
+        Console.SetError(errors);
         EngineLoop.Reset();
         Forget();
         // What the game keeps for the process, which a fresh launch has not: an earlier test's songs (linked to its
@@ -71,6 +75,14 @@ public abstract class JobRun : IDisposable
         ForgetOnboarding();
         MissionManager.CurrentTask = null;
         MissionManager.CurrentMission = null;
+        Console.SetError(console);
+        console.Write(errors);
+    }
+
+    // No exception logged since the test began (the engine logs one thrown in a handler, a frame or a coroutine).
+    protected void NoException()
+    {
+        Assert.DoesNotContain("Exception", errors.ToString());
     }
 
     // No sign-in kept from an earlier run.
