@@ -274,14 +274,16 @@ namespace Player
         }
 
         /// <summary>The MainMenu scene's objects that the game's code finds rather than is handed: its root object, found by
-        /// its tag (SceneRootTag), and the NGUI camera (a Camera with NGUI's UICamera), which PrivarenMenuManager finds as
-        /// it wakes and the song editor switches off while it is open.</summary>
+        /// its tag (SceneRootTag), the NGUI camera (a Camera with NGUI's UICamera), which PrivarenMenuManager finds as
+        /// it wakes and the song editor switches off while it is open, and the EventSystem every Unity UI scene holds
+        /// (EventSystem.current: the edit boxes' cover test, the forms' selection, the song editor's pinch).</summary>
         static void MakeSceneObjects()
         {
             new GameObject(SceneRootTag).tag = SceneRootTag;
             var nguiCamera = new GameObject("NGUICamera");
             nguiCamera.AddComponent<Camera>();
             nguiCamera.AddComponent<UICamera>();
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
         }
 
         void MakeProjectContext()

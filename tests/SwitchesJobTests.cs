@@ -48,11 +48,13 @@ screen");
     }
 
     // Job: with the delayed sign-up on, "play now" plays on the device's own account; buying asks for an account
-    // first (the page checks the e-mail), then the purchase goes on to the payment page.
+    // first (the page checks the e-mail, the server refuses a taken one), then the purchase goes on to the payment
+    // page, which the server declines.
     [Fact]
     public void PlayNowMakesTheAccountWhenBuying()
     {
         VariableDeclarations.Activation.DelayedSignup.SetValueOverride(true);
+        Onboarded("lapsed");
         List<List<string>> screens = Run(@"frames 20
 screen
 press AuthStartUpMenuPage.OnPlayNowButtonClick
@@ -74,16 +76,24 @@ type CreateAccountMenuPage.UsernameInput pat
 press CreateAccountMenuPage.SignupButtonClicked
 frames 10
 screen
+type CreateAccountMenuPage.EmailInput lapsed@example.com
+press CreateAccountMenuPage.SignupButtonClicked
+frames 60
+screen
 type CreateAccountMenuPage.EmailInput pat@example.com
 press CreateAccountMenuPage.SignupButtonClicked
 frames 90
-screen");
+screen" + Payment);
         Assert.Contains("    PlayNowButton: active", screens[0]);
         Assert.Contains("    SignupButton: not active", screens[0]);
         Assert.Equal("CreateAccountMenuPage", Top(screens[2]));
         Assert.Contains("    shows: \"You have to enter a valid email address\"", screens[2]);
-        Assert.Equal("AndroidPaymentUI", Top(screens[3]));
+        Assert.Contains("    shows: \"This email is already in use, please choose a different one.\"", screens[3]);
+        Assert.Equal("AndroidPaymentUI", Top(screens[4]));
+        Assert.Contains("    EmailInput: field \"pat@example.com\"", screens[4]);
         Assert.Equal("pat", server.Store.FindByEmailOrUsername("pat@example.com").Username);
+        Assert.Contains("    Message: text \"Purchase failed: This server takes no payment\"", screens[5]);
+        NoException();
     }
 
     // Job: with the free trial and the yearly plans billed monthly on, the shop is the trial page; starting the trial
