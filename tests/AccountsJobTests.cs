@@ -156,8 +156,8 @@ screen");
     }
 
     // Job: the profile's settings: the social notifications switched off (kept on the server); the daily goal page
-    // with the week's activity and the goal; then the instrument switched to the piano in the game settings: its
-    // syllabus too, and the piano's onboarding begins.
+    // with the week's activity and the goal, and the activity page its link opens; then the instrument switched to the
+    // piano in the game settings: its syllabus too, and the piano's onboarding begins.
     [Fact]
     public void APlayerChangesNotificationsAndSwitchesTheInstrument()
     {
@@ -173,6 +173,9 @@ press TopMenuButton[Home].OnClicked
 press BottomMenuButton[Daily goal].OnClicked
 frames 30
 screen
+link privaren://dailygoal
+frames 30
+screen
 press TopMenuButton[Settings].OnClicked
 press BottomMenuButton[Game].OnClicked
 press GameSettingsMenuPage.SelectInstrument Piano
@@ -184,8 +187,10 @@ screen");
         Assert.Contains("wc", user.NotificationTopics);
         Assert.Contains("    shows: \"This week\"", screens[1]);
         Assert.Contains("    shows: \"Best: <b>0</b>\"", screens[1]);
+        Assert.Equal("ProfileActivityMenuPage", Top(screens[2]));
         Assert.Equal("piano", user.LastInstrument);
-        Assert.Equal("OnboardingSkillsMenuPage", Top(screens[2]));
+        Assert.Equal("OnboardingSkillsMenuPage", Top(screens[3]));
+        NoException();
     }
 
     // Job: another player's profile from the link that player shares: the public profile page with the player's name

@@ -43,8 +43,10 @@ frames 30
 screen");
         Assert.Equal("NewHomeMenuPage", Top(screens[0]));
         Assert.Contains("    shows: \"Start here\"", screens[0]);
+        Assert.Contains("    shows: \"Welcome\"", screens[0]);
         Assert.Equal("HomeVoiceMenuPage", Top(screens[1]));
         Assert.Contains(screens[1], l => l.Contains("Headline: text \"Hi ann!"));
+        NoException();
     }
 
     // Job: with the delayed sign-up on, "play now" plays on the device's own account; buying asks for an account

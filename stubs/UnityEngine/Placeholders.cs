@@ -46,7 +46,7 @@
 //   on (`field.gameObject.SetActive(false)` … `SetActive(true)`: a part it shows once it has set it up, the player's
 //   own row of a leaderboard), was saved hidden too;
 // - a field of an abstract engine component type (Graphic, Selectable) gets a blank of its nearest concrete kind
-//   (Graphic -> Image), as the prefab held one of them;
+//   (Graphic -> Image), as the prefab held one of them; so does GetComponent of such a type (a LayoutGroup);
 // - one control the prefab wires to two fields: a held component's reference to a control (a validator's InputField
 //   `field`) is the control that another field of the same component requires on its object (`[RequireComponent]`,
 //   an edit box's InputField), when the two fields are named for the same thing (`EmailValidation`, `EmailInput`)
@@ -54,7 +54,8 @@
 // - a prefab held in a field (named prefab/template/proto) is filled Depth levels below itself, as its instances are
 //   (a pool reverts its instances to the prefab's colours and sizes), unless a prefab of its type is being filled;
 // - a field of the game's own abstract component type (no blank can be made of it) is the one component of that type
-//   that the same prefab holds (a filter panel's list view is its page's list).
+//   that the same prefab holds (a filter panel's list view is its page's list); where the whole prefab holds none (a
+//   home mission row's level display), a blank of its nearest concrete kind, as for the engine's abstract types.
 // Objects the game's code makes itself (new GameObject, AddComponent, Instantiate of its own objects) get none of this.
 // Placeholder objects carry a RectTransform (a Transform that is also a UI rectangle), since the scenes and prefabs
 // of this game are mostly UI.
@@ -188,7 +189,8 @@ namespace UnityEngine
         }
 
         /// <summary>One component the prefab wires to two fields: a field of the game's own abstract component type,
-        /// which can have no blank, is the component of that type that the same prefab holds, when it holds just one.</summary>
+        /// which can have no blank, is the component of that type that the same prefab holds, when it holds just one;
+        /// when the whole prefab (an object without a parent) holds none, a blank of its nearest concrete kind.</summary>
         static void WireAbstractReferences(GameObject root)
         {
             Component[] held = root.GetComponentsInChildren(typeof(Component), true);
@@ -204,6 +206,8 @@ namespace UnityEngine
                     foreach (Component other in held)
                         if (other != c && f.FieldType.IsInstanceOfType(other)) { only = other; count++; }
                     if (count == 1) f.SetValue(c, only);
+                    Type kind = count == 0 && ReferenceEquals(root.transform.parent, null) ? NearestKind(f.FieldType) : null;
+                    if (kind != null) f.SetValue(c, Blank(kind, f.Name, c.transform, Depth - 1));
                 }
             }
         }
@@ -266,17 +270,19 @@ namespace UnityEngine
         }
 
         /// <summary>A component the game's code asks of a placeholder object that lacks it: one its prefab held,
-        /// blank, its fields filled, alive as AddComponent makes it. Null where the type can't have a blank.</summary>
+        /// blank, its fields filled, alive as AddComponent makes it (of an abstract engine type, a LayoutGroup, one of
+        /// its concrete kinds, as for a field). Null where the type can't have a blank.</summary>
         internal static Component HeldComponent(GameObject go, Type type)
         {
-            if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface || typeof(Transform).IsAssignableFrom(type)
-                || type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour) || go.isDestroyed)
+            Type kind = type.IsAbstract && typeof(Component).IsAssignableFrom(type) ? ConcreteKind(type) : type;
+            if (kind == null || !typeof(Component).IsAssignableFrom(kind) || kind.IsAbstract || kind.IsInterface || typeof(Transform).IsAssignableFrom(kind)
+                || kind == typeof(Component) || kind == typeof(Behaviour) || kind == typeof(MonoBehaviour) || go.isDestroyed)
                 return null;
             if (!AskedAsHeld(type)) return null;
             bool started = false;
             foreach (Component other in go.components)
                 if (other is MonoBehaviour && ((MonoBehaviour)other).startCalled) started = true;
-            Component c = AddHeld(go, type, go.notInScene, Depth);
+            Component c = AddHeld(go, kind, go.notInScene, Depth);
             EngineLoop.ActivateTree(go);
             // On an object that has started, the component held since has had its Start too.
             if (started && c is MonoBehaviour) EngineLoop.StartNow((MonoBehaviour)c);
@@ -562,7 +568,13 @@ namespace UnityEngine
         /// Null for the game's own abstract types and for Component, Behaviour and MonoBehaviour.</summary>
         static Type ConcreteKind(Type type)
         {
-            if (!Cloner.IsEngineType(type) || type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour)) return null;
+            return Cloner.IsEngineType(type) ? NearestKind(type) : null;
+        }
+
+        /// <summary>The nearest concrete kind below the type that its assembly declares (by name among equals), or null.</summary>
+        static Type NearestKind(Type type)
+        {
+            if (type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour)) return null;
             Type best = null;
             int bestDepth = int.MaxValue;
             foreach (Type t in type.Assembly.GetTypes())
@@ -863,11 +875,11 @@ namespace UnityEngine
             return name.Length == kind.Length + 2 && char.IsDigit(name[name.Length - 1]) ? name[name.Length - 1] - '0' : (int)op.Operand;
         }
 
-        /// <summary>For `ldfld array, (a value of an enum type), ldelem` (or a list's get_Item): 1 + the enum's highest
-        /// value, else 0.</summary>
+        /// <summary>For `ldfld array, (a value of an enum type: `link.Icon`, `anchor.Side.Invert()`), ldelem` (or a list's
+        /// get_Item): 1 + the enum's highest value, else 0.</summary>
         static int EnumIndexCount(MethodBase m, List<Op> ops, int i)
         {
-            for (int j = i + 2; j < ops.Count && j <= i + 4; j++)
+            for (int j = i + 2; j < ops.Count && j <= i + 5; j++)
             {
                 if (!ops[j].Code.Name.StartsWith("ldelem") && !(Callee(m, ops[j]) is MethodBase item && item.Name == "get_Item")) continue;
                 Op before = ops[j - 1];
