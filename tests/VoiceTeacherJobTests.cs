@@ -42,5 +42,6 @@ screen"));
         Assert.Contains("PlayButtonText: text \"Finish Mission\"", screens[3]);
         JsonObject progress = server.Store.Users.Single(u => u.Username == "vt").Progress("voice");
         Assert.Equal(1f, float.Parse((string)progress["tasks"]["task-voice-teacher"]["completion"], CultureInfo.InvariantCulture));
+        NoException();
     }
 }

@@ -64,6 +64,20 @@ namespace BestHTTP
             }
         }
 
+        /// <summary>The address a request goes to, as this machine's name lookup gives it: a host that the
+        /// PRIVAREN_HOSTS setting ("host=http://127.0.0.1:8080,…") points at this machine is reached there (the same
+        /// path and query), as a hosts file would send it; any other address as it is.</summary>
+        internal static Uri OnThisMachine(Uri uri)
+        {
+            foreach (string entry in (Environment.GetEnvironmentVariable("PRIVAREN_HOSTS") ?? "").Split(','))
+            {
+                int equals = entry.IndexOf('=');
+                if (equals > 0 && entry.Substring(0, equals).Trim() == uri.Host)
+                    return new Uri(entry.Substring(equals + 1).Trim().TrimEnd('/') + uri.PathAndQuery);
+            }
+            return uri;
+        }
+
         /// <summary>Drops what is queued (for a fresh engine state).</summary>
         public static void Reset()
         {

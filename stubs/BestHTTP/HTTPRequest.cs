@@ -204,7 +204,7 @@ namespace BestHTTP
             HttpWebRequest request = null;
             try
             {
-                request = (HttpWebRequest)WebRequest.Create(Uri);
+                request = (HttpWebRequest)WebRequest.Create(HTTPManager.OnThisMachine(Uri));
                 lock (locker)
                 {
                     if (Ended(attempt))

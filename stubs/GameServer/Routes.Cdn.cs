@@ -23,6 +23,14 @@ namespace GameServer
                     : Reply.Error(404, "No such file");
             }, signedIn: false);
 
+            // The voice teachers' pictures (the media host that the code names is pointed here).
+            server.On("GET", "/InteractiveVideos/FTUX/img/{file}", r =>
+            {
+                byte[] file;
+                return store.CdnFiles.TryGetValue("InteractiveVideos/FTUX/img/" + r["file"], out file)
+                    ? Reply.Bytes(file, "image/png") : Reply.Error(404, "No such file");
+            }, signedIn: false);
+
             server.On("GET", "/voiceovers/{file}", r => Reply.Bytes(SilentClip(), "audio/wav"), signedIn: false);
 
             // The in-house ads (Premium/Definitions/*Defs.json: the ads, their sets and the ad lessons; Premium/Ads:
