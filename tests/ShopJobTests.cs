@@ -98,7 +98,8 @@ frames 30");
     }
 
     // Job: with the "block after onboarding" feature a new free player meets the trial paywall after choosing the
-    // instrument, with the server's prices and no close button; subscribing is declined and the paywall stays.
+    // instrument, with the server's prices and no close button; all instruments is the all-instrument plan's price and
+    // payment page; subscribing is declined and the paywall stays.
     [Fact]
     public void TheOnboardingPaywallBlocksAFreePlayer()
     {
@@ -118,8 +119,11 @@ frames 20
 press GenericChoicePopup.OnButtonClicked 1
 frames 60
 screen
+press WeeklyFreeTrialMenuPage.OnToggleInstrumentsClicked
+frames 60
 press WeeklyFreeTrialMenuPage.OnSubscribeClicked
-frames 60" + Payment + @"
+frames 60
+screen" + Payment + @"
 key Escape
 frames 30
 key Escape
@@ -127,6 +131,8 @@ frames 30
 screen");
         string all = string.Join("\n", output);
         Assert.Contains("WeeklyPriceSingleInstrument: text \"12.99 USD\"", all);
+        Assert.Contains("WeeklyPriceAllInstruments: text \"19.99 USD\"", all);
+        Assert.Contains("PremiumAmountChargedLabel: text \"$19.99*\"", all);
         Assert.Contains("CloseButton: not active", all);
         Assert.Contains("Purchase failed: This server takes no payment", all);
         Assert.Equal("WeeklyFreeTrialMenuPage", Top(output.Skip(output.LastIndexOf("> screen") + 1).ToList()));

@@ -87,7 +87,8 @@ screen");
     }
 
     // Job: with the free trial and the yearly plans billed monthly on, the shop is the trial page; starting the trial
-    // is the payment page (its billing details explained), which the server declines: no trial, no premium.
+    // is the payment page (its billing details explained: the monthly charge), which the server declines: no trial, no
+    // premium.
     [Fact]
     public void TheFreeTrialOfferGoesThroughThePaymentAndIsDeclined()
     {
@@ -105,6 +106,7 @@ frames 30" + Payment);
         Assert.Equal("FreeTrialMenuPage", Top(screens[0]));
         Assert.Contains("    TitleLabel: text \"Start 7-Day Free Premium Trial\"", screens[0]);
         Assert.Equal("PaymentDetailsVerticalPage", Top(screens[1]));
+        Assert.Contains(screens[1], l => l.Contains("charge your card 10 USD every month"));
         Assert.Contains("    Message: text \"Purchase failed: This server takes no payment\"", screens[2]);
         Assert.Null(server.Store.FindByEmailOrUsername("ann").Premium);
         Assert.False(ProfileManager.Instance.Current.Subscription.IsPremiumActive());

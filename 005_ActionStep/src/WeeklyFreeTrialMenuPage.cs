@@ -194,12 +194,12 @@ public class WeeklyFreeTrialMenuPage : AnimatedMenuPage<WeeklyFreeTrialMenuPage>
         if (MainContent != null) MainContent.Show();
         BottomButtonsRoot.Show();
 
-        // Index 0 is the single-instrument product and index 1 the all-instruments one.
-        // OnSubscribeClicked and WeeklyPlanReturningUser use the same order, so at least two
-        // products are required.
+        // Index 0 is the single-instrument monthly product and index 2 the all-instruments one,
+        // in the shop's order (monthly, yearly, monthly all, yearly all); OnSubscribeClicked uses
+        // the same.
         var priceSingleInstrument = allProducts[0];
         WeeklyPriceSingleInstrument.text = priceSingleInstrument.MonthlyAmount + " " + priceSingleInstrument.Currency;
-        var priceAllInstruments = allProducts[1];
+        var priceAllInstruments = allProducts[2];
         WeeklyPriceAllInstruments.text = priceAllInstruments.MonthlyAmount + " " + priceAllInstruments.Currency;
 
         SingleInstrumentRoot.SetActive(!showingAllInstruments);
@@ -244,7 +244,7 @@ public class WeeklyFreeTrialMenuPage : AnimatedMenuPage<WeeklyFreeTrialMenuPage>
 
         if (showingAllInstruments)
         {
-            shopManager.Products[1].Buy(source, onComplete: unblockCallback, lessonIndex: lessonIndex, adIndex: adIndex, adId: adId);
+            shopManager.Products[2].Buy(source, onComplete: unblockCallback, lessonIndex: lessonIndex, adIndex: adIndex, adId: adId);
         }
         else
         {
