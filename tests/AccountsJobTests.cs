@@ -105,7 +105,7 @@ screen");
     }
 
     // Job: a forgotten password. An address that is no e-mail is refused by the page; an unknown one is marked at the
-    // field; a known one is refused by the server, which sends no mail, and the page says so in a pop-up.
+    // field; a known one is taken by the server (which logs it and sends no mail), and the page says it is sent.
     [Fact]
     public void AForgottenPasswordIsAskedForByEmail()
     {
@@ -127,8 +127,8 @@ frames 20
 screen");
         Assert.Contains("    shows: \"You have to enter a valid email\"", screens[0]);
         Assert.Contains("    shows: \"Email not found. Please verify your email and try again.\"", screens[1]);
-        Assert.Equal("GenericErrorPopup", Top(screens[2]));
-        Assert.Contains("    Message: text \"Failed to send email. Please try again later.\"", screens[2]);
+        Assert.Equal("GenericChoicePopup", Top(screens[2]));
+        Assert.Contains("    messageText: text \"Instructions on how to reset your password have been sent to your email\"", screens[2]);
     }
 
     // Job: the onboarding after the first sign-in, on the piano: the instrument, no notifications, a newbie, an

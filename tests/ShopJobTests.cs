@@ -97,6 +97,16 @@ frames 30");
         Assert.False(SongDataManager.IsUserAllowedToPlaySong(premium));
     }
 
+    // Rule: the notice names the method of the stored subscription: one paid through PayPal sends the player there.
+    [Fact]
+    public void AFailedPayPalPaymentNamesPayPal()
+    {
+        Onboarded("ann").Premium = new System.Text.Json.Nodes.JsonObject { ["subscribed-until"] = "2024-01-31T00:00:00.000Z",
+            ["subscription-plan"] = "monthly", ["subscription_type"] = "paypal", ["payment_incident"] = "severe" };
+        List<List<string>> screens = Run("ann", "screen");
+        Assert.Contains(screens[0], l => l.Contains("your PayPal transaction has been declined"));
+    }
+
     // Job: with the "block after onboarding" feature a new free player meets the trial paywall after choosing the
     // instrument, with the server's prices and no close button; all instruments is the all-instrument plan's price and
     // payment page; subscribing is declined and the paywall stays.

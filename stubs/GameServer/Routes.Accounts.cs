@@ -113,13 +113,14 @@ namespace GameServer
                 return target == null ? Reply.Error(404, "No such user") : SignedIn(store, target);
             });
 
-            // This server sends no mail: a known address gets the error of a mail that could not be sent.
+            // A known address's reset is taken; this server sends no mail, it logs the request.
             server.On("POST", "/profile/password/reset/init", r =>
             {
                 User user = store.FindByEmailOrUsername(r.Required("email"));
                 if (user == null || user.Dummy || !string.Equals(user.Email, r.Str("email").Trim(), StringComparison.OrdinalIgnoreCase))
                     return Reply.Error(404, "Email not found");
-                return Reply.Error(503, "No mail can be sent from this server");
+                server.Log("GameServer: password reset asked for " + user.Email + " (no mail is sent)");
+                return Reply.Ok();
             }, signedIn: false);
 
             server.On("POST", "/profile/available", r =>

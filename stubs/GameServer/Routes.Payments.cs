@@ -34,7 +34,7 @@ namespace GameServer
                     && (PeriodRank((string)p["id"]) > PeriodRank(current) || AllInstruments((string)p["id"]) != AllInstruments(current))).ToList();
                 return Reply.Json(new JsonObject
                 {
-                    ["payment_method"] = premium == null ? null : "card",
+                    ["payment_method"] = (string)premium?["subscription_type"],
                     ["upgradable_plans"] = new JsonArray(upgrades.Select(p => (JsonNode)(string)p["id"]).ToArray()),
                 });
             });

@@ -38,6 +38,12 @@ namespace GameServer
         public string Address { get; private set; }
         public Store Store { get { return store; } }
 
+        /// <summary>A line in the server's log.</summary>
+        public void Log(string line)
+        {
+            log(line);
+        }
+
         /// <summary>True for a loopback address or an address of one of this machine's interfaces.</summary>
         public static bool IsOnThisMachine(string address)
         {
