@@ -80,6 +80,19 @@ screen");
         Assert.Equal("SongOverviewMenuPage", Top(screens[0]));
     }
 
+    // Job: the licensed song is locked by the game's licence check for every account, a subscriber's too (no account
+    // has the licensed content): it opens the shop instead of its overview.
+    [Fact]
+    public void ALicensedSongStaysLockedForASubscriber()
+    {
+        server.Store.GrantSubscription(Onboarded("ann"), "monthly", "guitar", DateTime.UtcNow.AddDays(30));
+        List<List<string>> screens = Run("ann@example.com", RockCollection + @"
+press ContentListRow[Stadium Riff].OnPlaySelected
+frames 60
+screen");
+        Assert.Equal("ShopMenuPage", Top(screens[0]));
+    }
+
     // Job: a player whose card was declined until the subscription ran out is told so on the first top page; the
     // button asks the server for a one-time token for the payment web page; premium songs stay locked.
     [Fact]

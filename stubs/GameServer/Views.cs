@@ -179,7 +179,7 @@ namespace GameServer
                 ["avgRating"] = ratings.Count == 0 ? 0 : ratings.Average(r => r.Value),
                 ["ratingsCount"] = ratings.Count,
                 ["playCount"] = store.Scores.Count(s => s.SongId == song.Id),
-                ["isLicensed"] = false,
+                ["isLicensed"] = (bool?)song.Data["meta"]?["isLicensed"] ?? false,
             };
             if (song.Owner != null)
             {
