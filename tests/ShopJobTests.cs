@@ -80,6 +80,19 @@ screen");
         Assert.Equal("SongOverviewMenuPage", Top(screens[0]));
     }
 
+    // Job: the licensed song is locked by the game's licence check for every account, a subscriber's too (no account
+    // has the licensed content): it opens the shop instead of its overview.
+    [Fact]
+    public void ALicensedSongStaysLockedForASubscriber()
+    {
+        server.Store.GrantSubscription(Onboarded("ann"), "monthly", "guitar", DateTime.UtcNow.AddDays(30));
+        List<List<string>> screens = Run("ann@example.com", RockCollection + @"
+press ContentListRow[Stadium Riff].OnPlaySelected
+frames 60
+screen");
+        Assert.Equal("ShopMenuPage", Top(screens[0]));
+    }
+
     // Job: a player whose card was declined until the subscription ran out is told so on the first top page; the
     // button asks the server for a one-time token for the payment web page; premium songs stay locked.
     [Fact]
@@ -97,8 +110,19 @@ frames 30");
         Assert.False(SongDataManager.IsUserAllowedToPlaySong(premium));
     }
 
+    // Rule: the notice names the method of the stored subscription: one paid through PayPal sends the player there.
+    [Fact]
+    public void AFailedPayPalPaymentNamesPayPal()
+    {
+        Onboarded("ann").Premium = new System.Text.Json.Nodes.JsonObject { ["subscribed-until"] = "2024-01-31T00:00:00.000Z",
+            ["subscription-plan"] = "monthly", ["subscription_type"] = "paypal", ["payment_incident"] = "severe" };
+        List<List<string>> screens = Run("ann", "screen");
+        Assert.Contains(screens[0], l => l.Contains("your PayPal transaction has been declined"));
+    }
+
     // Job: with the "block after onboarding" feature a new free player meets the trial paywall after choosing the
-    // instrument, with the server's prices and no close button; subscribing is declined and the paywall stays.
+    // instrument, with the server's prices and no close button; all instruments is the all-instrument plan's price and
+    // payment page; subscribing is declined and the paywall stays.
     [Fact]
     public void TheOnboardingPaywallBlocksAFreePlayer()
     {
@@ -118,8 +142,11 @@ frames 20
 press GenericChoicePopup.OnButtonClicked 1
 frames 60
 screen
+press WeeklyFreeTrialMenuPage.OnToggleInstrumentsClicked
+frames 60
 press WeeklyFreeTrialMenuPage.OnSubscribeClicked
-frames 60" + Payment + @"
+frames 60
+screen" + Payment + @"
 key Escape
 frames 30
 key Escape
@@ -127,6 +154,8 @@ frames 30
 screen");
         string all = string.Join("\n", output);
         Assert.Contains("WeeklyPriceSingleInstrument: text \"12.99 USD\"", all);
+        Assert.Contains("WeeklyPriceAllInstruments: text \"19.99 USD\"", all);
+        Assert.Contains("PremiumAmountChargedLabel: text \"$19.99*\"", all);
         Assert.Contains("CloseButton: not active", all);
         Assert.Contains("Purchase failed: This server takes no payment", all);
         Assert.Equal("WeeklyFreeTrialMenuPage", Top(output.Skip(output.LastIndexOf("> screen") + 1).ToList()));
