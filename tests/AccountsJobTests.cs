@@ -87,6 +87,8 @@ screen");
         Assert.Contains("    ProfileName: text \"ann\"", screens[2]);
         // The seeded syllabus: the guitar's first mission.
         Assert.Contains("    shows: \"Welcome\"", screens[2]);
+        // The scene torn down at the log-out threw nothing.
+        NoException();
     }
 
     // Job: the next start signs in by itself with the session kept from the last one (its cookie, kept on disk).

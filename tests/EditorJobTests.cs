@@ -79,6 +79,9 @@ screen");
         Assert.Equal(new[] { 3, 5, 3, 5 }, tab.TabEvents.Select(e => e.Frets.Notes.Single().StringAndFret.Fret).ToArray());
         Assert.Equal(riff, Tab(screens[3]).Where(l => riff.Contains(l)).ToArray());
         Assert.True(EditorUICanvas.IsOpen);
+        // The app closed, every object torn down as the engine does: nothing throws.
+        UnityEngine.EngineLoop.Reset();
+        NoException();
     }
 
     // Rule: the score the editor saves states the tempo at its start with divisions of its own; the tab's come back

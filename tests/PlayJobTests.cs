@@ -52,6 +52,9 @@ public class PlayJobTests : JobRun
         Do("press SongEndMenuPage.OnRatingDisplayClicked\nframes 10\nscreen");
         Assert.True(MenuPage<RatingMenuPage>.IsTopmost());
         Assert.Contains("    shows: \"Rate this song\"", output);
+        // The app closed, every object torn down as the engine does: nothing throws.
+        UnityEngine.EngineLoop.Reset();
+        NoException();
     }
 
     const int Rate = 48000;

@@ -71,6 +71,9 @@ public class PlayModesJobTests : JobRun
         Assert.Contains("    tempoValueLabel: label \"25%\"\n", screens[2]);
         Assert.Equal(0.25, LanleTor.Instance.GetExerciseAudioTrack().PlaybackSpeed, 2);
         Assert.Equal(0, Score.ChordsHit);
+        // The app closed, every object torn down as the engine does: nothing throws.
+        UnityEngine.EngineLoop.Reset();
+        NoException();
     }
 
     // Rule: a singer's mixer has the vocal preset (the voice has no amp to take a gain): the voice effects' volume is

@@ -116,8 +116,7 @@ namespace UnityEngine
         {
             // Objects made while others are destroyed (an OnDestroy handing work to a dispatcher it makes anew) go too.
             for (int pass = 0; pass < 5 && gameObjects.Exists(go => !go.isDestroyed && ReferenceEquals(go.transform.parentTransform, null)); pass++)
-                foreach (GameObject go in gameObjects.ToArray())
-                    if (!go.isDestroyed && ReferenceEquals(go.transform.parentTransform, null)) Guard(() => DestroyNow(go));
+                Guard(() => DestroyTogether(gameObjects.FindAll(go => !go.isDestroyed && ReferenceEquals(go.transform.parentTransform, null))));
             foreach (ScriptableObject so in scriptableObjects.ToArray()) so.isDestroyed = true;
             gameObjects.Clear();
             behaviours.Clear();
@@ -384,7 +383,7 @@ namespace UnityEngine
         internal static void DestroyNow(Object target)
         {
             GameObject go = target as GameObject;
-            if (!ReferenceEquals(go, null)) { DestroyGameObject(go); return; }
+            if (!ReferenceEquals(go, null)) { DestroyTogether(new GameObject[] { go }); return; }
             Transform tr = target as Transform;
             if (!ReferenceEquals(tr, null))
             {
@@ -412,11 +411,18 @@ namespace UnityEngine
             if (!ReferenceEquals(c.owner, null)) c.owner.components.Remove(c);
         }
 
-        static void DestroyGameObject(GameObject root)
+        /// <summary>Destroys the objects' trees together, as the engine tears down a scene (a scene unloaded or
+        /// replaced, the application quitting) or a destroyed object with its children: OnDisable on every behaviour
+        /// of them, then OnDestroy on every one, and only then are they gone (equal to null, found no more).</summary>
+        internal static void DestroyTogether(IEnumerable<GameObject> roots)
         {
-            if (root.isDestroyed || root.beingDestroyed) return;
-            root.beingDestroyed = true;
-            List<GameObject> tree = Subtree(root);
+            List<GameObject> tree = new List<GameObject>();
+            foreach (GameObject root in roots)
+                if (!root.isDestroyed && !root.beingDestroyed)
+                {
+                    root.beingDestroyed = true;
+                    tree.AddRange(Subtree(root));
+                }
             foreach (GameObject go in tree)
                 foreach (Component c in go.components.ToArray())
                 {
@@ -429,9 +435,13 @@ namespace UnityEngine
                     MonoBehaviour b = c as MonoBehaviour;
                     if (!ReferenceEquals(b, null) && b.awakeCalled && !b.isDestroyed) Send(b, Msg.OnDestroy);
                 }
-            Transform parent = root.transform.parentTransform;
-            if (!ReferenceEquals(parent, null)) parent.children.Remove(root.transform);
-            root.transform.parentTransform = null;
+            foreach (GameObject go in tree)
+            {
+                if (!go.beingDestroyed) continue;
+                Transform parent = go.transform.parentTransform;
+                if (!ReferenceEquals(parent, null)) parent.children.Remove(go.transform);
+                go.transform.parentTransform = null;
+            }
             foreach (GameObject go in tree)
             {
                 foreach (Component c in go.components)

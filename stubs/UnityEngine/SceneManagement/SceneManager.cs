@@ -3,7 +3,8 @@
 // by SceneContent (the start's scene table), if set, else loading one creates nothing. A GameObject belongs to the
 // scene loading when it is made, else to the active one. A load happens at the start of the next frame: a single load
 // destroys the objects of the scenes before (except those kept with DontDestroyOnLoad), the scene's content is made,
-// then sceneLoaded is raised; an unload destroys the scene's objects.
+// then sceneLoaded is raised; an unload destroys the scene's objects. A scene's objects go together
+// (EngineLoop.DestroyTogether: all OnDisable, then all OnDestroy, then all gone).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -99,9 +100,8 @@ namespace UnityEngine.SceneManagement
             bool done = false;
             EngineLoop.beforeFrame += () =>
             {
-                foreach (GameObject go in EngineLoop.AllGameObjects())
-                    if (!go.isDestroyed && !go.notInScene && ReferenceEquals(go.transform.parent, null) && !go.dontDestroyOnLoad && go.sceneName == sceneName)
-                        EngineLoop.DestroyNow(go);
+                EngineLoop.DestroyTogether(Array.FindAll(EngineLoop.AllGameObjects(), go =>
+                    !go.isDestroyed && !go.notInScene && ReferenceEquals(go.transform.parent, null) && !go.dontDestroyOnLoad && go.sceneName == sceneName));
                 loaded.Remove(sceneName);
                 done = true;
             };
@@ -125,9 +125,8 @@ namespace UnityEngine.SceneManagement
         {
             if (mode == LoadSceneMode.Single)
             {
-                foreach (GameObject go in EngineLoop.AllGameObjects())
-                    if (!go.isDestroyed && !go.notInScene && ReferenceEquals(go.transform.parent, null) && !go.dontDestroyOnLoad)
-                        EngineLoop.DestroyNow(go);
+                EngineLoop.DestroyTogether(Array.FindAll(EngineLoop.AllGameObjects(), go =>
+                    !go.isDestroyed && !go.notInScene && ReferenceEquals(go.transform.parent, null) && !go.dontDestroyOnLoad));
                 loaded.Clear();
                 active = sceneName;
             }
