@@ -48,4 +48,23 @@ screen");
         GameServer.Invite invite = Assert.Single(server.Store.Invites);
         Assert.Equal((tess.Id, ann.Id, "guitar", false), (invite.TeacherUserId, invite.StudentUserId, invite.Instrument, invite.Accepted));
     }
+
+    // Job: a teacher's classroom links: privaren://classroom, her classroom with her student (one who accepted her
+    // invitation); privaren://classroom/<his id>: the student's page (the link's path is made by the scene's container,
+    // which hands it the classroom service its constructor asks for).
+    [Fact]
+    public void ClassroomLinksOpenTheClassroomAndAStudentsPage()
+    {
+        GameServer.User stu = Onboarded("stu");
+        GameServer.User tom = Onboarded("tom");
+        tom.TeacherId = server.Store.NewId();
+        tom.TeacherProfile = new JsonObject { ["entitlements"] = "invite_students", ["teaches"] = new JsonArray("guitar") };
+        server.Store.Invites.Add(new GameServer.Invite { Code = "c1", TeacherUserId = tom.Id, StudentUserId = stu.Id, Instrument = "guitar", Accepted = true });
+        List<List<string>> screens = Run("tom", "link privaren://classroom\nframes 60\nscreen\nlink privaren://classroom/" + stu.Id + "\nframes 90\nscreen");
+        Assert.Equal("ClassroomMenuPage", Top(screens[0]));
+        Assert.Contains("    shows: \"stu\"", screens[0]);
+        Assert.Equal("StudentSyllabusMenuPage", Top(screens[1]));
+        Assert.Contains("    shows: \"stu\"", screens[1]);
+        NoException();
+    }
 }

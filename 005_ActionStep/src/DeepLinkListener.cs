@@ -1,4 +1,5 @@
 using UnityEngine;
+using Zenject;
 
 /// <summary>
 /// The deep link receiver (handler).
@@ -9,6 +10,15 @@ public class DeepLinkListener : MonoBehaviour
     {
         // Every link arriving here is tagged with the Hyperlink origin.
         DeepLinkRouter.OpenLink(deepLink, FKRBeUf.Hyperlink);
+    }
+
+    /// <summary>
+    /// The router makes the paths with the scene's container, which supplies their services.
+    /// </summary>
+    [Inject]
+    public void Initialize(DiContainer container)
+    {
+        DeepLinkRouter.Container = container;
     }
 
     private void Start()

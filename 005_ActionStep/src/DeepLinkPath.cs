@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UniRx;
+using Zenject;
 
 public abstract class DeepLinkPath
 {
@@ -18,11 +19,15 @@ public abstract class DeepLinkPath
     /// <summary>
     /// The constructor must have parameters of type string, one for each path value following a key.
     /// </summary>
-    public static DeepLinkPath Create(Type pathType, string path)
+    public static DeepLinkPath Create(Type pathType, string path, DiContainer container)
     {
         // Keeps every second segment as a constructor argument, so "challenge/<id>/song/<songId>"
         // gives ("<id>", "<songId>").
         var arguments = path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Where((segment, index) => index % 2 != 0).ToArray();
+        // A path whose constructor Zenject marks ([Inject]) is made by the container, which supplies its
+        // services; the path values are its other arguments (an empty one when the link gives none).
+        if (pathType.GetConstructors().Any(constructor => constructor.IsDefined(typeof(InjectAttribute), false)))
+            return container.Instantiate(pathType, arguments.DefaultIfEmpty(string.Empty).Cast<object>()) as DeepLinkPath;
         // With no arguments the parameterless constructor is used; otherwise a public constructor
         // taking that many strings must exist, or Activator throws.
         return (arguments.Length > 0 ? Activator.CreateInstance(pathType, arguments) : Activator.CreateInstance(pathType)) as DeepLinkPath;

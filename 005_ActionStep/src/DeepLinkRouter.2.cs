@@ -18,6 +18,10 @@ public static class DeepLinkRouter
     public static IObservable<bool> IsAppReady               { get; private set; }
     private static readonly Dictionary<Type, string> PathPatterns = new Dictionary<Type, string>();
     private static IDisposable readySubscription;
+    /// <summary>
+    /// The scene's container (handed on by the deep link receiver as the scene injects it): paths are made with it.
+    /// </summary>
+    public static DiContainer Container { private get; set; }
 
     static DeepLinkRouter()
     {
@@ -84,7 +88,7 @@ public static class DeepLinkRouter
                 // The first matching pattern wins, and a link that matches none is ignored.
                 if (!Regex.IsMatch(link, pattern.Value)) continue;
 
-                var path = DeepLinkPath.Create(pattern.Key, link);
+                var path = DeepLinkPath.Create(pattern.Key, link, Container);
 
                 path.Follow();
                 // Should not break otherwise, we could call the handler more than once

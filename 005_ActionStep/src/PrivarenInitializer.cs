@@ -250,6 +250,8 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
                 ComponentExtensions.CreateGameObjectWithComponent<SyllabusManager>(transform);
                 // The teacher side of the profile (the settings page's teacher rows listen to it).
                 ComponentExtensions.CreateGameObjectWithComponent<TeacherProfileManager>(transform);
+                // The classroom links' paths take it from the container (ClassroomPath's constructor).
+                diContainer.BindInstance(SingletonBehaviour<TeacherProfileManager>.Instance);
                 yield return null;
 
                 ComponentExtensions.CreateGameObjectWithComponent<KeyboardInputHandler>(transform);

@@ -155,8 +155,9 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 		{
 			Student data = response.Data;
 			// StudentProfiles is null until GetStudents succeeds and after any profile update or
-			// news notification, so this line throws if a profile response lands in such a window.
-			StudentProfiles[data.UserId] = data;
+			// news notification: a profile that lands in such a window is not kept (the list brings it).
+			if (StudentProfiles != null)
+				StudentProfiles[data.UserId] = data;
 			if (this.OnStudentProfileUpdated != null)
 			{
 				this.OnStudentProfileUpdated(data);

@@ -129,7 +129,7 @@ namespace GameServer
         /// <summary>
         /// The accounts made for a run (data/users.json), as each one's earlier use left it: its instrument and
         /// onboarding, its subscription as the payment provider last reported it, its syllabus progress, its
-        /// notifications, its enrolment as a teacher. The server's start adds them; a test's store has only the
+        /// notifications, its enrolment as a teacher, its teacher. The server's start adds them; a test's store has only the
         /// accounts the test makes.
         /// </summary>
         public void AddSeedAccounts(string folder)
@@ -150,6 +150,9 @@ namespace GameServer
                 // A teacher enrolled earlier (POST /teacher): the teacher id and profile the enrolment made.
                 user.TeacherProfile = (JsonObject)Views.Copy(u["teacher_profile"]);
                 if (user.TeacherProfile != null) { user.TeacherId = NewId(); user.ClaimsTeacher = "yes"; }
+                // A student who accepted a teacher's invitation earlier (the teacher: an account above, by username).
+                if (u["teacher"] != null)
+                    Invites.Add(new Invite { Code = NewId(), TeacherUserId = FindByEmailOrUsername((string)u["teacher"]).Id, StudentUserId = user.Id, Instrument = user.LastInstrument, Accepted = true });
                 foreach (JsonObject n in (JsonArray)u["notifications"] ?? new JsonArray())
                     Notify(user, (string)n["type"], (JsonObject)Views.Copy(n["data"]));
             }
