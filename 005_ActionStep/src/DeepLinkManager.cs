@@ -36,7 +36,7 @@ public static class DeepLinkManager
         IsAppReady = Observable.FromCoroutine<bool>(WaitForAppReady).ToReadOnlyReactiveProperty();
 
         routePatterns.Add(HFJOWCA.Instrument,     String.Format(@"^\/?instrument(s?)\/({0})$", instrumentPattern));
-        routePatterns.Add(HFJOWCA.Song,           @"^\/?song(s?)\/[0-9a-fA-F]{24}$");
+        routePatterns.Add(HFJOWCA.Song,           @"^\/?song(s?)\/(voiceDiscover|[0-9a-fA-F]{24})$");
         routePatterns.Add(HFJOWCA.Collection,     @"^\/?collection(s?)(\/(user|my|history|favorites|discover|[0-9a-fA-F]{24}))?$");
         routePatterns.Add(HFJOWCA.Challenge,      @"^\/?challenge(s?)(\/(current|history|([0-9a-fA-F]{24}(\/song(s?)\/[0-9a-fA-F]{24})?)))?$");
         routePatterns.Add(HFJOWCA.Syllabus,       String.Format(@"^\/?syllabus\/({0})({1})?$", instrumentPattern, @"\/mission(s?)\/[0-9a-fA-F]{24}(\/task(s?)\/[0-9a-fA-F]{24})?"));
@@ -143,9 +143,10 @@ public static class DeepLinkManager
         SwitchInstrumentIfNeeded(segments[1]);
     }
 
+    // The router's song path: a song by id, or the songs in a singer's range (voiceDiscover).
     private static void OpenSong(string[] segments)
     {
-        YmApiDataModelsQueries.Song(segments[1], OnSongLoaded);
+        DeepLinkPath.Follow<SongPath>(segments[1]);
     }
 
     private static void OnSongLoaded(Song song)

@@ -33,7 +33,9 @@ public class SongListView : FilteredSongListView {
 	private CollectionsList collectionsListInstance;
 	private SongListHeader songListHeader;
 	private string searchPhrase;
-	private SongPageType songPageType = SongPageType.Home;
+	// The page type the song page is shown with (set before it opens), so a load started before Show (the filter
+	// panel's first range) is already of that page.
+	private SongPageType songPageType = SongMenuPage.CurrentPage;
 
 	/// <summary>
 	/// Whether the list shows search results; each page load sets it again from the phrase.

@@ -42,7 +42,7 @@ namespace GameServer
                 if (c == null || (!c.Public && c.Owner != r.User.Id))
                     return Reply.Error(404, "No such collection");
                 int minLevel = r.Int("min_level", 0), maxLevel = r.Int("max_level", int.MaxValue);
-                var songs = ItemsOf(store, c, r.User).Where(s => s.Level >= minLevel && s.Level <= maxLevel)
+                var songs = (c.Algorithm != null ? SmartSongs(store, r.User, c.Algorithm, c.Instrument, null) : ItemsOf(store, c, r.User)).Where(s => s.Level >= minLevel && s.Level <= maxLevel)
                     .Skip(Math.Max(0, r.Int("skip"))).Take(Math.Max(0, r.Int("count", 20)));
                 var items = Views.SongItems(store, songs, r.User);
                 return Reply.Json(new JsonObject { ["items"] = r.Int("skip") > 0 ? items : WithTaskItems(store, c, items) });

@@ -94,6 +94,7 @@ namespace GameServer
                         Items = ((JsonArray)c["items"] ?? new JsonArray()).Select(i => (string)i).ToList(),
                         Type = (string)c["type"] ?? "Regular",
                         LinkTarget = (string)c["link_target"],
+                        Algorithm = (string)c["algorithm_id"],
                     };
                     Collections.Add(collection);
                     g.CollectionIds.Add(collection.Id);
@@ -372,6 +373,8 @@ namespace GameServer
         /// <summary>"Regular", or "Link" for a seeded entry that opens the client's deep link LinkTarget (e.g. the favourites).</summary>
         public string Type = "Regular";
         public string LinkTarget;
+        /// <summary>The rule of a "Smart" seeded entry (its algorithm_id, e.g. the favourites): its items, for each viewer.</summary>
+        public string Algorithm;
     }
 
     public sealed class Challenge
