@@ -114,7 +114,7 @@ public static class LantetiaPushMediator
                 PushAnalytics.OnFreeLessonReminderScheduled(GameManager.Instance.NextLessonAvailableUTC);
                 break;
             case PermissionRequestTrigger.InstrumentReminder:
-                InstrumentReminder.OnPushPermissionGranted();
+                GoogleAnalyticsUtil.SetInstrumentReminder();
                 break;
         }
     }

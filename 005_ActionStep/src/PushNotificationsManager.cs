@@ -176,7 +176,7 @@ public static class PushNotificationsManager
                 PushAnalytics.OnFreeLessonReminderScheduled(AdLessonController.Instance.NextLessonAvailableUTC);
                 break;
             case PushPermissionType.InstrumentReminder:
-                InstrumentReminder.OnPushPermissionGranted();
+                GoogleAnalyticsUtil.SetInstrumentReminder();
                 break;
         }
     }
