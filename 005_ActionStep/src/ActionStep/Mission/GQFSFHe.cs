@@ -5,7 +5,7 @@ using UnityEngine;
 namespace ActionStep.Mission
 {
     /// <summary>
-    /// The script's "minigame_complete" step. Like "mission_completeTask" (CompleteTaskStep) it only
+    /// The script's "minigame_complete" step. It only
     /// logs and ends in the same frame: a minigame reports its own end to its task.
     /// Obfuscated name with no plain declaration, written from ActionSequence's step table.
     /// </summary>

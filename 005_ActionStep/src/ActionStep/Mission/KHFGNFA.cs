@@ -5,7 +5,7 @@ using UnityEngine;
 namespace ActionStep.Mission
 {
     /// <summary>
-    /// The script's "minigame_start" step. Like "mission_completeTask" (CompleteTaskStep) it only
+    /// The script's "minigame_start" step. It only
     /// logs and ends in the same frame: a minigame is started by its own task page, not by the script.
     /// Obfuscated name with no plain declaration, written from ActionSequence's step table.
     /// </summary>
