@@ -171,14 +171,14 @@ screen");
         Assert.NotNull(server.Store.Notifications.Single(n => n.Type == "Announcement").Read);
     }
 
-    // Job: a mission's action task runs its script: a sound, the next mission's page opened and moved, then it waits
-    // for a click on that page and goes on there, where it names a mission the syllabus does not have (let be).
+    // Job: a mission's action task runs its script: a sound, its task completed, the next mission's page opened and
+    // moved, then it waits for a click on that page and goes on there, where it names a mission the syllabus does not
+    // have (let be). Back: the mission with 2 of its 3 tasks done, the next one open.
     [Fact]
     public void AnActionTaskRunsItsScript()
     {
         Onboarded("ann");
-        List<List<string>> screens = Run(LogIn("ann", frames: 90) + @"
-press MissionView[Welcome].OnClicked
+        List<List<string>> screens = Run("ann", @"press MissionView[Welcome].OnClicked
 frames 10
 press GuidedMissionTaskView[A tour].OnClicked
 press MiniGameTaskUI.OnPlayClicked
@@ -191,5 +191,9 @@ frames 90");
         Assert.Equal(120f, GameObject.Find("MissionMenuPage").transform.localPosition.y);
         Assert.False(ScriptRunner.Instance.Running);
         Assert.Equal("MissionMenuPage", MenuManager.Instance.GetOpenMenuNames().Last());
+        Do("key Escape\nframes 60\nscreen");
+        Assert.Contains("    ProgressSlider: slider 0.6666667", Screens().Last());
+        Assert.False(Syllabi.CurrentSyllabus.GetMission("start").GetTask(2).IsLocked);
+        NoException();
     }
 }

@@ -32,6 +32,13 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
         MissionManager.Clear();
     }
 
+    protected override void Close()
+    {
+        // Forgotten before base.Close shows the page beneath again: the task of these slides is not its task.
+        MissionManager.Clear();
+        base.Close();
+    }
+
     protected override void Open()
     {
         base.Open();
