@@ -4,12 +4,12 @@ namespace Drasaren.WelEvaluator
 {
     /// <summary>
     /// The salience of the background (room, playback leak) in each bin: it falls at once to a
-    /// quieter frame and rises slowly (half-way in about RiseFrames frames) towards a louder one, so
-    /// sustained singing does not become "noise".
+    /// quieter frame and rises slowly (half-way in about RiseFrames frames, some 10 s of hops) towards a
+    /// louder one, so sustained singing does not become "noise".
     /// </summary>
     internal class NoiseFloorEstimator
     {
-        public const float RiseFrames = 200f;
+        public const float RiseFrames = 1000f;
         public readonly float[] noiseFloorEstimate;
         private bool started;
 
