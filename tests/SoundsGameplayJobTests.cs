@@ -34,20 +34,24 @@ public class SoundsGameplayJobTests : JobRun
     }
 
     // Job: a guitarist with the cable in the headset jack pauses the song and opens the mixer: back from the first preset
-    // stays on it; the next preset, its gain and volume knobs; the amp's volume follows.
+    // stays on it; the name follows the next preset, the one after and back; the preset's gain and volume knobs; the
+    // amp's volume follows.
     [Fact]
     public void TheGuitarsMixerSwitchesPresetsAndSetsTheAmpsGainAndVolume()
     {
         PlayOpenA("play-guitar-open-a.wav", cable: true);
         List<string> screens = Texts("press MainGameplayController.TogglePause\nframes 10\nscreen\npress PauseMenuPage.OnMixerButtonPressed\nframes 20\n" +
-            "press MixerMenuPage.PreviousPresetButtonClick\nframes 5\nscreen\npress MixerMenuPage.NextPresetButtonClick\nframes 5\n" +
+            "press MixerMenuPage.PreviousPresetButtonClick\nframes 5\nscreen\npress MixerMenuPage.NextPresetButtonClick\nframes 5\nscreen\n" +
+            "press MixerMenuPage.NextPresetButtonClick\nframes 5\nscreen\npress MixerMenuPage.PreviousPresetButtonClick\nframes 5\n" +
             "slide MixerMenuPage.GainSlider 0.8\nslide MixerMenuPage.VolumeSlider 0.5\nframes 10\nscreen");
         MixerConfiguration mixer = MixerController.Instance.Configuration;
 
         Assert.Contains("    MixerButton: active\n", screens[0]);
         Assert.Contains("    MixerInstrumentLabel: text \"Clean\"\n", screens[1]);
         Assert.Contains("    MixerInstrumentLabel: text \"Pop Amp\"\n", screens[2]);
-        Assert.Contains("    PreviousPresetButton: button active\n", screens[2]);
+        Assert.Contains("    MixerInstrumentLabel: text \"Rock Amp\"\n", screens[3]);
+        Assert.Contains("    MixerInstrumentLabel: text \"Pop Amp\"\n", screens[4]);
+        Assert.Contains("    PreviousPresetButton: button active\n", screens[4]);
         Assert.Equal(PresetEnum.CleanTube, mixer.EffectPresetController.CurrentPresetEnum);
         Assert.Equal((0.8f, 0.5f), (mixer.EffectPresetController.CurrentPreset.RelativeGain, mixer.EffectPresetController.CurrentPreset.RelativeVolume));
         Assert.InRange(AudioEffectsManager.Volume, 0.01f, 3f);

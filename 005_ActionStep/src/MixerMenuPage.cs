@@ -75,7 +75,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
     public static Color GraySolid = new Color32(113, 116, 119, 255);
 
     /**
-    * Once a slider is changed, this goes to true and tells Update to refresh the UI.
+    * Once a slider or the preset is changed, this goes to true and tells Update to refresh the UI.
     */
     private bool valuesChanged;
 
@@ -332,6 +332,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
         configuration.EffectPresetController.IncrementIndex();
 
         configuration.LoadPresetUserSettings(false);
+        RefreshUI();
     }
 
     /**
@@ -343,6 +344,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
         configuration.EffectPresetController.DecrementIndex();
 
         configuration.LoadPresetUserSettings(false);
+        RefreshUI();
     }
 
     /**
