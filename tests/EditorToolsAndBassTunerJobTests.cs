@@ -20,12 +20,14 @@ public class EditorToolsAndBassTunerJobTests : JobRun
 
     // Job: the editor's tools (Player/steps/editor-tools.txt as the Player runs it): a chord dragged over three strings
     // named in the chord pop-up, a note tapped at the zoom chosen, the grid's pop-up, fill refused without a backing
-    // track, a bar's removal refused (four bars at least) and a bar inserted, the song saved: the server keeps it all.
+    // track, a bar's removal refused (four bars at least) and a bar inserted, the song saved: the server keeps it all;
+    // nothing throws (the score the editor exports while the chord pop-up is open included).
     [Fact]
     public void AChordANoteAtTheZoomAndAFifthBarAreSaved()
     {
         string steps = File.ReadAllText(StepsPath("editor-tools.txt")).TrimEnd();
         List<List<string>> screens = Run(LogIn("cora@example.com") + steps.Substring(steps.IndexOf("press TopMenuButton[Songs]")));
+        NoException();
         Assert.Contains("    shows: \"GMinor\"", screens[1]);
         Assert.Contains("    shows: \"7\"", screens[2]);
         Assert.Contains("    shows: \"GMinor\"", screens[2]);

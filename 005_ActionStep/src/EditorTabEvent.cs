@@ -74,10 +74,12 @@ public class EditorTabEvent : MonoBehaviour
         get { return parentTabEvent.Frets.Harmony; }
     }
 
+    // Made with the editor's default root (C, as the chord pop-up's preselection and EnsureChordProperties take an
+    // unpicked chord), so the score, which the editor exports 0.2 s after each edit, never holds a chord without one.
     private MusicScore.Harmony ChordHarmony()
     {
         if (Harmony == null)
-            parentTabEvent.Frets.Harmony = new MusicScore.Harmony(KindValue.None, null, null);
+            parentTabEvent.Frets.Harmony = new MusicScore.Harmony(KindValue.None, null, null) { RootPitch = new Pitch(), BassPitch = new Pitch() };
         return Harmony;
     }
 
