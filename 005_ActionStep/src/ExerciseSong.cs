@@ -122,7 +122,9 @@ public partial class ExerciseSong : MonoBehaviour
         get { return exercises; }
     }
 
-    /// <summary>Hands every event of the exercise to the evaluator, replacing what it had.</summary>
+    /// <summary>
+    /// Hands the exercise's open strings (a capo counted in) and every event to the evaluator, replacing what it had.
+    /// </summary>
     public void LoadExercise(ExerciseData exerciseData)
     {
         exercise = exerciseData;
@@ -130,6 +132,7 @@ public partial class ExerciseSong : MonoBehaviour
         welEvaluator.clearExercise();
         if (exerciseData != null)
         {
+            welEvaluator.SetOpenStringMidiNotes(exerciseData.TuningNotes);
             foreach (var exerciseEvent in exerciseData.ReadOnlyEvents)
             {
                 welEvaluator.LoadExercise(exerciseEvent);
