@@ -89,13 +89,13 @@ namespace Player
 
         /// <summary>
         /// One frame, taking its time (FrameTime) as the player does, so the network and the devices keep pace: frames
-        /// keep to the display's rate, the ones after a slow frame taking less time to catch up with it (a frame more
-        /// than a quarter of a second behind starts the rate again from now).
+        /// keep to the display's rate, and one after a slow frame takes its whole time too (a display runs no frames
+        /// faster to catch up), so the game's waits counted in frames last as long against the input's real time.
         /// </summary>
         static void Frame(Action step)
         {
             double now = pace.Elapsed.TotalSeconds;
-            if (now - nextFrameAt > 0.25) nextFrameAt = now;
+            if (now > nextFrameAt) nextFrameAt = now;
             step();
             nextFrameAt += EngineLoop.FrameTime;
             int left = (int)((nextFrameAt - pace.Elapsed.TotalSeconds) * 1000.0);

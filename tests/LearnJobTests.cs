@@ -180,7 +180,7 @@ screen");
     }
 
     // Job: a locked mission of the next level offers its skill test; its song is evaluated from the input (the sung A
-    // gets one of its two notes right; silence none) and the end page tells how many more were needed.
+    // gets both its notes right, the last one too, decided in the song's closing rest) and the end page passes it.
     [Fact]
     public void ALockedMissionOffersItsSkillTest()
     {
@@ -198,8 +198,8 @@ press TaskUI.OnPlayClicked");
         Assert.Contains("messageText: text \"Would you like to take a skill test to unlock this mission?\"", screens[0]);
         Assert.Contains("  MissionMenuPage\n    heading: text \"SKILL TEST\"\n", screens[1]);
         Assert.Contains("shows: \"Level 2 skill test on Lead\"", screens[1]);
-        Assert.Contains("shows: \"Almost there! You need to get 1 more notes right to unlock new missions!\"", screens[2]);
-        Assert.True(Syllabi.CurrentSyllabus.GetMission("melody-2").IsLocked);
+        Assert.Contains("shows: \"Skill test passed! You got 2 of 2 notes right and unlocked new missions!\"", screens[2]);
+        Assert.False(Syllabi.CurrentSyllabus.GetMission("melody-2").IsLocked);
     }
 
     // Job: the weekly challenge of the guitar lists its songs and the time left; its history opens it again.
