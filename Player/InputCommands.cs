@@ -85,19 +85,25 @@ namespace Player
         }
 
         static readonly Stopwatch pace = Stopwatch.StartNew();
-        static double nextFrameAt;
+        static double nextFrameAt, lastFrameAt = -1;
 
         /// <summary>
         /// One frame, taking its time (FrameTime) as the player does, so the network and the devices keep pace: frames
         /// keep to the display's rate, and one after a slow frame takes its whole time too (a display runs no frames
-        /// faster to catch up), so the game's waits counted in frames last as long against the input's real time.
+        /// faster to catch up); the game time a frame advances is the real time since the frame before began, as the
+        /// engine measures its deltaTime (at most its maximumDeltaTime, a third of a second). So the game's clock and
+        /// its waits counted in frames keep to the input, which plays in real time.
         /// </summary>
         static void Frame(Action step)
         {
             double now = pace.Elapsed.TotalSeconds;
             if (now > nextFrameAt) nextFrameAt = now;
+            float frameTime = EngineLoop.FrameTime;
+            if (lastFrameAt >= 0) EngineLoop.FrameTime = (float)Math.Min(now - lastFrameAt, 1.0 / 3.0);
+            lastFrameAt = now;
             step();
-            nextFrameAt += EngineLoop.FrameTime;
+            EngineLoop.FrameTime = frameTime;
+            nextFrameAt += frameTime;
             int left = (int)((nextFrameAt - pace.Elapsed.TotalSeconds) * 1000.0);
             if (left > 0) Thread.Sleep(left);
         }

@@ -55,4 +55,20 @@ screen";
         Assert.Contains("    title: text \"Exit Privaren\"", screens[6]);
         Assert.Contains("    shows: \"No\"", screens[6]);
     }
+
+    // Rule: the input plays in real time, so the frames keep to it as a device's display does: after a slow frame the
+    // next ones still take their time (the game's waits counted in frames last as long), and each advances the game's
+    // clock by the real time since the one before.
+    [Fact]
+    public void FramesAfterASlowOneKeepToRealTime()
+    {
+        Start();
+        Do("frames 10");
+        var real = System.Diagnostics.Stopwatch.StartNew();
+        float before = UnityEngine.Time.time;
+        System.Threading.Thread.Sleep(200);
+        Do("frames 20");
+        Assert.True(real.Elapsed.TotalSeconds > 0.2 + 19 / 60.0, real.Elapsed.TotalSeconds + " s");
+        Assert.InRange(UnityEngine.Time.time - before, real.Elapsed.TotalSeconds - 0.03, real.Elapsed.TotalSeconds + 0.03);
+    }
 }
