@@ -3,7 +3,7 @@ using Xunit;
 
 // Playing a song on the bass as a user does: the Player's start chain and input, the game's server stand-in in-process
 // (its bass syllabus and songs), and the input device playing the WAV made for the job (Player/steps/play-bass.wav:
-// the open A string plucked at 0.8 s, then the open D string at 1.3 s).
+// the open A string plucked at 1.0 s, then the open D string at 1.5 s).
 [Collection("Engine")]
 public class PlayBassJobTests : JobRun
 {
