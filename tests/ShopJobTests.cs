@@ -68,29 +68,23 @@ screen");
     }
 
     // Rule: the premium song opens once the player has a subscription, and only the store's grant (a test's own
-    // call) gives one.
+    // call) gives one. Job: the licensed song stays locked by the game's licence check, a subscriber's too (no account
+    // has the licensed content): it opens the shop instead of its overview.
     [Fact]
-    public void OnlyAGrantedSubscriptionOpensThePremiumSong()
+    public void OnlyAGrantedSubscriptionOpensThePremiumSongAndNoneTheLicensedOne()
     {
         server.Store.GrantSubscription(Onboarded("ann"), "monthly", "guitar", DateTime.UtcNow.AddDays(30));
         List<List<string>> screens = Run("ann@example.com", RockCollection + @"
 press ContentListRow[Open D].OnPlaySelected
 frames 60
-screen");
-        Assert.Equal("SongOverviewMenuPage", Top(screens[0]));
-    }
-
-    // Job: the licensed song is locked by the game's licence check for every account, a subscriber's too (no account
-    // has the licensed content): it opens the shop instead of its overview.
-    [Fact]
-    public void ALicensedSongStaysLockedForASubscriber()
-    {
-        server.Store.GrantSubscription(Onboarded("ann"), "monthly", "guitar", DateTime.UtcNow.AddDays(30));
-        List<List<string>> screens = Run("ann@example.com", RockCollection + @"
+screen
+key Escape
+frames 30
 press ContentListRow[Stadium Riff].OnPlaySelected
 frames 60
 screen");
-        Assert.Equal("ShopMenuPage", Top(screens[0]));
+        Assert.Equal("SongOverviewMenuPage", Top(screens[0]));
+        Assert.Equal("ShopMenuPage", Top(screens[1]));
     }
 
     // Job: a player whose card was declined until the subscription ran out is told so on the first top page; the
