@@ -75,7 +75,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
     public static Color GraySolid = new Color32(113, 116, 119, 255);
 
     /**
-    * Once a slider or the preset is changed, this goes to true and tells Update to refresh the UI.
+    * Once a slider is changed, this goes to true and tells Update to refresh the UI.
     */
     private bool valuesChanged;
 
