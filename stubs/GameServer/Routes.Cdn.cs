@@ -15,21 +15,10 @@ namespace GameServer
         {
             Store store = server.Store;
 
-            server.On("GET", "/onboarding/{file}", r =>
-            {
-                byte[] file;
-                return store.CdnFiles.TryGetValue("onboarding/" + r["file"], out file)
-                    ? Reply.Bytes(file, r["file"].EndsWith(".json") ? "application/json; charset=utf-8" : "application/octet-stream")
-                    : Reply.Error(404, "No such file");
-            }, signedIn: false);
+            server.On("GET", "/onboarding/{file}", r => CdnFile(store, "onboarding/" + r["file"]), signedIn: false);
 
             // The voice teachers' pictures (the media host that the code names is pointed here).
-            server.On("GET", "/InteractiveVideos/FTUX/img/{file}", r =>
-            {
-                byte[] file;
-                return store.CdnFiles.TryGetValue("InteractiveVideos/FTUX/img/" + r["file"], out file)
-                    ? Reply.Bytes(file, "image/png") : Reply.Error(404, "No such file");
-            }, signedIn: false);
+            server.On("GET", "/InteractiveVideos/FTUX/img/{file}", r => CdnFile(store, "InteractiveVideos/FTUX/img/" + r["file"]), signedIn: false);
 
             server.On("GET", "/voiceovers/{file}", r => Reply.Bytes(SilentClip(), "audio/wav"), signedIn: false);
 
@@ -44,6 +33,15 @@ namespace GameServer
                     ? Reply.Bytes(System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(file).Replace("{cdn}", r.BaseAddress)), "application/json; charset=utf-8")
                     : Reply.Bytes(file, r["file"].EndsWith(".png") ? "image/png" : "application/octet-stream");
             }, signedIn: false);
+        }
+
+        /// <summary>A file of data/cdn by its path, typed by its extension; 404 where there is none.</summary>
+        static Reply CdnFile(Store store, string path)
+        {
+            byte[] file;
+            if (!store.CdnFiles.TryGetValue(path, out file))
+                return Reply.Error(404, "No such file");
+            return Reply.Bytes(file, path.EndsWith(".json") ? "application/json; charset=utf-8" : path.EndsWith(".png") ? "image/png" : "application/octet-stream");
         }
 
         /// <summary>A tenth of a second of silence, a mono 16-bit PCM WAV.</summary>
