@@ -242,10 +242,10 @@ namespace Drasaren.WelEvaluator
         private readonly MidiPercEvaluator percussionEvaluator = new MidiPercEvaluator();
         private VoiceEvaluator voiceEvaluator;
 
-        /// <summary>The evaluator of sung notes (made on first use, as the first frame of a sung song makes it).</summary>
+        /// <summary>The evaluator of sung notes (made with the evaluator, so its frame hop is known from the start).</summary>
         public VoiceEvaluator VoiceEvaluator
         {
-            get { return voiceEvaluator ?? (voiceEvaluator = new VoiceEvaluator(this)); }
+            get { return voiceEvaluator; }
         }
         private readonly OZRdJDA singleNoteEvaluator = new OZRdJDA(0f, 1f);
         /// <summary>Follows the bends of the events, several at once.</summary>
@@ -282,6 +282,7 @@ namespace Drasaren.WelEvaluator
             noiseFloorEstimator = new NoiseFloorEstimator(TimeFrequencyScale.Length);
             scoreState = new ScoreState(() => events.Count);
             polyBendEvaluator = new HIXfEcB(false, hopSize / sampleRate, 0f, 1f);
+            voiceEvaluator = new VoiceEvaluator(this);
         }
 
         public IObservable<EventSuccessAndTiming> EventEvaluated => eventEvaluatedSubject;
@@ -456,11 +457,7 @@ namespace Drasaren.WelEvaluator
             for (int note = 0; note < noteSalienceReference.Length && note < frame.noteSals.Length; note++)
                 noteSalienceReference[note] = Math.Max(noteSalienceReference[note] * fade, frame.noteSals[note]);
             if (SelectedInstrument == Instrument.Voice)
-            {
-                if (voiceEvaluator == null)
-                    voiceEvaluator = new VoiceEvaluator(this);
                 voiceEvaluator.CallUpdateEvaluatorFor(lastEvalFrameId, mode, this);
-            }
             MeasureStringLevels(evaluationFrames[lastEvalFrameId]);
             float averaging = 1f - (float)Math.Pow(0.5, hopSize / sampleRate);
             averageRmsMicTotal += averaging * (frame.rmsMicTotal - averageRmsMicTotal);
