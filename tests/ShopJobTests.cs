@@ -155,6 +155,29 @@ screen");
         Assert.Equal("WeeklyFreeTrialMenuPage", Top(output.Skip(output.LastIndexOf("> screen") + 1).ToList()));
     }
 
+    // Job: with the weekly plan on, a returning player (the seed's "remy": the free trial used, premium run out) meets
+    // the renewal page on the first top page: it fetches the plans and shows the monthly prices of the guitar and of all
+    // instruments; the toggle switches to all instruments, whose renewal is that plan's payment page, declined.
+    [Fact]
+    public void AReturningPlayerIsOfferedTheMonthlyPlans()
+    {
+        server.Store.Settings["disabled_features"] = new System.Text.Json.Nodes.JsonArray("weekly_plan");
+        server.Store.AddSeedAccounts(Path.Combine(AppContext.BaseDirectory, "data"));
+        List<List<string>> screens = Run("remy", @"
+frames 30
+screen
+press WeeklyPlanReturningUser.ToggleInstruments
+press WeeklyPlanReturningUser.OnRenewSubscriptionClicked
+frames 30
+screen" + Payment);
+        Assert.Contains("    SingleInstrumentPrice: text \"12.99 USD\"", screens[0]);
+        Assert.Contains("    AllInstrumentsPrice: text \"19.99 USD\"", screens[0]);
+        Assert.Contains("    AllInstruments: active", screens[1]);
+        Assert.Contains("    PremiumAmountChargedLabel: text \"$19.99*\"", screens[1]);
+        Assert.Contains("    Message: text \"Purchase failed: This server takes no payment\"", screens[2]);
+        NoException();
+    }
+
     // Job: the ad lessons load from the server's content CDN; a free player's lesson starts with an ad due, and the
     // ad page shows the ad of the lesson's set.
     [Fact]

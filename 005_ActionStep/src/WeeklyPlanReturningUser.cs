@@ -48,6 +48,7 @@ public class WeeklyPlanReturningUser : SimpleMenuPage<WeeklyPlanReturningUser>
         // Drops a pending ad-content subscription so a late load cannot fill the background after
         // closing.
         Disposable.SafeDispose(ref adContentSubscription);
+        shopManager.ProductsUpdated -= Init;
         base.Close();
     }
 
@@ -67,14 +68,25 @@ public class WeeklyPlanReturningUser : SimpleMenuPage<WeeklyPlanReturningUser>
 
     public void Init()
     {
+        // If products are not loaded yet, a store fetch starts and ProductsUpdated calls Init
+        // again, as on the weekly trial page.
+        shopManager.ProductsUpdated -= Init;
+        if (shopManager.Products == null)
+        {
+            shopManager.ProductsUpdated += Init;
+            shopManager.DXUXEMB();
+            return;
+        }
+
         BottomButtons.Show();
-        // Products must already be loaded with at least two entries: index 0 is one instrument,
-        // index 1 is all.
+        // Index 0 is the single-instrument monthly product and index 2 the all-instruments one,
+        // in the shop's order (monthly, yearly, monthly all, yearly all), as on the weekly trial
+        // page; OnRenewSubscriptionClicked uses the same.
         var allProducts = shopManager.Products;
 
         var singleInstrumentPrice = allProducts[0];
         SingleInstrumentPrice.text = singleInstrumentPrice.MonthlyAmount + " " + singleInstrumentPrice.Currency;
-        var allInstrumentsPrice = allProducts[1];
+        var allInstrumentsPrice = allProducts[2];
         AllInstrumentsPrice.text = allInstrumentsPrice.MonthlyAmount + " " + allInstrumentsPrice.Currency;
 
         // An "all" subscription preselects all instruments. Otherwise the earlier selection stays
@@ -123,7 +135,7 @@ public class WeeklyPlanReturningUser : SimpleMenuPage<WeeklyPlanReturningUser>
         if (allInstrumentsSelected)
         {
             // The same source string is used for both products on this page.
-            shopManager.Products[1].Buy("ReturningWeeklyUserPopUp");
+            shopManager.Products[2].Buy("ReturningWeeklyUserPopUp");
         }
         else
         {

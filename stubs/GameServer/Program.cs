@@ -3,7 +3,8 @@
 //   dotnet run --project stubs/GameServer [-- address]
 // The address is http://127.0.0.1:8080 (the Player's default), or PRIVAREN_API_ADDRESS, or the first
 // argument; an address that is not on this machine is refused (exit 2). PRIVAREN_SERVER_FEATURES (a comma list)
-// names the features toggled for each new account instead of the stored ones (data/settings.json "disabled_features").
+// names the features toggled for each account (the seed's and the new ones) instead of the stored ones
+// (data/settings.json "disabled_features").
 // The accounts made for the run (data/users.json) are added at the start.
 using System;
 using System.IO;
@@ -28,11 +29,11 @@ namespace GameServer
             }
 
             var store = Store.Load(Path.Combine(AppContext.BaseDirectory, "data"));
-            store.AddSeedAccounts(Path.Combine(AppContext.BaseDirectory, "data"));
-            // The features toggled for every new account (the stored "disabled_features"), or PRIVAREN_SERVER_FEATURES.
+            // The features toggled for every account, the seed's too (the stored "disabled_features"), or PRIVAREN_SERVER_FEATURES.
             string features = Environment.GetEnvironmentVariable("PRIVAREN_SERVER_FEATURES");
             if (features != null)
                 store.Settings["disabled_features"] = new JsonArray(features.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(f => (JsonNode)f).ToArray());
+            store.AddSeedAccounts(Path.Combine(AppContext.BaseDirectory, "data"));
             using (var server = new Server(store, address, Console.WriteLine))
             {
                 server.Start();
