@@ -85,6 +85,16 @@ namespace Player
         };
 
         /// <summary>
+        /// The lists of parts that page prefabs hold (Page.field), one part for each entry of the page's own list named
+        /// (a static field of the page): the onboarding's song choice holds a song item for each genre it can show
+        /// (OnboardingSongMenuPage.items, one for each of GenresForView), which it fills in order and hides the rest of.
+        /// </summary>
+        public static readonly Dictionary<string, string> PageLists = new Dictionary<string, string>
+        {
+            { "OnboardingSongMenuPage.items", "GenresForView" },
+        };
+
+        /// <summary>
         /// The prefabs that a root behaviour links by field (Type.field), each holding the behaviour the game's code asks
         /// of its clone and named after it, as the code finds the clone by that name: the song editor's canvases
         /// (EditorUICanvas.Instance instantiates both, names each clone after its prefab, and the editor finds its tab
@@ -382,6 +392,24 @@ namespace Player
                     }
                 }
             }
+            GivePagesTheirLists(prefabs);
+        }
+
+        /// <summary>The lists of parts page prefabs hold (PageLists): a part on a child of the blank prefab for each entry of
+        /// the page's own list.</summary>
+        static void GivePagesTheirLists(IEnumerable<Component> prefabs)
+        {
+            foreach (Component prefab in prefabs)
+                foreach (KeyValuePair<string, string> list in PageLists)
+                {
+                    string[] typeAndField = list.Key.Split('.');
+                    if (prefab == null || prefab.GetType().Name != typeAndField[0]) continue;
+                    const BindingFlags any = BindingFlags.Public | BindingFlags.NonPublic;
+                    var parts = (System.Collections.IList)prefab.GetType().GetField(typeAndField[1], any | BindingFlags.Instance).GetValue(prefab);
+                    var entries = (System.Collections.ICollection)prefab.GetType().GetField(list.Value, any | BindingFlags.Static).GetValue(null);
+                    Type part = parts.GetType().GetGenericArguments()[0];
+                    for (int i = 0; i < entries.Count; i++) parts.Add(EngineLoop.AddPrefabPart(prefab.gameObject, part));
+                }
         }
 
         /// <summary>A menu manager's prefab table of menus by id (MenuIds): a blank prefab for each, holding the behaviour

@@ -143,4 +143,32 @@ frames 60" + Payment);
         Assert.Contains("    Message: text \"Purchase failed: This server takes no payment\"", screens[1]);
         Assert.False(ProfileManager.Instance.Current.Subscription.LicensedContent);
     }
+
+    // Job: with the licensed songs on for the bass, a new bass player's onboarding offers the server's song of each genre
+    // it has, "Low A" (Rock); a genre it has none of chooses nothing; the song shows Continue, which goes on with the
+    // onboarding (the tuner's introduction).
+    [Fact]
+    public void TheBassSongChoiceOffersItsSongAndGoesOn()
+    {
+        VariableDeclarations.Retention.LicensedSongs.SetValueOverride(true);
+        VariableDeclarations.Revenue.LicensedContentInstruments.SetValueOverride(new Dictionary<string, string> { { "0", "bass" } });
+        Start();
+        SignUpAndChoose("lia", "secret", "Bass");
+        Do("frames 20");
+        if (MenuPage<GenericChoicePopup>.IsTopmost()) Do("press GenericChoicePopup.OnButtonClicked 1");
+        FramesUntil(() => MenuPage<OnboardingSongMenuPage>.IsTopmost());
+        List<string> screens = Texts(@"frames 10
+screen
+press OnboardingSongMenuPage.OnMenuItemSelected Pop
+screen
+press OnboardingSongMenuItem[Low A].songButton
+screen
+press OnboardingSongMenuPage.OnContinuePressed
+frames 30");
+        Assert.Contains("shows: \"Low A\"", screens[0]);
+        Assert.Contains("continueButton: not active", screens[1]);
+        Assert.Contains("continueButton: active", screens[2]);
+        Assert.True(MenuPage<TunerIntroMenuPage>.IsTopmost());
+        NoException();
+    }
 }

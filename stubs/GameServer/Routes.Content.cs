@@ -100,6 +100,8 @@ namespace GameServer
                         ["title"] = s.Title,
                         ["artist"] = s.Artist,
                         ["audioUrl"] = s.Audio == null ? null : r.BaseAddress + "/songs/audio/preview/ogg/" + s.Id,
+                        // The genre's picture, from the CDN's files (one blank picture: missing art).
+                        ["imageUrl"] = r.BaseAddress + "/onboarding/genre.png",
                     }).ToArray();
                 return Reply.Json(new JsonObject { ["genres"] = new JsonArray(genres) });
             });
