@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using Xunit;
 
 // The pages behind the remote switches (the remote-config variables of VariableDeclarations) as a user meets them
@@ -169,6 +171,32 @@ frames 30");
         Assert.Contains("continueButton: not active", screens[1]);
         Assert.Contains("continueButton: active", screens[2]);
         Assert.True(MenuPage<TunerIntroMenuPage>.IsTopmost());
+        NoException();
+    }
+
+    // Job: with the licensed plans on, a player whose free trial was used (the seed's "remy") is offered no trial: the
+    // licensed plans page shows Premium+ and "see other plans", the Premium plans; the yearly one goes to the payment
+    // page, which the server declines.
+    [Fact]
+    public void APlayerWhoseTrialWasUsedSeesTheOtherPlans()
+    {
+        VariableDeclarations.Retention.LicensedSongs.SetValueOverride(true);
+        VariableDeclarations.Revenue.LicensedContentInstruments.SetValueOverride(new Dictionary<string, string> { { "0", "guitar" } });
+        VariableDeclarations.Revenue.FreeTrialEnabled.SetValueOverride(true);
+        VariableDeclarations.Revenue.YearlyM.SetValueOverride(true);
+        server.Store.AddSeedAccounts(Path.Combine(AppContext.BaseDirectory, "data"));
+        List<List<string>> screens = Run("remy", Shop + @"
+press LicensedPremiumMenuPage.ChangeSeenPlans
+frames 10
+screen
+press LicensedPremiumMenuPage.RightSubscribe
+frames 60" + Payment);
+        Assert.Contains("    SeeOtherPlansButton: active", screens[0]);
+        Assert.Contains("    RightPriceLabel: text \"13.33\"", screens[0]);
+        Assert.Contains("    TitleLabel: text \"Get Premium for guitar\"", screens[1]);
+        Assert.Contains("    LeftPriceLabel: text \"12.99\"", screens[1]);
+        Assert.Contains("    RightPriceLabel: text \"10\"", screens[1]);
+        Assert.Contains("    Message: text \"Purchase failed: This server takes no payment\"", screens[2]);
         NoException();
     }
 }
