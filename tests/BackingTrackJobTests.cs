@@ -8,7 +8,7 @@ public class BackingTrackJobTests : JobRun
 {
     // Job: the editor's backing-track options open the link page; no link is refused by its check, the link of a song's
     // audio on the server becomes the song's backing track (its length read from the audio), and the chord analysis the
-    // server does not serve is reported.
+    // server does not serve is reported. "Detect chords" reaches the editor: it asks first, then waits for the analysis.
     [Fact]
     public void ALinkedBackingTrackIsLoadedIntoANewSong()
     {
@@ -35,6 +35,16 @@ frames 10
 type BackingTrackMenuPage.SubmitBackgroundTrackUrlField " + server.Address + @"/songs/audio/ogg/guitar-open-a
 press BackingTrackMenuPage.HandleSubmitUrlButtonOnClick
 frames 120
+screen
+key Escape
+frames 20
+tap EditorTopBar.backingTrackOptionsButton
+frames 10
+tap BackingTrackPopup.transcribeButton
+frames 30
+screen
+press GenericChoicePopup.OnButtonClicked 0
+frames 60
 screen");
         List<List<string>> screens = Screens();
 
@@ -43,5 +53,8 @@ screen");
         Assert.Contains("    Message: text \"Failed to analyze audio. Some of the SongCreator features are not available.\"", screens[2]);
         Assert.Contains("    backingTrackHelperButton: button not active", screens[2]);
         Assert.Equal(1.0, EditorUICanvas.CurrentBackingTrack.Duration.TotalSeconds, 2);
+        Assert.Contains("    title: text \"Detect chords\"", screens[3]);
+        Assert.Contains("    LoadingText: text \"Processing...\"", screens[4]);
+        NoException();
     }
 }

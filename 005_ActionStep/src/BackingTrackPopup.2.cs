@@ -48,7 +48,7 @@ public class BackingTrackPopup : PositionedPopup
         base.Awake();
 
         Instance = this;
-        transcribeButton.SetText($"Detect {GlobalDefines.ChordTranscriptionString}");        
+        transcribeButton.SetText($"Detect {GuiConstants.ChordTranscriptionString}");        
         StartCoroutine(SetUpSyncSwitchDelayed());
 
         AddEventTriggers();
@@ -66,13 +66,13 @@ public class BackingTrackPopup : PositionedPopup
     /// </summary>
     private void OnManualSyncSlideFinished(bool value)
     {
-        TriggerEditorAction(GlobalDefines.TrackEditorActionType.ManualAlign);
+        TriggerEditorAction(EditorAction.ManualAlign);
         Close();
     }
 
     private void OnAutoAlignClick()
     {
-        GenericWaitingScreen.StartWaiting(gameObject, "Syncing audio, adjusting tempos...", true, false);
+        GenericWaitingScreen.StartWaiting(gameObject, "Syncing audio, adjusting tempos...", false);
         // The action waits in unscaled time for the waiting screen's fade-in, so the screen is
         // fully shown first and the wait still ends while paused.
         Helpers.InvokeDelayedActionWithUnscaledDeltaTime(this, MenuPage<GenericWaitingScreen>.Instance.FadeInDuration, StartAutoAlignAfterInfoPopup);
@@ -80,20 +80,20 @@ public class BackingTrackPopup : PositionedPopup
 
     private void StartAutoAlignAfterInfoPopup()
     {
-        TriggerEditorAction(GlobalDefines.TrackEditorActionType.AutoAlign);
+        TriggerEditorAction(EditorAction.AutoAlign);
         GenericWaitingScreen.StopWaiting(gameObject);
         Close();
     }
 
     private void OnEditBackingTrackClick()
     {
-        TriggerEditorAction(GlobalDefines.TrackEditorActionType.EditBackingTrack);
+        TriggerEditorAction(EditorAction.EditBackingTrack);
         Close();
     }
 
     private void OnTranscribeClick()
     {
-        TriggerEditorAction(GlobalDefines.TrackEditorActionType.Transcribe);
+        TriggerEditorAction(EditorAction.Transcribe);
         Close();
     }
 
@@ -118,20 +118,20 @@ public class BackingTrackPopup : PositionedPopup
     /// <summary>
     /// Action types not listed here leave every button unchanged.
     /// </summary>
-    protected override void OnActionActiveToggled(GlobalDefines.TrackEditorActionType actionType, bool toggle)
+    protected override void OnActionActiveToggled(EditorAction actionType, bool toggle)
     {
         switch (actionType)
         {
-            case GlobalDefines.TrackEditorActionType.AutoAlign:
+            case EditorAction.AutoAlign:
                 autoSyncButton.IsActionEnabled = toggle;
                 break;
-            case GlobalDefines.TrackEditorActionType.ManualAlign:
+            case EditorAction.ManualAlign:
                 manualSyncButton.IsActionEnabled = toggle;
                 break;
-            case GlobalDefines.TrackEditorActionType.EditBackingTrack:
+            case EditorAction.EditBackingTrack:
                 editBackingTrackButton.IsActionEnabled = toggle;
                 break;
-            case GlobalDefines.TrackEditorActionType.Transcribe:
+            case EditorAction.Transcribe:
                 transcribeButton.IsActionEnabled = toggle;
                 break;
         }
@@ -139,16 +139,16 @@ public class BackingTrackPopup : PositionedPopup
 
     private void AddEventTriggers()
     {
-        GlobalDefines.AddOnPointerUpListener(autoSyncButton.gameObject, EventTriggerType.PointerClick,
+        EventTriggerHelper.AddEventTrigger(autoSyncButton.gameObject, EventTriggerType.PointerClick,
                 OnAutoAlignClick);
 
-        GlobalDefines.AddOnPointerUpListener(manualSyncButton.gameObject, EventTriggerType.PointerClick,
+        EventTriggerHelper.AddEventTrigger(manualSyncButton.gameObject, EventTriggerType.PointerClick,
             OnManualSyncButtonClick);
 
-        GlobalDefines.AddOnPointerUpListener(editBackingTrackButton.gameObject, EventTriggerType.PointerClick,
+        EventTriggerHelper.AddEventTrigger(editBackingTrackButton.gameObject, EventTriggerType.PointerClick,
             OnEditBackingTrackClick);
 
-        GlobalDefines.AddOnPointerUpListener(transcribeButton.gameObject, EventTriggerType.PointerClick,
+        EventTriggerHelper.AddEventTrigger(transcribeButton.gameObject, EventTriggerType.PointerClick,
             OnTranscribeClick);
     }
 }

@@ -21,6 +21,4 @@ public enum EditorAction
     TogglePause,
     SkipToBeginning,
     Transcribe,
-    TranscribeMelody,
-    TranscribeChords,
 }
