@@ -23,6 +23,7 @@ namespace Player
     ///   type Type.path text            type text into the InputField (or set the Text) the path of fields reaches
     ///   toggle Type.path on|off        set the Toggle the path reaches
     ///   slide Type.path value          set the Slider (or NGUI UISlider) the path reaches
+    ///   slide Type.path low high       drag the handles of the range slider (MinMaxSlider) the path reaches to low and high
     ///   key KeyCode                    hold the key down for one frame (Escape is the back button)
     ///   tap Type.path [x y [N]]        the pointer goes down on the object (at screen point x y; held N frames) and up: a tap
     ///   drag Type.path x1 y1 x2 y2 [N] the pointer goes down at x1 y1 (held N frames first), drags to x2 y2 and goes up
@@ -193,11 +194,39 @@ namespace Player
         void SetSlider(string rest)
         {
             string target = Word(rest, out string value);
+            object reached = Reach(target, out string _);
+            if ((reached as MinMaxSlider ?? ComponentOf<MinMaxSlider>(reached)) is MinMaxSlider range) { SetRange(target, range, value); return; }
             if (!float.TryParse(value.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out float number)) { output("slide needs a number, not '" + value.Trim() + "'"); return; }
             // The gameplay's menus are NGUI: their sliders run their onChange as the value changes.
-            if (Reach(target, out string _) is UISlider ngui) { Land(() => ngui.value = number); return; }
+            if (reached is UISlider ngui) { Land(() => ngui.value = number); return; }
             Slider slider = Control<Slider>(target);
             if (slider != null) Land(() => slider.value = number);
+        }
+
+        /// <summary>A range slider set as a user drags its handles: each handle whose value changes is dragged, begun and
+        /// ended on the slider, the one that would pass the other last; the slider's own setters tell its listeners.</summary>
+        void SetRange(string target, MinMaxSlider range, string value)
+        {
+            string[] words = value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            float low = 0, high = 0;
+            if (words.Length != 2 || !float.TryParse(words[0], NumberStyles.Float, CultureInfo.InvariantCulture, out low)
+                || !float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out high) || low > high)
+            { output("slide on a range slider needs its lower and upper value, lower first, not '" + value.Trim() + "'"); return; }
+            if (!range.isActiveAndEnabled) { output(target + " is not active: nothing happens"); return; }
+            var data = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { pointerDrag = range.gameObject };
+            Action<Action> drag = move =>
+            {
+                Send<UnityEngine.EventSystems.IBeginDragHandler>(range.gameObject, h => h.OnBeginDrag(data));
+                move();
+                Send<UnityEngine.EventSystems.IEndDragHandler>(range.gameObject, h => h.OnEndDrag(data));
+            };
+            Land(() =>
+            {
+                bool upperFirst = low > range.UpperValue;
+                if (upperFirst && high != range.UpperValue) drag(() => range.UpperValue = high);
+                if (low != range.LowerValue) drag(() => range.LowerValue = low);
+                if (!upperFirst && high != range.UpperValue) drag(() => range.UpperValue = high);
+            });
         }
 
         void HoldKey(string rest)
@@ -423,6 +452,9 @@ namespace Player
             // The game's own button kinds (a menu's context button, whose prefab holds the Button): whether it is shown.
             else if (control == null && component.GetType().Name.EndsWith("Button") && component.GetType().Assembly != typeof(Button).Assembly)
                 lines.Add(name + kind + ": " + (component.gameObject.activeInHierarchy ? "active" : "not active"));
+            // The game's range slider: its two values.
+            else if (component is MinMaxSlider range)
+                lines.Add(name + kind + ": range " + range.LowerValue.ToString(CultureInfo.InvariantCulture) + " to " + range.UpperValue.ToString(CultureInfo.InvariantCulture));
             if (control == null) return;
             string state = control.gameObject.activeInHierarchy ? "" : " (not active)";
             if (control is Button button) lines.Add(name + kind + ": button" + (button.IsActive() && button.IsInteractable() ? " active" : " not active"));

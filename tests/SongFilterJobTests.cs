@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using Xunit;
+
+// The song filter as a user sets it (Player/steps/song-filter.txt): the game started as the Player starts it, the user's
+// input through the Player's commands, the game's server stand-in in-process on a free port.
+[Collection("Engine")]
+public class SongFilterJobTests : JobRun
+{
+    // Job: the songs found for "open" narrow by the level range's handles (2 to 2: the level-2 song) and widen again.
+    [Fact]
+    public void TheSongsFoundNarrowByTheFilters()
+    {
+        Onboarded("lev");
+        List<List<string>> screens = Run("lev", @"press TopMenuButton[Songs].OnClicked
+frames 30
+type SongsMenuBar.inputField open
+press SongsMenuBar.OnSearchPhraseChanged open
+press SongsMenuBar.OnSearchPhraseEndEdit
+frames 30
+press SongsMenuBar.ShowFilters
+frames 10
+slide SongFilterMenuPage.levelFilter 2 2
+screen
+key Escape
+frames 30
+screen
+press SongsMenuBar.ShowFilters
+frames 10
+slide SongFilterMenuPage.levelFilter 1 2
+key Escape
+frames 30
+screen");
+        Assert.Contains("    levelFilter (MinMaxSlider): range 2 to 2", screens[0]);
+        Assert.Contains("    shows: \"Found 3 collections, 1 songs\"", screens[1]);
+        Assert.Contains("    shows: \"Open E\"", screens[1]);
+        Assert.Contains("    shows: \"Found 3 collections, 3 songs\"", screens[2]);
+        NoException();
+    }
+}
