@@ -526,9 +526,18 @@ namespace Player
             return null;
         }
 
-        /// <summary>The serialized field, the public property, or (on a GameObject or component) the component of that type on the same object.</summary>
+        /// <summary>The serialized field, the public property, or (on a GameObject or component) the component of that type on the same object;
+        /// "field[i]" the i-th of a list field, as the screen names it.</summary>
         static object Member(object owner, string name, out string why)
         {
+            int open = name.IndexOf('[');
+            if (open > 0 && name.EndsWith("]") && int.TryParse(name.Substring(open + 1, name.Length - open - 2), out int index))
+            {
+                IList items = Member(owner, name.Substring(0, open), out why) as IList;
+                if (items != null && index >= 0 && index < items.Count && !(items[index] is Object e && e == null)) return items[index];
+                why = why ?? owner.GetType().Name + "." + name + " is empty";
+                return null;
+            }
             why = null;
             object value = null;
             bool found = false;
@@ -563,7 +572,8 @@ namespace Player
             if (given < required || given > parameters.Length) return false;
             args = parameters.Select(p => p.IsOptional ? p.DefaultValue : null).ToArray();
             if (given == 0) return true;
-            object value = Convert(parameters[0].ParameterType, argument) ?? ControlWithValue(owner, parameters[0].ParameterType, argument);
+            object value = Convert(parameters[0].ParameterType, argument) ?? ControlWithValue(owner, parameters[0].ParameterType, argument)
+                ?? ControlAt(owner, parameters[0].ParameterType, argument);
             if (value == null) return false;
             args[0] = value;
             return true;
@@ -608,6 +618,16 @@ namespace Player
                 valueField.SetValue(control, value);
             }
             return control;
+        }
+
+        /// <summary>A control the handler's component holds, named by its path from there as the screen names it
+        /// (`ratingButtons[2]`: the song filter's third star, which its button hands to the handler it is wired to).</summary>
+        static object ControlAt(object owner, Type type, string path)
+        {
+            object reached = owner;
+            foreach (string name in path.Trim().Split('.'))
+                if (reached != null) reached = Member(reached, name, out string _);
+            return type.IsInstanceOfType(reached) ? reached : null;
         }
 
         /// <summary>The user's tap on a control handed to a handler (pointer down, then up), before the handler runs.</summary>

@@ -85,6 +85,16 @@ namespace Player
         };
 
         /// <summary>
+        /// The lists a page prefab's part holds, as many as the prefab held although the game's code reads none of them at
+        /// a fixed index (Part.field, count), each element a part on a child of the part's object: the song filter's rating
+        /// stars, one a star (RatingFilters counts a star by its place in the list; its text ends at "5 stars").
+        /// </summary>
+        public static readonly Dictionary<string, int> PartLists = new Dictionary<string, int>
+        {
+            { "RatingFilters.ratingButtons", 5 },
+        };
+
+        /// <summary>
         /// The prefabs that a root behaviour links by field (Type.field), each holding the behaviour the game's code asks
         /// of its clone and named after it, as the code finds the clone by that name: the song editor's canvases
         /// (EditorUICanvas.Instance instantiates both, names each clone after its prefab, and the editor finds its tab
@@ -235,6 +245,7 @@ namespace Player
                     tablePrefabs.AddRange(prefabs);
                     GivePagesACanvas(prefabs);
                     GivePagesTheirParts(prefabs);
+                    GivePartsTheirLists(prefabs);
                 }
                 else EngineLoop.FillPlaceholders(root);
                 GiveMenus(root);
@@ -382,6 +393,24 @@ namespace Player
                     }
                 }
             }
+        }
+
+        /// <summary>The lists of the page prefabs' parts (PartLists).</summary>
+        static void GivePartsTheirLists(IEnumerable<Component> prefabs)
+        {
+            foreach (Component prefab in prefabs.Where(p => p != null))
+                foreach (KeyValuePair<string, int> list in PartLists)
+                {
+                    string[] partAndField = list.Key.Split('.');
+                    foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true).Where(b => b.GetType().Name == partAndField[0]))
+                    {
+                        FieldInfo field = part.GetType().GetField(partAndField[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                        Type element = field.FieldType.GetElementType();
+                        Array items = Array.CreateInstance(element, list.Value);
+                        for (int i = 0; i < list.Value; i++) items.SetValue(EngineLoop.AddPrefabPart(part.gameObject, element), i);
+                        field.SetValue(part, items);
+                    }
+                }
         }
 
         /// <summary>A menu manager's prefab table of menus by id (MenuIds): a blank prefab for each, holding the behaviour

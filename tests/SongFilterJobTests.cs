@@ -6,11 +6,13 @@ using Xunit;
 [Collection("Engine")]
 public class SongFilterJobTests : JobRun
 {
-    // Job: the songs found for "open" narrow by the level range's handles (2 to 2: the level-2 song) and widen again.
+    // Job: the songs found for "open" narrow by the level range's handles (2 to 2: the level-2 song) and widen again;
+    // the third star keeps the songs rated 3 or more on average (Open A, rated 4).
     [Fact]
     public void TheSongsFoundNarrowByTheFilters()
     {
         Onboarded("lev");
+        server.Store.Ratings.Add(new GameServer.Rating { UserId = "someone", Type = "song", TargetId = "guitar-open-a", Value = 4 });
         List<List<string>> screens = Run("lev", @"press TopMenuButton[Songs].OnClicked
 frames 30
 type SongsMenuBar.inputField open
@@ -29,11 +31,21 @@ frames 10
 slide SongFilterMenuPage.levelFilter 1 2
 key Escape
 frames 30
+screen
+press SongsMenuBar.ShowFilters
+frames 10
+press RatingFilters.OnLevelSelect ratingButtons[2]
+screen
+key Escape
+frames 30
 screen");
         Assert.Contains("    levelFilter (MinMaxSlider): range 2 to 2", screens[0]);
         Assert.Contains("    shows: \"Found 3 collections, 1 songs\"", screens[1]);
         Assert.Contains("    shows: \"Open E\"", screens[1]);
         Assert.Contains("    shows: \"Found 3 collections, 3 songs\"", screens[2]);
+        Assert.Contains("    shows: \"3 stars or more\"", screens[3]);
+        Assert.Contains("    shows: \"Found 3 collections, 1 songs\"", screens[4]);
+        Assert.Contains("    shows: \"Open A\"", screens[4]);
         NoException();
     }
 }
