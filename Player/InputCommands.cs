@@ -23,6 +23,7 @@ namespace Player
     ///   type Type.path text            type text into the InputField (or set the Text) the path of fields reaches
     ///   toggle Type.path on|off        set the Toggle the path reaches
     ///   slide Type.path value          set the Slider (or NGUI UISlider) the path reaches
+    ///   slide Type.path low high       drag the handles of the range slider (MinMaxSlider) the path reaches to low and high
     ///   key KeyCode                    hold the key down for one frame (Escape is the back button)
     ///   tap Type.path [x y [N]]        the pointer goes down on the object (at screen point x y; held N frames) and up: a tap
     ///   drag Type.path x1 y1 x2 y2 [N] the pointer goes down at x1 y1 (held N frames first), drags to x2 y2 and goes up
@@ -193,11 +194,39 @@ namespace Player
         void SetSlider(string rest)
         {
             string target = Word(rest, out string value);
+            object reached = Reach(target, out string _);
+            if ((reached as MinMaxSlider ?? ComponentOf<MinMaxSlider>(reached)) is MinMaxSlider range) { SetRange(target, range, value); return; }
             if (!float.TryParse(value.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out float number)) { output("slide needs a number, not '" + value.Trim() + "'"); return; }
             // The gameplay's menus are NGUI: their sliders run their onChange as the value changes.
-            if (Reach(target, out string _) is UISlider ngui) { Land(() => ngui.value = number); return; }
+            if (reached is UISlider ngui) { Land(() => ngui.value = number); return; }
             Slider slider = Control<Slider>(target);
             if (slider != null) Land(() => slider.value = number);
+        }
+
+        /// <summary>A range slider set as a user drags its handles: each handle whose value changes is dragged, begun and
+        /// ended on the slider, the one that would pass the other last; the slider's own setters tell its listeners.</summary>
+        void SetRange(string target, MinMaxSlider range, string value)
+        {
+            string[] words = value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            float low = 0, high = 0;
+            if (words.Length != 2 || !float.TryParse(words[0], NumberStyles.Float, CultureInfo.InvariantCulture, out low)
+                || !float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out high) || low > high)
+            { output("slide on a range slider needs its lower and upper value, lower first, not '" + value.Trim() + "'"); return; }
+            if (!range.isActiveAndEnabled) { output(target + " is not active: nothing happens"); return; }
+            var data = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { pointerDrag = range.gameObject };
+            Action<Action> drag = move =>
+            {
+                Send<UnityEngine.EventSystems.IBeginDragHandler>(range.gameObject, h => h.OnBeginDrag(data));
+                move();
+                Send<UnityEngine.EventSystems.IEndDragHandler>(range.gameObject, h => h.OnEndDrag(data));
+            };
+            Land(() =>
+            {
+                bool upperFirst = low > range.UpperValue;
+                if (upperFirst && high != range.UpperValue) drag(() => range.UpperValue = high);
+                if (low != range.LowerValue) drag(() => range.LowerValue = low);
+                if (!upperFirst && high != range.UpperValue) drag(() => range.UpperValue = high);
+            });
         }
 
         void HoldKey(string rest)
@@ -423,6 +452,9 @@ namespace Player
             // The game's own button kinds (a menu's context button, whose prefab holds the Button): whether it is shown.
             else if (control == null && component.GetType().Name.EndsWith("Button") && component.GetType().Assembly != typeof(Button).Assembly)
                 lines.Add(name + kind + ": " + (component.gameObject.activeInHierarchy ? "active" : "not active"));
+            // The game's range slider: its two values.
+            else if (component is MinMaxSlider range)
+                lines.Add(name + kind + ": range " + range.LowerValue.ToString(CultureInfo.InvariantCulture) + " to " + range.UpperValue.ToString(CultureInfo.InvariantCulture));
             if (control == null) return;
             string state = control.gameObject.activeInHierarchy ? "" : " (not active)";
             if (control is Button button) lines.Add(name + kind + ": button" + (button.IsActive() && button.IsInteractable() ? " active" : " not active"));
@@ -494,9 +526,18 @@ namespace Player
             return null;
         }
 
-        /// <summary>The serialized field, the public property, or (on a GameObject or component) the component of that type on the same object.</summary>
+        /// <summary>The serialized field, the public property, or (on a GameObject or component) the component of that type on the same object;
+        /// "field[i]" the i-th of a list field, as the screen names it.</summary>
         static object Member(object owner, string name, out string why)
         {
+            int open = name.IndexOf('[');
+            if (open > 0 && name.EndsWith("]") && int.TryParse(name.Substring(open + 1, name.Length - open - 2), out int index))
+            {
+                IList items = Member(owner, name.Substring(0, open), out why) as IList;
+                if (items != null && index >= 0 && index < items.Count && !(items[index] is Object e && e == null)) return items[index];
+                why = why ?? owner.GetType().Name + "." + name + " is empty";
+                return null;
+            }
             why = null;
             object value = null;
             bool found = false;
@@ -531,7 +572,8 @@ namespace Player
             if (given < required || given > parameters.Length) return false;
             args = parameters.Select(p => p.IsOptional ? p.DefaultValue : null).ToArray();
             if (given == 0) return true;
-            object value = Convert(parameters[0].ParameterType, argument) ?? ControlWithValue(owner, parameters[0].ParameterType, argument);
+            object value = Convert(parameters[0].ParameterType, argument) ?? ControlWithValue(owner, parameters[0].ParameterType, argument)
+                ?? ControlAt(owner, parameters[0].ParameterType, argument);
             if (value == null) return false;
             args[0] = value;
             return true;
@@ -576,6 +618,16 @@ namespace Player
                 valueField.SetValue(control, value);
             }
             return control;
+        }
+
+        /// <summary>A control the handler's component holds, named by its path from there as the screen names it
+        /// (`ratingButtons[2]`: the song filter's third star, which its button hands to the handler it is wired to).</summary>
+        static object ControlAt(object owner, Type type, string path)
+        {
+            object reached = owner;
+            foreach (string name in path.Trim().Split('.'))
+                if (reached != null) reached = Member(reached, name, out string _);
+            return type.IsInstanceOfType(reached) ? reached : null;
         }
 
         /// <summary>The user's tap on a control handed to a handler (pointer down, then up), before the handler runs.</summary>

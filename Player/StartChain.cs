@@ -85,13 +85,17 @@ namespace Player
         };
 
         /// <summary>
-        /// The lists of parts that page prefabs hold (Page.field), one part for each entry of the page's own list named
-        /// (a static field of the page): the onboarding's song choice holds a song item for each genre it can show
-        /// (OnboardingSongMenuPage.items, one for each of GenresForView), which it fills in order and hides the rest of.
+        /// The lists a page prefab or a part of it holds (Type.field), as many as the prefab held where the game's code
+        /// reads none of them at a fixed index: a count, or the type's own static list, one for each of its entries; each
+        /// element a part on a child of the holder's object. The onboarding's song choice holds a song item for each genre it
+        /// can show (OnboardingSongMenuPage.items, one for each of GenresForView), which it fills in order and hides the rest
+        /// of; the song filter's rating stars, one a star (RatingFilters counts a star by its place in the list; its text
+        /// ends at "5 stars").
         /// </summary>
-        public static readonly Dictionary<string, string> PageLists = new Dictionary<string, string>
+        public static readonly Dictionary<string, string> PartLists = new Dictionary<string, string>
         {
             { "OnboardingSongMenuPage.items", "GenresForView" },
+            { "RatingFilters.ratingButtons", "5" },
         };
 
         /// <summary>
@@ -245,6 +249,7 @@ namespace Player
                     tablePrefabs.AddRange(prefabs);
                     GivePagesACanvas(prefabs);
                     GivePagesTheirParts(prefabs);
+                    GivePartsTheirLists(prefabs);
                 }
                 else EngineLoop.FillPlaceholders(root);
                 GiveMenus(root);
@@ -392,23 +397,30 @@ namespace Player
                     }
                 }
             }
-            GivePagesTheirLists(prefabs);
         }
 
-        /// <summary>The lists of parts page prefabs hold (PageLists): a part on a child of the blank prefab for each entry of
-        /// the page's own list.</summary>
-        static void GivePagesTheirLists(IEnumerable<Component> prefabs)
+        /// <summary>The lists of the page prefabs and their parts (PartLists).</summary>
+        static void GivePartsTheirLists(IEnumerable<Component> prefabs)
         {
-            foreach (Component prefab in prefabs)
-                foreach (KeyValuePair<string, string> list in PageLists)
+            const BindingFlags any = BindingFlags.Public | BindingFlags.NonPublic;
+            foreach (Component prefab in prefabs.Where(p => p != null))
+                foreach (KeyValuePair<string, string> list in PartLists)
                 {
-                    string[] typeAndField = list.Key.Split('.');
-                    if (prefab == null || prefab.GetType().Name != typeAndField[0]) continue;
-                    const BindingFlags any = BindingFlags.Public | BindingFlags.NonPublic;
-                    var parts = (System.Collections.IList)prefab.GetType().GetField(typeAndField[1], any | BindingFlags.Instance).GetValue(prefab);
-                    var entries = (System.Collections.ICollection)prefab.GetType().GetField(list.Value, any | BindingFlags.Static).GetValue(null);
-                    Type part = parts.GetType().GetGenericArguments()[0];
-                    for (int i = 0; i < entries.Count; i++) parts.Add(EngineLoop.AddPrefabPart(prefab.gameObject, part));
+                    string[] partAndField = list.Key.Split('.');
+                    foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true).Where(b => b.GetType().Name == partAndField[0]))
+                    {
+                        FieldInfo field = part.GetType().GetField(partAndField[1], BindingFlags.Instance | any);
+                        int count = int.TryParse(list.Value, out int number) ? number
+                            : ((System.Collections.ICollection)part.GetType().GetField(list.Value, BindingFlags.Static | any).GetValue(null)).Count;
+                        Type element = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.GetGenericArguments()[0];
+                        var items = field.FieldType.IsArray ? Array.CreateInstance(element, count) : (System.Collections.IList)Activator.CreateInstance(field.FieldType);
+                        for (int i = 0; i < count; i++)
+                        {
+                            Component item = EngineLoop.AddPrefabPart(part.gameObject, element);
+                            if (items.IsFixedSize) items[i] = item; else items.Add(item);
+                        }
+                        field.SetValue(part, items);
+                    }
                 }
         }
 
