@@ -85,6 +85,18 @@ namespace Player
         };
 
         /// <summary>
+        /// The items that prefabs' arrays held (Type.field: one label an item, null for an item without one) where the game's
+        /// code implies them but reads them at no fixed index (EngineLoop.PrefabItems): the student row's menu icons, one
+        /// for each item of its menu, the last for "Add instrument" (StudentListItem.OnContextButtonClicked); the context
+        /// menu's buttons, four at most (GenericContextPopup.ShowInstance).
+        /// </summary>
+        public static readonly Dictionary<string, string[]> PrefabItems = new Dictionary<string, string[]>
+        {
+            { "StudentListItem.ContextMenuIcons", new string[4] },
+            { "GenericContextPopup.ContextButtons", new string[4] },
+        };
+
+        /// <summary>
         /// The prefabs that a root behaviour links by field (Type.field), each holding the behaviour the game's code asks
         /// of its clone and named after it, as the code finds the clone by that name: the song editor's canvases
         /// (EditorUICanvas.Instance instantiates both, names each clone after its prefab, and the editor finds its tab
@@ -205,6 +217,7 @@ namespace Player
         public static StartChain Start(Action<string> log)
         {
             var chain = new StartChain(log);
+            EngineLoop.PrefabItems = PrefabItems;
             SceneManager.SceneContent = chain.SetGoing;
             EngineLoop.BeginScene(SceneName);
             return chain;

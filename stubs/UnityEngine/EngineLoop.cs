@@ -670,6 +670,13 @@ namespace UnityEngine
             return Placeholders.Fill(target, Placeholders.Depth, true);
         }
 
+        /// <summary>
+        /// The items of prefabs' arrays that the game's code does not read at fixed indices, as the start names them
+        /// ("Type.field": one label an item, null for an item without one): a placeholder's empty array of that field
+        /// gets a blank for each item, showing its label.
+        /// </summary>
+        public static Dictionary<string, string[]> PrefabItems { get; set; }
+
         /// <summary>Makes the named scene the active, loaded one at once (the player's first scene) and raises
         /// SceneManager.sceneLoaded.</summary>
         public static void BeginScene(string sceneName)

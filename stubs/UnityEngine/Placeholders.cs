@@ -8,7 +8,8 @@
 // - an array or list of engine objects (or an array of values, e.g. colours) stays empty, unless the class's own code
 //   reads it at a fixed index (`buttons[1]`): the prefab held at least that many, so it gets as many blanks (one
 //   where the code reads it modulo its own length, `textures[n % textures.Length]`; one for each value of an enum
-//   where the code indexes it by a value of that enum, `icons[(int)link.Icon]`);
+//   where the code indexes it by a value of that enum, `icons[(int)link.Icon]`), or the start names its items
+//   (EngineLoop.PrefabItems): a blank for each, showing its label (its own Text field's, else a Text below it);
 // - GetComponent (or GetComponentInChildren, nothing below holding one: then on a blank child, so that what it does to
 //   its own object stays there) of a component that a placeholder object lacks gives one its prefab held: a blank of that type,
 //   filled and alive as AddComponent makes it (started at once if the object has started), and so are the
@@ -438,13 +439,17 @@ namespace UnityEngine
                     : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
                 if (element != null && typeof(Object).IsAssignableFrom(element) && (value == null || ((IList)value).Count == 0))
                 {
-                    // Engine objects in a list: as many blanks as the class's own code reads at fixed indices.
-                    int count = IndexedCount(target.GetType(), f);
+                    // Engine objects in a list: as many blanks as the class's own code reads at fixed indices, or one
+                    // for each item the start names.
+                    string[] items = null;
+                    if (EngineLoop.PrefabItems != null) EngineLoop.PrefabItems.TryGetValue(target.GetType().Name + "." + f.Name, out items);
+                    int count = items != null ? items.Length : IndexedCount(target.GetType(), f);
                     if (value != null && count == 0) continue;
                     IList list = ft.IsArray ? (IList)Array.CreateInstance(element, count) : (IList)Activator.CreateInstance(ft);
                     for (int i = 0; i < count; i++)
                     {
                         Object blank = Blank(element, f.Name + " " + i, owner, depth - 1, fieldsArePrefabs);
+                        if (items != null && items[i] != null) ShowLabel(blank, items[i]);
                         if (ft.IsArray) list[i] = blank; else list.Add(blank);
                         if (made != null && blank is Component) made.Add((Component)blank);
                     }
@@ -470,6 +475,21 @@ namespace UnityEngine
                     FillObject(value, owner, depth - 1);
                 }
             }
+        }
+
+        /// <summary>A held item's label: the Text it shows (its own field's, else one below it; else a Text child) says it.</summary>
+        static void ShowLabel(Object item, string label)
+        {
+            Component component = item as Component;
+            GameObject go = item as GameObject ?? (ReferenceEquals(component, null) ? null : component.gameObject);
+            if (ReferenceEquals(go, null)) return;
+            UI.Text text = null;
+            if (!ReferenceEquals(component, null))
+                foreach (FieldInfo g in Cloner.SerializedFields(component.GetType()))
+                    if (ReferenceEquals(text, null) && g.FieldType == typeof(UI.Text)) text = g.GetValue(component) as UI.Text;
+            UI.Text[] below = go.GetComponentsInChildren<UI.Text>(true);
+            if (ReferenceEquals(text, null)) text = below.Length > 0 ? below[0] : NewGameObject("Text", go.transform, go.notInScene).AddComponent<UI.Text>();
+            text.text = label;
         }
 
         /// <summary>The nearest component being filled above the target that the field's type takes, if any.</summary>
