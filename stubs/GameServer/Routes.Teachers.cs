@@ -51,10 +51,11 @@ namespace GameServer
                     .Select(i => (JsonNode)Student(store, i)).ToArray();
                 return Reply.Json(new JsonObject { ["students"] = new JsonArray(students) });
             });
+            // A student's page asks with his progression through the syllabus ("progression=prelinked").
             server.On("GET", "/student/{uid}", r =>
             {
                 Invite student = studentOf(r);
-                return student == null ? Reply.Error(404, "No such student") : Reply.Json(Student(store, student));
+                return student == null ? Reply.Error(404, "No such student") : Reply.Json(Student(store, student, r.Has("progression")));
             });
             server.On("POST", "/student/{uid}/instrument", r =>
             {
@@ -65,7 +66,7 @@ namespace GameServer
                 if (!store.Syllabi.ContainsKey(instrument))
                     return Reply.Error(400, "No syllabus for " + instrument);
                 student.Instrument = instrument;
-                return Reply.Json(Student(store, student));
+                return Reply.Json(Student(store, student, r.Has("progression")));
             });
             server.On("POST", "/student/{uid}/name", r =>
             {
@@ -211,11 +212,11 @@ namespace GameServer
             }));
         }
 
-        static JsonObject Student(Store store, Invite invite)
+        static JsonObject Student(Store store, Invite invite, bool withProgression = false)
         {
             User user = store.FindUser(invite.StudentUserId);
             var instruments = user.SyllabusData.Keys.Append(invite.Instrument).Distinct().ToList();
-            return new JsonObject
+            var student = new JsonObject
             {
                 ["uid"] = user.Id,
                 ["username"] = user.Username,
@@ -229,6 +230,91 @@ namespace GameServer
                 ["assignments"] = new JsonArray(store.Assignments.Where(a => a.StudentUserId == user.Id && a.TeacherUserId == invite.TeacherUserId)
                     .Select(a => (JsonNode)AssignmentJson(store, a)).ToArray()),
             };
+            if (withProgression) student["progression"] = Progression(store, user, invite.Instrument);
+            return student;
+        }
+
+        /// <summary>
+        /// A student's progression through the instrument's syllabus, as the teacher's pages read it
+        /// (GuitarFreaksMissionCollection): [tree], a tree being [mission, [tree, ...]]: a mission, then the trees of the
+        /// missions it unlocks (missions that nothing unlocks hang under the first). Each mission with its tasks' saved
+        /// completion and stars, locked as the client's chain has it (Syllabus.LoadMissionProgress): a task with saved
+        /// progress or an onboarding task opens the next one, a mission set "Unlocked" opens its first.
+        /// </summary>
+        static JsonArray Progression(Store store, User user, string instrument)
+        {
+            Dictionary<string, JsonObject> versions;
+            if (!store.Syllabi.TryGetValue(instrument, out versions) || !(versions[MainVersion]["missions"] is JsonObject missions) || missions.Count == 0)
+                return new JsonArray(new JsonArray());
+            var saved = user.Progress(instrument)["tasks"] as JsonObject ?? new JsonObject();
+            var songs = user.Progress(instrument)["songs"] as JsonObject ?? new JsonObject();
+            var unlockedByOthers = missions.SelectMany(m => (m.Value["unlocks"] as JsonArray ?? new JsonArray()).Select(u => (string)u)).ToHashSet();
+            var roots = missions.Where(m => !unlockedByOthers.Contains(m.Key)).Select(m => m.Key).ToList();
+            if (roots.Count == 0) roots.Add(missions.First().Key);
+            bool open = true;
+            Func<string, List<string>, JsonArray> tree = null;
+            tree = (id, path) =>
+            {
+                var mission = (JsonObject)missions[id];
+                if ((string)mission["startState"] == "Unlocked") open = true;
+                var tasks = new JsonArray();
+                bool? firstOpen = null;
+                foreach (JsonObject task in (mission["tasks"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+                {
+                    string taskId = (string)task["id"], song = (string)task["song"];
+                    JsonNode progress = saved[taskId];
+                    bool onboarding = (string)task["type"] == "onboarding", taskOpen = onboarding || progress != null || open;
+                    open = onboarding || progress != null;
+                    firstOpen = firstOpen ?? taskOpen;
+                    int stars = (int)Views.Number(progress?["stars"]);
+                    var row = new JsonObject
+                    {
+                        ["sid"] = song,
+                        ["title"] = (string)task["title"],
+                        ["max_stars"] = song == null ? 0 : 3,
+                        ["no_data"] = progress == null && !onboarding,
+                        ["completion"] = onboarding ? (user.Onboarded.Contains(instrument) ? 1 : 0) : Math.Min(1, Views.Number(progress?["completion"])),
+                        ["stars"] = Math.Min(3, stars),
+                        ["gold"] = stars > 3,
+                    };
+                    // The song's parts, as its saved stars by segment.
+                    int part = 1;
+                    foreach (var segment in (song == null ? null : songs[song] as JsonObject) ?? new JsonObject())
+                    {
+                        int partStars = (int)Views.Number(segment.Value?["stars"]);
+                        row["part_" + part++] = new JsonObject { ["stars"] = Math.Min(3, partStars), ["gold"] = partStars > 3 };
+                    }
+                    tasks.Add(row);
+                }
+                var rows = tasks.OfType<JsonObject>().ToList();
+                var node = new JsonArray(new JsonObject
+                {
+                    ["id"] = id,
+                    ["category"] = (string)mission["category"],
+                    ["title"] = (string)mission["title"],
+                    ["completion"] = rows.Count == 0 ? 0 : rows.Average(t => (double)t["completion"]),
+                    ["locked"] = firstOpen.HasValue ? !firstOpen.Value : (string)mission["startState"] == "Locked",
+                    ["max_stars"] = rows.Sum(t => (int)t["max_stars"]),
+                    ["stars"] = rows.Sum(t => (int)t["stars"]),
+                    ["gold"] = rows.Count(t => (bool)t["gold"]),
+                    ["has_songs"] = rows.Any(t => t["sid"] != null),
+                    ["details"] = tasks,
+                });
+                bool after = open;
+                var children = (mission["unlocks"] as JsonArray ?? new JsonArray()).Select(u => (string)u)
+                    .Where(c => missions.ContainsKey(c) && !path.Contains(c)).ToList();
+                if (path.Count == 0) children.AddRange(roots.Skip(1));
+                var subtrees = new JsonArray();
+                foreach (string child in children)
+                {
+                    // Each child goes on from the state this mission's last task left.
+                    open = after;
+                    subtrees.Add(tree(child, path.Append(id).ToList()));
+                }
+                if (subtrees.Count > 0) node.Add(subtrees);
+                return node;
+            };
+            return new JsonArray(tree(roots[0], new List<string>()));
         }
 
         static string AssignmentTitle(Store store, Assignment a)

@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Xunit;
+
+// The teachers' and the students' jobs beyond the classroom's invitation (ClassroomJobTests): homework, a teacher's
+// invitation accepted, a second instrument, becoming a teacher. The game started as the Player starts it, the input
+// through the Player's commands, the game's server stand-in in-process.
+[Collection("Engine")]
+public class TeachersJobTests : JobRun
+{
+    GameServer.User Teacher(string name)
+    {
+        GameServer.User teacher = Onboarded(name);
+        teacher.TeacherId = server.Store.NewId();
+        teacher.TeacherProfile = new JsonObject { ["entitlements"] = "invite_students", ["teaches"] = new JsonArray("guitar") };
+        return teacher;
+    }
+
+    void Student(GameServer.User teacher, GameServer.User student, bool accepted = true)
+    {
+        server.Store.Invites.Add(new GameServer.Invite { Code = server.Store.NewId(), TeacherUserId = teacher.Id, StudentUserId = student.Id, Instrument = "guitar", Accepted = accepted });
+    }
+
+    // Job: a teacher gives his student homework: from the student's row menu a song three times; on the student's page
+    // (his missions, a mission's tasks) the mission to master, then stars. The server keeps the three.
+    [Fact]
+    public void ATeacherGivesHomeworkFromTheRowMenuAndTheStudentsPage()
+    {
+        GameServer.User stu = Onboarded("stu");
+        Student(Teacher("tom"), stu);
+        List<List<string>> screens = Run("tom", @"press TopMenuButton[Edu].OnClicked
+frames 60
+press StudentListItem[stu].OnContextButtonClicked
+press GenericContextPopup.OnButtonClicked 0
+frames 60
+press ScrollListItem[Play songs].TriggerAction
+type AddAssignmentForm.SongSearchInput open
+press AddAssignmentForm.OnSongSearchInputUpdated
+frames 30
+press AssignmentFormSongRow[Open A].OnButtonClicked
+press ScrollListItem[3 times].TriggerAction
+press AddAssignmentForm.OnSubmitClicked
+frames 60
+press StudentListItem[stu].OnClicked
+frames 60
+press StudentMissionView[Welcome].OnClick
+frames 30
+screen
+key Escape
+press BottomMenuButton[Assignments].OnClicked
+press StudentSyllabusMenuPage.OnAddAssignmentPressed
+frames 60
+press ScrollListItem[Master missions].TriggerAction
+press ScrollListItem[Start].TriggerAction
+press AssignmentFormMissionRow[Welcome].OnButtonClicked
+press AddAssignmentForm.OnSubmitClicked
+frames 30
+press StudentSyllabusMenuPage.OnAddAssignmentPressed
+frames 60
+press ScrollListItem[Collect stars].TriggerAction
+press ScrollListItem[100].TriggerAction
+press AddAssignmentForm.OnSubmitClicked
+frames 30");
+        Assert.Equal("StudentMissionMenuPage", Top(screens[0]));
+        Assert.Contains("    shows: \"A tour\"", screens[0]);
+        Assert.Equal(new[] { "play_song 3 guitar-open-a", "master_mission 0 start", "collect_stars 100 " },
+            server.Store.Assignments.Select(a => a.Kind + " " + (a.Times + a.Stars) + " " + (a.SongId ?? a.MissionId)));
+        NoException();
+    }
+}
