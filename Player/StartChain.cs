@@ -82,6 +82,10 @@ namespace Player
                 "TroubleshootInputMenuController.volumeCheckMark:SoundLevelCheck", "TroubleshootInputMenuController.midiCheckMark:MidiCheckmark" } },
             { "TroubleshootClippingMenu", new[] { "TroubleshootClippingMenuController", "InstrumentTypeScreen", "SolveScreenTroubleshootClipping", "FinalCheckScreen",
                 "TroubleshootClippingMenuController.volumeCheckMark:SoundLevelCheck", "TroubleshootClippingMenuController.midiCheckMark:MidiCheckmark" } },
+            // The profile settings page's teachers: the list of the player's teachers, with their invitations to accept or
+            // refuse (TeachersList, its rows TeacherRow), is the expandable row that the invitation's link expands
+            // (InvitePath: ProfileSettingsMenuPage.TeachersList); it hides itself while the player has no teacher.
+            { "ProfileSettingsMenuPage", new[] { "ProfileSettingsMenuPage.teachersList:TeachersList" } },
         };
 
         /// <summary>
@@ -380,7 +384,7 @@ namespace Player
                 if (prefab == null || !PageParts.TryGetValue(prefab.GetType().Name, out parts)) continue;
                 foreach (string name in parts)
                 {
-                    // "Part.field:Type": the Type on the object that another part's field holds.
+                    // "Part.field:Type": the Type on the object that another part's (or the page's own) field holds.
                     string[] onField = name.Split(':');
                     foreach (Type part in Find(new[] { onField[onField.Length - 1] }))
                     {
@@ -389,7 +393,8 @@ namespace Player
                         {
                             string[] partAndField = onField[0].Split('.');
                             Component holder = prefab.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(b => b.GetType().Name == partAndField[0]);
-                            on = holder == null ? null : holder.GetType().GetField(partAndField[1]).GetValue(holder) as GameObject;
+                            object held = holder == null ? null : holder.GetType().GetField(partAndField[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(holder);
+                            on = held as GameObject ?? (held as Component)?.gameObject;
                         }
                         EngineLoop.AddPrefabPart(prefab.gameObject, part, on);
                     }

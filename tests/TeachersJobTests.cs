@@ -68,4 +68,23 @@ frames 30");
             server.Store.Assignments.Select(a => a.Kind + " " + (a.Times + a.Stars) + " " + (a.SongId ?? a.MissionId)));
         NoException();
     }
+
+    // Job: a player follows a teacher's invitation link: her profile page lists the teacher with the invitation pending;
+    // accepted, the server has her his student and the row shows him as her active teacher (no accept or refuse).
+    [Fact]
+    public void APlayerAcceptsATeachersInvitation()
+    {
+        GameServer.User nell = Onboarded("nell");
+        Student(Teacher("tess"), nell, accepted: false);
+        Run("nell", "link privaren://invite/teacher\nframes 60\nscreen\npress TeacherRow.OnClickAccept\nframes 90");
+        // The push question after an acceptance (asked at most twice a week): no thanks.
+        if (MenuPage<GenericChoicePopup>.IsTopmost()) Do("press GenericChoicePopup.OnButtonClicked 1");
+        Do("frames 60\nscreen");
+        List<List<string>> screens = Screens();
+        Assert.Contains("    shows: \"Pending invitation: guitar\"", screens[0]);
+        Assert.True(server.Store.Invites.Single().Accepted);
+        Assert.Contains("    shows: \"Active teacher\"", screens[1]);
+        Assert.DoesNotContain("    shows: \"Pending invitation: \"", screens[1]);
+        NoException();
+    }
 }

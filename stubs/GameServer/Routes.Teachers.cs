@@ -186,18 +186,20 @@ namespace GameServer
                 return removed == 0 ? Reply.Error(404, "No such teacher of yours") : Reply.Ok();
             });
 
-            // The student's teachers: accepted ones with their instruments, invitations pending by instrument.
+            // The student's teachers: accepted ones with their instruments, invitations pending by instrument (none: null,
+            // as the client reads a teacher with pending invitations by it being there).
             server.On("GET", "/teachers", r =>
             {
                 var teachers = store.Invites.Where(i => i.StudentUserId == r.User.Id).GroupBy(i => i.TeacherUserId).Select(g =>
                 {
                     User teacher = store.FindUser(g.Key);
+                    var pending = g.Where(i => !i.Accepted).Select(i => new KeyValuePair<string, JsonNode>(Views.EnumName(i.Instrument), i.Code)).ToList();
                     return (JsonNode)new JsonObject
                     {
                         ["tid"] = teacher.TeacherId,
                         ["name"] = teacher.FirstName != null ? (teacher.FirstName + " " + teacher.LastName).Trim() : teacher.Username,
                         ["instruments"] = new JsonArray(g.Where(i => i.Accepted).Select(i => (JsonNode)Views.EnumName(i.Instrument)).ToArray()),
-                        ["pending"] = new JsonObject(g.Where(i => !i.Accepted).Select(i => new KeyValuePair<string, JsonNode>(Views.EnumName(i.Instrument), i.Code))),
+                        ["pending"] = pending.Count == 0 ? null : new JsonObject(pending),
                         ["avatar"] = teacher.Picture == null ? null : r.BaseAddress + "/profile/images/" + teacher.Id,
                     };
                 }).ToArray();
