@@ -87,4 +87,26 @@ frames 30");
         Assert.DoesNotContain("    shows: \"Pending invitation: \"", screens[1]);
         NoException();
     }
+
+    // Job: a teacher adds an instrument to her student from his row menu: the invitation form offers the instruments he
+    // has not; the bass: a second invitation, kept pending beside the guitar's.
+    [Fact]
+    public void ATeacherInvitesHerStudentForAnotherInstrument()
+    {
+        GameServer.User nell = Onboarded("nell");
+        Student(Teacher("tess"), nell);
+        List<List<string>> screens = Run("tess", @"press TopMenuButton[Edu].OnClicked
+frames 60
+press StudentListItem[nell].OnContextButtonClicked
+press GenericContextPopup.OnButtonClicked 3
+frames 10
+screen
+press StudentInviteFormInstrument[Bass].OnClick
+press StudentInviteForm.OnInviteClicked
+frames 30");
+        Assert.Equal("StudentInviteForm", Top(screens[0]));
+        Assert.DoesNotContain("    shows: \"Guitar\"", screens[0]);
+        Assert.Equal(new[] { "guitar True", "bass False" }, server.Store.Invites.Select(i => i.Instrument + " " + i.Accepted));
+        NoException();
+    }
 }

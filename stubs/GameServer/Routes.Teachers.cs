@@ -40,15 +40,16 @@ namespace GameServer
             });
 
             Func<Request, string, User> teacherOf = (r, tid) => r.User.TeacherId != null && r.User.TeacherId == tid ? r.User : null;
-            // A student of the signed-in teacher (an accepted invitation).
+            // A student of the signed-in teacher (an accepted invitation: the first, where he accepted one for each of several
+            // instruments).
             Func<Request, Invite> studentOf = r => store.Invites.FirstOrDefault(i => i.Accepted && i.TeacherUserId == r.User.Id && i.StudentUserId == r["uid"]);
 
             server.On("GET", "/teacher/{tid}/students", r =>
             {
                 if (teacherOf(r, r["tid"]) == null)
                     return Reply.Error(404, "No such teacher");
-                var students = store.Invites.Where(i => i.Accepted && i.TeacherUserId == r.User.Id)
-                    .Select(i => (JsonNode)Student(store, i)).ToArray();
+                var students = store.Invites.Where(i => i.Accepted && i.TeacherUserId == r.User.Id).GroupBy(i => i.StudentUserId)
+                    .Select(g => (JsonNode)Student(store, g.First())).ToArray();
                 return Reply.Json(new JsonObject { ["students"] = new JsonArray(students) });
             });
             // A student's page asks with his progression through the syllabus ("progression=prelinked").
@@ -81,7 +82,7 @@ namespace GameServer
                 Invite student = studentOf(r);
                 if (student == null)
                     return Reply.Error(404, "No such student");
-                store.Invites.Remove(student);
+                store.Invites.RemoveAll(i => i.TeacherUserId == student.TeacherUserId && i.StudentUserId == student.StudentUserId);
                 return Reply.Ok();
             });
             server.On("GET", "/student/{uid}/songs", r =>
@@ -140,7 +141,7 @@ namespace GameServer
                 return Reply.Ok();
             });
 
-            // Invitations: by e-mail or username; the invitee is told and accepts or refuses by code.
+            // Invitations: by e-mail or username, one an instrument; the invitee is told and accepts or refuses by code.
             server.On("POST", "/teacher/{tid}/student", r =>
             {
                 if (teacherOf(r, r["tid"]) == null)
@@ -149,7 +150,7 @@ namespace GameServer
                 if (invitee == null || invitee == r.User)
                     return Reply.Error(404, "No such user");
                 string instrument = (r.Str("instrument") ?? "guitar").ToLowerInvariant();
-                if (store.Invites.Any(i => i.TeacherUserId == r.User.Id && i.StudentUserId == invitee.Id))
+                if (store.Invites.Any(i => i.TeacherUserId == r.User.Id && i.StudentUserId == invitee.Id && i.Instrument == instrument))
                     return Reply.Error(409, "Already invited");
                 var invite = new Invite { Code = store.NewId(), TeacherUserId = r.User.Id, StudentUserId = invitee.Id, Instrument = instrument };
                 store.Invites.Add(invite);
@@ -217,7 +218,8 @@ namespace GameServer
         static JsonObject Student(Store store, Invite invite, bool withProgression = false)
         {
             User user = store.FindUser(invite.StudentUserId);
-            var instruments = user.SyllabusData.Keys.Append(invite.Instrument).Distinct().ToList();
+            var instruments = user.SyllabusData.Keys.Append(invite.Instrument).Concat(store.Invites
+                .Where(i => i.Accepted && i.TeacherUserId == invite.TeacherUserId && i.StudentUserId == invite.StudentUserId).Select(i => i.Instrument)).Distinct().ToList();
             var student = new JsonObject
             {
                 ["uid"] = user.Id,
