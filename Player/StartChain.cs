@@ -92,12 +92,16 @@ namespace Player
         /// The items that prefabs' arrays held (Type.field: one label an item, null for an item without one) where the game's
         /// code implies them but reads them at no fixed index (EngineLoop.PrefabItems): the student row's menu icons, one
         /// for each item of its menu, the last for "Add instrument" (StudentListItem.OnContextButtonClicked); the context
-        /// menu's buttons, four at most (GenericContextPopup.ShowInstance).
+        /// menu's buttons, four at most (GenericContextPopup.ShowInstance); the teacher enrolment's instruments, labelled
+        /// (its SelectInstrument finds one by its label and sends the labels; those a teacher invites students for,
+        /// StudentManager.AvailableInstruments) and its work options, paired by index with the values it sends (workOptions).
         /// </summary>
         public static readonly Dictionary<string, string[]> PrefabItems = new Dictionary<string, string[]>
         {
             { "StudentListItem.ContextMenuIcons", new string[4] },
             { "GenericContextPopup.ContextButtons", new string[4] },
+            { "TeacherEnrollmentForm.Instruments", new[] { "Guitar", "Ukulele", "Bass", "Sax" } },
+            { "TeacherEnrollmentForm.WorkOptions", new[] { "Music school", "School", "Private teacher", "Other" } },
         };
 
         /// <summary>

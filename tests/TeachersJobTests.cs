@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
+using UnityEngine.UI;
 using Xunit;
 
 // The teachers' and the students' jobs beyond the classroom's invitation (ClassroomJobTests): homework, a teacher's
@@ -107,6 +108,30 @@ frames 30");
         Assert.Equal("StudentInviteForm", Top(screens[0]));
         Assert.DoesNotContain("    shows: \"Guitar\"", screens[0]);
         Assert.Equal(new[] { "guitar True", "bass False" }, server.Store.Invites.Select(i => i.Instrument + " " + i.Accepted));
+        NoException();
+    }
+
+    // Job: a player becomes a teacher: the enrolment form's send button enables once her name, school, an instrument and
+    // a work option are given; sent, the server has her a teacher of the guitar.
+    [Fact]
+    public void APlayerBecomesATeacher()
+    {
+        GameServer.User nell = Onboarded("nell");
+        Run("nell", @"press TopMenuButton[Settings].OnClicked
+press BottomMenuButton[Profile].OnClicked
+frames 10
+press ProfileSettingsMenuPage.OnEnrollTeacherClicked
+frames 30
+type TeacherEnrollmentForm.FirstName Nell
+type TeacherEnrollmentForm.LastName Lund
+type TeacherEnrollmentForm.SchoolName Nell's music room
+press TeacherEnrollmentForm.SelectInstrument Guitar
+press TeacherEnrollmentForm.SelectWorkOption 2");
+        Assert.True(MenuPage<TeacherEnrollmentForm>.Instance.SubmitButton.GetComponent<Button>().enabled);
+        Do("press TeacherEnrollmentForm.OnSubmitClicked\nframes 60");
+        Assert.NotNull(nell.TeacherProfile);
+        Assert.Equal(("guitar", "private_teacher", "Nell's music room"),
+            ((string)nell.TeacherProfile["teaches"][0], (string)nell.TeacherProfile["worksAs"][0], (string)nell.TeacherProfile["school"]));
         NoException();
     }
 }
