@@ -82,20 +82,31 @@ namespace Player
                 "TroubleshootInputMenuController.volumeCheckMark:SoundLevelCheck", "TroubleshootInputMenuController.midiCheckMark:MidiCheckmark" } },
             { "TroubleshootClippingMenu", new[] { "TroubleshootClippingMenuController", "InstrumentTypeScreen", "SolveScreenTroubleshootClipping", "FinalCheckScreen",
                 "TroubleshootClippingMenuController.volumeCheckMark:SoundLevelCheck", "TroubleshootClippingMenuController.midiCheckMark:MidiCheckmark" } },
+            // The profile settings page's teachers: the list of the player's teachers, with their invitations to accept or
+            // refuse (TeachersList, its rows TeacherRow), is the expandable row that the invitation's link expands
+            // (InvitePath: ProfileSettingsMenuPage.TeachersList); it hides itself while the player has no teacher.
+            { "ProfileSettingsMenuPage", new[] { "ProfileSettingsMenuPage.teachersList:TeachersList" } },
         };
 
         /// <summary>
-        /// The lists a page prefab or a part of it holds (Type.field), as many as the prefab held where the game's code
-        /// reads none of them at a fixed index: a count, or the type's own static list, one for each of its entries; each
-        /// element a part on a child of the holder's object. The onboarding's song choice holds a song item for each genre it
-        /// can show (OnboardingSongMenuPage.items, one for each of GenresForView), which it fills in order and hides the rest
-        /// of; the song filter's rating stars, one a star (RatingFilters counts a star by its place in the list; its text
-        /// ends at "5 stars").
+        /// The items that prefabs' arrays held (Type.field: one label an item, null for an item without one) where the game's
+        /// code implies them but reads them at no fixed index (EngineLoop.PrefabItems): the student row's menu icons, one
+        /// for each item of its menu, the last for "Add instrument" (StudentListItem.OnContextButtonClicked); the context
+        /// menu's buttons, four at most (GenericContextPopup.ShowInstance); the teacher enrolment's instruments, labelled
+        /// (its SelectInstrument finds one by its label and sends the labels; those a teacher invites students for,
+        /// StudentManager.AvailableInstruments) and its work options, paired by index with the values it sends (workOptions);
+        /// the onboarding's song choice, a song item for each genre it can show (OnboardingSongMenuPage.GenresForView), which
+        /// it fills in order and hides the rest of; the song filter's rating stars, one a star (RatingFilters counts a star by
+        /// its place in the list; its text ends at "5 stars").
         /// </summary>
-        public static readonly Dictionary<string, string> PartLists = new Dictionary<string, string>
+        public static readonly Dictionary<string, string[]> PrefabItems = new Dictionary<string, string[]>
         {
-            { "OnboardingSongMenuPage.items", "GenresForView" },
-            { "RatingFilters.ratingButtons", "5" },
+            { "StudentListItem.ContextMenuIcons", new string[4] },
+            { "GenericContextPopup.ContextButtons", new string[4] },
+            { "TeacherEnrollmentForm.Instruments", new[] { "Guitar", "Ukulele", "Bass", "Sax" } },
+            { "TeacherEnrollmentForm.WorkOptions", new[] { "Music school", "School", "Private teacher", "Other" } },
+            { "OnboardingSongMenuPage.items", new string[4] },
+            { "RatingFilters.ratingButtons", new string[5] },
         };
 
         /// <summary>
@@ -219,6 +230,7 @@ namespace Player
         public static StartChain Start(Action<string> log)
         {
             var chain = new StartChain(log);
+            EngineLoop.PrefabItems = PrefabItems;
             SceneManager.SceneContent = chain.SetGoing;
             EngineLoop.BeginScene(SceneName);
             return chain;
@@ -249,7 +261,6 @@ namespace Player
                     tablePrefabs.AddRange(prefabs);
                     GivePagesACanvas(prefabs);
                     GivePagesTheirParts(prefabs);
-                    GivePartsTheirLists(prefabs);
                 }
                 else EngineLoop.FillPlaceholders(root);
                 GiveMenus(root);
@@ -382,7 +393,7 @@ namespace Player
                 if (prefab == null || !PageParts.TryGetValue(prefab.GetType().Name, out parts)) continue;
                 foreach (string name in parts)
                 {
-                    // "Part.field:Type": the Type on the object that another part's field holds.
+                    // "Part.field:Type": the Type on the object that another part's (or the page's own) field holds.
                     string[] onField = name.Split(':');
                     foreach (Type part in Find(new[] { onField[onField.Length - 1] }))
                     {
@@ -391,37 +402,13 @@ namespace Player
                         {
                             string[] partAndField = onField[0].Split('.');
                             Component holder = prefab.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(b => b.GetType().Name == partAndField[0]);
-                            on = holder == null ? null : holder.GetType().GetField(partAndField[1]).GetValue(holder) as GameObject;
+                            object held = holder == null ? null : holder.GetType().GetField(partAndField[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(holder);
+                            on = held as GameObject ?? (held as Component)?.gameObject;
                         }
                         EngineLoop.AddPrefabPart(prefab.gameObject, part, on);
                     }
                 }
             }
-        }
-
-        /// <summary>The lists of the page prefabs and their parts (PartLists).</summary>
-        static void GivePartsTheirLists(IEnumerable<Component> prefabs)
-        {
-            const BindingFlags any = BindingFlags.Public | BindingFlags.NonPublic;
-            foreach (Component prefab in prefabs.Where(p => p != null))
-                foreach (KeyValuePair<string, string> list in PartLists)
-                {
-                    string[] partAndField = list.Key.Split('.');
-                    foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true).Where(b => b.GetType().Name == partAndField[0]))
-                    {
-                        FieldInfo field = part.GetType().GetField(partAndField[1], BindingFlags.Instance | any);
-                        int count = int.TryParse(list.Value, out int number) ? number
-                            : ((System.Collections.ICollection)part.GetType().GetField(list.Value, BindingFlags.Static | any).GetValue(null)).Count;
-                        Type element = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.GetGenericArguments()[0];
-                        var items = field.FieldType.IsArray ? Array.CreateInstance(element, count) : (System.Collections.IList)Activator.CreateInstance(field.FieldType);
-                        for (int i = 0; i < count; i++)
-                        {
-                            Component item = EngineLoop.AddPrefabPart(part.gameObject, element);
-                            if (items.IsFixedSize) items[i] = item; else items.Add(item);
-                        }
-                        field.SetValue(part, items);
-                    }
-                }
         }
 
         /// <summary>A menu manager's prefab table of menus by id (MenuIds): a blank prefab for each, holding the behaviour

@@ -40,21 +40,23 @@ namespace GameServer
             });
 
             Func<Request, string, User> teacherOf = (r, tid) => r.User.TeacherId != null && r.User.TeacherId == tid ? r.User : null;
-            // A student of the signed-in teacher (an accepted invitation).
+            // A student of the signed-in teacher (an accepted invitation: the first, where he accepted one for each of several
+            // instruments).
             Func<Request, Invite> studentOf = r => store.Invites.FirstOrDefault(i => i.Accepted && i.TeacherUserId == r.User.Id && i.StudentUserId == r["uid"]);
 
             server.On("GET", "/teacher/{tid}/students", r =>
             {
                 if (teacherOf(r, r["tid"]) == null)
                     return Reply.Error(404, "No such teacher");
-                var students = store.Invites.Where(i => i.Accepted && i.TeacherUserId == r.User.Id)
-                    .Select(i => (JsonNode)Student(store, i)).ToArray();
+                var students = store.Invites.Where(i => i.Accepted && i.TeacherUserId == r.User.Id).GroupBy(i => i.StudentUserId)
+                    .Select(g => (JsonNode)Student(store, g.First())).ToArray();
                 return Reply.Json(new JsonObject { ["students"] = new JsonArray(students) });
             });
+            // A student's page asks with his progression through the syllabus ("progression=prelinked").
             server.On("GET", "/student/{uid}", r =>
             {
                 Invite student = studentOf(r);
-                return student == null ? Reply.Error(404, "No such student") : Reply.Json(Student(store, student));
+                return student == null ? Reply.Error(404, "No such student") : Reply.Json(Student(store, student, r.Has("progression")));
             });
             server.On("POST", "/student/{uid}/instrument", r =>
             {
@@ -65,7 +67,7 @@ namespace GameServer
                 if (!store.Syllabi.ContainsKey(instrument))
                     return Reply.Error(400, "No syllabus for " + instrument);
                 student.Instrument = instrument;
-                return Reply.Json(Student(store, student));
+                return Reply.Json(Student(store, student, r.Has("progression")));
             });
             server.On("POST", "/student/{uid}/name", r =>
             {
@@ -80,7 +82,7 @@ namespace GameServer
                 Invite student = studentOf(r);
                 if (student == null)
                     return Reply.Error(404, "No such student");
-                store.Invites.Remove(student);
+                store.Invites.RemoveAll(i => i.TeacherUserId == student.TeacherUserId && i.StudentUserId == student.StudentUserId);
                 return Reply.Ok();
             });
             server.On("GET", "/student/{uid}/songs", r =>
@@ -139,7 +141,7 @@ namespace GameServer
                 return Reply.Ok();
             });
 
-            // Invitations: by e-mail or username; the invitee is told and accepts or refuses by code.
+            // Invitations: by e-mail or username, one an instrument; the invitee is told and accepts or refuses by code.
             server.On("POST", "/teacher/{tid}/student", r =>
             {
                 if (teacherOf(r, r["tid"]) == null)
@@ -148,7 +150,7 @@ namespace GameServer
                 if (invitee == null || invitee == r.User)
                     return Reply.Error(404, "No such user");
                 string instrument = (r.Str("instrument") ?? "guitar").ToLowerInvariant();
-                if (store.Invites.Any(i => i.TeacherUserId == r.User.Id && i.StudentUserId == invitee.Id))
+                if (store.Invites.Any(i => i.TeacherUserId == r.User.Id && i.StudentUserId == invitee.Id && i.Instrument == instrument))
                     return Reply.Error(409, "Already invited");
                 var invite = new Invite { Code = store.NewId(), TeacherUserId = r.User.Id, StudentUserId = invitee.Id, Instrument = instrument };
                 store.Invites.Add(invite);
@@ -185,18 +187,20 @@ namespace GameServer
                 return removed == 0 ? Reply.Error(404, "No such teacher of yours") : Reply.Ok();
             });
 
-            // The student's teachers: accepted ones with their instruments, invitations pending by instrument.
+            // The student's teachers: accepted ones with their instruments, invitations pending by instrument (none: null,
+            // as the client reads a teacher with pending invitations by it being there).
             server.On("GET", "/teachers", r =>
             {
                 var teachers = store.Invites.Where(i => i.StudentUserId == r.User.Id).GroupBy(i => i.TeacherUserId).Select(g =>
                 {
                     User teacher = store.FindUser(g.Key);
+                    var pending = g.Where(i => !i.Accepted).Select(i => new KeyValuePair<string, JsonNode>(Views.EnumName(i.Instrument), i.Code)).ToList();
                     return (JsonNode)new JsonObject
                     {
                         ["tid"] = teacher.TeacherId,
                         ["name"] = teacher.FirstName != null ? (teacher.FirstName + " " + teacher.LastName).Trim() : teacher.Username,
                         ["instruments"] = new JsonArray(g.Where(i => i.Accepted).Select(i => (JsonNode)Views.EnumName(i.Instrument)).ToArray()),
-                        ["pending"] = new JsonObject(g.Where(i => !i.Accepted).Select(i => new KeyValuePair<string, JsonNode>(Views.EnumName(i.Instrument), i.Code))),
+                        ["pending"] = pending.Count == 0 ? null : new JsonObject(pending),
                         ["avatar"] = teacher.Picture == null ? null : r.BaseAddress + "/profile/images/" + teacher.Id,
                     };
                 }).ToArray();
@@ -211,11 +215,12 @@ namespace GameServer
             }));
         }
 
-        static JsonObject Student(Store store, Invite invite)
+        static JsonObject Student(Store store, Invite invite, bool withProgression = false)
         {
             User user = store.FindUser(invite.StudentUserId);
-            var instruments = user.SyllabusData.Keys.Append(invite.Instrument).Distinct().ToList();
-            return new JsonObject
+            var instruments = user.SyllabusData.Keys.Append(invite.Instrument).Concat(store.Invites
+                .Where(i => i.Accepted && i.TeacherUserId == invite.TeacherUserId && i.StudentUserId == invite.StudentUserId).Select(i => i.Instrument)).Distinct().ToList();
+            var student = new JsonObject
             {
                 ["uid"] = user.Id,
                 ["username"] = user.Username,
@@ -229,6 +234,91 @@ namespace GameServer
                 ["assignments"] = new JsonArray(store.Assignments.Where(a => a.StudentUserId == user.Id && a.TeacherUserId == invite.TeacherUserId)
                     .Select(a => (JsonNode)AssignmentJson(store, a)).ToArray()),
             };
+            if (withProgression) student["progression"] = Progression(store, user, invite.Instrument);
+            return student;
+        }
+
+        /// <summary>
+        /// A student's progression through the instrument's syllabus, as the teacher's pages read it
+        /// (GuitarFreaksMissionCollection): [tree], a tree being [mission, [tree, ...]]: a mission, then the trees of the
+        /// missions it unlocks (missions that nothing unlocks hang under the first). Each mission with its tasks' saved
+        /// completion and stars, locked as the client's chain has it (Syllabus.LoadMissionProgress): a task with saved
+        /// progress or an onboarding task opens the next one, a mission set "Unlocked" opens its first.
+        /// </summary>
+        static JsonArray Progression(Store store, User user, string instrument)
+        {
+            Dictionary<string, JsonObject> versions;
+            if (!store.Syllabi.TryGetValue(instrument, out versions) || !(versions[MainVersion]["missions"] is JsonObject missions) || missions.Count == 0)
+                return new JsonArray(new JsonArray());
+            var saved = user.Progress(instrument)["tasks"] as JsonObject ?? new JsonObject();
+            var songs = user.Progress(instrument)["songs"] as JsonObject ?? new JsonObject();
+            var unlockedByOthers = missions.SelectMany(m => (m.Value["unlocks"] as JsonArray ?? new JsonArray()).Select(u => (string)u)).ToHashSet();
+            var roots = missions.Where(m => !unlockedByOthers.Contains(m.Key)).Select(m => m.Key).ToList();
+            if (roots.Count == 0) roots.Add(missions.First().Key);
+            bool open = true;
+            Func<string, List<string>, JsonArray> tree = null;
+            tree = (id, path) =>
+            {
+                var mission = (JsonObject)missions[id];
+                if ((string)mission["startState"] == "Unlocked") open = true;
+                var tasks = new JsonArray();
+                bool? firstOpen = null;
+                foreach (JsonObject task in (mission["tasks"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+                {
+                    string taskId = (string)task["id"], song = (string)task["song"];
+                    JsonNode progress = saved[taskId];
+                    bool onboarding = (string)task["type"] == "onboarding", taskOpen = onboarding || progress != null || open;
+                    open = onboarding || progress != null;
+                    firstOpen = firstOpen ?? taskOpen;
+                    int stars = (int)Views.Number(progress?["stars"]);
+                    var row = new JsonObject
+                    {
+                        ["sid"] = song,
+                        ["title"] = (string)task["title"],
+                        ["max_stars"] = song == null ? 0 : 3,
+                        ["no_data"] = progress == null && !onboarding,
+                        ["completion"] = onboarding ? (user.Onboarded.Contains(instrument) ? 1 : 0) : Math.Min(1, Views.Number(progress?["completion"])),
+                        ["stars"] = Math.Min(3, stars),
+                        ["gold"] = stars > 3,
+                    };
+                    // The song's parts, as its saved stars by segment.
+                    int part = 1;
+                    foreach (var segment in (song == null ? null : songs[song] as JsonObject) ?? new JsonObject())
+                    {
+                        int partStars = (int)Views.Number(segment.Value?["stars"]);
+                        row["part_" + part++] = new JsonObject { ["stars"] = Math.Min(3, partStars), ["gold"] = partStars > 3 };
+                    }
+                    tasks.Add(row);
+                }
+                var rows = tasks.OfType<JsonObject>().ToList();
+                var node = new JsonArray(new JsonObject
+                {
+                    ["id"] = id,
+                    ["category"] = (string)mission["category"],
+                    ["title"] = (string)mission["title"],
+                    ["completion"] = rows.Count == 0 ? 0 : rows.Average(t => (double)t["completion"]),
+                    ["locked"] = firstOpen.HasValue ? !firstOpen.Value : (string)mission["startState"] == "Locked",
+                    ["max_stars"] = rows.Sum(t => (int)t["max_stars"]),
+                    ["stars"] = rows.Sum(t => (int)t["stars"]),
+                    ["gold"] = rows.Count(t => (bool)t["gold"]),
+                    ["has_songs"] = rows.Any(t => t["sid"] != null),
+                    ["details"] = tasks,
+                });
+                bool after = open;
+                var children = (mission["unlocks"] as JsonArray ?? new JsonArray()).Select(u => (string)u)
+                    .Where(c => missions.ContainsKey(c) && !path.Contains(c)).ToList();
+                if (path.Count == 0) children.AddRange(roots.Skip(1));
+                var subtrees = new JsonArray();
+                foreach (string child in children)
+                {
+                    // Each child goes on from the state this mission's last task left.
+                    open = after;
+                    subtrees.Add(tree(child, path.Append(id).ToList()));
+                }
+                if (subtrees.Count > 0) node.Add(subtrees);
+                return node;
+            };
+            return new JsonArray(tree(roots[0], new List<string>()));
         }
 
         static string AssignmentTitle(Store store, Assignment a)
