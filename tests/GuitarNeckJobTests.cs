@@ -2,14 +2,15 @@ using Xunit;
 
 // A song whose score shows the guitar neck, played as a user plays it: the Player's start chain and input, the game's
 // server stand-in in-process ("Neck Map" of the Pop collection, its MusicXML holding the direction
-// "0 /showimage guitar_neck" at its first note) and the input playing Player/steps/play-guitar-open-a.wav.
+// "0 /showimage guitar_neck" at its first note, "0 /showimage near_far_arrow" at its second) and the input playing
+// Player/steps/play-guitar-open-a.wav.
 [Collection("Engine")]
 public class GuitarNeckJobTests : JobRun
 {
-    // Job: the score's annotation reaches the gameplay's annotation processors, which show the guitar neck popup at
-    // the first note, while the song plays.
+    // Job: the score's annotations reach the gameplay's annotation processors, which show the guitar neck popup at
+    // the first note and the near/far string arrow at the second, while the song plays.
     [Fact]
-    public void ASongsAnnotationShowsTheGuitarNeckWhileItPlays()
+    public void ASongsAnnotationsShowTheGuitarNeckAndTheStringArrowWhileItPlays()
     {
         Onboarded("nia");
         Start("play-guitar-open-a.wav");
@@ -26,6 +27,8 @@ public class GuitarNeckJobTests : JobRun
 
         FramesUntil(() => MenuPage<GuitarNeckPopup>.Visible.Value);
         Assert.Contains("  GuitarNeckPopup", Texts("screen")[0].Split('\n'));
+        FramesUntil(() => MenuPage<StringNearFarArrowPopup>.Visible.Value, 10);
+        Assert.Contains("  StringNearFarArrowPopup", Texts("screen")[0].Split('\n'));
         Assert.False(MenuPage<SongEndMenuPage>.IsTopmost());
     }
 }
