@@ -26,9 +26,17 @@ public class ShieldAndVibratoJobTests : JobRun
         FramesUntil(() => MenuPage<MinigameEndMenuPage>.IsTopmost(), 80);
         Assert.Contains("shows: \"Your Nexus survived\"", Texts("screen")[0]);
 
-        Texts("key Escape\nframes 60\nkey Escape\nframes 60\npress GuidedMissionTaskView[Vibrato].OnClicked");
+        Texts("key Escape\nframes 30");
+        // (the app's rating question comes when the process played enough before)
+        if (MenuPage<RateGateMenu>.IsTopmost()) Texts("key Escape\nframes 30");
         FramesUntil(() => MenuPage<MinigameOverviewMenuPage>.IsTopmost(), 30);
-        Texts("press TaskUI.OnPlayClicked\nframes 240");
+        Texts("key Escape");
+        FramesUntil(() => MenuPage<GuidedMissionMenuPage>.IsTopmost(), 30);
+        Texts("press GuidedMissionTaskView[Vibrato].OnClicked");
+        FramesUntil(() => MenuPage<MinigameOverviewMenuPage>.IsTopmost(), 30);
+        Texts("press TaskUI.OnPlayClicked");
+        FramesUntil(() => MenuPage<VibratoVisualizer>.IsTopmost(), 30);
+        Texts("frames 180");
         VibratoVisualizer page = MenuPage<VibratoVisualizer>.Instance;
         Assert.InRange(float.Parse(page.VibratoFrequency.Label.text.Replace("Hz", ""), CultureInfo.InvariantCulture), 5f, 6.5f);
         Assert.InRange(float.Parse(page.VibratoDepth.Label.text.Replace("Hz", ""), CultureInfo.InvariantCulture), 5f, 9f);
