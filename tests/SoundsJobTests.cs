@@ -45,19 +45,19 @@ public class SoundsJobTests : JobRun
 
     // Job: a new pianist with a MIDI keyboard: the game finds the MIDI device (midi-c-major.mid), so the piano set-up
     // question answers itself (MIDI) and the notation choice comes next; MIDI players then go on without the
-    // computer-keyboard page, to the skill test (whose song the seed lacks).
+    // computer-keyboard page, to the skill test.
     [Fact]
     public void APianistsMidiKeyboardIsFoundAndTakenAsTheInput()
     {
         Start(midi: "midi-c-major.mid");
         SignUpOnPages("kim", "secret", "Piano");
         List<string> screens = Texts("press OnboardingSkillsMenuPage.SetSkillLevel Beginner\nframes 20\nscreen\npress PianoNotationMenuPage.OnStandardNotationSelected");
-        FramesUntil(() => MenuPage<GenericChoicePopup>.IsTopmost());
+        FramesUntil(() => MenuPage<GetReadyMenuPage>.IsTopmost());
         screens.AddRange(Texts("screen"));
 
         Assert.StartsWith("  PianoNotationMenuPage\n", screens[0]);
         Assert.DoesNotContain("WhatIsYourPianoSetupScreen", screens[0]);
-        Assert.Contains("    title: text \"Privaren could not download the skill test song\"\n", screens[1]);
+        Assert.Contains("    SkillText: text \"LEAD SKILLS\"\n", screens[1]);
         Assert.DoesNotContain("ComputerKeyboardMenuPage", screens[1]);
     }
 
