@@ -560,6 +560,16 @@ namespace Player
         static object ControlWithValue(object owner, Type type, string text)
         {
             Component page = owner as Component;
+            // An object handed by its name (a prefab's button hands its own object to a handler that reads the name: the
+            // rate page's smileys, "Star1"…"Star5"): the page's object of that name, made as the prefab held it when missing.
+            if (page != null && type == typeof(GameObject))
+            {
+                Transform named = page.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == text);
+                if (named != null) return named.gameObject;
+                var made = new GameObject(text);
+                made.transform.SetParent(page.transform, false);
+                return made;
+            }
             if (page == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract) return null;
             FieldInfo valueField = type.GetField("value", BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase);
             // A card without a value (its tap hands it to the handler the page's code wires it to): the one showing the argument.
