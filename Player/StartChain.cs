@@ -103,15 +103,19 @@ namespace Player
         /// they are up (SongsMenuBar.UpdateFilters, SongContextPopup and CollectionContextPopup: ReloadSongPages); the dummy
         /// page, which PrivarenMenuManager opens while any of its gameplay menus is up only to take the back button (it
         /// pauses the song) and shows nothing: the pages under it (the song end screen) stay shown; the songs tour's question,
-        /// whose steps point at the songs page's search field, collections and buttons under it (SongMenuPage.ShowSongsGuide).
+        /// whose steps point at the songs page's search field, collections and buttons under it (SongMenuPage.ShowSongsGuide);
+        /// the developer menu (see UnstackedPages).
         /// </summary>
-        public static readonly string[] OverlayPages = { "TuningTutorialMenuPage", "SongFilterMenuPage", "SongContextPopup", "CollectionContextPopup", "DummyMenuPage", "SongsGuideMenuPage" };
+        public static readonly string[] OverlayPages = { "TuningTutorialMenuPage", "SongFilterMenuPage", "SongContextPopup", "CollectionContextPopup", "DummyMenuPage", "SongsGuideMenuPage",
+            "DevMenu" };
 
         /// <summary>
         /// Page prefabs that are not stacked (MenuPage.PushToStack off), as the game's code implies: the menu bar stays up
-        /// under the top pages, which close every stacked page as they open (TopMenuPage: MenuManager.HideMenus).
+        /// under the top pages, which close every stacked page as they open (TopMenuPage: MenuManager.HideMenus); the developer
+        /// menu, which stays up over every screen while the development mode is on (its buttons show while its contents are
+        /// hidden: DevMenu.ToggleContent; it records and sends performances of the songs played under it), an overlay too.
         /// </summary>
-        public static readonly string[] UnstackedPages = { "MenuBar" };
+        public static readonly string[] UnstackedPages = { "MenuBar", "DevMenu" };
 
         /// <summary>
         /// The menus of PrivarenMenuManager's prefab table (menuDefinitions), by id: those the game's code opens, closes or
@@ -279,14 +283,21 @@ namespace Player
         /// <summary>The MainMenu scene's objects that the game's code finds rather than is handed: its root object, found by
         /// its tag (SceneRootTag), the NGUI camera (a Camera with NGUI's UICamera), which PrivarenMenuManager finds as
         /// it wakes and the song editor switches off while it is open, and the EventSystem every Unity UI scene holds
-        /// (EventSystem.current: the edit boxes' cover test, the forms' selection, the song editor's pinch).</summary>
-        static void MakeSceneObjects()
+        /// (EventSystem.current: the edit boxes' cover test, the forms' selection, the song editor's pinch), and the hidden
+        /// button that opens the developer menu after five quick taps (a Button whose click is DevMenuToggler2D.OnClick).</summary>
+        void MakeSceneObjects()
         {
             new GameObject(SceneRootTag).tag = SceneRootTag;
             var nguiCamera = new GameObject("NGUICamera");
             nguiCamera.AddComponent<Camera>();
             nguiCamera.AddComponent<UICamera>();
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            foreach (Type toggler in Find(new[] { "DevMenuToggler2D" }))
+            {
+                var button = new GameObject(toggler.Name).AddComponent<UnityEngine.UI.Button>();
+                var onClick = (UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), button.gameObject.AddComponent(toggler), "OnClick");
+                button.onClick.AddListener(onClick);
+            }
         }
 
         void MakeProjectContext()

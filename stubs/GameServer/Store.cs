@@ -141,6 +141,8 @@ namespace GameServer
                 // The id its profile link names, where one is given.
                 user.Id = (string)u["id"] ?? user.Id;
                 user.LastInstrument = (string)u["instrument"];
+                // An admin of the game's content (the profile's is_admin: the developer menu's creator and sign-in as a user).
+                user.IsAdmin = (bool?)u["admin"] ?? false;
                 foreach (var instrument in (JsonArray)u["onboarded"] ?? new JsonArray())
                     user.Onboarded.Add((string)instrument);
                 user.Premium = (JsonObject)Views.Copy(u["premium"]);
