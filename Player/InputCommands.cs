@@ -426,7 +426,7 @@ namespace Player
             if (control == null) return;
             string state = control.gameObject.activeInHierarchy ? "" : " (not active)";
             if (control is Button button) lines.Add(name + kind + ": button" + (button.IsActive() && button.IsInteractable() ? " active" : " not active"));
-            else if (control is InputField field) lines.Add(name + kind + ": field \"" + field.text + "\"" + (field.isFocused ? " (focused)" : "") + state);
+            else if (control is InputField field) { if (field.textComponent != null) shown.Add(field.textComponent); lines.Add(name + kind + ": field \"" + field.text + "\"" + (field.isFocused ? " (focused)" : "") + state); }
             else if (control is UnityEngine.UI.Toggle toggle) lines.Add(name + kind + ": toggle " + (toggle.isOn ? "on" : "off") + state);
             else if (control is Slider slider) lines.Add(name + kind + ": slider " + slider.value.ToString(CultureInfo.InvariantCulture) + state);
             else if (control is Text text) { shown.Add(text); lines.Add(name + kind + ": text \"" + text.text + "\"" + state); }

@@ -27,7 +27,7 @@
 //   size the engine gives a new scroll view, 200 x 200, its viewport stretched over it: wider than a row or bar of the
 //   list it shows, as the prefab's are), a placeholder slider its fill and handle,
 //   a placeholder button its label (a Text child) and the graphic it tints (its object's own, else an Image, as the
-//   editor wires a button it adds),
+//   editor wires a button it adds), a placeholder input field the text that shows what it holds (a Text child),
 //   a placeholder renderer its (shared)
 //   material, a placeholder animation player its clip, a placeholder raw image its texture, blank;
 // - a field named as a prefab, template or prototype is one of the object's parts when the class's own code adds it
@@ -173,6 +173,9 @@ namespace UnityEngine
                     button.targetGraphic.placeholder = true;
                 }
             }
+            // ... every input field the text that shows what it holds (a Text child, as the engine's input field has) ...
+            foreach (UI.InputField field in go.GetComponents<UI.InputField>())
+                if (ReferenceEquals(field.textComponent, null)) field.textComponent = NewGameObject("Text", go.transform, asAsset).AddComponent<UI.Text>();
             // ... every animation player the clip it plays (blank, missing art) ...
             foreach (Animation animation in go.GetComponents<Animation>())
                 if (ReferenceEquals(animation.clip, null)) animation.clip = new AnimationClip { name = "Placeholder" };
