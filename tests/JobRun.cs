@@ -199,7 +199,7 @@ screen";
         input = new Player.InputCommands(output.Add);
     }
 
-    static string StepsFile(string name, [CallerFilePath] string here = "")
+    protected static string StepsFile(string name, [CallerFilePath] string here = "")
     {
         return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "Player", "steps", name));
     }

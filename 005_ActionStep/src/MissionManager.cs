@@ -36,13 +36,13 @@ public static class MissionManager
 
     /// <summary>The mission the player is on: the last one opened, or before any, the one the player's progress has
     /// reached in the loaded syllabus (MissionProgress.GetCurrentMission, which a "current" mission link and the course
-    /// map's highlight take); null while no syllabus with missions is loaded.</summary>
+    /// map's highlight take; while the manager loads another, e.g. after the developer menu's instrument switch, which
+    /// reloads no scene, the one it still holds, whose course map shows); null while no syllabus with missions is held.</summary>
     public static Mission CurrentMission
     {
         get
         {
-            if (currentMission == null && SyllabusManager.Instance != null && SyllabusManager.Instance.Loaded
-                && Syllabi.CurrentSyllabus != null && Syllabi.CurrentSyllabus.Missions.Count > 0)
+            if (currentMission == null && Syllabi.CurrentSyllabus != null && Syllabi.CurrentSyllabus.Missions.Count > 0)
             {
                 return MissionProgress.GetCurrentMission();
             }
