@@ -199,9 +199,10 @@ namespace Player
             File.WriteAllText(Path.Combine(resources, "cdn_url.txt"), apiAddress);
             File.WriteAllText(Path.Combine(resources, "ping_urls.txt"), string.Join("\n",
                 new[] { "www.google.com", "www.wikipedia.org", "www.yahoo.com", "www.baidu.com" }.Select(site => apiAddress + "/sites/" + site)));
-            // The media host that the code names (the voice teachers' pictures) is the server stand-in too, which
-            // serves the CDN's files: the HTTP stand-in sends it there, as this machine's name lookup would.
-            Environment.SetEnvironmentVariable("PRIVAREN_HOSTS", "media.example=" + apiAddress);
+            // The media and videos hosts that the code names (the voice teachers' pictures, the video editor's catalogue)
+            // are the server stand-in too, which serves the CDN's files: the HTTP stand-in sends them there, as this
+            // machine's name lookup would.
+            Environment.SetEnvironmentVariable("PRIVAREN_HOSTS", "media.example=" + apiAddress + ",videos.example=" + apiAddress);
         }
 
         /// <summary>Creates the contexts and the root behaviours; the frames are run by the caller (EngineLoop.Run).

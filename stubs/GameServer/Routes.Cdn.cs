@@ -1,5 +1,5 @@
 // The content CDN (the game's CloudFrontBaseUrl, pointed here by the cdn_url setting): the files made for the
-// run (data/cdn, e.g. the tuning tutorials of the onboarding and the in-house ads) and the voice-overs. The
+// run (data/cdn, e.g. the tuning tutorials of the onboarding, the in-house ads and the video editor's catalogue) and the voice-overs. The
 // voice-overs are recordings that are not here (missing art): each is answered with a silent clip, as a missing
 // sound file loads as one.
 using System;
@@ -19,6 +19,9 @@ namespace GameServer
 
             // The voice teachers' pictures (the media host that the code names is pointed here).
             server.On("GET", "/InteractiveVideos/FTUX/img/{file}", r => CdnFile(store, "InteractiveVideos/FTUX/img/" + r["file"]), signedIn: false);
+            // The interactive video editor's catalogue of videos and their thumbnails (blank), on the videos host the code
+            // names (pointed here too).
+            server.On("GET", "/InteractiveVideos/{file}", r => CdnFile(store, "InteractiveVideos/" + r["file"]), signedIn: false);
 
             server.On("GET", "/voiceovers/{file}", r => Reply.Bytes(SilentClip(), "audio/wav"), signedIn: false);
 
