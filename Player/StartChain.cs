@@ -104,10 +104,13 @@ namespace Player
         /// page, which PrivarenMenuManager opens while any of its gameplay menus is up only to take the back button (it
         /// pauses the song) and shows nothing: the pages under it (the song end screen) stay shown; the songs tour's question,
         /// whose steps point at the songs page's search field, collections and buttons under it (SongMenuPage.ShowSongsGuide);
-        /// the developer menu (see UnstackedPages).
+        /// the developer menu (see UnstackedPages); the video editor's bar of buttons and its event panels, under which the
+        /// editor's video and timelines stay shown (a panel sets the timelines up as it opens and saves the times set on them:
+        /// VideoEditorMenuPage.SetupSliders, EventData).
         /// </summary>
         public static readonly string[] OverlayPages = { "TuningTutorialMenuPage", "SongFilterMenuPage", "SongContextPopup", "CollectionContextPopup", "DummyMenuPage", "SongsGuideMenuPage",
-            "DevMenu" };
+            "DevMenu", "VideoEditorButtonsMenuPage", "VideoEditorOptionsEventMenuPage", "VideoEditorPitchTestMenuPage", "VideoEditorPitchDrawerMenuPage",
+            "VideoEditorSpectrogramMenuPage", "VideoEditorSongSelectionMenuPage", "VideoEditorChaseNoteEventMenuPage", "VideoEditorGenericEventMenuPage" };
 
         /// <summary>
         /// Page prefabs that are not stacked (MenuPage.PushToStack off), as the game's code implies: the menu bar stays up
@@ -116,6 +119,14 @@ namespace Player
         /// hidden: DevMenu.ToggleContent; it records and sends performances of the songs played under it), an overlay too.
         /// </summary>
         public static readonly string[] UnstackedPages = { "MenuBar", "DevMenu" };
+
+        /// <summary>
+        /// Page prefabs kept when closed (MenuPage.DestroyWhenClosed off), as the game's code implies: the video editor's
+        /// creator and its bar of buttons set DestroyWhenClosed only before the close that should destroy them (Hide,
+        /// DiscardMenuPage); their other closes (the bar's while an event panel or the save page is up, which reopen it, the
+        /// creator's under the video selection) keep them.
+        /// </summary>
+        public static readonly string[] KeptPages = { "InteractiveVideoEditorMenuPage", "VideoEditorButtonsMenuPage" };
 
         /// <summary>
         /// The menus of PrivarenMenuManager's prefab table (menuDefinitions), by id: those the game's code opens, closes or
@@ -368,13 +379,14 @@ namespace Player
             }
         }
 
-        /// <summary>The parts page prefabs hold (PageParts), each on a child of the blank prefab; the overlays (OverlayPages) and the unstacked pages (UnstackedPages).</summary>
+        /// <summary>The parts page prefabs hold (PageParts), each on a child of the blank prefab; the overlays (OverlayPages), the unstacked pages (UnstackedPages) and the kept ones (KeptPages).</summary>
         void GivePagesTheirParts(IEnumerable<Component> prefabs)
         {
             foreach (Component prefab in prefabs)
             {
                 if (prefab is MenuPage page && OverlayPages.Contains(page.GetType().Name)) page.Overlay = true;
                 if (prefab is MenuPage unstacked && UnstackedPages.Contains(unstacked.GetType().Name)) unstacked.PushToStack = false;
+                if (prefab is MenuPage kept && KeptPages.Contains(kept.GetType().Name)) kept.DestroyWhenClosed = false;
                 string[] parts;
                 if (prefab == null || !PageParts.TryGetValue(prefab.GetType().Name, out parts)) continue;
                 foreach (string name in parts)

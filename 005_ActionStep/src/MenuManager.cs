@@ -204,6 +204,8 @@ public class MenuManager : SingletonBehaviour<MenuManager>
     public VideoEditorOptionsPopupMenuPage VideoEditorOptionsPopupMenuPage;
     public VideoEditorEndActionPopupMenuPage VideoEditorEndActionPopupMenuPage;
     public VideoEditorSongSelectionMenuPage VideoEditorSongSelectionMenuPage;
+    public VideoEditorGenericEventMenuPage VideoEditorGenericEventMenuPage;
+    public VideoEditorGenericPopupMenuPage VideoEditorGenericPopupMenuPage;
     public VideoEditorSaveMenuPage VideoEditorSaveMenuPage;
     public SongSelectionEditorMenuPage SongSelectionEditorMenuPage;
     public SpectrogramMenuPage SpectrogramMenuPage;
