@@ -246,11 +246,11 @@ namespace Player
             {
                 data.delta = at[1] - data.position;
                 data.position = at[1];
-                Send<UnityEngine.EventSystems.IDragHandler>(go, h => h.OnDrag(data));
+                Send<UnityEngine.EventSystems.IDragHandler>(go, h => h.OnDrag(data), "OnDrag", data);
             });
             Land(() =>
             {
-                Send<UnityEngine.EventSystems.IEndDragHandler>(go, h => h.OnEndDrag(data));
+                Send<UnityEngine.EventSystems.IEndDragHandler>(go, h => h.OnEndDrag(data), "OnEndDrag", data);
                 Send<UnityEngine.EventSystems.IPointerUpHandler>(go, h => h.OnPointerUp(data));
             });
         }
@@ -283,8 +283,10 @@ namespace Player
             return go;
         }
 
-        /// <summary>The event to the nearest object, the one given or a parent of it, with a handler of it.</summary>
-        static void Send<T>(GameObject go, Action<T> handle) where T : class
+        /// <summary>The event to the nearest object, the one given or a parent of it, with a handler of it; with none, where
+        /// a prefab's EventTrigger hands the event on (missing art), to the nearest behaviour's public handler of the name
+        /// given, taking the event's data (a timeline's handle: BidirectionalSlider.OnDrag).</summary>
+        static void Send<T>(GameObject go, Action<T> handle, string triggered = null, UnityEngine.EventSystems.BaseEventData data = null) where T : class
         {
             for (Transform t = go.transform; t != null; t = t.parent)
             {
@@ -293,6 +295,13 @@ namespace Player
                 foreach (T handler in handlers) if (!(handler is Behaviour b) || b.isActiveAndEnabled) handle(handler);
                 return;
             }
+            if (triggered == null) return;
+            for (Transform t = go.transform; t != null; t = t.parent)
+                foreach (MonoBehaviour behaviour in t.gameObject.GetComponents<MonoBehaviour>().Where(b => b.isActiveAndEnabled))
+                {
+                    MethodInfo handler = behaviour.GetType().GetMethod(triggered, BindingFlags.Instance | BindingFlags.Public, null, new[] { typeof(UnityEngine.EventSystems.BaseEventData) }, null);
+                    if (handler != null) { handler.Invoke(behaviour, new object[] { data }); return; }
+                }
         }
 
         /// <summary>What the platform does with a link the player opened (a web page's or another app's): it hands the URL to

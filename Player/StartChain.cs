@@ -251,6 +251,7 @@ namespace Player
                     tablePrefabs.AddRange(prefabs);
                     GivePagesACanvas(prefabs);
                     GivePagesTheirParts(prefabs);
+                    LayOutTimelines(prefabs);
                 }
                 else EngineLoop.FillPlaceholders(root);
                 GiveMenus(root);
@@ -406,6 +407,67 @@ namespace Player
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The video editor's timelines (VideoEditorMenuPage's BidirectionalSliders) laid out as the prefab lays them out and
+        /// their code measures them (the blanks all lie at one point, where start and end coincide): each timeline as wide as
+        /// the screen, its left handle at its left end, the slider's rectangle from that handle's right edge to the right end,
+        /// where the right handle and the end point are; the start point on the rectangle's left edge, so it moves with the
+        /// handle. A timeline's pause handle is its own rectangle and belongs to that timeline. The page's video knob, where
+        /// the timelines of a new event start, is at their start: the video's time 0 (the knob does not follow playback here).
+        /// </summary>
+        static void LayOutTimelines(IEnumerable<Component> prefabs)
+        {
+            foreach (Component page in prefabs.Where(p => p != null && p.GetType().Name == "VideoEditorMenuPage"))
+            {
+                float start = 0f;
+                foreach (Component timeline in page.GetComponentsInChildren<MonoBehaviour>(true).Where(b => b.GetType().Name == "BidirectionalSlider"))
+                {
+                    RectTransform left = Held<RectTransform>(timeline, "leftHandler"), rect = Held<RectTransform>(timeline, "sliderRect");
+                    RectTransform startPoint = Held<RectTransform>(timeline, "leftStartPoint"), end = Held<RectTransform>(timeline, "rightEndPoint");
+                    if (left == null || rect == null || startPoint == null || end == null) continue;
+                    var line = (RectTransform)timeline.transform;
+                    line.sizeDelta = new Vector2(Screen.width, line.sizeDelta.y);
+                    Pin(left, 0f);
+                    rect.anchorMin = new Vector2(0f, rect.anchorMin.y);
+                    rect.anchorMax = new Vector2(1f, rect.anchorMax.y);
+                    rect.offsetMin = new Vector2(left.sizeDelta.x, rect.offsetMin.y);
+                    rect.offsetMax = new Vector2(0f, rect.offsetMax.y);
+                    startPoint.SetParent(rect, false);
+                    Pin(startPoint, 0f);
+                    startPoint.sizeDelta = Vector2.zero;
+                    Pin(Held<RectTransform>(timeline, "rightHandler"), 1f);
+                    Pin(end, 1f);
+                    end.sizeDelta = Vector2.zero;
+                    Component pause = Held<Component>(timeline, "pauseHandler");
+                    if (pause != null)
+                    {
+                        pause.GetType().GetField("slider", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(pause, timeline);
+                        pause.GetType().GetField("rectTransform", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(pause, pause.transform);
+                    }
+                    start = startPoint.position.x;
+                }
+                RectTransform knob = Held<RectTransform>(page, "videoKnob");
+                if (knob != null) knob.position = new Vector3(start, knob.position.y, knob.position.z);
+            }
+        }
+
+        /// <summary>A rectangle at its parent's left (0) or right (1) edge, on its own edge of that side.</summary>
+        static void Pin(RectTransform rect, float side)
+        {
+            if (rect == null) return;
+            rect.anchorMin = new Vector2(side, rect.anchorMin.y);
+            rect.anchorMax = new Vector2(side, rect.anchorMax.y);
+            rect.pivot = new Vector2(side, rect.pivot.y);
+            rect.anchoredPosition = new Vector2(0f, rect.anchoredPosition.y);
+        }
+
+        /// <summary>The component's field of that name (public or serialized), if it holds one of the type.</summary>
+        static T Held<T>(Component holder, string field) where T : class
+        {
+            FieldInfo f = holder.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            return f == null ? null : f.GetValue(holder) as T;
         }
 
         /// <summary>A menu manager's prefab table of menus by id (MenuIds): a blank prefab for each, holding the behaviour

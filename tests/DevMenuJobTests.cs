@@ -2,19 +2,26 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
 using Xunit;
 
-// The developer menu as an admin of the game's content runs it (Player/steps/dev-menu.txt as the Player runs it): the
-// game started as the Player starts it, the user's input through the Player's commands, the game's server stand-in
-// in-process with its seed accounts. The remote switch the creator needs is set as the variables page sets it (an
-// override); it and the development mode the taps turn on are cleared after the test.
+// The developer menu and the interactive video editor it opens as an admin of the game's content runs them (their steps
+// files, Player/steps/, as the Player runs them): the game started as the Player starts it, the user's input through the
+// Player's commands, the game's server stand-in in-process with its seed accounts. The remote switch the creator needs
+// is set as the variables page sets it (an override); it, the development mode the taps turn on and the home folder
+// whose desktop the editors save to are restored after the test.
 [Collection("Engine")]
 public class DevMenuJobTests : JobRun
 {
+    readonly string home = Environment.GetEnvironmentVariable("HOME");
+    readonly string desktop = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "Desktop");
+
     public DevMenuJobTests()
     {
         server.Store.AddSeedAccounts(Path.Combine(AppContext.BaseDirectory, "data"));
         VariableDeclarations.Voice.AllowAccess.SetValueOverride(true);
+        Directory.CreateDirectory(desktop);
+        Environment.SetEnvironmentVariable("HOME", Path.GetDirectoryName(desktop));
     }
 
     public override void Dispose()
@@ -22,6 +29,8 @@ public class DevMenuJobTests : JobRun
         base.Dispose();
         VariableDeclarations.Reset();
         PrivarenSettings.DevelopmentMode = false;
+        Environment.SetEnvironmentVariable("HOME", home);
+        Directory.Delete(Path.GetDirectoryName(desktop), true);
     }
 
     // Job: four taps open nothing, five open the developer menu; its variables page lists every variable and takes an
@@ -48,5 +57,32 @@ public class DevMenuJobTests : JobRun
         Assert.Contains("    ProfileName: text \"tom\"", screens[5]);
         Assert.Null(MenuPage<InteractiveVideoEditorMenuPage>.Instance);
         Assert.DoesNotContain(screens[6], l => l.Contains("DevMenu"));
+    }
+
+    // Job: the creator lists the server's videos; a lesson with an event of each kind at the times set on the timeline,
+    // one edited and one deleted, plays in the preview (the song chosen for the song selection shown there) and is saved
+    // to the desktop with those times; nothing throws.
+    [Fact]
+    public void ALessonWithEachKindOfEventIsSavedWithItsTimes()
+    {
+        Start();
+        Do(File.ReadAllText(StepsFile("video-editor.txt")).TrimEnd());
+        List<List<string>> screens = Screens();
+        NoException();
+        Assert.Contains("    shows: \"Breathing\"", screens[0]);
+        Assert.Contains(screens[6], l => l.Contains("warmup{0}.mp4\" at 1.5 s"));
+        Assert.Contains("    shows: \"Sing along\"", screens[6]);
+        Assert.Contains("    shows: \"Open A\"", screens[7]);
+        var lesson = JsonConvert.DeserializeObject<InteractiveVideoMetaData>(File.ReadAllText(Path.Combine(desktop, "first-lesson.json")));
+        SceneData scene = lesson.VideoData["warmup"];
+        Assert.Equal("[completion]:1", scene.OnEndVideoAction);
+        Assert.Equal(new[] { "1-2 Sing along", "2-3", "3-5", "5-6", "6-7", "7-8", "8-9" },
+            scene.Events.Select(e => e.EventStart.TotalSeconds + "-" + e.EventEnd.TotalSeconds + (e.Options == null ? "" : " " + e.Options.Single().ButtonTitle)));
+        Assert.NotNull(scene.Events[1].MiniGame);
+        Assert.Equal(1.5, scene.Events[2].PitchDrawingData.Duration.TotalSeconds);
+        Assert.Equal(5.5, scene.Events[3].SpectrogramData.TimeStart.TotalSeconds);
+        Assert.Equal("guitar-open-a", scene.Events[4].SongSelectionData.Single().SongId);
+        Assert.Equal(57, scene.Events[5].ChaseNote.Steps.Single().MidiInfo.Single().MidiValue);
+        Assert.Equal("[trainingplan]", scene.Events[6].GenericActionData.Actions.Single());
     }
 }

@@ -32,6 +32,8 @@
 //   material, a placeholder animation player its clip, a placeholder raw image its texture, blank;
 // - a field named as a prefab, template or prototype is one of the object's parts when the class's own code adds it
 //   to one of its lists (`staves.Add(staffPrototype)`: a live child that is also cloned);
+// - a part's reference to another part of its own kind, which its code tests for null (a timeline's linked timeline),
+//   stays empty: the prefab's parts of a kind are siblings that blanks can't tell apart, and the code does without;
 // - a part's reference to the game's object that holds it (a field typed as one of the components being filled
 //   above it: a staff's reference to its sheet music; a page prefab's part's to its page) is that object, not a new
 //   blank (which would hold a part again); its reference to another version of that object (a sibling class closed
@@ -400,6 +402,9 @@ namespace UnityEngine
                 if (typeof(Object).IsAssignableFrom(ft))
                 {
                     if (value != null) continue;
+                    // A part's reference to another part of its own kind that its code does without (`linkedSlider != null`)
+                    // stays empty: the prefab's parts of a kind are siblings that blanks can't tell apart.
+                    if (!Cloner.IsEngineType(ft) && ft.IsInstanceOfType(target) && Marked(target.GetType(), f, "tested")) continue;
                     // A part's reference to the object that holds it (a staff's to its sheet music) is that object.
                     Component holding = typeof(Component).IsAssignableFrom(ft) ? Holding(ft, target) : null;
                     if (!ReferenceEquals(holding, null)) { f.SetValue(target, holding); continue; }
@@ -731,6 +736,12 @@ namespace UnityEngine
                     List<Op> ops = Decode(m);
                     for (int i = 0; i + 2 < ops.Count; i++)
                     {
+                        if (ops[i].Code == OpCodes.Ldfld && NullTest(m, ops, i + 1))
+                        {
+                            // `field != null`: the class does without the object where its prefab holds none.
+                            FieldInfo tested = Resolve(() => m.Module.ResolveField((int)ops[i].Operand, TypeArgs(m), MethodArgs(m)));
+                            if (tested != null) found[tested.Module.Name + ":" + tested.MetadataToken + " tested"] = 1;
+                        }
                         if (ops[i].Code == OpCodes.Ldfld && Callee(m, ops[i + 1]) is MethodBase toTransform && toTransform.Name == "get_transform"
                             && Callee(m, ops[i + 2]) is MethodBase toParent && toParent.Name == "get_parent")
                         {
