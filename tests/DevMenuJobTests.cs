@@ -85,4 +85,23 @@ public class DevMenuJobTests : JobRun
         Assert.Equal(57, scene.Events[5].ChaseNote.Steps.Single().MidiInfo.Single().MidiValue);
         Assert.Equal("[trainingplan]", scene.Events[6].GenericActionData.Actions.Single());
     }
+
+    // Job: the break-out designer, opened from the creator: the rows and columns, the voice range and the steps chosen
+    // (one removed) are saved to the desktop as the level; the designer closes to the creator.
+    [Fact]
+    public void TheBreakOutDesignerSavesItsLevel()
+    {
+        Start();
+        Do(File.ReadAllText(StepsFile("break-out-designer.txt")).TrimEnd());
+        List<List<string>> screens = Screens();
+        NoException();
+        Assert.Contains("    rowsText: text \"Rows: 3\"", screens[1]);
+        Assert.Contains("    colsText: text \"Columns: 4\"", screens[1]);
+        Assert.Equal("InteractiveVideoEditorMenuPage", Top(screens[2]));
+        var level = JsonConvert.DeserializeObject<BreakOutGameData>(File.ReadAllText(Path.Combine(desktop, "first-level.json")));
+        Assert.Equal(3, level.NumRows);
+        Assert.Equal(4, level.NumCols);
+        Assert.Equal(VocalRange.Middle, level.VoiceRangeFrom);
+        Assert.Equal(new[] { 2, 4 }, level.Steps);
+    }
 }
