@@ -26,6 +26,7 @@ namespace Player
     ///   key KeyCode                    hold the key down for one frame (Escape is the back button)
     ///   tap Type.path [x y [N]]        the pointer goes down on the object (at screen point x y; held N frames) and up: a tap
     ///   drag Type.path x1 y1 x2 y2 [N] the pointer goes down at x1 y1 (held N frames first), drags to x2 y2 and goes up
+    ///                                  (OnDrag/OnEndDrag: the handlers a prefab's EventTrigger hands a drag to)
     ///   link URL                       the platform hands the game a link the player opened (DeepLinkListener.OnDeepLink)
     ///   push JSON                      the player opens a push notification (its Pushwoosh payload): the app resumes with it
     ///   screen                         the pages MenuManager has open, top first, and what the active ones show; the gameplay menus open
