@@ -27,6 +27,7 @@ namespace Player
     ///   key KeyCode                    hold the key down for one frame (Escape is the back button)
     ///   tap Type.path [x y [N]]        the pointer goes down on the object (at screen point x y; held N frames) and up: a tap
     ///   drag Type.path x1 y1 x2 y2 [N] the pointer goes down at x1 y1 (held N frames first), drags to x2 y2 and goes up
+    ///                                  (OnDrag/OnEndDrag: the handlers a prefab's EventTrigger hands a drag to)
     ///   link URL                       the platform hands the game a link the player opened (DeepLinkListener.OnDeepLink)
     ///   push JSON                      the player opens a push notification (its Pushwoosh payload): the app resumes with it
     ///   screen                         the pages MenuManager has open, top first, and what the active ones show; the gameplay menus open
@@ -275,11 +276,11 @@ namespace Player
             {
                 data.delta = at[1] - data.position;
                 data.position = at[1];
-                Send<UnityEngine.EventSystems.IDragHandler>(go, h => h.OnDrag(data));
+                Send<UnityEngine.EventSystems.IDragHandler>(go, h => h.OnDrag(data), "OnDrag", data);
             });
             Land(() =>
             {
-                Send<UnityEngine.EventSystems.IEndDragHandler>(go, h => h.OnEndDrag(data));
+                Send<UnityEngine.EventSystems.IEndDragHandler>(go, h => h.OnEndDrag(data), "OnEndDrag", data);
                 Send<UnityEngine.EventSystems.IPointerUpHandler>(go, h => h.OnPointerUp(data));
             });
         }
@@ -312,8 +313,10 @@ namespace Player
             return go;
         }
 
-        /// <summary>The event to the nearest object, the one given or a parent of it, with a handler of it.</summary>
-        static void Send<T>(GameObject go, Action<T> handle) where T : class
+        /// <summary>The event to the nearest object, the one given or a parent of it, with a handler of it; with none, where
+        /// a prefab's EventTrigger hands the event on (missing art), to the nearest behaviour's public handler of the name
+        /// given, taking the event's data (a timeline's handle: BidirectionalSlider.OnDrag).</summary>
+        static void Send<T>(GameObject go, Action<T> handle, string triggered = null, UnityEngine.EventSystems.BaseEventData data = null) where T : class
         {
             for (Transform t = go.transform; t != null; t = t.parent)
             {
@@ -322,6 +325,13 @@ namespace Player
                 foreach (T handler in handlers) if (!(handler is Behaviour b) || b.isActiveAndEnabled) handle(handler);
                 return;
             }
+            if (triggered == null) return;
+            for (Transform t = go.transform; t != null; t = t.parent)
+                foreach (MonoBehaviour behaviour in t.gameObject.GetComponents<MonoBehaviour>().Where(b => b.isActiveAndEnabled))
+                {
+                    MethodInfo handler = behaviour.GetType().GetMethod(triggered, BindingFlags.Instance | BindingFlags.Public, null, new[] { typeof(UnityEngine.EventSystems.BaseEventData) }, null);
+                    if (handler != null) { handler.Invoke(behaviour, new object[] { data }); return; }
+                }
         }
 
         /// <summary>What the platform does with a link the player opened (a web page's or another app's): it hands the URL to
@@ -458,7 +468,7 @@ namespace Player
             if (control == null) return;
             string state = control.gameObject.activeInHierarchy ? "" : " (not active)";
             if (control is Button button) lines.Add(name + kind + ": button" + (button.IsActive() && button.IsInteractable() ? " active" : " not active"));
-            else if (control is InputField field) lines.Add(name + kind + ": field \"" + field.text + "\"" + (field.isFocused ? " (focused)" : "") + state);
+            else if (control is InputField field) { if (field.textComponent != null) shown.Add(field.textComponent); lines.Add(name + kind + ": field \"" + field.text + "\"" + (field.isFocused ? " (focused)" : "") + state); }
             else if (control is UnityEngine.UI.Toggle toggle) lines.Add(name + kind + ": toggle " + (toggle.isOn ? "on" : "off") + state);
             else if (control is Slider slider) lines.Add(name + kind + ": slider " + slider.value.ToString(CultureInfo.InvariantCulture) + state);
             else if (control is Text text) { shown.Add(text); lines.Add(name + kind + ": text \"" + text.text + "\"" + state); }

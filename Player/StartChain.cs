@@ -128,15 +128,30 @@ namespace Player
         /// they are up (SongsMenuBar.UpdateFilters, SongContextPopup and CollectionContextPopup: ReloadSongPages); the dummy
         /// page, which PrivarenMenuManager opens while any of its gameplay menus is up only to take the back button (it
         /// pauses the song) and shows nothing: the pages under it (the song end screen) stay shown; the songs tour's question,
-        /// whose steps point at the songs page's search field, collections and buttons under it (SongMenuPage.ShowSongsGuide).
+        /// whose steps point at the songs page's search field, collections and buttons under it (SongMenuPage.ShowSongsGuide);
+        /// the developer menu (see UnstackedPages); the video editor's bar of buttons and its event panels, under which the
+        /// editor's video and timelines stay shown (a panel sets the timelines up as it opens and saves the times set on them:
+        /// VideoEditorMenuPage.SetupSliders, EventData).
         /// </summary>
-        public static readonly string[] OverlayPages = { "TuningTutorialMenuPage", "SongFilterMenuPage", "SongContextPopup", "CollectionContextPopup", "DummyMenuPage", "SongsGuideMenuPage" };
+        public static readonly string[] OverlayPages = { "TuningTutorialMenuPage", "SongFilterMenuPage", "SongContextPopup", "CollectionContextPopup", "DummyMenuPage", "SongsGuideMenuPage",
+            "DevMenu", "VideoEditorButtonsMenuPage", "VideoEditorOptionsEventMenuPage", "VideoEditorPitchTestMenuPage", "VideoEditorPitchDrawerMenuPage",
+            "VideoEditorSpectrogramMenuPage", "VideoEditorSongSelectionMenuPage", "VideoEditorChaseNoteEventMenuPage", "VideoEditorGenericEventMenuPage" };
 
         /// <summary>
         /// Page prefabs that are not stacked (MenuPage.PushToStack off), as the game's code implies: the menu bar stays up
-        /// under the top pages, which close every stacked page as they open (TopMenuPage: MenuManager.HideMenus).
+        /// under the top pages, which close every stacked page as they open (TopMenuPage: MenuManager.HideMenus); the developer
+        /// menu, which stays up over every screen while the development mode is on (its buttons show while its contents are
+        /// hidden: DevMenu.ToggleContent; it records and sends performances of the songs played under it), an overlay too.
         /// </summary>
-        public static readonly string[] UnstackedPages = { "MenuBar" };
+        public static readonly string[] UnstackedPages = { "MenuBar", "DevMenu" };
+
+        /// <summary>
+        /// Page prefabs kept when closed (MenuPage.DestroyWhenClosed off), as the game's code implies: the video editor's
+        /// creator and its bar of buttons set DestroyWhenClosed only before the close that should destroy them (Hide,
+        /// DiscardMenuPage); their other closes (the bar's while an event panel or the save page is up, which reopen it, the
+        /// creator's under the video selection) keep them.
+        /// </summary>
+        public static readonly string[] KeptPages = { "InteractiveVideoEditorMenuPage", "VideoEditorButtonsMenuPage" };
 
         /// <summary>
         /// The menus of PrivarenMenuManager's prefab table (menuDefinitions), by id: those the game's code opens, closes or
@@ -220,9 +235,10 @@ namespace Player
             File.WriteAllText(Path.Combine(resources, "cdn_url.txt"), apiAddress);
             File.WriteAllText(Path.Combine(resources, "ping_urls.txt"), string.Join("\n",
                 new[] { "www.google.com", "www.wikipedia.org", "www.yahoo.com", "www.baidu.com" }.Select(site => apiAddress + "/sites/" + site)));
-            // The media host that the code names (the voice teachers' pictures) is the server stand-in too, which
-            // serves the CDN's files: the HTTP stand-in sends it there, as this machine's name lookup would.
-            Environment.SetEnvironmentVariable("PRIVAREN_HOSTS", "media.example=" + apiAddress);
+            // The media and videos hosts that the code names (the voice teachers' pictures, the video editor's catalogue)
+            // are the server stand-in too, which serves the CDN's files: the HTTP stand-in sends them there, as this
+            // machine's name lookup would.
+            Environment.SetEnvironmentVariable("PRIVAREN_HOSTS", "media.example=" + apiAddress + ",videos.example=" + apiAddress);
         }
 
         /// <summary>Creates the contexts and the root behaviours; the frames are run by the caller (EngineLoop.Run).
@@ -261,6 +277,7 @@ namespace Player
                     tablePrefabs.AddRange(prefabs);
                     GivePagesACanvas(prefabs);
                     GivePagesTheirParts(prefabs);
+                    LayOutTimelines(prefabs);
                 }
                 else EngineLoop.FillPlaceholders(root);
                 GiveMenus(root);
@@ -305,14 +322,21 @@ namespace Player
         /// <summary>The MainMenu scene's objects that the game's code finds rather than is handed: its root object, found by
         /// its tag (SceneRootTag), the NGUI camera (a Camera with NGUI's UICamera), which PrivarenMenuManager finds as
         /// it wakes and the song editor switches off while it is open, and the EventSystem every Unity UI scene holds
-        /// (EventSystem.current: the edit boxes' cover test, the forms' selection, the song editor's pinch).</summary>
-        static void MakeSceneObjects()
+        /// (EventSystem.current: the edit boxes' cover test, the forms' selection, the song editor's pinch), and the hidden
+        /// button that opens the developer menu after five quick taps (a Button whose click is DevMenuToggler2D.OnClick).</summary>
+        void MakeSceneObjects()
         {
             new GameObject(SceneRootTag).tag = SceneRootTag;
             var nguiCamera = new GameObject("NGUICamera");
             nguiCamera.AddComponent<Camera>();
             nguiCamera.AddComponent<UICamera>();
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            foreach (Type toggler in Find(new[] { "DevMenuToggler2D" }))
+            {
+                var button = new GameObject(toggler.Name).AddComponent<UnityEngine.UI.Button>();
+                var onClick = (UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), button.gameObject.AddComponent(toggler), "OnClick");
+                button.onClick.AddListener(onClick);
+            }
         }
 
         void MakeProjectContext()
@@ -382,13 +406,14 @@ namespace Player
             }
         }
 
-        /// <summary>The parts page prefabs hold (PageParts), each on a child of the blank prefab; the overlays (OverlayPages) and the unstacked pages (UnstackedPages).</summary>
+        /// <summary>The parts page prefabs hold (PageParts), each on a child of the blank prefab; the overlays (OverlayPages), the unstacked pages (UnstackedPages) and the kept ones (KeptPages).</summary>
         void GivePagesTheirParts(IEnumerable<Component> prefabs)
         {
             foreach (Component prefab in prefabs)
             {
                 if (prefab is MenuPage page && OverlayPages.Contains(page.GetType().Name)) page.Overlay = true;
                 if (prefab is MenuPage unstacked && UnstackedPages.Contains(unstacked.GetType().Name)) unstacked.PushToStack = false;
+                if (prefab is MenuPage kept && KeptPages.Contains(kept.GetType().Name)) kept.DestroyWhenClosed = false;
                 string[] parts;
                 if (prefab == null || !PageParts.TryGetValue(prefab.GetType().Name, out parts)) continue;
                 foreach (string name in parts)
@@ -409,6 +434,67 @@ namespace Player
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The video editor's timelines (VideoEditorMenuPage's BidirectionalSliders) laid out as the prefab lays them out and
+        /// their code measures them (the blanks all lie at one point, where start and end coincide): each timeline as wide as
+        /// the screen, its left handle at its left end, the slider's rectangle from that handle's right edge to the right end,
+        /// where the right handle and the end point are; the start point on the rectangle's left edge, so it moves with the
+        /// handle. A timeline's pause handle is its own rectangle and belongs to that timeline. The page's video knob, where
+        /// the timelines of a new event start, is at their start: the video's time 0 (the knob does not follow playback here).
+        /// </summary>
+        static void LayOutTimelines(IEnumerable<Component> prefabs)
+        {
+            foreach (Component page in prefabs.Where(p => p != null && p.GetType().Name == "VideoEditorMenuPage"))
+            {
+                float start = 0f;
+                foreach (Component timeline in page.GetComponentsInChildren<MonoBehaviour>(true).Where(b => b.GetType().Name == "BidirectionalSlider"))
+                {
+                    RectTransform left = Held<RectTransform>(timeline, "leftHandler"), rect = Held<RectTransform>(timeline, "sliderRect");
+                    RectTransform startPoint = Held<RectTransform>(timeline, "leftStartPoint"), end = Held<RectTransform>(timeline, "rightEndPoint");
+                    if (left == null || rect == null || startPoint == null || end == null) continue;
+                    var line = (RectTransform)timeline.transform;
+                    line.sizeDelta = new Vector2(Screen.width, line.sizeDelta.y);
+                    Pin(left, 0f);
+                    rect.anchorMin = new Vector2(0f, rect.anchorMin.y);
+                    rect.anchorMax = new Vector2(1f, rect.anchorMax.y);
+                    rect.offsetMin = new Vector2(left.sizeDelta.x, rect.offsetMin.y);
+                    rect.offsetMax = new Vector2(0f, rect.offsetMax.y);
+                    startPoint.SetParent(rect, false);
+                    Pin(startPoint, 0f);
+                    startPoint.sizeDelta = Vector2.zero;
+                    Pin(Held<RectTransform>(timeline, "rightHandler"), 1f);
+                    Pin(end, 1f);
+                    end.sizeDelta = Vector2.zero;
+                    Component pause = Held<Component>(timeline, "pauseHandler");
+                    if (pause != null)
+                    {
+                        pause.GetType().GetField("slider", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(pause, timeline);
+                        pause.GetType().GetField("rectTransform", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(pause, pause.transform);
+                    }
+                    start = startPoint.position.x;
+                }
+                RectTransform knob = Held<RectTransform>(page, "videoKnob");
+                if (knob != null) knob.position = new Vector3(start, knob.position.y, knob.position.z);
+            }
+        }
+
+        /// <summary>A rectangle at its parent's left (0) or right (1) edge, on its own edge of that side.</summary>
+        static void Pin(RectTransform rect, float side)
+        {
+            if (rect == null) return;
+            rect.anchorMin = new Vector2(side, rect.anchorMin.y);
+            rect.anchorMax = new Vector2(side, rect.anchorMax.y);
+            rect.pivot = new Vector2(side, rect.pivot.y);
+            rect.anchoredPosition = new Vector2(0f, rect.anchoredPosition.y);
+        }
+
+        /// <summary>The component's field of that name (public or serialized), if it holds one of the type.</summary>
+        static T Held<T>(Component holder, string field) where T : class
+        {
+            FieldInfo f = holder.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            return f == null ? null : f.GetValue(holder) as T;
         }
 
         /// <summary>A menu manager's prefab table of menus by id (MenuIds): a blank prefab for each, holding the behaviour

@@ -28,11 +28,13 @@
 //   size the engine gives a new scroll view, 200 x 200, its viewport stretched over it: wider than a row or bar of the
 //   list it shows, as the prefab's are), a placeholder slider its fill and handle,
 //   a placeholder button its label (a Text child) and the graphic it tints (its object's own, else an Image, as the
-//   editor wires a button it adds),
+//   editor wires a button it adds), a placeholder input field the text that shows what it holds (a Text child),
 //   a placeholder renderer its (shared)
 //   material, a placeholder animation player its clip, a placeholder raw image its texture, blank;
 // - a field named as a prefab, template or prototype is one of the object's parts when the class's own code adds it
 //   to one of its lists (`staves.Add(staffPrototype)`: a live child that is also cloned);
+// - a part's reference to another part of its own kind, which its code tests for null (a timeline's linked timeline),
+//   stays empty: the prefab's parts of a kind are siblings that blanks can't tell apart, and the code does without;
 // - a part's reference to the game's object that holds it (a field typed as one of the components being filled
 //   above it: a staff's reference to its sheet music; a page prefab's part's to its page) is that object, not a new
 //   blank (which would hold a part again); its reference to another version of that object (a sibling class closed
@@ -174,6 +176,9 @@ namespace UnityEngine
                     button.targetGraphic.placeholder = true;
                 }
             }
+            // ... every input field the text that shows what it holds (a Text child, as the engine's input field has) ...
+            foreach (UI.InputField field in go.GetComponents<UI.InputField>())
+                if (ReferenceEquals(field.textComponent, null)) field.textComponent = NewGameObject("Text", go.transform, asAsset).AddComponent<UI.Text>();
             // ... every animation player the clip it plays (blank, missing art) ...
             foreach (Animation animation in go.GetComponents<Animation>())
                 if (ReferenceEquals(animation.clip, null)) animation.clip = new AnimationClip { name = "Placeholder" };
@@ -398,6 +403,9 @@ namespace UnityEngine
                 if (typeof(Object).IsAssignableFrom(ft))
                 {
                     if (value != null) continue;
+                    // A part's reference to another part of its own kind that its code does without (`linkedSlider != null`)
+                    // stays empty: the prefab's parts of a kind are siblings that blanks can't tell apart.
+                    if (!Cloner.IsEngineType(ft) && ft.IsInstanceOfType(target) && Marked(target.GetType(), f, "tested")) continue;
                     // A part's reference to the object that holds it (a staff's to its sheet music) is that object.
                     Component holding = typeof(Component).IsAssignableFrom(ft) ? Holding(ft, target) : null;
                     if (!ReferenceEquals(holding, null)) { f.SetValue(target, holding); continue; }
@@ -748,6 +756,12 @@ namespace UnityEngine
                     List<Op> ops = Decode(m);
                     for (int i = 0; i + 2 < ops.Count; i++)
                     {
+                        if (ops[i].Code == OpCodes.Ldfld && NullTest(m, ops, i + 1))
+                        {
+                            // `field != null`: the class does without the object where its prefab holds none.
+                            FieldInfo tested = Resolve(() => m.Module.ResolveField((int)ops[i].Operand, TypeArgs(m), MethodArgs(m)));
+                            if (tested != null) found[tested.Module.Name + ":" + tested.MetadataToken + " tested"] = 1;
+                        }
                         if (ops[i].Code == OpCodes.Ldfld && Callee(m, ops[i + 1]) is MethodBase toTransform && toTransform.Name == "get_transform"
                             && Callee(m, ops[i + 2]) is MethodBase toParent && toParent.Name == "get_parent")
                         {
