@@ -523,14 +523,7 @@ namespace Player
                     .LastOrDefault(o => label == null || ((Component)o).GetComponentsInChildren<Text>().Any(text => text.text == label || text.text.Replace('\n', ' ') == label)
                         || ((Component)o).GetComponentsInChildren<UILabel>().Any(text => text.text == label));
                 if (reached == null) { why = "no active " + typeName + (label == null ? "" : " showing \"" + label + "\""); return null; }
-                for (int i = n; i < parts.Length; i++)
-                {
-                    object next = Member(reached, parts[i], out why);
-                    if (next == null) return null;
-                    reached = next;
-                }
-                why = null;
-                return reached;
+                return Follow(reached, parts.Skip(n), out why);
             }
             why = "no component type named '" + parts[0] + "'";
             return null;
@@ -644,10 +637,21 @@ namespace Player
         /// (`ratingButtons[2]`: the song filter's third star, which its button hands to the handler it is wired to).</summary>
         static object ControlAt(object owner, Type type, string path)
         {
-            object reached = owner;
-            foreach (string name in path.Trim().Split('.'))
-                if (reached != null) reached = Member(reached, name, out string _);
+            object reached = Follow(owner, path.Trim().Split('.'), out string _);
             return type.IsInstanceOfType(reached) ? reached : null;
+        }
+
+        /// <summary>The object a chain of members (fields, properties, components: Member) reaches from the one given; null,
+        /// with why, where a link is missing.</summary>
+        static object Follow(object reached, IEnumerable<string> names, out string why)
+        {
+            why = null;
+            foreach (string name in names)
+            {
+                reached = Member(reached, name, out why);
+                if (reached == null) return null;
+            }
+            return reached;
         }
 
         /// <summary>The user's tap on a control handed to a handler (pointer down, then up), before the handler runs.</summary>

@@ -250,8 +250,9 @@ namespace GameServer
             Dictionary<string, JsonObject> versions;
             if (!store.Syllabi.TryGetValue(instrument, out versions) || !(versions[MainVersion]["missions"] is JsonObject missions) || missions.Count == 0)
                 return new JsonArray(new JsonArray());
-            var saved = user.Progress(instrument)["tasks"] as JsonObject ?? new JsonObject();
-            var songs = user.Progress(instrument)["songs"] as JsonObject ?? new JsonObject();
+            JsonObject syllabusData = user.Progress(instrument);
+            var saved = syllabusData["tasks"] as JsonObject ?? new JsonObject();
+            var songs = syllabusData["songs"] as JsonObject ?? new JsonObject();
             var unlockedByOthers = missions.SelectMany(m => (m.Value["unlocks"] as JsonArray ?? new JsonArray()).Select(u => (string)u)).ToHashSet();
             var roots = missions.Where(m => !unlockedByOthers.Contains(m.Key)).Select(m => m.Key).ToList();
             if (roots.Count == 0) roots.Add(missions.First().Key);

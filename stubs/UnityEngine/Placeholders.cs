@@ -495,8 +495,11 @@ namespace UnityEngine
             if (!ReferenceEquals(component, null))
                 foreach (FieldInfo g in Cloner.SerializedFields(component.GetType()))
                     if (ReferenceEquals(text, null) && g.FieldType == typeof(UI.Text)) text = g.GetValue(component) as UI.Text;
-            UI.Text[] below = go.GetComponentsInChildren<UI.Text>(true);
-            if (ReferenceEquals(text, null)) text = below.Length > 0 ? below[0] : NewGameObject("Text", go.transform, go.notInScene).AddComponent<UI.Text>();
+            if (ReferenceEquals(text, null))
+            {
+                UI.Text[] below = go.GetComponentsInChildren<UI.Text>(true);
+                text = below.Length > 0 ? below[0] : NewGameObject("Text", go.transform, go.notInScene).AddComponent<UI.Text>();
+            }
             text.text = label;
         }
 

@@ -669,7 +669,7 @@ namespace Drasaren.WelEvaluator
             bool windowPassed;
             if (SelectedInstrument == Instrument.Voice)
             {
-                if (voiceEvaluator == null || lastEvalFrameId < 0)
+                if (lastEvalFrameId < 0)
                     return;
                 windowPassed = songTime > evaluatorEvent.OnsetTime + evalTimeTolerance
                     + TimeExtensions.Min(evaluatorEvent.Duration, ScoreState.voiceNoteEvalWindowCap);
