@@ -70,7 +70,10 @@ public class DevMenuJobTests : JobRun
         List<List<string>> screens = Screens();
         NoException();
         Assert.Contains("    shows: \"Breathing\"", screens[0]);
-        Assert.Contains(screens[6], l => l.Contains("warmup{0}.mp4\" at 1.5 s"));
+        // The lesson's video plays inside the option's event (1-2 s); its time is the real time the frames took.
+        string video = Assert.Single(screens[6], l => l.Contains("warmup{0}.mp4\" at "));
+        double at = double.Parse(video.Split(" at ")[1].Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture);
+        Assert.InRange(at, 1.0, 2.0);
         Assert.Contains("    shows: \"Sing along\"", screens[6]);
         Assert.Contains("    shows: \"Open A\"", screens[7]);
         var lesson = JsonConvert.DeserializeObject<InteractiveVideoMetaData>(File.ReadAllText(Path.Combine(desktop, "first-lesson.json")));
