@@ -97,7 +97,8 @@ namespace Player
         /// StudentManager.AvailableInstruments) and its work options, paired by index with the values it sends (workOptions);
         /// the onboarding's song choice, a song item for each genre it can show (OnboardingSongMenuPage.GenresForView), which
         /// it fills in order and hides the rest of; the song filter's rating stars, one a star (RatingFilters counts a star by
-        /// its place in the list; its text ends at "5 stars").
+        /// its place in the list; its text ends at "5 stars"); the rating form's stars, one a star (RatingButtons: a star's
+        /// place in the list is the rating it gives).
         /// </summary>
         public static readonly Dictionary<string, string[]> PrefabItems = new Dictionary<string, string[]>
         {
@@ -107,6 +108,7 @@ namespace Player
             { "TeacherEnrollmentForm.WorkOptions", new[] { "Music school", "School", "Private teacher", "Other" } },
             { "OnboardingSongMenuPage.items", new string[4] },
             { "RatingFilters.ratingButtons", new string[5] },
+            { "RatingButtons.ratingButtons", new string[5] },
         };
 
         /// <summary>
