@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Xunit;
 
 // A new song's backing track as a user gives it (Player/steps/backing-track.txt): the game started as the Player starts
@@ -7,11 +9,13 @@ using Xunit;
 public class BackingTrackJobTests : JobRun
 {
     // Job: the editor's backing-track options open the link page; no link is refused by its check, the link of a song's
-    // audio on the server becomes the song's backing track (its length read from the audio), and the chord analysis the
-    // server does not serve is reported. "Detect chords" reaches the editor: it asks first, then waits for the analysis.
+    // audio on the server (here the steps' four chords, C, G, Am and F, two seconds each) becomes the song's backing track
+    // (its length read from the audio), analysed on the device with no error; "Detect chords" (asked first) places the
+    // chords the analysis estimated, at the times they change.
     [Fact]
     public void ALinkedBackingTrackIsLoadedIntoANewSong()
     {
+        server.Store.FindSong("guitar-open-a").Audio = File.ReadAllBytes(StepsFile("backing-track-chords.wav"));
         Onboarded("tracy", email: "track@example.com");
         Start();
         Do(LogIn("track@example.com"));
@@ -36,8 +40,6 @@ type BackingTrackMenuPage.SubmitBackgroundTrackUrlField " + server.Address + @"/
 press BackingTrackMenuPage.HandleSubmitUrlButtonOnClick
 frames 120
 screen
-key Escape
-frames 20
 tap EditorTopBar.backingTrackOptionsButton
 frames 10
 tap BackingTrackPopup.transcribeButton
@@ -50,11 +52,12 @@ screen");
 
         Assert.Equal("BackingTrackMenuPage", Top(screens[0]));
         Assert.Contains("    Message: text \"Invalid URL\"", screens[1]);
-        Assert.Contains("    Message: text \"Failed to analyze audio. Some of the SongCreator features are not available.\"", screens[2]);
+        Assert.DoesNotContain("  GenericErrorPopup", screens[2]);
         Assert.Contains("    backingTrackHelperButton: button not active", screens[2]);
-        Assert.Equal(1.0, EditorUICanvas.CurrentBackingTrack.Duration.TotalSeconds, 2);
+        Assert.Equal(8.0, EditorUICanvas.CurrentBackingTrack.Duration.TotalSeconds, 2);
         Assert.Contains("    title: text \"Detect chords\"", screens[3]);
-        Assert.Contains("    LoadingText: text \"Processing...\"", screens[4]);
+        Assert.Equal(new[] { "C", "G", "AMinor", "F" }, screens[4].SkipWhile(l => l != "  TabEditorCanvas (no MenuManager page)").Where(l => l.StartsWith("    shows: ")).Take(4).Select(l => l.Split('"')[1]));
+        Assert.Equal(new[] { 0.0, 2, 4, 6 }, EditorUICanvas.Instance.AudioAnalysisData.Chords.Select(c => System.Math.Round(c.Position.Start.TotalSeconds)));
         NoException();
     }
 }

@@ -5,13 +5,13 @@ using Privaren.Analysis;
 using UniRx;
 
 /// <summary>
-/// The server's analysis of a song creator backing track: its length, rough waveform, onsets,
-/// chroma and chord estimates. AnalyzeAsync asks the server for the analysis of an audio link
-/// (through the kept ApiRequest): a 202 answer means the server has queued it (the result comes
-/// later, as a notification), any other success means it was found. The waveform, onset, chroma
-/// and chord files are the server's; this answer names none, so a found analysis carries only its
-/// id and the editor's automatic tools stay off. No server, or a failed request, ends the stream
-/// in an error (the editor says the analysis failed).
+/// The analysis of a song creator backing track: its length, rough waveform, onsets, chroma and
+/// chord estimates. AnalyzeAsync asks the server for the analysis of a YouTube link (through the
+/// kept ApiRequest): a 202 answer means the server has queued it (the result comes later, as a
+/// notification), any other success means it was found; that answer names only the analysis id.
+/// Any other link is the audio that the backing track loader holds: it is analysed on the device
+/// in one pass and found, with no metadata. A failed request or load ends the stream in an error
+/// (the editor says the analysis failed).
 /// </summary>
 public class BackingTrackAnalysisData
 {
@@ -52,6 +52,23 @@ public class BackingTrackAnalysisData
         {
             return Observable.Throw<AnalysisResponse>(new InvalidOperationException("The audio link's type is not supported"));
         }
+        if (link.AudioUrlType != SongAudioLink.AudioLinkType.YouTube)
+        {
+            // The loader hands out another reference to the track it already holds; it is held
+            // only while the analysis runs.
+            return cYZcICe.RJdEEJf(link, null, null, null).Select(loaded =>
+            {
+                using (loaded)
+                {
+                    var song = loaded.Target as Mp3Song;
+                    return new AnalysisResponse
+                    {
+                        AnalysisData = song == null ? null : AnalyzeAudioFile(song.AudioFile),
+                        Status = AnalysisStatus.Found
+                    };
+                }
+            });
+        }
 
         var result = new AsyncSubject<AnalysisResponse>();
         var request = new ApiRequest(AnalysisResource, BestHTTP.HTTPMethods.Post);
@@ -83,5 +100,64 @@ public class BackingTrackAnalysisData
             result.OnCompleted();
         });
         return result;
+    }
+
+    /// <summary>
+    /// Analyses the whole file in one pass with all processors together, on a copy of the file
+    /// opened again, so the track's own play position stays. The length comes from the file.
+    /// </summary>
+    private static BackingTrackAnalysisData AnalyzeAudioFile(NativeAudioFile playedFile)
+    {
+        using (var audioFile = (NativeAudioFile)playedFile.Clone())
+        {
+            // The sampler's frame is the waveform's frame: one peak a block of 256.
+            var peaks = new List<float>();
+            var roughWaveformSampler = new RoughWaveformSampler(256, peak => peaks.Add(peak));
+            var chromaParameters = ChromaData.CreateParameters(audioFile.SampleRate, TimeSpan.FromSeconds(0.1));
+            var chromaData = new ChromaData(chromaParameters);
+            var chromaProcessor = new ChromaProcessor(new Drasaren.WelEvaluator.Chroma.Buffers(chromaParameters),
+                frame => chromaData.ChromaFrames.Add(frame));
+            var meterParameters = new MeterParameters(audioFile.SampleRate);
+            var onsets = new Onsets(audioFile.SampleRate, meterParameters.TFbandCount, meterParameters.TFframeSz, 2);
+            var chordEstimator = new CMJChordEstimator(new CMJChordEstimator.Parameters(audioFile.SampleRate));
+            ProcessWith(audioFile, new List<IProcessor>
+            {
+                roughWaveformSampler,
+                chromaProcessor,
+                new OnsetsProcessor(onsets),
+                new CMJChordEstimateProcessor(chordEstimator)
+            }, 256);
+            // Onsets work across the whole recording, so they are read after the last block.
+            return new BackingTrackAnalysisData
+            {
+                AnalysisLength = audioFile.Duration,
+                RoughWaveform = new RoughWaveform(audioFile.SampleRate, 256, peaks.ToArray()),
+                Onsets = onsets.ProcessAcrossTime(),
+                ChromaData = chromaData,
+                Chords = chordEstimator.GetChordEstimates()
+            };
+        }
+    }
+
+    /// <summary>
+    /// The file read from its start in blocks of blockSize; each block, its two channels mixed,
+    /// is handed to every processor.
+    /// </summary>
+    private static void ProcessWith(NativeAudioFile audioFile, List<IProcessor> processors, int blockSize)
+    {
+        var left = new float[blockSize];
+        var right = new float[blockSize];
+        int count;
+        while ((count = audioFile.Read(left, 0, right, 0, blockSize)) > 0)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                left[i] = (left[i] + right[i]) * 0.5f;
+            }
+            foreach (var processor in processors)
+            {
+                processor.Process(left, 0, count);
+            }
+        }
     }
 }
