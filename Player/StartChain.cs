@@ -86,6 +86,10 @@ namespace Player
             // refuse (TeachersList, its rows TeacherRow), is the expandable row that the invitation's link expands
             // (InvitePath: ProfileSettingsMenuPage.TeachersList); it hides itself while the player has no teacher.
             { "ProfileSettingsMenuPage", new[] { "ProfileSettingsMenuPage.teachersList:TeachersList" } },
+            // The new home screen's items: the item prefab its rows hold (HomeContentRow.itemPrefab), cloned with a plain
+            // Instantiate, carries Zenject's ZenAutoInjecter, which injects each item as it wakes (HomeContentItem takes the
+            // shop it opens for a locked song by [Inject] alone).
+            { "NewHomeMenuPage", new[] { "NewHomeMenuPage.contentRowPrefab.itemPrefab:Zenject.ZenAutoInjecter" } },
         };
 
         /// <summary>
@@ -418,7 +422,8 @@ namespace Player
                 if (prefab == null || !PageParts.TryGetValue(prefab.GetType().Name, out parts)) continue;
                 foreach (string name in parts)
                 {
-                    // "Part.field:Type": the Type on the object that another part's (or the page's own) field holds.
+                    // "Part.field:Type": the Type on the object that another part's (or the page's own) field holds (a chain of
+                    // fields: of the prefab that field holds); a library's Type by its full name.
                     string[] onField = name.Split(':');
                     foreach (Type part in Find(new[] { onField[onField.Length - 1] }))
                     {
@@ -426,8 +431,9 @@ namespace Player
                         if (onField.Length == 2)
                         {
                             string[] partAndField = onField[0].Split('.');
-                            Component holder = prefab.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(b => b.GetType().Name == partAndField[0]);
-                            object held = holder == null ? null : holder.GetType().GetField(partAndField[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(holder);
+                            object held = prefab.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(b => b.GetType().Name == partAndField[0]);
+                            foreach (string field in partAndField.Skip(1))
+                                held = held == null ? null : held.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(held);
                             on = held as GameObject ?? (held as Component)?.gameObject;
                         }
                         EngineLoop.AddPrefabPart(prefab.gameObject, part, on);
@@ -555,7 +561,7 @@ namespace Player
             var found = new List<Type>();
             foreach (string name in names)
             {
-                Type type = game.GetType(name);
+                Type type = game.GetType(name) ?? typeof(Context).Assembly.GetType(name);
                 if (type == null)
                 {
                     if (!Missing.Contains(name)) Missing.Add(name);

@@ -25,7 +25,7 @@ frames 60
 screen";
 
     // Job: with the daily lesson and the new home screen on, a home link opens the new home screen with the server's
-    // home rows; on the voice it opens the voice's home.
+    // home rows, whose Premium song opens the shop; on the voice it opens the voice's home.
     [Fact]
     public void AHomeLinkOpensTheNewHomeScreenAndTheVoicesHome()
     {
@@ -36,6 +36,10 @@ screen";
 link privaren://home
 frames 60
 screen
+press HomeContentItem[Open D].button
+frames 30
+screen
+key Escape
 press TopMenuButton[Settings].OnClicked
 press BottomMenuButton[Game].OnClicked
 press GameSettingsMenuPage.SelectInstrument Voice
@@ -46,8 +50,9 @@ screen");
         Assert.Equal("NewHomeMenuPage", Top(screens[0]));
         Assert.Contains("    shows: \"Start here\"", screens[0]);
         Assert.Contains("    shows: \"Welcome\"", screens[0]);
-        Assert.Equal("HomeVoiceMenuPage", Top(screens[1]));
-        Assert.Contains(screens[1], l => l.Contains("Headline: text \"Hi ann!"));
+        Assert.Equal("ShopMenuPage", Top(screens[1]));
+        Assert.Equal("HomeVoiceMenuPage", Top(screens[2]));
+        Assert.Contains(screens[2], l => l.Contains("Headline: text \"Hi ann!"));
         NoException();
     }
 
