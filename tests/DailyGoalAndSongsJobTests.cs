@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Xunit;
 
-// The daily goal reached, the top search, a song's details and an own collection deleted, as a user reaches them: the
-// Player's start chain and input, the game's server stand-in in-process (its daily goal of ten stars) and, for the
-// song played, the input device playing Player/steps/play-guitar-open-a.wav.
+// The daily goal reached, an older account's activity graph, the top search, a song's details and an own collection
+// deleted, as a user reaches them: the Player's start chain and input, the game's server stand-in in-process (its
+// daily goal of ten stars) and, for the song played, the input device playing Player/steps/play-guitar-open-a.wav.
 [Collection("Engine")]
 public class DailyGoalAndSongsJobTests : JobRun
 {
@@ -32,6 +33,22 @@ public class DailyGoalAndSongsJobTests : JobRun
         Assert.Contains("    shows: \"12\"", output);
         Do("key Escape\nframes 10");
         Assert.True(MenuPage<RatingMenuPage>.IsTopmost());
+    }
+
+    // Job: the seed account "ada", made nine weeks before and active five and six weeks back, pulls her activity graph
+    // left: the graph loads the weeks before the four it opened with and shows the last of their days.
+    [Fact]
+    public void AnOlderAccountsActivityGraphPulledLeftShowsItsOlderWeeks()
+    {
+        server.Store.AddSeedAccounts(Path.Combine(AppContext.BaseDirectory, "data"));
+        DateTime today = DateTime.Now.Date;
+        DateTime lastOlderDay = today.AddDays(-(((int)today.DayOfWeek + 6) % 7) - 22);
+        Start();
+        Do(File.ReadAllText(StepsFile("older-activity.txt")).TrimEnd());
+        List<List<string>> screens = Screens();
+        Assert.Contains("    shows: \"This week\"", screens[0]);
+        Assert.Contains("    shows: \"<b>" + lastOlderDay.ToString("MMM d") + "</b> – <b>" + lastOlderDay.AddDays(1).ToString("MMM d") + "</b>\"", screens[1]);
+        NoException();
     }
 
     // Job: the link to the songs in a singer's range (privaren://songs/voiceDiscover, which the voice home offers)

@@ -31,9 +31,10 @@ public abstract class JobRun : IDisposable
         EngineLoop.Reset();
         Forget();
         // What the game keeps for the process, which a fresh launch has not: an earlier test's songs (linked to its
-        // server, gone), the Songs tab's page, the instrument an earlier account chose and an onboarding or a mini game
-        // left half done.
+        // server, gone), its account's activity, the Songs tab's page, the instrument an earlier account chose and an
+        // onboarding or a mini game left half done.
         SongDataCache.Clear();
+        ProfileActivityRepository.Reset();
         SongMenuPage.CurrentPage = SongPageType.Home;
         ExerciseDataLoader.ClearExerciseCache();
         typeof(OnboardingManager).GetProperty("InOnboardingMode").SetValue(null, false);

@@ -129,9 +129,9 @@ namespace GameServer
 
         /// <summary>
         /// The accounts made for a run (data/users.json), as each one's earlier use left it: its instrument and
-        /// onboarding, its subscription as the payment provider last reported it, its syllabus progress, its
-        /// notifications, its enrolment as a teacher, its teacher. The server's start adds them; a test's store has only the
-        /// accounts the test makes.
+        /// onboarding, its age and the time it played, its subscription as the payment provider last reported it, its
+        /// syllabus progress, its notifications, its enrolment as a teacher, its teacher. The server's start adds them; a
+        /// test's store has only the accounts the test makes.
         /// </summary>
         public void AddSeedAccounts(string folder)
         {
@@ -156,6 +156,11 @@ namespace GameServer
                 // A student who accepted a teacher's invitation earlier (the teacher: an account above, by username).
                 if (u["teacher"] != null)
                     Invites.Add(new Invite { Code = NewId(), TeacherUserId = FindByEmailOrUsername((string)u["teacher"]).Id, StudentUserId = user.Id, Instrument = user.LastInstrument, Accepted = true });
+                // An older account: made that many days before the server's start, with the seconds it played on its
+                // instrument on days of its own since (days_ago), which its activity calendar counts.
+                user.Created = DateTime.UtcNow.AddDays(-((int?)u["created_days_ago"] ?? 0));
+                foreach (JsonObject p in (JsonArray)u["played"] ?? new JsonArray())
+                    user.PlayTimes.Add(new PlayTime { Day = DateTime.UtcNow.Date.AddDays(-(int)p["days_ago"]), Instrument = user.LastInstrument, Seconds = (int)p["seconds"] });
                 foreach (JsonObject n in (JsonArray)u["notifications"] ?? new JsonArray())
                     Notify(user, (string)n["type"], (JsonObject)Views.Copy(n["data"]));
             }
