@@ -18,9 +18,9 @@ public class TeachersJobTests : JobRun
         return teacher;
     }
 
-    void Student(GameServer.User teacher, GameServer.User student, bool accepted = true)
+    void Student(GameServer.User teacher, GameServer.User student, bool accepted = true, string instrument = "guitar")
     {
-        server.Store.Invites.Add(new GameServer.Invite { Code = server.Store.NewId(), TeacherUserId = teacher.Id, StudentUserId = student.Id, Instrument = "guitar", Accepted = accepted });
+        server.Store.Invites.Add(new GameServer.Invite { Code = server.Store.NewId(), TeacherUserId = teacher.Id, StudentUserId = student.Id, Instrument = instrument, Accepted = accepted });
     }
 
     // Job: a teacher gives his student homework: from the student's row menu a song three times; on the student's page
@@ -67,6 +67,22 @@ frames 30");
         Assert.Contains("    shows: \"A tour\"", screens[0]);
         Assert.Equal(new[] { "play_song 3 guitar-open-a", "master_mission 0 start", "collect_stars 100 " },
             server.Store.Assignments.Select(a => a.Kind + " " + (a.Times + a.Stars) + " " + (a.SongId ?? a.MissionId)));
+        NoException();
+    }
+
+    // Job: a teacher switches his student's page to the student's other instrument (the page's bass button, the
+    // selector's last): the page lists the bass's missions at once.
+    [Fact]
+    public void TheStudentsPageShowsTheInstrumentItsTeacherSwitchedTo()
+    {
+        GameServer.User stu = Onboarded("stu"), tom = Teacher("tom");
+        Student(tom, stu);
+        Student(tom, stu, instrument: "bass");
+        List<List<string>> screens = Run("tom", "press TopMenuButton[Edu].OnClicked\nframes 60\npress StudentListItem[stu].OnClicked\nframes 60\n"
+            + "screen\npress StudentInstrumentButton.OnClick\nframes 60\nscreen");
+        Assert.Contains("    shows: \"First notes\"", screens[0]);
+        Assert.Equal("StudentSyllabusMenuPage", Top(screens[1]));
+        Assert.Contains("    shows: \"First grooves\"", screens[1]);
         NoException();
     }
 

@@ -56,6 +56,7 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 	{
 		base.RegisterSingleton();
 		ProfileManager.OnProfileUpdated += ProfileManager_OnProfileUpdated;
+		StudentManager.OnStudentProfileUpdated += StudentManager_OnStudentProfileUpdated;
 	}
 
 	public void Start()
@@ -66,6 +67,7 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 	public void OnDestroy()
 	{
 		ProfileManager.OnProfileUpdated -= ProfileManager_OnProfileUpdated;
+		StudentManager.OnStudentProfileUpdated -= StudentManager_OnStudentProfileUpdated;
 		SocialService.IncomingNotificationsEvent -= OnIncomingNotification;
 		base.UnregisterSingleton();
 	}
@@ -78,6 +80,16 @@ public class TeacherProfileManager : SingletonBehaviour<TeacherProfileManager>
 		if (this.OnProfileUpdated != null)
 		{
 			this.OnProfileUpdated();
+		}
+	}
+
+	// A student's profile that StudentManager fetched (his instrument switched, homework given) reaches this one's
+	// listeners too (the student's page).
+	private void StudentManager_OnStudentProfileUpdated(Student data)
+	{
+		if (this.OnStudentProfileUpdated != null)
+		{
+			this.OnStudentProfileUpdated(data);
 		}
 	}
 

@@ -153,9 +153,11 @@ namespace GameServer
                 // A teacher enrolled earlier (POST /teacher): the teacher id and profile the enrolment made.
                 user.TeacherProfile = (JsonObject)Views.Copy(u["teacher_profile"]);
                 if (user.TeacherProfile != null) { user.TeacherId = NewId(); user.ClaimsTeacher = "yes"; }
-                // A student who accepted a teacher's invitation earlier (the teacher: an account above, by username).
+                // A student who accepted a teacher's invitations earlier (the teacher: an account above, by username):
+                // one an instrument he is taught, the first his current (his own instrument where none are named).
                 if (u["teacher"] != null)
-                    Invites.Add(new Invite { Code = NewId(), TeacherUserId = FindByEmailOrUsername((string)u["teacher"]).Id, StudentUserId = user.Id, Instrument = user.LastInstrument, Accepted = true });
+                    foreach (var taught in (JsonArray)u["taught"] ?? new JsonArray(user.LastInstrument))
+                        Invites.Add(new Invite { Code = NewId(), TeacherUserId = FindByEmailOrUsername((string)u["teacher"]).Id, StudentUserId = user.Id, Instrument = (string)taught, Accepted = true });
                 foreach (JsonObject n in (JsonArray)u["notifications"] ?? new JsonArray())
                     Notify(user, (string)n["type"], (JsonObject)Views.Copy(n["data"]));
             }
