@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
-// The daily goal reached, the top search, a song's details and an own collection deleted, as a user reaches them: the
-// Player's start chain and input, the game's server stand-in in-process (its daily goal of ten stars) and, for the
-// song played, the input device playing Player/steps/play-guitar-open-a.wav.
+// The daily goal reached, the top search, a song's details and an own collection renamed and deleted, as a user reaches
+// them: the Player's start chain and input, the game's server stand-in in-process (its daily goal of ten stars) and,
+// for the song played, the input device playing Player/steps/play-guitar-open-a.wav.
 [Collection("Engine")]
 public class DailyGoalAndSongsJobTests : JobRun
 {
@@ -66,10 +66,8 @@ public class DailyGoalAndSongsJobTests : JobRun
         Assert.True(MenuPage<SongOverviewMenuPage>.IsTopmost());
     }
 
-    // Job: the player's own collection, its menu (CollectionContextPopup): delete, "No" keeps it; delete, "Yes": the
-    // server deletes it, the collection page closes and the My tab no longer lists it.
-    [Fact]
-    public void AnOwnCollectionIsDeletedFromItsMenuOnlyWhenConfirmed()
+    // The player's own collection "Warm-ups"; logged in: the My tab, the collection, its menu (CollectionContextPopup).
+    void OpenOwnCollectionsMenu()
     {
         GameServer.User col = Onboarded("col");
         server.Store.Collections.Add(new GameServer.Collection { Id = "5eed0000000000000000c011", Title = "Warm-ups", Description = "The open strings", Instrument = "guitar", Owner = col.Id, Public = true, Created = DateTime.UtcNow, Items = { "guitar-open-e" } });
@@ -80,7 +78,16 @@ public class DailyGoalAndSongsJobTests : JobRun
         if (MenuPage<SongsGuideMenuPage>.Visible.Value) Do("press SongsGuideMenuPage.HandleNoTourClick\nframes 20");
         Do("press SongsMenuBar.OnSongPageToggle\nframes 90\npress CollectionGridItem[Warm-ups].button");
         FramesUntil(() => MenuPage<CollectionMenuPage>.IsTopmost());
-        Do("press CollectionMenuPage.OnMoreClicked\nframes 20\npress CollectionContextPopup.OnDeleteClicked\nframes 10\npress GenericChoicePopup.OnButtonClicked 1\nframes 20");
+        Do("press CollectionMenuPage.OnMoreClicked\nframes 20");
+    }
+
+    // Job: the player's own collection, its menu: delete, "No" keeps it; delete, "Yes": the server deletes it, the
+    // collection page closes and the My tab no longer lists it.
+    [Fact]
+    public void AnOwnCollectionIsDeletedFromItsMenuOnlyWhenConfirmed()
+    {
+        OpenOwnCollectionsMenu();
+        Do("press CollectionContextPopup.OnDeleteClicked\nframes 10\npress GenericChoicePopup.OnButtonClicked 1\nframes 20");
         Assert.True(MenuPage<CollectionContextPopup>.IsTopmost());
         Assert.Contains(server.Store.Collections, c => c.Title == "Warm-ups");
         Do("press CollectionContextPopup.OnDeleteClicked\nframes 10\npress GenericChoicePopup.OnButtonClicked 0");
@@ -90,5 +97,21 @@ public class DailyGoalAndSongsJobTests : JobRun
         List<string> my = Screens().Last();
         Assert.Contains("    shows: \"My Collections\"", my);
         Assert.DoesNotContain("    shows: \"Warm-ups\"", my);
+    }
+
+    // Job: the player's own collection renamed from its menu (EditCollectionPage): when the success note's OK closes,
+    // the My tab lists it by its new name alone.
+    [Fact]
+    public void ARenamedCollectionIsListedByItsNewName()
+    {
+        OpenOwnCollectionsMenu();
+        Do("press CollectionContextPopup.OnRenameClicked\nframes 20\ntype EditCollectionPage.nameInput Daily warm-ups\npress EditCollectionPage.OnSaveButtonClicked");
+        FramesUntil(() => MenuPage<GenericChoicePopup>.IsTopmost());
+        Do("press GenericChoicePopup.OnButtonClicked 0\nframes 60\nscreen");
+        List<string> my = Screens().Last();
+        Assert.Contains("    shows: \"Daily warm-ups\"", my);
+        Assert.DoesNotContain("    shows: \"Warm-ups\"", my);
+        Assert.DoesNotContain("Coroutine couldn't be started", errors.ToString());
+        NoException();
     }
 }

@@ -72,10 +72,10 @@ public class CollectionsList : MonoBehaviour {
         this.HasLoadedCollections = false;
 
         //Destroy all instantiated collection grids
-        foreach (var grid in transform.GetComponentsInChildren<CollectionGrid>()) {
+        foreach (var grid in transform.GetComponentsInChildren<CollectionGrid>(true)) {
             Destroy(grid.gameObject);
         }
-        foreach (var featured in transform.GetComponentsInChildren<CollectionFeatured>()) {
+        foreach (var featured in transform.GetComponentsInChildren<CollectionFeatured>(true)) {
             Destroy(featured.gameObject);
         }
 

@@ -314,7 +314,7 @@ public abstract class PagedListView<TView, TModel> : MonoBehaviour where TView :
     public virtual void Reload()
     {
         // Depending on if this view is currently displayed we need to either wait for pendling UI transitions or react immediately
-        if (gameObject.activeSelf)
+        if (gameObject.activeInHierarchy)
         {
             // Cancels a reload still waiting on the hide animation so only the latest one runs.
             StopAllCoroutines();
