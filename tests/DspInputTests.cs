@@ -141,14 +141,14 @@ public class DspInputTests : IDisposable
         }
     }
 
-    // Job: a WAV of a C major chord (C4 E4 G4, from 0.5 s) read as the game reads audio files is estimated
-    // as one C major chord through the chord estimator and its frame processor; the silence before it is
-    // no chord.
+    // Job: a 44.1 kHz WAV of a low D major chord (D3 F#3 A3, from 0.5 s) read at 48 kHz as the editor's loader
+    // reads it is estimated as one D major chord through the chord estimator and its frame processor (its low
+    // notes fall between the spectrum's bins); the silence before it is no chord.
     [Fact]
-    public void ChordOfAWavIsEstimatedAsCMajor()
+    public void ChordOfAWavIsEstimatedAsDMajor()
     {
-        const int rate = 44100;
-        string wav = Wav(Pluck(rate, 3, 0.5, 261.63, 329.63, 392.00), rate);
+        const int rate = 48000;
+        string wav = Wav(Pluck(44100, 3, 0.5, 146.83, 185.00, 220.00), 44100);
         var left = new float[rate * 3];
         var right = new float[rate * 3];
         int read;
@@ -163,7 +163,7 @@ public class DspInputTests : IDisposable
             var chords = estimator.GetChordEstimates();
 
             var chord = Assert.Single(chords);
-            Assert.Equal(Step.C, chord.Harmony.GetSingleRoot().RootStep.Value);
+            Assert.Equal(Step.D, chord.Harmony.GetSingleRoot().RootStep.Value);
             Assert.Equal(0m, chord.Harmony.GetSingleRoot().RootAlter.Value);
             Assert.Equal(KindValue.Major, chord.Harmony.GetSingleKindValue());
             Assert.InRange(chord.Position.Start.TotalSeconds, 0.35, 0.55);

@@ -19,18 +19,18 @@ public class EditorToolsAndBassTunerJobTests : JobRun
     }
 
     // Job: the editor's tools (Player/steps/editor-tools.txt as the Player runs it): a chord dragged over three strings
-    // named in the chord pop-up, a note tapped at the zoom chosen, the grid's pop-up, fill refused without a backing
-    // track, a bar's removal refused (four bars at least) and a bar inserted, the song saved: the server keeps it all;
-    // nothing throws (the score the editor exports while the chord pop-up is open included).
+    // named in the chord pop-up (its root's sharp shown), a note tapped at the zoom chosen, the grid's pop-up, fill
+    // refused without a backing track, a bar's removal refused (four bars at least) and a bar inserted, the song saved:
+    // the server keeps it all; nothing throws (the score the editor exports while the chord pop-up is open included).
     [Fact]
     public void AChordANoteAtTheZoomAndAFifthBarAreSaved()
     {
         string steps = File.ReadAllText(StepsPath("editor-tools.txt")).TrimEnd();
         List<List<string>> screens = Run(LogIn("cora@example.com") + steps.Substring(steps.IndexOf("press TopMenuButton[Songs]")));
         NoException();
-        Assert.Contains("    shows: \"GMinor\"", screens[1]);
+        Assert.Contains("    shows: \"F#Minor\"", screens[1]);
         Assert.Contains("    shows: \"7\"", screens[2]);
-        Assert.Contains("    shows: \"GMinor\"", screens[2]);
+        Assert.Contains("    shows: \"F#Minor\"", screens[2]);
         Assert.Contains("    GridDivisionPopup:", screens[3]);
         Assert.Contains("ActionButton.Button is not active or not interactable: nothing happens", output);
         Assert.Contains("      removeText: text \"Remove 1 bar\"", screens[4]);
@@ -40,7 +40,8 @@ public class EditorToolsAndBassTunerJobTests : JobRun
             PrivarenMusicXmlParser.GetXmlDocumentFromXmlBytes(MusicScore.Utilities.ExtractMusicXmlFromCompressedMxl(saved.File))).Parts[0]);
         Assert.Equal(5, tab.TabMeasures.Count);
         TabEvent chord = tab.TabEvents.Single(e => e.OnsetTick == 0);
-        Assert.Equal(Step.G, chord.Frets.Harmony.RootPitch.Step);
+        Assert.Equal(Step.F, chord.Frets.Harmony.RootPitch.Step);
+        Assert.Equal(1m, chord.Frets.Harmony.RootPitch.Alter);
         Assert.Equal(KindValue.Minor, chord.Frets.Harmony.ChordType);
         TabEvent note = tab.TabEvents.Single(e => e.OnsetTick != 0);
         Assert.Equal(1, note.OnsetTick / tab.TicksPerQuarter);

@@ -163,7 +163,7 @@ public class EditorTabEvent : MonoBehaviour
         SetType(EventType.Chord);
         ApplyBackgroundColor();
         if (label != null)
-            label.text = RootPitch != null ? RootPitch.Step + ChordSuffix(ChordType) : string.Empty;
+            label.text = RootPitch != null ? RootPitch.GetNoteName(false) + ChordSuffix(ChordType) : string.Empty;
         if (changed)
             NotifyModified();
     }

@@ -4,7 +4,7 @@
  *   bands spaced evenly in log frequency from 40 Hz; OnsetsInit's second argument is the band count the
  *   meter tracker reads, its fourth the envelope values per hop (between two frames' values the mean);
  *   the envelope's peaks are the onsets. A stored envelope is read back as stored.
- * - Chord estimation (CMJChordEstimator): a 12-bin chroma per frame from the FFT, matched against the
+ * - Chord estimation (CMJChordEstimator): a 12-bin chroma per frame from the FFT's peaks, matched against the
  *   major and minor triad templates (cosine); frames under a level are "no chord"; the chord sequence is
  *   the best path (Viterbi) where a change costs the chord-to-rest and rest-to-chord likelihoods and
  *   matching counts profileVsTransitionWeight; runs of one chord are the estimates, rests are left out.
@@ -51,23 +51,31 @@ static float power_spectrum(const float *x, int n, double *power)
     return n > 0 ? (float)sqrt(sum / n) : 0;
 }
 
-/* The chroma (C first) of n samples: the spectrum's power from 55 Hz to 5 kHz, each bin to the pitch
- * class nearest its frequency; the square roots normalised to a peak of one (zeros for silence).
- * Returns the frame's RMS. */
+/* The chroma (C first) of n samples: the spectrum's peaks from 55 Hz to 5 kHz, each at its frequency refined from
+ * its two neighbours' levels (a parabola through the three log powers), its magnitude to the pitch class nearest
+ * that frequency; normalised to a peak of one (zeros for silence). A peak counts where the parabola curves as a
+ * tone's lobe under the Hann window does (by more than one); the wide lobe of a sound that starts late in the frame
+ * does not. A frame whose sound lies at its edge (the window keeps under a tenth of its mean square, where a steady
+ * sound keeps 3/8), as a loud chord starting in its last part, has zeros. Returns the frame's RMS. */
 static float frame_chroma(const float *x, int n, double rate, float chroma[12])
 {
-    double *power = malloc((n / 2 + 1) * sizeof(double)), sums[12] = {0}, peak = 0;
+    double *power = malloc((n / 2 + 1) * sizeof(double)), sums[12] = {0}, peak = 0, windowed = 0;
     float rms = power_spectrum(x, n, power);
-    for (int k = 1; k <= n / 2; ++k) {
-        double frequency = k * rate / n;
-        if (frequency >= 55 && frequency <= 5000)
-            sums[(int)lround(12 * log2(frequency / 440) + 69) % 12] += power[k];
+    for (int k = 0; k <= n / 2; ++k)
+        windowed += (k == 0 || k == n / 2 ? 1 : 2) * power[k];
+    for (int k = 2; windowed >= 0.1 * rms * rms && k < n / 2; ++k) {
+        if (power[k] <= power[k - 1] || power[k] < power[k + 1])
+            continue;
+        double left = log(power[k - 1] + DBL_MIN), middle = log(power[k] + DBL_MIN), right = log(power[k + 1] + DBL_MIN);
+        double curve = left - 2 * middle + right, frequency = (k + 0.5 * (left - right) / curve) * rate / n;
+        if (curve < -1 && frequency >= 55 && frequency <= 5000)
+            sums[(int)lround(12 * log2(frequency / 440) + 69) % 12] += sqrt(power[k]);
     }
     free(power);
     for (int c = 0; c < 12; ++c)
-        peak = sqrt(sums[c]) > peak ? sqrt(sums[c]) : peak;
+        peak = sums[c] > peak ? sums[c] : peak;
     for (int c = 0; c < 12; ++c)
-        chroma[c] = peak > 0 ? (float)(sqrt(sums[c]) / peak) : 0;
+        chroma[c] = peak > 0 ? (float)(sums[c] / peak) : 0;
     return rms;
 }
 
