@@ -372,10 +372,16 @@ namespace Drasaren.MeterTracker
             {
                 bool offlineMode = false; //We want the fast version.
 
+                bool processed;
                 if (onsets == null)
-                    Process(audio, offlineMode, FeatureCacheMode.calculateAndCacheFeatures);
+                    processed = Process(audio, offlineMode, FeatureCacheMode.calculateAndCacheFeatures);
                 else
-                    Process(onsets, offlineMode, FeatureCacheMode.calculateAndCacheFeatures);
+                    processed = Process(onsets, offlineMode, FeatureCacheMode.calculateAndCacheFeatures);
+                if (!processed)
+                {
+                    SetBeatPeriodPrior(0.55f, 0.28f);
+                    return new float[0];
+                }
 
                 int windowCount = finalPeriodEstimates.GetLength(0);
 
@@ -402,10 +408,17 @@ namespace Drasaren.MeterTracker
             {
                 bool offlineMode = true;
                 SetMaxLengthOfBackwardRunInSeconds(20);
+                bool processed;
                 if (onsets == null)
-                    Process(audio, offlineMode, FeatureCacheMode.calculateAndCacheFeatures);
+                    processed = Process(audio, offlineMode, FeatureCacheMode.calculateAndCacheFeatures);
                 else
-                    Process(onsets, offlineMode, FeatureCacheMode.calculateAndCacheFeatures);
+                    processed = Process(onsets, offlineMode, FeatureCacheMode.calculateAndCacheFeatures);
+                if (!processed)
+                {
+                    RemoveMaxLengthOfBackwardRunLimit();
+                    SetBeatPeriodPrior(0.55f, 0.28f);
+                    return new float[0];
+                }
             }
             RemoveMaxLengthOfBackwardRunLimit();
 
@@ -1263,13 +1276,13 @@ namespace Drasaren.MeterTracker
         }
 
         /// <summary>
-        /// Wrapped gaussian likelihoods of the transitions between phase hypotheses.
+        /// Log of wrapped gaussian likelihoods of the transitions between phase hypotheses.
         /// </summary>
         /// <param name="previousPhases">Phases of the previous window.</param>
         /// <param name="period">Period used to wrap the phase distance.</param>
         /// <param name="currentPhases">Phases of the current window.</param>
         /// <param name="ratioSTD">Std. dev relative to the period.</param>
-        /// <param name="output">Output likelihoods.</param>
+        /// <param name="output">Output log-likelihoods.</param>
         public void phaLogTransLikes(float[] previousPhases, float period, float[] currentPhases, float ratioSTD, ref float[,] output)
         {
             int rows = previousPhases.Length;
@@ -1295,7 +1308,7 @@ namespace Drasaren.MeterTracker
                     // Distance is made relative to the period, so ratioSTD is a fraction of a
                     // cycle and the same sigma fits slow and fast pulses.
                     float normalized = phaseDistance / period / ratioSTD;
-                    output[i, j] = Mathf.Exp(-0.5f * normalized * normalized) * prefactor;
+                    output[i, j] = -0.5f * normalized * normalized + Mathf.Log(prefactor);
                 }
             }
         }
@@ -1650,6 +1663,7 @@ namespace Drasaren.MeterTracker
 
         private void ComputeResonanceSpectrum(float[] meanResonance)
         {
+            for (int n = 0; n < fftSize; n++) fftBuffer[n] = 0;
             for (int n = 0; n < delayCount; n++)
             {
                 // Places each resonance at its delay in frames, so the FFT is over delay and peaks
