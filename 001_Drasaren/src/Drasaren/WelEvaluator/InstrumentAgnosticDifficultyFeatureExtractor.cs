@@ -93,7 +93,7 @@ namespace Drasaren.WelEvaluator
             }
 
             // True means the pitch is inside the range, despite the name.
-            isExotic = (eventPitch > lowLimit) && (eventPitch < highLimit);
+            isExotic = (eventPitch >= lowLimit) && (eventPitch <= highLimit);
             return isExotic;
         }
 
