@@ -178,9 +178,9 @@ namespace Drasaren.WelEvaluator
             var P2_h = PitchesToKeyColors(previousPitches);
             var P1_h = PitchesToKeyColors(currentPitches);
 
-            // The sum is an int divided by an int length, so the result is truncated and is 1 only
-            // when every key colour changes; otherwise it is 0.
-            squashOrStreams = P1_h.ZipWith(P2_h, (p1, p2) => p1 == p2 ? 0 : 1).Sum() / previousPitches.Length;
+            // The sum is divided by the length as a float, giving the fraction of key colours that
+            // change, from 0 to 1.
+            squashOrStreams = P1_h.ZipWith(P2_h, (p1, p2) => p1 == p2 ? 0 : 1).Sum() / (float) previousPitches.Length;
 
             return squashOrStreams;
         }
