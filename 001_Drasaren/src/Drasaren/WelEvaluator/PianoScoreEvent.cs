@@ -87,10 +87,11 @@ namespace Drasaren.WelEvaluator
                 }
             }
 
-            // For more than five pitches currNumHands stays 1 even though the pitches are always
-            // split into two arrays.
+            // For more than five pitches the pitches are always split into two arrays, so two
+            // hands are used.
             if (numPitches > 5)
             {
+                currNumHands = 2;
                 var difficultyLevels = DifficultyUtils.Diff(dynamicRanges);
 
                 if (IsRepetitiveMaxDataPoints(difficultyLevels))
