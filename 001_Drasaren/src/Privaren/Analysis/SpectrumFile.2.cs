@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace Privaren.Analysis
 {
-    public class SpectrumFile : NativeWrapper
+    public partial class SpectrumFile : NativeWrapper
     {
         /// <summary>
         /// Frees the native spectrum file when this wrapper is disposed.
