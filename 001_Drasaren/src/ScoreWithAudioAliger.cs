@@ -244,11 +244,12 @@ public static class ScoreWithAudioAligner
             }
         }
 
+        // The tracker always runs so its measure times are filled. Its half-beat times are used
+        // only when no cached file was loaded.
+        float[] trackedHalfBeatTimes = meterTracker.ExtractStabilizedHalfBeatTimes(chroma, resultOnsetDetection, priorDist, 2f, 3f, 3f, false);
         if (halfBeatTimes == null)
         {
-            // Only runs when no cached file was loaded. The meter tracker created above is still
-            // returned through the out parameter in both cases.
-            halfBeatTimes = meterTracker.ExtractStabilizedHalfBeatTimes(chroma, resultOnsetDetection, priorDist, 2f, 3f, 3f, false);
+            halfBeatTimes = trackedHalfBeatTimes;
         }
         return halfBeatTimes;
     }
@@ -632,12 +633,15 @@ public static class ScoreWithAudioAligner
   
 
     /// <summary>
-    /// Despite the name, this returns true only when the path lists exactly one file. Callers pass
-    /// a file path, which makes GetFiles throw for a non-directory path other than one that is
-    /// missing.
+    /// Despite the name, this returns true when the path is an existing file or lists exactly one
+    /// file. Callers pass a file path.
     /// </summary>
     private static bool DirectoryExists(string debugInfoFolder)
     {
+        if (System.IO.File.Exists(debugInfoFolder))
+        {
+            return true;
+        }
         string[] fileNames = null;
         try
         {
