@@ -879,7 +879,7 @@ namespace Drasaren.WelEvaluator
                     pitchCurveMidi [curveFrame] = (pitchCurveValue - expectedLag) / 7f + midiStart;
                 }
 
-                welEvent.expressions [stringId].finalPitchMidi = pitchCurveMidi [bestMatchCache_NumberEvaluatedStates];
+                welEvent.expressions [stringId].finalPitchMidi = pitchCurveMidi [lastCurveFrame];
 
                 float sureMatchWeight = 0.7f;
                 float numerator = 0.0f;
