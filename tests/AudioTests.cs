@@ -486,7 +486,7 @@ public class AudioTests : IDisposable
         LatencyManager.Init(null, TimeSpan.FromSeconds(2));
         LatencyManager.ResetEstimation();
         const int rate = 1000, frame = 64;
-        var aligner = new Drasaren.WelEvaluator.CrosstalkDataAligner(rate, frame, frame / 2 + 1);
+        var aligner = new Drasaren.WelEvaluator.CrosstalkDataAligner(rate, frame, 6);
         var salience = new Drasaren.WelEvaluator.Salience(rate, frame);
         var writeTime = TimeSpan.FromSeconds(10);
         // half a second at bin 8 (125 Hz), then half a second at bin 16 (250 Hz)

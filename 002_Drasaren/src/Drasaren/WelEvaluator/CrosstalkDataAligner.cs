@@ -138,7 +138,7 @@ namespace Drasaren.WelEvaluator
 			this.playbackSampleRate = playbackSampleRate;
 			this.frameSize = frameSize;
 
-			this.inputRingBuffer = new float[fftSizeLog2];
+			this.inputRingBuffer = new float[1 << fftSizeLog2];
 			this.InitializePlaybackBuffer();
 
 			LatencyEstimator = new LatencyEstimator(this.playbackSampleRate);
@@ -340,7 +340,7 @@ namespace Drasaren.WelEvaluator
 				// and a fixed extra offset. If no provider has been stored yet, nothing is read
 				// and success stays false.
 				var playbackTimeStamp = timestamp - (LatencyManager.RoundTripLatency + TimeExtensions.SecondsToTimeSpan(0.0348));
-				success = spectrumProvider.ReadFrame(playbackTimeStamp, salience.SpectrumBinSize, inputRingBuffer);
+				success = spectrumProvider.ReadFrame(playbackTimeStamp, salience.SpectrumBinSize, inputRingBuffer.Slice(0, basisVector.Length));
 			}
 			// The estimator is updated before the shared estimate is read below, so this frame's
 			// estimate can already affect the alignment.
@@ -400,8 +400,8 @@ namespace Drasaren.WelEvaluator
 			{
 				//accumulate exercise reference with quadratic mean
 				VectorAPI.ElementWiseSquare(basisVector, basisVector);
-				VectorAPI.ElementWiseSquare(inputRingBuffer, inputRingBuffer);
-				VectorAPI.ElementWiseAdd(inputRingBuffer, basisVector);
+				VectorAPI.ElementWiseSquare(inputRingBuffer.Slice(0, basisVector.Length), inputRingBuffer.Slice(0, basisVector.Length));
+				VectorAPI.ElementWiseAdd(inputRingBuffer.Slice(0, basisVector.Length), basisVector);
 				VectorAPI.ElementWiseSqrt(basisVector, basisVector);
 			}
 
