@@ -115,7 +115,7 @@ namespace Drasaren.WelEvaluator
             // Every channel starts at the same pointer, so the returned pointer from any channel
             // is the same; the last one is kept.
             int writePointer = PlayBufferWritePointer;
-            for (int i = 0; i < data.AudioData.Length; i++)
+            for (int i = 0; i < Math.Min(data.AudioData.Length, channelPlayBuffers.Length); i++)
             {
                 writePointer = WriteToRingBuffer(
                     data.AudioData[i], 0,
