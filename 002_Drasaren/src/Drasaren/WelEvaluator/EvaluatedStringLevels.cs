@@ -36,12 +36,16 @@ public class EvaluatedStringLevels : IAllocationFreeCloneable<EvaluatedStringLev
         EventId = evaluatedEventId;
         TotalLevel = evaluatedEvent.totalLevel;
 
-        // SingleStringIndex is set only for single-string events. Otherwise it keeps whatever
-        // value was set by an earlier update.
+        // SingleStringIndex is set only for single-string events. Otherwise it is cleared
+        // to null.
         if(evaluatedEvent.pitchedStringCount == 1)
         {
             SingleStringIndex = 
                 evaluatedEvent.FretsAndActions.GetFirstPitchedStringIndex();
+        }
+        else
+        {
+            SingleStringIndex = null;
         }
 
         Array.Copy(evaluatedEvent.normalizedStringLevels, Levels, Levels.Length);
