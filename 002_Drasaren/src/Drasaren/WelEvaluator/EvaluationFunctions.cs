@@ -141,8 +141,8 @@ namespace Drasaren.WelEvaluator
             int index = frameIndex;
             for (int i = 0; i < count; i++)
             {
-                // Following frames are normalised by that frame's maximum salience, while
-                // preceding frames below are summed raw.
+                // Following frames are normalised by that frame's maximum salience, as are
+                // preceding frames below.
                 followingSum += frames[index].sals[pitchIndex] / (frames[index].maxSal + MathConstants.sqrtEpsilon);
                 index++;
                 if (index == frames.Length)
@@ -158,7 +158,7 @@ namespace Drasaren.WelEvaluator
             }
             for (int i = 0; i < count; i++)
             {
-                precedingSum += frames[index].sals[pitchIndex];
+                precedingSum += frames[index].sals[pitchIndex] / (frames[index].maxSal + MathConstants.sqrtEpsilon);
                 index--;
                 if (index < 0)
                 {
