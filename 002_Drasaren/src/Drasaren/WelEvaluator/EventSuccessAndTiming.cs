@@ -193,7 +193,10 @@ namespace Drasaren.WelEvaluator
             // Simplifies to numTunedStrings − 1 − loudestStringId. For example, with 6 tuned
             // strings, string 1 mirrors to string 4.
             int wrongStringIndexByRelativeFret = loudestStringId + numTunedStrings - loudestStringId * 2 - 1;
-            if (PlayedNoteMatchesRelativeFret(
+            if (wrongStringIndexByRelativeFret >= 0 &&
+                wrongStringIndexByRelativeFret < numOpenStrings &&
+                openStringPitches[wrongStringIndexByRelativeFret] >= 0 &&
+                PlayedNoteMatchesRelativeFret(
                 openStringPitches[loudestStringId], 
                 openStringPitches[wrongStringIndexByRelativeFret], 
                 loudestSNPD,
