@@ -516,9 +516,9 @@ namespace Drasaren.WelEvaluator
                 return 8;
             }
 
-            // Clamped to ±7 so the code fits four bits; 8 is reserved for octaves.
+            // Clamped to +7 and -6 so the code fits four bits; 8 is reserved for octaves.
             if (shift > 7) shift = 7;
-            else if (shift < -7) shift = -7;
+            else if (shift < -6) shift = -6;
 
             // Negative shifts are stored as 15 + shift.
             if (shift < 0) shift = (sbyte) (15 + shift);
