@@ -199,10 +199,11 @@ namespace Drasaren.WelEvaluator
 
             int targetMidi = evaluatedEvent.getSingleNoteMIDIValue(evaluatorInstance.vclefActual) + ExerciseTranspositionSemitones;
             // The valid range is vMinMidi through vMinMidi + vNumBanks - 1. Out-of-range targets
-            // are only logged, and a later vFrequencyMases lookup uses the same offset.
+            // are logged and not evaluated, since a later vFrequencyMases lookup uses the same offset.
             if (targetMidi < evaluatorInstance.vMinMidi || targetMidi > evaluatorInstance.vMinMidi + evaluatorInstance.vNumBanks - 1)
             {
                 Debug.LogWarning("Target midi " + targetMidi + " is outside evaluator range after transposing by " + ExerciseTranspositionSemitones);
+                return;
             }
 
             TimeSpan durationToEvaluate = TimeExtensions.Min(evaluatedEvent.Duration, ScoreState.voiceNoteEvalWindowCap);
@@ -608,9 +609,9 @@ namespace Drasaren.WelEvaluator
         float WrappedDifference(float value, float center, float period = 12f)
         {
             float halfPeriod = period / 2f;
-            // C# % keeps the sign of the dividend, so inputs more than half a period below center
-            // are not folded. Example with period 12: -8 gives (-8+6)%12-6 = -8.
-            return (value - center + halfPeriod) % period - halfPeriod;
+            // C# % keeps the sign of the dividend, so the period is added before a second modulo
+            // to fold both sides. Example with period 12: -8 gives 4.
+            return ((value - center + halfPeriod) % period + period) % period - halfPeriod;
         }
 
         int RelativeTranspositionSemitones()
@@ -886,6 +887,12 @@ namespace Drasaren.WelEvaluator
             EvaluatorEvent evt = evaluatorInstance.eventsOfScore[maybeFrameOfEvent.Value];
 
             int eventMidi = evt.getSingleNoteMIDIValue(evaluatorInstance.vclefActual) + ExerciseTranspositionSemitones;
+            if (eventMidi < evaluatorInstance.vMinMidi || eventMidi > evaluatorInstance.vMinMidi + evaluatorInstance.vNumBanks - 1)
+            {
+                lowEnd = 0;
+                highEnd = evaluationFrames[0].sals.Length - 1;
+                return 0.0f;
+            }
             int eventPitchIndex = evaluatorInstance.vFrequencyMases[eventMidi - evaluatorInstance.vMinMidi];
             // Display transposition is converted to bins at seven per semitone so the target bin
             // lines up with the untransposed pitch curve.
