@@ -385,7 +385,7 @@ namespace Evaluation
 		/// <param name="isHumanAnnotationEnabled">When not set, annotations are ignored</param>
 		private static int ConvertFingeringToFinger(int fingerEstimate, Instrument instrument, bool isHumanAnnotationEnabled = false)
 		{
-			if (isHumanAnnotationEnabled)
+			if (!isHumanAnnotationEnabled)
 				return -1;
 
 			switch (instrument)
