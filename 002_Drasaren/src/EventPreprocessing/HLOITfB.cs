@@ -12,7 +12,7 @@ namespace EventPreprocessing
       // not just the last.
       foreach (PendingEvent pendingEvent in pendingEvents)
       {
-        if (!UpdateDuration(pendingEvent.EventBuilder, eventBuilder))
+        if (!pendingEvent.IsComplete && !UpdateDuration(pendingEvent.EventBuilder, eventBuilder))
           pendingEvent.IsComplete = true;
       }
       // Events leave strictly in arrival order; a complete event waits behind an earlier
