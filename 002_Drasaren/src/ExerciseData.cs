@@ -75,7 +75,7 @@ public class ExerciseData
         int phraseId = 0;
         TimeSpan phraseStart = TimeSpan.Zero;
         Phrases = new List<PhraseInfo>();
-        foreach (ExerciseAnnotation annotation in Annotations)
+        foreach (ExerciseAnnotation annotation in Annotations ?? Enumerable.Empty<ExerciseAnnotation>())
         {
             if (annotation.Annotation.StartsWith("/startphrase"))
                 phraseStart = annotation.Time;
