@@ -449,7 +449,22 @@ public class EvaluationTests
     [Fact]
     public void StrummingRegionIsCarriedByTheMatchingStrum()
     {
+        float[] target = { 1, 0, 1, 0, 0, 0 }, wrong = { 0, 1, 0, 0, 0, 0 };
         var evaluator = new WelEvaluator(44100f);
+        var results = StrumRegion(evaluator, target, wrong, target);
+        Assert.Equal(2, results.Count);
+        Assert.All(results, result => Assert.True(result.Success));
+        Assert.Equal(ExEventEvaluationStatus.notEvaluated, evaluator.evaluatorEvents[2].status);
+
+        // Every strum wrong: once the region's last strum is in, each of them has failed.
+        results = StrumRegion(new WelEvaluator(44100f), target, wrong, wrong, wrong);
+        Assert.Equal(3, results.Count);
+        Assert.All(results, result => Assert.False(result.Success));
+    }
+
+    // Three Am strums in one strumming region; the first played.Length of them arrive with those chromas.
+    static List<EventSuccessAndTiming> StrumRegion(WelEvaluator evaluator, float[] target, params float[][] played)
+    {
         var results = Listen(evaluator);
         foreach (double seconds in new[] { 1.0, 1.5, 2.0 })
         {
@@ -461,9 +476,7 @@ public class EvaluationTests
             MusicScore.ScoreRegion.ForChordChartData("Am", TimeRange.FromStartAndDuration(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2))),
             evaluator.evaluatorEvents);
         var helper = new ChordChartEvaluator.StrummingAreaHelper(evaluator, EvaluationMode.performingExercise);
-        float[] target = { 1, 0, 1, 0, 0, 0 };
-        float[][] played = { new float[] { 0, 1, 0, 0, 0, 0 }, target };
-        for (int i = 0; i < 2; i++)
+        for (int i = 0; i < played.Length; i++)
         {
             var strum = evaluator.evaluatorEvents[i];
             Array.Copy(target, strum.TargetChroma, 6);
@@ -473,9 +486,7 @@ public class EvaluationTests
             if (i == 0)
                 Assert.Empty(results);
         }
-        Assert.Equal(2, results.Count);
-        Assert.All(results, result => Assert.True(result.Success));
-        Assert.Equal(ExEventEvaluationStatus.notEvaluated, evaluator.evaluatorEvents[2].status);
+        return results;
     }
 
     class MiniGameClient : MiniGameEvaluator.IClient

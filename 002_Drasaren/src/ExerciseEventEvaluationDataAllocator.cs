@@ -164,7 +164,7 @@ class ScoreStrummingRegionEvaluationData : ScoreRegionEvaluationData
                 helper.FinishEvaluationAndQueueEventEvaluated(
                     _ev, indexInMusic, success: true, updateCurrentPos: isNotInPlace);
             }
-            else if (i == _events.Count - 1)
+            else if (arrivalIndex == _events.Count - 1)
             {
                 helper.FinishEvaluationAndQueueEventEvaluated(
                     _ev, indexInMusic,
