@@ -31,6 +31,7 @@ public class PianoFingerCalibrationRunner : System.IDisposable
         m_calibrableMidiNotes = m_midiNotes.Where(n => n >= 0).Select(n => m_WEval.LoadExercise(StaticExercise.CreateMidiOrPercussionNoteEventData(n, m_WEval.CurrentInstrument).GetEventData(null), -1, -1)).ToList();
         if (m_calibrableMidiNotes.Any(n => n == -1))
         {
+            m_WEval.ExitAlternativeExercise();
             throw new System.ArgumentOutOfRangeException("midiNotes", "Some midi notes were out of range for piano finger calibration, skipping calibration!");
         }
         m_notesNotCalibratedYet = new List<int>(m_calibrableMidiNotes);
