@@ -124,12 +124,13 @@ public class AsyncCache<TSource, TKey, TValue> : IDisposable
         {
             // Monitor locks are re-entrant, so Get can lock dict again on this thread. CatchIgnore
             // keeps a failure out of this eager subscription.
-            Get(source, progress)
+            var observable = Get(source, progress);
+            observable
                 .CatchIgnore()
                 .Subscribe();
 
             // Returns the same instance that Get stored under this key.
-            return dict[keySelector(source)];
+            return observable;
         }
     }
 
