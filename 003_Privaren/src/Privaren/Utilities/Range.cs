@@ -55,7 +55,8 @@ namespace Privaren.Utilities
          {
          if ( isStrict &&
              !thatRange.Contains( thisRange.End ) &&
-             !thisRange.Contains( thatRange.End ) )
+             !thisRange.Contains( thatRange.End ) &&
+             thisRange.End.CompareTo( thatRange.End ) != 0 )
             {
             throw new ArgumentOutOfRangeException(
                string.Format( "Trying to take union of ranges that don't 'touch' each other: {0} and {1}",
