@@ -37,12 +37,13 @@ public static class ASdaaPf
 
 	public static sbyte[] LBYESPA(ExerciseDataNew exercise)
 	{
-		// Only a null exercise yields null.
+		// A null exercise or a track with no string tuning yields null.
 		if (exercise == null)
 		{
 			return null;
 		}
-		return exercise.Score.GetStringTuning(exercise.ExerciseTrackId).GetOldFormat();
+		var tuning = exercise.Score.GetStringTuning(exercise.ExerciseTrackId);
+		return (tuning != null) ? tuning.GetOldFormat() : null;
 	}
 
 	private static IEnumerable<Beat> KeepBeatsWithoutChordName(IEnumerable<Beat> beats)
