@@ -20,14 +20,14 @@ public class AccumulatingLevelDisplayController : LevelDisplayBaseController
 
     protected override float CalculateDisplayedLevel()
     {
-        // Each frame steps by 2% of the target, so climbing from zero takes about 50 frames.
-        // Within one step of the target it snaps to Level.
-        var inc = Level * IncreaseAmount;
+        // Each frame steps by 2% of the larger of target and shown value, so climbing from zero
+        // takes about 50 frames. Within one step of the target it snaps to Level.
+        var inc = Mathf.Max(Level, DisplayedLevel) * IncreaseAmount;
         if (Math.Abs(Level - DisplayedLevel) < inc)
         {
             return Level;
         }
-        return DisplayedLevel + inc;
+        return Level > DisplayedLevel ? DisplayedLevel + inc : DisplayedLevel - inc;
     }
 
     protected override float CalculateFillAmount()

@@ -20,7 +20,7 @@ public class AccumulatingLevelDisplayController : LevelDisplayBaseController
     {
         // Each step is 2% of Level, so counting from zero takes about 50 steps; Level 10 steps by
         // 0.2.
-        var increase = Level * IncreaseAmount;
+        var increase = Mathf.Max(Level, DisplayedLevel) * IncreaseAmount;
 
         // Within one step, snap to Level to avoid overshooting.
         if (System.Math.Abs(Level - DisplayedLevel) < increase)
@@ -28,7 +28,7 @@ public class AccumulatingLevelDisplayController : LevelDisplayBaseController
             return Level;
         }
 
-        return DisplayedLevel + increase;
+        return Level > DisplayedLevel ? DisplayedLevel + increase : DisplayedLevel - increase;
     }
 
     protected override float CalculateFillAmount()
