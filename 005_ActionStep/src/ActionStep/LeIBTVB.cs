@@ -45,6 +45,10 @@ namespace ActionStep
 				{
 					PrivarenMenuManager.CloseMenu(menuName);
 				}
+				else
+				{
+					done = true;
+				}
 			}
 			
 			// Polls once per frame until OnMenuEvent sees an event for this menu; events for other
