@@ -48,6 +48,10 @@ namespace ActionStep
 				{
 	            	PrivarenMenuManager.CloseMenu(menuName);
 				}
+				else
+				{
+					finished = true;
+				}
 			}
 
 			while ( ! finished )
