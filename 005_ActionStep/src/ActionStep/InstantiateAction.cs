@@ -28,7 +28,8 @@ namespace ActionStep
 			{
 				// The path is relative to a Resources folder, without extension. "as" yields null
 				// when the clone isn't a GameObject.
-				GameObject go = GameObject.Instantiate(Resources.Load(resourcesPath)) as GameObject;
+				Object prefab = Resources.Load(resourcesPath);
+				GameObject go = prefab == null ? null : GameObject.Instantiate(prefab) as GameObject;
 				if (go == null)
 				{
 					Debug.LogWarning("Couldn't instantiate " + resourcesPath);

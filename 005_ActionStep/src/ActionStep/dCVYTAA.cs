@@ -35,7 +35,8 @@ namespace ActionStep
 			{
 				// The path is relative to a Resources folder. An asset that is not a GameObject
 				// makes the cast give null.
-				GameObject instance = Object.Instantiate(Resources.Load(prefabPath)) as GameObject;
+				Object prefab = Resources.Load(prefabPath);
+				GameObject instance = prefab == null ? null : Object.Instantiate(prefab) as GameObject;
 				if (instance == null)
 				{
 					Debug.LogWarning("Couldn't instantiate " + prefabPath);
