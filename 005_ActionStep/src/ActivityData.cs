@@ -36,7 +36,7 @@ public partial class ActivityData {
         /// would be removed.
         /// </summary>
         public void RemoveWeeksFrom(DateTime date) {
-            if (this.WeeklyActivity.Length == 0 || !this.WeeklyActivity.Any(week => week.Date >= date)) {
+            if (this.Length == 0 || !this.WeeklyActivity.Any(week => week.Date >= date)) {
                 return;
             }
             this.WeeklyActivity = this.WeeklyActivity.Where(week => week.Date < date).ToArray();
