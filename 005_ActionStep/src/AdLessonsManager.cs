@@ -10,6 +10,7 @@ public class AdLessonsManager : MZRFdPf, IDisposable
 {
     private eHGUSLe _notifications;
     private Instrument _currentInstrument;
+    private bool _instrumentLoaded;
     private AdDefinitionsLoader _loader;
 
     public AdDefinitions AdsDefinitions { get; private set; }
@@ -49,8 +50,9 @@ public class AdLessonsManager : MZRFdPf, IDisposable
     {
         // Reloads only when the instrument changes. Other profile updates keep the loaded
         // definitions.
-        if (_currentInstrument != ProfileManager.CurrentInstrument)
+        if (!_instrumentLoaded || _currentInstrument != ProfileManager.CurrentInstrument)
         {
+            _instrumentLoaded = true;
             _currentInstrument = ProfileManager.CurrentInstrument;
             LoadAdDefinitions();
         }
@@ -71,6 +73,10 @@ public class AdLessonsManager : MZRFdPf, IDisposable
     private void OnAdDefinitionsLoaded(AdDefinitions definitions)
     {
         AdsDefinitions = definitions;
+        if (LessonsAvailable)
+        {
+            CurrentLessonIndex = Mathf.Clamp(CurrentLessonIndex, 0, AdsDefinitions.Lessons.Count - 1);
+        }
     }
 
     public AdLesson GetCurrentLesson()
