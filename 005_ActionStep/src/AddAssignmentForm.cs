@@ -154,6 +154,7 @@ public class AddAssignmentForm : SimpleMenuPage<AddAssignmentForm>
         // The first choice is preselected, so song validity depends only on whether a song row is
         // selected.
         SecondSelector.PopulateList(dict, SongTimesChoices[0].ToString(), labels);
+        SecondSelector.gameObject.SetActive(true);
         SearchResultLabel.gameObject.SetActive(false);
     }
 
@@ -168,6 +169,8 @@ public class AddAssignmentForm : SimpleMenuPage<AddAssignmentForm>
 
         // Nothing is preselected here, so the stars type stays invalid until a count is picked.
         SecondSelector.PopulateList(dict);
+        SecondSelector.gameObject.SetActive(true);
+        SearchResultLabel.gameObject.SetActive(false);
     }
 
     private void ShowMissions()
@@ -175,7 +178,9 @@ public class AddAssignmentForm : SimpleMenuPage<AddAssignmentForm>
         SwitchObjects(MissionObjects);
         // Distinct keeps one entry per category. Labels must also differ between categories,
         // because dict.Add throws on a duplicate key.
-        var categories = profile.Progression.HomeworkMissions.Select(x => x.Category).Distinct();
+        var categories = profile.Progression == null
+            ? Enumerable.Empty<string>()
+            : profile.Progression.HomeworkMissions.Select(x => x.Category).Distinct();
 
         var dict = new Dictionary<string, Action>();
         foreach (var x in categories)
