@@ -149,7 +149,12 @@ public abstract class AmpPreset
 
     private void VolumeWorker()
     {
-        ChangeValue(volume.CurrentValue);
+        float target;
+        do
+        {
+            target = volume.CurrentValue;
+            ChangeValue(target);
+        } while (target != volume.CurrentValue);
     }
 
     protected class CrossScaledValue
