@@ -4,7 +4,7 @@ using UnityEngine;
 using UniRx;
 using Zenject;
 
-public static class AnalyticsManager
+public static partial class AnalyticsManager
 {
     /// <summary>
     /// Each event is sent twice with opposite flag pairs. The first payload uses the key "id" and
