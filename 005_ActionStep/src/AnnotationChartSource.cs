@@ -28,8 +28,8 @@ public class AnnotationChartSource : AnnotationProcessingBase
             annotation = CurrentAnnotation.Value.Annotation;
         }
 
-        // A bare "/adaptive" is ignored. An annotation with extra text but no space makes IndexOf
-        // return -1, and Substring then throws.
+        // A bare "/adaptive" is ignored. An annotation with extra text but no space is ignored
+        // too.
         if (annotation == null || !annotation.StartsWith(AnnotationIdentifier) ||
             annotation.Length <= AnnotationIdentifier.Length)
         {
@@ -37,7 +37,12 @@ public class AnnotationChartSource : AnnotationProcessingBase
         }
         
         // The prefix is not checked for a word boundary, so "/adaptiveX tempo" also matches.
-        string activeType = annotation.Substring(annotation.IndexOf(' ')).Trim().ToLower();
+        int spaceIndex = annotation.IndexOf(' ');
+        if (spaceIndex < 0)
+        {
+            return;
+        }
+        string activeType = annotation.Substring(spaceIndex).Trim().ToLower();
         AdaptiveMode.AdaptivePlaybackType type = AdaptiveMode.AdaptivePlaybackType.None;
         if (activeType == PhraseAnnotationIdentifier)
         {
