@@ -220,9 +220,9 @@ public static class ArgsName
                 continue;
             }
             int fretNum = 0;
-            // Every listed fret, 0 included, is raised by firstFret - 1 when the window starts
+            // Every listed fret except open (0) is raised by firstFret - 1 when the window starts
             // above fret 1.
-            if (firstFret > 1)
+            if (firstFret > 1 && serverString[i] != 0)
             {
                 fretNum = firstFret - 1;
             }

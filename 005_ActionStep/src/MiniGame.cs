@@ -547,7 +547,7 @@ public class MiniGame : MonoBehaviour
 			if (frets[i] != -1)
 			{
 				int offset = 0;
-				if (firstFret > 1)
+				if (firstFret > 1 && frets[i] != 0)
 				{
 					offset = firstFret - 1;
 				}
