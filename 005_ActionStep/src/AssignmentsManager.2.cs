@@ -148,6 +148,7 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 	{
 		UnlockMissions(isUnlocked: false);
 		Assignments = null;
+		assignmentDictionary.Clear();
 		OnAssignmentsChanged();
 		TryFetchAssignments();
 	}
