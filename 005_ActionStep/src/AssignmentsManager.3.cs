@@ -162,6 +162,7 @@ public class AssignmentsManager : cRCGEfA, IDisposable
     {
         SetSyllabusTopicsAssigned(false);
         Assignments = null;
+        assignmentIndexById.Clear();
         RaiseAssignmentsUpdated();
         StartRefreshing();
     }
