@@ -54,6 +54,10 @@ public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEf
 
 	public void OnDestroy()
 	{
+		if (fetchingRoutine != null && SingletonBehaviour<CoroutineRunner>.Instance != null)
+		{
+			SingletonBehaviour<CoroutineRunner>.Instance.StopCoroutine(fetchingRoutine);
+		}
 		ProfileManager.OnProfileUpdated -= ProfileManager_OnProfileUpdated;
 		SyllabusManager.OnSyllabusLoadFinished -= SillabusManager_OnSillabusLoadFinished;
 		UnregisterSingleton();

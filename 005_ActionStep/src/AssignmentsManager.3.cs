@@ -68,6 +68,11 @@ public class AssignmentsManager : cRCGEfA, IDisposable
 
     public void Dispose()
     {
+        if (refreshCoroutine != null)
+        {
+            SingletonBehaviour<CoroutineRunner>.Instance.StopCoroutine(refreshCoroutine);
+            refreshCoroutine = null;
+        }
         ProfileManager.OnProfileUpdated -= OnProfileUpdated;
         SyllabusManager.OnSyllabusLoadFinished -= OnSyllabusLoadFinished;
         instance = null;

@@ -73,6 +73,11 @@ public class AssignmentsManager : cRCGEfA, System.IDisposable
 
     public void Dispose()
     {
+        if (updateCoroutine != null)
+        {
+            SingletonBehaviour<CoroutineRunner>.Instance.StopCoroutine(updateCoroutine);
+            updateCoroutine = null;
+        }
         ProfileManager.OnProfileUpdated -= OnProfileUpdated;
         SyllabusManager.OnSyllabusLoadFinished -= OnSyllabusLoadFinished;
         instance = null;
@@ -102,8 +107,8 @@ public class AssignmentsManager : cRCGEfA, System.IDisposable
         while (true)
         {
             ApiRequest request = new ApiRequest("/assignments", BestHTTP.HTTPMethods.Post);
-            // Sends at the top of each pass, then waits 300 seconds. Only RefreshAssignments stops
-            // the loop.
+            // Sends at the top of each pass, then waits 300 seconds. RefreshAssignments, a profile
+            // change and Dispose stop the loop.
             request.Execute<AssignmentsResponse>(OnAssignmentsFetched);
             lastUpdate = Time.time;
             yield return new WaitForSeconds(UpdateIntervalSeconds);
@@ -171,7 +176,13 @@ public class AssignmentsManager : cRCGEfA, System.IDisposable
         // Cleared and announced before the new fetch, so the previous profile's assignments are
         // not shown while waiting.
         Assignments = null;
+        assignmentIndices.Clear();
         RaiseAssignmentsUpdated();
+        if (updateCoroutine != null)
+        {
+            SingletonBehaviour<CoroutineRunner>.Instance.StopCoroutine(updateCoroutine);
+            updateCoroutine = null;
+        }
 
         // Does nothing when no profile is selected.
         RefreshAssignments();
