@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class AssignmentsMenuPage :
+public partial class AssignmentsMenuPage :
     // singleton menu page
     TopMenuPage<AssignmentsMenuPage> 
 {
