@@ -28,6 +28,8 @@ public class AudioCalibration : AnimatedMenuPage<AudioCalibration>
 
     bool headphonesPlugged = false;
 
+    bool succeeded = false;
+
     public static void Show(Action<bool> action = null)
     {
         // The instance must be created before Instance is used.
@@ -47,12 +49,11 @@ public class AudioCalibration : AnimatedMenuPage<AudioCalibration>
     {
         base.Close();
 
-        // Reports true whenever a measurement was started, even a failed one, because result is
-        // reset but never set back to null. The callback is cleared so a second Close does not
-        // call it again.
+        // Reports true only when a measurement finished successfully. The callback is cleared so
+        // a second Close does not call it again.
         if (this.callback != null)
         {
-            this.callback(this.result != null);
+            this.callback(this.succeeded);
 
             this.callback = null;
         }
@@ -143,6 +144,8 @@ public class AudioCalibration : AnimatedMenuPage<AudioCalibration>
             {
                 GenericErrorPopup.Show("Something went wrong. You should probably run the calibration again from the app settings.");
             }
+
+            this.succeeded = this.result.Success;
 
             this.result.Reset();
 
