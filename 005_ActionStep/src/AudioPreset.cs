@@ -164,7 +164,12 @@ public abstract class AudioPreset
 
 	void FadeToTargetVolume()
 	{
-		FadeVolume(volumeRange.CurrentValue);
+		float target;
+		do
+		{
+			target = volumeRange.CurrentValue;
+			FadeVolume(target);
+		} while (target != volumeRange.CurrentValue);
 	}
 
 	protected class ParameterRange
