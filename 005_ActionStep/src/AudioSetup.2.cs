@@ -306,6 +306,7 @@ public class AudioSetup : MonoBehaviour
 		}
 
 		inputDeviceObject.SetActive(true);
+		RefreshInputDeviceList();
 		outputDeviceObject.SetActive(false); // There is no proper way to distinguish between ASIO input and output channels
 
 		if(driverObject.activeSelf)
