@@ -196,7 +196,7 @@ public class AudioSyncLine : MonoBehaviour
         set
         {
             isTempoControlActiveBackingField = value;
-            tempoElement.SetActive(true);
+            tempoElement.SetActive(value);
         }
     }
 
@@ -388,6 +388,7 @@ public class AudioSyncLine : MonoBehaviour
 
     private void HandleEndDrag(BaseEventData data)
     {
+        isDragging = false;
         if (!IsMovable)
         {
             return;
@@ -479,7 +480,17 @@ public class AudioSyncLine : MonoBehaviour
         else
         {
             transform.DORotate(new Vector3(0, 360, 0), stateChangeTweenTime, RotateMode.LocalAxisAdd)
-                .OnComplete(SetSelectableColorsAndTexts);
+                .OnComplete(() =>
+                {
+                    if (IsSelectable)
+                    {
+                        SetSelectableColorsAndTexts();
+                    }
+                    else
+                    {
+                        SetDeactiveColorsAndTexts();
+                    }
+                });
         }
     }
 
@@ -491,7 +502,7 @@ public class AudioSyncLine : MonoBehaviour
         audioTimeText.gameObject.SetActive(true);
         audioTimeText.DOColor(activeTextColor, stateChangeTweenTime);
         tempoButton.Color = activeTextColor;
-        tempoElement.SetActive(true);
+        tempoElement.SetActive(IsTempoControlActive);
 
         inactiveDragHandle.gameObject.SetActive(false);
         selectableDragHandle.gameObject.SetActive(false);
@@ -506,7 +517,7 @@ public class AudioSyncLine : MonoBehaviour
         audioTimeText.gameObject.SetActive(true);
         audioTimeText.DOColor(activeTextColor, stateChangeTweenTime);
         tempoButton.Color = activeTextColor;
-        tempoElement.SetActive(true);
+        tempoElement.SetActive(IsTempoControlActive);
 
         inactiveDragHandle.gameObject.SetActive(false);
         selectableDragHandle.gameObject.SetActive(true);
