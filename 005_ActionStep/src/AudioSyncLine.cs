@@ -141,7 +141,7 @@ public class AudioSyncLine : MonoBehaviour
         set
         {
             isTempoControlActiveBackingField = value;
-            tempoElement.SetActive(true);
+            tempoElement.SetActive(value);
         }
     }
 
