@@ -16,6 +16,7 @@ public class AuthStartUpMenuPage : SimpleMenuPage<AuthStartUpMenuPage>
 	public AutoScrollingSnappingScrollView SnappingScrollView;
 	public GameObject VideoBackground;
 	private NativeAudioClip audioClip;
+	private bool contentShown;
 	
 	protected override void Awake()
 	{
@@ -92,6 +93,7 @@ public class AuthStartUpMenuPage : SimpleMenuPage<AuthStartUpMenuPage>
 
 	public virtual void ShowContent()
 	{
+		contentShown = true;
 		ContentAnimator.Show();
 		ButtonAnimation.PlayAnimationSequence();
 		SnappingScrollView.StartScrolling();
@@ -112,7 +114,7 @@ public class AuthStartUpMenuPage : SimpleMenuPage<AuthStartUpMenuPage>
 			ShowNextAuthScreen();
 			Close();
 		}
-		else
+		else if (!contentShown)
 		{
 			ShowContent();
 		}
