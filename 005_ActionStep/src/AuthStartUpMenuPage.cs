@@ -21,6 +21,7 @@ public class AuthStartUpMenuPage : SimpleMenuPage<AuthStartUpMenuPage>
 	[SerializeField] Text carouselText1;
 
 	NativeAudioClip audioClip;
+	bool contentShown;
 	/// <summary>
 	/// Static, so the jingle plays once per app run. Later instances of this page skip the content
 	/// fade-in instead.
@@ -113,6 +114,12 @@ public class AuthStartUpMenuPage : SimpleMenuPage<AuthStartUpMenuPage>
 		InitialMenuPage.Hide();
 		this.ContentAnimator.Show();
 		this.SnappingScrollView.StartScrolling();
+
+		if (contentShown)
+		{
+			return;
+		}
+		contentShown = true;
 
         GameObject video = Instantiate(PlatformDefines.Mobile ? VideoBackground : UnityVideoBackground);
         video.transform.SetParent(transform, false);
