@@ -20,6 +20,7 @@ public class BackgroundObjectController : MonoBehaviour
     private float marqueeClickTime = 0.45f;
     private bool isPossibleLongClick; 
     private bool isDraggingMarquee;
+    private Coroutine longClickDetectionCoroutine;
     private bool isMarqueeAllowed = true;
     private bool shouldThisDragCreateNewMeasure;
     private Vector2 pointerDownStartPosition;
@@ -79,8 +80,12 @@ public class BackgroundObjectController : MonoBehaviour
         pointerDownStartPosition = pos;
         isPossibleLongClick = true;
 
-        // Earlier timers aren't stopped. Whichever wakes acts only if the flags still allow it.
-        StartCoroutine(StartLongClickDetection());
+        // An earlier timer is stopped, so only this press's timer can fire, and only if the flags still allow it.
+        if (longClickDetectionCoroutine != null)
+        {
+            StopCoroutine(longClickDetectionCoroutine);
+        }
+        longClickDetectionCoroutine = StartCoroutine(StartLongClickDetection());
     }
 
     public void HandleBackgroundEventDetectorOnDrag(BaseEventData eventData)
