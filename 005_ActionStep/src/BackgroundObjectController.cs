@@ -20,6 +20,7 @@ public class BackgroundObjectController : MonoBehaviour
 
     private Vector2 pointerDownStartPosition;
     private MarqueeSelection currentMarquee;
+    private Coroutine longClickDetectionRoutine;
     private TabEditorCanvas tabEditorCanvas;
     private CoordsToExerciseTimeConverter coordsToExerciseTimeConverter;
     private NotationObjectController notationObjectController;
@@ -65,7 +66,11 @@ public class BackgroundObjectController : MonoBehaviour
         pointerDownStartPosition = scrolledPointerPosition;
 
         isPossibleLongClick = true;
-        StartCoroutine(StartLongClickDetection());
+        if (longClickDetectionRoutine != null)
+        {
+            StopCoroutine(longClickDetectionRoutine);
+        }
+        longClickDetectionRoutine = StartCoroutine(StartLongClickDetection());
     }
 
     public void HandleBackgroundEventDetectorOnDrag(BaseEventData eventData)
