@@ -260,6 +260,7 @@ public static class BackingTrackLoader
 
     static void OnLoadCancelled()
     {
+        _loadedBackingTrackData = null;
         _loadingBackingTrack = null;
     }
 
