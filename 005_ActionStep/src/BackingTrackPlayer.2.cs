@@ -286,8 +286,14 @@ public class BackingTrackPlayer : MonoBehaviour, IBackingTrackPlayer, IPlaybackP
 		{
 			return;
 		}
-		// Drops the old source and its playhead subscription before the new one is built.
+		// Drops the old source and its playhead subscription before the new one is built. A source
+		// built here from native files is this player's own, so it is disposed.
+		IPlaybackSource oldSource = playbackSource;
 		SetSourceWrapper(null);
+		if (backingTracks.Count > 0 && backingTracks.All((ReferenceCounted<BackingTrackData> track) => track.Target is NativeFileBackingTrackData))
+		{
+			DisposeSourceIfApplicable(ref oldSource);
+		}
 		IPlaybackSource iPlaybackSource = null;
 		// Any null track or null target leaves the player on a fake source.
 		if (tracks != null && tracks.Count > 0 && !tracks.Any((ReferenceCounted<BackingTrackData> track) => track == null || track.Target == null))

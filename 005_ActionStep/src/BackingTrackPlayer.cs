@@ -236,8 +236,14 @@ public class BackingTrackPlayer : MonoBehaviour, IBackingTrackPlayer, IBackingTr
     {
         // A null source becomes a FakePlaybackSource, so the other members can call playbackSource
         // without null checks.
+        var oldSource = this.playbackSource;
         this.playbackSource = playbackSource != null ? playbackSource : new FakePlaybackSource();
         playbackPosFilter = new PlaybackPositionSmoother(this.playbackSource);
+        // A source built here for an mp3 song is this player's own, so it is disposed when replaced.
+        if (oldSource != this.playbackSource && backingTrack != null && backingTrack.Target is Mp3Song)
+        {
+            DisposeSourceIfApplicable(ref oldSource);
+        }
     }
 
     public virtual void Play(bool smoothFadeIn = false)
