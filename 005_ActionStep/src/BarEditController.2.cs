@@ -129,6 +129,12 @@ public class BarEditController : MonoBehaviour
                     OpenItemPopups(selectedItems[selectedItems.Count - 1]);
                 }
             }
+            // Reopened so the active bar's popups show the new bar count.
+            else if (activeItem != null)
+            {
+                CloseItemPopups(activeItem);
+                OpenItemPopups(activeItem);
+            }
         }
     }
 

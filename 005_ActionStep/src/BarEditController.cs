@@ -168,7 +168,7 @@ public class BarEditController : MonoBehaviour
 			// Deselect item
 			selectedItems.Remove(item);
 			// Popups move to the most recently added remaining bar. Deselecting a bar that isn't
-			// active leaves the popups where they are.
+			// active reopens the popups on the active bar so they show the new count.
 			if (item == activeItem)
 			{
 				CloseItemPopups(item);
@@ -178,6 +178,11 @@ public class BarEditController : MonoBehaviour
 					// Open popups for the item on which the action is applied
 					OpenItemPopups(selectedItems[selectedItems.Count - 1]);
 				}
+			}
+			else if (activeItem != null)
+			{
+				CloseItemPopups(activeItem);
+				OpenItemPopups(activeItem);
 			}
 		}
 	}
