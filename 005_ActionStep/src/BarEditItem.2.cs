@@ -18,6 +18,7 @@ public class BarEditItem : MonoBehaviour {
   bool isPossibleLongClick = false;
   bool isDragging = false;
   bool isSelected = false;
+  Coroutine longClickCoroutine = null;
   /// <summary>
   /// Seconds a press must be held, without dragging, before it counts as a long click.
   /// </summary>
@@ -105,7 +106,9 @@ public class BarEditItem : MonoBehaviour {
   public void HandleOnPointerDown() {
     this.isPossibleLongClick = true;
     // Starts the hold timer. The coroutine later decides whether this press became a long click.
-    StartCoroutine(StartLongClickDetection());
+    if (this.longClickCoroutine != null)
+      StopCoroutine(this.longClickCoroutine);
+    this.longClickCoroutine = StartCoroutine(StartLongClickDetection());
   }
 
   public void HandleOnPointerUp() {
