@@ -40,6 +40,11 @@ public class BarEditItem : MonoBehaviour
     private bool isPossibleLongClick;
 
     /// <summary>
+    /// The running long click detection for the current press, if any
+    /// </summary>
+    private Coroutine longClickCoroutine;
+
+    /// <summary>
     /// Set to true when a user presses on a bar for long enough and drags it to either edit it or move it. In which case, 
     /// it should not cause a short/long click
     /// </summary>
@@ -138,7 +143,11 @@ public class BarEditItem : MonoBehaviour
     public void HandleOnPointerDown()
     {
         isPossibleLongClick = true;
-        StartCoroutine(StartLongClickDetection());
+        if (longClickCoroutine != null)
+        {
+            StopCoroutine(longClickCoroutine);
+        }
+        longClickCoroutine = StartCoroutine(StartLongClickDetection());
     }
 
     /// <summary>
