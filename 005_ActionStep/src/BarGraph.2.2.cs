@@ -54,7 +54,7 @@ public class BarGraphItem
     /// </summary>
     public void AppendToLabel(string format, params object[] additional)
     {
-        Label = string.Format(format, Label, additional);
+        Label = string.Format(format, new object[] { Label }.Concat(additional).ToArray());
     }
 }
 
@@ -187,7 +187,8 @@ public abstract class BarGraph<T, U>: MonoBehaviour
         // The prototype's length is the full-scale length every bar is measured against.
         maxBarLength = barPrototype.Length;
 
-        // The scale-mark pool exists only if the first plot asks for a scale.
+        // The scale-mark pool is created here if the first plot asks for a scale, else by the
+        // first later plot that does.
         if (shouldDisplayScale)
         {
             scaleMarkPool = new ObjectPoolWithCap<U>(CreateScaleMark);
@@ -208,6 +209,12 @@ public abstract class BarGraph<T, U>: MonoBehaviour
             // maximum.
             var scale = GetScaleSeries(5);
             maxValue = scale.Max();
+
+            if (scaleMarkPool == null)
+            {
+                scaleMarkPool = new ObjectPoolWithCap<U>(CreateScaleMark);
+                scaleMarkList = new List<U>();
+            }
 
             PickFromPool(ref scaleMarkPool, ref scaleMarkList, scale.Length);
             PopulateScale(scale);
