@@ -127,8 +127,8 @@ public abstract class BarGraph<T, U> : MonoBehaviour
 		};
 
 		// maxBarLength is set only by Initialize, so a non-null value means the graph is already
-		// set up and later plots only clear and repopulate. The scale mark pool is created only by
-		// the first Initialize, and only if that call asked for the scale.
+		// set up and later plots only clear and repopulate. The scale mark pool is created by
+		// Initialize, or else by the first plot that asks for the scale.
 		if (maxBarLength != null)
 		{
 			Clear();
@@ -249,6 +249,11 @@ public abstract class BarGraph<T, U> : MonoBehaviour
 			// 87).
 			var scale = GetScaleSeries(5);
 			maxValue = scale.Max();
+			if (scaleMarkPool == null)
+			{
+				scaleMarkPool = new Pool<U>(CreateScaleMark, 0, 0);
+				scaleMarkList = new List<U>();
+			}
 			PickFromPool(ref scaleMarkPool, ref scaleMarkList, scale.Length);
 			PopulateScale(scale);
 		}
