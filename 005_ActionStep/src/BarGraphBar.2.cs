@@ -42,7 +42,12 @@ public class BarGraphBar : MonoBehaviour
 
         else if (Value > 0)
         {
-            StartCoroutine(this.ScrollRoutine(barImage.rectTransform.rect.height, Value));
+            float prevHeight = barImage.rectTransform.rect.height;
+            Vector2 prevSize = barImage.rectTransform.sizeDelta;
+            barImage.rectTransform.SetSizeYPercent(Value);
+            float nextHeight = barImage.rectTransform.rect.height;
+            barImage.rectTransform.sizeDelta = prevSize;
+            StartCoroutine(this.ScrollRoutine(prevHeight, nextHeight));
         }
     }
 
