@@ -67,6 +67,10 @@ public class BarGraphData
 	{
 		// The current label fills {0} in the format. For example, the label "Run" with the format
 		// "{0}!" becomes "Run!".
-		Label = string.Format(format, Label, args);
+		object[] all = new object[(args == null ? 0 : args.Length) + 1];
+		all[0] = Label;
+		if (args != null)
+			args.CopyTo(all, 1);
+		Label = string.Format(format, all);
 	}
 }
