@@ -107,7 +107,7 @@ public class BendMinigameIntro : MonoBehaviour
             return;
         }
 
-        if (bendGraph != null)
+        if (bendGraph != null && examplePitchCurve != null)
         {
             bendGraph.UpdateGraphics(bendMinigame.StartMidiNote, examplePitchCurve, examplePitchCurve.Length, false);
         }
