@@ -236,7 +236,7 @@ public class BidirectionalSlider : MonoBehaviour
 
     private void SetupTimeData()
     {
-        this.startTimeSelected = TimeSpan.FromSeconds(Mathf.Clamp((this.leftStartPoint.position.x - this.leftMarginStart) * totalTime.ToSeconds() / this.timelineWidth, 0f, totalTime.ToSeconds()));
+        this.startTimeSelected = TimeSpan.FromSeconds(Mathf.Clamp((this.leftHandler.position.x + this.handlerWidth - this.leftMarginStart) * totalTime.ToSeconds() / this.timelineWidth, 0f, totalTime.ToSeconds()));
         // The length can never run past the clip's end. With total 200s and start 50s, the maximum
         // is 150.
         slider.maxValue = (totalTime - startTimeSelected).ToSeconds();

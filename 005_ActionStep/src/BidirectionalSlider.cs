@@ -199,7 +199,7 @@ public class BidirectionalSlider : MonoBehaviour
     {
         // Converts the start x to seconds like PauseTimes, then caps the length so the end never
         // passes totalTime. For example, total 60 and start 20 allow at most 40.
-        startTimeSelected = Mathf.Clamp((leftStartPoint.position.x - leftMarginStart) * totalTime / timelineWidth, 0, totalTime);
+        startTimeSelected = Mathf.Clamp((leftHandler.position.x + handlerWidth - leftMarginStart) * totalTime / timelineWidth, 0, totalTime);
         slider.maxValue = totalTime - startTimeSelected;
     }
 
