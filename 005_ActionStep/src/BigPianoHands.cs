@@ -111,6 +111,10 @@ public class BigPianoHands : MonoBehaviour
         }
 
         bool fadeFinished = newFadeAmount >= 1 || newFadeAmount <= 0;
+        if (fadeFinished)
+        {
+            enabled = false;
+        }
         if (afterFadeCallback != null && fadeFinished)
         {
             afterFadeCallback();
