@@ -46,7 +46,11 @@ public class BreakOutBall : MonoBehaviour
 
 	public void PauseForSeconds(float time)
 	{
-		velocity = body.velocity;
+		if (!paused)
+		{
+			velocity = body.velocity;
+		}
+		paused = true;
 		body.velocity = new Vector2(0f, 0f);
 		// A new pause replaces any pending ReleaseBall.
 		CancelInvoke();
@@ -55,6 +59,7 @@ public class BreakOutBall : MonoBehaviour
 
 	void ReleaseBall()
 	{
+		paused = false;
 		body.velocity = velocity;
 	}
 
