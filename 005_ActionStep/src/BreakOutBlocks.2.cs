@@ -168,6 +168,7 @@ public class BreakOutBlocks : MonoBehaviour
         pBlockPos.y -= .3f;
         hitParticles[blockParticlesIndex].ShowParticles(pBlockPos, activeBlock.BlockColor);
         blockParticlesIndex++;
+        if (blockParticlesIndex >= hitParticles.Length) blockParticlesIndex = 0;
         pBlockPos.x += .6f;
         pBlockPos.y += .6f;
         hitParticles[blockParticlesIndex].ShowParticles(pBlockPos, activeBlock.BlockColor);
