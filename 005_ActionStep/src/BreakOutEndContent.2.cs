@@ -36,6 +36,6 @@ public class BreakOutEndContent : MonoBehaviour
         descriptionLabel.text = description;
 
         hittedAmountLabel.text = gameData.DestroyedBlocks.ToString();
-        missedAmountLabel.text = gameData.TotalBlocks.ToString();
+        missedAmountLabel.text = (gameData.TotalBlocks - gameData.DestroyedBlocks).ToString();
     }
 }

@@ -39,6 +39,6 @@ public class BreakOutEndContent : MonoBehaviour
         descriptionLabel.text = description;
 
         hittedAmountLabel.text = stats.DestroyedBlocks.ToString();
-        missedAmountLabel.text = stats.TotalBlocks.ToString();
+        missedAmountLabel.text = (stats.TotalBlocks - stats.DestroyedBlocks).ToString();
     }
 }
