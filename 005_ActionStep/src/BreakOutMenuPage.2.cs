@@ -136,6 +136,7 @@ public class BreakOutMenuPage : VoiceMinigame<BreakOutMenuPage>, IHaveGuide
         }
 
         StopAllCoroutines();
+        CancelInvoke(nameof(ShowButtonReplay));
         // These fields are nulled by hand because StopAllCoroutines leaves them set, and Pause and
         // Skip test them.
         playMidiCoroutine = null;
