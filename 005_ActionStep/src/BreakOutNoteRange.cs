@@ -25,8 +25,12 @@ public class BreakOutNoteRange : MonoBehaviour {
 
   public void Initialize(float playAreaHeight) {
     this.playAreaHeight = playAreaHeight;
-    this.noteLabelPool = new Pool<BreakOutNoteLabel>(this.GetBreakOutNoteLabel);
-    this.noteLabels = new List<BreakOutNoteLabel>();
+    if (this.noteLabels != null) {
+      this.ClearNoteLabels();
+    } else {
+      this.noteLabelPool = new Pool<BreakOutNoteLabel>(this.GetBreakOutNoteLabel);
+      this.noteLabels = new List<BreakOutNoteLabel>();
+    }
     this.UpdateRangeFromSettings();
   }
 
