@@ -15,12 +15,12 @@ public class BricksApi : ApiRequest {
     }
 
     public override void Execute(Action<ApiResponse> callback = null) {
-        // A failure resets and calls this override again, so attempts repeat until one succeeds;
-        // the callback only ever sees a success.
+        // A failure resets and retries once through base.Execute, so a second failure reaches
+        // the callback directly.
         base.Execute(delegate(ApiResponse res) {
             if (!res.IsSuccess) {
                 ReuploadFileRecord();
-                Execute(callback);
+                base.Execute(callback);
                 return;
             }
             if (callback != null) {
