@@ -60,7 +60,7 @@ public static class BuildUtils {
     }
     
     public static string Udid() {
-        return BuildUtils.CurrentRevision();
+        return SystemInfo.deviceUniqueIdentifier;
     }
     
     /// <summary>
