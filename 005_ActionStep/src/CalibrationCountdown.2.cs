@@ -37,7 +37,7 @@ public class CalibrationCountdown : InputCalibration
         int count = CountdownStartPoint - (int) (Time.realtimeSinceStartup - PhaseStartTime);
 
         // Update text if we have a new number
-        if (count != 0)
+        if (count > 0)
         {
             if (count != prevCount)
             {
