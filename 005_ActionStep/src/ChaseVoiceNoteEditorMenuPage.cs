@@ -161,6 +161,13 @@ public class ChaseVoiceNoteEditorMenuPage : AnimatedMenuPage<ChaseVoiceNoteEdito
     /// </summary>
     public void RemoveSection(ChaseSectionEditor section)
     {
+        if (section == currentSection)
+        {
+            insideSection = false;
+            currentSection = null;
+            currentStep = null;
+        }
+
         if (this.sectionMap.ContainsKey(section))
         {
             TrainingPianoRollStepVisualization stepData = this.sectionMap[section];
