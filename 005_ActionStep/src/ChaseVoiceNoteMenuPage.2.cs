@@ -138,6 +138,8 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>,
 		// coroutines cannot advance the new run.
 		StopAllCoroutines();
 		activeListenCoroutine = null;
+		stepStatsBuffer.Clear();
+		noteStatsBuffer.Clear();
 		InitializeGame();
 		Playing = false;
 		ResumeTimer();
@@ -394,7 +396,8 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>,
 
 		// The guard keeps a resolution change during a message or finished step from indexing past
 		// the steps.
-		if (chaseData != null && chaseData.Steps != null && chaseData.Steps.Count > currentStepIndex)
+		if (chaseData != null && chaseData.Steps != null && chaseData.Steps.Count > currentStepIndex
+			&& chaseData.Steps[currentStepIndex].MidiInfo != null)
 		{
 			List<MidiNote> stepNotes = chaseData.Steps[currentStepIndex].MidiInfo;
 			List<Rect> noteRectData = CreateVisibleNoteRectList(stepNotes);
@@ -971,6 +974,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>,
 		// Stops any listen, replay or success coroutine from the previous step so that it cannot
 		// call NextStep a second time.
 		StopAllCoroutines();
+		exerciseSkipped = false;
 		
 		currentStepIndex = stepIndex;
 		var state = chaseData.Steps[currentStepIndex];
