@@ -487,7 +487,15 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         {
             indicatorPool = singleNoteSuccessIndicatorPool;
             waitForMidiIndex = nextIndex;
-            StartWaitingForMidiNote(currentStep.MidiInfo[nextIndex]);
+            var nextInfo = currentStep.MidiInfo[nextIndex];
+            if (currentStep.Type == WorkoutStepType.PlayRootAndWaitHarmony)
+            {
+                StartWaitingForMidiNote(nextInfo.GetHarmonyMidiValue(), nextInfo.Duration);
+            }
+            else
+            {
+                StartWaitingForMidiNote(nextInfo);
+            }
         }
         else
         {
