@@ -219,6 +219,7 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 		playbackController.Initialize(new ExerciseDataNew(songAndScore.Song, songAndScore.Score), timeGrid, songPartsData, playtimeConsumer);
 		// Drops subscriptions from an earlier Populate so the page does not react twice.
 		subscriptions.Clear();
+		subscribedToEvaluatedEvents = false;
 		playbackController.AudioState.CombineLatest(playbackController.Position, (PlaybackController.PlaybackState state, MusicScorePosition position) => new PlaybackStateAndPosition<PlaybackController.PlaybackState, int, int>(state, position.Beat, position.Measure)).Subscribe(delegate(PlaybackStateAndPosition<PlaybackController.PlaybackState, int, int> current)
 		{
 			UpdatePositionIndicator(current.State, current.Beat, current.Measure);
@@ -289,6 +290,7 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 		{
 			UnityEngine.Object.Destroy(item.gameObject);
 		}
+		songParts.Clear();
 		foreach (SongPartData songPartData in songPartsData)
 		{
 			ChordChartSongPart item2 = CreateSongPart(songPartData);
@@ -542,5 +544,6 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 		ChordChartAnalytics.TrackChordChartPlayed(playbackController.Song, (long)totalSeconds, successfulChords);
 		GameStatistics.AddLocalStatistic(GameStatistics.StatisticsLocalCategory.Time, (int)totalSeconds);
 		GameStatistics.AddLocalStatistic(GameStatistics.StatisticsLocalCategory.Chords, successfulChords);
+		successfulChords = 0;
 	}
 }
