@@ -92,6 +92,9 @@ public class ClickableMissionViewBase : MissionViewBase {
             }
             currentHighlighted = this;
         }
+        else if (currentHighlighted == this) {
+            currentHighlighted = null;
+        }
 
         if (Highlight != null) {
             Highlight.SetActive(show);
