@@ -37,6 +37,7 @@ public class CollectionCover : MonoBehaviour
         }
 
         coverImage.texture = placeholderImage;
+        loadedImageUrl = null;
 
         var imageUrl = Collection.CoverUrl;
 
@@ -45,7 +46,7 @@ public class CollectionCover : MonoBehaviour
             {
                 // Unity's null check is true once this component is destroyed; the image is then
                 // left untouched and the callback gets false.
-                if (this != null)
+                if (this != null && Collection.CoverUrl == imageUrl)
                 {
                     // A failed fetch (null texture) falls back to the placeholder.
                     coverImage.texture = texture ?? placeholderImage;

@@ -54,14 +54,14 @@ public class CollectionCover : MonoBehaviour
 
         // Download the image
         CoverImage.texture = placeholderImage;
-        // The url is captured so loadedImageUrl records the requested url, even if Collection
-        // changes before the callback.
+        loadedImageUrl = null;
+        // The url is captured so a late load for an earlier collection is ignored.
         var url = Collection.CoverUrl;
         ProfileImageLoader.LoadImage(url, false, (tex) => {
             // Unity's null check is true once this object is destroyed, and complete then receives
             // false. A failed load falls back to the placeholder but still marks the url as
             // loaded.
-            if (this != null)
+            if (this != null && Collection.CoverUrl == url)
             {
                 CoverImage.texture = tex ?? placeholderImage;
                 loadedImageUrl = url;
