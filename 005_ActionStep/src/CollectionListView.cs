@@ -197,7 +197,7 @@ public class CollectionListView : FilteredSongListView
         }
     }
 
-    void OnDestroy()
+    void OnDisable()
     {
         FrameBoundNotificationManager.ToggleFrameBoundNotifications();
     }
