@@ -183,7 +183,7 @@ public class CollectionMenuPage : AnimatedMenuPage<CollectionMenuPage>
         }
         else
         {
-            ActivateFilter();
+            ActivateFilter(useRecommendedFilters);
         }
 
         CollectionListView.Show(algo, title);
