@@ -46,6 +46,7 @@ public class CollectionsList : MonoBehaviour
         }
 
 		currentPage = page;
+		loaded = false;
 		// Drops any pending request, so a late response for the previous page cannot add grids
 		// after the switch.
 		requestDisposable.Clear();
