@@ -112,6 +112,7 @@ public class ContentListRow : PagedListRow<IContentData>
         AltTag.SetActive(songData.IsSongInWeirdTuning());
         Title.text = songData.Title;
         Artist.text = songData.Artist;
+        Artist.gameObject.SetActive(true);
         UserName.text = songData.OwnerUserName;
         RatingDisplay.Initialize(songData);
 
@@ -124,6 +125,7 @@ public class ContentListRow : PagedListRow<IContentData>
         // Negative levels are clamped to zero.
         Difficulty.Reset(Math.Max(songData.Level, 0));
 
+        StarDisplay.gameObject.SetActive(true);
         PopulateSongStars(songData);
     }
 
@@ -164,8 +166,8 @@ public class ContentListRow : PagedListRow<IContentData>
 
         Difficulty.Reset(Math.Max(task.Level, 0));
 
-        // Tasks hide the artist, More button and stars; PopulateSongData does not turn these back
-        // on.
+        // Tasks hide the artist, More button and stars; PopulateSongData turns the artist and stars
+        // back on.
         MoreButton.SetActive(false);
         StarDisplay.gameObject.SetActive(false);
     }

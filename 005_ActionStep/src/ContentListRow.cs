@@ -119,6 +119,7 @@ public class ContentListRow : PagedListRow<IContentData> {
 
 		Title.text = songData.Title.GetYouTubeTitleWithoutArtistName(false);
 		Artist.text = songData.Artist.FormatArtistName(songData.SongMeta.IsLicensed);
+		Artist.gameObject.SetActive(true);
 		UserName.text = songData.OwnerUserName;
 		if (RatingDisplay != null) {
 			RatingDisplay.gameObject.SetActive(true);
