@@ -265,7 +265,7 @@ public class DailyGoal
 
         public void RemoveOverlapWith(DateTime dateTime)
         {
-            if(WeeklyActivity.Length == 0
+            if(Length == 0
                 || !WeeklyActivity.Any(activity => activity.Date >= dateTime))
             {
                 // Do nothing if it's empty
