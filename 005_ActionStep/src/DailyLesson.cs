@@ -153,6 +153,7 @@ public static class DailyLesson
             case DailyLessonStatusCode.Completed:
                 // The saved unlock time replaces the one computed when the status was set above.
                 NextLessonUTC = lessonStatus.NextLessonUTC;
+                StartReminderTimer();
                 break;
 
             case DailyLessonStatusCode.Available:
