@@ -17,6 +17,7 @@ public class DailyLessonLoadingMenu : DailyLessonMenu
 		// Only a true value closes the menu. False values are ignored.
 		DailyLessonManager.TaskRepository.IsReady
 			.Where(r => r)
-			.Subscribe(r => { Hide(); });
+			.Subscribe(r => { Hide(); })
+			.AddTo(this);
 	}
 }
