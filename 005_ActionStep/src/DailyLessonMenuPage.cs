@@ -34,7 +34,7 @@ public class DailyLessonMenuPage : SimpleMenuPage<DailyLessonMenuPage>
 
     private UnityEngine.RectTransform contentRectTransform; // Stores the view so child menus can be instantiated as its children. 
     private DailyLessonMenu currentStateMenu;
-    private DailyLessonState queuedState;
+    private DailyLessonState queuedState = DailyLessonState.Idle;
     private DailyLessonBackground background;
     private IDisposable currentStateMenuSubscription;
 
@@ -181,7 +181,9 @@ public class DailyLessonMenuPage : SimpleMenuPage<DailyLessonMenuPage>
         currentStateMenuSubscription = currentStateMenu.OnDestroyAsObservable().Subscribe(destroyed =>
         {
             currentStateMenu = null;
-            Refresh(queuedState);
+            DailyLessonState nextState = queuedState;
+            queuedState = DailyLessonState.Idle;
+            Refresh(nextState);
         });
         currentStateMenu.Initialize();
         currentStateMenu.Show();
