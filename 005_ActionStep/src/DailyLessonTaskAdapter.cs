@@ -474,5 +474,5 @@ public class DailyLessonTaskAdapter
     }
 
     public static bool IsAllMissionPlayed(MissionSillabus sillabus) =>
-        sillabus.GetMissionsDictionary().Values.Any(x => !x.IsStartOrKnowledge && !x.IsSkillTest && !x.IsLocked);
+        sillabus.GetMissionsDictionary().Values.All(x => x.IsStartOrKnowledge || x.IsSkillTest || !x.IsLocked);
 }
