@@ -151,7 +151,7 @@ public class DailyLessonTaskRepository : IDisposable
         return TryGetTaskInDailyListOrActiveMissions(SelectedSyllabusPath ?? MissionProgress.GetCurrentCategory(), resetTimer);
     }
 
-    private Task TryGetTaskInDailyListOrActiveMissions(MissionCategory currentPath, bool resetTimer = false, string excludeTaskId = null)
+    private Task TryGetTaskInDailyListOrActiveMissions(MissionCategory currentPath, bool resetTimer = false, string excludeTaskId = null, bool isRetry = false)
     {
         // Without an explicit exclusion, the last task handed out is the reference point.
         excludeTaskId = excludeTaskId ?? lastTaskId;
@@ -191,11 +191,11 @@ public class DailyLessonTaskRepository : IDisposable
         if (song != null)
         {
             song.SetGenre(GenrePreferences.Genre);
-            if (song.IsCompleted && taskIdToCompletion.ContainsKey(song.SongId))
+            if (!isRetry && song.IsCompleted && taskIdToCompletion.ContainsKey(song.SongId))
             {
-                // A completed song already tracked this session is skipped by searching again with
-                // it excluded. If nothing else is found, it is returned anyway.
-                return TryGetTaskInDailyListOrActiveMissions(currentPath, resetTimer, task.Id) ?? task;
+                // A completed song already tracked this session is skipped by searching again, once,
+                // with it excluded. If nothing else is found, it is returned anyway.
+                return TryGetTaskInDailyListOrActiveMissions(currentPath, resetTimer, task.Id, true) ?? task;
             }
         }
 
