@@ -77,7 +77,7 @@ public static class DeepLinkRouter
 				foreach (var route in Routes.Where(entry => Regex.IsMatch(path, entry.Value)))
 				{
 					// Create the follower, passing the path's parameters to its constructor
-					Follower.Create(route.Key, rawPath).Follow();
+					Follower.Create(route.Key, path).Follow();
 					// Stops after the first match, so only one follower runs per link. If no route
 					// matches, nothing happens.
 					break;
