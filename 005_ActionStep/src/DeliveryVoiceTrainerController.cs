@@ -434,6 +434,7 @@ public class DeliveryVoiceTrainerController : MonoBehaviour, VoiceExerciseRunner
                 jumpedFromPlatform = player.CurrentPlatform;
                 jumpedFromPlatformYPosition = player.CurrentPlatform.transform.position.y;
                 player.JumpTo(nextJumpableElement.JumpingPoint, 1.0f);
+                accumulatedTimeInCorrectPosition = 0.0f;
             }
         }
         else
@@ -498,11 +499,12 @@ public class DeliveryVoiceTrainerController : MonoBehaviour, VoiceExerciseRunner
         }
 
         // Plays the landed note, then the next target one second later as a cue.
-        activeStaticPlatforms[platformStaticIndex].PlayMidiNote(synth);
+        DeliveryVoiceTrainerPlatform landedPlatform = activeStaticPlatforms[platformStaticIndex];
+        landedPlatform.PlayMidiNote(synth);
         yield return new WaitForSeconds(1.0f);
 
-        platformStaticIndex++;
-        if (platformStaticIndex < activeStaticPlatforms.Count)
+        platformStaticIndex = activeStaticPlatforms.IndexOf(landedPlatform) + 1;
+        if (platformStaticIndex > 0 && platformStaticIndex < activeStaticPlatforms.Count)
         {
             activeStaticPlatforms[platformStaticIndex].PlayMidiNote(synth);
         }
