@@ -419,7 +419,7 @@ namespace Drasaren.WelEvaluator
                 currentPool = singleNoteSuccessIndicatorPool;
                 waitForMidiIndex = nextMidiIndex;
 
-                StartWaitingForMidiNote(currentStep.MidiInfo[nextMidiIndex]);
+                StartWaitingForMidiNote(currentStep.Type == ChaseNoteStepType.PlayHarmonyAndWaitTarget ? currentStep.MidiInfo[nextMidiIndex].GetHarmonyMidi() : currentStep.MidiInfo[nextMidiIndex].GetMidi(), currentStep.MidiInfo[nextMidiIndex].Duration);
             }
             else
             {
@@ -437,9 +437,9 @@ namespace Drasaren.WelEvaluator
                 lastEvaluationTime = -1;
                 exerciseRunner.PauseEvaluating();
 
-                // Finishing the last note of a step ends the interactive event instead of calling
-                // NextStep.
-                InteractiveVideoMenuPage.Instance.CancelEvent();
+                // Finishing the last note of a step moves on through NextStep, which ends the
+                // interactive event after the final step.
+                NextStep();
             }
 
             var successIndicator = SpawnFromPool(currentPool);
