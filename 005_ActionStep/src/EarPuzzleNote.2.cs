@@ -176,6 +176,7 @@ public class EarPuzzleNote : EarPuzzleComponent
     public void Clear()
     {
         StopAllCoroutines();
+        State = NoteState.Idle;
         RectTransform.localScale = growScale;
         RectTransform.position = ActiveSlot.RectTransform.position;
     }

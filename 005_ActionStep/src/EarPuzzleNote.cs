@@ -166,6 +166,7 @@ public class EarPuzzleNote : EarPuzzleComponent
         // Snaps the note back into its slot at full size and cancels any drag, move or scale.
         // ActiveSlot must not be null.
         StopAllCoroutines();
+        State = NoteState.Idle;
         RectTransform.localScale = growScale;
         RectTransform.position = ActiveSlot.RectTransform.position;
     }
