@@ -128,12 +128,11 @@ public class EarPuzzleSlot : EarPuzzleNode
         // Mouse leave this slot:
         else if(NoteDragging
             && !ComponentRect.Contains(Input.mousePosition) 
-            && TargetPuzzleSlot == this
-            && HasNote)
+            && TargetPuzzleSlot == this)
         {
             TargetPuzzleSlot = null;
 
-            if (ActiveNote.State != EarPuzzleNote.NoteState.Dragged)
+            if (HasNote && ActiveNote.State != EarPuzzleNote.NoteState.Dragged)
             {
                 ActiveNote.Grow();
             }

@@ -120,12 +120,12 @@ public class EarPuzzleSlot : EarPuzzleNode
                 ActiveNote.Shrink();
             }
         }
-        else if (NoteDragging && !ComponentRect.Contains(Input.mousePosition) && TargetPuzzleSlot == this && HasNote)
+        else if (NoteDragging && !ComponentRect.Contains(Input.mousePosition) && TargetPuzzleSlot == this)
         {
             // The pointer has left this slot, so it stops being the target and its occupant
             // returns to full size.
             TargetPuzzleSlot = null;
-            if (ActiveNote.State != EarPuzzleNote.NoteState.Dragged)
+            if (HasNote && ActiveNote.State != EarPuzzleNote.NoteState.Dragged)
             {
                 ActiveNote.Grow();
             }
