@@ -238,6 +238,12 @@ public class EditCollectionPage : SimpleMenuPage<EditCollectionPage>
             SongMenuPage.Instance.ReloadSongPages();
         }
 
+        if (!success)
+        {
+            GenericErrorPopup.Show("The collection was created, but the song could not be added to it. Please try again later.", null);
+            return;
+        }
+
         // Show success:
         GenericChoicePopup.Show(string.Empty, "Collection added successfully!", new string[] { "OK" },
             delegate { GoToSongsList(); });

@@ -214,6 +214,12 @@ public class EditCollectionPage : SimpleMenuPage<EditCollectionPage>
 	{
 		HideCollectionMenuAndReloadSongPages();
 
+		if (!success)
+		{
+			GenericErrorPopup.Show("The collection was created, but the song could not be added to it. Please try again later.", null);
+			return;
+		}
+
         GenericChoicePopup.Show(string.Empty, "Song added to collection successfully!", new[] { "OK" }, (result) =>
                                 {
                                     Close();
