@@ -95,6 +95,7 @@ public class EditorTickableSelector
             dragTrigger.callback.AddListener((baseEventData1) => { tabEventsArray[index].HandleOnDrag(baseEventData1); });
             endDragTrigger.callback.AddListener((baseEventData1) => { tabEventsArray[index].HandleEndDrag(); });
         }
+        endDragTrigger.callback.AddListener(AssignPointerUpTriggers);
     }
 
     /// <summary>
@@ -182,8 +183,8 @@ public class EditorTickableSelector
             var eventTrigger = gtp.gameObject.GetComponent<EventTrigger>();
             var gtpOnBeginDragTrigger = eventTrigger.triggers.Find(aParam => aParam.eventID == EventTriggerType.BeginDrag);
             var gtpOnEndDragTrigger = eventTrigger.triggers.Find(aParam => aParam.eventID == EventTriggerType.EndDrag);
-            gtpOnBeginDragTrigger.callback.AddListener(baseEventData => { AssignDragTriggers(baseEventData); });
-            gtpOnEndDragTrigger.callback.AddListener(baseEventData => { AssignPointerUpTriggers(baseEventData); });
+            gtpOnBeginDragTrigger.callback.AddListener(AssignDragTriggers);
+            gtpOnEndDragTrigger.callback.AddListener(AssignPointerUpTriggers);
         }
     }
 
@@ -214,8 +215,8 @@ public class EditorTickableSelector
             var gtpOnBeginDragTrigger = gtpEventTrigger.triggers.Find(aParam => aParam.eventID == EventTriggerType.BeginDrag);
             var gtpOnEndDragTrigger = gtpEventTrigger.triggers.Find(aParam => aParam.eventID == EventTriggerType.EndDrag);
 
-            gtpOnBeginDragTrigger.callback.RemoveListener(aParam => AssignDragTriggers(aParam));
-            gtpOnEndDragTrigger.callback.RemoveListener(aParam => AssignPointerUpTriggers(aParam));
+            gtpOnBeginDragTrigger.callback.RemoveListener(AssignDragTriggers);
+            gtpOnEndDragTrigger.callback.RemoveListener(AssignPointerUpTriggers);
         }
         selectedEditorTabEvents.Clear();
     }
