@@ -377,7 +377,7 @@ public class EditorTopBar : MonoBehaviour
 
         if (backingTrackPopup != null)
         {
-            backingTrackPopup.SetActionActive(EditorAction.EditBackingTrack, isActive);
+            backingTrackPopup.SetActionActive(EditorAction.ManualAlign, isActive);
         }
 
         if (barsPopup != null)
