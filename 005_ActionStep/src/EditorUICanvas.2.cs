@@ -1209,6 +1209,7 @@ public class EditorUICanvas : MonoBehaviour
                 TransitionUIToPlayingState();
                 break;
             case PlaybackState.Paused:
+                TransitionUIToStoppedState();
                 break;
             default:
                 TransitionUIToStoppedState();
