@@ -1324,6 +1324,7 @@ public class EditorUICanvas : MonoBehaviour
 	void OnAnalysisError(Exception e)
 	{
 		YLog.UnityLogger(YLog.Level.ERROR, "Error in analysis action : " + e);
+		analysisProcessSubscription = null;
 		isTranscriptionPending = false;
 		isInSongImportMode = false;
 	}
@@ -1682,6 +1683,7 @@ public class EditorUICanvas : MonoBehaviour
 		}, ex =>
 		{
 			Debug.LogWarning("Error loading audio analysis data: " + ex);
+			GenericWaitingScreen.StopWaiting(gameObject);
 			GenericErrorPopup.Show("Failed to analyze audio. Some of the SongCreator features are not available.", null);
 		}).AddTo(this);
 	}
