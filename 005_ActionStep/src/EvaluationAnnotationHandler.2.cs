@@ -233,6 +233,11 @@ public class EvaluationAnnotationHandler : IOIRDGB
             }
 
             ExerciseAnnotation annotation = Annotations[index];
+            if (annotation.Annotation == null)
+            {
+                continue;
+            }
+
             if (annotation.Annotation.StartsWith(StartEvalPrefix))
             {
                 evaluationStart = annotation;
@@ -278,6 +283,11 @@ public class EvaluationAnnotationHandler : IOIRDGB
             }
 
             ExerciseAnnotation annotation = Annotations[index];
+            if (annotation.Annotation == null)
+            {
+                continue;
+            }
+
             if (annotation.Annotation.StartsWith(EndEvalPrefix))
             {
                 evaluationEnd = annotation;
