@@ -169,10 +169,10 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
       float lastPosition = verticalPosition(exercise, exerciseEvent, lastString);
       if (PrivarenSettings.MirroredMode)
       {
-        // Moves the bar down so its bottom sits at row 1, keeping its height.
-        float offset = lastPosition - 1;
-        lastPosition -= offset;
-        firstPosition -= offset;
+        // Uses the mirrored string positions, as single notes do, so the bar's ends swap.
+        int stringCount = ProfileManager.CurrentInstrument.GetStringCount();
+        firstPosition = verticalPosition(exercise, exerciseEvent, stringCount - 1 - lastString);
+        lastPosition = verticalPosition(exercise, exerciseEvent, stringCount - 1 - firstString);
       }
       rect.y = lastPosition;
       // Higher indexes sit lower, so the bar runs from the last string up to the first plus one
