@@ -30,6 +30,7 @@ public class ExerciseEventSuccessRateEvaluator : IEvaluationTask {
 	public void Reset () {
 		evaluatedEvents.Clear();
 		results.Clear();
+		resultReported = false;
 	}
 	public void StartEvaluation (Drasaren.WelEvaluator.WelEvaluator evaluator) {
 		subscriptions.Clear();

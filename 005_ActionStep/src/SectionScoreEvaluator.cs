@@ -38,6 +38,7 @@ public class SectionScoreEvaluator : IEvaluationTask
     {
         evaluatedEvents.Clear();
         scores.Clear();
+        resultReported = false;
     }
 
     public void StartEvaluation(WelEvaluator evaluator)
