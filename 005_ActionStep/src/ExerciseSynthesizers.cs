@@ -210,7 +210,10 @@ public class ExerciseSynthesizers : IDisposable
 		{
 			item.MidiTransposeSemitones = semitones;
 		}
-		exerciseSynthesizer.MidiTransposeSemitones = semitones;
+		if (exerciseSynthesizer != null)
+		{
+			exerciseSynthesizer.MidiTransposeSemitones = semitones;
+		}
 	}
 
 	private static void ThrowUnknownScore(IScore score)
