@@ -49,6 +49,12 @@ public class ExpandableMenu : MonoBehaviour, IPointerEnterHandler, IPointerExitH
 		}
 	}
 
+	void OnDisable()
+	{
+		// Deactivation stops any running coroutine, so clear the in-progress flag.
+		expanding = false;
+	}
+
 	public void OnPointerEnter(PointerEventData data)
 	{
 		collapseOnNextClick = false;
