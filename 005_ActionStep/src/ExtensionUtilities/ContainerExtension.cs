@@ -42,7 +42,7 @@ namespace ExtensionUtilities
 
 		public static void BindAllInstallers(DiContainer container)
 		{
-			container.BindInterfacesAndSelfToExcludingTypes<ContentTest.MainController>();
+			container.BindInterfacesAndSelfToExcludingTypes<ContentTest.MainController>().To<ContentTest.MainController>();
 		}
 	}
 }
