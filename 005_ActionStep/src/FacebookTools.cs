@@ -467,6 +467,7 @@ public class LoginProviderDevice : ILoginProvider
 
 	public void Login (Action callback, Action<string> failDfeult, Action cancelDfeult)
 	{
+		IsSignedIn = true;
 		if (callback != null) callback ();
 	}
 
