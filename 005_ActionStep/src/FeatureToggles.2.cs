@@ -156,6 +156,7 @@ public class DSPInstUtils
 {
     private const string DSP_DATA_FOLDER = "/DSPData/";
     private const string DSP_INST_FILE = "PianoWeights202.bin";
+    private static int _instrumentRequestId = 0;
    
 
     
@@ -164,6 +165,7 @@ public class DSPInstUtils
     /// </summary>
     public static void SetUpDNNModelWhenChangingInstrument(Drasaren.WelEvaluator.WelEvaluator welEvaluator, Instrument instrument)
     {
+        int requestId = ++_instrumentRequestId;
         if (instrument == welEvaluator.SelectedInstrument)
         {
             return;
@@ -188,6 +190,10 @@ public class DSPInstUtils
         loadWeightFile.Execute(
             responseDspInstWeights =>
             {
+                if (requestId != _instrumentRequestId)
+                {
+                    return;
+                }
                 if (responseDspInstWeights.IsSuccess)
                 {
                     Debug.Log("Weight download Succeeded");
