@@ -486,10 +486,10 @@ public class FindNoteLevel : MonoBehaviour
 					synth = SynthFactory.SynthForInstrument(MidiUtilities.MidiInstrument.AcousticGrandPiano, 6);
 					break;
 				case Instrument.DigitalPiano:
-					synth = SynthFactory.SynthForInstrument(MidiUtilities.MidiInstrument.SynthDrum, 6);
+					synth = SynthFactory.SynthForInstrument(MidiUtilities.MidiInstrument.Electric_Grand_Piano, 6);
 					break;
 				case Instrument.Xylophone:
-					synth = SynthFactory.SynthForInstrument(MidiUtilities.MidiInstrument.AcousticBass, 6);
+					synth = SynthFactory.SynthForInstrument(MidiUtilities.MidiInstrument.Xylophone, 6);
 					break;
 				default:
 					synth = SynthFactory.SynthForInstrument(MidiUtilities.MidiInstrument.AcousticGuitarSteel, 6);
