@@ -31,6 +31,7 @@ public class FindNoteProgress : FindNoteComponent
 		
 		this.notesFound = 0;
 		this.Container.alpha = 0.0f;
+		this.starsEnabled = true;
 		
 		this.notesNeededPerStar = notesNeeded;
 		// Assumes the thresholds are ascending and non-empty, so the last entry is the largest and
