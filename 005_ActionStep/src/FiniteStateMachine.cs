@@ -107,6 +107,9 @@ public class FiniteStateMachine<StateType, TransitionType> where StateType : str
             return;
         }
 
+        if (!states.ContainsKey(targetState)) {
+            states.Add(targetState, new State());
+        }
         stateObject.AddTransition(transition, targetState);
     }
 

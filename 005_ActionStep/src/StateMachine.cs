@@ -100,6 +100,10 @@ public class StateMachine<StateType, TransitionType> where StateType : struct wh
 		// The first target registered for a transition wins, and later duplicates are ignored.
 		if (!state.HasTransition(transition))
 		{
+			if (!states.ContainsKey(toState))
+			{
+				states.Add(toState, new State());
+			}
 			state.AddTransition(transition, toState);
 		}
 	}
@@ -119,7 +123,6 @@ public class StateMachine<StateType, TransitionType> where StateType : struct wh
 		if (targetState.HasValue)
 		{
 			// Exit runs while ActiveState is still the old state, and Enter runs after it changes.
-			// The target must be registered or Enter throws.
 			state.Exit();
 			ActiveState = targetState;
 			states.TryGetValue(targetState.Value, out state);
