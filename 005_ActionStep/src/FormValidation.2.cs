@@ -128,7 +128,9 @@ public class FormValidation : MonoBehaviour {
       GenericValidationErrorHint hint = DisplayErrorInField(inputField, offset, hintText);
       foreach(InputField linkedInputField in linkedInputFields) {
          GenericValidationErrorHint linkedHint = ShowError(linkedInputField);
-         hint.LinkHint(linkedHint);
+         if (hint != null) {
+            hint.LinkHint(linkedHint);
+         }
       }
       return hint;
    }
