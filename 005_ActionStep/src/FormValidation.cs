@@ -131,7 +131,10 @@ public class FormValidation : MonoBehaviour
         foreach (var link in links)
         {
             var linkHint = ShowError(link);
-            mainHint.LinkHint(linkHint);
+            if (mainHint != null)
+            {
+                mainHint.LinkHint(linkHint);
+            }
         }
 
         return mainHint;
