@@ -59,6 +59,10 @@ public class FretMeter : MonoBehaviour, IEvaluatorMeter
 		{
 			index++;
 		}
+		if (index >= frets.Length)
+		{
+			return;
+		}
 		var fret = frets[index];
 		if (fret == 0)
 		{
@@ -99,9 +103,9 @@ public class FretMeter : MonoBehaviour, IEvaluatorMeter
 			return;
 		}
 
-		// With MIDI enabled, every wrong note moves the needle. Flicker filtering applies only
+		// With MIDI enabled, every wrong note with an offset moves the needle. Flicker filtering applies only
 		// without MIDI.
-		if (!isMidiEnabled && FlickeringDetected(eventST))
+		if (eventST.WrongFretRelativeIndex == null || (!isMidiEnabled && FlickeringDetected(eventST)))
 		{
 			return;
 		}

@@ -55,6 +55,7 @@ namespace VirtualMaestro
             int stringIndex = 0;
 
             while (stringIndex < frets.Length && frets[stringIndex] < 0) { stringIndex++; }
+            if (stringIndex >= frets.Length) return;
             int fretIndex = frets[stringIndex];
             // Fret 0 is the open string, so the hint is to lift the finger.
             if (fretIndex == 0) FretMeterLabel.text = "Make sure you are not pressing the fret";
@@ -86,7 +87,7 @@ namespace VirtualMaestro
                 return;
             }
 
-            if ((ignoreIfFlickering == false) && FlickeringDetected(evt))
+            if (evt.WrongFretRelativeIndex.HasValue == false || ((ignoreIfFlickering == false) && FlickeringDetected(evt)))
                 return;
 
             this.lastTimePlayedFret = Time.realtimeSinceStartup;
