@@ -38,13 +38,14 @@ public class FriendListRow : PagedListRow<FriendProfile>
         if (resetPicture)
         {
             Image.texture = placeholderImage;
+            var requestedUserID = FriendData.UserID;
             AvatarLoadHelper.LoadTexture(
                 AvatarLoadHelper.GetAvatarURLForProfileId(FriendData.UserID),
                 tex =>
                 {
                     // The row may be destroyed before the avatar load ends; Unity's null check
                     // skips the assignment then.
-                    if (this != null) {
+                    if (this != null && FriendData != null && FriendData.UserID == requestedUserID) {
                         Image.texture = tex ?? placeholderImage;
                     }
                 });

@@ -66,10 +66,11 @@ public class FriendListRow : PagedListRow<FriendData>
 
             // The callback can arrive after the row was destroyed, and the null check on this
             // covers that.
+            var requestedUserID = FriendData.UserID;
             ProfileImageLoader.LoadImageAsync(ProfileImageLoader.GetImageUrl(FriendData.UserID, ProfileImageLoader.ImageSize.S), (texture) =>
             {
                 // texture is null if the loading failed.
-                if (this != null)
+                if (this != null && FriendData != null && FriendData.UserID == requestedUserID)
                     Image.texture = texture ?? placeholderImage;
             }, false);
         }
