@@ -358,7 +358,7 @@ public class FrugalScrollRect : ScrollRect
         {
             // With rows of 100, 10 old and 20 new items, and a 500 viewport: the range is 1500 and
             // the shift is 1000, giving 500/1500 = 0.333.
-            NormalizedPosition = keepsScrollPosition ? (contentMinusViewportLength - shiftLength) / contentMinusViewportLength : startNormalizedPosition;
+            NormalizedPosition = keepsScrollPosition && isScrollable ? (contentMinusViewportLength - shiftLength) / contentMinusViewportLength : startNormalizedPosition;
         }
 
         // For example, position 0.5 × range 1500 / row 100 gives index 7, clamped to 0..count-1.
