@@ -77,7 +77,7 @@ public static class GODMODE
                     ptsToGain = (int)(0.735f * maxScore);
                     break;
                 case 3:
-                    ptsToGain = (int)((0.8f + maxScore) / 2f * maxScore); // Formula in ScoringHandler::CalculateXpForResult
+                    ptsToGain = (int)((0.8f + 1f) / 2f * maxScore); // Formula in ScoringHandler::CalculateXpForResult
                     break;
                 case 4:
                     ptsToGain = maxScore;
