@@ -40,7 +40,7 @@ namespace GameLogic.Task {
 		}
 
 		public void StartGame(int? difficulty = null) {
-            switch (GameData.GameType) {
+            switch (GameData?.GameType) {
                 case ExerciseType.Puzzle:
                     // Only the puzzle uses the optional difficulty.
                     EarPuzzleMenuPage.Show(this, difficulty);
