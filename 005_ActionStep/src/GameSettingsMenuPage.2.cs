@@ -148,6 +148,7 @@ public class GameSettingsMenuPage : TopMenuPage<GameSettingsMenuPage>
         }
         else
         {
+            noteDurationVisualisationRow.SetActive(true);
             noteDurationVisualisationSwitch.Value = PrivarenSettings.CurrentNoteDurationVisualization;
         }
     }

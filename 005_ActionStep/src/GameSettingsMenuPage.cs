@@ -218,10 +218,7 @@ public class GameSettingsMenuPage : TopMenuPage<GameSettingsMenuPage>
     void UpdateLeftHandedSwitch()
     {
         // The row is hidden for non-plucked instruments, and the switch value is set either way.
-        if (!ProfileManager.CurrentInstrument.IsPluckedStringInstrument())
-        {
-            leftHandedRow.SetActive(false);
-        }
+        leftHandedRow.SetActive(ProfileManager.CurrentInstrument.IsPluckedStringInstrument());
         
         leftHandedSwitch.Value = PersistentPreferences.LeftHandedMode.Value;
     }
