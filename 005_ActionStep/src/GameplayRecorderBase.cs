@@ -146,7 +146,8 @@ public abstract class GameplayRecorderBase : MonoBehaviour, IRecordingService
 				{
                     // Marking the stop as automatic means Stopping skips the finish popup and
                     // Finished clears the session.
-                    Session.WasStoppedByUserInput = false;
+                    if (Session != null)
+                        Session.WasStoppedByUserInput = false;
 					StopRecording (true);
 				}
 			}).AddTo (this);
