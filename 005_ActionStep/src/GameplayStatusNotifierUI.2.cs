@@ -751,6 +751,7 @@ public class GameplayStatusNotifierUI : MonoBehaviour
 
 			if (octaveText.Length > 0)
 			{
+				lastNotification = AudioNotification.None;
 				if (userOctaveRelativeToCorrect.Value < 0)
 				{
 					SetPopup("Please play " + octaveText + " higher.");
@@ -767,8 +768,8 @@ public class GameplayStatusNotifierUI : MonoBehaviour
 			if (shouldShowPopup)
 			{
 				plugInElectricGuitarNotificationsCount++;
-				SetPopup("Guitar volume was low while tuning. If you play\nelectric guitar, please plug it in or use an amp.");
 				lastNotification = AudioNotification.PlugInElectricGuitar;
+				SetPopup("Guitar volume was low while tuning. If you play\nelectric guitar, please plug it in or use an amp.");
 			}
 		}
 	}
