@@ -718,6 +718,7 @@ public class GameplayStatusNotifierUI : MonoBehaviour
 
             if (octaveString.Length > 0)
             {
+                LastNotification = GamplayStatus.None;
                 // A negative offset means the player is below the expected pitch, hence "higher".
                 if (likelyOctaveMismatch.Value < 0)
                 {
