@@ -134,7 +134,7 @@ public class GenericMetricDial : MonoBehaviour
         value = val;
 
         SetLabels(val);
-        Fill(val / (max - min));
+        Fill((val - min) / (max - min));
     }
 
     private void SetLabels(float val)
