@@ -44,7 +44,7 @@ public class GenericWaitingScreen : AnimatedMenuPage<GenericWaitingScreen>, IPro
         var publishedSource = source.Publish();
         // The lock is released when the source completes or errors.
         var subscription = publishedSource.DoOnTerminate(() => StopWaiting(source)).Subscribe(onSuccess, onError);
-        Action cancelCallback = showCancelButton ? subscription.Dispose : null;
+        Action cancelCallback = showCancelButton ? (Action)(() => { subscription.Dispose(); Instance.locks.Remove(source); }) : null;
         StartWaiting(source, loadingText, showBlackBackground, showCancelButton, cancelCallback);
         publishedSource.Connect();
     }
