@@ -294,6 +294,7 @@ public class GenreSelectionMenuPage : AnimatedMenuPage<GenreSelectionMenuPage>
 		// Null response shows an error whose dismissal runs the back handling and returns null.
 		if (playlistResponse == null)
 		{
+			GenericLoadingScreen.Hide();
 			GenericErrorPopup.Show("An error occurred in loading the song selection - please try again later", OnBackPressed);
 			return;
 		}
@@ -321,11 +322,11 @@ public class GenreSelectionMenuPage : AnimatedMenuPage<GenreSelectionMenuPage>
 		}
 		if (list.Count > 0)
 		{
-			// No error handler here, so a failed download leaves the loading screen up.
+			// Any failed image download closes the page and shows an error.
 			list.WhenAll().DoOnCompleted(delegate
 			{
 				OnTexturesLoaded();
-			}).Subscribe();
+			}).DoOnError(OnTextureLoadFailed).Subscribe();
 		}
 		else
 		{
