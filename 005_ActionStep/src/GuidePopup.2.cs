@@ -150,7 +150,7 @@ public class GuidePopup : MonoBehaviour
 	protected virtual void DoFadeOut (Action callback = null)
 	{
 		if (canvasGroup != null) {			
-			GetComponent<CanvasGroup>().DoFadeIn(FadeSpeed, callback);
+			GetComponent<CanvasGroup>().DoFadeOut(FadeSpeed, callback);
 		} else if (callback != null) {			
 			callback();
 		}
