@@ -170,7 +170,7 @@ public static class GuitarFreaksDiagramsHelper
         {
             return null;
         }
-        var chordDiagramBeats = beats.Where(b => string.IsNullOrEmpty(GuitarProFileTool.GetChordNameFromDiagram(b.ChordDiagram))).ToList();
+        var chordDiagramBeats = beats.Where(b => !string.IsNullOrEmpty(GuitarProFileTool.GetChordNameFromDiagram(b.ChordDiagram))).ToList();
 
         return chordDiagramBeats;
     }
