@@ -172,15 +172,17 @@ public class GuitarMixer : MixerBase
     {
         MixerInstrumentLabel.text = MixerConfiguration.EffectPresetController.CurrentPreset.PresetName;
 
-        // At most one branch runs, so a hidden button is shown again only when the preset is
-        // neither first nor last.
+        // At most one branch runs, and each branch sets both buttons so a hidden button is shown
+        // again whenever it has a preset to move to.
         if (MixerConfiguration.EffectPresetController.IsLastPreset)
         {
             nextPresetButton.gameObject.SetActive(false);
+            previousPresetButton.gameObject.SetActive(!MixerConfiguration.EffectPresetController.IsFirstPreset);
         }
         else if (MixerConfiguration.EffectPresetController.IsFirstPreset)
         {
             previousPresetButton.gameObject.SetActive(false);
+            nextPresetButton.gameObject.SetActive(true);
         }
         else
         {

@@ -361,10 +361,12 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
             if (configuration.EffectPresetController.IsLastPreset)
             {
                 NextPresetButton.gameObject.SetActive(false);
+                PreviousPresetButton.gameObject.SetActive(!configuration.EffectPresetController.IsFirstPreset);
             }
             else if (configuration.EffectPresetController.IsFirstPreset)
             {
                 PreviousPresetButton.gameObject.SetActive(false);
+                NextPresetButton.gameObject.SetActive(true);
             }
             else
             {
