@@ -8,17 +8,22 @@ public class HomeMissionViewBase : MissionViewBase
     [SerializeField] private Text category;
     [SerializeField] private LevelDisplayBaseController levelDisplay;
     [SerializeField] private Button button;
+    private bool clickListenerAdded;
 
     protected override void Populate(bool skipAnimation)
     {
         category.text = Mission.FormattedCategory.ToUpper();
         levelDisplay.Reset(Mission.Level, true);
 
-        // A listener is added on every populate. Repeated populates stack click handlers.
-        button.onClick.AddListener(() =>
+        // The listener is added on the first populate only; it reads Mission when clicked.
+        if (!clickListenerAdded)
         {
-            GuidedMissionMenuPage.Show(Mission, false);
-        });
+            clickListenerAdded = true;
+            button.onClick.AddListener(() =>
+            {
+                GuidedMissionMenuPage.Show(Mission, false);
+            });
+        }
 
     }
 }
