@@ -57,9 +57,8 @@ public class InteractiveVideoData
 
     private void HandleLoad(bool isSuccess)
     {
-        // Only currentSong is checked, so after a failed load a song cached earlier is still
-        // loaded.
-        if (currentSong  == null)
+        // A failed load stops here, so a song cached earlier is not launched in its place.
+        if (!isSuccess || currentSong  == null)
         {
             Debug.LogError("Song not loaded");
             return;
