@@ -154,9 +154,13 @@ public class InteractiveVideoEventEditor
 			return null;
 		}
         string currentVideoFilename = GetCurrentVideoFilename(currentVideoEdition);
+		if (VideoTaskData.VideoData == null)
+		{
+			return null;
+		}
 		VideoData videoData = GetCurrentVideoData(currentVideoFilename);
 		InteractiveVideoEvent currentEvent = null;
-	    if (videoData.Events == null)
+	    if (videoData == null || videoData.Events == null)
 		{
 			return currentEvent;
 		}
