@@ -150,7 +150,7 @@ public class InteractiveVideoInfo
 
         VideoEvent videoEvent = null;
 
-        if(videoData.Events == null)
+        if(videoData == null || videoData.Events == null)
         {
             return videoEvent;
         }
@@ -174,6 +174,11 @@ public class InteractiveVideoInfo
     public VideoEvent GetNextEvent(float progress, VideoEvent omittedEvent=null)
     {
         Video video = GetCurrentEditingVideo();
+
+        if(video == null)
+        {
+            return null;
+        }
 
         string videoFilename = GetVideoName(video);
         VideoData videoData = GetVideoData(videoFilename);
