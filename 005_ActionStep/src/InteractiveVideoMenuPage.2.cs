@@ -212,6 +212,7 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
 		InteractiveVideoAnalytics.TrackVideoPlayed(task, currentVideoData, analyticsData);
 
 		Disposable.SafeDispose(ref subscription);
+		Disposable.SafeDispose(ref playtimeConsumerHandle);
 		base.Close();
 	}
 
@@ -249,6 +250,7 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
 		SetupVideoTask(_interactiveTask);
 		ResetTransposingData();
 
+		Disposable.SafeDispose(ref playtimeConsumerHandle);
 		playtimeConsumerHandle = playtimeConsumer.StartConsumingPlaytime();
 
 		// Fires after a song started by PlaySong ends, and picks the reaction clip.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UniRx;
@@ -102,6 +103,7 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
     protected override void Close()
     {
         MainGameplayController.OnExitMainGameplay -= OnExitMGPM;
+        Disposable.SafeDispose(ref this.playtimeConsumerHandle);
         base.Close();
     }
 
@@ -132,6 +134,7 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
         Open();
         SetupVideoTask(interactiveTask);
         ResetTransposingData();
+        Disposable.SafeDispose(ref this.playtimeConsumerHandle);
         playtimeConsumerHandle = playtimeConsumer.StartConsumingPlaytime();
         // This subscription is removed in Close.
         MainGameplayController.OnExitMainGameplay += OnExitMGPM;
@@ -460,7 +463,7 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
         if (match.Groups.Count >= 3)
         {
             // A missing or unparsable time leaves startTime at 0.
-            float.TryParse(match.Groups[2].Value, out startTime);
+            float.TryParse(match.Groups[2].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out startTime);
         }
 
         VideoData data;
@@ -490,7 +493,7 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
         float completionValue;
         // Completion is recorded only outside preview mode and with a task. The value is clamped,
         // so 1.5 posts 1. The page closes either way.
-        if (!PreviewMode && float.TryParse(completionString, out completionValue) && this.task != null)
+        if (!PreviewMode && float.TryParse(completionString, NumberStyles.Float, CultureInfo.InvariantCulture, out completionValue) && this.task != null)
         {
             this.task.SetCompletion(Mathf.Clamp01(completionValue), postImmediately: true, waitForAnimationsToFinish: true);
         }
