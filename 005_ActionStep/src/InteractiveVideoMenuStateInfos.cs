@@ -560,7 +560,7 @@ public class InteractiveVideoSpectrogramState : InteractiveVideoMenuPage.IMenuSt
 
     private void UpdateRecordingIndicator(TimeSpan timePos)
     {
-        if (_spectrogram.MicrophoneIndicator == null || _spectrogram.MicrophoneTimerLabel == null || _spectrogram.MicrophoneIconImage == null) return;
+        if (_spectrogram == null || _spectrogram.MicrophoneIndicator == null || _spectrogram.MicrophoneTimerLabel == null || _spectrogram.MicrophoneIconImage == null) return;
 
         var remainingStartingTime = DrawingTimeRange.Start - timePos;
         // The indicator is shown only while the drawing start is more than 0 and at most
