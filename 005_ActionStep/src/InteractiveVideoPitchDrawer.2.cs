@@ -24,6 +24,7 @@ public class InteractiveVideoPitchDrawer : VoicePitchBase
 	private bool checkTime;
 	private float xNormalizedPosition;
 	private float? safeAreaPositionOffset;
+	private bool drawCompleted;
 	private const float MicAnimationTime = 0.8f;
 	private const float MicGrowScale = 1.5f;
 	private const float MicNormalScale = 1;
@@ -97,9 +98,10 @@ public class InteractiveVideoPitchDrawer : VoicePitchBase
 		}
 		else
 		{
-			// DrawCompleted fires on every call after the threshold, not just once.
-			if (elapsedTime >= elapsedDurationOffset && DrawCompleted != null) 
+			// DrawCompleted fires once, on the first call after the threshold.
+			if (!drawCompleted && elapsedTime >= elapsedDurationOffset && DrawCompleted != null) 
 			{
+				drawCompleted = true;
 				DrawCompleted.Invoke();
 			}
 			// This is not clamped. Past eventDuration the value exceeds 1, which also stops
@@ -134,6 +136,7 @@ public class InteractiveVideoPitchDrawer : VoicePitchBase
 	private void JumpToTime(float _elapsedTime)
 	{
 		elapsedTime = _elapsedTime;
+		drawCompleted = false;
 		float normalizedTime = elapsedTime / eventDuration;
 
 		TimeIndicatorRectTransform.anchorMin = new Vector2((float)normalizedTime, 0);
