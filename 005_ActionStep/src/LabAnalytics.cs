@@ -10,13 +10,12 @@ public static class LabAnalytics
         var platformSpecific = SingletonBehaviour<PlatformAudioManager>.Instance;
         if (platformSpecific != null)
         {
-            // Reports the last entry of each list. An empty list gives index -1 and throws
-            // ArgumentOutOfRangeException.
+            // Reports the last entry of each list. An empty list reports an empty string.
             int lastIndex = platformSpecific.Inputs.Count - 1;
-            selectedInput = platformSpecific.Inputs[lastIndex].ToString();
+            selectedInput = lastIndex >= 0 ? platformSpecific.Inputs[lastIndex].ToString() : string.Empty;
 
             lastIndex = platformSpecific.Outputs.Count - 1;
-            selectedOutput = platformSpecific.Outputs[lastIndex].ToString();
+            selectedOutput = lastIndex >= 0 ? platformSpecific.Outputs[lastIndex].ToString() : string.Empty;
         }
         else
         {
