@@ -285,9 +285,10 @@ public static class LeanplumVariableSynchronizer
 		};
 
 		var lpEvent = LeanplumRequest.Post("setUserAttributes", userAttributes);
-		// The chain continues only when the post gets a response. Until then the subject stays
-		// false.
+		// The chain continues when the post gets a response or an error. Until then the subject
+		// stays false.
 		lpEvent.Response += obj => ClearPrevUserInformation();
+		lpEvent.Error += e => ClearPrevUserInformation();
 		lpEvent.SendNow();
 	}
 

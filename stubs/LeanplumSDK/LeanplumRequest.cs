@@ -8,6 +8,7 @@ namespace LeanplumSDK
     public class LeanplumRequest
     {
         public event Action<object> Response;
+        public event Action<Exception> Error;
 
         public static void SetAppId(string appId, string accessKey) { }
 
