@@ -85,6 +85,10 @@ public class LessonAdsModel : MZRFdPf, System.IDisposable
     private void ReloadAdsDefinitions()
     {
         this.AdsDefinitions = ONAQWIf.VfKaLVe(this.adsContext, this.currentInstrument);
+        if (this.LessonsAvailable)
+        {
+            this.CurrentLessonIndex = UnityEngine.Mathf.Clamp(this.CurrentLessonIndex, 0, this.AdsDefinitions.Lessons.Count - 1);
+        }
     }
 
     public FdDNYQB GetCurrentLesson()
