@@ -77,11 +77,11 @@ public abstract class LevelDisplayBaseController : MonoBehaviour
         }
 
         FillImage.fillAmount = CalculateFillAmount();
-        SetText(LevelText, (int)level);
+        SetText(LevelText, (int)DisplayedLevel);
 
         // Mirrors the integer on screen, so Update rewrites the text, pulses and raises
         // DisplayedLevelChanged only when the integer part changes.
-        displayedLevelText = (int)level;
+        displayedLevelText = (int)DisplayedLevel;
     }
 
     protected virtual void SetText(Text text, int value)
