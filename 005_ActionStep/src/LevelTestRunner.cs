@@ -51,6 +51,8 @@ public class LevelTestRunner
 
 	private bool rhythmExerciseStarted;
 
+	private bool replayingRhythm;
+
 	public void Initialize(OnboardingState state, Action finishCallback) {
 		onboardingState = state;
 		onFinished = finishCallback;
@@ -88,14 +90,14 @@ public class LevelTestRunner
 	private IEnumerator DownloadChallengeAssets(Action<bool> doneCallback) {
 		GenericLoadingScreen.Show("Preparing some songs for you...", "Loading songs");
 
-		int? leadLevel = LeadLevel;
-		int? rhythmLevel = RhythmLevel;
+		int? leadLevel = null;
+		int? rhythmLevel = null;
 
 		// When an imported song can be played, both requests are sent without a level.
-		if (MusicImportManager.CanPlayAnyImportedSong())
+		if (!MusicImportManager.CanPlayAnyImportedSong())
 		{
-			leadLevel = null;
-			rhythmLevel = null;
+			leadLevel = LeadLevel;
+			rhythmLevel = RhythmLevel;
 		}
 
 		// Each step runs only if its result is still missing. A retry after a failure therefore
@@ -188,9 +190,10 @@ public class LevelTestRunner
 		}
 
 		// Stores the lead score before switching to rhythm.
-		if(leadExerciseStarted) {
+		if(leadExerciseStarted && !replayingRhythm) {
 			onboardingState.FinishLeadExercise();
 		}
+		replayingRhythm = false;
 
 		AnnotationDisplay.Show(leadExerciseStarted ? rhythmExerciseData.ExerciseData.Annotations : leadExerciseData.ExerciseData.Annotations);
 		SingletonBehaviour<MainGameplayController>.Instance.ExitMainGameplay().Subscribe(unit => {
@@ -272,6 +275,7 @@ public class LevelTestRunner
 		if (rhythmExerciseStarted)
 		{
 			rhythmExerciseStarted = false;
+			replayingRhythm = true;
 		}
 		else
 		{

@@ -23,6 +23,8 @@ public class OnboardingSkillTest
 
     private bool rhythmStarted;
 
+    private bool replayingRhythm;
+
     private OnboardingState state;
 
     private System.Action onFinished;
@@ -228,8 +230,8 @@ public class OnboardingSkillTest
 
     /// <summary>
     /// The two flags give three states. With neither set, the lead song starts. With only lead set,
-    /// the lead score is recorded and the rhythm song starts. With both set, the rhythm score is
-    /// recorded and the evaluation opens.
+    /// the lead score is recorded (not when RestartSong replays the rhythm song) and the rhythm
+    /// song starts. With both set, the rhythm score is recorded and the evaluation opens.
     /// </summary>
     public void PlayNextSong()
     {
@@ -245,10 +247,11 @@ public class OnboardingSkillTest
         }
         else
         {
-            if (leadStarted)
+            if (leadStarted && !replayingRhythm)
             {
                 state.FinishLeadExercise();
             }
+            replayingRhythm = false;
             SingletonBehaviour<MainGameplayController>.Instance.ExitMainGameplay(null);
             // Unity runs the coroutine up to its first yield inside StartCoroutine, so it still
             // sees the old leadStarted and shows step 1 for lead and 2 for rhythm. Flip the flag
@@ -332,6 +335,7 @@ public class OnboardingSkillTest
             if (flag2)
             {
                 rhythmStarted = false;
+                replayingRhythm = true;
             }
             else
             {
