@@ -53,7 +53,7 @@ public class LevelUpPopup : AnimatedMenuPage<LevelUpPopup>
 
 		// The display starts at the old level. The coroutine switches it to the new level after
 		// one second.
-		LevelController.Reset(oldLevel, animate: true);
+		LevelController.Reset(oldLevel, animate: false);
 
 		// Stops a run left over from an earlier Show on this instance.
 		StopAllCoroutines();
@@ -73,7 +73,7 @@ public class LevelUpPopup : AnimatedMenuPage<LevelUpPopup>
 	{
 		Sounds.PlayEndSound();
 		yield return new WaitForSeconds(1.0f);
-		LevelController.Reset(newLevel, animate: false);
+		LevelController.Reset(newLevel, animate: true);
 
 		while (LevelController.Animating)
 		{
