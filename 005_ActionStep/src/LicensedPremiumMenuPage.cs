@@ -468,7 +468,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
             PaymentDetailsPage.ShowSelectedPlan(leftProduct.MonthlyAmount, rightProduct.MonthlyAmount, leftProduct.Currency);
         }
 
-        if (onePlanView && YearlyMonthlyAvailable() && singleViewProduct != null)
+        else if (onePlanView && YearlyMonthlyAvailable() && singleViewProduct != null)
         {
             float? leftMonthlyAmount = singleViewProduct.MonthlyAmount;
             float? rightMonthlyAmount = null;
