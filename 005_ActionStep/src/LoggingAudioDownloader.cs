@@ -32,7 +32,7 @@ public class WWWDownloader : MonoBehaviour
     /// </summary>
     public IEnumerator DownloadFromURL(string url, float timeout)
     {
-        Www = new WWW(url);
+        Www = null;
         var timeoutTime = Time.realtimeSinceStartup + timeout;
 
         IEnumerator retryEnumerator = this.retryWrapper.DownloadFileWithStreaming(url);
@@ -140,6 +140,8 @@ public class RetryWebRequestWrapper
     public IEnumerator DownloadFileWithStreaming(string url, byte[] postData = null, Dictionary<string, string> headers = null)
     {
         downloadCancel = false;
+
+        Www = null;
 
         Progress = 0;
 
