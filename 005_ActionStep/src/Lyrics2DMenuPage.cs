@@ -151,6 +151,7 @@ public class Lyrics2DMenuPage : MenuPage<Lyrics2DMenuPage>
             return;
         }
 
+        ReorderPhraseIndexBuffer();
         ClearPhraseSlots();
     }
 
@@ -207,8 +208,9 @@ public class Lyrics2DMenuPage : MenuPage<Lyrics2DMenuPage>
         currentLineText.text = string.Empty;
         nextLineText.text = string.Empty;
         phrases = null;
+        lyricPhraseIndexBuffer.Clear();
 
-        if (ProfileManager.CurrentInstrument == Instrument.VOICE)
+        if (ProfileManager.CurrentInstrument == Instrument.VOICE && lyricsLoader != null)
         {
             lyricPhrases = lyricsLoader.LyricPhrases;
             lyricPhraseTimeRanges = lyricsLoader.LyricTimeRanges;
@@ -224,6 +226,12 @@ public class Lyrics2DMenuPage : MenuPage<Lyrics2DMenuPage>
             // is 9.
             int spacingsForOneSlot = maxWordsPerSlot * 2 - 1; // maximum number of words + spaces separating the words for one lyric phrase
             bool practiceMode = SingletonBehaviour<MainGameplayController>.Instance != null && SingletonBehaviour<MainGameplayController>.Instance.InPracticeMode;
+
+            for (int i = 0; i < lyricPhraseSlots.Count; i++)
+            {
+                Destroy(lyricPhraseSlots[i].gameObject);
+            }
+            lyricPhraseSlots.Clear();
 
             for (int i = 0; i < NumPhraseSlots; i++)
             {
