@@ -29,11 +29,10 @@ public class LyricsFile
         TimeRange timeRange = new TimeRange();
         string content = null;
         ParseState state = ParseState.IndexNumber;
-        // Lines are split on Environment.NewLine only, so the file's line endings must match the
-        // running platform.
+        // Lines are split on both Windows and Unix line endings, whatever the running platform.
         string[] lines = text.Split(new string[]
         {
-            Environment.NewLine
+            "\r\n", "\n"
         }, StringSplitOptions.None);
         foreach (string line in lines)
         {
