@@ -121,16 +121,16 @@ public static partial class LyricsLineBuilder
 			int lengthWithWord = currentLength + wordLength;
 			if (lengthWithWord > targetLength)
 			{
-				// Closes the final line; if adding the last word would pass 30, the line ends at
+				// Closes the final line; if adding the last word would pass 30, the line ends before
 				// that word and the loop restarts from it.
 				if (i == last || restEmpty)
 				{
-					if (lengthWithWord > 30)
+					if (lengthWithWord > 30 && wordStart > lineStart)
 					{
-						int lineEnd = wordStart;
+						int lineEnd = wordStart - 1;
 						lines.Add(new Tuple<int, int>(lineStart, lineEnd));
-						currentLength = wordLength;
-						i = wordStart;
+						currentLength = 0;
+						i = wordStart - 1;
 						lineStart = wordStart;
 					}
 					else
@@ -238,9 +238,9 @@ public static partial class LyricsLineBuilder
 			else
 			{
 				nextTime = (float)times[end].Start;
-				for (nextIndex = 0; nextIndex < syllables.Count; nextIndex++)
+				for (nextIndex = 0; nextIndex < syllables.Count - 1; nextIndex++)
 				{
-					if (!(syllables[nextIndex] == string.Empty) && !(firstStart > nextTime))
+					if (!(syllables[nextIndex] == string.Empty) && times[nextIndex].Start > nextTime)
 					{
 						break;
 					}
