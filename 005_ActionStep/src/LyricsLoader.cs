@@ -73,6 +73,8 @@ public class LyricsLoader : MonoBehaviour
         LyricTexts.Clear();
         LyricTimes.Clear();
         LyricPhraseIds.Clear();
+        LyricTimeRanges.Clear();
+        LyricPhrases.Clear();
 
         // Sources are tried in a fixed order: lyrics in the tablature header, then a lyrics file,
         // then the VOICE score. A tablature file without header lyrics goes straight to the empty
@@ -193,7 +195,7 @@ public class LyricsLoader : MonoBehaviour
         List<TimeRange> lyricTimes = new List<TimeRange>();
         List<string> lyricPhrase = new List<string>();
         List<VoiceLyrics.Syllabic> lyricWordSyllabics = new List<VoiceLyrics.Syllabic>();
-        TimeSpan timeStamp = TimeSpan.Zero;
+        TimeSpan? timeStamp = null;
 
         foreach (ExerciseEvent eev in exerciseData.EnumerateEvents())
         {
@@ -204,9 +206,9 @@ public class LyricsLoader : MonoBehaviour
             // A phrase ends at a lyrics line-end note or at the final event.
             bool phraseEnd = notes.Any(n => n.IsLyricsLineEndNote()) || eev.NextEvent == null;
 
-            // Zero means the phrase being collected has no start yet, so the first event after a
+            // No value means the phrase being collected has no start yet, so the first event after a
             // phrase end sets it.
-            if(timeStamp == TimeSpan.Zero)            
+            if(timeStamp == null)            
             {
                 timeStamp = eev.Time.Start;
             }
@@ -217,10 +219,10 @@ public class LyricsLoader : MonoBehaviour
 
             if (phraseEnd)
             {
-                LyricTimeRanges.Add(TimeRange.FromStartAndEnd(timeStamp, eev.Time.End));
+                LyricTimeRanges.Add(TimeRange.FromStartAndEnd(timeStamp.Value, eev.Time.End));
                 // The buffers are copied because they are cleared and reused for the next phrase.
                 LyricPhrases.Add(new LyricPhrase(lyricPhrase.ToList(), lyricWordSyllabics.ToList(), lyricTimes.ToList()));
-                timeStamp = TimeSpan.Zero;
+                timeStamp = null;
 
                 lyricPhrase.Clear();
                 lyricWordSyllabics.Clear();
