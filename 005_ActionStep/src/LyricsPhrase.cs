@@ -125,6 +125,7 @@ public class LyricsPhrase
         List<TimeRange> combinedTimeRanges = new List<TimeRange>();
 
         TimeRange combinedTimeRange = new TimeRange();
+        bool wordInProgress = false;
 
         for (int i = 0; i < count; i++)
         {
@@ -133,11 +134,16 @@ public class LyricsPhrase
             TimeRange timeRange = timeRanges[i];
 
             // An empty part stretches the previous word's range, e.g. a word at 1–2 s followed by
-            // an empty part at 2–3 s yields 1–3 s. Empty parts before the first word are dropped.
-            if (phrasePart == string.Empty && combinedTimeRanges.Count > 0)
+            // an empty part at 2–3 s yields 1–3 s. Between Begin and End it stretches the word
+            // being built instead. Empty parts before the first word are dropped.
+            if (phrasePart == string.Empty && wordInProgress)
             {
-                combinedTimeRange = combinedTimeRanges[combinedTimeRanges.Count - 1].Union(timeRange);
-                combinedTimeRanges[combinedTimeRanges.Count - 1] = combinedTimeRange;
+                combinedTimeRange = combinedTimeRange.Union(timeRange);
+                continue;
+            }
+            else if (phrasePart == string.Empty && combinedTimeRanges.Count > 0)
+            {
+                combinedTimeRanges[combinedTimeRanges.Count - 1] = combinedTimeRanges[combinedTimeRanges.Count - 1].Union(timeRange);
                 continue;
             }
             else if (phrasePart == string.Empty)
@@ -151,6 +157,7 @@ public class LyricsPhrase
                 case VoiceLyrics.SyllabicType.Begin:
                     // Begin replaces any range still being built.
                     combinedTimeRange = timeRange;
+                    wordInProgress = true;
                     break;
                 case VoiceLyrics.SyllabicType.Middle:
                     combinedTimeRange = combinedTimeRange.Union(timeRange);
@@ -159,6 +166,7 @@ public class LyricsPhrase
                     combinedTimeRange = combinedTimeRange.Union(timeRange);
                     combinedTimeRanges.Add(combinedTimeRange);
                     combinedTimeRange = new TimeRange();
+                    wordInProgress = false;
                     break;
             }
         }
