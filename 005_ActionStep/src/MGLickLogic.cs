@@ -258,6 +258,7 @@ public class MGLickLogic : MonoBehaviour
         {
             AmountOfStars();
             SingletonBehaviour<MainGameplayController>.Instance.Restart();
+            StartCoroutine(SetStepMode());
             return;
         }
 
