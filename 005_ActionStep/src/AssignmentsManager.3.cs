@@ -68,6 +68,11 @@ public class AssignmentsManager : cRCGEfA, IDisposable
 
     public void Dispose()
     {
+        if (refreshCoroutine != null)
+        {
+            SingletonBehaviour<CoroutineRunner>.Instance.StopCoroutine(refreshCoroutine);
+            refreshCoroutine = null;
+        }
         ProfileManager.OnProfileUpdated -= OnProfileUpdated;
         SyllabusManager.OnSyllabusLoadFinished -= OnSyllabusLoadFinished;
         instance = null;
@@ -162,6 +167,7 @@ public class AssignmentsManager : cRCGEfA, IDisposable
     {
         SetSyllabusTopicsAssigned(false);
         Assignments = null;
+        assignmentIndexById.Clear();
         RaiseAssignmentsUpdated();
         StartRefreshing();
     }
