@@ -151,8 +151,10 @@ public class DailyLessonTaskRepository : IDisposable
         return TryGetTaskInDailyListOrActiveMissions(SelectedSyllabusPath ?? MissionProgress.GetCurrentCategory(), resetTimer);
     }
 
-    private Task TryGetTaskInDailyListOrActiveMissions(MissionCategory currentPath, bool resetTimer = false, string excludeTaskId = null, bool isRetry = false)
+    private Task TryGetTaskInDailyListOrActiveMissions(MissionCategory currentPath, bool resetTimer = false, string excludeTaskId = null)
     {
+        // Only the search again for a skipped song passes an exclusion.
+        bool isRetry = excludeTaskId != null;
         // Without an explicit exclusion, the last task handed out is the reference point.
         excludeTaskId = excludeTaskId ?? lastTaskId;
 
@@ -195,7 +197,7 @@ public class DailyLessonTaskRepository : IDisposable
             {
                 // A completed song already tracked this session is skipped by searching again, once,
                 // with it excluded. If nothing else is found, it is returned anyway.
-                return TryGetTaskInDailyListOrActiveMissions(currentPath, resetTimer, task.Id, true) ?? task;
+                return TryGetTaskInDailyListOrActiveMissions(currentPath, resetTimer, task.Id) ?? task;
             }
         }
 
