@@ -87,9 +87,12 @@ public class MainGamePlayScoreUI : MonoBehaviour
     
     private void OnEnable()
     {
-        // MainGameplayController.Instance is used here before the null check below, so the
-        // controller must exist when this is enabled.
-        HandleOnPlayStatusChanged(MainGameplayController.Instance.PlaybackState);
+        // MainGameplayController.Instance may not exist yet when this is enabled, so the current
+        // state is applied only when it does.
+        if (MainGameplayController.Instance != null)
+        {
+            HandleOnPlayStatusChanged(MainGameplayController.Instance.PlaybackState);
+        }
         MainGameplayController.OnPlayStatusChanged += HandleOnPlayStatusChanged;
         AdLessonController.OnNoUserFeedbackChanged += HandleOnNoUserFeedbackChanged;
 
