@@ -150,7 +150,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
 	private void OnPlaybackStateChanged(PlaybackState newPlayState) {
 		PlaybackState = newPlayState;
-		if (PlaybackState == PlaybackState.PlayState) {
+		if (PlaybackState == PlaybackState.PauseState) {
 			bool miniGameOpenedTunerFlag = InTuner || MiniGameMain.GameplayGame;
 
 			if (showPauseMenuOnPause && InMainGamePlay
@@ -158,10 +158,10 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 				&& !MiniGameMain.GameplayGame) {
 				PauseMenuPage.Show();
 			}
-			// Every transition to play re-arms the flag, so Pause(showPauseMenu: false) only
-			// affects the next play transition.
+			// Every transition to pause re-arms the flag, so Pause(showPauseMenu: false) only
+			// affects the next pause transition.
 			showPauseMenuOnPause = true;
-		} else if (PlaybackState == PlaybackState.PauseState) {
+		} else if (PlaybackState == PlaybackState.PlayState) {
 			PauseMenuTrigger.Show();
 			PauseMenuPage.Hide();
 		}
