@@ -101,9 +101,16 @@ public class MassAssignmentForm : SimpleMenuPage<MassAssignmentForm>
     
     private void InitializeStars()
     {
+        songData = null;
         Header.text = "ASSIGN STARS";
         InstrumentLabel.gameObject.SetActive(true);
         InstrumentSelector.gameObject.SetActive(true);
+        
+        foreach (StudentInstrumentButton oldButton in instrumentButtons)
+        {
+            Destroy(oldButton.gameObject);
+        }
+        instrumentButtons.Clear();
         
         // One button per available instrument. Selecting the first also builds the student list,
         // so AvailableInstruments must not be empty.

@@ -102,9 +102,15 @@ public class MassAssignmentForm : SimpleMenuPage<MassAssignmentForm>
 
 	private void InitializeStars()
 	{
+		this.songData = null;
 		this.Header.text = "ASSIGN STARS";
 		InstrumentLabel.gameObject.SetActive(true);
 		InstrumentSelector.gameObject.SetActive(true);
+		foreach (var oldButton in instrumentButtons)
+		{
+			Destroy(oldButton.gameObject);
+		}
+		instrumentButtons.Clear();
 		foreach (var instrument in StudentMgr.AvailableInstruments)
 		{
 			var instrumentButton = InstrumentSelector.InstantiateAndPrepare<StudentInstrumentButton>(InstrumentButtonPrefab, false);
