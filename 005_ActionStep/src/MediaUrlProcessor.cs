@@ -138,7 +138,7 @@ public static class MediaUrlProcessor
 			{
 				return "unknown";
 			}
-			return match.Value.ToLower();
+			return match.Groups[1].Value.ToLower();
 		}
 		return "unknown";
 	}
