@@ -431,7 +431,7 @@ public class MenuManager : SingletonBehaviour<MenuManager> {
         if (num < 0) {
             return;
         }
-        IEnumerable<MenuPage> previousMenus = GetPreviousMenus(menuPage, num);
+        IEnumerable<MenuPage> previousMenus = GetPreviousMenus(menuPage, num - 1);
         foreach (MenuPage item in previousMenus) {
             CloseMenu(item);
         }
