@@ -377,6 +377,7 @@ public class MiniGameEndMenu : MonoBehaviour
 
 
         this.scoreText.text = "Wrong\nAnswers";
+        this.scoreGO.SetActive (true);
         this.bestSroce.transform.parent.gameObject.SetActive (false);
 
 
@@ -471,6 +472,7 @@ public class MiniGameEndMenu : MonoBehaviour
 
 
         this.scoreText.text = "Correct\nAnswers";
+        this.scoreGO.SetActive (true);
         this.bestSroce.transform.parent.gameObject.SetActive (false);
 
 
@@ -563,6 +565,7 @@ public class MiniGameEndMenu : MonoBehaviour
         this.amountOfStars          = CalculateStars (correctAnswers, false);
 
         this.scoreText.text         = "Correct\nAnswers";
+        this.scoreGO.SetActive (true);
         int rest                    = endScreen.star1_Conditions - correctAnswers;
         string strS                 = rest > 1 ? "s" : string.Empty;
         this.text.text              = "You need " + rest + " more correct answer" + strS + " to get 1 star";
@@ -604,12 +607,18 @@ public class MiniGameEndMenu : MonoBehaviour
             int correctAnswers      = endScreen.correctAnswers;
             this.currentScore.text  = correctAnswers.ToString();
             this.scoreText.text     = "Correct\nAnswers";
+            this.scoreGO.SetActive (true);
 
             this.amountOfStars          = CalculateStars (correctAnswers, false);
 
             string strS = string.Empty;
             int rest    = 0;
             switch (this.amountOfStars) {
+                case 0:
+                    rest = endScreen.star1_Conditions - correctAnswers;
+                    strS = rest > 1 ? "s" : string.Empty;
+                    text.text = "You need " + rest + " more correct answer" + strS + " to get 1 star";
+                    break;
                 case 1:
                     rest = endScreen.star2_Conditions - correctAnswers;
                     strS = rest > 1 ? "s" : string.Empty;
@@ -723,8 +732,12 @@ public class MiniGameEndMenu : MonoBehaviour
 
             MiniGameMain mgm = MiniGameMain.Instance;
             for (int i = 0; i < mgm.listOfLicks.Count; i++) {
-                if (mgm.listOfLicks [i].stars == 0)
+                if (mgm.listOfLicks [i].stars == 0) {
+                    stars[0].gameObject.SetActive(false);
+                    stars[1].gameObject.SetActive(false);
+                    stars[2].gameObject.SetActive(false);
                     return 0;
+                }
                 _amountOfStars += mgm.listOfLicks [i].stars;
             }
 
