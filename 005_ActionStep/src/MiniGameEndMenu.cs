@@ -379,6 +379,7 @@ public class MiniGameEndMenu : MonoBehaviour
         amountOfStars = CalculateStars(correctAnswers, true);
 
         scoreText.text = "Wrong\nAnswers";
+        scoreGO.SetActive(true);
         bestSroce.transform.parent.gameObject.SetActive(false);
 
         if (endScreen.reachedEnd)
@@ -469,6 +470,7 @@ public class MiniGameEndMenu : MonoBehaviour
         amountOfStars = CalculateStars(correctAnswers, false);
 
         scoreText.text = "Correct\nAnswers";
+        scoreGO.SetActive(true);
         bestSroce.transform.parent.gameObject.SetActive(false);
 
         title.text = "Well Done";
@@ -562,6 +564,7 @@ public class MiniGameEndMenu : MonoBehaviour
         amountOfStars = CalculateStars(correctAnswers, false);
 
         scoreText.text = "Correct\nAnswers";
+        scoreGO.SetActive(true);
 
         int diff = endScreen.star1_Conditions - correctAnswers;
         string smailS = diff > 1 ? "s" : string.Empty;
@@ -608,6 +611,7 @@ public class MiniGameEndMenu : MonoBehaviour
             currentScore.text = correctAnswers.ToString();
 
             scoreText.text = "Correct\nAnswers";
+            scoreGO.SetActive(true);
 
             amountOfStars = CalculateStars(correctAnswers, false);
 
@@ -615,6 +619,11 @@ public class MiniGameEndMenu : MonoBehaviour
             int diff = 0;
             switch (amountOfStars)
             {
+                case 0:
+                    diff = endScreen.star1_Conditions - correctAnswers;
+                    smailS = diff > 1 ? "s" : string.Empty;
+                    text.text = "You need " + diff + " more correct answer" + smailS + " to get 1 star";
+                    break;
                 case 1:
                     diff = endScreen.star2_Conditions - correctAnswers;
                     smailS = diff > 1 ? "s" : string.Empty;
@@ -738,6 +747,9 @@ public class MiniGameEndMenu : MonoBehaviour
                 // Any lick with zero stars makes the whole result 0.
                 if (mm.ListOfLicks[i].stars == 0)
                 {
+                    stars[0].gameObject.SetActive(false);
+                    stars[1].gameObject.SetActive(false);
+                    stars[2].gameObject.SetActive(false);
                     return 0;
                 }
                 amount += mm.ListOfLicks[i].stars;
