@@ -244,7 +244,7 @@ public class MiniGameMain : SingletonBehaviour<MiniGameMain>
 
         // create gui models etc
         go_Clone = (GameObject)UnityEngine.Object.Instantiate(this.menusGO);
-        this.MiniGameMenus = this.menusGO.GetComponentInChildren<MiniGameMenus>();
+        this.MiniGameMenus = go_Clone.GetComponentInChildren<MiniGameMenus>();
         go_Clone.transform.parent = this.transform.parent;
         go_Clone.transform.localScale = Vector3.one;
         go_Clone.transform.localPosition = Vector3.zero;
