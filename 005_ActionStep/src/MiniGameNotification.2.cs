@@ -9,6 +9,7 @@ public class MiniGameNotification : SingletonBehaviour<MiniGameNotification> {
 	public GameObject root;
 	public UILabel notificationTitle;
 	public UILabel notificationText;
+	private Coroutine hideRoutine;
 
 	private void Awake()
 	{
@@ -45,7 +46,11 @@ public class MiniGameNotification : SingletonBehaviour<MiniGameNotification> {
 			root.SetActive(true);
 		}
 		
-		StartCoroutine(HideAutomatically());
+		if(hideRoutine != null)
+		{
+			StopCoroutine(hideRoutine);
+		}
+		hideRoutine = StartCoroutine(HideAutomatically());
 	}
 		
 	private IEnumerator HideAutomatically()

@@ -7,6 +7,8 @@ public class MiniGameNotification : SingletonBehaviour<MiniGameNotification> {
     public UILabel notificationTitle;
     public UILabel notificationText;
 
+    private Coroutine hideRoutine;
+
     void Awake() {
         RegisterSingleton();
 
@@ -35,8 +37,11 @@ public class MiniGameNotification : SingletonBehaviour<MiniGameNotification> {
             root.SetActive(true);
         }
 
-        // Each call starts its own timer, and earlier timers keep running.
-        StartCoroutine(HideAutomatically());
+        // Each call restarts the timer, and any earlier timer is stopped.
+        if (hideRoutine != null) {
+            StopCoroutine(hideRoutine);
+        }
+        hideRoutine = StartCoroutine(HideAutomatically());
     }
 
     private IEnumerator HideAutomatically() {
