@@ -29,15 +29,15 @@ public class MiniGamePanelController : MonoBehaviour {
     private void Hide() {
         string clip = GetClip("Hide");
         // Nothing plays when no clip name matches.
-        if (!string.IsNullOrEmpty(GetClip(clip))) {
-            animator.Play(GetClip(clip));
+        if (!string.IsNullOrEmpty(clip)) {
+            animator.Play(clip);
         }
     }
 
     private void Show() {
         string clip = GetClip("Show");
-        if (!string.IsNullOrEmpty(GetClip(clip))) {
-            animator.Play(GetClip(clip));
+        if (!string.IsNullOrEmpty(clip)) {
+            animator.Play(clip);
         }
     }
 
