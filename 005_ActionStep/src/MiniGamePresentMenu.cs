@@ -187,7 +187,7 @@ public class MiniGamePresentMenu : MonoBehaviour
 		// An index of 0 here means the screen has just been hidden.
 		if (this.currentIndex == 0)
 		{
-			if (MiniGameMain.MiniGameType != MiniGameData.MiniGameType.Chord_Quiz || MiniGameMain.MiniGameType != MiniGameData.MiniGameType.Question_Quiz)
+			if (MiniGameMain.MiniGameType != MiniGameData.MiniGameType.Chord_Quiz && MiniGameMain.MiniGameType != MiniGameData.MiniGameType.Question_Quiz)
 				PauseMenuTrigger.Hide();
 			else
 				PauseMenuTrigger.Show();
