@@ -31,8 +31,11 @@ public class MiniGameRecord : MonoBehaviour
 			miniGameInstrumentLogic.Init(this, exerSong, welObject);
 		}
 
-		welObject.SetEvaluatedInstrument(MiniGameMain.syllabus);
-		welObject.SetOpenStringMidiNotes(MiniGameMain.syllabus.GetStandardOpenStringNotes(), -1);
+		if(welObject != null)
+		{
+			welObject.SetEvaluatedInstrument(MiniGameMain.syllabus);
+			welObject.SetOpenStringMidiNotes(MiniGameMain.syllabus.GetStandardOpenStringNotes(), -1);
+		}
 
 		// Looks up the fretboard diagram by its clone name; piano gets none, and guitar gets none
 		// in mgpView.

@@ -36,8 +36,10 @@ public class MiniGameRecord : MonoBehaviour {
             miniGameInstrumentLogic.Init(this, welObject);
         }
 
-        welObject.InitializeWithInstrument(ProfileManager.CurrentInstrument);
-        welObject.SetOpenStringMidiNotes(ProfileManager.CurrentInstrument.GetStandardOpenStringNotes(), -1);
+        if (welObject != null) {
+            welObject.InitializeWithInstrument(ProfileManager.CurrentInstrument);
+            welObject.SetOpenStringMidiNotes(ProfileManager.CurrentInstrument.GetStandardOpenStringNotes(), -1);
+        }
 
         // A fretboard is looked up only when this is not a sheet mini-game and the
         // instrument-and-sheet view is off. For Guitar with MGPView, diagram becomes null. Other
