@@ -91,6 +91,7 @@ public class MiniGameStarBar : MonoBehaviour {
             StartCoroutine (IncreaseValue());
         } else {
             currentValue = newestValue;
+            slider.value = newestValue;
         }
     }
 
