@@ -406,6 +406,7 @@ public class MiniGame_Tap : MonoBehaviour
     {
         // Resets all six strings to white, open and without a dot, then sizes the colliders from
         // the target chord.
+        rightTablature = myTablature;
         chordName.text = rightTablature.displayName;
         fretStarting = rightTablature.firstFret;
 
