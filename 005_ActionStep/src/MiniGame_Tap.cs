@@ -242,6 +242,7 @@ public class MiniGame_Tap : MonoBehaviour
 	}
 	
 	public void Present(TablatureNonChallenge targetTablature) {
+		rightTablature = targetTablature;
 		chordName.text = rightTablature.displayName;
 		fretStarting = rightTablature.firstFret;
 		
