@@ -46,6 +46,7 @@ public class MissionEndMenuPage : SimpleMenuPage<MissionEndMenuPage>
             GameObject.Destroy(child.gameObject);
         }
 
+        animationSequence.animations.Clear();
         foreach (var item in mission.Learnings)
         {
             var itemInstance = itemContainer.InstantiateAndPrepare(itemPrefab);
