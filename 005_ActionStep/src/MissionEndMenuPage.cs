@@ -50,6 +50,8 @@ public class MissionEndMenuPage : SimpleMenuPage<MissionEndMenuPage>
             Destroy(t.gameObject);
         }
 
+        animationSequence.animations.Clear();
+
         foreach(string learning in mission.Learnings)
         {
             var item = InstantiateExtensions.InstantiateAndPrepare(itemContainer, itemPrefab, false);
