@@ -77,10 +77,15 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
             UpdateUI();
             System.Action requestRefreshWhenReady = delegate
             {
-                slides.NavigateToPage(Mission.UdCfLfB(), animate: false);
+                var nextIndex = Mission.UdCfLfB();
+                if (nextIndex < 0)
+                {
+                    return;
+                }
+                slides.NavigateToPage(nextIndex, animate: false);
             };
             // UpdateUI has already moved to the current task's page. This deferred call then
-            // moves, without animation, to the page given by UdCfLfB.
+            // moves, without animation, to the page given by UdCfLfB, if there is one.
             CoroutineExtensions.SafelyStartDelayedCoroutine(this, 1, requestRefreshWhenReady);
         }
     }

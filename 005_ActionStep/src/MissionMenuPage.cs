@@ -88,7 +88,11 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
 
             CoroutineExtensions.SafelyStartDelayedCoroutine(this, 1, () =>
             {
-                slides.NavigateToPage(Mission.GetNextTaskIndex(), false);
+                int nextTaskIndex = Mission.GetNextTaskIndex();
+                if (nextTaskIndex >= 0)
+                {
+                    slides.NavigateToPage(nextTaskIndex, false);
+                }
             });
         }
     }
