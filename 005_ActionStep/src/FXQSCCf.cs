@@ -195,7 +195,7 @@ public class FXQSCCf
 					// The search descends only through missions in the requested category, or
 					// through start/knowledge missions at level 0 and skill tests at level 1 or
 					// below.
-					if (child.Category == category || (child.IsStartOrKnowledge && (child.Level == 0 || (child.IsSkillTest && child.Level <= 1))))
+					if (child.Category == category || (child.IsStartOrKnowledge && child.Level == 0) || (child.IsSkillTest && child.Level <= 1))
 					{
 						DBWBAAA found = FXQSCCf.FindMission(level, category, child);
 						if (found.Category == category || (mission.Category != category && found.IsStartOrKnowledge))

@@ -122,7 +122,7 @@ public static class MissionProgress
 		// Level-0 start/knowledge missions, and skill tests up to level 1, count for every
 		// category so the walk can pass through them.
 		var isRightCategory = mission.Category == category ||
-			(mission.IsStartOrKnowledge && (mission.Level == 0 || (mission.IsSkillTest && mission.Level <= 1)));
+			(mission.IsStartOrKnowledge && mission.Level == 0) || (mission.IsSkillTest && mission.Level <= 1);
 		// A skill test replaces the current pick only if it or the current pick is fully complete.
 		var isEqualOrHigherLevel = mission.Level >= furthest.Level &&
 			(!mission.IsSkillTest || mission.CompletionRate >= 1f || furthest.CompletionRate >= 1f );

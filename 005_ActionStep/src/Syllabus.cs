@@ -225,9 +225,9 @@ public class Syllabus
         {
             foreach (Mission child in mission.GetChildren(false))
             {
-                // Descends into children of the requested category, and into start or knowledge
-                // children at level 0 or skill tests up to level 1.
-                if (child.Category == category || child.IsStartOrKnowledge && (child.Level == 0 || child.IsSkillTest && child.Level <= 1))
+                // Descends into children of the requested category, into start or knowledge
+                // children at level 0, and into skill tests up to level 1.
+                if (child.Category == category || child.IsStartOrKnowledge && child.Level == 0 || child.IsSkillTest && child.Level <= 1)
                 {
                     Mission found = FindMission(level, category, child);
                     // A result in the requested category always wins. A start or knowledge result
