@@ -55,6 +55,11 @@ public class SoundsGameplayJobTests : JobRun
         Assert.Equal(PresetEnum.CleanTube, mixer.EffectPresetController.CurrentPresetEnum);
         Assert.Equal((0.8f, 0.5f), (mixer.EffectPresetController.CurrentPreset.RelativeGain, mixer.EffectPresetController.CurrentPreset.RelativeVolume));
         Assert.InRange(AudioEffectsManager.Volume, 0.01f, 3f);
+
+        // The low-pass knob halfway: the preset's low-pass (2500 to 6000 Hz) follows it.
+        Texts("slide MixerMenuPage.LpFreqSlider 0.5\nframes 5");
+        object lowpass = typeof(AmpPreset).GetField("lowpass", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mixer.EffectPresetController.CurrentPreset);
+        Assert.Equal(4250f, (float)lowpass.GetType().GetProperty("CurrentValue").GetValue(lowpass), 1);
     }
 
     // Job: practice mode's metronome switched on (its toggle, "METRONOME"): once the song plays on, the metronome track

@@ -51,8 +51,9 @@ public class MixerConfiguration : IMixerConfiguration
         // exists yet, so only a synth receives the initial volume of 1.
         Volume.Subscribe(_ => OnVolumeChanged()).AddTo(disposables);
         Gain.Subscribe(_ => OnGainChanged()).AddTo(disposables);
-        HpFreq.Subscribe(_ => OnHighPassChanged()).AddTo(disposables);
-        LpFreq.Subscribe(_ => OnLowPassChanged()).AddTo(disposables);
+        // A filter moved while effects are on marks the preset as adjusted, so filter changes apply.
+        HpFreq.Subscribe(_ => { userAdjustedPreset |= GuitarEffectsEnabled; OnHighPassChanged(); }).AddTo(disposables);
+        LpFreq.Subscribe(_ => { userAdjustedPreset |= GuitarEffectsEnabled; OnLowPassChanged(); }).AddTo(disposables);
     }
 
     /// <summary>
