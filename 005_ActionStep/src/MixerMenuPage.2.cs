@@ -411,10 +411,12 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
       if (mixerConfiguration.EffectPresetController.IsLastPreset)
       {
         NextPresetButton.gameObject.SetActive(false);
+        PreviousPresetButton.gameObject.SetActive(!mixerConfiguration.EffectPresetController.IsFirstPreset);
       }
       else if (mixerConfiguration.EffectPresetController.IsFirstPreset)
       {
         PreviousPresetButton.gameObject.SetActive(false);
+        NextPresetButton.gameObject.SetActive(true);
       }
       else
       {
@@ -444,14 +446,14 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
   private void InitializeKnobValues()
   {
     if (VolumeSlider != null)
-      VolumeSlider.value = mixerConfiguration.Volume.Value;
+      VolumeSlider.SetValueWithoutNotify(mixerConfiguration.Volume.Value);
 
     if (GainSlider != null)
     {
       if (profileManager.CurrentInstrument != Instrument.Voice)
-        GainSlider.value = mixerConfiguration.Gain.Value;
+        GainSlider.SetValueWithoutNotify(mixerConfiguration.Gain.Value);
       else if (mixableAudioTrack != null)
-        GainSlider.value = mixableAudioTrack.LeadTrackVolume;
+        GainSlider.SetValueWithoutNotify(mixableAudioTrack.LeadTrackVolume);
     }
   }
 
@@ -658,6 +660,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
   {
     if (InputCalibrationPanel.isActiveAndEnabled)
     {
+      mixerConfiguration.EnableAudioEffects(true, mixerConfiguration.InputCalibrated);
       ShowInputCalibrationPanel(false);
     }
 

@@ -384,10 +384,10 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
     */
     private void UpdateKnobValues()
     {
-        VolumeSlider.value = configuration.Volume.Value;
-        GainSlider.value = configuration.Gain.Value;
-        HpFreqSlider.value = configuration.HpFreq.Value;
-        LpFreqSlider.value = configuration.LpFreq.Value;
+        VolumeSlider.SetValueWithoutNotify(configuration.Volume.Value);
+        GainSlider.SetValueWithoutNotify(configuration.Gain.Value);
+        HpFreqSlider.SetValueWithoutNotify(configuration.HpFreq.Value);
+        LpFreqSlider.SetValueWithoutNotify(configuration.LpFreq.Value);
 
         VolumeFill.fillAmount = FillAmount(configuration.Volume.Value);
         GainFill.fillAmount = FillAmount(configuration.Gain.Value);
@@ -582,6 +582,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
         if (InputCalibrationPanel.isActiveAndEnabled)
         {
             // Easiest way to reset all the effects of calibrating input.
+            MixerController.Instance.Configuration.SetInputCalibration(true, configuration.InputCalibrated);
             ShowInputCalibrationPanel(false);
         }
         // The settings are saved before switching pages, so the audio setup page starts from what
