@@ -213,7 +213,7 @@ public class MixerPanelController : MonoBehaviour {
 			audioManager.OutputsChanged += OnMobileAudioSetupChanged<List<PlatformAudioManager.OutputPortType>>;
 			audioManager.InputsChanged += OnMobileAudioSetupChanged<List<PlatformAudioManager.InputPortType>>;
 			mobileAudioSetupChangeListenersEnabled = true;
-		} else if (!desktopAudioSetupChangeListenersEnabled) { // mac & windows
+		} else if (audioManager == null && !desktopAudioSetupChangeListenersEnabled) { // mac & windows
 			AudioSetup.OnInputDeviceChanged += OnDesktopAudioSetupChanged;
 			AudioSetup.OutputDeviceChanged += OnDesktopAudioSetupChanged;
 			desktopAudioSetupChangeListenersEnabled = true;
