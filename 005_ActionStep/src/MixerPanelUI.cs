@@ -253,15 +253,16 @@ public class MixerPanelUI : MonoBehaviour
 		if (!IsForSynthesizedInstrument)
 		{
 			MixerInstrumentLabel.text = guitarPresetController.CurrentPreset.PresetName;
-			// Only one of these branches runs. Moving from the last preset straight to the first
-			// leaves the Next button hidden.
+			// Only one of these branches runs, so each branch sets both buttons.
 			if (guitarPresetController.IsLastPreset)
 			{
 				NextPresetButton.gameObject.SetActive(false);
+				PreviousPresetButton.gameObject.SetActive (!guitarPresetController.IsFirstPreset);
 			}
 			else if (guitarPresetController.IsFirstPreset)
 			{
 				PreviousPresetButton.gameObject.SetActive (false);
+				NextPresetButton.gameObject.SetActive (true);
 			}
 			else
 			{
