@@ -29,7 +29,7 @@ public static class MixpanelHelper
 			+ "\"$token\":\"" + Token + "\","
 			+ "\"$union\":{\"$ios_devices\":[\"" + iosDeviceId + "\"]}}";
 
-		Uri uri = new Uri(string.Format(ENGAGE_ENDPOINT_FORMAT, Convert.ToBase64String(Encoding.UTF8.GetBytes(payload))));
+		Uri uri = new Uri(string.Format(ENGAGE_ENDPOINT_FORMAT, Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes(payload)))));
 
 		HTTPRequest httpRequest = new HTTPRequest(uri, HTTPMethods.Post, (request, response) => {
 			switch (request.State)
