@@ -306,6 +306,21 @@ public class MusicScoreTests
         Assert.Equal(1.7, score.CreateTimeGrid(alignment).FromScorePosition(0, 2).TotalSeconds, 6);
     }
 
+    // Job 10: alignment regenerated from the grid for an alignment that starts at measure 2 keeps each measure's own start.
+    [Fact]
+    public void RegeneratedAlignmentKeepsMeasureStarts()
+    {
+        Score score = MusicScore.Utilities.CreateDefaultEmptyScore(4);
+        var grid = new MusicScoreTimeGrid(score);
+        var existing = new AlignmentMetaData(new[] { 2, 3 }, new[] { 0f, 0f }, new[] { 1f, 1f });
+
+        AlignmentMetaData regenerated = MusicScoreAlignmentUtility.GenerateAlignmentMetaData(score, existing, grid);
+
+        Assert.Equal(new[] { 2, 3 }, regenerated.measureIndexes);
+        Assert.Equal((float)grid.GetAudioTimeForMusicScoreTime(2, 0).TotalSeconds, regenerated.measureStartTimesInAudioSec[0], 4);
+        Assert.NotEqual(0f, regenerated.measureStartTimesInAudioSec[0]);
+    }
+
     // Job 11: strum arrows are detected from the timing of a chord, parsed from bow marks, or switched off.
     [Fact]
     public void StrumDirectionIsDetectedParsedOrOff()

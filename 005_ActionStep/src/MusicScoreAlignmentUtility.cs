@@ -68,7 +68,7 @@ public static class MusicScoreAlignmentUtility
         for (var i = 0; i < numMeasures; i++)
         {
             measureIndexes[i] = i + firstMeasureIndex;
-            measureStartTimesInAudioSec[i] = (float)timeGrid.GetAudioTimeForMusicScoreTime(i, 0).TotalSeconds;
+            measureStartTimesInAudioSec[i] = (float)timeGrid.GetAudioTimeForMusicScoreTime(i + firstMeasureIndex, 0).TotalSeconds;
             alignmentConfidences[i] = 1.0f;
         }
 
@@ -115,7 +115,7 @@ public static class MusicScoreAlignmentUtility
         syncPoint.AudioPosition = newAudioTime;
 
         //recalculate speeds
-        MusicScoreTimeGrid.RecalculateSpeedsForSyncPoints(TimeGrid.synchronizationPoints);
+        MusicScoreTimeGrid.RecalculateSpeedsForSyncPoints(timeGrid.synchronizationPoints);
         var metaData = GenerateAlignmentMetaData(musicScoreAlignmentData.MusicXmlScore, timeGrid);
         musicScoreAlignmentData.SetAlignmentMetaData(metaData);
     }
@@ -149,6 +149,7 @@ public static class MusicScoreAlignmentUtility
         // The metadata may start after measure 0, so the array position is looked up rather than
         // taken to equal the measure index.
         int indexOfMeasure = Array.IndexOf(alignmentMetaData.measureIndexes, measureIndex);
+        if (indexOfMeasure < 0) { return; }
         for (int i = indexOfMeasure, n = alignmentMetaData.measureIndexes.Length; i < n; i++)
         {
             alignmentMetaData.measureStartTimesInAudioSec[i] += (float)diff.TotalSeconds;
@@ -234,6 +235,10 @@ public static class MusicScoreAlignmentUtility
             }
         }
 
+        if (durationResult.Count == 0)
+        {
+            return false;
+        }
         var diff = durationResult.Max() - durationResult.Min();
         return diff > threshold;
     }

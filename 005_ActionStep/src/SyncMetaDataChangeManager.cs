@@ -52,7 +52,7 @@ public static class SyncMetaDataChangeManager
         for (int i = 0; i < measureCount; i++)
         {
             measureIndexes[i] = i + offset;
-            measureStartTimesInAudioSec[i] = (float)timeGrid.GetAudioTimeForMusicScoreTime(i, 0).TotalSeconds;
+            measureStartTimesInAudioSec[i] = (float)timeGrid.GetAudioTimeForMusicScoreTime(i + offset, 0).TotalSeconds;
             alignmentConfidences[i] = 1f;
         }
 
