@@ -40,6 +40,7 @@ public class MusicScoreTrackSynthesizer : MonoBehaviour, ITrackSynthesizer
     public void SetPart(MusicScore.Part part)
     {
         _notes = GetNotesFromPart(part);
+        _nextNoteIndex = 0;
         TrackVolume = 1f;
     }
 
