@@ -171,6 +171,37 @@ screen");
         Assert.NotNull(server.Store.Notifications.Single(n => n.Type == "Announcement").Read);
     }
 
+    // Job: a news announcement without tags reaches the account made: it is logged as unsupported, and the sign-up
+    // goes on to the instrument choice.
+    [Fact]
+    public void AnUntaggedAnnouncementIsOnlyLogged()
+    {
+        server.Store.Settings["announcements"] = System.Text.Json.Nodes.JsonNode.Parse("[{\"headline\": \"New songs are in\"}]");
+        TextWriter console = Console.Out;
+        var log = new StringWriter();
+        List<List<string>> screens;
+        Console.SetOut(log);
+        try
+        {
+            screens = Run(@"frames 30
+press AuthStartUpMenuPage.OnCreateAccountButtonClick
+type AuthSignUpMenuPage.EmailInput tara@example.com
+press AuthSignUpMenuPage.OnEmailEntered
+type AuthSignUpMenuPage.PasswordInput secret
+press AuthSignUpMenuPage.OnPasswordEntered
+type AuthSignUpMenuPage.UsernameInput tara
+press AuthSignUpMenuPage.OnUsernameEntered
+frames 90
+screen");
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.Equal("OnboardingInstrumentMenuPage", Top(screens[0]));
+        Assert.Contains("Unsupported announcement type: ", log.ToString());
+    }
+
     // Job: a mission's action task runs its script: a sound, its task completed, the next mission's page opened and
     // moved, then it waits for a click on that page and goes on there, where it names a mission the syllabus does not
     // have (let be). Back: the mission with 2 of its 3 tasks done, the next one open.

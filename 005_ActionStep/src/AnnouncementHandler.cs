@@ -16,11 +16,11 @@ public static class AnnouncementHandler
             return;
         }
 
-        // Only "tos"-tagged announcements are shown; other tags are just logged.
-        if (announcement.Data.Tags.Contains("tos"))
+        // Only "tos"-tagged announcements are shown; other tags, or none, are just logged.
+        if (announcement.Data.Tags != null && announcement.Data.Tags.Contains("tos"))
         { TermsOfServiceMenuPage.Show(announcement); }
         
         else
-        { Debug.Log("Unsupported announcement type: " + string.Join(",", announcement.Data.Tags.ToArray())); }
+        { Debug.Log("Unsupported announcement type: " + (announcement.Data.Tags == null ? string.Empty : string.Join(",", announcement.Data.Tags.ToArray()))); }
     }
 }

@@ -30,14 +30,14 @@ public static class AnnouncementHandler
             return;
         }
 
-        // Expects Tags to be present, so a news announcement with no tags throws here.
-        if( newsNotification.Data.Tags.Contains( "tos" ) )
+        // A news announcement with no tags is logged as unsupported.
+        if( newsNotification.Data.Tags != null && newsNotification.Data.Tags.Contains( "tos" ) )
         {
             TermsOfServiceMenuPage.Show( newsNotification );
         }
         else
         {
-            Debug.Log( "Unsupported announcement type: " + String.Join( ",", newsNotification.Data.Tags.ToArray() ) );
+            Debug.Log( "Unsupported announcement type: " + ( newsNotification.Data.Tags == null ? string.Empty : String.Join( ",", newsNotification.Data.Tags.ToArray() ) ) );
         }
     }
 }
