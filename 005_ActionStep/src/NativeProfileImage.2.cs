@@ -59,7 +59,7 @@ public class NativeProfileImage : NativeGalleryImage
 	protected override void SetTexture(Texture2D texture, string path)
 	{
 		base.texture = CropToSquare(texture);
-		byte[] byteData = texture.EncodeToPNG();
+		byte[] byteData = base.texture.EncodeToPNG();
 		// The upload keeps the source file's base name with a .png extension, for example
 		// "photo.jpg" becomes "photo.png".
 		string name = System.IO.Path.GetFileNameWithoutExtension(path) + PngFileExtension;
