@@ -58,7 +58,7 @@ public class NativeProfileImage : NativeGalleryImage
 
     protected override void SetTexture(Texture2D tex, string path)
     {
-        texture = CropToSquare(tex);
+        texture = tex = CropToSquare(tex);
 
         // PNG supports alpha channels.
         byte[] bytes = tex.EncodeToPNG();
