@@ -50,10 +50,10 @@ public class NavigationControlsMenuPage : AnimatedMenuPage<NavigationControlsMen
 	private void ShowInstance(KeytimeList.Keytime[] keytimeList)
 	{
 		keytimeArray = keytimeList;
+		currentKeytimeIndex = -1;
 		Open();
-		// Only the row list is rebuilt here. The range controls wait for
-		// CurrentKeytimeIndexChanged.
 		RefreshKeytimeListUserInterface();
+		RefreshCurrentRangeUserInterface();
 	}
 
 	public void CurrentKeytimeIndexChanged(int index)

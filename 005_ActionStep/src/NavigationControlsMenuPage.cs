@@ -53,8 +53,10 @@ public class NavigationControlsMenuPage : AnimatedMenuPage<NavigationControlsMen
     /// </summary>
     private void ShowInstance(UsePracticeSectionProcessor.KeytimeData[] keytimes) {
         keytimeArray = keytimes;
+        currentKeytimeIndex = -1;
         Open();
         RefreshKeytimeListUserInterface();
+        RefreshCurrentRangeUserInterface();
     }
 
     public void CurrentKeytimeIndexChanged(int keytimeIndex) {
