@@ -24,7 +24,9 @@ public static class NetworkUtility {
 
             // Purging first clears files left from earlier runs, since the counter restarts at 0
             // each run.
-            PurgeTempDirectory();
+            if (s_currentTempFileid == 0) {
+                PurgeTempDirectory();
+            }
 
             CreateTemporaryDirectory();
 
