@@ -555,7 +555,7 @@ public class NotationGraphic : MonoBehaviour, IColorSettable
     }
 
     /// <summary>
-    /// ResetGradualFiller returns early for graphics with no rendered object or no filler.
+    /// ResetGradualFiller returns early for graphics with no filler.
     /// </summary>
     public void SetToDefaultColor()
     {
@@ -578,7 +578,7 @@ public class NotationGraphic : MonoBehaviour, IColorSettable
     /// </summary>
     private void ResetGradualFiller()
     {
-        if (RenderedObject == null || noteFillerRect == null || noteFillerImage == null)
+        if (noteFillerRect == null || noteFillerImage == null)
         {
             return;
         }

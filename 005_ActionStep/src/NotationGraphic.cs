@@ -329,9 +329,14 @@ public class NotationGraphic : MonoBehaviour, IColorSettable
     /// </summary>
     void ResetGradualFiller()
     {
-        // Does nothing for a graphic with no note or no filler, so in that case the fill flags are
-        // left as they are.
-        if( RenderedObject == null || noteFillerRect == null || noteFillerImage == null )
+        targetColor             = defaultColor;
+        noteFillerColorFade     = 0;
+        fillNoteGradually       = false;
+        notePlaying             = false;
+        SetMaskState( false );
+
+        // A graphic with no filler has no filler position to reset.
+        if( noteFillerRect == null )
         {
             return;
         }
@@ -339,11 +344,6 @@ public class NotationGraphic : MonoBehaviour, IColorSettable
         // The filler is anchored to the note's left edge with its pivot on its own right edge, so
         // its anchored x equals the filled width. At -1 the filler sits fully outside the mask.
         noteFillerRect.SetAnchoredPositionX( -1 );
-        targetColor             = defaultColor;
-        noteFillerColorFade     = 0;
-        fillNoteGradually       = false;
-        notePlaying             = false;
-        SetMaskState( false );
     }
 
     /// <summary>
@@ -462,6 +462,12 @@ public class NotationGraphic : MonoBehaviour, IColorSettable
         if( !isNoteBlock )
         {
             return;
+        }
+
+        if( noteFillerRect == null || noteFillerImage == null )
+        {
+            CreateNoteFiller    ();
+            SetupNoteFiller     ();
         }
 
         // The reset turns the mask off, so it must come before the mask is re-enabled.
