@@ -397,6 +397,11 @@ public class NotationObjectController : MonoBehaviour
   {
     int tick = measure.GetMeasureEndTick(musicScoreTab.TicksPerQuarter);
     int ticks = measure.GetMeasureDurationInTicks(musicScoreTab.TicksPerQuarter);
+    // Any end line still shown goes back to the pool first, so only one exists.
+    foreach (var shownEndLine in GetActiveMeasureLines().Where(x => x.ParentTabMeasure == null && !x.name.Contains("GHOST")))
+    {
+      editorObjectPool.InsertMeasureLineToPool(shownEndLine);
+    }
     // The end line has a null parent measure, which keeps it out of scroll pruning and out of the
     // rendered set.
     TabBackgroundLine visibleLine = CreateMeasureLine(tick, ticks, coordsToExerciseTimeConverter, null);
@@ -781,8 +786,8 @@ public class NotationObjectController : MonoBehaviour
 
   public void DrawTabStringLines()
   {
-    // The list is replaced, not cleared. Existing line objects are not destroyed here, so
-    // ReDrawStringLines destroys them first.
+    // Existing line objects are destroyed before the list is replaced.
+    DestroyStringLines();
     stringLines = new List<GameObject>();
     // StringLineRoot must be a direct child with exactly this name.
     var stringRoot = notationObjectRoot.transform.Find("StringLineRoot");

@@ -221,6 +221,11 @@ public class NotationObjectController : MonoBehaviour
     public void DrawTabStringLines()
     {   
         // reset any already existing lines
+        foreach (GameObject oldStringLine in stringLines)
+        {
+            oldStringLine.transform.SetParent(null);
+            Destroy(oldStringLine);
+        }
         stringLines = new List<GameObject>();
 
         // The parent is found by name, so the child must be called StringLineRoot.
@@ -1378,6 +1383,16 @@ public class NotationObjectController : MonoBehaviour
     {
         int measureEndTick = tabMeasure.GetMeasureEndTick(musicScoreTab.TicksPerQuarter);
         int measureDuration = tabMeasure.GetMeasureDurationInTicks(musicScoreTab.TicksPerQuarter);
+        // Return any end bar still shown to the pool so only one exists.
+        for (int i = measureLineRoot.childCount - 1; i >= 0; i--)
+        {
+            Transform child = measureLineRoot.GetChild(i);
+            TabBackgroundLine existingLine = child.GetComponent<TabBackgroundLine>();
+            if (child.gameObject.activeInHierarchy && existingLine.ParentTabMeasure == null && !child.name.Contains("GHOST"))
+            {
+                editorObjectPool.InsertMeasureLineToPool(existingLine);
+            }
+        }
         // The end bar has no parent measure. That keeps it out of pruning and lets
         // MoveEndRangeMarkersOneMeasureLater find it.
         TabMeasureLine additionalTabMeasureLine = CreateMeasureLine(measureEndTick, measureDuration, coordsToExerciseTimeConverter, null, string.Empty);
