@@ -86,6 +86,7 @@ public class NoteController : MonoBehaviour, IPointerEnterHandler, IPointerExitH
     public void Initialize(Color noteColor, NoteMode mode, StringController stringController)
     {
         this.mode = mode;
+        this.stringController = stringController;
 
         dotImage.rectTransform.SetSingleWidth(dotSingleWidth);
         dotImage.rectTransform.SetSingleHeight(dotSingleHeight);
