@@ -79,7 +79,7 @@ public sealed class NoteTimingTexts : MonoBehaviour {
         for (int i = 0; i < poolSize; i++) {
             var textColor = textMeshCache[i].color;
 
-            if ((int)DebugSettings.Level >= 0 && textColor.a > 0)
+            if ((int)DebugSettings.Level < 0 && textColor.a > 0)
             {
                 textColor.a = 0;
                 textMeshCache[i].color = textColor;
