@@ -53,6 +53,7 @@ public class NotificationListView : PagedListView<NotificationItem, IModel>
     {
         // Paging restarts at the first news item.
         nextSkip = 0;
+        teachersInInvites.Clear();
         base.Reload();
     }
 
