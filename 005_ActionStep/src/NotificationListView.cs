@@ -60,6 +60,7 @@ public class NotificationListView : PagedListView<NotificationItem, Notification
 
     public override void Reload() {
         nextSkip = 0;
+        teachersInInvites.Clear();
         base.Reload();
     }
 
