@@ -92,6 +92,7 @@ public static class NotificationScheduler
 			break;
 		case PushPermissionContext.DailyLessonReminder:
 			ScheduleLocalNotification("Time to play your daily lesson!", delay);
+			DailyLessonReminderUTC = DateTime.UtcNow + delay;
 			ReminderTracker.Record(ReminderEvent.ScheduledReminder);
 			break;
 		}
