@@ -96,7 +96,7 @@ public class NotificationWebSocket : System.IDisposable
 
     private void OnError(BestHTTP.WebSocket.WebSocket WebSocketInstance, Exception Error)
     {
-        CloseSocket();
+        ReleaseSocket();
 
         var requestInformation = string.Empty;
         // Response is null when no HTTP response arrived. The status details are only logged when
@@ -113,7 +113,7 @@ public class NotificationWebSocket : System.IDisposable
 
     private void OnSocketErrorDesc(BestHTTP.WebSocket.WebSocket WebSocketInstance, string Message)
     {
-        CloseSocket();
+        ReleaseSocket();
         UnityEngine.Debug.LogWarning(Message);
     }
 
