@@ -301,6 +301,7 @@ public static class OnboardingManager
 
     public static void OnTuningSkipped(bool success)
     {
+        m_PretestResults.TuningState = TunerSettingsHandler.TunerSettingsPref.Tuned;
         GoToNextStep();
     }
 
