@@ -57,6 +57,7 @@ public class GenreSelectionMenuPage : AnimatedMenuPage<GenreSelectionMenuPage>
     private IDisposable clipLoadProcessHandle;
 
     private NativeAudioClip activeClip;
+    private Coroutine playbackCoroutine;
 
     public static readonly List<MusicGenreName> GenresForOnboarding = new List<MusicGenreName>
     {
@@ -176,6 +177,7 @@ public class GenreSelectionMenuPage : AnimatedMenuPage<GenreSelectionMenuPage>
 		}
 		else
 		{
+			StopPlaybackWatch();
 			PauseClipPlayback(genreSelectionItem);
 		}
 		genreSelectionItem.IsPlaying = isPlaying;
@@ -357,9 +359,7 @@ public class GenreSelectionMenuPage : AnimatedMenuPage<GenreSelectionMenuPage>
 
     private void StopAllPlayback(bool resetProgress = true)
     {
-        // Stopping by name only affects coroutines started by name; the watcher is started from an
-        // IEnumerator.
-        StopCoroutine("WaitForAudioToEnd");
+        StopPlaybackWatch();
         if (activeClip != null)
         {
             activeClip.Stop();
@@ -410,7 +410,17 @@ public class GenreSelectionMenuPage : AnimatedMenuPage<GenreSelectionMenuPage>
         {
             activeClip = nativeClip;
             nativeClip.Play();
-            StartCoroutine(WaitForAudioToEnd(nativeClip, OnPlaybackFinished, OnPlaybackUpdate));
+            StopPlaybackWatch();
+            playbackCoroutine = StartCoroutine(WaitForAudioToEnd(nativeClip, OnPlaybackFinished, OnPlaybackUpdate));
+        }
+    }
+
+    private void StopPlaybackWatch()
+    {
+        if (playbackCoroutine != null)
+        {
+            StopCoroutine(playbackCoroutine);
+            playbackCoroutine = null;
         }
     }
 

@@ -43,6 +43,7 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
     private string premiumButtonLabel;
     private IDisposable clipLoadProcessHandle;
     private NativeAudioClip activeClip;
+    private Coroutine playbackCoroutine;
 
     public static void Show(Action<Genre?> callback)
     {
@@ -161,6 +162,7 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
         }
         else
         {
+            StopPlaybackWatch();
             PauseClipPlayback(selectedItem);
         }
 
@@ -297,6 +299,7 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
 
         if (data == null)
         {
+            GenericLoadingScreen.Hide();
             // Closing the popup runs OnBackPressed, so the caller receives null.
             GenericErrorPopup.Show("An error occurred in loading the song selection - please try again later", OnBackPressed);
             return;
@@ -331,7 +334,7 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
 
         if (loadTasks.Count > 0)
         {
-            loadTasks.WhenAll().DoOnCompleted(OnTexturesLoaded).Subscribe();
+            loadTasks.WhenAll().DoOnCompleted(OnTexturesLoaded).DoOnError(error => OnTextureLoadFailed(error)).Subscribe();
         }
         else
         {
@@ -365,7 +368,7 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
 
     private void StopAllPlayback(bool resetProgress = true)
     {
-        StopCoroutine("WaitForAudioToEnd");
+        StopPlaybackWatch();
         if (activeClip != null)
         {
             activeClip.Stop();
@@ -424,7 +427,17 @@ public class OnboardingSongMenuPage : AnimatedMenuPage<OnboardingSongMenuPage>
         activeClip = clip;
 
         clip.Play(1f, false, false);
-        StartCoroutine(WaitForAudioToEnd(clip, OnPlaybackFinished, OnPlaybackUpdate));
+        StopPlaybackWatch();
+        playbackCoroutine = StartCoroutine(WaitForAudioToEnd(clip, OnPlaybackFinished, OnPlaybackUpdate));
+    }
+
+    private void StopPlaybackWatch()
+    {
+        if (playbackCoroutine != null)
+        {
+            StopCoroutine(playbackCoroutine);
+            playbackCoroutine = null;
+        }
     }
 
     private void StopClipPlayback(OnboardingSongMenuItem item)
