@@ -59,12 +59,14 @@ public class OnboardingState
         set;
     }
 
+    [JsonProperty]
     public BNReCNB LeadScore
     {
         get;
         private set;
     }
 
+    [JsonProperty]
     public BNReCNB RhythmScore
     {
         get;
