@@ -31,6 +31,7 @@ public static class OnboardingVideoManager {
 		new HTTPRequest(new Uri(VOICE_ONBOARDING_URL), (request, response) => {
 			// A failed or empty response is treated as a skip, so onboarding still moves on.
 			if(!HttpUtil.IsSuccessful(request) || response.Data == null || response.Data.Length == 0) {
+				GenericLoadingScreen.Hide();
 				if(skipCallback != null) {
 					skipCallback();
 				}
