@@ -123,10 +123,10 @@ public abstract class PartList<TView, TModel> : MonoBehaviour where TView : Part
             observer => {
                 // Only the list-level IsLocked applies here, since no earlier parts are walked.
                 CreatePartItems(1);
-                PopulatePartItem(partItems[0], PartIndex.Value, IsLocked, IsForEndScreen, shouldAnimate, PartIndex.Value, onPlaySelected);
+                PopulatePartItem(partItems[0], PartIndex.Value, IsLocked, IsForEndScreen, shouldAnimate, 0, onPlaySelected);
                 observer.OnNext(Unit.Default);
                 var completionTimeout = Observable
-                   .Timer(TimeSpan.FromSeconds(GetDelayForPartAnimation(0)))
+                   .Timer(TimeSpan.FromSeconds(GetDelayForPartAnimation(shouldAnimate ? 1 : 0)))
                    .Subscribe(
                         _ => observer.OnCompleted()
                     );
