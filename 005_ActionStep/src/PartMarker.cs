@@ -334,13 +334,14 @@ public class PartMarker : MonoBehaviour
     private void HandleEndDrag()
     {
         IsDragging = false;
-        // Reparented before the bounds check, so the drop is measured in the line's space, whereas
-        // during the drag it was measured under topLayerRoot. IsDragging is cleared even outside
+        // Bounds are checked before reparenting, so the drop is measured in the same space as
+        // during the drag. IsDragging is cleared even outside
         // edit mode, which restores multi-touch.
+        var isOutOfBounds = IsOutOfBounds();
         transform.SetParent(parentMeasureLine.transform);
         if (IsPartMarkerEditModeEnabled)
         {
-            if (IsOutOfBounds())
+            if (isOutOfBounds)
             {
                 StartDestroyAnimations();
             }
@@ -523,7 +524,7 @@ public class PartMarker : MonoBehaviour
     {
         // The clone is made before the text is cleared, so the shrinking copy at the drop point
         // still shows the old label.
-        destroyAnimationDuplicate = Instantiate(gameObject, topLayerRoot);
+        destroyAnimationDuplicate = Instantiate(gameObject, topLayerRoot, true);
         destroyAnimationDuplicate.GetComponent<PartMarker>().SetOutOfBoundsColor(true);
         destroyAnimationDuplicate.transform.DOScale(Vector3.zero, 0.4f).SetEase(Ease.OutExpo)
             .OnComplete(RemoveDestroyAnimationDuplicate);
@@ -660,5 +661,6 @@ public class PartMarker : MonoBehaviour
     {
         // Kill stops tweens where they are without jumping them to their end values.
         tweenSequence.Kill();
+        tweenSequence = DOTween.Sequence();
     }
 }
