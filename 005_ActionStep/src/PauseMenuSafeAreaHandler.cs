@@ -4,6 +4,7 @@ using UnityEngine;
 public class PauseMenuSafeAreaHandler : SafeAreaHandler
 {
     private RectTransform rectTransform;
+    private float baseWidth;
 
     /// <summary>
     /// Grows the width by rect.xMin times 1334 and leaves the height unchanged.
@@ -13,9 +14,10 @@ public class PauseMenuSafeAreaHandler : SafeAreaHandler
         if(rectTransform == null)
         {
             rectTransform = (RectTransform)transform;
+            baseWidth = rectTransform.sizeDelta.x;
         }
         rectTransform.sizeDelta = new Vector2(
-            rectTransform.sizeDelta.x +  rect.xMin * 1334,
+            baseWidth +  rect.xMin * 1334,
             rectTransform.sizeDelta.y);
     }
 }
