@@ -98,10 +98,10 @@ public class PaywallMenuPage : AnimatedMenuPage<PaywallMenuPage>
 	private Sequence animationInfo;
 
 	/// <summary>
-	/// Shared by every instance; Close destroys its textures and disposes it, so a later page
-	/// instance reuses a disposed cache.
+	/// Owned by this page instance; Close destroys its textures and disposes it, and a later page
+	/// instance gets a cache of its own.
 	/// </summary>
-	private static readonly AsyncCache<string, Texture2D> BgCache = new AsyncCache<string, Texture2D>(TextureDownloader, true);
+	private readonly AsyncCache<string, Texture2D> BgCache = new AsyncCache<string, Texture2D>(TextureDownloader, true);
 
 	/// <summary>
 	/// Keys must match the strings passed to BgCache.Get: instrument API strings plus "all". Any
