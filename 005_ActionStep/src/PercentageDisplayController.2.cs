@@ -10,11 +10,11 @@ public class PercentageDisplayController : LevelDisplayBaseController
     {
         // Same step rule as the level meter: 2% of the target per frame, then a snap.
         var inc = Level * IncreaseAmount;
-        if (Math.Abs(Level - DisplayedLevel) < inc)
+        if (inc <= 0 || Math.Abs(Level - DisplayedLevel) <= inc)
         {
             return Level;
         }
-        return DisplayedLevel + inc;
+        return DisplayedLevel + Math.Sign(Level - DisplayedLevel) * inc;
     }
 
     protected override float CalculateFillAmount()

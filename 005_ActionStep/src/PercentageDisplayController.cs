@@ -13,12 +13,12 @@ protected override float CalculateDisplayedLevel()
         // within one step.
         float increaseAmount = Level * IncreaseAmount;
 
-        if (Math.Abs(Level - DisplayedLevel) < increaseAmount)
+        if (increaseAmount <= 0 || Math.Abs(Level - DisplayedLevel) <= increaseAmount)
         {
             return Level;
         }
 
-        return DisplayedLevel + increaseAmount;
+        return DisplayedLevel + Math.Sign(Level - DisplayedLevel) * increaseAmount;
     }
 
     protected override float CalculateFillAmount()
