@@ -314,14 +314,25 @@ public class PianoKeysLighter : SingletonBehaviour<PianoKeysLighter>
                 bool thisFingerAlreadyPressed = prevSetMidiNote != midiNote && IsValidMidiNote(prevSetMidiNote);
                 bool otherFingerAlreadyUses = isNoteReservedByAnotherFinger;
 
-                // A split starts a fresh change with all slots at -1, so earlier events keep their
-                // coloring and other fingers' notes are not carried over. For example, right thumb
+                // A split starts a fresh change holding only the notes already set in this event, so
+                // earlier events keep their coloring and their notes are not carried over. For example, right thumb
                 // (slot 5) on 60 and then on 62 starts a new change at the second event.
                 if (thisFingerAlreadyPressed || otherFingerAlreadyUses)
                 {
                     // Note was not set before and a finger is already coloring
                     var newColoring = new FingerColoringChange(eventIndex);
                     result.Add(newColoring);
+
+                    for (int j = 0; j < i; j++)
+                    {
+                        int earlierNote = eventMidiNotes[j];
+                        var earlierFinger = fingerIndices[j];
+                        if (IsValidMidiNote(earlierNote) && IsValidFingerIndex(earlierFinger) &&
+                            GetHandForFingerIndex(earlierFinger) == hand)
+                        {
+                            newColoring.midiNotesPerFingers[earlierFinger] = earlierNote;
+                        }
+                    }
 
                     currentColoring = newColoring;
                 }
