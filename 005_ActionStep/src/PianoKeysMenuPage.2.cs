@@ -37,8 +37,8 @@ public class PianoKeysMenuPage : MenuPage<PianoKeysMenuPage>
     // Cached calculations
     private bool shouldBeVisible = false;
     /// <summary>
-    /// Cached once in Start and read by every later sizing call, so the page size is not re-read
-    /// afterwards.
+    /// Cached in OnEnable and Start and read by every later sizing call, so the page size is not
+    /// re-read elsewhere.
     /// </summary>
     private Rect rect;
 
@@ -156,6 +156,7 @@ public class PianoKeysMenuPage : MenuPage<PianoKeysMenuPage>
     private void OnEnable()
     {
         // Update size
+        rect = gameObject.GetComponent<RectTransform>().rect;
         pianoKeysRootRectTransform.sizeDelta = new Vector2(rect.width, rect.height * 0.3f);
         RepositionKeys();
     }
@@ -198,7 +199,7 @@ public class PianoKeysMenuPage : MenuPage<PianoKeysMenuPage>
         // Calculate the size we should use
         int noteCount = lastMidiNote - firstMidiNote;
         float whiteKeyCount = noteCount * (7.0f / 12.0f);
-        int whiteKeysOnScreen = Mathf.CeilToInt(whiteKeyCount);
+        int whiteKeysOnScreen = Mathf.Max(1, Mathf.CeilToInt(whiteKeyCount));
         float screenWidth = rect.width;
         float whiteKeyWidth = screenWidth / whiteKeysOnScreen;
         
