@@ -92,6 +92,7 @@ public class PianoKeysMenuPage : MenuPage<PianoKeysMenuPage> {
         CreateKeyHideFader();
         pianoKeysHideFader.OnFadeEnded += HandleKeysHiderFadeEnded;
         rect = gameObject.GetComponent<RectTransform>().rect;
+        pianoKeysRootRectTransform.sizeDelta = new Vector2(rect.width, rect.height * 0.3f);
         CreatePianoKeys();
     }
     
@@ -145,7 +146,7 @@ public class PianoKeysMenuPage : MenuPage<PianoKeysMenuPage> {
         // Example: 48 to 72 is 24 notes, 14 white keys, so each white key is rect.width / 14.
         float visibleKeyCount = noteCount * (7f / 12f);
 
-        int neededWhiteKeyCount = Mathf.CeilToInt(visibleKeyCount);
+        int neededWhiteKeyCount = Mathf.Max(1, Mathf.CeilToInt(visibleKeyCount));
         float pianoWidth = rect.width;
         float whiteKeyWidth = pianoWidth / neededWhiteKeyCount;
 
