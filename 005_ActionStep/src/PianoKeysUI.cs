@@ -101,14 +101,15 @@ public class PianoKeysUI : MonoBehaviour
 
 		// rect is read once here; later size changes of the canvas are not picked up.
 		rect = gameObject.GetComponent<RectTransform>().rect;
+        pianoKeysRootRectTransform.sizeDelta = new Vector2(GetKeyboardWidthInPixels(), rect.height * .3f);
 
         CreatePianoKeys();
 	}
 
     void OnEnable()
     {
-        // Runs before Start on first enable, when rect is still its default, so the first sizing
-        // uses zero width and height until ShowMidiNoteRange resizes.
+        // Runs before Start on first enable, when rect is still its default, so Start sizes the
+        // root again once rect is read.
         pianoKeysRootRectTransform.sizeDelta = new Vector2(GetKeyboardWidthInPixels(), rect.height * .3f);
         RepositionKeys();
     }
@@ -139,11 +140,11 @@ public class PianoKeysUI : MonoBehaviour
 		// Twelve semitones hold seven white keys. Example: a range of 24 semitones gives 14 white
 		// keys, so on an 800-pixel keyboard each white key is about 57 pixels wide.
 		float numberOfWhiteKeys = keyboardMidiRange * (7f/12f);
-		int ceiledNumberOfWhiteKeys = Mathf.CeilToInt(numberOfWhiteKeys);
+		int ceiledNumberOfWhiteKeys = Mathf.Max(1, Mathf.CeilToInt(numberOfWhiteKeys));
 		
 		float totalKeyboardWidthInPixels = GetKeyboardWidthInPixels();
 
-		// A zero range gives zero white keys, and the width then divides by zero.
+		// A zero range is counted as one white key so the width stays finite.
 		float newWhiteKeyWidth =  totalKeyboardWidthInPixels / ceiledNumberOfWhiteKeys;
 		SetWhiteKeyWidthInPixels(newWhiteKeyWidth);
 
