@@ -202,7 +202,7 @@ public class PitchCurve : MonoBehaviour
             if (i < voiceEvaluationState.latestPitchCurvePointsMidi.Length) //bypass uninitialized particles
             {
                 float lastMidi = i == (voiceEvaluationState.latestPitchCurvePointsMidi.Length - 1)
-                    ? pitchCurveTransf.position.x
+                    ? voiceEvaluationState.latestPitchCurvePointsMidi[i]
                     : voiceEvaluationState.latestPitchCurvePointsMidi[i + 1];
                 //interpolate the intermediary position of the pitch curve
                 lastXPos = Interpolation.LinearInterpolation(emittedParticles[j].position.x, lastXPosKey, xxPos,
@@ -235,7 +235,7 @@ public class PitchCurve : MonoBehaviour
             }
         }
 
-        pitchCurveParticleSystem.SetParticles(emittedParticles, emittedParticles.Length);
+        pitchCurveParticleSystem.SetParticles(emittedParticles, nParticles);
 
         // Puts the emitter at the newest pitch point, so new particles spawn there.
         pitchCurvePosition.y =
