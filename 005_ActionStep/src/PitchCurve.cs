@@ -18,6 +18,7 @@ public class PitchCurve : MonoBehaviour
     GameObject trailRendererPrefab;
 
     private TrailRenderer CurrentTrailRenderer;
+    private bool pitchTrailVisible = true;
 
     const float PitchPointSelectionDelaySeconds = 0.25f;
 
@@ -100,10 +101,12 @@ public class PitchCurve : MonoBehaviour
     }
 
     /// <summary>
-    /// Affects only the current trail. Detached trails that are still fading keep their state.
+    /// Affects the current trail and those taken later. Detached trails that are still fading keep
+    /// their state.
     /// </summary>
     public void ShowPitchTrail(bool visible)
     {
+        pitchTrailVisible = visible;
         if (CurrentTrailRenderer != null)
         {
             CurrentTrailRenderer.enabled = visible;
@@ -204,6 +207,7 @@ public class PitchCurve : MonoBehaviour
         TrailRenderer result = trailRendererPool.Get();
         result.transform.parent = pitchCurveTransf;
         result.transform.localPosition = Vector3.zero;
+        result.enabled = pitchTrailVisible;
         result.gameObject.SetActive(true);
         for (int i = 0; i < result.transform.childCount; i++)
         {
