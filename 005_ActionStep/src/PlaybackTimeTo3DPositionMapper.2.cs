@@ -108,7 +108,7 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour, IPlaybackTimeMapper
 				out priorBarIndex, out nextBarIndex);
 			// Each bar keeps the speed of its fastest note; a note before the first bar changes no
 			// bar but still counts toward maxBPM.
-			if (priorBarIndex >= 0 && speed > barSpeeds[priorBarIndex]) {
+			if (priorBarIndex >= 0 && (speed > WaitingThreshold ? 0.3f * (speed - WaitingThreshold) + WaitingThreshold : speed) > barSpeeds[priorBarIndex]) {
 				barSpeeds[priorBarIndex] = speed;
 				if (speed > WaitingThreshold) {
 					// Speeds above the threshold grow at 30%, so 16.5 becomes 0.3 * 10 + 6.5 =

@@ -118,7 +118,7 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour, IPositionMapper<flo
 
             // do not destroy other speed values by taking the highest
             // of the events in this measure
-            if (measureNumber >= 0 && speedForThisEvent > measureSpeeds[measureNumber]) {
+            if (measureNumber >= 0 && (speedForThisEvent > 6.5f ? 0.3f * (speedForThisEvent - 6.5f) + 6.5f : speedForThisEvent) > measureSpeeds[measureNumber]) {
                 measureSpeeds[measureNumber] = speedForThisEvent;
 
                 // Compresses speeds above 6.5. For example, 10 becomes 0.3 × 3.5 + 6.5 = 7.55.
