@@ -132,6 +132,11 @@ public class PlayerProfileDictionary: Dictionary<string, object>
                     long longIn = (long)currentValue;
                     this.Set(safeKey, longIn);
                 }
+                else if (currentType == typeof(int))
+                {
+                    int intIn = (int)currentValue;
+                    this.Set(safeKey, intIn);
+                }
                 else if (currentType == typeof(bool))
                 {
                     bool boolIn = (bool)currentValue;
@@ -206,9 +211,9 @@ public class PlayerProfileDictionary: Dictionary<string, object>
 
                 string safeKey = key.Replace (".", "-"); // this is needed to make Dot DAWG not to break up object fields accessed through its bracket notation
 
-                if (!this.ContainsKey(key))
+                if (!this.ContainsKey(safeKey))
                 {
-                    this[key] = idict[key];
+                    this[safeKey] = idict[key];
                     continue; // if does not contain, simply place the object in the dict
                 }
 
@@ -217,9 +222,14 @@ public class PlayerProfileDictionary: Dictionary<string, object>
                 var currentType = currentValue.GetType();
                 if (currentType == typeof(long))
                 {
-                    long existingValue = System.Convert.ToInt64(this[key]);
+                    long existingValue = System.Convert.ToInt64(this[safeKey]);
                     long newValue = System.Convert.ToInt64(currentValue);
                     this.Set(safeKey, System.Math.Max(existingValue, newValue));
+                }
+                else if (currentType == typeof(int))
+                {
+                    int existingValue = System.Convert.ToInt32(this[safeKey]);
+                    this.Set(safeKey, System.Math.Max(existingValue, (int)currentValue));
                 }
                 else if (currentType == typeof(bool))
                 {
@@ -230,13 +240,13 @@ public class PlayerProfileDictionary: Dictionary<string, object>
                 {
                     // A direct cast, so an existing value that is not a boxed float throws, and
                     // the key is left unchanged.
-                    float existingValue = (float)this[key];
+                    float existingValue = (float)this[safeKey];
                     float newValue = (float)currentValue;
                     this.Set(safeKey, Mathf.Max(existingValue, newValue));
                 }
                 else if (currentType == typeof(double))
                 {
-                    double existingValue = System.Convert.ToDouble(this[key]);
+                    double existingValue = System.Convert.ToDouble(this[safeKey]);
                     double newValue = System.Convert.ToDouble(currentValue);
                     this.Set(safeKey, System.Math.Max(existingValue, newValue));
                 }
@@ -417,7 +427,7 @@ public class PlayerProfileDictionary: Dictionary<string, object>
                 {
                     this[key] = new PlayerProfileDictionary(halfSureDict);
                 }
-                else if (System.Object.ReferenceEquals (type, typeof(System.Collections.IList)) )
+                else if (this[key] is System.Collections.IList)
                 {
                     System.Collections.IList halfsure = this[key] as System.Collections.IList;
                     if ((halfsure != null) && (halfsure.Count == 0))
