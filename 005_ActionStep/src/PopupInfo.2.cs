@@ -113,6 +113,7 @@ public class PopupInfo : MonoBehaviour
         }
         else
         {
+            activeSequence?.Kill();
             var sequence = DOTween.Sequence();
 
             sequence.Insert(0f, canvasGroup.DOFade(0, animationTime));
