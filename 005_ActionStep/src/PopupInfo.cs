@@ -62,6 +62,7 @@ public class PopupInfo : MonoBehaviour
         var showingTabAndSheet = NotationManager.GuitarLikeInstrument && notationState.CurrentGuitarNotation == NotationManager.GuitarNotation.TabAndSheet;
         var displayPosition = isMultiNoteStaff || showingTabAndSheet ? HighDisplayPosition : NormalDisplayPosition;
 
+        StopAllCoroutines();
         StartCoroutine(SlideDown(ConvertToScreenPos(displayPosition)));
     }
 
