@@ -65,6 +65,12 @@ public class PositionInterpolator : Interpolator<Vector3>
             return Vector3.zero;
         }
 
+        if (j >= points.Count)
+        {
+            // A time at or after the last point has no trailing point; hold the last position.
+            return points[i].position;
+        }
+
         TimeRange timeRange = TimeRange.FromStartAndEnd(points[i].time, points[j].time);
         // Points at 1 s and 3 s with time 2 s give 0.5, which is the midpoint.
         float progress = (float)timeRange.PositionToFractionOfRange(time);
