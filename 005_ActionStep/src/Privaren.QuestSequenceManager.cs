@@ -233,6 +233,7 @@ public class QuestSequenceManager
                 // RemoveAll checks.
                 var masterSyllabusSongIds = SyllabusManager.Instance.Syllabus.Tasks.Values.Where(t => t.Type == "action").Select(t => ((ActionTask)t).SongId);
                 songs.RemoveAll(s => masterSyllabusSongIds.Contains(s.SongId));
+                songs.RemoveAll(s => UsedSongIds.Contains(s.SongId));
 
                 // Fill the queue.
                 foreach (Song song in songs)
