@@ -31,8 +31,8 @@ public class PrivarenButtonScale : MonoBehaviour
     UIWidget uiWidget;
 
     /// <summary>
-    /// Press and hover targets are multiples of Vector3.one, not of initialScale; a button at scale
-    /// 2 goes to 0.98 when pressed.
+    /// Press and hover targets are multiples of initialScale; a button at scale 2 goes to 1.96 when
+    /// pressed.
     /// </summary>
     float buttonOnPressScaleFactor = 0.98f;
     float buttonOnHoverScaleFactor = 1.02f;
@@ -102,7 +102,7 @@ public class PrivarenButtonScale : MonoBehaviour
                 Initialize();
 
             //press or release
-            TweenScale tween = BeginTweenScale(gameObject, 0.1f, (isPressed) ? Vector3.one * buttonOnPressScaleFactor : initialScale);
+            TweenScale tween = BeginTweenScale(gameObject, 0.1f, (isPressed) ? initialScale * buttonOnPressScaleFactor : initialScale);
             if (pressedCurve.useCustomCurve)
             {
                 tween.animationCurve = pressedCurve.animationCurve;
@@ -124,7 +124,7 @@ public class PrivarenButtonScale : MonoBehaviour
             // Repeated hover events with an unchanged state do not restart the tween.
             if (isHoverOver != isHovered)
             {
-                TweenScale tween = BeginTweenScale(gameObject, 0.2f, (isHoverOver) ? Vector3.one * buttonOnHoverScaleFactor : initialScale);
+                TweenScale tween = BeginTweenScale(gameObject, 0.2f, (isHoverOver) ? initialScale * buttonOnHoverScaleFactor : initialScale);
                 if (hoverCurve.useCustomCurve)
                 {
                     tween.animationCurve = hoverCurve.animationCurve;

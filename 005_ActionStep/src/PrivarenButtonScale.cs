@@ -55,8 +55,8 @@ public class PrivarenButtonScale : MonoBehaviour
     private Vector3 initialScale = Vector3.one;
 
     /// <summary>
-    /// Press and hover targets are absolute, not relative to initialScale. For example, a button
-    /// with scale 2 shrinks to 0.98 on press and returns to 2 on release.
+    /// Press and hover targets are relative to initialScale. For example, a button with scale 2
+    /// shrinks to 1.96 on press and returns to 2 on release.
     /// </summary>
     private float buttonOnPressScaleFactor = 0.98f;
     private float buttonOnHoverScaleFactor = 1.02f;
@@ -147,7 +147,7 @@ public class PrivarenButtonScale : MonoBehaviour
             }
 
             // Press tweens for 0.1 s, and release tweens back to initialScale.
-            Vector3 targetScale = pressed ? (Vector3.one * buttonOnPressScaleFactor) : initialScale;
+            Vector3 targetScale = pressed ? (initialScale * buttonOnPressScaleFactor) : initialScale;
             TweenScale t = BeginTweenScale(gameObject, 0.10f, targetScale);
             if (pressedCurve.useCustomCurve)
             {
@@ -177,7 +177,7 @@ public class PrivarenButtonScale : MonoBehaviour
             // Only a change of hover state starts a tween; repeated identical events are ignored.
             if (hover != isHovered)
             {
-                Vector3 targetScale = hover ? (Vector3.one * buttonOnHoverScaleFactor) : initialScale;
+                Vector3 targetScale = hover ? (initialScale * buttonOnHoverScaleFactor) : initialScale;
                 TweenScale t = BeginTweenScale(gameObject, 0.20f, targetScale);
                 if (hoverCurve.useCustomCurve)
                 {
