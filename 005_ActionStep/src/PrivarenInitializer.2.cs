@@ -316,6 +316,11 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
     /// </summary>
     private static void SetupSynth(object sender, System.EventArgs e)
     {
+        if (AudioEngine.Instance == null)
+        {
+            return;
+        }
+
         // synthesizer only for piano
         if (ProfileManager.CurrentInstrument == Instrument.Keys)
         {
