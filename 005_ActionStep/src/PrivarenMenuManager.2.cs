@@ -412,8 +412,8 @@ public class PrivarenMenuManager : SingletonBehaviour
         {
             string menu = menus[i];
 
-            // If the menu is not open already.
-            if (!IsMenuOpen(menu))
+            // If the menu is not open already, or is still closing.
+            if (!IsMenuOpen(menu) || IsMenuInState(menu, PrivarenMenu.eState.Closing))
             {
                 OpenMenuCR(menu);
             }
@@ -490,11 +490,13 @@ public class PrivarenMenuManager : SingletonBehaviour
     /// </summary>
     public bool DispatchBackPressed()
     {
-        // Only the first menu found with a handler receives the press, whether it is visible or
-        // not. Dictionary order decides which one that is.
+        // Only the first visible menu found with a handler receives the press. Dictionary order
+        // decides which one that is.
         foreach (PrivarenMenu menu in Instance.instantiatedMenus.Values)
         {
-            if (menu.OnBackButtonPressed != null)
+            if (menu.OnBackButtonPressed != null &&
+                menu.gameObject.activeInHierarchy &&
+                menu.State != PrivarenMenu.eState.Closed && menu.State != PrivarenMenu.eState.Closing)
             {
                 menu.OnBackButtonPressed();
                 return true;

@@ -336,7 +336,7 @@ public class PrivarenMenuManager : SingletonBehaviour<PrivarenMenuManager> {
     /// <param name="menusToOpen">string array of menu ids</param>
     void OpenMenus(string[] menusToOpen) {
         foreach (string menuToOpen in menusToOpen) {
-            if ( !IsMenuOpen( menuToOpen ) ) {
+            if ( !IsMenuOpen( menuToOpen ) || instantiatedMenus[menuToOpen].State == PrivarenMenu.MenuState.Closing ) {
                 // Menus that are not yet instantiated are created on demand by OpenMenuCR.
                 OpenMenuCR( menuToOpen );
             }
@@ -405,11 +405,11 @@ public class PrivarenMenuManager : SingletonBehaviour<PrivarenMenuManager> {
     /// </summary>
     public void DispatchBackPressed()
     {
-        // Dictionary order is not specified, so when several menus have a handler this code does
-        // not define which one gets the press. Only one ever does.
+        // Only visible menus are considered. Dictionary order is not specified, so when several of
+        // them have a handler this code does not define which one gets the press. Only one ever does.
         foreach (PrivarenMenu menu in instantiatedMenus.Values)
         {
-            if(menu.OnBackButtonPressed != null)
+            if(menu.OnBackButtonPressed != null && menu.gameObject.activeInHierarchy && menu.State != PrivarenMenu.MenuState.Closed && menu.State != PrivarenMenu.MenuState.Closing)
             {
                 menu .OnBackButtonPressed();
                 return;
