@@ -670,7 +670,7 @@ public static class PrivarenSettings
     static readonly string IsYouTubeBufferWarningShownAlreadyKey = "IsYouTubeBufferWarningShownAlready_" + AppStoreSettings.GetBundleName();
     public static bool IsYouTubeBufferWarningShownAlready
     {
-        get { return PlayerPrefs.GetInt(IsYouTubeBufferWarningShownAlreadyKey, 0) != 1; }
+        get { return PlayerPrefs.GetInt(IsYouTubeBufferWarningShownAlreadyKey, 0) == 1; }
         set { PlayerPrefs.SetInt(IsYouTubeBufferWarningShownAlreadyKey, value ? 1 : 0); }
     }
 
