@@ -96,8 +96,8 @@ public class WdKJXRA
                     // fails otherwise.
                     var weeklyActivity = (GbJBTBA.LIWGebB)activity;
                     DateTime startDate = activity.Date;
-                    // End is 7 days after the start; for example, Mar 4 gives Mar 11.
-                    DateTime endDate = activity.Date.AddDays(7);
+                    // End is 6 days after the start; for example, Mar 4 gives Mar 10.
+                    DateTime endDate = activity.Date.AddDays(6);
                     int currentYear = GbJBTBA.CurrentDate.Year;
                     string dateRange =
                         currentYear != startDate.Year || currentYear != endDate.Year

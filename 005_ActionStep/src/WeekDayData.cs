@@ -152,9 +152,8 @@ public class WeekDayData : BarGraphData
 					// throws.
 					var weekActivity = (ActivityData.WeekActivity) unitActivity;
 					var startDate = unitActivity.Date;
-					// The end is start plus 7 days, so the label reaches the first day of the
-					// following week.
-					var endDate = unitActivity.Date.AddDays(7);
+					// The end is start plus 6 days, the week's last day.
+					var endDate = unitActivity.Date.AddDays(6);
 					var todayYear = ActivityData.CurrentDate.Year;
 
 					var dateRange = todayYear == startDate.Year && todayYear == endDate.Year
