@@ -138,7 +138,8 @@ public static class ProfileActivityRepository
 
 	private static void OnHttpError(Exception error)
 	{
-		Reset();
+		// The failed subject still receives the error; later calls start from a fresh one.
+		data = new AsyncSubject<ProfileActivityData>();
 	}
 
 #endregion
