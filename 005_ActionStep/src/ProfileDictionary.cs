@@ -138,12 +138,16 @@ public class ProfileDictionary : Dictionary<string, object>
 
                 System.Type tp = obj.GetType();
                 
-				// Only exact types match. Integers from Json.NET arrive as Int64, and an Int32
-				// reaches the warning branch instead.
+				// Only exact types match. Integers from Json.NET arrive as Int64, and an Int32 set
+				// by SetInt is kept as an Int32.
 				if (tp == (typeof(Int64)))
 				{
 					var val = (Int64)obj;
 					SetLong(theKey, val);
+				}
+				else if (tp == (typeof(Int32)))
+				{
+					SetInt(theKey, (Int32)obj);
 				}
 				else if (tp == (typeof(Boolean)))
 				{
@@ -213,10 +217,10 @@ public class ProfileDictionary : Dictionary<string, object>
 				var theKey = ((string)key).Replace(".", "-");
 
 				// A key not yet present takes the incoming value unchanged.
-				if (!this.ContainsKey((string)key))
+				if (!this.ContainsKey(theKey))
 				{
 					// If no max, save current
-					this[(string)key] = dict[key];
+					this[theKey] = dict[key];
 				}
 				else
 				{
@@ -228,10 +232,14 @@ public class ProfileDictionary : Dictionary<string, object>
 					// give 5. Bools, strings and lists always take the incoming value.
 					if (tp == (typeof(Int64)))
 					{
-						var val1 = Convert.ToInt64(this[(string)key]);
+						var val1 = Convert.ToInt64(this[theKey]);
 						var val = Convert.ToInt64(obj);
 
 						SetLong(theKey, Math.Max(val1, val));
+					}
+					else if (tp == (typeof(Int32)))
+					{
+						SetInt(theKey, Math.Max(Convert.ToInt32(this[theKey]), (Int32)obj));
 					}
 					else if (tp == (typeof(Boolean)))
 					{
@@ -240,14 +248,14 @@ public class ProfileDictionary : Dictionary<string, object>
 					}
 					else if (tp == (typeof(Single)))
 					{
-						var val1 = (Single)this[(string)key];
+						var val1 = (Single)this[theKey];
 						var val = (Single)obj;
 
 						SetFloat(theKey, UnityEngine.Mathf.Max(val1, val));
 					}
 					else if (tp == (typeof(Double)))
 					{
-						var val1 = Convert.ToDouble(this[(string)key]);
+						var val1 = Convert.ToDouble(this[theKey]);
 						var val = Convert.ToDouble(obj);
 
 						SetDouble(theKey, Math.Max(val1, val));
