@@ -108,6 +108,7 @@ public class ProfileManager : SingletonBehaviour<ProfileManager> {
                     loginCompleted(false);
             }
         } else {
+            GenericWaitingScreen.StopWaiting();
             if (loginCompleted != null)
                 loginCompleted(false);
         }
