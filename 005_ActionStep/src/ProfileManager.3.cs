@@ -606,9 +606,8 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		// leave it false, so first-time events fire once per login.
 		IsFirstTimeLoaded = (Current == null && profile != null);
 		Current = profile;
-		// ParseProfile returns null when parsing throws, and this line then throws before the null
-		// checks further down are reached.
-		profileIdSubject.OnNext(profile.Id);
+		// ParseProfile returns null when parsing throws; the id then falls back to empty.
+		profileIdSubject.OnNext((profile == null) ? string.Empty : profile.Id);
 		OFJGPBf.JAFecGe(profile);
 		GAVQdQA.SEJOdLf(profile);
 		// A new profile cancels any save state left from the previous one, so a pending save never
@@ -853,9 +852,8 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 			}
 			else
 			{
-				// The server switch has already succeeded here; the callback only fires if
-				// SetInstrument reaches its profile reload, otherwise the waiting screen is not
-				// stopped from this path.
+				// The server switch has already succeeded here; the callback fires once
+				// SetInstrument has handled the loaded syllabus or its profile reload has answered.
 				SetInstrument(instrument, true, delegate(bool success)
 				{
 					GenericWaitingScreen.StopWaiting(this);
@@ -989,6 +987,10 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 				if (syllabusInstrument != 0 && syllabusInstrument != LegacyCurrentInstrument)
 				{
 					ReloadScene();
+				}
+				if (callback != null)
+				{
+					callback(true);
 				}
 			}
 			else
