@@ -118,6 +118,11 @@ public class GameServerTests : JobRun
 
         byte[] audio = Answer<byte[]>(done => HttpGet(song.SongAudioLink.AudioURL, done));
         Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(audio, 0, 4));
+
+        // Another instrument while this syllabus is loaded: the switch completes.
+        bool switchedAgain = false;
+        ProfileManager.Instance.SwitchInstrument(Instrument.Bass, () => switchedAgain = true);
+        RunUntil(() => switchedAgain);
     }
 
     static void HttpGet(string url, Action<byte[]> done)

@@ -622,6 +622,18 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
             Dictionary<string, object> profileDict = response.DataAsDictionary();
             Profile value = ParseProfile(profileDict);
 
+            if (value == null)
+            {
+                Debug.LogWarning("Profile parse failed: " + response);
+                GenericWaitingScreen.StopWaiting(null);
+                OAuthManager.Logout();
+                if (onFinish != null)
+                {
+                    onFinish(response);
+                }
+                return;
+            }
+
             if (initiallyLoaded)
             {
                 //Add tracking data for first time user
@@ -932,8 +944,8 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
 
         // A reload happens only when asked for and the instrument is not None. With a syllabus
         // loaded, the scene reloads only if that syllabus has a real, different instrument. With
-        // no syllabus, the profile is loaded again. onFinish is only ever called from that profile
-        // load; every other path returns without calling it.
+        // no syllabus, the profile is loaded again. onFinish is called on both of these paths;
+        // every other path returns without calling it.
         if (reloadIfChanged && instrument != Instrument.None)
         {
             if (Syllabi.CurrentSyllabus != null)
@@ -943,6 +955,11 @@ public class ProfileManager : SingletonBehaviour<ProfileManager>
                 if (current != Instrument.None && current != CurrentInstrument)
                 {
                     this.ReloadCurrentScene();
+                }
+
+                if (onFinish != null)
+                {
+                    onFinish(true);
                 }
             }
             else
