@@ -302,8 +302,8 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
         }
 
         CurrentTab = statsInstance.gameObject;
-        // Hide to avoid flashing old stats before new request comes back
-        statsInstance.gameObject.SetActive(false);
+        // Hidden while a request is loading, to avoid flashing old stats before it comes back
+        statsInstance.gameObject.SetActive(!LoadingIndicator.activeSelf);
         InitializeFollowButtons();
     }
 

@@ -271,7 +271,7 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
         }
 
         CurrentTab = statsInstance.gameObject;
-        statsInstance.gameObject.SetActive(false);
+        statsInstance.gameObject.SetActive(!LoadingIndicator.activeSelf);
         InitializeFollowButtons();
     }
 
