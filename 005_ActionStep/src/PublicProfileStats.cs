@@ -94,6 +94,7 @@ public class PublicProfileStats : MonoBehaviour
         }
         else
         {
+            LevelBarContainer.SetActive (true);
             float averageLevel = ProfileLevelLogic.ComputeEstimatedLevelPercentage(
             levels[FundamentalType.Knowledge],
             levels[FundamentalType.Lead],
