@@ -85,8 +85,8 @@ public class PushNotificationJsonConverter : CustomCreationConverter<PushNotific
 		{
 			var jsonObjectDict = JsonConvert.DeserializeObject<Dictionary<string, object>>(jsonObject["u"].ToString());
 
-			data.Id = jsonObjectDict["id"].ToString();
-			data.DeepLink = jsonObjectDict["dl"].ToString();
+			if (jsonObjectDict.TryGetValue("id", out object idValue) && idValue != null) data.Id = idValue.ToString();
+			if (jsonObjectDict.TryGetValue("dl", out object dlValue) && dlValue != null) data.DeepLink = dlValue.ToString();
 		}
 
 		return data;
