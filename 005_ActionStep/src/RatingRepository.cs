@@ -92,7 +92,7 @@ public static class RatingRepository
 		if (type.IsSingleRating())
 		{
 			// 0 means "not rated" for both kinds of type.
-			return singleRatings.TryGetValue(type, out rating) ? rating.Value : 0;
+			return singleRatings.TryGetValue(type, out rating) && rating != null ? rating.Value : 0;
 		}
 
 		return GetRatings(type).TryGetValue(page.RateableId, out rating) ? rating.Value : 0;
