@@ -87,7 +87,7 @@ public static class RealtimeNotificationManager
 
     static void OnSocketError(WebSocket socket, Exception e)
     {
-        CloseSocket();
+        Close();
         string message = string.Empty;
         if (socket.InternalRequest.Response != null)
         {
@@ -101,7 +101,7 @@ public static class RealtimeNotificationManager
 
     static void OnSocketErrorDesc(WebSocket ws, string er)
     {
-        CloseSocket();
+        Close();
         Debug.LogWarning(er);
     }
 
