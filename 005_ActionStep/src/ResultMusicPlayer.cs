@@ -30,6 +30,13 @@ public class ResultMusicPlayer
 
     private void PlayResultMusic(SoundClips.ClipId introSound, SoundClips.ClipId loopSound, float loopStartFraction = 0.7f)
     {
+        if (musicRoutine != null)
+        {
+            CoroutineRunner.Instance.StopCoroutine(musicRoutine);
+        }
+
+        NativeHelpers.SafeDispose(ref introClip);
+        NativeHelpers.SafeDispose(ref loopClip);
         musicRoutine = CoroutineRunner.Instance.StartCoroutine(PlayMusicRoutine(introSound, loopSound, loopStartFraction));
     }
 
