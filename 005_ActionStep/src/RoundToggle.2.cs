@@ -51,6 +51,10 @@ public class RoundToggle<T> : MonoBehaviour, IPointerDownHandler, IPointerUpHand
             toggled = value;
             if (this.toggled && this.radioButton)
             {
+                if (!this.initialized)
+                {
+                    this.Initialize();
+                }
                 for (int i = 0; i < radioButtons.Length; i++)
                 {
                     if (radioButtons[i] != this)
@@ -80,6 +84,8 @@ public class RoundToggle<T> : MonoBehaviour, IPointerDownHandler, IPointerUpHand
 
     void OnDisable()
     {
+        // Coroutines stop when the object is deactivated, so no transition is running any more.
+        this.inTransition = false;
         if(this.ResetOnDisable)
         {
             Toggled = false;
