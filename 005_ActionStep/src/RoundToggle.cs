@@ -32,6 +32,8 @@ public abstract class RoundToggle<T> : MonoBehaviour, IPointerDownHandler, IPoin
 		}
 		set {
 			toggled = value;
+			if (!initialized)
+				Initialize();
 			// Switching a radio button on switches the rest of its group off. Those calls set
 			// false, so they never recurse further.
 			if (toggled && radioButton)
@@ -78,6 +80,7 @@ public abstract class RoundToggle<T> : MonoBehaviour, IPointerDownHandler, IPoin
 
 	void OnDisable()
 	{
+		inTransition = false;
 		if (ResetOnDisable)
 			Toggled = false;
 	}
