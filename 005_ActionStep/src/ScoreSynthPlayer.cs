@@ -42,7 +42,7 @@ public class ScoreSynthPlayer : NotePlayer, IDisposable
         List<Note> playedNotes = part.Measures.SelectMany(measure => (measure as Measure).Notes).Where(note => note.NotePitch != null && note.IsOnsettingNoteByTies() && !isMuted(note)
             ).OrderBy(note => note.AudioOnset).ToList();
         // Score notes carry no dynamics, so each one plays at volume 1.
-        IEnumerable<SynthNote> synthNotes = playedNotes.Select(note => new SynthNote(TimeRange.FromStartAndEnd(note.AudioOnset, note.TiedAudioEndTimeSeconds()), (int) note.NotePitch.GetMidiPitch(), note.StringAndFret != null ? note.StringAndFret.StringIndex : 0, 1));
+        IEnumerable<SynthNote> synthNotes = playedNotes.Select(note => new SynthNote(TimeRange.FromStartAndEnd(note.AudioOnset, note.TiedAudioEndTimeSeconds()), (int) note.NotePitch.GetMidiPitch(), note.StringAndFret != null && numVoices > 1 ? note.StringAndFret.StringIndex : 0, 1));
         IEnumerable<Note> bentNotes = playedNotes.Where(note => note.StringAndFret != null && note.Bend != null);
         // One bend list per voice. A voice with no bent notes keeps null.
         List<List<PitchBend>> pitchBends = ConvertScoreBends(bentNotes, numVoices);
@@ -219,7 +219,7 @@ public class ScoreSynthPlayer : NotePlayer, IDisposable
             }
             case Instrument.Ukulele:
             {
-                return MidiUtilities.MidiInstrument.Percussion;
+                return MidiUtilities.MidiInstrument.AcousticNylonGuitar;
             }
             case Instrument.Voice:
             {
@@ -265,7 +265,8 @@ public class ScoreSynthPlayer : NotePlayer, IDisposable
 
     /// <summary>
     /// Each bent note gets the default bend shape across its full tied length. A set BendType
-    /// selects the release shape instead. The string index must be below voiceCount.
+    /// selects the release shape instead. With one voice, every bend goes to voice 0. Otherwise the
+    /// string index must be below voiceCount.
     /// </summary>
     static List<List<PitchBend>> ConvertScoreBends(IEnumerable<Note> bentNotes, int voiceCount)
     {
@@ -273,7 +274,7 @@ public class ScoreSynthPlayer : NotePlayer, IDisposable
         foreach (var note in bentNotes)
         {
             float[] amounts = note.Bend.BendType.HasValue ? NotePlayer.DefaultReleaseBendAmounts : NotePlayer.DefaultBendAmounts;
-            int voice = note.StringAndFret.StringIndex;
+            int voice = voiceCount > 1 ? note.StringAndFret.StringIndex : 0;
             if (bendsPerVoice[voice] == null)
             {
                 bendsPerVoice[voice] = new List<NotePlayer.PitchBend>();
