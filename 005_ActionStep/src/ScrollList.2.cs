@@ -310,9 +310,10 @@ public class ScrollList : MonoBehaviour, IEventSystemHandler, IBeginDragHandler,
         foreach (var element in listItems.Values)
         {
             element.Selected = false;
-            // Item x plus content x is the item's offset from x = 0 of the content's parent; item
-            // 300 with content -280 gives 20. Ties keep the first item enumerated.
-            distance = Mathf.Abs((element.transform as RectTransform).anchoredPosition.x + scrollRect.content.anchoredPosition.x);
+            // Item x plus content x minus half the viewport width is the item's offset from the
+            // viewport's centre; item 300 with content -280 and viewport 400 gives 180. Ties keep
+            // the first item enumerated.
+            distance = Mathf.Abs((element.transform as RectTransform).anchoredPosition.x + scrollRect.content.anchoredPosition.x - scrollRect.viewport.rect.width / 2.0f);
             if (closestElement == null)
             {
                 closestElement = element;
