@@ -293,10 +293,10 @@ public class ScrollList : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDr
         foreach (var listItem in listItems.Values)
         {
             listItem.Selected = false;
-            // The item's x plus the content offset gives its distance from the content origin. For
-            // example, an item at 300 with the content at -280 gives 20. On a tie the earlier item
-            // wins.
-            float distance = Mathf.Abs((listItem.transform as RectTransform).anchoredPosition.x + scrollRect.content.anchoredPosition.x);
+            // The item's x plus the content offset, less half the viewport width, gives its distance
+            // from the viewport's middle. For example, an item at 300 with the content at 120 and a
+            // viewport of 800 gives 20. On a tie the earlier item wins.
+            float distance = Mathf.Abs((listItem.transform as RectTransform).anchoredPosition.x + scrollRect.content.anchoredPosition.x - scrollRect.viewport.rect.width / 2f);
 
             if (closestItem == null)
             {
