@@ -82,8 +82,10 @@ public class ScrollingAnnotationHandler : IOIRDGB
 		{
 			// Playback moves to the time of the paired /endskip, and the display offset comes from
 			// the /endskip's text, not the /skip's.
-			LanleTor.VfNRIWf.NPdeUAA().SeekPlaybackPosition(skipRanges[annotation].Time, true, false);
-			SetOffset(ParseSeconds(skipRanges[annotation], EndSkip));
+			ExerciseAnnotation end;
+			if (!skipRanges.TryGetValue(annotation, out end)) return;
+			LanleTor.VfNRIWf.NPdeUAA().SeekPlaybackPosition(end.Time, true, false);
+			SetOffset(ParseSeconds(end, EndSkip));
 		}
 	}
 
