@@ -184,7 +184,7 @@ public class SearchInputField : MonoBehaviour
                 this.inputFieldWrapperTransform.offsetMin =
                 new Vector2(100.0f, this.inputFieldWrapperTransform.offsetMin.y);
             })
-            .OnComplete(() => { onCompleteCallback(); });
+            .OnComplete(() => { if (onCompleteCallback != null) onCompleteCallback(); });
     }
 
 	/// <summary>
