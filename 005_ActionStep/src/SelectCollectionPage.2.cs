@@ -58,13 +58,14 @@ public class SelectCollectionPage : SimpleMenuPage<SelectCollectionPage>
         // Confirm stays hidden until a non-null collection is selected.
         confirmButton.gameObject.SetActive(false);
 
-        // The group is created once and reused across Show calls; later loads append to its list.
+        // The group is created once and reused across Show calls; its list is cleared before each load.
         if (userCollectionGroup == null)
         {
             userCollectionGroup = new CollectionGroup();
             userCollectionGroup.Title = "My Collections";
             userCollectionGroup.Collections = new List<CollectionDataObject>();
         }
+        userCollectionGroup.Collections.Clear();
 
         LoadCollections();
     }

@@ -63,6 +63,7 @@ public class SelectCollectionPage: SimpleMenuPage<SelectCollectionPage>
             userCollectionGroup.Title = "My Collections";
             userCollectionGroup.Collections = new List<CollectionEntry>();
         }
+        userCollectionGroup.Collections.Clear();
 
         LoadCollections();
     }
