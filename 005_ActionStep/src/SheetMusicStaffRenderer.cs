@@ -313,7 +313,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         UpdateBallBouncing( timeNow );
 
         var newMeasureIndex = GetMeasureIndexFromPixelPosition( cursorPositionInPixels );
-        ShowStaffBeginningProperties( newMeasureIndex );
+        ShowStaffBeginningProperties( newMeasureIndex + loadedMeasureRange.Start );
     }
 
     void OnDestroy()
@@ -400,6 +400,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         // recomputed after ShowScore.
         if ( MidiInputFeeder.Instance != null && durationVisualisationEnabled)
         {
+            MidiInputFeeder.Instance.NewMidiEvent -= HandleMidiEvent;
             MidiInputFeeder.Instance.NewMidiEvent += HandleMidiEvent;
         }
 
@@ -644,7 +645,7 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     {
         int index = measureLineXPositions.BinarySearch(pixelPosition);
         if (index < 0)
-            index = ~index;
+            index = ~index - 1;
 
         int upperLimit = this.measureLineXPositions.Count - 1;
 
