@@ -263,6 +263,11 @@ public class ShieldVoiceTrainer : IGameStatus
       return;
     }
 
+    if (waveIndex >= data.Waves.Count) {
+      allWavesSpawned = true;
+      return;
+    }
+
     var wave = data.Waves[waveIndex];
     SpawnWave(wave, spawnDistance);
     int nextIndex = waveIndex + 1;
