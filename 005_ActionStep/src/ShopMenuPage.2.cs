@@ -252,7 +252,7 @@ public class ShopMenuPage<T> : AnimatedMenuPage<T> where T : ShopMenuPage<T>
 		// Remove all old items
 		for (int i = 0; i < UiItems.Count; i++)
 		{
-			Destroy(UiItems[i]);
+			Destroy(UiItems[i].gameObject);
 		}
 
 		UiItems.Clear();

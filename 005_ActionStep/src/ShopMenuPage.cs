@@ -278,7 +278,7 @@ public class ShopMenuPage<T> : AnimatedMenuPage<T> where T : ShopMenuPage<T>
 		}
 		for (int i = 0; i < UiItems.Count; i++)
 		{
-			Destroy(UiItems[i]);
+			Destroy(UiItems[i].gameObject);
 		}
 		UiItems.Clear();
 		for (int i = 0; i < nItems; i++)
