@@ -112,8 +112,9 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 	{
 		if (!response.IsSuccess)
 		{
-			// After a failure the loading flag is still set, so later AssertLoaded calls do not
+			// After a failure the loading flag is cleared, so later AssertLoaded calls can
 			// issue a new request.
+			_loading = false;
 			if (SillabusManager.OnSillabusLoadFinished != null)
 			{
 				SillabusManager.OnSillabusLoadFinished(false);
@@ -136,8 +137,13 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 			if (songs == null)
 			{
 				UnityEngine.Debug.LogError("Invalid syllabus songs list from the server");
-				// When songs are missing, the method returns without raising the finished event,
+				// When songs are missing, the method reports failure and returns,
 				// and the loaded flag stays false.
+				_loading = false;
+				if (SillabusManager.OnSillabusLoadFinished != null)
+				{
+					SillabusManager.OnSillabusLoadFinished(false);
+				}
 				return;
 			}
 			SingletonBehaviour<SongDataManager>.Instance.ParseAndUpdateSyllabusSongs(songs);
@@ -145,6 +151,7 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 		catch (System.Exception ex)
 		{
 			UnityEngine.Debug.LogError(ex.ToString());
+			_loading = false;
 			if (SillabusManager.OnSillabusLoadFinished != null)
 			{
 				SillabusManager.OnSillabusLoadFinished(false);

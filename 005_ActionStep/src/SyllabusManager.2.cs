@@ -238,7 +238,9 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
 
     private void OnGetSyllabusFinished(ApiResponse response)
     {
-        // Listeners get false on a failed request, and Syllabus keeps its previous value.
+        // Cleared first, so a failed request can be retried. Listeners get false on a failed
+        // request, and Syllabus keeps its previous value.
+        this.loading = false;
         if (!response.IsSuccess)
         {
             response.LogIfNoOcurred("Syllabus load failed");
@@ -265,11 +267,15 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
             this.SyllabusVersion = ConversionHelper.Get<string>(data, "version", true, MainSyllabusVersion);
             this.currentlyLoadedSyllabus = this.SyllabusVersion;
             List<object> songs = ConversionHelper.Get<List<object>>(data, "songs", false, null);
-            // Without a songs list the new syllabus object is kept, but Loaded stays false and no
-            // finish event fires.
+            // Without a songs list the new syllabus object is kept, Loaded stays false and
+            // listeners get false.
             if (songs == null)
             {
                 Debug.LogError("Invalid syllabus songs list from the server");
+                if (SyllabusManager.OnSyllabusLoadFinished != null)
+                {
+                    SyllabusManager.OnSyllabusLoadFinished(false);
+                }
                 return;
             }
             SingletonBehaviour<SongDataManager>.Instance.ParseAndUpdateSyllabusSongs(songs);
