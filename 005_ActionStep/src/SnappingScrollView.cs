@@ -176,6 +176,7 @@ public abstract class SnappingScrollView<TView> : MonoBehaviour,
             item.anchoredPosition = new Vector2(this.ScrollRect.content.sizeDelta.x / 2, -item.rect.height / 2);
         }
         
+        this.CurrentPage = Mathf.Clamp(this.CurrentPage, 0, Mathf.Max(this.ItemCount - 1, 0));
         this.UpdateNavigation();
     }
 

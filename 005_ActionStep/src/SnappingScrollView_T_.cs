@@ -129,6 +129,7 @@ public abstract class SnappingScrollView<TView> : MonoBehaviour,
             rt.anchoredPosition = new Vector2(ScrollRect.content.sizeDelta.x / 2, -rt.rect.height / 2);
         }
 
+        CurrentPage = Mathf.Clamp(CurrentPage, 0, Mathf.Max(ItemCount - 1, 0));
         UpdateNavigation();
     }
 
