@@ -114,6 +114,12 @@ public class SoundsGameplayJobTests : JobRun
         Assert.False(MainGameplayController.Instance.IsPlaying());
         Assert.True(MenuPage<TroubleshootClippingMenu>.Visible.Value);
         Assert.Null(MenuPage<TroubleshootInputMenu>.Instance);
+
+        // An acoustic guitar, the type the page starts on: its hints are built all the same.
+        List<string> acoustic = Texts("frames 20\nkey Escape\nframes 20\npress TroubleshootClippingMenu.SetAcoustic\nframes 10\nscreen");
+        Assert.Contains("      PlayingLoud: active\n      HighInput: not active\n", acoustic[0]);
+        Assert.Contains("      HighInputGuitarAdapter: not active\n", acoustic[0]);
+        Assert.Contains("    shows: \"Acoustic\"\n", acoustic[0]);
     }
 
     // Rule: this phone build offers the mixer only with an external input; on the speaker's route (the built-in

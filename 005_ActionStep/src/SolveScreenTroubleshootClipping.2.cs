@@ -29,6 +29,8 @@ public class SolveScreenTroubleshootClipping : MonoBehaviour
 		// Instrument is read once, so a later change on the menu is not picked up.
 		instrument = clippingMenu.instrument;
 		instrumentString = instrument.ToString().ToLower();
+		instrumentType = clippingMenu.instrumentType;
+		UpdateCanvas();
 	}
 
 	void Update()

@@ -23,9 +23,14 @@ public class SolveScreenTroubleshootClipping : MonoBehaviour
     private InputType instrumentType;
 
     /// <summary>
-    /// Polled every frame but rebuilt only when the input type changes, so nothing is built while
-    /// the menu still holds this field's default value.
+    /// Built once at start, then polled every frame but rebuilt only when the input type changes.
     /// </summary>
+    void Start()
+    {
+        instrumentType = clippingMenu.instrumentType;
+        UpdateCanvas();
+    }
+
     void Update()
     {
         var renew = clippingMenu.instrumentType;

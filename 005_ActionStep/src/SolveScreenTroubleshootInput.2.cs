@@ -45,6 +45,8 @@ public class SolveScreenTroubleshootInput : MonoBehaviour
         // tip texts.
         instrument = troubleshootMenu.instrument;
         instrumentString = instrument.ToString().ToLower();
+        instrumentType = troubleshootMenu.instrumentType;
+        UpdateCanvas();
     }
 
     private void Update()

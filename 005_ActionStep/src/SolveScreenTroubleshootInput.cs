@@ -35,9 +35,15 @@ public class SolveScreenTroubleshootInput : MonoBehaviour
     private InputType instrumentType;
 
     /// <summary>
-    /// Same polling as the clipping screen: a rebuild happens only when the menu's input type
-    /// differs from the cached one.
+    /// Same as the clipping screen: built once at start, then rebuilt only when the menu's input
+    /// type differs from the cached one.
     /// </summary>
+    void Start()
+    {
+        instrumentType = troubleshootMenu.instrumentType;
+        UpdateCanvas();
+    }
+
     void Update()
     {
 
