@@ -264,7 +264,7 @@ public class SongChordsDiagramView : MonoBehaviour {
 	{
 		// The thickness array is indexed per string, so it needs at least one entry for each
 		// string.
-		float[] thicknessMultipliers = ProfileManager.CurrentInstrument.GetStringThickness();
+		float[] thicknessMultipliers = instrument.GetStringThickness();
 		
 		for (int i = 0; i < stringList.Count; i ++)
 		{

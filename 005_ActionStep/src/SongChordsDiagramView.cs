@@ -304,7 +304,7 @@ public class SongChordsDiagramView : MonoBehaviour
     private void SetStrings()
     {
         // The thickness array must have at least as many entries as there are strings.
-        float[] stringSize = InstrumentEx.GetStringThickness(ProfileManager.CurrentInstrument);
+        float[] stringSize = InstrumentEx.GetStringThickness(instrument);
 
         for (int i = 0; i < stringList.Count; i++)
         {
