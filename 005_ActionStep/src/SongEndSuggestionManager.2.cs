@@ -92,6 +92,7 @@ public class SongEndSuggestionManager : SuggestionManager
 
     private SuggestedAction HandleMissionFeedback() 
     {
+        nextAction = SuggestedAction.NextSong;
         var timingRecord = ScoringHandler.Instance.CurrentSongTimingRecord;
         var playedCorrectNotesPercentage = ScoringHandler.Instance.CurrentSongCorrectNotesPercentage();
 
@@ -394,8 +395,8 @@ public class SongEndSuggestionManager : SuggestionManager
         
         if(DailyLesson.IsStageRunning)
         {
-            // When reached from HandleMissionFeedback, nextAction still holds the value from this
-            // instance's previous SetNextAction call.
+            // When reached from HandleMissionFeedback, nextAction has been reset there, so the
+            // previous screen's suggestion does not choose the skip option.
             if(nextAction == SuggestedAction.PlayInPracticeMode || nextAction == SuggestedAction.TryAgain)
             {
                 // Skipping a lesson task is offered only outside development mode.

@@ -81,6 +81,7 @@ public class SongEndSuggestionManager : SuggestionManager
 
     private SongEndSuggestion HandleMissionFeedback()
     {
+        nextAction = SongEndSuggestion.NextSong;
         var timingValue = ScoringHandler.Instance.CurrentSongTimingRecord;
 
         // Get the current song's correct notes ratio
