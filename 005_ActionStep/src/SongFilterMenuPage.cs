@@ -51,13 +51,11 @@ public class SongFilterMenuPage : SimpleMenuPage<SongFilterMenuPage>
 		SimpleMenuPage<SongFilterMenuPage>.Show();
 		// For voice, only the pitch-range group is shown. Song-type, backing-track and the
 		// privarenLevelFilterRoot groups are hidden.
-		if (ProfileManager.CurrentInstrument == Instrument.Voice)
-		{
-			Instance.privarenLevelFilterRoot.SetActive(false);
-			Instance.songTypeFilterRoot.SetActive(false);
-			Instance.backingTrackFilterRoot.SetActive(false);
-			Instance.pitchRangeFilterRoot.SetActive(ProfileManager.CurrentInstrument == Instrument.Voice);
-		}
+		bool isVoice = ProfileManager.CurrentInstrument == Instrument.Voice;
+		Instance.privarenLevelFilterRoot.SetActive(!isVoice);
+		Instance.songTypeFilterRoot.SetActive(!isVoice);
+		Instance.backingTrackFilterRoot.SetActive(!isVoice);
+		Instance.pitchRangeFilterRoot.SetActive(isVoice);
 		Instance.onCloseCallback = onCloseCallback;
 		Instance.SetupFilters(filteredList);
 	}
