@@ -53,11 +53,11 @@ public class SongLoader
 	}
 
 	/// <summary>
-	/// Opens the scene from the cached metadata, not from the loaded flag.
+	/// Opens the scene from the cached metadata when the loaded flag reports success.
 	/// </summary>
 	private void OnSongLoaded( bool loaded )
 	{
-		if( loadedSongMetadata == null )
+		if( !loaded || loadedSongMetadata == null )
 		{
 			Debug.LogError( "Song not loaded" );
 			return;
