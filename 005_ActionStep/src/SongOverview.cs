@@ -110,6 +110,7 @@ public class SongOverview : TaskUI
 
 		// Null here means the song is not cached yet, and Reload below fetches it.
 		songAndScore = SongController.GetSongAndScore(songData);
+		chordChartData = null;
 
 		songDataProperty.Value = songData;
 		Part = part;
