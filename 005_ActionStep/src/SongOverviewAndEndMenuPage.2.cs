@@ -247,8 +247,8 @@ public class SongOverviewAndEndMenuPage : AnimatedMenuPage<SongOverviewAndEndMen
             stateDisposables.Add(
                 Observable.CombineLatest(preliminaryActionSuggestion, songOverviewInstance.Loaded, 
                 (the_callToAction, _) => 
-                    the_callToAction == null || 
-                    the_callToAction == CallToActionSuggestion.None
+                    the_callToAction != null && 
+                    the_callToAction != CallToActionSuggestion.None
                 ).Subscribe( suggestPreliminaryAction => {
                     // Skips the tween when the requested offset matches the current one, so
                     // repeated emissions of the same state don't restart the animation.
