@@ -200,14 +200,17 @@ public class SongOverview : TaskUI
 		LoadingFailed.Hide();
 		Content.Hide();
 
+		var requestedSong = SongData;
 		SongDataCache.Load(SongData)
 			.Subscribe((newData) =>
 			{
+				if (SongData != requestedSong) return;
 				exerciseData = newData;
 				// Success is read from Loaded, so a null result also shows the failure panel.
 				PopulateSong(Loaded);
 			}, (exception) =>
 			{
+				if (SongData != requestedSong) return;
 				exerciseData = null;
 				PopulateSong(Loaded);
 			})

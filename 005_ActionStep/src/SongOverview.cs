@@ -145,9 +145,11 @@ public class SongOverview : TaskUI
 		LoadingFailed.Hide();
 		Content.Hide();
 		chordTrainerData = null;
+		var requestedSong = SongData;
 		// Takes a long only to fit the Timer signal; the value is ignored.
 		Action<long> onServerFailed = _ =>
 		{
+			if (SongData != requestedSong) return;
 			this.songAndScore = null;
 			// Loaded is false here, so this always shows the failed state.
 			PopulateSong(Loaded);
@@ -156,6 +158,7 @@ public class SongOverview : TaskUI
 			.Subscribe(
 				songAndScore =>
 				{
+					if (SongData != requestedSong) return;
 					this.songAndScore = songAndScore;
 					PopulateSong(Loaded);
 				},

@@ -211,6 +211,7 @@ public class SongOverviewBase : TaskUI
         // before IsChordTrainerAvailable runs again.
         chordTrainerData = null;
 
+        var requestedSong = SongData;
         var request = SongLoader.FetchSongAndScore(SongData, null);
 
         request.Subscribe(
@@ -218,6 +219,11 @@ public class SongOverviewBase : TaskUI
             {
                 // The lambda parameter hides the field of the same name, which is why the observer
                 // below reads this.songAndScore after the setter has stored it.
+                if (SongData != requestedSong)
+                {
+                    return;
+                }
+
                 SongAndScore = songAndScore;
                 isLoaded.Value = true;
                 this.PopulateSong(true, false);
@@ -234,6 +240,11 @@ public class SongOverviewBase : TaskUI
                 {
                     // Clearing the record keeps Populate from drawing stale scores after a failed
                     // fetch.
+                    if (SongData != requestedSong)
+                    {
+                        return;
+                    }
+
                     SongAndScore = null;
                     this.PopulateSong(false, false);
                 });
