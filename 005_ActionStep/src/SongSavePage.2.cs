@@ -254,6 +254,10 @@ public class SongSavePage : SimpleMenuPage<SongSavePage>
 			}
 			
 		}
+		else
+		{
+			GenericErrorPopup.Show("Could not save the song.");
+		}
 	}
 	
 	private void AllowToContinueSaveSong()
