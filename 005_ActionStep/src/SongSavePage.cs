@@ -284,7 +284,7 @@ public class SongSavePage : SimpleMenuPage<SongSavePage> {
             items.Add(key, () => SelectGenreTag(key));
         }
 
-        var value = exerciseData.Song.Tags != null && exerciseData.Song.Tags.Count > 0 ? exerciseData.Song.Tags.First() : SongTag.Rock.ToString();
+        var value = exerciseData.Song != null && exerciseData.Song.Tags != null && exerciseData.Song.Tags.Count > 0 ? exerciseData.Song.Tags.First() : SongTag.Rock.ToString();
 
         // Capitalises the stored tag to match the enum names shown in the list, e.g. "rock"
         // becomes "Rock". A one-character tag is left as is.
