@@ -49,8 +49,8 @@ public static class RestApiTime
     public static String UtcTimeToString(DateTime utcTime)
     {
         // The value is formatted as given, so a local-kind time is not converted and still gets
-        // the Z. ToString uses the current culture, where ':' is the culture's time separator.
-        return utcTime.ToString(ApiTimeFormat);
+        // the Z. The invariant culture keeps the calendar and separators the parsers below expect.
+        return utcTime.ToString(ApiTimeFormat, CultureInfo.InvariantCulture);
     }
 
     /// <summary>

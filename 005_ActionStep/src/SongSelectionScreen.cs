@@ -321,7 +321,7 @@ public static class TimeUtils
     {
         // The T and Z are written literally and no conversion is done, so the value passed in
         // should already be UTC.
-        return now.ToString("yyyy-MM-ddTHH:mm:ssZ");
+        return now.ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture);
     }
 
     public static bool TryParseExact(string date, out DateTime result)
