@@ -145,7 +145,7 @@ public class SongStatistics : MonoBehaviour
     /// <summary>
     /// Walks from the last record to the first, summing records into one entry while the part index
     /// rises. A part index not above the previous one starts a new entry. The record starting an
-    /// entry leaves currentPart at -1, so the next record always joins it. Parts 0,1,0,1 in walk
+    /// entry sets currentPart to its own part index. Parts 0,1,0,1 in walk
     /// order give two sums. An empty list gives one entry of 0.
     /// </summary>
     private List<int> ComputeScoreHistory(List<AbstractSongPlayInformation> records)
@@ -172,7 +172,7 @@ public class SongStatistics : MonoBehaviour
                 history.Add(runningScore);
 
                 runningScore = records[i].Score;
-                currentPart = -1;
+                currentPart = records[i].SongPartIndex;
             }
             else
             {
