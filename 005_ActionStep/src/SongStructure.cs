@@ -65,16 +65,19 @@ public struct Result
 		// Only completed steps are averaged, so 1.0 and 0.5 plus one skipped step give 0.75.
 		Accuracy = numCompletedSteps > 0 ? accuracySum / numCompletedSteps : 0f;
 
-		// Stars here depend only on whether every step was completed, not on accuracy.
+		// Stars here depend on whether every step was completed and on accuracy.
 		if (numCompletedSteps < numSteps)
 		{
-			Stars = 0;
-			Completion = 0f;
+			Completion = (float)numCompletedSteps / numSteps;
 		}
 		else
 		{
-			Stars = 4; // one for completing the song, one for completing each step, and one for achieving a certain accuracy
+			Stars = 3; // one for completing the song and the rest for completing each step
 			Completion = 1f;    
+		}
+		if (Accuracy >= _accuracyStarThreshold)
+		{
+			Stars++; // one for achieving a certain accuracy
 		}
 	}
 }
