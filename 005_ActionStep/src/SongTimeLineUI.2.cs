@@ -34,9 +34,8 @@ public class SongTimeLineUI : MonoBehaviour
 
 	public TimeSpan SliderValueToTime(float value)
 	{
-		// The 0.6 s is added to every slider-to-time mapping, so this is not the exact inverse of
-		// TimeToSliderValue: value 0 maps to range start plus 0.6 s.
-		return range.FractionOfRangeToPosition(value) + TimeSpan.FromSeconds(0.6);
+		// This is the exact inverse of TimeToSliderValue: value 0 maps to range start.
+		return range.FractionOfRangeToPosition(value);
 	}
 
 	/// <summary>
