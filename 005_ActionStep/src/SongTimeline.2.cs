@@ -65,8 +65,8 @@ public class SongTimeline : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
 
   TimeSpan SliderValueToTime(float value)
   {
-    // Mapping back adds 0.6 s. For example, a slider value of 0 gives the range start plus 0.6 s.
-    return range.FractionOfRangeToPosition((double)value) + TimeSpan.FromSeconds(0.6);
+    // Mapping back is the inverse of TimeToSliderValue. For example, a slider value of 0 gives the range start.
+    return range.FractionOfRangeToPosition((double)value);
   }
 
   public void OnPointerDown(UnityEngine.EventSystems.PointerEventData data)
