@@ -277,7 +277,7 @@ public class SongsMenuBar : CustomMenuBar
 		yield return new WaitForSeconds(0.2f);
 		// The tour waits until songs have loaded, no search is running and a collection item
 		// exists to point at.
-		if (!SongMenuPage.IsLoading() && !isSearchActive && MenuPage<SongMenuPage>.Instance.GetCollectionItemForGuide() != null)
+		if (isGuideShown && !SongMenuPage.IsLoading() && !isSearchActive && MenuPage<SongMenuPage>.Instance.GetCollectionItemForGuide() != null)
 		{
 			isGuideShown = false;
 			ShowSongsGuide();
