@@ -200,6 +200,12 @@ public class Staff : MonoBehaviour
 			var color = text.color;
 			color.a = value;
 			text.color = color;
+			foreach (var accidental in keySignatureAccidentals)
+			{
+				var accidentalColor = accidental.color;
+				accidentalColor.a = value;
+				accidental.color = accidentalColor;
+			}
 		}
 	}
 
@@ -737,6 +743,9 @@ public class Staff : MonoBehaviour
 
         // Positioned from lastSetClef, so the original clef's line is used.
         UpdateClefPosition();
+
+        // Accidental positions depend on the clef and centre pitch.
+        ForceUpdateKeySignature();
     }
 
     /// <summary>
