@@ -109,8 +109,7 @@ public class Staff : MonoBehaviour
 
     public float KeySignatureAccidentalAlpha
     {
-        // The alpha lives on the prototype. Accidentals already cloned keep their color until the
-        // next key signature rebuild.
+        // The alpha lives on the prototype and is set on the accidentals already cloned too.
         get { return this.keySignatureAccidentalPrototype.GetComponent<Text>().color.a; }
         set
         {
@@ -118,6 +117,12 @@ public class Staff : MonoBehaviour
             var c = txt.color;
             c.a = value;
             txt.color = c;
+            foreach (var a in this.keySignatureAccidentals)
+            {
+                var ac = a.color;
+                ac.a = value;
+                a.color = ac;
+            }
         }
     }
 
@@ -529,6 +534,7 @@ public class Staff : MonoBehaviour
 
 		this.lastSetClef = originalClef;
 		this.UpdateClefPosition();
+		this.ForceUpdateKeySignature();
     }
 
 	// "Fifths" value of the key signature (i.e. key's distance from C Major in perfect fifth intervals).
