@@ -49,6 +49,7 @@ public class StudentSyllabusMenuPage : SimpleMenuPage<StudentSyllabusMenuPage>
 		
 		// The handler is subscribed before the request, so an update raised by that request
 		// reaches this page.
+		TeacherProfileManager.Instance.OnStudentProfileUpdated -= OnStudentProfileUpdated;
 		TeacherProfileManager.Instance.OnStudentProfileUpdated += OnStudentProfileUpdated;
 		TeacherProfileManager.Instance.GetStudentProfile(profile.UserId);
 	}
