@@ -70,7 +70,7 @@ public class StudentSyllabusView : MonoBehaviour
 			var rowGameObject = new GameObject("Mission Row");
 			rowGameObject.transform.parent = this.transform;
 			// Assigning parent keeps world scale, so local scale is reset to 1 here.
-			rowGameObject.transform.localScale = new Vector2(1f, 1f);
+			rowGameObject.transform.localScale = new Vector3(1f, 1f, 1f);
 			var group = rowGameObject.AddComponent<HorizontalLayoutGroup>();
 			group.childForceExpandHeight = false;
 			// Missions in one row share its width evenly.

@@ -79,7 +79,7 @@ public class StudentSyllabusView : MonoBehaviour
         {
             var go = new GameObject("Mission Row");
             go.transform.parent = this.transform;
-            go.transform.localScale = new Vector2(1, 1);
+            go.transform.localScale = new Vector3(1, 1, 1);
 
             var rect = go.AddComponent<HorizontalLayoutGroup>();
             rect.childForceExpandHeight = false;
