@@ -79,7 +79,8 @@ public class Syllabus
         if (tasksData == null)
             tasksData = new DictionaryData(false);
 
-        LoadMissionProgress(StartUpMission, tasksData, true);
+        if (StartUpMission != null)
+            LoadMissionProgress(StartUpMission, tasksData, true);
 
         if (CompletionWasReset != null)
             CompletionWasReset();
