@@ -20,6 +20,8 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
 
     private bool loading;
 
+    private int requestId;
+
     private string currentlyLoadedSyllabus;
 
     private bool manuallyLoadedSyllabus;
@@ -77,7 +79,9 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
     private void HandleInstrumentSwitched()
     {
         // Clearing the loaded name and the manual flag makes the next LoadSyllabus fetch again for
-        // the new instrument.
+        // the new instrument; a reply still in flight is dropped.
+        requestId++;
+        loading = false;
         Loaded = false;
         currentlyLoadedSyllabus = null;
         manuallyLoadedSyllabus = false;
@@ -186,7 +190,8 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
         this.ResetLoadedData();
         this.SyllabusVersion = version;
         this.currentlyLoadedSyllabus = version;
-        request.Execute(new Action<ApiResponse>(this.OnGetSyllabusFinished));
+        int id = ++this.requestId;
+        request.Execute(r => { if (id == this.requestId) this.OnGetSyllabusFinished(r); });
     }
 
 
@@ -200,7 +205,8 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
         // The version is always sent, without default_to_main, so the server gets no fallback
         // instruction.
         request.AddParameter("version", version);
-        request.Execute(new Action<ApiResponse>(this.OnGetSyllabusFinished));
+        int id = ++this.requestId;
+        request.Execute(r => { if (id == this.requestId) this.OnGetSyllabusFinished(r); });
     }
 
     public void ReloadCurrentVersion()
@@ -227,7 +233,8 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
             // unavailable.
             request.AddParameter("default_to_main", true);
         }
-        request.Execute(new Action<ApiResponse>(this.OnGetSyllabusFinished));
+        int id = ++this.requestId;
+        request.Execute(r => { if (id == this.requestId) this.OnGetSyllabusFinished(r); });
     }
 
     private void ResetLoadedData()

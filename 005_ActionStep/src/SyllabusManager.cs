@@ -27,6 +27,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
 
     public bool Loaded { get; private set; }
     private bool loading;
+    private int requestId;
     private string defaultSyllabusVersion = MainSyllabusVersion;
 
     public delegate void OnSyllabusLoadFinishedHandler<T>(T result);
@@ -61,6 +62,8 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
     /// </summary>
     void HandleInstrumentSwitched()
     {
+        requestId++;
+        loading = false;
         Loaded = false;
         ResetLoadedData();
     }
@@ -118,7 +121,8 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
             request.AddParameter("version", version);
 
         ResetLoadedData();
-        request.Execute(OnGetSyllabusFinished);
+        var id = ++requestId;
+        request.Execute(r => { if (id == requestId) OnGetSyllabusFinished(r); });
     }
 
     /// <summary>
@@ -147,7 +151,8 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
             request.AddParameter("default_to_main", true);
         }
 
-        request.Execute(OnGetSyllabusFinished);
+        var id = ++requestId;
+        request.Execute(r => { if (id == requestId) OnGetSyllabusFinished(r); });
     }
 
     private void ResetLoadedData()
@@ -192,6 +197,10 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
             if (songs == null)
             {
                 Debug.LogError("Invalid syllabus songs list from the server");
+
+                if (OnSyllabusLoadFinished != null)
+                    OnSyllabusLoadFinished(false);
+
                 return;
             }
 
