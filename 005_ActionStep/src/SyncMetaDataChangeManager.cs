@@ -115,6 +115,10 @@ public static class SyncMetaDataChangeManager
         var delta = newTime - syncPointAndIndex.AudioPosition;
         // This is the position in the metadata arrays, not the measure number.
         var index = Array.IndexOf(metaData.measureIndexes, measureIndex);
+        if (index < 0)
+        {
+            return;
+        }
         var metaTimes = metaData.measureStartTimesInAudioSec;
 
         // from meta data measure index to end
@@ -221,10 +225,10 @@ public static class SyncMetaDataChangeManager
             int maxValue = clean.measureIndexes.Max();
             if (maxValue > maxIndex)
             {
-                // Keeps only the entries before the first one equal to the last tab measure index,
+                // Keeps only the entries before the first one at or above the last tab measure index,
                 // so that entry and all later ones are dropped. With 10 tab measures (last index
                 // 9) and indexes 7, 8, 9, 10, only 7 and 8 remain.
-                var index = Array.FindIndex(clean.measureIndexes, x => x == maxIndex);
+                var index = Array.FindIndex(clean.measureIndexes, x => x >= maxIndex);
                 clean = new AlignmentMetaData(
                     clean.measureIndexes.Take(index).ToArray(),
                     clean.measureStartTimesInAudioSec.Take(index).ToArray(),
