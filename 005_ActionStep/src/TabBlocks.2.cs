@@ -98,6 +98,7 @@ public class TabBlocks : MonoBehaviour
 	}
 	private void ListenToSong(ExerciseSong songToListen, WelEvaluator evaluator)
 	{
+		this.ClearAllCurrentlyShownEvents();
 		this.exerciseSong = songToListen;
 		// This drops the subscriptions to a previous evaluator when a new song arrives.
 		this.subscriptions.Clear();
