@@ -54,6 +54,7 @@ public class TabBlocks : MGPMBlocks {
 			// Start creates the interpolator and does the first preparation itself. Data arriving
 			// before Start is only stored here.
 			if(ed != null && BallPositionInterpolator != null) {
+				timeToPositionMapper.CreateMappingFromExerciseSong(LanleTor.Instance.GetExerciseSong());
 				PrepareBallPositionInterpolator(false, timeToPositionMapper);
 				PrepareChordBlockNames();
 			}
@@ -334,6 +335,11 @@ public class TabBlocks : MGPMBlocks {
 		if(displaysAsChord) {
 			float blockPositionOnStrings;
 			float chordBlockZ;
+			if(PrivarenSettings.leftHandMode) {
+				int lastStringIndex = (int)(InstrumentEx.GetStringCount(ProfileManager.CurrentInstrument) - 1);
+				maxStringIndex = lastStringIndex - maxStringIndex;
+				minStringIndex = lastStringIndex - minStringIndex;
+			}
 			GetBlockPositionOnStrings(maxStringIndex, minStringIndex, out blockPositionOnStrings, out chordBlockZ);
 			z = chordBlockZ;
 		} else {
