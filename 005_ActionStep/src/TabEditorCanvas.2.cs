@@ -790,7 +790,7 @@ public class TabEditorCanvas : MonoBehaviour, IGhostToPlacedFretIndexConverter
         for (int i = 0; i < musicScoreTab.TabMeasures.Count; i++)
         {
             var measure = musicScoreTab.TabMeasures[i];
-            scoreLengthInBeats += (measure.Time.Beats * (measure.Time.Beats / measure.Time.BeatType));
+            scoreLengthInBeats += (measure.Time.Beats * (4f / measure.Time.BeatType));
         }
         return scoreLengthInBeats;
     }
@@ -852,7 +852,7 @@ public class TabEditorCanvas : MonoBehaviour, IGhostToPlacedFretIndexConverter
             return 0;
         }
         
-        int measureCount = musicScoreTab.TabMeasures.Count - 1;
+        int measureCount = musicScoreTab.TabMeasures.Count;
         var measuresToRemove = musicScoreTab.TabMeasures.GetRange(measureCount - cropCount, cropCount);
         foreach (var measure in measuresToRemove)
         {
@@ -1105,7 +1105,7 @@ public class TabEditorCanvas : MonoBehaviour, IGhostToPlacedFretIndexConverter
 
         var bassNotePitchClass = rootPitch;
         int chordEndTick =
-            RoundToTickDivision(estimationDurationInAudio.GetTickForTimeSpan(ticksInAQuarterNote), timeGridDivisionInTicks);
+            RoundToTickDivision((estimationStartInAudio + estimationDurationInAudio).GetTickForTimeSpan(ticksInAQuarterNote), timeGridDivisionInTicks);
         int initialChordDurationInTicks = (chordEndTick - chordStartTick);
 
         // Starts and ends that snap to the same grid point give zero or negative duration, and no

@@ -969,7 +969,7 @@ public class TabEditorCanvas : MonoBehaviour, ITabEditorContentController, IEdit
         for(int i=0; i< musicScoreTab.TabMeasures.Count; ++i)
         {
             TabMeasure measure = musicScoreTab.TabMeasures[i];
-            scoreDurationBeats += measure.Time.Numerator * (measure.Time.Numerator / measure.Time.Denominator);
+            scoreDurationBeats += measure.Time.Numerator * (4f / measure.Time.Denominator);
         }
         return scoreDurationBeats;
     }
