@@ -107,9 +107,12 @@ public class TabEventSelection
             // This copies i so each lambda keeps its own position rather than the loop's final
             // value.
             int index = i;
-            dragEntry.callback.AddListener(data => draggedEvents[index].HandleOnDrag(data));
-            endDragEntry.callback.AddListener(data => draggedEvents[index].HandleEndDrag());
+            EditorTabEvent otherEvent = draggedEvents[index];
+            dragEntry.callback.AddListener(data => otherEvent.HandleOnDrag(data));
+            endDragEntry.callback.AddListener(data => otherEvent.HandleEndDrag());
         }
+
+        endDragEntry.callback.AddListener(HandleEndDrag);
     }
 
     /// <summary>
