@@ -9,7 +9,7 @@ public class TabPlaybackScheduler
     private readonly Func<int, ISynth> getSynth;
     private readonly List<List<PitchBendSegment>> bendsPerVoice;
     private int nextNoteIndex;
-    private TimeSpan lastTime;
+    private TimeSpan lastTime = TimeSpan.MinValue;
     private TimeSpan lookAhead = TimeSpan.FromMilliseconds(100);
 
     public TabPlaybackScheduler(List<ScheduledNote> notes, Func<int,
