@@ -78,6 +78,12 @@ public class TabStringLine : MonoBehaviour
             return;
         }
 
+        // A null callback counts as editable.
+        if (isTabEditableCallback != null && !isTabEditableCallback.Invoke())
+        {
+            return;
+        }
+
         TabEditorCanvas.Instance.DeselectActiveObjects();
         isDraggingNewNote = true;
         var pos = TabEditorCanvas.Instance.MapPointerToNotationObjectRootPos(pointerEventData);
@@ -163,9 +169,13 @@ public class TabStringLine : MonoBehaviour
             ev.callback.RemoveAllListeners();
             ev.callback.AddListener((eventData) => HandleOnDrag(eventData));
         }
-        else if (isDraggingNewNote && draggedNewNote != null)
+        else if (isDraggingNewNote)
         {
-            HandleDragEnd();
+            if (draggedNewNote != null)
+            {
+                HandleDragEnd();
+            }
+            isDraggingNewNote = false;
         }
         else if (data != null)
         {
@@ -198,7 +208,7 @@ public class TabStringLine : MonoBehaviour
             return;
         }
 
-        // A null callback counts as editable. This check applies only to taps.
+        // A null callback counts as editable.
         if (isTabEditableCallback != null && !isTabEditableCallback.Invoke())
         {
             return;
