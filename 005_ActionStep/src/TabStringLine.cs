@@ -79,6 +79,10 @@ public class TabStringLine : MonoBehaviour
         if (pointerData == null)
             return;
 
+        // A null callback counts as editable.
+        if (isTabEditableCallback != null && !isTabEditableCallback())
+            return;
+
         TabEditorCanvas.Instance.DeselectActiveObjects();
 
         isDraggingNewNote = true;
@@ -150,9 +154,11 @@ public class TabStringLine : MonoBehaviour
             dragDetection.callback.RemoveAllListeners();
             dragDetection.callback.AddListener((e) => HandleOnDrag(e));
         }
-        else if (isDraggingNewNote && draggedNewNote != null)
+        else if (isDraggingNewNote)
         {
-            HandleDragEnd();
+            if (draggedNewNote != null)
+                HandleDragEnd();
+            isDraggingNewNote = false;
         }
         else if(eventData != null)
         {
