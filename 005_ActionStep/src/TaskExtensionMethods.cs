@@ -221,7 +221,7 @@ public static class TaskExtensionMethods
 
 				if(MenuPage<GenericLoadingScreen>.Instance != null)
 				{
-					MenuPage<GenericLoadingScreen>.Instance.gameObject.SetActive(true);
+					MenuPage<GenericLoadingScreen>.Instance.gameObject.SetActive(false);
 				}
 			});
 
