@@ -136,14 +136,14 @@ public static class TaskExtensions
     private static void StartMidiGame(ActionTask task, TaskPlayMode playMode)
     {
         GenericLoadingScreen.Show(string.Empty, string.Empty, false, null);
-        // Waits RATING_MENU_DELAY (0.3 s) before starting the script. The loading screen is made
-        // active again afterwards if it still exists.
+        // Waits RATING_MENU_DELAY (0.3 s) before starting the script. The loading screen is
+        // hidden afterwards if it still exists.
         WaitForSecondsInvokeHelper.Invoke(SingletonBehaviour<CoroutineRunner>.Instance, RATING_MENU_DELAY, delegate
         {
             StartScriptTask(task, playMode);
             if (MenuPage<GenericLoadingScreen>.Instance != null)
             {
-                MenuPage<GenericLoadingScreen>.Instance.gameObject.SetActive(true);
+                MenuPage<GenericLoadingScreen>.Instance.gameObject.SetActive(false);
             }
         });
     }
