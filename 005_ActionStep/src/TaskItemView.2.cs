@@ -62,7 +62,9 @@ public class TaskItemView : PagedListRow<EGKTaBB> {
 		case "practice_song": 		Debug.LogWarning("The \"practice_song\" task type is not implemented"); return SongTaskPrefab;
 		case "tutorial_video": 		return VideoTaskPrefab;
 		case "minigame": 
-		case "action": 				return MiniGameTaskPrefab;
+		case "action":
+		case "interactive_video":
+		case "teacher_selection": 	return MiniGameTaskPrefab;
 		case "skilltest": 			return SkillTestTaskPrefab;
 		case "onboarding": 			return OnboardingTaskPrefab;
 		default: 					return null;
@@ -76,8 +78,12 @@ public class TaskItemView : PagedListRow<EGKTaBB> {
 			Debug.LogError("Prefab not found for type " + Task.Type);
 			return;
 		}
-		// The panel is instantiated only for the first task. Later tasks reuse it whatever their
-		// type.
+		// The panel is instantiated for the first task and again when the panel type changes.
+		// Later tasks with the same panel type reuse it.
+		if(TaskUI != null && TaskUI.GetType() != taskPrefab.GetType()) {
+			Destroy(TaskUI.gameObject);
+			TaskUI = null;
+		}
 		if(TaskUI == null) {
 			TaskUI = InstantiateExtensions.InstantiateAndPrepare<TaskUI>(Content, taskPrefab);
 			PrepareTab(TaskUI);
