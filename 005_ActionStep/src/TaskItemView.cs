@@ -121,8 +121,13 @@ public class TaskItemView : PagedListRow<Task>
 			Debug.LogError("Prefab not found for type " + Task.Type);
 			return;
 		}
-        // The panel is created on first use only. Later items call Initialize on the existing
-        // panel.
+        // The panel is created on first use, or again when the type's panel differs. Later items
+        // call Initialize on the existing panel.
+        if (TaskUI != null && TaskUI.GetType() != prefab.GetType())
+        {
+			Destroy(TaskUI.gameObject);
+			TaskUI = null;
+        }
         if (TaskUI == null)
         {
 			TaskUI = InstantiateExtensions.InstantiateAndPrepare<TaskUI>(Content, prefab);
