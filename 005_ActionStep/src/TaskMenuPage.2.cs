@@ -72,7 +72,9 @@ public class TaskMenuPage : AnimatedMenuPage<TaskMenuPage> {
 		case "practice_song": 		Debug.LogWarning("The \"practice_song\" task type is not implemented"); return SongTaskPrefab;
 		case "tutorial_video": 		return VideoTaskPrefab;
 		case "minigame": 
-		case "action": 				return MiniGameTaskPrefab;
+		case "action":
+		case "interactive_video":
+		case "teacher_selection": 	return MiniGameTaskPrefab;
 		case "skilltest": 			return SkillTestTaskPrefab;
 		case "onboarding": 			return OnboardingTaskPrefab;
 		default: 					return null;
@@ -85,7 +87,11 @@ public class TaskMenuPage : AnimatedMenuPage<TaskMenuPage> {
 			Debug.LogError("Prefab not found for type " + Task.Type);
 			return;
 		}
-		// One panel per page. Later tasks reuse it even if their type maps to another prefab.
+		// One panel per page, made again when a later task's type maps to another prefab.
+		if(TaskUI != null && TaskUI.GetType() != taskPrefab.GetType()) {
+			Destroy(TaskUI.gameObject);
+			TaskUI = null;
+		}
 		if(TaskUI == null) {
 			TaskUI = InstantiateExtensions.InstantiateAndPrepare<TaskUI>(Content.transform, taskPrefab);
 			PrepareTab(TaskUI);

@@ -103,9 +103,10 @@ public class TaskMenuPage : AnimatedMenuPage<TaskMenuPage>
             case "tutorial_video":
                 return VideoTaskPrefab;
             case "minigame":
-		    // Only these two share the mini-game panel here. "interactive_video" and
-		    // "teacher_selection" log an error and get no panel.
+		    // These task types share the mini-game panel here.
 		    case "action":
+            case "interactive_video":
+            case "teacher_selection":
                 return MiniGameTaskPrefab;
             case "skilltest":
                 return SkillTestTaskPrefab;
@@ -124,7 +125,12 @@ public class TaskMenuPage : AnimatedMenuPage<TaskMenuPage>
 			Debug.LogError("Prefab not found for type " + Task.Type);
 			return;
 		}
-        // The panel is created once and reused across later Show calls.
+        // The panel is created once and reused across later Show calls of the same kind.
+        if (TaskUI != null && TaskUI.GetType() != prefab.GetType())
+        {
+			Destroy(TaskUI.gameObject);
+			TaskUI = null;
+        }
         if (TaskUI == null)
         {
 			TaskUI = InstantiateAndPrepare<TaskUI>(Content.transform, prefab);
