@@ -71,7 +71,7 @@ public class TeacherEnrollmentForm : SimpleMenuPage<TeacherEnrollmentForm>
             LastName.gameObject.SetActive(false);
         }
         if (!string.IsNullOrEmpty(ProfileManager.Instance.Current.Email) &&
-           !ProfileManager.Instance.Current.IsValidEmailFormat())
+           ProfileManager.Instance.Current.IsValidEmailFormat())
         {
             Email.gameObject.SetActive(false);
         }
