@@ -113,9 +113,9 @@ public class TempoPopup : MonoBehaviour
         // reports no change.
         _isTempoChanged = originalTempo != tempo;
 
-        // When the tempo equals the original, the dial graphic, syncLine and setDialCallback are
-        // left untouched.
-        if (_isTempoChanged)
+        // Any rotation updates the dial graphic, syncLine and setDialCallback, including a return
+        // to the original tempo.
+        if (diff != 0F)
         {
             dialBg.transform.Rotate(Vector3.back, diff);
             syncLine.Tempo = tempo;
