@@ -25,7 +25,7 @@ public class TrainingPlanMenuPage : AnimatedMenuPage<TrainingPlanMenuPage>
 
     /// <summary>
     /// Alternates between the first and second halves. Every index here is read from UserSkills and
-    /// the title labels, so both need at least eight entries.
+    /// the title labels; an index missing from either is skipped.
     /// </summary>
     private readonly static int[] IndexAnimationOrder = new[] { 0, 4, 1, 5, 2, 6, 3, 7 };
 
@@ -108,7 +108,13 @@ public class TrainingPlanMenuPage : AnimatedMenuPage<TrainingPlanMenuPage>
 
         for (int i = 0; i < IndexAnimationOrder.Length; ++i)
         {
-            AddAnimationsForValueAtIndex(IndexAnimationOrder[i], trainingPlanData, alphaTween, scaleTween);
+            int index = IndexAnimationOrder[i];
+            if (index >= trainingPlanData.UserSkills.Count || index >= spiderGraph.Values.Length || index >= spiderGraphTitleLabels.Length)
+            {
+                continue;
+            }
+
+            AddAnimationsForValueAtIndex(index, trainingPlanData, alphaTween, scaleTween);
         }
 
         alphaTween.AppendCallback(() =>
