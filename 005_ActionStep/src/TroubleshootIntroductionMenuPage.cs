@@ -20,13 +20,13 @@ public class TroubleshootIntroductionMenuPage : UnityEngine.MonoBehaviour
 	private const string ClippingString = "Privaren has detected way too loud input.";
 
 	/// <summary>
-	/// This menu type means too-loud input, so the top label shows the clipping message for any
+	/// The clipping menu means too-loud input, so the top label shows the clipping message for any
 	/// instrument; otherwise it depends on voice.
 	/// </summary>
 	private void Start()
 	{
 		bool flag = LegacyProfile.LegacyCurrentInstrument == Instrument.Voice;
-		bool flag2 = troubleshootCommon.MenuType == TroubleshootMenuType.InputTroubleshoot;
+		bool flag2 = troubleshootCommon.MenuType != TroubleshootMenuType.InputTroubleshoot;
 		if (topLabel != null && topLabel.text != null)
 		{
 			topLabel.text = ((!flag2) ? ((!flag) ? TopLabelNonVoice : TopLabelVoice) : ClippingString);
