@@ -20,6 +20,7 @@ public class TroubleshootSolveMenuPage : MonoBehaviour
     protected bool IsVoice { get; private set; }
 
     Color gold;
+    bool populated;
 
     /// <summary>
     /// Instrument and voice flag are read once at start; a later instrument change is not picked up
@@ -38,7 +39,8 @@ public class TroubleshootSolveMenuPage : MonoBehaviour
     /// </summary>
     void Update()
     {
-        if (InstrumentType == troubleshootCommon.InstrumentType) return;
+        if (populated && InstrumentType == troubleshootCommon.InstrumentType) return;
+        populated = true;
         InstrumentType = troubleshootCommon.InstrumentType;
 
         Populate();
