@@ -33,7 +33,7 @@ public class TunedMarkScript : MonoBehaviour
 
   void OnDisable()
   {
-    if (state < 0)
+    if (state < 0 || state > 3)
     {
       return;
     }

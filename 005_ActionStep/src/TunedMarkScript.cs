@@ -34,7 +34,7 @@ public class TunedMarkScript : MonoBehaviour
     /// </summary>
     void OnDisable()
     {
-        if (state < 0) return;
+        if (state < 0 || state > 3) return;
 
         transform.position = endPosition;
         transform.localScale = Vector3.one;
