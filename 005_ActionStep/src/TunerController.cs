@@ -53,6 +53,10 @@ public class TunerController : SingletonBehaviour<TunerController> {
     public void ResetTuning ( ) {
         var rentTuning = InstrumentEx.GetStandardOpenStringNotes(ProfileManager.CurrentInstrument);
 
+        if(currentTuning == null || currentTuning.Length != rentTuning.Length) {
+            currentTuning = new sbyte[rentTuning.Length];
+        }
+
         Array.Copy(rentTuning, currentTuning, rentTuning.Length);
     }
 
