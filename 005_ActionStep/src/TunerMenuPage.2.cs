@@ -136,7 +136,7 @@ public class TunerMenuPage<T> : AnimatedMenuPage<T> where T : TunerMenuPage<T>
 	    }
 
 		// Inside gameplay the controller closes the tuner and onBackPressedCallback is not called.
-		if (MainGameplayController.Instance.InTuner)
+		if (MainGameplayController.Instance != null && MainGameplayController.Instance.InTuner)
 		{
 			MainGameplayController.Instance.CloseTuner();
 		}
