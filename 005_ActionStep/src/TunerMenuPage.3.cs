@@ -95,7 +95,8 @@ public class TunerMenuPage : SimpleMenuPage<TunerMenuPage> {
         }
 
         // Inside gameplay the controller closes the tuner, and the callback is not invoked.
-        if (SingletonBehaviour<MainGameplayController>.Instance.InTuner == true) {
+        if (SingletonBehaviour<MainGameplayController>.Instance != null &&
+            SingletonBehaviour<MainGameplayController>.Instance.InTuner == true) {
             SingletonBehaviour<MainGameplayController>.Instance.CloseTuner();
         }
         else {
