@@ -123,7 +123,7 @@ public class TunerMenuPage<T> : AnimatedMenuPage<T> where T : TunerMenuPage<T>
             GenericChoicePopup.Instance.OnBackPressed();
         }
         // When gameplay owns the tuner it closes it, and the callback is not invoked.
-        if (MainGameplayController.Instance.InTuner)
+        if (MainGameplayController.Instance != null && MainGameplayController.Instance.InTuner)
         {
             MainGameplayController.Instance.CloseTuner();
         }
