@@ -56,6 +56,11 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
 	private IDisposable preloadingSubscription;
 
 	/// <summary>
+	/// Whether the completion voiceover is left playing when this object is destroyed.
+	/// </summary>
+	private bool keepCompletionVoiceover;
+
+	/// <summary>
 	/// Called when the GameObject is created.
 	/// </summary>
 	private void Awake ()
@@ -70,7 +75,10 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
 	/// </summary>
 	private void OnDestroy ()
 	{
-		AudioEx.StopVoiceovers();
+		if (!keepCompletionVoiceover)
+		{
+			AudioEx.StopVoiceovers();
+		}
 		// OnTunedString is static; without removing the handler, tuning events would still reach
 		// this destroyed instance and advance the steps.
 		TunerHistory.OnTunedString -= HandleTunedString;
@@ -111,6 +119,7 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
 		{
 			// Play the completion voiceover and unload the played voiceovers once it has finished.
 			AudioEx.PlayVoiceover(VoiceoverClip.NewbieTuneComplete, UnloadVoiceovers, null);
+			keepCompletionVoiceover = true;
 
 			// Show Continue button
 			TuningTutorialMenuPage.Instance.ShowContinueButton();
