@@ -19,6 +19,14 @@ public class UGUIStringObjects : StringObjects
 		// Example: height 200, 5 strings 10 thick, padding 20 gives (200 - 50 - 20) / 4 = 32.5.
 		DistanceBetweenStrings = (rectTrans.rect.height - StringCount * stringThickness - verticalPadding)/(StringCount-1);
 		vLayout.spacing = DistanceBetweenStrings;
+		// The copies from an earlier call are destroyed; string 0 is the prototype itself.
+		if(stringObjects != null)
+		{
+			for(int i = 1; i < stringObjects.Length; i++)
+			{
+				if(stringObjects[i] != null) Destroy(stringObjects[i]);
+			}
+		}
 		stringObjects = new GameObject[StringCount];
 		// The prototype itself serves as string 0, so only StringCount - 1 copies are made.
 		stringObjects[0] = StringProto;

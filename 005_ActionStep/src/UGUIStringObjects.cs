@@ -45,6 +45,14 @@ public class UGUIStringObjects : StringObjects
 		vLayout.spacing = DistanceBetweenStrings;
 
 		// create more strings objects if current amount isn't enough
+		if (stringObjects != null)
+		{
+			for (int i = 1; i < stringObjects.Length; ++i)
+			{
+				if (stringObjects[i] != null)
+					Destroy(stringObjects[i]);
+			}
+		}
 		stringObjects = new GameObject[StringCount];
 		// The prototype itself serves as string 0, so only StringCount - 1 clones are made.
 		stringObjects[0] = StringProto;
