@@ -164,7 +164,7 @@ public class UILineRenderer : MaskableGraphic
             // The range min maps to the bottom edge and the max to the top. With a range of 0..100
             // and a height of 200, y = 25 lands 50 units above the bottom.
             float lastPointVerticalPercentage = (lastPoint.y - rangeYMin) / rangeYProportion;
-            float currPointVerticalPercentage = (lastPoint.y - rangeYMin) / rangeYProportion;
+            float currPointVerticalPercentage = (currPoint.y - rangeYMin) / rangeYProportion;
             lastPoint = new Vector2(lastPoint.x * unitsPerPixelX + leftAnchorX,
                                     lastPointVerticalPercentage * unitsPerPixelY + lowerAnchorY);
             currPoint = new Vector2(currPoint.x * unitsPerPixelX + leftAnchorX,
