@@ -135,19 +135,25 @@ public abstract class AmpPreset
     private void RampVolume(float value)
     {
         isAdjustingVolume = true;
-        if (value > AudioEffectsManager.Volume)
+        do
         {
-            float step = Mathf.Abs(AudioEffectsManager.Volume - value) / 40f;
-            for (int i = 0; i < 40; i++)
+            if (value > AudioEffectsManager.Volume)
             {
-                System.Threading.Thread.Sleep(1);
-                AudioEffectsManager.Volume += step;
+                float step = Mathf.Abs(AudioEffectsManager.Volume - value) / 40f;
+                for (int i = 0; i < 40; i++)
+                {
+                    System.Threading.Thread.Sleep(1);
+                    AudioEffectsManager.Volume += step;
+                }
             }
+            else
+            {
+                AudioEffectsManager.Volume = value;
+            }
+
+            value = VolumeParam.CurrentValue;
         }
-        else
-        {
-            AudioEffectsManager.Volume = value;
-        }
+        while (GetFormattedString(value) != GetFormattedString(AudioEffectsManager.Volume));
 
         isAdjustingVolume = false;
     }
