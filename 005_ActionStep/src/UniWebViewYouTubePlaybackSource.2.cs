@@ -119,7 +119,7 @@ public class UniWebViewYouTubePlaybackSource : YouTubePlaybackSource
 		int num10 = -num5;
 		if (webView != null)
 		{
-			webView.insets = new UniWebView.Insets(num7, num8, num9, num10);
+			webView.insets = new UniWebView.Insets(num7, num10, num9, num8);
 		}
 		int num11 = ScreenDimensions.screenWidth - num8 - num10;
 		int num12 = ScreenDimensions.screenHeight - num7 - num9;
