@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using UniRx;
 using UnityEngine;
@@ -193,7 +194,7 @@ public class UniWebViewYouTubePlaybackSource : YouTubePlaybackSource
 				select s.Trim('[', ']', '{', '}', ' ')).SelectMany(delegate(string s)
 				{
 					double rate;
-					return double.TryParse(s, out rate) ? new double[1] { rate } : new double[0];
+					return TryParseInvariantDouble(s, out rate) ? new double[1] { rate } : new double[0];
 				}).ToArray();
 		}
 		catch
@@ -208,6 +209,17 @@ public class UniWebViewYouTubePlaybackSource : YouTubePlaybackSource
 		// Current DSP ticks are echoed back as requestTime, tying the reported position to when it
 		// was requested.
 		EvalJS(string.Format("sendBundledMessageToUniWebView(\"{0}\");", DSPTime.Now.Ticks));
+	}
+
+	// The page writes numbers with a dot whatever the device's locale.
+	private static bool TryParseInvariantDouble(string value, out double result)
+	{
+		return double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out result);
+	}
+
+	private static bool TryParseInvariantFloat(string value, out float result)
+	{
+		return float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out result);
 	}
 
 	private static T? TryGet<T>(TryParser<T> tryParser, UniWebViewMessage uri, string key) where T : struct
@@ -245,8 +257,8 @@ public class UniWebViewYouTubePlaybackSource : YouTubePlaybackSource
 					base.PlayerState = youTubePlayerState;
 				}
 			}
-			double? num3 = TryGet<double>(double.TryParse, uri, "currentPlaybackPosition");
-			double? num4 = TryGet<double>(double.TryParse, uri, "jsNow");
+			double? num3 = TryGet<double>(TryParseInvariantDouble, uri, "currentPlaybackPosition");
+			double? num4 = TryGet<double>(TryParseInvariantDouble, uri, "jsNow");
 			long? num5 = TryGet<long>(long.TryParse, uri, "requestTime");
 			if (num3.HasValue && num4.HasValue && num5.HasValue)
 			{
@@ -263,8 +275,8 @@ public class UniWebViewYouTubePlaybackSource : YouTubePlaybackSource
 			{
 				1.0
 			};
-			float? num6 = TryGet<float>(float.TryParse, uri, "devicePixelRatio");
-			double? num7 = TryGet<double>(double.TryParse, uri, "duration");
+			float? num6 = TryGet<float>(TryParseInvariantFloat, uri, "devicePixelRatio");
+			double? num7 = TryGet<double>(TryParseInvariantDouble, uri, "duration");
 			if (array != null && num6.HasValue && num7.HasValue)
 			{
 				devicePixelRatio = num6.Value;

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
@@ -180,7 +181,7 @@ public class UniWebViewYouTubePlaybackSource : YouTubePlaybackSource {
 		double screenToWorldHeightFactor = (double)Screen.height / guiElementSize.y;
 
 		// With the canvas equal to the screen, position (400,225) and previous position (-400,-80)
-		// give insets 80, 800, 595 and 400.
+		// give insets 80, 400, 595 and 800.
 		int targetX1 = (int)(guiElementPosition.x * screenToWorldWidthFactor);                   // Right
 		int targetY1 = (int)(guiElementPosition.y * screenToWorldHeightFactor);                  // Up
 		int targetX2 = (int)(fretboardControlsDistanceFromCenter.x * screenToWorldWidthFactor);  // Left
@@ -193,7 +194,7 @@ public class UniWebViewYouTubePlaybackSource : YouTubePlaybackSource {
 		int topInset    = -targetX2;
 
 		if (webView != null) {
-			webView.insets = new UniWebViewEdgeInsets(leftInset, rightInset, bottomInset, topInset);
+			webView.insets = new UniWebViewEdgeInsets(leftInset, topInset, bottomInset, rightInset);
 		}
 
 		// These work out to targetX1 and targetY1, so the returned size is the GUI position in
@@ -266,7 +267,7 @@ public class UniWebViewYouTubePlaybackSource : YouTubePlaybackSource {
 			return rawRates.Split(',').Select(ch => ch.Trim('[', ']', '{', '}', ' ')).SelectMany(
 				part => {
 					double result;
-					if (double.TryParse(part, out result)) {
+					if (TryParseInvariantDouble(part, out result)) {
 						return new double[] { result };
 					}
 					return new double[] {};
@@ -303,6 +304,14 @@ public class UniWebViewYouTubePlaybackSource : YouTubePlaybackSource {
 	    window.location.href = ""uniwebview://"" + message;
 	}
 ";
+
+	private static bool TryParseInvariantDouble(string valueStr, out double value) {
+		return double.TryParse(valueStr, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+	}
+
+	private static bool TryParseInvariantFloat(string valueStr, out float value) {
+		return float.TryParse(valueStr, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+	}
 
 	/// <summary>
 	/// Null when the key is absent or its value does not parse.
@@ -341,8 +350,8 @@ public class UniWebViewYouTubePlaybackSource : YouTubePlaybackSource {
 			}
 		}
 
-		var currentPlaybackPosition = TryGet<double>(double.TryParse, message, "currentPlaybackPosition");
-		var jsNow            = TryGet<double>(double.TryParse, message, "jsNow");
+		var currentPlaybackPosition = TryGet<double>(TryParseInvariantDouble, message, "currentPlaybackPosition");
+		var jsNow            = TryGet<double>(TryParseInvariantDouble, message, "jsNow");
 		var requestTime      = TryGet<long>(  long.TryParse, message, "requestTime");
 		// A position is reported only when all three values are present and parse.
 		if (currentPlaybackPosition != null && jsNow != null && requestTime != null) {
@@ -354,8 +363,8 @@ public class UniWebViewYouTubePlaybackSource : YouTubePlaybackSource {
 		if (!playerReady) {
 			// A missing rates entry falls back to normal speed only.
 			var supportedRates = TryGetPlaybackRates(message, "playbackRates") ?? new double[] { 1.0f };
-			var pixelRatio     = TryGet<float>(float.TryParse,       message, "devicePixelRatio");
-			var duration       = TryGet<double>(double.TryParse,      message, "duration");
+			var pixelRatio     = TryGet<float>(TryParseInvariantFloat,   message, "devicePixelRatio");
+			var duration       = TryGet<double>(TryParseInvariantDouble, message, "duration");
 
 			// Ready requires both the pixel ratio and the duration. Until then, each message
 			// retries these reads.
