@@ -54,7 +54,10 @@ public class VUMeterUI : MonoBehaviour, IEvaluatorMeter
 			if (paused && gameObject.activeInHierarchy)
 			{
 				meterValue = 0;
-				UpdateColors();
+				if (segments != null)
+				{
+					UpdateColors();
+				}
 			}
 		}
 	}
