@@ -59,6 +59,21 @@ public class DevMenuJobTests : JobRun
         Assert.DoesNotContain(screens[6], l => l.Contains("DevMenu"));
     }
 
+    // Job: the variables page's reset, after the edit of dev-menu.txt, shows each row once with its default value again.
+    [Fact]
+    public void TheVariablesPagesResetShowsTheDefaults()
+    {
+        Start();
+        string steps = File.ReadAllText(StepsFile("dev-menu.txt"));
+        Do(steps.Substring(0, steps.IndexOf("key Escape", steps.IndexOf("OnVariablesClicked"))).TrimEnd()
+            + "\npress VariablesMenuPage.OnResetClicked\nframes 5\nscreen");
+        List<string> screen = Screens().Last();
+        NoException();
+        int row = screen.IndexOf("    shows: \"Voice.Syllabus Version\"");
+        Assert.Single(screen, l => l == "    shows: \"Voice.Syllabus Version\"");
+        Assert.Equal(new[] { "    shows: \"main\"", "    shows: \"main\"" }, screen.Skip(row + 1).Take(2));
+    }
+
     // Job: the creator lists the server's videos; a lesson with an event of each kind at the times set on the timeline,
     // one edited and one deleted, plays in the preview (the song chosen for the song selection shown there) and is saved
     // to the desktop with those times; nothing throws.

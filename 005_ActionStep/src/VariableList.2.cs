@@ -12,6 +12,17 @@ public class VariableList : PooledListView<VariableRow, IVariable>
 	{
 	}
 
+	/// <summary>
+	/// Re-reads every row, e.g. after overrides are cleared.
+	/// </summary>
+	public void Refresh()
+	{
+		foreach (var item in Items)
+		{
+			item.Populate();
+		}
+	}
+
 	public void UpdateFilter()
 	{
 		foreach (var item in Items)

@@ -23,6 +23,7 @@ public class VariablesMenuPage : SimpleMenuPage<VariablesMenuPage>
 			variable.ClearValueOverride();
 		}
 
+		VariableList.Refresh();
 		VariableList.UpdateFilter();
 	}
 }
