@@ -53,6 +53,8 @@ public class VideoEditorSongSelectionMenuPage : AnimatedMenuPage<VideoEditorSong
             }
             else
             {
+                songSelectionDraft = null;
+                RefreshUI();
                 MenuPage<VideoEditorMenuPage>.Instance.SetupSliders(config, null);     
             }
         }

@@ -325,6 +325,7 @@ public class VideoEditorSongSelectionMenuPage : AnimatedMenuPage<VideoEditorSong
             }
             else
             {
+                RefreshUI();
                 MenuPage<VideoEditorMenuPage>.Instance.SetupSliders(config);
             }
         }
