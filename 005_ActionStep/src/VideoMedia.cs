@@ -82,7 +82,7 @@ public class VideoMedia : IPlaybackSource
 				// This sets the duration, which ends the loop on the next check.
 				OnPrepareCompleted(loadingVideoPlayer);
 			}
-			else
+			if (!isLoaded())
 			{
 				if (totalTimeElapsed() >= timeoutSeconds)
 					throw new VideoLoadingException("Video playback timed out");
@@ -123,14 +123,15 @@ public class VideoMedia : IPlaybackSource
 		if (videoPlayer == null)
 			return;
 
+		videoPlayer.source = VideoSource.Url;
+		videoPlayer.url = videoPath;
+
 		if (playWhenReady)
 			videoPlayer.Play();
 
 		if (pendingSeekTime.HasValue)
 			videoPlayer.time = pendingSeekTime.Value.ToSeconds();
 
-		videoPlayer.source = VideoSource.Url;
-		videoPlayer.url = videoPath;
 		// The speed is read back from the assigned player, replacing any earlier value.
 		playbackSpeed = videoPlayer.playbackSpeed;
 
