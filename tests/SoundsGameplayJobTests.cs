@@ -55,6 +55,11 @@ public class SoundsGameplayJobTests : JobRun
         Assert.Equal(PresetEnum.CleanTube, mixer.EffectPresetController.CurrentPresetEnum);
         Assert.Equal((0.8f, 0.5f), (mixer.EffectPresetController.CurrentPreset.RelativeGain, mixer.EffectPresetController.CurrentPreset.RelativeVolume));
         Assert.InRange(AudioEffectsManager.Volume, 0.01f, 3f);
+
+        // The low-pass knob halfway: the preset's low-pass (2500 to 6000 Hz) follows it.
+        Texts("slide MixerMenuPage.LpFreqSlider 0.5\nframes 5");
+        object lowpass = typeof(AmpPreset).GetField("lowpass", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mixer.EffectPresetController.CurrentPreset);
+        Assert.Equal(4250f, (float)lowpass.GetType().GetProperty("CurrentValue").GetValue(lowpass), 1);
     }
 
     // Job: practice mode's metronome switched on (its toggle, "METRONOME"): once the song plays on, the metronome track
@@ -109,6 +114,12 @@ public class SoundsGameplayJobTests : JobRun
         Assert.False(MainGameplayController.Instance.IsPlaying());
         Assert.True(MenuPage<TroubleshootClippingMenu>.Visible.Value);
         Assert.Null(MenuPage<TroubleshootInputMenu>.Instance);
+
+        // An acoustic guitar, the type the page starts on: its hints are built all the same.
+        List<string> acoustic = Texts("frames 20\nkey Escape\nframes 20\npress TroubleshootClippingMenu.SetAcoustic\nframes 10\nscreen");
+        Assert.Contains("      PlayingLoud: active\n      HighInput: not active\n", acoustic[0]);
+        Assert.Contains("      HighInputGuitarAdapter: not active\n", acoustic[0]);
+        Assert.Contains("    shows: \"Acoustic\"\n", acoustic[0]);
     }
 
     // Rule: this phone build offers the mixer only with an external input; on the speaker's route (the built-in

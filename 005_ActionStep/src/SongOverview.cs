@@ -110,6 +110,7 @@ public class SongOverview : TaskUI
 
 		// Null here means the song is not cached yet, and Reload below fetches it.
 		songAndScore = SongController.GetSongAndScore(songData);
+		chordChartData = null;
 
 		songDataProperty.Value = songData;
 		Part = part;
@@ -144,9 +145,11 @@ public class SongOverview : TaskUI
 		LoadingFailed.Hide();
 		Content.Hide();
 		chordTrainerData = null;
+		var requestedSong = SongData;
 		// Takes a long only to fit the Timer signal; the value is ignored.
 		Action<long> onServerFailed = _ =>
 		{
+			if (SongData != requestedSong) return;
 			this.songAndScore = null;
 			// Loaded is false here, so this always shows the failed state.
 			PopulateSong(Loaded);
@@ -155,6 +158,7 @@ public class SongOverview : TaskUI
 			.Subscribe(
 				songAndScore =>
 				{
+					if (SongData != requestedSong) return;
 					this.songAndScore = songAndScore;
 					PopulateSong(Loaded);
 				},
