@@ -668,8 +668,8 @@ public static class ScoreWithAudioAligner
         if (DEBUG_INFORMATION_ABOUT_THE_FOLDER_TO_BE_WRITTEN_INTO != null)
         {
 
-                // Debug files are written only when the check above fails. A file that cannot be
-                // found as a directory will be (re)written.
+                // Each debug file is written only if it does not exist yet. An existing one (or a
+                // directory of that name holding exactly one file) is left as it is.
                 if (!DirectoryExists(DEBUG_INFORMATION_ABOUT_THE_FOLDER_TO_BE_WRITTEN_INTO + "audioHalfBeatTimes.txt"))
             {
                 System.IO.TextWriter tw = new System.IO.StreamWriter(DEBUG_INFORMATION_ABOUT_THE_FOLDER_TO_BE_WRITTEN_INTO + "audioHalfBeatTimes.txt");

@@ -70,11 +70,10 @@ public static class Matrix
 			int num3 = num2 - growReservations;
 			int num4 = num2 + num0 + vetoAdjacentReservations;
 			int num5 = num3 - num0;
-			int num6 = num4;
 			num3 = ((num3 >= 0) ? num3 : 0);
 			num5 = ((num5 >= 0) ? num5 : 0);
 			num4 = ((num4 < ySize) ? num4 : (ySize - 1));
-			num6 = ((num6 < ySize) ? num6 : (ySize - 1));
+			int num6 = num4;
 			if (vetoAdjacentReservations > 0 || growReservations > 0)
 			{
 				if (optimizeExceptions)

@@ -68,11 +68,7 @@ public class AssignmentsManager : cRCGEfA, IDisposable
 
     public void Dispose()
     {
-        if (refreshCoroutine != null)
-        {
-            SingletonBehaviour<CoroutineRunner>.Instance.StopCoroutine(refreshCoroutine);
-            refreshCoroutine = null;
-        }
+        StopRefreshing();
         ProfileManager.OnProfileUpdated -= OnProfileUpdated;
         SyllabusManager.OnSyllabusLoadFinished -= OnSyllabusLoadFinished;
         instance = null;
@@ -82,12 +78,18 @@ public class AssignmentsManager : cRCGEfA, IDisposable
     {
         // Stopping the old loop keeps a single refresh running. Each restart sends a request
         // immediately.
+        StopRefreshing();
+
+        refreshCoroutine = SingletonBehaviour<CoroutineRunner>.Instance.StartCoroutine(RefreshRoutine());
+    }
+
+    private void StopRefreshing()
+    {
         if (refreshCoroutine != null)
         {
             SingletonBehaviour<CoroutineRunner>.Instance.StopCoroutine(refreshCoroutine);
+            refreshCoroutine = null;
         }
-
-        refreshCoroutine = SingletonBehaviour<CoroutineRunner>.Instance.StartCoroutine(RefreshRoutine());
     }
 
     private IEnumerator RefreshRoutine()

@@ -73,11 +73,7 @@ public class AssignmentsManager : cRCGEfA, System.IDisposable
 
     public void Dispose()
     {
-        if (updateCoroutine != null)
-        {
-            SingletonBehaviour<CoroutineRunner>.Instance.StopCoroutine(updateCoroutine);
-            updateCoroutine = null;
-        }
+        StopUpdateLoop();
         ProfileManager.OnProfileUpdated -= OnProfileUpdated;
         SyllabusManager.OnSyllabusLoadFinished -= OnSyllabusLoadFinished;
         instance = null;
@@ -93,13 +89,19 @@ public class AssignmentsManager : cRCGEfA, System.IDisposable
 
         // Stopping the old loop first keeps a single polling loop. A restart also sends a request
         // immediately.
-        if (updateCoroutine != null)
-        {
-            SingletonBehaviour<CoroutineRunner>.Instance.StopCoroutine(updateCoroutine);
-        }
+        StopUpdateLoop();
 
         // Started on the CoroutineRunner singleton, so it must be stopped on that same runner.
         updateCoroutine = SingletonBehaviour<CoroutineRunner>.Instance.StartCoroutine(UpdateLoop());
+    }
+
+    private void StopUpdateLoop()
+    {
+        if (updateCoroutine != null)
+        {
+            SingletonBehaviour<CoroutineRunner>.Instance.StopCoroutine(updateCoroutine);
+            updateCoroutine = null;
+        }
     }
 
     private IEnumerator UpdateLoop()
@@ -178,11 +180,7 @@ public class AssignmentsManager : cRCGEfA, System.IDisposable
         Assignments = null;
         assignmentIndices.Clear();
         RaiseAssignmentsUpdated();
-        if (updateCoroutine != null)
-        {
-            SingletonBehaviour<CoroutineRunner>.Instance.StopCoroutine(updateCoroutine);
-            updateCoroutine = null;
-        }
+        StopUpdateLoop();
 
         // Does nothing when no profile is selected.
         RefreshAssignments();

@@ -102,14 +102,13 @@ public class BigPianoHands : MonoBehaviour
         float newFadeAmount = lastFadeAmount + Time.smoothDeltaTime * fadeoutSpeed;
         SetScreenFadeAmount(newFadeAmount);
 
-        // The unclamped value drops below 0 only when fading out. That hides the graphics and
-        // stops Update.
+        // The unclamped value drops below 0 only when fading out. That hides the graphics.
         if (newFadeAmount < 0)
         {
             ActivateGraphics(false);
-            enabled = false;
         }
 
+        // A finished fade either way stops Update, before the callback runs.
         bool fadeFinished = newFadeAmount >= 1 || newFadeAmount <= 0;
         if (fadeFinished)
         {

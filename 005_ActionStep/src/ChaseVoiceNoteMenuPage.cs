@@ -445,13 +445,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         
         waitForMidiIndex = 0;
         
-        var midiInfo = midiInfoList[waitForMidiIndex];
-        // Harmony steps detect the chased note, while the root is played as a held drone. Other
-        // steps detect the root note itself.
-        var midi = waitForHarmonyNotes ? midiInfo.GetHarmonyMidiValue() : midiInfo.GetMidiValue();
-        var eventDuration = midiInfo.Duration;
-
-        StartWaitingForMidiNote(midi, eventDuration);
+        StartWaitingForMidiNote(midiInfoList[waitForMidiIndex], waitForHarmonyNotes);
     }
     
     private void StartWaitingForMidiNote(Int32 midi, float eventDuration)
@@ -464,9 +458,11 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         exerciseRunner.SetupMidiNodeToDetect(midi, eventDuration);
     }
 
-    private void StartWaitingForMidiNote(TrainingPianoRollMidiValue midiInfo)
+    private void StartWaitingForMidiNote(TrainingPianoRollMidiValue midiInfo, bool waitForHarmonyNote = false)
     {
-        var midi = midiInfo.GetMidiValue();
+        // Harmony steps detect the chased note, while the root is played as a held drone. Other
+        // steps detect the root note itself.
+        var midi = waitForHarmonyNote ? midiInfo.GetHarmonyMidiValue() : midiInfo.GetMidiValue();
         var eventDuration = midiInfo.Duration;
 
         StartWaitingForMidiNote(midi, eventDuration);
@@ -487,15 +483,7 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>, Voi
         {
             indicatorPool = singleNoteSuccessIndicatorPool;
             waitForMidiIndex = nextIndex;
-            var nextInfo = currentStep.MidiInfo[nextIndex];
-            if (currentStep.Type == WorkoutStepType.PlayRootAndWaitHarmony)
-            {
-                StartWaitingForMidiNote(nextInfo.GetHarmonyMidiValue(), nextInfo.Duration);
-            }
-            else
-            {
-                StartWaitingForMidiNote(nextInfo);
-            }
+            StartWaitingForMidiNote(currentStep.MidiInfo[nextIndex], currentStep.Type == WorkoutStepType.PlayRootAndWaitHarmony);
         }
         else
         {

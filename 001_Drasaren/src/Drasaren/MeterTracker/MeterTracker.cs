@@ -1297,7 +1297,7 @@ namespace Drasaren.MeterTracker
                 output = new float[rows, columns];
             }
 
-            float prefactor = 1f / (sqrtTwoPi * ratioSTD);
+            float logPrefactor = Mathf.Log(1f / (sqrtTwoPi * ratioSTD));
 
             for (int i = 0; i < rows; i++)
             {
@@ -1308,7 +1308,7 @@ namespace Drasaren.MeterTracker
                     // Distance is made relative to the period, so ratioSTD is a fraction of a
                     // cycle and the same sigma fits slow and fast pulses.
                     float normalized = phaseDistance / period / ratioSTD;
-                    output[i, j] = -0.5f * normalized * normalized + Mathf.Log(prefactor);
+                    output[i, j] = -0.5f * normalized * normalized + logPrefactor;
                 }
             }
         }

@@ -399,9 +399,10 @@ namespace Drasaren.WelEvaluator
 			if (success)
 			{
 				//accumulate exercise reference with quadratic mean
+				var playbackSpectrum = inputRingBuffer.Slice(0, basisVector.Length);
 				VectorAPI.ElementWiseSquare(basisVector, basisVector);
-				VectorAPI.ElementWiseSquare(inputRingBuffer.Slice(0, basisVector.Length), inputRingBuffer.Slice(0, basisVector.Length));
-				VectorAPI.ElementWiseAdd(inputRingBuffer.Slice(0, basisVector.Length), basisVector);
+				VectorAPI.ElementWiseSquare(playbackSpectrum, playbackSpectrum);
+				VectorAPI.ElementWiseAdd(playbackSpectrum, basisVector);
 				VectorAPI.ElementWiseSqrt(basisVector, basisVector);
 			}
 

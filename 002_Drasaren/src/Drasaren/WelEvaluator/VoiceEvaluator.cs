@@ -200,7 +200,7 @@ namespace Drasaren.WelEvaluator
             int targetMidi = evaluatedEvent.getSingleNoteMIDIValue(evaluatorInstance.vclefActual) + ExerciseTranspositionSemitones;
             // The valid range is vMinMidi through vMinMidi + vNumBanks - 1. Out-of-range targets
             // are logged and not evaluated, since a later vFrequencyMases lookup uses the same offset.
-            if (targetMidi < evaluatorInstance.vMinMidi || targetMidi > evaluatorInstance.vMinMidi + evaluatorInstance.vNumBanks - 1)
+            if (!IsInVoiceRange(targetMidi, evaluatorInstance))
             {
                 Debug.LogWarning("Target midi " + targetMidi + " is outside evaluator range after transposing by " + ExerciseTranspositionSemitones);
                 return;
@@ -877,17 +877,9 @@ namespace Drasaren.WelEvaluator
 
             int? maybeFrameOfEvent = FindEventAtTime(latestEventIndex, evaluationFrames[pitchFrame].timeStamp, evaluatorInstance);
 
-            if (!maybeFrameOfEvent.HasValue)
-            {
-                lowEnd = 0;
-                highEnd = evaluationFrames[0].sals.Length - 1;
-                return 0.0f;
-            }
-
-            EvaluatorEvent evt = evaluatorInstance.eventsOfScore[maybeFrameOfEvent.Value];
-
-            int eventMidi = evt.getSingleNoteMIDIValue(evaluatorInstance.vclefActual) + ExerciseTranspositionSemitones;
-            if (eventMidi < evaluatorInstance.vMinMidi || eventMidi > evaluatorInstance.vMinMidi + evaluatorInstance.vNumBanks - 1)
+            EvaluatorEvent evt = maybeFrameOfEvent.HasValue ? evaluatorInstance.eventsOfScore[maybeFrameOfEvent.Value] : null;
+            int eventMidi = maybeFrameOfEvent.HasValue ? evt.getSingleNoteMIDIValue(evaluatorInstance.vclefActual) + ExerciseTranspositionSemitones : 0;
+            if (!maybeFrameOfEvent.HasValue || !IsInVoiceRange(eventMidi, evaluatorInstance))
             {
                 lowEnd = 0;
                 highEnd = evaluationFrames[0].sals.Length - 1;
@@ -942,6 +934,12 @@ namespace Drasaren.WelEvaluator
             float intonationError = (1.0f - ratio) * accuracy + ratio * accuracyBasedOnAverage;
 
             return intonationError;
+        }
+
+        // vFrequencyMases has an entry for vMinMidi through vMinMidi + vNumBanks - 1.
+        static bool IsInVoiceRange(int midi, WelEvaluator evaluatorInstance)
+        {
+            return midi >= evaluatorInstance.vMinMidi && midi <= evaluatorInstance.vMinMidi + evaluatorInstance.vNumBanks - 1;
         }
 
         int? FindEventAtTime(int? latestEventIndex, TimeSpan time, WelEvaluator evaluatorInstance)

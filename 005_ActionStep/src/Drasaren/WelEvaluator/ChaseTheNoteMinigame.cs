@@ -365,12 +365,7 @@ namespace Drasaren.WelEvaluator
 
                 waitForMidiIndex = 0;
 
-                var firstNote = notes[waitForMidiIndex];
-                // A harmony step targets the first note's harmony pitch rather than its root.
-                var midiNote = isHarmonyCollection ? firstNote.GetHarmonyMidi() : firstNote.GetMidi();
-                var noteDuration = firstNote.Duration;
-
-                StartWaitingForMidiNote(midiNote, noteDuration);
+                StartWaitingForMidiNote(notes[waitForMidiIndex], isHarmonyCollection);
             }
         }
 
@@ -386,9 +381,10 @@ namespace Drasaren.WelEvaluator
             exerciseRunner.SetupMidiNodeToDetect(midiNote, noteDuration);
         }
 
-        private void StartWaitingForMidiNote(MidiNoteData note)
+        private void StartWaitingForMidiNote(MidiNoteData note, bool isHarmony = false)
         {
-            var midiNote = note.GetMidi();
+            // A harmony step targets the note's harmony pitch rather than its root.
+            var midiNote = isHarmony ? note.GetHarmonyMidi() : note.GetMidi();
             var noteDuration = note.Duration;
 
             StartWaitingForMidiNote(midiNote, noteDuration);
@@ -419,7 +415,7 @@ namespace Drasaren.WelEvaluator
                 currentPool = singleNoteSuccessIndicatorPool;
                 waitForMidiIndex = nextMidiIndex;
 
-                StartWaitingForMidiNote(currentStep.Type == ChaseNoteStepType.PlayHarmonyAndWaitTarget ? currentStep.MidiInfo[nextMidiIndex].GetHarmonyMidi() : currentStep.MidiInfo[nextMidiIndex].GetMidi(), currentStep.MidiInfo[nextMidiIndex].Duration);
+                StartWaitingForMidiNote(currentStep.MidiInfo[nextMidiIndex], currentStep.Type == ChaseNoteStepType.PlayHarmonyAndWaitTarget);
             }
             else
             {
