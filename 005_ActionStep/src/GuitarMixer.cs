@@ -172,23 +172,9 @@ public class GuitarMixer : MixerBase
     {
         MixerInstrumentLabel.text = MixerConfiguration.EffectPresetController.CurrentPreset.PresetName;
 
-        // At most one branch runs, and each branch sets both buttons so a hidden button is shown
-        // again whenever it has a preset to move to.
-        if (MixerConfiguration.EffectPresetController.IsLastPreset)
-        {
-            nextPresetButton.gameObject.SetActive(false);
-            previousPresetButton.gameObject.SetActive(!MixerConfiguration.EffectPresetController.IsFirstPreset);
-        }
-        else if (MixerConfiguration.EffectPresetController.IsFirstPreset)
-        {
-            previousPresetButton.gameObject.SetActive(false);
-            nextPresetButton.gameObject.SetActive(true);
-        }
-        else
-        {
-            nextPresetButton.gameObject.SetActive(true);
-            previousPresetButton.gameObject.SetActive(true);
-        }
+        // Each button shows only when it has a preset to move to.
+        nextPresetButton.gameObject.SetActive(!MixerConfiguration.EffectPresetController.IsLastPreset);
+        previousPresetButton.gameObject.SetActive(!MixerConfiguration.EffectPresetController.IsFirstPreset);
     }
 
     #endregion

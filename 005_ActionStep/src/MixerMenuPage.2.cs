@@ -408,21 +408,8 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
     {
       MixerInstrumentLabel.text = mixerConfiguration.EffectPresetController.CurrentPreset.PresetName;
 
-      if (mixerConfiguration.EffectPresetController.IsLastPreset)
-      {
-        NextPresetButton.gameObject.SetActive(false);
-        PreviousPresetButton.gameObject.SetActive(!mixerConfiguration.EffectPresetController.IsFirstPreset);
-      }
-      else if (mixerConfiguration.EffectPresetController.IsFirstPreset)
-      {
-        PreviousPresetButton.gameObject.SetActive(false);
-        NextPresetButton.gameObject.SetActive(true);
-      }
-      else
-      {
-        NextPresetButton.gameObject.SetActive(true);
-        PreviousPresetButton.gameObject.SetActive(true);
-      }
+      NextPresetButton.gameObject.SetActive(!mixerConfiguration.EffectPresetController.IsLastPreset);
+      PreviousPresetButton.gameObject.SetActive(!mixerConfiguration.EffectPresetController.IsFirstPreset);
     }
   }
 
@@ -659,10 +646,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
   public void OnAudioSetupButtonPress()
   {
     if (InputCalibrationPanel.isActiveAndEnabled)
-    {
-      mixerConfiguration.EnableAudioEffects(true, mixerConfiguration.InputCalibrated);
-      ShowInputCalibrationPanel(false);
-    }
+      CloseInputCalibration();
 
     mixerConfiguration.SaveCurrentPreset();
     AudioSetupMenuPage.Show();
@@ -691,9 +675,14 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
     }
     else
     {
-      mixerConfiguration.EnableAudioEffects(true, mixerConfiguration.InputCalibrated);
-      ShowInputCalibrationPanel(false);
+      CloseInputCalibration();
     }
+  }
+
+  private void CloseInputCalibration()
+  {
+    mixerConfiguration.EnableAudioEffects(true, mixerConfiguration.InputCalibrated);
+    ShowInputCalibrationPanel(false);
   }
 
   private void ShowInputCalibrationPanel(bool show)

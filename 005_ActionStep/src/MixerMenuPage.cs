@@ -358,21 +358,8 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
             MixerInstrumentLabel.text = configuration.EffectPresetController.CurrentPreset.PresetName;
 
             // Sets buttons inactive if at top or bottom of preset list.
-            if (configuration.EffectPresetController.IsLastPreset)
-            {
-                NextPresetButton.gameObject.SetActive(false);
-                PreviousPresetButton.gameObject.SetActive(!configuration.EffectPresetController.IsFirstPreset);
-            }
-            else if (configuration.EffectPresetController.IsFirstPreset)
-            {
-                PreviousPresetButton.gameObject.SetActive(false);
-                NextPresetButton.gameObject.SetActive(true);
-            }
-            else
-            {
-                NextPresetButton.gameObject.SetActive(true);
-                PreviousPresetButton.gameObject.SetActive(true);
-            }
+            NextPresetButton.gameObject.SetActive(!configuration.EffectPresetController.IsLastPreset);
+            PreviousPresetButton.gameObject.SetActive(!configuration.EffectPresetController.IsFirstPreset);
         }
 
         UpdateKnobValues();
@@ -582,8 +569,7 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
         if (InputCalibrationPanel.isActiveAndEnabled)
         {
             // Easiest way to reset all the effects of calibrating input.
-            MixerController.Instance.Configuration.SetInputCalibration(true, configuration.InputCalibrated);
-            ShowInputCalibrationPanel(false);
+            CloseInputCalibration();
         }
         // The settings are saved before switching pages, so the audio setup page starts from what
         // was last set here.
@@ -616,11 +602,18 @@ public class MixerMenuPage : SimpleMenuPage<MixerMenuPage>
         }
         else
         {
-            // Closing re-enables calibration and keeps whatever InputCalibrated value the
-            // configuration already holds.
-            MixerController.Instance.Configuration.SetInputCalibration(true, configuration.InputCalibrated);
-            ShowInputCalibrationPanel(false);
+            CloseInputCalibration();
         }
+    }
+
+    /**
+    * Closing re-enables calibration and keeps whatever InputCalibrated value the configuration
+    * already holds.
+    */
+    private void CloseInputCalibration()
+    {
+        MixerController.Instance.Configuration.SetInputCalibration(true, configuration.InputCalibrated);
+        ShowInputCalibrationPanel(false);
     }
 
     /**

@@ -253,22 +253,8 @@ public class MixerPanelUI : MonoBehaviour
 		if (!IsForSynthesizedInstrument)
 		{
 			MixerInstrumentLabel.text = guitarPresetController.CurrentPreset.PresetName;
-			// Only one of these branches runs, so each branch sets both buttons.
-			if (guitarPresetController.IsLastPreset)
-			{
-				NextPresetButton.gameObject.SetActive(false);
-				PreviousPresetButton.gameObject.SetActive (!guitarPresetController.IsFirstPreset);
-			}
-			else if (guitarPresetController.IsFirstPreset)
-			{
-				PreviousPresetButton.gameObject.SetActive (false);
-				NextPresetButton.gameObject.SetActive (true);
-			}
-			else
-			{
-				NextPresetButton.gameObject.SetActive (true);
-				PreviousPresetButton.gameObject.SetActive (true);				
-			}
+			NextPresetButton.gameObject.SetActive (!guitarPresetController.IsLastPreset);
+			PreviousPresetButton.gameObject.SetActive (!guitarPresetController.IsFirstPreset);
 		}
 		UpdateKnobValues();
 	}

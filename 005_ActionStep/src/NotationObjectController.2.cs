@@ -650,11 +650,10 @@ public class NotationObjectController : MonoBehaviour
   #region PUBLIC FUNCTIONS
 
   /// <summary>
-  /// A replacement for DrawTabStringLines that fully distroys and recreates the string lines.
+  /// Same as DrawTabStringLines, which itself destroys and recreates the string lines.
   /// </summary>
   public void ReDrawStringLines()
   {
-    DestroyStringLines();
     DrawTabStringLines();
   }
 

@@ -1384,14 +1384,9 @@ public class NotationObjectController : MonoBehaviour
         int measureEndTick = tabMeasure.GetMeasureEndTick(musicScoreTab.TicksPerQuarter);
         int measureDuration = tabMeasure.GetMeasureDurationInTicks(musicScoreTab.TicksPerQuarter);
         // Return any end bar still shown to the pool so only one exists.
-        for (int i = measureLineRoot.childCount - 1; i >= 0; i--)
+        foreach (TabMeasureLine existingLine in GetActiveMeasureLines().Where(line => line.ParentTabMeasure == null && !line.name.Contains("GHOST")))
         {
-            Transform child = measureLineRoot.GetChild(i);
-            TabBackgroundLine existingLine = child.GetComponent<TabBackgroundLine>();
-            if (child.gameObject.activeInHierarchy && existingLine.ParentTabMeasure == null && !child.name.Contains("GHOST"))
-            {
-                editorObjectPool.InsertMeasureLineToPool(existingLine);
-            }
+            editorObjectPool.InsertMeasureLineToPool(existingLine);
         }
         // The end bar has no parent measure. That keeps it out of pruning and lets
         // MoveEndRangeMarkersOneMeasureLater find it.

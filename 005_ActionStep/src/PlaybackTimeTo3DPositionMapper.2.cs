@@ -106,15 +106,12 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour, IPlaybackTimeMapper
 			int nextBarIndex;
 			ArrayHelpers.FindPriorAndNextElementsInIncreasingArray(barTimes, timeRange.Start,
 				out priorBarIndex, out nextBarIndex);
+			// Speeds above the threshold grow at 30%, so 16.5 becomes 0.3 * 10 + 6.5 = 9.5.
+			float barSpeed = speed > WaitingThreshold ? 0.3f * (speed - WaitingThreshold) + WaitingThreshold : speed;
 			// Each bar keeps the speed of its fastest note; a note before the first bar changes no
 			// bar but still counts toward maxBPM.
-			if (priorBarIndex >= 0 && (speed > WaitingThreshold ? 0.3f * (speed - WaitingThreshold) + WaitingThreshold : speed) > barSpeeds[priorBarIndex]) {
-				barSpeeds[priorBarIndex] = speed;
-				if (speed > WaitingThreshold) {
-					// Speeds above the threshold grow at 30%, so 16.5 becomes 0.3 * 10 + 6.5 =
-					// 9.5.
-					barSpeeds[priorBarIndex] = 0.3f * (speed - WaitingThreshold) + WaitingThreshold;
-				}
+			if (priorBarIndex >= 0 && barSpeed > barSpeeds[priorBarIndex]) {
+				barSpeeds[priorBarIndex] = barSpeed;
 			}
 			if (speed > maxBPM) {
 				maxBPM = speed;

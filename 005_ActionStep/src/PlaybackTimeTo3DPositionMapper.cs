@@ -116,16 +116,14 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour, IPositionMapper<flo
                 measureNumber = ~measureNumber - 1;
             }
 
+            // Compresses speeds above 6.5, to prevent too fast moving. For example, 10 becomes
+            // 0.3 × 3.5 + 6.5 = 7.55.
+            float measureSpeed = speedForThisEvent > 6.5f ? 0.3f * (speedForThisEvent - 6.5f) + 6.5f : speedForThisEvent;
+
             // do not destroy other speed values by taking the highest
             // of the events in this measure
-            if (measureNumber >= 0 && (speedForThisEvent > 6.5f ? 0.3f * (speedForThisEvent - 6.5f) + 6.5f : speedForThisEvent) > measureSpeeds[measureNumber]) {
-                measureSpeeds[measureNumber] = speedForThisEvent;
-
-                // Compresses speeds above 6.5. For example, 10 becomes 0.3 × 3.5 + 6.5 = 7.55.
-                if (speedForThisEvent > 6.5f) {
-                    // decrease the speed if over treshold 6.5, to prevent too fast moving
-                    measureSpeeds[measureNumber] = 0.3f * (speedForThisEvent - 6.5f) + 6.5f;
-                }
+            if (measureNumber >= 0 && measureSpeed > measureSpeeds[measureNumber]) {
+                measureSpeeds[measureNumber] = measureSpeed;
             }
 
             // regularSpeed keeps the uncompressed value.

@@ -94,19 +94,13 @@ public class ProfileManager : SingletonBehaviour<ProfileManager> {
     }
 
     /// <summary>
-    /// A valid session goes on to a profile load, which reports through loginCompleted. An
-    /// unauthenticated session reports false straight away.
+    /// A valid session goes on to a profile load, which reports through loginCompleted. A failed
+    /// check or an unauthenticated session reports false straight away.
     /// </summary>
     void OnAuthenticationCheckFinished(Response<AuthenticationResult> result, Action<bool> loginCompleted) {
-        if (result.IsSuccess) {
-            if (result.Data.Authenticated) {
-                var nextAction = loginCompleted;
-                StartLoadProfile(onCompletion: nextAction);
-            } else {
-                GenericWaitingScreen.StopWaiting();
-                if (loginCompleted != null)
-                    loginCompleted(false);
-            }
+        if (result.IsSuccess && result.Data.Authenticated) {
+            var nextAction = loginCompleted;
+            StartLoadProfile(onCompletion: nextAction);
         } else {
             GenericWaitingScreen.StopWaiting();
             if (loginCompleted != null)

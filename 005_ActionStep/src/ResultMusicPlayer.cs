@@ -30,13 +30,7 @@ public class ResultMusicPlayer
 
     private void PlayResultMusic(SoundClips.ClipId introSound, SoundClips.ClipId loopSound, float loopStartFraction = 0.7f)
     {
-        if (musicRoutine != null)
-        {
-            CoroutineRunner.Instance.StopCoroutine(musicRoutine);
-        }
-
-        NativeHelpers.SafeDispose(ref introClip);
-        NativeHelpers.SafeDispose(ref loopClip);
+        StopMusic();
         musicRoutine = CoroutineRunner.Instance.StartCoroutine(PlayMusicRoutine(introSound, loopSound, loopStartFraction));
     }
 
@@ -88,12 +82,9 @@ public class ResultMusicPlayer
 
     public void Stop()
     {
-        // Routines stop before disposal so that neither one touches a released clip.
-        if (musicRoutine != null)
-        {
-            CoroutineRunner.Instance.StopCoroutine(musicRoutine);
-            musicRoutine = null;
-        }
+        // Each routine stops before its clips are disposed, so neither one touches a released
+        // clip.
+        StopMusic();
 
         if (delayedSoundRoutine != null)
         {
@@ -101,8 +92,18 @@ public class ResultMusicPlayer
             delayedSoundRoutine = null;
         }
 
+        Disposable.SafeDispose(ref delayedClip);
+    }
+
+    private void StopMusic()
+    {
+        if (musicRoutine != null)
+        {
+            CoroutineRunner.Instance.StopCoroutine(musicRoutine);
+            musicRoutine = null;
+        }
+
         NativeHelpers.SafeDispose(ref introClip);
         NativeHelpers.SafeDispose(ref loopClip);
-        Disposable.SafeDispose(ref delayedClip);
     }
 }

@@ -32,6 +32,8 @@ public abstract class RoundToggle<T> : MonoBehaviour, IPointerDownHandler, IPoin
 		}
 		set {
 			toggled = value;
+			// Toggled can be set before Awake, for example on an inactive object, so
+			// initialization also happens here.
 			if (!initialized)
 				Initialize();
 			// Switching a radio button on switches the rest of its group off. Those calls set
@@ -138,11 +140,6 @@ public abstract class RoundToggle<T> : MonoBehaviour, IPointerDownHandler, IPoin
 
 	void Refresh()
 	{
-		// Toggled can be set before Awake, for example on an inactive object, so initialization
-		// also happens here.
-		if (!initialized)
-			Initialize();
-
 		if (Toggled)
 		{
 			targetCircleColor = toggledColor;
