@@ -1208,9 +1208,6 @@ public class EditorUICanvas : MonoBehaviour
             case PlaybackState.Playing:
                 TransitionUIToPlayingState();
                 break;
-            case PlaybackState.Paused:
-                TransitionUIToStoppedState();
-                break;
             default:
                 TransitionUIToStoppedState();
                 break;

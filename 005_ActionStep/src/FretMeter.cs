@@ -125,11 +125,6 @@ public class FretMeter : MonoBehaviour, IEvaluatorMeter
 			return true;
 		}
 
-		if (eventST.WrongFretRelativeIndex == null)
-		{
-			return true;
-		}
-
 		var value = (int)eventST.WrongFretRelativeIndex;
 		// Offsets larger than 3 are dropped if they come within 2 s of the last input. Offsets of
 		// 3 or less pass at any time.
@@ -138,8 +133,7 @@ public class FretMeter : MonoBehaviour, IEvaluatorMeter
 			return true;
 		}
 
-		if (eventST.WrongFretKind == EventSuccessAndTiming.WrongFretType.Fine ||
-		    eventST.WrongFretRelativeIndex == null)
+		if (eventST.WrongFretKind == EventSuccessAndTiming.WrongFretType.Fine)
 		{
 			return true;
 		}

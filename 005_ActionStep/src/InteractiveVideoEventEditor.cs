@@ -95,8 +95,13 @@ public class InteractiveVideoEventEditor
 
 	public VideoData GetCurrentVideoData(string currentVideoFilename)
 	{
+		// Returns null when this video has not been registered in VideoTaskData, or nothing has
+		// been registered yet.
+		if (VideoTaskData.VideoData == null)
+		{
+			return null;
+		}
 		VideoData videoData;
-    	// Returns null when this video has not been registered in VideoTaskData.
     	VideoTaskData.VideoData.TryGetValue(currentVideoFilename, out videoData);
 		return videoData;
 	}
@@ -154,10 +159,6 @@ public class InteractiveVideoEventEditor
 			return null;
 		}
         string currentVideoFilename = GetCurrentVideoFilename(currentVideoEdition);
-		if (VideoTaskData.VideoData == null)
-		{
-			return null;
-		}
 		VideoData videoData = GetCurrentVideoData(currentVideoFilename);
 		InteractiveVideoEvent currentEvent = null;
 	    if (videoData == null || videoData.Events == null)

@@ -1,5 +1,6 @@
 #region Using Statements
 using System.Collections;
+using System.Linq;
 
 using UnityEngine;
 
@@ -742,20 +743,18 @@ public class MiniGameEndMenu : MonoBehaviour
         {
             EnableEmptyStars(true);
             MiniGameMain mm = MiniGameMain.Instance;
-            for (int i = 0; i < mm.ListOfLicks.Count; i++)
+            // Any lick with zero stars makes the whole result 0 (case 0 below hides the stars).
+            if (mm.ListOfLicks.Any(lick => lick.stars == 0))
             {
-                // Any lick with zero stars makes the whole result 0.
-                if (mm.ListOfLicks[i].stars == 0)
-                {
-                    stars[0].gameObject.SetActive(false);
-                    stars[1].gameObject.SetActive(false);
-                    stars[2].gameObject.SetActive(false);
-                    return 0;
-                }
-                amount += mm.ListOfLicks[i].stars;
+                amount = 0;
             }
-            // Truncating average over all licks: stars 3, 3, 2 give 8 / 3 = 2.67, so 2.
-            amount = (int)(amount / (mm.ListOfLicks.Count * 1.0f));
+            else
+            {
+                for (int i = 0; i < mm.ListOfLicks.Count; i++)
+                    amount += mm.ListOfLicks[i].stars;
+                // Truncating average over all licks: stars 3, 3, 2 give 8 / 3 = 2.67, so 2.
+                amount = (int)(amount / (mm.ListOfLicks.Count * 1.0f));
+            }
 
             switch (amount)
             {

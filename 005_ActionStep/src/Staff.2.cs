@@ -197,15 +197,9 @@ public class Staff : MonoBehaviour
 		set
 		{
 			var text = keySignatureAccidentalPrototype.GetComponent<Text>();
-			var color = text.color;
-			color.a = value;
-			text.color = color;
+			text.color = text.color.WithAlpha(value);
 			foreach (var accidental in keySignatureAccidentals)
-			{
-				var accidentalColor = accidental.color;
-				accidentalColor.a = value;
-				accidental.color = accidentalColor;
-			}
+				accidental.color = accidental.color.WithAlpha(value);
 		}
 	}
 

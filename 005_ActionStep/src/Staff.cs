@@ -113,16 +113,9 @@ public class Staff : MonoBehaviour
         get { return this.keySignatureAccidentalPrototype.GetComponent<Text>().color.a; }
         set
         {
-            var txt = this.keySignatureAccidentalPrototype.GetComponent<Text>();
-            var c = txt.color;
-            c.a = value;
-            txt.color = c;
+            this.keySignatureAccidentalPrototype.GetComponent<Text>().SetColorAlpha(value);
             foreach (var a in this.keySignatureAccidentals)
-            {
-                var ac = a.color;
-                ac.a = value;
-                a.color = ac;
-            }
+                a.SetColorAlpha(value);
         }
     }
 

@@ -190,8 +190,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
         this.ResetLoadedData();
         this.SyllabusVersion = version;
         this.currentlyLoadedSyllabus = version;
-        int id = ++this.requestId;
-        request.Execute(r => { if (id == this.requestId) this.OnGetSyllabusFinished(r); });
+        this.ExecuteSyllabusRequest(request);
     }
 
 
@@ -205,8 +204,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
         // The version is always sent, without default_to_main, so the server gets no fallback
         // instruction.
         request.AddParameter("version", version);
-        int id = ++this.requestId;
-        request.Execute(r => { if (id == this.requestId) this.OnGetSyllabusFinished(r); });
+        this.ExecuteSyllabusRequest(request);
     }
 
     public void ReloadCurrentVersion()
@@ -233,6 +231,13 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
             // unavailable.
             request.AddParameter("default_to_main", true);
         }
+        this.ExecuteSyllabusRequest(request);
+    }
+
+    // A reply to an earlier request (one that a newer request or an instrument switch replaced)
+    // is dropped.
+    private void ExecuteSyllabusRequest(ApiRequest request)
+    {
         int id = ++this.requestId;
         request.Execute(r => { if (id == this.requestId) this.OnGetSyllabusFinished(r); });
     }

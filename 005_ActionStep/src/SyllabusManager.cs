@@ -121,8 +121,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
             request.AddParameter("version", version);
 
         ResetLoadedData();
-        var id = ++requestId;
-        request.Execute(r => { if (id == requestId) OnGetSyllabusFinished(r); });
+        ExecuteSyllabusRequest(request);
     }
 
     /// <summary>
@@ -151,6 +150,15 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
             request.AddParameter("default_to_main", true);
         }
 
+        ExecuteSyllabusRequest(request);
+    }
+
+    /// <summary>
+    /// A reply to an earlier request (one that a newer request or an instrument switch replaced)
+    /// is dropped.
+    /// </summary>
+    private void ExecuteSyllabusRequest(ApiRequest request)
+    {
         var id = ++requestId;
         request.Execute(r => { if (id == requestId) OnGetSyllabusFinished(r); });
     }

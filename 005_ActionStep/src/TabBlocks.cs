@@ -54,11 +54,17 @@ public class TabBlocks : MGPMBlocks {
 			// Start creates the interpolator and does the first preparation itself. Data arriving
 			// before Start is only stored here.
 			if(ed != null && BallPositionInterpolator != null) {
-				timeToPositionMapper.CreateMappingFromExerciseSong(LanleTor.Instance.GetExerciseSong());
-				PrepareBallPositionInterpolator(false, timeToPositionMapper);
-				PrepareChordBlockNames();
+				PrepareForExerciseSong(false);
 			}
 		}));
+	}
+
+	// The mapping must exist before the ball path and chord labels are prepared, since both
+	// read positions from it.
+	void PrepareForExerciseSong(bool ballBouncingBeforeSongDisabled) {
+		timeToPositionMapper.CreateMappingFromExerciseSong(LanleTor.Instance.GetExerciseSong());
+		PrepareBallPositionInterpolator(ballBouncingBeforeSongDisabled, timeToPositionMapper);
+		PrepareChordBlockNames();
 	}
 
 	// Use this for initialization
@@ -122,14 +128,9 @@ public class TabBlocks : MGPMBlocks {
 		ClearAllCurrentlyShownEvents();
 		// The 3D strings are made for the song's tuning (its open strings) before anything is placed on them.
 		gtrStringsRef.SetStringCount(Wel.GetOpenStringMidiNotes().CountEntriesGreaterThan((sbyte)-1));
-		// The mapping must exist before the ball path and chord labels are prepared, since both
-		// read positions from it.
-		timeToPositionMapper.CreateMappingFromExerciseSong(LanleTor.Instance.GetExerciseSong());
-
 		// The first preparation honours the before-song bounce setting, while re-preparation on
 		// new data always passes false.
-		PrepareBallPositionInterpolator(Args.IsBallBouncingBeforeSongDisabled, timeToPositionMapper);
-		PrepareChordBlockNames();
+		PrepareForExerciseSong(Args.IsBallBouncingBeforeSongDisabled);
 
 		BeatGridRef.Setup(gtrStringsRef.GetStringsSpanWidth());
 
@@ -335,11 +336,7 @@ public class TabBlocks : MGPMBlocks {
 		if(displaysAsChord) {
 			float blockPositionOnStrings;
 			float chordBlockZ;
-			if(PrivarenSettings.leftHandMode) {
-				int lastStringIndex = (int)(InstrumentEx.GetStringCount(ProfileManager.CurrentInstrument) - 1);
-				maxStringIndex = lastStringIndex - maxStringIndex;
-				minStringIndex = lastStringIndex - minStringIndex;
-			}
+			MirrorForLeftHand(ref maxStringIndex, ref minStringIndex);
 			GetBlockPositionOnStrings(maxStringIndex, minStringIndex, out blockPositionOnStrings, out chordBlockZ);
 			z = chordBlockZ;
 		} else {
@@ -613,6 +610,15 @@ public class TabBlocks : MGPMBlocks {
 		}
 	}
 
+	// In left-hand mode the strings are read from the other end.
+	void MirrorForLeftHand(ref int maxStringIndex, ref int minStringIndex) {
+		if(!PrivarenSettings.leftHandMode)
+			return;
+		int lastStringIndex = (int)(InstrumentEx.GetStringCount(ProfileManager.CurrentInstrument) - 1);
+		maxStringIndex = lastStringIndex - maxStringIndex;
+		minStringIndex = lastStringIndex - minStringIndex;
+	}
+
 	TabChordBlock ShowChord(ExerciseEvent ee) {
 		var chordBlock = chordBlockPool.GetFromPool();
 		chordBlock.NoteFillingEnabled = NoteFillingEnabled;
@@ -622,10 +628,7 @@ public class TabBlocks : MGPMBlocks {
 		chordBlockXform.localScale = Vector3.one;
 		int maxStringIndex = ee.GetLastActiveStringIndex() ?? 0;
 		int minStringIndex = ee.GetFirstActiveStringIndex() ?? (int)(InstrumentEx.GetStringCount(ProfileManager.CurrentInstrument) - 1);
-		if(PrivarenSettings.leftHandMode) {
-			maxStringIndex = (int)(InstrumentEx.GetStringCount(ProfileManager.CurrentInstrument) - 1) - maxStringIndex;
-			minStringIndex = (int)(InstrumentEx.GetStringCount(ProfileManager.CurrentInstrument) - 1) - minStringIndex;
-		}
+		MirrorForLeftHand(ref maxStringIndex, ref minStringIndex);
 		float blockPositionOnStrings;
 		float chordBlockZ;
 		GetBlockPositionOnStrings(maxStringIndex, minStringIndex, out blockPositionOnStrings, out chordBlockZ);

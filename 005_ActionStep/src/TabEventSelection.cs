@@ -104,10 +104,7 @@ public class TabEventSelection
         draggedEvents = GetOtherSelectedEvents(draggedEvent).ToArray();
         for (int i = 0; i < draggedEvents.Length; i++)
         {
-            // This copies i so each lambda keeps its own position rather than the loop's final
-            // value.
-            int index = i;
-            EditorTabEvent otherEvent = draggedEvents[index];
+            EditorTabEvent otherEvent = draggedEvents[i];
             dragEntry.callback.AddListener(data => otherEvent.HandleOnDrag(data));
             endDragEntry.callback.AddListener(data => otherEvent.HandleEndDrag());
         }

@@ -20,17 +20,18 @@ public class TroubleshootSolveMenuPage : MonoBehaviour
     protected bool IsVoice { get; private set; }
 
     Color gold;
-    bool populated;
 
     /// <summary>
     /// Instrument and voice flag are read once at start; a later instrument change is not picked up
-    /// by this page.
+    /// by this page. The page is built here for the current selection, the default one included.
     /// </summary>
     void Start()
     {
         Instrument = GlobalModelHolder.Instance.LegacyCurrentInstrument;
         IsVoice = Instrument == Instrument.Voice;
         gold = ColorsPalette.Current.Gold;
+        InstrumentType = troubleshootCommon.InstrumentType;
+        Populate();
     }
 
     /// <summary>
@@ -39,8 +40,7 @@ public class TroubleshootSolveMenuPage : MonoBehaviour
     /// </summary>
     void Update()
     {
-        if (populated && InstrumentType == troubleshootCommon.InstrumentType) return;
-        populated = true;
+        if (InstrumentType == troubleshootCommon.InstrumentType) return;
         InstrumentType = troubleshootCommon.InstrumentType;
 
         Populate();

@@ -44,7 +44,7 @@ public class UGUIStringObjects : StringObjects
 		DistanceBetweenStrings = (rectTrans.rect.height - stringThickness * StringCount - paddingSize) / (StringCount - 1);
 		vLayout.spacing = DistanceBetweenStrings;
 
-		// create more strings objects if current amount isn't enough
+		// The copies from an earlier call are destroyed; string 0 is the prototype itself.
 		if (stringObjects != null)
 		{
 			for (int i = 1; i < stringObjects.Length; ++i)
