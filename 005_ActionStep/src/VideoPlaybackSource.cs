@@ -246,7 +246,7 @@ public class VideoPlaybackSource : IPlaybackSource, IDisposable
             {
                 OnPrepareCompletedCallback(videoLoadCheckPlayer);
             }
-            else if (currentWaitTimeSeconds() >= maxWaitTimeSeconds)
+            if (currentWaitTimeSeconds() >= maxWaitTimeSeconds)
             {
                 // Gives up after 30 seconds without the condition becoming true.
                 throw new VideoLoadingFailedException("Video playback timed out");
@@ -288,6 +288,8 @@ public class VideoPlaybackSource : IPlaybackSource, IDisposable
         {
             return;
         }
+        videoPlayer.source = VideoSource.Url;
+        videoPlayer.url = videoPath;
         // Applies the pending play and the latest pending seek, then clears both so neither runs
         // twice.
         if (wantsToBePlaying)
@@ -302,8 +304,6 @@ public class VideoPlaybackSource : IPlaybackSource, IDisposable
             seek.Callback.OnNext(seek.Position);
         }
 
-        videoPlayer.source = VideoSource.Url;
-        videoPlayer.url = videoPath;
         currentPlaybackRate = videoPlayer.playbackSpeed;
         wantsToBePlaying = false;
         deferredSeek = null;
