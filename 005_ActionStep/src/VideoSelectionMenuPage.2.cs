@@ -52,7 +52,9 @@ public class VideoSelectionMenuPage : AnimatedMenuPage<VideoSelectionMenuPage>
 
     public static void Show(VideoEditorDataHandler editorData, Action<string, TimeSpan?, bool> onVideoSelectionCallback = null)
     {
-        MenuPage<VideoSelectionMenuPage>.CreateInstance().ShowInstance(editorData, onVideoSelectionCallback);
+        var page = MenuPage<VideoSelectionMenuPage>.CreateInstance();
+        page.showDetailsTimerOption = false;
+        page.ShowInstance(editorData, onVideoSelectionCallback);
     }
 
     public static void ConnectWithVideo(VideoEditorDataHandler editorData,
@@ -92,8 +94,6 @@ public class VideoSelectionMenuPage : AnimatedMenuPage<VideoSelectionMenuPage>
         HTTP.RequestJson<InteractiveVideoEditorData>(new BasicRequest(resourceUrl))
             .Subscribe(dataResponse =>
                 {
-                    onVideoSelectionCallback = null;
-
                     editorDataHandler.EditorData = dataResponse.Data;
                     PopulateVideos();
                 },
@@ -122,6 +122,11 @@ public class VideoSelectionMenuPage : AnimatedMenuPage<VideoSelectionMenuPage>
 
     private void PopulateVideos()
     {
+        for (var i = 0; i < videosInServerList.Count; i++)
+        {
+            Destroy(videosInServerList[i].gameObject);
+        }
+
         videosInServerList.Clear();
         for (var i = 0; i < editorDataHandler.EditorData.Videos.Count; i++)
         {
