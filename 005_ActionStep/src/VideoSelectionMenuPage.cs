@@ -68,6 +68,7 @@ public class VideoSelectionMenuPage : AnimatedMenuPage< VideoSelectionMenuPage >
 	public static void Show( VideoEditorDataHandler dataHandler, Action< string, float, bool > onVideoSelectionCallback )
 	{
 		MenuPage< VideoSelectionMenuPage >.CreateInstance( null );
+		MenuPage< VideoSelectionMenuPage >.Instance.showDetailsTimerOption = false;
 		MenuPage< VideoSelectionMenuPage >.Instance.ShowInstance( dataHandler, onVideoSelectionCallback );
 	}
 
@@ -133,7 +134,6 @@ public class VideoSelectionMenuPage : AnimatedMenuPage< VideoSelectionMenuPage >
 				return;
 			}
 
-			onVideoSelectionCallback = null;
 			editorDataHandler.EditorData = Newtonsoft.Json.JsonConvert.DeserializeObject<VideoEditorData>( response.DataAsText );
 
 			PopulateVideos();
@@ -154,6 +154,11 @@ public class VideoSelectionMenuPage : AnimatedMenuPage< VideoSelectionMenuPage >
 
 	private void PopulateVideos()
 	{
+		for( int i = 0; i < videosInServerList.Count; i++ )
+		{
+			Destroy( videosInServerList[ i ].gameObject );
+		}
+
 		videosInServerList.Clear();
 
 		for( int i = 0; i < editorDataHandler.EditorData.Videos.Count; i++ )
