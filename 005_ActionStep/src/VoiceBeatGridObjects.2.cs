@@ -130,7 +130,7 @@ public class VoiceBeatGridObjects : MonoBehaviour
 				var nextBeatTime = beatTime + System.TimeSpan.FromSeconds(0.1); // Fallback to 100ms offset
 				
 				int nextMeasureIndex = measureIndex + 1;
-				if (nextMeasureIndex < tempoTrack.BarStartIndices.Length - 1)
+				if (nextMeasureIndex < tempoTrack.BarStartIndices.Length)
 				{
 					int nextBeatIndex  = tempoTrack.BarStartIndices[nextMeasureIndex];
 					nextBeatTime = beatPositions[nextBeatIndex];

@@ -168,11 +168,11 @@ public class VoiceBeatGridObjects : MonoBehaviour
 
 			if (blocked)
 			{
-				// The block covers only 0.1 s past the beat unless the next bar start comes before
-				// the final entry of BarStartIndices.
+				// The block reaches the next bar start; after the last bar it covers only 0.1 s past
+				// the beat.
 				TimeSpan backgroundBlockEndTime = beatTime + TimeSpan.FromSeconds(0.1);
 				int blockToTime = barIndex + 1;
-				if (blockToTime < tempoTrack.BarStartIndices.Length - 1)
+				if (blockToTime < tempoTrack.BarStartIndices.Length)
 				{
 					int nextBarStartBeatId = tempoTrack.BarStartIndices[blockToTime];
 					backgroundBlockEndTime = tempoTrackBeats[nextBarStartBeatId];
