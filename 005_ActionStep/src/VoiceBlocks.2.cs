@@ -176,7 +176,7 @@ public class VoiceBlocks : MGPMBlocks, Privaren.Utilities.TimedRangeCursor<Exerc
 		InteractiveVideoBackingTrack interactiveVideoBackingTrack = null;
 		foreach (ReferenceCounted<BackingTrack> referenceCounted in this.Args.LoadedSongData.BackingTracks)
 		{
-			interactiveVideoBackingTrack = (referenceCounted.Target as InteractiveVideoBackingTrack);
+			interactiveVideoBackingTrack = (referenceCounted.Target as InteractiveVideoBackingTrack) ?? interactiveVideoBackingTrack;
 		}
 		if (interactiveVideoBackingTrack == null)
 		{
