@@ -50,6 +50,11 @@ public class VoiceLyrics : MonoBehaviour
         // Syllabic.Null is returned when none has one.
         foreach (Note note in notes)
         {
+            if (note.Lyrics == null)
+            {
+                continue;
+            }
+
             List<Syllabic> lyricSyllabic = note.Lyrics.GetItems<Syllabic>(LyricComponentType.Syllabic).OfType<Syllabic>()
                 .ToList();
 
