@@ -88,8 +88,8 @@ public class VoiceLyrics : MonoBehaviour
 
     /// <summary>
     /// Exactly two texts: the first starts inside the note's left edge and the second ends inside
-    /// its right edge. One text, or three or more, all start at the left edge. Each label is stored
-    /// in the event's ClientData with this component as key.
+    /// its right edge. One text, or three or more, all start at the left edge. The labels are stored
+    /// together in the event's ClientData with this component as key.
     /// </summary>
     public void ShowLyricsForEvent(ExerciseEvent exerciseEvent, int midiNote, float noteLeftSideXPos, float noteRightSideXPos)
     {
@@ -100,6 +100,8 @@ public class VoiceLyrics : MonoBehaviour
         if (eventLyrics == null) { return; }
 
         bool twoGivenLyrics = eventLyrics.Count > 1;
+
+        List<VoiceLyric> shownLyrics = new List<VoiceLyric>();
 
         for (int i = 0; i < eventLyrics.Count; i++)
         {
@@ -131,7 +133,12 @@ public class VoiceLyrics : MonoBehaviour
 
             lyric.SetPositionX(xPos);
 
-            exerciseEvent.ClientData.Set(this, lyric, false);
+            shownLyrics.Add(lyric);
+        }
+
+        if (shownLyrics.Count > 0)
+        {
+            exerciseEvent.ClientData.Set(this, shownLyrics, false);
         }
 
         // Runs over all shown lyrics, not only those just added.
@@ -211,17 +218,20 @@ public class VoiceLyrics : MonoBehaviour
     }
 
     /// <summary>
-    /// Only the label stored in the event's ClientData goes back to the pool.
+    /// Only the labels stored in the event's ClientData go back to the pool.
     /// </summary>
     public void RemoveCurrentlyShownLyric(ExerciseEvent exerciseEvent)
     {
-        VoiceLyric lyricToBeDestroyed = exerciseEvent.ClientData.Get<VoiceLyric>(this);
+        List<VoiceLyric> lyricsToBeDestroyed = exerciseEvent.ClientData.Get<List<VoiceLyric>>(this);
 
-        if (lyricToBeDestroyed != null)
+        if (lyricsToBeDestroyed != null)
         {
-            ReturnLyricToPool(lyricToBeDestroyed);
+            for (int i = 0; i < lyricsToBeDestroyed.Count; i++)
+            {
+                ReturnLyricToPool(lyricsToBeDestroyed[i]);
+            }
 
-            exerciseEvent.ClientData.Clear<VoiceLyric>(this);
+            exerciseEvent.ClientData.Clear<List<VoiceLyric>>(this);
         }
     }
 
