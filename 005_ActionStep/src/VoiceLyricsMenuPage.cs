@@ -64,8 +64,8 @@ public class VoiceLyricsMenuPage : MenuPage<VoiceLyricsMenuPage>
 	private void Update()
 	{
 		// Nothing runs until lyrics have loaded; lyricPhrases is null before then, so this check
-		// also assumes LoadNewLyrics has run.
-		if (lyricPhrases.Count == 0)
+		// also covers the case where LoadNewLyrics has not run yet.
+		if (lyricPhrases == null || lyricPhrases.Count == 0)
 		{
 			return;
 		}
@@ -146,6 +146,7 @@ public class VoiceLyricsMenuPage : MenuPage<VoiceLyricsMenuPage>
 	private void LoadNewLyrics(ExerciseData exerciseData)
 	{
 		lyricPhrases = LyricPhraseParser.Parse(exerciseData).ToList();
+		lyricPhraseTimeRanges.Clear();
 		lyricsCount = lyricPhrases.Count;
 		int num = 0;
 		for (int i = 0; i < lyricsCount; i++)
@@ -164,6 +165,12 @@ public class VoiceLyricsMenuPage : MenuPage<VoiceLyricsMenuPage>
 		// For example, a longest phrase of 5 words gives 9, which is the word count plus the gaps
 		// between words.
 		int num2 = num * 2 - 1;
+		for (int k = 0; k < lyricPhraseSlots.Count; k++)
+		{
+			UnityEngine.Object.Destroy(lyricPhraseSlots[k].gameObject);
+		}
+		lyricPhraseSlots.Clear();
+		lyricPhraseIndexBuffer.Clear();
 		for (int j = 0; j < 2; j++)
 		{
 			LyricPhraseSlot lyricPhraseSlot = UnityEngine.Object.Instantiate(phraseSlotProto);
