@@ -35,6 +35,7 @@ public class VoiceMinigame<T> : AnimatedMenuPage<T> where T : VoiceMinigame<T>
     protected override void OnDestroy()
     {
         Disposable.SafeDispose(ref playtimeConsumerHandle);
+        Disposable.SafeDispose(ref recordingHandle);
 
         base.OnDestroy();
     }
