@@ -81,7 +81,11 @@ public class VoiceMixer : MixerBase
         // Controls that depend on feedthrough are checked again whenever the platform's audio
         // inputs change, because a new device can turn the FX panel on or off.
         if (PlatformDefines.Mobile && SingletonBehaviour<PlatformAudioManager>.Instance != null)
-            SingletonBehaviour<PlatformAudioManager>.Instance.InputsChanged += InputDeviceUpdated;
+        {
+            var audioManager = SingletonBehaviour<PlatformAudioManager>.Instance;
+            audioManager.InputsChanged += InputDeviceUpdated;
+            Disposable.Create(() => audioManager.InputsChanged -= InputDeviceUpdated).AddTo(this);
+        }
 
         InstrumentMixerAnalytics.InstrumentMixerOpened();
 

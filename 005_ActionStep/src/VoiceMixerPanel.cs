@@ -127,11 +127,17 @@ public class VoiceMixerPanel : MonoBehaviour
             var platformAudio = PlatformAudioManager.Instance;
             if (platformAudio != null)
             {
-                // The handler is added only on mobile and only if the manager exists; nothing in
-                // this class removes it.
+                // The handler is added only on mobile and only if the manager exists; OnDestroy
+                // removes it.
                 platformAudio.InputsChanged += InputDeviceUpdated;
             }
         }
+    }
+
+    private void OnDestroy()
+    {
+        if (PlatformAudioManager.Instance != null)
+            PlatformAudioManager.Instance.InputsChanged -= InputDeviceUpdated;
     }
 
     /// <summary>
