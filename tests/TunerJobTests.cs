@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UniRx;
 using UnityEngine;
 using Xunit;
 
@@ -84,5 +85,23 @@ screen");
         Assert.Contains("      bufferSizeLabel: text \"256\"\n", screens[0]);
         Assert.Contains("      calibration: active\n", screens[0]);
         Assert.StartsWith("  AudioCalibration\n    Message: text \"Please press the button below.\"\n    CalibrateButton: button active\n", screens[1]);
+    }
+
+    // Rule: a voice-over paused (as the pause menu pauses a lesson's) has not ended: its end comes once it is resumed
+    // and has played out (the server stand-in's voice-overs last a tenth of a second).
+    [Fact]
+    public void APausedVoiceOverEndsOnlyAfterItIsResumed()
+    {
+        FramesUntil(() => AudioEngine.Instance != null && AudioEngine.Instance.OutputState.HasValue && AudioEngine.Instance.OutputState.Value.Running);
+        bool loaded = false, ended = false;
+        VoiceOverPlayer.LoadKeys(new[] { "pausedVoiceOver" }).Subscribe(_ => loaded = true);
+        FramesUntil(() => loaded);
+        VoiceOverPlayer.Play("pausedVoiceOver", () => ended = true);
+        VoiceOverPlayer.Pause("pausedVoiceOver");
+        Texts("frames 30");
+        Assert.False(ended);
+        VoiceOverPlayer.Resume("pausedVoiceOver");
+        FramesUntil(() => ended);
+        VoiceOverPlayer.UnloadKeys(new[] { "pausedVoiceOver" });
     }
 }

@@ -20,6 +20,8 @@ public static class VoiceOverPlayer
   /// </summary>
   private static Dictionary< string, NativeAudioClip > LoadedClips = new Dictionary< string, NativeAudioClip >();
 
+  private static HashSet< string > PausedNames = new HashSet< string >();
+
   /// <summary>
   /// Disposes every cached clip before emptying the cache; ClearCache and the Unload methods only
   /// remove entries.
@@ -65,6 +67,7 @@ public static class VoiceOverPlayer
         aClip.Stop();
     }
 
+    PausedNames.Remove( name );
     gClip.Play( 1f, false, false );
 
     // WaitForFinish polls every frame, so stopping or unloading the clip also fires onFinished.
@@ -98,6 +101,8 @@ public static class VoiceOverPlayer
   public static void PauseByName( string name )
   {
     NativeAudioClip gClip = GetClip( name );
+    if ( gClip != null && gClip.IsPlaying )
+      PausedNames.Add( name );
     gClip?.Pause();
   }
 
@@ -109,6 +114,7 @@ public static class VoiceOverPlayer
   public static void ResumeByName( string name )
   {
     NativeAudioClip gClip = GetClip( name );
+    PausedNames.Remove( name );
     gClip?.Play( 1f, false, false );
   }
 
@@ -146,12 +152,15 @@ public static class VoiceOverPlayer
     if ( gClip != null )
       gClip.Stop();
 
+    PausedNames.Remove( name );
+
     if ( unload )
       LoadedClips.Remove( name );
   }
 
   public static void StopAll()
   {
+    PausedNames.Clear();
     foreach ( NativeAudioClip aClip in LoadedClips.Values )
     {
       if ( aClip.IsPlaying )
@@ -328,7 +337,7 @@ public static class VoiceOverPlayer
 
   private static IEnumerator WaitForFinish( string name, Action onFinished = null )
   {
-    while ( IsPlayingByName( name ) )
+    while ( IsPlayingByName( name ) || ( PausedNames.Contains( name ) && GetClip( name ) != null ) )
       yield return null;
 
     onFinished?.Invoke();

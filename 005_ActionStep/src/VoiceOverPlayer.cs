@@ -18,6 +18,7 @@ public static class VoiceOverPlayer
     /// from this cache by key.
     /// </summary>
     private static readonly AsyncCache<string, NativeAudioClip> ClipCache = new AsyncCache<string, NativeAudioClip>(DownloadClip, true);
+    private static readonly HashSet<string> PausedKeys = new HashSet<string>();
     private const string VoiceOverPath = "/voiceovers/";
     private const string FileExtension = ".ogg";
 
@@ -50,6 +51,7 @@ public static class VoiceOverPlayer
         // download neither plays nor calls onComplete.
         ClipCache.Get(key).Subscribe(loadedClip =>
         {
+            PausedKeys.Remove(key);
             loadedClip.Play();
 
             // Progress is only reported while a completion callback is given. Without onComplete,
@@ -100,6 +102,8 @@ public static class VoiceOverPlayer
     public static void Pause(string key)
     {
         var clip = GetLoadedClip(key);
+        if (clip != null && clip.IsPlaying)
+            PausedKeys.Add(key);
         if (clip != null)
             clip.Pause();
     }
@@ -112,6 +116,7 @@ public static class VoiceOverPlayer
     public static void Resume(string key)
     {
         var clip = GetLoadedClip(key);
+        PausedKeys.Remove(key);
         if (clip != null)
             clip.Play();
     }
@@ -139,6 +144,7 @@ public static class VoiceOverPlayer
     public static void Stop(string key, bool unload = false)
     {
         var clip = GetLoadedClip(key);
+        PausedKeys.Remove(key);
         if (clip == null)
             return;
         
@@ -155,6 +161,7 @@ public static class VoiceOverPlayer
 
     public static void StopAll()
     {
+        PausedKeys.Clear();
         foreach (var clip in ClipCache.GetAllCached())
         {
             if (clip.IsPlaying)
@@ -257,9 +264,9 @@ public static class VoiceOverPlayer
 
         // The clip is looked up once, so removing it from the cache later does not end the loop.
         var clip = GetLoadedClip(key);
-        // The loop ends whenever IsPlaying turns false, so onComplete also runs after Stop or
-        // Pause, not only at the natural end.
-        while (clip != null && clip.IsPlaying)
+        // The loop ends whenever IsPlaying turns false, so onComplete also runs after Stop, not
+        // only at the natural end; a paused clip is waited for until it is resumed or unloaded.
+        while (clip != null && (PausedKeys.Contains(key) ? GetLoadedClip(key) == clip : clip.IsPlaying))
         {
             if (onProgress != null)
             {
