@@ -51,6 +51,7 @@ public class VoiceRangeGenericMenuPage<T> : SimpleMenuPage<T> where T : VoiceRan
 
     private MicrophoneAccess microphoneAccess;
     private bool previousIgnoreOctave;
+    private bool ignoreOctaveOverridden;
 
     private bool firstCalibration = true;
 
@@ -94,7 +95,11 @@ public class VoiceRangeGenericMenuPage<T> : SimpleMenuPage<T> where T : VoiceRan
         // The global octave setting is saved before it is overridden, so Close and OnDestroy can
         // restore it. Range measurement needs octaves counted, or low and high notes an octave
         // apart would read the same.
-        previousIgnoreOctave = VoiceEvaluator.IgnoreOctave;
+        if (!ignoreOctaveOverridden)
+        {
+            previousIgnoreOctave = VoiceEvaluator.IgnoreOctave;
+            ignoreOctaveOverridden = true;
+        }
         VoiceEvaluationState.BuildIndex(PitchPointSelectionDelaySeconds);
         VoiceEvaluator.PitchCurveTranspositionSemitones = 0;
         VoiceEvaluator.IgnoreOctave = false;
@@ -115,7 +120,10 @@ public class VoiceRangeGenericMenuPage<T> : SimpleMenuPage<T> where T : VoiceRan
 
     protected override void Close()
     {
-        VoiceEvaluator.IgnoreOctave = previousIgnoreOctave;
+        if (ignoreOctaveOverridden)
+        {
+            VoiceEvaluator.IgnoreOctave = previousIgnoreOctave;
+        }
         base.Close();
         if (callback != null)
         {
@@ -129,8 +137,11 @@ public class VoiceRangeGenericMenuPage<T> : SimpleMenuPage<T> where T : VoiceRan
     protected override void OnDestroy()
     {
         // OnDestroy also restores the setting, for pages destroyed without Close. If
-        // InitializeCalibrator never ran, the saved value is the default false.
-        VoiceEvaluator.IgnoreOctave = previousIgnoreOctave;
+        // InitializeCalibrator never ran, the setting is left untouched.
+        if (ignoreOctaveOverridden)
+        {
+            VoiceEvaluator.IgnoreOctave = previousIgnoreOctave;
+        }
         recordingHandle.SafeDispose();
         subscriptions.Clear();
         base.OnDestroy();
