@@ -39,6 +39,7 @@ public class VoiceTeacherDetailsMenuPage : AnimatedMenuPage<VoiceTeacherDetailsM
 
         Open();
         teacherSelectedCallback = onTeacherSelected;
+        teacherSelected = false;
         Populate(teacher);
     }
 
