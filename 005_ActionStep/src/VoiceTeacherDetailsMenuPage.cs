@@ -44,6 +44,7 @@ public class VoiceTeacherDetailsMenuPage : AnimatedMenuPage<VoiceTeacherDetailsM
         Open();
         
         teacherSelectedCallback = onTeacherSelected;
+        teacherSelected = false;
 
         Populate(teacherData);
     }
