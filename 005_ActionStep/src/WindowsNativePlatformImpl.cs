@@ -26,6 +26,7 @@ public class WindowsNativePlatformImpl : INativePlatform
                 if (i < kv.Value.Count - 1)
                     filterStr.Append(";");
             }
+            filterStr.Append('\0');
         }
         
         // The dialog call blocks, and onFileOpened then runs on this same call with the returned
