@@ -141,6 +141,7 @@ public class DailyLessonTaskRepository {
 	Dictionary<ISHNDTA, EHcQdRe> playlists;
 	int loadedPlaylistCount;
 	bool isInitialized;
+	bool isSwappingSongTask;
 
 	/// <summary>
 	/// Last clicked mission/riff Id (for priority).
@@ -277,8 +278,14 @@ public class DailyLessonTaskRepository {
 
 			// A song that already holds a completion is swapped for another path task when one is
 			// found.
-			if (completions.ContainsKey(songTask.SongId)) {
-				nextTask = GetNextPathTask(markAsClicked) ?? nextTask;
+			if (completions.ContainsKey(songTask.SongId) && !isSwappingSongTask) {
+				isSwappingSongTask = true;
+				try {
+					nextTask = GetNextPathTask(markAsClicked) ?? nextTask;
+				}
+				finally {
+					isSwappingSongTask = false;
+				}
 			}
 		}
 
