@@ -176,6 +176,7 @@ public class GuidedLessonController : IGuidedLessonController, IDailyLessonStatu
         break;
       case GuidedLessonStatusCode.Completed:
         this.NextLessonUTC = response.NextLessonUTC;
+        this.ScheduleNextLessonTimer();
         break;
     }
   }
