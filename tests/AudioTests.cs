@@ -184,15 +184,15 @@ public class AudioTests : IDisposable
         }
     }
 
-    // Job 4: time stretching by 2 keeps the frequency and doubles the length.
-    [Fact]
-    public void PitchShifterStretchesASineToTwiceItsLengthAtTheSamePitch()
+    // Job 4: time stretching by 2 keeps the frequency and doubles the length (per channel with pitch correction).
+    [Theory, InlineData(false), InlineData(true)]
+    public void PitchShifterStretchesASineToTwiceItsLengthAtTheSamePitch(bool pitchCorrection)
     {
         const int rate = 48000, chunk = 2048;
         var source = Sine(440, rate, rate);
         var input = new StereoBuffer(32768);
         var output = new StereoBuffer(65536);
-        var shifter = new PitchShifter(rate, 4f, input, output);
+        var shifter = new PitchShifter(rate, 4f, input, output, pitchCorrection);
         var stretched = new List<float>();
         var reader = output.GetMonoReader();
         var piece = new float[65536];
@@ -262,7 +262,8 @@ public class AudioTests : IDisposable
     }
 
     // Job 4: a ring buffer hands back what was written, in order, across the wrap; a mixdown adds its
-    // writers and gives out only what every writer has written.
+    // writers and gives out only what every writer has written, and nothing from before a clear (nor does
+    // the overlap-add output after a reset); the resampler keeps interpolating a ramp when its ring wraps.
     [Fact]
     public void RingBuffersKeepTheOrderAcrossTheWrap()
     {
@@ -282,6 +283,27 @@ public class AudioTests : IDisposable
         b.Process(new float[] { 10, 20 });
         Assert.Equal(2, mix.Read(output));
         Assert.Equal(new float[] { 11, 22 }, output.Take(2));
+        mix.Clear(); // a's 3 is left unread
+        a.Process(new float[] { 1, 1, 1 });
+        b.Process(new float[] { 1, 1, 1 });
+        Assert.Equal(3, mix.Read(output));
+        Assert.Equal(new float[] { 2, 2, 2 }, output.Take(3));
+        var overlapAdd = new ContinuousResampler(8, new float[] { 1, 1, 1, 1 }, 2);
+        overlapAdd.ProcessFrame(new float[] { 1, 1, 1, 1 });
+        overlapAdd.Reset();
+        overlapAdd.ProcessFrame(new float[] { 1, 1, 1, 1 });
+        Assert.Equal(2, overlapAdd.Read(output));
+        Assert.Equal(new float[] { 1, 1 }, output.Take(2));
+
+        var resampled = new MultiReaderRingBuffer(7);
+        var reader = resampled.CreateReader();
+        var resampler = new OfflineResampler(resampled);
+        var ramp = new ReadableArrayWrapper(new float[] { 0, 1, 2, 3, 4, 5 });
+        resampler.Process(0.5f, ramp);
+        Assert.Equal(7, reader.Read(new float[7]));
+        resampler.Process(0.5f, ramp);
+        Assert.Equal(4, reader.Read(output));
+        Assert.Equal(new float[] { 3.5f, 4, 4.5f, 5 }, output);
     }
 
     // Job 5: the fake source's playhead runs at its speed, wraps at the loop end, and is extrapolated.

@@ -86,6 +86,7 @@ public class AsyncMixdownBuffer : RingBufferBase, IReadableBuffer
 	{
 		readPosition = 0;
 		cachedReadCapacity = null;
+		Array.Clear(data, 0, data.Length);
 
 		foreach (var writer in writers)
 		{

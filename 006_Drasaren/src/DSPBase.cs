@@ -26,6 +26,9 @@ internal class ContinuousResampler : IReadableBuffer
 
     public void Reset()
     {
+        // Frames are added onto the buffer, so samples left from before the reset are zeroed too.
+        outputBuffer.Clear();
+        outputBuffer.WriteZeros(outputBuffer.Capacity);
         outputBuffer.Clear();
     }
 
