@@ -143,8 +143,12 @@ internal class OfflineResampler : IProcessor<float>
             acum += remaining;
         }
 
-        // Update previous item with last item
-        previous = input.Data[input.Offset + input.Count - 1];
+        // Update previous item with last consumed item
+        int lastConsumed = Math.Min(inputRead, inputMax) - 1;
+        if (lastConsumed >= input.Offset)
+        {
+            previous = input.Data[lastConsumed];
+        }
 
         outputBuffer.CommitWrite(outputWritten - output.Offset);
 
