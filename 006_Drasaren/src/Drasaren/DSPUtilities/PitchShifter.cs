@@ -124,11 +124,11 @@ namespace Drasaren.DSPUtilities
 
         private void ResetPerTimeStretchFilters()
         {
-            // Only the first bandCount processors are set up here, which with pitch correction are
-            // the left channel's.
-            for (var i = 0; i < _supportedSpectralBandConfigurations.Length; i++)
+            // Every processor is set up from its band; with pitch correction the right channel's
+            // processors repeat the left channel's band order.
+            for (var i = 0; i < _channelProcessors.Count; i++)
             {
-                var processor = _supportedSpectralBandConfigurations[i];
+                var processor = _supportedSpectralBandConfigurations[i % _supportedSpectralBandConfigurations.Length];
                 var currentProcessor = _channelProcessors[i];
 
                 // A band with no end frequency runs up to Nyquist.
