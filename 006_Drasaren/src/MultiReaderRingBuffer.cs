@@ -60,6 +60,7 @@ internal class MultiReaderRingBuffer : RingBufferBase, IWritableBuffer
 			Available += count;
 			// Rewinding makes already read data available again.
 			owner.Advance(ref readPosition, -count);
+			owner.cachedMaxAvailable = null;
 		}
 	}
 
