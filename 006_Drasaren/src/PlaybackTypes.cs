@@ -268,7 +268,7 @@ public class TimeStretchingFilePlaybackSource : IPlaybackSource
         }
         float volume = VolumeArray[trackIndex];
         // Mute zeroes every track but leaves the per-track volumes unchanged.
-        float v = Mute ? 0.0f : volume;
+        float v = Mute ? 0.0f : volume * Volume;
         VectorAPI.MultiplyVectorByScalar(channelSamples.Slice(0, samples), v);
     }
 
@@ -455,7 +455,7 @@ public class TimeStretchingFilePlaybackSource : IPlaybackSource
     }
 
     public bool Mute { get; set; }
-    public float Volume { get; set; }
+    public float Volume { get; set; } = 1.0f;
     public float[] VolumeArray { get; private set; }
 
     /// <summary>
