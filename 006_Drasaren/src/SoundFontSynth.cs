@@ -33,8 +33,9 @@ internal class SoundFontSynth : NativeSynth, ISynth, System.IDisposable {
     }
 
     public void NoteOn(int midiNote, float velocity) {
-        // No guitar transpose here, unlike PlayMidiNote; NoteOn sends the note unchanged.
-        ChannelNoteOn(1, midiNote, velocity);
+        // Same guitar transpose as PlayMidiNote, so the -2 bend brings it back down.
+        int note = isGuitar ? midiNote + 2 : midiNote;
+        ChannelNoteOn(1, note, velocity);
     }
 
     public void AllNotesOff() {
