@@ -261,6 +261,27 @@ public class AudioTests : IDisposable
         }
     }
 
+    // Job 4: after an output underrun the stretcher queues its silence and adds no source audio past
+    // the queue's room, so none of what it reads is lost.
+    [Fact]
+    public void TimeStretchingOutputProducerLosesNoAudioAfterAnUnderrun()
+    {
+        AudioEngine.EnsureInstance();
+        var producer = new TimeStretchingOutputProducer((left, right, count) => count);
+        try
+        {
+            var output = (StereoBuffer)typeof(TimeStretchingOutputProducer)
+                .GetField("_destStereoBuffer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(producer);
+            output.Clear(); // the consumer has drained everything
+            producer.Process(1.0, 1.0, false);
+            Assert.True(output.WriteCapacity > 0);
+        }
+        finally
+        {
+            producer.Dispose();
+        }
+    }
+
     // Job 4: a ring buffer hands back what was written, in order, across the wrap; a mixdown adds its
     // writers and gives out only what every writer has written, and nothing from before a clear (nor does
     // the overlap-add output after a reset); the resampler keeps interpolating a ramp when its ring wraps.

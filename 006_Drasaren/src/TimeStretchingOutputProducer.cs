@@ -109,6 +109,7 @@ public class TimeStretchingOutputProducer : IDisposable
             // Time stretching thread is probably stuck for some reason
             Debug.LogWarning("Time stretcher output buffer underrun, resetting...");
             Reset(theoreticalStretchFactor);
+            writtenSamplesBeforeProcessing = _destStereoBuffer.ReadCapacity;
         }
 
         int samplesNeededToLastMixing = Math.Max(0, TargetBufferedFrames - writtenSamplesBeforeProcessing);
