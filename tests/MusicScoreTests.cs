@@ -181,6 +181,12 @@ public class MusicScoreTests
         Assert.Equal(new[] { 0, 1, 2, 2, 0, -1 }, beats[0].ChordDiagram.Frets);
         Assert.Null(beats[1].ChordDiagram);
         Assert.Equal(new[] { "Am" }, GuitarProFileTool.GetUniqueNoteGroups(file, 0, 0, 0).Select(b => b.ChordDiagram.Name).ToArray());
+
+        // A soprano ukulele's Cmaj7 (strings A E C G) takes B on the A string, not C7's B flat.
+        var uke = new TabFrets(new MusicScore.Harmony(KindValue.MajorSeventh, Step.C.CreateRoot(), null));
+        for (int i = 0; i < 4; i++) uke.AddNote(new StringAndFret(i, 0));
+        Assert.True(ChordLibrary.ModifyChordFretsBasedOnTabFretHarmony(uke, new StringTuning(69, 64, 60, 67)));
+        Assert.Equal(new[] { 2, 0, 0, 0 }, uke.Notes.Select(n => n.StringAndFret.Fret).ToArray());
     }
 
     // Job 10: the score's time grid places beats by the metronome mark (100 BPM: 0.6 s a quarter).
@@ -270,6 +276,26 @@ public class MusicScoreTests
         Assert.Equal(0f, part.Measures[0].Chords[0].Beat);
     }
 
+    // Job 9: a first measure longer than the next is no pickup, and a chord between weak beats is
+    // not rounded up onto the next beat's other chord (3/4: beats 1 and 2 are weak).
+    [Fact]
+    public void ChordChartKeepsLongFirstMeasureAndOffBeatChord()
+    {
+        string Chord(string root, int duration, int tabString, int fret) =>
+            $"<harmony><root><root-step>{root}</root-step></root><kind>major</kind></harmony>" +
+            $"<note><pitch><step>C</step><octave>3</octave></pitch><duration>{duration}</duration><voice>1</voice>" +
+            $"<notations><technical><string>{tabString}</string><fret>{fret}</fret></technical></notations></note>";
+        string xml = TestScores.TabMeasureHead + "<direction><direction-type><rehearsal>Verse</rehearsal></direction-type></direction>" +
+            Chord("A", 4, 5, 0) + "</measure><measure number=\"2\"><attributes><divisions>2</divisions><time><beats>3</beats><beat-type>4</beat-type></time></attributes>" +
+            Chord("A", 3, 5, 0) + Chord("C", 1, 5, 3) + Chord("G", 2, 6, 3) + "</measure><measure number=\"3\">" +
+            Chord("A", 6, 5, 0) + "</measure></part></score-partwise>";
+        Score score = PrivarenMusicXmlParser.LoadMusicXml(Encoding.UTF8.GetBytes(xml));
+
+        var part = ChordChart.GetSongParts(score.CreateTimeSections(null), score.Parts[0].Measures.ToList(), score.Parts[0]).Single();
+
+        Assert.Equal(new[] { "A A A A", "A C G", "A A A" }, part.Measures.Select(m => string.Join(" ", m.Chords.Select(c => c.Name))).ToArray());
+    }
+
     // Job 12: Guitar Pro lyrics are placed on the beats and followed by a cursor.
     [Fact]
     public void GuitarProLyricsFollowPlayback()
@@ -319,6 +345,28 @@ public class MusicScoreTests
         Assert.Equal(new[] { 2, 3 }, regenerated.measureIndexes);
         Assert.Equal((float)grid.GetAudioTimeForMusicScoreTime(2, 0).TotalSeconds, regenerated.measureStartTimesInAudioSec[0], 4);
         Assert.NotEqual(0f, regenerated.measureStartTimesInAudioSec[0]);
+    }
+
+    // A second staff added in a later measure takes the first staff's key and the default clef; an
+    // accidental that differs from the one already in force is shown and then kept in force.
+    [Fact]
+    public void MeasureKeysClefsAndAccidentals()
+    {
+        const string rest = "<note><rest/><duration>4</duration><voice>1</voice><type>whole</type></note>";
+        string xml = @"<?xml version=""1.0"" encoding=""UTF-8""?><score-partwise version=""3.0"">
+  <part-list><score-part id=""P1""><part-name>Piano</part-name></score-part></part-list><part id=""P1"">
+  <measure number=""1""><attributes><divisions>1</divisions><key><fifths>2</fifths></key><time><beats>4</beats><beat-type>4</beat-type></time>
+  <clef><sign>G</sign><line>2</line></clef></attributes>" + rest + @"</measure>
+  <measure number=""2""><attributes><staves>2</staves></attributes>" + rest + "</measure></part></score-partwise>";
+
+        var second = PrivarenMusicXmlParser.LoadMusicXml(Encoding.UTF8.GetBytes(xml)).Parts[0].Measures[1];
+
+        Assert.Equal(2, second.StartKeys[1].Fifths);
+        Assert.Equal(ClefSign.F, second.StartClefs[1].Sign);
+        // In D major (F sharp in force): F flat shows a flat, the F sharp after it a sharp again.
+        var notes = new[] { -1, 1, 1 }.Select(alter => MusicXmlFactory.CreatePitchedNote(new Pitch(Step.F, 4, alter), 1, new NotationDuration(NoteTypeValue.Quarter), false)).ToList();
+        MusicScore.Measure.GenerateAccidentals(2, notes);
+        Assert.Equal(new AccidentalValue?[] { AccidentalValue.Flat, AccidentalValue.Sharp, null }, notes.Select(n => n.Accidental?.Value).ToArray());
     }
 
     // Job 11: strum arrows are detected from the timing of a chord, parsed from bow marks, or switched off.

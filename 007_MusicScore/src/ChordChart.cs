@@ -319,7 +319,7 @@ public static class ChordChart {
 
                 // HasChordAtBeat is true when no chord on that beat has different frets, including
                 // when the beat is empty.
-                bool nextChordIsDifferent = hasNextBeat && HasChordAtBeat(chord, betweenBeatChords, beatToCheckForRoundingUp + 1);
+                bool nextChordIsDifferent = hasNextBeat && HasChordAtBeat(chord, measure.Chords, beatToCheckForRoundingUp + 1);
                 bool isFirstChordInNextMeasureDifferent = nextMeasure == null || HasChordAtBeat(chord, nextMeasure.Chords, 0);
                 bool roundUp = nextChordIsDifferent || isFirstChordInNextMeasureDifferent;
                 var roundingDirection = roundUp ? RoundingDirection.Up : RoundingDirection.Down;
@@ -419,9 +419,9 @@ public static class ChordChart {
             return false;
         }
 
-        // The first measure counts as a pickup only when its numerator exceeds the second
+        // The first measure counts as a pickup only when its numerator is below the second
         // measure's.
-        return (measures[0].Numerator > measures[1].Numerator);
+        return (measures[0].Numerator < measures[1].Numerator);
     }
 
     public enum RoundingDirection {
