@@ -358,7 +358,7 @@ public static class ChordLibrary {
 		lAdd(ChordType.MinorSeventh, PitchClass.G, new int[] { 1, 1, 2, 0 });
 		lAdd(ChordType.MinorSeventh, PitchClass.A, new int[] { 0, 0, 0, 0 });
 
-		lAdd(ChordType.MajorSeventh, PitchClass.C, new int[] { 1, 0, 0, 0 });
+		lAdd(ChordType.MajorSeventh, PitchClass.C, new int[] { 2, 0, 0, 0 });
 		lAdd(ChordType.MajorSeventh, PitchClass.D, new int[] { 4, 2, 2, 2 });
 		lAdd(ChordType.MajorSeventh, PitchClass.E, new int[] { 2, 0, 3, 1 });
 		lAdd(ChordType.MajorSeventh, PitchClass.G, new int[] { 2, 2, 2, 0 });
@@ -584,9 +584,9 @@ public static class ChordLibrary {
 		// Assign the frets accordingly
 		foreach (var n in aTabFrets.Notes) {
 			// Strings whose shape entry is negative are written as fret 0 and flagged muted, so
-			// muting alone decides silence. Indexing assumes every note's string index is inside
-			// the shape; a shape shorter than the tuning throws here.
-			if (!IsUsedFret(aFrets[n.StringAndFret.StringIndex])) {
+			// muting alone decides silence. Notes on strings beyond the shape's length are
+			// treated the same way.
+			if (aFrets.Count <= n.StringAndFret.StringIndex || !IsUsedFret(aFrets[n.StringAndFret.StringIndex])) {
 				n.StringAndFret.Fret = 0;
 				n.StringAndFret.IsMuted = true;
 				continue;
