@@ -91,23 +91,26 @@ namespace MusicRepresentations
                 }
             });
 
-            // Removal happens only after enumeration runs to completion. Abandoning the iterator
-            // early leaves the jumps attached to the measures.
-            foreach (int measureIndex in rollout(measures, 0, measures.Count - 1, 1, 1))
+            // Removal happens when enumeration completes, is abandoned early, or throws.
+            try
             {
-                yield return measureIndex;
-
-            }
-
-
-            // clear them out again
-            jumps.ForEach(t =>
-            {
-                if (t.From >= 0 && t.From < measures.Count)
+                foreach (int measureIndex in rollout(measures, 0, measures.Count - 1, 1, 1))
                 {
-                    measures[t.From].Jumps.Remove(t);
+                    yield return measureIndex;
+
                 }
-            });
+            }
+            finally
+            {
+                // clear them out again
+                jumps.ForEach(t =>
+                {
+                    if (t.From >= 0 && t.From < measures.Count)
+                    {
+                        measures[t.From].Jumps.Remove(t);
+                    }
+                });
+            }
         }
 
         /// <summary>
