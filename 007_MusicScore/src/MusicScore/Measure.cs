@@ -375,7 +375,7 @@ namespace MusicScore
         Clef getClef(int staff, Measure prevMeasure)
         {
             var clef = GetLatestChangeEventAtTick<Clef>(0, staff);
-            if (clef == null && prevMeasure != null)
+            if (clef == null && prevMeasure != null && staff < prevMeasure.StartClefs.Count)
             {
                 // Reads the previous bar at its end tick, so a clef change in the middle of that
                 // bar carries over.
@@ -401,7 +401,7 @@ namespace MusicScore
                 {
                     return keysig.GetKeySignature();
                 }
-                else if (prevMeasure.StartKeys[staff] != null)
+                else if (staff < prevMeasure.StartKeys.Count && prevMeasure.StartKeys[staff] != null)
                 {
                     return new KeySignature(prevMeasure.StartKeys[staff]);
                 }
@@ -559,6 +559,11 @@ namespace MusicScore
                     {
                         note.Accidental = new Accidental(AccidentalValue.Natural);
                         currentAccidentals.Remove(d);
+                    }
+                    else
+                    {
+                        note.Accidental = accidentalForPitch;
+                        currentAccidentals[d] = accidentalForPitch.Value;
                     }
                 }
                 else if (accidentalForPitch != null)
