@@ -175,7 +175,7 @@ namespace MusicScore
 		public override string ToString()
 		{
 			var compact = new StringBuilder();
-			for (int i = 0; i < MeasureIndices.Length; i++) {
+			for (int i = 0; i < Math.Min(MeasureIndices.Length, measureStarts.Length); i++) {
 				compact.AppendLine(string.Format("Measure index: {0}, measure start: {1}, time: {2}", MeasureIndices[i], measureStarts[i], TimeSignatures[i].ToDisplayString()));
 			}
 			return compact.ToString();
