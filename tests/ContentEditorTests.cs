@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using MusicScore;
 using UnityEngine;
 using Xunit;
@@ -40,6 +41,26 @@ public class ContentEditorTests
         Assert.Equal(new[] { 0, 1 }, adjusted.measureIndexes);
         Assert.Equal(new[] { 1f, 3f }, adjusted.measureStartTimesInAudioSec);
         Assert.Null(ScoreDataAdjuster.AdjustMeasures(TabWithMeasures(2), null));
+    }
+
+    // Job: bars 2 and 3 removed in the tab editor (one after the other, as the editor does) take their notes
+    // with them; the note of bar 4 moves up two bars.
+    [Fact]
+    public void RemovedBarsTakeTheirNotesAndLaterNotesMoveUp()
+    {
+        var tab = TabWithMeasures(5);
+        foreach (int tick in new[] { 400, 800, 1200 })
+        {
+            tab.Insert(new TabEvent(tick, 96, new TabFrets()));
+        }
+
+        foreach (var measure in new[] { tab.TabMeasures[1], tab.TabMeasures[2] })
+        {
+            tab.Remove(measure);
+        }
+
+        Assert.Equal(new[] { 432 }, tab.TabEvents.Select(e => e.OnsetTick).ToArray());
+        Assert.Equal(new[] { 0, 384, 768 }, tab.TabMeasures.Select(m => m.MeasureStartTick).ToArray());
     }
 
     // The tab editor takes its instrument from the tab's MIDI program (MusicXML numbers from 1).

@@ -273,6 +273,7 @@ namespace MusicScore
         public void Remove(TabMeasure tabMeasure)
         {
             var tabMeasureDuration = tabMeasure.GetMeasureDurationInTicks(TicksPerQuarter);
+            TabEvents.RemoveAll(te => tabMeasure.DoesIncludeTick(te.OnsetTick, TicksPerQuarter));
             foreach (var tabEvent in TabEvents)
             {
                 if (tabMeasure.DoesIncludeTick(tabEvent.OnsetTick, TicksPerQuarter)) continue;
@@ -287,6 +288,7 @@ namespace MusicScore
                 }
             }
             TabMeasures.Remove(tabMeasure);
+            UpdateMeasureStartTicks();
         }
         public List<TabEvent> GetTabEventsInMeasureRange(IEnumerable<TabMeasure> tabMeasures)
         {
@@ -318,9 +320,11 @@ namespace MusicScore
             if (index < 0)
             {
                 TabMeasures.Add(newMeasure);
+                UpdateMeasureStartTicks();
                 return newMeasure;
             }
             TabMeasures.Insert(index, newMeasure);
+            UpdateMeasureStartTicks();
 
             var measureDurationInTicks = newMeasure.Time.GetMeasureDurationInTicks(TicksPerQuarter);
 
@@ -459,12 +463,12 @@ namespace MusicScore
             var tabMeasure = TabMeasures[measureIndex];
             var leftDuration = durationLeft;
             var measureDurationInTicks = tabMeasure.GetMeasureDurationInTicks(TicksPerQuarter);
-            var accumulatedDuration = tabMeasure.GetMeasureEndTick(TicksPerQuarter) - startTick;
+            var accumulatedDuration = Math.Min(durationLeft, tabMeasure.GetMeasureEndTick(TicksPerQuarter) - startTick);
             TabEvent newEvent = null;
             while (leftDuration > 0 && measureIndex < tabMeasuresCount)
             {
                 var createNew = false;
-                if (accumulatedDuration >= minimumDurationInTicks && accumulatedDuration >= measureDurationInTicks)
+                if (accumulatedDuration >= minimumDurationInTicks && (accumulatedDuration >= measureDurationInTicks || (newEvent == null && accumulatedDuration == leftDuration)))
                 {
                     newEvent = DuplicateToNewTimeAndDuration(tabEvent, startTick, accumulatedDuration);
                     leftDuration -= accumulatedDuration;
