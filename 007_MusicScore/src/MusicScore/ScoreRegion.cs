@@ -73,7 +73,7 @@ namespace MusicScore {
         }
 
         public override string ToString() {
-            return String.Format("Time range: {0}, notes: {1}", Time, Notes.Count);
+            return String.Format("Time range: {0}, notes: {1}", Time, Notes != null ? Notes.Count : 0);
         }
     }
 }
