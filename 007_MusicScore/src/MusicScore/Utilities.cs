@@ -14,10 +14,10 @@ namespace MusicScore
     {
         public static PitchClass Add(this PitchClass pitchClass, int value)
         {
-            // The C# remainder keeps the sign of the left operand, so a negative value whose
-            // magnitude exceeds the pitch class gives a negative result that is not a defined
-            // PitchClass. Example: adding 5 to 9 gives 14 % 12 = 2, but adding -11 to 3 gives -8.
-            return (PitchClass)(((int)pitchClass + value)%12);
+            // The C# remainder keeps the sign of the left operand, so 12 is added and the
+            // remainder taken again to wrap negative results into [0, 11].
+            // Example: adding 5 to 9 gives 14 % 12 = 2, and adding -11 to 3 gives 4.
+            return (PitchClass)(((((int)pitchClass + value)%12) + 12)%12);
         }
 
         /// <summary>
@@ -657,7 +657,7 @@ namespace MusicScore
                     durations.Add(tickDurationLeft);
                     tickDurationLeft = 0;
                 }
-                else if (tickDurationLeft > forwardStep)
+                else if (tickDurationLeft >= forwardStep)
                 {
                     durations.Add(forwardStep);
                     tickDurationLeft -= forwardStep;
