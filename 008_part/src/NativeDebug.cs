@@ -49,13 +49,16 @@ public sealed class NativeDebug : RefcountedInitializer<NativeDebug>
 		int skipLength = removeIndex >= 0 ? str.IndexOf("\n", removeIndex) + 1 : 0;
 		
 		// Encode substring to UTF-8 and write into output buffer
-		var len = Math.Min(outputSize-1, str.Length-skipLength);
-		// One extra byte holds the terminator; with outputSize 100, at most 99 characters plus a
+		byte[] encoded = Encoding.UTF8.GetBytes(str.Substring(skipLength));
+		var len = Math.Min(outputSize-1, encoded.Length);
+		while (len > 0 && len < encoded.Length && (encoded[len] & 0xC0) == 0x80)
+			len--;
+		// One extra byte holds the terminator; with outputSize 100, at most 99 bytes plus a
 		// zero are written.
 		byte[] bytes = new byte[len + 1];
-		// The character count is clamped to outputSize-1, but a non-ASCII character encodes to
-		// more than one byte, so the clamp counts characters, not bytes.
-		Encoding.UTF8.GetBytes(str, skipLength, len, bytes, 0);
+		// The byte count is clamped to outputSize-1, and a cut never splits a multi-byte
+		// character.
+		Array.Copy(encoded, bytes, len);
 		bytes[len] = 0; // Zero-Terminate
 
 		Marshal.Copy(bytes, 0, outputPtr, len+1);
