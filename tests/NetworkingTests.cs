@@ -72,6 +72,8 @@ public class NetworkingTests : IDisposable
         var got = Await(get.RequestJson<SongReply>());
         Assert.Equal("GET", got.Data.method);
         Assert.Equal("?q=a%20b&client=tests", got.Data.query);
+        var amp = new APIParameterBuilder().WithAPIParameter("q", "rock & roll").ToRequest("/search");
+        Assert.Equal("?q=rock%20%26%20roll&client=tests", Await(amp.RequestJson<SongReply>()).Data.query);
     }
 
     [Fact]

@@ -170,7 +170,7 @@ public class ApiRequest
 				{
 					Resource += "&";
 				}
-				Resource = Resource + Uri.EscapeUriString(parameter.Key) + "=" + Uri.EscapeUriString(parameter.Value.ToString());
+				Resource = Resource + Uri.EscapeDataString(parameter.Key) + "=" + Uri.EscapeDataString(parameter.Value.ToString());
 			}
 		}
 		// BaseUrl and Resource are joined with no separator added.

@@ -192,7 +192,7 @@ public class ApiRequest
         {
           Resource += "&";
         }
-        Resource += Uri.EscapeUriString(parameter.Key) + "=" + Uri.EscapeUriString(parameter.Value.ToString());
+        Resource += Uri.EscapeDataString(parameter.Key) + "=" + Uri.EscapeDataString(parameter.Value.ToString());
       }
     }
 

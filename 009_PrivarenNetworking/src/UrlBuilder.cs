@@ -90,8 +90,8 @@ namespace Privaren.Networking
 		{
 			return query + string.Format("{0}{1}={2}",
 				query.Length == 0 ? '?' : '&',
-				Uri.EscapeUriString(parameter.Key),
-				Uri.EscapeUriString(parameter.Value.ToString()));
+				Uri.EscapeDataString(parameter.Key),
+				Uri.EscapeDataString(parameter.Value.ToString()));
 		}
 	}
 }
