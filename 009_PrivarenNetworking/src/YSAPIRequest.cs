@@ -65,12 +65,10 @@ namespace Privaren.Networking
 			Uri = Method == HTTPMethod.Get ? urlBuilder.ToUriWithExtraParameters(upcomingPayload) : urlBuilder;
 			if (Method != HTTPMethod.Get)
 			{
-				// ReSharper disable once UnusedVariable
 				var dictionary = upcomingPayload.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
 
-				// Only the builder's own parameters are serialized into the body, so the extras
-				// are not part of it. With no parameters this serializes null and sends "null".
-				var json = JsonConvert.SerializeObject(parameters);
+				// The builder's own parameters and the extras are serialized together into the body.
+				var json = JsonConvert.SerializeObject(dictionary);
 				Data = System.Text.Encoding.UTF8.GetBytes(json);
 				// With null headers the Content-Type is not recorded, and Headers stays null,
 				// which the executor accepts.
