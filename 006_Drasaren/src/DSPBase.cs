@@ -26,6 +26,9 @@ internal class ContinuousResampler : IReadableBuffer
 
     public void Reset()
     {
+        // Frames are added onto the buffer, so samples left from before the reset are zeroed too.
+        outputBuffer.Clear();
+        outputBuffer.WriteZeros(outputBuffer.Capacity);
         outputBuffer.Clear();
     }
 
@@ -140,8 +143,12 @@ internal class OfflineResampler : IProcessor<float>
             acum += remaining;
         }
 
-        // Update previous item with last item
-        previous = input.Data[input.Offset + input.Count - 1];
+        // Update previous item with last consumed item
+        int lastConsumed = Math.Min(inputRead, inputMax) - 1;
+        if (lastConsumed >= input.Offset)
+        {
+            previous = input.Data[lastConsumed];
+        }
 
         outputBuffer.CommitWrite(outputWritten - output.Offset);
 
