@@ -18,8 +18,8 @@ public class AccumulatingLevelDisplayController : LevelDisplayBaseController
 
     protected override float CalculateDisplayedLevel()
     {
-        // Each step is 2% of Level, so counting from zero takes about 50 steps; Level 10 steps by
-        // 0.2.
+        // Each step is 2% of the larger of Level and DisplayedLevel, so counting from zero takes
+        // about 50 steps; Level 10 steps by 0.2.
         var increase = Mathf.Max(Level, DisplayedLevel) * IncreaseAmount;
 
         // Within one step, snap to Level to avoid overshooting.

@@ -60,7 +60,6 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>,
 	private List<string> sectionTitles;
 	private bool replayingSounds;
 	private Coroutine activeListenCoroutine;
-	private bool exerciseSkipped;
 	private bool sectionContainsHarmony;
 
 	private bool testExercise;
@@ -373,9 +372,6 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>,
 
 	public void Skip()
 	{
-		// Makes PlayOKAndGoToNextStep skip the success sound and text.
-		exerciseSkipped = true;
-
 		noteStatsBuffer.Clear();
 		// A skipped step is recorded with no note stats and as not successful, and the partial
 		// note stats are dropped.
@@ -974,7 +970,6 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>,
 		// Stops any listen, replay or success coroutine from the previous step so that it cannot
 		// call NextStep a second time.
 		StopAllCoroutines();
-		exerciseSkipped = false;
 		
 		currentStepIndex = stepIndex;
 		var state = chaseData.Steps[currentStepIndex];
@@ -1250,17 +1245,14 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>,
 
 	IEnumerator PlayOKAndGoToNextStep()
 	{
-		if(!exerciseSkipped)
-		{
-			AudioEngine.Instance.GetEffect(ChaseAudioEngineExtensions.ChaseSoundEffect.GenericSuccess)
-				.Play(AppSettings.SoundEffectVolume, false);
-			perfectText.transform.localScale = Vector3.one;
-			perfectText.SetActive(true);
-			perfectText.transform.DOScaleX(1.5f, 1);
-			perfectText.transform.DOScaleY(1.5f,1);
+		AudioEngine.Instance.GetEffect(ChaseAudioEngineExtensions.ChaseSoundEffect.GenericSuccess)
+			.Play(AppSettings.SoundEffectVolume, false);
+		perfectText.transform.localScale = Vector3.one;
+		perfectText.SetActive(true);
+		perfectText.transform.DOScaleX(1.5f, 1);
+		perfectText.transform.DOScaleY(1.5f,1);
 
-			yield return new WaitForSeconds(1f);
-		}
+		yield return new WaitForSeconds(1f);
 
 		TargetNotesLayoutSetup.HideAllNotes();
 		HarmonyNotesLayoutSetup.HideAllNotes();
@@ -1273,7 +1265,6 @@ public class ChaseVoiceNoteMenuPage : VoiceMinigame<ChaseVoiceNoteMenuPage>,
 		// next step begins.
 		yield return new WaitForSeconds(1.1f);
 
-		exerciseSkipped = false;
 		NextStep();
 	}
 }

@@ -467,7 +467,8 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 				UpdateScrollPosition(0f);
 			}
 		}
-		// Subscribes to evaluations only on the first play. The flag prevents duplicate handlers.
+		// Subscribes to evaluations on the first play after each Populate. The flag prevents
+		// duplicate handlers.
 		if (state == PlaybackController.PlaybackState.Playing && !subscribedToEvaluatedEvents)
 		{
 			SubscribeToEvaluatedEvents();

@@ -170,8 +170,8 @@ public class EarPuzzleNote : EarPuzzleComponent
     }
 
     /// <summary>
-    /// Stops every running drag, move and scale routine and snaps to the slot. State is left
-    /// unchanged, and ActiveSlot must be set.
+    /// Stops every running drag, move and scale routine, snaps to the slot and sets State back to
+    /// Idle. ActiveSlot must be set.
     /// </summary>
     public void Clear()
     {

@@ -51,8 +51,6 @@ public class LevelTestRunner
 
 	private bool rhythmExerciseStarted;
 
-	private bool replayingRhythm;
-
 	public void Initialize(OnboardingState state, Action finishCallback) {
 		onboardingState = state;
 		onFinished = finishCallback;
@@ -177,6 +175,10 @@ public class LevelTestRunner
 	}
 
 	public void PlayNextExercise() {
+		PlayNextExercise(true);
+	}
+
+	private void PlayNextExercise(bool recordLeadScore) {
 		// The third call ends the test. It stores the rhythm score, leaves gameplay and shows the
 		// evaluation page.
 		if(rhythmExerciseStarted) {
@@ -190,10 +192,9 @@ public class LevelTestRunner
 		}
 
 		// Stores the lead score before switching to rhythm.
-		if(leadExerciseStarted && !replayingRhythm) {
+		if(leadExerciseStarted && recordLeadScore) {
 			onboardingState.FinishLeadExercise();
 		}
-		replayingRhythm = false;
 
 		AnnotationDisplay.Show(leadExerciseStarted ? rhythmExerciseData.ExerciseData.Annotations : leadExerciseData.ExerciseData.Annotations);
 		SingletonBehaviour<MainGameplayController>.Instance.ExitMainGameplay().Subscribe(unit => {
@@ -275,12 +276,11 @@ public class LevelTestRunner
 		if (rhythmExerciseStarted)
 		{
 			rhythmExerciseStarted = false;
-			replayingRhythm = true;
 		}
 		else
 		{
 			leadExerciseStarted = false;
 		}
-		PlayNextExercise();
+		PlayNextExercise(false);
 	}
 }

@@ -189,9 +189,6 @@ public class LyricsLoader : MonoBehaviour
 
     private void ReadLyricsFromXML(ExerciseData exerciseData)
     {
-        LyricTimeRanges.Clear();
-        LyricPhrases.Clear();
-
         List<TimeRange> lyricTimes = new List<TimeRange>();
         List<string> lyricPhrase = new List<string>();
         List<VoiceLyrics.Syllabic> lyricWordSyllabics = new List<VoiceLyrics.Syllabic>();

@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Linq;
 using UnityEngine;
 /// <summary>
 /// Shows the end screen when any of three mini-game types raises its end event. It picks one
@@ -732,14 +731,15 @@ public class MiniGameEndMenu : MonoBehaviour
             EnableEmptyStars(true);
 
             MiniGameMain mgm = MiniGameMain.Instance;
-            if (mgm.listOfLicks.Any(lick => lick.stars == 0)) {
-                _amountOfStars = 0; // case 0 below hides the stars
-            } else {
-                for (int i = 0; i < mgm.listOfLicks.Count; i++)
-                    _amountOfStars += mgm.listOfLicks [i].stars;
-
-                _amountOfStars = (int)(_amountOfStars / (mgm.listOfLicks.Count * 1f));
+            for (int i = 0; i < mgm.listOfLicks.Count; i++) {
+                if (mgm.listOfLicks [i].stars == 0) {
+                    _amountOfStars = 0; // case 0 below hides the stars
+                    break;
+                }
+                _amountOfStars += mgm.listOfLicks [i].stars;
             }
+
+            _amountOfStars = (int)(_amountOfStars / (mgm.listOfLicks.Count * 1f));
 
             switch (_amountOfStars)
             {

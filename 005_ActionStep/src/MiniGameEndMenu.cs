@@ -1,6 +1,5 @@
 #region Using Statements
 using System.Collections;
-using System.Linq;
 
 using UnityEngine;
 
@@ -743,18 +742,18 @@ public class MiniGameEndMenu : MonoBehaviour
         {
             EnableEmptyStars(true);
             MiniGameMain mm = MiniGameMain.Instance;
-            // Any lick with zero stars makes the whole result 0 (case 0 below hides the stars).
-            if (mm.ListOfLicks.Any(lick => lick.stars == 0))
+            for (int i = 0; i < mm.ListOfLicks.Count; i++)
             {
-                amount = 0;
+                // Any lick with zero stars makes the whole result 0 (case 0 below hides the stars).
+                if (mm.ListOfLicks[i].stars == 0)
+                {
+                    amount = 0;
+                    break;
+                }
+                amount += mm.ListOfLicks[i].stars;
             }
-            else
-            {
-                for (int i = 0; i < mm.ListOfLicks.Count; i++)
-                    amount += mm.ListOfLicks[i].stars;
-                // Truncating average over all licks: stars 3, 3, 2 give 8 / 3 = 2.67, so 2.
-                amount = (int)(amount / (mm.ListOfLicks.Count * 1.0f));
-            }
+            // Truncating average over all licks: stars 3, 3, 2 give 8 / 3 = 2.67, so 2.
+            amount = (int)(amount / (mm.ListOfLicks.Count * 1.0f));
 
             switch (amount)
             {

@@ -309,7 +309,6 @@ public class NotationGraphic : MonoBehaviour, IColorSettable
     /// </summary>
     public void SetToDefaultColor()
     {
-        targetColor = defaultColor;
         if( colorFadingEnabled )
         {
             // Reuses whatever speed the previous fade set.

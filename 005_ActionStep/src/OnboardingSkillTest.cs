@@ -23,8 +23,6 @@ public class OnboardingSkillTest
 
     private bool rhythmStarted;
 
-    private bool replayingRhythm;
-
     private OnboardingState state;
 
     private System.Action onFinished;
@@ -235,6 +233,11 @@ public class OnboardingSkillTest
     /// </summary>
     public void PlayNextSong()
     {
+        PlayNextSong(true);
+    }
+
+    private void PlayNextSong(bool recordLeadScore)
+    {
         if (rhythmStarted)
         {
             // The score is read from the overlay's evaluation calculator, so it must be recorded
@@ -247,11 +250,10 @@ public class OnboardingSkillTest
         }
         else
         {
-            if (leadStarted && !replayingRhythm)
+            if (leadStarted && recordLeadScore)
             {
                 state.FinishLeadExercise();
             }
-            replayingRhythm = false;
             SingletonBehaviour<MainGameplayController>.Instance.ExitMainGameplay(null);
             // Unity runs the coroutine up to its first yield inside StartCoroutine, so it still
             // sees the old leadStarted and shows step 1 for lead and 2 for rhythm. Flip the flag
@@ -335,13 +337,12 @@ public class OnboardingSkillTest
             if (flag2)
             {
                 rhythmStarted = false;
-                replayingRhythm = true;
             }
             else
             {
                 leadStarted = false;
             }
-            PlayNextSong();
+            PlayNextSong(false);
         }
     }
 

@@ -49,12 +49,12 @@ public class RoundToggle<T> : MonoBehaviour, IPointerDownHandler, IPointerUpHand
             // Refresh runs even when the value is unchanged. Turning a radio button on turns its
             // siblings off, and setting them to false does not recurse further.
             toggled = value;
+            if (!this.initialized)
+            {
+                this.Initialize();
+            }
             if (this.toggled && this.radioButton)
             {
-                if (!this.initialized)
-                {
-                    this.Initialize();
-                }
                 for (int i = 0; i < radioButtons.Length; i++)
                 {
                     if (radioButtons[i] != this)
@@ -75,7 +75,7 @@ public class RoundToggle<T> : MonoBehaviour, IPointerDownHandler, IPointerUpHand
 
     private void Awake()
     {
-        // Refresh may already have initialized the toggle if Toggled was set before Awake.
+        // The Toggled setter may already have initialized the toggle if it ran before Awake.
         if (!this.initialized)
         {
             this.Initialize();
@@ -198,11 +198,6 @@ public class RoundToggle<T> : MonoBehaviour, IPointerDownHandler, IPointerUpHand
 
     void Refresh()
     {
-        if (!this.initialized)
-        {
-            this.Initialize();
-        }
-
         if (this.Toggled)
         {
             this.targetCircleColor = this.toggledColor;

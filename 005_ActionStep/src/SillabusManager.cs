@@ -110,11 +110,11 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 
 	private void OnGetSillabusFinished(ApiResponse response)
 	{
+		// The loading flag is cleared whatever the outcome, so after a failure later AssertLoaded
+		// calls can issue a new request.
+		_loading = false;
 		if (!response.IsSuccess)
 		{
-			// After a failure the loading flag is cleared, so later AssertLoaded calls can
-			// issue a new request.
-			_loading = false;
 			if (SillabusManager.OnSillabusLoadFinished != null)
 			{
 				SillabusManager.OnSillabusLoadFinished(false);
@@ -139,7 +139,6 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 				UnityEngine.Debug.LogError("Invalid syllabus songs list from the server");
 				// When songs are missing, the method reports failure and returns,
 				// and the loaded flag stays false.
-				_loading = false;
 				if (SillabusManager.OnSillabusLoadFinished != null)
 				{
 					SillabusManager.OnSillabusLoadFinished(false);
@@ -151,7 +150,6 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 		catch (System.Exception ex)
 		{
 			UnityEngine.Debug.LogError(ex.ToString());
-			_loading = false;
 			if (SillabusManager.OnSillabusLoadFinished != null)
 			{
 				SillabusManager.OnSillabusLoadFinished(false);
@@ -162,7 +160,6 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 		// loaded.
 		_sillabus.LoadProgress(SingletonBehaviour<ProfileManager>.Instance.Current);
 		_loaded = true;
-		_loading = false;
 		if (SillabusManager.OnSillabusLoadFinished != null)
 		{
 			SillabusManager.OnSillabusLoadFinished(true);

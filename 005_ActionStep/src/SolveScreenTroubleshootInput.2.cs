@@ -31,8 +31,8 @@ public class SolveScreenTroubleshootInput : MonoBehaviour
     public CanvasGroup label;
     
     /// <summary>
-    /// Starts at the enum's zero value. The first redraw in Update happens only once the menu holds
-    /// a different type.
+    /// Taken from the menu in Start, where the canvas is first built; Update rebuilds it only when
+    /// the menu's type changes.
     /// </summary>
     private InstrumentType instrumentType;
     private Instrument instrument;

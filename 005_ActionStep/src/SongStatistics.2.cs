@@ -172,13 +172,12 @@ public class SongStatistics : MonoBehaviour
                 history.Add(runningScore);
 
                 runningScore = records[i].Score;
-                currentPart = records[i].SongPartIndex;
             }
             else
             {
                 runningScore += records[i].Score;
-                currentPart = records[i].SongPartIndex;
             }
+            currentPart = records[i].SongPartIndex;
         }
 
         history.Add(runningScore);

@@ -162,7 +162,6 @@ public class TabBlocks : MonoBehaviour
 	}
 	private void Initialize(ExerciseSong songToInitialize, TempoTrack tempoTrack)
 	{
-		this.ClearAllCurrentlyShownEvents();
 		// The time-to-X mapping must exist before the ball trajectory and chord labels are built,
 		// since both convert event times to X.
 		this.timeToPositionMapper.CreateMappingFromExerciseSong(songToInitialize);

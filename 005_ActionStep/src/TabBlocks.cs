@@ -333,18 +333,15 @@ public class TabBlocks : MGPMBlocks {
 		int minStringIndex = ee.GetFirstActiveStringIndex() ?? 5;
 		float z;
 		bool displaysAsChord = ee.ShouldDisplayAsChord();
+		// Mirrored mode reads strings from the other end. With six strings, index 1 becomes 4.
+		MirrorForLeftHand(ref maxStringIndex, ref minStringIndex);
 		if(displaysAsChord) {
 			float blockPositionOnStrings;
 			float chordBlockZ;
-			MirrorForLeftHand(ref maxStringIndex, ref minStringIndex);
 			GetBlockPositionOnStrings(maxStringIndex, minStringIndex, out blockPositionOnStrings, out chordBlockZ);
 			z = chordBlockZ;
 		} else {
-			// Mirrored mode reads strings from the other end. With six strings, index 1 becomes 4.
-			if(!PrivarenSettings.leftHandMode)
-				z = gtrStringsRef.GetGuitarStringObjects()[minStringIndex].transform.localPosition.z;
-			else
-				z = gtrStringsRef.GetGuitarStringObjects()[InstrumentEx.GetStringCount(ProfileManager.CurrentInstrument) - 1 - minStringIndex].transform.localPosition.z;
+			z = gtrStringsRef.GetGuitarStringObjects()[minStringIndex].transform.localPosition.z;
 		}
 
 		TimeSpan start;

@@ -262,7 +262,8 @@ public static class VoiceOverPlayer
         // The first check happens one frame after Play was called.
         yield return null;
 
-        // The clip is looked up once, so removing it from the cache later does not end the loop.
+        // The clip is looked up once, so removing a playing clip from the cache later does not end
+        // the loop.
         var clip = GetLoadedClip(key);
         // The loop ends whenever IsPlaying turns false, so onComplete also runs after Stop, not
         // only at the natural end; a paused clip is waited for until it is resumed or unloaded.

@@ -276,8 +276,6 @@ namespace MusicScore
             TabEvents.RemoveAll(te => tabMeasure.DoesIncludeTick(te.OnsetTick, TicksPerQuarter));
             foreach (var tabEvent in TabEvents)
             {
-                if (tabMeasure.DoesIncludeTick(tabEvent.OnsetTick, TicksPerQuarter)) continue;
-
                 if (tabEvent.OnsetTick < tabMeasure.MeasureStartTick && tabEvent.EndTick >= tabMeasure.MeasureStartTick)
                 {
                     tabEvent.ShortenFromEnd(tabMeasure.MeasureStartTick);

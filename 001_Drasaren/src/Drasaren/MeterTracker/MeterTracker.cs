@@ -350,7 +350,6 @@ namespace Drasaren.MeterTracker
             finalPeriodEstimates = null;
             finalPhaseEstimates = null;
             isBackwardEstimate = null;
-            for (int n = 0; n < fftSize; n++) fftBuffer[n] = 0;
         }
 
         public float[] ExtractStabilizedHalfBeatTimes(float[] audio, Onsets.Result onsets, MeterTracker.PriorData prior, float theoreticPeriodError, float muliplierTempoTheoreticActual, float phaseErrorMuliplier, bool collectReliabilityInfo = false)
