@@ -93,7 +93,7 @@ public class AnalysisTests : IDisposable
 
     static IEnumerable<float> Intervals(IList<float> times) => times.Skip(1).Select((t, i) => t - times[i]);
 
-    // Job 5 and its rule: the meter tracker finds the beat period of an onset envelope (150 BPM,
+    // The meter tracker finds the beat period of an onset envelope (150 BPM,
     // away from its prior of 0.55 s) and halves it into half-beats.
     [Fact]
     public void MeterTrackerFindsTheBeatPeriodOfAPulseTrain()
@@ -108,7 +108,7 @@ public class AnalysisTests : IDisposable
         Assert.InRange(halfBeats.Last(), 29f, 30f);
     }
 
-    // Job 6: measures, time signature and tempo guessed from the envelope and the note positions.
+    // Measures, time signature and tempo guessed from the envelope and the note positions.
     [Fact]
     public void MeasureAlignmentGuessesMeterAndTempo()
     {
@@ -124,7 +124,7 @@ public class AnalysisTests : IDisposable
                        0.5f * measures.TimeSignature.Numerator - 0.05f, 0.5f * measures.TimeSignature.Numerator + 0.05f);
     }
 
-    // Job 8: the repeats of a score are found from its chroma: the verse (measures 0-3) comes back at
+    // The repeats of a score are found from its chroma: the verse (measures 0-3) comes back at
     // measure 8.
     [Fact]
     public void StructureAnalysisFindsTheRepeatedVerse()
@@ -142,7 +142,7 @@ public class AnalysisTests : IDisposable
         Assert.Null(ScoreStructureAnalyzer.FindRepeatingParts(ScoreOf(VerseMeasures)));
     }
 
-    // Job 10: every string and fret that sounds a note, then the cheapest way through a melody.
+    // Every string and fret that sounds a note, then the cheapest way through a melody.
     [Fact]
     public void FretSelectionFindsPositionsAndTheSmoothestPath()
     {
@@ -172,7 +172,7 @@ public class AnalysisTests : IDisposable
         Assert.Equal(new[] { (0, 3), (0, 5) }, path.Select(p => (p.StringIndex, p.Fret)));
     }
 
-    // Job 1: chord estimates stored as JSON read back into the estimator's chords.
+    // Chord estimates stored as JSON read back into the estimator's chords.
     [Fact]
     public void ChordEstimatesReadBackFromJson()
     {
@@ -196,7 +196,7 @@ public class AnalysisTests : IDisposable
         Assert.Throws<Newtonsoft.Json.JsonSerializationException>(() => Newtonsoft.Json.JsonConvert.DeserializeObject<ChordEstimatesJson.ChordEstimate>(json));
     }
 
-    // Job 1 on the stand-in: the processor frames audio for the estimator, which finds no chord in it;
+    // On the stand-in: the processor frames audio for the estimator, which finds no chord in it;
     // a frame of another size is refused.
     [Fact]
     public void ChordEstimatorTakesWholeFramesOnly()
@@ -214,7 +214,7 @@ public class AnalysisTests : IDisposable
         }
     }
 
-    // Job 2: the chroma of a frame of audio peaks at its pitch class (A4, 440 Hz).
+    // The chroma of a frame of audio peaks at its pitch class (A4, 440 Hz).
     [Fact]
     public void ChromaOfAToneIsItsPitchClass()
     {
@@ -226,7 +226,7 @@ public class AnalysisTests : IDisposable
         Assert.Equal((int)PitchClass.A, Enumerable.Range(0, Chroma.Count).OrderByDescending(i => chroma[i]).First());
     }
 
-    // Job 2 and its rule: a chroma series averaged over a period; the period's end is a length from its start.
+    // A chroma series averaged over a period; the period's end is a length from its start.
     [Fact]
     public void ChromaAveragedOverAPeriod()
     {
@@ -251,7 +251,7 @@ public class AnalysisTests : IDisposable
 
     static PitchClass PitchClassOf(string step) => (PitchClass)Enum.Parse(typeof(PitchClass), step);
 
-    // Job 7 and its rule: a score is aligned with audio features made from the same score, played
+    // A score is aligned with audio features made from the same score, played
     // from 1 s on: each measure is found 2 s (four beats at 120 BPM) after the previous one, and the
     // audio after the score gets a filler measure (-1).
     [Fact]
@@ -278,7 +278,7 @@ public class AnalysisTests : IDisposable
         Assert.True(alignment.alignmentConfidences.Take(16).All(c => c > 0));
     }
 
-    // Job 4 on the stand-in: the processor frames audio for the onset envelope, made at the meter
+    // On the stand-in: the processor frames audio for the onset envelope, made at the meter
     // tracker's rate (two values a hop), with no onset in it; a frame of another size is refused.
     [Fact]
     public void OnsetEnvelopeIsMadeFrameByFrame()
@@ -302,7 +302,7 @@ public class AnalysisTests : IDisposable
         }
     }
 
-    // Job 12: the analysis test scenes' behaviours run as components through frames, with their text
+    // The analysis test scenes' behaviours run as components through frames, with their text
     // slots unwired, as a scene without its art has them.
     [Fact]
     public void AnalysisTestSceneBehavioursRun()
@@ -319,7 +319,7 @@ public class AnalysisTests : IDisposable
         Assert.Same(alignment, scene.GetComponent<AlignmentAndStructureOptimization>());
         Assert.Null(meter.infoGuiTextReference);
     }
-    // Job 3: audio reduced to the peak of each frame, and the loudest frame of a time range read back.
+    // Audio reduced to the peak of each frame, and the loudest frame of a time range read back.
     [Fact]
     public void RoughWaveformKeepsThePeakOfEachFrame()
     {
@@ -337,7 +337,7 @@ public class AnalysisTests : IDisposable
         Assert.Equal(0f, waveform.GetApproximateWaveformAmplitudeAtTime(TimeSpan.FromSeconds(5), TimeSpan.FromSeconds(6)));
     }
 
-    // Job 2 through the processor: a second of A4 framed into chroma frames, each peaking at A.
+    // Through the processor: a second of A4 framed into chroma frames, each peaking at A.
     [Fact]
     public void ChromaProcessorFramesAudio()
     {
@@ -370,7 +370,7 @@ public class AnalysisTests : IDisposable
         return path;
     }
 
-    // Job 11: stored playback spectra are streamed: the chunks for a time and the threshold after it
+    // Stored playback spectra are streamed: the chunks for a time and the threshold after it
     // are loaded in the background, then frames are read from them; others are not there yet.
     [Fact]
     public void SpectrumPreloaderStreamsStoredFrames()
@@ -429,7 +429,7 @@ public class AnalysisTests : IDisposable
     static float PianoDifficulty(Score score) =>
         ExerciseDifficulty.GetExerciseDifficulty(ExerciseLoader.ScoreToExerciseEvents(new ExerciseLoader.Args(score, null, 0, Instrument.Piano, StrummingDisplayMode.Off)));
 
-    // Job 9 and its rule: difficulty grows with faster, denser exercises.
+    // Difficulty grows with faster, denser exercises.
     [Fact]
     public void DifficultyGrowsWithFasterDenserExercises()
     {
@@ -484,7 +484,7 @@ public class AnalysisTests : IDisposable
         return PrivarenMusicXmlParser.LoadMusicXml(Encoding.UTF8.GetBytes(xml.ToString()));
     }
 
-    // Job 9 on the guitar's feature extractor: a fast walk with wide shifts is harder than a slow
+    // On the guitar's feature extractor: a fast walk with wide shifts is harder than a slow
     // one in first position.
     [Fact]
     public void GuitarDifficultyGrowsWithFasterWiderPlaying()

@@ -84,7 +84,7 @@ public class AudioTests : IDisposable
         }
     }
 
-    // Job 1: windows, interpolation and the small vector helpers.
+    // Windows, interpolation and the small vector helpers.
     [Fact]
     public void VectorHelpersFollowTheirFormulas()
     {
@@ -107,7 +107,7 @@ public class AudioTests : IDisposable
         Assert.Equal(4f, VectorAPI.GeometricMean(new float[] { 1, 4, 16 }), 4);
     }
 
-    // Job 2: the engine is made once, starts on the stand-in's silent devices (by default, from settings, with
+    // The engine is made once, starts on the stand-in's silent devices (by default, from settings, with
     // a chosen input), stops, pauses and resumes, and feeds its consumers.
     [Fact]
     public void AudioEngineStartsStopsAndReportsItsDevices()
@@ -157,7 +157,7 @@ public class AudioTests : IDisposable
         Assert.Throws<Exception>(() => engine.Start("Input 1"));
     }
 
-    // Job 3: the microphone signal reaches the sinks (on the feeder's own thread, as by default), stamped
+    // The microphone signal reaches the sinks (on the feeder's own thread, as by default), stamped
     // in order, while recording is requested.
     [Fact]
     public void MicSignalFeederHandsTheSilentInputToItsSinks()
@@ -184,7 +184,7 @@ public class AudioTests : IDisposable
         }
     }
 
-    // Job 4: time stretching by 2 keeps the frequency and doubles the length (per channel with pitch correction).
+    // Time stretching by 2 keeps the frequency and doubles the length (per channel with pitch correction).
     [Theory, InlineData(false), InlineData(true)]
     public void PitchShifterStretchesASineToTwiceItsLengthAtTheSamePitch(bool pitchCorrection)
     {
@@ -212,7 +212,7 @@ public class AudioTests : IDisposable
         Assert.InRange(middle.Max(), 0.3f, 0.7f);
     }
 
-    // Job 4: resampling by 2 before the stretch raises the pitch an octave and keeps the length.
+    // Resampling by 2 before the stretch raises the pitch an octave and keeps the length.
     [Fact]
     public void PitchShifterRaisesASineByAnOctave()
     {
@@ -236,7 +236,7 @@ public class AudioTests : IDisposable
         Assert.InRange(Frequency(middle, 0, middle.Length, rate), 870, 890);
     }
 
-    // Job 4: a file plays through the time-stretching source; the playhead moves and the file is read.
+    // A file plays through the time-stretching source; the playhead moves and the file is read.
     [Fact]
     public void TimeStretchingFilePlaybackSourcePlaysAFile()
     {
@@ -261,7 +261,7 @@ public class AudioTests : IDisposable
         }
     }
 
-    // Job 4: after an output underrun the stretcher queues its silence and adds no source audio past
+    // After an output underrun the stretcher queues its silence and adds no source audio past
     // the queue's room, so none of what it reads is lost.
     [Fact]
     public void TimeStretchingOutputProducerLosesNoAudioAfterAnUnderrun()
@@ -282,7 +282,7 @@ public class AudioTests : IDisposable
         }
     }
 
-    // Job 4: a ring buffer hands back what was written, in order, across the wrap; a mixdown adds its
+    // A ring buffer hands back what was written, in order, across the wrap; a mixdown adds its
     // writers and gives out only what every writer has written, and nothing from before a clear (nor does
     // the overlap-add output after a reset); the resampler keeps interpolating a ramp when its ring wraps.
     [Fact]
@@ -327,7 +327,7 @@ public class AudioTests : IDisposable
         Assert.Equal(new float[] { 3.5f, 4, 4.5f, 5 }, output);
     }
 
-    // Job 5: the fake source's playhead runs at its speed, wraps at the loop end, and is extrapolated.
+    // The fake source's playhead runs at its speed, wraps at the loop end, and is extrapolated.
     [Fact]
     public void PlaybackPositionIsExtrapolatedAtThePlaybackSpeed()
     {
@@ -361,7 +361,7 @@ public class AudioTests : IDisposable
         }
     }
 
-    // Job 5: the beat timer counts beats from the DSP clock at its tempo, around its loop.
+    // The beat timer counts beats from the DSP clock at its tempo, around its loop.
     [Fact]
     public void AudioBeatTimerCountsBeatsAtItsTempo()
     {
@@ -377,7 +377,7 @@ public class AudioTests : IDisposable
         Assert.Equal(0.5, timer.BeatsToSeconds(1));
     }
 
-    // Job 6: a clip decoded from WAV bytes plays while the output runs; clip ids map to encoded files.
+    // A clip decoded from WAV bytes plays while the output runs; clip ids map to encoded files.
     [Fact]
     public void NativeAudioClipPlaysAWav()
     {
@@ -407,7 +407,7 @@ public class AudioTests : IDisposable
         Assert.Equal(Path.Combine(Application.streamingAssetsPath, "EncodedAudio", "ui/click.ogg"), clips.LoadPathFromId("click"));
     }
 
-    // Job 7: instruments get their sound fonts, voices their range, and the player synth loads.
+    // Instruments get their sound fonts, voices their range, and the player synth loads.
     [Fact]
     public void SynthsAreMadeForInstrumentsAndPlay()
     {
@@ -434,7 +434,7 @@ public class AudioTests : IDisposable
         }
     }
 
-    // Job 7: the note player schedules each note once, a short look-ahead before the playhead reaches it.
+    // The note player schedules each note once, a short look-ahead before the playhead reaches it.
     [Fact]
     public void NotePlayerSchedulesNotesAhead()
     {
@@ -454,7 +454,7 @@ public class AudioTests : IDisposable
         Assert.Equal(new[] { 60, 62 }, played);
     }
 
-    // Job 8: effects follow the instrument; the reverb keeps its preset until guitar effects replace it.
+    // Effects follow the instrument; the reverb keeps its preset until guitar effects replace it.
     [Fact]
     public void AudioEffectsFollowTheInstrument()
     {
@@ -476,7 +476,7 @@ public class AudioTests : IDisposable
         Assert.Equal(Instrument.None, AudioEffectsManager.EffectsInitializedForInstrumentType);
     }
 
-    // Job 9: metering the silent input reads zero, never clips, and no feedback is detected.
+    // Metering the silent input reads zero, never clips, and no feedback is detected.
     [Fact]
     public void MeteringOfSilenceReadsZeroAndDetectsNothing()
     {
@@ -505,7 +505,7 @@ public class AudioTests : IDisposable
         }
     }
 
-    // Job 10: the sweep's impulse response peaks at the delay of the recording.
+    // The sweep's impulse response peaks at the delay of the recording.
     [Fact]
     public void SineSweepFindsTheDelayOfARecording()
     {
@@ -520,7 +520,7 @@ public class AudioTests : IDisposable
         Assert.InRange(found, delay - 2, delay);
     }
 
-    // Issue 10, job 5: the crosstalk aligner stores playback in its ring and, for each microphone frame, takes the
+    // The crosstalk aligner stores playback in its ring and, for each microphone frame, takes the
     // playback heard then (the mic time less the round-trip latency) as the play frame's spectrum.
     [Fact]
     public void CrosstalkAlignerReadsThePlaybackHeardAtTheMicTime()
@@ -557,7 +557,7 @@ public class AudioTests : IDisposable
         aligner.Dispose();
     }
 
-    // Job 10: a stored measurement for the current devices becomes the round-trip latency.
+    // A stored measurement for the current devices becomes the round-trip latency.
     [Fact]
     public void StoredLatencyMeasurementBecomesTheRoundTripLatency()
     {
@@ -570,7 +570,7 @@ public class AudioTests : IDisposable
         Assert.False(LatencyMeasurement.ShouldMeasure()); // only Android measures
     }
 
-    // Rule of job 10: round-trip estimates heard in the microphone are kept as a moving median; an estimate
+    // Round-trip estimates heard in the microphone are kept as a moving median; an estimate
     // of too low a correlation counts as silence and falls back to the measured (non-adapting) latency.
     [Fact]
     public void LatencyEstimatesAreKeptAsAMovingMedian()
@@ -590,7 +590,7 @@ public class AudioTests : IDisposable
         LatencyManager.ResetEstimation();
     }
 
-    // Job 11: the MIDI input feeder drains the native queue each tick; with no devices nothing arrives.
+    // The MIDI input feeder drains the native queue each tick; with no devices nothing arrives.
     [Fact]
     public void MidiInputFeederReceivesNothingWithoutDevices()
     {
@@ -607,7 +607,7 @@ public class AudioTests : IDisposable
         Assert.Null(MidiInputFeeder.Instance);
     }
 
-    // Job 12: the platform audio manager registers itself, lists the device's own ports (the output reports its
+    // The platform audio manager registers itself, lists the device's own ports (the output reports its
     // speaker at half volume), and the latency check reads its state; decoding through Android fails here.
     [Fact]
     public void PlatformAudioManagerRegistersAndReportsTheBuiltInPorts()

@@ -24,7 +24,7 @@ public class EvaluationTests
         return results;
     }
 
-    // Job 4: a percussion hit from MIDI inside the timing window counts, with its timing.
+    // A percussion hit from MIDI inside the timing window counts, with its timing.
     [Fact]
     public void PercussionHitInWindowCountsWithItsTiming()
     {
@@ -99,7 +99,7 @@ public class EvaluationTests
         return evaluator;
     }
 
-    // Job 3: a note sung inside the intonation funnel for the note's length scores.
+    // A note sung inside the intonation funnel for the note's length scores.
     [Fact]
     public void SungNoteInsideTheFunnelScores()
     {
@@ -117,7 +117,7 @@ public class EvaluationTests
         Assert.Equal(ExEventRejectReason.tonality, sung.exEventRejectReason);
     }
 
-    // Job 6: the microphone clips when frames slammed against full scale come back 0.5 to 5 s
+    // The microphone clips when frames slammed against full scale come back 0.5 to 5 s
     // apart; a single clipped frame after a long quiet is not yet clipping.
     [Fact]
     public void ClippingIsTheRepeatedPatternOfClippedFrames()
@@ -138,7 +138,7 @@ public class EvaluationTests
         Assert.False(checker.MicInputIsClipping);
     }
 
-    // Job 6: a string's pitch offset is where the onsets' salience peaks gather, away from the
+    // A string's pitch offset is where the onsets' salience peaks gather, away from the
     // expected centre; fewer than three onsets are no evidence.
     [Fact]
     public void OffsetLocatorFindsWhereTheOnsetsPeak()
@@ -165,7 +165,7 @@ public class EvaluationTests
         public void CalibrationFinished() => Calls.Add("finished");
     }
 
-    // Jobs 2 and 10: the piano calibration waits for each key from MIDI; a single note is right
+    // The piano calibration waits for each key from MIDI; a single note is right
     // when its key comes, a wrong key is shown with its distance, and the run ends when every key
     // was played.
     [Fact]
@@ -185,7 +185,7 @@ public class EvaluationTests
         Assert.Equal(new[] { "right 60", "wrong 62", "unmark 62", "right 64", "finished" }, client.Calls);
     }
 
-    // Job 7: a three-string shape (a note and two notes two frets higher on the next strings) is
+    // A three-string shape (a note and two notes two frets higher on the next strings) is
     // fingered index, middle, little finger; a fingering already set is left alone.
     [Fact]
     public void ChordShapeGetsItsFingers()
@@ -213,7 +213,7 @@ public class EvaluationTests
         return exercise;
     }
 
-    // Job 8: the preprocessing pipeline passes each event through its steps in order: an unnamed
+    // The preprocessing pipeline passes each event through its steps in order: an unnamed
     // chord with the same frets as the named one before it takes its name, and an event with no
     // fretted string (not a meta event) is dropped.
     [Fact]
@@ -234,7 +234,7 @@ public class EvaluationTests
         Assert.Equal(new[] { "Am", "Am" }, output.Select(e => e.Name));
     }
 
-    // Job 8: a TAB score (120 bpm, section "Intro") turned into exercise events by the loader: the A minor
+    // A TAB score (120 bpm, section "Intro") turned into exercise events by the loader: the A minor
     // chord symbol names the chord, a chord and a note follow each other in time, the rest gives no event,
     // and the chord's fretted strings are fingered.
     const string ScoreForExercise = TestScores.TabMeasureHead + @"      <direction><direction-type><rehearsal>Intro</rehearsal></direction-type></direction>
@@ -277,7 +277,7 @@ public class EvaluationTests
         Assert.Equal(2, exercise.PartsInfo.Single().EventCount);
     }
 
-    // Job 8: a Guitar Pro track (120 bpm, standard tuning) loaded into the evaluator: a two-string chord
+    // A Guitar Pro track (120 bpm, standard tuning) loaded into the evaluator: a two-string chord
     // and a note, the rest between them gives no event, and the chord that repeats the named chord's frets
     // takes its name; each event is timed by the grid.
     static PhoneGuitarTab.Tablature.GuitarPro.Beat GpBeat(PhoneGuitarTab.Tablature.GuitarPro.Duration duration, string chordName, params (int stringIndex, int fret)[] notes)
@@ -318,7 +318,7 @@ public class EvaluationTests
         Assert.Equal(new sbyte[] { -1, -1, -1, -1, 3, -1 }, events[2].Frets.ToArray());
     }
 
-    // Job 8: a chord chart (A minor on beats 1-2, E on beats 3-4 of the score's measure) becomes one chord
+    // A chord chart (A minor on beats 1-2, E on beats 3-4 of the score's measure) becomes one chord
     // event a beat, half a beat long and chained in order, and one region a chord named by its shape.
     [Fact]
     public void ChordChartIsTurnedIntoExerciseEvents()
@@ -346,7 +346,7 @@ public class EvaluationTests
         Assert.Equal(new[] { "Am", "E" }, exercise.ReadOnlyEvents.Where((e, i) => i % 2 == 0).Select(e => e.Name));
     }
 
-    // Job 1: a bend of two semitones on the G string (fret 7, MIDI 62), played as frames whose
+    // A bend of two semitones on the G string (fret 7, MIDI 62), played as frames whose
     // salience peak starts at the note and moves up by `reachedSemitones` (7 bins a semitone).
     static (List<EventSuccessAndTiming> results, EvaluatorEvent bend) PlayBend(float reachedSemitones)
     {
@@ -414,7 +414,7 @@ public class EvaluationTests
         public void HandleEventEvaluated(EventSuccessAndTiming result) => Evaluated.Add(result);
     }
 
-    // Job 10: the voice runner sets up one note to sing and hands its evaluation to the client;
+    // The voice runner sets up one note to sing and hands its evaluation to the client;
     // while paused nothing is evaluated. (The pitch tracker of the native stand-in hears no pitch,
     // so the note, C4, is not met: the lowest bin is far outside the funnel.)
     [Fact]
@@ -444,7 +444,7 @@ public class EvaluationTests
         Assert.Equal(60, result.Event.Frets[0] + Instrument.Voice.GetStandardOpenStringNotes()[0]);
     }
 
-    // Job 9: in a strumming region the strums are judged together: a wrong strum followed by the
+    // In a strumming region the strums are judged together: a wrong strum followed by the
     // right one is carried by it, since the region takes the best chroma of its strums so far.
     [Fact]
     public void StrummingRegionIsCarriedByTheMatchingStrum()
@@ -498,7 +498,7 @@ public class EvaluationTests
         public void UpdateStringLevels(EvaluatedStringLevels levels, bool correctTotal) => TotalsShown.Add(levels.TotalLevel);
     }
 
-    // Job 10: a mini game's chord succeeds when every string of it sounds (as strongly as the
+    // A mini game's chord succeeds when every string of it sounds (as strongly as the
     // frame's strongest note); with a string missing its levels are shown instead.
     [Fact]
     public void MiniGameChordSucceedsWhenEveryStringSounds()

@@ -48,7 +48,7 @@ public class MusicScoreTests
 
     static readonly List<(int, int, int)> TabNotes = new List<(int, int, int)> { (4, 0, 45), (4, 3, 48), (3, 2, 52) };
 
-    // Job 1: MusicXML text into a Score with tuning, tempo, rehearsal mark, harmony and tab notes.
+    // MusicXML text into a Score with tuning, tempo, rehearsal mark, harmony and tab notes.
     [Fact]
     public void MusicXmlIsReadIntoScore()
     {
@@ -63,7 +63,7 @@ public class MusicScoreTests
         Assert.Equal(new[] { 0, 2, 4 }, measure.Notes.Select(n => n.OnsetTick).ToArray());
     }
 
-    // Job 2: the same document zipped as .mxl is unpacked and read; a score packs itself as .mxl.
+    // The same document zipped as .mxl is unpacked and read; a score packs itself as .mxl.
     [Fact]
     public void MxlIsUnpackedAndPacked()
     {
@@ -75,7 +75,7 @@ public class MusicScoreTests
         Assert.Equal(TabNotes, NotesOf(PrivarenMusicXmlParser.LoadMusicXml(MusicScore.Utilities.ExtractMusicXmlFromCompressedMxl(score.GetFileData()))));
     }
 
-    // Job 3: a score writes itself back as MusicXML that reads into the same notes.
+    // A score writes itself back as MusicXML that reads into the same notes.
     [Fact]
     public void ScoreWritesMusicXmlThatReadsBack()
     {
@@ -87,7 +87,7 @@ public class MusicScoreTests
         Assert.Equal("Intro", again.Parts[0].Measures[0].RehearsalMark);
     }
 
-    // Job 4: a Guitar Pro 5 stream (and the same song as GP4 and GP3) is read into tracks, measures and beats.
+    // A Guitar Pro 5 stream (and the same song as GP4 and GP3) is read into tracks, measures and beats.
     [Theory]
     [InlineData(5)]
     [InlineData(4)]
@@ -125,7 +125,7 @@ public class MusicScoreTests
         Assert.StartsWith("Unsupported file version", badVersion.Message);
     }
 
-    // Job 5 and its rule: Guitar Pro -> Score -> MusicXML -> Score keeps the notes.
+    // Guitar Pro -> Score -> MusicXML -> Score keeps the notes.
     [Fact]
     public void GuitarProToScoreToMusicXmlKeepsNotes()
     {
@@ -140,7 +140,7 @@ public class MusicScoreTests
         Assert.Equal("Am", again.Parts[0].Measures[0].MeasureElements.OfType<HarmonyEvent>().Single().Item.GetDisplayString());
     }
 
-    // Job 6's rule: repeats and alternative endings unroll in play order.
+    // Repeats and alternative endings unroll in play order.
     [Fact]
     public void RepeatsUnrollInPlayOrder()
     {
@@ -157,7 +157,7 @@ public class MusicScoreTests
         Assert.Equal(new[] { 0, 1, 0, 2, 3 }, order);
     }
 
-    // Job 8's rule: a chord name maps to its kind and the kind back to the name's suffix.
+    // A chord name maps to its kind and the kind back to the name's suffix.
     [Fact]
     public void ChordNameMapsToKindAndBack()
     {
@@ -168,7 +168,7 @@ public class MusicScoreTests
         Assert.Equal("F#m7", harmony.GetDisplayString());
     }
 
-    // Job 8 (and job 4's DetectChordsAndAddDiagrams): a chord shape is looked up in the chord library and named on its beat.
+    // With DetectChordsAndAddDiagrams: a chord shape is looked up in the chord library and named on its beat.
     [Fact]
     public void ChordShapesAreDetectedAndNamed()
     {
@@ -189,7 +189,7 @@ public class MusicScoreTests
         Assert.Equal(new[] { 2, 0, 0, 0 }, uke.Notes.Select(n => n.StringAndFret.Fret).ToArray());
     }
 
-    // Job 10: the score's time grid places beats by the metronome mark (100 BPM: 0.6 s a quarter).
+    // The score's time grid places beats by the metronome mark (100 BPM: 0.6 s a quarter).
     [Fact]
     public void TimeGridFollowsTempo()
     {
@@ -201,7 +201,7 @@ public class MusicScoreTests
         Assert.Equal(2.0, grid.ToBeats(TimeSpan.FromSeconds(1.2)), 6);
     }
 
-    // Job 11: region annotations and exercise annotations are parsed.
+    // Region annotations and exercise annotations are parsed.
     [Fact]
     public void AnnotationsAreParsed()
     {
@@ -217,7 +217,7 @@ public class MusicScoreTests
         Assert.Equal("/showimage guitar_neck", annotations[1].Annotation);
     }
 
-    // Job 4/5: a Guitar Pro document serves the score interfaces (sections, tuning, chroma notes).
+    // A Guitar Pro document serves the score interfaces (sections, tuning, chroma notes).
     [Fact]
     public void GuitarProFileServesScoreInterfaces()
     {
@@ -231,7 +231,7 @@ public class MusicScoreTests
         Assert.Equal(new sbyte[] { 64, 59, 55, 50, 45, 40 }, file.GetTuningNotes(0));
     }
 
-    // Job 7: the tab editor's model turns a default empty score into tab measures and back into a score.
+    // The tab editor's model turns a default empty score into tab measures and back into a score.
     [Fact]
     public void TabModelBuildsScoreFromTabEvents()
     {
@@ -248,7 +248,7 @@ public class MusicScoreTests
         Assert.Equal(new List<(int, int, int)> { (4, 0, 45), (3, 2, 52) }, NotesOf(score));
     }
 
-    // Job 7: the tab's measures are fitted to the length of the analysed audio (120 BPM, 4/4: 2 s a measure).
+    // The tab's measures are fitted to the length of the analysed audio (120 BPM, 4/4: 2 s a measure).
     [Fact]
     public void TabMeasuresFitAudioLength()
     {
@@ -262,7 +262,7 @@ public class MusicScoreTests
         Assert.Equal(2, tab.TabMeasures.Count);
     }
 
-    // Job 9: the chord chart lists the section's measures with their chord symbols.
+    // The chord chart lists the section's measures with their chord symbols.
     [Fact]
     public void ChordChartListsSectionChords()
     {
@@ -276,7 +276,7 @@ public class MusicScoreTests
         Assert.Equal(0f, part.Measures[0].Chords[0].Beat);
     }
 
-    // Job 9: a first measure longer than the next is no pickup, and a chord between weak beats is
+    // A first measure longer than the next is no pickup, and a chord between weak beats is
     // not rounded up onto the next beat's other chord (3/4: beats 1 and 2 are weak).
     [Fact]
     public void ChordChartKeepsLongFirstMeasureAndOffBeatChord()
@@ -296,7 +296,7 @@ public class MusicScoreTests
         Assert.Equal(new[] { "A A A A", "A C G", "A A A" }, part.Measures.Select(m => string.Join(" ", m.Chords.Select(c => c.Name))).ToArray());
     }
 
-    // Job 12: Guitar Pro lyrics are placed on the beats and followed by a cursor.
+    // Guitar Pro lyrics are placed on the beats and followed by a cursor.
     [Fact]
     public void GuitarProLyricsFollowPlayback()
     {
@@ -312,7 +312,7 @@ public class MusicScoreTests
         Assert.Equal("la lo li", third.CurrentPhraseChanges.Value.Highlighted.Trim());
     }
 
-    // Job 10: the tempo track and the music score grid place beats by tempo; alignment JSON moves the grid to the audio.
+    // The tempo track and the music score grid place beats by tempo; alignment JSON moves the grid to the audio.
     [Fact]
     public void TempoTrackAndAlignedGridFollowTempo()
     {
@@ -332,7 +332,7 @@ public class MusicScoreTests
         Assert.Equal(1.7, score.CreateTimeGrid(alignment).FromScorePosition(0, 2).TotalSeconds, 6);
     }
 
-    // Job 10: alignment regenerated from the grid for an alignment that starts at measure 2 keeps each measure's own start.
+    // Alignment regenerated from the grid for an alignment that starts at measure 2 keeps each measure's own start.
     [Fact]
     public void RegeneratedAlignmentKeepsMeasureStarts()
     {
@@ -369,7 +369,7 @@ public class MusicScoreTests
         Assert.Equal(new AccidentalValue?[] { AccidentalValue.Flat, AccidentalValue.Sharp, null }, notes.Select(n => n.Accidental?.Value).ToArray());
     }
 
-    // Job 11: strum arrows are detected from the timing of a chord, parsed from bow marks, or switched off.
+    // Strum arrows are detected from the timing of a chord, parsed from bow marks, or switched off.
     [Fact]
     public void StrumDirectionIsDetectedParsedOrOff()
     {
@@ -383,7 +383,7 @@ public class MusicScoreTests
         Assert.Null(StrummingDirectionLoader.GetStrumDirection(notes, mode, StrummingDisplayMode.Off));
     }
 
-    // Job 12's small ones: a Guitar Pro bend goes through MusicXML bends (BendFactory) and comes back; tunings compare by transposition; frets.
+    // A Guitar Pro bend goes through MusicXML bends (BendFactory) and comes back; tunings compare by transposition; frets.
     [Fact]
     public void BendSurvivesMusicXmlAndTuningsCompare()
     {

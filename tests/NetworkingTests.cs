@@ -50,7 +50,7 @@ public class NetworkingTests : IDisposable
         return LocalServer.Json(200, JsonConvert.SerializeObject(new { method = r.Method, path = r.Path, query = r.Query, title }));
     }
 
-    // Job 8: an API request built with the parameter builder, its JSON answer read into a typed result.
+    // An API request built with the parameter builder, its JSON answer read into a typed result.
     [Fact]
     public void ApiRequestsSendTheirParametersAndReadTypedJson()
     {
@@ -116,7 +116,7 @@ public class NetworkingTests : IDisposable
         Assert.Equal(2, image.height);
     }
 
-    // Job 9: finished requests to the game server are measured and posted in batches.
+    // Finished requests to the game server are measured and posted in batches.
     [Fact]
     public void RequestLatenciesArePostedToTheServer()
     {

@@ -15,7 +15,7 @@ using Xunit;
 [Collection("Engine")]
 public class UtilitiesTests
 {
-    // Job 1: a tempo map from tempo segments, read both ways.
+    // A tempo map from tempo segments, read both ways.
     [Fact]
     public void TempoMapRoundTripsTimeAndPositionAcrossTempoChanges()
     {
@@ -53,7 +53,7 @@ public class UtilitiesTests
         Assert.Null(a.Intersection(far));
     }
 
-    // Job 2: similarity matrices of feature rows.
+    // Similarity matrices of feature rows.
     [Fact]
     public void SimilarityMatricesCompareFeatureRows()
     {
@@ -69,7 +69,7 @@ public class UtilitiesTests
         Assert.Equal(-1f, cross[0, 1], 2); // anti-correlated windows
     }
 
-    // Job 3: tunings and instruments.
+    // Tunings and instruments.
     [Fact]
     public void TuningsAreFoundByTheirNotes()
     {
@@ -89,7 +89,7 @@ public class UtilitiesTests
         Assert.Equal(Instrument.Unknown, InstrumentEx.Parse(""));
     }
 
-    // Job 5: the interval tree that the tab score uses to find what sounds at a tick.
+    // The interval tree that the tab score uses to find what sounds at a tick.
     [Fact]
     public void IntervalTreeFindsTheIntervalsHoldingATick()
     {
@@ -137,7 +137,7 @@ public class UtilitiesTests
         Assert.Equal(3, JsonConvert.DeserializeObject<int>("2.6", new FloatToRoundedIntJsonConverter()));
     }
 
-    // Job 4: values queued on worker threads reach observers on the main thread, once a frame.
+    // Values queued on worker threads reach observers on the main thread, once a frame.
     [Fact]
     public void WorkerThreadEventsAreDeliveredOnTheMainThread()
     {
@@ -200,7 +200,7 @@ public class UtilitiesTests
         }
     }
 
-    // Job 6: the Android helpers, answered by the engine's Android bridge as a desktop would.
+    // The Android helpers, answered by the engine's Android bridge as a desktop would.
     [Fact]
     public void AndroidHelpersFallBackWhereNoAndroidAnswers()
     {
@@ -221,7 +221,7 @@ public class UtilitiesTests
         EngineLoop.Reset();
     }
 
-    // Job 7 (the parts that need no native library): strings and handles handed to native code.
+    // The parts that need no native library: strings and handles handed to native code.
     [Fact]
     public void NativeStringsAndHandlesAreMarshalled()
     {
@@ -274,7 +274,7 @@ public class UtilitiesTests
         EngineLoop.Reset();
     }
 
-    // Job 7: native callbacks (here called by the test in place of a native subscription) become observable values.
+    // Native callbacks (here called by the test in place of a native subscription) become observable values.
     [Fact]
     public void NativeCallbacksBecomeObservableValues()
     {
