@@ -252,7 +252,7 @@ public class PlaybackController : MonoBehaviour
     {
         if (this.backingTrackPlayer != null)
         {
-            this.backingTrackPlayer.Pause(BackingTrackPlayer.YWfNODf.Base);
+            this.backingTrackPlayer.Pause(BackingTrackPlayer.PauseReason.Base);
         }
         this.playStatusImage.sprite = this.playSprite;
         if (PlaybackController.lastPlayStartedTime != null)

@@ -130,9 +130,9 @@ public class PlaybackController : MonoBehaviour
 
     public virtual void ChangeState(PlaybackState newState)
     {
-        // Only Loading and Playing go through the paywall and the GbGdSIf check. If the check
-        // fails, applyState is handed to MZVASAA and the state change waits. Other states apply at
-        // once.
+        // Only Loading and Playing go through the paywall and AdLessonController's
+        // IsPlaybackAllowed check. If the check fails, applyState is handed to ShowAd and the
+        // state change waits. Other states apply at once.
         if (newState == PlaybackState.Loading || newState == PlaybackState.Playing)
         {
             if (HardPaywallMenuPage.ShouldBeShown())
