@@ -7,8 +7,8 @@ using UnityEngine;
 /// </summary>
 public class PresetManager
 {
-	private GPYIaSe currentPresetEnum;
-	private AFJRDBA calibrationState;
+	private PresetEnum currentPresetEnum;
+	private Calibration calibrationState;
 	
 	private Dictionary<int, AudioPreset> presets;
 
@@ -22,28 +22,28 @@ public class PresetManager
 		// presets.
 		if (instrument == Instrument.Voice) {
 			presets = new Dictionary<int, AudioPreset > ()
-			{ {(int)GPYIaSe.FeedthroughReverb, new TIaaWAf()} };
+			{ {(int)PresetEnum.FeedthroughReverb, new VocalMixerAudioEffectPreset()} };
 		
-			CurrentPresetEnum = GPYIaSe.FeedthroughReverb;
+			CurrentPresetEnum = PresetEnum.FeedthroughReverb;
 			AudioEffectsManager.InitVoiceEffects();
 			return;
 		}
 
 		presets = new Dictionary<int, AudioPreset > ()
 		{ 
-			{(int)GPYIaSe.Feedthrough, new BFRMPJe()}, 
-			{(int)GPYIaSe.Room, new YcJHGdA()}, 
-			{(int)GPYIaSe.Clean, new cFKXUKe()}, 
-			{(int)GPYIaSe.Distortion, new cBLbcLA()}
+			{(int)PresetEnum.Feedthrough, new BFRMPJe()}, 
+			{(int)PresetEnum.Room, new YcJHGdA()}, 
+			{(int)PresetEnum.Clean, new cFKXUKe()}, 
+			{(int)PresetEnum.Distortion, new cBLbcLA()}
 		};
 
-		CurrentPresetEnum = GPYIaSe.Feedthrough;
+		CurrentPresetEnum = PresetEnum.Feedthrough;
 		AudioEffectsManager.InitGuitarEffects();		
 	}
 
 	public AudioPreset CurrentPreset { get; private set; }
 
-	public GPYIaSe CurrentPresetEnum
+	public PresetEnum CurrentPresetEnum
 	{
 		get { return currentPresetEnum; }
 
@@ -59,7 +59,7 @@ public class PresetManager
 		}
 	}
 
-	public void SetCalibrationState(AFJRDBA state)
+	public void SetCalibrationState(Calibration state)
 	{
 		calibrationState = state;
 		CurrentPreset.ApplyCalibrationState(state);
@@ -70,7 +70,7 @@ public class PresetManager
 		get { return presets.Count; }
 	}
 
-	public bool IsFirstPreset { get { return CurrentPresetEnum == GPYIaSe.Feedthrough; } }
+	public bool IsFirstPreset { get { return CurrentPresetEnum == PresetEnum.Feedthrough; } }
 	/// <summary>
 	/// Assumes the guitar enum values run 0 to Count-1, in dictionary order.
 	/// </summary>
@@ -92,7 +92,7 @@ public class PresetManager
 		PlayerPrefs.SetFloat(GetGainKey(), CurrentPreset.RelativeGain);
 	}
 
-	public void SelectPreset(GPYIaSe preset)
+	public void SelectPreset(PresetEnum preset)
 	{
 		CurrentPresetEnum = preset;
 		CurrentPreset.SetPreset();
