@@ -17,7 +17,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
     public float v2;
 
     private bool abortStarting;
-    private ffFHCDf.cXMeOCB dependencyResults;
+    private ffFHCDf.DependencyCheckResult dependencyResults;
     private bool audioStartupSucceeded;
     private OZSYGCe monniHandler;
 
@@ -57,7 +57,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
         NativeWrapper.Init();
 
         // This result gates audio initialization here and the handler start in SetupEnvironment.
-        this.dependencyResults = ffFHCDf.OYeWAQf();
+        this.dependencyResults = ffFHCDf.CheckDependencies();
 
         if (this.dependencyResults.IsOk)
         {
@@ -97,7 +97,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
         DXDXQJB.CreateGameObjectWithComponent<CoroutineRunner>(this.transform);
         SetupEnvironment();
 
-        PrivarenSettings.BOMNHTB();
+        PrivarenSettings.LoadFromPlayerPrefs();
 
         // Make sure this is initialized before any components load, to have most accurate logged session start time
         DXDXQJB.CreateGameObjectWithComponent<SessionMetrics>(base.transform);
@@ -124,7 +124,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
 
         if (this.dependencyResults.IsOk)
         {
-            this.monniHandler.CAJZMIB();
+            this.monniHandler.Connect();
         }
     }
 
@@ -183,7 +183,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
         {
             GenericErrorPopup.Show("Privaren was unable to start its audio system. Please check that you have a microphone or instrument input set up, open the app settings, and select a working setup.", null);
 
-            SREEPbf.HQEOUBB("Unable to start audio system (non-fatal)");
+            SREEPbf.ReportNonFatal("Unable to start audio system (non-fatal)");
 
             // Waits until the user closes the audio warning before loading further.
             while (InterpolatedMenuPage<GenericErrorPopup>.Visible)
@@ -194,7 +194,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
 
         if (PlatformDefines.IOS || PlatformDefines.Android)
         {
-            yield return XdXXAWA.DbaWBGf();
+            yield return XdXXAWA.WaitUntilInitialized();
         }
 
         RAYDUIA.RHcaDAA();
@@ -246,11 +246,11 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
         DXDXQJB.CreateGameObjectWithComponent<TunerController>(this.transform);
         DXDXQJB.CreateGameObjectWithComponent<RateGate>(this.transform);
 
-        AXQRCRA.ZeNQAdB();
-        ZONcTZf.NLNKBUB();
-        WdZWUQB.fTSbNUB();
+        RatingRepository.Initialize();
+        ZONcTZf.Initialize();
+        WdZWUQB.Initialize();
         RYYbPNf.BRTdOVB();
-        FEWAFFA.RbUcMaf();
+        FEWAFFA.Initialize();
         JNEcEdf.QEAPNFA();
         XGGIQZe.YFDMQHf();
 
@@ -300,7 +300,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
 
         OFJGPBf.XXAdEFA();
         GAVQdQA.CbaHbbA();
-        LanleTor.VfNRIWf.JNCFZKB();
+        LanleTor.VfNRIWf.Shutdown();
 
         monniHandler.DPWfRVA();
 
