@@ -5,13 +5,13 @@ using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
 
-public static class JGLVWJB
+public static class ActivityGraphExtensions
 {
     /// <summary>
     /// Flattens every week's days into one array ordered by date, so the result does not depend on
     /// the order of the weeks passed in.
     /// </summary>
-    public static GbJBTBA.ObAAOGf[] WNMSKaA(this GbJBTBA.LIWGebB[] weeks)
+    public static GbJBTBA.DayActivity[] WNMSKaA(this GbJBTBA.LIWGebB[] weeks)
     {
         return weeks
             .SelectMany(week => week.DailyActivity.Values)
@@ -47,7 +47,7 @@ public static class JGLVWJB
     /// each month change, otherwise just the day number. For example, Mar 30, 31 and Apr 1 become
     /// "Mar 30", "31", "Apr 1".
     /// </summary>
-    public static WdKJXRA[] DHNNPNf(this GbJBTBA.ObAAOGf[] days)
+    public static WdKJXRA[] DHNNPNf(this GbJBTBA.DayActivity[] days)
     {
         int? month = null;
         var labels = days
@@ -77,14 +77,14 @@ public static class JGLVWJB
         return a > 0 && a < 1 ? 1 : (int)a;
     }
 
-    public static string ZGeSFUf(this ActivityType activityType)
+    public static string ToDisplayString(this ActivityType activityType)
     {
         if (activityType == ActivityType.Notes)
             return "Notes & chords";
         return activityType.ToString();
     }
 
-    public static string GPVJUSB(this ActivityType activityType)
+    public static string ToChartString(this ActivityType activityType)
     {
         switch (activityType)
         {
@@ -131,15 +131,15 @@ public class ProfileActivityGraph
 
     private BoolReactiveProperty isLoading = new BoolReactiveProperty();
     private GbJBTBA activity;
-    private cVaOTXB? lastChosenGranularity = null;
+    private ActivityGranularity? lastChosenGranularity = null;
     private Tween modalTween;
     private IDisposable pullingHandle;
 
-    public void Plot(GbJBTBA profileActivity, cVaOTXB granularity)
+    public void Plot(GbJBTBA profileActivity, ActivityGranularity granularity)
     {
-        ISLbAOA[] barData = granularity == cVaOTXB.Daily
-            ? JGLVWJB.DHNNPNf(JGLVWJB.WNMSKaA(profileActivity.GPBAYVe()))
-            : JGLVWJB.WcdbGEA(profileActivity.GPBAYVe());
+        ISLbAOA[] barData = granularity == ActivityGranularity.Daily
+            ? ActivityGraphExtensions.DHNNPNf(ActivityGraphExtensions.WNMSKaA(profileActivity.GPBAYVe()))
+            : ActivityGraphExtensions.WcdbGEA(profileActivity.GPBAYVe());
         activity = profileActivity;
         // Scroll position is kept only when the same granularity is plotted again. The first plot
         // and any switch between daily and weekly start from startNormalizedPosition.
@@ -160,7 +160,7 @@ public class ProfileActivityGraph
         int currentYear = GbJBTBA.CurrentDate.Year;
 
         // Subheading text.
-        var isThisWeekShown = new BoolReactiveProperty(ProfileActivityView.Granularity.Value == cVaOTXB.Daily);
+        var isThisWeekShown = new BoolReactiveProperty(ProfileActivityView.Granularity.Value == ActivityGranularity.Daily);
 
         // Heading text updating as the user scrolls.
         frugalScrollRect
@@ -179,7 +179,7 @@ public class ProfileActivityGraph
                 DateTime lastDate = lastBar.Date;
                 switch (ProfileActivityView.Granularity.Value)
                 {
-                    case cVaOTXB.Daily:
+                    case ActivityGranularity.Daily:
                         // "This week" only when the last bar of the data is in view; the
                         // subheading follows this flag.
                         if (lastIndex >= data.Length - 1)
@@ -193,7 +193,7 @@ public class ProfileActivityGraph
                             isThisWeekShown.Value = false;
                         }
                         break;
-                    case cVaOTXB.Weekly:
+                    case ActivityGranularity.Weekly:
                         heading.text = GetWeeklyHeadingText(firstDate, lastDate, firstBar.WeekNumber, lastBar.WeekNumber, currentYear);
                         break;
                 }
@@ -212,8 +212,8 @@ public class ProfileActivityGraph
             .AddTo(this);
 
         // Activating the pulling action.
-        if (QNcTABe.HasMoreActivityHistory)
-            pullingHandle = frugalScrollRect.ObservePulling(10, FrugalScrollRect.TDbHCZe.Left).Subscribe(
+        if (ProfileActivityRepository.HasMoreActivityHistory)
+            pullingHandle = frugalScrollRect.ObservePulling(10, FrugalScrollRect.PullDirection.Left).Subscribe(
                 OnScrollRectPulling
             );
 
@@ -276,11 +276,11 @@ public class ProfileActivityGraph
         return string.Format("Weeks <b>{0}</b> – <b>{1}</b>", firstWeek, lastWeek);
     }
 
-    private string GetSubheadingText(cVaOTXB granularity, bool isThisWeekShown)
+    private string GetSubheadingText(ActivityGranularity granularity, bool isThisWeekShown)
     {
         switch (granularity)
         {
-            case cVaOTXB.Daily:
+            case ActivityGranularity.Daily:
                 // Daily text appears only while this week is visible. Above the target it shows
                 // the count alone in green; otherwise "n / target", green when n > 0 and plain
                 // bold at 0.
@@ -293,7 +293,7 @@ public class ProfileActivityGraph
                     : string.Format("{0} / {1} active days",
                         string.Format(activeDaysThisWeek > 0 ? WdKJXRA.GreenBoldTextFormat : WdKJXRA.BoldTextFormat, activeDaysThisWeek),
                         GbJBTBA.ActiveDaysTarget);
-            case cVaOTXB.Weekly:
+            case ActivityGranularity.Weekly:
                 return string.Format("All-time active weeks: <b>{0}</b>",
                     activity.ActiveWeeksTotal);
         }
@@ -304,14 +304,14 @@ public class ProfileActivityGraph
     {
         // Older history goes in front of the existing bars using the current granularity, and the
         // scroll position is kept so the view does not jump.
-        PrependData(ProfileActivityView.Granularity.Value == cVaOTXB.Daily
-            ? JGLVWJB.DHNNPNf(JGLVWJB.WNMSKaA(history.WeeklyActivity))
-            : JGLVWJB.WcdbGEA(history.WeeklyActivity));
+        PrependData(ProfileActivityView.Granularity.Value == ActivityGranularity.Daily
+            ? ActivityGraphExtensions.DHNNPNf(ActivityGraphExtensions.WNMSKaA(history.WeeklyActivity))
+            : ActivityGraphExtensions.WcdbGEA(history.WeeklyActivity));
         shouldScrollingPositionStay = true;
         Plot(data, true);
     }
 
-    private void OnScrollRectPulling(FrugalScrollRect.JUBOEQA pull)
+    private void OnScrollRectPulling(FrugalScrollRect.PullingInfo pull)
     {
         // Pulls are ignored while a fetch is running, so a single pull never starts two fetches.
         if (isLoading.Value)
@@ -322,12 +322,12 @@ public class ProfileActivityGraph
             isLoading.Value = true;
             // An error only clears loading, so the user can pull again. Completion also stops
             // pulling once no more history exists.
-            QNcTABe.VICASAA(16).Subscribe(Plot, error =>
+            ProfileActivityRepository.GetHistoryActivity(16).Subscribe(Plot, error =>
                 isLoading.Value = false,
                 () =>
                 {
                     isLoading.Value = false;
-                    if (!QNcTABe.HasMoreActivityHistory)
+                    if (!ProfileActivityRepository.HasMoreActivityHistory)
                         Disposable.SafeDispose(ref pullingHandle);
                 }).AddTo(this);
             pullingIndicator.DOFade(0, 0.4f);

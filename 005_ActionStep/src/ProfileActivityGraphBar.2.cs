@@ -34,14 +34,14 @@ public class WdKJXRA
 
     private static readonly string GreenColorHex;
 
-    public WdKJXRA(GbJBTBA.MCVWdAf activity, string label)
+    public WdKJXRA(GbJBTBA.ActivityHunk activity, string label)
     {
         this.activity = activity;
         Color = activity.IsActive ? Colors.Green : Colors.Grey6;
         // Labels of an ongoing week are bold white. Days of an ongoing week are white, and the
         // ongoing day is also bold. Other activity kinds keep the label as is and leave WeekNumber
         // at 0.
-        TypeHelpers.Match<GbJBTBA.MCVWdAf, GbJBTBA.LIWGebB, GbJBTBA.ObAAOGf>(activity, week =>
+        TypeHelpers.Match<GbJBTBA.ActivityHunk, GbJBTBA.LIWGebB, GbJBTBA.DayActivity>(activity, week =>
         {
             Label = week.IsOngoing ? string.Format(BoldTextFormat, string.Format(WhiteTextFormat, label)) : label;
             WeekNumber = week.WeekNumber;
@@ -61,7 +61,7 @@ public class WdKJXRA
     public override float Value
     {
         // Read on every access, so bars follow the current activity type without being rebuilt.
-        get { return activity.bRYZbbB(ProfileActivityView.ActivityType.Value); }
+        get { return activity.GetScaledValue(ProfileActivityView.ActivityType.Value); }
     }
 
     public DateTime Date
@@ -87,11 +87,11 @@ public class WdKJXRA
         {
             switch (ProfileActivityView.Granularity.Value)
             {
-                case cVaOTXB.Daily:
+                case ActivityGranularity.Daily:
                     return string.Format(ActivityAnnotationFormat,
                         activity.Date.ToString("MMM d, yyyy"),
                         activity.IsActive ? "Active day" : string.Empty);
-                case cVaOTXB.Weekly:
+                case ActivityGranularity.Weekly:
                     // Under Weekly granularity, bars are expected to wrap week activity; this cast
                     // fails otherwise.
                     var weeklyActivity = (GbJBTBA.LIWGebB)activity;
@@ -143,7 +143,7 @@ public class WdKJXRA
         {
             switch (ProfileActivityView.Granularity.Value)
             {
-                case cVaOTXB.Weekly:
+                case ActivityGranularity.Weekly:
                     // The weekly second line always shows; the daily one only when active, since
                     // its text is empty otherwise.
                     return "<size=24>{0}</size>\n" + (IsActive ? "<color=" + GreenColorHex + ">{1}</color>" : "{1}");
@@ -153,5 +153,5 @@ public class WdKJXRA
         }
     }
 
-    private GbJBTBA.MCVWdAf activity;
+    private GbJBTBA.ActivityHunk activity;
 }
