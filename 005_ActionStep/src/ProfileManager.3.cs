@@ -73,7 +73,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	{
 		this.sceneLoader = sceneLoader;
 		FirstTimeLoading = new AsyncSubject<Profile>();
-		bSLYJbA.Instance.Init();
+		KochavaTracker.Instance.Init();
 	}
 
 	/// <summary>
@@ -135,7 +135,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 
 	public Profile Current { get; private set; }
 
-	public UMGDSRB StatsManager { get; private set; }
+	public ProfileStatsFetcher StatsManager { get; private set; }
 
 	private void ReloadScene()
 	{
@@ -162,7 +162,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	/// </param>
 	public void LogInExistingUser(Action<bool, int> callback)
 	{
-		cQXMWAA.IaQfcPe(delegate(bool success, int status)
+		cQXMWAA.TrySilentLogin(delegate(bool success, int status)
 		{
 			OnLoginResponse(success, status, null, callback);
 		});
@@ -201,11 +201,11 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	/// <param name="callback">
 	/// Method to call back when login success or not.
 	/// </param>
-	public void LoginWithProvider(cQXMWAA.MSWWFYB provider, Action<bool, int> callback)
+	public void LoginWithProvider(cQXMWAA.AccessProvider provider, Action<bool, int> callback)
 	{
 		string providerName = cQXMWAA.CLIbLDB(provider);
 		GenericWaitingScreen.StartWaiting(null, string.Format("Connecting with {0}...", providerName), true, CancelLogin);
-		cQXMWAA.HHfOABf(provider, delegate(bool success, int status)
+		cQXMWAA.Login(provider, delegate(bool success, int status)
 		{
 			OnLoginResponse(success, status, providerName, callback);
 		});
@@ -220,7 +220,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	/// <param name="callback">
 	/// Method to call back when completing linking.
 	/// </param>
-	public void LinkProvider(cQXMWAA.MSWWFYB provider, Action<bool, int> callback)
+	public void LinkProvider(cQXMWAA.AccessProvider provider, Action<bool, int> callback)
 	{
 		string providerName = cQXMWAA.CLIbLDB(provider);
 
@@ -233,12 +233,12 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		});
 	}
 
-	public void UnlinkProvider(cQXMWAA.MSWWFYB provider, Action<bool, int> callback)
+	public void UnlinkProvider(cQXMWAA.AccessProvider provider, Action<bool, int> callback)
 	{
 		string providerName = cQXMWAA.CLIbLDB(provider);
 		GenericWaitingScreen.StartWaiting(null, string.Format("Unlinking {0} profile...", providerName), false);
 
-		cQXMWAA.BCXJIRA(provider, delegate(bool success, int status)
+		cQXMWAA.UnLink(provider, delegate(bool success, int status)
 		{
 			OnUnlinkResponse(success, status, providerName, callback);
 		});
@@ -252,7 +252,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	/// </param>
 	public void LogInAs(string email)
 	{
-		cQXMWAA.PRTcDNf(email, OnLoginAsResponse);
+		cQXMWAA.AdminLoginAsUser(email, OnLoginAsResponse);
 	}
 
 	/// <summary>
@@ -309,13 +309,13 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 				LoggedOutEvent();
 			}
 
-			cQXMWAA.QaEFKZe(delegate(bool success)
+			cQXMWAA.Logout(delegate(bool success)
 			{
 				OnLoggedOut(reloadScene);
 			});
 		}
 		SetInstrument(default(Instrument), false);
-		JIYFZDe.OTPESPB();
+		JIYFZDe.Stop();
 		AppseeUnity.ZLRZeCA.OQANTLf(false, true);
 	}
 
@@ -412,7 +412,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 	{
 		GenericWaitingScreen.StopWaiting();
 
-		ApiRequest.LIMHeZe();
+		ApiRequest.ResendBufferedRequests();
 
 		if (reloadScene)
 		{
@@ -517,7 +517,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 				}
 			}
 			dPNMZNB songsData = new dPNMZNB();
-			List<string> list = OFJGPBf.BSBDTTB();
+			List<string> list = OFJGPBf.GetChangedPlayables();
 			foreach (string item in list)
 			{
 				dPNMZNB songData = new dPNMZNB();
@@ -608,8 +608,8 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		Current = profile;
 		// ParseProfile returns null when parsing throws; the id then falls back to empty.
 		profileIdSubject.OnNext((profile == null) ? string.Empty : profile.Id);
-		OFJGPBf.JAFecGe(profile);
-		GAVQdQA.SEJOdLf(profile);
+		OFJGPBf.SetProfile(profile);
+		GAVQdQA.LoadForProfile(profile);
 		// A new profile cancels any save state left from the previous one, so a pending save never
 		// runs against the newly loaded profile.
 		isSaving = false;
@@ -670,7 +670,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 			string text = "Profile load failed: " + response;
 			UnityEngine.Debug.LogWarning(text);
 			GenericWaitingScreen.StopWaiting();
-			cQXMWAA.QEfHCLe();
+			cQXMWAA.Logout();
 		}
 		if (callback != null)
 		{
@@ -685,7 +685,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		{
 			Dictionary<string, object> dictionary = ConversionHelper.Get<Dictionary<string, object>>(json, false);
 			result = new Profile(dictionary);
-			StatsManager = new UMGDSRB(ConversionHelper.Get<Dictionary<string, object>>(dictionary, "stats", true));
+			StatsManager = new ProfileStatsFetcher(ConversionHelper.Get<Dictionary<string, object>>(dictionary, "stats", true));
 		}
 		catch (Exception ex)
 		{
@@ -952,7 +952,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		// listeners.
 		foreach (UdHGaaA.dbASYee kind in Enum.GetValues(typeof(UdHGaaA.dbASYee)))
 		{
-			ProfileImageLoader.RemoveFromCache(UdHGaaA.OJRKVJA(Current.Id, kind));
+			ProfileImageLoader.RemoveFromCache(UdHGaaA.GetProfileImageUrl(Current.Id, kind));
 		}
 		if (OnProfileImageUpdated != null)
 		{
