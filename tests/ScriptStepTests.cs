@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// The script's "sendGameEvent" step (part 005, ActionStep/WFeHBRf) and the depth line the webcam
+// The script's "sendGameEvent" step (part 005, ActionStep/SendGameEventAction) and the depth line the webcam
 // viewer is moved along (FretboardDepthline).
 [Collection("Engine")]
 public class ScriptStepTests
@@ -24,9 +24,9 @@ public class ScriptStepTests
         GlobalEventSystem.RegisterListener(GlobalEventSystem.GlobalEvent.ExercisePartChanged, listener);
         try
         {
-            Run(new ActionStep.WFeHBRf(new Dictionary<string, object> { { "name", "ExercisePartChanged" }, { "message", "part 2" } }));
+            Run(new ActionStep.SendGameEventAction(new Dictionary<string, object> { { "name", "ExercisePartChanged" }, { "message", "part 2" } }));
             // An event name the game does not have is only warned about; nobody hears anything.
-            Run(new ActionStep.WFeHBRf(new Dictionary<string, object> { { "name", "NoSuchEvent" } }));
+            Run(new ActionStep.SendGameEventAction(new Dictionary<string, object> { { "name", "NoSuchEvent" } }));
         }
         finally
         {

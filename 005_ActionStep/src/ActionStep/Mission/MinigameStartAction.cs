@@ -7,11 +7,11 @@ namespace ActionStep.Mission
     /// <summary>
     /// The script's "minigame_start" step. It only
     /// logs and ends in the same frame: a minigame is started by its own task page, not by the script.
-    /// Obfuscated name with no plain declaration, written from ActionSequence's step table.
+    /// Written from ActionSequence's step table, named as in the left-out ActionSequence.cs.
     /// </summary>
-    public class KHFGNFA : ActionStep
+    public class MinigameStartAction : ActionStep
     {
-        public KHFGNFA(Dictionary<string, object> data) : base(data)
+        public MinigameStartAction(Dictionary<string, object> data) : base(data)
         {
         }
 

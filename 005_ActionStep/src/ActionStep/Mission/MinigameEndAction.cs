@@ -7,11 +7,11 @@ namespace ActionStep.Mission
     /// <summary>
     /// The script's "minigame_complete" step. It only
     /// logs and ends in the same frame: a minigame reports its own end to its task.
-    /// Obfuscated name with no plain declaration, written from ActionSequence's step table.
+    /// Written from ActionSequence's step table, named as in the left-out ActionSequence.cs.
     /// </summary>
-    public class GQFSFHe : ActionStep
+    public class MinigameEndAction : ActionStep
     {
-        public GQFSFHe(Dictionary<string, object> data) : base(data)
+        public MinigameEndAction(Dictionary<string, object> data) : base(data)
         {
         }
 

@@ -9,14 +9,14 @@ namespace ActionStep
     /// The script's "sendGameEvent" step: sends the game-wide event "name" (a GlobalEventSystem event)
     /// with the optional "message", and ends at once, as the "goTo" step sends its event to the menu
     /// navigator. An unknown event name only logs a warning.
-    /// Obfuscated name with no plain declaration, written from ActionSequence's step table.
+    /// Written from ActionSequence's step table, named as in the left-out ActionSequence.cs.
     /// </summary>
-    public class WFeHBRf : ActionStep
+    public class SendGameEventAction : ActionStep
     {
         readonly string eventName;
         readonly string message;
 
-        public WFeHBRf(Dictionary<string, object> data) : base(data)
+        public SendGameEventAction(Dictionary<string, object> data) : base(data)
         {
             eventName = Get<string>(data, "name");
             message = Get<string>(data, "message", true, null);
