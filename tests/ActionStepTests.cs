@@ -38,13 +38,13 @@ public class ActionStepTests
 
         RunAll(new ActionStep.ActionStep[]
         {
-            new ActionStep.OJdSedA(Settings("name", "Arrow", "x", 1.0, "y", "2", "z", 0)),
-            new ActionStep.OJdSedA(Settings("name", "Arrow", "x", 1.0, "y", 0, "z", 0)),
-            new ActionStep.JHXbLdA(Settings("name", "Arrow", "x", 0.5, "y", 0.5, "z", 0)),
-            new ActionStep.PcKYSZe(Settings("name", "Menu/Button", "state", "false")),
-            new ActionStep.ESMKAGe(Settings("name", "Hint")),
-            new ActionStep.LHQdJZB(Settings("object", "Arrow", "component", "UILabel")),
-            new ActionStep.FDEYeJf(Settings("object", "Arrow", "component", "UILabel", "param", "text", "value", "Tap here")),
+            new ActionStep.MoveGameObject(Settings("name", "Arrow", "x", 1.0, "y", "2", "z", 0)),
+            new ActionStep.MoveGameObject(Settings("name", "Arrow", "x", 1.0, "y", 0, "z", 0)),
+            new ActionStep.ScaleGameObject(Settings("name", "Arrow", "x", 0.5, "y", 0.5, "z", 0)),
+            new ActionStep.EnableGameObject(Settings("name", "Menu/Button", "state", "false")),
+            new ActionStep.DestroyAction(Settings("name", "Hint")),
+            new ActionStep.AddComponentAction(Settings("object", "Arrow", "component", "UILabel")),
+            new ActionStep.SetComponentProperty(Settings("object", "Arrow", "component", "UILabel", "param", "text", "value", "Tap here")),
         });
         EngineLoop.Step();
 
@@ -61,14 +61,14 @@ public class ActionStepTests
     {
         Assert.Equal("intro", new ActionStep.VariableCondition(Settings("id", "intro")).Id);
         Assert.Null(new ActionStep.VariableCondition(Settings()).Id);
-        Assert.ThrowsAny<System.Exception>(() => new ActionStep.ESMKAGe(Settings("id", "x")));
+        Assert.ThrowsAny<System.Exception>(() => new ActionStep.DestroyAction(Settings("id", "x")));
     }
 
     // Rule: only UI widget components may be added or changed by a script.
     [Fact]
     public void OnlyUiComponentsMayBeChanged()
     {
-        Assert.ThrowsAny<System.Exception>(() => new ActionStep.LHQdJZB(Settings("object", "A", "component", "Rigidbody")));
-        Assert.ThrowsAny<System.Exception>(() => new ActionStep.FDEYeJf(Settings("object", "A", "component", "Transform", "param", "x", "value", "1")));
+        Assert.ThrowsAny<System.Exception>(() => new ActionStep.AddComponentAction(Settings("object", "A", "component", "Rigidbody")));
+        Assert.ThrowsAny<System.Exception>(() => new ActionStep.SetComponentProperty(Settings("object", "A", "component", "Transform", "param", "x", "value", "1")));
     }
 }

@@ -9,14 +9,14 @@ namespace ActionStep
     /// <summary>
     /// SetcomponentParameter action step.
     /// </summary>
-    public class FDEYeJf : ActionStep
+    public class SetComponentProperty : ActionStep
     {
         string objectName;
         string componentName;
         string propertyName;
         string propertyValue;
 
-        public FDEYeJf(Dictionary<string, object> parameters) : base(parameters)
+        public SetComponentProperty(Dictionary<string, object> parameters) : base(parameters)
         {
             objectName = ConversionHelper.Get<string>(parameters, "object");
             componentName = ConversionHelper.Get<string>(parameters, "component");

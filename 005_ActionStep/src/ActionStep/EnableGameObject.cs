@@ -8,12 +8,12 @@ namespace ActionStep
 	/// <summary>
 	/// SetObjectState action step.
 	/// </summary>
-	public class PcKYSZe: ActionStep
+	public class EnableGameObject: ActionStep
 	{
 		string objectName;
 		bool state;
 
-		public PcKYSZe(Dictionary<string, object> parameters): base(parameters)
+		public EnableGameObject(Dictionary<string, object> parameters): base(parameters)
 		{
 			objectName = ConversionHelper.Get<string>(parameters, "name");
 			state = (ConversionHelper.Get<string>(parameters, "state") == "true");

@@ -8,12 +8,12 @@ namespace ActionStep
 	/// <summary>
 	/// AddNewComponent action step.
 	/// </summary>
-	public class LHQdJZB: ActionStep
+	public class AddComponentAction: ActionStep
 	{
 		string objectName;
 		string componentName;
 		
-		public LHQdJZB(Dictionary<string, object> parameters): base(parameters)
+		public AddComponentAction(Dictionary<string, object> parameters): base(parameters)
 		{
 			objectName = ConversionHelper.Get<string>(parameters, "object");
 			componentName = ConversionHelper.Get<string>(parameters, "component");

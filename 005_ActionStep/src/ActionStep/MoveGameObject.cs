@@ -6,16 +6,16 @@ using ActionStep;
 namespace ActionStep
 {
 	/// <summary>
-	/// ScaleObject action step.
+	/// MoveObject action step.
 	/// </summary>
-	public class JHXbLdA: ActionStep
+	public class MoveGameObject: ActionStep
 	{
 		string objectName;
 		float x;
 		float y;
 		float z;
 
-		public JHXbLdA(Dictionary<string, object> parameters): base(parameters)
+		public MoveGameObject(Dictionary<string, object> parameters): base(parameters)
 		{
 			objectName = ConversionHelper.Get<string>(parameters, "name");
 			x = ConversionHelper.Get<float>(parameters, "x");
@@ -28,15 +28,15 @@ namespace ActionStep
 		/// </summary>
 		public override IEnumerator Run(object context)
 		{
-			Debug.Log("Scaling object: " + objectName + " of " + x + "/" + y + "/" + z);
-			// GameObject.Find returns only active objects; with no match nothing is scaled or
-			// logged.
+			Debug.Log("Moving object: " + objectName + " of " + x + "/" + y + "/" + z);
+			// GameObject.Find returns only active objects; with no match nothing moves and nothing
+			// is logged.
 			GameObject obj = GameObject.Find(objectName);
 				if (obj != null)
 				{
-					// The values are added to the current scale, so 0.5 turns 1 into 1.5 and
-					// negative values shrink.
-					obj.transform.localScale += new Vector3(x, y, z);
+					// The offset is added, not assigned; (1,0,0) applied twice moves two units
+					// along x.
+					obj.transform.localPosition += new Vector3(x, y, z);
 				}
 
 			yield break;

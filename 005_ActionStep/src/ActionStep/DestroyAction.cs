@@ -8,10 +8,10 @@ namespace ActionStep
 	/// <summary>
 	/// RemoveGameObject action step.
 	/// </summary>
-	public class ESMKAGe: ActionStep
+	public class DestroyAction: ActionStep
 	{
 		string objectName;
-		public ESMKAGe(Dictionary<string, object> parameters): base(parameters)
+		public DestroyAction(Dictionary<string, object> parameters): base(parameters)
 		{
 			objectName = ConversionHelper.Get<string>(parameters, "name");
 		}
