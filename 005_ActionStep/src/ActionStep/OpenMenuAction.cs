@@ -8,12 +8,12 @@ namespace ActionStep
 	/// <summary>
 	/// OpenMenu action step.
 	/// </summary>
-	public class LeIBTVB: ActionStep
+	public class OpenMenuAction: ActionStep
 	{
 		string menuName;
 		bool open;
 		
-		public LeIBTVB(Dictionary<string, object> parameters): base(parameters)
+		public OpenMenuAction(Dictionary<string, object> parameters): base(parameters)
 		{
 			menuName = ConversionHelper.Get<string>(parameters, "name");
 			// Only the exact string "true" opens the menu; any other value closes it.

@@ -8,10 +8,10 @@ namespace ActionStep
 	/// <summary>
 	/// GoTo action step.
 	/// </summary>
-	public class FDOUXTe: ActionStep
+	public class GoToAction: ActionStep
 	{
 		string eventName;
-		public FDOUXTe(Dictionary<string, object> parameters): base(parameters)
+		public GoToAction(Dictionary<string, object> parameters): base(parameters)
 		{
 			eventName = ConversionHelper.Get<string>(parameters, "name");
 		}
