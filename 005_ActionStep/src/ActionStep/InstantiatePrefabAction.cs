@@ -8,12 +8,12 @@ namespace ActionStep
 	/// <summary>
 	/// InstantiatePrefab action step.
 	/// </summary>
-	public class dCVYTAA: ActionStep
+	public class InstantiatePrefabAction: ActionStep
 	{
 		string parentName;
 		string prefabPath;
 		
-		public dCVYTAA(Dictionary<string, object> parameters): base(parameters)
+		public InstantiatePrefabAction(Dictionary<string, object> parameters): base(parameters)
 		{
 			parentName = ConversionHelper.Get<string>(parameters, "parent");
 			prefabPath = ConversionHelper.Get<string>(parameters, "path");

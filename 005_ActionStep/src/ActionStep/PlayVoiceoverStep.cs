@@ -8,9 +8,9 @@ namespace ActionStep
 	/// <summary>
 	/// PlayVoiceover action step.
 	/// </summary>
-	public class PWbVXBe: ActionStep
+	public class PlayVoiceoverStep: ActionStep
 	{
-		public PWbVXBe(Dictionary<string, object> parameters): base(parameters)
+		public PlayVoiceoverStep(Dictionary<string, object> parameters): base(parameters)
 		{
 			Name = ConversionHelper.Get<string>(parameters, "name");
 		}

@@ -8,11 +8,11 @@ namespace ActionStep
 	/// <summary>
 	/// PlaySound action step.
 	/// </summary>
-	public class QbecLBB: ActionStep
+	public class PlayMenuSoundAction: ActionStep
 	{
 		int sound;
 
-		public QbecLBB(Dictionary<string, object> parameters): base(parameters)
+		public PlayMenuSoundAction(Dictionary<string, object> parameters): base(parameters)
 		{
 			sound = ConversionHelper.Get<int>(parameters, "sound");
 		}
