@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// The tutorial action steps (part 005, ActionStep/): steps built from their JSON settings and run as
+// The tutorial action steps (ActionStep/): steps built from their JSON settings and run as
 // coroutines on the engine stand-in.
 [Collection("Engine")]
 public class ActionStepTests

@@ -10,7 +10,7 @@ using Privaren.Analysis;
 using UnityEngine;
 using Xunit;
 
-// The audio analysis jobs (parts 001 and 004). PrivarenDSP's stand-in detects nothing, so the inputs
+// The audio analysis jobs. PrivarenDSP's stand-in detects nothing, so the inputs
 // are built here: onset envelopes stored the way the stand-in reads them back, chroma series, scores.
 [Collection("Engine")]
 public class AnalysisTests : IDisposable

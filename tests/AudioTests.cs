@@ -11,7 +11,7 @@ using UniRx;
 using UnityEngine;
 using Xunit;
 
-// Part 006: the managed DSP on signals the test makes, and the audio engine, clips, synths, effects,
+// The managed DSP on signals the test makes, and the audio engine, clips, synths, effects,
 // metering, latency and MIDI through the game's wrappers over the libPrivarenDSP.so stand-in (one silent
 // input, an output that plays nothing, no detection).
 [Collection("Engine")]

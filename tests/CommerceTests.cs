@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Shop, subscriptions, sign-up forms and analytics (part 005): the pieces of them that are in the build.
+// Shop, subscriptions, sign-up forms and analytics: the pieces of them that are in the build.
 [Collection("Engine")]
 public class CommerceTests
 {

@@ -4,7 +4,7 @@ using MusicScore;
 using UnityEngine;
 using Xunit;
 
-// The song editor (part 005, third wave): the score alignment kept in step with bars added or
+// The song editor: the score alignment kept in step with bars added or
 // removed in the tab editor, and the smoothing of the pitch line.
 public class ContentEditorTests
 {

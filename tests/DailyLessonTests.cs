@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Learning, third wave (learning3a): what the daily goal popup reports when it shows and hides,
+// Learning: what the daily goal popup reports when it shows and hides,
 // and how the task launcher waits for the voice engine before it opens a voice game.
 [Collection("Engine")]
 public class DailyLessonTests

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Xunit;
 
-// Data models of part 005 as the game reads them from the server's JSON.
+// Data models as the game reads them from the server's JSON.
 public class DataTests
 {
     // The profile's "stats" block as the server sends it: numbers as floats, one entry an instrument.

@@ -1,7 +1,7 @@
 using MusicScore;
 using Xunit;
 
-// The song/tab editor (part 005): positions in the tab editor mapped to score time, and the debug
+// The song/tab editor: positions in the tab editor mapped to score time, and the debug
 // page's overridable remote variables.
 public class EditorTests
 {

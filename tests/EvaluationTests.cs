@@ -5,7 +5,7 @@ using Drasaren.WelEvaluator;
 using UniRx;
 using Xunit;
 
-// The evaluators and the exercise events (part 002). The audio analysis of the native library
+// The evaluators and the exercise events. The audio analysis of the native library
 // finds nothing here, so the tests build the analysis frames and MIDI presses themselves and check
 // the evaluators' own decisions on them.
 public class EvaluationTests

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Screens and widgets of the game (part 005) on the engine stand-in's frame loop.
+// Screens and widgets of the game on the engine stand-in's frame loop.
 [Collection("Engine")]
 public class GameTests
 {

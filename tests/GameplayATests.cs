@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// The pool of gameplay blocks (GameObjectPoolGeneric, part 005): tab chords, note groups, voice
+// The pool of gameplay blocks (GameObjectPoolGeneric): tab chords, note groups, voice
 // notes and beat-grid blocks are taken from it and given back.
 public class GameplayATests
 {

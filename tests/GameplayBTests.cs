@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// The gameplay side of the start chain's knot (second wave): the section of the song that is being
+// The gameplay side of the start chain: the section of the song that is being
 // played, which the level estimate of the gameplay reads at each part change.
 public class GameplayBTests
 {

@@ -4,7 +4,7 @@ using Drasaren.WelEvaluator;
 using UnityEngine;
 using Xunit;
 
-// The gameplay screen's core of part 005 that is in the build: the song the DSP side plays
+// The gameplay screen's core that is in the build: the song the DSP side plays
 // (ExerciseSong), the game-wide exercise events and the timing record of the end screens.
 public class GameplayChainTests
 {

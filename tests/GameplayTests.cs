@@ -4,7 +4,7 @@ using UniRx;
 using UnityEngine;
 using Xunit;
 
-// The gameplay side of part 005: scoring, minigames and their glue. The audio analysis finds
+// The gameplay side of the game: scoring, minigames and their glue. The audio analysis finds
 // nothing here, so the tests feed the evaluator MIDI presses they build themselves.
 public class GameplayTests
 {

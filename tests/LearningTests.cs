@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// The learning side of part 005: the signed-in player's profile as the server answers it, the song
+// The learning side of the game: the signed-in player's profile as the server answers it, the song
 // stars it holds and the plan names.
 [Collection("Engine")]
 public class LearningTests

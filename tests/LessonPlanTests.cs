@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Lesson plans of part 005 (daily lesson rows, the guided mission page): the stars a playlist row
+// Lesson plans (daily lesson rows, the guided mission page): the stars a playlist row
 // shows and the highlight of the task to play next.
 [Collection("Engine")]
 public class LessonPlanTests

@@ -10,7 +10,7 @@ using PhoneGuitarTab.Tablature.GuitarPro;
 using Xunit;
 using GpMeasure = PhoneGuitarTab.Tablature.GuitarPro.Measure;
 
-// Scores, MusicXML, Guitar Pro and chords (part 007).
+// Scores, MusicXML, Guitar Pro and chords.
 public class MusicScoreTests
 {
     // A TAB part in standard tuning: rehearsal mark, metronome 100, an A minor chord symbol and three notes.

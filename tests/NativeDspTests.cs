@@ -6,7 +6,7 @@ using UniRx;
 using UnityEngine;
 using Xunit;
 
-// The game's managed wrappers over the native audio library (parts 006 and 008), run through the
+// The game's managed wrappers over the native audio library, run through the
 // libPrivarenDSP.so stand-in built beside the test assemblies.
 [Collection("Engine")]
 public class NativeDspTests : IDisposable

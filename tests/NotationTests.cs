@@ -6,7 +6,7 @@ using MusicXMLUtils.Structure;
 using UniRx;
 using Xunit;
 
-// Part 005's notation views: the song annotations that drive the tab view (string highlight), the
+// The notation views: the song annotations that drive the tab view (string highlight), the
 // music-font glyphs of the sheet music, and the easing of the voice camera.
 public class NotationTests
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Onboarding and ads (part 005): the pieces of them that are in the build.
+// Onboarding and ads: the pieces of them that are in the build.
 [Collection("Engine")]
 public class OnboardingTests
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Gameplay core of the start chain's knot (third wave): what the practice controls keep of a song
+// Gameplay core of the start chain: what the practice controls keep of a song
 // session and how they lay their toggles out.
 public class PlayCoreTests
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// The script's "sendGameEvent" step (part 005, ActionStep/SendGameEventAction) and the depth line the webcam
+// The script's "sendGameEvent" step (ActionStep/SendGameEventAction) and the depth line the webcam
 // viewer is moved along (FretboardDepthline).
 [Collection("Engine")]
 public class ScriptStepTests

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// A tutorial script as the game reads it (ActionSequence's step table, part 005) and runs it
+// A tutorial script as the game reads it (ActionSequence's step table) and runs it
 // (ScriptRunner): each step's name makes its step, and the steps run one after another.
 [Collection("Engine")]
 public class ScriptTableTests

@@ -3,7 +3,7 @@ using System.IO;
 using Newtonsoft.Json;
 using Xunit;
 
-// The social side of part 005: in-app notifications (read from the server's JSON into their
+// The social side of the game: in-app notifications (read from the server's JSON into their
 // typed data, their read/click analytics, the dependency records that hold teacher and
 // assignment notifications, the relative timestamps of the rows) and the fetch cursor.
 [Collection("Engine")]

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// The end screens' small pieces of part 005 that are in the build: the bar chart of the score
+// The end screens' small pieces that are in the build: the bar chart of the score
 // UI's multiplier, whose bars are a pool of copies of one prototype.
 [Collection("Engine")]
 public class SongEndTests

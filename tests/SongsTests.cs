@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Xunit;
 
-// Songs and collections (part 005): the song's meta and a collection as the server sends them, the
+// Songs and collections: the song's meta and a collection as the server sends them, the
 // names read from the server, and the value a list row follows.
 public class SongsTests
 {

@@ -4,7 +4,7 @@ using Drasaren.WelEvaluator;
 using UnityEngine;
 using Xunit;
 
-// Small gameplay and menu helpers of part 005 brought in by the sweep: the target funnel's mesh
+// Small gameplay and menu helpers: the target funnel's mesh
 // and the rate gate that end pages ask before offering the rating page.
 [Collection("Engine")]
 public class SweepTests
