@@ -13,11 +13,11 @@ public static class RateableTypeConverter
 
 	private const string DailyLessonKey = "daily_lesson";
 
-	public static UfNfEVA GetRateableType(this IRateable rateable)
+	public static RateableType GetRateableType(this IRateable rateable)
 	{
 		// A rateable that is none of the four known kinds throws NotSupportedException through
 		// UnknownType.
-		return rateable.Match<UfNfEVA, IRateable, Song, DBWBAAA, EGKTaBB, ETcBXEe>(new Func<Song, UfNfEVA>(RateableTypeConverter.SongType), new Func<DBWBAAA, UfNfEVA>(RateableTypeConverter.MissionType), new Func<EGKTaBB, UfNfEVA>(RateableTypeConverter.TaskType), new Func<ETcBXEe, UfNfEVA>(RateableTypeConverter.DailyLessonType), new Func<IRateable, UfNfEVA>(RateableTypeConverter.UnknownType));
+		return rateable.Match<RateableType, IRateable, Song, DBWBAAA, EGKTaBB, DailyLessonBlueprint>(new Func<Song, RateableType>(RateableTypeConverter.SongType), new Func<DBWBAAA, RateableType>(RateableTypeConverter.MissionType), new Func<EGKTaBB, RateableType>(RateableTypeConverter.TaskType), new Func<DailyLessonBlueprint, RateableType>(RateableTypeConverter.DailyLessonType), new Func<IRateable, RateableType>(RateableTypeConverter.UnknownType));
 	}
 
 	public static string GetRatingKey(this IRateable rateable)
@@ -34,17 +34,17 @@ public static class RateableTypeConverter
 	/// <summary>
 	/// ToRateableType reverses this mapping, so change both together.
 	/// </summary>
-	public static string ToApiString(this UfNfEVA type)
+	public static string ToApiString(this RateableType type)
 	{
 		switch (type)
 		{
-		case UfNfEVA.Song:
+		case RateableType.Song:
 			return "song";
-		case UfNfEVA.Task:
+		case RateableType.Task:
 			return "task";
-		case UfNfEVA.Mission:
+		case RateableType.Mission:
 			return "mission";
-		case UfNfEVA.DailyLesson:
+		case RateableType.DailyLesson:
 			return "daily_lesson";
 		default:
 			throw new ArgumentException(string.Format("There is no API string defined for rateable type '{0}'", type));
@@ -55,53 +55,53 @@ public static class RateableTypeConverter
 	/// The comparison is exact and case-sensitive. Null or any other string throws
 	/// ArgumentException.
 	/// </summary>
-	public static UfNfEVA ToRateableType(this string apiString)
+	public static RateableType ToRateableType(this string apiString)
 	{
 		if (apiString == "song")
 		{
-			return UfNfEVA.Song;
+			return RateableType.Song;
 		}
 		if (apiString == "mission")
 		{
-			return UfNfEVA.Mission;
+			return RateableType.Mission;
 		}
 		if (apiString == "task")
 		{
-			return UfNfEVA.Task;
+			return RateableType.Task;
 		}
 		if (apiString == "daily_lesson")
 		{
-			return UfNfEVA.DailyLesson;
+			return RateableType.DailyLesson;
 		}
 		throw new ArgumentException(string.Format("No rateable type is defined for API string '{0}'", apiString));
 	}
 
-	public static bool IsDailyLesson(this UfNfEVA type)
+	public static bool IsDailyLesson(this RateableType type)
 	{
-		return type == UfNfEVA.DailyLesson;
+		return type == RateableType.DailyLesson;
 	}
 
-	private static UfNfEVA SongType(Song song)
+	private static RateableType SongType(Song song)
 	{
-		return UfNfEVA.Song;
+		return RateableType.Song;
 	}
 
-	private static UfNfEVA MissionType(DBWBAAA mission)
+	private static RateableType MissionType(DBWBAAA mission)
 	{
-		return UfNfEVA.Mission;
+		return RateableType.Mission;
 	}
 
-	private static UfNfEVA TaskType(EGKTaBB task)
+	private static RateableType TaskType(EGKTaBB task)
 	{
-		return UfNfEVA.Task;
+		return RateableType.Task;
 	}
 
-	private static UfNfEVA DailyLessonType(ETcBXEe lesson)
+	private static RateableType DailyLessonType(DailyLessonBlueprint lesson)
 	{
-		return UfNfEVA.DailyLesson;
+		return RateableType.DailyLesson;
 	}
 
-	private static UfNfEVA UnknownType(IRateable rateable)
+	private static RateableType UnknownType(IRateable rateable)
 	{
 		throw new NotSupportedException();
 	}

@@ -180,7 +180,7 @@ public static class RatingAnalytics
 					task.Type
 				}
 			}, true, true);
-		}, delegate(ETcBXEe lesson)
+		}, delegate(DailyLessonBlueprint lesson)
 		{
 			// Duration is truncated to whole minutes, so 12.9 minutes reports 12.
 			Analytics.TrackEvent("Daily Lesson Rating Submitted", new Dictionary<string, object>
