@@ -76,7 +76,7 @@ public abstract class RatingButtons<T> : MonoBehaviour where T : class, IRateabl
 		// SelectedRating is created here, so OnLevelSelect and OnButtonHighlight need Initialize
 		// first. Each new model replaces it, and subscribers to the old property stop hearing
 		// changes.
-		this.SelectedRating = new IntReactiveProperty((!loadUserRating) ? 0 : RatingRepository.HOUAcNe(this.Model));
+		this.SelectedRating = new IntReactiveProperty((!loadUserRating) ? 0 : RatingRepository.GetRating(this.Model));
 		base.StartCoroutine(this.PopButtons());
 	}
 
