@@ -133,7 +133,7 @@ public class ScoreCalculator {
 		get; private set;
 	}
 
-	public void AddPlayedEvent(bool hit, WIYAHGB judgement, bool threeDNote, bool isLastOfChord) {
+	public void AddPlayedEvent(bool hit, GradeBitTimings judgement, bool threeDNote, bool isLastOfChord) {
 		// Update score
 		if (hit) {
 			if (threeDNote) {
@@ -148,11 +148,11 @@ public class ScoreCalculator {
 			}
 
 			switch (judgement) {
-			case WIYAHGB.BitEarly: // fall-through
-			case WIYAHGB.BitLate:
+			case GradeBitTimings.BitEarly: // fall-through
+			case GradeBitTimings.BitLate:
 				scoreToAdd += 50;
 				break;
-			case WIYAHGB.Perfect:
+			case GradeBitTimings.Perfect:
 				scoreToAdd += 100;
 				break;
 			}
@@ -205,7 +205,7 @@ public class ScoreCalculator {
 		this.judgementCounts.Clear();
 	}
 
-	private void AddJudgement(WIYAHGB judgement, int value) {
+	private void AddJudgement(GradeBitTimings judgement, int value) {
 		var key = judgement;
 		bool exists = this.judgementCounts.ContainsKey(key);
 		if (!exists) {
@@ -216,26 +216,26 @@ public class ScoreCalculator {
 
 	public int[] GetJudgementCounts() {
 		var results = new int[] {
-			this.GetJudgementCount(WIYAHGB.Early),
-			this.GetJudgementCount(WIYAHGB.BitEarly),
-			this.GetJudgementCount(WIYAHGB.Perfect),
-			this.GetJudgementCount(WIYAHGB.BitLate),
-			this.GetJudgementCount(WIYAHGB.Late)
+			this.GetJudgementCount(GradeBitTimings.Early),
+			this.GetJudgementCount(GradeBitTimings.BitEarly),
+			this.GetJudgementCount(GradeBitTimings.Perfect),
+			this.GetJudgementCount(GradeBitTimings.BitLate),
+			this.GetJudgementCount(GradeBitTimings.Late)
 		};
 		return results;
 	}
 
-	private int GetJudgementCount(WIYAHGB key) {
+	private int GetJudgementCount(GradeBitTimings key) {
 		int value = 0;
 		this.judgementCounts.TryGetValue(key, out value);
 		return value;
 	}
 
-	private UTaSKHf totalScore = new UTaSKHf(0);
+	private XorredInt totalScore = new XorredInt(0);
 
-	private UTaSKHf partScore = new UTaSKHf(0);
+	private XorredInt partScore = new XorredInt(0);
 
-	private Dictionary<WIYAHGB, int> judgementCounts = new Dictionary<WIYAHGB, int>();
+	private Dictionary<GradeBitTimings, int> judgementCounts = new Dictionary<GradeBitTimings, int>();
 
 	private int points;
 

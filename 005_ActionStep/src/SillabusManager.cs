@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public class SillabusManager : SingletonBehaviour<SillabusManager>
 {
-	public delegate void YCQSYJA<T>(T value);
+	public delegate void OnSyllabusLoadFinishedHandler<T>(T value);
 
 	public const string MainSyllabusVersion = "main";
 
@@ -27,7 +27,7 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 
 	public bool Loaded => _loaded;
 
-	public static event YCQSYJA<bool> OnSillabusLoadFinished;
+	public static event OnSyllabusLoadFinishedHandler<bool> OnSillabusLoadFinished;
 
 	public static void AddSyllabusVersionParameters(Privaren.Networking.UrlBuilder urlBuilder)
 	{

@@ -216,7 +216,7 @@ public class SongDataManager : SingletonBehaviour<SongDataManager>
             return true;
         }
 
-        // Licensed songs depend only on LicensedContent, other songs only on SBMPDWA; either way
+        // Licensed songs depend only on LicensedContent, other songs only on IsPremiumActive; either way
         // the free-song rules are the last resort.
         if (song.SongMeta.IsLicensed)
         {
