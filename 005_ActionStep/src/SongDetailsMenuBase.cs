@@ -37,7 +37,7 @@ public abstract class SongDetailsMenuBase<T> : TabbedMenuPage<T>
 		MenuPage<T>.CreateInstance( null );
 		MenuPage<T>.Instance.ShowInstance( songData );
 
-		aWZHcff.OPUaFOe( songData, windowId );
+		aWZHcff.SongDetailsOpened( songData, windowId );
 	}
 	protected virtual void ShowInstance( Song songData )
 	{
@@ -115,7 +115,7 @@ public abstract class SongDetailsMenuBase<T> : TabbedMenuPage<T>
 		this.CurrentTab = this.fretmapInstance.gameObject;
 	}
 
-	protected void ShowLeaderboards( PXfUKce selectedLeaderboardType )
+	protected void ShowLeaderboards( LeaderboardType selectedLeaderboardType )
 	{
 		if( this.leaderboardInstance == null )
 		{

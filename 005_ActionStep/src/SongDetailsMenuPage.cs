@@ -16,20 +16,20 @@ public class SongDetailsMenuPage : SongDetailsMenuBase<SongDetailsMenuPage>
 		// Leaderboards are always added.
 		if( ProfileManager.CurrentInstrument.UsesChordMaps() )
 		{
-			buttons.Add( new SCIdROe( "Chords", () => { this.ShowTab( this.ShowChords ); } ) );
+			buttons.Add( new OnClickMenuButtonAction( "Chords", () => { this.ShowTab( this.ShowChords ); } ) );
 		}
 		if( ProfileManager.CurrentInstrument.MayUseTablature() )
 		{
-			buttons.Add( new SCIdROe( "Fretmap", () => { this.ShowTab( this.ShowFretmap ); } ) );
+			buttons.Add( new OnClickMenuButtonAction( "Fretmap", () => { this.ShowTab( this.ShowFretmap ); } ) );
 		}
 
-		List<SCIdROe> leaderboardButtons = new List<SCIdROe>();
-		leaderboardButtons.Add( new SCIdROe( "My Level", () => { this.ShowTab( () => { this.ShowLeaderboards( LeaderboardType.MyLevel ); } ); } ) );
+		List<OnClickMenuButtonAction> leaderboardButtons = new List<OnClickMenuButtonAction>();
+		leaderboardButtons.Add( new OnClickMenuButtonAction( "My Level", () => { this.ShowTab( () => { this.ShowLeaderboards( LeaderboardType.MyLevel ); } ); } ) );
 		// The extra flag is true only for songs that have a weekly challenge.
-		leaderboardButtons.Add( new SCIdROe( "Global", () => { this.ShowTab( () => { this.ShowLeaderboards( LeaderboardType.Global ); } ); }, songData.WeeklyChallenge != null ) );
-		leaderboardButtons.Add( new SCIdROe( "Friends", () => { this.ShowTab( () => { this.ShowLeaderboards( LeaderboardType.Friends ); } ); } ) );
+		leaderboardButtons.Add( new OnClickMenuButtonAction( "Global", () => { this.ShowTab( () => { this.ShowLeaderboards( LeaderboardType.Global ); } ); }, songData.WeeklyChallenge != null ) );
+		leaderboardButtons.Add( new OnClickMenuButtonAction( "Friends", () => { this.ShowTab( () => { this.ShowLeaderboards( LeaderboardType.Friends ); } ); } ) );
 
-		buttons.Add( new DPEPKRA( "Leaderboards", true, leaderboardButtons.ToArray() ) );
+		buttons.Add( new OnClickMenuExpandableButtonAction( "Leaderboards", true, leaderboardButtons.ToArray() ) );
 
 		ButtonManager.ReplaceButtons( buttons.ToArray() );
 	}
