@@ -39,7 +39,7 @@ public class SongEndActionSuggester : SongActionSuggester
 
 	private ZBXXZdA personalizedLesson;
 
-	public SongEndActionSuggester(ExerciseDataNew songSession, bool wasScored, List<PLYYVOB> partResults, float accuracy, bool hasRecording, bool canRecord, ZBXXZdA personalizedLesson, int? partIndex = null, bool taskCompleted = false)
+	public SongEndActionSuggester(ExerciseDataNew songSession, bool wasScored, List<SongPlayInformation> partResults, float accuracy, bool hasRecording, bool canRecord, ZBXXZdA personalizedLesson, int? partIndex = null, bool taskCompleted = false)
 	{
 		this.songSession = songSession;
 		this.wasScored = wasScored;
@@ -53,8 +53,8 @@ public class SongEndActionSuggester : SongActionSuggester
 		{
 			// Clamped to 0..4 so the switch in GetPrimarySuggestion covers every value. An empty
 			// partResults leaves both star counts and partCount at 0.
-			minStars = Mathf.Clamp(partResults.Min((PLYYVOB result) => result.StarCount), 0, 4);
-			maxStars = Mathf.Clamp(partResults.Max((PLYYVOB result) => result.StarCount), 0, 4);
+			minStars = Mathf.Clamp(partResults.Min((SongPlayInformation result) => result.StarCount), 0, 4);
+			maxStars = Mathf.Clamp(partResults.Max((SongPlayInformation result) => result.StarCount), 0, 4);
 			partCount = partResults[0].PartCount;
 		}
 		// The last part has index partCount - 1. For example, with partCount 3, part index 2 has
@@ -110,7 +110,7 @@ public class SongEndActionSuggester : SongActionSuggester
 		if (flag2)
 		{
 			// On the mission's last task, a completed play finishes the mission.
-			bool flag3 = currentMission.KZHRPVB(currentTask) == currentMission.Tasks.Count - 1;
+			bool flag3 = currentMission.IndexOfTask(currentTask) == currentMission.Tasks.Count - 1;
 			if (flag3 && taskCompleted)
 			{
 				return SongActionSuggestion.FinishMission;
@@ -174,7 +174,7 @@ public class SongEndActionSuggester : SongActionSuggester
 		{
 			return null;
 		}
-		DBWBAAA skillTestMission = currentMission.XWedVIf(currentMission.Category, song.Instrument);
+		DBWBAAA skillTestMission = currentMission.FindNextSkillTest(currentMission.Category, song.Instrument);
 		if (skillTestMission == null)
 		{
 			return null;

@@ -78,7 +78,7 @@ public class DailyLessonTaskCompletion {
 	/// Newer results overwrite the same part index. E.g. parts {0:3, 1:0, 2:1} give MinStars 0 and
 	/// CompletionRate 2/3. Min throws if no part has ever been recorded.
 	/// </summary>
-	public void Update(List<PLYYVOB> partResults) {
+	public void Update(List<SongPlayInformation> partResults) {
 		for (int b = 0; b < partResults.Count; b++) {
 			StarCountPerPart[partResults[b].SongPartIndex] = partResults[b].StarCount;
 		}
