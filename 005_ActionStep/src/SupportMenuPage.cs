@@ -15,34 +15,34 @@ public class SupportMenuPage : TopMenuPage<SupportMenuPage> {
 
     private void Start() {
         // The version label is set once in Start, so later Open calls do not refresh it.
-        versionLabel.text = eMAVPJB.OBUYePe();
+        versionLabel.text = eMAVPJB.GetEnvironmentInfoString();
         JIYFZDe.dXJCEbf("Support Menu Page");
     }
 
     protected override void Open() {
         base.Open();
-        bRVOJXA.OHeYAPe("Support");
+        bRVOJXA.UpdateNewsStatus("Support");
     }
 
     public void ShowSupportPage() {
-        JIYFZDe.DDcbUGe("Support URL", null, SupportPageLink);
+        JIYFZDe.Log("Support URL", null, SupportPageLink);
         // Only the support link goes through IYTeMMB.LdXIKGB. The other links call
         // Application.OpenURL directly.
         IYTeMMB.LdXIKGB(SupportPageLink);
     }
 
     public void OpenPrivarenForum() {
-        JIYFZDe.DDcbUGe("Forum URL", null, PrivarenForumLink);
+        JIYFZDe.Log("Forum URL", null, PrivarenForumLink);
         UnityEngine.Application.OpenURL(PrivarenForumLink);
     }
 
     public void OpenPrivarenFacebook() {
-        JIYFZDe.DDcbUGe("Facebook URL", null, FacebookPageLink);
+        JIYFZDe.Log("Facebook URL", null, FacebookPageLink);
         UnityEngine.Application.OpenURL(FacebookPageLink);
     }
 
     public void OpenPrivarenTwitter() {
-        JIYFZDe.DDcbUGe("Twitter URL", null, TwitterPageLink);
+        JIYFZDe.Log("Twitter URL", null, TwitterPageLink);
         UnityEngine.Application.OpenURL(TwitterPageLink);
     }
 
