@@ -245,7 +245,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
     private void ResetLoadedData()
     {
         cYZcICe.KASDeDA();
-        LaVJbff.VPWfcJf();
+        ExerciseDataLoader.ClearExerciseCache();
     }
 
     private void OnGetSyllabusFinished(ApiResponse response)
@@ -322,7 +322,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
 
     public delegate void cecXENf<T>(T value);
 
-    public class LaZKEHf
+    public class V1Versions
     {
         public List<string> Versions { get; set; }
     }
