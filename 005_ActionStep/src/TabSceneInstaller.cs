@@ -21,6 +21,6 @@ public class TabSceneInstaller : MonoInstaller<TabSceneInstaller>
                 // Bound under HMWZOBe so that consumers asking for that type get the current
                 // exercise.
                 Container.BindInstance<HMWZOBe>(CurrentSongAndExerciseManager.CurrentExercise).AsSingle();
-                Container.BindInstance<GOcRfNB>(songData.LoadedSongData.Song).AsSingle();
+                Container.BindInstance<ISong>(songData.LoadedSongData.Song).AsSingle();
         }
 }

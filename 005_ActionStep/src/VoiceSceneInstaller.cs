@@ -19,8 +19,8 @@ public class VoiceSceneInstaller : MonoInstaller<VoiceSceneInstaller>
                 Container.BindInstance(SingletonBehaviour<MainGameplayController>.Instance.LoadedExerciseDataObservable).AsSingle();
                 // The exercise is bound here as its own type and again under HMWZOBe below.
                 Container.BindInstance(CurrentSongAndExerciseManager.CurrentExercise).AsSingle();
-                // Consumers depend on RYHVSPB<float>, not on the concrete mapper.
-                Container.BindInstance<RYHVSPB<float>>(playbackTimeTo3DVoicePositionMapper).AsSingle();
+                // Consumers depend on ITimeToPosition<float>, not on the concrete mapper.
+                Container.BindInstance<ITimeToPosition<float>>(playbackTimeTo3DVoicePositionMapper).AsSingle();
 
                 // Built by hand, so it subscribes to the exercise observable during install.
                 var noteStatistics = new ExerciseNoteStatistics(SingletonBehaviour<MainGameplayController>.Instance.LoadedExerciseDataObservable, exerciseSong.GetWelEvaluator());
@@ -31,7 +31,7 @@ public class VoiceSceneInstaller : MonoInstaller<VoiceSceneInstaller>
                 SongData songData = SongData.Latest;
                 Container.BindInstance(songData).AsSingle();
                 Container.BindInstance<HMWZOBe>(CurrentSongAndExerciseManager.CurrentExercise).AsSingle();
-                Container.BindInstance<GOcRfNB>(songData.LoadedSongData.Song).AsSingle();
+                Container.BindInstance<ISong>(songData.LoadedSongData.Song).AsSingle();
 
                 // Thirty lines are created up front under beatGridLineTransform. An empty pool
                 // grows by one line at a time.
