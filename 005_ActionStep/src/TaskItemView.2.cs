@@ -35,7 +35,7 @@ public class TaskItemView : PagedListRow<EGKTaBB> {
 	public override void Initialize(EGKTaBB task) {
 		taskProperty.Value = task;
 		if(Task.Type == "skilltest"){
-			PfdERFe skillT = Task as PfdERFe;
+			SkilltestMissionTask skillT = Task as SkilltestMissionTask;
 			// For example, level 2 with category X gives "Level 2 skill test on X".
 			Title.text = "Level " + skillT.Level +" skill test on "+ skillT.Category;
 		}else{
