@@ -153,7 +153,7 @@ public class TeacherManager : cRCGEfA, IDisposable
 		{
 			Debug.Log("Successfully accepted teacher invitation");
 			ReloadAfterChange();
-			UniRx.ObservableExtensions.Subscribe<bool>(QKaYDJe.YIEQWKe(PushPermissionType.EduNotifications, PushPermissionSource.TeacherInvite, false), IgnoreResult);
+			UniRx.ObservableExtensions.Subscribe<bool>(PushNotificationsManager.YIEQWKe(PushPermissionType.EduNotifications, PushPermissionSource.TeacherInvite, false), IgnoreResult);
 		}
 		else
 		{

@@ -147,7 +147,7 @@ public class TeachersManager : cRCGEfA, IDisposable
         UnityEngine.Debug.Log("Successfully accepted teacher invitation");
         ReloadTeachers();
 
-        QKaYDJe.YIEQWKe(PushPermissionType.EduNotifications, PushPermissionSource.TeacherInvite, false).Subscribe(IgnoreNotificationResult);
+        PushNotificationsManager.YIEQWKe(PushPermissionType.EduNotifications, PushPermissionSource.TeacherInvite, false).Subscribe(IgnoreNotificationResult);
     }
 
     private void OnInvitationRefused(ApiResponse response)
