@@ -130,7 +130,7 @@ public class TrainingPlanMenuPage : AnimatedMenuPage<TrainingPlanMenuPage>
         // A star sound plays once each value reaches its target.
         valueSequence.AppendCallback(delegate()
         {
-            NGaSVFf.EaSdGBe(AudioEngine.Instance, NGaSVFf.WOVOAbB.Star).Play(PrivarenSettings.SoundEffectVolume, false, false);
+            NGaSVFf.LoadSoundClip(AudioEngine.Instance, NGaSVFf.WOVOAbB.Star).Play(PrivarenSettings.SoundEffectVolume, false, false);
         });
         valueSequence.AppendInterval(TimeValue);
         
