@@ -69,7 +69,7 @@ public class TransposeTutorialFlow
     {
         IObservable<Unit> observable = guideHelper.AttachTutorialToMenuPage(PauseMenuPage.Instance,
             new OpenTransposeMenuTutorial(PauseMenuPage.Instance.TransposeButton.GetComponent<Button>(), WaitForTransposeMenu),
-            GuidePopup.bHafZOe.SmallDialog, GuideStepsContent.EXZDGLf.HighlightsClickable);
+            GuidePopup.GuidePopupType.SmallDialog, GuideStepsContent.EXZDGLf.HighlightsClickable);
         
         observable.Take(1).Subscribe().AddTo(disposables);
     }
@@ -96,7 +96,7 @@ public class TransposeTutorialFlow
 
         // Records a transposition of 0 for the loaded song's id.
         PrivarenSettings.PreviousSongTransposition =
-            new NUGLZBf.SbIBCYf(songDataProvider.LoadedSongData.Song.SongId, 0);
+            new NUGLZBf.SongTransposition(songDataProvider.LoadedSongData.Song.SongId, 0);
     }
 
     private void PauseGameplay()
@@ -116,7 +116,7 @@ public class TransposeTutorialFlow
     {
         IObservable<Unit> observable = guideHelper.AttachTutorialToMenuPage(TransposeMenuPage.Instance,
             new TransposeDownTutorial(TransposeMenuPage.TransposeDownButtonRef(), FinishTutorial),
-            GuidePopup.bHafZOe.SmallDialog, GuideStepsContent.EXZDGLf.HighlightsClickable);
+            GuidePopup.GuidePopupType.SmallDialog, GuideStepsContent.EXZDGLf.HighlightsClickable);
         
         observable.Take(1).Subscribe().AddTo(disposables);
     }
