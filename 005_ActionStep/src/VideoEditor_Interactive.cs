@@ -13,7 +13,7 @@ public class InteractiveVideoEditorMenuPage : AnimatedMenuPage<InteractiveVideoE
     private int currentSelectedVideo;
     private int currentVideoEdition;
 
-    private ZBWABBB editorDataHandler;
+    private VideoEditorDataHandler editorDataHandler;
 
 
     protected override void Awake()
@@ -21,7 +21,7 @@ public class InteractiveVideoEditorMenuPage : AnimatedMenuPage<InteractiveVideoE
         base.Awake();
         // Each page instance starts with its own data handler, which CreateLesson and OpenLesson
         // then fill.
-        editorDataHandler = new ZBWABBB();
+        editorDataHandler = new VideoEditorDataHandler();
     }
 
     public static void Show(bool resetData = false)
@@ -46,7 +46,7 @@ public class InteractiveVideoEditorMenuPage : AnimatedMenuPage<InteractiveVideoE
 
     public void ResetEditorData()
     {
-        editorDataHandler = new ZBWABBB();
+        editorDataHandler = new VideoEditorDataHandler();
     }
 
     /// <summary>
@@ -77,7 +77,7 @@ public class InteractiveVideoEditorMenuPage : AnimatedMenuPage<InteractiveVideoE
         };
 
         // When no dialog is available, opening a lesson does nothing.
-        var fileDialog = TGFBVWB.OWbFXHf();
+        var fileDialog = FileDialogFactory.Create();
         if (fileDialog != null)
         {
             fileDialog.OpenFileDialog("Select a Lesson", filter, HandleFileSelected);
