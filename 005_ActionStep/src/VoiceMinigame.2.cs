@@ -19,7 +19,7 @@ public abstract class VoiceMinigame<T> : AnimatedMenuPage<T> where T : VoiceMini
     protected IDisposable playtimeConsumerHandle;
     protected aaBULFe data;
     protected MixerController mixerController;
-    protected ContentTest.WeGfMde inputBroker;
+    protected ContentTest.IInputManager inputBroker;
 
     private float startTime;
     private float startPauseTime;
@@ -27,7 +27,7 @@ public abstract class VoiceMinigame<T> : AnimatedMenuPage<T> where T : VoiceMini
     private MidiInstrument midiInstrument;
 
     [Zenject.Inject]
-    public void Initialize(MicSignalFeeder microphoneListener, WelEvaluator eval, aQDMHRf playtimeConsumer, MixerController mixerController, [Zenject.InjectOptional] ContentTest.WeGfMde inputBroker)
+    public void Initialize(MicSignalFeeder microphoneListener, WelEvaluator eval, aQDMHRf playtimeConsumer, MixerController mixerController, [Zenject.InjectOptional] ContentTest.IInputManager inputBroker)
     {
         this.wel = eval;
         // Recording is requested at injection and kept until OnDestroy.
