@@ -7,7 +7,7 @@ namespace ZenFulcrum.EmbeddedBrowser {
 		/// browser library.
 		/// </summary>
 		public static string GetUserAgent() {
-            var v = HFXLSWB.zfb_getVersion();
+            var v = BrowserNative.zfb_getVersion();
 			string version = Marshal.PtrToStringAnsi(v);
 
 			string platform =
