@@ -114,7 +114,7 @@ public class DailyLessonTaskCompletion {
 
 public class DailyLessonTaskRepository {
 	public DailyLessonTaskRepository() {
-		stashes = new Dictionary<VbWaHIf, ZGdQJUA>();
+		stashes = new Dictionary<StashKey, ZGdQJUA>();
 		IsReady = new ReactiveProperty<bool>();
 
 		// UsedSongIds is static and shared; each new repository starts with it empty.
@@ -137,8 +137,8 @@ public class DailyLessonTaskRepository {
 	}
 
 	Dictionary<string, DailyLessonTaskCompletion> completions = new Dictionary<string, DailyLessonTaskCompletion>();
-	Dictionary<VbWaHIf, ZGdQJUA> stashes;
-	Dictionary<ISHNDTA, EHcQdRe> playlists;
+	Dictionary<StashKey, ZGdQJUA> stashes;
+	Dictionary<ISHNDTA, DailyLessonPlaylist> playlists;
 	int loadedPlaylistCount;
 	bool isInitialized;
 	bool isSwappingSongTask;
@@ -191,7 +191,7 @@ public class DailyLessonTaskRepository {
 	/// </summary>
 	public IList<EGKTaBB> GetTasks(ISHNDTA stage, int count) {
 		if (playlists.ContainsKey(stage)) {
-			return playlists[stage].dOEbYIf(count);
+			return playlists[stage].TakeTasks(count);
 		}
 
 		if (stage == ISHNDTA.Learn) {
@@ -238,7 +238,7 @@ public class DailyLessonTaskRepository {
 	}
 
 	public IEnumerable<WLXYWIe> GetFinishedPaths() {
-		return fDWHaJB.VZcIeHA().Where(path => GetNextTask(path) == null);
+		return MissionProgress.GetAllCategories().Where(path => GetNextTask(path) == null);
 	}
 
 	static TDebafe[] GetFilters(ISHNDTA stage) {
@@ -256,15 +256,15 @@ public class DailyLessonTaskRepository {
 	}
 
 	EGKTaBB GetNextPathTask(bool markAsClicked) {
-		return GetNextTask(ChosenPath ?? fDWHaJB.NHDJaBf(), markAsClicked);
+		return GetNextTask(ChosenPath ?? MissionProgress.GetCurrentCategory(), markAsClicked);
 	}
 
 	EGKTaBB GetNextTask(WLXYWIe path, bool markAsClicked = false) {
-		var pathData = fDWHaJB.HTCSLZB(path);
+		var pathData = MissionProgress.GetFurthestMission(path);
 
 		var nextTask = (lastClickedTaskId == null) ?
-			(fDWHaJB.CXMCPZe(pathData, ZGdQJUA.UsedSongIds) ?? pathData.SbVbZCA(pathData.UdCfLfB())) :
-			((fDWHaJB.PeaNeWe(lastClickedTaskId) != path && pathData.UdCfLfB() != -1) ? pathData.Tasks[pathData.UdCfLfB()] : fDWHaJB.BLGGLTA(lastClickedTaskId, pathData.Category));
+			(MissionProgress.CXMCPZe(pathData, ZGdQJUA.UsedSongIds) ?? pathData.SbVbZCA(pathData.UdCfLfB())) :
+			((MissionProgress.GetTaskCategory(lastClickedTaskId) != path && pathData.UdCfLfB() != -1) ? pathData.Tasks[pathData.UdCfLfB()] : MissionProgress.GetFollowingTask(lastClickedTaskId, pathData.Category));
 
 		if (nextTask != null && markAsClicked) {
 			lastClickedTaskId = nextTask.Id;
@@ -274,7 +274,7 @@ public class DailyLessonTaskRepository {
 		if (nextTask is fNVXEbf) {
 			var songTask = (nextTask as fNVXEbf);
 
-			songTask.BCSWBEB(UTJMMQf.Genre);
+			songTask.SetGenre(UTJMMQf.Genre);
 
 			// A song that already holds a completion is swapped for another path task when one is
 			// found.
@@ -293,14 +293,14 @@ public class DailyLessonTaskRepository {
 	}
 
 	void CreatePlaylists() {
-		playlists = new Dictionary<ISHNDTA, EHcQdRe>();
+		playlists = new Dictionary<ISHNDTA, DailyLessonPlaylist>();
 
 		var stages = dNAJaNA.Blueprint.PlayableStageMap.Select(entry => entry.Key).Where(stage => stage != ISHNDTA.Learn);
 
 		foreach (var stage in stages) {
 			var stageBlueprint = dNAJaNA.Blueprint[stage];
 
-			playlists.Add(stage, new EHcQdRe(stage, GetContentStash(stage, stageBlueprint.Variant), stageBlueprint.PlaylistLength, GetFilters(stage)));
+			playlists.Add(stage, new DailyLessonPlaylist(stage, GetContentStash(stage, stageBlueprint.Variant), stageBlueprint.PlaylistLength, GetFilters(stage)));
 		}
 	}
 
@@ -315,11 +315,11 @@ public class DailyLessonTaskRepository {
 
 		switch (stage) {
 			case ISHNDTA.WarmUp: {
-				return GetOrCreateStash(VbWaHIf.CompletedSongs, VbWaHIf.TopSongs);
+				return GetOrCreateStash(StashKey.CompletedSongs, StashKey.TopSongs);
 			}
 
 			case ISHNDTA.Explore: {
-				return GetOrCreateStash(VbWaHIf.MissingGoldStars, VbWaHIf.WeeklyChallengeSongs);
+				return GetOrCreateStash(StashKey.MissingGoldStars, StashKey.WeeklyChallengeSongs);
 			}
 
 			default: {
@@ -332,25 +332,25 @@ public class DailyLessonTaskRepository {
 		if (stage == ISHNDTA.Explore) {
 			switch (variant) {
 				case 1: {
-					return GetOrCreateStash(VbWaHIf.PrivarenSongs);
+					return GetOrCreateStash(StashKey.PrivarenSongs);
 				}
 
 				case 2: {
-					return GetOrCreateStash(VbWaHIf.WeeklyChallengeSongs);
+					return GetOrCreateStash(StashKey.WeeklyChallengeSongs);
 				}
 
 				case 3: {
-					return GetOrCreateStash(VbWaHIf.UserGeneratedSongs);
+					return GetOrCreateStash(StashKey.UserGeneratedSongs);
 				}
 
 				case 4: {
-					return GetOrCreateStash(VbWaHIf.MissingGoldStars);
+					return GetOrCreateStash(StashKey.MissingGoldStars);
 				}
 
 				// Variant 0 and any unlisted variant fall back to TopSongs.
 				case 0:
 				default: {
-					return GetOrCreateStash(VbWaHIf.TopSongs);
+					return GetOrCreateStash(StashKey.TopSongs);
 				}
 			}
 		}
@@ -362,17 +362,17 @@ public class DailyLessonTaskRepository {
 	/// Stashes are cached per source, so the fallback is set only on first creation; later calls
 	/// with another fallback get the existing stash.
 	/// </summary>
-	ZGdQJUA GetOrCreateStash(VbWaHIf source, VbWaHIf? fallback = null) {
+	ZGdQJUA GetOrCreateStash(StashKey source, StashKey? fallback = null) {
 		if (!stashes.ContainsKey(source)) {
 			ZGdQJUA stash;
 
 			switch (source) {
-				case VbWaHIf.UserGeneratedSongs: {
+				case StashKey.UserGeneratedSongs: {
 					stash = new ZGdQJUA(source, 100, 2, 0, 4.5f);
 					break;
 				}
 
-				case VbWaHIf.MissingGoldStars: {
+				case StashKey.MissingGoldStars: {
 					stash = new ZGdQJUA(source, 100, 2, 1, 3f);
 					break;
 				}
