@@ -222,7 +222,7 @@ public class EvaluationTests
         var pipeline = new EventPreprocessing.PreprocessorPipeline(new EventPreprocessing.NoteEventPreprocessor[]
         {
             new EventPreprocessing.BundleConsecutiveEventsWithSameFretsPreprocess(),
-            new EventPreprocessing.fECKSfA(),
+            new EventPreprocessing.DropEmptyEventsPreprocessor(),
         });
         var input = new[]
         {

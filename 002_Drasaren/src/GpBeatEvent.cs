@@ -22,11 +22,11 @@ internal class GpBeatEvent : ExerciseEventBase
 
     public readonly int? EventIndexInMeasure;
 
-    public readonly MZCbOFe.Context TimingContext;
+    public readonly TimingPreprocessor.Context TimingContext;
     public bool HasNotes => !GpBeat.RestBit && !GpBeat.EmptyBit;
     public readonly StrummingDirectionLoader.DetectionMode? StrummingDetectionMode;
 
-    public GpBeatEvent([NotNull] Beat beat, int? eventIndexInMeasure = null, MZCbOFe.Context timingContext = null, StrummingDirectionLoader.DetectionMode? strummingDetectionMode = null)
+    public GpBeatEvent([NotNull] Beat beat, int? eventIndexInMeasure = null, TimingPreprocessor.Context timingContext = null, StrummingDirectionLoader.DetectionMode? strummingDetectionMode = null)
         : base(new ExerciseEvent.GpScoreData(beat))
     {
         GpBeat = beat;

@@ -40,12 +40,12 @@ public static class GuitarProExerciseLoader
         // @formatter:off
         PreprocessorPipeline preprocessor = new PreprocessorPipeline(new NoteEventPreprocessor[]
         {
-            new MZCbOFe(timeGrid), 
-            new cRFIGfe(annotations), 
-            new QZaZIAe(strummingDisplayMode, tuningNotes), 
-            new IaDUbVB(), 
-            new HLOITfB(), 
-            new fECKSfA(), 
+            new TimingPreprocessor(timeGrid), 
+            new AnnotationPreprocessor(annotations), 
+            new StrummingDirectionPreprocessor(strummingDisplayMode, tuningNotes), 
+            new FullyTiedNotePreprocessor(), 
+            new TieDurationPreprocessor(), 
+            new DropEmptyEventsPreprocessor(), 
             new BundleConsecutiveEventsWithSameFretsPreprocess(), 
             new GpArpeggioRegionsAssigner(false), 
         });
@@ -72,7 +72,7 @@ public static class GuitarProExerciseLoader
             for (int i = 0; i < count; i++)
             {
                 Beat gpBeat = beats[i];
-                MZCbOFe.Context ctx = new MZCbOFe.Context(rolloutMeasureId, position);
+                TimingPreprocessor.Context ctx = new TimingPreprocessor.Context(rolloutMeasureId, position);
                 GpBeatEvent beatEvt = new GpBeatEvent(gpBeat, i, ctx, detectionMode);
                 list.AddRange(preprocessor.Process(beatEvt));
                 position += beatEvt.Duration4thNotes;

@@ -11,7 +11,7 @@ namespace EventPreprocessing
     /// Transforms the flow of GPEvent events, and transforms those events that are within a start-End arpeggio/gpStrumming annotations to arpeggio/gpStrumming exercise events -
     /// which need special evaluation.
     /// </summary>
-    internal class GpArpeggioRegionsAssigner : DOXMUFe<GpBeatEvent>
+    internal class GpArpeggioRegionsAssigner : GenericBufferingPreprocessor<GpBeatEvent>
     {
         /// <summary>
         /// In the case where there are no explicit start/end arpeggio/strumming annotations, but there are chords and the option to

@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace EventPreprocessing
 {
-  class fECKSfA : NoteEventPreprocessor
+  class DropEmptyEventsPreprocessor : NoteEventPreprocessor
   {
     public IEnumerable<ExerciseEventBase> Process(ExerciseEventBase inputEvent)
     {

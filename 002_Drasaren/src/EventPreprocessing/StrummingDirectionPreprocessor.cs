@@ -2,12 +2,12 @@ using System;
 
 namespace EventPreprocessing
 {
-  class QZaZIAe : GenericCommandPreprocessor<GpBeatEvent>
+  class StrummingDirectionPreprocessor : GenericCommandPreprocessor<GpBeatEvent>
   { 
     private readonly StrummingDisplayMode displayMode;
     private readonly sbyte[] stringValues;
 
-    public QZaZIAe(StrummingDisplayMode displayMode, sbyte[] stringValues)
+    public StrummingDirectionPreprocessor(StrummingDisplayMode displayMode, sbyte[] stringValues)
     {
       this.displayMode = displayMode;
       this.stringValues = stringValues;
@@ -15,7 +15,7 @@ namespace EventPreprocessing
 
     public override ExerciseEventBase ProcessOne(GpBeatEvent eventBuilder)
     {
-      MZCbOFe.Context timingContext = eventBuilder.TimingContext;
+      TimingPreprocessor.Context timingContext = eventBuilder.TimingContext;
       if (timingContext == null)
         throw new InvalidOperationException("StrummingDirectionPreprocessor: No timing context in GpEvaluatorEventBuilder");
       // Both timing and a detection mode are required; either missing aborts the whole

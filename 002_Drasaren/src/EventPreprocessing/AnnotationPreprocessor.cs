@@ -3,11 +3,11 @@ using System.Linq;
 
 namespace EventPreprocessing
 {
-  class cRFIGfe : GenericCommandPreprocessor<GpBeatEvent>
+  class AnnotationPreprocessor : GenericCommandPreprocessor<GpBeatEvent>
   {
     private readonly List<ExerciseAnnotation> collectedAnnotations;
 
-    public cRFIGfe(List<ExerciseAnnotation> collectedAnnotations)
+    public AnnotationPreprocessor(List<ExerciseAnnotation> collectedAnnotations)
     {
       this.collectedAnnotations = collectedAnnotations;
     }

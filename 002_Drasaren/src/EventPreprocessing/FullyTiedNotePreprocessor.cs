@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace EventPreprocessing
 {
-  class IaDUbVB : DOXMUFe<GpBeatEvent>
+  class FullyTiedNotePreprocessor : GenericBufferingPreprocessor<GpBeatEvent>
   {
     private GpBeatEvent pendingChord;
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace EventPreprocessing
 {
-  class HLOITfB : DOXMUFe<GpBeatEvent>
+  class TieDurationPreprocessor : GenericBufferingPreprocessor<GpBeatEvent>
   {
     private readonly Queue<PendingEvent> pendingEvents = new Queue<PendingEvent>();
 

@@ -2,11 +2,11 @@ using System;
 
 namespace EventPreprocessing
 {
-  class MZCbOFe : GenericCommandPreprocessor<GpBeatEvent>
+  class TimingPreprocessor : GenericCommandPreprocessor<GpBeatEvent>
   {
     private readonly MusicScoreTimeGrid timeGrid;
 
-    public MZCbOFe(MusicScoreTimeGrid timeGrid)
+    public TimingPreprocessor(MusicScoreTimeGrid timeGrid)
     {
       this.timeGrid = timeGrid;
     }

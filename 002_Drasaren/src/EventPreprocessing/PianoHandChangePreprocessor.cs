@@ -2,13 +2,13 @@ using MusicScore;
 
 namespace EventPreprocessing
 {
-  class JZbYQOf : GenericCommandPreprocessor<StandardHarmonyMusicScoreExerciseEvent>
+  class PianoHandChangePreprocessor : GenericCommandPreprocessor<StandardHarmonyMusicScoreExerciseEvent>
   {
     private readonly Instrument instrument;
     private int?[] leftHandPitches = new int?[5];
     private int?[] rightHandPitches = new int?[5];
 
-    public JZbYQOf(Instrument instrument)
+    public PianoHandChangePreprocessor(Instrument instrument)
     {
       this.instrument = instrument;
     }

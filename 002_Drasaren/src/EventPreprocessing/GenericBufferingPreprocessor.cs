@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace EventPreprocessing
 {
-  abstract class DOXMUFe<TEvent> : NoteEventPreprocessor
+  abstract class GenericBufferingPreprocessor<TEvent> : NoteEventPreprocessor
     where TEvent : ExerciseEventBase
   {
     public abstract IEnumerable<ExerciseEventBase> Process(TEvent inputEvent);
