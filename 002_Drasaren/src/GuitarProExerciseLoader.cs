@@ -20,7 +20,7 @@ public static class GuitarProExerciseLoader
         {
             // Events of type ChordRegionEvent go to the first evaluator call, all others to the second.
             TypeHelpers.Match<ExerciseEventBase, ChordRegionEvent>(item,
-                                                strumEvt => evaluator.BOVSbLe(strumEvt.WithName(null)),
+                                                strumEvt => evaluator.LoadChordRegion(strumEvt.WithName(null)),
                                                 otherEvt => evaluator.LoadExercise(otherEvt.WithName(null)));
         }
 

@@ -1227,11 +1227,11 @@ namespace Drasaren.WelEvaluator
             return ratio;
         }
 
-        public static float TransposeToTargetNoteOctave(float midi, float SfHHNAf)
+        public static float TransposeToTargetNoteOctave(float midi, float targetMidi)
         {
             // Moves midi by whole octaves to the octave nearest the reference. Example: 73.4
             // against 60 becomes 61.4.
-            return midi - UnityEngine.Mathf.Round((midi - SfHHNAf) / 12.0f) * 12.0f;
+            return midi - UnityEngine.Mathf.Round((midi - targetMidi) / 12.0f) * 12.0f;
         }
     }
 }

@@ -247,9 +247,9 @@ namespace Drasaren.WelEvaluator
         {
             get { return voiceEvaluator; }
         }
-        private readonly OZRdJDA singleNoteEvaluator = new OZRdJDA(0f, 1f);
+        private readonly SingleNoteEvaluator singleNoteEvaluator = new SingleNoteEvaluator(0f, 1f);
         /// <summary>Follows the bends of the events, several at once.</summary>
-        internal readonly HIXfEcB polyBendEvaluator;
+        internal readonly PolyBendEvaluator polyBendEvaluator;
 
         private readonly Subject<EventSuccessAndTiming> eventEvaluatedSubject = new Subject<EventSuccessAndTiming>();
         private readonly Subject<EventTiming> eventTimingSubject = new Subject<EventTiming>();
@@ -281,7 +281,7 @@ namespace Drasaren.WelEvaluator
                 vFrequencyMases[note] = note * BinsPerNote;
             noiseFloorEstimator = new NoiseFloorEstimator(TimeFrequencyScale.Length);
             scoreState = new ScoreState(() => events.Count);
-            polyBendEvaluator = new HIXfEcB(false, hopSize / sampleRate, 0f, 1f);
+            polyBendEvaluator = new PolyBendEvaluator(false, hopSize / sampleRate, 0f, 1f);
             voiceEvaluator = new VoiceEvaluator(this);
         }
 
@@ -331,7 +331,7 @@ namespace Drasaren.WelEvaluator
         /// each beat that adds to it: a region of the same type and start as the one loaded last replaces
         /// it. Returns its index.
         /// </summary>
-        public int BOVSbLe(ExerciseEvent regionEvent)
+        public int LoadChordRegion(ExerciseEvent regionEvent)
         {
             if (regionEvent == null)
                 return -1;

@@ -12,7 +12,7 @@ namespace Drasaren.WelEvaluator
     /// <summary>
     /// Method object for detecting bends.
     /// </summary>
-    class HIXfEcB
+    class PolyBendEvaluator
     {
         private List<BendEvaluator> bends;
         /// <summary>
@@ -24,7 +24,7 @@ namespace Drasaren.WelEvaluator
         private float tolerance_first_scalar;
         private float tolerance_second_scalar_mistuned;
 
-        public HIXfEcB(bool skipPreallocation, float tolerance, float tolerance_first_scalar, float tolerance_second_scalar_mistuned)
+        public PolyBendEvaluator(bool skipPreallocation, float tolerance, float tolerance_first_scalar, float tolerance_second_scalar_mistuned)
         {
             this.tolerance_first_scalar = tolerance_first_scalar;
             this.tolerance_second_scalar_mistuned = tolerance_second_scalar_mistuned;
@@ -91,7 +91,7 @@ namespace Drasaren.WelEvaluator
                 for (virtual_string_idx = 0; virtual_string_idx < nStrings; virtual_string_idx++)
                 {
                     ExpressionEvaluation expression = expressions[virtual_string_idx];
-                    // In playingRecording, expressions already flagged by BMdKXRf are skipped.
+                    // In playingRecording, expressions already flagged by evaluationWasDone are skipped.
                     if (expression == null || evaluation_mode == EvaluationMode.playingRecording && expression.evaluationWasDone)
                         continue;
 

@@ -8,7 +8,7 @@ namespace Drasaren.WelEvaluator
     /// <summary>
     /// Method object for single note evaluation.
     /// </summary>
-    class OZRdJDA
+    class SingleNoteEvaluator
     {
         /// <summary>
         /// Scale applied to the per-fret salience parameter; it is added to
@@ -24,7 +24,7 @@ namespace Drasaren.WelEvaluator
         /// </summary>
         private TimeSpan[] stringOnsetTimes = new TimeSpan[6];
 
-        public OZRdJDA(float tolerance_first_scalar, float tolerance_second_scalar_mistuned)
+        public SingleNoteEvaluator(float tolerance_first_scalar, float tolerance_second_scalar_mistuned)
         {
             this.tolerance_first_scalar = tolerance_first_scalar;
             this.tolerance_second_scalar_mistuned = tolerance_second_scalar_mistuned;
@@ -32,7 +32,7 @@ namespace Drasaren.WelEvaluator
 
             // Upper limits for the neighbour ratios at fifths and fourths (bass only); a neighbour
             // value above these fails the neighbour check.
-            NUfLWFf = 1.1f;
+            FourthNeighbourLimit = 1.1f;
             PNGYMcA = 1.3f;
         }
 
@@ -300,7 +300,7 @@ namespace Drasaren.WelEvaluator
             sum_neighbour3 -= max_salience;
 
             // Fourth and fifth neighbours become ratios to the expected note's salience, compared
-            // against NUfLWFf and PNGYMcA.
+            // against FourthNeighbourLimit and PNGYMcA.
             sum_neighbour4Max /= max_salience + MathConstants.sqrtEpsilon;
             sum_neighbour7 /= max_salience + MathConstants.sqrtEpsilon;
 
@@ -329,7 +329,7 @@ namespace Drasaren.WelEvaluator
             bool performing_punch_OK = punch > tolerance_1 && punchRelative > tolerance_2 && !isMistuned;
             bool performing_neighbour_OK = (
                 sum_neighbour3 <= neighbourLimit &&
-                sum_neighbour4Max <= NUfLWFf &&
+                sum_neighbour4Max <= FourthNeighbourLimit &&
                 sum_neighbour7 <= PNGYMcA);
 
             // All checks must hold; strummed suppression waives only the neighbour check.
@@ -474,7 +474,7 @@ namespace Drasaren.WelEvaluator
             EvaluatorEvent event_ = parent.events[select_from];
             int virtual_string_idx = event_.getSingleNoteActiveStringId();
 
-            // Only waitForNote, or electric guitar with KYKATMA zero on strings 0, 1 or 5, checks
+            // Only waitForNote, or electric guitar with electricGuitarInputMode zero on strings 0, 1 or 5, checks
             // the connection; otherwise it passes.
             if (evaluation_mode == EvaluationMode.waitForNote || parent.SelectedInstrument == Instrument.ElectricGuitar && parent.electricGuitarInputMode == 0 &&
                 (virtual_string_idx == 0 || virtual_string_idx == 1 || virtual_string_idx == 5)) {
@@ -565,7 +565,7 @@ namespace Drasaren.WelEvaluator
 
         internal static float eIASDEB = 1.0f;
 
-        internal float NUfLWFf { get; set; }
+        internal float FourthNeighbourLimit { get; set; }
 
         internal float PNGYMcA { get; set; }
     }
