@@ -17,7 +17,7 @@ internal class ChordRegionEvent : ExerciseEventBase
     public bool eventsAreDataOnly;
 
     /// <summary>The vibrato levels met on the region's beats.</summary>
-    public VibratoLevelForEvents UOYWBZA;
+    public VibratoLevelForEvents VibratoLevels;
 
     /// <summary>The expressions (bends, one slot a string; null where none) of each beat inside the region.</summary>
     public readonly System.Collections.Generic.List<ExerciseEvent.Expression[]> ContainedEventExpressions = new System.Collections.Generic.List<ExerciseEvent.Expression[]>();

@@ -80,7 +80,7 @@ internal class GpBeatEvent : ExerciseEventBase
     /// left-hand fingers (-1 where none) and notes (1 where the beat strikes the string, 0 where not).
     /// Any array may be null.
     /// </summary>
-    internal static void MaVfVJB(Beat beat, sbyte[] frets, ActionType[] actions, int[] fingers, sbyte[] notes)
+    internal static void GetFretsAndActions(Beat beat, sbyte[] frets, ActionType[] actions, int[] fingers, sbyte[] notes)
     {
         sbyte[] leftFingers = fingers == null ? null : new sbyte[fingers.Length];
         beat.GetFretsAndActions(frets, actions, null, leftFingers);

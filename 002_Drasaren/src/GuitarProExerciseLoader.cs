@@ -94,7 +94,7 @@ public static class GuitarProExerciseLoader
     public static void GetFretsAndActions(Beat beat, sbyte[] frets = null, ActionType[] actions = null,
                                           int[] fingers = null, sbyte[] notes = null)
     {
-        GpBeatEvent.MaVfVJB(beat, frets, actions, fingers, notes);
+        GpBeatEvent.GetFretsAndActions(beat, frets, actions, fingers, notes);
     }
 
     private static Beat GetGpBeat(GpBeatEvent beatEvt)

@@ -55,16 +55,16 @@ namespace EventPreprocessing
             {
                 foreach (var evalEvent in processedEvents)
                     if (evalEvent is ChordRegionEvent regionEvent)
-                        switch (beatEvent.GpBeat.WhammyBarExtended ? FWBYWPe.PitchBend : beatEvent.GpBeat.Vibrato)
+                        switch (beatEvent.GpBeat.WhammyBarExtended ? BeatPitchEffect.PitchBend : beatEvent.GpBeat.Vibrato)
                         {
-                            case FWBYWPe.PitchBend:
+                            case BeatPitchEffect.PitchBend:
                                 MergeInto(regionEvent, beatEvent);
                                 break;
-                            case FWBYWPe.WeakVibrato:
-                                regionEvent.UOYWBZA |= VibratoLevelForEvents.Weak;
+                            case BeatPitchEffect.WeakVibrato:
+                                regionEvent.VibratoLevels |= VibratoLevelForEvents.Weak;
                                 break;
-                            case FWBYWPe.StrongVibrato:
-                                regionEvent.UOYWBZA |= VibratoLevelForEvents.Strong;
+                            case BeatPitchEffect.StrongVibrato:
+                                regionEvent.VibratoLevels |= VibratoLevelForEvents.Strong;
                                 break;
                         }
             }

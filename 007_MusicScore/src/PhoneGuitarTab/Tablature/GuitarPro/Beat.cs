@@ -35,12 +35,12 @@ namespace PhoneGuitarTab.Tablature.GuitarPro
         public BeatEffects Effects { get; set; }
 
         /// <summary>The beat's vibrato: strong for a wide vibrato, weak for a plain one.</summary>
-        public FWBYWPe Vibrato => Effects == null ? FWBYWPe.None : Effects.WideVibrato ? FWBYWPe.StrongVibrato : Effects.Vibrato ? FWBYWPe.WeakVibrato : FWBYWPe.None;
+        public BeatPitchEffect Vibrato => Effects == null ? BeatPitchEffect.None : Effects.WideVibrato ? BeatPitchEffect.StrongVibrato : Effects.Vibrato ? BeatPitchEffect.WeakVibrato : BeatPitchEffect.None;
 
         /// <summary>Whether the beat has a whammy (tremolo) bar bend.</summary>
         public bool WhammyBarExtended => Effects != null && Effects.TremoloBar != null;
 
-        public bool WhammyOrVibratoOrPickstrokeExists => WhammyBarExtended || Vibrato != FWBYWPe.None || (Effects != null && Effects.PickStroke != PickStroke.None);
+        public bool WhammyOrVibratoOrPickstrokeExists => WhammyBarExtended || Vibrato != BeatPitchEffect.None || (Effects != null && Effects.PickStroke != PickStroke.None);
 
         public MixTableChange MixTableChange { get; set; }
 
