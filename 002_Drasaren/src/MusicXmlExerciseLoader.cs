@@ -33,7 +33,7 @@ public static class MusicXmlExerciseLoader
         evaluator.SetOpenStringMidiNotes(eventData.TuningNotes);
         foreach (ExerciseEventBase item in eventData.Events)
         {
-            evaluator.ZXcACFf(item.HIGfNcf());
+            evaluator.LoadExercise(item.ToExerciseEvent());
         }
 
         return eventData.NoteGroups;
