@@ -32,7 +32,7 @@ public class AudioLink : IEquatable<AudioLink>
 
 	public struct TrackInfo
 	{
-		public TrackInfo(cYZcICe.BXWHCBA track) : this()
+		public TrackInfo(BackingTrackLoader.SoundcloudTrack track) : this()
 		{
 			Title = track.Title;
 			Artist = track.User == null ? null : track.User.Username;

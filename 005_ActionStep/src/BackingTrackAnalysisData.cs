@@ -56,7 +56,7 @@ public class BackingTrackAnalysisData
         {
             // The loader hands out another reference to the track it already holds; it is held
             // only while the analysis runs.
-            return cYZcICe.RJdEEJf(link, null, null, null).Select(loaded =>
+            return BackingTrackLoader.Load(link, null, null, null).Select(loaded =>
             {
                 using (loaded)
                 {

@@ -19,7 +19,7 @@ public static class BackingTrackExerciseFactory
     /// </summary>
     public static UniRx.IObservable<VLaZXce.KCTGLFA> CreateFromBackingTrack(SongAudioLink audioLink, MusicTyping.ChordContours transcriptionType, Instrument instrument, UniRx.IProgress<string> progress = null)
     {
-        return cYZcICe.SPFLDRf(audioLink)
+        return BackingTrackLoader.SPFLDRf(audioLink)
         .DoOnSubscribe(() => progress?.Report("Loading background track"))
         .ContinueWith(x => {
 

@@ -422,7 +422,7 @@ public class EditorUICanvas : MonoBehaviour
         {
             Disposable.SafeDispose(ref loadedBackingTrack);
             AudioTrack.ClearAllAudioData();
-            cYZcICe.KASDeDA();
+            BackingTrackLoader.KASDeDA();
         }
 
         RemoveEventTriggers();
@@ -1578,7 +1578,7 @@ public class EditorUICanvas : MonoBehaviour
         ExerciseData.SetAlignmentMetaData(null);
 
         SongAudioLink audioLink = SongAudioLink.FromUrl(audioUrl);
-        var audioLoader = cYZcICe.RJdEEJf(audioLink, null, null, GenericWaitingScreen.FloatProgressListener)
+        var audioLoader = BackingTrackLoader.Load(audioLink, null, null, GenericWaitingScreen.FloatProgressListener)
             .ToYieldInstruction(false);
 
         yield return audioLoader;

@@ -29,7 +29,7 @@ public static class ExerciseFromAudioObservable
 
         // Steps run in order: load, reject over-length tracks before any analysis, analyse, then
         // build on the thread pool. The last report therefore runs off the main thread.
-        return cYZcICe.SPFLDRf(song)
+        return BackingTrackLoader.SPFLDRf(song)
             .DoOnSubscribe(() => report("Loading background track"))
             .ContinueWith(ValidateSongLength)
             .ContinueWith(duration =>

@@ -1140,7 +1140,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             var audioTrack = LanleTor.Instance.GetExerciseAudioTrack();
             if (audioTrack != null)
                 audioTrack.ClearAllAudioData();
-            cYZcICe.KASDeDA();
+            BackingTrackLoader.KASDeDA();
         }
 
         if (menuNavigatorEvent != null)

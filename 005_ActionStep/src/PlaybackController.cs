@@ -224,7 +224,7 @@ public class PlaybackController : MonoBehaviour
             return;
         }
 
-        cYZcICe.RJdEEJf(audioLink, null, null, null)
+        BackingTrackLoader.Load(audioLink, null, null, null)
             .Subscribe(
                 track =>
                 {

@@ -104,7 +104,7 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 
 	private void ResetLoadedData()
 	{
-		cYZcICe.KASDeDA();
+		BackingTrackLoader.KASDeDA();
 		ExerciseDataLoader.ClearExerciseCache();
 	}
 

@@ -16,7 +16,7 @@ public class SongAudioLink : IEquatable<SongAudioLink>
     }
     public struct AudioMetaData
     {
-        public AudioMetaData(cYZcICe.BXWHCBA track)
+        public AudioMetaData(BackingTrackLoader.SoundcloudTrack track)
         {
             Title = track.Title;
             // Artist stays null when the track has no user.

@@ -53,11 +53,11 @@ public static class SongLoader
         // its own.
         if (LocalSongAudio.ARQeWPf(song))
         {
-            return cYZcICe.dUPPVWf(song.SongAudioLink.AudioURL);
+            return BackingTrackLoader.dUPPVWf(song.SongAudioLink.AudioURL);
         }
         if (song.ContainsAudio)
         {
-            return cYZcICe.RJdEEJf(song.SongAudioLink, audioUrlResolved, progressMeta, progressAudio);
+            return BackingTrackLoader.Load(song.SongAudioLink, audioUrlResolved, progressMeta, progressAudio);
         }
         else
         {

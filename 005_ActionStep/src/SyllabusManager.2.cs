@@ -244,7 +244,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
 
     private void ResetLoadedData()
     {
-        cYZcICe.KASDeDA();
+        BackingTrackLoader.KASDeDA();
         ExerciseDataLoader.ClearExerciseCache();
     }
 

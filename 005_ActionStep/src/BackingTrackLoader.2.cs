@@ -11,7 +11,7 @@ using UniRx;
 /// their address, so loading the same audio again hands out another reference to the same track,
 /// until KASDeDA releases them all.
 /// </summary>
-public static class cYZcICe
+public static class BackingTrackLoader
 {
     private const string SoundCloudApiUrl = "https://api.soundcloud.com/";
 
@@ -22,7 +22,7 @@ public static class cYZcICe
     /// when the link names them (SoundCloud); progressMeta follows resolving the link and
     /// progressAudio the download. Other link types end with NotSupportedException.
     /// </summary>
-    public static IObservable<ReferenceCounted<BackingTrackSong>> RJdEEJf(SongAudioLink link, Action<SongAudioLink.AudioMetaData> audioUrlResolved, IProgress<float> progressMeta, IProgress<float> progressAudio)
+    public static IObservable<ReferenceCounted<BackingTrackSong>> Load(SongAudioLink link, Action<SongAudioLink.AudioMetaData> audioUrlResolved, IProgress<float> progressMeta, IProgress<float> progressAudio)
     {
         switch (link.AudioUrlType)
         {
@@ -34,7 +34,7 @@ public static class cYZcICe
                 return LoadFromUrl(link.AudioURL, link.AudioURL, progressAudio);
             case SongAudioLink.AudioLinkType.SoundCloud:
                 return new BasicRequest(new UrlBuilder(SoundCloudApiUrl, "resolve").AddParameter("url", link.AudioURL).AddParameter("client_id", PrivarenSettings.SoundCloudClientId))
-                    .RequestJson<BXWHCBA>(progressMeta)
+                    .RequestJson<SoundcloudTrack>(progressMeta)
                     .Select(response => new SongAudioLink.AudioMetaData(response.Data))
                     .Do(metaData =>
                     {
@@ -100,7 +100,7 @@ public static class cYZcICe
     }
 
     /// <summary>A SoundCloud track: title, uploader and stream address.</summary>
-    public class BXWHCBA
+    public class SoundcloudTrack
     {
         public string Title { get; set; }
         public TrackUser User { get; set; }
