@@ -31,7 +31,7 @@ public abstract class MGPMBlocks : MonoBehaviour
     [CanBeNull] protected TempoTrack TempoTrack { get; private set; }
     protected Drasaren.WelEvaluator.WelEvaluator Wel { get; private set; }
     protected HMWZOBe BackingTrackState { get; private set; }
-    protected JLJDFAA ExerciseLoopingState { get; private set; }
+    protected IEvaluationLoop ExerciseLoopingState { get; private set; }
     protected eHGUSLe PlaytimeManager { get; private set; }
     protected XAVcfFB GameplayConfiguration { get; private set; }
     private RJFEIPA practiceModeState;
@@ -55,7 +55,7 @@ public abstract class MGPMBlocks : MonoBehaviour
         eHGUSLe playtimeManager,
         XAVcfFB gameplayConfiguration,
         RJFEIPA practiceState,
-        JLJDFAA exerciseLoopingState)
+        IEvaluationLoop exerciseLoopingState)
     {
         Args = args;
         TempoTrack = tempoTrack;
@@ -85,17 +85,17 @@ public abstract class MGPMBlocks : MonoBehaviour
 
     public void PrepareBallPositionInterpolator(bool useShortLeadIn, [NotNull] PlaybackTimeTo3DPositionMapper positionMapper)
     {
-        BallPositionInterpolator.deIdVKB();
+        BallPositionInterpolator.Clear();
         // Points one day before and after the exercise bracket every playback time, so a lookup
         // always finds two neighbours. Points are added in time order: start sentinel, lead-in
         // beats, events, end sentinel.
         DYLHdKB.bPPFFYf startTrajectoryPoint = new DYLHdKB.bPPFFYf(-MaxExerciseExtent, Vector3.zero);
-        BallPositionInterpolator.KKVOWTB(startTrajectoryPoint);
+        BallPositionInterpolator.Add(startTrajectoryPoint);
         AddBallHitPositionsForTempoBlocksBeforeFirstEvent(useShortLeadIn, positionMapper);
         BallPositionInterpolator.GeBNGLA(ExerciseData.EnumerateEvents().Select(exerciseEvent =>
             new DYLHdKB.bPPFFYf(exerciseEvent.Onset, GetBallHitPositionForEvent(exerciseEvent))));
         DYLHdKB.bPPFFYf endTrajectoryPoint = new DYLHdKB.bPPFFYf(MaxExerciseExtent, Vector3.zero);
-        BallPositionInterpolator.KKVOWTB(endTrajectoryPoint);
+        BallPositionInterpolator.Add(endTrajectoryPoint);
     }
 
     /// <summary>
@@ -147,7 +147,7 @@ public abstract class MGPMBlocks : MonoBehaviour
         var startPoint = new DYLHdKB.bPPFFYf(
             time,
             new Vector3(xPosition, y, z));
-        BallPositionInterpolator.KKVOWTB(startPoint);
+        BallPositionInterpolator.Add(startPoint);
     }
 
     private float GetFirstEventZPosition()
@@ -179,13 +179,13 @@ public abstract class MGPMBlocks : MonoBehaviour
 
     protected bool IsEventInLoopRange(ITimed timedEvent)
     {
-        // Outside practice mode, and with PfYPOWf.Enabled off, every event counts as in range.
-        if (!practiceModeState.InPracticeMode && !PfYPOWf.Enabled)
+        // Outside practice mode, and with MasteryMode.Enabled off, every event counts as in range.
+        if (!practiceModeState.InPracticeMode && !MasteryMode.Enabled)
         {
             return true;
         }
 
-        return IeZYFSe.dfEaSIe(ExerciseLoopingState, timedEvent.Time.Start, true);
+        return ExtensionMethods.IsWithinLoopRange(ExerciseLoopingState, timedEvent.Time.Start, true);
     }
 
     public void NotifyAutoPauseHintManager(AutoPauseArgs args)
@@ -254,7 +254,7 @@ public abstract class MGPMBlocks : MonoBehaviour
     public Vector3 GetBallTrajectoryPositionAtTime(TimeSpan time)
     {
         int indexBefore;
-        int indexAfter = BallPositionInterpolator.LaZIKdB(time, out indexBefore);
+        int indexAfter = BallPositionInterpolator.GetUpperBound(time, out indexBefore);
         int count = BallPositionInterpolator.points.Count;
         // An index past the end yields the origin instead of a position.
         if (indexBefore >= count || indexAfter >= count)
@@ -263,8 +263,8 @@ public abstract class MGPMBlocks : MonoBehaviour
         }
 
         List<DYLHdKB.bPPFFYf> sortedBallTrajectoryPoints = BallPositionInterpolator.points;
-        float sQuaraticX = DYLHdKB.MIaOXee(time, sortedBallTrajectoryPoints[indexAfter].time, sortedBallTrajectoryPoints[indexBefore].time);
-        Vector3 tLinearResult = DYLHdKB.bbIOFaA(sortedBallTrajectoryPoints[indexAfter].position, sortedBallTrajectoryPoints[indexBefore].position, sQuaraticX);
+        float sQuaraticX = DYLHdKB.InverseLerp(time, sortedBallTrajectoryPoints[indexAfter].time, sortedBallTrajectoryPoints[indexBefore].time);
+        Vector3 tLinearResult = DYLHdKB.Lerp(sortedBallTrajectoryPoints[indexAfter].position, sortedBallTrajectoryPoints[indexBefore].position, sQuaraticX);
         // Arc height runs from 0 at the ends to 1 at progress 0.5.
         float aArcHeight = GetTrajectoryHeight(sQuaraticX);
 

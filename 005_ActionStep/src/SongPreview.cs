@@ -33,7 +33,7 @@ public class SongPreview : IDisposable
         }
     }
 
-    public void SetPlaybackPosition(HMWZOBe playback, JLJDFAA evaluation)
+    public void SetPlaybackPosition(HMWZOBe playback, IEvaluationLoop evaluation)
     {
         var position = playback.CurrentPlaybackPosition;
         foreach (var synthesizer in accompanimentSynthesizers)
