@@ -19,7 +19,7 @@ public class MainMenuInstaller : MonoInstaller<MainMenuInstaller>
                 Container.Bind<IDisposable>().To<MicSignalFeeder>().AsSingle();
 
                 var exerciseTypeManager = new GameplayServices();
-                // One instance serves both roles. Everyone gets it as ZbQGLMf, and only the two
+                // One instance serves both roles. Everyone gets it as IGameplayServices, and only the two
                 // classes below get the concrete type.
                 Container.BindInstance<IGameplayServices>(exerciseTypeManager).AsSingle();
 
