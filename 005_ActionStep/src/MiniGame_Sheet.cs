@@ -117,7 +117,7 @@ public class MiniGame_Sheet : MonoBehaviour
 
         if (chordNameRoot != null)
         {
-            if (MiniGameMain.MiniGameType != VXeNaPB.fVfMWSB.Chord_Quiz || isPresentScreen)
+            if (MiniGameMain.MiniGameType != VXeNaPB.MiniGameType.Chord_Quiz || isPresentScreen)
             {
                 // A displayName of a single space means no chord name is shown. In Chord_Quiz the
                 // name is only shown on the present screen.
@@ -312,7 +312,7 @@ public class MiniGame_Sheet : MonoBehaviour
     void CorrectAnimation()
 	{
         // Practice mode shows no explosion. noteAnimations must not be longer than notes.
-        if (MiniGameMain.MiniGameMode != VXeNaPB.BOIQSAA.Practice)
+        if (MiniGameMain.MiniGameMode != VXeNaPB.MiniGame_GameMode.Practice)
         {
             for (int i = 0; i < noteAnimations.Length; i++)
             {

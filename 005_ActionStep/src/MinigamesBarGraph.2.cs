@@ -28,7 +28,7 @@ public class MinigamesBarGraph : MonoBehaviour
     {
         // The full height is captured once here, so value acts as a fraction: 0.5 gives half of
         // this height.
-        barMaxheight = McCCQXf.HJeOcWA(BarImage.rectTransform);
+        barMaxheight = McCCQXf.GetSizeDeltaY(BarImage.rectTransform);
     }
 
     private IEnumerator ScrollRoutine(float barHeight, float targetValue)
