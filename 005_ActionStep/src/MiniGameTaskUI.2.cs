@@ -13,7 +13,7 @@ public class MiniGameTaskUI : TaskUI {
 	private const float TimeBeforeGenericLoading = 0.3f;
 	private const float TimeBeforeLoadingMinigame = 1f;
 
-	public DAcYcIe MiniGameTask { get { return Task as DAcYcIe; } }
+	public MinigameTask MiniGameTask { get { return Task as MinigameTask; } }
 
 
 	protected override void Populate (bool showCompletionTransitionOnFirstCompletion) {
@@ -64,7 +64,7 @@ public class MiniGameTaskUI : TaskUI {
 		// ensure back button is disabled while loading
 		SingletonBehaviour<MenuManager>.Instance.BackButtonDisabled = true;
 		
-		var action = Task as NOYDTCB;
+		var action = Task as ActionTask;
 		
 		GAVQdQA.CurrentTask = Task;
 		// The loading screen is shown only for actions that have a song.
@@ -97,6 +97,6 @@ public class MiniGameTaskUI : TaskUI {
 	}
 	
 	private void StartMinigamePlay() {
-		MiniGameTask.PTAbHfe();
+		MiniGameTask.Replay();
 	}
 }

@@ -9,16 +9,16 @@ public class MinigameEndMenuPage : AnimatedMenuPage<MinigameEndMenuPage>
     public EarPuzzleEndContent EarPuzzleContent;
     public FindNoteEndContent FindNoteContent;
 
-    private DAcYcIe task;
+    private MinigameTask task;
 
     BNRVSdA endScreenSounds = new BNRVSdA();
 
     void OnDisable()
     {
-        endScreenSounds.AORbWIf();
+        endScreenSounds.Reset();
     }
 
-    public static void Show(DAcYcIe task)
+    public static void Show(MinigameTask task)
     {
         // The instance is created before Instance is read, so Show also works when no page exists
         // yet.
@@ -37,7 +37,7 @@ public class MinigameEndMenuPage : AnimatedMenuPage<MinigameEndMenuPage>
         MinigameEndMenuPage.Instance.Close();
     }
 
-    private void ShowInstance(DAcYcIe task)
+    private void ShowInstance(MinigameTask task)
     {
         Open();
         Populate(task);
@@ -49,22 +49,22 @@ public class MinigameEndMenuPage : AnimatedMenuPage<MinigameEndMenuPage>
         // hidden by the Show calls below.
         switch (task.GameData.GameType)
         {
-            case LRNSfFe.Puzzle:
+            case MinigameType.Puzzle:
                 EarPuzzleContent.Initialize(task);
                 break;
 
-            case LRNSfFe.FindNote:
+            case MinigameType.FindNote:
                 FindNoteContent.Initialize(task);
                 break;
         }
 
         // Both contents are toggled every time, so one left active from an earlier run gets
         // hidden.
-        FindNoteContent.Show(task.GameData.GameType == LRNSfFe.FindNote);
-        EarPuzzleContent.Show(task.GameData.GameType == LRNSfFe.Puzzle);
+        FindNoteContent.Show(task.GameData.GameType == MinigameType.FindNote);
+        EarPuzzleContent.Show(task.GameData.GameType == MinigameType.Puzzle);
     }
 
-    private void Populate(DAcYcIe task)
+    private void Populate(MinigameTask task)
     {
         // The task is stored first because ShowMinigameContent and Replay read this field.
         this.task = task;
@@ -79,7 +79,7 @@ public class MinigameEndMenuPage : AnimatedMenuPage<MinigameEndMenuPage>
         // The sound call runs only for completed tasks.
         if (task.IsCompleted)
         {
-            endScreenSounds.NFYSEKB();
+            endScreenSounds.PlaySuccessSounds();
         }
     }
 
@@ -118,7 +118,7 @@ public class MinigameEndMenuPage : AnimatedMenuPage<MinigameEndMenuPage>
     {
         // Closes first, which stops this page's coroutines, and then hands the level to the task.
         Close();
-        task.PTAbHfe(levelClicked);
+        task.Replay(levelClicked);
     }
 
     protected override void Close()

@@ -6,7 +6,7 @@ public class EarPuzzleEndContent : MonoBehaviour
     public Text FeedbackText;
     public EarPuzzleLevelBar LevelBar;
 
-    public void Initialize(DAcYcIe task)
+    public void Initialize(MinigameTask task)
     {
         LevelBar.Initialize(MenuPage<EarPuzzleMenuPage>.Instance.PuzzleLevels, OnLevelCLicked, false);
         // The counts are read from the EarPuzzleMenuPage instance, so that page must still exist
@@ -33,7 +33,7 @@ public class FindNoteEndContent : MonoBehaviour
     public Text FeedbackText;
     public FindNoteStatistics Statistics;
 
-    public void Initialize(DAcYcIe task)
+    public void Initialize(MinigameTask task)
     {
         // Clears text left from an earlier run. PopulateContent fills it once the content is
         // shown.

@@ -42,14 +42,14 @@ public class TrainingPlanMenuPage : AnimatedMenuPage<TrainingPlanMenuPage>
         PopulateView(trainingPlanData);
         onOptionSelected = optionSelected;
         endScreenSounds = new BNRVSdA();
-        endScreenSounds.NFYSEKB();
+        endScreenSounds.PlaySuccessSounds();
         Open();
     }
 
     protected override void Close()
     {
         base.Close();
-        endScreenSounds.AORbWIf();
+        endScreenSounds.Reset();
     }
 
     /// <summary>
