@@ -38,18 +38,18 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
         Refresh();
 
         // The current task follows whichever page Refresh left selected.
-        GAVQdQA.CurrentTask = Mission.SbVbZCA(slides.CurrentPage);
+        GAVQdQA.CurrentTask = Mission.GetTask(slides.CurrentPage);
     }
 
     public void GoToNextTaskToPlay(EGKTaBB task)
     {
         // Ignored unless the given task is on the page now shown.
-        if (Mission.ZIYGLGB(task) != slides.CurrentPage)
+        if (Mission.IndexOfTask(task) != slides.CurrentPage)
         {
             return;
         }
 
-        var nextIndex = Mission.UdCfLfB();
+        var nextIndex = Mission.GetNextTaskIndex();
         // A negative index means there is no next page, so the slides stay where they are.
         if (nextIndex < 0)
         {
@@ -77,7 +77,7 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
             UpdateUI();
             System.Action requestRefreshWhenReady = delegate
             {
-                var nextIndex = Mission.UdCfLfB();
+                var nextIndex = Mission.GetNextTaskIndex();
                 if (nextIndex < 0)
                 {
                     return;
@@ -85,7 +85,7 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
                 slides.NavigateToPage(nextIndex, animate: false);
             };
             // UpdateUI has already moved to the current task's page. This deferred call then
-            // moves, without animation, to the page given by UdCfLfB, if there is one.
+            // moves, without animation, to the page given by GetNextTaskIndex, if there is one.
             CoroutineExtensions.SafelyStartDelayedCoroutine(this, 1, requestRefreshWhenReady);
         }
     }

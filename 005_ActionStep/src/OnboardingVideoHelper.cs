@@ -41,7 +41,7 @@ public static class OnboardingVideoHelper
 		{
 			RHXOAGe.HNbeDFf();
 		}
-		eRPScUA.aDLQZGe(OnboardingVideoHelper.WelcomeVideos[ProfileManager.CurrentInstrument], delegate
+		PrivarenMoviePlayer.aDLQZGe(OnboardingVideoHelper.WelcomeVideos[ProfileManager.CurrentInstrument], delegate
 		{
 			if (isBassOrGuitar)
 			{

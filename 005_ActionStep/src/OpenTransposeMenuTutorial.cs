@@ -33,7 +33,7 @@ public class OpenTransposeMenuTutorial : TutorialStepsBase
         {
             new YeOPKMA("Open up the Transpose menu.",
                 transposeButton.gameObject,
-                YeOPKMA.MYAQYKB.Left, false, WaitForTransposeButtonClick(), null, onCompleted, 0.5f)
+                YeOPKMA.Position.Left, false, WaitForTransposeButtonClick(), null, onCompleted, 0.5f)
         };
     }
 

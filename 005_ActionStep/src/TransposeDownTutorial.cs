@@ -30,7 +30,7 @@ public class TransposeDownTutorial : TutorialStepsBase
         {
             new YeOPKMA("Tap the minus button 2 times to transpose the song down by 2 steps.",
                 transposeDownButton.gameObject,
-                YeOPKMA.MYAQYKB.Left, false, WaitForTwoDownClicks(), null, onCompleted, 0.5f)
+                YeOPKMA.Position.Left, false, WaitForTwoDownClicks(), null, onCompleted, 0.5f)
         };
     }
 

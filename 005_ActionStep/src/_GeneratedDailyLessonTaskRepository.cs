@@ -263,8 +263,8 @@ public class DailyLessonTaskRepository {
 		var pathData = MissionProgress.GetFurthestMission(path);
 
 		var nextTask = (lastClickedTaskId == null) ?
-			(MissionProgress.CXMCPZe(pathData, ZGdQJUA.UsedSongIds) ?? pathData.SbVbZCA(pathData.UdCfLfB())) :
-			((MissionProgress.GetTaskCategory(lastClickedTaskId) != path && pathData.UdCfLfB() != -1) ? pathData.Tasks[pathData.UdCfLfB()] : MissionProgress.GetFollowingTask(lastClickedTaskId, pathData.Category));
+			(MissionProgress.CXMCPZe(pathData, ZGdQJUA.UsedSongIds) ?? pathData.GetTask(pathData.GetNextTaskIndex())) :
+			((MissionProgress.GetTaskCategory(lastClickedTaskId) != path && pathData.GetNextTaskIndex() != -1) ? pathData.Tasks[pathData.GetNextTaskIndex()] : MissionProgress.GetFollowingTask(lastClickedTaskId, pathData.Category));
 
 		if (nextTask != null && markAsClicked) {
 			lastClickedTaskId = nextTask.Id;
