@@ -6,7 +6,7 @@ using Zenject;
 /// Holds the current instrument's ad definitions, tracks the active lesson, and picks ads from that
 /// lesson's current ad set.
 /// </summary>
-public class AdLessonsManager : MZRFdPf, IDisposable
+public class AdLessonsManager : IAdLessonsManager, IDisposable
 {
     private eHGUSLe _notifications;
     private Instrument _currentInstrument;

@@ -27,7 +27,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, eHGUSLe, aQDMHRf,
     /// </summary>
     public static event Action<bool> OnNoUserFeedbackChanged;
 
-    public MZRFdPf adsManager;
+    public IAdLessonsManager adsManager;
     private KLOAIdB profileManager;
     private ZFWDfPB purchasedLessonsApi;
 
@@ -44,7 +44,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, eHGUSLe, aQDMHRf,
     /// Injects dependencies and subscribes to profile and development mode changes.
     /// </summary>
     [Inject]
-    public void Constructor(MZRFdPf adsManager, KLOAIdB profileManager, ZFWDfPB purchasedLessonsApi)
+    public void Constructor(IAdLessonsManager adsManager, KLOAIdB profileManager, ZFWDfPB purchasedLessonsApi)
     {
         this.adsManager = adsManager;
         this.profileManager = profileManager;

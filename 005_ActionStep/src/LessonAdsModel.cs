@@ -6,7 +6,7 @@ using UnityEngine;
 /// change or development-mode toggle. It subscribes to static events in the constructor, so Dispose
 /// must run to unsubscribe.
 /// </summary>
-public class LessonAdsModel : MZRFdPf, System.IDisposable
+public class LessonAdsModel : IAdLessonsManager, System.IDisposable
 {
     private const string OnboardingAdId = "OnboardingAd";
     private const string PaywallAdId = "HardwallAd1";

@@ -1,7 +1,7 @@
 // The free lessons' ad schedule as the playtime controller (AdLessonController) and the onboarding
 // see it: the lessons, the current one and its scheduler, and the ads to show. AdLessonsManager
-// keeps it. Obfuscated name with no plain declaration, written from its callers.
-public interface MZRFdPf
+// keeps it.
+public interface IAdLessonsManager
 {
     bool LessonsAvailable { get; }
 
