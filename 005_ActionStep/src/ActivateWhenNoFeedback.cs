@@ -9,7 +9,7 @@ using Zenject;
 public class ActivateWhenNoFeedback : MonoBehaviour
 {
     [Inject]
-    public void Initialize(eHGUSLe playtimeManager)
+    public void Initialize(IPlaytimeManager playtimeManager)
     {
         playtimeManager.ShowFeedbackToUser
             .Subscribe(showFeedback => gameObject.SetActive(!showFeedback))

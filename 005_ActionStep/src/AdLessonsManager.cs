@@ -8,7 +8,7 @@ using Zenject;
 /// </summary>
 public class AdLessonsManager : IAdLessonsManager, IDisposable
 {
-    private eHGUSLe _notifications;
+    private IPlaytimeManager _notifications;
     private Instrument _currentInstrument;
     private bool _instrumentLoaded;
     private AdDefinitionsLoader _loader;
@@ -23,7 +23,7 @@ public class AdLessonsManager : IAdLessonsManager, IDisposable
     }
 
     [Inject]
-    private void Construct(eHGUSLe notificationsService)
+    private void Construct(IPlaytimeManager notificationsService)
     {
         _notifications = notificationsService;
         // Empty definitions until the first load completes, so lookups see empty lists rather than

@@ -88,9 +88,9 @@ public class DailyLessonStage
 
     DailyLessonTaskRepository dailyLessonStageChecker = null;
     DailyLessonTaskRepository learnStepCompletions = null;
-    eHGUSLe resultFeedbackSignal = null;
+    IPlaytimeManager resultFeedbackSignal = null;
 
-    public DailyLessonStage(DailyLessonData data, DailyLessonTaskRepository stageChecker, DailyLessonTaskRepository learnStepCompletions, eHGUSLe _resultFeedbackSignal)
+    public DailyLessonStage(DailyLessonData data, DailyLessonTaskRepository stageChecker, DailyLessonTaskRepository learnStepCompletions, IPlaytimeManager _resultFeedbackSignal)
     {
         dailyLessonStageChecker = stageChecker;
         this.learnStepCompletions = learnStepCompletions;

@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 /// <summary>
 /// Manages the lesson timer and also advertisements.
 /// </summary>
-public class LessonAdSystem : LegacySingleton<LessonAdSystem>, eHGUSLe, aQDMHRf, ITickable, IDisposable
+public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager, aQDMHRf, ITickable, IDisposable
 {
     /// <summary>
     /// Amount of time to wait before the next lesson is available in dev mode.
@@ -423,11 +423,11 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, eHGUSLe, aQDMHRf,
         {
             if (adAppearanceIndex == 0)
             {
-                JIYFZDe.FVBZCRA(this.profileManager.Current, WbSLJBB.L1AD1);
+                JIYFZDe.FVBZCRA(this.profileManager.Current, AdLessonMilestone.L1AD1);
             }
             else if (adAppearanceIndex == 3)
             {
-                JIYFZDe.FVBZCRA(this.profileManager.Current, WbSLJBB.L1AD4);
+                JIYFZDe.FVBZCRA(this.profileManager.Current, AdLessonMilestone.L1AD4);
             }
         }
 

@@ -13,7 +13,7 @@ public class LessonAdsModel : IAdLessonsManager, System.IDisposable
 
     public const string OnboardingAdSource = "OnboardingAd";
 
-    private eHGUSLe lessonProgress;
+    private IPlaytimeManager lessonProgress;
 
     private KLOAIdB userSettings;
 
@@ -21,7 +21,7 @@ public class LessonAdsModel : IAdLessonsManager, System.IDisposable
 
     private Instrument currentInstrument;
 
-    public LessonAdsModel(eHGUSLe lessonProgress, KLOAIdB userSettings)
+    public LessonAdsModel(IPlaytimeManager lessonProgress, KLOAIdB userSettings)
     {
         this.lessonProgress = lessonProgress;
         this.userSettings = userSettings;

@@ -32,7 +32,7 @@ public abstract class MGPMBlocks : MonoBehaviour
     protected Drasaren.WelEvaluator.WelEvaluator Wel { get; private set; }
     protected HMWZOBe BackingTrackState { get; private set; }
     protected IEvaluationLoop ExerciseLoopingState { get; private set; }
-    protected eHGUSLe PlaytimeManager { get; private set; }
+    protected IPlaytimeManager PlaytimeManager { get; private set; }
     protected XAVcfFB GameplayConfiguration { get; private set; }
     private RJFEIPA practiceModeState;
     protected GameObject LoopRangeMarker { get; private set; }
@@ -52,7 +52,7 @@ public abstract class MGPMBlocks : MonoBehaviour
         TempoTrack tempoTrack,
         Drasaren.WelEvaluator.WelEvaluator wel,
         HMWZOBe backingTrackState,
-        eHGUSLe playtimeManager,
+        IPlaytimeManager playtimeManager,
         XAVcfFB gameplayConfiguration,
         RJFEIPA practiceState,
         IEvaluationLoop exerciseLoopingState)

@@ -20,7 +20,7 @@ public class MGPMBlocks : MonoBehaviour
 
     public WelEvaluator Wel;
     public IBackingTrackStateProvider BackingTrackState;
-    public eHGUSLe PlaytimeManager;
+    public IPlaytimeManager PlaytimeManager;
 
     public Transform LoopRangeMarkersTransform;
     public MGP3DCameraRotator CameraTilter;

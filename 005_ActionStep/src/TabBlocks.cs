@@ -36,7 +36,7 @@ public class TabBlocks : MGPMBlocks {
 		TempoTrack tempoTrack,
 		Drasaren.WelEvaluator.WelEvaluator exerciseEvaluator,
 		IBackingTrackStateProvider backingTrackState,
-		eHGUSLe playtimeManager,
+		IPlaytimeManager playtimeManager,
 		NotationManager notationState) {
 		Args = args;
 		TempoTrack = tempoTrack;

@@ -57,7 +57,7 @@ public class VoiceBlocks : MGPMBlocks
 	private bool ignoreOctave = true;
 
 	[Inject]
-	public void Initialize(DiContainer diContainer, EvaluationInput songConfiguration, IObservable<ExerciseData> observableExerciseData, TempoTrack tempoTrack, WelEvaluator wel, VoiceEvaluator voiceEvaluator, IBackingTrackStateProvider backingTrackState, eHGUSLe playtimeManager, ExerciseAudioTrack exerciseAudioTrack, EvaluationEventsState voiceNoteHelper)
+	public void Initialize(DiContainer diContainer, EvaluationInput songConfiguration, IObservable<ExerciseData> observableExerciseData, TempoTrack tempoTrack, WelEvaluator wel, VoiceEvaluator voiceEvaluator, IBackingTrackStateProvider backingTrackState, IPlaytimeManager playtimeManager, ExerciseAudioTrack exerciseAudioTrack, EvaluationEventsState voiceNoteHelper)
 	{
 		base.Args = songConfiguration;
 		TempoTrack = tempoTrack;

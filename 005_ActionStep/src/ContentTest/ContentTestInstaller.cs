@@ -33,7 +33,7 @@ namespace ContentTest
 
 			// Bind the adapters, so users can use various services
 			Container.BindInterfacesAndSelfTo<INotationSettingsAdapter>().FromInstance(notationSettingsAdapter);
-			Container.BindInstance<eHGUSLe>(feedbackAdapter).AsSingle();
+			Container.BindInstance<IPlaytimeManager>(feedbackAdapter).AsSingle();
             Container.BindInstance<ISkillLevel>(gameplayStateAdapter).AsSingle();
             Container.BindInterfacesAndSelfTo<MockTrainingProfile>().AsSingle();
 			Container.BindInstance<IGameplayServices>(gameplayEvaluationAdapter).AsSingle();

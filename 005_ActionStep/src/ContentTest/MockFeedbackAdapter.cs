@@ -3,7 +3,7 @@ using System;
 
 namespace ContentTest
 {
-	public class MockFeedbackAdapter : eHGUSLe
+	public class MockFeedbackAdapter : IPlaytimeManager
 	{
 		/// <summary>
 		/// A new property is built on every read, each holding false.
