@@ -7,12 +7,12 @@ using System;
 /// </summary>
 public static class JHDKHAA
 {
-    public static void QXUUfNA(NbRcWHe serviceStatus, Action<IYouTubeContentInfo> onData)
+    public static void QXUUfNA(ThirdPartyServiceStatus serviceStatus, Action<IYouTubeContentInfo> onData)
     {
         GenericWaitingScreen.ShowFor(serviceStatus.Data, onData, error =>
         {
             GenericErrorPopup.Show("Some features might not be available. Please try restarting the app later.",
-                () => onData(new NbRcWHe.Status()));
+                () => onData(new ThirdPartyServiceStatus.Status()));
         });
     }
 }

@@ -41,7 +41,7 @@ public class MainMenuInstaller : MonoInstaller<MainMenuInstaller>
                 Container.Bind<TeachersManager>().FromNewComponentOnNewGameObject().AsSingle();
                 Container.Bind<AssignmentsManager>().FromNewComponentOnNewGameObject().AsSingle();
                 // The third-party service status the public profile page waits for (asked when first injected).
-                Container.Bind<NbRcWHe>().AsSingle();
+                Container.Bind<ThirdPartyServiceStatus>().AsSingle();
                 // NonLazy creates it at install even if nothing injects it.
                 Container.BindInterfacesAndSelfTo<JNEcEdf>().AsSingle().NonLazy();
 

@@ -30,7 +30,7 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
     private PublicProfileData publicProfile;
     private List<StudentInstrumentButton> instrumentButtons;
     private Instrument currentInstrument;
-    private NbRcWHe serviceStatus;
+    private ThirdPartyServiceStatus serviceStatus;
 
     public string UserID { get; private set; }
 
@@ -54,7 +54,7 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
     }
 
     [Inject]
-    public void InjectDependencies(NbRcWHe serviceStatus)
+    public void InjectDependencies(ThirdPartyServiceStatus serviceStatus)
     {
         this.serviceStatus = serviceStatus;
     }

@@ -8,7 +8,7 @@ using BestHTTP;
 /// content, may be shown. Asked once from "/third_party_service_status" when the service is made;
 /// the answer (or the failure) is kept and handed to everyone who asks for it later.
 /// </summary>
-public class NbRcWHe
+public class ThirdPartyServiceStatus
 {
     /// <summary>The status as the server sends it.</summary>
     public class Status : IYouTubeContentInfo
@@ -22,7 +22,7 @@ public class NbRcWHe
 
     private readonly AsyncSubject<IYouTubeContentInfo> data = new AsyncSubject<IYouTubeContentInfo>();
 
-    public NbRcWHe()
+    public ThirdPartyServiceStatus()
     {
         var request = new ApiRequest("/third_party_service_status", HTTPMethods.Get, null, true);
         request.Execute<Status>(response =>
