@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 
-public class WeeklyStatisticsLog<T> : OREJFRA where T : HistoryEntry, new() {
+public class WeeklyStatisticsLog<T> : StatisticsLog where T : HistoryEntry, new() {
 
 	//--- Properties ---
 

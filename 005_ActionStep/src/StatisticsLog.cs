@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 /// A statistics log of a daily goal as the server sends it: the day it starts from, and the entry of
 /// the current day, which the derived log sets up in Initialize.
 /// </summary>
-public abstract class OREJFRA
+public abstract class StatisticsLog
 {
     [JsonProperty("start_month")]
     public int StartMonth { get; private set; }
