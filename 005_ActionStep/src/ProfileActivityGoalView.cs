@@ -27,7 +27,7 @@ public class ProfileActivityGoalView : MonoBehaviour
 
 	private ProfileActivityGoalDial dialInstance;
 
-	private QXdEKSA catalog;
+	private ProfileActivityGoalCatalog catalog;
 
 	private YUIAnnotation onboardingAnnotation;
 
@@ -71,7 +71,7 @@ public class ProfileActivityGoalView : MonoBehaviour
 		var modalSource = dialInstance.gameObject.GetComponent<YUIButton>() ??
 			dialInstance.gameObject.AddComponent<YUIButton>();
 		modalSource.Customize(true, true, false);
-		catalog = new QXdEKSA(
+		catalog = new ProfileActivityGoalCatalog(
 			goalIndex, Tuple.Create(goalActivity.Type, goalActivity.Target.Key), modalSource);
 	}
 

@@ -3,13 +3,13 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class QXdEKSA : YUIFloatingBox
+public class ProfileActivityGoalCatalog : YUIFloatingBox
 {
     private static readonly GameObjectPrototype<ProfileActivityGoalCatalogSectionView> SectionPrefab = new GameObjectPrototype<ProfileActivityGoalCatalogSectionView>("ProfileActivityGoalCatalogSection");
     private List<KeyValuePair<ActivityType, ActivityData.BGSRbcA>> goals;
     private UniRx.Tuple<ActivityType, int> currentGoal;
 
-    public QXdEKSA(Dictionary<ActivityType, ActivityData.BGSRbcA> goals, UniRx.Tuple<ActivityType, int> currentGoal, Selectable anchor) :
+    public ProfileActivityGoalCatalog(Dictionary<ActivityType, ActivityData.BGSRbcA> goals, UniRx.Tuple<ActivityType, int> currentGoal, Selectable anchor) :
         base(new YUIFloatingBoxAnchor(anchor, null, YUIFloatingBoxAnchor.Side.Center, 0f))
     {
         // Copied into a list ordered by category key so sections appear in category order; the
