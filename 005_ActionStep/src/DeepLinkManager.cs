@@ -90,7 +90,7 @@ public static class DeepLinkManager
         observer.OnCompleted();
     }
 
-    public static void Open(UXUXZZA deepLink)
+    public static void Open(DeepLink deepLink)
     {
         Open(deepLink.RawPath, deepLink.Origin);
     }

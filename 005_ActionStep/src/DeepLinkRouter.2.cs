@@ -60,7 +60,7 @@ public static class DeepLinkRouter
     /// <summary>
     /// Forwards the Unity (system default) deep link data.
     /// </summary>
-    public static void HandleDeepLink(UXUXZZA deepLink)
+    public static void HandleDeepLink(DeepLink deepLink)
     {
         OpenLink(deepLink.RawPath, deepLink.Origin);
     }

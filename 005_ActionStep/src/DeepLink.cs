@@ -1,9 +1,9 @@
 /// <summary>
 /// A deep link as received: the path it names and where it came from.
 /// </summary>
-public class UXUXZZA
+public class DeepLink
 {
-    public UXUXZZA(string rawPath, FKRBeUf origin)
+    public DeepLink(string rawPath, FKRBeUf origin)
     {
         RawPath = rawPath;
         Origin = origin;
