@@ -14,7 +14,7 @@ public class TunerJobTests : JobRun
         LatencyMeasurement.Suppress = false;
         // The voice-overs are cached for the process: one an earlier test left downloading from its server, gone now,
         // would keep the tutorial's loading screen up.
-        VoiceOverPlayer.Unload(new[] { VXOMTUe.NewbieRightString, VXOMTUe.NewbieTuneComplete, VXOMTUe.TuningExperienced });
+        VoiceOverPlayer.Unload(new[] { VoiceoverType.NewbieRightString, VoiceoverType.NewbieTuneComplete, VoiceoverType.TuningExperienced });
         Start("tuner-open-a-sharp.wav");
     }
 

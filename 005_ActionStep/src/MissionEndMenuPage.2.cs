@@ -63,7 +63,7 @@ public class MissionEndMenuPage : SimpleMenuPage<MissionEndMenuPage>
             animationSequence.PlayAnimationSequence();
         }
 
-        RJAPdPf.ZUHAZeA(VXOMTUe.MissionPassed, null);
+        RJAPdPf.ZUHAZeA(VoiceoverType.MissionPassed, null);
 
         // The loop plays repeatedly until OnDisable disposes of it.
         loop = RRHKFWA.dUQAPKe(AudioEngine.Instance, NGaSVFf.WOVOAbB.SES_SuccessLoop);

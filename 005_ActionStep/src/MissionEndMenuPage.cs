@@ -70,7 +70,7 @@ public class MissionEndMenuPage : SimpleMenuPage<MissionEndMenuPage>
             animationSequence.PlayAnimationSequence();
         }
 
-        VoiceOverPlayer.Play(VXOMTUe.MissionPassed);
+        VoiceOverPlayer.Play(VoiceoverType.MissionPassed);
         // Each populate logs a pass and starts a looping success sound that lasts until the page
         // is disabled.
         loop = SoundClips.LoadSoundClip(AudioEngine.Instance, SoundClips.ClipId.SES_SuccessLoop);

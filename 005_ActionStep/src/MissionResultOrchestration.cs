@@ -4,7 +4,7 @@ public class MissionResultOrchestration : NotesResultEffect {
 	}
 
 	public void PlayMissionPassed () {
-		VoiceOverPlayer.Play (VXOMTUe.MissionPassed);
+		VoiceOverPlayer.Play (VoiceoverType.MissionPassed);
 		// The looping flag is true here only, for the success loop sound.
 		PlayFullCircleEffect (SoundClips.ClipId.SES_SuccessLoop, 0, true);
 	}

@@ -74,17 +74,17 @@ public class OnboardingEvaluationMenuPage : AnimatedMenuPage<OnboardingEvaluatio
 			case EvaluationResult.Good:
 			   TitleText.text = "Awesome!";
 			   TitleText.color = Colors.Green;
-			   VoiceOverPlayer.Play(VXOMTUe.EvaluationScreen, null);
+			   VoiceOverPlayer.Play(VoiceoverType.EvaluationScreen, null);
 			   break;
 			case EvaluationResult.Average:
 			   TitleText.text = "Well done!";
 			   TitleText.color = Colors.Green;
-			   VoiceOverPlayer.Play(VXOMTUe.EvaluationRetake, null);
+			   VoiceOverPlayer.Play(VoiceoverType.EvaluationRetake, null);
 			   break;
 			case EvaluationResult.Bad:
 			   TitleText.text = "Something went wrong?";
 			   TitleText.color = Colors.Orange;
-			   VoiceOverPlayer.Play(VXOMTUe.EvaluationError, null);
+			   VoiceOverPlayer.Play(VoiceoverType.EvaluationError, null);
 			   break;
 			// Show filters out Skipped, so any other value is unexpected here.
 			default:

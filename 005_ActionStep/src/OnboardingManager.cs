@@ -12,15 +12,15 @@ public static class OnboardingManager
 {
     // Constant.
 
-    private static readonly VXOMTUe[] SampledEvents = { VXOMTUe.ExperienceLevel,
-                                                               VXOMTUe.NewbieConfirmation,
-                                                               VXOMTUe.SkillBubblesComplete,
-                                                               VXOMTUe.NewbieConfirmation,
-                                                               VXOMTUe.NewbieRightString,
-                                                               VXOMTUe.NewbieTuneComplete,
-                                                               VXOMTUe.TuningSkipped,
-                                                               VXOMTUe.EvaluationScreen,
-                                                               VXOMTUe.HomeView};
+    private static readonly VoiceoverType[] SampledEvents = { VoiceoverType.ExperienceLevel,
+                                                               VoiceoverType.NewbieConfirmation,
+                                                               VoiceoverType.SkillBubblesComplete,
+                                                               VoiceoverType.NewbieConfirmation,
+                                                               VoiceoverType.NewbieRightString,
+                                                               VoiceoverType.NewbieTuneComplete,
+                                                               VoiceoverType.TuningSkipped,
+                                                               VoiceoverType.EvaluationScreen,
+                                                               VoiceoverType.HomeView};
 
     private static bool m_InOnboardingMode;
     private static bool m_FollowUpWithPretest;
@@ -166,7 +166,7 @@ public static class OnboardingManager
         }
         else if (ProfileManager.CurrentInstrument != Instrument.Voice && ProfileManager.CurrentInstrument != Instrument.Piano && m_PretestResults.TuningState == TunerSettingsHandler.TunerSettingsPref.Unknown)
         {
-            VoiceOverPlayer.Play(m_PretestResults.SkillLevel == SkillLevel.Newbie ? VXOMTUe.NewbieTunerIntro : VXOMTUe.TunerIntro, null, null);
+            VoiceOverPlayer.Play(m_PretestResults.SkillLevel == SkillLevel.Newbie ? VoiceoverType.NewbieTunerIntro : VoiceoverType.TunerIntro, null, null);
 
             TunerIntroMenuBase<TunerIntroMenuPage>.Show(OnTuningChoiceMade);
         }
@@ -185,7 +185,7 @@ public static class OnboardingManager
         // Show Piano Notation Screen.
         else if (ProfileManager.CurrentInstrument == Instrument.Piano && m_PretestResults.SkillLevel != SkillLevel.Newbie && m_PretestResults.PianoNotation == OnboardingState.PianoNotations.Unknown)
         {
-            VoiceOverPlayer.Play(VXOMTUe.SkillBubblesComplete, null, null);
+            VoiceOverPlayer.Play(VoiceoverType.SkillBubblesComplete, null, null);
             PianoNotationMenuPage.Show(OnPianoNotationDecided);
         }
         else if (!m_PretestResults.OnboardingAdShown)
@@ -330,13 +330,13 @@ public static class OnboardingManager
         if (decidedNotation == OnboardingState.PianoNotations.StandardNotation)
         {
             OnboardingAnalytics.TrackPianoNotationSelector(true);
-            VoiceOverPlayer.Play(VXOMTUe.NotationSelected, null, null);
+            VoiceOverPlayer.Play(VoiceoverType.NotationSelected, null, null);
             NotationManager.SetPianoNotation(NotationManager.PianoNotation.StandardColored, true, false);
         }
         else if (decidedNotation == OnboardingState.PianoNotations.PrivarenNotation)
         {
             OnboardingAnalytics.TrackPianoNotationSelector(false);
-            VoiceOverPlayer.Play(VXOMTUe.NotationSelected, null, null);
+            VoiceOverPlayer.Play(VoiceoverType.NotationSelected, null, null);
             NotationManager.SetPianoNotation(NotationManager.PianoNotation.Blocks, true, false);
         }
 
@@ -410,7 +410,7 @@ public static class OnboardingManager
 
         if (m_PretestResults.UserDidScoreLevel)
         {
-            VoiceOverPlayer.Play(VXOMTUe.HomeView, WrapupPlayerRank, null);
+            VoiceOverPlayer.Play(VoiceoverType.HomeView, WrapupPlayerRank, null);
         }
         else
         {

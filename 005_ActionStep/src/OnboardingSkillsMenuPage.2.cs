@@ -27,7 +27,7 @@ public class OnboardingSkillsMenuPage : AnimatedMenuPage<OnboardingSkillsMenuPag
 		// ExperienceLevel is triggered only after DelayedCall with 0.75 calls back.
 		MonoBehaviourCoroutineExtensions.DelayedCall(this, 0.75f, delegate
 		{
-			VoiceOverPlayer.Play(VXOMTUe.ExperienceLevel, null);
+			VoiceOverPlayer.Play(VoiceoverType.ExperienceLevel, null);
 		});
 	}
 

@@ -36,7 +36,7 @@ public class OnboardingSkillsMenuPage : AnimatedMenuPage<OnboardingSkillsMenuPag
 
         DelayedActionExtension.InSecondsAction(this, 0.75f, () =>
         {
-            VoiceOverPlayer.Play(VXOMTUe.ExperienceLevel, null, null);
+            VoiceOverPlayer.Play(VoiceoverType.ExperienceLevel, null, null);
         });
     }
 

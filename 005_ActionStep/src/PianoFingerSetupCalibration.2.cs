@@ -14,7 +14,7 @@ public class PianoFingerSetupCalibration : MonoBehaviour, PianoFingerCalibration
 {
     public delegate void VoidEventWithoutArgs();
 
-    const VXOMTUe FirstCalibrationVoiceover = VXOMTUe.FirstHandPositionScreenForPiano;
+    const VoiceoverType FirstCalibrationVoiceover = VoiceoverType.FirstHandPositionScreenForPiano;
 
     IDisposable calibrationRunner;
 
@@ -108,7 +108,7 @@ public class PianoFingerSetupCalibration : MonoBehaviour, PianoFingerCalibration
         }
 
         var doVoiceover = VoiceoverSettings.IsVoiceoverPlayingEnabled();
-        var voiceoverType = doVoiceover ? FirstCalibrationVoiceover : (VXOMTUe?) null;
+        var voiceoverType = doVoiceover ? FirstCalibrationVoiceover : (VoiceoverType?) null;
         StartCalibrationWithPossibleVoiceover(voiceoverType);
         AdjustPianoKeysHeight(adjust: true);
         infoText.gameObject.SetActive(true);
@@ -125,7 +125,7 @@ public class PianoFingerSetupCalibration : MonoBehaviour, PianoFingerCalibration
     /// highlight goes and skip appears. The callback compares this to null because the component
     /// may have been destroyed by then.
     /// </summary>
-    void StartCalibrationWithPossibleVoiceover(VXOMTUe? voiceoverType)
+    void StartCalibrationWithPossibleVoiceover(VoiceoverType? voiceoverType)
     {
         StartCalibration();
 
@@ -215,8 +215,8 @@ public class PianoFingerSetupCalibration : MonoBehaviour, PianoFingerCalibration
     /// </summary>
     public void StopCalibration()
     {
-        if(VoiceOverPlayer.IsPlaying(VXOMTUe.FirstHandPositionScreenForPiano))
-            VoiceOverPlayer.Stop(VXOMTUe.FirstHandPositionScreenForPiano);
+        if(VoiceOverPlayer.IsPlaying(VoiceoverType.FirstHandPositionScreenForPiano))
+            VoiceOverPlayer.Stop(VoiceoverType.FirstHandPositionScreenForPiano);
 
         InPianoFingerCalibration = false;
         Disposable.SafeDispose(ref calibrationRunner);

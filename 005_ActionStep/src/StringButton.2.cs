@@ -413,7 +413,7 @@ public class StringButton : MonoBehaviour
     // Avoid playing prompts on top of another voice-over
     if (!VoiceOverPlayer.IsAnyPlaying() && !redStringVoiceoverPlayed)
     {
-      VoiceOverPlayer.Play(VXOMTUe.NewbieRightString, null);
+      VoiceOverPlayer.Play(VoiceoverType.NewbieRightString, null);
       redStringVoiceoverPlayed = true;
     }
   }

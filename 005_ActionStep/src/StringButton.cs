@@ -313,7 +313,7 @@ public class StringButton : MonoBehaviour
         // Plays at most once per Enable of any button, and never during the newbie sequence.
         if (!GameProceduresUtilities.NewbieSequenceInProgress() && !redStringVoiceoverPlayed)
         {
-            GameProceduresUtilities.PlayVoiceOver(VXOMTUe.NewbieRightString, null, null);
+            GameProceduresUtilities.PlayVoiceOver(VoiceoverType.NewbieRightString, null, null);
             redStringVoiceoverPlayed = true;
         }
 	}

@@ -92,7 +92,7 @@ public class TransposeTutorialFlow
         TransposeMenuPage.Hide();
 
         // Play is passed as the callback, so playback resumes only through that call.
-        RJAPdPf.NDBSCYf(VXOMTUe.TransposeTutorialFinished, gameplayController.Play, null);
+        RJAPdPf.NDBSCYf(VoiceoverType.TransposeTutorialFinished, gameplayController.Play, null);
 
         // Records a transposition of 0 for the loaded song's id.
         PrivarenSettings.PreviousSongTransposition =

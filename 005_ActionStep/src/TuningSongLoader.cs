@@ -5,7 +5,7 @@ using UniRx;
 
 public static class TuningSongLoader
 {
-    private static readonly VXOMTUe[] TuningVoiceOvers = { VXOMTUe.NewbieRightString, VXOMTUe.NewbieTuneComplete, VXOMTUe.TuningExperienced };
+    private static readonly VoiceoverType[] TuningVoiceOvers = { VoiceoverType.NewbieRightString, VoiceoverType.NewbieTuneComplete, VoiceoverType.TuningExperienced };
 
     public static IObservable<Unit> Load(bool showLoadingScreen)
     {

@@ -79,7 +79,7 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
         {
             // UnloadVoiceovers is passed as the sound effect's callback instead of being called at
             // once, so the completion sound is not cut short.
-            VoiceOverPlayer.Play(VXOMTUe.NewbieTuneComplete, UnloadVoiceovers);
+            VoiceOverPlayer.Play(VoiceoverType.NewbieTuneComplete, UnloadVoiceovers);
             MenuPage<TuningTutorialMenuPage>.Instance.ShowContinueButton();
             CompleteTask();
         }

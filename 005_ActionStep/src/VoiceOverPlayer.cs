@@ -22,12 +22,12 @@ public static class VoiceOverPlayer
     private const string VoiceOverPath = "/voiceovers/";
     private const string FileExtension = ".ogg";
 
-    public static void Play(VXOMTUe command, Action onComplete = null, Action<float> onProgress = null)
+    public static void Play(VoiceoverType command, Action onComplete = null, Action<float> onProgress = null)
     {
         Play(GetKey(command), onComplete, onProgress);
     }
 
-    public static void PlayVariation(VXOMTUe command, int variation, Action onComplete = null)
+    public static void PlayVariation(VoiceoverType command, int variation, Action onComplete = null)
     {
         Play(GetVariationKey(command, variation), onComplete);
     }
@@ -61,7 +61,7 @@ public static class VoiceOverPlayer
         });
     }
 
-    public static bool IsPlaying(VXOMTUe command)
+    public static bool IsPlaying(VoiceoverType command)
     {
         return IsPlaying(GetKey(command));
     }
@@ -94,7 +94,7 @@ public static class VoiceOverPlayer
         return ClipCache.GetAllCached().Any(clip => clip.IsPlaying);
     }
 
-    public static void Pause(VXOMTUe command)
+    public static void Pause(VoiceoverType command)
     {
         Pause(GetKey(command));
     }
@@ -108,7 +108,7 @@ public static class VoiceOverPlayer
             clip.Pause();
     }
 
-    public static void Resume(VXOMTUe command)
+    public static void Resume(VoiceoverType command)
     {
         Resume(GetKey(command));
     }
@@ -121,22 +121,22 @@ public static class VoiceOverPlayer
             clip.Play();
     }
 
-    public static void Stop(VXOMTUe command)
+    public static void Stop(VoiceoverType command)
     {
         Stop(GetKey(command));
     }
 
-    public static void StopAndUnload(VXOMTUe command)
+    public static void StopAndUnload(VoiceoverType command)
     {
         Stop(GetKey(command), true);
     }
 
-    public static void StopVariation(VXOMTUe command, int variation)
+    public static void StopVariation(VoiceoverType command, int variation)
     {
         Stop(GetVariationKey(command, variation));
     }
 
-    public static void StopAndUnloadVariation(VXOMTUe command, int variation)
+    public static void StopAndUnloadVariation(VoiceoverType command, int variation)
     {
         Stop(GetVariationKey(command, variation), true);
     }
@@ -190,7 +190,7 @@ public static class VoiceOverPlayer
     /// <summary>
     /// Loads the audio commands from the given downloadables list.
     /// </summary>
-    public static IObservable<Unit> Load(IEnumerable<VXOMTUe> commands)
+    public static IObservable<Unit> Load(IEnumerable<VoiceoverType> commands)
     {
         // With no progress argument, this resolves to the IEnumerable overload.
         return LoadKeys(commands.Select(command => GetKey(command)));
@@ -199,7 +199,7 @@ public static class VoiceOverPlayer
     /// <summary>
     /// Loads the audio commands from the given downloadables list.
     /// </summary>
-    public static IObservable<Unit> LoadVariations(IDictionary<VXOMTUe, int> commands, IProgress<float> progress = null)
+    public static IObservable<Unit> LoadVariations(IDictionary<VoiceoverType, int> commands, IProgress<float> progress = null)
     {
         // ToList enumerates the pairs once and selects the IList overload that reports progress.
         return LoadKeys(commands.Select(pair => GetVariationKey(pair.Key, pair.Value)).ToList(), progress);
@@ -226,12 +226,12 @@ public static class VoiceOverPlayer
         return keys.Select(key => ClipCache.Get(key)).WhenAll().AsUnitObservable();
     }
 
-    public static void Unload(IEnumerable<VXOMTUe> commands)
+    public static void Unload(IEnumerable<VoiceoverType> commands)
     {
         UnloadKeys(commands.Select(command => GetKey(command)));
     }
 
-    public static void UnloadVariations(IDictionary<VXOMTUe, int> commands)
+    public static void UnloadVariations(IDictionary<VoiceoverType, int> commands)
     {
         UnloadKeys(commands.Select(pair => GetVariationKey(pair.Key, pair.Value)));
     }
@@ -303,46 +303,46 @@ public static class VoiceOverPlayer
         return ApiAddresses.CloudFrontBaseUrl + VoiceOverPath + key + FileExtension;
     }
 
-    private static string GetKey(VXOMTUe command)
+    private static string GetKey(VoiceoverType command)
     {
         switch(command)
         {
-            case VXOMTUe.EvaluationError:
+            case VoiceoverType.EvaluationError:
                 // Piano has its own recording under the same key with a "Piano" suffix. Other
                 // instruments share the base key.
                 return (ProfileManager.CurrentInstrument==Instrument.Piano)? "evaluationErrorPiano":"evaluationError";
-            case VXOMTUe.EvaluationRetake:
+            case VoiceoverType.EvaluationRetake:
                 return (ProfileManager.CurrentInstrument==Instrument.Piano)? "evaluationRetakePiano":"evaluationRetake";
-            case VXOMTUe.EvaluationScreen:
+            case VoiceoverType.EvaluationScreen:
                 return (ProfileManager.CurrentInstrument==Instrument.Piano)? "evaluationScreenPiano":"evaluationScreen";
-            case VXOMTUe.ExperienceLevel:
+            case VoiceoverType.ExperienceLevel:
                 return (ProfileManager.CurrentInstrument==Instrument.Piano)? "experienceLevelPiano":"experienceLevel";
-            case VXOMTUe.HomeView:
+            case VoiceoverType.HomeView:
                 // HomeView has three recordings: bass, piano, and one for everything else.
                 if(ProfileManager.CurrentInstrument==Instrument.Bass) return "bassHomeView";
                 else if(ProfileManager.CurrentInstrument==Instrument.Piano) return "homeViewPiano";
                 return "homeView";
-            case VXOMTUe.NewbieConfirmation:
+            case VoiceoverType.NewbieConfirmation:
                 return "newbieConfirmation";
-            case VXOMTUe.NewbieRightString:
+            case VoiceoverType.NewbieRightString:
                 return "newbieRightString";
-            case VXOMTUe.NewbieTuneComplete:
+            case VoiceoverType.NewbieTuneComplete:
                 return (ProfileManager.CurrentInstrument==Instrument.Bass)?"bassTune6":"newbieTuneComplete";
-            case VXOMTUe.SkillBubblesComplete:
+            case VoiceoverType.SkillBubblesComplete:
                 return (ProfileManager.CurrentInstrument==Instrument.Piano)? "skillBubblesCompletePiano":"skillBubblesComplete";
-            case VXOMTUe.TuningExperienced:
+            case VoiceoverType.TuningExperienced:
                 return "tuningExperienced";
-            case VXOMTUe.TuningSkipped:
+            case VoiceoverType.TuningSkipped:
                 return "tuningSkipped";
-            case VXOMTUe.FirstHandPositionScreenForPiano:
+            case VoiceoverType.FirstHandPositionScreenForPiano:
                 return "firstPianoHandPositionScreen";
-            case VXOMTUe.MissionPassed:
+            case VoiceoverType.MissionPassed:
                 return (ProfileManager.CurrentInstrument==Instrument.Piano)? "missionPassedPiano" : "missionPassed";
-            case VXOMTUe.NotationSelected:
+            case VoiceoverType.NotationSelected:
                 return "notationSelected";
-            case VXOMTUe.TunerIntro:
+            case VoiceoverType.TunerIntro:
                 return "tunerIntro";
-            case VXOMTUe.NewbieTunerIntro:
+            case VoiceoverType.NewbieTunerIntro:
                 return "newbieTunerIntro";
             default:
                 // Commands that are not mapped throw, so each new command needs a case here.
@@ -350,11 +350,11 @@ public static class VoiceOverPlayer
         }
     }
 
-    private static string GetVariationKey(VXOMTUe command, int variation)
+    private static string GetVariationKey(VoiceoverType command, int variation)
     {
         switch (command)
         {
-            case VXOMTUe.DailyGoalReached:
+            case VoiceoverType.DailyGoalReached:
                 string key;
                 // 1–3 map to "dailyGoalReached1X" to "dailyGoalReached3X", 4–5 and negatives to
                 // "dailyGoalReachedNX", 6 and up to "dailyGoalBonus", and 0 throws.

@@ -14,6 +14,6 @@ public class XPCompleteLevelAnalyticsEvent : NotesResultEffect
 
     public void SendMissionPassedEvent()
     {
-        VoiceOverPlayer.Play(VXOMTUe.MissionPassed, null, null);
+        VoiceOverPlayer.Play(VoiceoverType.MissionPassed, null, null);
     }
 }

@@ -1,6 +1,6 @@
 // The voice-over clips the game plays (onboarding hints, mission and daily-goal voices); VoiceOverPlayer
-// turns each value into the key of its recording. Obfuscated name with no plain declaration, written from its callers.
-public enum VXOMTUe
+// turns each value into the key of its recording.
+public enum VoiceoverType
 {
     EvaluationError,
     EvaluationRetake,
