@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// What the game keeps of the player on the device between sessions (PlayerPrefs): how many push-permission
 /// prompts were shown in the current period and when the period began (PushNotificationPermissionPopup
-/// allows two prompts a period; a request noted by XBVfYTf counts under the same time).
+/// allows two prompts a period; a request noted by PermissionRequest counts under the same time).
 /// </summary>
 public static class PlayerDataStorage
 {

@@ -1,0 +1,18 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// The record of the push permission requests (its twin in LantetiaPushMediator is
+/// PermissionRequest.RecordTriggerTime): fZSGDJB notes the time a request was made, the time
+/// PushNotificationPermissionPopup's frequency cap counts its seven days from
+/// (PlayerDataStorage.LastPushPermissionTime).
+/// </summary>
+public static class PermissionRequest
+{
+    private const string LastPromptTimeKey = "LastPushPermissionTime";
+
+    public static void fZSGDJB()
+    {
+        PlayerPrefs.SetString(LastPromptTimeKey, DateTime.Now.ToString());
+    }
+}
