@@ -223,7 +223,7 @@ using Zenject;
                 return;
             }
 
-			Dictionary<string, object> midasSessionInformation = XEGKMJe.ZcXRCfA();
+			Dictionary<string, object> midasSessionInformation = DspMeasurementData.ZcXRCfA();
 			ApiRequest api = new ApiRequest("/session/measurement/dsp", HTTPMethods.Post, null, true);
 			api.AddParameter("type", "RecordedPerformance");
 			api.AddParameter("data", recordedData);
@@ -238,7 +238,7 @@ using Zenject;
 			// Latency
 			measurementDone = LatencyMeasurement.MeasureLatency(AudioEngine.Instance)
 				.Subscribe(result => {
-					XEGKMJe.BBCJXBA(result, OnSendMeasurementDataFinished);
+					DspMeasurementData.BBCJXBA(result, OnSendMeasurementDataFinished);
 				});
 		}
 		

@@ -6,7 +6,7 @@ using BestHTTP;
 /// Measurement data for the back end (dev menu): what describes the session a measurement was made
 /// in, and the upload of a latency measurement.
 /// </summary>
-public static class XEGKMJe
+public static class DspMeasurementData
 {
     /// <summary>The session of a measurement: the stored latency settings and, with a profile loaded, the user's name and email.</summary>
     public static Dictionary<string, object> ZcXRCfA()
