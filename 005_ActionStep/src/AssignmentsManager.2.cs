@@ -5,7 +5,7 @@ using System.Linq;
 using BestHTTP;
 using UnityEngine;
 
-public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, cRCGEfA
+public class AssignmentsManager : SingletonBehaviour<AssignmentsManager>, INotificationDependency
 {
 	public class AssignmentsResponse
 	{

@@ -9,7 +9,7 @@ using UnityEngine;
 /// A singleton that the latest constructor sets and Dispose clears. It fetches assignments every
 /// 300 seconds while the current profile is a student.
 /// </summary>
-public class AssignmentsManager : cRCGEfA, IDisposable
+public class AssignmentsManager : INotificationDependency, IDisposable
 {
     public class AssignmentsResponse
     {

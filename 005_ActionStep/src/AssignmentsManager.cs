@@ -5,7 +5,7 @@ using UnityEngine;
 
 // AssignmentsManager keeps a list of assignments for the current student.  It also knows how to
 // refresh the list periodically.
-public class AssignmentsManager : cRCGEfA, System.IDisposable
+public class AssignmentsManager : INotificationDependency, System.IDisposable
 {
     public event System.Action AssignmentsUpdatedEvent;
     public event System.Action<NotificationStore.NotificationCategory, NotificationStore.FetchResult> DependencyUpdatedEvent;

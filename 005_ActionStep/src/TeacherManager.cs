@@ -10,7 +10,7 @@ using UnityEngine;
 /// Keeps the student's teacher list, and refetches it whenever the profile is updated. The last
 /// constructed instance is the one Instance returns until it is disposed.
 /// </summary>
-public class TeacherManager : cRCGEfA, IDisposable
+public class TeacherManager : INotificationDependency, IDisposable
 {
 	public class TeachersResponse
 	{

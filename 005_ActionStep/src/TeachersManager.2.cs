@@ -8,7 +8,7 @@ using UniRx;
 /// the notification badge in step with pending invitations. The last instance constructed becomes
 /// Instance, and Dispose clears it.
 /// </summary>
-public class TeachersManager : cRCGEfA, IDisposable
+public class TeachersManager : INotificationDependency, IDisposable
 {
     public event Action TeachersUpdatedEvent;
     public event Action<NotificationStore.NotificationCategory, NotificationStore.FetchResult> DependencyUpdatedEvent;

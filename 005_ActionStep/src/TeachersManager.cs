@@ -8,7 +8,7 @@ using UnityEngine;
 /// Keeps the student's teacher list in step with the server and reports its load state to
 /// dependency listeners.
 /// </summary>
-public class TeachersManager : SingletonBehaviour<TeachersManager>, cRCGEfA
+public class TeachersManager : SingletonBehaviour<TeachersManager>, INotificationDependency
 {
 	public class TeacherResponse
 	{
