@@ -9,7 +9,6 @@ using SongSessionData = EvaluationInput;
 using ExerciseFileData = ExerciseDataNew;
 using SongAudio = BackingTrackSong;
 using LyricsData = LyricsFile;
-using LocalSongAudio = TOMeKcB;
 using AnnotationResourceLoader = AnnotationProcessor;
 using AudioSourceInfo = SongAudioLink.AudioMetaData;
 
@@ -51,7 +50,7 @@ public static class SongLoader
     {
         // Local audio takes precedence over ContainsAudio, and this branch reports no progress of
         // its own.
-        if (LocalSongAudio.ARQeWPf(song))
+        if (LocalSongAudio.IsAvailable(song))
         {
             return BackingTrackLoader.dUPPVWf(song.SongAudioLink.AudioURL);
         }
