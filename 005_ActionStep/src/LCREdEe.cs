@@ -10,45 +10,45 @@ public class LCREdEe : QXAGLFe
     public LCREdEe(ExerciseDataNew songContext, bool canRecord) {
         this.canRecord = canRecord;
         this.songContext = songContext;
-        this.starCount = OFJGPBf.FNaSENf(songContext.Song.SongId);
+        this.starCount = OFJGPBf.GetStarCount(songContext.Song.SongId);
     }
     
     /// <summary>
     /// With no star count the suggestion is Play; zero or one star suggests Practice, two or more
     /// Play.
     /// </summary>
-    protected override GWaLRbB GetPrimarySuggestion() {
+    protected override SongActionSuggestion GetPrimarySuggestion() {
         if (!starCount.HasValue) {
-            return GWaLRbB.Play;
+            return SongActionSuggestion.Play;
         }
         switch (starCount.Value) {
             case 0:
             case 1:
-                return GWaLRbB.Practice;
+                return SongActionSuggestion.Practice;
             default:
-                return GWaLRbB.Play;
+                return SongActionSuggestion.Play;
         }
     }
     
-    protected override GWaLRbB GetSecondarySuggestion(GWaLRbB primary) {
+    protected override SongActionSuggestion GetSecondarySuggestion(SongActionSuggestion primary) {
         switch (primary.Type) {
-            case LcAdCYe.Practice:
-                return GWaLRbB.Play;
-            case LcAdCYe.Play:
+            case SongActionType.Practice:
+                return SongActionSuggestion.Play;
+            case SongActionType.Play:
                 // Master needs exactly four stars. A missing count reads as 0 here, so it never
                 // matches.
                 if (starCount.GetValueOrDefault() == 4 && starCount.HasValue) {
                     if (MasteryMode.IsAvailable(songContext)) {
-                        return GWaLRbB.Master;
+                        return SongActionSuggestion.Master;
                     }
                 }
                 break;
         }
         // Every other case lands on Practice, including four stars when the check fails.
-        return GWaLRbB.Practice;
+        return SongActionSuggestion.Practice;
     }
     
-    protected override GWaLRbB GetTertiarySuggestion(GWaLRbB primary, GWaLRbB secondary) {
-        return canRecord ? GWaLRbB.Record : GWaLRbB.None;
+    protected override SongActionSuggestion GetTertiarySuggestion(SongActionSuggestion primary, SongActionSuggestion secondary) {
+        return canRecord ? SongActionSuggestion.Record : SongActionSuggestion.None;
     }
 }

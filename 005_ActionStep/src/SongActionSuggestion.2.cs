@@ -17,44 +17,44 @@ public class SongActionSuggestion
 		}
 	}
 
-	public static readonly SongActionSuggestion None = new SongActionSuggestion(LcAdCYe.None);
+	public static readonly SongActionSuggestion None = new SongActionSuggestion(SongActionType.None);
 
-	public static readonly SongActionSuggestion Continue = new SongActionSuggestion(LcAdCYe.Continue);
+	public static readonly SongActionSuggestion Continue = new SongActionSuggestion(SongActionType.Continue);
 
-	public static readonly SongActionSuggestion Play = new SongActionSuggestion(LcAdCYe.Play);
+	public static readonly SongActionSuggestion Play = new SongActionSuggestion(SongActionType.Play);
 
-	public static readonly SongActionSuggestion Practice = new SongActionSuggestion(LcAdCYe.Practice);
+	public static readonly SongActionSuggestion Practice = new SongActionSuggestion(SongActionType.Practice);
 
-	public static readonly SongActionSuggestion Master = new SongActionSuggestion(LcAdCYe.Master, "Learn by heart");
+	public static readonly SongActionSuggestion Master = new SongActionSuggestion(SongActionType.Master, "Learn by heart");
 
-	public static readonly SongActionSuggestion Troubleshoot = new SongActionSuggestion(LcAdCYe.Troubleshoot);
+	public static readonly SongActionSuggestion Troubleshoot = new SongActionSuggestion(SongActionType.Troubleshoot);
 
-	public static readonly SongActionSuggestion TakeSkillTest = new SongActionSuggestion(LcAdCYe.TakeSkillTest, "Take a skill test");
+	public static readonly SongActionSuggestion TakeSkillTest = new SongActionSuggestion(SongActionType.TakeSkillTest, "Take a skill test");
 
-	public static readonly SongActionSuggestion Record = new SongActionSuggestion(LcAdCYe.Record, "Record");
+	public static readonly SongActionSuggestion Record = new SongActionSuggestion(SongActionType.Record, "Record");
 
-	public static readonly SongActionSuggestion StopRecording = new SongActionSuggestion(LcAdCYe.StopRecording, "Stop recording");
+	public static readonly SongActionSuggestion StopRecording = new SongActionSuggestion(SongActionType.StopRecording, "Stop recording");
 
-	public static readonly SongActionSuggestion Skip = new SongActionSuggestion(LcAdCYe.Skip, "Skip");
+	public static readonly SongActionSuggestion Skip = new SongActionSuggestion(SongActionType.Skip, "Skip");
 
 	/// <summary>
 	/// PlayAgain and Perfect share type Play and differ only by Label, which VoiceoverClipId relies
 	/// on.
 	/// </summary>
-	public static readonly SongActionSuggestion PlayAgain = new SongActionSuggestion(LcAdCYe.Play, "Play again");
+	public static readonly SongActionSuggestion PlayAgain = new SongActionSuggestion(SongActionType.Play, "Play again");
 
-	public static readonly SongActionSuggestion Perfect = new SongActionSuggestion(LcAdCYe.Play, "Perfect it");
+	public static readonly SongActionSuggestion Perfect = new SongActionSuggestion(SongActionType.Play, "Perfect it");
 
 	/// <summary>
 	/// These Continue-typed entries differ only by Label.
 	/// </summary>
-	public static readonly SongActionSuggestion PlayNextPart = new SongActionSuggestion(LcAdCYe.Continue, "Next part");
+	public static readonly SongActionSuggestion PlayNextPart = new SongActionSuggestion(SongActionType.Continue, "Next part");
 
-	public static readonly SongActionSuggestion ContinuePersonalizedLesson = new SongActionSuggestion(LcAdCYe.Continue, "Continue lesson");
+	public static readonly SongActionSuggestion ContinuePersonalizedLesson = new SongActionSuggestion(SongActionType.Continue, "Continue lesson");
 
-	public static readonly SongActionSuggestion FinishMission = new SongActionSuggestion(LcAdCYe.Continue, "Finish mission");
+	public static readonly SongActionSuggestion FinishMission = new SongActionSuggestion(SongActionType.Continue, "Finish mission");
 
-	public static readonly SongActionSuggestion RecordAgain = new SongActionSuggestion(LcAdCYe.Record, "Record again");
+	public static readonly SongActionSuggestion RecordAgain = new SongActionSuggestion(SongActionType.Record, "Record again");
 
 	private static readonly WOVOAbB[] RetryVoiceoverClips = new WOVOAbB[]
 	{
@@ -64,7 +64,7 @@ public class SongActionSuggestion
 
 	private WOVOAbB? voiceoverClipOverride;
 
-	public LcAdCYe Type
+	public SongActionType Type
 	{
 		get;
 		private set;
@@ -93,7 +93,7 @@ public class SongActionSuggestion
 			}
 			switch (Type)
 			{
-				case LcAdCYe.Play:
+				case SongActionType.Play:
 					if (this == PlayAgain)
 					{
 						// Picked anew on every read, so two reads can return different clips.
@@ -104,15 +104,15 @@ public class SongActionSuggestion
 						return WOVOAbB.SES_AlmostPerfect;
 					}
 					return null;
-				case LcAdCYe.Practice:
+				case SongActionType.Practice:
 					return WOVOAbB.SES_PlayParticeMode;
-				case LcAdCYe.Master:
+				case SongActionType.Master:
 					return WOVOAbB.SES_LearnByHeart;
-				case LcAdCYe.TakeSkillTest:
+				case SongActionType.TakeSkillTest:
 					return WOVOAbB.SES_TooEasy;
-				case LcAdCYe.Continue:
+				case SongActionType.Continue:
 					return WOVOAbB.SES_WellDone;
-				case LcAdCYe.Troubleshoot:
+				case SongActionType.Troubleshoot:
 					return WOVOAbB.SES_NoMic;
 				default:
 					return null;
@@ -123,12 +123,12 @@ public class SongActionSuggestion
 	/// <summary>
 	/// With no label given, the enum name is used.
 	/// </summary>
-	public SongActionSuggestion(LcAdCYe type)
+	public SongActionSuggestion(SongActionType type)
 		: this(type, type.ToString())
 	{
 	}
 
-	public SongActionSuggestion(LcAdCYe type, string label, WOVOAbB? voiceoverClipId = null, SuggestionExtras? extras = null)
+	public SongActionSuggestion(SongActionType type, string label, WOVOAbB? voiceoverClipId = null, SuggestionExtras? extras = null)
 	{
 		Type = type;
 		Label = label;

@@ -71,7 +71,7 @@ public class SongEndActionSuggester : SongActionSuggester
 		}
 		// Mic and loudness problems take precedence over star-based advice.
 		SongActionSuggestion statusSuggestion = GetStatusSuggestion();
-		if (statusSuggestion.Type != LcAdCYe.None)
+		if (statusSuggestion.Type != SongActionType.None)
 		{
 			return statusSuggestion;
 		}
@@ -133,11 +133,11 @@ public class SongEndActionSuggester : SongActionSuggester
 	{
 		switch (primary.Type)
 		{
-			case LcAdCYe.Practice:
-			case LcAdCYe.Troubleshoot:
+			case SongActionType.Practice:
+			case SongActionType.Troubleshoot:
 				return SongActionSuggestion.PlayAgain;
-			case LcAdCYe.Play:
-			case LcAdCYe.TakeSkillTest:
+			case SongActionType.Play:
+			case SongActionType.TakeSkillTest:
 				if (primary == SongActionSuggestion.Perfect)
 				{
 					return hasNextPart ? SongActionSuggestion.PlayNextPart : SongActionSuggestion.Continue;
