@@ -32,9 +32,9 @@ public class PresetManager
 		presets = new Dictionary<int, AudioPreset > ()
 		{ 
 			{(int)PresetEnum.Feedthrough, new BFRMPJe()}, 
-			{(int)PresetEnum.Room, new YcJHGdA()}, 
+			{(int)PresetEnum.Room, new PopMenu()}, 
 			{(int)PresetEnum.Clean, new cFKXUKe()}, 
-			{(int)PresetEnum.Distortion, new cBLbcLA()}
+			{(int)PresetEnum.Distortion, new Cowboy()}
 		};
 
 		CurrentPresetEnum = PresetEnum.Feedthrough;

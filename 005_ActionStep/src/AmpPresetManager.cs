@@ -205,27 +205,27 @@ public abstract class AmpPreset
 /// </summary>
 public class AmpPresetManager
 {
-    private OEfHIWe currentPreset;
+    private PresetEnum currentPreset;
     private WcIZYBA ExerciseSyntheticTone;
 
-    private readonly System.Collections.Generic.Dictionary<OEfHIWe, AmpPreset> presets = new System.Collections.Generic.Dictionary<OEfHIWe, AmpPreset>
+    private readonly System.Collections.Generic.Dictionary<PresetEnum, AmpPreset> presets = new System.Collections.Generic.Dictionary<PresetEnum, AmpPreset>
     {
-        { OEfHIWe.Feedthrough, new BFRMPJe() },
-        { OEfHIWe.CleanTube, new YcJHGdA() },
-        { OEfHIWe.Rock, new cFKXUKe() },
-        { OEfHIWe.Cowboy, new cBLbcLA() }
+        { PresetEnum.Feedthrough, new BFRMPJe() },
+        { PresetEnum.CleanTube, new PopMenu() },
+        { PresetEnum.Rock, new cFKXUKe() },
+        { PresetEnum.Cowboy, new Cowboy() }
     };
 
     public AmpPresetManager()
     {
         // The effects manager is initialised before the first preset is selected.
         AudioEffectsManager.Init();
-        CurrentPresetEnum = OEfHIWe.Feedthrough;
+        CurrentPresetEnum = PresetEnum.Feedthrough;
     }
 
     public AmpPreset CurrentPreset { get; private set; }
 
-    public OEfHIWe CurrentPresetEnum
+    public PresetEnum CurrentPresetEnum
     {
         get
         {
@@ -254,13 +254,13 @@ public class AmpPresetManager
 
     public bool IsFirstPreset
     {
-        get { return CurrentPresetEnum == OEfHIWe.Feedthrough; }
+        get { return CurrentPresetEnum == PresetEnum.Feedthrough; }
     }
 
     public bool IsLastPreset
     {
         // Assumes the preset enum values run from 0 to Count-1, with Feedthrough first.
-        get { return CurrentPresetEnum == (OEfHIWe) (NumberOfPresets - 1); }
+        get { return CurrentPresetEnum == (PresetEnum) (NumberOfPresets - 1); }
     }
 
     public void SetInputMonitoring(bool enabled)
@@ -281,7 +281,7 @@ public class AmpPresetManager
         UnityEngine.PlayerPrefs.SetFloat(GetGainPrefsKey(), CurrentPreset.RelativeGain);
     }
 
-    public void SetParameters(OEfHIWe preset)
+    public void SetParameters(PresetEnum preset)
     {
         CurrentPresetEnum = preset;
         // Unlike Next and Previous, this does not reapply the stored parameter mode.
