@@ -11,7 +11,7 @@ public static class CasperHelper
 		VeOPTIf syllabus = GAVQdQA.CurrentSyllabus;
 		// Only a Ukulele syllabus yields tasks. Any other instrument returns null, the same as a
 		// missing syllabus.
-		if (syllabus == null || syllabus.DLUbcBe() != Instrument.Ukulele) {
+		if (syllabus == null || syllabus.GetInstrument() != Instrument.Ukulele) {
 			return null;
 		}
 		DBWBAAA mission = syllabus.dTOEOLe();

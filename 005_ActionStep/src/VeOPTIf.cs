@@ -59,7 +59,7 @@ public class VeOPTIf
 			{
 				// A malformed missions block is only logged, which leaves the root null and the id
 				// map possibly partly filled.
-				_rootMission = DBWBAAA.VCGbGQf(_missionsById, this, ConversionHelper.Get<Dictionary<string, object>>(data, "missions", false));
+				_rootMission = DBWBAAA.ParseMissions(_missionsById, this, ConversionHelper.Get<Dictionary<string, object>>(data, "missions", false));
 			}
 			catch (System.Exception ex)
 			{
@@ -72,12 +72,12 @@ public class VeOPTIf
 			return new VeOPTIf(instrument, data);
 		}
 
-		public Instrument DLUbcBe()
+		public Instrument GetInstrument()
 		{
 			return _instrument;
 		}
 
-		public Dictionary<string, DBWBAAA> OQbaPEf()
+		public Dictionary<string, DBWBAAA> GetMissions()
 		{
 			return _missionsById;
 		}
@@ -94,7 +94,7 @@ public class VeOPTIf
 			return value;
 		}
 
-		public void IBNPQOA(Profile profile)
+		public void LoadProgress(Profile profile)
 		{
 			if (profile != null)
 			{
@@ -153,7 +153,7 @@ public class VeOPTIf
 			EGKTaBB lastCompletedTask = null;
 			foreach (EGKTaBB task in mission.Tasks)
 			{
-				if (task is PbDEfHA)
+				if (task is OnboardingTask)
 				{
 					// This task type takes its completion from the profile's onboarding flag
 					// rather than from saved data.
@@ -165,7 +165,7 @@ public class VeOPTIf
 					dPNMZNB taskEntry = savedTasks.aWOVGfe(task.Id);
 					float completion = taskEntry.dFCXJBf("completion", 0f);
 					int stars = taskEntry.MNLGffB("stars", 0);
-					(task as fNVXEbf)?.ebCQeCf(ref completion, ref stars);
+					(task as fNVXEbf)?.AdjustLoadedProgress(ref completion, ref stars);
 					task.ddCNHSe(completion, stars, true);
 					lastCompletedTask = task;
 					isAnyParentUnlocked = true;
@@ -187,7 +187,7 @@ public class VeOPTIf
 			if (lastCompletedTask != null)
 			{
 				// Only the last completed task of each mission is checked for unlocks.
-				WffDfKf(lastCompletedTask);
+				UpdateSkillLevels(lastCompletedTask);
 			}
 			foreach (DBWBAAA child in mission.GetChildren())
 			{
@@ -195,7 +195,7 @@ public class VeOPTIf
 			}
 		}
 
-		public void WffDfKf(EGKTaBB task)
+		public void UpdateSkillLevels(EGKTaBB task)
 		{
 			Profile current = SingletonBehaviour<ProfileManager>.Instance.Current;
 			DBWBAAA parentMission = task.ParentMission;
@@ -243,7 +243,7 @@ public class VeOPTIf
 			}
 		}
 
-		public DBWBAAA CMOIRMA(int level, string category)
+		public DBWBAAA GetMissionForSkillLevel(int level, string category)
 		{
 			if (!LatestUnlockedMission.ContainsKey(category))
 			{
