@@ -30,7 +30,7 @@ public class GameObjectTimeGrid : MonoBehaviour
     public void SetPoolSize(Int32 size)
     {
         DXDXQJB.NUADFcf(this.pool);
-        DXDXQJB.bFaKPFe(ref this.pool, this.prototype, size, false, false);
+        DXDXQJB.CloneGameObjects(ref this.pool, this.prototype, size, false, false);
     }
 
     // Positions the timing lines
@@ -44,7 +44,7 @@ public class GameObjectTimeGrid : MonoBehaviour
             transform.localPosition = localPosition;
             transform.localEulerAngles = localEulerAngles;
             transform.localScale = localScale;
-            McCCQXf.JaHFCce(transform, xPositions[i]);
+            McCCQXf.SetLocalPositionX(transform, xPositions[i]);
         }
     }
 }

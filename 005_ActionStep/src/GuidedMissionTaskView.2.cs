@@ -173,7 +173,7 @@ public class GuidedMissionTaskView : MonoBehaviour
         // Development mode lets locked tasks be played.
         if (Task.IsLocked && !PrivarenSettings.DevelopmentMode)
         {
-            fJCRaeA.AYKfAcA(fJCRaeA.baeQcUf.BUTTON_CLICK_NOT_AVAILABLE);
+            MenuSounds.Play(MenuSounds.baeQcUf.BUTTON_CLICK_NOT_AVAILABLE);
             return;
         }
 
@@ -263,7 +263,7 @@ public class GuidedMissionTaskView : MonoBehaviour
         {
             return;
         }
-        MMLEUcB.dJNZdKe(Task, KEHRMef.NZIGLRf(mode));
+        MMLEUcB.Play(Task, KEHRMef.NZIGLRf(mode));
     }
 
     private void PlayTask()
@@ -287,7 +287,7 @@ public class GuidedMissionTaskView : MonoBehaviour
             case "practice_song":
                 if (Task.ParentMission.IsDirectLaunchEnabled)
                 {
-                    MMLEUcB.dJNZdKe(Task, KEHRMef.ZVOdSCA());
+                    MMLEUcB.Play(Task, KEHRMef.ZVOdSCA());
                 }
                 else
                 {
@@ -298,7 +298,7 @@ public class GuidedMissionTaskView : MonoBehaviour
             case "action":
                 if (Task.ParentMission.IsDirectLaunchEnabled)
                 {
-                    MMLEUcB.dJNZdKe(Task, KEHRMef.ZVOdSCA());
+                    MMLEUcB.Play(Task, KEHRMef.ZVOdSCA());
                 }
                 else
                 {

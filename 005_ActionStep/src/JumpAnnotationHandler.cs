@@ -72,7 +72,7 @@ public class JumpAnnotationHandler : IOIRDGB
         ExerciseAnnotation annotation = CurrentAnnotation.Value;
         if (annotation.Annotation.StartsWith(JumpPrefix))
         {
-            scroller.ACebLMf(fEGSXBB(annotation, JumpPrefix));
+            scroller.SetCameraOffset(fEGSXBB(annotation, JumpPrefix));
         }
         else if (annotation.Annotation.StartsWith(SkipPrefix))
         {
@@ -81,7 +81,7 @@ public class JumpAnnotationHandler : IOIRDGB
             // marker.
             LanleTor.VfNRIWf.NPdeUAA().SeekPlaybackPosition(skipEnd.Time, true, false);
             LanleTor.Instance.GetExerciseSong().ResetExerciseAtPlaybackPosition(false);
-            scroller.ACebLMf(fEGSXBB(skipEnd, EndSkipPrefix));
+            scroller.SetCameraOffset(fEGSXBB(skipEnd, EndSkipPrefix));
         }
     }
 }

@@ -50,18 +50,18 @@ public class LicensedSongTaskView : GuidedMissionTaskView
         }
         else if (!songData.IsUserSong)
         {
-            url = VDCFRNA.RRFfZRA();
+            url = CloudTagCoverImageSnapshot.RRFfZRA();
         }
         else
         {
-            VDCFRNA.RVaIOeB genre;
+            CloudTagCoverImageSnapshot.GenreTag genre;
 
             if (songData.Tags != null && songData.Tags.Count > 0)
-                genre = VDCFRNA.cGdaHee(songData.Tags);
+                genre = CloudTagCoverImageSnapshot.cGdaHee(songData.Tags);
             else
-                genre = VDCFRNA.RVaIOeB.Rock;
+                genre = CloudTagCoverImageSnapshot.GenreTag.Rock;
 
-            url = VDCFRNA.HbYVUUA(genre);
+            url = CloudTagCoverImageSnapshot.HbYVUUA(genre);
         }
 
         ProfileImageLoader.LoadProfileImage(url, texture =>

@@ -39,7 +39,7 @@ public abstract class PartItem<T> : MonoBehaviour
         // Locked items play the not-available sound and the lock animation and never reach Play,
         // except in development mode.
         if (locked && !PrivarenSettings.DevelopmentMode) {
-            fJCRaeA.AYKfAcA(fJCRaeA.baeQcUf.BUTTON_CLICK_NOT_AVAILABLE, 1f, false);
+            MenuSounds.Play(MenuSounds.baeQcUf.BUTTON_CLICK_NOT_AVAILABLE, 1f, false);
             LockAnimation.Play();
             return;
         }

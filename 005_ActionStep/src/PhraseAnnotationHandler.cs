@@ -99,7 +99,7 @@ public class PhraseAnnotationHandler : IOIRDGB
 
             phraseController.KMHREcA(true);
             // Pacing gets three quarters of the phrase length, e.g. a 4s phrase gives 3s.
-            phraseController.ACebLMf((phraseEnd - phraseStart).ScaleBy(0.75));
+            phraseController.SetCameraOffset((phraseEnd - phraseStart).ScaleBy(0.75));
         }
         else if (annotation.StartsWith(EndPhrase))
         {
