@@ -2,7 +2,7 @@ using UniRx;
 
 
 
-public interface ISongPlaybackController : QBSTGRe, ZJGGeOe, RJFEIPA
+public interface ISongPlaybackController : QBSTGRe, ZJGGeOe, IPracticeModeState
 {
 	/// <summary>
 	/// A single toggle, so callers need not know the current pause state.

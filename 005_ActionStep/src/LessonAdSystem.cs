@@ -98,7 +98,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
         // becomes 120 s; a wait of 60 s stays 60 s.
         if (PrivarenSettings.DevelopmentMode && this.SecondsUntilNextLessonAvailable > LessonAdSystem.TimeUntilNextLessonDevMode.TotalSeconds)
         {
-            this.NextLessonAvailableUTC = YIAGfMe.LSKHAeA().Add(LessonAdSystem.TimeUntilNextLessonDevMode);
+            this.NextLessonAvailableUTC = TimeUtils.LSKHAeA().Add(LessonAdSystem.TimeUntilNextLessonDevMode);
             this.UpdateTimeToNextLesson();
         }
 
@@ -113,19 +113,19 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
 
         var currentLesson = this.adsManager.GetCurrentLesson();
         // && binds tighter than ||. The lesson changes on a new day since it started, or once the
-        // wait has run out and MRKJEZA holds. Reading IsAlreadyNextDayForThisLesson can itself
+        // wait has run out and HasReachedEndOfAds holds. Reading IsAlreadyNextDayForThisLesson can itself
         // store today's day.
-        bool lessonChanged = this.IsAlreadyNextDayForThisLesson || this.SecondsUntilNextLessonAvailable < 0f && currentLesson.Scheduler.MRKJEZA();
+        bool lessonChanged = this.IsAlreadyNextDayForThisLesson || this.SecondsUntilNextLessonAvailable < 0f && currentLesson.Scheduler.HasReachedEndOfAds();
 
         // Normally we show feedback only when we can start a new lesson, but if unlimited lessons are enabled the
         // situation is not necessarily so.
         bool show;
 
-        // One-lesson mode: no lesson change while MRKJEZA holds. Otherwise the ad index restarts
+        // One-lesson mode: no lesson change while HasReachedEndOfAds holds. Otherwise the ad index restarts
         // at 0 before the next lesson starts.
         if (this.profileManager.OneLessonPay2Play && this.purchasedLessonsApi.ShouldUseLessons())
         {
-            if (currentLesson.Scheduler.MRKJEZA())
+            if (currentLesson.Scheduler.HasReachedEndOfAds())
             {
                 show = false;
                 lessonChanged = false;
@@ -218,7 +218,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
         {
             // The lesson scheduler advances by frame time only while ShouldUpdateTimer allows. The
             // countdown below uses clock time regardless.
-            this.adsManager.GetCurrentLesson().Scheduler.TIbOYff(UnityEngine.Time.deltaTime);
+            this.adsManager.GetCurrentLesson().Scheduler.ReduceSecondsToNextAd(UnityEngine.Time.deltaTime);
         }
 
         // Once the lesson is available, Tick stops recomputing; starting the next lesson is then
@@ -294,7 +294,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
 
         // Beyond onboarding and lesson checks, the timer runs only while the DSP check holds or a
         // PlaytimeConsumer is alive.
-        return LanleTor.VfNRIWf.WKQZWSA() || PlaytimeConsumer.IsConsumersAlive;
+        return LanleTor.VfNRIWf.IsPlaying() || PlaytimeConsumer.IsConsumersAlive;
     }
 
     /// <summary>
@@ -339,7 +339,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
     /// </summary>
     private void UpdateTimeToNextLesson()
     {
-        DateTime now = YIAGfMe.LSKHAeA();
+        DateTime now = TimeUtils.LSKHAeA();
         TimeSpan timeUntilNextLesson = this.NextLessonAvailableUTC - now;
         // The cast truncates toward zero: 0.9 s left gives 0, which already counts as available.
         // The value goes negative once the time has passed.
@@ -453,7 +453,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
     {
         // Sets the time in memory and in syllabus data but does not save the profile;
         // ProceedToNextAd saves right after.
-        this.NextLessonAvailableUTC = YIAGfMe.LSKHAeA().AddSeconds(secondsUntilNextLesson);
+        this.NextLessonAvailableUTC = TimeUtils.LSKHAeA().AddSeconds(secondsUntilNextLesson);
         SetNextLessonAvailableUTC(this.NextLessonAvailableUTC, profile);
         this.UpdateTimeToNextLesson();
     }
@@ -466,7 +466,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
     public static void SetNextLessonAvailableUTC(DateTime nextLessonAvailableUTC, Profile profile)
     {
         // Only writes the formatted string into syllabus data; saving is up to the caller.
-        var nextUTCStr = YIAGfMe.LeJTWRA(nextLessonAvailableUTC);
+        var nextUTCStr = TimeUtils.LeJTWRA(nextLessonAvailableUTC);
         profile.CurrentSyllabusData[LessonAdSystem.NextLessonAvailableUTCKey] = nextUTCStr;
     }
 
@@ -482,13 +482,13 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
         // A missing or unparseable value means the lesson is available now, so the wait becomes
         // zero.
         if (profile.CurrentSyllabusData.ContainsKey(LessonAdSystem.NextLessonAvailableUTCKey) &&
-            YIAGfMe.FbXEISA(profile.CurrentSyllabusData.GONRbNB(LessonAdSystem.NextLessonAvailableUTCKey, string.Empty), out parsedDateTime))
+            TimeUtils.FbXEISA(profile.CurrentSyllabusData.GONRbNB(LessonAdSystem.NextLessonAvailableUTCKey, string.Empty), out parsedDateTime))
         {
             return parsedDateTime;
         }
 
         // Available now
-        return YIAGfMe.LSKHAeA();
+        return TimeUtils.LSKHAeA();
     }
 
     /// <summary>
@@ -505,7 +505,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
 
     public void UpdateCurrentLessonStartDay()
     {
-        // Uses local time, while the lesson schedule uses the time from YIAGfMe.
+        // Uses local time, while the lesson schedule uses the time from TimeUtils.
         UnityEngine.PlayerPrefs.SetInt(this.CurrentLessonStartDayKey, DateTime.Now.Day);
     }
 

@@ -17,7 +17,7 @@ public class LessonAdsModel : IAdLessonsManager, System.IDisposable
 
     private KLOAIdB userSettings;
 
-    private CUcTORe adsContext;
+    private AdsContext adsContext;
 
     private Instrument currentInstrument;
 
@@ -25,7 +25,7 @@ public class LessonAdsModel : IAdLessonsManager, System.IDisposable
     {
         this.lessonProgress = lessonProgress;
         this.userSettings = userSettings;
-        adsContext = new CUcTORe(true, false);
+        adsContext = new AdsContext(true, false);
         ProfileManager.OnProfileLoadedFirstTime += OnProfileChanged;
         ProfileManager.OnProfileUpdated += OnProfileChanged;
         PrivarenSettings.OnDevelopmentModeChanged += OnDevelopmentModeChanged;
@@ -73,7 +73,7 @@ public class LessonAdsModel : IAdLessonsManager, System.IDisposable
         // Either pay-to-play flag marks the context as pay-to-play.
         bool isPayToPlay = this.userSettings.Pay2Play || this.userSettings.OneLessonPay2Play;
         this.currentInstrument = this.userSettings.CurrentInstrument;
-        this.adsContext = new CUcTORe(profile.Subscription.DLTEcTf(), isPayToPlay);
+        this.adsContext = new AdsContext(profile.Subscription.DLTEcTf(), isPayToPlay);
         this.ReloadAdsDefinitions();
     }
 
@@ -84,7 +84,7 @@ public class LessonAdsModel : IAdLessonsManager, System.IDisposable
 
     private void ReloadAdsDefinitions()
     {
-        this.AdsDefinitions = ONAQWIf.VfKaLVe(this.adsContext, this.currentInstrument);
+        this.AdsDefinitions = ONAQWIf.LoadAdDefinitions(this.adsContext, this.currentInstrument);
         if (this.LessonsAvailable)
         {
             this.CurrentLessonIndex = UnityEngine.Mathf.Clamp(this.CurrentLessonIndex, 0, this.AdsDefinitions.Lessons.Count - 1);
@@ -120,7 +120,7 @@ public class LessonAdsModel : IAdLessonsManager, System.IDisposable
         FdDNYQB currentLesson = this.GetCurrentLesson();
         // With OneLessonPay2Play set and the scheduler check true, nothing advances and the
         // counter is not incremented.
-        if (this.userSettings.OneLessonPay2Play && currentLesson.Scheduler.MRKJEZA())
+        if (this.userSettings.OneLessonPay2Play && currentLesson.Scheduler.HasReachedEndOfAds())
         {
             return;
         }
@@ -148,7 +148,7 @@ public class LessonAdsModel : IAdLessonsManager, System.IDisposable
     public AdContent GetRandomAd()
     {
         FdDNYQB currentLesson = this.GetCurrentLesson();
-        string key = currentLesson.ALZGcAe();
+        string key = currentLesson.GetCurrentAdSet();
         System.Collections.Generic.List<string> list = this.AdsDefinitions.AdSets[key];
         string adId = list[UnityEngine.Random.Range(0, list.Count)];
         return this.GetAdById(adId);

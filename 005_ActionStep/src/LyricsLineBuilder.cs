@@ -30,7 +30,7 @@ public static partial class LyricsLineBuilder
 	/// Line-end marks in the score take precedence; splitting by length is only the fallback when
 	/// no note carries one.
 	/// </summary>
-	public static IEnumerable<JcRDICf> BuildLines(ExerciseData exercise)
+	public static IEnumerable<LyricsLine> BuildLines(ExerciseData exercise)
 	{
 		List<TimeRange> times = new List<TimeRange>();
 		List<string> syllables = new List<string>();
@@ -205,7 +205,7 @@ public static partial class LyricsLineBuilder
 		return text;
 	}
 
-	private static IEnumerable<JcRDICf> BuildLinesByLength(ExerciseData exercise, List<string> syllables, List<MusicXMLUtils.Structure.Syllabic> syllabics, List<TimeRange> times)
+	private static IEnumerable<LyricsLine> BuildLinesByLength(ExerciseData exercise, List<string> syllables, List<MusicXMLUtils.Structure.Syllabic> syllabics, List<TimeRange> times)
 	{
 		CollectSyllables(exercise, syllables, syllabics, times);
 		float beatDuration = GetBeatDuration(exercise);
@@ -218,7 +218,7 @@ public static partial class LyricsLineBuilder
 		{
 			int start = line.Item1;
 			int end = line.Item2;
-			yield return new JcRDICf
+			yield return new LyricsLine
 			{
 				atn = PanelWithLyricsLine.GetHighlightingTimeSpan(CountLineCharacters(start, end, syllabics, syllables)),
 				JXNUKaA = BuildLineText(start, end, syllabics, syllables),
@@ -246,7 +246,7 @@ public static partial class LyricsLineBuilder
 					}
 				}
 			}
-			yield return new JcRDICf
+			yield return new LyricsLine
 			{
 				atn = PanelWithLyricsLine.GetHighlightingTimeSpan(0),
 				JXNUKaA = syllables[nextIndex],

@@ -34,7 +34,7 @@ public abstract class MGPMBlocks : MonoBehaviour
     protected IEvaluationLoop ExerciseLoopingState { get; private set; }
     protected IPlaytimeManager PlaytimeManager { get; private set; }
     protected XAVcfFB GameplayConfiguration { get; private set; }
-    private RJFEIPA practiceModeState;
+    private IPracticeModeState practiceModeState;
     protected GameObject LoopRangeMarker { get; private set; }
 
     protected abstract ReadOnlyCollection<ExerciseEvent> CurrentlyShowingEvents { get; }
@@ -54,7 +54,7 @@ public abstract class MGPMBlocks : MonoBehaviour
         HMWZOBe backingTrackState,
         IPlaytimeManager playtimeManager,
         XAVcfFB gameplayConfiguration,
-        RJFEIPA practiceState,
+        IPracticeModeState practiceState,
         IEvaluationLoop exerciseLoopingState)
     {
         Args = args;
