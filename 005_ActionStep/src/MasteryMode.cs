@@ -43,7 +43,7 @@ public static class MasteryMode
 
 	public static bool IsAvailable(ExerciseDataNew context)
 	{
-		return VariableDeclarations.Retention.MasteryMode && (ProfileManager.CurrentInstrument == Instrument.Bass || ProfileManager.CurrentInstrument == Instrument.Guitar) && context != null && context.Song.Type != SongType.PrivarenUserSong && context.Song.Level > 0 && ASdaaPf.cMYLaKf(context).Count == 0;
+		return VariableDeclarations.Retention.MasteryMode && (ProfileManager.CurrentInstrument == Instrument.Bass || ProfileManager.CurrentInstrument == Instrument.Guitar) && context != null && context.Song.Type != SongType.PrivarenUserSong && context.Song.Level > 0 && GuitarFreaksDiagramsHelper.GetChordDiagramBeatsList(context).Count == 0;
 	}
 
 }

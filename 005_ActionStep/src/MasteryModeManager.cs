@@ -72,7 +72,7 @@ public static class MasteryModeManager
 			return false;
 		}
 		// only songs without any chords
-		var chords = ASdaaPf.cMYLaKf(song);
+		var chords = GuitarFreaksDiagramsHelper.GetChordDiagramBeatsList(song);
 		return chords.Count == 0;
 	}
 }

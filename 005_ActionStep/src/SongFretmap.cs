@@ -73,7 +73,7 @@ public class SongFretmap : MonoBehaviour
 		this.loadingIndicator.Hide();
 		this.content.Show();
 
-		var tabEvents = ASdaaPf.cMYLaKf( data );
+		var tabEvents = GuitarFreaksDiagramsHelper.GetChordDiagramBeatsList( data );
 
 		// A null or empty beat list shows the label in place of the diagram.
 		var shouldPopulateFretmap = tabEvents != null && tabEvents.Count > 0;

@@ -7,19 +7,19 @@ using Beat = PhoneGuitarTab.Tablature.GuitarPro.Beat;
 using ChordDiagram = PhoneGuitarTab.Tablature.GuitarPro.ChordDiagram;
 using Note = PhoneGuitarTab.Tablature.GuitarPro.Note;
 
-public static class ASdaaPf
+public static class GuitarFreaksDiagramsHelper
 {
 	/// <summary>
 	/// Returns an empty list when the track has no string tuning. Otherwise it returns one beat per
 	/// distinct fret pattern, keeping only beats whose chord name is empty.
 	/// </summary>
-	public static List<Beat> cMYLaKf(ExerciseDataNew exercise)
+	public static List<Beat> GetChordDiagramBeatsList(ExerciseDataNew exercise)
 	{
 		List<Beat> list = new List<Beat>();
 		if (exercise.Score.GetStringTuning(exercise.ExerciseTrackId) != null)
 		{
-			IEnumerable<TabEvent> enumerable = ASdaaPf.GetTabEvents(exercise);
-			list = ASdaaPf.KeepBeatsWithoutChordName(ASdaaPf.ToBeats(enumerable)).ToList<Beat>();
+			IEnumerable<TabEvent> enumerable = GuitarFreaksDiagramsHelper.GetTabEvents(exercise);
+			list = GuitarFreaksDiagramsHelper.KeepBeatsWithoutChordName(GuitarFreaksDiagramsHelper.ToBeats(enumerable)).ToList<Beat>();
 		}
 		return list;
 	}
@@ -31,11 +31,11 @@ public static class ASdaaPf
 	private static IEnumerable<TabEvent> DistinctByFrets(List<TabEvent> tabEvents)
 	{
 		return from g in tabEvents
-		group g by ASdaaPf.GetFretsKey(g) into g
+		group g by GuitarFreaksDiagramsHelper.GetFretsKey(g) into g
 		select g.First<TabEvent>();
 	}
 
-	public static sbyte[] LBYESPA(ExerciseDataNew exercise)
+	public static sbyte[] GetTuningNotes(ExerciseDataNew exercise)
 	{
 		// A null exercise or a track with no string tuning yields null.
 		if (exercise == null)
@@ -52,13 +52,13 @@ public static class ASdaaPf
 		{
 			return null;
 		}
-		return beats.Where(new Func<Beat, bool>(ASdaaPf.HasNoChordName));
+		return beats.Where(new Func<Beat, bool>(GuitarFreaksDiagramsHelper.HasNoChordName));
 	}
 
 	private static IEnumerable<Beat> ToBeats(IEnumerable<TabEvent> tabEvents)
 	{
 		return from g in tabEvents
-		select ASdaaPf.CreateBeat(g);
+		select GuitarFreaksDiagramsHelper.CreateBeat(g);
 	}
 
 	private static IEnumerable<TabEvent> GetTabEvents(ExerciseDataNew exercise)
@@ -66,21 +66,21 @@ public static class ASdaaPf
 		Part part = exercise.Score.Parts[exercise.ExerciseTrackId];
 		MusicScoreTab musicScoreTab = MusicScoreTab.ConvertFromPart(part);
 		List<TabEvent> tabEventsInMeasureRange = musicScoreTab.GetTabEventsInMeasureRange(musicScoreTab.TabMeasures);
-		return ASdaaPf.DistinctByFrets(tabEventsInMeasureRange);
+		return GuitarFreaksDiagramsHelper.DistinctByFrets(tabEventsInMeasureRange);
 	}
 
-	public static List<ReadonlyFretAction> JcWXbaf(ExerciseDataNew exercise)
+	public static List<ReadonlyFretAction> GetExerciseChordDiagrams(ExerciseDataNew exercise)
 	{
 		ExerciseLoader.Args args = new ExerciseLoader.Args(exercise.Score, exercise.AlignmentMetaDataInfo, exercise.ExerciseTrackId, exercise.Song.Instrument, exercise.StrummingDisplayMode).ForNativeFingering(exercise.Song.Instrument, exercise.Song.Level, exercise.Song.SongMeta.IsMelodyTranscribed, exercise.Song.IsUserSong);
 		ExerciseData exerciseData = ExerciseLoader.ScoreToExerciseEvents(args, false);
 		// Events are deduplicated by their frets, so a chord shape played many times yields one
 		// entry.
 		IEnumerable<ExerciseEvent> source = exerciseData.EnumerateEvents().Where(new Func<ExerciseEvent, bool>(ChordDiagramShower.IsEventValidForChordDiagram)).Distinct(new ExerciseEventFretsEqualityComparer());
-		IEnumerable<ReadonlyFretAction> chords = source.Select(new Func<ExerciseEvent, ReadonlyFretAction>(ASdaaPf.CreateChordEntry));
+		IEnumerable<ReadonlyFretAction> chords = source.Select(new Func<ExerciseEvent, ReadonlyFretAction>(GuitarFreaksDiagramsHelper.CreateChordEntry));
 		return chords.ToList<ReadonlyFretAction>();
 	}
 
-	public static Dictionary<string, object> QSFUbAA(List<ReadonlyFretAction> chords)
+	public static Dictionary<string, object> CreateChordGameSettings(List<ReadonlyFretAction> chords)
 	{
 		Dictionary<string, object> dictionary = new Dictionary<string, object>();
 		dictionary.Add("gamemode", "once");
@@ -90,14 +90,14 @@ public static class ASdaaPf
 		List<object> list = new List<object>();
 		foreach (ReadonlyFretAction chord in chords)
 		{
-			ASdaaPf.FretOffset offset = new ASdaaPf.FretOffset();
+			GuitarFreaksDiagramsHelper.FretOffset offset = new GuitarFreaksDiagramsHelper.FretOffset();
 			sbyte[] array = chord.Frets.ToArray();
 			Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
 			dictionary2.Add("name", chord.ChordName);
 			offset.BaseFret = 0;
 			// Open (0) and muted (-1) strings are excluded, so they never widen the span or set
 			// the base fret.
-			List<sbyte> list2 = array.Where(new Func<sbyte, bool>(ASdaaPf.IsFretted)).ToList<sbyte>();
+			List<sbyte> list2 = array.Where(new Func<sbyte, bool>(GuitarFreaksDiagramsHelper.IsFretted)).ToList<sbyte>();
 			if (list2.Count > 0)
 			{
 				sbyte b = list2.Min();
@@ -126,7 +126,7 @@ public static class ASdaaPf
 	{
 		// Notes are joined with no separator, and the order of the notes is part of the key.
 		return string.Join(string.Empty, (from note in tabEvent.Frets.Notes
-		select ASdaaPf.NoteToString(note)).ToArray<string>());
+		select GuitarFreaksDiagramsHelper.NoteToString(note)).ToArray<string>());
 	}
 
 	private static bool HasNoChordName(Beat beat)
