@@ -11,6 +11,6 @@ public class BeatenHighScoreNotificationItem : ChallengeNotificationItem<Highsco
         SimpleMenuPage<NotificationMenuPage>.Hide();
         // Without a challenge ID this links to the song alone, e.g. song/42 instead of
         // challenge/7/song/42.
-        DeepLinkManager.Open(Notification.Data.ChallengeId != null ? string.Format("challenge/{0}/song/{1}", Notification.Data.ChallengeId, Notification.Data.SongId) : string.Format("song/{0}", Notification.Data.SongId), FKRBeUf.InternalNotification);
+        DeepLinkManager.Open(Notification.Data.ChallengeId != null ? string.Format("challenge/{0}/song/{1}", Notification.Data.ChallengeId, Notification.Data.SongId) : string.Format("song/{0}", Notification.Data.SongId), DeepLinkSource.InternalNotification);
     }
 }

@@ -12,6 +12,6 @@ where T : ChallengeData
     protected override void ReactToButtonClick()
     {
         SimpleMenuPage<NotificationMenuPage>.Hide();
-        DeepLinkManager.Open(string.Format("challenge/{0}", Notification.Data.ChallengeId), FKRBeUf.InternalNotification);
+        DeepLinkManager.Open(string.Format("challenge/{0}", Notification.Data.ChallengeId), DeepLinkSource.InternalNotification);
     }
 }

@@ -154,6 +154,6 @@ public class CollectionGridItem : PagedListRow<CollectionEntry>
 
     void DeepLinkCallback(CollectionDetails collection)
     {
-        DeepLinkManager.Open(collection.LinkTarget, FKRBeUf.None);
+        DeepLinkManager.Open(collection.LinkTarget, DeepLinkSource.None);
     }
 }

@@ -3,7 +3,7 @@
 /// </summary>
 public class DeepLink
 {
-    public DeepLink(string rawPath, FKRBeUf origin)
+    public DeepLink(string rawPath, DeepLinkSource origin)
     {
         RawPath = rawPath;
         Origin = origin;
@@ -11,5 +11,5 @@ public class DeepLink
 
     public string RawPath { get; private set; }
 
-    public FKRBeUf Origin { get; private set; }
+    public DeepLinkSource Origin { get; private set; }
 }

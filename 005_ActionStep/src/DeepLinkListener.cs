@@ -9,7 +9,7 @@ public class DeepLinkListener : MonoBehaviour
     public void OnDeepLink(string deepLink)
     {
         // Every link arriving here is tagged with the Hyperlink origin.
-        DeepLinkRouter.OpenLink(deepLink, FKRBeUf.Hyperlink);
+        DeepLinkRouter.OpenLink(deepLink, DeepLinkSource.Hyperlink);
     }
 
     /// <summary>

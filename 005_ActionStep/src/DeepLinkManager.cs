@@ -10,10 +10,10 @@ using UniRx;
 
 public static class DeepLinkManager
 {
-    private readonly static Dictionary<HFJOWCA, string> routePatterns;
+    private readonly static Dictionary<DeepLinkDestination, string> routePatterns;
 
     private delegate void RouteHandler(string[] segments);
-    private static readonly Dictionary<HFJOWCA, RouteHandler> routeHandlers;
+    private static readonly Dictionary<DeepLinkDestination, RouteHandler> routeHandlers;
 
     public static ReadOnlyReactiveProperty<bool> IsAppReady { get; private set; }
 
@@ -21,7 +21,7 @@ public static class DeepLinkManager
 
     static DeepLinkManager()
     {
-        routePatterns = new Dictionary<HFJOWCA, string>();
+        routePatterns = new Dictionary<DeepLinkDestination, string>();
 
         // All and None are left out so a link cannot name them. Each name is joined with "|" into
         // a regex alternation, e.g. "a|b|c".
@@ -35,49 +35,49 @@ public static class DeepLinkManager
         // the app is ready waits for the value, and later calls receive the stored true at once.
         IsAppReady = Observable.FromCoroutine<bool>(WaitForAppReady).ToReadOnlyReactiveProperty();
 
-        routePatterns.Add(HFJOWCA.Instrument,     String.Format(@"^\/?instrument(s?)\/({0})$", instrumentPattern));
-        routePatterns.Add(HFJOWCA.Song,           @"^\/?song(s?)\/(voiceDiscover|[0-9a-fA-F]{24})$");
-        routePatterns.Add(HFJOWCA.Collection,     @"^\/?collection(s?)(\/(user|my|history|favorites|discover|[0-9a-fA-F]{24}))?$");
-        routePatterns.Add(HFJOWCA.Challenge,      @"^\/?challenge(s?)(\/(current|history|([0-9a-fA-F]{24}(\/song(s?)\/[0-9a-fA-F]{24})?)))?$");
-        routePatterns.Add(HFJOWCA.Syllabus,       String.Format(@"^\/?syllabus\/({0})({1})?$", instrumentPattern, @"\/mission(s?)\/[0-9a-fA-F]{24}(\/task(s?)\/[0-9a-fA-F]{24})?"));
-        routePatterns.Add(HFJOWCA.Mission,        @"^\/?mission(s?)\/(current|[0-9a-fA-F]{24})(\/task(s?)\/[0-9a-fA-F]{24})?$");
-        routePatterns.Add(HFJOWCA.Task,           @"^\/?task(s?)\/[0-9a-fA-F]{24}$");
-        routePatterns.Add(HFJOWCA.Profile,        @"^\/?profile(s?)(\/[0-9a-fA-F]{24})?$");
-        routePatterns.Add(HFJOWCA.Following,      @"^\/?following$");
-        routePatterns.Add(HFJOWCA.Followers,      @"^\/?follower(s?)$");
-        routePatterns.Add(HFJOWCA.Invites,        @"^\/?invite(s?)\/(teacher)$");
-        routePatterns.Add(HFJOWCA.Enrol,          @"^\/?enrol\/(teacher)$");
-        routePatterns.Add(HFJOWCA.Settings,       @"^\/?settings(\/(game|profile|notifications|support))?$");
-        routePatterns.Add(HFJOWCA.DailyGoal,      @"^\/?daily([_-]?)goal$");
-        routePatterns.Add(HFJOWCA.DailyLesson,    @"^\/?daily([_-]?)lesson$");
-        routePatterns.Add(HFJOWCA.Classroom,      @"^\/?classroom$");
-        routePatterns.Add(HFJOWCA.Student,        @"^\/?student(s?)(\/[0-9a-fA-F]{24}(\/(syllabus|assignments))?)?$");
-        routePatterns.Add(HFJOWCA.Teacher,        @"^\/?teacher(s?)(\/[0-9a-fA-F]{24})?$");
-        routePatterns.Add(HFJOWCA.Assignment,     @"^\/?assignment(s?)(\/[0-9a-fA-F]{24})?$");
-        routePatterns.Add(HFJOWCA.SongCreator,    @"^\/?songcreator\/(upload)$");
+        routePatterns.Add(DeepLinkDestination.Instrument,     String.Format(@"^\/?instrument(s?)\/({0})$", instrumentPattern));
+        routePatterns.Add(DeepLinkDestination.Song,           @"^\/?song(s?)\/(voiceDiscover|[0-9a-fA-F]{24})$");
+        routePatterns.Add(DeepLinkDestination.Collection,     @"^\/?collection(s?)(\/(user|my|history|favorites|discover|[0-9a-fA-F]{24}))?$");
+        routePatterns.Add(DeepLinkDestination.Challenge,      @"^\/?challenge(s?)(\/(current|history|([0-9a-fA-F]{24}(\/song(s?)\/[0-9a-fA-F]{24})?)))?$");
+        routePatterns.Add(DeepLinkDestination.Syllabus,       String.Format(@"^\/?syllabus\/({0})({1})?$", instrumentPattern, @"\/mission(s?)\/[0-9a-fA-F]{24}(\/task(s?)\/[0-9a-fA-F]{24})?"));
+        routePatterns.Add(DeepLinkDestination.Mission,        @"^\/?mission(s?)\/(current|[0-9a-fA-F]{24})(\/task(s?)\/[0-9a-fA-F]{24})?$");
+        routePatterns.Add(DeepLinkDestination.Task,           @"^\/?task(s?)\/[0-9a-fA-F]{24}$");
+        routePatterns.Add(DeepLinkDestination.Profile,        @"^\/?profile(s?)(\/[0-9a-fA-F]{24})?$");
+        routePatterns.Add(DeepLinkDestination.Following,      @"^\/?following$");
+        routePatterns.Add(DeepLinkDestination.Followers,      @"^\/?follower(s?)$");
+        routePatterns.Add(DeepLinkDestination.Invites,        @"^\/?invite(s?)\/(teacher)$");
+        routePatterns.Add(DeepLinkDestination.Enrol,          @"^\/?enrol\/(teacher)$");
+        routePatterns.Add(DeepLinkDestination.Settings,       @"^\/?settings(\/(game|profile|notifications|support))?$");
+        routePatterns.Add(DeepLinkDestination.DailyGoal,      @"^\/?daily([_-]?)goal$");
+        routePatterns.Add(DeepLinkDestination.DailyLesson,    @"^\/?daily([_-]?)lesson$");
+        routePatterns.Add(DeepLinkDestination.Classroom,      @"^\/?classroom$");
+        routePatterns.Add(DeepLinkDestination.Student,        @"^\/?student(s?)(\/[0-9a-fA-F]{24}(\/(syllabus|assignments))?)?$");
+        routePatterns.Add(DeepLinkDestination.Teacher,        @"^\/?teacher(s?)(\/[0-9a-fA-F]{24})?$");
+        routePatterns.Add(DeepLinkDestination.Assignment,     @"^\/?assignment(s?)(\/[0-9a-fA-F]{24})?$");
+        routePatterns.Add(DeepLinkDestination.SongCreator,    @"^\/?songcreator\/(upload)$");
 
-        routeHandlers = new Dictionary<HFJOWCA, RouteHandler>()
+        routeHandlers = new Dictionary<DeepLinkDestination, RouteHandler>()
         {
-            {HFJOWCA.Instrument,    OpenInstrument },
-            {HFJOWCA.Song,          OpenSong },
-            {HFJOWCA.Collection,    OpenCollection },
-            {HFJOWCA.Challenge,     OpenChallenge },
-            {HFJOWCA.Syllabus,      OpenSyllabus },
-            {HFJOWCA.Mission,       OpenMission },
-            {HFJOWCA.Task,          OpenTask },
-            {HFJOWCA.Profile,       OpenProfile },
-            {HFJOWCA.Following,     OpenFollowing },
-            {HFJOWCA.Followers,     OpenFollowers },
-            {HFJOWCA.Invites,       OpenInvites },
-            {HFJOWCA.Enrol,         OpenEnrol },
-            {HFJOWCA.Settings,      OpenSettings },
-            {HFJOWCA.DailyGoal,     OpenDailyGoal },
-            {HFJOWCA.DailyLesson,   OpenDailyLesson },
-            {HFJOWCA.Classroom,     OpenClassroom },
-            {HFJOWCA.Student,       OpenStudent },
-            {HFJOWCA.Teacher,       OpenTeacher },
-            {HFJOWCA.Assignment,    OpenAssignments },
-            {HFJOWCA.SongCreator,   OpenSongCreator }
+            {DeepLinkDestination.Instrument,    OpenInstrument },
+            {DeepLinkDestination.Song,          OpenSong },
+            {DeepLinkDestination.Collection,    OpenCollection },
+            {DeepLinkDestination.Challenge,     OpenChallenge },
+            {DeepLinkDestination.Syllabus,      OpenSyllabus },
+            {DeepLinkDestination.Mission,       OpenMission },
+            {DeepLinkDestination.Task,          OpenTask },
+            {DeepLinkDestination.Profile,       OpenProfile },
+            {DeepLinkDestination.Following,     OpenFollowing },
+            {DeepLinkDestination.Followers,     OpenFollowers },
+            {DeepLinkDestination.Invites,       OpenInvites },
+            {DeepLinkDestination.Enrol,         OpenEnrol },
+            {DeepLinkDestination.Settings,      OpenSettings },
+            {DeepLinkDestination.DailyGoal,     OpenDailyGoal },
+            {DeepLinkDestination.DailyLesson,   OpenDailyLesson },
+            {DeepLinkDestination.Classroom,     OpenClassroom },
+            {DeepLinkDestination.Student,       OpenStudent },
+            {DeepLinkDestination.Teacher,       OpenTeacher },
+            {DeepLinkDestination.Assignment,    OpenAssignments },
+            {DeepLinkDestination.SongCreator,   OpenSongCreator }
         };
     }
 
@@ -95,7 +95,7 @@ public static class DeepLinkManager
         Open(deepLink.RawPath, deepLink.Origin);
     }
 
-    public static void Open(string path, FKRBeUf origin = FKRBeUf.None)
+    public static void Open(string path, DeepLinkSource origin = DeepLinkSource.None)
     {
         IsAppReady.Subscribe(ready =>
         {
@@ -116,7 +116,7 @@ public static class DeepLinkManager
             {
                 // The first pattern that matches wins. Each pattern is anchored on its own leading
                 // keyword, so at most one should match a given path.
-                foreach (KeyValuePair<HFJOWCA, string> route in routePatterns)
+                foreach (KeyValuePair<DeepLinkDestination, string> route in routePatterns)
                 {
                     if (Regex.IsMatch(path, route.Value))
                     {
@@ -130,7 +130,7 @@ public static class DeepLinkManager
         });
     }
 
-    private static void Route(HFJOWCA destination, string path)
+    private static void Route(DeepLinkDestination destination, string path)
     {
         // Empty entries are dropped, so the optional leading slash allowed by every pattern adds
         // no blank segment. "/song/<id>" becomes ["song", "<id>"], and index 0 is always the route
@@ -287,7 +287,7 @@ public static class DeepLinkManager
         {
             if (!SwitchInstrumentIfNeeded(segments[1], () =>
             {
-                pendingDestination = new NavigationNode(HFJOWCA.Syllabus);
+                pendingDestination = new NavigationNode(DeepLinkDestination.Syllabus);
             }))
             {
                 TopMenuPage<SyllabusMenuPage>.Show();
@@ -647,12 +647,12 @@ public static class DeepLinkManager
     {
         switch (pendingDestination.Destination)
         {
-            case HFJOWCA.Syllabus:
+            case DeepLinkDestination.Syllabus:
             {
                 ShowSyllabusMenu();
                 break;
             }
-            case HFJOWCA.Mission:
+            case DeepLinkDestination.Mission:
             {
                 // The cast relies on each pending destination's Destination value matching the
                 // type that was stored for it in the handlers above.
@@ -660,7 +660,7 @@ public static class DeepLinkManager
                 ShowMission(missionDestination.MissionId, missionDestination.TaskId);
                 break;
             }
-            case HFJOWCA.Challenge:
+            case DeepLinkDestination.Challenge:
             {
                 // Shown again because resuming after a switch may load the song, and OnSongLoaded
                 // hides the screen.
@@ -669,7 +669,7 @@ public static class DeepLinkManager
                 ShowChallenge(challengeDestination.Challenge, challengeDestination.SongId);
                 break;
             }
-            case HFJOWCA.Song:
+            case DeepLinkDestination.Song:
             {
                 ShowSongOverview((pendingDestination as SongNavigationNode).Song, "Deep link", 0.5f);
                 break;

@@ -70,7 +70,7 @@ public static class DeepLinkRouter
     /// </summary>
     /// <param name="link">Uri containing scheme, authority, path, query and fragment (hash).</param>
     /// <param name="origin">From where the deep link came.</param>
-    public static void OpenLink(string link, FKRBeUf origin = FKRBeUf.None)
+    public static void OpenLink(string link, DeepLinkSource origin = DeepLinkSource.None)
     {
         // Reset query and clean it
 

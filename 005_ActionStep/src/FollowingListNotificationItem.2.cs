@@ -5,6 +5,6 @@ public class FollowingListNotificationItem : NotificationItemWithAction<Followin
     /// </summary>
     protected override void ReactToButtonClick()
     {
-        DeepLinkManager.Open("following", FKRBeUf.InternalNotification);
+        DeepLinkManager.Open("following", DeepLinkSource.InternalNotification);
     }
 }

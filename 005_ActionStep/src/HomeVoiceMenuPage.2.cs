@@ -89,7 +89,7 @@ public class HomeVoiceMenuPage : TopMenuPage<HomeVoiceMenuPage>
 
     public void OnStartLessonPressed()
     {
-        XbdLfaf.Open("mission/current", FKRBeUf.None);
+        XbdLfaf.Open("mission/current", DeepLinkSource.None);
     }
 
     private static List<HomeSmartLinkData> smartLinks = new List<HomeSmartLinkData>

@@ -1,16 +1,16 @@
 
 /// <summary>
 /// Base for navigation targets; Destination is fixed at construction, and each subclass passes its
-/// own HFJOWCA value.
+/// own DeepLinkDestination value.
 /// </summary>
 public class NavigationNode
 {
-    public NavigationNode(HFJOWCA destination)
+    public NavigationNode(DeepLinkDestination destination)
     {
         Destination = destination;
     }
 
-    public HFJOWCA Destination { get; private set; }
+    public DeepLinkDestination Destination { get; private set; }
 }
 
 public class MissionNavigationNode : NavigationNode
@@ -22,7 +22,7 @@ public class MissionNavigationNode : NavigationNode
 	{
     }
 
-    public MissionNavigationNode(string missionId, string taskId) : base(HFJOWCA.Mission)
+    public MissionNavigationNode(string missionId, string taskId) : base(DeepLinkDestination.Mission)
     {
         MissionId = missionId;
         TaskId = taskId;
@@ -37,7 +37,7 @@ public class ChallengeNavigationNode : NavigationNode
     /// <summary>
     /// SongId is kept apart from the challenge and is not checked against it here.
     /// </summary>
-    public ChallengeNavigationNode(WeeklyChallenge challenge, string songId) : base (HFJOWCA.Challenge)
+    public ChallengeNavigationNode(WeeklyChallenge challenge, string songId) : base (DeepLinkDestination.Challenge)
     {
         Challenge = challenge;
         SongId = songId;
@@ -49,7 +49,7 @@ public class ChallengeNavigationNode : NavigationNode
 
 public class SongNavigationNode : NavigationNode
 {
-    public SongNavigationNode(Song song) : base(HFJOWCA.Song)
+    public SongNavigationNode(Song song) : base(DeepLinkDestination.Song)
     {
         Song = song;
     }

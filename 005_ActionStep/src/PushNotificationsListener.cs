@@ -53,7 +53,7 @@ public class PushNotificationsListener : MonoBehaviour
 		if (!string.IsNullOrEmpty(pushData.DeepLink))
 		{
 			// Send new deep links to the game
-			DeepLinkRouter.OpenLink(pushData.DeepLink, FKRBeUf.Hyperlink);
+			DeepLinkRouter.OpenLink(pushData.DeepLink, DeepLinkSource.Hyperlink);
 		}
 	}
 }

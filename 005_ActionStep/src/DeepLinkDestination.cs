@@ -2,7 +2,7 @@
 /// The destinations a deep link can route to; each has a path pattern and an opener in
 /// DeepLinkManager.
 /// </summary>
-public enum HFJOWCA
+public enum DeepLinkDestination
 {
     Instrument,
     Song,
