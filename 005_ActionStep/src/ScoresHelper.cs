@@ -37,7 +37,7 @@ public static class ScoresHelper
 		request.Execute();
 	}
 
-	public static void SendPracticeModeStatistics(List<FTBDGaB> statistics)
+	public static void SendPracticeModeStatistics(List<PracticeModeStatisticsEntry> statistics)
 	{
 		if (statistics.Count == 0)
 		{

@@ -4,7 +4,7 @@ using UniRx;
 
 public partial class ScoringHandler
 {
-	private readonly List<FTBDGaB> practiceModeStatistics = new List<FTBDGaB>();
+	private readonly List<PracticeModeStatisticsEntry> practiceModeStatistics = new List<PracticeModeStatisticsEntry>();
 	private IDisposable practiceEvaluationSubscription;
 	private ExerciseAudioTrack practiceTrack;
 	private string practiceSongId;
@@ -47,14 +47,14 @@ public partial class ScoringHandler
 
 		if (practiceModeStatistics.Count > 0)
 		{
-			ScoresHelper.SendPracticeModeStatistics(new List<FTBDGaB>(practiceModeStatistics));
+			ScoresHelper.SendPracticeModeStatistics(new List<PracticeModeStatisticsEntry>(practiceModeStatistics));
 			practiceModeStatistics.Clear();
 		}
 	}
 
 	private void OnPracticeLoopPassed(TimeSpan leadInPosition)
 	{
-		practiceModeStatistics.Add(new FTBDGaB
+		practiceModeStatistics.Add(new PracticeModeStatisticsEntry
 		{
 			SongId = practiceSongId,
 			LoopStartSeconds = practiceTrack.LoopStartTime.TotalSeconds,

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 /// statistics (ScoresHelper.SendPracticeModeStatistics): the loop's range and speed and how many
 /// of the events evaluated in the pass were played right.
 /// </summary>
-public class FTBDGaB
+public class PracticeModeStatisticsEntry
 {
 	[JsonProperty("songId")]
 	public string SongId { get; set; }
