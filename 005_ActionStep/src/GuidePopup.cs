@@ -64,7 +64,7 @@ public class GuidePopup : MonoBehaviour
 		var targetRectTransform = target.GetComponent<RectTransform>();
 		var rectTransform = GetComponent<RectTransform>();
 
-		var pointer = GEaJDTf.CSSNFQA.UP;
+		var pointer = GEaJDTf.PointDirection.UP;
 
 		// Bottom and Right use the defaults. A 200x100 popup gives deltaX 80 and deltaY -75, with
 		// the pointer up. Left gives 160 and 5; Top gives 20 and 75.
@@ -76,13 +76,13 @@ public class GuidePopup : MonoBehaviour
 			case GuideStep.Position.Left:
 				deltaX = rectTransform.rect.width * 0.8f;
 				deltaY = rectTransform.rect.height * 0.05f;
-				pointer = GEaJDTf.CSSNFQA.LEFT;
+				pointer = GEaJDTf.PointDirection.LEFT;
 				break;
 
 			case GuideStep.Position.Top:
 				deltaY = rectTransform.rect.height * 0.75f;
 				deltaX = rectTransform.rect.width * 0.1f;
-				pointer = GEaJDTf.CSSNFQA.DOWN;
+				pointer = GEaJDTf.PointDirection.DOWN;
 				break;
 
 			default:
@@ -113,20 +113,20 @@ public class GuidePopup : MonoBehaviour
 		SetPopupPointerDirection(pointer, pointerDrag);
 	}
 
-	private void SetPopupPointerDirection (GEaJDTf.CSSNFQA pointerLocation, Vector2 pointerDrag)
+	private void SetPopupPointerDirection (GEaJDTf.PointDirection pointerLocation, Vector2 pointerDrag)
 	{
 		var rectTransform = pointer.GetComponent<RectTransform>();
 
 		switch (pointerLocation)
 		{
-			case GEaJDTf.CSSNFQA.LEFT:
+			case GEaJDTf.PointDirection.LEFT:
 				rectTransform.anchorMax = new Vector2(0, 0.5f);
 				rectTransform.anchorMin = new Vector2(0, 0.5f);
 				rectTransform.anchoredPosition = new Vector2(-5 + pointerXOffset, pointerYOffset);
 				pointer.localRotation = Quaternion.Euler(new Vector3(0, 0, 0));
 				break;
 
-			case GEaJDTf.CSSNFQA.DOWN:
+			case GEaJDTf.PointDirection.DOWN:
 				rectTransform.anchorMax = new Vector2(0.5f, 0.0f);
 				rectTransform.anchorMin = new Vector2(0.5f, 0.0f);
 				// The pointer moves back against the popup's shift by offset.x minus relief. With
@@ -135,7 +135,7 @@ public class GuidePopup : MonoBehaviour
 				pointer.localRotation = Quaternion.Euler(new Vector3(0, 0, 90));
 				break;
 
-			case GEaJDTf.CSSNFQA.UP:
+			case GEaJDTf.PointDirection.UP:
 				rectTransform.anchorMax = new Vector2(0.5f, 1f);
 				rectTransform.anchorMin = new Vector2(0.5f, 1f);
 				rectTransform.anchoredPosition = new Vector2(pointerXOffset - pointerDrag.x * (offset.x - pointerHorizontalRelief), 5 + pointerYOffset);
