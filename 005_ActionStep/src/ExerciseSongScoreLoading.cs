@@ -13,7 +13,7 @@ using Beat = PhoneGuitarTab.Tablature.GuitarPro.Beat;
 public static class ExerciseSongScoreLoading
 {
     public static void LoadExercise(this ExerciseSong song, ExerciseScoreData exerciseData, TempoTrack tempo, int[] timeSectionIndices, int? staffIndex,
-        HIGOZEA guitarProNotes, List<List<Note>> loadedMusicXmlNotes, List<ExerciseAnnotation> loadedAnnotations)
+        GuitarProNotes guitarProNotes, List<List<Note>> loadedMusicXmlNotes, List<ExerciseAnnotation> loadedAnnotations)
     {
         var gpExercise = exerciseData as GpExerciseData;
         Score score = gpExercise != null

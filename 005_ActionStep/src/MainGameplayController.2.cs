@@ -104,7 +104,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
     #endregion
 
     #region ReferenceHandling
-    public HIGOZEA LoadedGuitarProNotes { get; private set; }
+    public GuitarProNotes LoadedGuitarProNotes { get; private set; }
     public List<List<MusicScore.Note>> LoadedMusicXmlNotes { get; private set; }
     public List<ExerciseAnnotation> LoadedExerciseAnnotations { get; private set; }
     public MusicScoreTimeGrid TimeGrid { get; private set; }
@@ -918,7 +918,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         // depend on LoadedMusicXmlNotes being non-null.
         if (exerciseData is GpExerciseData)
         {
-            LoadedGuitarProNotes = new HIGOZEA();
+            LoadedGuitarProNotes = new GuitarProNotes();
             LoadedMusicXmlNotes = null;
         }
         else

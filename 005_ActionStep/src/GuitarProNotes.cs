@@ -5,7 +5,7 @@ using PhoneGuitarTab.Tablature.GuitarPro;
 /// The Guitar Pro notes of the exercise being played: the beats of its track in play order, each
 /// with its notes by string, so a beat's note on a string can be found.
 /// </summary>
-public class HIGOZEA
+public class GuitarProNotes
 {
     private readonly List<Beat> beats = new List<Beat>();
 
