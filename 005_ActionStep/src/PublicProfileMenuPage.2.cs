@@ -101,7 +101,7 @@ public class PublicProfileMenuPage : TabbedMenuPage<PublicProfileMenuPage>
     private void ShowInstance(string userId, string avatarFrame = null)
     {
         // Make sure you can view the menu first
-        JHDKHAA.QXUUfNA(serviceStatus, status =>
+        ServiceStatusExt.WithData(serviceStatus, status =>
         {
             Clear();
             UserID = userId;

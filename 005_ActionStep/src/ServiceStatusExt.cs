@@ -5,9 +5,9 @@ using System;
 /// status cannot be had, an error popup says so and, once it is closed, the caller gets a status
 /// with no YouTube content available.
 /// </summary>
-public static class JHDKHAA
+public static class ServiceStatusExt
 {
-    public static void QXUUfNA(ThirdPartyServiceStatus serviceStatus, Action<IYouTubeContentInfo> onData)
+    public static void WithData(ThirdPartyServiceStatus serviceStatus, Action<IYouTubeContentInfo> onData)
     {
         GenericWaitingScreen.ShowFor(serviceStatus.Data, onData, error =>
         {
