@@ -50,7 +50,7 @@ public static class JePBRXA
     /// Shows the game's prompt for the reason and answers whether the player agreed; a prompt
     /// counts when it is shown, answered or not.
     /// </summary>
-    public static IObservable<bool> dcJCcQA(PKICHAA reason, JcZQHMf context)
+    public static IObservable<bool> ShowPermissionPopup(PKICHAA reason, JcZQHMf context)
     {
         CountPrompt();
         return GenericChoicePopup.ShowAsObservable(GetTitle(reason), GetMessage(reason), new[] { GetConfirmLabel(reason), "No thanks" }, true)
@@ -61,7 +61,7 @@ public static class JePBRXA
     /// Asks the player to switch notifications on (or off) in the device settings and opens them
     /// when the player agrees; false at once where the settings can't be opened.
     /// </summary>
-    public static IObservable<bool> WMAReKA(bool enable)
+    public static IObservable<bool> ShowSettingsPopup(bool enable)
     {
         if (!NativeAppSettings.CanOpenApplicationSettings && !PlatformDefines.Android)
         {
