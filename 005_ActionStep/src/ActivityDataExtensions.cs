@@ -70,7 +70,7 @@ public static class ActivityDataExtensions
     }
 
     /// <summary>The unit appended after a value, with a leading space; empty for types other than Time.</summary>
-    public static string aQbbVVB(this ActivityType activityType)
+    public static string GetUnitSuffix(this ActivityType activityType)
     {
         return activityType == ActivityType.Time ? " min" : string.Empty;
     }

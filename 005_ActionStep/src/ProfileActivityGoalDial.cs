@@ -154,7 +154,7 @@ public class ProfileActivityGoalDial : GenericMetricDial {
 		targetLabel.text = string.Format(
 			targetLabelFormat,
 			target,
-			ActivityDataExtensions.aQbbVVB(activityType));
+			ActivityDataExtensions.GetUnitSuffix(activityType));
 	}
 	#endregion
 }

@@ -38,7 +38,7 @@ public class ProfileActivityGoalView : MonoBehaviour
 		heading.text = "Today";
 		bestLabel.text = string.Format(
 			"Best: <b>{0}</b>",
-			ActivityDataExtensions.baUQHAf(hunk.Type, hunk.Best) + ActivityDataExtensions.aQbbVVB(hunk.Type));
+			ActivityDataExtensions.baUQHAf(hunk.Type, hunk.Best) + ActivityDataExtensions.GetUnitSuffix(hunk.Type));
 		activeDayBadge.SetActive(hunk.ActivityHunk.IsActive);
 		InitializeDial();
 		InitializeCatalog();

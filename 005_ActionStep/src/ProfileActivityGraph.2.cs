@@ -101,7 +101,7 @@ public static class ActivityGraphExtensions
     /// Has a leading space so it can be appended straight after a number; empty for types other
     /// than Time.
     /// </summary>
-    public static string aQbbVVB(this ActivityType activityType)
+    public static string GetUnitSuffix(this ActivityType activityType)
     {
         if (activityType == ActivityType.Time)
             return " min";
