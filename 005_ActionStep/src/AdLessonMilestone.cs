@@ -1,4 +1,4 @@
-// Milestones of the free ad lessons that are reported once reached (Analytics.FVBZCRA): the first and
+// Milestones of the free ad lessons that are reported once reached (Analytics.TrackAdMilestone): the first and
 // the fourth ad of the first lesson.
 public enum AdLessonMilestone
 {

@@ -197,7 +197,7 @@ public static class Analytics
     /// Reports that the user reached a milestone of the free ad lessons (e.g. the first or the fourth
     /// ad of the first lesson), with the profile it happened to.
     /// </summary>
-    public static void FVBZCRA(Profile profile, AdLessonMilestone milestone)
+    public static void TrackAdMilestone(Profile profile, AdLessonMilestone milestone)
     {
         Record(milestone.ToString(), "Ads", null, new Dictionary<string, object> { { "Profile Id", profile.Id } });
     }

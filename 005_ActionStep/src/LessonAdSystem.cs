@@ -423,11 +423,11 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
         {
             if (adAppearanceIndex == 0)
             {
-                JIYFZDe.FVBZCRA(this.profileManager.Current, AdLessonMilestone.L1AD1);
+                JIYFZDe.TrackAdMilestone(this.profileManager.Current, AdLessonMilestone.L1AD1);
             }
             else if (adAppearanceIndex == 3)
             {
-                JIYFZDe.FVBZCRA(this.profileManager.Current, AdLessonMilestone.L1AD4);
+                JIYFZDe.TrackAdMilestone(this.profileManager.Current, AdLessonMilestone.L1AD4);
             }
         }
 
