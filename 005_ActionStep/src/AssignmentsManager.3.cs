@@ -155,7 +155,7 @@ public class AssignmentsManager : INotificationDependency, IDisposable
                 DBWBAAA topic = currentSyllabus.YGedSHA(syllabusTopicId);
                 if (topic != null)
                 {
-                    topic.aIPPeOf(assigned);
+                    topic.SetPreliminaryUnlock(assigned);
                 }
             }
         }
@@ -205,20 +205,20 @@ public class AssignmentsManager : INotificationDependency, IDisposable
             return;
         }
 
-        string contentId = assignment.ReQNMLf();
+        string contentId = assignment.GetLinkId();
         // Content types other than Mission and Song are ignored.
-        if (assignment.QIWSVCe() == "Mission")
+        if (assignment.GetLinkType() == "Mission")
         {
             MissionMenuPage.Show(contentId);
         }
-        else if (assignment.QIWSVCe() == "Song")
+        else if (assignment.GetLinkType() == "Song")
         {
             // A song already in the syllabus opens directly. Otherwise it is loaded behind a
             // waiting screen.
             Song song = SingletonBehaviour<SongDataManager>.Instance.GetSyllabusSong(contentId);
             if (song != null)
             {
-                QeCeIMB.RcFTKdB(song, "Assignment", false);
+                SongOverviewMenuPage.Show(song, "Assignment", false);
                 return;
             }
             GenericWaitingScreen.StartWaiting(this, "Loading song...", false, null);
@@ -228,7 +228,7 @@ public class AssignmentsManager : INotificationDependency, IDisposable
                 GenericWaitingScreen.StopWaiting(this);
                 if (loadedSong != null)
                 {
-                    QeCeIMB.RcFTKdB(loadedSong, "Assignment", false);
+                    SongOverviewMenuPage.Show(loadedSong, "Assignment", false);
                 }
                 else
                 {
@@ -240,7 +240,7 @@ public class AssignmentsManager : INotificationDependency, IDisposable
 
     private void SwitchInstrumentForAssignment(XOIfWUA assignment)
     {
-        GameObject gameObject = DXDXQJB.CreateGameObjectWithComponent<AssignmentInstrumentSwitch>(null);
+        GameObject gameObject = ComponentExtensions.CreateGameObjectWithComponent<AssignmentInstrumentSwitch>(null);
         var component = gameObject.GetComponent<AssignmentInstrumentSwitch>();
         component.Assignment = assignment;
         SingletonBehaviour<ProfileManager>.Instance.SwitchInstrument(assignment.Instrument, null);

@@ -165,7 +165,7 @@ public class AssignmentsManager : INotificationDependency, System.IDisposable
                 DBWBAAA mission = currentSyllabus.YGedSHA(id);
                 if (mission != null)
                 {
-                    mission.aIPPeOf(enabled);
+                    mission.SetPreliminaryUnlock(enabled);
                 }
             }
         }
@@ -218,7 +218,7 @@ public class AssignmentsManager : INotificationDependency, System.IDisposable
             var song = SingletonBehaviour<SongDataManager>.Instance.GetSyllabusSong(linkId);
             if (song != null)
             {
-                QeCeIMB.RcFTKdB(song, "Assignment", false);
+                SongOverviewMenuPage.Show(song, "Assignment", false);
             }
             else
             {
@@ -234,7 +234,7 @@ public class AssignmentsManager : INotificationDependency, System.IDisposable
     private void SwitchInstrumentForAssignment(Assignment assignment)
     {
         // Create a temporary game object to hold the helper script that does the switch.
-        GameObject switcherObject = DXDXQJB.CreateGameObjectWithComponent<AssignmentInstrumentSwitch>();
+        GameObject switcherObject = ComponentExtensions.CreateGameObjectWithComponent<AssignmentInstrumentSwitch>();
         var switcher = switcherObject.GetComponent<AssignmentInstrumentSwitch>();
         // The assignment is set before SwitchInstrument is called, so the helper has it when the
         // switch begins.
@@ -286,7 +286,7 @@ public class AssignmentsManager : INotificationDependency, System.IDisposable
         GenericWaitingScreen.StopWaiting(this);
         if (song != null)
         {
-            QeCeIMB.RcFTKdB(song, "Assignment", false);
+            SongOverviewMenuPage.Show(song, "Assignment", false);
         }
         else
         {

@@ -6,7 +6,7 @@ using System.Linq;
 
 public static class BackingTrackExerciseFactory
 {
-    public static FEWAFFA notificationsManager;
+    public static NotificationsManager notificationsManager;
 
     public class ExerciseCreationException : Exception
     {

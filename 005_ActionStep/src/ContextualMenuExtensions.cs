@@ -10,7 +10,7 @@ public static class ContextualMenuExtensions
         return new YUIContextualMenu<TKey>(Actions, new YUIFloatingBoxAnchor(@this, null, AnchorPos, Offset));
     }
 
-    public static JfYVYFe CreateRichLabelDialog(this Selectable @this, ExerciseDataNew label, System.Collections.Generic.List<COcPRfe> Actions, YUIFloatingBoxAnchor.Side AnchorPos = YUIFloatingBoxAnchor.Side.Top, float Offset = 0)
+    public static RichLabelDialog CreateRichLabelDialog(this Selectable @this, ExerciseDataNew label, System.Collections.Generic.List<COcPRfe> Actions, YUIFloatingBoxAnchor.Side AnchorPos = YUIFloatingBoxAnchor.Side.Top, float Offset = 0)
     {
         return CreateRichLabelDialog(@this, label, null, Actions, AnchorPos, Offset);
     }
@@ -18,7 +18,7 @@ public static class ContextualMenuExtensions
     /// <summary>
     /// The overload without a model forwards to the one below with a null model.
     /// </summary>
-    public static JfYVYFe SingleMenuRichLabelDialog(this Selectable @this, Song label, System.Collections.Generic.List<COcPRfe> Actions, YUIFloatingBoxAnchor.Side AnchorPos = YUIFloatingBoxAnchor.Side.Top, float Offset = 0)
+    public static RichLabelDialog SingleMenuRichLabelDialog(this Selectable @this, Song label, System.Collections.Generic.List<COcPRfe> Actions, YUIFloatingBoxAnchor.Side AnchorPos = YUIFloatingBoxAnchor.Side.Top, float Offset = 0)
     {
         return SingleMenuRichLabelDialog(@this, label, null, Actions, AnchorPos, Offset);
     }
@@ -26,13 +26,13 @@ public static class ContextualMenuExtensions
     /// <summary>
     /// These overloads pass the model through; the shorter ones pass null for it.
     /// </summary>
-    public static JfYVYFe CreateRichLabelDialog(this Selectable @this, ExerciseDataNew label, Privaren.Models.UeEXJCf model, System.Collections.Generic.List<COcPRfe> Actions, YUIFloatingBoxAnchor.Side AnchorPos = YUIFloatingBoxAnchor.Side.Top, float Offset = 0)
+    public static RichLabelDialog CreateRichLabelDialog(this Selectable @this, ExerciseDataNew label, Privaren.Models.SongTask model, System.Collections.Generic.List<COcPRfe> Actions, YUIFloatingBoxAnchor.Side AnchorPos = YUIFloatingBoxAnchor.Side.Top, float Offset = 0)
     {
-        return new JfYVYFe(label, model, Actions, new YUIFloatingBoxAnchor(@this, null, AnchorPos, Offset));
+        return new RichLabelDialog(label, model, Actions, new YUIFloatingBoxAnchor(@this, null, AnchorPos, Offset));
     }
 
-    public static JfYVYFe SingleMenuRichLabelDialog(this Selectable @this, Song label, Privaren.Models.UeEXJCf model, System.Collections.Generic.List<COcPRfe> Actions, YUIFloatingBoxAnchor.Side AnchorPos = YUIFloatingBoxAnchor.Side.Top, float Offset = 0)
+    public static RichLabelDialog SingleMenuRichLabelDialog(this Selectable @this, Song label, Privaren.Models.SongTask model, System.Collections.Generic.List<COcPRfe> Actions, YUIFloatingBoxAnchor.Side AnchorPos = YUIFloatingBoxAnchor.Side.Top, float Offset = 0)
     {
-        return new JfYVYFe(label, model, Actions, new YUIFloatingBoxAnchor(@this, null, AnchorPos, Offset));
+        return new RichLabelDialog(label, model, Actions, new YUIFloatingBoxAnchor(@this, null, AnchorPos, Offset));
     }
 }

@@ -13,7 +13,7 @@ public static class ExerciseFromAudioObservable
     /// <summary>
     /// Assigned from outside and passed to the analysis step as it stands when that step runs.
     /// </summary>
-    public static FEWAFFA notificationsManager;
+    public static NotificationsManager notificationsManager;
     
     public static UniRx.IObservable<VLaZXce.KCTGLFA> CreateExercise(
         SongAudioLink song,
@@ -41,7 +41,7 @@ public static class ExerciseFromAudioObservable
             .Select(analysis =>
             {
                 report("Creating exercise");
-                HeDEDfB exercise = HeDEDfB.LVGNLQB(instrument);
+                EditableSong exercise = EditableSong.CreateEmpty(instrument);
                 MusicScoreTab tab = MusicScoreTab.ConvertFromPart(exercise.Score.Parts.First());
                 // Mutates the caller's song, recording the analysis id before the result is
                 // emitted.

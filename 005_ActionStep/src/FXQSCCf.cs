@@ -91,7 +91,7 @@ public class FXQSCCf
 				dPNMZNB taskEntry = taskData.aWOVGfe(task.Id);
 				float completion = taskEntry.dFCXJBf("completion", 0f);
 				int stars = taskEntry.MNLGffB("stars", 0);
-				UeEXJCf adjustableTask = task as UeEXJCf;
+				SongTask adjustableTask = task as SongTask;
 				if (adjustableTask != null)
 				{
 					adjustableTask.EQTIEfA(ref completion, ref stars);

@@ -2,14 +2,14 @@ using System;
 
 public class FeedNotificationCounter : NotificationCounter
 {
-	private FEWAFFA feedService;
+	private NotificationsManager feedService;
 
-	public FeedNotificationCounter(Action action, FEWAFFA feedService)
+	public FeedNotificationCounter(Action action, NotificationsManager feedService)
 	{
 		Action = action;
 
 		this.feedService = feedService;
-		this.feedService.NotificationHandler.HATLfUe(RaiseNotificationCountChanged);
+		this.feedService.NotificationHandler.BindOnValueChangeCallback(RaiseNotificationCountChanged);
 	}
 
 	/// <summary>

@@ -29,8 +29,8 @@ public class GameObjectTimeGrid : MonoBehaviour
     // Sets the number of timing lines displayed
     public void SetPoolSize(Int32 size)
     {
-        DXDXQJB.NUADFcf(this.pool);
-        DXDXQJB.CloneGameObjects(ref this.pool, this.prototype, size, false, false);
+        ComponentExtensions.DestroyComponents(this.pool);
+        ComponentExtensions.CloneGameObjects(ref this.pool, this.prototype, size, false, false);
     }
 
     // Positions the timing lines

@@ -123,7 +123,7 @@ public class GuidedMissionTaskView : MonoBehaviour
             Star.color = Task.Stars == 3 ? Colors.Badges.Silver : Colors.Badges.Gold;
         }
 
-        var songTask = Task as UeEXJCf;
+        var songTask = Task as SongTask;
         if (songTask != null && songTask.SongData.IsFavoriteSong)
         {
             FavoriteIcon.gameObject.SetActive(true);
@@ -225,7 +225,7 @@ public class GuidedMissionTaskView : MonoBehaviour
             // The genre is stored and applied before the premium check, so it stays set even if
             // premium is declined.
             UTJMMQf.Genre = genre.Value;
-            ((UeEXJCf)Task).RJDTMDe(genre.Value);
+            ((SongTask)Task).RJDTMDe(genre.Value);
 
             // Genre None needs no licensed content and plays at once.
             if (genre != ULGIARe.None && !SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.LicensedContent)
@@ -254,7 +254,7 @@ public class GuidedMissionTaskView : MonoBehaviour
         }
 
         // Only reached through a premium window opened for a song task, so the cast holds.
-        GenreSelectionMenuPage.Show(((UeEXJCf)Task).OEaFSaf(GenreSelectionMenuPage.GenresForFreeUser), OnSongSelected, subscriptionFlow, false);
+        GenreSelectionMenuPage.Show(((SongTask)Task).OEaFSaf(GenreSelectionMenuPage.GenresForFreeUser), OnSongSelected, subscriptionFlow, false);
     }
 
     public void Play(VdBEDIB mode)
@@ -291,7 +291,7 @@ public class GuidedMissionTaskView : MonoBehaviour
                 }
                 else
                 {
-                    QeCeIMB.fJAYVWe((UeEXJCf)Task);
+                    SongOverviewMenuPage.Show((SongTask)Task);
                 }
                 break;
             case "minigame":
@@ -325,7 +325,7 @@ public class GuidedMissionTaskView : MonoBehaviour
 
     private bool IsAuthorizedToPlayTask()
     {
-        var songTask = Task as UeEXJCf;
+        var songTask = Task as SongTask;
 
         // Only song tasks with licensed content that are not marked free are checked.
         var needToPremiumCheck = songTask != null && songTask.IsLicensedContentIncluded && !songTask.IsFreeSongTask;

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using Privaren.Models;
 
 /// <summary>
-/// Expects a UeEXJCf task, since Populate casts without checking.
+/// Expects a SongTask, since Populate casts without checking.
 /// </summary>
 public class LicensedSongTaskView : GuidedMissionTaskView
 {

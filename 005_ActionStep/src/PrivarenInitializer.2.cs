@@ -94,17 +94,17 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
 
         // Created in Awake because video playback schedules its delays through the CoroutineRunner
         // singleton.
-        DXDXQJB.CreateGameObjectWithComponent<CoroutineRunner>(this.transform);
+        ComponentExtensions.CreateGameObjectWithComponent<CoroutineRunner>(this.transform);
         SetupEnvironment();
 
         PrivarenSettings.LoadFromPlayerPrefs();
 
         // Make sure this is initialized before any components load, to have most accurate logged session start time
-        DXDXQJB.CreateGameObjectWithComponent<SessionMetrics>(base.transform);
+        ComponentExtensions.CreateGameObjectWithComponent<SessionMetrics>(base.transform);
 
         // This initializes ProfileManager.CurrentInstrument and
         // ProfileManager.CurrentProfile if possible
-        DXDXQJB.CreateGameObjectWithComponent<ProfileManager>(this.transform);
+        ComponentExtensions.CreateGameObjectWithComponent<ProfileManager>(this.transform);
 
         // Removed again in OnDestroy so a destroyed instance is not called back.
         AudioEngine.EngineStarted += OnEngineStarted;
@@ -204,7 +204,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
             yield return null;
         }
 
-        DXDXQJB.CreateGameObjectWithComponent<SongDataManager>(transform);
+        ComponentExtensions.CreateGameObjectWithComponent<SongDataManager>(transform);
 
         LanleTor.VfNRIWf.CDRNcQA();
         ExerciseSong song = LanleTor.Instance.GetExerciseSong();
@@ -218,39 +218,39 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
         // Each yield spreads component creation across frames instead of one long frame.
         yield return null;
 
-        DXDXQJB.CreateGameObjectWithComponent<MainGameplayController>(this.transform);
+        ComponentExtensions.CreateGameObjectWithComponent<MainGameplayController>(this.transform);
 
-        DXDXQJB.CreateGameObjectWithComponent<SillabusManager>(this.transform);
-        DXDXQJB.CreateGameObjectWithComponent<AssignmentsManager>(this.transform);
-        DXDXQJB.CreateGameObjectWithComponent<TeacherProfileManager>(this.transform);
-        DXDXQJB.CreateGameObjectWithComponent<TeachersManager>(this.transform);
-        DXDXQJB.CreateGameObjectWithComponent<PushNotificationsListener>(this.transform);
-
-        yield return null;
-
-        DXDXQJB.CreateGameObjectWithComponent<KeyboardInputHandler>(this.transform);
+        ComponentExtensions.CreateGameObjectWithComponent<SillabusManager>(this.transform);
+        ComponentExtensions.CreateGameObjectWithComponent<AssignmentsManager>(this.transform);
+        ComponentExtensions.CreateGameObjectWithComponent<TeacherProfileManager>(this.transform);
+        ComponentExtensions.CreateGameObjectWithComponent<TeachersManager>(this.transform);
+        ComponentExtensions.CreateGameObjectWithComponent<PushNotificationsListener>(this.transform);
 
         yield return null;
 
-        DXDXQJB.CreateGameObjectWithComponent<ScoringHandler>(this.transform);
+        ComponentExtensions.CreateGameObjectWithComponent<KeyboardInputHandler>(this.transform);
+
+        yield return null;
+
+        ComponentExtensions.CreateGameObjectWithComponent<ScoringHandler>(this.transform);
 
         SimpleMenuPage<AuthStartUpMenuPage>.Show();
 
         yield return null;
 
-        DXDXQJB.CreateGameObjectWithComponent<MessageReceiver>(this.transform);
-        DXDXQJB.CreateGameObjectWithComponent<ScriptRunner>(this.transform);
-        DXDXQJB.CreateGameObjectWithComponent<NGUIAnchorUpdater>(this.transform);
+        ComponentExtensions.CreateGameObjectWithComponent<MessageReceiver>(this.transform);
+        ComponentExtensions.CreateGameObjectWithComponent<ScriptRunner>(this.transform);
+        ComponentExtensions.CreateGameObjectWithComponent<NGUIAnchorUpdater>(this.transform);
 
-        DXDXQJB.CreateGameObjectWithComponent<PlaytimeManager>(this.transform);
-        DXDXQJB.CreateGameObjectWithComponent<TunerController>(this.transform);
-        DXDXQJB.CreateGameObjectWithComponent<RateGate>(this.transform);
+        ComponentExtensions.CreateGameObjectWithComponent<PlaytimeManager>(this.transform);
+        ComponentExtensions.CreateGameObjectWithComponent<TunerController>(this.transform);
+        ComponentExtensions.CreateGameObjectWithComponent<RateGate>(this.transform);
 
         RatingRepository.Initialize();
         ZONcTZf.Initialize();
         WdZWUQB.Initialize();
         RYYbPNf.BRTdOVB();
-        FEWAFFA.Initialize();
+        NotificationsManager.Initialize();
         JNEcEdf.QEAPNFA();
         XGGIQZe.YFDMQHf();
 
@@ -260,7 +260,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
 
         yield return null;
 
-        DXDXQJB.CreateGameObjectWithComponent<LyricsLoader>(this.transform);
+        ComponentExtensions.CreateGameObjectWithComponent<LyricsLoader>(this.transform);
 
         // A failure to clear the cache is only logged and does not stop startup.
         try
@@ -306,7 +306,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
 
         this.UnregisterSingleton();
 
-        FEWAFFA.XaERTBB();
+        NotificationsManager.XaERTBB();
         RYYbPNf.EDLKUXe();
     }
 

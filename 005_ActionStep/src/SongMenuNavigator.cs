@@ -15,7 +15,7 @@ public static class SongMenuNavigator
 		}
 	}
 
-	public static void ShowOverview(UeEXJCf overview)
+	public static void ShowOverview(SongTask overview)
 	{
 		if (ShouldUseNewScreen)
 		{
