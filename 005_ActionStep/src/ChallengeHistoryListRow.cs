@@ -4,9 +4,9 @@ using UnityEngine;
 using System;
 
 
-public class ChallengeHistoryListRow : PagedListRow<TSTZZMB>
+public class ChallengeHistoryListRow : PagedListRow<WeeklyChallenge>
 {
-    public TSTZZMB WeeklyChallengeData { get; private set; }
+    public WeeklyChallenge WeeklyChallengeData { get; private set; }
 
     public RawImage Image;
     public Text TimeText;
@@ -40,7 +40,7 @@ public class ChallengeHistoryListRow : PagedListRow<TSTZZMB>
         }).AddTo(this);
     }
 
-    public override void Initialize(TSTZZMB challenge)
+    public override void Initialize(WeeklyChallenge challenge)
     {
         WeeklyChallengeData = challenge;
         Populate();
