@@ -60,7 +60,7 @@ public class ConnectorLine : MonoBehaviour {
         // The length is measured in the line's own space, after the rotation above, so its scale
         // is taken into account.
         Vector3 localPos = rectTransform.InverseTransformVector(vector3);
-        McCCQXf.NWGKUTB(rectTransform, localPos.magnitude);
+        UIRectTransformUtility.SetSizeDeltaY(rectTransform, localPos.magnitude);
         shouldUpdate = false;
     }
 

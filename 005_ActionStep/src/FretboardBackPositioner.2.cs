@@ -24,6 +24,6 @@ public class FretboardBackPositioner : MonoBehaviour
     void HandleOnStringSpacingChanged()
     {
         // The offset follows the string span times 0.525. For example, a span of 7.2 gives 3.78.
-        McCCQXf.aRVJWXA(base.transform, 0.525f * fretboardStrings.GetStringsSpanWidth());
+        UIRectTransformUtility.SetLocalPositionZ(base.transform, 0.525f * fretboardStrings.GetStringsSpanWidth());
     }
 }

@@ -44,7 +44,7 @@ public class GameObjectTimeGrid : MonoBehaviour
             transform.localPosition = localPosition;
             transform.localEulerAngles = localEulerAngles;
             transform.localScale = localScale;
-            McCCQXf.SetLocalPositionX(transform, xPositions[i]);
+            UIRectTransformUtility.SetLocalPositionX(transform, xPositions[i]);
         }
     }
 }

@@ -60,7 +60,7 @@ public class MasteryModePopup : MonoBehaviour
         Vector2 v = Vector2.zero; Vector3[] coords = new Vector3[4];
         RectTransform rt = this.transform as RectTransform;
         // Stays shown while IsInCameraView returns true, then disappears at once without a fade-out.
-        while (McCCQXf.IsInCameraView(rt, ref v, ref coords, 0))
+        while (UIRectTransformUtility.IsInCameraView(rt, ref v, ref coords, 0))
             yield return null;
 
         Canvas.alpha = 0;

@@ -15,7 +15,7 @@ public class MinigamesBarGraph : MonoBehaviour
         BarImage.enabled = value > 0;
         if (scrollValue == false)
         {
-            McCCQXf.NWGKUTB(BarImage.rectTransform, value * this.barMaxheight);
+            UIRectTransformUtility.SetSizeDeltaY(BarImage.rectTransform, value * this.barMaxheight);
         }
         else
         if (value > 0)
@@ -28,7 +28,7 @@ public class MinigamesBarGraph : MonoBehaviour
     {
         // The full height is captured once here, so value acts as a fraction: 0.5 gives half of
         // this height.
-        barMaxheight = McCCQXf.GetSizeDeltaY(BarImage.rectTransform);
+        barMaxheight = UIRectTransformUtility.GetSizeDeltaY(BarImage.rectTransform);
     }
 
     private IEnumerator ScrollRoutine(float barHeight, float targetValue)
