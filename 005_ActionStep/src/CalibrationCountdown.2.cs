@@ -16,7 +16,7 @@ public class CalibrationCountdown : InputCalibration
 
     private void Awake()
     {
-        tickSoundClip = RRHKFWA.dUQAPKe(AudioEngine.Instance, NGaSVFf.WOVOAbB.ButtonClick);
+        tickSoundClip = SoundClips.LoadSoundClip(AudioEngine.Instance, SoundClips.ClipId.ButtonClick);
     }
 
     /// <summary>

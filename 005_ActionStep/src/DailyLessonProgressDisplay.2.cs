@@ -4,9 +4,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using UniRx;
-using static dNAJaNA;
+using static DailyLesson;
 using static InstantiateExtensions;
-using static YAZaZGe;
+using static ColorExtensions;
 
 [RequireComponent(typeof(CanvasGroup))]
 [RequireComponent(typeof(HorizontalLayoutGroup))]
@@ -16,7 +16,7 @@ public class DailyLessonProgressDisplay : MonoBehaviour
 
     public GenericProgressBar ProgressBarPrefab;
 
-    private readonly Dictionary<ISHNDTA, GenericProgressBar> progressBars = new Dictionary<ISHNDTA, GenericProgressBar>();
+    private readonly Dictionary<DailyLessonKey, GenericProgressBar> progressBars = new Dictionary<DailyLessonKey, GenericProgressBar>();
 
     /// <summary>
     /// Keeps the display hidden until layout has settled, then builds one bar per stage that has a

@@ -1,5 +1,5 @@
 using UnityEngine;
-using static dNAJaNA;
+using static DailyLesson;
 using static InstantiateExtensions;
 using static MenuPage<DailyLessonMenuPage>;
 

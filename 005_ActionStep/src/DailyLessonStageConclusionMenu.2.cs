@@ -2,9 +2,9 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
-using static dNAJaNA;
-using static ISHNDTA;
-using static YAZaZGe;
+using static DailyLesson;
+using static DailyLessonKey;
+using static ColorExtensions;
 using static ZINHETB;
 
 public class DailyLessonStageConclusionMenu : DailyLessonMenu

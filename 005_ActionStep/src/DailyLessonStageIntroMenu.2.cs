@@ -2,8 +2,8 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
-using static dNAJaNA;
-using static ISHNDTA;
+using static DailyLesson;
+using static DailyLessonKey;
 using static DailyLessonRuntimeTracker;
 
 public class DailyLessonStageIntroMenu : DailyLessonMenu

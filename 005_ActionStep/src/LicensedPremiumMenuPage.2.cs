@@ -285,7 +285,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 		// Reset to white first so the 0.75 adjustment starts from a fixed colour, not from
 		// whatever the image had.
 		image.color = Colors.White;
-		image.color = YAZaZGe.WithAlpha(image.color, 0.75f);
+		image.color = ColorExtensions.WithAlpha(image.color, 0.75f);
 		// Two-plan portrait backgrounds pass true and scale from width; the one-plan landscape
 		// background scales from height.
 		image.GetComponent<AspectRatioFitter>().aspectMode = ((!setBackgroundEnabled) ? AspectRatioFitter.AspectMode.HeightControlsWidth : AspectRatioFitter.AspectMode.WidthControlsHeight);

@@ -66,7 +66,7 @@ public class MissionEndMenuPage : SimpleMenuPage<MissionEndMenuPage>
         RJAPdPf.ZUHAZeA(VoiceoverType.MissionPassed, null);
 
         // The loop plays repeatedly until OnDisable disposes of it.
-        loop = RRHKFWA.dUQAPKe(AudioEngine.Instance, NGaSVFf.WOVOAbB.SES_SuccessLoop);
+        loop = SoundClips.LoadSoundClip(AudioEngine.Instance, SoundClips.ClipId.SES_SuccessLoop);
         loop.Play(1f, true, false);
     }
 

@@ -154,7 +154,7 @@ public class ProfileActivityGraph
         // Set before base.Initialize so the base uses it.
         startNormalizedPosition = 1;
         pullingIndicator.alpha = 0;
-        YAZaZGe.cJQUAIe(shadow, 0);
+        ColorExtensions.SetAlpha(shadow, 0);
         base.Initialize(refresh);
         // Captured once, so headings compare against the year at the time of initialization.
         int currentYear = GbJBTBA.CurrentDate.Year;

@@ -27,7 +27,7 @@ public class WdKJXRA
     static WdKJXRA()
     {
         // GreenBoldTextFormat keeps its {0} slot: "<b><color=#hex>{0}</color></b>".
-        GreenColorHex = string.Format("#{0}", YAZaZGe.LOSSQJf(Colors.Green));
+        GreenColorHex = string.Format("#{0}", ColorExtensions.ToHexRgb(Colors.Green));
         GreenTextFormat = "<color=" + GreenColorHex + ">{0}</color>";
         GreenBoldTextFormat = string.Format(BoldTextFormat, GreenTextFormat);
     }

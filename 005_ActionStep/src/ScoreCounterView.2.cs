@@ -26,7 +26,7 @@ public class ScoreCounterView : MonoBehaviour
 	private IEnumerator CountRoutine(int targetValue, int startValue, float delay)
 	{
 		yield return new WaitForSeconds(delay);
-		clip = RRHKFWA.dUQAPKe(AudioEngine.Instance, NGaSVFf.WOVOAbB.SES_ScoreCounter);
+		clip = SoundClips.LoadSoundClip(AudioEngine.Instance, SoundClips.ClipId.SES_ScoreCounter);
 		clip.Play(1f, true);
 		float num = 0f;
 		while (num < 1f)

@@ -1,5 +1,5 @@
 using UnityEngine;
-using static NGaSVFf;
+using static SoundClips;
 
 /// <summary>
 /// Equality uses only Type and Label, so a Customize copy equals its original whatever its
@@ -56,13 +56,13 @@ public class SongActionSuggestion
 
 	public static readonly SongActionSuggestion RecordAgain = new SongActionSuggestion(SongActionType.Record, "Record again");
 
-	private static readonly WOVOAbB[] RetryVoiceoverClips = new WOVOAbB[]
+	private static readonly ClipId[] RetryVoiceoverClips = new ClipId[]
 	{
-		WOVOAbB.SES_DoBetter,
-		WOVOAbB.SES_TryAgain,
+		ClipId.SES_DoBetter,
+		ClipId.SES_TryAgain,
 	};
 
-	private WOVOAbB? voiceoverClipOverride;
+	private ClipId? voiceoverClipOverride;
 
 	public SongActionType Type
 	{
@@ -82,7 +82,7 @@ public class SongActionSuggestion
 		private set;
 	}
 
-	public WOVOAbB? VoiceoverClipId
+	public ClipId? VoiceoverClipId
 	{
 		get
 		{
@@ -101,19 +101,19 @@ public class SongActionSuggestion
 					}
 					if (this == Perfect)
 					{
-						return WOVOAbB.SES_AlmostPerfect;
+						return ClipId.SES_AlmostPerfect;
 					}
 					return null;
 				case SongActionType.Practice:
-					return WOVOAbB.SES_PlayParticeMode;
+					return ClipId.SES_PlayParticeMode;
 				case SongActionType.Master:
-					return WOVOAbB.SES_LearnByHeart;
+					return ClipId.SES_LearnByHeart;
 				case SongActionType.TakeSkillTest:
-					return WOVOAbB.SES_TooEasy;
+					return ClipId.SES_TooEasy;
 				case SongActionType.Continue:
-					return WOVOAbB.SES_WellDone;
+					return ClipId.SES_WellDone;
 				case SongActionType.Troubleshoot:
-					return WOVOAbB.SES_NoMic;
+					return ClipId.SES_NoMic;
 				default:
 					return null;
 			}
@@ -128,7 +128,7 @@ public class SongActionSuggestion
 	{
 	}
 
-	public SongActionSuggestion(SongActionType type, string label, WOVOAbB? voiceoverClipId = null, SuggestionExtras? extras = null)
+	public SongActionSuggestion(SongActionType type, string label, ClipId? voiceoverClipId = null, SuggestionExtras? extras = null)
 	{
 		Type = type;
 		Label = label;
@@ -140,7 +140,7 @@ public class SongActionSuggestion
 	/// Copies only Type and Label. A null voiceoverClipId clears any override, so the copy falls
 	/// back to the type's default clip.
 	/// </summary>
-	public static SongActionSuggestion Customize(SongActionSuggestion suggestion, WOVOAbB? voiceoverClipId = null, SuggestionExtras? extras = null)
+	public static SongActionSuggestion Customize(SongActionSuggestion suggestion, ClipId? voiceoverClipId = null, SuggestionExtras? extras = null)
 	{
 		return new SongActionSuggestion(suggestion.Type, suggestion.Label, voiceoverClipId, extras);
 	}

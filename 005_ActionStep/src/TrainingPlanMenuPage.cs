@@ -90,7 +90,7 @@ public class TrainingPlanMenuPage : AnimatedMenuPage<TrainingPlanMenuPage>
             }
 
             spiderGraphTitleLabels[i].text = trainingPlanData.UserSkills[i].SkillName;
-            YAZaZGe.cJQUAIe(spiderGraphTitleLabels[i], 0f);
+            ColorExtensions.SetAlpha(spiderGraphTitleLabels[i], 0f);
             // Starts at zero so the tween grows the value from nothing.
             spiderGraph[i] = 0f;
         }
@@ -130,7 +130,7 @@ public class TrainingPlanMenuPage : AnimatedMenuPage<TrainingPlanMenuPage>
         // A star sound plays once each value reaches its target.
         valueSequence.AppendCallback(delegate()
         {
-            NGaSVFf.LoadSoundClip(AudioEngine.Instance, NGaSVFf.WOVOAbB.Star).Play(PrivarenSettings.SoundEffectVolume, false, false);
+            SoundClips.LoadSoundClip(AudioEngine.Instance, SoundClips.ClipId.Star).Play(PrivarenSettings.SoundEffectVolume, false, false);
         });
         valueSequence.AppendInterval(TimeValue);
         

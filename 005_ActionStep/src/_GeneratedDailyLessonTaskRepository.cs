@@ -6,12 +6,12 @@ using UnityEngine;
 using Random = UnityEngine.Random;
 
 public class DailyLessonTaskCompletion {
-	public DailyLessonTaskCompletion(EGKTaBB task, ISHNDTA stage) {
+	public DailyLessonTaskCompletion(EGKTaBB task, DailyLessonKey stage) {
 		taskType = task.Type;
 
 		// Field initializers run before this body, so requiredStars is already 1; only a
 		// Learn-stage completion raises it to 2.
-		requiredStars = (stage == ISHNDTA.Learn) ? 2 : requiredStars;
+		requiredStars = (stage == DailyLessonKey.Learn) ? 2 : requiredStars;
 
 		CompletionRate = new ReactiveProperty<float>();
 		MinStars = new ReactiveProperty<int>();
@@ -138,7 +138,7 @@ public class DailyLessonTaskRepository {
 
 	Dictionary<string, DailyLessonTaskCompletion> completions = new Dictionary<string, DailyLessonTaskCompletion>();
 	Dictionary<StashKey, ZGdQJUA> stashes;
-	Dictionary<ISHNDTA, DailyLessonPlaylist> playlists;
+	Dictionary<DailyLessonKey, DailyLessonPlaylist> playlists;
 	int loadedPlaylistCount;
 	bool isInitialized;
 	bool isSwappingSongTask;
@@ -177,8 +177,8 @@ public class DailyLessonTaskRepository {
 	/// <summary>
 	/// Learn has no playlist; it has content only while GetNextPathTask finds a task.
 	/// </summary>
-	public bool HasContent(ISHNDTA stage) {
-		if (stage == ISHNDTA.Learn) {
+	public bool HasContent(DailyLessonKey stage) {
+		if (stage == DailyLessonKey.Learn) {
 			return GetNextPathTask(false) != null;
 		}
 
@@ -189,12 +189,12 @@ public class DailyLessonTaskRepository {
 	/// Learn has no playlist, so it gets at most one path task regardless of count; other stages
 	/// without one get an empty list.
 	/// </summary>
-	public IList<EGKTaBB> GetTasks(ISHNDTA stage, int count) {
+	public IList<EGKTaBB> GetTasks(DailyLessonKey stage, int count) {
 		if (playlists.ContainsKey(stage)) {
 			return playlists[stage].TakeTasks(count);
 		}
 
-		if (stage == ISHNDTA.Learn) {
+		if (stage == DailyLessonKey.Learn) {
 			var task = GetNextPathTask(true);
 
 			if (task != null) {
@@ -215,19 +215,19 @@ public class DailyLessonTaskRepository {
 		string key = (task is fNVXEbf) ? (task as fNVXEbf).SongData.SongId : task.Id;
 
 		if (!completions.ContainsKey(key)) {
-			completions.Add(key, new DailyLessonTaskCompletion(task, dNAJaNA.CurrentStage.Key));
+			completions.Add(key, new DailyLessonTaskCompletion(task, DailyLesson.CurrentStage.Key));
 		}
 
 		return completions[key];
 	}
 
 	public string GetAnalyticsSource() {
-		return String.Format("DailyLesson-{0}", GetContentSourceForAnalytics(dNAJaNA.CurrentStage.Key));
+		return String.Format("DailyLesson-{0}", GetContentSourceForAnalytics(DailyLesson.CurrentStage.Key));
 	}
 
-	string GetContentSourceForAnalytics(ISHNDTA stage) {
+	string GetContentSourceForAnalytics(DailyLessonKey stage) {
 		switch (stage) {
-			case ISHNDTA.Learn: {
+			case DailyLessonKey.Learn: {
 				return "Syllabus";
 			}
 
@@ -241,9 +241,9 @@ public class DailyLessonTaskRepository {
 		return MissionProgress.GetAllCategories().Where(path => GetNextTask(path) == null);
 	}
 
-	static TDebafe[] GetFilters(ISHNDTA stage) {
+	static TDebafe[] GetFilters(DailyLessonKey stage) {
 		switch (stage) {
-			case ISHNDTA.WarmUp: {
+			case DailyLessonKey.WarmUp: {
 				return new TDebafe[] {
 					new TDebafe(TDebafe.CRecYOA.NoUserRatingOrGreaterOrEqualThan, 4f)
 				};
@@ -293,12 +293,12 @@ public class DailyLessonTaskRepository {
 	}
 
 	void CreatePlaylists() {
-		playlists = new Dictionary<ISHNDTA, DailyLessonPlaylist>();
+		playlists = new Dictionary<DailyLessonKey, DailyLessonPlaylist>();
 
-		var stages = dNAJaNA.Blueprint.PlayableStageMap.Select(entry => entry.Key).Where(stage => stage != ISHNDTA.Learn);
+		var stages = DailyLesson.Blueprint.PlayableStageMap.Select(entry => entry.Key).Where(stage => stage != DailyLessonKey.Learn);
 
 		foreach (var stage in stages) {
-			var stageBlueprint = dNAJaNA.Blueprint[stage];
+			var stageBlueprint = DailyLesson.Blueprint[stage];
 
 			playlists.Add(stage, new DailyLessonPlaylist(stage, GetContentStash(stage, stageBlueprint.Variant), stageBlueprint.PlaylistLength, GetFilters(stage)));
 		}
@@ -308,17 +308,17 @@ public class DailyLessonTaskRepository {
 	/// A blueprint variant overrides the stage defaults; without one, only WarmUp and Explore have
 	/// stashes.
 	/// </summary>
-	ZGdQJUA GetContentStash(ISHNDTA stage, int? variant = null) {
+	ZGdQJUA GetContentStash(DailyLessonKey stage, int? variant = null) {
 		if (variant != null) {
 			return GetContentStashForVariant(stage, variant.Value);
 		}
 
 		switch (stage) {
-			case ISHNDTA.WarmUp: {
+			case DailyLessonKey.WarmUp: {
 				return GetOrCreateStash(StashKey.CompletedSongs, StashKey.TopSongs);
 			}
 
-			case ISHNDTA.Explore: {
+			case DailyLessonKey.Explore: {
 				return GetOrCreateStash(StashKey.MissingGoldStars, StashKey.WeeklyChallengeSongs);
 			}
 
@@ -328,8 +328,8 @@ public class DailyLessonTaskRepository {
 		}
 	}
 
-	ZGdQJUA GetContentStashForVariant(ISHNDTA stage, int variant) {
-		if (stage == ISHNDTA.Explore) {
+	ZGdQJUA GetContentStashForVariant(DailyLessonKey stage, int variant) {
+		if (stage == DailyLessonKey.Explore) {
 			switch (variant) {
 				case 1: {
 					return GetOrCreateStash(StashKey.PrivarenSongs);
