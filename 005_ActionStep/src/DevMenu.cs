@@ -223,7 +223,7 @@ using Zenject;
                 return;
             }
 
-			Dictionary<string, object> midasSessionInformation = DspMeasurementData.ZcXRCfA();
+			Dictionary<string, object> midasSessionInformation = DspMeasurementData.GetSessionInfoForMeasurementData();
 			ApiRequest api = new ApiRequest("/session/measurement/dsp", HTTPMethods.Post, null, true);
 			api.AddParameter("type", "RecordedPerformance");
 			api.AddParameter("data", recordedData);
@@ -238,7 +238,7 @@ using Zenject;
 			// Latency
 			measurementDone = LatencyMeasurement.MeasureLatency(AudioEngine.Instance)
 				.Subscribe(result => {
-					DspMeasurementData.BBCJXBA(result, OnSendMeasurementDataFinished);
+					DspMeasurementData.SendResponseDataToServer(result, OnSendMeasurementDataFinished);
 				});
 		}
 		

@@ -9,7 +9,7 @@ using BestHTTP;
 public static class DspMeasurementData
 {
     /// <summary>The session of a measurement: the stored latency settings and, with a profile loaded, the user's name and email.</summary>
-    public static Dictionary<string, object> ZcXRCfA()
+    public static Dictionary<string, object> GetSessionInfoForMeasurementData()
     {
         var session = new Dictionary<string, object>();
         LatencyManager.GetAllKeys(session);
@@ -23,7 +23,7 @@ public static class DspMeasurementData
     }
 
     /// <summary>Sends a latency measurement (latency, impulse response and its scaler) with the session to the back end.</summary>
-    public static void BBCJXBA(LatencyMeasurement.Result result, Action<ApiResponse> onFinished)
+    public static void SendResponseDataToServer(LatencyMeasurement.Result result, Action<ApiResponse> onFinished)
     {
         var request = new ApiRequest("/session/measurement/dsp", HTTPMethods.Post, null, true);
         request.AddParameter("type", "ImpulseResponse");
@@ -33,7 +33,7 @@ public static class DspMeasurementData
             { "impulse_response", result.EncodedImpulseResponse },
             { "impulse_response_scaler", result.ImpulseResponseScaler }
         });
-        request.AddParameter("session", ZcXRCfA());
+        request.AddParameter("session", GetSessionInfoForMeasurementData());
         request.Execute(onFinished);
     }
 }
