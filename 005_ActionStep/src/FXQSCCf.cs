@@ -34,7 +34,7 @@ public class FXQSCCf
 				continue;
 			}
 			// Keys are Level - 1, so a skill test at level 2 is recorded under key 1. A key is
-			// added for every level from 1 up, even with no skill test, because MYKNOEB only
+			// added for every level from 1 up, even with no skill test, because UpdateSkillLevels only
 			// advances missions whose level has a key.
 			if (!this.skillTestCategoriesByLevel.ContainsKey(keyValuePair.Value.Level - 1))
 			{
@@ -49,8 +49,8 @@ public class FXQSCCf
 		if (profile != null)
 		{
 			profile.WOCVOGf();
-			this.unlockAllContent = profile.CurrentSyllabusData.FXRbUNf("unlockAllContent", false);
-			taskData = profile.CurrentSyllabusData.aWOVGfe("tasks");
+			this.unlockAllContent = profile.CurrentSyllabusData.GetBool("unlockAllContent", false);
+			taskData = profile.CurrentSyllabusData.GetChild("tasks");
 		}
 		// With no stored tasks, every task after the first unlocked one starts locked.
 		if (taskData == null)
@@ -80,42 +80,43 @@ public class FXQSCCf
 		NEIHZHe lastCompletedTask = null;
 		foreach (NEIHZHe task in mission.Tasks)
 		{
-			// These tasks are always unlocked. Their completion is 1 or 0 depending on TJaMFUf.
+			// These tasks are always unlocked. Their completion is 1 or 0 depending on
+			// GetOnboardingCompletedForCurrentInstrument.
 			if (task is ZFZXbYB)
 			{
-				task.YXVZJNe((!SingletonBehaviour<ProfileManager>.Instance.TJaMFUf()) ? 0f : 1f, 0, true);
+				task.SetTaskValues((!SingletonBehaviour<ProfileManager>.Instance.GetOnboardingCompletedForCurrentInstrument()) ? 0f : 1f, 0, true);
 				unlocked = true;
 			}
 			else if (taskData.ContainsKey(task.Id))
 			{
-				dPNMZNB taskEntry = taskData.aWOVGfe(task.Id);
-				float completion = taskEntry.dFCXJBf("completion", 0f);
-				int stars = taskEntry.MNLGffB("stars", 0);
+				dPNMZNB taskEntry = taskData.GetChild(task.Id);
+				float completion = taskEntry.GetFloat("completion", 0f);
+				int stars = taskEntry.GetInt("stars", 0);
 				SongTask adjustableTask = task as SongTask;
 				if (adjustableTask != null)
 				{
-					adjustableTask.EQTIEfA(ref completion, ref stars);
+					adjustableTask.AdjustLoadedProgress(ref completion, ref stars);
 				}
-				task.YXVZJNe(completion, stars, true);
+				task.SetTaskValues(completion, stars, true);
 				lastCompletedTask = task;
 				unlocked = true;
 			}
 			else if (unlocked || this.unlockAllContent)
 			{
-				task.YXVZJNe(0f, 0, true);
+				task.SetTaskValues(0f, 0, true);
 				unlocked = false;
 			}
 			else
 			{
-				task.YXVZJNe(0f, 0, false);
+				task.SetTaskValues(0f, 0, false);
 			}
 		}
-		mission.RIPOBbf();
-		mission.ATYTaYe(false);
+		mission.RefreshBadge();
+		mission.UpdateCompletionRate(false);
 		if (lastCompletedTask != null)
 		{
 			// Only the last task with stored progress is checked for level advancement.
-			this.MYKNOEB(lastCompletedTask);
+			this.UpdateSkillLevels(lastCompletedTask);
 		}
 		foreach (DBWBAAA child in mission.GetChildren(false))
 		{
@@ -125,7 +126,7 @@ public class FXQSCCf
 		}
 	}
 
-	public void MYKNOEB(NEIHZHe task)
+	public void UpdateSkillLevels(NEIHZHe task)
 	{
 		Profile current = SingletonBehaviour<ProfileManager>.Instance.Current;
 		DBWBAAA parentMission = task.ParentMission;
@@ -135,13 +136,13 @@ public class FXQSCCf
 		}
 		if (parentMission.IsSkillTest)
 		{
-			if (parentMission.DSAWYQA(task))
+			if (parentMission.IsCompletedBy(task))
 			{
 				if (parentMission.Level == 1)
 				{
 					this.UnlockBasicSkills(current);
 				}
-				current.fcGHMSB(parentMission.Level, parentMission.Category);
+				current.SetSkillLevel(parentMission.Level, parentMission.Category);
 			}
 		}
 		else
@@ -150,7 +151,7 @@ public class FXQSCCf
 			// True when this mission is the last at its level, meaning it has no children or its
 			// first child is at a different level.
 			bool flag = children.Count == 0 || children[0].Level != parentMission.Level;
-			if (parentMission.Category != "Start" && parentMission.Tasks.Count > 0 && this.skillTestCategoriesByLevel.ContainsKey(parentMission.Level) && !this.skillTestCategoriesByLevel[parentMission.Level].Contains(parentMission.Category) && flag && parentMission.DSAWYQA(task))
+			if (parentMission.Category != "Start" && parentMission.Tasks.Count > 0 && this.skillTestCategoriesByLevel.ContainsKey(parentMission.Level) && !this.skillTestCategoriesByLevel[parentMission.Level].Contains(parentMission.Category) && flag && parentMission.IsCompletedBy(task))
 			{
 				if (parentMission.Level == 0)
 				{
@@ -158,7 +159,7 @@ public class FXQSCCf
 				}
 				// A regular mission grants the next level, while a skill test grants its own
 				// level.
-				current.fcGHMSB(parentMission.Level + 1, parentMission.Category);
+				current.SetSkillLevel(parentMission.Level + 1, parentMission.Category);
 			}
 		}
 	}
@@ -167,9 +168,9 @@ public class FXQSCCf
 	{
 		if (profile != null)
 		{
-			profile.fcGHMSB(1f, "Lead");
-			profile.fcGHMSB(1f, "Rhythm");
-			profile.fcGHMSB(1f, "Knowledge");
+			profile.SetSkillLevel(1f, "Lead");
+			profile.SetSkillLevel(1f, "Rhythm");
+			profile.SetSkillLevel(1f, "Knowledge");
 		}
 	}
 

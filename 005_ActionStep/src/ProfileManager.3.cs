@@ -539,10 +539,10 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		{
 			// JustSave sends the tasks and songs already stored on the profile instead of
 			// rebuilding them from the syllabus.
-			syllabusData["tasks"] = Current.CurrentSyllabusData.aWOVGfe("tasks");
-			syllabusData["songs"] = Current.CurrentSyllabusData.aWOVGfe("songs");
+			syllabusData["tasks"] = Current.CurrentSyllabusData.GetChild("tasks");
+			syllabusData["songs"] = Current.CurrentSyllabusData.GetChild("songs");
 		}
-		syllabusData["levels"] = Current.CurrentSyllabusData.aWOVGfe("levels");
+		syllabusData["levels"] = Current.CurrentSyllabusData.GetChild("levels");
 		ApiRequest request = new ApiRequest("/profile/update/progress", HTTPMethods.Post, null, true);
 		foreach (KeyValuePair<string, object> item2 in syllabusData)
 		{

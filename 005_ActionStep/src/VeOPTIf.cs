@@ -123,8 +123,8 @@ public class VeOPTIf
 			if (profile != null)
 			{
 				profile.WOCVOGf();
-				_unlockAllContent = profile.CurrentSyllabusData.FXRbUNf("unlockAllContent", false);
-				savedTasks = profile.CurrentSyllabusData.aWOVGfe("tasks");
+				_unlockAllContent = profile.CurrentSyllabusData.GetBool("unlockAllContent", false);
+				savedTasks = profile.CurrentSyllabusData.GetChild("tasks");
 			}
 			// With no saved progress an empty set is used, so only the first open task of each
 			// chain becomes available.
@@ -162,9 +162,9 @@ public class VeOPTIf
 				}
 				else if (savedTasks.ContainsKey(task.Id))
 				{
-					dPNMZNB taskEntry = savedTasks.aWOVGfe(task.Id);
-					float completion = taskEntry.dFCXJBf("completion", 0f);
-					int stars = taskEntry.MNLGffB("stars", 0);
+					dPNMZNB taskEntry = savedTasks.GetChild(task.Id);
+					float completion = taskEntry.GetFloat("completion", 0f);
+					int stars = taskEntry.GetInt("stars", 0);
 					(task as fNVXEbf)?.AdjustLoadedProgress(ref completion, ref stars);
 					task.ddCNHSe(completion, stars, true);
 					lastCompletedTask = task;
@@ -182,7 +182,7 @@ public class VeOPTIf
 					task.ddCNHSe(0f, 0, false);
 				}
 			}
-			mission.RIPOBbf();
+			mission.RefreshBadge();
 			mission.NCcPSCA();
 			if (lastCompletedTask != null)
 			{
@@ -209,7 +209,7 @@ public class VeOPTIf
 						{
 							UnlockStartingCategories(current);
 						}
-						current.fcGHMSB(parentMission.Level, parentMission.Category);
+						current.SetSkillLevel(parentMission.Level, parentMission.Category);
 					}
 				}
 				else
@@ -228,7 +228,7 @@ public class VeOPTIf
 						{
 							UnlockStartingCategories(current);
 						}
-						current.fcGHMSB(parentMission.Level + 1, parentMission.Category);
+						current.SetSkillLevel(parentMission.Level + 1, parentMission.Category);
 					}
 				}
 			}
@@ -238,8 +238,8 @@ public class VeOPTIf
 		{
 			if (profile != null)
 			{
-				profile.fcGHMSB(1f, "Lead");
-				profile.fcGHMSB(1f, "Rhythm");
+				profile.SetSkillLevel(1f, "Lead");
+				profile.SetSkillLevel(1f, "Rhythm");
 			}
 		}
 
