@@ -6,7 +6,7 @@ public class FollowerMenuPage : TopMenuPage<FollowerMenuPage>
     {
         base.Open();
         // Shows the followers list; the string passed to bRVOJXA.MVGWWLe names the same list.
-        FriendListView.Show(SfRWHce.Followers);
+        FriendListView.Show(FriendListType.Followers);
         bRVOJXA.MVGWWLe("Followers");
         ZTLSOKe.FQHZfef();
     }

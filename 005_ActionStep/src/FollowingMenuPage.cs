@@ -6,7 +6,7 @@ public class FollowingMenuPage : TopMenuPage<FollowingMenuPage>
     {
         base.Open();
         // Shows the following list; the string passed to bRVOJXA.MVGWWLe names the same list.
-        FriendListView.Show(SfRWHce.Following);
+        FriendListView.Show(FriendListType.Following);
         bRVOJXA.MVGWWLe("Following");
         ZTLSOKe.FQHZfef();
     }
