@@ -152,11 +152,11 @@ public class ExerciseSynthesizers : IDisposable
 		{
 			if (i == exerciseTrackId)
 			{
-				exerciseSynthesizer = NbHUMDA.JXPBIAB(gpFile, timeGrid, i, false);
+				exerciseSynthesizer = NbHUMDA.CreateGpTrackSynthesizer(gpFile, timeGrid, i, false);
 			}
 			else if (withAccompaniment)
 			{
-				accompanimentSynthesizers.Add(NbHUMDA.JXPBIAB(gpFile, timeGrid, i, true));
+				accompanimentSynthesizers.Add(NbHUMDA.CreateGpTrackSynthesizer(gpFile, timeGrid, i, true));
 			}
 		}
 	}
