@@ -170,7 +170,7 @@ public class EditableExercise
         {
             // Instruments without an estimator still save, with the fixed not-calculated level.
             YLog.UnityLogger(YLog.Level.Warning, "Difficulty estimation not implemented for " + ProfileManager.CurrentInstrument);
-            this.OriginalSong.Level = (int) MfGXDPe.NotCalculatedDifficultyEstimate;
+            this.OriginalSong.Level = (int) DifficultyEstimates.NotCalculatedDifficultyEstimate;
         }
     }
 

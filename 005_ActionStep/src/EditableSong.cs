@@ -146,7 +146,7 @@ public class EditableSong {
             OriginalSong.Level = Mathf.FloorToInt( ExerciseSong.CalculateTrackDifficulty( (ExerciseDataNew)this, 0, null ) );
         } catch( NotImplementedException ) {
             YLog.UnityLogger( YLog.Level.Error,  "Difficulty estimation not implemented for " + ProfileManager.CurrentInstrument );
-            OriginalSong.Level = (int)MfGXDPe.NotCalculatedDifficultyEstimate;
+            OriginalSong.Level = (int)DifficultyEstimates.NotCalculatedDifficultyEstimate;
         }
     }
 

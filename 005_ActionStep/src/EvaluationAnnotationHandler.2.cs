@@ -8,7 +8,7 @@ using UnityEngine;
 /// Turns key-time, evaluation-section and video-layout annotations into values pushed to the three
 /// observers as the current annotation index moves.
 /// </summary>
-public class EvaluationAnnotationHandler : IOIRDGB
+public class EvaluationAnnotationHandler : AnnotationProcessingBase
 {
     public struct KeyTime
     {

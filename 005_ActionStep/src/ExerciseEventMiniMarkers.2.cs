@@ -11,8 +11,8 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
 {
     Texture2D markersTexture;
     MarkersDrawing markerDrawing;
-    JfRaWbB<int> leftHandMidiNoteRange; // Only used with piano
-    JfRaWbB<int> rightHandMidiNoteRange; // Only used with piano
+    Range<int> leftHandMidiNoteRange; // Only used with piano
+    Range<int> rightHandMidiNoteRange; // Only used with piano
 
     /// <summary>
     /// Redraws the whole strip. Piano rows come from the MIDI note ranges of both hands, with a
@@ -209,9 +209,9 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
         return (position > 0f) ? position : 0;
     }
 
-    static float MidiNoteToTextureVerticalPosition(Boolean useRightHandRange, Int32 midiNote, Int32 textureHeight, JfRaWbB<Int32> leftHandRange, JfRaWbB<Int32> rightHandRange)
+    static float MidiNoteToTextureVerticalPosition(Boolean useRightHandRange, Int32 midiNote, Int32 textureHeight, Range<Int32> leftHandRange, Range<Int32> rightHandRange)
     {
-        JfRaWbB<Int32> aeRange = useRightHandRange ? rightHandRange : leftHandRange;
+        Range<Int32> aeRange = useRightHandRange ? rightHandRange : leftHandRange;
         // This is the fraction of the hand's inclusive note range. For example, a range of 48 to
         // 59 holds 12 notes, so note 54 gives 6/12 = 0.5.
         Single fraction = (midiNote - aeRange.LowerBound) / (float)(aeRange.UpperBound - aeRange.LowerBound + 1);

@@ -81,11 +81,11 @@ public class ExerciseNoteStatistics
                 return fretEvent.GetSingleNoteMidiValue(openStringMidiNotes).Value;
         }
 
-        public void GetTuningRange(out JfRaWbB<int> tuningRange)
+        public void GetTuningRange(out Range<int> tuningRange)
         {
                 // Uses the exercise's own tuning notes, not the evaluator's open strings.
                 sbyte[] stringMidiNotes = exerciseData.TuningNotes;
-                tuningRange = new JfRaWbB<int>(128, 0);
+                tuningRange = new Range<int>(128, 0);
 
                 foreach (ExerciseEvent eventItem in exerciseData.EnumerateEvents())
                 {

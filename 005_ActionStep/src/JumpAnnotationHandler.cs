@@ -3,7 +3,7 @@ using System.Collections.Generic;
 /// <summary>
 /// Handles /jump, and /skip up to its paired /endskip, through the scroller and the playback seek.
 /// </summary>
-public class JumpAnnotationHandler : IOIRDGB
+public class JumpAnnotationHandler : AnnotationProcessingBase
 {
     private const string JumpPrefix = "/jump";
     private const string SkipPrefix = "/skip";

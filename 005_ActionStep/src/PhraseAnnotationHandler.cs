@@ -2,7 +2,7 @@ using UniRx;
 using System;
 using System.Linq;
 
-public class PhraseAnnotationHandler : IOIRDGB
+public class PhraseAnnotationHandler : AnnotationProcessingBase
 {
     private const string StartPhrase = "/startphrase";
     private const string EndPhrase = "/endphrase";

@@ -5,7 +5,7 @@ using System.Globalization;
 using UniRx;
 using UnityEngine;
 
-public class ScrollingAnnotationHandler : IOIRDGB
+public class ScrollingAnnotationHandler : AnnotationProcessingBase
 {
 	private readonly BehaviorSubject<bool> isScrollingStopped;
 	private readonly BehaviorSubject<TimeSpan> timeOffset;
