@@ -97,9 +97,9 @@ public static class MusicXmlExerciseLoader
             {
                 // Annotations from each event are appended to the caller's list, which is
                 // therefore changed in place.
-                if (annotations != null && c.KBGLNXe != null)
+                if (annotations != null && c.Annotations != null)
                 {
-                    annotations.AddRange(c.KBGLNXe);
+                    annotations.AddRange(c.Annotations);
                 }
 
                 // Events with no notes are dropped from both outputs, keeping NoteGroups and the

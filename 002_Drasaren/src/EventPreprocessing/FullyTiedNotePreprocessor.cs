@@ -44,7 +44,7 @@ namespace EventPreprocessing
 
     private static bool AreCotiguousChords(GpBeatEvent previous, GpBeatEvent next)
     {
-      // Both events must report EHIKXbA; otherwise they are never merged.
+      // Both events must report HasNotes; otherwise they are never merged.
       if (!previous.HasNotes || !next.HasNotes)
         return false;
 

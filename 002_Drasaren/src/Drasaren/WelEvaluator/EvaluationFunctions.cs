@@ -46,7 +46,7 @@ namespace Drasaren.WelEvaluator
             }
             else if ((mode == EvaluationMode.waitForNote) && (eventType != ExerciseEventType.singleNoteWithBend))
             {
-                // Steps back ODSUMKf frames around the ring; adding frames.Length keeps the modulo
+                // Steps back waitForNoteLookBackFrames frames around the ring; adding frames.Length keeps the modulo
                 // non-negative.
                 int startIndex = (currentIndex - evaluator.waitForNoteLookBackFrames + frames.Length) % frames.Length;
                 frameIndex = FindFirstFrameAfter(startIndex, stopIndex, frames[startIndex].timeStamp - lookBackTime, frames);
@@ -107,7 +107,7 @@ namespace Drasaren.WelEvaluator
 
         /// <summary>
         /// Walks backwards from startIndex while frames are not earlier than earliestTime, stopping
-        /// at stopIndex or at a frame with BFZAHQf set; returns the earliest frame visited, or
+        /// at stopIndex or at a frame with startsNewRecording set; returns the earliest frame visited, or
         /// startIndex if none qualified.
         /// </summary>
         public static int FindFirstFrameAfter(int startIndex, int stopIndex, TimeSpan earliestTime, SalienceFrame[] frames)

@@ -55,7 +55,7 @@ namespace Drasaren.WelEvaluator
             }
         }
 
-        public static bool XRDGALf(ExpressionEvaluation[] expressions)
+        public static bool AllExpressionsEvaluated(ExpressionEvaluation[] expressions)
         {
             if (expressions == null) return true;
 
@@ -70,7 +70,7 @@ namespace Drasaren.WelEvaluator
             return true;
         }
 
-        public void cRFPZYf(EvaluationMode evaluation_mode, WelEvaluator parent)
+        public void EvaluateBends(EvaluationMode evaluation_mode, WelEvaluator parent)
         {
             // Slots are freed before scheduling so a stale owner cannot keep its tracker.
             if (bends == null) return;
@@ -152,7 +152,7 @@ namespace Drasaren.WelEvaluator
         /// <summary>
         /// Frees every slot owned by the event at select_from, whatever the string.
         /// </summary>
-        public void MXOICAe(int select_from)
+        public void ReleaseBendsOfEvent(int select_from)
         {
             for (int gIdx = 0; gIdx < bendOwners.Count; gIdx++)
             {
@@ -166,7 +166,7 @@ namespace Drasaren.WelEvaluator
             }
         }
 
-        public void LUcDEYB()
+        public void ReleaseAllBends()
         {
             bendOwners.Fill(-1);
         }
@@ -238,13 +238,13 @@ namespace Drasaren.WelEvaluator
         /// <summary>
         /// Applies one evaluation mode to every tracker, free or owned.
         /// </summary>
-        public void UQNHYbe(BendEvaluationMode ONUBLIf)
+        public void SetBendEvaluationMode(BendEvaluationMode mode)
         {
             if (bends != null)
             {
                 for (int gIdx = 0; gIdx < bends.Count; gIdx++)
                 {
-                    bends[gIdx].evaluationMode = ONUBLIf;
+                    bends[gIdx].evaluationMode = mode;
                 }
             }
         }
@@ -274,7 +274,7 @@ namespace Drasaren.WelEvaluator
                     ? ExEventRejectReason.none : ExEventRejectReason.unClassified;
                 event_.reasonCode = (byte)event_.exEventRejectReason;
                 updateMarkupTime = 0;
-                MXOICAe(select_from);
+                ReleaseBendsOfEvent(select_from);
             }
         }
     }

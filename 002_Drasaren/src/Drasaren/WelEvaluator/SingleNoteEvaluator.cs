@@ -33,14 +33,14 @@ namespace Drasaren.WelEvaluator
             // Upper limits for the neighbour ratios at fifths and fourths (bass only); a neighbour
             // value above these fails the neighbour check.
             FourthNeighbourLimit = 1.1f;
-            PNGYMcA = 1.3f;
+            FifthNeighbourLimit = 1.3f;
         }
 
         /// <summary>
         /// Evaluates the single note event at select_from, dispatching on input type; an event
         /// whose active string is -1 is logged and left unscored.
         /// </summary>
-        public void LdNOYZB(int select_from, EvaluationMode evaluation_mode, UserInputType userInputType,
+        public void Evaluate(int select_from, EvaluationMode evaluation_mode, UserInputType userInputType,
                             bool suppress_strummed, ref int waitCounter, WelEvaluator parent)
         {
             EvaluatorEvent event_ = parent.events[select_from];
@@ -64,7 +64,7 @@ namespace Drasaren.WelEvaluator
             }
             else if (userInputType == UserInputType.MIDI)
             {
-                bZUUPRe(select_from, activeStringId, evaluation_mode, ref waitCounter, parent);
+                EvaluateFromMidi(select_from, activeStringId, evaluation_mode, ref waitCounter, parent);
             }
             else {
                 Debug.LogError($"Unknown userInputType {userInputType}");
@@ -75,7 +75,7 @@ namespace Drasaren.WelEvaluator
         /// Scores a single note from MIDI input: any full sound passes in waitForNote, while
         /// playingRecording also requires zero noise notes.
         /// </summary>
-        public void bZUUPRe(int select_from, int virtual_string_idx, EvaluationMode evaluation_mode,
+        public void EvaluateFromMidi(int select_from, int virtual_string_idx, EvaluationMode evaluation_mode,
                             ref int waitCounter, WelEvaluator parent)
         {
             EvaluatorEvent event_ = parent.events[select_from];
@@ -130,7 +130,7 @@ namespace Drasaren.WelEvaluator
                 if (event_.resultPercent < 70.0f) {
                     // The low four bits hold the reject reason and the high four bits the encoded
                     // pitch shift, so reject reasons must stay below 16.
-                    event_.reasonCode += (byte) (16 * HfMPCFA(event_.pitchDeviationToNearest));
+                    event_.reasonCode += (byte) (16 * EncodePitchShift(event_.pitchDeviationToNearest));
                 }
             }
 
@@ -162,8 +162,8 @@ namespace Drasaren.WelEvaluator
             int fret = SingleNoteParameters.StringColumn(parent.SelectedInstrument, currentStringPitch, virtual_string_idx, event_.safeMicID, null);
             // Threshold table layout per level: three blocks of nStrings entries indexed by fret;
             // first punch, second relative punch, third unused here.
-            float tolerance_1 = BHRRTBe * SingleNoteParameters.singleNoteThreshs[level, fret + nStrings*0];
-            float tolerance_2 = eIASDEB * SingleNoteParameters.singleNoteThreshs[level, fret + nStrings];
+            float tolerance_1 = PunchToleranceScale * SingleNoteParameters.singleNoteThreshs[level, fret + nStrings*0];
+            float tolerance_2 = RelativePunchToleranceScale * SingleNoteParameters.singleNoteThreshs[level, fret + nStrings];
             float tolerance_3 = SingleNoteParameters.singleNoteThreshs[level, fret + nStrings*2];
 
             int startIdx;
@@ -300,7 +300,7 @@ namespace Drasaren.WelEvaluator
             sum_neighbour3 -= max_salience;
 
             // Fourth and fifth neighbours become ratios to the expected note's salience, compared
-            // against FourthNeighbourLimit and PNGYMcA.
+            // against FourthNeighbourLimit and FifthNeighbourLimit.
             sum_neighbour4Max /= max_salience + MathConstants.sqrtEpsilon;
             sum_neighbour7 /= max_salience + MathConstants.sqrtEpsilon;
 
@@ -330,7 +330,7 @@ namespace Drasaren.WelEvaluator
             bool performing_neighbour_OK = (
                 sum_neighbour3 <= neighbourLimit &&
                 sum_neighbour4Max <= FourthNeighbourLimit &&
-                sum_neighbour7 <= PNGYMcA);
+                sum_neighbour7 <= FifthNeighbourLimit);
 
             // All checks must hold; strummed suppression waives only the neighbour check.
             if (force_score_zero ||
@@ -381,7 +381,7 @@ namespace Drasaren.WelEvaluator
 
                 if (evaluation_mode == EvaluationMode.playingRecording)
                 {
-                    event_.reasonCode += (byte) (16 * HfMPCFA(event_.pitchDeviationToNearest));
+                    event_.reasonCode += (byte) (16 * EncodePitchShift(event_.pitchDeviationToNearest));
 
                     if (event_.expressions == null && (select_from == 0 || parent.events[select_from - 1].expressions == null))
                     {
@@ -411,7 +411,7 @@ namespace Drasaren.WelEvaluator
 
             int expectedNoteIdx = currentStringPitch - parent.vMinMidi;
             int playedNoteIdx = selectedPitch - parent.vMinMidi;
-            connectionScore = GCbHWVA(currentStringPitch == selectedPitch, miceds[mainIdx].noteSals[expectedNoteIdx], parent.noteSalienceReference[expectedNoteIdx], miceds[mainIdx].noteSals[playedNoteIdx], parent.noteSalienceReference[playedNoteIdx], playedNoteIdx, parent);
+            connectionScore = GetConnectionScore(currentStringPitch == selectedPitch, miceds[mainIdx].noteSals[expectedNoteIdx], parent.noteSalienceReference[expectedNoteIdx], miceds[mainIdx].noteSals[playedNoteIdx], parent.noteSalienceReference[playedNoteIdx], playedNoteIdx, parent);
             return selectedPitch;
         }
 
@@ -509,7 +509,7 @@ namespace Drasaren.WelEvaluator
             return connectionScore > 0.5f;
         }
 
-        public static byte HfMPCFA(sbyte shift)
+        public static byte EncodePitchShift(sbyte shift)
         {
             // Shifts by whole octaves get their own code.
             if (shift != 0 && (shift+60)%12 == 0) {
@@ -530,7 +530,7 @@ namespace Drasaren.WelEvaluator
         /// Returns 1 when the expected note has the highest salience; otherwise a measure of how
         /// clearly the note with the highest salience dominates the expected one.
         /// </summary>
-        public static float GCbHWVA(bool fullsound_max_is_current, float nextToMaxNoteSal, float counterNoteSal,
+        public static float GetConnectionScore(bool fullsound_max_is_current, float nextToMaxNoteSal, float counterNoteSal,
                                     float maxNoteSal, float maxNoteReference, int maxNoteIdx, WelEvaluator parent)
         {
             if (fullsound_max_is_current)
@@ -561,12 +561,12 @@ namespace Drasaren.WelEvaluator
             return quota;
         }
 
-        internal static float BHRRTBe = 1.0f;
+        internal static float PunchToleranceScale = 1.0f;
 
-        internal static float eIASDEB = 1.0f;
+        internal static float RelativePunchToleranceScale = 1.0f;
 
         internal float FourthNeighbourLimit { get; set; }
 
-        internal float PNGYMcA { get; set; }
+        internal float FifthNeighbourLimit { get; set; }
     }
 }

@@ -429,7 +429,7 @@ namespace Drasaren.WelEvaluator
         /// <summary>How the bend trackers judge bends (while playing an exercise or in the bend trainer).</summary>
         public void SetBendEvaluationMode(BendEvaluationMode mode)
         {
-            polyBendEvaluator.UQNHYbe(mode);
+            polyBendEvaluator.SetBendEvaluationMode(mode);
         }
 
         public void SetEvaluatedInstrument(Instrument instrument, object weights = null, bool resetTuning = true)
@@ -709,7 +709,7 @@ namespace Drasaren.WelEvaluator
                     if (input == UserInputType.Audio && lastEvalFrameId < 0)
                         return;
                     int waitCounter = 0;
-                    singleNoteEvaluator.LdNOYZB(i, mode, input, false, ref waitCounter, this);
+                    singleNoteEvaluator.Evaluate(i, mode, input, false, ref waitCounter, this);
                     bool heard = evaluatorEvent.pluckSuccess || evaluatorEvent.exEventRejectReason != ExEventRejectReason.punch;
                     if (heard)
                         singleNoteSubject.OnNext(new PianoCalibrationEvaluationArgs(i, evaluatorEvent, tuning));
