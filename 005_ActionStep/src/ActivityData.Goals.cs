@@ -14,7 +14,7 @@ public partial class ActivityData
     /// A kind of goal: its activity type, the targets to choose from (catalogue key to target value,
     /// in the type's own unit: seconds for Time) and the best count the player reached.
     /// </summary>
-    public class BGSRbcA
+    public class BaseGoalActivity
     {
         [JsonProperty("type")]
         public ActivityType Type { get; private set; }
@@ -38,7 +38,7 @@ public partial class ActivityData
         [JsonProperty("target_key"), JsonConverter(typeof(FloatToIntJsonConverter))]
         private int targetKey;
 
-        private BGSRbcA goal;
+        private BaseGoalActivity goal;
         private BehaviorSubject<WeeklyGoal> changed;
 
         public ActivityType Type
@@ -116,7 +116,7 @@ public partial class ActivityData
         }
 
         /// <summary>Sets the goal to another kind and target.</summary>
-        public void Reset(BGSRbcA newGoal, int newTargetKey)
+        public void Reset(BaseGoalActivity newGoal, int newTargetKey)
         {
             goal = newGoal;
             type = newGoal.Type;
@@ -125,7 +125,7 @@ public partial class ActivityData
         }
 
         /// <summary>Ties the goal to its kind in the index and to today's activity.</summary>
-        public void Attach(Dictionary<ActivityType, BGSRbcA> index, ActivityHunk today)
+        public void Attach(Dictionary<ActivityType, BaseGoalActivity> index, ActivityHunk today)
         {
             if (goal == null && index != null)
             {
@@ -145,7 +145,7 @@ public partial class ActivityData
 
     /// <summary>The kinds of goal the player may set, by activity type.</summary>
     [JsonProperty("activity_goals")]
-    public Dictionary<ActivityType, BGSRbcA> ActivityGoalIndex { get; private set; }
+    public Dictionary<ActivityType, BaseGoalActivity> ActivityGoalIndex { get; private set; }
 
     /// <summary>The goal the player has set, measured against today's activity; null when the answer has none.</summary>
     public WeeklyGoal GoalActivity

@@ -61,7 +61,7 @@ public static class ActivityDataExtensions
     /// A target value as shown for the activity type: Time values are seconds shown in whole
     /// minutes (anything under a minute but above zero counts as one); other types as they are.
     /// </summary>
-    public static int baUQHAf(this ActivityType activityType, int value)
+    public static int ScaleActivity(this ActivityType activityType, int value)
     {
         if (activityType != ActivityType.Time)
             return value;
@@ -76,7 +76,7 @@ public static class ActivityDataExtensions
     }
 
     /// <summary>The activity type's name as analytics sends it (lower case).</summary>
-    public static string RGVRWcA(this ActivityType activityType)
+    public static string ToApiString(this ActivityType activityType)
     {
         return activityType.ToString().ToLower();
     }

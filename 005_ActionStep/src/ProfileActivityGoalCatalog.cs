@@ -6,10 +6,10 @@ using UnityEngine.UI;
 public class ProfileActivityGoalCatalog : YUIFloatingBox
 {
     private static readonly GameObjectPrototype<ProfileActivityGoalCatalogSectionView> SectionPrefab = new GameObjectPrototype<ProfileActivityGoalCatalogSectionView>("ProfileActivityGoalCatalogSection");
-    private List<KeyValuePair<ActivityType, ActivityData.BGSRbcA>> goals;
+    private List<KeyValuePair<ActivityType, ActivityData.BaseGoalActivity>> goals;
     private UniRx.Tuple<ActivityType, int> currentGoal;
 
-    public ProfileActivityGoalCatalog(Dictionary<ActivityType, ActivityData.BGSRbcA> goals, UniRx.Tuple<ActivityType, int> currentGoal, Selectable anchor) :
+    public ProfileActivityGoalCatalog(Dictionary<ActivityType, ActivityData.BaseGoalActivity> goals, UniRx.Tuple<ActivityType, int> currentGoal, Selectable anchor) :
         base(new YUIFloatingBoxAnchor(anchor, null, YUIFloatingBoxAnchor.Side.Center, 0f))
     {
         // Copied into a list ordered by category key so sections appear in category order; the
@@ -64,7 +64,7 @@ public class ProfileActivityGoalCatalog : YUIFloatingBox
         Close();
     }
 
-    private static ActivityType GetCategory(KeyValuePair<ActivityType, ActivityData.BGSRbcA> pair)
+    private static ActivityType GetCategory(KeyValuePair<ActivityType, ActivityData.BaseGoalActivity> pair)
     {
         return pair.Key;
     }

@@ -25,7 +25,7 @@ public class ProfileActivityGoalCatalogOptionView : YUIAbstractButton {
 	public void Initialize(int optionKey, int targetValue, ActivityType activityType, bool isSelected = false) {
 		key = optionKey;
 		type = activityType;
-		label.text = ActivityDataExtensions.baUQHAf(activityType, targetValue) + ActivityDataExtensions.GetUnitSuffix(activityType);
+		label.text = ActivityDataExtensions.ScaleActivity(activityType, targetValue) + ActivityDataExtensions.GetUnitSuffix(activityType);
 		DisplayAsSelected(isSelected);
 	}
 

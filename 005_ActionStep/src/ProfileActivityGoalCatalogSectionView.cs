@@ -17,10 +17,10 @@ public class ProfileActivityGoalCatalogSectionView : MonoBehaviour {
 	private ProfileActivityGoalCatalogOptionView optionPrefab;
 	#endregion
 	#region Properties
-	private ActivityData.BGSRbcA goalModel;
+	private ActivityData.BaseGoalActivity goalModel;
 	#endregion
 	#region Public Methods
-	public void Initialize(ActivityData.BGSRbcA goal, Tuple<ActivityType, int> selectedOption, bool isLast = false) {
+	public void Initialize(ActivityData.BaseGoalActivity goal, Tuple<ActivityType, int> selectedOption, bool isLast = false) {
 		goalModel = goal;
 		headingIcon.sprite =
 			ProfileActivityView.Instance.GetActivityIcon(goal.Type);

@@ -44,7 +44,7 @@ public static class ProfileActivityGoalHelper {
 			parameters[entry.Key] = entry.Value;
 		}
 
-		parameters["Type"] = ActivityDataExtensions.RGVRWcA(activity.Type);
+		parameters["Type"] = ActivityDataExtensions.ToApiString(activity.Type);
 		parameters["Target"] = activity.Target.Value;
 		parameters["Modality"] = "Active Weeks";
 		Analytics.TrackEvent(eventName, parameters, true, false);

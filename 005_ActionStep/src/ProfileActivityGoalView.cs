@@ -23,7 +23,7 @@ public class ProfileActivityGoalView : MonoBehaviour
 
 	private WeeklyGoal goalActivity;
 
-	private Dictionary<ActivityType, BGSRbcA> goalIndex;
+	private Dictionary<ActivityType, BaseGoalActivity> goalIndex;
 
 	private ProfileActivityGoalDial dialInstance;
 
@@ -31,14 +31,14 @@ public class ProfileActivityGoalView : MonoBehaviour
 
 	private YUIAnnotation onboardingAnnotation;
 
-	public void Initialize(WeeklyGoal hunk, Dictionary<ActivityType, BGSRbcA> activities)
+	public void Initialize(WeeklyGoal hunk, Dictionary<ActivityType, BaseGoalActivity> activities)
 	{
 		goalActivity = hunk;
 		goalIndex = activities;
 		heading.text = "Today";
 		bestLabel.text = string.Format(
 			"Best: <b>{0}</b>",
-			ActivityDataExtensions.baUQHAf(hunk.Type, hunk.Best) + ActivityDataExtensions.GetUnitSuffix(hunk.Type));
+			ActivityDataExtensions.ScaleActivity(hunk.Type, hunk.Best) + ActivityDataExtensions.GetUnitSuffix(hunk.Type));
 		activeDayBadge.SetActive(hunk.ActivityHunk.IsActive);
 		InitializeDial();
 		InitializeCatalog();

@@ -69,7 +69,7 @@ public static class ActivityGraphExtensions
     }
 
     /// Convert seconds to minutes.
-    public static int baUQHAf(this ActivityType activityType, int value)
+    public static int ScaleActivity(this ActivityType activityType, int value)
     {
         if (activityType != ActivityType.Time)
             return value;
@@ -108,7 +108,7 @@ public static class ActivityGraphExtensions
         return string.Empty;
     }
 
-    public static string RGVRWcA(this ActivityType activityType)
+    public static string ToApiString(this ActivityType activityType)
     {
         return activityType.ToString().ToLower();
     }

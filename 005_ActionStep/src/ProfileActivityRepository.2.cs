@@ -161,7 +161,7 @@ public static class ProfileActivityRepository
                 var request = new ApiRequest("/profile/activity_goal", BestHTTP.HTTPMethods.Post);
                 // The local goal is already changed before the request goes out.
                 // RevertGoalActivityOnFailure undoes it if the server rejects it.
-                request.AddParameter("type", activityType.RGVRWcA());
+                request.AddParameter("type", activityType.ToApiString());
                 request.AddParameter("target_key", targetKey);
                 request.Execute(
                     response => RevertGoalActivityOnFailure(response, previousType, previousTargetKey));
