@@ -172,9 +172,9 @@ public class AdContent
 	/// </summary>
 	public IObservable<AdContent> DownloadContentAssets()
 	{
-		System.Uri audioUri = PrivarenSettings.JaSUKGA(AudioURL);
-		System.Uri bgUri = PrivarenSettings.JaSUKGA(BackgroundImageURL);
-		System.Uri iconUri = PrivarenSettings.JaSUKGA(IconImageURL);
+		System.Uri audioUri = PrivarenSettings.GetUncachedUri(AudioURL);
+		System.Uri bgUri = PrivarenSettings.GetUncachedUri(BackgroundImageURL);
+		System.Uri iconUri = PrivarenSettings.GetUncachedUri(IconImageURL);
 		IObservable<Texture2D> observable = (!(bgUri != null)) ? Observable.Return<Texture2D>((Texture2D)null) : HTTP.DownloadImage(bgUri, (System.Action<BestHTTP.HTTPRequest>)null);
 		IObservable<Texture2D> observable2 = (!(iconUri != null)) ? Observable.Return<Texture2D>((Texture2D)null) : HTTP.DownloadImage(iconUri, (System.Action<BestHTTP.HTTPRequest>)null);
 		IObservable<ByteResponse> source = (!(audioUri != null)) ? Observable.Return<ByteResponse>(new ByteResponse(null, -1)) : HTTP.RequestBytes(audioUri, BestHTTP.HTTPMethods.Get, (System.Action<BestHTTP.HTTPRequest>)null);

@@ -78,17 +78,17 @@ public abstract class AmpPreset
     /// Default also resets input gain to 1 and noise floor to 0. Calibrated only swaps the ranges.
     /// Neither case reapplies gain or volume; the next AdjustGain or AdjustVolume call does that.
     /// </summary>
-    public void SetParam(WcIZYBA mode)
+    public void SetParam(Calibration mode)
     {
         switch (mode)
         {
-            case WcIZYBA.Default:
+            case Calibration.Default:
                 AudioEffectsManager.SetInputGain(1f);
                 AudioEffectsManager.SetNoiseFloor(0f);
                 GainParam = DefaultGain;
                 VolumeParam = DefaultVolume;
                 break;
-            case WcIZYBA.Calibrated:
+            case Calibration.Calibrated:
                 GainParam = CalibratedGain;
                 VolumeParam = CalibratedVolume;
                 break;
@@ -206,13 +206,13 @@ public abstract class AmpPreset
 public class AmpPresetManager
 {
     private PresetEnum currentPreset;
-    private WcIZYBA ExerciseSyntheticTone;
+    private Calibration ExerciseSyntheticTone;
 
     private readonly System.Collections.Generic.Dictionary<PresetEnum, AmpPreset> presets = new System.Collections.Generic.Dictionary<PresetEnum, AmpPreset>
     {
-        { PresetEnum.Feedthrough, new BFRMPJe() },
+        { PresetEnum.Feedthrough, new Feedthrough() },
         { PresetEnum.CleanTube, new PopMenu() },
-        { PresetEnum.Rock, new cFKXUKe() },
+        { PresetEnum.Rock, new RockMenu() },
         { PresetEnum.Cowboy, new Cowboy() }
     };
 
@@ -241,7 +241,7 @@ public class AmpPresetManager
         }
     }
 
-    public void SetParameterMode(WcIZYBA mode)
+    public void SetParameterMode(Calibration mode)
     {
         ExerciseSyntheticTone = mode;
         CurrentPreset.SetParam(mode);

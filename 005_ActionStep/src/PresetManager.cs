@@ -31,9 +31,9 @@ public class PresetManager
 
 		presets = new Dictionary<int, AudioPreset > ()
 		{ 
-			{(int)PresetEnum.Feedthrough, new BFRMPJe()}, 
+			{(int)PresetEnum.Feedthrough, new Feedthrough()}, 
 			{(int)PresetEnum.Room, new PopMenu()}, 
-			{(int)PresetEnum.Clean, new cFKXUKe()}, 
+			{(int)PresetEnum.Clean, new RockMenu()}, 
 			{(int)PresetEnum.Distortion, new Cowboy()}
 		};
 
