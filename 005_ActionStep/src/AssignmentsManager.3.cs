@@ -13,7 +13,7 @@ public class AssignmentsManager : INotificationDependency, IDisposable
 {
     public class AssignmentsResponse
     {
-        public List<XOIfWUA> Assignments
+        public List<Assignment> Assignments
         {
             get;
             set;
@@ -30,7 +30,7 @@ public class AssignmentsManager : INotificationDependency, IDisposable
 
     public event Action<NotificationStore.NotificationCategory, NotificationStore.FetchResult> DependencyUpdatedEvent;
 
-    public List<XOIfWUA> Assignments
+    public List<Assignment> Assignments
     {
         get;
         private set;
@@ -136,7 +136,7 @@ public class AssignmentsManager : INotificationDependency, IDisposable
 
     private void SetSyllabusTopicsAssigned(bool assigned)
     {
-        FXQSCCf currentSyllabus = GAVQdQA.CurrentSyllabus;
+        FXQSCCf currentSyllabus = CurrentState.CurrentSyllabus;
         if (currentSyllabus == null)
         {
             return;
@@ -149,10 +149,10 @@ public class AssignmentsManager : INotificationDependency, IDisposable
 
         for (int i = 0; i < Assignments.Count; i++)
         {
-            string syllabusTopicId = Assignments[i].LTKNSde();
+            string syllabusTopicId = Assignments[i].GetLinkMissionId();
             if (syllabusTopicId != null)
             {
-                DBWBAAA topic = currentSyllabus.YGedSHA(syllabusTopicId);
+                DBWBAAA topic = currentSyllabus.GetMission(syllabusTopicId);
                 if (topic != null)
                 {
                     topic.SetPreliminaryUnlock(assigned);
@@ -182,7 +182,7 @@ public class AssignmentsManager : INotificationDependency, IDisposable
         SetSyllabusTopicsAssigned(true);
     }
 
-    public void OpenAssignment(XOIfWUA assignment)
+    public void OpenAssignment(Assignment assignment)
     {
         if (!assignment.CanLink)
         {
@@ -238,7 +238,7 @@ public class AssignmentsManager : INotificationDependency, IDisposable
         }
     }
 
-    private void SwitchInstrumentForAssignment(XOIfWUA assignment)
+    private void SwitchInstrumentForAssignment(Assignment assignment)
     {
         GameObject gameObject = ComponentExtensions.CreateGameObjectWithComponent<AssignmentInstrumentSwitch>(null);
         var component = gameObject.GetComponent<AssignmentInstrumentSwitch>();
@@ -246,7 +246,7 @@ public class AssignmentsManager : INotificationDependency, IDisposable
         SingletonBehaviour<ProfileManager>.Instance.SwitchInstrument(assignment.Instrument, null);
     }
 
-    public XOIfWUA GetAssignment(string assignmentId)
+    public Assignment GetAssignment(string assignmentId)
     {
         if (assignmentIndexById.ContainsKey(assignmentId))
         {
@@ -272,7 +272,7 @@ public class AssignmentsManager : INotificationDependency, IDisposable
         }
     }
 
-    private static bool IsIncomplete(XOIfWUA assignment)
+    private static bool IsIncomplete(Assignment assignment)
     {
         // Anything below 1 counts as incomplete, e.g. 0.99.
         return assignment.Completion < 1f;

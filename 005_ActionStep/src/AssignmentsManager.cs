@@ -147,7 +147,7 @@ public class AssignmentsManager : INotificationDependency, System.IDisposable
 
     private void SetMissionLinksEnabled(bool enabled)
     {
-        FXQSCCf currentSyllabus = GAVQdQA.CurrentSyllabus;
+        FXQSCCf currentSyllabus = CurrentState.CurrentSyllabus;
         // Also a no-op before the first fetch. OnSyllabusLoadFinished re-applies the links once a
         // syllabus arrives.
         if (currentSyllabus == null || Assignments == null)
@@ -162,7 +162,7 @@ public class AssignmentsManager : INotificationDependency, System.IDisposable
             string id = Assignments[i].GetLinkMissionId();
             if (id != null)
             {
-                DBWBAAA mission = currentSyllabus.YGedSHA(id);
+                DBWBAAA mission = currentSyllabus.GetMission(id);
                 if (mission != null)
                 {
                     mission.SetPreliminaryUnlock(enabled);

@@ -8,7 +8,7 @@ public static class CasperHelper
 {
 	public static List<EGKTaBB> GetCurrentMissionTasks()
 	{
-		VeOPTIf syllabus = GAVQdQA.CurrentSyllabus;
+		VeOPTIf syllabus = CurrentState.CurrentSyllabus;
 		// Only a Ukulele syllabus yields tasks. Any other instrument returns null, the same as a
 		// missing syllabus.
 		if (syllabus == null || syllabus.GetInstrument() != Instrument.Ukulele) {

@@ -7,7 +7,7 @@ public class FXQSCCf
 {
 	public event FXQSCCf.JSNWBae CompletionWasReset;
 
-	public DBWBAAA YGedSHA(string missionId)
+	public DBWBAAA GetMission(string missionId)
 	{
 		DBWBAAA result;
 		if (this.Missions.TryGetValue(missionId, out result))

@@ -279,7 +279,7 @@ public class GuidedMissionTaskView : MonoBehaviour
             GuidedMissionMenuPage.Instance.TogglePlayButtonInteractable(false);
         }
 
-        GAVQdQA.CurrentTask = Task;
+        CurrentState.CurrentTask = Task;
 
         switch (Task.Type)
         {

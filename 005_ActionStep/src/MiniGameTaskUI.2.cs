@@ -66,7 +66,7 @@ public class MiniGameTaskUI : TaskUI {
 		
 		var action = Task as ActionTask;
 		
-		GAVQdQA.CurrentTask = Task;
+		CurrentState.CurrentTask = Task;
 		// The loading screen is shown only for actions that have a song.
 		if(!string.IsNullOrEmpty(action.SongId)) {
 			GenericLoadingScreen.Show(string.Empty, string.Empty, false);

@@ -27,7 +27,7 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
     {
         base.OnDestroy();
         missionProperty.Value = null;
-        GAVQdQA.aQZGRef();
+        CurrentState.aQZGRef();
     }
 
     protected override void Open()
@@ -38,7 +38,7 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
         Refresh();
 
         // The current task follows whichever page Refresh left selected.
-        GAVQdQA.CurrentTask = Mission.GetTask(slides.CurrentPage);
+        CurrentState.CurrentTask = Mission.GetTask(slides.CurrentPage);
     }
 
     public void GoToNextTaskToPlay(EGKTaBB task)
@@ -63,10 +63,10 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
     {
         // Rebuilds only when the current mission has changed. Reopening the same mission keeps the
         // slides and the selected page.
-        if (Mission != GAVQdQA.CurrentMission)
+        if (Mission != CurrentState.CurrentMission)
         {
             slides.Clear();
-            missionProperty.Value = GAVQdQA.CurrentMission;
+            missionProperty.Value = CurrentState.CurrentMission;
 
             // The slides stay empty when there is no current mission.
             if (Mission == null)
@@ -100,9 +100,9 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
         Populate(Mission.Tasks);
 
         var index = 0;
-        if (GAVQdQA.CurrentMission != null && GAVQdQA.CurrentTask != null)
+        if (CurrentState.CurrentMission != null && CurrentState.CurrentTask != null)
         {
-            index = GAVQdQA.CurrentMission.Tasks.IndexOf(GAVQdQA.CurrentTask);
+            index = CurrentState.CurrentMission.Tasks.IndexOf(CurrentState.CurrentTask);
             // A current task that is not in this mission falls back to the first page.
             if (index == -1)
             {
@@ -126,7 +126,7 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
     {
         // The static mission is set before the page is shown, so Open and Refresh pick up this
         // mission.
-        GAVQdQA.CurrentMission = mission;
+        CurrentState.CurrentMission = mission;
         eAVYUHf.feBdeBf(mission);
         PrivarenSettings.LastMissionClicked = mission.Id;
         SimpleMenuPage<MissionMenuPage>.Show();
@@ -134,7 +134,7 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
 
     public static void Show(string missionId)
     {
-        var mission = GAVQdQA.CurrentSyllabus.DLVLMaf(missionId);
+        var mission = CurrentState.CurrentSyllabus.DLVLMaf(missionId);
         // A mission id that is not in the syllabus logs a warning and shows nothing.
         if (mission == null)
         {

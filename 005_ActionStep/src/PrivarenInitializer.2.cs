@@ -299,7 +299,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
         AudioEngine.EngineStarted -= OnEngineStarted;
 
         OFJGPBf.XXAdEFA();
-        GAVQdQA.CbaHbbA();
+        CurrentState.CbaHbbA();
         LanleTor.VfNRIWf.Shutdown();
 
         monniHandler.DPWfRVA();

@@ -477,7 +477,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 
 	private void SaveProgress(SaveMode mode = SaveMode.UpdateProgress, List<NEIHZHe> extraTasks = null)
 	{
-		FXQSCCf currentSyllabus = GAVQdQA.CurrentSyllabus;
+		FXQSCCf currentSyllabus = CurrentState.CurrentSyllabus;
 		if (currentSyllabus == null)
 		{
 			UnityEngine.Debug.LogWarning("Cannot save profile - no syllabus selected");
@@ -609,7 +609,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		// ParseProfile returns null when parsing throws; the id then falls back to empty.
 		profileIdSubject.OnNext((profile == null) ? string.Empty : profile.Id);
 		OFJGPBf.SetProfile(profile);
-		GAVQdQA.LoadForProfile(profile);
+		CurrentState.LoadForProfile(profile);
 		// A new profile cancels any save state left from the previous one, so a pending save never
 		// runs against the newly loaded profile.
 		isSaving = false;
@@ -979,9 +979,9 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		// applies to the syllabus instrument below.
 		if (reload && instrument != 0)
 		{
-			if (GAVQdQA.CurrentSyllabus != null)
+			if (CurrentState.CurrentSyllabus != null)
 			{
-				Instrument syllabusInstrument = GAVQdQA.CurrentSyllabus.Instrument;
+				Instrument syllabusInstrument = CurrentState.CurrentSyllabus.Instrument;
 				// A loaded syllabus for a different instrument is replaced by reloading the scene
 				// rather than by fetching the profile.
 				if (syllabusInstrument != 0 && syllabusInstrument != LegacyCurrentInstrument)

@@ -104,8 +104,8 @@ public class SongEndActionSuggester : SongActionSuggester
 		{
 			return SongActionSuggestion.ContinuePersonalizedLesson;
 		}
-		DBWBAAA currentMission = GAVQdQA.CurrentMission;
-		Privaren.Models.NEIHZHe currentTask = GAVQdQA.CurrentTask;
+		DBWBAAA currentMission = CurrentState.CurrentMission;
+		Privaren.Models.NEIHZHe currentTask = CurrentState.CurrentTask;
 		bool flag2 = currentMission != null && currentTask != null;
 		if (flag2)
 		{
@@ -169,7 +169,7 @@ public class SongEndActionSuggester : SongActionSuggester
 
 	private static DBWBAAA GetSkillTestMission(Song song)
 	{
-		DBWBAAA currentMission = GAVQdQA.CurrentMission;
+		DBWBAAA currentMission = CurrentState.CurrentMission;
 		if (currentMission == null)
 		{
 			return null;

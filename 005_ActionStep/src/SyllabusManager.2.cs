@@ -244,7 +244,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
 
     private void ResetLoadedData()
     {
-        BackingTrackLoader.KASDeDA();
+        BackingTrackLoader.ClearAllCachedData();
         ExerciseDataLoader.ClearExerciseCache();
     }
 
@@ -302,7 +302,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
             return;
         }
         // Runs before Loaded is set and listeners are notified, so they observe the result.
-        GAVQdQA.OOJOOOe(this.Syllabus, this.profileManager.Current);
+        CurrentState.OOJOOOe(this.Syllabus, this.profileManager.Current);
         this.Loaded = true;
         this.loading = false;
         if (SyllabusManager.OnSyllabusLoadFinished != null)

@@ -12,7 +12,7 @@ public class TaskSnappingScrollView : SnappingScrollView<EGKTaBB, TaskItemView> 
 		// null.
 		var currentTaskItemView = CurrentPage < ItemViews.Count ? ItemViews[CurrentPage] : null;
 
-		GAVQdQA.CurrentTask = currentTaskItemView == null ? null : currentTaskItemView.Task;
+		CurrentState.CurrentTask = currentTaskItemView == null ? null : currentTaskItemView.Task;
 		// Only a view that was actually left is told, not one that is shown again.
 		if(previousTaskItemView != null && previousTaskItemView != currentTaskItemView) {
 			previousTaskItemView.WentOutOfView();
