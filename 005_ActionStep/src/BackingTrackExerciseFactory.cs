@@ -19,7 +19,7 @@ public static class BackingTrackExerciseFactory
     /// </summary>
     public static UniRx.IObservable<VLaZXce.KCTGLFA> CreateFromBackingTrack(SongAudioLink audioLink, MusicTyping.ChordContours transcriptionType, Instrument instrument, UniRx.IProgress<string> progress = null)
     {
-        return BackingTrackLoader.SPFLDRf(audioLink)
+        return BackingTrackLoader.GetDuration(audioLink)
         .DoOnSubscribe(() => progress?.Report("Loading background track"))
         .ContinueWith(x => {
 
@@ -39,7 +39,7 @@ public static class BackingTrackExerciseFactory
         .ContinueWith(_ =>
         {
             progress?.Report("Analysing audio");
-            return KRVCcZe.CCJVZbA(audioLink, notificationsManager);
+            return KRVCcZe.AnalyzeAsync(audioLink, notificationsManager);
         })
         .ObserveOn(Scheduler.ThreadPool)
         .Select(analysisResult =>
@@ -52,7 +52,7 @@ public static class BackingTrackExerciseFactory
             // Mutates the caller's audio link, tying it to the analysis result's id.
             audioLink.ExtractedAudioDataId = analysisResult.MetaData.Id;
 
-            return VLaZXce.eaKIQAe(new VLaZXce.CHAYfIe(tab, exercise, analysisResult.AnalysisData), transcriptionType);
+            return VLaZXce.CreateExercise(new VLaZXce.CHAYfIe(tab, exercise, analysisResult.AnalysisData), transcriptionType);
         });
     }
 }

@@ -9,7 +9,7 @@ using UniRx;
 /// SoundCloud link is first resolved to its track (title, uploader, stream) and the stream is
 /// downloaded; the download is decoded into an audio file (an Mp3Song). Loaded tracks are kept by
 /// their address, so loading the same audio again hands out another reference to the same track,
-/// until KASDeDA releases them all.
+/// until ClearAllCachedData releases them all.
 /// </summary>
 public static class BackingTrackLoader
 {
@@ -50,7 +50,7 @@ public static class BackingTrackLoader
     }
 
     /// <summary>The backing track of an audio file on this device.</summary>
-    public static IObservable<ReferenceCounted<BackingTrackSong>> dUPPVWf(string path)
+    public static IObservable<ReferenceCounted<BackingTrackSong>> LoadLocal(string path)
     {
         return Observable.Defer(() =>
         {
@@ -64,7 +64,7 @@ public static class BackingTrackLoader
     }
 
     /// <summary>Releases the kept backing tracks; tracks still referenced elsewhere stay alive until those references go.</summary>
-    public static void KASDeDA()
+    public static void ClearAllCachedData()
     {
         foreach (var track in loadedTracks.Values)
         {

@@ -422,7 +422,7 @@ public class EditorUICanvas : MonoBehaviour
         {
             Disposable.SafeDispose(ref loadedBackingTrack);
             AudioTrack.ClearAllAudioData();
-            BackingTrackLoader.KASDeDA();
+            BackingTrackLoader.ClearAllCachedData();
         }
 
         RemoveEventTriggers();

@@ -29,13 +29,13 @@ public static class ExerciseFromAudioObservable
 
         // Steps run in order: load, reject over-length tracks before any analysis, analyse, then
         // build on the thread pool. The last report therefore runs off the main thread.
-        return BackingTrackLoader.SPFLDRf(song)
+        return BackingTrackLoader.GetDuration(song)
             .DoOnSubscribe(() => report("Loading background track"))
             .ContinueWith(ValidateSongLength)
             .ContinueWith(duration =>
             {
                 report("Analysing audio");
-                return KRVCcZe.CCJVZbA(song, notificationsManager);
+                return KRVCcZe.AnalyzeAsync(song, notificationsManager);
             })
             .ObserveOn(Scheduler.ThreadPool)
             .Select(analysis =>
@@ -46,7 +46,7 @@ public static class ExerciseFromAudioObservable
                 // Mutates the caller's song, recording the analysis id before the result is
                 // emitted.
                 song.ExtractedAudioDataId = analysis.MetaData.Id;
-                return VLaZXce.eaKIQAe(new VLaZXce.CHAYfIe(tab, exercise, analysis.AnalysisData), settings);
+                return VLaZXce.CreateExercise(new VLaZXce.CHAYfIe(tab, exercise, analysis.AnalysisData), settings);
             });
     }
 

@@ -1140,7 +1140,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             var audioTrack = LanleTor.Instance.GetExerciseAudioTrack();
             if (audioTrack != null)
                 audioTrack.ClearAllAudioData();
-            BackingTrackLoader.KASDeDA();
+            BackingTrackLoader.ClearAllCachedData();
         }
 
         if (menuNavigatorEvent != null)

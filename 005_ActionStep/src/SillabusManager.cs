@@ -104,7 +104,7 @@ public class SillabusManager : SingletonBehaviour<SillabusManager>
 
 	private void ResetLoadedData()
 	{
-		BackingTrackLoader.KASDeDA();
+		BackingTrackLoader.ClearAllCachedData();
 		ExerciseDataLoader.ClearExerciseCache();
 	}
 

@@ -52,7 +52,7 @@ public static class SongLoader
         // its own.
         if (LocalSongAudio.IsAvailable(song))
         {
-            return BackingTrackLoader.dUPPVWf(song.SongAudioLink.AudioURL);
+            return BackingTrackLoader.LoadLocal(song.SongAudioLink.AudioURL);
         }
         if (song.ContainsAudio)
         {
