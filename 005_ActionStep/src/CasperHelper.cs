@@ -14,7 +14,7 @@ public static class CasperHelper
 		if (syllabus == null || syllabus.GetInstrument() != Instrument.Ukulele) {
 			return null;
 		}
-		DBWBAAA mission = syllabus.dTOEOLe();
+		DBWBAAA mission = syllabus.GetRootMission();
 		if (mission == null) {
 			return null;
 		}

@@ -2,7 +2,7 @@ using Zenject;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class ContentDataListView : PooledListView<ContentListRow, DNcWNNB>
+public class ContentDataListView : PooledListView<ContentListRow, IContentData>
 {
     public Text NoDataText;
 

@@ -82,7 +82,7 @@ public class VeOPTIf
 			return _missionsById;
 		}
 
-		public DBWBAAA dTOEOLe()
+		public DBWBAAA GetRootMission()
 		{
 			return _rootMission;
 		}
