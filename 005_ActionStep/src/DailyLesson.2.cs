@@ -160,9 +160,9 @@ public static class DailyLesson {
 
     /// <summary>
     /// A song is started from a song list (PlaylistSongExtensions.Play): the running stage's clock
-    /// runs again, as OnSongEnded stopped it. Obfuscated name, written from that caller.
+    /// runs again, as OnSongEnded stopped it.
     /// </summary>
-    public static void QNTAIOf() {
+    public static void OnSongStarted() {
         if (IsStageRunning && CurrentStage != null) {
             CurrentStage.UpdateIntroduced();
         }

@@ -54,7 +54,7 @@ public class DailyLessonProgressDisplay : MonoBehaviour
                 interactable ? stage.Color : Color.white,
                 interactable
                     ? stage.Key == currentStage.Key ? Color.white : new Color(1f, 1f, 1f, MinBarOpacity)
-                    : currentStage.Color.ABVZAFe(-0.6f),
+                    : currentStage.Color.ToHighlightColor(-0.6f),
                 interactable ? stageProgress.Progress.Completion.Value : 1f, 0.25f, false);
 
             progressBar.Opacity = stage.Key == currentStage.Key ? 1f : MinBarOpacity;

@@ -22,9 +22,9 @@ public class DailyLessonStageConclusionMenu : DailyLessonMenu
 
         Headline.text = string.Format("{0} finished. Keep it up!", CurrentStage.Title);
 
-        // The fill uses a shade derived from the stage colour by ABVZAFe(0.9f), while the border
+        // The fill uses a shade derived from the stage colour by ToHighlightColor(0.9f), while the border
         // and check mark keep the stage colour itself.
-        var color = CurrentStage.Color; var lighterColor = color.ABVZAFe(0.9f);
+        var color = CurrentStage.Color; var lighterColor = color.ToHighlightColor(0.9f);
         BadgeBorder.color = CheckMarkIcon.color = color;
         BadgeFill.color = lighterColor;
 

@@ -9,7 +9,7 @@ public static class PlaylistSongExtensions
     public static void Play(this Song playlistSong, int? instrumentIndex = null,
                             bool useCommonMix = false, bool restartAutolearnMode = false, bool isFreeplayMode = false)
     {
-        DailyLesson.QNTAIOf();
+        DailyLesson.OnSongStarted();
         MicrophonePermissions.AskPermissionsFromUser((isReady) =>
                         {
                             if (!isReady) return;
