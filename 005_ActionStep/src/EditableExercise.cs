@@ -55,7 +55,7 @@ public class EditableExercise
     // The instrument (without score).
     public static EditableExercise CreateNew(Instrument instrument)
     {
-        var song = Song.dTXVXUe(instrument);
+        var song = Song.CreateEmptyUserSong(instrument);
         song.EFType = Song.EditableFormatType.MXL;
         var score = MusicScore.Utilities.CreateDefaultEmptyScore(4, 96, instrument);
         
@@ -65,7 +65,7 @@ public class EditableExercise
     // For assignment-exercises:
     public static EditableExercise CreateForAssignment(Score score, int exerciseTrackId, Instrument instrument, float level)
     {
-        var mus = Song.dTXVXUe(instrument);
+        var mus = Song.CreateEmptyUserSong(instrument);
         mus.EFType = Song.EditableFormatType.MXL;
         mus.ExerciseTrackId = exerciseTrackId;
         // The cast truncates toward zero, so a level of 3.9 is stored as 3.
@@ -86,7 +86,7 @@ public class EditableExercise
         var track = source.Song.ExerciseTrackId;
 
         // Without this entry snapshot, HasChangedSinceEntry always returns false.
-        var rep   = hideRepStructure ? null : GEaJDTf.BIbPLFA(score.Parts[track]);
+        var rep   = hideRepStructure ? null : GEaJDTf.GetEventsInPart(score.Parts[track]);
         return new EditableExercise(source.Song, source.SongAndScore.Score, eventsInPartsUponEntry: rep);
     }
 
@@ -143,7 +143,7 @@ public class EditableExercise
             Capo     = tuning.Capo,
             IsChordsTranscribed      = convert && transcriptionType == MusicTyping.ChordContours.Chords,
             IsMelodyTranscribed      = convert && transcriptionType == MusicTyping.ChordContours.Melody,
-            EventsInParts            = GEaJDTf.BIbPLFA(Score.Parts.First())
+            EventsInParts            = GEaJDTf.GetEventsInPart(Score.Parts.First())
         };
 
         // Counts measures with a non-empty rehearsal mark. For example, marks on 3 of 40 measures
@@ -180,7 +180,7 @@ public class EditableExercise
             return false;
 
         // Compares the exercise track's current events with the snapshot taken on entry, in order.
-        var curr = GEaJDTf.BIbPLFA(Score.Parts[ExerciseTrackId]);
+        var curr = GEaJDTf.GetEventsInPart(Score.Parts[ExerciseTrackId]);
         return !EventsInPartsUponEntry.SequenceEqual(curr);
     }
 

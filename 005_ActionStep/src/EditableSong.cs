@@ -74,7 +74,7 @@ public class EditableSong {
     private static List<int> GetEventsInPart( IScore  score, int trackId ) {
         var aa = TypeHelpers.Match<Score, IScore, Score, GpFile>( score, ToScoreForEvents, GuitarProToMusicScoreConverter.ConvertGuitarProToMusicScore, UnrecognisedScoreForEvents );
         // trackId must be a valid part index, or the indexer throws.
-        return GEaJDTf.BIbPLFA( aa.Parts[trackId] );
+        return GEaJDTf.GetEventsInPart( aa.Parts[trackId] );
     }
 
     public EditableSong WithScore(  Score score ) {
@@ -119,7 +119,7 @@ public class EditableSong {
             Capo = pb.StaffDetails.Capo != null ? int.Parse( Score.Parts.First().StaffDetails.Capo ) : 0,
             IsChordsTranscribed = isTranscribed && transcriptionType == MusicTyping.ChordContours.Chords,
             IsMelodyTranscribed = isTranscribed && transcriptionType == MusicTyping.ChordContours.Melody,
-            EventsInParts = GEaJDTf.BIbPLFA( 
+            EventsInParts = GEaJDTf.GetEventsInPart( 
                                             Score.Parts.First()        // only one track is supported, even for bass
                                           )
         };
@@ -157,7 +157,7 @@ public class EditableSong {
         }
         
         // PrepareForSaving resets ExerciseTrackId to 0, so after saving this compares part 0.
-        var aaa = GEaJDTf.BIbPLFA (Score.Parts[ExerciseTrackId]);
+        var aaa = GEaJDTf.GetEventsInPart (Score.Parts[ExerciseTrackId]);
         return ! aaa.SequenceEqual (EventsInPartsUponEntry);
     }
 

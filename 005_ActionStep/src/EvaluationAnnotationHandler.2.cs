@@ -55,7 +55,7 @@ public class EvaluationAnnotationHandler : AnnotationProcessingBase
     private const int KeyTimeIdGroup = 1;
     private const int KeyTimeTitleGroup = 2;
 
-    private readonly UniRx.IObserver<WdZWUQB.dONVGNe> keyTimesObserver;
+    private readonly UniRx.IObserver<WdZWUQB.KeyTimes> keyTimesObserver;
     private readonly UniRx.IObserver<IXQZETB> evaluatorObserver;
     private readonly UniRx.IObserver<InstructionVideoLayout> videoLayoutObserver;
 
@@ -77,7 +77,7 @@ public class EvaluationAnnotationHandler : AnnotationProcessingBase
     private readonly Regex keyTimeRegex = new Regex(@"^\s*(\[.+\])\s*(.+)\s*", RegexOptions.Singleline);
     private ExerciseAudioTrack audioTrack;
 
-    public EvaluationAnnotationHandler(UniRx.IObserver<WdZWUQB.dONVGNe> keyTimesObserver, UniRx.IObserver<IXQZETB> evaluatorObserver, UniRx.IObserver<InstructionVideoLayout> videoLayoutObserver)
+    public EvaluationAnnotationHandler(UniRx.IObserver<WdZWUQB.KeyTimes> keyTimesObserver, UniRx.IObserver<IXQZETB> evaluatorObserver, UniRx.IObserver<InstructionVideoLayout> videoLayoutObserver)
         : base(KeyTimePrefix, StartEvalPrefix, EndEvalPrefix, VideoFullscreenPrefix, VideoRightCornerPrefix)
     {
         this.keyTimesObserver = keyTimesObserver;
@@ -368,7 +368,7 @@ public class EvaluationAnnotationHandler : AnnotationProcessingBase
         // The key time is matched by its full annotation text. The result is -1 if no match
         // exists, for example when the id was a duplicate.
         int currentKeyTimeIndex = keyTimes.FindIndex(keyTime => keyTime.OriginalAnnotation == keyTimeAnnotation.Annotation);
-        keyTimesObserver.OnNext(new WdZWUQB.dONVGNe(keyTimes.ToArray(), currentKeyTimeIndex));
+        keyTimesObserver.OnNext(new WdZWUQB.KeyTimes(keyTimes.ToArray(), currentKeyTimeIndex));
     }
 
     private void UpdateVideoLayout()

@@ -76,7 +76,7 @@ public class ActiveInstrument : Zenject.ITickable, System.IDisposable
         }
         return multiplier * silenceThreshold;
     }
-    void OnStringTuned(WYWHUKe tunedString)
+    void OnStringTuned(StringTunedArgs tunedString)
     {
         if (stringAudioLevels == null)
         {
@@ -272,7 +272,7 @@ public class ActiveInstrument : Zenject.ITickable, System.IDisposable
         evaluator = source;
     }
 
-    static UniRx.IObservable<WYWHUKe> SelectStringTuned(XZbKZRe tuner)
+    static UniRx.IObservable<StringTunedArgs> SelectStringTuned(XZbKZRe tuner)
     {
         return tuner.StringTuned;
     }
