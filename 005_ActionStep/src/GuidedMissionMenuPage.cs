@@ -192,12 +192,12 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 			menuState = GuidedMissionMenuState.Normal;
 		}
 		else if (Mission.CompletionRate >= 1) {
-			float num = ProgressSlider.value;
+			float sliderValue = ProgressSlider.value;
 
 			// FinishMission is entered only when completion reaches 1 after the page was
 			// initialized in Normal state, while the slider still shows the older, lower value.
 			// Opening an already-completed mission goes straight to PostFinishMenu.
-			if (num < Mission.CompletionRate && Mission.CompletionRate >= 1 && menuHasBeenInitialized && menuState == GuidedMissionMenuState.Normal) {
+			if (sliderValue < Mission.CompletionRate && Mission.CompletionRate >= 1 && menuHasBeenInitialized && menuState == GuidedMissionMenuState.Normal) {
 				menuState = GuidedMissionMenuState.FinishMission;
 				isShowingFinishMissionUI = true;
 			}
@@ -368,14 +368,14 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	private void UpdateCurrentTaskIndicator() {
 		if (MissionManager.CurrentTask != null) {
 			Task task = MissionManager.CurrentTask;
-			int num = Mission.IndexOfTask(task);
+			int taskIndex = Mission.IndexOfTask(task);
 			if (!Mission.IsLastTask(task) && Mission.IsDirectLaunchEnabled && TaskRecentlyCompleted) {
-				highlightNextTaskAnimation = HighlightAndMoveToNextTask(num);
+				highlightNextTaskAnimation = HighlightAndMoveToNextTask(taskIndex);
 				StartCoroutine(highlightNextTaskAnimation);
 			}
 			else {
-				TweenUtility.MakeGoToNextAnimation(taskList[num].transform, 1f);
-				TweenUtility.ScaleOscillate(taskList[num].transform, 1f);
+				TweenUtility.MakeGoToNextAnimation(taskList[taskIndex].transform, 1f);
+				TweenUtility.ScaleOscillate(taskList[taskIndex].transform, 1f);
 			}
 		}
 	}
@@ -396,8 +396,8 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 			yield return new WaitForSeconds(1f);
 
 			// Advances from the current task index, not from taskIndex.
-			int num = Mission.IndexOfTask(MissionManager.CurrentTask) + 1;
-			Task task = Mission.GetTask(num);
+			int nextTaskIndex = Mission.IndexOfTask(MissionManager.CurrentTask) + 1;
+			Task task = Mission.GetTask(nextTaskIndex);
 			MissionManager.CurrentTask = task;
 			MissionManager.CurrentTask.Play();
 			
@@ -617,20 +617,20 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	/// For example, 3 four-star songs among 4 starred ones gives 0.75.
 	/// </summary>
 	private float GetGoldProgress() {
-		float num = 0f;
-		float num2 = 0f;
+		float goldSongCount = 0f;
+		float starredSongCount = 0f;
 		foreach (Task task in Mission.Tasks) {
 			if (task.Type == "play_song") {
 				if (task.Stars == 4) {
-					num += 1f;
+					goldSongCount += 1f;
 				}
 				if (task.Stars > 0) {
-					num2 += 1f;
+					starredSongCount += 1f;
 				}
 			}
 		}
 
-		return num / num2;
+		return goldSongCount / starredSongCount;
 	}
 
 	private Color GetBackgroundColor() {
@@ -673,11 +673,11 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		LearningsContainer.gameObject.SetActive(false);
 		GoldTitleMedal.gameObject.SetActive(false);
 
-		int num = CalculateTotalTime();
+		int totalTime = CalculateTotalTime();
 		// Hidden when no time remains.
-		TimeEstimate.gameObject.SetActive(num > 0);
-		if (num > 0) {
-			TimeEstimateDisplay.SetValue(num, true);
+		TimeEstimate.gameObject.SetActive(totalTime > 0);
+		if (totalTime > 0) {
+			TimeEstimateDisplay.SetValue(totalTime, true);
 		}
 	}
 
@@ -695,10 +695,10 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	}
 
 	private void UpdatePlayButtonInfo() {
-		int num = Mission.GetNextTaskIndex();
+		int nextTaskIndex = Mission.GetNextTaskIndex();
 		LeftMenuDescription.text = Mission.GetTask(Mission.GetNextTaskIndex()).Description;
 		// Any index past the first task counts as resuming.
-		PlayButtonText.text = (num > 0) ? "Continue" : "Start";
+		PlayButtonText.text = (nextTaskIndex > 0) ? "Continue" : "Start";
 	}
 
 	public void PlayMission() {
@@ -729,12 +729,12 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 			return;
 		}
 
-		int num = Mission.GetNextTaskIndex();
+		int nextTaskIndex = Mission.GetNextTaskIndex();
 		// A negative index means there is no task to play.
-		if (num < 0) {
+		if (nextTaskIndex < 0) {
 			return;
 		}
-		taskList[num].Play(PlayMode.MainGameplay);
+		taskList[nextTaskIndex].Play(PlayMode.MainGameplay);
 	}
 
 	private void Populate(List<Task> tasks) {
@@ -774,13 +774,13 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 			return;
 		}
 
-		int num = Mission.GetNextTaskIndex();
-		if (num < 0) {
+		int nextTaskIndex = Mission.GetNextTaskIndex();
+		if (nextTaskIndex < 0) {
 			return;
 		}
 		// Remembered so OnEnable can tell whether autoplay made progress.
-		lastPlayedTask = num;
+		lastPlayedTask = nextTaskIndex;
 
-		taskList[num].Play(playMode);
+		taskList[nextTaskIndex].Play(playMode);
 	}
 }
