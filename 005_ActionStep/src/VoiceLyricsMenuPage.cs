@@ -148,11 +148,11 @@ public class VoiceLyricsMenuPage : MenuPage<VoiceLyricsMenuPage>
 		lyricPhrases = LyricPhraseParser.Parse(exerciseData).ToList();
 		lyricPhraseTimeRanges.Clear();
 		lyricsCount = lyricPhrases.Count;
-		int num = 0;
+		int maxWordCount = 0;
 		for (int i = 0; i < lyricsCount; i++)
 		{
 			List<string> words = lyricPhrases[i].Words;
-			num = ((words.Count > num) ? words.Count : num);
+			maxWordCount = ((words.Count > maxWordCount) ? words.Count : maxWordCount);
 			// A phrase's span runs from the start of its first time range to the end of its last;
 			// a phrase with no ranges gets a default range.
 			TimeRange item = ((lyricPhrases[i].TimeRanges.Count != 0) ? lyricPhrases[i].TimeRanges.First().Union(lyricPhrases[i].TimeRanges.Last(), false) : default(TimeRange));
@@ -164,7 +164,7 @@ public class VoiceLyricsMenuPage : MenuPage<VoiceLyricsMenuPage>
 		}
 		// For example, a longest phrase of 5 words gives 9, which is the word count plus the gaps
 		// between words.
-		int num2 = num * 2 - 1;
+		int wordSlotCount = maxWordCount * 2 - 1;
 		for (int k = 0; k < lyricPhraseSlots.Count; k++)
 		{
 			UnityEngine.Object.Destroy(lyricPhraseSlots[k].gameObject);
@@ -174,7 +174,7 @@ public class VoiceLyricsMenuPage : MenuPage<VoiceLyricsMenuPage>
 		for (int j = 0; j < 2; j++)
 		{
 			LyricPhraseSlot lyricPhraseSlot = UnityEngine.Object.Instantiate(phraseSlotProto);
-			lyricPhraseSlot.Initialize(CurrentLinePosition, CurrentPhraseFontSize, NextPhraseFontSize, num2, currentPalette, phraseSlotRoot);
+			lyricPhraseSlot.Initialize(CurrentLinePosition, CurrentPhraseFontSize, NextPhraseFontSize, wordSlotCount, currentPalette, phraseSlotRoot);
 			lyricPhraseSlots.Add(lyricPhraseSlot);
 		}
 		phraseSlotMask.SetColorPalette(currentPalette);
@@ -217,11 +217,11 @@ public class VoiceLyricsMenuPage : MenuPage<VoiceLyricsMenuPage>
 
 	private void AddNewPhrasesToBuffer(TimeRange window)
 	{
-		for (int num = 0; num < lyricsCount; num++)
+		for (int phraseIndex = 0; phraseIndex < lyricsCount; phraseIndex++)
 		{
-			if (Range.Contains(window, lyricPhraseTimeRanges[num].Start) && !lyricPhraseIndexBuffer.Any((LyricPhrase.SettableValue entry) => entry.Value == num))
+			if (Range.Contains(window, lyricPhraseTimeRanges[phraseIndex].Start) && !lyricPhraseIndexBuffer.Any((LyricPhrase.SettableValue entry) => entry.Value == phraseIndex))
 			{
-				lyricPhraseIndexBuffer.Add(new LyricPhrase.SettableValue(num));
+				lyricPhraseIndexBuffer.Add(new LyricPhrase.SettableValue(phraseIndex));
 			}
 		}
 	}
@@ -229,19 +229,19 @@ public class VoiceLyricsMenuPage : MenuPage<VoiceLyricsMenuPage>
 	private void RemoveOldPhrases(TimeRange window)
 	{
 		// Iterates backwards because entries are removed from the list during the loop.
-		for (int num = lyricPhraseIndexBuffer.Count - 1; num >= 0; num--)
+		for (int i = lyricPhraseIndexBuffer.Count - 1; i >= 0; i--)
 		{
-			LyricPhrase.SettableValue entry = lyricPhraseIndexBuffer[num];
+			LyricPhrase.SettableValue entry = lyricPhraseIndexBuffer[i];
 			// A buffered phrase is dropped only when its span and the 6 s window share no point:
 			// neither end of the phrase lies in the window and neither end of the window lies in
 			// the phrase. A phrase longer than the window that surrounds it is kept.
 			if (!Range.Contains(window, lyricPhraseTimeRanges[entry.Value].End) && !Range.Contains(window, lyricPhraseTimeRanges[entry.Value].Start) && !Range.Contains(lyricPhraseTimeRanges[entry.Value], window.Start) && !Range.Contains(lyricPhraseTimeRanges[entry.Value], window.End))
 			{
 				lyricPhraseIndexBuffer.Remove(entry);
-				int num2 = lyricPhraseSlots.FindIndex((LyricPhraseSlot slot) => slot.PhraseIndex == entry.Value);
-				if (num2 >= 0)
+				int slotIndex = lyricPhraseSlots.FindIndex((LyricPhraseSlot slot) => slot.PhraseIndex == entry.Value);
+				if (slotIndex >= 0)
 				{
-					lyricPhraseSlots[num2].FreeSlot();
+					lyricPhraseSlots[slotIndex].FreeSlot();
 				}
 				UpdateSlotOrder();
 			}
@@ -257,12 +257,12 @@ public class VoiceLyricsMenuPage : MenuPage<VoiceLyricsMenuPage>
 			tempSortingList.Add(phraseIndex);
 		}
 		tempSortingList.Sort();
-		for (int num = 0; num < lyricPhraseIndexBuffer.Count; num++)
+		for (int i = 0; i < lyricPhraseIndexBuffer.Count; i++)
 		{
 			// Any out-of-order entry means slots hold phrases in the wrong sequence, so the buffer
 			// is sorted, every entry is marked unset and all slots are freed to be refilled from
 			// scratch.
-			if (tempSortingList[num] != lyricPhraseIndexBuffer[num].Value)
+			if (tempSortingList[i] != lyricPhraseIndexBuffer[i].Value)
 			{
 				ReorderPhraseIndexBuffer();
 				ClearPhraseSlots();
@@ -323,9 +323,9 @@ public class VoiceLyricsMenuPage : MenuPage<VoiceLyricsMenuPage>
 
 	private void AddNewPhrasesToSlots()
 	{
-		for (int num = 0; num < lyricPhraseIndexBuffer.Count; num++)
+		for (int i = 0; i < lyricPhraseIndexBuffer.Count; i++)
 		{
-			if (lyricPhraseIndexBuffer[num].HasBeenSet)
+			if (lyricPhraseIndexBuffer[i].HasBeenSet)
 			{
 				continue;
 			}
@@ -334,14 +334,14 @@ public class VoiceLyricsMenuPage : MenuPage<VoiceLyricsMenuPage>
 			LyricPhraseSlot lyricPhraseSlot = lyricPhraseSlots.FirstOrDefault((LyricPhraseSlot slot) => slot.IsFree);
 			if (lyricPhraseSlot != null)
 			{
-				int phraseIndex = lyricPhraseIndexBuffer[num].Value;
+				int phraseIndex = lyricPhraseIndexBuffer[i].Value;
 				// The order is the count of occupied slots before this one is filled, so the first
 				// phrase placed gets 0 and the next gets 1.
 				int order = lyricPhraseSlots.FindAll((LyricPhraseSlot slot) => !slot.IsFree).Count;
 				LyricPhrase phrase = lyricPhrases[phraseIndex];
 				lyricPhraseSlot.SetPhrase(phrase, phraseIndex);
 				lyricPhraseSlot.SetOrder(order);
-				lyricPhraseIndexBuffer[num].HasBeenSet = true;
+				lyricPhraseIndexBuffer[i].HasBeenSet = true;
 				break;
 			}
 		}
