@@ -109,10 +109,10 @@ public class PrivarenSettings
         {
             // Input is treated as 0..1 and scaled to the 0.95 cap. For example, 1 gives 0.95 and
             // 0.5 gives 0.475, while values below 0 or above 1 are clamped first.
-            float num = Mathf.Clamp(value * 0.95f, 0f, 0.95f);
+            float volume = Mathf.Clamp(value * MaxVolume, 0f, MaxVolume);
             // The engine gets the same scaled value that is stored and returned by the getter.
-            AudioEngine.Instance.MasterVolume = num;
-            PrivarenSettings._volumeMaster = num;
+            AudioEngine.Instance.MasterVolume = volume;
+            PrivarenSettings._volumeMaster = volume;
         }
     }
 
@@ -370,27 +370,26 @@ public class PrivarenSettings
 
     public static bool ApplySavedResolution()
     {
-        string text = PlayerPrefs.GetString("SelectedResolution", PrivarenSettings.GetDefaultResolution());
+        string resolution = PlayerPrefs.GetString("SelectedResolution", PrivarenSettings.GetDefaultResolution());
         // Fullscreen defaults to windowed (0) when it was never saved.
-        int @int = PlayerPrefs.GetInt("SelectedFullscreen", 0);
+        int savedFullscreen = PlayerPrefs.GetInt("SelectedFullscreen", 0);
         // A saved resolution that is not in the available list is replaced by the platform
         // default.
-        if (!PrivarenSettings.GetAvailableResolutions().Contains(text))
+        if (!PrivarenSettings.GetAvailableResolutions().Contains(resolution))
         {
-            text = PrivarenSettings.GetDefaultResolution();
+            resolution = PrivarenSettings.GetDefaultResolution();
         }
-        if (string.IsNullOrEmpty(text))
+        if (string.IsNullOrEmpty(resolution))
         {
             return false;
         }
-        PrivarenSettings.SetResolution(text, @int == 1);
+        PrivarenSettings.SetResolution(resolution, savedFullscreen == 1);
         return true;
     }
 
     public static System.Collections.Generic.List<string> GetAvailableResolutions()
     {
-        System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
-        return list;
+        return new System.Collections.Generic.List<string>();
     }
 
     /// <summary>
@@ -402,28 +401,27 @@ public class PrivarenSettings
         Resolution resolution = default(Resolution);
         if (PlatformDefines.StandaloneLinux)
         {
-            float num = 0f;
-            System.Collections.Generic.List<Resolution> list = new System.Collections.Generic.List<Resolution>();
-            Resolution[] array = Screen.resolutions;
-            foreach (Resolution res in array)
+            float aspectRatio = 0f;
+            System.Collections.Generic.List<Resolution> candidates = new System.Collections.Generic.List<Resolution>();
+            foreach (Resolution res in Screen.resolutions)
             {
                 // On Linux, only modes wider than 1000 with an aspect ratio of 1.59 to 1.8 are
                 // kept. For example, 1920x1080 (1.78) and 1920x1200 (1.6) stay, while 1280x1024
                 // (1.25) is dropped.
                 if (res.width > 1000)
                 {
-                    num = (float)res.width / (float)res.height;
-                    if (num >= 1.59f && num <= 1.8f)
+                    aspectRatio = (float)res.width / (float)res.height;
+                    if (aspectRatio >= MinAspectRatio && aspectRatio <= MaxAspectRatio)
                     {
-                        list.Add(res);
+                        candidates.Add(res);
                     }
                 }
             }
-            if (list.Count > 0)
+            if (candidates.Count > 0)
             {
                 // Takes the middle candidate: with 5 candidates that is index 2. The clamp keeps
                 // index 0 when there is only one.
-                resolution = list[Mathf.Clamp(list.Count / 2, 0, list.Count - 1)];
+                resolution = candidates[Mathf.Clamp(candidates.Count / 2, 0, candidates.Count - 1)];
             }
             else
             {
@@ -442,15 +440,14 @@ public class PrivarenSettings
         {
             // On macOS, the last entry's width is the reference. At 2304 or more the limit is
             // halved (2880 gives 1440), and the widest mode strictly below the limit is picked.
-            int num2 = resolutions[resolutions.Length - 1].width;
-            bool flag = num2 >= 2304;
-            int num3 = flag ? (num2 / 2) : num2;
+            int referenceWidth = resolutions[resolutions.Length - 1].width;
+            int widthLimit = (referenceWidth >= 2304) ? (referenceWidth / 2) : referenceWidth;
             // If no entry is wider than the first and narrower than the limit, the first entry is
             // kept.
             resolution = resolutions[0];
             for (int j = 0; j < resolutions.Length; j++)
             {
-                if (resolutions[j].width > resolution.width && resolutions[j].width < num3)
+                if (resolutions[j].width > resolution.width && resolutions[j].width < widthLimit)
                 {
                     resolution = resolutions[j];
                 }
@@ -471,22 +468,22 @@ public class PrivarenSettings
     public static void SetResolution(string resolution, bool fullscreen)
     {
         Debug.Log("Setting resolution to " + resolution);
-        int num = resolution.IndexOf("x");
-        int num2 = System.Convert.ToInt32(resolution.Substring(0, num));
-        int num3 = System.Convert.ToInt32(resolution.Substring(num + 1));
+        int separatorIndex = resolution.IndexOf("x");
+        int width = System.Convert.ToInt32(resolution.Substring(0, separatorIndex));
+        int height = System.Convert.ToInt32(resolution.Substring(separatorIndex + 1));
         // Accepted range is 500–5000 wide and 300–3000 high. For example, 400x300 is applied as
         // 1024x640.
-        if (num2 < 500 || num2 > 5000 || num3 < 300 || num3 > 3000)
+        if (width < MinWidth || width > MaxWidth || height < MinHeight || height > MaxHeight)
         {
-            num2 = 1024;
-            num3 = 640;
+            width = DefaultWidth;
+            height = DefaultHeight;
             Debug.Log("Force change resolution to " + 1024 + "x" + 640);
         }
         PrivarenSettings._currentResolution = resolution;
         PrivarenSettings._currentFullscreen = fullscreen;
         PlayerPrefs.SetString("SelectedResolution", resolution);
         PlayerPrefs.SetInt("SelectedFullscreen", fullscreen ? 1 : 0);
-        Screen.SetResolution(num2, num3, fullscreen);
+        Screen.SetResolution(width, height, fullscreen);
     }
 
     public static void SetNoteDurationVisualization(bool enabled)
