@@ -172,10 +172,10 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 	private static float GetChartFillPercentage(List<SongPartData> songPartsData)
 	{
 		List<MeasureData> source = songPartsData.SelectMany((SongPartData songPart) => songPart.Measures).ToList();
-		int num = source.Sum((MeasureData measure) => measure.Chords.Count);
-		int num2 = source.Sum((MeasureData measure) => measure.Numerator);
+		int chordCount = source.Sum((MeasureData measure) => measure.Chords.Count);
+		int beatCount = source.Sum((MeasureData measure) => measure.Numerator);
 		// Example: 12 chords across 16 beats gives 75.
-		return (float)num / (float)num2 * 100f;
+		return (float)chordCount / (float)beatCount * 100f;
 	}
 
 	protected override void Awake()
@@ -314,27 +314,27 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 	/// </summary>
 	private void CenterSongParts()
 	{
-		float num = float.MinValue;
-		float? num2 = null;
+		float widestPatternsWidth = float.MinValue;
+		float? partWidth = null;
 		foreach (ChordChartSongPart songPart in songParts)
 		{
 			float patternsWidth = songPart.GetPatternsWidth();
-			if (patternsWidth > num)
+			if (patternsWidth > widestPatternsWidth)
 			{
-				num = patternsWidth;
+				widestPatternsWidth = patternsWidth;
 			}
-			if (!num2.HasValue)
+			if (!partWidth.HasValue)
 			{
 				Vector2 sizeDelta = ((RectTransform)songPart.transform).sizeDelta;
-				num2 = sizeDelta.x;
+				partWidth = sizeDelta.x;
 			}
 		}
-		float num3 = (num2.Value - num) / 2f;
-		if (!(num3 < 200f))
+		float leftOffset = (partWidth.Value - widestPatternsWidth) / 2f;
+		if (!(leftOffset < 200f))
 		{
-			foreach (ChordChartSongPart songPart2 in songParts)
+			foreach (ChordChartSongPart songPart in songParts)
 			{
-				songPart2.SetLeftOffset(num3);
+				songPart.SetLeftOffset(leftOffset);
 			}
 		}
 	}
@@ -392,16 +392,16 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 		{
 			return null;
 		}
-		ChordChartItem[] array = chordItems[measure];
-		if (array == null)
+		ChordChartItem[] measureItems = chordItems[measure];
+		if (measureItems == null)
 		{
 			return null;
 		}
-		if (beat < 0 || beat >= array.Length)
+		if (beat < 0 || beat >= measureItems.Length)
 		{
 			return null;
 		}
-		return array[beat];
+		return measureItems[beat];
 	}
 
 	private ChordChartItem GetNextDistinctItem(ChordChartItem currentItem, int measure)
@@ -409,21 +409,21 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 		// Items are flattened from the given measure onward. A repeated name only counts as next
 		// when an empty chord lies between. For example, C C G gives G, and C C (empty) C gives
 		// the last C.
-		List<ChordChartItem> list = chordItems.Skip(measure).Where((ChordChartItem[] items) => items != null).SelectMany((ChordChartItem[] items) => items).ToList();
-		int num = currentItem != null ? list.IndexOf(currentItem) : 0;
+		List<ChordChartItem> flatItems = chordItems.Skip(measure).Where((ChordChartItem[] items) => items != null).SelectMany((ChordChartItem[] items) => items).ToList();
+		int currentIndex = currentItem != null ? flatItems.IndexOf(currentItem) : 0;
 		ChordChartItem result = null;
-		bool flag = false;
-		for (int i = num + 1; i < list.Count; i++)
+		bool passedEmptyChord = false;
+		for (int i = currentIndex + 1; i < flatItems.Count; i++)
 		{
-			if (list[i] != null)
+			if (flatItems[i] != null)
 			{
-				if (string.IsNullOrEmpty(list[i].ChordName))
+				if (string.IsNullOrEmpty(flatItems[i].ChordName))
 				{
-					flag = true;
+					passedEmptyChord = true;
 				}
-				else if (currentItem == null || flag || currentItem.ChordName != list[i].ChordName)
+				else if (currentItem == null || passedEmptyChord || currentItem.ChordName != flatItems[i].ChordName)
 				{
-					result = list[i];
+					result = flatItems[i];
 					break;
 				}
 			}
@@ -453,10 +453,10 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 	private void UpdateScrollRectState(PlaybackController.PlaybackState state)
 	{
 		// While loading or playing, manual scrolling is off and the view follows the tween.
-		bool flag = state == PlaybackController.PlaybackState.Loading || state == PlaybackController.PlaybackState.Playing;
-		scrollRect.enabled = !flag;
-		scrollRect.verticalScrollbar.interactable = !flag;
-		if (flag)
+		bool followsPlayback = state == PlaybackController.PlaybackState.Loading || state == PlaybackController.PlaybackState.Playing;
+		scrollRect.enabled = !followsPlayback;
+		scrollRect.verticalScrollbar.interactable = !followsPlayback;
+		if (followsPlayback)
 		{
 			if (lastHighlighted != null)
 			{
@@ -482,14 +482,14 @@ public class ChordChartMenuPage : SimpleMenuPage<ChordChartMenuPage>
 		{
 			return;
 		}
-		RectTransform rectTransform = (RectTransform)item.ParentPattern.transform;
-		RectTransform rectTransform2 = (RectTransform)item.ParentPattern.ParentPart.transform;
+		RectTransform patternTransform = (RectTransform)item.ParentPattern.transform;
+		RectTransform partTransform = (RectTransform)item.ParentPattern.ParentPart.transform;
 		// Adds the pattern's and part's anchored y positions, which are negative downward, and the
 		// top padding. The result is the content offset that brings the pattern to the top. It is
 		// then clamped to the content height.
-		float num = 0f - layoutRoot.padding.top - rectTransform.anchoredPosition.y - rectTransform2.anchoredPosition.y;
-		num = Mathf.Clamp(num, 0f, scrollRect.content.sizeDelta.y);
-		UpdateScrollPosition(num);
+		float scrollPosition = 0f - layoutRoot.padding.top - patternTransform.anchoredPosition.y - partTransform.anchoredPosition.y;
+		scrollPosition = Mathf.Clamp(scrollPosition, 0f, scrollRect.content.sizeDelta.y);
+		UpdateScrollPosition(scrollPosition);
 	}
 
 	private void UpdateScrollPosition(float position)
