@@ -117,57 +117,49 @@ public class OnboardingSkillTest
     private IEnumerator LoadSongsRoutine(Action<bool> callback)
     {
         GenericLoadingScreen.Show("Preparing some songs for you...", "Loading songs", false);
-        bool flag = this.leadSongData == null;
-        if (flag)
+        if (this.leadSongData == null)
         {
             yield return this.DownloadSongData("lead", this.LeadLevel, delegate (Song songData)
             {
                 this.leadSongData = songData;
             });
-            bool flag2 = this.leadSongData == null;
-            if (flag2)
+            if (this.leadSongData == null)
             {
                 callback(false);
                 yield break;
             }
         }
-        bool flag3 = this.rhythmSongData == null;
-        if (flag3)
+        if (this.rhythmSongData == null)
         {
             yield return this.DownloadSongData("rhythm", this.RhythmLevel, delegate (Song songData)
             {
                 this.rhythmSongData = songData;
             });
-            bool flag4 = this.rhythmSongData == null;
-            if (flag4)
+            if (this.rhythmSongData == null)
             {
                 callback(false);
                 yield break;
             }
         }
-        bool flag5 = this.leadSong == null;
-        if (flag5)
+        if (this.leadSong == null)
         {
             yield return this.DecodeSong(this.leadSongData, delegate (LoadedSongData song)
             {
                 this.leadSong = song;
             });
-            bool flag6 = this.leadSong == null;
-            if (flag6)
+            if (this.leadSong == null)
             {
                 callback(false);
                 yield break;
             }
         }
-        bool flag7 = this.rhythmSong == null;
-        if (flag7)
+        if (this.rhythmSong == null)
         {
             yield return this.DecodeSong(this.rhythmSongData, delegate (LoadedSongData song)
             {
                 this.rhythmSong = song;
             });
-            bool flag8 = this.rhythmSong == null;
-            if (flag8)
+            if (this.rhythmSong == null)
             {
                 callback(false);
                 yield break;
@@ -194,8 +186,7 @@ public class OnboardingSkillTest
         {
             yield return null;
         }
-        bool flag = result == null;
-        if (flag)
+        if (result == null)
         {
             Debug.LogErrorFormat("Failed to download SongData for {0} level {1}", new object[]
             {
@@ -259,8 +250,7 @@ public class OnboardingSkillTest
             // sees the old leadStarted and shows step 1 for lead and 2 for rhythm. Flip the flag
             // only after this call.
             SingletonBehaviour<CoroutineRunner>.Instance.StartCoroutine(this.StartSongRoutine(leadStarted ? rhythmSongData : leadSongData, leadStarted ? rhythmSong : leadSong));
-            bool flag = !leadStarted;
-            if (flag)
+            if (!leadStarted)
             {
                 leadStarted = true;
             }
@@ -273,10 +263,10 @@ public class OnboardingSkillTest
 
     private IEnumerator StartSongRoutine(Song songData, LoadedSongData song)
     {
-        string text = songData.Category.ToUpper();
-        GetReadyMenuPage.Show(this.leadStarted ? 2 : 1, text);
+        string category = songData.Category.ToUpper();
+        GetReadyMenuPage.Show(this.leadStarted ? 2 : 1, category);
         yield return new WaitForSeconds(2f);
-        OnboardingScoreOverlay.Show(text, songData.Level);
+        OnboardingScoreOverlay.Show(category, songData.Level);
         MainGameplayController gameplayController = SingletonBehaviour<MainGameplayController>.Instance;
         AsyncScene[] requiredScenes = MainGameplayController.ScenesForCurrentInstrument();
         UniRx.IObservable<Unit> observable = gameplayController.EnterMainGameplay(new EvaluationInput(song, requiredScenes));
@@ -290,8 +280,7 @@ public class OnboardingSkillTest
 
     private void OnEvaluationClosed(bool restart)
     {
-        bool flag = restart;
-        if (flag)
+        if (restart)
         {
             RestartTest();
         }
@@ -308,8 +297,7 @@ public class OnboardingSkillTest
     /// </summary>
     private void RestartTest()
     {
-        bool flag = !PlayerCanRestart;
-        if (!flag)
+        if (PlayerCanRestart)
         {
             RestartCount++;
             leadStarted = false;
@@ -327,14 +315,12 @@ public class OnboardingSkillTest
 
     public void RestartSong()
     {
-        bool flag = !PlayerCanRestart;
-        if (!flag)
+        if (PlayerCanRestart)
         {
             RestartCount++;
             // Clearing only the flag of the song in progress makes PlayNextSong start that same
             // song again.
-            bool flag2 = rhythmStarted;
-            if (flag2)
+            if (rhythmStarted)
             {
                 rhythmStarted = false;
             }
@@ -352,8 +338,7 @@ public class OnboardingSkillTest
     /// </summary>
     private void OnDownloadFailedChoice(int? choice)
     {
-        bool flag = choice == 0;
-        if (flag)
+        if (choice == 0)
         {
             LoadSongs();
         }
