@@ -79,8 +79,7 @@ public class VUMeterUI : MonoBehaviour
 
     private void DeleteSegments()
     {
-        Image[] array = segments;
-        foreach (Image image in array)
+        foreach (Image image in segments)
         {
             UnityEngine.Object.Destroy(image.gameObject);
         }
@@ -90,18 +89,18 @@ public class VUMeterUI : MonoBehaviour
     {
         // Segment width = (parent width - total gaps) / count. Example: width 300, 9 segments,
         // spacing 6 gives gaps of 48, each segment 28 wide, left edges at 0, 34, 68 and so on.
-        float num = spacing * (float)(numberOfSegments - 1);
+        float totalSpacing = spacing * (float)(numberOfSegments - 1);
         float width = segmentProto.transform.parent.GetComponent<RectTransform>().rect.width;
-        float num2 = (width - num) / (float)numberOfSegments;
-        float num3 = 0f;
+        float segmentWidth = (width - totalSpacing) / (float)numberOfSegments;
+        float positionX = 0f;
         segments = new Image[numberOfSegments];
         for (int i = 0; i < numberOfSegments; i++)
         {
-            num3 += ((i != 0) ? (num2 + spacing) : 0f);
+            positionX += ((i != 0) ? (segmentWidth + spacing) : 0f);
             Image image = segmentProto.transform.parent.InstantiateAndPrepare<Image>(segmentProto, true);
             RectTransform rectTransform = image.transform as RectTransform;
-            rectTransform.SetWidth(num2);
-            TransformExtentions.SetAnchoredPositionX(rectTransform, num3);
+            rectTransform.SetWidth(segmentWidth);
+            TransformExtentions.SetAnchoredPositionX(rectTransform, positionX);
             image.color = inactiveColor;
             segments[i] = image;
         }
@@ -112,18 +111,18 @@ public class VUMeterUI : MonoBehaviour
         // Converts the 0-1 level and the thresholds into last segment indices. With 9 segments,
         // yellow starts at index 4 and warning at index 7. A value of 0.7 lights indices 0-5, and
         // a value of 0 lights none.
-        int num = Mathf.RoundToInt(meterValue * (float)numberOfSegments) - 1;
-        int num2 = Mathf.RoundToInt(yellowThreshold * (float)numberOfSegments) - 1;
-        int num3 = Mathf.RoundToInt(warningThreshold * (float)numberOfSegments) - 1;
+        int lastLitIndex = Mathf.RoundToInt(meterValue * (float)numberOfSegments) - 1;
+        int yellowStartIndex = Mathf.RoundToInt(yellowThreshold * (float)numberOfSegments) - 1;
+        int warningStartIndex = Mathf.RoundToInt(warningThreshold * (float)numberOfSegments) - 1;
         for (int i = 0; i < numberOfSegments; i++)
         {
-            if (i <= num)
+            if (i <= lastLitIndex)
             {
-                if (i < num2)
+                if (i < yellowStartIndex)
                 {
                     segments[i].color = normalColor;
                 }
-                else if (i >= num2 && i < num3)
+                else if (i >= yellowStartIndex && i < warningStartIndex)
                 {
                     segments[i].color = yellowColor;
                 }
