@@ -82,46 +82,46 @@ public static class ArgsName
     /// </summary>
     public static int GetNoteNumberFromNoteName(string correctName, int octave, string extra)
     {
-        int num = 0;
+        int noteNumber = 0;
         switch (correctName.ToLower())
         {
             case "c":
                 {
-                    num = 0;
+                    noteNumber = 0;
                     break;
                 }
             case "d":
                 {
-                    num = 2;
+                    noteNumber = 2;
                     break;
                 }
             case "e":
                 {
-                    num = 4;
+                    noteNumber = 4;
                     break;
                 }
             case "f":
                 {
-                    num = 5;
+                    noteNumber = 5;
                     break;
                 }
             case "g":
                 {
-                    num = 7;
+                    noteNumber = 7;
                     break;
                 }
             case "a":
                 {
-                    num = 9;
+                    noteNumber = 9;
                     break;
                 }
             case "b":
                 {
-                    num = 11;
+                    noteNumber = 11;
                     break;
                 }
         }
-        num = (octave + 1) * 12 + num;
+        noteNumber = (octave + 1) * 12 + noteNumber;
         // Only the first character picks the direction, and every character counts as one
         // semitone. So "##" adds 2 and "bb" subtracts 2. An empty extra leaves the number
         // unchanged.
@@ -129,14 +129,14 @@ public static class ArgsName
         {
             if (extra[0] == '#')
             {
-                num += extra.Length;
+                noteNumber += extra.Length;
             }
             else if (extra[0] == 'b')
             {
-                num -= extra.Length;
+                noteNumber -= extra.Length;
             }
         }
-        return num;
+        return noteNumber;
     }
 
     /// <summary>
