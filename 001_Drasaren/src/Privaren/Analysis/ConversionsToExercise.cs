@@ -67,50 +67,50 @@ namespace Privaren.Analysis
         /// </summary>
         private static List<float> ComputePhaseWeights(List<TimeSpan> measureStartPhasePositions, IEnumerable<TimeSpan> notePositions, int phaseCount)
         {
-            float[] array = new float[measureStartPhasePositions.Count];
+            float[] positionWeights = new float[measureStartPhasePositions.Count];
             foreach (TimeSpan position in notePositions)
             {
-                int num = measureStartPhasePositions.BinarySearch(position);
-                if (num < 0)
+                int index = measureStartPhasePositions.BinarySearch(position);
+                if (index < 0)
                 {
-                    int num2 = ~num;
-                    int num3 = num2 - 1;
+                    int nextIndex = ~index;
+                    int previousIndex = nextIndex - 1;
                     // Notes before the first or after the last position add nothing.
-                    if (num3 >= 0 && num2 < measureStartPhasePositions.Count)
+                    if (previousIndex >= 0 && nextIndex < measureStartPhasePositions.Count)
                     {
-                        TimeRange timeRange = TimeRange.FromStartAndEnd(measureStartPhasePositions[num3], measureStartPhasePositions[num2]);
-                        float num4 = (float)timeRange.PositionToFractionOfRange(position);
+                        TimeRange timeRange = TimeRange.FromStartAndEnd(measureStartPhasePositions[previousIndex], measureStartPhasePositions[nextIndex]);
+                        float fraction = (float)timeRange.PositionToFractionOfRange(position);
                         // A note between two positions is split linearly, e.g. 25% of the way
                         // along gives 0.75 to the earlier position and 0.25 to the later one.
-                        array[num2] += num4;
-                        array[num3] += 1f - num4;
+                        positionWeights[nextIndex] += fraction;
+                        positionWeights[previousIndex] += 1f - fraction;
                     }
                 }
                 else
                 {
-                    array[num]++;
+                    positionWeights[index]++;
                 }
             }
             // Average throws on an empty slot, so there must be at least phaseCount positions.
-            return Enumerable.Range(0, phaseCount).Select((int phase) => array.FilterByPhase(phase, phaseCount).Average()).ToList();
+            return Enumerable.Range(0, phaseCount).Select((int phase) => positionWeights.FilterByPhase(phase, phaseCount).Average()).ToList();
         }
 
         private static PhaseEstimate EstimatePhase(IList<int> phaseCounts, List<TimeSpan> positions, IEnumerable<TimeSpan> notePositions, IList<float> weights = null)
         {
             List<List<float>> source = phaseCounts.Select((int phaseCount) => ComputePhaseWeights(positions, notePositions, phaseCount)).ToList();
             // Each candidate count is scored by its best phase only.
-            List<float> list = source.Select(Enumerable.Max).ToList();
+            List<float> bestScores = source.Select(Enumerable.Max).ToList();
             if (weights != null)
             {
-                for (int i = 0; i < list.Count; i++)
+                for (int i = 0; i < bestScores.Count; i++)
                 {
-                    list[i] *= weights[i];
+                    bestScores[i] *= weights[i];
                 }
             }
-            int x = list.MaxElementIndex();
-            int phaseCount = phaseCounts[x];
+            int bestIndex = bestScores.MaxElementIndex();
+            int phaseCount = phaseCounts[bestIndex];
             // The phase is taken from unweighted scores, and the weights only pick the count.
-            int phase = source[x].MaxElementIndex();
+            int phase = source[bestIndex].MaxElementIndex();
             return new PhaseEstimate(phase, phaseCount);
         }
 
