@@ -98,33 +98,33 @@ public static class MediaUrlProcessor
 
 	private static string GetGoogleDriveDownloadUrl(string url)
 	{
-		string text = string.Empty;
+		string fileId = string.Empty;
 		if (url.Contains("?id="))
 		{
-			int num = url.IndexOf("?id=");
-			text = url.Substring(num + "?id=".Length);
-			if (text.IndexOf("&") > 0)
+			int idIndex = url.IndexOf("?id=");
+			fileId = url.Substring(idIndex + "?id=".Length);
+			if (fileId.IndexOf("&") > 0)
 			{
-				text = text.Substring(0, text.IndexOf("&"));
+				fileId = fileId.Substring(0, fileId.IndexOf("&"));
 			}
 		}
 		else
 		{
-			string text2 = "/file/d/";
-			int num2 = url.IndexOf(text2);
-			if (num2 != -1)
+			string pathMarker = "/file/d/";
+			int markerIndex = url.IndexOf(pathMarker);
+			if (markerIndex != -1)
 			{
-				text = url.Substring(num2 + text2.Length);
-				int num3 = text.IndexOf("/");
-				if (num3 != -1)
+				fileId = url.Substring(markerIndex + pathMarker.Length);
+				int slashIndex = fileId.IndexOf("/");
+				if (slashIndex != -1)
 				{
-					text = text.Substring(0, num3);
+					fileId = fileId.Substring(0, slashIndex);
 				}
 			}
 		}
-		if (!string.IsNullOrEmpty(text))
+		if (!string.IsNullOrEmpty(fileId))
 		{
-			return "https://drive.google.com/uc?export=download&id=" + text;
+			return "https://drive.google.com/uc?export=download&id=" + fileId;
 		}
 		return url;
 	}
