@@ -15,13 +15,13 @@ public static class GuitarFreaksDiagramsHelper
 	/// </summary>
 	public static List<Beat> GetChordDiagramBeatsList(ExerciseDataNew exercise)
 	{
-		List<Beat> list = new List<Beat>();
+		List<Beat> beats = new List<Beat>();
 		if (exercise.Score.GetStringTuning(exercise.ExerciseTrackId) != null)
 		{
-			IEnumerable<TabEvent> enumerable = GuitarFreaksDiagramsHelper.GetTabEvents(exercise);
-			list = GuitarFreaksDiagramsHelper.KeepBeatsWithoutChordName(GuitarFreaksDiagramsHelper.ToBeats(enumerable)).ToList<Beat>();
+			IEnumerable<TabEvent> tabEvents = GuitarFreaksDiagramsHelper.GetTabEvents(exercise);
+			beats = GuitarFreaksDiagramsHelper.KeepBeatsWithoutChordName(GuitarFreaksDiagramsHelper.ToBeats(tabEvents)).ToList<Beat>();
 		}
-		return list;
+		return beats;
 	}
 
 	/// <summary>
@@ -82,44 +82,44 @@ public static class GuitarFreaksDiagramsHelper
 
 	public static Dictionary<string, object> CreateChordGameSettings(List<ReadonlyFretAction> chords)
 	{
-		Dictionary<string, object> dictionary = new Dictionary<string, object>();
-		dictionary.Add("gamemode", "once");
-		dictionary.Add("gametype", "4");
-		dictionary.Add("time", (object)new List<object>{
+		Dictionary<string, object> gameData = new Dictionary<string, object>();
+		gameData.Add("gamemode", "once");
+		gameData.Add("gametype", "4");
+		gameData.Add("time", (object)new List<object>{
 			new Dictionary<string, object>{{"unlimited","true"}}});
-		List<object> list = new List<object>();
+		List<object> chordEntries = new List<object>();
 		foreach (ReadonlyFretAction chord in chords)
 		{
 			GuitarFreaksDiagramsHelper.FretOffset offset = new GuitarFreaksDiagramsHelper.FretOffset();
-			sbyte[] array = chord.Frets.ToArray();
-			Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
-			dictionary2.Add("name", chord.ChordName);
+			sbyte[] frets = chord.Frets.ToArray();
+			Dictionary<string, object> chordEntry = new Dictionary<string, object>();
+			chordEntry.Add("name", chord.ChordName);
 			offset.BaseFret = 0;
 			// Open (0) and muted (-1) strings are excluded, so they never widen the span or set
 			// the base fret.
-			List<sbyte> list2 = array.Where(new Func<sbyte, bool>(GuitarFreaksDiagramsHelper.IsFretted)).ToList<sbyte>();
-			if (list2.Count > 0)
+			List<sbyte> frettedFrets = frets.Where(new Func<sbyte, bool>(GuitarFreaksDiagramsHelper.IsFretted)).ToList<sbyte>();
+			if (frettedFrets.Count > 0)
 			{
-				sbyte b = list2.Min();
-				sbyte b2 = list2.Max();
+				sbyte lowestFret = frettedFrets.Min();
+				sbyte highestFret = frettedFrets.Max();
 				// Shapes whose fretted notes span more than 3 frets are left out of the chord
 				// list. For example, frets 5 to 9 give a span of 4 and are skipped.
-				if ((int)(b2 - b) > 3)
+				if (highestFret - lowestFret > 3)
 				{
 					continue;
 				}
 				// When every fretted note is at fret 4 or lower, the diagram stays at the nut
 				// (base 0). Otherwise the lowest fretted note becomes the base, so frets 5, 7, 7
 				// give base 5.
-				offset.BaseFret = ((b2 <= 4) ? 0 : b);
+				offset.BaseFret = ((highestFret <= 4) ? 0 : lowestFret);
 			}
-			List<object> list3 = array.Select(new Func<sbyte, int>(offset.ToRelativeFret)).Cast<object>().ToList<object>();
-			dictionary2.Add("fret", offset.BaseFret);
-			dictionary2.Add("frets", list3);
-			list.Add(dictionary2);
+			List<object> relativeFrets = frets.Select(new Func<sbyte, int>(offset.ToRelativeFret)).Cast<object>().ToList<object>();
+			chordEntry.Add("fret", offset.BaseFret);
+			chordEntry.Add("frets", relativeFrets);
+			chordEntries.Add(chordEntry);
 		}
-		dictionary.Add("chords", list);
-		return dictionary;
+		gameData.Add("chords", chordEntries);
+		return gameData;
 	}
 
 	private static string GetFretsKey(TabEvent tabEvent)
@@ -137,35 +137,35 @@ public static class GuitarFreaksDiagramsHelper
 	private static Beat CreateBeat(TabEvent tabEvent)
 	{
 		Beat beat = new Beat();
-		List<Note> list = new List<Note>(tabEvent.Frets.Notes.Count);
+		List<Note> notes = new List<Note>(tabEvent.Frets.Notes.Count);
 		foreach (TabNote tabNote in ((IEnumerable<TabNote>)tabEvent.Frets.Notes))
 		{
 			Note note = new Note();
 			// A muted string is stored as fret -1, the same marker used for unused strings below.
 			note.FretNumber = ((!tabNote.StringAndFret.IsMuted) ? tabNote.StringAndFret.Fret : -1);
 			note.StringIndex = tabNote.StringAndFret.StringIndex;
-			list.Add(note);
+			notes.Add(note);
 		}
-		beat.Notes = list.ToArray();
+		beat.Notes = notes.ToArray();
 		// Must run after Notes is assigned and before the loop, which reads FingeringLeftHand from
 		// each note.
 		TabFingers.CreateChordFingerings(beat);
-		sbyte[] array = new sbyte[6];
-		sbyte[] array2 = new sbyte[6];
+		sbyte[] frets = new sbyte[6];
+		sbyte[] fingerings = new sbyte[6];
 		// The layout is fixed at six strings. Positions past the last note get -1 and are flagged
 		// unused, and notes beyond the sixth are ignored.
 		for (int i = 0; i < 6; i++)
 		{
 			if (i < beat.Notes.Length)
 			{
-				array[i] = (sbyte)beat.Notes[i].FretNumber;
-				array2[i] = (sbyte)beat.Notes[i].FingeringLeftHand;
+				frets[i] = (sbyte)beat.Notes[i].FretNumber;
+				fingerings[i] = (sbyte)beat.Notes[i].FingeringLeftHand;
 				beat.Strings[i] = true;
 			}
 			else
 			{
-				array[i] = -1;
-				array2[i] = -1;
+				frets[i] = -1;
+				fingerings[i] = -1;
 				beat.Strings[i] = false;
 			}
 		}
