@@ -1082,34 +1082,34 @@ namespace Drasaren.MeterTracker
                 idx[n] = 0; //clear
 
             bool[] peak = new bool[data.Length];
-            var num = 0;
+            var peakCount = 0;
             peak[0] = false;
             // The ends count as peaks if higher than their single neighbour; data must hold at
             // least two values.
             if (data[0] > data[1])
             {
                 peak[0] = true;
-                num++;
+                peakCount++;
             }
             peak[peak.Length - 1] = false;
             if (data[data.Length - 1] > data[data.Length - 2])
             {
                 peak[peak.Length - 1] = true;
-                num++;
+                peakCount++;
             }
             for (int i = 1; i < peak.Length - 1; i++)
             {
                 if (data[i] > data[i + 1] && data[i] > data[i - 1])
                 {
                     peak[i] = true;
-                    num++;
+                    peakCount++;
                 }
                 else
                     peak[i] = false;
             }
-            if (num > 0)
+            if (peakCount > 0)
             {
-                int[] packpeakpos = new int[num];
+                int[] packpeakpos = new int[peakCount];
                 var idx1 = 0;
                 for (int i = 0; i < peak.Length; i++)
                 {
@@ -1121,13 +1121,13 @@ namespace Drasaren.MeterTracker
                 }
                 // Sorts peak positions by height, highest first.
                 System.Array.Sort<int>(packpeakpos, (s, t) => data[t].CompareTo(data[s]));
-                int num1 = size;
+                int copyCount = size;
                 if (packpeakpos.Length < size)
                 {
-                    num1 = packpeakpos.Length;
+                    copyCount = packpeakpos.Length;
                 }
 
-                for (int m = 0; m < num1; m++)
+                for (int m = 0; m < copyCount; m++)
                 {
                     idx[m] = packpeakpos[m];
                 }
