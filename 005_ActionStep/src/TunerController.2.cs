@@ -83,16 +83,16 @@ public class TunerController : SingletonBehaviour<TunerController> {
 	}
 
 	public bool ShouldTune() {
-		bool flag = false;
+		bool tuningDiffers = false;
 
 		sbyte[] req = GetRequiredTuning();
 		for (int i = 0; i < req.Length; i++) {
 			if (req [i] != currentTuning [i]) {
-				flag = true;
+				tuningDiffers = true;
 				break;
 			}
 		}
-		return flag;
+		return tuningDiffers;
 	}
 
 	public bool UseAlternateTuning() {
@@ -113,42 +113,42 @@ public class TunerController : SingletonBehaviour<TunerController> {
 	}
 
 	public sbyte[] GetRequiredTuning(bool applyTransposition = false) {
-		int num = (applyTransposition && this.tuningInfoPopupStatus == TunerController.TuningInfoPopupStatus.ClosedUserChoseToTranspose) ? this.GetTranspositionHeight() : this.GetCapoHeight();
+		int semitoneShift = (applyTransposition && this.tuningInfoPopupStatus == TunerController.TuningInfoPopupStatus.ClosedUserChoseToTranspose) ? this.GetTranspositionHeight() : this.GetCapoHeight();
 		if (currentExcercise == null) {
 			// Without an exercise this returns the live currentTuning array itself, so ShouldTune
 			// then finds no difference.
 			return currentTuning;
 		}
 		sbyte[] tuningNotes = this.currentExcercise.GetTuningNotes();
-		sbyte[] array = new sbyte[tuningNotes.Length];
+		sbyte[] requiredTuning = new sbyte[tuningNotes.Length];
 		for (int i = 0; i < tuningNotes.Length; i++) {
 			// A capo raises every open string, so the required notes drop by the capo (or
 			// transposition) height. For example, note 45 with capo 2 becomes 43.
-			array [i] = (sbyte)((int)tuningNotes [i] - (int)num);
+			requiredTuning [i] = (sbyte)((int)tuningNotes [i] - semitoneShift);
 		}
-		return array;
+		return requiredTuning;
 	}
 
 	public bool IsTranspositionPossible() {
 		if (IsYoutubeSong ()) {
 			return false;
 		}
-		bool flag = this.UseAlternateTuning();
-		int num = this.GetCapoHeight();
+		bool usesAlternateTuning = this.UseAlternateTuning();
+		int capoHeight = this.GetCapoHeight();
 		// Without a capo, transposition needs one uniform semitone shift from standard tuning. A
 		// capo together with alternate tuning rules it out.
-		if (num == 0 && flag) {
+		if (capoHeight == 0 && usesAlternateTuning) {
 			return TuningChanger.GetSingleTuningTransposeSemitones<sbyte>(InstrumentEx.GetStandardOpenStringNotes(ProfileManager.CurrentInstrument), this.GetRequiredTuning(false)).HasValue;
 		}
-		return (num != 0 && !flag);
+		return (capoHeight != 0 && !usesAlternateTuning);
 	}
 
 	public int GetTranspositionHeight() {
 		int result = GetCapoHeight ();
 		if (result == 0) {
-			int? num = TuningChanger.GetSingleTuningTransposeSemitones<sbyte>(InstrumentEx.GetStandardOpenStringNotes(ProfileManager.CurrentInstrument), this.GetRequiredTuning(false));
+			int? semitones = TuningChanger.GetSingleTuningTransposeSemitones<sbyte>(InstrumentEx.GetStandardOpenStringNotes(ProfileManager.CurrentInstrument), this.GetRequiredTuning(false));
 			// Falls back to 0 when no uniform shift exists.
-			return (num != null) ? num.GetValueOrDefault() : 0;
+			return (semitones != null) ? semitones.GetValueOrDefault() : 0;
 		}
 		return result;
 	}
