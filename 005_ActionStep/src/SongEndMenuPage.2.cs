@@ -128,11 +128,11 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 		ChallengeColoring.Populate(SongData.WeeklyChallenge);
 		Open();
 		Populate();
-		List<MenuButtonAction> list = new List<MenuButtonAction>();
+		List<MenuButtonAction> leaderboardActions = new List<MenuButtonAction>();
 		// "My Level" is listed first, and only when that leaderboard is enabled.
 		if (FeatureToggles.UserLevelLeaderboard.IsEnabled)
 		{
-			list.Add(new OnClickMenuButtonAction("My Level", delegate
+			leaderboardActions.Add(new OnClickMenuButtonAction("My Level", delegate
 			{
 				ShowTab(delegate
 				{
@@ -140,14 +140,14 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 				});
 			}));
 		}
-		list.Add(new OnClickMenuButtonAction("Global", delegate
+		leaderboardActions.Add(new OnClickMenuButtonAction("Global", delegate
 		{
 			ShowTab(delegate
 			{
 				ShowLeaderboards(LeaderboardType.Global);
 			});
 		}));
-		list.Add(new OnClickMenuButtonAction("Friends", delegate
+		leaderboardActions.Add(new OnClickMenuButtonAction("Friends", delegate
 		{
 			ShowTab(delegate
 			{
@@ -162,7 +162,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 		}), new OnClickMenuButtonAction("Statistics", delegate
 		{
 			ShowTab(ShowStatistics);
-		}), new TopMenuButtonAction("Leaderboards", list.ToArray()));
+		}), new TopMenuButtonAction("Leaderboards", leaderboardActions.ToArray()));
 	}
 
 	private void Populate()
@@ -186,8 +186,8 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 		int count = ScoringHandler.Instance.CurrentSongRecords.Count;
 		// Entrance waits 0.7 s plus 0.6 s per score record, e.g. 3 records give 0.7 + 1.8 = 2.5 s
 		// before the counter starts.
-		float num = 0.7f + (float)count * 0.6f;
-		CoroutineExtensions.SafelyStartDelayedCoroutine(this, num, delegate
+		float entranceDelay = 0.7f + (float)count * 0.6f;
+		CoroutineExtensions.SafelyStartDelayedCoroutine(this, entranceDelay, delegate
 		{
 			TopAnimator.Show();
 			BottomAnimator.Show();
@@ -199,7 +199,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 		});
 		// Mission feedback waits two more 0.7 s steps, or three with a new highscore for the icon,
 		// e.g. 2.5 + 2.1 = 4.6 s.
-		float delay = num + (float)((!isNewHighscore) ? 2 : 3) * 0.7f;
+		float delay = entranceDelay + (float)((!isNewHighscore) ? 2 : 3) * 0.7f;
 		SuggestionsManager.DoMissionFeedback(this, delay);
 		// With no user feedback, sounds and the daily-goal dial are skipped entirely.
 		if (AdLessonController.Instance.NoFeedbackToUser)
@@ -222,7 +222,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 		DailyGoalManager.Get(DailyGoalType.Stars, delegate(DailyGoalLog log)
 		{
 			// The dial fills 0.3 s after the top and bottom bars appear.
-			OnDailyGoalLogLoaded(log, num + 0.3f);
+			OnDailyGoalLogLoaded(log, entranceDelay + 0.3f);
 		});
 	}
 
@@ -303,17 +303,17 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 	{
 		bool songStoppedDueToUserFailing = ScoringHandler.Instance.SongStoppedDueToUserFailing;
 		List<SongPlayInformation> currentSongRecords = ScoringHandler.Instance.CurrentSongRecords;
-		bool flag = false;
+		bool hasZeroStarRecord = false;
 		// Any record with zero stars counts as failing, even if the song was not stopped.
 		for (int i = 0; i < currentSongRecords.Count; i++)
 		{
 			if (currentSongRecords[i].StarCount == 0)
 			{
-				flag = true;
+				hasZeroStarRecord = true;
 			}
 		}
-		bool flag2 = songStoppedDueToUserFailing || flag;
-		if (!flag2)
+		bool playerFailed = songStoppedDueToUserFailing || hasZeroStarRecord;
+		if (!playerFailed)
 		{
 			// Only fills unset red-dot flags, so a value already stored is kept.
 			if (!PrivarenSettings.ShowRedDotForSongs.HasValue)
@@ -325,7 +325,7 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 				PrivarenSettings.ShowRedDotForChallenges = true;
 			}
 		}
-		return flag2;
+		return playerFailed;
 	}
 
 	private void ShowTab(Action showTab)
@@ -456,17 +456,17 @@ public class SongEndMenuPage : AnimatedMenuPage<SongEndMenuPage>
 
 	public void ShowRatingDisplay(bool b)
 	{
-		bool flag = RatingRepository.GetRating(SongData) > 0;
+		bool isRated = RatingRepository.GetRating(SongData) > 0;
 		// Syllabus songs allow rating only for the whole song (no part) and, after a failing stop,
 		// only if already rated.
-		isRatingEnabled = b && (!IsSyllabusSong || (overviewInstance.Part == null && (!ScoringHandler.Instance.SongStoppedDueToUserFailing || flag)));
+		isRatingEnabled = b && (!IsSyllabusSong || (overviewInstance.Part == null && (!ScoringHandler.Instance.SongStoppedDueToUserFailing || isRated)));
 		if (isRatingEnabled)
 		{
 			RatingDisplay.Initialize(SongData);
 		}
 		// Unrated songs show the rate button, rated ones the rating display; never both.
-		RateSongButton.SetActive(!flag && isRatingEnabled);
-		RatingDisplay.gameObject.SetActive(flag && isRatingEnabled);
+		RateSongButton.SetActive(!isRated && isRatingEnabled);
+		RatingDisplay.gameObject.SetActive(isRated && isRatingEnabled);
 	}
 
 	private void Replay()
