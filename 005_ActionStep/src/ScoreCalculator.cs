@@ -152,7 +152,7 @@ public class ScoreCalculator
 		// leaves Points unchanged. Early and Late grades add no score but are still counted.
 		if (correctNote || correctTiming)
 		{
-			int num = 0;
+			int hitScore = 0;
 			if (correctNote)
 			{
 				if (isBitCheckEvent)
@@ -163,7 +163,7 @@ public class ScoreCalculator
 				{
 					this.ChordsHit++;
 				}
-				num += 100;
+				hitScore += 100;
 			}
 			if (correctTiming)
 			{
@@ -171,19 +171,19 @@ public class ScoreCalculator
 				{
 				case GradeBitTimings.BitEarly:
 				case GradeBitTimings.BitLate:
-					num += 50;
+					hitScore += 50;
 					break;
 				case GradeBitTimings.Perfect:
-					num += 100;
+					hitScore += 100;
 					break;
 				}
 				this.IncreaseBitCount(bitGrade, 1);
 			}
 			// At multiplier 0 every hit scores zero. For example, a correct note with Perfect
 			// timing at multiplier 4 scores (100 + 100) * 4 = 800.
-			num *= this.Multiplier;
-			this.PartScore += num;
-			this.TotalScore += num;
+			hitScore *= this.Multiplier;
+			this.PartScore += hitScore;
+			this.TotalScore += hitScore;
 			if (ScoreCalculator.CorrectPlayed != null && correctNote)
 			{
 				ScoreCalculator.CorrectPlayed(this, EventArgs.Empty);
@@ -253,8 +253,7 @@ public class ScoreCalculator
 
 	private void IncreaseBitCount(GradeBitTimings bitTiming, int amount)
 	{
-		bool flag = this.bitsHittingByTimings.ContainsKey(bitTiming);
-		if (!flag)
+		if (!this.bitsHittingByTimings.ContainsKey(bitTiming))
 		{
 			this.bitsHittingByTimings.Add(bitTiming, 0);
 		}
