@@ -11,16 +11,16 @@ public static class MeasureExtensionHelpers
 	/// </summary>
 	public static int AddMeasuresToCoverDuration(MusicScore.MusicScoreTab tab, TimeSpan duration, MusicScoreTimeGrid timeGrid)
 	{
-		MusicScore.TabMeasure TabMeasure = tab.TabMeasures.Last();
-		float lengthInQuarterNotesMultiplier = (float)TabMeasure.MeasureDurationInQuarterNotes();
-		double num = tab.TicksToQuarterNoteBeats(TabMeasure.GetMeasureEndTick(tab.TicksPerQuarter));
-		TimeSpan audioTimeForRolledOutBeatTime = timeGrid.GetAudioTimeForRolledOutBeatTime(num);
+		MusicScore.TabMeasure lastMeasure = tab.TabMeasures.Last();
+		float lengthInQuarterNotesMultiplier = (float)lastMeasure.MeasureDurationInQuarterNotes();
+		double endBeat = tab.TicksToQuarterNoteBeats(lastMeasure.GetMeasureEndTick(tab.TicksPerQuarter));
+		TimeSpan audioTimeForRolledOutBeatTime = timeGrid.GetAudioTimeForRolledOutBeatTime(endBeat);
 		int result = 0;
 		while (audioTimeForRolledOutBeatTime < duration)
 		{
-			tab.TabMeasures.Add(new MusicScore.TabMeasure(new MusicScore.TimeSignature(TabMeasure.Time)));
-			num += (double)lengthInQuarterNotesMultiplier;
-			audioTimeForRolledOutBeatTime = timeGrid.GetAudioTimeForRolledOutBeatTime(num);
+			tab.TabMeasures.Add(new MusicScore.TabMeasure(new MusicScore.TimeSignature(lastMeasure.Time)));
+			endBeat += (double)lengthInQuarterNotesMultiplier;
+			audioTimeForRolledOutBeatTime = timeGrid.GetAudioTimeForRolledOutBeatTime(endBeat);
 			result++;
 		}
 		// Start ticks are refreshed once, after all additions.
@@ -34,15 +34,15 @@ public static class MeasureExtensionHelpers
 	/// </summary>
 	public static int RemoveEmptyMeasuresBeyondDuration(MusicScore.MusicScoreTab tab, TimeSpan duration, MusicScoreTimeGrid timeGrid)
 	{
-		int? num = null;
+		int? latestEventEndTick = null;
 		if (tab.TabEvents.Any())
 		{
-			num = (from tabEvent in tab.TabEvents
+			latestEventEndTick = (from tabEvent in tab.TabEvents
 			select tabEvent.EndTick).Max();
 		}
-		Func<bool> func = () => tab.TabMeasures.Count > 4 && (!num.HasValue || num.Value <= tab.TabMeasures.Last().MeasureStartTick) && timeGrid.GetAudioTimeForRolledOutBeatTime(tab.TicksToQuarterNoteBeats(tab.TabMeasures.Last().MeasureStartTick)) > duration;
+		Func<bool> canRemoveLastMeasure = () => tab.TabMeasures.Count > 4 && (!latestEventEndTick.HasValue || latestEventEndTick.Value <= tab.TabMeasures.Last().MeasureStartTick) && timeGrid.GetAudioTimeForRolledOutBeatTime(tab.TicksToQuarterNoteBeats(tab.TabMeasures.Last().MeasureStartTick)) > duration;
 		int result = 0;
-		while (func())
+		while (canRemoveLastMeasure())
 		{
 			tab.TabMeasures.RemoveAt(tab.TabMeasures.Count - 1);
 			result++;
