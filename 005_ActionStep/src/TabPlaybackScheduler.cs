@@ -79,9 +79,9 @@ time).ScaleBy(tempoScale);
     private static PitchBendSegment FindActiveBend(IList<PitchBendSegment> bends, TimeSpan
 time)
     {
-        var num = bends.Count;
+        var bendCount = bends.Count;
 
-        for (var j = 0; j < num; j++)
+        for (var j = 0; j < bendCount; j++)
         {
             var segment = bends[j];
             if (segment.Position.Start <= time
@@ -96,9 +96,9 @@ time)
 
     private void ApplyPitchBends(TimeSpan time)
     {
-        var num = bendsPerVoice.Count;
+        var voiceCount = bendsPerVoice.Count;
 
-        for (var i = 0; i < num; i++)
+        for (var i = 0; i < voiceCount; i++)
         {
             // Strings with no bends have a null list and receive no pitch-bend calls at all.
             if (bendsPerVoice[i] != null)
@@ -276,10 +276,10 @@ bendAlter * shape[i]);
         {
             // Linear interpolation: halfway through a segment running from 0 to 2 semitones, this
             // gives 1.
-            float num =
+            float fraction =
 (float)Position.PositionToFractionOfRange(time);
             return StartSemitones + (EndSemitones - StartSemitones) *
-num;
+fraction;
         }
     }
 }
