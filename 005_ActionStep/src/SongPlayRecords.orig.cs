@@ -36,19 +36,18 @@ public static class SongPlayRecords
 		{
 			return;
 		}
-		foreach (KeyValuePair<string, object> item2 in dictionary)
+		foreach (KeyValuePair<string, object> songEntry in dictionary)
 		{
-			DictionaryData dictionaryForTopLevelKey = dictionary.GetChild(item2.Key);
-			foreach (KeyValuePair<string, object> item3 in dictionaryForTopLevelKey)
+			DictionaryData songParts = dictionary.GetChild(songEntry.Key);
+			foreach (KeyValuePair<string, object> partEntry in songParts)
 			{
-				DictionaryData dictionaryForTopLevelKey2 = dictionaryForTopLevelKey.GetChild(item3.Key);
+				DictionaryData partData = songParts.GetChild(partEntry.Key);
 				// Only parts with stars become records, with score 0. Each part key must convert
 				// to an int.
-				int num = (int)dictionaryForTopLevelKey2.GetLong("stars", 0L);
-				if (num > 0)
+				int stars = (int)partData.GetLong("stars", 0L);
+				if (stars > 0)
 				{
-					AbstractSongPlayInformation item = new AbstractSongPlayInformation(item2.Key, System.Convert.ToInt32(item3.Key), 0, num);
-					_records.Add(item);
+					_records.Add(new AbstractSongPlayInformation(songEntry.Key, System.Convert.ToInt32(partEntry.Key), 0, stars));
 				}
 			}
 		}
@@ -97,13 +96,13 @@ public static class SongPlayRecords
 		{
 			return new int[0];
 		}
-		int num = 0;
+		int highestPartIndex = 0;
 		foreach (AbstractSongPlayInformation item in playsForSongId)
 		{
-			num = System.Math.Max(num, item.SongPartIndex);
+			highestPartIndex = System.Math.Max(highestPartIndex, item.SongPartIndex);
 		}
 		// Sized by the highest played part index plus one. Parts with no plays read 0.
-		return PopulatePartScores(GetPlaysForSongId(songId), num + 1);
+		return PopulatePartScores(GetPlaysForSongId(songId), highestPartIndex + 1);
 	}
 
 	public static int[] GetPartStarCounts(string songId, int numberOfParts)
@@ -113,16 +112,16 @@ public static class SongPlayRecords
 
 	private static int[] PopulatePartScores(List<AbstractSongPlayInformation> songPlays, int numberOfParts)
 	{
-		int[] array = new int[numberOfParts];
+		int[] starCounts = new int[numberOfParts];
 		foreach (AbstractSongPlayInformation songPlay in songPlays)
 		{
 			// Plays for parts at or beyond numberOfParts are dropped.
 			if (songPlay.SongPartIndex < numberOfParts)
 			{
-				array[songPlay.SongPartIndex] = System.Math.Max(array[songPlay.SongPartIndex], songPlay.StarCount);
+				starCounts[songPlay.SongPartIndex] = System.Math.Max(starCounts[songPlay.SongPartIndex], songPlay.StarCount);
 			}
 		}
-		return array;
+		return starCounts;
 	}
 
 	public static List<AbstractSongPlayInformation> GetPlaysForSongId(string songId)
