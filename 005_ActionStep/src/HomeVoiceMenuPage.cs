@@ -47,18 +47,18 @@ public class HomeVoiceMenuPage : TopMenuPage<HomeVoiceMenuPage>
 			InstantiateExtensions.InstantiateAndPrepare(LinksWrapper, SmartLinkPrefab).Initialize(smartLink, SmartLinkIcons[(int)smartLink.Icon], SharedCommandCanExecute, Color.white);
 		}
 		// Pads to four slots so each link keeps the same width. Three links give one spacer.
-		int num = 4 - smartLinks.Count;
-		if (num > 0)
+		int spacerCount = LinksPerPage - smartLinks.Count;
+		if (spacerCount > 0)
 		{
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < spacerCount; i++)
 			{
 				InstantiateExtensions.InstantiateAndPrepare(LinksWrapper, EmptyButtonSpacePrefab);
 			}
 		}
 		// Below four links this is 4, so anchorMax.x = 4/4 + 0 = 1.
-		int num2 = Mathf.Max(4, smartLinks.Count);
-		float num3 = (num2 > 4) ? (-0.4f) : 0f;
-		LinksWrapper.anchorMax = new Vector2((float)num2 / 4f + num3, LinksWrapper.anchorMax.y);
+		int totalNumberOfLinks = Mathf.Max(LinksPerPage, smartLinks.Count);
+		float fixedPadding = (totalNumberOfLinks > LinksPerPage) ? (-0.4f) : 0f;
+		LinksWrapper.anchorMax = new Vector2((float)totalNumberOfLinks / LinksPerPage + fixedPadding, LinksWrapper.anchorMax.y);
 		// This handler only sends analytics and holds the shared lock for one second. It does not
 		// navigate; OnStartLessonPressed dispatches separately.
 		MainActionButton.BindToOnClick(SharedCommandCanExecute, delegate
