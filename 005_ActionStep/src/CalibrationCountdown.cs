@@ -28,17 +28,17 @@ public class CalibrationCountdown : InputCalibration
 	private void Update()
 	{
 		// Counts 3, 2, 1, one second each, with the cast truncating. At 1.4 s elapsed it shows 2.
-		int num = 3 - (int)(Time.realtimeSinceStartup - PhaseStartTime);
-		if (num > 0)
+		int count = CountdownStartPoint - (int)(Time.realtimeSinceStartup - PhaseStartTime);
+		if (count > 0)
 		{
 			// Text, tick sound and wobble are set once per number, not every frame.
-			if (num != prevCount)
+			if (count != prevCount)
 			{
 				// Font size grows per number: 100, 110, 120.
-				int num2 = 100 + (3 - num) * 10;
-				SetInstructionText(InstructionMessage, num.ToString(), Color.yellow, 0f, 0f, num2);
+				int size = 100 + (CountdownStartPoint - count) * 10;
+				SetInstructionText(InstructionMessage, count.ToString(), Color.yellow, 0f, 0f, size);
 				tickSoundClip.Play(1f, false, false);
-				prevCount = num;
+				prevCount = count;
 				DoWobble = Wobble(InstructionMessage.gameObject, 0.5f, 0.9f, 1.1f);
 			}
 			if (!Wobbling)
