@@ -36,17 +36,16 @@ public static class PlatformDefines
 
     private static float GetScreenDiagonalInches()
     {
-        float num = Screen.dpi;
+        float dpi = Screen.dpi;
         // Screen.dpi returns 0 when the density is unknown. Falling back to 160 avoids dividing by
         // zero.
-        if (num <= 0f)
+        if (dpi <= 0f)
         {
-            num = 160f;
+            dpi = 160f;
         }
-        float num2 = (float)Screen.width / num;
-        float num3 = (float)Screen.height / num;
-        float result = Mathf.Sqrt(num2 * num2 + num3 * num3);
-        return result;
+        float widthInches = (float)Screen.width / dpi;
+        float heightInches = (float)Screen.height / dpi;
+        return Mathf.Sqrt(widthInches * widthInches + heightInches * heightInches);
     }
 
     public static RuntimePlatform Platform
