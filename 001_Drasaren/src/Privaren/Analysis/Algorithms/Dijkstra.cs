@@ -20,7 +20,7 @@ namespace Privaren.Analysis.Algorithms
 
       public void Add(Vertex vertex)
       {
-        bool flag = false;
+        bool inserted = false;
         int count = vertices.Count;
         for (int i = 0; i < count; i++)
         {
@@ -29,11 +29,11 @@ namespace Privaren.Analysis.Algorithms
             // Inserts before the first smaller distance, so equal distances keep their existing
             // order.
             vertices.Insert(i, vertex);
-            flag = true;
+            inserted = true;
             break;
           }
         }
-        if (!flag)
+        if (!inserted)
         {
           vertices.Add(vertex);
         }
@@ -67,9 +67,9 @@ namespace Privaren.Analysis.Algorithms
 
       public Vertex Dequeue()
       {
-        int num = vertices.Count - 1;
-        Vertex result = vertices[num];
-        vertices.RemoveAt(num);
+        int lastIndex = vertices.Count - 1;
+        Vertex result = vertices[lastIndex];
+        vertices.RemoveAt(lastIndex);
         return result;
       }
     }
@@ -148,16 +148,16 @@ namespace Privaren.Analysis.Algorithms
       vertexPriorityQueue.AddWithHighestPriority(source);
       while (!vertexPriorityQueue.Empty())
       {
-        Vertex vertex2 = vertexPriorityQueue.Dequeue();
+        Vertex current = vertexPriorityQueue.Dequeue();
         // Stops once the target is settled; the remaining distances may not be final.
-        if (vertex2 == target)
+        if (current == target)
         {
           break;
         }
-        int count2 = vertex2.Edges.Count;
-        for(int k = 0; k < count2; k++)
+        int edgeCount = current.Edges.Count;
+        for(int k = 0; k < edgeCount; k++)
         {
-          Edge edge = vertex2.Edges[k];
+          Edge edge = current.Edges[k];
           Vertex toVertex = edge.ToVertex;
           // Vertices already dequeued are final and must not be relaxed again; Contains is a
           // linear scan.
@@ -167,11 +167,11 @@ namespace Privaren.Analysis.Algorithms
           }
           // A vertex left at MaxValue yields MaxValue plus the weight, which never lowers a
           // distance, so unreachable vertices stay untouched.
-          float num = vertex2.Distance + edge.Distance;
-          if (num < toVertex.Distance)
+          float distance = current.Distance + edge.Distance;
+          if (distance < toVertex.Distance)
           {
-            toVertex.Distance = num;
-            toVertex.Previous = vertex2;
+            toVertex.Distance = distance;
+            toVertex.Previous = current;
             vertexPriorityQueue.UpdateVertexInQueue(toVertex);
           }
         }
@@ -181,22 +181,22 @@ namespace Privaren.Analysis.Algorithms
 
     private static List<Vertex> BuildPath(Vertex source, Vertex target)
     {
-      List<Vertex> list = new List<Vertex>();
-      list.Add(target);
+      List<Vertex> path = new List<Vertex>();
+      path.Add(target);
       Vertex vertex = target;
       while (vertex.Previous != null)
       {
         vertex = vertex.Previous;
-        list.Add(vertex);
+        path.Add(vertex);
       }
-      list.Reverse();
+      path.Reverse();
       // If the walk back does not end at the source, the target is unreachable and an empty list
       // is returned. A source-equals-target call returns just the source.
-      if (list.Count == 0 || list[0] != source)
+      if (path.Count == 0 || path[0] != source)
       {
         return new List<Vertex>();
       }
-      return list;
+      return path;
     }
   }
 }
