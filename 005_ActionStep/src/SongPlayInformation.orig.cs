@@ -36,14 +36,14 @@ public class SongPlayInformation : AbstractSongPlayInformation
 		CorrectlyPlayedEventsByTiming = eventMatches;
 		// Matches above totalEventLimit count half. E.g. timing {5,3,2} with limit 8: sum 10,
 		// excess 2, total = 8 + 0.5*2 = 9. With no limit the total is the plain sum.
-		int num = 0;
+		int totalMatches = 0;
 		for (int i = 0; i < eventMatches.Length; i++)
 		{
-			num += CorrectlyPlayedEventsByTiming[i];
+			totalMatches += CorrectlyPlayedEventsByTiming[i];
 		}
-		int num2 = (totalEventLimit.HasValue ? Math.Max(0, num - totalEventLimit.Value) : 0);
-		int num3 = num - num2;
-		TotalCorrectlyPlayedEvents = Mathf.RoundToInt((float)num3 + 0.5f * (float)num2);
+		int excessMatches = (totalEventLimit.HasValue ? Math.Max(0, totalMatches - totalEventLimit.Value) : 0);
+		int matchesWithinLimit = totalMatches - excessMatches;
+		TotalCorrectlyPlayedEvents = Mathf.RoundToInt((float)matchesWithinLimit + 0.5f * (float)excessMatches);
 		// Must run after TotalCorrectlyPlayedEvents is set, because the star rating reads it.
 		StarCount = GetStarCount();
 	}
