@@ -68,7 +68,7 @@ public class PrivarenCanvasScaler : CanvasScaler
         }
 
         /* Continue present code that cases on ScreenMatchMode */
-        float num = 0f;
+        float scaleFactor = 0f;
 
         switch (m_ScreenMatchMode)
         {
@@ -77,24 +77,24 @@ public class PrivarenCanvasScaler : CanvasScaler
                 float logWidth = Mathf.Log(screenSize.x / m_ReferenceResolution.x, kLogBase);
                 float logHeight = Mathf.Log(screenSize.y / m_ReferenceResolution.y, kLogBase);
                 float logWeightedAverage = Mathf.Lerp(logWidth, logHeight, m_MatchWidthOrHeight);
-                num = Mathf.Pow(kLogBase, logWeightedAverage);
+                scaleFactor = Mathf.Pow(kLogBase, logWeightedAverage);
                 break;
 
             case ScreenMatchMode.Expand:
                 // Expand takes the smaller ratio, so the whole reference resolution fits on
                 // screen.
-                num = Mathf.Min(screenSize.x / m_ReferenceResolution.x, screenSize.y / m_ReferenceResolution.y);
+                scaleFactor = Mathf.Min(screenSize.x / m_ReferenceResolution.x, screenSize.y / m_ReferenceResolution.y);
                 break;
 
             case ScreenMatchMode.Shrink:
                 // Shrink takes the larger ratio, so the reference resolution fills the screen on
                 // both axes.
-                num = Mathf.Max(screenSize.x / m_ReferenceResolution.x, screenSize.y / m_ReferenceResolution.y);
+                scaleFactor = Mathf.Max(screenSize.x / m_ReferenceResolution.x, screenSize.y / m_ReferenceResolution.y);
                 break;
         }
         /* END present code that cases on ScreenMatchMode */
 
-        SetScaleFactor(num);
+        SetScaleFactor(scaleFactor);
         SetReferencePixelsPerUnit(m_ReferencePixelsPerUnit); // Call the base class to update its internal value
     }
 }
