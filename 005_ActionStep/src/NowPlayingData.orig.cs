@@ -25,33 +25,33 @@ public class NowPlayingData : RatingMeta
 		Dictionary<string, object> dictionary = fromDictionary.Get<Dictionary<string, object>>("meta", false, null);
 		if (dictionary.ContainsKey("tuning"))
 		{
-			List<object> list = dictionary.Get<List<object>>("tuning", false, null);
-			Tuning = new sbyte[list.Count];
-			for (int i = 0; i < list.Count; i++)
+			List<object> tuningValues = dictionary.Get<List<object>>("tuning", false, null);
+			Tuning = new sbyte[tuningValues.Count];
+			for (int i = 0; i < tuningValues.Count; i++)
 			{
 				// Each tuning entry is read as an int and cast to sbyte with no range check.
-				Tuning[i] = (sbyte)list[i].Get<int>(false, 0);
+				Tuning[i] = (sbyte)tuningValues[i].Get<int>(false, 0);
 			}
 		}
 		if (dictionary.ContainsKey("capo"))
 		{
-			int num = (Capo = dictionary.Get<int>("capo", false, 0));
+			Capo = dictionary.Get<int>("capo", false, 0);
 		}
 		if (dictionary.ContainsKey("playCount"))
 		{
-			int num2 = (PlayCount = dictionary.Get<int>("playCount", false, 0));
+			PlayCount = dictionary.Get<int>("playCount", false, 0);
 		}
 		if (dictionary.ContainsKey("simplePlayCount"))
 		{
-			int num3 = (SimplePlayCount = dictionary.Get<int>("simplePlayCount", false, 0));
+			SimplePlayCount = dictionary.Get<int>("simplePlayCount", false, 0);
 		}
 		if (dictionary.ContainsKey("isTranscribed"))
 		{
-			bool flag = (IsChordsTranscribed = dictionary.Get<bool>("isTranscribed", true, false));
+			IsChordsTranscribed = dictionary.Get<bool>("isTranscribed", true, false);
 		}
 		if (dictionary.ContainsKey("isMelodyTranscribed"))
 		{
-			bool flag2 = (IsMelodyTranscribed = dictionary.Get<bool>("isMelodyTranscribed", true, false));
+			IsMelodyTranscribed = dictionary.Get<bool>("isMelodyTranscribed", true, false);
 		}
 		if (dictionary.ContainsKey("isLicensed"))
 		{
