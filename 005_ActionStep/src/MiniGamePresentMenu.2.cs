@@ -189,17 +189,17 @@ public class MiniGamePresentMenu : MonoBehaviour
 		{
 			return;
 		}
-		int num = 0;
+		int usedStringCount = 0;
 		// A string value of -1 is not counted. For example, {-1, 3, -1, -1, -1, -1} counts 1 and
 		// gives "New Note!"; three fretted strings give "New Chord!".
-		foreach (int num2 in t.strings)
+		foreach (int fret in t.strings)
 		{
-			if (num2 != -1)
+			if (fret != -1)
 			{
-				num++;
+				usedStringCount++;
 			}
 		}
-		if (num == 1)
+		if (usedStringCount == 1)
 		{
 			this.titleText.text = "New Note!";
 		}
