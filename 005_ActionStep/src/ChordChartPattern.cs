@@ -49,27 +49,27 @@ public class ChordChartPattern : MonoBehaviour
 				UnityEngine.Object.Destroy(item.gameObject);
 			}
 		}
-		List<MeasureData> list = new List<MeasureData>();
+		List<MeasureData> rowMeasures = new List<MeasureData>();
 		GameObject row = rowsRoot.InstantiateAndPrepare(rowPrefab);
 		for (int i = 0; i < patternData.Measures.Length; i++)
 		{
 			ChordChartMeasure chordChartMeasure = row.InstantiateAndPrepare(measurePrefab);
-			ChordChartItem[] array = chordChartMeasure.Populate(patternData.Measures[i], this);
+			ChordChartItem[] measureItems = chordChartMeasure.Populate(patternData.Measures[i], this);
 			int id = patternData.Measures[i].Id;
 			for (int j = 0; j < patternData.Repetitions; j++)
 			{
 				// All repetitions share one row of items. For example, ids 4 and 5 with three
 				// repetitions fill slots 4, 6, 8 and 5, 7, 9.
-				int num = id + j * patternData.Measures.Length;
-				chordItems[num] = array;
+				int itemIndex = id + j * patternData.Measures.Length;
+				chordItems[itemIndex] = measureItems;
 			}
-			list.Add(patternData.Measures[i]);
+			rowMeasures.Add(patternData.Measures[i]);
 			// A new row is started only if more measures follow, so no empty row is left at the
 			// end.
-			if (ChordChartMenuPage.IsRowComplete(list) && i < patternData.Measures.Length - 1)
+			if (ChordChartMenuPage.IsRowComplete(rowMeasures) && i < patternData.Measures.Length - 1)
 			{
 				row = rowsRoot.InstantiateAndPrepare(rowPrefab);
-				list.Clear();
+				rowMeasures.Clear();
 			}
 		}
 		ResetRepetitions();
@@ -125,9 +125,9 @@ public class ChordChartPattern : MonoBehaviour
 	{
 		// Counts the repetitions still ahead. The highlight shows only while more than one
 		// remains.
-		int num = pattern.Repetitions - repetition;
-		SetMultiplierText(num);
-		ShowHighlight(num > 1);
+		int remainingRepetitions = pattern.Repetitions - repetition;
+		SetMultiplierText(remainingRepetitions);
+		ShowHighlight(remainingRepetitions > 1);
 	}
 
 	private void ShowHighlight(bool show)
@@ -139,12 +139,12 @@ public class ChordChartPattern : MonoBehaviour
 	{
 		// Counts of one or less show no text. The punch plays only when one non-empty count
 		// changes to another and no tween is running.
-		string text = ((repetitions > 1) ? ("× " + repetitions) : string.Empty);
-		bool flag = multiplier.text != text && multiplier.text != string.Empty && text != string.Empty;
-		if (flag && !DOTween.IsTweening(multiplier.transform))
+		string multiplierText = ((repetitions > 1) ? ("× " + repetitions) : string.Empty);
+		bool countChanged = multiplier.text != multiplierText && multiplier.text != string.Empty && multiplierText != string.Empty;
+		if (countChanged && !DOTween.IsTweening(multiplier.transform))
 		{
 			multiplier.transform.DOPunchScale(Vector3.one * 0.1f, 0.3f, 0, 0f);
 		}
-		multiplier.text = text;
+		multiplier.text = multiplierText;
 	}
 }
