@@ -327,12 +327,10 @@ public class VoiceBlocks : MGPMBlocks
 	private float GetBallPositionXOffset(ExerciseEvent ev)
 	{
 		float position = timeToPositionMapper.GetPosition(CameraPlaybackPosition);
-		TimeSpan timeSpan;
-		timeSpan = ev.Time.Start;
-		float num = timeToPositionMapper.GetPosition(timeSpan);
+		float eventPosition = timeToPositionMapper.GetPosition(ev.Time.Start);
 		// Positive once playback has passed the event start. For example, a camera at x = 12 and a
 		// start at x = 10 give 2.
-		return position - num;
+		return position - eventPosition;
 	}
 
 	public override void SetLoopRangeMarkerPosition(TimeSpan timeInLoopRange)
@@ -471,32 +469,32 @@ public class VoiceBlocks : MGPMBlocks
 			Camera camera = voiceCameraController.Camera;
 			if (!(camera == null))
 			{
-				float num = 16f / 9f;
+				float videoAspect = 16f / 9f;
 				float z = videoPlayer.transform.localPosition.z;
 				// Height of the camera's view at the video's depth, 2·z·tan(fov/2). For z = 50 and
 				// a 60° field of view, d ≈ 2·50·0.577 ≈ 57.7 units.
 				float d = 2f * z * Mathf.Tan(camera.fieldOfView * 0.5f * ((float)Math.PI / 180f));
-				Vector2 vector = new Vector2(d * camera.aspect, d);
+				Vector2 visibleSize = new Vector2(d * camera.aspect, d);
 				// The video size uses a fixed 16:9 ratio, while the visible area uses the screen's
 				// aspect. The video therefore keeps its own shape on any display.
-				Vector2 vector2 = new Vector2(d * num, d);
-				Vector3 vector3 = videoPlayer.transform.localScale;
-				Vector3 vector4 = videoPlayer.transform.localPosition;
+				Vector2 videoSize = new Vector2(d * videoAspect, d);
+				Vector3 scale = videoPlayer.transform.localScale;
+				Vector3 position = videoPlayer.transform.localPosition;
 				// Only x and y are rewritten, so the video keeps its depth of 50.
 				for (int i = 0; i < 2; i++)
 				{
-					vector3[i] = status.NormalizedScale[i] * vector2[i];
+					scale[i] = status.NormalizedScale[i] * videoSize[i];
 					// Position is scaled by half the visible size, so a normalized value of 1 puts
 					// the centre on the visible edge. For example, 1 · 102.6 / 2 ≈ 51.3 at 16:9.
-					vector4[i] = status.NormalizedPosition[i] * vector[i] / 2f;
+					position[i] = status.NormalizedPosition[i] * visibleSize[i] / 2f;
 				}
 				// Kills any running tweens first, so a status change arriving mid-animation does
 				// not fight the previous one.
 				videoPlayer.transform.DOKill();
-				videoPlayer.transform.DOScale(vector3, 0.5f);
-				videoPlayer.transform.DOLocalMove(vector4, 0.5f);
+				videoPlayer.transform.DOScale(scale, 0.5f);
+				videoPlayer.transform.DOLocalMove(position, 0.5f);
 				// Turns the plane to face along the ray from the camera to its new centre.
-				videoPlayer.transform.DOLocalRotateQuaternion(Quaternion.LookRotation(vector4), 0.5f);
+				videoPlayer.transform.DOLocalRotateQuaternion(Quaternion.LookRotation(position), 0.5f);
 			}
 		}
 	}
