@@ -65,12 +65,12 @@ public abstract class TabBlock : MonoBehaviour
 
 	public static void SetSingleColorToBuffer(Color32[] buffer, Color32 color)
 	{
-		int i = buffer.Length;
-		int num = 0;
-		while (i != num)
+		int length = buffer.Length;
+		int index = 0;
+		while (length != index)
 		{
-			buffer[num] = color;
-			num++;
+			buffer[index] = color;
+			index++;
 		}
 	}
 
