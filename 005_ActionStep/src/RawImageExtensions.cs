@@ -12,10 +12,10 @@ public static class RawImageExtensions
 	{
 		// Only the vertical UV range changes. A 500x1000 texture in a 400x400 rect gives y 0.25
 		// and height 0.5, showing the middle half.
-		float num = (float)rawImage.texture.width / (float)rawImage.texture.height;
-		float num2 = rectTransform.rect.width / rectTransform.rect.height;
-		float num3 = rectTransform.rect.width / num - rectTransform.rect.height;
-		rawImage.uvRect = new Rect(0f, 0.5f * num * num3 / rectTransform.rect.width, 1f, num / num2);
+		float textureAspect = (float)rawImage.texture.width / (float)rawImage.texture.height;
+		float rectAspect = rectTransform.rect.width / rectTransform.rect.height;
+		float excessHeight = rectTransform.rect.width / textureAspect - rectTransform.rect.height;
+		rawImage.uvRect = new Rect(0f, 0.5f * textureAspect * excessHeight / rectTransform.rect.width, 1f, textureAspect / rectAspect);
 	}
 
 	/// <summary>A texture that exists and has a size (a failed download gives none).</summary>
