@@ -99,10 +99,9 @@ public class LinuxFileBrowserMenuPage : SimpleMenuPage<LinuxFileBrowserMenuPage>
 		{
 			Instantiator("..", true);
 		}
-		string[] array = directories;
-		foreach (string text in array)
+		foreach (string directory in directories)
 		{
-			string fileName = Path.GetFileName(text);
+			string fileName = Path.GetFileName(directory);
 			// Directories whose names start with a dot are skipped. Files are filtered by
 			// extension only.
 			if (!fileName.StartsWith("."))
@@ -110,16 +109,14 @@ public class LinuxFileBrowserMenuPage : SimpleMenuPage<LinuxFileBrowserMenuPage>
 				Instantiator(fileName, true);
 			}
 		}
-		string[] array2 = files;
-		foreach (string text2 in array2)
+		foreach (string file in files)
 		{
 			// Compares the lowercased path against the trailing letters with no dot, so ".MXL"
 			// matches and so does any name ending in "xml".
-			bool flag = ValidFileExtensionsLowCase.Any(text2.ToLower().EndsWith);
-			if (flag)
+			if (ValidFileExtensionsLowCase.Any(file.ToLower().EndsWith))
 			{
-				string fileName2 = Path.GetFileName(text2);
-				Instantiator(fileName2, false);
+				string fileName = Path.GetFileName(file);
+				Instantiator(fileName, false);
 			}
 		}
 	}
@@ -143,10 +140,10 @@ public class LinuxFileBrowserMenuPage : SimpleMenuPage<LinuxFileBrowserMenuPage>
 		MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK, 1f, false);
 		// Listeners of this page receive the full path, unlike the item events, which carry only
 		// the name.
-		string obj = Path.Combine(currentDirectory, path);
+		string fullPath = Path.Combine(currentDirectory, path);
 		if (LinuxFileBrowserMenuPage.OnFileSelected != null)
 		{
-			LinuxFileBrowserMenuPage.OnFileSelected(obj);
+			LinuxFileBrowserMenuPage.OnFileSelected(fullPath);
 		}
 		Close();
 	}
