@@ -80,12 +80,12 @@ public class ConfettiParticlesEffect : MonoBehaviour
 		float deltaTime = Time.deltaTime;
 		for (int i = 0; i < particles.Length; i++)
 		{
-			float num = xDirection + xDirectionIncrement * (float)i;
-			float num2 = deltaTime * speed * speedFactors[i];
-			float num3 = Mathf.PerlinNoise(num, num2) * noiseInfluence;
+			float direction = xDirection + xDirectionIncrement * (float)i;
+			float distance = deltaTime * speed * speedFactors[i];
+			float noise = Mathf.PerlinNoise(direction, distance) * noiseInfluence;
 			// Vertical motion follows gravity, which drops from 0.7 by one per second: up at
 			// first, down after 0.7 s.
-			particles[i].Translate(new Vector3(num + num3, gravity, 0f) * (num2 + num3));
+			particles[i].Translate(new Vector3(direction + noise, gravity, 0f) * (distance + noise));
 			particles[i].localScale = Vector3.MoveTowards(particles[i].localScale, currentTargetScale, deltaTime * 1.5f);
 		}
 		// Particles grow until the rise ends, then shrink toward zero; the effect hides once
