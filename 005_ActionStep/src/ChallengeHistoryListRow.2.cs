@@ -45,18 +45,18 @@ public class ChallengeHistoryListRow : PagedListRow<WeeklyChallenge>
     {
         // Weeks since the challenge ended. A negative value means it has not ended yet. Ended 3
         // days ago gives "1 week ago"; ended 10 days ago gives 1.43, shown as "2 weeks ago".
-        float num = (float)(DateTime.UtcNow - WeeklyChallengeData.End).TotalDays / 7f;
-        if (num < 0f)
+        float weeksSinceEnd = (float)(DateTime.UtcNow - WeeklyChallengeData.End).TotalDays / 7f;
+        if (weeksSinceEnd < 0f)
         {
             TimeText.text = "This week";
         }
-        else if (num < 1f)
+        else if (weeksSinceEnd < 1f)
         {
             TimeText.text = "1 week ago";
         }
         else
         {
-            TimeText.text = (int)num + 1 + " weeks ago";
+            TimeText.text = (int)weeksSinceEnd + 1 + " weeks ago";
         }
         // The banner is not fetched here; Refresh fetches it once the row is visible.
         NeedsRefresh = true;
