@@ -395,12 +395,12 @@ public static class ChordChart {
     /// Strong beats: only beat 0 when the numerator is below 4, beats 0 and 3 in six, and beats 0
     /// and 2 otherwise.
     /// </summary>
-    static bool IsOnEven(int index, int num) {
-        if (num < 4) {
+    static bool IsOnEven(int index, int numerator) {
+        if (numerator < 4) {
             return index == 0;
         }
 
-        if (num == 6) {
+        if (numerator == 6) {
             return index == 0 || index == 3;
         }
 
