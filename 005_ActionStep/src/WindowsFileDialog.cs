@@ -27,16 +27,16 @@ public class WindowsFileDialog : IFileDialog
         {
             while (enumerator.MoveNext())
             {
-                KeyValuePair<string, List<string>> current = enumerator.Current;
+                KeyValuePair<string, List<string>> filterEntry = enumerator.Current;
                 // A '|' in a filter name would split the pair, so it becomes 'I'.
-                stringBuilder.Append(current.Key.Replace('|', 'I'));
+                stringBuilder.Append(filterEntry.Key.Replace('|', 'I'));
                 stringBuilder.Append('|');
-                for (int i = 0; i < current.Value.Count; i++)
+                for (int i = 0; i < filterEntry.Value.Count; i++)
                 {
                     stringBuilder.Append("*.");
-                    stringBuilder.Append(current.Value[i]);
+                    stringBuilder.Append(filterEntry.Value[i]);
                     // Semicolons go only between patterns, never after the last.
-                    if (i < current.Value.Count - 1)
+                    if (i < filterEntry.Value.Count - 1)
                     {
                         stringBuilder.Append(";");
                     }
@@ -44,7 +44,7 @@ public class WindowsFileDialog : IFileDialog
                 stringBuilder.Append('|');
             }
         }
-        string text = stringBuilder.ToString();
-        onFileSelected(NativeString.Decode(WindowsFileDialog.OpenFileDialogGp(NativeString.Encode(title), NativeString.Encode(text))));
+        string filterString = stringBuilder.ToString();
+        onFileSelected(NativeString.Decode(WindowsFileDialog.OpenFileDialogGp(NativeString.Encode(title), NativeString.Encode(filterString))));
     }
 }
