@@ -117,17 +117,15 @@ public class TeacherEnrollmentForm : SimpleMenuPage<TeacherEnrollmentForm>
 	/// </summary>
 	private void ChangeColor(GameObject gameObject, Color textColor, Color backgroundColor)
 	{
-		Image[] componentsInChildren = gameObject.GetComponentsInChildren<Image>();
-		Text[] componentsInChildren2 = gameObject.GetComponentsInChildren<Text>();
-		Image[] array = componentsInChildren;
-		foreach (Image obj in array)
+		Image[] images = gameObject.GetComponentsInChildren<Image>();
+		Text[] labels = gameObject.GetComponentsInChildren<Text>();
+		foreach (Image image in images)
 		{
-			obj.color = textColor;
+			image.color = textColor;
 		}
-		Text[] array2 = componentsInChildren2;
-		foreach (Text obj2 in array2)
+		foreach (Text label in labels)
 		{
-			obj2.color = backgroundColor;
+			label.color = backgroundColor;
 		}
 	}
 
@@ -145,15 +143,15 @@ public class TeacherEnrollmentForm : SimpleMenuPage<TeacherEnrollmentForm>
 	{
 		get
 		{
-			List<string> list = new List<string>();
+			List<string> selectedOptions = new List<string>();
 			for (int i = 0; i < selectedWorkOptions.Length; i++)
 			{
 				if (selectedWorkOptions[i])
 				{
-					list.Add(workOptions[i]);
+					selectedOptions.Add(workOptions[i]);
 				}
 			}
-			return list;
+			return selectedOptions;
 		}
 	}
 
@@ -161,12 +159,12 @@ public class TeacherEnrollmentForm : SimpleMenuPage<TeacherEnrollmentForm>
 	{
 		// Submittable only when every visible name and email field is filled, a school is given,
 		// and at least one instrument and one work option are selected.
-		bool flag = ((!FirstName.gameObject.activeSelf || !string.IsNullOrEmpty(FirstName.text)) && (!LastName.gameObject.activeSelf || !string.IsNullOrEmpty(LastName.text)) && (!Email.gameObject.activeSelf || !string.IsNullOrEmpty(Email.text)) && !string.IsNullOrEmpty(SchoolName.text) && SelectedInstruments.Count > 0 && selectedWorkOptions.Any((bool selected) => selected));
-		ChangeColor(SubmitButton, (!flag) ? DeselectedColor : SelectedColor, Color.white);
+		bool isComplete = ((!FirstName.gameObject.activeSelf || !string.IsNullOrEmpty(FirstName.text)) && (!LastName.gameObject.activeSelf || !string.IsNullOrEmpty(LastName.text)) && (!Email.gameObject.activeSelf || !string.IsNullOrEmpty(Email.text)) && !string.IsNullOrEmpty(SchoolName.text) && SelectedInstruments.Count > 0 && selectedWorkOptions.Any((bool selected) => selected));
+		ChangeColor(SubmitButton, (!isComplete) ? DeselectedColor : SelectedColor, Color.white);
 		// Both components are disabled so an incomplete form neither animates nor reacts to
 		// clicks.
-		SubmitButton.GetComponent<ButtonAnimator>().enabled = flag;
-		SubmitButton.GetComponent<Button>().enabled = flag;
+		SubmitButton.GetComponent<ButtonAnimator>().enabled = isComplete;
+		SubmitButton.GetComponent<Button>().enabled = isComplete;
 	}
 
 	public void OnSubmitClicked()
