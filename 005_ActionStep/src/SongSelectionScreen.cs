@@ -73,16 +73,16 @@ public static class AccuracyUtils
 
 public static class StringUtils
 {
-    public static string GetOrdinalSuffix(int num)
+    public static string GetOrdinalSuffix(int number)
     {
         // 11, 12 and 13 in each hundred take "th". For example, 112 gives "th" and 122 gives "nd".
         // Negative numbers always get "th" because their remainders are negative.
-        int n = num % 100;
+        int n = number % 100;
         if (n >= 10 && n <= 20)
         {
             return "th";
         }
-        n = num % 10;
+        n = number % 10;
         if (n == 1)
         {
             return "st";
