@@ -119,14 +119,14 @@ public class PartSynthPlayer : NotePlayer, IDisposable
 
   private static List<NotePlayer.PitchBend> CreateBendPitchBends(Bend bend, TimeRange range)
   {
-    int num = bend.GetMaxBendPointValue();
+    int maxBendValue = bend.GetMaxBendPointValue();
     // A bend whose highest point is 0 produces no pitch bends, and returning here also avoids
     // dividing by zero below.
-    if (num == 0)
+    if (maxBendValue == 0)
       return new List<NotePlayer.PitchBend>();
     // Positions are divided by 60 and values by the highest point. For example, points (0,0),
     // (30,4), (60,4) become times 0, 0.5 and 1 with amplitudes 0, 1 and 1, scaled by the semitones
     // for a value of 4.
-    return NotePlayer.CreatePitchBends((IList<float>) bend.Points.Select<BendPoint, float>((Func<BendPoint, float>) (point => (float) point.Position / 60f)).ToList<float>(), (IList<float>) bend.Points.Select<BendPoint, float>((Func<BendPoint, float>) (point => (float) point.Value / (float) num)).ToList<float>(), GuitarProToMusicScoreConverter.ConvertGpBendValueToSemitones(num), range);
+    return NotePlayer.CreatePitchBends((IList<float>) bend.Points.Select<BendPoint, float>((Func<BendPoint, float>) (point => (float) point.Position / 60f)).ToList<float>(), (IList<float>) bend.Points.Select<BendPoint, float>((Func<BendPoint, float>) (point => (float) point.Value / (float) maxBendValue)).ToList<float>(), GuitarProToMusicScoreConverter.ConvertGpBendValueToSemitones(maxBendValue), range);
   }
 }
