@@ -70,15 +70,15 @@ public class GtrStringObjects : MonoBehaviour
         this.DistanceBetweenStrings = 7.2f / this.StringCount;
         this.gtrStringObjects = new GameObject[this.StringCount];
         // Starting at half the outer span keeps the strings centred on 0.
-        float num = this.DistanceBetweenStrings * (this.StringCount - 1) * 0.5f;
+        float stringZ = this.DistanceBetweenStrings * (this.StringCount - 1) * 0.5f;
 
         for (int i = 0; i < this.StringCount; i++)
         {
             this.gtrStringObjects[i] = GetString(i);
             this.gtrStringObjects[i].transform.parent = base.transform;
-            this.gtrStringObjects[i].transform.localPosition = new Vector3(0f, 0f, num);
+            this.gtrStringObjects[i].transform.localPosition = new Vector3(0f, 0f, stringZ);
             this.gtrStringObjects[i].transform.localScale = new Vector3(80f, GetStringThickness(i), 1f);
-            num -= this.DistanceBetweenStrings;
+            stringZ -= this.DistanceBetweenStrings;
         }
 
         // New strings take the current tilt. The event fires after layout, so listeners read final
