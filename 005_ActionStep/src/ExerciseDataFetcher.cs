@@ -58,15 +58,15 @@ public static class ExerciseDataFetcher {
     }
 
     private static ExerciseScoreData CreateXmlExerciseData(Song exercise, byte[] data) {
-        byte[] array = Utilities.ExtractMusicXmlFromCompressedMxl(data);
-        var xmlDocument = PrivarenMusicXmlParser.GetXmlDocumentFromXmlBytes(array);
+        byte[] musicXmlBytes = Utilities.ExtractMusicXmlFromCompressedMxl(data);
+        var xmlDocument = PrivarenMusicXmlParser.GetXmlDocumentFromXmlBytes(musicXmlBytes);
         var score = PrivarenMusicXmlParser.GetScoreFromXmlDocument(xmlDocument);
         // Tied-note references are built for every part, not just the selected one, so switching
         // tracks later still has them.
         using (var enumerator = score.Parts.GetEnumerator()) {
             while (enumerator.MoveNext()) {
-                var current = enumerator.Current;
-                current.CreateTiedNoteReferences();
+                var part = enumerator.Current;
+                part.CreateTiedNoteReferences();
             }
         }
         return new XmlExerciseData(exercise, score);
