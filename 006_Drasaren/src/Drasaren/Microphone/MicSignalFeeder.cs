@@ -165,10 +165,10 @@ namespace Drasaren.Microphone {
                     int count = readRegion.Count;
                     // Counts the samples still buffered after this region; older regions are
                     // stamped earlier by that many samples.
-                    int num = readCapacity - count;
+                    int samplesAfterRegion = readCapacity - count;
                     // Example: with 960 samples left unread at 48 kHz, the region is stamped 20 ms
                     // before now.
-                    DSPTime timestamp = now - TimeExtensions.SecondsToTimeSpan((double)num * secondsPerSample);
+                    DSPTime timestamp = now - TimeExtensions.SecondsToTimeSpan((double)samplesAfterRegion * secondsPerSample);
                     lock (sinks) {
                         for (int i = 0; i != sinks.Count; i++) {
                             try {
