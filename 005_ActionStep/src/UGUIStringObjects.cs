@@ -31,11 +31,11 @@ public class UGUIStringObjects : StringObjects
 	/// <summary>
 	/// Update number of strings.  This used to called when some instrument selected.
 	/// </summary>
-	public override void SetStringCount(int num)
+	public override void SetStringCount(int stringCount)
 	{
 		// Init rereads sizes on every call, so layout changes since the last call are picked up.
 		Init();
-		StringCount = num;
+		StringCount = stringCount;
 
 		// calculate in-between string space.
 		float paddingSize = vLayout.padding.bottom + vLayout.padding.top;
