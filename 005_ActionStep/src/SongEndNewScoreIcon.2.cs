@@ -33,8 +33,8 @@ public class SongEndNewScoreIcon : MonoBehaviour
 			timer += Time.smoothDeltaTime * 2f;
 			// Clamping makes the last frame land exactly at scale 1.
 			timer = Mathf.Clamp(timer, 0f, 1f);
-			float num = Interpolation.Hermite(0f, 0f, 1f, -1f, timer);
-			base.transform.localScale = new Vector3(num, num, 1f);
+			float scale = Interpolation.Hermite(0f, 0f, 1f, -1f, timer);
+			base.transform.localScale = new Vector3(scale, scale, 1f);
 			yield return null;
 		}
 	}
