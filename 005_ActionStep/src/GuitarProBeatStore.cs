@@ -34,8 +34,8 @@ public class GuitarProBeatStore
 		{
 			return null;
 		}
-		int num = beat.Notes.Length;
-		for (int i = 0; i < num; i++)
+		int noteCount = beat.Notes.Length;
+		for (int i = 0; i < noteCount; i++)
 		{
 			if (beat.Notes[i].StringIndex == stringIndex)
 			{
