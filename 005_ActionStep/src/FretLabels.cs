@@ -38,9 +38,9 @@ public static class FretLabels
 
 	public static string GetNoteName(int stringIndex, int fretNumber)
 	{
-		int num = GetMidiNote(stringIndex, fretNumber);
+		int midiNote = GetMidiNote(stringIndex, fretNumber);
 		// The pitch class is the MIDI note mod 12. For example, note 45 % 12 = 9 gives "A".
-		return PitchClassNames[num % 12];
+		return PitchClassNames[midiNote % 12];
 	}
 
 	public static int GetMidiNote(int stringIndex, int fretNumber)
