@@ -136,8 +136,8 @@ public class ChromaHarmonyConverter
 	MusicXMLUtils.Structure.KindValue GetKind(int index)
 	{
 		// Example: index 19 maps to template 1 (Minor) with pitch class 7.
-		var num1 = index / PitchClassCount;
-		return chordTemplates[num1].Type;
+		var templateIndex = index / PitchClassCount;
+		return chordTemplates[templateIndex].Type;
 	}
 
 	float GetClampValue(float[] values)
