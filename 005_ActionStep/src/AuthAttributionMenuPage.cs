@@ -39,11 +39,11 @@ public class AuthAttributionMenuPage : SimpleMenuPage<AuthAttributionMenuPage>
 		// on every open. Union keeps the first sequence's order and drops duplicates, so
 		// "Somewhere else" always comes last.
 		IListExtensions.Shuffle<string>(AuthAttributionMenuPage.Options);
-		IEnumerable<string> enumerable = AuthAttributionMenuPage.Options.Union(AuthAttributionMenuPage.FixedOptions);
-		foreach (string text in enumerable)
+		IEnumerable<string> optionLabels = AuthAttributionMenuPage.Options.Union(AuthAttributionMenuPage.FixedOptions);
+		foreach (string label in optionLabels)
 		{
 			OptionButton optionButton = InstantiateExtensions.InstantiateAndPrepare<OptionButton>(this.OptionRoot, this.OptionButtonPrefab, false, null);
-			optionButton.Label = text;
+			optionButton.Label = label;
 			optionButton.OnSelected += this.OnOptionSelected;
 			this.options.Add(optionButton);
 		}
@@ -78,10 +78,10 @@ public class AuthAttributionMenuPage : SimpleMenuPage<AuthAttributionMenuPage>
 
 	private void UpdateContinueButton()
 	{
-		int num = this.options.Count((OptionButton option) => option.Selected);
+		int selectedCount = this.options.Count((OptionButton option) => option.Selected);
 		// Only the colour changes. OnContinuePressed separately ignores presses when nothing is
 		// selected.
-		ButtonAnimator.ChangeGraphicColor(this.ContinueButtonImage, (num != 0) ? Colors.Green : Colors.Grey6);
+		ButtonAnimator.ChangeGraphicColor(this.ContinueButtonImage, (selectedCount != 0) ? Colors.Green : Colors.Grey6);
 	}
 
 	public void OnContinuePressed()
