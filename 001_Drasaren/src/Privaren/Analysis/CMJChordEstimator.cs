@@ -130,10 +130,10 @@ namespace Privaren.Analysis
             int count = CMJChordEstimator.ChromaChordEstimatorGetResultChordsCount(results);
             // The count from native code sizes the managed buffer; the same length is passed back
             // so the copy cannot overrun it.
-            NativeChordEstimate[] array = new NativeChordEstimate[count];
-            CMJChordEstimator.ChromaChordEstimatorGetChordEstimates(results, array, NativeWrapper.ToSizeT(array.Length));
+            NativeChordEstimate[] estimates = new NativeChordEstimate[count];
+            CMJChordEstimator.ChromaChordEstimatorGetChordEstimates(results, estimates, NativeWrapper.ToSizeT(estimates.Length));
             CMJChordEstimator.ChromaChordEstimatorResultsDestroy(results);
-            return Enumerable.Select(array, n => n.ToChordEstimate()).ToList();
+            return Enumerable.Select(estimates, n => n.ToChordEstimate()).ToList();
         }
 
         /// <summary>
@@ -192,10 +192,10 @@ namespace Privaren.Analysis
                 // that is 4096 samples, with a hop of 2048.
                 this.FrameSize = MathAPI.NearestPowerOfTwo((int)(0.09287981859410431 * sampleRate));
                 this.FrameHop = this.FrameSize / 2;
-                double num = (double)this.FrameHop / sampleRate;
+                double hopSeconds = (double)this.FrameHop / sampleRate;
                 // The weight scales with hop duration; at 44100 Hz a 2048-sample hop is about
                 // 0.0464 s, giving 12 * 2 = 24.
-                this.ProfileVsTransitionWeight = 12.0 * (num / 0.023219954648526078);
+                this.ProfileVsTransitionWeight = 12.0 * (hopSeconds / 0.023219954648526078);
                 // Likelihoods are passed as natural logarithms of probabilities.
                 this.RestLikelihood = Math.Log(0.083333333333333329);
                 this.RestToChordLikelihood = Math.Log(0.041666666666666664);
