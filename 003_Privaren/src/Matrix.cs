@@ -16,40 +16,40 @@ public static class Matrix
 			Debug.LogError("CalculateSelfSimilarityMatrix: featureData == null");
 			return null;
 		}
-		int num = featureData.Length;
+		int rowCount = featureData.Length;
 		// The epsilon keeps all-zero rows from dividing by zero. Such rows score 0.5 against
 		// everything.
-		float num2 = 10f * Mathf.Epsilon;
-		float[] array = new float[num];
-		for (int i = 0; i < num; i++)
+		float epsilon = 10f * Mathf.Epsilon;
+		float[] norms = new float[rowCount];
+		for (int i = 0; i < rowCount; i++)
 		{
-			int num3 = featureData[i].Length;
-			for (int j = 0; j < num3; j++)
+			int rowLength = featureData[i].Length;
+			for (int j = 0; j < rowLength; j++)
 			{
-				float num4 = featureData[i][j];
-				array[i] += num4 * num4;
+				float value = featureData[i][j];
+				norms[i] += value * value;
 			}
-			array[i] = (float)Math.Sqrt((double)array[i]);
+			norms[i] = (float)Math.Sqrt((double)norms[i]);
 		}
-		float[,] array2 = new float[num, num];
-		for (int k = 0; k < num; k++)
+		float[,] similarityMatrix = new float[rowCount, rowCount];
+		for (int k = 0; k < rowCount; k++)
 		{
-			for (int l = k; l < num; l++)
+			for (int l = k; l < rowCount; l++)
 			{
-				float num5 = 0f;
+				float dotProduct = 0f;
 				// Rows of unequal length are compared over the shorter length, but each norm still
 				// uses its full row.
-				int num6 = Math.Min(featureData[k].Length, featureData[l].Length);
-				for (int m = 0; m < num6; m++)
+				int sharedLength = Math.Min(featureData[k].Length, featureData[l].Length);
+				for (int m = 0; m < sharedLength; m++)
 				{
-					num5 += featureData[k][m] * featureData[l][m];
+					dotProduct += featureData[k][m] * featureData[l][m];
 				}
-				float num7 = 0.5f + 0.5f * num5 / (array[k] * array[l] + num2);
-				array2[k, l] = num7;
-				array2[l, k] = num7;
+				float similarity = 0.5f + 0.5f * dotProduct / (norms[k] * norms[l] + epsilon);
+				similarityMatrix[k, l] = similarity;
+				similarityMatrix[l, k] = similarity;
 			}
 		}
-		return array2;
+		return similarityMatrix;
 	}
 
 	public static void WipeReservedRowsAndColumns(bool[,] doneMask, float[,] SSM, int[] diagStartIndices, int mainDiagIdx, float downSampledValue, int growReservations, int vetoAdjacentReservations, bool optimizeExceptions, int downSampling)
@@ -61,48 +61,48 @@ public static class Matrix
 		}
 		// Widens each reserved range by downSampling-1 cells so that every cell merged into one
 		// downsampled cell is covered.
-		int num0 = downSampling - 1;
+		int downSamplingSpan = downSampling - 1;
 		int ySize = SSM.GetLength(0);
-		int num = diagStartIndices[mainDiagIdx];
+		int mainDiagStart = diagStartIndices[mainDiagIdx];
 		for (int i = 0; i <= mainDiagIdx; i++)
 		{
-			int num2 = diagStartIndices[i];
-			int num3 = num2 - growReservations;
-			int num4 = num2 + num0 + vetoAdjacentReservations;
-			int num5 = num3 - num0;
-			num3 = ((num3 >= 0) ? num3 : 0);
-			num5 = ((num5 >= 0) ? num5 : 0);
-			num4 = ((num4 < ySize) ? num4 : (ySize - 1));
-			int num6 = num4;
+			int diagStart = diagStartIndices[i];
+			int maskFrom = diagStart - growReservations;
+			int maskTo = diagStart + downSamplingSpan + vetoAdjacentReservations;
+			int wipeFrom = maskFrom - downSamplingSpan;
+			maskFrom = ((maskFrom >= 0) ? maskFrom : 0);
+			wipeFrom = ((wipeFrom >= 0) ? wipeFrom : 0);
+			maskTo = ((maskTo < ySize) ? maskTo : (ySize - 1));
+			int wipeTo = maskTo;
 			if (vetoAdjacentReservations > 0 || growReservations > 0)
 			{
 				if (optimizeExceptions)
 				{
-					num3 = num4;
-					num5 = num6;
+					maskFrom = maskTo;
+					wipeFrom = wipeTo;
 				}
 				else
 				{
-					num4 = num3;
-					num6 = num5;
+					maskTo = maskFrom;
+					wipeTo = wipeFrom;
 				}
 			}
 			for (int j = 0; j < ySize; j++)
 			{
-				for (int k = num3; k <= num4; k++)
+				for (int k = maskFrom; k <= maskTo; k++)
 				{
 					doneMask[k, j] = true;
 					// Only the start that equals the main diagonal's start is wiped in both its
 					// rows and its columns. Other starts wipe rows only.
-					if (num2 == num)
+					if (diagStart == mainDiagStart)
 					{
 						doneMask[j, k] = true;
 					}
 				}
-				for (int l = num5; l <= num6; l++)
+				for (int l = wipeFrom; l <= wipeTo; l++)
 				{
 					SSM[l, j] = downSampledValue;
-					if (num2 == num)
+					if (diagStart == mainDiagStart)
 					{
 						SSM[j, l] = downSampledValue;
 					}
@@ -123,23 +123,23 @@ public static class Matrix
 			Debug.LogError("CumulateDiagonals: SSM == null");
 			return null;
 		}
-		int num = SSM.GetLength(0);
-		float[,] array = new float[num, num];
+		int size = SSM.GetLength(0);
+		float[,] cumulated = new float[size, size];
 		for (int i = 0; i < segmentLength; i++)
 		{
-			int num2 = 0;
-			for (int j = i; j < num; j++)
+			int row = 0;
+			for (int j = i; j < size; j++)
 			{
-				int num3 = 0;
-				for (int k = i; k < num; k++)
+				int column = 0;
+				for (int k = i; k < size; k++)
 				{
-					array[num2, num3] += SSM[j, k];
-					num3++;
+					cumulated[row, column] += SSM[j, k];
+					column++;
 				}
-				num2++;
+				row++;
 			}
 		}
-		return array;
+		return cumulated;
 	}
 
 	public static void SetValuesForLastColumnsAndRowsOfSquareMatrix(float[,] SSM, int columnsCount, float value)
@@ -149,10 +149,10 @@ public static class Matrix
 			Debug.LogError("SetValuesForLastColumnsAndRowsOfSquareMatrix: SSM==null or not square");
 			return;
 		}
-		int num = SSM.GetLength(0);
-		for (int i = 0; i < num; i++)
+		int size = SSM.GetLength(0);
+		for (int i = 0; i < size; i++)
 		{
-			for (int j = num - columnsCount; j < num; j++)
+			for (int j = size - columnsCount; j < size; j++)
 			{
 				SSM[i, j] = value;
 				SSM[j, i] = value;
@@ -170,21 +170,21 @@ public static class Matrix
 			Debug.LogError("CalculateMatrixColumnMeans: cumSSM == null");
 			return 0f;
 		}
-		int num = cumSSM.GetLength(0);
-		float num2 = 0f;
-		columnMeans = new float[num];
-		for (int i = 0; i < num; i++)
+		int size = cumSSM.GetLength(0);
+		float mean = 0f;
+		columnMeans = new float[size];
+		for (int i = 0; i < size; i++)
 		{
-			for (int j = 0; j < num; j++)
+			for (int j = 0; j < size; j++)
 			{
-				float num3 = cumSSM[j, i];
-				num2 += num3;
-				columnMeans[i] += num3;
+				float value = cumSSM[j, i];
+				mean += value;
+				columnMeans[i] += value;
 			}
-			columnMeans[i] /= (float)num;
+			columnMeans[i] /= (float)size;
 		}
-		num2 /= (float)(num * num);
-		return num2;
+		mean /= (float)(size * size);
+		return mean;
 	}
 
 	/// <summary>
@@ -199,21 +199,21 @@ public static class Matrix
 			Debug.LogError("FindElementsAboveThresholdInMatrixColumn: SSM==null or not square");
 			return 0;
 		}
-		int num = SSM.GetLength(0);
-		int num2 = 0;
-		for (int i = 0; i < num; i++)
+		int size = SSM.GetLength(0);
+		int foundCount = 0;
+		for (int i = 0; i < size; i++)
 		{
 			if (!(SSM[i, column] > threshold))
 			{
 				continue;
 			}
-			if (num2 == 0 || i - startIndices[num2 - 1] >= minimalDistance)
+			if (foundCount == 0 || i - startIndices[foundCount - 1] >= minimalDistance)
 			{
-				startIndices[num2] = i;
-				num2++;
+				startIndices[foundCount] = i;
+				foundCount++;
 			}
 		}
-		return num2;
+		return foundCount;
 	}
 
 	public static void SetValuesAroundMainDiagonal(float[,] SSM, int distanceFromDiagonalToSetValues, float value)
@@ -222,16 +222,16 @@ public static class Matrix
 		{
 			return;
 		}
-		int num = SSM.GetLength(0);
+		int size = SSM.GetLength(0);
 		// Sets a band on both sides of the diagonal, including the diagonal. A distance of 0 sets
 		// only the diagonal.
 		for (int i = 0; i <= distanceFromDiagonalToSetValues; i++)
 		{
-			for (int j = 0; j < num - i; j++)
+			for (int j = 0; j < size - i; j++)
 			{
-				int num2 = j + i;
-				SSM[j, num2] = value;
-				SSM[num2, j] = value;
+				int column = j + i;
+				SSM[j, column] = value;
+				SSM[column, j] = value;
 			}
 		}
 	}
@@ -247,21 +247,21 @@ public static class Matrix
 			i_max = (j_max = -1);
 			return -1f;
 		}
-		int num = matrix.GetLength(0);
-		float num2 = matrix[0, 0];
-		for (int i = 0; i < num; i++)
+		int size = matrix.GetLength(0);
+		float maxValue = matrix[0, 0];
+		for (int i = 0; i < size; i++)
 		{
 			for (int j = 0; j <= i; j++)
 			{
-				if (num2 < matrix[i, j])
+				if (maxValue < matrix[i, j])
 				{
-					num2 = matrix[i, j];
+					maxValue = matrix[i, j];
 					i_max = i;
 					j_max = j;
 				}
 			}
 		}
-		return num2;
+		return maxValue;
 	}
 
 	public static float[,] ExtractSubMatrix(this float[,] matrix, int startColumn, int endColumn)
@@ -276,27 +276,27 @@ public static class Matrix
 			Debug.Log("Column indices illegal: " + startColumn + ", " + endColumn);
 			return null;
 		}
-		float[,] array = new float[matrix.GetLength(0), endColumn - startColumn + 1];
-		for (int i = 0; i < array.GetLength(1); i++)
+		float[,] subMatrix = new float[matrix.GetLength(0), endColumn - startColumn + 1];
+		for (int i = 0; i < subMatrix.GetLength(1); i++)
 		{
-			int num = i + startColumn;
-			for (int j = 0; j < array.GetLength(0); j++)
+			int sourceColumn = i + startColumn;
+			for (int j = 0; j < subMatrix.GetLength(0); j++)
 			{
-				array[j, i] = matrix[j, num];
+				subMatrix[j, i] = matrix[j, sourceColumn];
 			}
 		}
-		return array;
+		return subMatrix;
 	}
 
 	public static float GetValueAtPath(this float[,] matrix, int goRight, int up, int downLeft)
 	{
 		// A negative downLeft moves the row index down, and a positive one moves the column index.
 		// (5,2,-1) reads [6,2], and (5,2,3) reads [5,5].
-		int num = Math.Min(0, downLeft);
-		int num2 = Math.Max(0, downLeft);
-		int num3 = goRight - num;
-		int num4 = up + num2;
-		return matrix[num3, num4];
+		int rowShift = Math.Min(0, downLeft);
+		int columnShift = Math.Max(0, downLeft);
+		int row = goRight - rowShift;
+		int column = up + columnShift;
+		return matrix[row, column];
 	}
 
 	public static void GetValuesAroundDiagPoint(this float[,] matrix, int i, int j, float[] cliqueBreakDescriptor, int focusIndex)
@@ -313,10 +313,10 @@ public static class Matrix
 				cliqueBreakDescriptor[k] = 0f;
 			}
 		}
-		float num = 1f / (cliqueBreakDescriptor.Max() + MathConstants.sqrtEpsilon);
+		float scale = 1f / (cliqueBreakDescriptor.Max() + MathConstants.sqrtEpsilon);
 		for (int l = 0; l < cliqueBreakDescriptor.Length; l++)
 		{
-			cliqueBreakDescriptor[l] *= num;
+			cliqueBreakDescriptor[l] *= scale;
 		}
 	}
 
@@ -332,122 +332,122 @@ public static class Matrix
 			Debug.Log("Null or illegal data.");
 			return null;
 		}
-		int num = data.Length;
-		int num2 = data2.Length;
-		int num3 = data[0].Length;
-		int num4 = segmentLength * num3;
-		float[] array = new float[num];
-		float[] array2 = new float[num2];
-		float[] array3 = new float[num];
-		float[] array4 = new float[num2];
-		CalculateMeans(data, segmentLength, ref array, ref array3);
-		CalculateMeans(data2, segmentLength, ref array2, ref array4);
-		float[,] array5 = new float[num, num2];
-		float[] array6 = new float[num4];
-		float[] mean = new float[num3];
-		for (int i = 0; i < num; i++)
+		int dataCount = data.Length;
+		int data2Count = data2.Length;
+		int featureCount = data[0].Length;
+		int windowSize = segmentLength * featureCount;
+		float[] dataMeans = new float[dataCount];
+		float[] data2Means = new float[data2Count];
+		float[] dataInverseDeviations = new float[dataCount];
+		float[] data2InverseDeviations = new float[data2Count];
+		CalculateMeans(data, segmentLength, ref dataMeans, ref dataInverseDeviations);
+		CalculateMeans(data2, segmentLength, ref data2Means, ref data2InverseDeviations);
+		float[,] similarityMatrix = new float[dataCount, data2Count];
+		float[] window = new float[windowSize];
+		float[] mean = new float[featureCount];
+		for (int i = 0; i < dataCount; i++)
 		{
-			int num5 = i + segmentLength;
-			if (num5 > num)
+			int windowEnd = i + segmentLength;
+			if (windowEnd > dataCount)
 			{
-				num5 = num;
+				windowEnd = dataCount;
 			}
-			int num6 = 0;
-			float num7 = array[i];
-			for (int j = i; j < num5; j++)
+			int windowIndex = 0;
+			float dataMean = dataMeans[i];
+			for (int j = i; j < windowEnd; j++)
 			{
-				for (int k = 0; k < num3; k++)
+				for (int k = 0; k < featureCount; k++)
 				{
-					array6[num6] = data[j][k] - num7;
-					num6++;
+					window[windowIndex] = data[j][k] - dataMean;
+					windowIndex++;
 				}
 			}
 			// Windows running past the end are padded as zero rows minus the mean. On the data2
 			// side, mean is all zeros and stands in for the same padding.
-			for (; num6 < num4; num6++)
+			for (; windowIndex < windowSize; windowIndex++)
 			{
-				array6[num6] = (0f - num7);
+				window[windowIndex] = (0f - dataMean);
 			}
-			for (int l = 0; l < num2; l += dataToData2stepSize)
+			for (int l = 0; l < data2Count; l += dataToData2stepSize)
 			{
-				num5 = l + segmentLength;
-				num6 = 0;
-				float num8 = array2[l];
-				float num9 = 0f;
-				for (int m = l; m < num5; m++)
+				windowEnd = l + segmentLength;
+				windowIndex = 0;
+				float data2Mean = data2Means[l];
+				float correlation = 0f;
+				for (int m = l; m < windowEnd; m++)
 				{
-					float[] array7;
-					if (m < num2)
+					float[] data2Row;
+					if (m < data2Count)
 					{
-						array7 = data2[m];
+						data2Row = data2[m];
 					}
 					else
 					{
-						array7 = mean;
+						data2Row = mean;
 					}
-					for (int n = 0; n < num3; n++)
+					for (int n = 0; n < featureCount; n++)
 					{
-						num9 += array6[num6] * (array7[n] - num8);
-						num6++;
+						correlation += window[windowIndex] * (data2Row[n] - data2Mean);
+						windowIndex++;
 					}
 				}
-				num9 *= array3[i] * array4[l];
-				array5[i, l] = num9;
+				correlation *= dataInverseDeviations[i] * data2InverseDeviations[l];
+				similarityMatrix[i, l] = correlation;
 			}
 		}
-		return array5;
+		return similarityMatrix;
 	}
 
 	private static void CalculateMeans(float[][] data, int segmentLength, ref float[] colSum, ref float[] colQuadraticSum)
 	{
-		int num = data.Length;
-		int num2 = data[0].Length;
+		int rowCount = data.Length;
+		int featureCount = data[0].Length;
 		if (colSum == null || colSum.Length != data.Length)
 		{
-			colSum = new float[num];
+			colSum = new float[rowCount];
 		}
 		if (colQuadraticSum == null || colQuadraticSum.Length != data.Length)
 		{
-			colQuadraticSum = new float[num];
+			colQuadraticSum = new float[rowCount];
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < rowCount; i++)
 		{
-			float num3 = 0f;
-			float num4 = 0f;
-			for (int j = 0; j < num2; j++)
+			float sum = 0f;
+			float squareSum = 0f;
+			for (int j = 0; j < featureCount; j++)
 			{
-				float num5 = data[i][j];
-				num3 += num5;
-				num4 += num5 * num5;
+				float value = data[i][j];
+				sum += value;
+				squareSum += value * value;
 			}
-			colSum[i] = num3;
-			colQuadraticSum[i] = num4;
+			colSum[i] = sum;
+			colQuadraticSum[i] = squareSum;
 		}
 		// Suffix sums, followed by subtracting the sum segmentLength rows ahead, give window sums.
 		// The last segmentLength windows run only to the end, yet they are still divided by the
 		// full window size.
-		for (int k = num - 2; k >= 0; k--)
+		for (int k = rowCount - 2; k >= 0; k--)
 		{
 			colSum[k] += colSum[k + 1];
 			colQuadraticSum[k] += colQuadraticSum[k + 1];
 		}
-		for (int l = 0; l < num - segmentLength; l++)
+		for (int l = 0; l < rowCount - segmentLength; l++)
 		{
 			colSum[l] -= colSum[l + segmentLength];
 			colQuadraticSum[l] -= colQuadraticSum[l + segmentLength];
 		}
-		float num6 = 1f / (float)(segmentLength * num2);
-		for (int m = 0; m < num; m++)
+		float inverseWindowSize = 1f / (float)(segmentLength * featureCount);
+		for (int m = 0; m < rowCount; m++)
 		{
 			// This is the sum of squares minus sum²/N. It is clamped at 0 against rounding and
 			// then stored as an inverse standard deviation.
-			colQuadraticSum[m] -= num6 * colSum[m] * colSum[m];
+			colQuadraticSum[m] -= inverseWindowSize * colSum[m] * colSum[m];
 			if (colQuadraticSum[m] < 0f)
 			{
 				colQuadraticSum[m] = 0f;
 			}
 			colQuadraticSum[m] = 1f / (Mathf.Sqrt(colQuadraticSum[m]) + MathConstants.sqrtEpsilon);
-			colSum[m] *= num6;
+			colSum[m] *= inverseWindowSize;
 		}
 	}
 }
