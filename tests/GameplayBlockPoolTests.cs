@@ -3,9 +3,9 @@ using Xunit;
 
 // The pool of gameplay blocks (GameObjectPoolGeneric): tab chords, note groups, voice
 // notes and beat-grid blocks are taken from it and given back.
-public class GameplayATests
+public class GameplayBlockPoolTests
 {
-    public GameplayATests() { EngineLoop.Reset(); }
+    public GameplayBlockPoolTests() { EngineLoop.Reset(); }
 
     class PooledBlock : MonoBehaviour { }
 

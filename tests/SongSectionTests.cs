@@ -6,9 +6,9 @@ using Xunit;
 
 // The gameplay side of the start chain: the section of the song that is being
 // played, which the level estimate of the gameplay reads at each part change.
-public class GameplayBTests
+public class SongSectionTests
 {
-    public GameplayBTests() { EngineLoop.Reset(); }
+    public SongSectionTests() { EngineLoop.Reset(); }
 
     // One 4/4 measure at 120 bpm in a section "Verse" with one whole note on the A string.
     const string OneNoteScore = TestScores.TabMeasureHead + @"      <direction><direction-type><rehearsal>Verse</rehearsal></direction-type></direction>
