@@ -7,7 +7,7 @@ using Xunit;
 // Small gameplay and menu helpers: the target funnel's mesh
 // and the rate gate that end pages ask before offering the rating page.
 [Collection("Engine")]
-public class SweepTests
+public class FunnelAndRateGateTests
 {
     // Job: a sung note's target funnel (upper and lower pitch limits over time) becomes a strip
     // mesh on the funnel's mesh filter, running from x = 0 to 0.9 of the note's width.
