@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 /// <summary>
 /// Manages the lesson timer and also advertisements.
 /// </summary>
-public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager, aQDMHRf, ITickable, IDisposable
+public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager, PlaytimeConsumer, ITickable, IDisposable
 {
     /// <summary>
     /// Amount of time to wait before the next lesson is available in dev mode.
@@ -98,18 +98,18 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
         // becomes 120 s; a wait of 60 s stays 60 s.
         if (PrivarenSettings.DevelopmentMode && this.SecondsUntilNextLessonAvailable > LessonAdSystem.TimeUntilNextLessonDevMode.TotalSeconds)
         {
-            this.NextLessonAvailableUTC = TimeUtils.LSKHAeA().Add(LessonAdSystem.TimeUntilNextLessonDevMode);
+            this.NextLessonAvailableUTC = TimeUtils.Now().Add(LessonAdSystem.TimeUntilNextLessonDevMode);
             this.UpdateTimeToNextLesson();
         }
 
-        long currentLessonIndex = profile.CurrentSyllabusData.fabXKYB(LessonAdSystem.CurrentLessonIndexKey, 0L);
-        long currentAdIndex     = profile.CurrentSyllabusData.fabXKYB(LessonAdSystem.CurrentAdIndexKey, 0L);
+        long currentLessonIndex = profile.CurrentSyllabusData.GetLong(LessonAdSystem.CurrentLessonIndexKey, 0L);
+        long currentAdIndex     = profile.CurrentSyllabusData.GetLong(LessonAdSystem.CurrentAdIndexKey, 0L);
 
         // Apply progress from profile.
         this.adsManager.SetCurrentLesson((int)currentLessonIndex);
         // Must follow SetCurrentLesson so the saved ad index goes to the restored lesson. Indices
         // are stored as long and narrowed to int.
-        this.adsManager.GetCurrentLesson().Scheduler.ODNSCee((int)currentAdIndex);
+        this.adsManager.GetCurrentLesson().Scheduler.SetCurrentAdForAppearance((int)currentAdIndex);
 
         var currentLesson = this.adsManager.GetCurrentLesson();
         // && binds tighter than ||. The lesson changes on a new day since it started, or once the
@@ -135,7 +135,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
                 show = true;
                 if(lessonChanged)
                 {
-                    currentLesson.Scheduler.ODNSCee(0);
+                    currentLesson.Scheduler.SetCurrentAdForAppearance(0);
                 }
             }
         }
@@ -339,7 +339,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
     /// </summary>
     private void UpdateTimeToNextLesson()
     {
-        DateTime now = TimeUtils.LSKHAeA();
+        DateTime now = TimeUtils.Now();
         TimeSpan timeUntilNextLesson = this.NextLessonAvailableUTC - now;
         // The cast truncates toward zero: 0.9 s left gives 0, which already counts as available.
         // The value goes negative once the time has passed.
@@ -358,7 +358,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
         var lesson = this.adsManager.GetCurrentLesson();
         var profile = this.profileManager.Current;
         bool isFreeUser = profile.Subscription.ZbNAcMf();
-        bool reachEndOfLesson = lesson.Scheduler.GQQUKXf();
+        bool reachEndOfLesson = lesson.Scheduler.ShowCurrentAd();
 
         // Before the lesson's end, free users and NoAdsPay2Play users see nothing; the scheduler
         // just advances.
@@ -395,7 +395,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
         this.EndLessonIfFinished();
         // Runs after EndLessonIfFinished, so the finished check sees the scheduler before it
         // advances.
-        currentScheduler.HMHXeeA();
+        currentScheduler.MoveToNextAd();
         profile.CurrentSyllabusData[LessonAdSystem.CurrentAdIndexKey] = currentScheduler.CurrentAdIndex;
 
         // Save profile immediately to prevent losing the ad progress.
@@ -453,7 +453,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
     {
         // Sets the time in memory and in syllabus data but does not save the profile;
         // ProceedToNextAd saves right after.
-        this.NextLessonAvailableUTC = TimeUtils.LSKHAeA().AddSeconds(secondsUntilNextLesson);
+        this.NextLessonAvailableUTC = TimeUtils.Now().AddSeconds(secondsUntilNextLesson);
         SetNextLessonAvailableUTC(this.NextLessonAvailableUTC, profile);
         this.UpdateTimeToNextLesson();
     }
@@ -466,7 +466,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
     public static void SetNextLessonAvailableUTC(DateTime nextLessonAvailableUTC, Profile profile)
     {
         // Only writes the formatted string into syllabus data; saving is up to the caller.
-        var nextUTCStr = TimeUtils.LeJTWRA(nextLessonAvailableUTC);
+        var nextUTCStr = TimeUtils.ToISOString(nextLessonAvailableUTC);
         profile.CurrentSyllabusData[LessonAdSystem.NextLessonAvailableUTCKey] = nextUTCStr;
     }
 
@@ -482,13 +482,13 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
         // A missing or unparseable value means the lesson is available now, so the wait becomes
         // zero.
         if (profile.CurrentSyllabusData.ContainsKey(LessonAdSystem.NextLessonAvailableUTCKey) &&
-            TimeUtils.FbXEISA(profile.CurrentSyllabusData.GONRbNB(LessonAdSystem.NextLessonAvailableUTCKey, string.Empty), out parsedDateTime))
+            TimeUtils.TryParseExact(profile.CurrentSyllabusData.GetString(LessonAdSystem.NextLessonAvailableUTCKey, string.Empty), out parsedDateTime))
         {
             return parsedDateTime;
         }
 
         // Available now
-        return TimeUtils.LSKHAeA();
+        return TimeUtils.Now();
     }
 
     /// <summary>
@@ -532,7 +532,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
         // one once. A TimeUntilNextLesson of 86400 seconds puts the next lesson 24 hours ahead.
         if (this.ShowFeedbackToUser.Value && currentLesson != null)
         {
-            if (currentLesson.Scheduler.GQQUKXf() || currentLesson.Scheduler.QCDedQA())
+            if (currentLesson.Scheduler.ShowCurrentAd() || currentLesson.Scheduler.IsLastAd())
             {
                 this.SetShowFeedbackToUser(false);
                 this.SetNextLessonAvailableToday(Convert.ToSingle(currentLesson.TimeUntilNextLesson.TotalSeconds), this.profileManager.Current);

@@ -31,7 +31,7 @@ public class LessonAdsModel : IAdLessonsManager, System.IDisposable
         PrivarenSettings.OnDevelopmentModeChanged += OnDevelopmentModeChanged;
     }
 
-    public RLYaNTA AdsDefinitions
+    public AdDefinitions AdsDefinitions
     {
         get;
         private set;
@@ -84,14 +84,14 @@ public class LessonAdsModel : IAdLessonsManager, System.IDisposable
 
     private void ReloadAdsDefinitions()
     {
-        this.AdsDefinitions = ONAQWIf.LoadAdDefinitions(this.adsContext, this.currentInstrument);
+        this.AdsDefinitions = AdDefinitionsLoader.LoadAdDefinitions(this.adsContext, this.currentInstrument);
         if (this.LessonsAvailable)
         {
             this.CurrentLessonIndex = UnityEngine.Mathf.Clamp(this.CurrentLessonIndex, 0, this.AdsDefinitions.Lessons.Count - 1);
         }
     }
 
-    public FdDNYQB GetCurrentLesson()
+    public AdLesson GetCurrentLesson()
     {
         if (!this.LessonsAvailable)
         {
@@ -117,7 +117,7 @@ public class LessonAdsModel : IAdLessonsManager, System.IDisposable
 
     public void StartNextLesson()
     {
-        FdDNYQB currentLesson = this.GetCurrentLesson();
+        AdLesson currentLesson = this.GetCurrentLesson();
         // With OneLessonPay2Play set and the scheduler check true, nothing advances and the
         // counter is not incremented.
         if (this.userSettings.OneLessonPay2Play && currentLesson.Scheduler.HasReachedEndOfAds())
@@ -130,7 +130,7 @@ public class LessonAdsModel : IAdLessonsManager, System.IDisposable
         currentLesson = this.GetCurrentLesson();
         if (currentLesson != null)
         {
-            currentLesson.Scheduler.ODNSCee(0);
+            currentLesson.Scheduler.SetCurrentAdForAppearance(0);
             this.lessonProgress.UpdateCurrentLessonStartDay();
         }
         // The counter stops at int.MaxValue - 1, so the increment cannot overflow. It increments
@@ -147,7 +147,7 @@ public class LessonAdsModel : IAdLessonsManager, System.IDisposable
     /// </summary>
     public AdContent GetRandomAd()
     {
-        FdDNYQB currentLesson = this.GetCurrentLesson();
+        AdLesson currentLesson = this.GetCurrentLesson();
         string key = currentLesson.GetCurrentAdSet();
         System.Collections.Generic.List<string> list = this.AdsDefinitions.AdSets[key];
         string adId = list[UnityEngine.Random.Range(0, list.Count)];

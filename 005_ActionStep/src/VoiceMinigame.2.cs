@@ -15,7 +15,7 @@ public abstract class VoiceMinigame<T> : AnimatedMenuPage<T> where T : VoiceMini
     protected ISynth sustainedSynth;
     protected WelEvaluator wel;
     protected VZcIPLA task;
-    protected aQDMHRf playtimeConsumer;
+    protected PlaytimeConsumer playtimeConsumer;
     protected IDisposable playtimeConsumerHandle;
     protected aaBULFe data;
     protected MixerController mixerController;
@@ -27,7 +27,7 @@ public abstract class VoiceMinigame<T> : AnimatedMenuPage<T> where T : VoiceMini
     private MidiInstrument midiInstrument;
 
     [Zenject.Inject]
-    public void Initialize(MicSignalFeeder microphoneListener, WelEvaluator eval, aQDMHRf playtimeConsumer, MixerController mixerController, [Zenject.InjectOptional] ContentTest.IInputManager inputBroker)
+    public void Initialize(MicSignalFeeder microphoneListener, WelEvaluator eval, PlaytimeConsumer playtimeConsumer, MixerController mixerController, [Zenject.InjectOptional] ContentTest.IInputManager inputBroker)
     {
         this.wel = eval;
         // Recording is requested at injection and kept until OnDestroy.
