@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-public class LCREdEe : QXAGLFe
+public class LCREdEe : SongActionSuggester
 {
     private ExerciseDataNew songContext;
     private int? starCount;
@@ -10,7 +10,7 @@ public class LCREdEe : QXAGLFe
     public LCREdEe(ExerciseDataNew songContext, bool canRecord) {
         this.canRecord = canRecord;
         this.songContext = songContext;
-        this.starCount = OFJGPBf.GetStarCount(songContext.Song.SongId);
+        this.starCount = SongProgress.GetStarCount(songContext.Song.SongId);
     }
     
     /// <summary>

@@ -423,11 +423,11 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
         {
             if (adAppearanceIndex == 0)
             {
-                JIYFZDe.TrackAdMilestone(this.profileManager.Current, AdLessonMilestone.L1AD1);
+                AnalyticsTracker.TrackAdMilestone(this.profileManager.Current, AdLessonMilestone.L1AD1);
             }
             else if (adAppearanceIndex == 3)
             {
-                JIYFZDe.TrackAdMilestone(this.profileManager.Current, AdLessonMilestone.L1AD4);
+                AnalyticsTracker.TrackAdMilestone(this.profileManager.Current, AdLessonMilestone.L1AD4);
             }
         }
 

@@ -164,7 +164,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
         InitialMenuPage.Show();
 
         SREEPbf.GTBReTA();
-        JIYFZDe.ZURZAIe();
+        AnalyticsTracker.ZURZAIe();
 
         // Startup stops here with only the initial menu page shown.
         if (!ffFHCDf.RVVVaef(this.dependencyResults))
@@ -298,7 +298,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
     {
         AudioEngine.EngineStarted -= OnEngineStarted;
 
-        OFJGPBf.XXAdEFA();
+        SongProgress.XXAdEFA();
         CurrentState.CbaHbbA();
         LanleTor.VfNRIWf.Shutdown();
 

@@ -315,7 +315,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 			});
 		}
 		SetInstrument(default(Instrument), false);
-		JIYFZDe.Stop();
+		AnalyticsTracker.Stop();
 		AppseeUnity.ZLRZeCA.OQANTLf(false, true);
 	}
 
@@ -517,11 +517,11 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 				}
 			}
 			dPNMZNB songsData = new dPNMZNB();
-			List<string> list = OFJGPBf.GetChangedPlayables();
+			List<string> list = SongProgress.GetChangedPlayables();
 			foreach (string item in list)
 			{
 				dPNMZNB songData = new dPNMZNB();
-				int[] array = OFJGPBf.XWUKCdA(item);
+				int[] array = SongProgress.XWUKCdA(item);
 				for (int i = 0; i < array.Length; i++)
 				{
 					dPNMZNB partData = new dPNMZNB();
@@ -608,7 +608,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		Current = profile;
 		// ParseProfile returns null when parsing throws; the id then falls back to empty.
 		profileIdSubject.OnNext((profile == null) ? string.Empty : profile.Id);
-		OFJGPBf.SetProfile(profile);
+		SongProgress.SetProfile(profile);
 		CurrentState.LoadForProfile(profile);
 		// A new profile cancels any save state left from the previous one, so a pending save never
 		// runs against the newly loaded profile.
@@ -635,7 +635,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		}
 		if (profile != null)
 		{
-			JIYFZDe.ANOGWdf(profile);
+			AnalyticsTracker.ANOGWdf(profile);
 		}
 	}
 
@@ -653,8 +653,8 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 				Analytics.TrackEvent("Existing User Login");
 			}
 			SetProfile(profile);
-			JIYFZDe.Group = profile.Group;
-			JIYFZDe.DZWbdIB(dictionary, profile);
+			AnalyticsTracker.Group = profile.Group;
+			AnalyticsTracker.DZWbdIB(dictionary, profile);
 			if (flag)
 			{
 				Analytics.TrackEvent("Logged In");

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Help page with version, support, forum and social links. Each public action records an event
-/// through JIYFZDe before it opens its link or page.
+/// through AnalyticsTracker before it opens its link or page.
 /// </summary>
 public class SupportMenuPage : TopMenuPage<SupportMenuPage> {
     public Text versionLabel;
@@ -16,7 +16,7 @@ public class SupportMenuPage : TopMenuPage<SupportMenuPage> {
     private void Start() {
         // The version label is set once in Start, so later Open calls do not refresh it.
         versionLabel.text = eMAVPJB.GetEnvironmentInfoString();
-        JIYFZDe.dXJCEbf("Support Menu Page");
+        AnalyticsTracker.dXJCEbf("Support Menu Page");
     }
 
     protected override void Open() {
@@ -25,34 +25,34 @@ public class SupportMenuPage : TopMenuPage<SupportMenuPage> {
     }
 
     public void ShowSupportPage() {
-        JIYFZDe.Log("Support URL", null, SupportPageLink);
+        AnalyticsTracker.Log("Support URL", null, SupportPageLink);
         // Only the support link goes through IYTeMMB.LdXIKGB. The other links call
         // Application.OpenURL directly.
         IYTeMMB.LdXIKGB(SupportPageLink);
     }
 
     public void OpenPrivarenForum() {
-        JIYFZDe.Log("Forum URL", null, PrivarenForumLink);
+        AnalyticsTracker.Log("Forum URL", null, PrivarenForumLink);
         UnityEngine.Application.OpenURL(PrivarenForumLink);
     }
 
     public void OpenPrivarenFacebook() {
-        JIYFZDe.Log("Facebook URL", null, FacebookPageLink);
+        AnalyticsTracker.Log("Facebook URL", null, FacebookPageLink);
         UnityEngine.Application.OpenURL(FacebookPageLink);
     }
 
     public void OpenPrivarenTwitter() {
-        JIYFZDe.Log("Twitter URL", null, TwitterPageLink);
+        AnalyticsTracker.Log("Twitter URL", null, TwitterPageLink);
         UnityEngine.Application.OpenURL(TwitterPageLink);
     }
 
     public void ShowNewFeatures() {
-        JIYFZDe.dXJCEbf("News Menu Manually");
+        AnalyticsTracker.dXJCEbf("News Menu Manually");
         NewsMenuPage.Show(false);
     }
 
     public void ShowLicenses() {
-        JIYFZDe.dXJCEbf("Licenses");
+        AnalyticsTracker.dXJCEbf("Licenses");
         SimpleMenuPage<LicenseMenuPage>.Show();
     }
 }
