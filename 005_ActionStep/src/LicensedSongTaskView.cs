@@ -50,7 +50,7 @@ public class LicensedSongTaskView : GuidedMissionTaskView
         }
         else if (!songData.IsUserSong)
         {
-            url = CloudTagCoverImageSnapshot.RRFfZRA();
+            url = CloudTagCoverImageSnapshot.GetPrivarenSongTagCoverImageUrl();
         }
         else
         {
@@ -61,7 +61,7 @@ public class LicensedSongTaskView : GuidedMissionTaskView
             else
                 genre = CloudTagCoverImageSnapshot.GenreTag.Rock;
 
-            url = CloudTagCoverImageSnapshot.HbYVUUA(genre);
+            url = CloudTagCoverImageSnapshot.GetGenreTagCoverImageUrl(genre);
         }
 
         ProfileImageLoader.LoadProfileImage(url, texture =>

@@ -221,7 +221,7 @@ public static partial class LyricsLineBuilder
 			yield return new LyricsLine
 			{
 				atn = PanelWithLyricsLine.GetHighlightingTimeSpan(CountLineCharacters(start, end, syllabics, syllables)),
-				JXNUKaA = BuildLineText(start, end, syllabics, syllables),
+				Text = BuildLineText(start, end, syllabics, syllables),
 				Time = times[start]
 			};
 			// After each line comes a cue entry, one time unit long, that shows a single upcoming
@@ -249,7 +249,7 @@ public static partial class LyricsLineBuilder
 			yield return new LyricsLine
 			{
 				atn = PanelWithLyricsLine.GetHighlightingTimeSpan(0),
-				JXNUKaA = syllables[nextIndex],
+				Text = syllables[nextIndex],
 				Time = new TimeRange((int)nextTime, (int)(nextTime + 1f))
 			};
 		}
