@@ -25,35 +25,35 @@ public abstract class MGPMBlocks : MonoBehaviour
     [NotNull] public readonly TimeSpan MaxExerciseExtent = TimeSpan.FromDays(1.0);
     public float BallRadius = 0.5f;
     public static readonly Color OutOfLoopRangeColor = new Color(0.4f, 0.4f, 0.4f, 0.5f);
-    protected IFYHZRe Args { get; private set; }
+    protected EvaluationInput Args { get; private set; }
     protected ExerciseData ExerciseData { get; private set; }
     protected UniRx.IObservable<ExerciseData> ExerciseDataSource { get; private set; }
     [CanBeNull] protected TempoTrack TempoTrack { get; private set; }
     protected Drasaren.WelEvaluator.WelEvaluator Wel { get; private set; }
-    protected HMWZOBe BackingTrackState { get; private set; }
+    protected IBackingTrackStateProvider BackingTrackState { get; private set; }
     protected IEvaluationLoop ExerciseLoopingState { get; private set; }
     protected IPlaytimeManager PlaytimeManager { get; private set; }
-    protected XAVcfFB GameplayConfiguration { get; private set; }
+    protected UserGameplayConfiguration GameplayConfiguration { get; private set; }
     private IPracticeModeState practiceModeState;
     protected GameObject LoopRangeMarker { get; private set; }
 
     protected abstract ReadOnlyCollection<ExerciseEvent> CurrentlyShowingEvents { get; }
 
     public ExerciseEvent LastBouncedEvent;
-    public DYLHdKB BallPositionInterpolator;
+    public Vector3Interpolator BallPositionInterpolator;
     public TimeSpan CameraPlaybackPosition;
 
     public bool NoteFillingEnabled;
 
     [Inject]
     public void InjectDependencies(
-        IFYHZRe args,
+        EvaluationInput args,
         UniRx.IObservable<ExerciseData> exerciseDataSource,
         TempoTrack tempoTrack,
         Drasaren.WelEvaluator.WelEvaluator wel,
-        HMWZOBe backingTrackState,
+        IBackingTrackStateProvider backingTrackState,
         IPlaytimeManager playtimeManager,
-        XAVcfFB gameplayConfiguration,
+        UserGameplayConfiguration gameplayConfiguration,
         IPracticeModeState practiceState,
         IEvaluationLoop exerciseLoopingState)
     {
@@ -89,12 +89,12 @@ public abstract class MGPMBlocks : MonoBehaviour
         // Points one day before and after the exercise bracket every playback time, so a lookup
         // always finds two neighbours. Points are added in time order: start sentinel, lead-in
         // beats, events, end sentinel.
-        DYLHdKB.bPPFFYf startTrajectoryPoint = new DYLHdKB.bPPFFYf(-MaxExerciseExtent, Vector3.zero);
+        Vector3Interpolator.Sample startTrajectoryPoint = new Vector3Interpolator.Sample(-MaxExerciseExtent, Vector3.zero);
         BallPositionInterpolator.Add(startTrajectoryPoint);
         AddBallHitPositionsForTempoBlocksBeforeFirstEvent(useShortLeadIn, positionMapper);
-        BallPositionInterpolator.GeBNGLA(ExerciseData.EnumerateEvents().Select(exerciseEvent =>
-            new DYLHdKB.bPPFFYf(exerciseEvent.Onset, GetBallHitPositionForEvent(exerciseEvent))));
-        DYLHdKB.bPPFFYf endTrajectoryPoint = new DYLHdKB.bPPFFYf(MaxExerciseExtent, Vector3.zero);
+        BallPositionInterpolator.Assign(ExerciseData.EnumerateEvents().Select(exerciseEvent =>
+            new Vector3Interpolator.Sample(exerciseEvent.Onset, GetBallHitPositionForEvent(exerciseEvent))));
+        Vector3Interpolator.Sample endTrajectoryPoint = new Vector3Interpolator.Sample(MaxExerciseExtent, Vector3.zero);
         BallPositionInterpolator.Add(endTrajectoryPoint);
     }
 
@@ -144,7 +144,7 @@ public abstract class MGPMBlocks : MonoBehaviour
         PlaybackTimeTo3DPositionMapper positionMapper)
     {
         float xPosition = positionMapper.GetPosition(time);
-        var startPoint = new DYLHdKB.bPPFFYf(
+        var startPoint = new Vector3Interpolator.Sample(
             time,
             new Vector3(xPosition, y, z));
         BallPositionInterpolator.Add(startPoint);
@@ -192,7 +192,7 @@ public abstract class MGPMBlocks : MonoBehaviour
     {
         if (!KBdPfMA.UbJDRWB())
         {
-            ZONcTZf.EJRQIbf(args, GetScreenPositionForEvent);
+            ZONcTZf.NotifyAutoPause(args, GetScreenPositionForEvent);
         }
     }
 
@@ -262,9 +262,9 @@ public abstract class MGPMBlocks : MonoBehaviour
             return Vector3.zero;
         }
 
-        List<DYLHdKB.bPPFFYf> sortedBallTrajectoryPoints = BallPositionInterpolator.points;
-        float sQuaraticX = DYLHdKB.InverseLerp(time, sortedBallTrajectoryPoints[indexAfter].time, sortedBallTrajectoryPoints[indexBefore].time);
-        Vector3 tLinearResult = DYLHdKB.Lerp(sortedBallTrajectoryPoints[indexAfter].position, sortedBallTrajectoryPoints[indexBefore].position, sQuaraticX);
+        List<Vector3Interpolator.Sample> sortedBallTrajectoryPoints = BallPositionInterpolator.points;
+        float sQuaraticX = Vector3Interpolator.InverseLerp(time, sortedBallTrajectoryPoints[indexAfter].time, sortedBallTrajectoryPoints[indexBefore].time);
+        Vector3 tLinearResult = Vector3Interpolator.Lerp(sortedBallTrajectoryPoints[indexAfter].position, sortedBallTrajectoryPoints[indexBefore].position, sQuaraticX);
         // Arc height runs from 0 at the ends to 1 at progress 0.5.
         float aArcHeight = GetTrajectoryHeight(sQuaraticX);
 

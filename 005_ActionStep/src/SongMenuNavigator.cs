@@ -68,7 +68,7 @@ public static class SongMenuNavigator
 		}
 	}
 
-	public static void ShowSongEnd(Song song, ExerciseData exercise, XAVcfFB playResult)
+	public static void ShowSongEnd(Song song, ExerciseData exercise, UserGameplayConfiguration playResult)
 	{
 		// Guided-lesson plays in unit mode get no end screen here.
 		if (playResult.WasStartedFromGuidedLesson && (bool)VariableDeclarations.Engagement.GuidedLessonUnitMode)

@@ -33,7 +33,7 @@ public class SongPreview : IDisposable
         }
     }
 
-    public void SetPlaybackPosition(HMWZOBe playback, IEvaluationLoop evaluation)
+    public void SetPlaybackPosition(IBackingTrackStateProvider playback, IEvaluationLoop evaluation)
     {
         var position = playback.CurrentPlaybackPosition;
         foreach (var synthesizer in accompanimentSynthesizers)

@@ -18,9 +18,9 @@ public class TabSceneInstaller : MonoInstaller<TabSceneInstaller>
 
                 SongData songData = SongData.Latest;
                 Container.BindInstance(songData).AsSingle();
-                // Bound under HMWZOBe so that consumers asking for that type get the current
+                // Bound under IBackingTrackStateProvider so that consumers asking for that type get the current
                 // exercise.
-                Container.BindInstance<HMWZOBe>(CurrentSongAndExerciseManager.CurrentExercise).AsSingle();
+                Container.BindInstance<IBackingTrackStateProvider>(CurrentSongAndExerciseManager.CurrentExercise).AsSingle();
                 Container.BindInstance<ISong>(songData.LoadedSongData.Song).AsSingle();
         }
 }

@@ -16,13 +16,13 @@ public class TransposeTutorialFlow
     
     private MainGameplayController gameplayController;
 
-    private IFYHZRe songDataProvider;
+    private EvaluationInput songDataProvider;
 
     private KeyboardInputHandler keyboardInputHandler;
 
     private GuideHelper guideHelper;
 
-    public TransposeTutorialFlow(VoiceEvaluator voiceEvaluator, IFYHZRe songDataProvider, MainGameplayController gameplayController, CompositeDisposable disposables, KeyboardInputHandler keyboardInputHandler, GuideHelper guideHelper)
+    public TransposeTutorialFlow(VoiceEvaluator voiceEvaluator, EvaluationInput songDataProvider, MainGameplayController gameplayController, CompositeDisposable disposables, KeyboardInputHandler keyboardInputHandler, GuideHelper guideHelper)
     {
         this.voiceEvaluator = voiceEvaluator;
         this.songDataProvider = songDataProvider;

@@ -17,7 +17,7 @@ public class VoiceSceneInstaller : MonoInstaller<VoiceSceneInstaller>
                 Container.BindInstance(exerciseSong.GetVoiceEvaluator()).AsSingle();
                 Container.BindInstance(exerciseSong.TempoTrack).AsSingle();
                 Container.BindInstance(SingletonBehaviour<MainGameplayController>.Instance.LoadedExerciseDataObservable).AsSingle();
-                // The exercise is bound here as its own type and again under HMWZOBe below.
+                // The exercise is bound here as its own type and again under IBackingTrackStateProvider below.
                 Container.BindInstance(CurrentSongAndExerciseManager.CurrentExercise).AsSingle();
                 // Consumers depend on ITimeToPosition<float>, not on the concrete mapper.
                 Container.BindInstance<ITimeToPosition<float>>(playbackTimeTo3DVoicePositionMapper).AsSingle();
@@ -30,7 +30,7 @@ public class VoiceSceneInstaller : MonoInstaller<VoiceSceneInstaller>
 
                 SongData songData = SongData.Latest;
                 Container.BindInstance(songData).AsSingle();
-                Container.BindInstance<HMWZOBe>(CurrentSongAndExerciseManager.CurrentExercise).AsSingle();
+                Container.BindInstance<IBackingTrackStateProvider>(CurrentSongAndExerciseManager.CurrentExercise).AsSingle();
                 Container.BindInstance<ISong>(songData.LoadedSongData.Song).AsSingle();
 
                 // Thirty lines are created up front under beatGridLineTransform. An empty pool
