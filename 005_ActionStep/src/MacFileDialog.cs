@@ -13,7 +13,7 @@ public class MacFileDialog : IFileDialog
     [DllImport("PrivarenDSP")]
     [PlatformExclusive(PrivarenBuildTarget.StandaloneOSXIntel, PrivarenBuildTarget.StandaloneOSXIntel64, PrivarenBuildTarget.StandaloneOSXUniversal)]
     [ObfuscationAttribute(Exclude=true)]
-    private static extern NativeString.Handle OpenFileDialogForGp(byte[] title, byte[] AHLGZKe);
+    private static extern NativeString.Handle OpenFileDialogForGp(byte[] title, byte[] filter);
 
     /// <summary>
     /// Filter names are dropped and all extensions are joined into one list. {"Tabs":

@@ -77,10 +77,10 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             Disposable.SafeDispose(ref ytGuiPositioner);
             // LoadedBackingTrack was just replaced by SetSongData, so the positioner is built for
             // the song being entered, not the previous one.
-            var cSWXMBf = LoadedBackingTrack == null ? null : LoadedBackingTrack.Target as YouTubeMediaPlaybackSource;
-            if (cSWXMBf != null)
+            var youTubeSource = LoadedBackingTrack == null ? null : LoadedBackingTrack.Target as YouTubeMediaPlaybackSource;
+            if (youTubeSource != null)
             {
-                ytGuiPositioner = cSWXMBf.PlaybackSource.GetGUIPositioner();
+                ytGuiPositioner = youTubeSource.PlaybackSource.GetGUIPositioner();
                 ytGuiPositioner.Position(youTubeGuiSize, new Vector2(0, youTubeGuiYPosition));
                 ytGuiPositioner.Show(true);
             }

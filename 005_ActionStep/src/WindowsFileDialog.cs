@@ -14,7 +14,7 @@ public class WindowsFileDialog : IFileDialog
     [DllImport("PrivarenDSP")]
     [PlatformExclusive(PrivarenBuildTarget.StandaloneWindows, PrivarenBuildTarget.StandaloneWindows64)]
     [ObfuscationAttribute(Exclude=true)]
-    private static extern NativeString.Handle OpenFileDialogGp(byte[] title, byte[] AHLGZKe);
+    private static extern NativeString.Handle OpenFileDialogGp(byte[] title, byte[] filter);
 
     /// <summary>
     /// Builds name|pattern pairs, so {"Tabs": ["gp3","gp4"]} gives "Tabs|*.gp3;*.gp4|". Extensions
