@@ -22,12 +22,12 @@ public class MiniGameStopwatch : IDisposable
         this.Duration = TimeSpan.Zero;
         this.createdAt = this.scheduler.Now;
         this.Start();
-        MiniGameMain.OnShow_PauseMenu += new MiniGameMain.FMaTRLB(this.Stop);
-        MiniGameMain.OnResume_Pressed += new MiniGameMain.FMaTRLB(this.Start);
+        MiniGameMain.OnShow_PauseMenu += new MiniGameMain.PointerHandler(this.Stop);
+        MiniGameMain.OnResume_Pressed += new MiniGameMain.PointerHandler(this.Start);
         MiniGamePresentMenu.OnShowPresentScreen += new System.Action(this.Stop);
         MiniGamePresentMenu.OnHidePresentScreen += new System.Action(this.Start);
-        MiniGameDescription.OnDescriptionShow += new MiniGameDescription.FEBTeGA(this.Stop);
-        MiniGameDescription.OnDescriptionHide += new MiniGameDescription.FEBTeGA(this.Start);
+        MiniGameDescription.OnDescriptionShow += new MiniGameDescription.DescriptionEvent(this.Stop);
+        MiniGameDescription.OnDescriptionHide += new MiniGameDescription.DescriptionEvent(this.Start);
         MiniGameEndMenu.OnShowEndScreen += new System.Action(this.Stop);
         MiniGameEndMenu.OnRestart_Pressed += new System.Action(this.Reset);
         PauseMenuPage.OnRestart_Pressed += new System.Action(this.Reset);
@@ -61,12 +61,12 @@ public class MiniGameStopwatch : IDisposable
     {
         // Removal works with new delegate instances because delegates compare equal by target and
         // method.
-        MiniGameMain.OnShow_PauseMenu -= new MiniGameMain.FMaTRLB(this.Stop);
-        MiniGameMain.OnResume_Pressed -= new MiniGameMain.FMaTRLB(this.Start);
+        MiniGameMain.OnShow_PauseMenu -= new MiniGameMain.PointerHandler(this.Stop);
+        MiniGameMain.OnResume_Pressed -= new MiniGameMain.PointerHandler(this.Start);
         MiniGamePresentMenu.OnShowPresentScreen -= new System.Action(this.Stop);
         MiniGamePresentMenu.OnHidePresentScreen -= new System.Action(this.Start);
-        MiniGameDescription.OnDescriptionShow -= new MiniGameDescription.FEBTeGA(this.Stop);
-        MiniGameDescription.OnDescriptionHide -= new MiniGameDescription.FEBTeGA(this.Start);
+        MiniGameDescription.OnDescriptionShow -= new MiniGameDescription.DescriptionEvent(this.Stop);
+        MiniGameDescription.OnDescriptionHide -= new MiniGameDescription.DescriptionEvent(this.Start);
         MiniGameEndMenu.OnShowEndScreen -= new System.Action(this.Stop);
         MiniGameEndMenu.OnRestart_Pressed -= new System.Action(this.Reset);
         PauseMenuPage.OnRestart_Pressed -= new System.Action(this.Reset);
