@@ -19,7 +19,7 @@ public class MiniGame_Sheet : MonoBehaviour
 
     public Animation[] noteAnimations;
 	public Animation diagramAnimation;
-	private VXeNaPB.fTEZSAB currentSheet;
+	private VXeNaPB.SheetNotes currentSheet;
     private static Dictionary<string, int> noteNameToInt;
     private bool showDotsAnyway;
     private float showDotsAfterSec;
@@ -108,7 +108,7 @@ public class MiniGame_Sheet : MonoBehaviour
         clef[1].SetActive(false);
     }
 
-    private void Present(VXeNaPB.fTEZSAB sheet)
+    private void Present(VXeNaPB.SheetNotes sheet)
     {
         // The present screen ignores sheets while it is inactive.
         if (isPresentScreen && !gameObject.activeSelf) return;
@@ -160,7 +160,7 @@ public class MiniGame_Sheet : MonoBehaviour
         if (showDotsAnyway || isPresentScreen)
         {
             showDotsAnyway = false;
-            VXeNaPB.WbIZXLA currentNote;
+            VXeNaPB.SheetNote currentNote;
             int notePosition = 0;
             for (int i = 0; i < notes.Length; i++)
             {
@@ -330,7 +330,7 @@ public class MiniGame_Sheet : MonoBehaviour
 
 	}
 
-	void ChangeAnimation(VXeNaPB.fTEZSAB sheet)
+	void ChangeAnimation(VXeNaPB.SheetNotes sheet)
     {
         currentSheet = sheet;
         StartCoroutine(AnimationChecker("Change"));
