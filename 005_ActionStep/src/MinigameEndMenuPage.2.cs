@@ -11,7 +11,7 @@ public class MinigameEndMenuPage : AnimatedMenuPage<MinigameEndMenuPage>
 
     private MinigameTask task;
 
-    BNRVSdA endScreenSounds = new BNRVSdA();
+    EndScreenSounds endScreenSounds = new EndScreenSounds();
 
     void OnDisable()
     {

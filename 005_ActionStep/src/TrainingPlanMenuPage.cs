@@ -29,7 +29,7 @@ public class TrainingPlanMenuPage : AnimatedMenuPage<TrainingPlanMenuPage>
     /// </summary>
     private readonly static int[] IndexAnimationOrder = new[] { 0, 4, 1, 5, 2, 6, 3, 7 };
 
-    private BNRVSdA endScreenSounds;
+    private EndScreenSounds endScreenSounds;
 
     public static void Show(TrainingPlanData trainingPlanData, Action optionSelected)
     {
@@ -41,7 +41,7 @@ public class TrainingPlanMenuPage : AnimatedMenuPage<TrainingPlanMenuPage>
     {
         PopulateView(trainingPlanData);
         onOptionSelected = optionSelected;
-        endScreenSounds = new BNRVSdA();
+        endScreenSounds = new EndScreenSounds();
         endScreenSounds.PlaySuccessSounds();
         Open();
     }
