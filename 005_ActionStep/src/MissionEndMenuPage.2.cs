@@ -63,7 +63,7 @@ public class MissionEndMenuPage : SimpleMenuPage<MissionEndMenuPage>
             animationSequence.PlayAnimationSequence();
         }
 
-        RJAPdPf.ZUHAZeA(VoiceoverType.MissionPassed, null);
+        RJAPdPf.Play(VoiceoverType.MissionPassed, null);
 
         // The loop plays repeatedly until OnDisable disposes of it.
         loop = SoundClips.LoadSoundClip(AudioEngine.Instance, SoundClips.ClipId.SES_SuccessLoop);

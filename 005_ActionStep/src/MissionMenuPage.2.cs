@@ -27,7 +27,7 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
     {
         base.OnDestroy();
         missionProperty.Value = null;
-        CurrentState.aQZGRef();
+        CurrentState.Clear();
     }
 
     protected override void Open()
@@ -127,14 +127,14 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
         // The static mission is set before the page is shown, so Open and Refresh pick up this
         // mission.
         CurrentState.CurrentMission = mission;
-        eAVYUHf.feBdeBf(mission);
+        AnalyticsHelper.feBdeBf(mission);
         PrivarenSettings.LastMissionClicked = mission.Id;
         SimpleMenuPage<MissionMenuPage>.Show();
     }
 
     public static void Show(string missionId)
     {
-        var mission = CurrentState.CurrentSyllabus.DLVLMaf(missionId);
+        var mission = CurrentState.CurrentSyllabus.GetMission(missionId);
         // A mission id that is not in the syllabus logs a warning and shows nothing.
         if (mission == null)
         {

@@ -87,7 +87,7 @@ public class VeOPTIf
 			return _rootMission;
 		}
 
-		public DBWBAAA DLVLMaf(string missionId)
+		public DBWBAAA GetMission(string missionId)
 		{
 			DBWBAAA value = null;
 			_missionsById.TryGetValue(missionId, out value);
