@@ -26,7 +26,7 @@ public class OnboardingState
     /// state.
     /// </summary>
     [JsonProperty(Required = Required.Always)]
-    public cFMCALe SkillLevel
+    public SkillLevel SkillLevel
     {
         get;
         set;
@@ -60,14 +60,14 @@ public class OnboardingState
     }
 
     [JsonProperty]
-    public BNReCNB LeadScore
+    public EvaluationScore LeadScore
     {
         get;
         private set;
     }
 
     [JsonProperty]
-    public BNReCNB RhythmScore
+    public EvaluationScore RhythmScore
     {
         get;
         private set;
@@ -120,11 +120,11 @@ public class OnboardingState
         {
             switch (this.SkillLevel)
             {
-                case cFMCALe.Beginner:
+                case SkillLevel.Beginner:
                     return new int?(2);
-                case cFMCALe.Intermediate:
+                case SkillLevel.Intermediate:
                     return new int?(4);
-                case cFMCALe.Advanced:
+                case SkillLevel.Advanced:
                     return new int?(6);
                 default:
                     return default(int?);
@@ -134,11 +134,11 @@ public class OnboardingState
         {
             switch (this.SkillLevel)
             {
-                case cFMCALe.Beginner:
+                case SkillLevel.Beginner:
                     return new int?(2);
-                case cFMCALe.Intermediate:
+                case SkillLevel.Intermediate:
                     return new int?(4);
-                case cFMCALe.Advanced:
+                case SkillLevel.Advanced:
                     return new int?(7);
             }
         }
@@ -154,11 +154,11 @@ public class OnboardingState
         {
             switch (this.SkillLevel)
             {
-                case cFMCALe.Beginner:
+                case SkillLevel.Beginner:
                     return new int?(2);
-                case cFMCALe.Intermediate:
+                case SkillLevel.Intermediate:
                     return new int?(4);
-                case cFMCALe.Advanced:
+                case SkillLevel.Advanced:
                     return new int?(6);
                 default:
                     return default(int?);
@@ -168,11 +168,11 @@ public class OnboardingState
         {
             switch (this.SkillLevel)
             {
-                case cFMCALe.Beginner:
+                case SkillLevel.Beginner:
                     return new int?(3);
-                case cFMCALe.Intermediate:
+                case SkillLevel.Intermediate:
                     return new int?(5);
-                case cFMCALe.Advanced:
+                case SkillLevel.Advanced:
                     return new int?(7);
             }
         }
@@ -181,7 +181,7 @@ public class OnboardingState
 
     public bool HasNoInstrumentOrIsNewbie()
     {
-        return this.TuningState == TuningOption.NoInstrument || this.PianoNotation == NotationOption.NoInstrument || this.SkillLevel == cFMCALe.Newbie;
+        return this.TuningState == TuningOption.NoInstrument || this.PianoNotation == NotationOption.NoInstrument || this.SkillLevel == SkillLevel.Newbie;
     }
 
     public void RecordLeadScore()
@@ -237,9 +237,9 @@ public class OnboardingState
     /// Takes the overlay's current evaluation unless the previous score has a strictly higher
     /// level. On a tie the new score wins.
     /// </summary>
-    private static BNReCNB BestScore(BNReCNB previousScore)
+    private static EvaluationScore BestScore(EvaluationScore previousScore)
     {
-        BNReCNB score = MenuPage<OnboardingScoreOverlay>.Instance.EvaluationCalculator.QCQPWAe();
+        EvaluationScore score = MenuPage<OnboardingScoreOverlay>.Instance.EvaluationCalculator.GetResult();
         bool flag = previousScore != null && previousScore.Level > score.Level;
         if (flag)
         {
