@@ -41,7 +41,7 @@ public static class OnboardingVideoHelper
 		{
 			RHXOAGe.HNbeDFf();
 		}
-		PrivarenMoviePlayer.aDLQZGe(OnboardingVideoHelper.WelcomeVideos[ProfileManager.CurrentInstrument], delegate
+		PrivarenMoviePlayer.PlayVideo(OnboardingVideoHelper.WelcomeVideos[ProfileManager.CurrentInstrument], delegate
 		{
 			if (isBassOrGuitar)
 			{
