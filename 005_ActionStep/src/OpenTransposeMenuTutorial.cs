@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 public class OpenTransposeMenuTutorial : TutorialStepsBase
 {
-    private List<YeOPKMA> steps;
+    private List<TutorialStep> steps;
     
     private Button transposeButton;
     
@@ -21,7 +21,7 @@ public class OpenTransposeMenuTutorial : TutorialStepsBase
         DefineTutorialSteps();
     }
     
-    public override List<YeOPKMA> Steps => steps;
+    public override List<TutorialStep> Steps => steps;
 
     /// <summary>
     /// The step highlights the transpose button and calls onCompleted once the click observable has
@@ -29,11 +29,11 @@ public class OpenTransposeMenuTutorial : TutorialStepsBase
     /// </summary>
     protected override void DefineTutorialSteps()
     {
-        steps = new List<YeOPKMA>
+        steps = new List<TutorialStep>
         {
-            new YeOPKMA("Open up the Transpose menu.",
+            new TutorialStep("Open up the Transpose menu.",
                 transposeButton.gameObject,
-                YeOPKMA.Position.Left, false, WaitForTransposeButtonClick(), null, onCompleted, 0.5f)
+                TutorialStep.Position.Left, false, WaitForTransposeButtonClick(), null, onCompleted, 0.5f)
         };
     }
 

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 public class TransposeDownTutorial : TutorialStepsBase
 {
-    private List<YeOPKMA> steps;
+    private List<TutorialStep> steps;
 
     private Button transposeDownButton;
     
@@ -19,18 +19,18 @@ public class TransposeDownTutorial : TutorialStepsBase
         DefineTutorialSteps();
     }
     
-    public override List<YeOPKMA> Steps => steps;
+    public override List<TutorialStep> Steps => steps;
 
     /// <summary>
     /// The step highlights the minus button and calls onCompleted after two clicks.
     /// </summary>
     protected override void DefineTutorialSteps()
     {
-        steps = new List<YeOPKMA>
+        steps = new List<TutorialStep>
         {
-            new YeOPKMA("Tap the minus button 2 times to transpose the song down by 2 steps.",
+            new TutorialStep("Tap the minus button 2 times to transpose the song down by 2 steps.",
                 transposeDownButton.gameObject,
-                YeOPKMA.Position.Left, false, WaitForTwoDownClicks(), null, onCompleted, 0.5f)
+                TutorialStep.Position.Left, false, WaitForTwoDownClicks(), null, onCompleted, 0.5f)
         };
     }
 

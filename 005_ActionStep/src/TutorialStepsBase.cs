@@ -4,7 +4,7 @@ using UniRx;
 
 public abstract class TutorialStepsBase
 {
-    public abstract List<YeOPKMA> Steps { get; }
+    public abstract List<TutorialStep> Steps { get; }
 
     /// <summary>
     /// Subclasses call this from their constructor to fill the step list.
