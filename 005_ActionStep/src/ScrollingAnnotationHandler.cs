@@ -15,7 +15,7 @@ public class ScrollingAnnotationHandler : AnnotationProcessingBase
 	
 	public ScrollingAnnotationHandler(BehaviorSubject<bool> isScrollingStopped, BehaviorSubject<TimeSpan> timeOffset)
 	{
-		OKPcWRB = new [] {NoScrolling, ContinueScrolling, Jump, Skip, EndSkip};
+		_prefixes = new [] {NoScrolling, ContinueScrolling, Jump, Skip, EndSkip};
 		this.isScrollingStopped = isScrollingStopped;
 		this.timeOffset = timeOffset;
 	}
