@@ -37,7 +37,7 @@ public abstract class SongDetailsMenuBase<T> : TabbedMenuPage<T>
 		MenuPage<T>.CreateInstance( null );
 		MenuPage<T>.Instance.ShowInstance( songData );
 
-		aWZHcff.SongDetailsOpened( songData, windowId );
+		SongAnalytics.SongDetailsOpened( songData, windowId );
 	}
 	protected virtual void ShowInstance( Song songData )
 	{
@@ -71,7 +71,7 @@ public abstract class SongDetailsMenuBase<T> : TabbedMenuPage<T>
 
 		if( this.OwnerButton != null )
 		{
-			this.OwnerButton.Initialize( songData.OwnerData, AWSXMWe.SongDetails, null, PublicProfileAccessControl.KUaKQYB.DeactivateGameObject, false );
+			this.OwnerButton.Initialize( songData.OwnerData, Analytics.Source.SongDetails, null, PublicProfileAccessControl.DeactivateReaction.DeactivateGameObject, false );
 		}
 	}
 

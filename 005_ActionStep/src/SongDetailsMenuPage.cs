@@ -11,7 +11,7 @@ public class SongDetailsMenuPage : SongDetailsMenuBase<SongDetailsMenuPage>
 		base.ShowInstance( songData );
 
 		//GUI
-		List<COECeDA> buttons = new List<COECeDA>();
+		List<MenuButtonAction> buttons = new List<MenuButtonAction>();
 		// Chords and Fretmap are offered only when the current instrument supports them.
 		// Leaderboards are always added.
 		if( ProfileManager.CurrentInstrument.UsesChordMaps() )
