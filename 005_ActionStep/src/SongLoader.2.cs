@@ -197,7 +197,7 @@ public static class SongLoader
     /// </summary>
     private static UniRx.IObservable<LoadedSongData> LoadSongForGameplay(Song song, int[] timeSectionIds = null, bool fullExercise = false)
     {
-        // Deferred so AcNIHCA and the loading run on each subscription, not when the observable is
+        // Deferred so ReleaseCacheExcept and the loading run on each subscription, not when the observable is
         // built.
         return Observable.Defer(() =>
         {
