@@ -15,8 +15,8 @@ public class SupportMenuPage : TopMenuPage<SupportMenuPage> {
 
     private void Start() {
         // The version label is set once in Start, so later Open calls do not refresh it.
-        versionLabel.text = eMAVPJB.GetEnvironmentInfoString();
-        AnalyticsTracker.dXJCEbf("Support Menu Page");
+        versionLabel.text = EnvironmentInfo.GetEnvironmentInfoString();
+        AnalyticsTracker.LogPageView("Support Menu Page");
     }
 
     protected override void Open() {
@@ -26,9 +26,9 @@ public class SupportMenuPage : TopMenuPage<SupportMenuPage> {
 
     public void ShowSupportPage() {
         AnalyticsTracker.Log("Support URL", null, SupportPageLink);
-        // Only the support link goes through IYTeMMB.LdXIKGB. The other links call
+        // Only the support link goes through ApplicationManager.OpenURLInBrowser. The other links call
         // Application.OpenURL directly.
-        IYTeMMB.LdXIKGB(SupportPageLink);
+        ApplicationManager.OpenURLInBrowser(SupportPageLink);
     }
 
     public void OpenPrivarenForum() {
@@ -47,12 +47,12 @@ public class SupportMenuPage : TopMenuPage<SupportMenuPage> {
     }
 
     public void ShowNewFeatures() {
-        AnalyticsTracker.dXJCEbf("News Menu Manually");
+        AnalyticsTracker.LogPageView("News Menu Manually");
         NewsMenuPage.Show(false);
     }
 
     public void ShowLicenses() {
-        AnalyticsTracker.dXJCEbf("Licenses");
+        AnalyticsTracker.LogPageView("Licenses");
         SimpleMenuPage<LicenseMenuPage>.Show();
     }
 }
