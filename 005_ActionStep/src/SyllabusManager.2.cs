@@ -35,7 +35,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
 
     private string defaultSyllabusVersion = MainSyllabusVersion;
 
-    public static event SyllabusManager.cecXENf<bool> OnSyllabusLoadFinished;
+    public static event SyllabusManager.OnSyllabusLoadFinishedHandler<bool> OnSyllabusLoadFinished;
 
     public FXQSCCf Syllabus { get; private set; }
 
@@ -302,7 +302,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
             return;
         }
         // Runs before Loaded is set and listeners are notified, so they observe the result.
-        CurrentState.OOJOOOe(this.Syllabus, this.profileManager.Current);
+        CurrentState.SetSyllabus(this.Syllabus, this.profileManager.Current);
         this.Loaded = true;
         this.loading = false;
         if (SyllabusManager.OnSyllabusLoadFinished != null)
@@ -320,7 +320,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
         };
     }
 
-    public delegate void cecXENf<T>(T value);
+    public delegate void OnSyllabusLoadFinishedHandler<T>(T value);
 
     public class V1Versions
     {
