@@ -153,7 +153,7 @@ public class TeacherManager : INotificationDependency, IDisposable
 		{
 			Debug.Log("Successfully accepted teacher invitation");
 			ReloadAfterChange();
-			UniRx.ObservableExtensions.Subscribe<bool>(PushNotificationsManager.YIEQWKe(PushPermissionType.EduNotifications, PushPermissionSource.TeacherInvite, false), IgnoreResult);
+			UniRx.ObservableExtensions.Subscribe<bool>(PushNotificationsManager.TryPromptPushNotifications(PushPermissionType.EduNotifications, PushPermissionSource.TeacherInvite, false), IgnoreResult);
 		}
 		else
 		{

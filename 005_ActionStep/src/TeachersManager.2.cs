@@ -13,7 +13,7 @@ public class TeachersManager : INotificationDependency, IDisposable
     public event Action TeachersUpdatedEvent;
     public event Action<NotificationStore.NotificationCategory, NotificationStore.FetchResult> DependencyUpdatedEvent;
 
-    public List<YNECHIe> Teachers { get; private set; }
+    public List<TeacherInfo> Teachers { get; private set; }
 
     /// <summary>
     /// Pending invitation count already added to the notification badge
@@ -55,7 +55,7 @@ public class TeachersManager : INotificationDependency, IDisposable
         request.Execute(OnInvitationRefused);
     }
 
-    public void RevokeTeacher(YNECHIe teacher)
+    public void RevokeTeacher(TeacherInfo teacher)
     {
         ApiRequest request = new ApiRequest("/teacher/" + teacher.TeacherId, BestHTTP.HTTPMethods.Delete, null, true);
         request.Execute(OnTeacherRevoked);
@@ -99,7 +99,7 @@ public class TeachersManager : INotificationDependency, IDisposable
 
     public class TeachersResponse
     {
-        public List<YNECHIe> Teachers { get; set; }
+        public List<TeacherInfo> Teachers { get; set; }
     }
 
     private void OnTeachersFetched(ApiResponse<TeachersResponse> response)
@@ -147,7 +147,7 @@ public class TeachersManager : INotificationDependency, IDisposable
         UnityEngine.Debug.Log("Successfully accepted teacher invitation");
         ReloadTeachers();
 
-        PushNotificationsManager.YIEQWKe(PushPermissionType.EduNotifications, PushPermissionSource.TeacherInvite, false).Subscribe(IgnoreNotificationResult);
+        PushNotificationsManager.TryPromptPushNotifications(PushPermissionType.EduNotifications, PushPermissionSource.TeacherInvite, false).Subscribe(IgnoreNotificationResult);
     }
 
     private void OnInvitationRefused(ApiResponse response)
@@ -198,22 +198,22 @@ public class TeachersManager : INotificationDependency, IDisposable
         TeachersUpdatedEvent?.Invoke();
     }
 
-    private static bool HasPending(YNECHIe teacher)
+    private static bool HasPending(TeacherInfo teacher)
     {
         return teacher.Pending != null;
     }
 
-    private static int PendingCount(YNECHIe teacher)
+    private static int PendingCount(TeacherInfo teacher)
     {
         return teacher.Pending.Count;
     }
 
-    private static bool IsPending(YNECHIe teacher)
+    private static bool IsPending(TeacherInfo teacher)
     {
         return teacher.Pending != null;
     }
 
-    private static int CompareByName(YNECHIe first, YNECHIe second)
+    private static int CompareByName(TeacherInfo first, TeacherInfo second)
     {
         return first.Name.CompareTo(second.Name);
     }
