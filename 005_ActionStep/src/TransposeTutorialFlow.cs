@@ -69,7 +69,7 @@ public class TransposeTutorialFlow
     {
         IObservable<Unit> observable = guideHelper.AttachTutorialToMenuPage(PauseMenuPage.Instance,
             new OpenTransposeMenuTutorial(PauseMenuPage.Instance.TransposeButton.GetComponent<Button>(), WaitForTransposeMenu),
-            GuidePopup.GuidePopupType.SmallDialog, GuideStepsContent.EXZDGLf.HighlightsClickable);
+            GuidePopup.GuidePopupType.SmallDialog, GuideStepsContent.BackgroundType.HighlightsClickable);
         
         observable.Take(1).Subscribe().AddTo(disposables);
     }
@@ -92,11 +92,11 @@ public class TransposeTutorialFlow
         TransposeMenuPage.Hide();
 
         // Play is passed as the callback, so playback resumes only through that call.
-        RJAPdPf.NDBSCYf(VoiceoverType.TransposeTutorialFinished, gameplayController.Play, null);
+        RJAPdPf.Play(VoiceoverType.TransposeTutorialFinished, gameplayController.Play, null);
 
         // Records a transposition of 0 for the loaded song's id.
         PrivarenSettings.PreviousSongTransposition =
-            new NUGLZBf.SongTransposition(songDataProvider.LoadedSongData.Song.SongId, 0);
+            new TransposeController.SongTransposition(songDataProvider.LoadedSongData.Song.SongId, 0);
     }
 
     private void PauseGameplay()
@@ -116,7 +116,7 @@ public class TransposeTutorialFlow
     {
         IObservable<Unit> observable = guideHelper.AttachTutorialToMenuPage(TransposeMenuPage.Instance,
             new TransposeDownTutorial(TransposeMenuPage.TransposeDownButtonRef(), FinishTutorial),
-            GuidePopup.GuidePopupType.SmallDialog, GuideStepsContent.EXZDGLf.HighlightsClickable);
+            GuidePopup.GuidePopupType.SmallDialog, GuideStepsContent.BackgroundType.HighlightsClickable);
         
         observable.Take(1).Subscribe().AddTo(disposables);
     }
