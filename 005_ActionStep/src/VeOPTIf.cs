@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public class VeOPTIf
 	{
-		public delegate void JTGAFOe();
+		public delegate void CompletionWasResetHandler();
 
 		private Instrument _instrument;
 
@@ -22,7 +22,7 @@ public class VeOPTIf
 
 		public Dictionary<string, EGKTaBB> Tasks;
 
-		private event JTGAFOe _completionWasReset;
+		private event CompletionWasResetHandler _completionWasReset;
 
 		/// <summary>
 		/// Static and keyed by category, so the latest result per category is shared by every
@@ -34,7 +34,7 @@ public class VeOPTIf
 			private set;
 		}
 
-		public event JTGAFOe CompletionWasReset
+		public event CompletionWasResetHandler CompletionWasReset
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
@@ -67,7 +67,7 @@ public class VeOPTIf
 			}
 		}
 
-		public static VeOPTIf cOWHCEf(Instrument instrument, Dictionary<string, object> data)
+		public static VeOPTIf Create(Instrument instrument, Dictionary<string, object> data)
 		{
 			return new VeOPTIf(instrument, data);
 		}
@@ -157,7 +157,7 @@ public class VeOPTIf
 				{
 					// This task type takes its completion from the profile's onboarding flag
 					// rather than from saved data.
-					task.ddCNHSe(SingletonBehaviour<ProfileManager>.Instance.GetOnboardingCompletedForCurrentInstrument() ? 1f : 0f, 0, true);
+					task.SetTaskValues(SingletonBehaviour<ProfileManager>.Instance.GetOnboardingCompletedForCurrentInstrument() ? 1f : 0f, 0, true);
 					isAnyParentUnlocked = true;
 				}
 				else if (savedTasks.ContainsKey(task.Id))
@@ -166,24 +166,24 @@ public class VeOPTIf
 					float completion = taskEntry.GetFloat("completion", 0f);
 					int stars = taskEntry.GetInt("stars", 0);
 					(task as fNVXEbf)?.AdjustLoadedProgress(ref completion, ref stars);
-					task.ddCNHSe(completion, stars, true);
+					task.SetTaskValues(completion, stars, true);
 					lastCompletedTask = task;
 					isAnyParentUnlocked = true;
 				}
 				else if (isAnyParentUnlocked || _unlockAllContent)
 				{
-					task.ddCNHSe(0f, 0, true);
+					task.SetTaskValues(0f, 0, true);
 					// Only one untouched task after a completed one is opened; the task after that
 					// stays locked unless content is globally unlocked.
 					isAnyParentUnlocked = false;
 				}
 				else
 				{
-					task.ddCNHSe(0f, 0, false);
+					task.SetTaskValues(0f, 0, false);
 				}
 			}
 			mission.RefreshBadge();
-			mission.NCcPSCA();
+			mission.UpdateCompletionRate();
 			if (lastCompletedTask != null)
 			{
 				// Only the last completed task of each mission is checked for unlocks.
@@ -203,7 +203,7 @@ public class VeOPTIf
 			{
 				if (parentMission.IsSkillTest)
 				{
-					if (parentMission.NeMKIZA(task))
+					if (parentMission.IsCompletedBy(task))
 					{
 						if (parentMission.Level == 1)
 						{
@@ -220,7 +220,7 @@ public class VeOPTIf
 					bool flag = children.Count == 0 || children[0].Level != parentMission.Level;
 					// Categories that have a skill test at this level unlock the next level
 					// through that test instead.
-					if (parentMission.Category != "Start" && parentMission.Tasks.Count > 0 && _skillTestCategoriesByLevel.ContainsKey(parentMission.Level) && !_skillTestCategoriesByLevel[parentMission.Level].Contains(parentMission.Category) && flag && parentMission.NeMKIZA(task))
+					if (parentMission.Category != "Start" && parentMission.Tasks.Count > 0 && _skillTestCategoriesByLevel.ContainsKey(parentMission.Level) && !_skillTestCategoriesByLevel[parentMission.Level].Contains(parentMission.Category) && flag && parentMission.IsCompletedBy(task))
 					{
 						// Finishing a level zero branch also opens the two starting categories at
 						// level one.
