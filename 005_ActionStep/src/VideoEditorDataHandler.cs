@@ -182,7 +182,7 @@ public class VideoEditorDataHandler
     }
 
     /// <summary>Writes the lesson as "&lt;name&gt;.json" on the desktop; an empty name writes nothing.</summary>
-    public void WTXbETA(string fileName)
+    public void SaveInfo(string fileName)
     {
         if (string.IsNullOrEmpty(fileName))
             return;

@@ -263,7 +263,7 @@ public class VideoEditorSaveMenuPage : AnimatedMenuPage<VideoEditorSaveMenuPage>
         // nothing and the page stays open.
         if (!string.IsNullOrEmpty(filename) && onEndCallback != null)
         {
-            editorDataHandler.WTXbETA(filename);
+            editorDataHandler.SaveInfo(filename);
             OnDiscardEventPressed();
         }
     }

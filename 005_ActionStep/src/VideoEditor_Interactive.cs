@@ -63,7 +63,7 @@ public class InteractiveVideoEditorMenuPage : AnimatedMenuPage<InteractiveVideoE
     public void CreateLesson()
     {
         errorMessage.SetActive(false);
-        editorDataHandler.YNWbZCB();
+        editorDataHandler.CreateNewLesson();
         VideoSelectionMenuPage.Show(editorDataHandler, ConnectionError);
     }
 
@@ -93,7 +93,7 @@ public class InteractiveVideoEditorMenuPage : AnimatedMenuPage<InteractiveVideoE
         }
 
         string text = File.ReadAllText(filePath);
-        editorDataHandler.OXDLBbA(text);
+        editorDataHandler.LoadInfo(text);
         VideoSelectionMenuPage.Show(editorDataHandler, ConnectionError);
     }
     
@@ -128,7 +128,7 @@ public class BreakOutEditorMenuPage : AnimatedMenuPage<BreakOutEditorMenuPage>
     private const string ColsTextString = "Columns: {0}";
     private int startReference;
 
-    private eNNJYFe data;
+    private BreakOutGameData data;
     private List<BreakOutStep> steps;
 
 
@@ -152,7 +152,7 @@ public class BreakOutEditorMenuPage : AnimatedMenuPage<BreakOutEditorMenuPage>
 
         // Each show starts a new level, with its grid size taken from the sliders' current
         // positions, rounded.
-        data = new eNNJYFe();
+        data = new BreakOutGameData();
         data.Steps = new List<int>();
         blocks.Initialize(playArea.rect);
         noteRange.Initialize(playArea.rect.height);
@@ -166,7 +166,7 @@ public class BreakOutEditorMenuPage : AnimatedMenuPage<BreakOutEditorMenuPage>
         blocks.CreateBlocks(data.NumRows, data.NumCols, 0f);
 
         noteRange.SetRangeManually(0, 127);
-        data.VoiceRangeFrom = IBSDafB.Low;
+        data.VoiceRangeFrom = VocalRange.Low;
         UpdateNoteRange();
     }
 
@@ -227,7 +227,7 @@ public class BreakOutEditorMenuPage : AnimatedMenuPage<BreakOutEditorMenuPage>
 
     public void OnRangeFromChanged(int value)
     {
-        data.VoiceRangeFrom = (IBSDafB)value;
+        data.VoiceRangeFrom = (VocalRange)value;
         UpdateNoteRange();
     }
 
