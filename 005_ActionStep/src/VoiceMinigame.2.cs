@@ -14,10 +14,10 @@ public abstract class VoiceMinigame<T> : AnimatedMenuPage<T> where T : VoiceMini
     protected ISynth synth;
     protected ISynth sustainedSynth;
     protected WelEvaluator wel;
-    protected VZcIPLA task;
+    protected MinigameTask task;
     protected PlaytimeConsumer playtimeConsumer;
     protected IDisposable playtimeConsumerHandle;
-    protected aaBULFe data;
+    protected VoiceMinigameMetrics data;
     protected MixerController mixerController;
     protected ContentTest.IInputManager inputBroker;
 
@@ -41,10 +41,10 @@ public abstract class VoiceMinigame<T> : AnimatedMenuPage<T> where T : VoiceMini
     /// Per-task setup: it resets the result data, starts consuming playtime, unpauses evaluation
     /// and starts the clock.
     /// </summary>
-    protected virtual void Initialize(VZcIPLA task)
+    protected virtual void Initialize(MinigameTask task)
     {
         this.task = task;
-        data = default(aaBULFe);
+        data = default(VoiceMinigameMetrics);
         playtimeConsumerHandle = playtimeConsumer.StartConsumingPlaytime();
         wel.PauseEvaluation = false;
         startTime = Time.time;
