@@ -35,7 +35,7 @@ public class VoiceSceneInstaller : MonoInstaller<VoiceSceneInstaller>
 
                 // Thirty lines are created up front under beatGridLineTransform. An empty pool
                 // grows by one line at a time.
-                Container.BindMemoryPool<BeatGridLine, BeatGridLine.JQPKWAe>()
+                Container.BindMemoryPool<BeatGridLine, BeatGridLine.Pool>()
                     .WithInitialSize(30)
                     .ExpandByOneAtATime()
                     .FromComponentInNewPrefab(beatGridLinePrefab).UnderTransform(beatGridLineTransform);
