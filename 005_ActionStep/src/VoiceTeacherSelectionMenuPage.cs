@@ -12,15 +12,15 @@ public class VoiceTeacherSelectionMenuPage : AnimatedMenuPage<VoiceTeacherSelect
     private VoiceTeacherButton voiceTeacherButtonPrefab;
 
     private VoiceTeachersData teachersData;
-    private abLXEEf task;
+    private Task task;
 
-    public static void Show(VoiceTeachersData teachers, abLXEEf missionTask)
+    public static void Show(VoiceTeachersData teachers, Task missionTask)
     {
         CreateInstance(null);
         Instance.ShowInstance(teachers, missionTask);
     }
 
-    private void ShowInstance(VoiceTeachersData teachers, abLXEEf missionTask)
+    private void ShowInstance(VoiceTeachersData teachers, Task missionTask)
     {
         teachersData = teachers;
         task = missionTask;
