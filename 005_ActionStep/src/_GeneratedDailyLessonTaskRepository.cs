@@ -114,14 +114,14 @@ public class DailyLessonTaskCompletion {
 
 public class DailyLessonTaskRepository {
 	public DailyLessonTaskRepository() {
-		stashes = new Dictionary<StashKey, ZGdQJUA>();
+		stashes = new Dictionary<StashKey, DailyLessonContentStash>();
 		IsReady = new ReactiveProperty<bool>();
 
 		// UsedSongIds is static and shared; each new repository starts with it empty.
-		ZGdQJUA.UsedSongIds.Clear();
+		DailyLessonContentStash.UsedSongIds.Clear();
 	}
 
-	public WLXYWIe? ChosenPath {
+	public MissionCategory? ChosenPath {
 		get;
 		set;
 	}
@@ -137,7 +137,7 @@ public class DailyLessonTaskRepository {
 	}
 
 	Dictionary<string, DailyLessonTaskCompletion> completions = new Dictionary<string, DailyLessonTaskCompletion>();
-	Dictionary<StashKey, ZGdQJUA> stashes;
+	Dictionary<StashKey, DailyLessonContentStash> stashes;
 	Dictionary<DailyLessonKey, DailyLessonPlaylist> playlists;
 	int loadedPlaylistCount;
 	bool isInitialized;
@@ -166,7 +166,7 @@ public class DailyLessonTaskRepository {
 		}
 		else {
 			foreach (var playlist in playlists) {
-				playlist.Value.BTWefYA().Subscribe((unit) => { }, (error) => Debug.LogError(String.Format("[DailyLessonTaskRepository] Failed to load playlist for stage '{0}'. Reason: {1}", playlist.Key, error.Message)), () => {
+				playlist.Value.Load().Subscribe((unit) => { }, (error) => Debug.LogError(String.Format("[DailyLessonTaskRepository] Failed to load playlist for stage '{0}'. Reason: {1}", playlist.Key, error.Message)), () => {
 					loadedPlaylistCount++;
 					IsReady.Value = loadedPlaylistCount >= playlists.Count;
 				});
@@ -237,7 +237,7 @@ public class DailyLessonTaskRepository {
 		}
 	}
 
-	public IEnumerable<WLXYWIe> GetFinishedPaths() {
+	public IEnumerable<MissionCategory> GetFinishedPaths() {
 		return MissionProgress.GetAllCategories().Where(path => GetNextTask(path) == null);
 	}
 
@@ -245,7 +245,7 @@ public class DailyLessonTaskRepository {
 		switch (stage) {
 			case DailyLessonKey.WarmUp: {
 				return new TDebafe[] {
-					new TDebafe(TDebafe.CRecYOA.NoUserRatingOrGreaterOrEqualThan, 4f)
+					new TDebafe(TDebafe.Criteria.NoUserRatingOrGreaterOrEqualThan, 4f)
 				};
 			}
 
@@ -259,11 +259,11 @@ public class DailyLessonTaskRepository {
 		return GetNextTask(ChosenPath ?? MissionProgress.GetCurrentCategory(), markAsClicked);
 	}
 
-	EGKTaBB GetNextTask(WLXYWIe path, bool markAsClicked = false) {
+	EGKTaBB GetNextTask(MissionCategory path, bool markAsClicked = false) {
 		var pathData = MissionProgress.GetFurthestMission(path);
 
 		var nextTask = (lastClickedTaskId == null) ?
-			(MissionProgress.CXMCPZe(pathData, ZGdQJUA.UsedSongIds) ?? pathData.GetTask(pathData.GetNextTaskIndex())) :
+			(MissionProgress.FindNextTask(pathData, DailyLessonContentStash.UsedSongIds) ?? pathData.GetTask(pathData.GetNextTaskIndex())) :
 			((MissionProgress.GetTaskCategory(lastClickedTaskId) != path && pathData.GetNextTaskIndex() != -1) ? pathData.Tasks[pathData.GetNextTaskIndex()] : MissionProgress.GetFollowingTask(lastClickedTaskId, pathData.Category));
 
 		if (nextTask != null && markAsClicked) {
@@ -308,7 +308,7 @@ public class DailyLessonTaskRepository {
 	/// A blueprint variant overrides the stage defaults; without one, only WarmUp and Explore have
 	/// stashes.
 	/// </summary>
-	ZGdQJUA GetContentStash(DailyLessonKey stage, int? variant = null) {
+	DailyLessonContentStash GetContentStash(DailyLessonKey stage, int? variant = null) {
 		if (variant != null) {
 			return GetContentStashForVariant(stage, variant.Value);
 		}
@@ -328,7 +328,7 @@ public class DailyLessonTaskRepository {
 		}
 	}
 
-	ZGdQJUA GetContentStashForVariant(DailyLessonKey stage, int variant) {
+	DailyLessonContentStash GetContentStashForVariant(DailyLessonKey stage, int variant) {
 		if (stage == DailyLessonKey.Explore) {
 			switch (variant) {
 				case 1: {
@@ -362,23 +362,23 @@ public class DailyLessonTaskRepository {
 	/// Stashes are cached per source, so the fallback is set only on first creation; later calls
 	/// with another fallback get the existing stash.
 	/// </summary>
-	ZGdQJUA GetOrCreateStash(StashKey source, StashKey? fallback = null) {
+	DailyLessonContentStash GetOrCreateStash(StashKey source, StashKey? fallback = null) {
 		if (!stashes.ContainsKey(source)) {
-			ZGdQJUA stash;
+			DailyLessonContentStash stash;
 
 			switch (source) {
 				case StashKey.UserGeneratedSongs: {
-					stash = new ZGdQJUA(source, 100, 2, 0, 4.5f);
+					stash = new DailyLessonContentStash(source, 100, 2, 0, 4.5f);
 					break;
 				}
 
 				case StashKey.MissingGoldStars: {
-					stash = new ZGdQJUA(source, 100, 2, 1, 3f);
+					stash = new DailyLessonContentStash(source, 100, 2, 1, 3f);
 					break;
 				}
 
 				default: {
-					stash = new ZGdQJUA(source, 100, 2, 0, 3f);
+					stash = new DailyLessonContentStash(source, 100, 2, 0, 3f);
 					break;
 				}
 			}
