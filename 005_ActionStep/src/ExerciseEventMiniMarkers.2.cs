@@ -178,13 +178,13 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
             Color? harmonyColor = new Color?();
             if (frets.Harmony != null)
             {
-                harmonyColor = ScHJVXB.LffVUGA(frets.Harmony.GetDisplayString());
+                harmonyColor = ColorHandler.GetChordPitchColor(frets.Harmony.GetDisplayString());
             }
 
             foreach (var tabNote in frets.Notes)
             {
                 rect.y = StringIndexToTextureVerticalPosition(tabNote.StringAndFret.StringIndex, texture.height);
-                var color = harmonyColor ?? ScHJVXB.SuccessfullChordBlockColor;
+                var color = harmonyColor ?? ColorHandler.SuccessfullChordBlockColor;
                 FillRectangle(texture, rect, color, fadePerPixel);
             }
         }
@@ -245,18 +245,18 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
         // Named text events are coloured by their name.
         if (ev.Type == ExerciseEventType.TextEvent && !string.IsNullOrEmpty(ev.Name))
         {
-            return ScHJVXB.LffVUGA(ev.Name);
+            return ColorHandler.GetChordPitchColor(ev.Name);
         }
 
         var actions = FretsAndActions.GetActions(ev);
         // Muted strings get the X colour regardless of finger.
         if (actions[stringIndex] == Action.MUTE)
         {
-            return ScHJVXB.XChordBlockColor;
+            return ColorHandler.XChordBlockColor;
         }
 
         ReadonlyArray<sbyte> fingers = ev.Fingers;
-        return ScHJVXB.aeWLQHB(fingers[stringIndex]);
+        return ColorHandler.GetStringColor(fingers[stringIndex]);
     }
 
     static Color GetPianoColor(ExerciseEvent ev, Int32 stringIndex)
@@ -264,7 +264,7 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
         ReadonlyArray<sbyte> fingers = ev.Fingers;
         // Fingers 5 and above are right-hand fingers, and % 5 makes them reuse the colours of 0 to
         // 4.
-        return ScHJVXB.YTAUXDf((sbyte)(fingers[stringIndex] % 5));
+        return ColorHandler.GetSuccessColorCheckStringColor((sbyte)(fingers[stringIndex] % 5));
     }
 
     static Texture2D CreateMarkersTexture(Int32 height, Int32 width = 512)

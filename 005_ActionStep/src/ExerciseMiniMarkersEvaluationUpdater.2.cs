@@ -62,8 +62,8 @@ public class ExerciseMiniMarkersEvaluationUpdater : MonoBehaviour
                       }));
     }
 
-    readonly Func<ExerciseEvent, int, UnityEngine.Color> getSuccessColorFunc = (ev, stringIndex) => ScHJVXB.SuccessfullChordBlockColor;
-    readonly Func<ExerciseEvent, int, UnityEngine.Color> getFailColorFunc = (ev, stringIndex) => ScHJVXB.FailedChordBlockColor;
+    readonly Func<ExerciseEvent, int, UnityEngine.Color> getSuccessColorFunc = (ev, stringIndex) => ColorHandler.SuccessfullChordBlockColor;
+    readonly Func<ExerciseEvent, int, UnityEngine.Color> getFailColorFunc = (ev, stringIndex) => ColorHandler.FailedChordBlockColor;
 
     void EvaluationsChanged(EventSuccessAndTiming result)
     {

@@ -7,6 +7,6 @@ public class FingerColorsPopupColorChanger : UnityEngine.MonoBehaviour
     void OnEnable()
     {
         // Set on every enable, so the note is recoloured each time the popup shows.
-        Note.color = ScHJVXB.BandColor( EnhancedWidgets.Band.High );
+        Note.color = ColorHandler.BandColor( EnhancedWidgets.Band.High );
     }
 }
