@@ -133,11 +133,11 @@ public class ExerciseSynthesizers : IDisposable
 			// synthesizer, so TrackVolume is not set.
 			if (i == exerciseTrackId)
 			{
-				exerciseSynthesizer = NbHUMDA.CSITWfA(score.Parts[i], false);
+				exerciseSynthesizer = NotesTrackSynthesizerFactory.Create(score.Parts[i], false);
 			}
 			else if (withAccompaniment)
 			{
-				accompanimentSynthesizers.Add(NbHUMDA.CSITWfA(score.Parts[i], true));
+				accompanimentSynthesizers.Add(NotesTrackSynthesizerFactory.Create(score.Parts[i], true));
 			}
 		}
 	}
@@ -152,11 +152,11 @@ public class ExerciseSynthesizers : IDisposable
 		{
 			if (i == exerciseTrackId)
 			{
-				exerciseSynthesizer = NbHUMDA.CreateGpTrackSynthesizer(gpFile, timeGrid, i, false);
+				exerciseSynthesizer = NotesTrackSynthesizerFactory.CreateGpTrackSynthesizer(gpFile, timeGrid, i, false);
 			}
 			else if (withAccompaniment)
 			{
-				accompanimentSynthesizers.Add(NbHUMDA.CreateGpTrackSynthesizer(gpFile, timeGrid, i, true));
+				accompanimentSynthesizers.Add(NotesTrackSynthesizerFactory.CreateGpTrackSynthesizer(gpFile, timeGrid, i, true));
 			}
 		}
 	}

@@ -103,11 +103,11 @@ public class SongPreview : IDisposable
             if (i == exerciseTrackId)
             {
                 var instrument = session.Song.Instrument;
-                exerciseSynthesizer = NbHUMDA.Create(Score.Parts[i], false, synthOption, InstrumentEx.DefaultMidiInstrument(instrument));
+                exerciseSynthesizer = NotesTrackSynthesizerFactory.Create(Score.Parts[i], false, synthOption, InstrumentEx.DefaultMidiInstrument(instrument));
             }
             else if (withAccompaniment)
             {
-                accompanimentSynthesizers.Add(NbHUMDA.Create(Score.Parts[i], true, synthOption, null));
+                accompanimentSynthesizers.Add(NotesTrackSynthesizerFactory.Create(Score.Parts[i], true, synthOption, null));
             }
         }
     }
