@@ -5,7 +5,7 @@ using Privaren.Models;
 
 public class FXQSCCf
 {
-	public event FXQSCCf.JSNWBae CompletionWasReset;
+	public event FXQSCCf.CompletionWasResetHandler CompletionWasReset;
 
 	public DBWBAAA GetMission(string missionId)
 	{
@@ -21,7 +21,7 @@ public class FXQSCCf
 	/// Saving is blocked while progress is rebuilt and re-enabled only after the reset event has
 	/// fired.
 	/// </summary>
-	public void fIBKBLf(Profile profile)
+	public void LoadProgress(Profile profile)
 	{
 		if (profile != null)
 		{
@@ -45,17 +45,17 @@ public class FXQSCCf
 				this.skillTestCategoriesByLevel[keyValuePair.Value.Level - 1].Add(keyValuePair.Value.Category);
 			}
 		}
-		dPNMZNB taskData = null;
+		DictionaryData taskData = null;
 		if (profile != null)
 		{
-			profile.WOCVOGf();
+			profile.RefreshSyllabusData();
 			this.unlockAllContent = profile.CurrentSyllabusData.GetBool("unlockAllContent", false);
 			taskData = profile.CurrentSyllabusData.GetChild("tasks");
 		}
 		// With no stored tasks, every task after the first unlocked one starts locked.
 		if (taskData == null)
 		{
-			taskData = new dPNMZNB(null);
+			taskData = new DictionaryData(null);
 		}
 		this.ApplyProgress(this.StartUpMission, taskData, true);
 		if (this.CompletionWasReset != null)
@@ -68,7 +68,7 @@ public class FXQSCCf
 		}
 	}
 
-	private void ApplyProgress(DBWBAAA mission, dPNMZNB taskData, bool unlocked)
+	private void ApplyProgress(DBWBAAA mission, DictionaryData taskData, bool unlocked)
 	{
 		// Inside the loop, a task with stored progress unlocks the next task. The first task
 		// without progress is unlocked but locks the ones after it, unless unlockAllContent is
@@ -77,19 +77,19 @@ public class FXQSCCf
 		{
 			unlocked = true;
 		}
-		NEIHZHe lastCompletedTask = null;
-		foreach (NEIHZHe task in mission.Tasks)
+		Task lastCompletedTask = null;
+		foreach (Task task in mission.Tasks)
 		{
 			// These tasks are always unlocked. Their completion is 1 or 0 depending on
 			// GetOnboardingCompletedForCurrentInstrument.
-			if (task is ZFZXbYB)
+			if (task is OnboardingTask)
 			{
 				task.SetTaskValues((!SingletonBehaviour<ProfileManager>.Instance.GetOnboardingCompletedForCurrentInstrument()) ? 0f : 1f, 0, true);
 				unlocked = true;
 			}
 			else if (taskData.ContainsKey(task.Id))
 			{
-				dPNMZNB taskEntry = taskData.GetChild(task.Id);
+				DictionaryData taskEntry = taskData.GetChild(task.Id);
 				float completion = taskEntry.GetFloat("completion", 0f);
 				int stars = taskEntry.GetInt("stars", 0);
 				SongTask adjustableTask = task as SongTask;
@@ -126,7 +126,7 @@ public class FXQSCCf
 		}
 	}
 
-	public void UpdateSkillLevels(NEIHZHe task)
+	public void UpdateSkillLevels(Task task)
 	{
 		Profile current = SingletonBehaviour<ProfileManager>.Instance.Current;
 		DBWBAAA parentMission = task.ParentMission;
@@ -174,7 +174,7 @@ public class FXQSCCf
 		}
 	}
 
-	public DBWBAAA eRWKXBA(int level, string category)
+	public DBWBAAA GetMissionForSkillLevel(int level, string category)
 	{
 		return FXQSCCf.FindMission(level, category, this.StartUpMission);
 	}
@@ -185,7 +185,7 @@ public class FXQSCCf
 		{
 			return null;
 		}
-		mission.EMDLUae();
+		mission.EnsureChildrenLoaded();
 		if (mission.Level < level)
 		{
 			using (List<DBWBAAA>.Enumerator enumerator = mission.GetChildren(false).GetEnumerator())
@@ -214,7 +214,7 @@ public class FXQSCCf
 			DBWBAAA selected = null;
 			foreach (DBWBAAA child in children)
 			{
-				child.EMDLUae();
+				child.EnsureChildrenLoaded();
 				if (child.Category == category)
 				{
 					selected = child;
@@ -239,7 +239,7 @@ public class FXQSCCf
 		this.StartUpMission = null;
 		try
 		{
-			this.StartUpMission = DBWBAAA.BHaRYHB(this.Missions, this, ConversionHelper.Get<Dictionary<string, object>>(data, "missions", false, null));
+			this.StartUpMission = DBWBAAA.ParseMissions(this.Missions, this, ConversionHelper.Get<Dictionary<string, object>>(data, "missions", false, null));
 		}
 		catch (Exception ex)
 		{
@@ -247,13 +247,13 @@ public class FXQSCCf
 		}
 	}
 
-	public delegate void JSNWBae();
+	public delegate void CompletionWasResetHandler();
 
 	private bool unlockAllContent;
 
 	private Dictionary<int, HashSet<string>> skillTestCategoriesByLevel = new Dictionary<int, HashSet<string>>();
 
-	public readonly Dictionary<string, NEIHZHe> Tasks = new Dictionary<string, NEIHZHe>();
+	public readonly Dictionary<string, Task> Tasks = new Dictionary<string, Task>();
 
 	public readonly Dictionary<string, DBWBAAA> Missions = new Dictionary<string, DBWBAAA>();
 

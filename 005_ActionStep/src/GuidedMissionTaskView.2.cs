@@ -34,10 +34,10 @@ public class GuidedMissionTaskView : MonoBehaviour
     private bool canAnimateCheckmark;
     private bool canAnimateStar;
     private bool canAnimateFavorite;
-    private DQbXAJA<NEIHZHe> taskProperty;
+    private DQbXAJA<Task> taskProperty;
     private IDisposable unlockAfterPlayback;
 
-    public NEIHZHe Task
+    public Task Task
     {
         get { return taskProperty.Value; }
     }
@@ -46,7 +46,7 @@ public class GuidedMissionTaskView : MonoBehaviour
     {
         // Built in Awake because the Task getter dereferences it, and Unity runs Awake before
         // OnEnable.
-        taskProperty = new DQbXAJA<NEIHZHe>(Populate);
+        taskProperty = new DQbXAJA<Task>(Populate);
     }
 
     private void OnEnable()
@@ -90,7 +90,7 @@ public class GuidedMissionTaskView : MonoBehaviour
         Disposable.SafeDispose(ref unlockAfterPlayback);
     }
 
-    public void Initialize(NEIHZHe task)
+    public void Initialize(Task task)
     {
         taskProperty.Value = task;
         Populate();

@@ -31,7 +31,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
     {
         ProfileManager.InstrumentSwitched += SetupSynth;
 
-        LatencyManager.NewLatencyMetricsAvailable += FSDBFSf => SessionMetrics.QueueEvent("LatencyMetrics", new dPNMZNB(FSDBFSf));
+        LatencyManager.NewLatencyMetricsAvailable += FSDBFSf => SessionMetrics.QueueEvent("LatencyMetrics", new DictionaryData(FSDBFSf));
     }
 
     public bool Initialized { get; private set; }

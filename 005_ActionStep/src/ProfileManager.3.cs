@@ -445,7 +445,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		});
 	}
 
-	public void SaveProfileWithTasks(List<NEIHZHe> tasks)
+	public void SaveProfileWithTasks(List<Task> tasks)
 	{
 		SaveProgress(SaveMode.UpdateProgress, tasks);
 	}
@@ -462,7 +462,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		SaveProgress(mode, null);
 	}
 
-	private void AddTaskProgress(dPNMZNB data, NEIHZHe task)
+	private void AddTaskProgress(DictionaryData data, Task task)
 	{
 		// Tasks with zero or negative completion are left out, so untouched tasks add nothing to
 		// the request. Completion uses the invariant culture so 0.5 is never sent as "0,5".
@@ -475,7 +475,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		}
 	}
 
-	private void SaveProgress(SaveMode mode = SaveMode.UpdateProgress, List<NEIHZHe> extraTasks = null)
+	private void SaveProgress(SaveMode mode = SaveMode.UpdateProgress, List<Task> extraTasks = null)
 	{
 		FXQSCCf currentSyllabus = CurrentState.CurrentSyllabus;
 		if (currentSyllabus == null)
@@ -496,35 +496,35 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		isSaving = true;
 		// This is the profile's own syllabus data, so the keys assigned below replace the stored
 		// tasks and songs as well as filling the request.
-		dPNMZNB syllabusData = Current.CurrentSyllabusData;
+		DictionaryData syllabusData = Current.CurrentSyllabusData;
 		if (mode == SaveMode.UpdateProgress)
 		{
-			dPNMZNB tasksData = new dPNMZNB();
+			DictionaryData tasksData = new DictionaryData();
 			foreach (KeyValuePair<string, DBWBAAA> mission in currentSyllabus.Missions)
 			{
-				foreach (NEIHZHe task in mission.Value.Tasks)
+				foreach (Task task in mission.Value.Tasks)
 				{
 					AddTaskProgress(tasksData, task);
 				}
 			}
 			if (extraTasks != null)
 			{
-				foreach (NEIHZHe extraTask in extraTasks)
+				foreach (Task extraTask in extraTasks)
 				{
 					// Extra tasks are written after the syllabus tasks; one with the same Id
 					// overwrites that entry.
 					AddTaskProgress(tasksData, extraTask);
 				}
 			}
-			dPNMZNB songsData = new dPNMZNB();
+			DictionaryData songsData = new DictionaryData();
 			List<string> list = SongProgress.GetChangedPlayables();
 			foreach (string item in list)
 			{
-				dPNMZNB songData = new dPNMZNB();
+				DictionaryData songData = new DictionaryData();
 				int[] array = SongProgress.XWUKCdA(item);
 				for (int i = 0; i < array.Length; i++)
 				{
-					dPNMZNB partData = new dPNMZNB();
+					DictionaryData partData = new DictionaryData();
 					partData["stars"] = array[i];
 					// Parts are keyed by their index as text, so a song with three parts gives
 					// keys "0", "1" and "2", each holding a stars value.
@@ -906,10 +906,10 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		Current.HFNMJLe(LegacyCurrentInstrument);
 		if (SingletonBehaviour<SyllabusManager>.Instance != null && SingletonBehaviour<SyllabusManager>.Instance.Syllabus != null)
 		{
-			NEIHZHe startUpTask = SingletonBehaviour<SyllabusManager>.Instance.Syllabus.StartUpMission.Tasks.FirstOrDefault(IsStartUpTask);
+			Task startUpTask = SingletonBehaviour<SyllabusManager>.Instance.Syllabus.StartUpMission.Tasks.FirstOrDefault(IsStartUpTask);
 			if (startUpTask != null)
 			{
-				// Marks the start-up task, the first task of type ZFZXbYB in the start-up mission,
+				// Marks the start-up task, the first task of type OnboardingTask in the start-up mission,
 				// as fully complete.
 				startUpTask.SetCompletion(1f);
 			}
@@ -1010,9 +1010,9 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		}
 	}
 
-	private static bool IsStartUpTask(NEIHZHe task)
+	private static bool IsStartUpTask(Task task)
 	{
-		return task is ZFZXbYB;
+		return task is OnboardingTask;
 	}
 
 	public delegate void ProfileEventHandler<T>(T profile);

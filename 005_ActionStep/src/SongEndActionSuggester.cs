@@ -105,7 +105,7 @@ public class SongEndActionSuggester : SongActionSuggester
 			return SongActionSuggestion.ContinuePersonalizedLesson;
 		}
 		DBWBAAA currentMission = CurrentState.CurrentMission;
-		Privaren.Models.NEIHZHe currentTask = CurrentState.CurrentTask;
+		Privaren.Models.Task currentTask = CurrentState.CurrentTask;
 		bool flag2 = currentMission != null && currentTask != null;
 		if (flag2)
 		{

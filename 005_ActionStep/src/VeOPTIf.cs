@@ -119,10 +119,10 @@ public class VeOPTIf
 					_skillTestCategoriesByLevel[item.Value.Level - 1].Add(item.Value.Category);
 				}
 			}
-			dPNMZNB savedTasks = null;
+			DictionaryData savedTasks = null;
 			if (profile != null)
 			{
-				profile.WOCVOGf();
+				profile.RefreshSyllabusData();
 				_unlockAllContent = profile.CurrentSyllabusData.GetBool("unlockAllContent", false);
 				savedTasks = profile.CurrentSyllabusData.GetChild("tasks");
 			}
@@ -130,7 +130,7 @@ public class VeOPTIf
 			// chain becomes available.
 			if (savedTasks == null)
 			{
-				savedTasks = new dPNMZNB(false);
+				savedTasks = new DictionaryData(false);
 			}
 			// The walk starts as unlocked, so the first task in the tree is always available.
 			ApplySavedCompletion(_rootMission, savedTasks, isAnyParentUnlocked: true);
@@ -144,7 +144,7 @@ public class VeOPTIf
 			}
 		}
 
-		private void ApplySavedCompletion(DBWBAAA mission, dPNMZNB savedTasks, bool isAnyParentUnlocked)
+		private void ApplySavedCompletion(DBWBAAA mission, DictionaryData savedTasks, bool isAnyParentUnlocked)
 		{
 			if (mission.StartState == "Unlocked")
 			{
@@ -162,7 +162,7 @@ public class VeOPTIf
 				}
 				else if (savedTasks.ContainsKey(task.Id))
 				{
-					dPNMZNB taskEntry = savedTasks.GetChild(task.Id);
+					DictionaryData taskEntry = savedTasks.GetChild(task.Id);
 					float completion = taskEntry.GetFloat("completion", 0f);
 					int stars = taskEntry.GetInt("stars", 0);
 					(task as fNVXEbf)?.AdjustLoadedProgress(ref completion, ref stars);
@@ -261,7 +261,7 @@ public class VeOPTIf
 			{
 				return null;
 			}
-			mission.EMDLUae();
+			mission.EnsureChildrenLoaded();
 			if (mission.Level < level)
 			{
 				foreach (DBWBAAA child in mission.GetChildren())
@@ -287,7 +287,7 @@ public class VeOPTIf
 				DBWBAAA selected = null;
 				foreach (DBWBAAA item in children)
 				{
-					item.EMDLUae();
+					item.EnsureChildrenLoaded();
 					if (item.Category == category)
 					{
 						selected = item;
