@@ -34,7 +34,7 @@ public class GuidedMissionTaskView : MonoBehaviour
     private bool canAnimateCheckmark;
     private bool canAnimateStar;
     private bool canAnimateFavorite;
-    private DQbXAJA<Task> taskProperty;
+    private ObservableReference<Task> taskProperty;
     private IDisposable unlockAfterPlayback;
 
     public Task Task
@@ -46,7 +46,7 @@ public class GuidedMissionTaskView : MonoBehaviour
     {
         // Built in Awake because the Task getter dereferences it, and Unity runs Awake before
         // OnEnable.
-        taskProperty = new DQbXAJA<Task>(Populate);
+        taskProperty = new ObservableReference<Task>(Populate);
     }
 
     private void OnEnable()
@@ -102,8 +102,8 @@ public class GuidedMissionTaskView : MonoBehaviour
         var format = Task.IsLocked ? "{0}" : "<b>{0}</b>";
         if (Task.Type == "skilltest")
         {
-            // Every "skilltest" task must be a YLfURTA, or this cast throws.
-            var skillTest = (Privaren.Models.YLfURTA)Task;
+            // Every "skilltest" task must be a SkilltestTask, or this cast throws.
+            var skillTest = (Privaren.Models.SkilltestTask)Task;
             Title.text = string.Format(format, "Level " + skillTest.Level + " skill test on " + skillTest.Category);
         }
         else
@@ -215,7 +215,7 @@ public class GuidedMissionTaskView : MonoBehaviour
         }
     }
 
-    private void OnSongSelected(ULGIARe? genre)
+    private void OnSongSelected(Genre? genre)
     {
         if (this == null) return;
 
@@ -224,11 +224,11 @@ public class GuidedMissionTaskView : MonoBehaviour
         {
             // The genre is stored and applied before the premium check, so it stays set even if
             // premium is declined.
-            UTJMMQf.Genre = genre.Value;
-            ((SongTask)Task).RJDTMDe(genre.Value);
+            UserData.Genre = genre.Value;
+            ((SongTask)Task).SetGenre(genre.Value);
 
             // Genre None needs no licensed content and plays at once.
-            if (genre != ULGIARe.None && !SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.LicensedContent)
+            if (genre != Genre.None && !SingletonBehaviour<ProfileManager>.Instance.Current.Subscription.LicensedContent)
             {
                 LicensedPremiumMenuPage.Show(OnPremiumWindowCloseAfterSongSelection, analyticsReason: "LicensedSongInSongSelection", analyticsSource: GKORHYe.UnlockFromMission);
             }
@@ -257,13 +257,13 @@ public class GuidedMissionTaskView : MonoBehaviour
         GenreSelectionMenuPage.Show(((SongTask)Task).OEaFSaf(GenreSelectionMenuPage.GenresForFreeUser), OnSongSelected, subscriptionFlow, false);
     }
 
-    public void Play(VdBEDIB mode)
+    public void Play(PlayMode mode)
     {
         if (!IsAuthorizedToPlayTask())
         {
             return;
         }
-        MMLEUcB.Play(Task, KEHRMef.NZIGLRf(mode));
+        TaskExtensions.Play(Task, UserGameplayConfiguration.FromPlayMode(mode));
     }
 
     private void PlayTask()
@@ -287,7 +287,7 @@ public class GuidedMissionTaskView : MonoBehaviour
             case "practice_song":
                 if (Task.ParentMission.IsDirectLaunchEnabled)
                 {
-                    MMLEUcB.Play(Task, KEHRMef.ZVOdSCA());
+                    TaskExtensions.Play(Task, UserGameplayConfiguration.Default());
                 }
                 else
                 {
@@ -298,7 +298,7 @@ public class GuidedMissionTaskView : MonoBehaviour
             case "action":
                 if (Task.ParentMission.IsDirectLaunchEnabled)
                 {
-                    MMLEUcB.Play(Task, KEHRMef.ZVOdSCA());
+                    TaskExtensions.Play(Task, UserGameplayConfiguration.Default());
                 }
                 else
                 {
@@ -312,13 +312,13 @@ public class GuidedMissionTaskView : MonoBehaviour
                 // until the next click or destroy.
                 if (!Task.IsCompleted)
                 {
-                    unlockAfterPlayback = Observable.FromEvent(handler => MMLEUcB.VideoTaskPlaybackFinished += handler, handler => MMLEUcB.VideoTaskPlaybackFinished -= handler)
+                    unlockAfterPlayback = Observable.FromEvent(handler => TaskExtensions.VideoTaskPlaybackFinished += handler, handler => TaskExtensions.VideoTaskPlaybackFinished -= handler)
                         .Subscribe(_ => GuidedMissionMenuPage.Instance.TogglePlayButtonInteractable(true));
                 }
                 goto default;
 
             default:
-                Play(VdBEDIB.MainGameplay);
+                Play(PlayMode.MainGameplay);
                 break;
         }
     }

@@ -6,7 +6,7 @@ using Privaren.Update.Manifest;
 
 public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
 {
-    private DQbXAJA<DBWBAAA> missionProperty;
+    private ObservableReference<DBWBAAA> missionProperty;
 
     public DBWBAAA Mission
     {
@@ -20,7 +20,7 @@ public class MissionMenuPage : TaskListMenuPage<MissionMenuPage>
     {
         base.Awake();
 
-        missionProperty = new DQbXAJA<DBWBAAA>(CompletionRateUpdated);
+        missionProperty = new ObservableReference<DBWBAAA>(CompletionRateUpdated);
     }
 
     protected override void OnDestroy()

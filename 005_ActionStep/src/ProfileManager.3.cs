@@ -629,9 +629,9 @@ public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
 		}
 		// When licensed songs are available and no genre filter is set, Rock is chosen as the
 		// default.
-		if (HasActiveSyllabus() && LegacySingleton<HHDGaDf>.Instance.IsLicensedSongFeatureAvailable() && UTJMMQf.Genre == ULGIARe.No_Filter)
+		if (HasActiveSyllabus() && LegacySingleton<HHDGaDf>.Instance.IsLicensedSongFeatureAvailable() && UserData.Genre == Genre.No_Filter)
 		{
-			UTJMMQf.Genre = ULGIARe.Rock;
+			UserData.Genre = Genre.Rock;
 		}
 		if (profile != null)
 		{

@@ -17,14 +17,14 @@ public class TaskItemView : PagedListRow<EGKTaBB> {
 	public SkillTestTaskUI SkillTestTaskPrefab;
 	public OnboardingTaskUI OnboardingTaskPrefab;
 
-	DQbXAJA<EGKTaBB> taskProperty;
+	ObservableReference<EGKTaBB> taskProperty;
 
 	public EGKTaBB Task { get { return taskProperty.Value; } }
 	public TaskUI TaskUI { get; private set; }
 
 	#region Unity hooks
 	void Awake() {
-		taskProperty = new DQbXAJA<EGKTaBB>(Populate);
+		taskProperty = new ObservableReference<EGKTaBB>(Populate);
 	}
 
 	void OnDestroy() {

@@ -274,7 +274,7 @@ public class DailyLessonTaskRepository {
 		if (nextTask is fNVXEbf) {
 			var songTask = (nextTask as fNVXEbf);
 
-			songTask.SetGenre(UTJMMQf.Genre);
+			songTask.SetGenre(UserData.Genre);
 
 			// A song that already holds a completion is swapped for another path task when one is
 			// found.
