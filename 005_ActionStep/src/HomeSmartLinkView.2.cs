@@ -24,7 +24,7 @@ public class HomeSmartLinkView : UnityEngine.MonoBehaviour
         // blocks the main button for one second.
         Button.BindToOnClick(HomeMenuPage.SharedCommandCanExecute, _ =>
         {
-            XdUHcZA.eBCZDDe(linkModel.DeepLink, DeepLinkSource.None);
+            XdUHcZA.Open(linkModel.DeepLink, DeepLinkSource.None);
             // Newlines become spaces so the event name is a single line.
             Analytics.TrackEvent(linkModel.Label.Replace("\n", " "), new Dictionary<string, string>{ { "Source", "Home Screen Suggestions" } }, true, true);
             return Observable.Timer(TimeSpan.FromSeconds(1)).AsUnitObservable();
