@@ -9,11 +9,11 @@ public class JumpAnnotationHandler : AnnotationProcessingBase
     private const string SkipPrefix = "/skip";
     private const string EndSkipPrefix = "/endskip";
     private const string PairingErrorMessage = "/skip and /endskip annotations are not paired correctly";
-    private readonly GMCbfaf scroller;
+    private readonly CameraControl scroller;
     private Dictionary<ExerciseAnnotation, ExerciseAnnotation> skipEnds;
     private System.TimeSpan skipEndTime;
 
-    public JumpAnnotationHandler(GMCbfaf scroller) : base(JumpPrefix, SkipPrefix, EndSkipPrefix)
+    public JumpAnnotationHandler(CameraControl scroller) : base(JumpPrefix, SkipPrefix, EndSkipPrefix)
     {
         this.scroller = scroller;
     }
@@ -34,7 +34,7 @@ public class JumpAnnotationHandler : AnnotationProcessingBase
                 // Reaching an /endskip here means no earlier /skip claimed it.
                 if (annotation.Annotation.StartsWith(EndSkipPrefix))
                 {
-                    throw new TQQSZPf(PairingErrorMessage);
+                    throw new AnnotationException(PairingErrorMessage);
                 }
 
                 if (annotation.Annotation.StartsWith(SkipPrefix))
@@ -55,7 +55,7 @@ public class JumpAnnotationHandler : AnnotationProcessingBase
 
                     if (!endFound)
                     {
-                        throw new TQQSZPf(PairingErrorMessage);
+                        throw new AnnotationException(PairingErrorMessage);
                     }
                 }
             }
@@ -72,16 +72,16 @@ public class JumpAnnotationHandler : AnnotationProcessingBase
         ExerciseAnnotation annotation = CurrentAnnotation.Value;
         if (annotation.Annotation.StartsWith(JumpPrefix))
         {
-            scroller.SetCameraOffset(fEGSXBB(annotation, JumpPrefix));
+            scroller.SetCameraOffset(GetPlaybackTimeFromAnnotation(annotation, JumpPrefix));
         }
         else if (annotation.Annotation.StartsWith(SkipPrefix))
         {
             ExerciseAnnotation skipEnd = skipEnds[annotation];
             // Seek first, then reset the exercise at the new position, then scroll to the end
             // marker.
-            LanleTor.VfNRIWf.NPdeUAA().SeekPlaybackPosition(skipEnd.Time, true, false);
+            LanleTor.VfNRIWf.GetExerciseAudioTrack().SeekPlaybackPosition(skipEnd.Time, true, false);
             LanleTor.Instance.GetExerciseSong().ResetExerciseAtPlaybackPosition(false);
-            scroller.SetCameraOffset(fEGSXBB(skipEnd, EndSkipPrefix));
+            scroller.SetCameraOffset(GetPlaybackTimeFromAnnotation(skipEnd, EndSkipPrefix));
         }
     }
 }

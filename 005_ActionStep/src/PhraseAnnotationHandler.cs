@@ -8,9 +8,9 @@ public class PhraseAnnotationHandler : AnnotationProcessingBase
     private const string EndPhrase = "/endphrase";
 
     private readonly UniRx.IObserver<WdZWUQB.GRMWaFB> phraseObserver;
-    private GMCbfaf phraseController;
+    private CameraControl phraseController;
 
-    public PhraseAnnotationHandler(UniRx.IObserver<WdZWUQB.GRMWaFB> phraseObserver, GMCbfaf phraseController)
+    public PhraseAnnotationHandler(UniRx.IObserver<WdZWUQB.GRMWaFB> phraseObserver, CameraControl phraseController)
         : base(new[] { StartPhrase, EndPhrase })
     {
         this.phraseObserver = phraseObserver;

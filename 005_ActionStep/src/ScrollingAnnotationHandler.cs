@@ -69,10 +69,10 @@ public class ScrollingAnnotationHandler : AnnotationProcessingBase
 		}
 		else if (annotation.Annotation.StartsWith(ContinueScrolling))
 		{
-			LanleTor.VfNRIWf.NPdeUAA().PauseSong(false);
+			LanleTor.VfNRIWf.GetExerciseAudioTrack().PauseSong(false);
 
 			SingletonBehaviour<CoroutineRunner>.Instance.StartCoroutine(
-				ResumeAfterOffset(LanleTor.VfNRIWf.NPdeUAA().CurrentPlaybackPosition));
+				ResumeAfterOffset(LanleTor.VfNRIWf.GetExerciseAudioTrack().CurrentPlaybackPosition));
 		} 
 		else if (annotation.Annotation.StartsWith(Jump))
 		{
@@ -84,7 +84,7 @@ public class ScrollingAnnotationHandler : AnnotationProcessingBase
 			// the /endskip's text, not the /skip's.
 			ExerciseAnnotation end;
 			if (!skipRanges.TryGetValue(annotation, out end)) return;
-			LanleTor.VfNRIWf.NPdeUAA().SeekPlaybackPosition(end.Time, true, false);
+			LanleTor.VfNRIWf.GetExerciseAudioTrack().SeekPlaybackPosition(end.Time, true, false);
 			SetOffset(ParseSeconds(end, EndSkip));
 		}
 	}
@@ -106,7 +106,7 @@ public class ScrollingAnnotationHandler : AnnotationProcessingBase
 		timeOffset.OnNext(offset);
 		// The target the coroutine resumes toward. For example, a position of 10s with an offset
 		// of -3s gives 7s.
-		resumePosition = LanleTor.VfNRIWf.NPdeUAA().CurrentPlaybackPosition + offset;
+		resumePosition = LanleTor.VfNRIWf.GetExerciseAudioTrack().CurrentPlaybackPosition + offset;
 	}
 
 	private IEnumerator ResumeAfterOffset(TimeSpan startPosition)
@@ -122,7 +122,7 @@ public class ScrollingAnnotationHandler : AnnotationProcessingBase
 			timeOffset.OnNext(num);
 		}
 
-		LanleTor.VfNRIWf.NPdeUAA().StartSong(false);
+		LanleTor.VfNRIWf.GetExerciseAudioTrack().StartSong(false);
 
 		isScrollingStopped.OnNext(false);
 	}
