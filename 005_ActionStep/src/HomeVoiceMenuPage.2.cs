@@ -22,7 +22,7 @@ public class HomeVoiceMenuPage : TopMenuPage<HomeVoiceMenuPage>
     public RectTransform EmptyButtonSpacePrefab;
     public RectTransform LinksWrapper;
     public Sprite[] SmartLinkIcons;
-    private KLOAIdB profileManager;
+    private IUserProfileManager profileManager;
     public HomeVoiceMenuPage()
     {
     }
@@ -34,7 +34,7 @@ public class HomeVoiceMenuPage : TopMenuPage<HomeVoiceMenuPage>
     }
 
     [Inject]
-    public void InjectDependencies(KLOAIdB manager)
+    public void InjectDependencies(IUserProfileManager manager)
     {
         this.profileManager = manager;
     }

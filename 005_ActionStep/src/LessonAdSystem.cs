@@ -28,7 +28,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
     public static event Action<bool> OnNoUserFeedbackChanged;
 
     public IAdLessonsManager adsManager;
-    private KLOAIdB profileManager;
+    private IUserProfileManager profileManager;
     private ZFWDfPB purchasedLessonsApi;
 
     /// <summary>
@@ -44,7 +44,7 @@ public class LessonAdSystem : LegacySingleton<LessonAdSystem>, IPlaytimeManager,
     /// Injects dependencies and subscribes to profile and development mode changes.
     /// </summary>
     [Inject]
-    public void Constructor(IAdLessonsManager adsManager, KLOAIdB profileManager, ZFWDfPB purchasedLessonsApi)
+    public void Constructor(IAdLessonsManager adsManager, IUserProfileManager profileManager, ZFWDfPB purchasedLessonsApi)
     {
         this.adsManager = adsManager;
         this.profileManager = profileManager;

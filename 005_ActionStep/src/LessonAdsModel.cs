@@ -15,13 +15,13 @@ public class LessonAdsModel : IAdLessonsManager, System.IDisposable
 
     private IPlaytimeManager lessonProgress;
 
-    private KLOAIdB userSettings;
+    private IUserProfileManager userSettings;
 
     private AdsContext adsContext;
 
     private Instrument currentInstrument;
 
-    public LessonAdsModel(IPlaytimeManager lessonProgress, KLOAIdB userSettings)
+    public LessonAdsModel(IPlaytimeManager lessonProgress, IUserProfileManager userSettings)
     {
         this.lessonProgress = lessonProgress;
         this.userSettings = userSettings;

@@ -9,7 +9,7 @@ using Zenject;
 
 public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPremiumMenuPage>
 {
-	private KLOAIdB profileManager;
+	private IUserProfileManager profileManager;
 
 	private GKORHYe upgradeMode;
 
@@ -124,7 +124,7 @@ public class LicensedPremiumMenuPage : AbstractSubscriptionsMenuPage<LicensedPre
 	private static IDisposable imageRequestHandle;
 
 	[Inject]
-	public void InjectDependencies(KLOAIdB profileManager)
+	public void InjectDependencies(IUserProfileManager profileManager)
 	{
 		this.profileManager = profileManager;
 	}

@@ -12,9 +12,9 @@ public class PresetManager
 	
 	private Dictionary<int, AudioPreset> presets;
 
-	private KLOAIdB instrumentProvider;
+	private IUserProfileManager instrumentProvider;
 
-	public PresetManager(KLOAIdB instrumentProvider, Instrument instrument)
+	public PresetManager(IUserProfileManager instrumentProvider, Instrument instrument)
 	{
 		this.instrumentProvider = instrumentProvider;
 

@@ -18,7 +18,7 @@ using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 
 
-public class ProfileManager : LegacySingleton<ProfileManager>, KLOAIdB
+public class ProfileManager : LegacySingleton<ProfileManager>, IUserProfileManager
 {
 	private static readonly BehaviorSubject<Instrument> profileInstrumentSubject =
 		new BehaviorSubject<Instrument>(default(Instrument));

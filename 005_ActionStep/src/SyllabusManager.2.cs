@@ -16,7 +16,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
 
     public const string AdaptiveSyllabusVersion = "experiment_firstLesson";
 
-    private KLOAIdB profileManager;
+    private IUserProfileManager profileManager;
 
     private bool loading;
 
@@ -44,7 +44,7 @@ public class SyllabusManager : SingletonBehaviour<SyllabusManager>
     public bool Loaded { get; private set; }
 
     [Inject]
-    public void Initialize(KLOAIdB manager)
+    public void Initialize(IUserProfileManager manager)
     {
         profileManager = manager;
     }
