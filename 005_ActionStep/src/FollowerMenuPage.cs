@@ -5,9 +5,9 @@ public class FollowerMenuPage : TopMenuPage<FollowerMenuPage>
     protected override void Open()
     {
         base.Open();
-        // Shows the followers list; the string passed to bRVOJXA.MVGWWLe names the same list.
+        // Shows the followers list; the string passed to bRVOJXA.MenuScreenViewed names the same list.
         FriendListView.Show(FriendListType.Followers);
-        bRVOJXA.MVGWWLe("Followers");
+        bRVOJXA.MenuScreenViewed("Followers");
         ZTLSOKe.FQHZfef();
     }
 }

@@ -5,9 +5,9 @@ public class FollowingMenuPage : TopMenuPage<FollowingMenuPage>
     protected override void Open()
     {
         base.Open();
-        // Shows the following list; the string passed to bRVOJXA.MVGWWLe names the same list.
+        // Shows the following list; the string passed to bRVOJXA.MenuScreenViewed names the same list.
         FriendListView.Show(FriendListType.Following);
-        bRVOJXA.MVGWWLe("Following");
+        bRVOJXA.MenuScreenViewed("Following");
         ZTLSOKe.FQHZfef();
     }
 }
