@@ -2,8 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// The record of the push permission requests (its twin in LantetiaPushMediator is
-/// PermissionRequest.RecordTriggerTime): fZSGDJB notes the time a request was made, the time
+/// The record of the push permission requests (LantetiaPushMediator calls it as well):
+/// RecordTriggerTime notes the time a request was made, the time
 /// PushNotificationPermissionPopup's frequency cap counts its seven days from
 /// (PlayerDataStorage.LastPushPermissionTime).
 /// </summary>
@@ -11,7 +11,7 @@ public static class PermissionRequest
 {
     private const string LastPromptTimeKey = "LastPushPermissionTime";
 
-    public static void fZSGDJB()
+    public static void RecordTriggerTime()
     {
         PlayerPrefs.SetString(LastPromptTimeKey, DateTime.Now.ToString());
     }

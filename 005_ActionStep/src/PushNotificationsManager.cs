@@ -185,7 +185,7 @@ public static class PushNotificationsManager
     {
         if (isEnabling && PlatformDefines.IOS)
         {
-            PermissionRequest.fZSGDJB();
+            PermissionRequest.RecordTriggerTime();
         }
     }
 
