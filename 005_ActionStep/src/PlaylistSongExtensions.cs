@@ -69,6 +69,6 @@ public static class PlaylistSongExtensions
         SingletonBehaviour<SongDataManager>.Instance.SetFavoriteSongStatus(playlistSong, !playlistSong.IsFavoriteSong);
         // Runs right after the local flag flips, so it reports the new state even if the server
         // request later fails.
-        playlistSong.RECWNae();
+        playlistSong.RefreshFavoriteState();
     }
 }

@@ -255,7 +255,7 @@ public class Song : ITutorialSong, ISongInfo, IRateable, IContentData, IProperty
     }
 
     /// <summary>Tells the favourites' listeners, and the song's own, that its favourite state changed.</summary>
-    public void RECWNae()
+    public void RefreshFavoriteState()
     {
         FavoriteSongs.NotifyToggled(this);
         NotifyPropertyChanged();
