@@ -28,7 +28,7 @@ public abstract class PartList<TView, TModel> : MonoBehaviour where TView : Part
     
     protected List<TView> partItems = new List<TView>();
     protected IDisposable populateDisposable;
-    protected ZBXXZdA guidedLessonState;
+    protected GuidedLessonState guidedLessonState;
 
     protected abstract int PartCount { get; }
 

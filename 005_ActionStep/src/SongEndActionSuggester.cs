@@ -37,9 +37,9 @@ public class SongEndActionSuggester : SongActionSuggester
 
 	private bool canRecord;
 
-	private ZBXXZdA personalizedLesson;
+	private GuidedLessonState personalizedLesson;
 
-	public SongEndActionSuggester(ExerciseDataNew songSession, bool wasScored, List<SongPlayInformation> partResults, float accuracy, bool hasRecording, bool canRecord, ZBXXZdA personalizedLesson, int? partIndex = null, bool taskCompleted = false)
+	public SongEndActionSuggester(ExerciseDataNew songSession, bool wasScored, List<SongPlayInformation> partResults, float accuracy, bool hasRecording, bool canRecord, GuidedLessonState personalizedLesson, int? partIndex = null, bool taskCompleted = false)
 	{
 		this.songSession = songSession;
 		this.wasScored = wasScored;
