@@ -7,10 +7,10 @@ public class PhraseAnnotationHandler : AnnotationProcessingBase
     private const string StartPhrase = "/startphrase";
     private const string EndPhrase = "/endphrase";
 
-    private readonly UniRx.IObserver<WdZWUQB.GRMWaFB> phraseObserver;
+    private readonly UniRx.IObserver<WdZWUQB.Phrase> phraseObserver;
     private CameraControl phraseController;
 
-    public PhraseAnnotationHandler(UniRx.IObserver<WdZWUQB.GRMWaFB> phraseObserver, CameraControl phraseController)
+    public PhraseAnnotationHandler(UniRx.IObserver<WdZWUQB.Phrase> phraseObserver, CameraControl phraseController)
         : base(new[] { StartPhrase, EndPhrase })
     {
         this.phraseObserver = phraseObserver;
@@ -94,10 +94,10 @@ public class PhraseAnnotationHandler : AnnotationProcessingBase
                 }
             }
 
-            var phrase = new WdZWUQB.GRMWaFB(round: true, a: phraseStart, z: phraseEnd, annotation: label);
+            var phrase = new WdZWUQB.Phrase(round: true, a: phraseStart, z: phraseEnd, annotation: label);
             phraseObserver.OnNext(phrase);
 
-            phraseController.KMHREcA(true);
+            phraseController.SetCameraStopped(true);
             // Pacing gets three quarters of the phrase length, e.g. a 4s phrase gives 3s.
             phraseController.SetCameraOffset((phraseEnd - phraseStart).ScaleBy(0.75));
         }
@@ -118,7 +118,7 @@ public class PhraseAnnotationHandler : AnnotationProcessingBase
                 }
             }
 
-            var phrase = new WdZWUQB.GRMWaFB(
+            var phrase = new WdZWUQB.Phrase(
                 round: false,
                 a: phraseStart,
                 z: phraseEnd,
@@ -126,7 +126,7 @@ public class PhraseAnnotationHandler : AnnotationProcessingBase
             );
             phraseObserver.OnNext(phrase);
 
-            phraseController.KMHREcA(false);
+            phraseController.SetCameraStopped(false);
         }
     }
 }
