@@ -39,7 +39,7 @@ public class PianoNotationMenuPage : AnimatedMenuPage<PianoNotationMenuPage>
 	public void OnNoInstrumentSelected()
 	{
 		// This runs on the press, before and regardless of confirmation.
-		RHXOAGe.SSLVVGf("Piano notation");
+		RHXOAGe.TrackOnNoInstrumentSelected("Piano notation");
 		this.OnButtonPressed(OnboardingState.NotationOption.NoInstrument);
 	}
 
