@@ -17,9 +17,9 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
     public float v2;
 
     private bool abortStarting;
-    private ffFHCDf.DependencyCheckResult dependencyResults;
+    private DependencyChecker.DependencyCheckResult dependencyResults;
     private bool audioStartupSucceeded;
-    private OZSYGCe monniHandler;
+    private MonniHandler monniHandler;
 
     private bool shuttingDown;
     private bool shutDownComplete;
@@ -31,7 +31,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
     {
         ProfileManager.InstrumentSwitched += SetupSynth;
 
-        LatencyManager.NewLatencyMetricsAvailable += FSDBFSf => SessionMetrics.QueueEvent("LatencyMetrics", new DictionaryData(FSDBFSf));
+        LatencyManager.NewLatencyMetricsAvailable += latencyMetrics => SessionMetrics.QueueEvent("LatencyMetrics", new DictionaryData(latencyMetrics));
     }
 
     public bool Initialized { get; private set; }
@@ -40,7 +40,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
     {
         UniRx.MainThreadDispatcher.Initialize();
 
-        QNddMHB.JBRROfA();
+        StartupChecks.Run();
 
         PlatformAudioManager manager = null;
 
@@ -57,7 +57,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
         NativeWrapper.Init();
 
         // This result gates audio initialization here and the handler start in SetupEnvironment.
-        this.dependencyResults = ffFHCDf.CheckDependencies();
+        this.dependencyResults = DependencyChecker.CheckDependencies();
 
         if (this.dependencyResults.IsOk)
         {
@@ -120,7 +120,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
     public void SetupEnvironment()
     {
         UnityEngine.Debug.Log("Setting up the environment");
-        this.monniHandler = new OZSYGCe(PrivarenSettings.IsUsingProductionApi);
+        this.monniHandler = new MonniHandler(PrivarenSettings.IsUsingProductionApi);
 
         if (this.dependencyResults.IsOk)
         {
@@ -163,11 +163,11 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
     {
         InitialMenuPage.Show();
 
-        SREEPbf.GTBReTA();
-        AnalyticsTracker.ZURZAIe();
+        SREEPbf.Initialize();
+        AnalyticsTracker.Initialize();
 
         // Startup stops here with only the initial menu page shown.
-        if (!ffFHCDf.RVVVaef(this.dependencyResults))
+        if (!DependencyChecker.HandleCheckResult(this.dependencyResults))
         {
             yield break;
         }
@@ -194,10 +194,10 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
 
         if (PlatformDefines.IOS || PlatformDefines.Android)
         {
-            yield return XdXXAWA.WaitUntilInitialized();
+            yield return PushNotifications.WaitUntilInitialized();
         }
 
-        RAYDUIA.RHcaDAA();
+        RAYDUIA.Initialize();
 
         while (!RAYDUIA.Initialized)
         {
@@ -206,7 +206,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
 
         ComponentExtensions.CreateGameObjectWithComponent<SongDataManager>(transform);
 
-        LanleTor.VfNRIWf.CDRNcQA();
+        LanleTor.VfNRIWf.Initialize();
         ExerciseSong song = LanleTor.Instance.GetExerciseSong();
         // The song takes the current inspector values. The fields are then replaced with new
         // random values in [0, 1].
@@ -249,7 +249,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
         RatingRepository.Initialize();
         ZONcTZf.Initialize();
         WdZWUQB.Initialize();
-        RYYbPNf.BRTdOVB();
+        RYYbPNf.Initialize();
         NotificationsManager.Initialize();
         JNEcEdf.QEAPNFA();
         XGGIQZe.YFDMQHf();
@@ -265,7 +265,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
         // A failure to clear the cache is only logged and does not stop startup.
         try
         {
-            HYFeNCe.SENQXSf();
+            HYFeNCe.ClearOldCache();
         }
         catch (System.Exception exception)
         {
@@ -302,12 +302,12 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
         CurrentState.CbaHbbA();
         LanleTor.VfNRIWf.Shutdown();
 
-        monniHandler.DPWfRVA();
+        monniHandler.Disconnect();
 
         this.UnregisterSingleton();
 
-        NotificationsManager.XaERTBB();
-        RYYbPNf.EDLKUXe();
+        NotificationsManager.Cleanup();
+        RYYbPNf.Shutdown();
     }
 
     /// <summary>
@@ -328,7 +328,7 @@ public class PrivarenInitializer : SingletonBehaviour<PrivarenInitializer>
             {
                 AudioEngine.Instance.SetUserSynthSoundfont(SynthFactory.SFZFilename("PianoSmall"), 70f);
 
-                AudioEngine.Instance.SetPlayerSynthSensitivity(PrivarenSettings.LZRYEGf());
+                AudioEngine.Instance.SetPlayerSynthSensitivity(PrivarenSettings.GetMidiSensitivityValue());
                 AudioEngine.Instance.SetPlayerSynthEnabled(PrivarenSettings.IsAutomaticMidiEnabled);
                 AudioEngine.Instance.SynthesizerVolume = 2.5f;
             }
