@@ -11,7 +11,7 @@ public static class ActivityGraphExtensions
     /// Flattens every week's days into one array ordered by date, so the result does not depend on
     /// the order of the weeks passed in.
     /// </summary>
-    public static GbJBTBA.DayActivity[] WNMSKaA(this GbJBTBA.LIWGebB[] weeks)
+    public static ActivityData.DayActivity[] ToDailyActivities(this ActivityData.WeekActivity[] weeks)
     {
         return weeks
             .SelectMany(week => week.DailyActivity.Values)
@@ -22,10 +22,10 @@ public static class ActivityGraphExtensions
     /// <summary>
     /// Builds one bar per week, keeping the input order; labels[i] always belongs to weeks[i].
     /// </summary>
-    public static WdKJXRA[] WcdbGEA(this GbJBTBA.LIWGebB[] weeks)
+    public static ActivityBarData[] WithWeekLabels(this ActivityData.WeekActivity[] weeks)
     {
         int? year = null;
-        int currentYear = GbJBTBA.CurrentDate.Year;
+        int currentYear = ActivityData.CurrentDate.Year;
         var labels = weeks
             .Select(week =>
             {
@@ -37,7 +37,7 @@ public static class ActivityGraphExtensions
             })
             .ToArray();
         return weeks
-            .Select((activity, index) => new WdKJXRA(activity, labels[index]))
+            .Select((activity, index) => new ActivityBarData(activity, labels[index]))
             .ToArray();
     }
 
@@ -47,14 +47,14 @@ public static class ActivityGraphExtensions
     /// each month change, otherwise just the day number. For example, Mar 30, 31 and Apr 1 become
     /// "Mar 30", "31", "Apr 1".
     /// </summary>
-    public static WdKJXRA[] DHNNPNf(this GbJBTBA.DayActivity[] days)
+    public static ActivityBarData[] WithDayLabels(this ActivityData.DayActivity[] days)
     {
         int? month = null;
         var labels = days
             .Select(day =>
             {
                 if (day.ParentWeeklyActivity.IsOngoing)
-                    return GbJBTBA.DayStringKeys[day.IndexInWeek];
+                    return ActivityData.DayStringKeys[day.IndexInWeek];
                 else if (month == null || month != day.Date.Month)
                 {
                     month = day.Date.Month;
@@ -64,7 +64,7 @@ public static class ActivityGraphExtensions
             })
             .ToArray();
         return days
-            .Select((activity, index) => new WdKJXRA(activity, labels[index]))
+            .Select((activity, index) => new ActivityBarData(activity, labels[index]))
             .ToArray();
     }
 
@@ -130,16 +130,16 @@ public class ProfileActivityGraph
     [SerializeField] private Image pullingMagnitudeIndicator = null;
 
     private BoolReactiveProperty isLoading = new BoolReactiveProperty();
-    private GbJBTBA activity;
+    private ActivityData activity;
     private ActivityGranularity? lastChosenGranularity = null;
     private Tween modalTween;
     private IDisposable pullingHandle;
 
-    public void Plot(GbJBTBA profileActivity, ActivityGranularity granularity)
+    public void Plot(ActivityData profileActivity, ActivityGranularity granularity)
     {
-        ISLbAOA[] barData = granularity == ActivityGranularity.Daily
-            ? ActivityGraphExtensions.DHNNPNf(ActivityGraphExtensions.WNMSKaA(profileActivity.GPBAYVe()))
-            : ActivityGraphExtensions.WcdbGEA(profileActivity.GPBAYVe());
+        BarGraphData[] barData = granularity == ActivityGranularity.Daily
+            ? ActivityGraphExtensions.WithDayLabels(ActivityGraphExtensions.ToDailyActivities(profileActivity.GetAllWeeks()))
+            : ActivityGraphExtensions.WithWeekLabels(profileActivity.GetAllWeeks());
         activity = profileActivity;
         // Scroll position is kept only when the same granularity is plotted again. The first plot
         // and any switch between daily and weekly start from startNormalizedPosition.
@@ -157,7 +157,7 @@ public class ProfileActivityGraph
         ColorExtensions.SetAlpha(shadow, 0);
         base.Initialize(refresh);
         // Captured once, so headings compare against the year at the time of initialization.
-        int currentYear = GbJBTBA.CurrentDate.Year;
+        int currentYear = ActivityData.CurrentDate.Year;
 
         // Subheading text.
         var isThisWeekShown = new BoolReactiveProperty(ProfileActivityView.Granularity.Value == ActivityGranularity.Daily);
@@ -173,8 +173,8 @@ public class ProfileActivityGraph
                 firstIndex += firstIndex == 0 ? 0 : 1;
                 int lastIndex = Mathf.Clamp(firstIndex + frugalScrollRect.MaxFullUnitsInViewport, 0, data.Length - 1);
                 lastIndex = (lastIndex < data.Length - 1 && lastIndex > 0) ? lastIndex - 1 : lastIndex;
-                var firstBar = (WdKJXRA)data[firstIndex];
-                var lastBar = (WdKJXRA)data[lastIndex];
+                var firstBar = (ActivityBarData)data[firstIndex];
+                var lastBar = (ActivityBarData)data[lastIndex];
                 DateTime firstDate = firstBar.Date;
                 DateTime lastDate = lastBar.Date;
                 switch (ProfileActivityView.Granularity.Value)
@@ -287,12 +287,12 @@ public class ProfileActivityGraph
                 if (!isThisWeekShown)
                     return string.Empty;
                 int activeDaysThisWeek = activity.ActiveDayCountThisWeek.Value;
-                return activeDaysThisWeek > GbJBTBA.ActiveDaysTarget
+                return activeDaysThisWeek > ActivityData.ActiveDaysTarget
                     ? string.Format("{0} active days",
-                        string.Format(WdKJXRA.GreenBoldTextFormat, activeDaysThisWeek))
+                        string.Format(ActivityBarData.GreenBoldTextFormat, activeDaysThisWeek))
                     : string.Format("{0} / {1} active days",
-                        string.Format(activeDaysThisWeek > 0 ? WdKJXRA.GreenBoldTextFormat : WdKJXRA.BoldTextFormat, activeDaysThisWeek),
-                        GbJBTBA.ActiveDaysTarget);
+                        string.Format(activeDaysThisWeek > 0 ? ActivityBarData.GreenBoldTextFormat : ActivityBarData.BoldTextFormat, activeDaysThisWeek),
+                        ActivityData.ActiveDaysTarget);
             case ActivityGranularity.Weekly:
                 return string.Format("All-time active weeks: <b>{0}</b>",
                     activity.ActiveWeeksTotal);
@@ -300,13 +300,13 @@ public class ProfileActivityGraph
         return string.Empty;
     }
 
-    private void Plot(GbJBTBA.cNHQSWe history)
+    private void Plot(ActivityData.ActivityHistory history)
     {
         // Older history goes in front of the existing bars using the current granularity, and the
         // scroll position is kept so the view does not jump.
         PrependData(ProfileActivityView.Granularity.Value == ActivityGranularity.Daily
-            ? ActivityGraphExtensions.DHNNPNf(ActivityGraphExtensions.WNMSKaA(history.WeeklyActivity))
-            : ActivityGraphExtensions.WcdbGEA(history.WeeklyActivity));
+            ? ActivityGraphExtensions.WithDayLabels(ActivityGraphExtensions.ToDailyActivities(history.WeeklyActivity))
+            : ActivityGraphExtensions.WithWeekLabels(history.WeeklyActivity));
         shouldScrollingPositionStay = true;
         Plot(data, true);
     }

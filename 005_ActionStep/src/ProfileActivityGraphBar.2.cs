@@ -7,24 +7,24 @@ public class ProfileActivityGraphBar : BarGraphBar
     [SerializeField] private Image activityIndicator = null;
     [SerializeField] private Button activityAnnotationActiveArea = null;
 
-    public override void CustomizeFromData(ISLbAOA barData)
+    public override void CustomizeFromData(BarGraphData barData)
     {
         base.CustomizeFromData(barData);
-        var activityData = (WdKJXRA)barData;
+        var activityData = (ActivityBarData)barData;
         activityIndicator.color = activityData.IsActive ? Colors.Green : Colors.Grey6;
         TieAnnotation(activityAnnotationActiveArea, activityData.ActivityAnnotation);
     }
 }
 
-public class WdKJXRA
-    : ISLbAOA
+public class ActivityBarData
+    : BarGraphData
 {
     public const string BoldTextFormat = "<b>{0}</b>";
     private const string WhiteTextFormat = "<color=#FFFFFF>{0}</color>";
     private const string DayDateFormat = "MMM d";
     public static readonly string GreenTextFormat;
     public static readonly string GreenBoldTextFormat;
-    static WdKJXRA()
+    static ActivityBarData()
     {
         // GreenBoldTextFormat keeps its {0} slot: "<b><color=#hex>{0}</color></b>".
         GreenColorHex = string.Format("#{0}", ColorExtensions.ToHexRgb(Colors.Green));
@@ -34,14 +34,14 @@ public class WdKJXRA
 
     private static readonly string GreenColorHex;
 
-    public WdKJXRA(GbJBTBA.ActivityHunk activity, string label)
+    public ActivityBarData(ActivityData.ActivityHunk activity, string label)
     {
         this.activity = activity;
         Color = activity.IsActive ? Colors.Green : Colors.Grey6;
         // Labels of an ongoing week are bold white. Days of an ongoing week are white, and the
         // ongoing day is also bold. Other activity kinds keep the label as is and leave WeekNumber
         // at 0.
-        TypeHelpers.Match<GbJBTBA.ActivityHunk, GbJBTBA.LIWGebB, GbJBTBA.DayActivity>(activity, week =>
+        TypeHelpers.Match<ActivityData.ActivityHunk, ActivityData.WeekActivity, ActivityData.DayActivity>(activity, week =>
         {
             Label = week.IsOngoing ? string.Format(BoldTextFormat, string.Format(WhiteTextFormat, label)) : label;
             WeekNumber = week.WeekNumber;
@@ -94,11 +94,11 @@ public class WdKJXRA
                 case ActivityGranularity.Weekly:
                     // Under Weekly granularity, bars are expected to wrap week activity; this cast
                     // fails otherwise.
-                    var weeklyActivity = (GbJBTBA.LIWGebB)activity;
+                    var weeklyActivity = (ActivityData.WeekActivity)activity;
                     DateTime startDate = activity.Date;
                     // End is 6 days after the start; for example, Mar 4 gives Mar 10.
                     DateTime endDate = activity.Date.AddDays(6);
-                    int currentYear = GbJBTBA.CurrentDate.Year;
+                    int currentYear = ActivityData.CurrentDate.Year;
                     string dateRange =
                         currentYear != startDate.Year || currentYear != endDate.Year
                             ? (startDate.Year == endDate.Year
@@ -153,5 +153,5 @@ public class WdKJXRA
         }
     }
 
-    private GbJBTBA.ActivityHunk activity;
+    private ActivityData.ActivityHunk activity;
 }
