@@ -162,7 +162,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, IUserProfileManag
 	/// </param>
 	public void LogInExistingUser(Action<bool, int> callback)
 	{
-		cQXMWAA.TrySilentLogin(delegate(bool success, int status)
+		OAuthManager.TrySilentLogin(delegate(bool success, int status)
 		{
 			OnLoginResponse(success, status, null, callback);
 		});
@@ -171,7 +171,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, IUserProfileManag
 	public void CancelLogin()
 	{
 		GenericWaitingScreen.StopWaiting(this);
-		cQXMWAA.cTSLZfe();
+		OAuthManager.CancelLogin();
 		requestQueue.Clear();
 	}
 
@@ -201,11 +201,11 @@ public class ProfileManager : LegacySingleton<ProfileManager>, IUserProfileManag
 	/// <param name="callback">
 	/// Method to call back when login success or not.
 	/// </param>
-	public void LoginWithProvider(cQXMWAA.AccessProvider provider, Action<bool, int> callback)
+	public void LoginWithProvider(OAuthManager.AccessProvider provider, Action<bool, int> callback)
 	{
-		string providerName = cQXMWAA.CLIbLDB(provider);
+		string providerName = OAuthManager.GetName(provider);
 		GenericWaitingScreen.StartWaiting(null, string.Format("Connecting with {0}...", providerName), true, CancelLogin);
-		cQXMWAA.Login(provider, delegate(bool success, int status)
+		OAuthManager.Login(provider, delegate(bool success, int status)
 		{
 			OnLoginResponse(success, status, providerName, callback);
 		});
@@ -220,25 +220,25 @@ public class ProfileManager : LegacySingleton<ProfileManager>, IUserProfileManag
 	/// <param name="callback">
 	/// Method to call back when completing linking.
 	/// </param>
-	public void LinkProvider(cQXMWAA.AccessProvider provider, Action<bool, int> callback)
+	public void LinkProvider(OAuthManager.AccessProvider provider, Action<bool, int> callback)
 	{
-		string providerName = cQXMWAA.CLIbLDB(provider);
+		string providerName = OAuthManager.GetName(provider);
 
-		System.Action cancel = cQXMWAA.aINHfae(provider).CancelLogin;
+		System.Action cancel = OAuthManager.GetLink(provider).CancelLogin;
 		GenericWaitingScreen.StartWaiting(null, string.Format("Linking to {0}...", providerName), true, cancel);
 
-		cQXMWAA.NVZbEUB(provider, delegate(bool success, int status)
+		OAuthManager.Link(provider, delegate(bool success, int status)
 		{
 			OnLinkResponse(success, status, providerName, callback);
 		});
 	}
 
-	public void UnlinkProvider(cQXMWAA.AccessProvider provider, Action<bool, int> callback)
+	public void UnlinkProvider(OAuthManager.AccessProvider provider, Action<bool, int> callback)
 	{
-		string providerName = cQXMWAA.CLIbLDB(provider);
+		string providerName = OAuthManager.GetName(provider);
 		GenericWaitingScreen.StartWaiting(null, string.Format("Unlinking {0} profile...", providerName), false);
 
-		cQXMWAA.UnLink(provider, delegate(bool success, int status)
+		OAuthManager.UnLink(provider, delegate(bool success, int status)
 		{
 			OnUnlinkResponse(success, status, providerName, callback);
 		});
@@ -252,7 +252,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, IUserProfileManag
 	/// </param>
 	public void LogInAs(string email)
 	{
-		cQXMWAA.AdminLoginAsUser(email, OnLoginAsResponse);
+		OAuthManager.AdminLoginAsUser(email, OnLoginAsResponse);
 	}
 
 	/// <summary>
@@ -272,7 +272,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, IUserProfileManag
 	/// </param>
 	public void ResetPassword(string email, string code, string password, Action<ApiResponse> callback)
 	{
-		cQXMWAA.OFXHYfA(email, code, password, delegate(ApiResponse response)
+		OAuthManager.ResetPassword(email, code, password, delegate(ApiResponse response)
 		{
 			if (response.IsSuccess)
 			{
@@ -309,14 +309,14 @@ public class ProfileManager : LegacySingleton<ProfileManager>, IUserProfileManag
 				LoggedOutEvent();
 			}
 
-			cQXMWAA.Logout(delegate(bool success)
+			OAuthManager.Logout(delegate(bool success)
 			{
 				OnLoggedOut(reloadScene);
 			});
 		}
 		SetInstrument(default(Instrument), false);
 		AnalyticsTracker.Stop();
-		AppseeUnity.ZLRZeCA.OQANTLf(false, true);
+		AppseeUnity.Appsee.EndSession(false, true);
 	}
 
 	private void OnLoginResponse(bool success, int status, string providerName, Action<bool, int> callback)
@@ -438,7 +438,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, IUserProfileManag
 		// zone is available.
 		request.AddParameter("utc_offset", (object)((currentTimeZone != null) ? currentTimeZone.GetUtcOffset(DateTime.Now).ToString() : "n/a"));
 
-		cQXMWAA.cFPPTcf(request);
+		OAuthManager.SignRequest(request);
 		requestQueue.Execute(request, delegate(ApiResponse response)
 		{
 			OnProfileLoaded(response, callback);
@@ -521,7 +521,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, IUserProfileManag
 			foreach (string item in list)
 			{
 				DictionaryData songData = new DictionaryData();
-				int[] array = SongProgress.XWUKCdA(item);
+				int[] array = SongProgress.GetStars(item);
 				for (int i = 0; i < array.Length; i++)
 				{
 					DictionaryData partData = new DictionaryData();
@@ -635,7 +635,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, IUserProfileManag
 		}
 		if (profile != null)
 		{
-			AnalyticsTracker.ANOGWdf(profile);
+			AnalyticsTracker.SetUser(profile);
 		}
 	}
 
@@ -654,7 +654,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, IUserProfileManag
 			}
 			SetProfile(profile);
 			AnalyticsTracker.Group = profile.Group;
-			AnalyticsTracker.DZWbdIB(dictionary, profile);
+			AnalyticsTracker.TrackSignup(dictionary, profile);
 			if (flag)
 			{
 				Analytics.TrackEvent("Logged In");
@@ -670,7 +670,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, IUserProfileManag
 			string text = "Profile load failed: " + response;
 			UnityEngine.Debug.LogWarning(text);
 			GenericWaitingScreen.StopWaiting();
-			cQXMWAA.Logout();
+			OAuthManager.Logout();
 		}
 		if (callback != null)
 		{
@@ -787,19 +787,19 @@ public class ProfileManager : LegacySingleton<ProfileManager>, IUserProfileManag
 	/// The user's answer as an enum
 	/// {Yes, No, Ignored}
 	/// </param>
-	public void SetClaimsTeacher(Profile.YCOcfJA answer)
+	public void SetClaimsTeacher(Profile.ClaimsTeacherResult answer)
 	{
 		Current.IsTeacher = answer;
 		string text;
 		switch (answer)
 		{
-			case Profile.YCOcfJA.Yes:
+			case Profile.ClaimsTeacherResult.Yes:
 				text = "yes";
 				break;
-			case Profile.YCOcfJA.No:
+			case Profile.ClaimsTeacherResult.No:
 				text = "no";
 				break;
-			case Profile.YCOcfJA.Ignored:
+			case Profile.ClaimsTeacherResult.Ignored:
 				text = "ignored";
 				break;
 			// Values outside the three answers are stored on the profile but not sent to the
@@ -882,7 +882,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, IUserProfileManag
 	/// </returns>
 	public bool HasActiveSyllabus()
 	{
-		return Current.KCGeMXB(LegacyCurrentInstrument);
+		return Current.IsOnboardingCompleted(LegacyCurrentInstrument);
 	}
 
 	/// <summary>
@@ -893,7 +893,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, IUserProfileManag
 	public void SetSyllabusOnboarded()
 	{
 		// Bail this if the profile's syllabus is already set:
-		if (Current.KCGeMXB(LegacyCurrentInstrument))
+		if (Current.IsOnboardingCompleted(LegacyCurrentInstrument))
 		{
 			return;
 		}
@@ -903,7 +903,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, IUserProfileManag
 		request.Execute(null);
 
 		// Update the Profile client-side information:
-		Current.HFNMJLe(LegacyCurrentInstrument);
+		Current.AddOnboarding(LegacyCurrentInstrument);
 		if (SingletonBehaviour<SyllabusManager>.Instance != null && SingletonBehaviour<SyllabusManager>.Instance.Syllabus != null)
 		{
 			Task startUpTask = SingletonBehaviour<SyllabusManager>.Instance.Syllabus.StartUpMission.Tasks.FirstOrDefault(IsStartUpTask);
@@ -950,7 +950,7 @@ public class ProfileManager : LegacySingleton<ProfileManager>, IUserProfileManag
 	{
 		// Clears the stored image for every image kind of the current profile before notifying
 		// listeners.
-		foreach (UdHGaaA.dbASYee kind in Enum.GetValues(typeof(UdHGaaA.dbASYee)))
+		foreach (UdHGaaA.ImageSize kind in Enum.GetValues(typeof(UdHGaaA.ImageSize)))
 		{
 			ProfileImageLoader.RemoveFromCache(UdHGaaA.GetProfileImageUrl(Current.Id, kind));
 		}
