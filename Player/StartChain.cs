@@ -202,7 +202,7 @@ namespace Player
             // lesson's song, evaluator and exercise for the tab blocks; its context's parent is the MainMenu's (the blocks
             // inject the notation and playtime state bound there) and it registers with the MenuManager.
             new SceneEntry { Name = "Gameplay3DElements", Parent = SceneName, MonoInstallers = new[] { "TabSceneInstaller" }, RootBehaviours = new[] { "TabBlocks" } },
-            // The 3D gameplay of the voice (SceneVariables.VoiceMainGameplayScene; loaded by MainGameplayController.cs, the
+            // The 3D gameplay of the voice (SceneVariables.VoiceMainGameplayScene; loaded by MainGameplayController.OtherVersion.cs, the
             // other version of the kept controller), on top of a background: the voice blocks with their camera, beat grid
             // and lyrics.
             new SceneEntry { Name = "Gameplay3DVoice", Parent = SceneName, MonoInstallers = new[] { "VoiceSceneInstaller" }, RootBehaviours = new[] { "VoiceBlocks" } },
