@@ -1,9 +1,0 @@
-using System;
-
-/// <summary>
-/// A source of data that notifications depend on; it reports each finished fetch.
-/// </summary>
-public interface cRCGEfA
-{
-    event Action<NotificationStore.NotificationCategory, NotificationStore.FetchResult> DependencyUpdatedEvent;
-}
