@@ -35,85 +35,85 @@ public class ProfileDictionary : Dictionary<string, object>
 	/// <summary>
 	/// Sets a string value.
 	/// </summary>
-	public void SetString(string key, string val)
+	public void SetString(string key, string value)
 	{
 		if (PartOfUserProfile)
 		{
 			ProfileManager.ProfileDirty = true;
 		}
-		this[key] = val;
+		this[key] = value;
 	}
 
 	/// <summary>
 	/// Sets an Int32 value.
 	/// </summary>
-	public void SetInt(string key, int val)
+	public void SetInt(string key, int value)
 	{
 		if (PartOfUserProfile)
 		{
 			ProfileManager.ProfileDirty = true;
 		}
-		this[key] = val;
+		this[key] = value;
 	}
 
-	public void SetLong(string key, long val)
+	public void SetLong(string key, long value)
 	{
 		if (PartOfUserProfile)
 		{
 			ProfileManager.ProfileDirty = true;
 		}
-		this[key] = val;
+		this[key] = value;
 	}
 
 	/// <summary>
 	/// Sets a float value.
 	/// </summary>
-	public void SetFloat(string key, float val)
+	public void SetFloat(string key, float value)
 	{
 		if (PartOfUserProfile)
 		{
 			ProfileManager.ProfileDirty = true;
 		}
-		this[key] = val;
+		this[key] = value;
 	}
 
-	public void SetDouble(string key, double val)
+	public void SetDouble(string key, double value)
 	{
 		if (PartOfUserProfile)
 		{
 			ProfileManager.ProfileDirty = true;
 		}
-		this[key] = val;
+		this[key] = value;
 	}
 
 	/// <summary>
 	/// Sets a bool value.
 	/// </summary>
-	public void SetBool(string key, bool val)
+	public void SetBool(string key, bool value)
 	{
 		if (PartOfUserProfile)
 		{
 			ProfileManager.ProfileDirty = true;
 		}
-		this[key] = val;
+		this[key] = value;
 	}
 
-	public void SetDictionary(string key, System.Collections.IDictionary val)
+	public void SetDictionary(string key, System.Collections.IDictionary value)
 	{
 		if (PartOfUserProfile)
 		{
 			ProfileManager.ProfileDirty = true;
 		}
-		this[key] = val;
+		this[key] = value;
 	}
 
-	public void SetArray(string key, System.Collections.IList val)
+	public void SetArray(string key, System.Collections.IList value)
 	{
 		if (PartOfUserProfile)
 		{
 			ProfileManager.ProfileDirty = true;
 		}
-		this[key] = val;
+		this[key] = value;
 	}
     #endregion
 
@@ -134,65 +134,59 @@ public class ProfileDictionary : Dictionary<string, object>
 
 				// Dots in keys become hyphens, so "a.b" is stored as "a-b".
 				var theKey = ((string)key).Replace(".", "-");
-				var obj = dict[key];
+				var incomingValue = dict[key];
 
-                System.Type tp = obj.GetType();
+                System.Type incomingType = incomingValue.GetType();
                 
 				// Only exact types match. Integers from Json.NET arrive as Int64, and an Int32 set
 				// by SetInt is kept as an Int32.
-				if (tp == (typeof(Int64)))
+				if (incomingType == (typeof(Int64)))
 				{
-					var val = (Int64)obj;
-					SetLong(theKey, val);
+					SetLong(theKey, (Int64)incomingValue);
 				}
-				else if (tp == (typeof(Int32)))
+				else if (incomingType == (typeof(Int32)))
 				{
-					SetInt(theKey, (Int32)obj);
+					SetInt(theKey, (Int32)incomingValue);
 				}
-				else if (tp == (typeof(Boolean)))
+				else if (incomingType == (typeof(Boolean)))
 				{
-					var val = (Boolean)obj;
-					SetBool(theKey, val);
+					SetBool(theKey, (Boolean)incomingValue);
 				}
-				else if (tp == (typeof(Single)))
+				else if (incomingType == (typeof(Single)))
 				{
-					var val = (Single)obj;
-					SetFloat(theKey, val);
+					SetFloat(theKey, (Single)incomingValue);
 				}
-				else if (tp == (typeof(Double)))
+				else if (incomingType == (typeof(Double)))
 				{
-					var val = (Double)obj;
-					SetDouble(theKey, val);
+					SetDouble(theKey, (Double)incomingValue);
 				}
-				else if (tp == (typeof(string)))
+				else if (incomingType == (typeof(string)))
 				{
-					var val = (string)obj;
-					SetString(theKey, val);
+					SetString(theKey, (string)incomingValue);
 				}
-				else if (obj is System.Collections.IList)
+				else if (incomingValue is System.Collections.IList)
 				{
-					var val = obj as System.Collections.IList;
 					// Lists are replaced whole, not merged element by element.
-					SetArray(theKey, val);
+					SetArray(theKey, incomingValue as System.Collections.IList);
 				}
-				else if (obj is System.Collections.IDictionary)
+				else if (incomingValue is System.Collections.IDictionary)
 				{
-					var val = obj as System.Collections.IDictionary;
+					var incomingDictionary = incomingValue as System.Collections.IDictionary;
 					// GetD creates an empty entry for a missing key, so the else branch runs only
 					// when the key holds a non-dictionary value, which is then replaced.
 					if (GetD(theKey) != null)
 					{
 						// found entry of same type already
-						GetD(theKey).MergeIn(val);
+						GetD(theKey).MergeIn(incomingDictionary);
 					}
 					else
 					{
-						SetDictionary(theKey, val);
+						SetDictionary(theKey, incomingDictionary);
 					}
 				}
 				else
 				{
-					UnityEngine.Debug.LogWarning("No support for merging type " + tp + " from value " + obj + " in profile dictionary.");
+					UnityEngine.Debug.LogWarning("No support for merging type " + incomingType + " from value " + incomingValue + " in profile dictionary.");
 				}
 			}
 			catch (Exception)
@@ -224,68 +218,65 @@ public class ProfileDictionary : Dictionary<string, object>
 				}
 				else
 				{
-					var obj = dict[key];
+					var incomingValue = dict[key];
 
-					System.Type tp = obj.GetType();
+					System.Type incomingType = incomingValue.GetType();
 					
 					// Numbers keep the larger of stored and incoming, so stored 3 and incoming 5
 					// give 5. Bools, strings and lists always take the incoming value.
-					if (tp == (typeof(Int64)))
+					if (incomingType == (typeof(Int64)))
 					{
-						var val1 = Convert.ToInt64(this[theKey]);
-						var val = Convert.ToInt64(obj);
+						var storedValue = Convert.ToInt64(this[theKey]);
+						var incomingNumber = Convert.ToInt64(incomingValue);
 
-						SetLong(theKey, Math.Max(val1, val));
+						SetLong(theKey, Math.Max(storedValue, incomingNumber));
 					}
-					else if (tp == (typeof(Int32)))
+					else if (incomingType == (typeof(Int32)))
 					{
-						SetInt(theKey, Math.Max(Convert.ToInt32(this[theKey]), (Int32)obj));
+						SetInt(theKey, Math.Max(Convert.ToInt32(this[theKey]), (Int32)incomingValue));
 					}
-					else if (tp == (typeof(Boolean)))
+					else if (incomingType == (typeof(Boolean)))
 					{
-						var val = (Boolean)obj;
-						SetBool(theKey, val);
+						SetBool(theKey, (Boolean)incomingValue);
 					}
-					else if (tp == (typeof(Single)))
+					else if (incomingType == (typeof(Single)))
 					{
-						var val1 = (Single)this[theKey];
-						var val = (Single)obj;
+						var storedValue = (Single)this[theKey];
+						var incomingNumber = (Single)incomingValue;
 
-						SetFloat(theKey, UnityEngine.Mathf.Max(val1, val));
+						SetFloat(theKey, UnityEngine.Mathf.Max(storedValue, incomingNumber));
 					}
-					else if (tp == (typeof(Double)))
+					else if (incomingType == (typeof(Double)))
 					{
-						var val1 = Convert.ToDouble(this[theKey]);
-						var val = Convert.ToDouble(obj);
+						var storedValue = Convert.ToDouble(this[theKey]);
+						var incomingNumber = Convert.ToDouble(incomingValue);
 
-						SetDouble(theKey, Math.Max(val1, val));
+						SetDouble(theKey, Math.Max(storedValue, incomingNumber));
 					}
-					else if (tp == (typeof(string)))
+					else if (incomingType == (typeof(string)))
 					{
-						var val = (string)obj;
-						SetString(theKey, val);
+						SetString(theKey, (string)incomingValue);
 					}
-					else if (obj is System.Collections.IList)
+					else if (incomingValue is System.Collections.IList)
 					{
-						var val = obj as System.Collections.IList;
-						SetArray(theKey, val);
+						SetArray(theKey, incomingValue as System.Collections.IList);
 					}
-					else if (obj is System.Collections.IDictionary)
+					else if (incomingValue is System.Collections.IDictionary)
 					{
-						var val = obj as System.Collections.IDictionary;
+						var incomingDictionary = incomingValue as System.Collections.IDictionary;
 						if (GetD(theKey) != null)
 						{
 							// found entry of same type already
-							GetD(theKey).MergeInMax(val);
+							GetD(theKey).MergeInMax(incomingDictionary);
 						}
 						else
 						{
-							SetDictionary(theKey, val);
+							SetDictionary(theKey, incomingDictionary);
 						}
 					}
 					else
 					{
-						UnityEngine.Debug.LogWarning("No support for merging type " + tp + " from value " + obj + " in profile dictionary.");
+						UnityEngine.Debug.LogWarning("No support for merging type " + incomingType + " from value " + incomingValue + " in profile dictionary.");
 					}
 				}
 			}
