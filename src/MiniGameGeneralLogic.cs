@@ -550,34 +550,34 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 						// after a delay.
 						if (amountOfCorrectAnswers == 0 && amountOfWrongAnswers == 0 && level == 0) {
 							if (!MiniGameMain.sheetMiniGame && MiniGameMain.syllabus != Instrument.Piano) {
-								List<MiniGame.ChordShape> list = new List<MiniGame.ChordShape>();
-								list.AddRange (miniGameMain.listOfTablatures);
-								list.RemoveRange (amountOfChordPresentedAlready, miniGameMain.listOfTablatures.Count - amountOfChordPresentedAlready);
+								List<MiniGame.ChordShape> tablaturesToPresent = new List<MiniGame.ChordShape>();
+								tablaturesToPresent.AddRange (miniGameMain.listOfTablatures);
+								tablaturesToPresent.RemoveRange (amountOfChordPresentedAlready, miniGameMain.listOfTablatures.Count - amountOfChordPresentedAlready);
 
 								// Only the first item with each skipped name is removed.
 								for(int i = 0; i < miniGameMain.listOfSkip.Count; i++){
-									list.Remove (
-										list.Find(
+									tablaturesToPresent.Remove (
+										tablaturesToPresent.Find(
 											delegate(MiniGame.ChordShape bk) { return bk.name == miniGameMain.listOfSkip[i]; }
 										)
 									);
 								}
 
-								OnShowPresent_Tablature (list);
+								OnShowPresent_Tablature (tablaturesToPresent);
 							} else {
-								List<MiniGame.SheetNotes> list = new List<MiniGame.SheetNotes>();
-								list.AddRange (miniGameMain.listOfSheets);
-								list.RemoveRange (amountOfChordPresentedAlready, miniGameMain.listOfSheets.Count - amountOfChordPresentedAlready);
+								List<MiniGame.SheetNotes> sheetsToPresent = new List<MiniGame.SheetNotes>();
+								sheetsToPresent.AddRange (miniGameMain.listOfSheets);
+								sheetsToPresent.RemoveRange (amountOfChordPresentedAlready, miniGameMain.listOfSheets.Count - amountOfChordPresentedAlready);
 
 								for(int i = 0; i < miniGameMain.listOfSkip.Count; i++){
-									list.Remove (
-										list.Find(
+									sheetsToPresent.Remove (
+										sheetsToPresent.Find(
 											delegate(MiniGame.SheetNotes bk) { return bk.name == miniGameMain.listOfSkip[i]; }
 										)
 									);
 								}
 
-								OnShowPresent_Sheet (list);
+								OnShowPresent_Sheet (sheetsToPresent);
 							}
 						} else {
 							StartCoroutine (WaitBeforePresent_Combo ());
@@ -617,31 +617,31 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 				if (OnShowPresent_Tablature != null || OnShowPresent_Sheet != null) {
 					if (amountOfCorrectAnswers == 0 && amountOfWrongAnswers == 0 && level == 0) {
 						if (!MiniGameMain.sheetMiniGame && MiniGameMain.syllabus != Instrument.Piano) {
-							List<MiniGame.ChordShape> list = new List<MiniGame.ChordShape>();
-							list.AddRange (miniGameMain.listOfTablatures);
+							List<MiniGame.ChordShape> tablaturesToPresent = new List<MiniGame.ChordShape>();
+							tablaturesToPresent.AddRange (miniGameMain.listOfTablatures);
 
 							for(int i = 0; i < miniGameMain.listOfSkip.Count; i++){
-								list.Remove (
-									list.Find(
+								tablaturesToPresent.Remove (
+									tablaturesToPresent.Find(
 										delegate(MiniGame.ChordShape bk) { return bk.name == miniGameMain.listOfSkip[i]; }
 									)
 								);
 							}
 
-							OnShowPresent_Tablature (list);
+							OnShowPresent_Tablature (tablaturesToPresent);
 						} else {
-							List<MiniGame.SheetNotes> list = new List<MiniGame.SheetNotes>();
-							list.AddRange (miniGameMain.listOfSheets);
+							List<MiniGame.SheetNotes> sheetsToPresent = new List<MiniGame.SheetNotes>();
+							sheetsToPresent.AddRange (miniGameMain.listOfSheets);
 
 							for(int i = 0; i < miniGameMain.listOfSkip.Count; i++){
-								list.Remove (
-									list.Find(
+								sheetsToPresent.Remove (
+									sheetsToPresent.Find(
 										delegate(MiniGame.SheetNotes bk) { return bk.name == miniGameMain.listOfSkip[i]; }
 									)
 								);
 							}
 
-							OnShowPresent_Sheet (list);
+							OnShowPresent_Sheet (sheetsToPresent);
 						}
 					}
 
@@ -682,35 +682,35 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 	IEnumerator WaitBeforePresent_Combo(){
 		yield return new WaitForSeconds (0.75f);
 		if (!MiniGameMain.sheetMiniGame && MiniGameMain.syllabus != Instrument.Piano) {
-			List<MiniGame.ChordShape> list = new List<MiniGame.ChordShape> ();
+			List<MiniGame.ChordShape> tablaturesToPresent = new List<MiniGame.ChordShape> ();
 			// The index is count-1 because NewLevel has just incremented the counter to include
 			// the chord being introduced.
-			list.Add(miniGameMain.listOfTablatures [amountOfChordPresentedAlready-1]);
+			tablaturesToPresent.Add(miniGameMain.listOfTablatures [amountOfChordPresentedAlready-1]);
 
 			for(int i = 0; i < miniGameMain.listOfSkip.Count; i++){
-				list.Remove (
-					list.Find(
+				tablaturesToPresent.Remove (
+					tablaturesToPresent.Find(
 						delegate(MiniGame.ChordShape bk) { return bk.name == miniGameMain.listOfSkip[i]; }
 					)
 				);
 			}
 
 			if (OnShowPresent_Tablature != null)
-				OnShowPresent_Tablature (list);
+				OnShowPresent_Tablature (tablaturesToPresent);
 		} else {
-			List<MiniGame.SheetNotes> list = new List<MiniGame.SheetNotes> ();
-			list.Add(miniGameMain.listOfSheets [amountOfChordPresentedAlready-1]);
+			List<MiniGame.SheetNotes> sheetsToPresent = new List<MiniGame.SheetNotes> ();
+			sheetsToPresent.Add(miniGameMain.listOfSheets [amountOfChordPresentedAlready-1]);
 
 			for(int i = 0; i < miniGameMain.listOfSkip.Count; i++){
-				list.Remove (
-					list.Find(
+				sheetsToPresent.Remove (
+					sheetsToPresent.Find(
 						delegate(MiniGame.SheetNotes bk) { return bk.name == miniGameMain.listOfSkip[i]; }
 					)
 				);
 			}
 
 			if (OnShowPresent_Sheet != null)
-				OnShowPresent_Sheet (list);
+				OnShowPresent_Sheet (sheetsToPresent);
 		}
 	}
 
@@ -720,13 +720,13 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 
         if (!MiniGameMain.sheetMiniGame && MiniGameMain.syllabus != Instrument.Piano)
         {
-            List<MiniGame.ChordShape> list = new List<MiniGame.ChordShape>();
-            list.Add(miniGameMain.listOfTablatures[amountOfChordPresentedAlready]);
+            List<MiniGame.ChordShape> tablaturesToPresent = new List<MiniGame.ChordShape>();
+            tablaturesToPresent.Add(miniGameMain.listOfTablatures[amountOfChordPresentedAlready]);
 
             for (int i = 0; i < miniGameMain.listOfSkip.Count; i++)
             {
-                list.Remove(
-                    list.Find(
+                tablaturesToPresent.Remove(
+                    tablaturesToPresent.Find(
                         delegate (MiniGame.ChordShape bk)
                         { return bk.name == miniGameMain.listOfSkip[i]; }
                     )
@@ -734,17 +734,17 @@ public class MiniGameGeneralLogic : MonoBehaviour {
             }
 
             if (OnShowPresent_Tablature != null)
-                OnShowPresent_Tablature(list);
+                OnShowPresent_Tablature(tablaturesToPresent);
         }
         else
         {
-            List<MiniGame.SheetNotes> list = new List<MiniGame.SheetNotes>();
-            list.Add(miniGameMain.listOfSheets[amountOfChordPresentedAlready]);
+            List<MiniGame.SheetNotes> sheetsToPresent = new List<MiniGame.SheetNotes>();
+            sheetsToPresent.Add(miniGameMain.listOfSheets[amountOfChordPresentedAlready]);
 
             for (int i = 0; i < miniGameMain.listOfSkip.Count; i++)
             {
-                list.Remove(
-                    list.Find(
+                sheetsToPresent.Remove(
+                    sheetsToPresent.Find(
                         delegate (MiniGame.SheetNotes bk)
                         { return bk.name == miniGameMain.listOfSkip[i]; }
                     )
@@ -752,7 +752,7 @@ public class MiniGameGeneralLogic : MonoBehaviour {
             }
 
             if (OnShowPresent_Sheet != null)
-                OnShowPresent_Sheet(list);
+                OnShowPresent_Sheet(sheetsToPresent);
         }
     }
 
@@ -869,11 +869,11 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 	/// </summary>
 	public List<MiniGame.ChordShape> GetListOfTablaturesParameter (){
 		if (MiniGameMain.gameMode == MiniGame.GameMode.Combo) {
-			List<MiniGame.ChordShape> list = new List<MiniGame.ChordShape> ();
-			list.AddRange (miniGameMain.listOfTablatures);
-			list.RemoveRange (amountOfChordPresentedAlready, miniGameMain.listOfTablatures.Count - amountOfChordPresentedAlready);
+			List<MiniGame.ChordShape> presentedTablatures = new List<MiniGame.ChordShape> ();
+			presentedTablatures.AddRange (miniGameMain.listOfTablatures);
+			presentedTablatures.RemoveRange (amountOfChordPresentedAlready, miniGameMain.listOfTablatures.Count - amountOfChordPresentedAlready);
 
-			return list;
+			return presentedTablatures;
 		} else {
 			return miniGameMain.listOfTablatures;
 		}
@@ -884,11 +884,11 @@ public class MiniGameGeneralLogic : MonoBehaviour {
 	/// </summary>
 	public List<MiniGame.SheetNotes> GetListOfSheetsParameter (){
 		if (MiniGameMain.gameMode == MiniGame.GameMode.Combo) {
-			List<MiniGame.SheetNotes> list = new List<MiniGame.SheetNotes> ();
-			list.AddRange (miniGameMain.listOfSheets);
-			list.RemoveRange (amountOfChordPresentedAlready, miniGameMain.listOfSheets.Count - amountOfChordPresentedAlready);
+			List<MiniGame.SheetNotes> presentedSheets = new List<MiniGame.SheetNotes> ();
+			presentedSheets.AddRange (miniGameMain.listOfSheets);
+			presentedSheets.RemoveRange (amountOfChordPresentedAlready, miniGameMain.listOfSheets.Count - amountOfChordPresentedAlready);
 
-			return list;
+			return presentedSheets;
 		} else {
 			return miniGameMain.listOfSheets;
 		}
