@@ -77,31 +77,31 @@ public class AdDefinitionsLoader
 
     private void ParseDefinitions(string json)
     {
-        object obj = Json.Deserialize(json);
-        if (obj == null)
+        object parsedJson = Json.Deserialize(json);
+        if (parsedJson == null)
         {
             Debug.LogWarning("Could not parse ad contents json");
             return;
         }
-        Dictionary<string, object> dictionary = obj as Dictionary<string, object>;
-        if (dictionary == null)
+        Dictionary<string, object> definitionsDictionary = parsedJson as Dictionary<string, object>;
+        if (definitionsDictionary == null)
         {
             Debug.LogWarning("Could not parse ad dictionary");
             return;
         }
         // "adDefinitions" is read with the indexer, so it is required. "adSets" and "lessons" are
         // read with Get.
-        _definitions.Ads = AdContent.CreateAllAdContentsFromDictionary(dictionary["adDefinitions"] as Dictionary<string, object>);
-        Dictionary<string, object> dictionary2 = dictionary.Get("adSets", fallbackValue: default(Dictionary<string, object>));
+        _definitions.Ads = AdContent.CreateAllAdContentsFromDictionary(definitionsDictionary["adDefinitions"] as Dictionary<string, object>);
+        Dictionary<string, object> adSetsDictionary = definitionsDictionary.Get("adSets", fallbackValue: default(Dictionary<string, object>));
         _definitions.AdSets = new Dictionary<string, List<string>>();
-        foreach (string key in dictionary2.Keys)
+        foreach (string key in adSetsDictionary.Keys)
         {
-            List<object> adSetSpec = dictionary2[key].Get(fallbackValue: default(List<object>));
+            List<object> adSetSpec = adSetsDictionary[key].Get(fallbackValue: default(List<object>));
             List<string> adIds = adSetSpec.ConvertListItemTypesTo<string>();
             _definitions.AdSets.Add(key, adIds);
         }
-        List<object> list = dictionary.Get("lessons", fallbackValue: default(List<object>));
-        _definitions.Lessons = AdLesson.ParseLessons(list);
+        List<object> lessonSpecs = definitionsDictionary.Get("lessons", fallbackValue: default(List<object>));
+        _definitions.Lessons = AdLesson.ParseLessons(lessonSpecs);
         ValidateDefinitions();
     }
 
@@ -113,21 +113,21 @@ public class AdDefinitionsLoader
     {
         foreach (string key in _definitions.AdSets.Keys)
         {
-            List<string> list = _definitions.AdSets[key];
-            if (list.Count == 0)
+            List<string> adIds = _definitions.AdSets[key];
+            if (adIds.Count == 0)
             {
                 Debug.LogError("AdSet " + key + " contains no ads");
             }
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < adIds.Count; i++)
             {
-                AdContent ad = AdLessonsManager.FindAd(list[i], _definitions.Ads);
+                AdContent ad = AdLessonsManager.FindAd(adIds[i], _definitions.Ads);
                 if (ad == null)
                 {
-                    Debug.LogError("AdSet " + key + " refers to ad " + list[i] + " but it is not defined");
+                    Debug.LogError("AdSet " + key + " refers to ad " + adIds[i] + " but it is not defined");
                 }
                 else if (!ad.CheckIfLoadable())
                 {
-                    Debug.LogError("AdSet " + key + " ad " + list[i] + " is missing defined content.");
+                    Debug.LogError("AdSet " + key + " ad " + adIds[i] + " is missing defined content.");
                 }
             }
         }

@@ -128,8 +128,8 @@ public class AdLessonsManager : IAdLessonsManager, IDisposable
     {
         AdLesson currentLesson = GetCurrentLesson();
         string key = currentLesson.GetCurrentAdSet();
-        System.Collections.Generic.List<string> list = AdsDefinitions.AdSets[key];
-        string text = list[UnityEngine.Random.Range(0, list.Count)];
+        System.Collections.Generic.List<string> adIds = AdsDefinitions.AdSets[key];
+        string text = adIds[UnityEngine.Random.Range(0, adIds.Count)];
         for (int i = 0; i < AdsDefinitions.Ads.Count; i++)
         {
             if (AdsDefinitions.Ads[i].AdId == text)
