@@ -245,13 +245,13 @@ public class MiniGameMain : SingletonBehaviour<MiniGameMain> {
             showDotsAfterSec = 0;
         }
 
-        GameObject obj = null;
+        GameObject instance = null;
 
 		// MENU - start
-		obj = Instantiate(menusGO) as GameObject;
-		obj.transform.parent = transform.parent;
-		obj.transform.localScale 	= Vector3.one;
-		obj.transform.localPosition	= Vector3.zero;
+		instance = Instantiate(menusGO) as GameObject;
+		instance.transform.parent = transform.parent;
+		instance.transform.localScale 	= Vector3.one;
+		instance.transform.localPosition	= Vector3.zero;
 
 		// Quiz never gets a synth. The controller and sound effects are created only after all
 		// downloads finish.
@@ -271,34 +271,34 @@ public class MiniGameMain : SingletonBehaviour<MiniGameMain> {
         else if(gameType != MiniGame.Content.Bend_Play && gameType != MiniGame.Content.Lick_Play)
 		{
 			// MANAGER - synth
-			obj = Instantiate(synthGO) as GameObject;
-			obj.transform.parent = transform.parent;
+			instance = Instantiate(synthGO) as GameObject;
+			instance.transform.parent = transform.parent;
 			
 			// MANAGER - sound effects
-			obj = Instantiate(soundEffectsGO) as GameObject;
-			obj.transform.parent = transform.parent;
+			instance = Instantiate(soundEffectsGO) as GameObject;
+			instance.transform.parent = transform.parent;
 			
             // LOGIC
-			obj = Instantiate(controllerLogicGO) as GameObject;
-            obj.transform.parent = transform;
-			obj.transform.localPosition = Vector3.zero;
-			obj.transform.localScale = Vector3.one;
+			instance = Instantiate(controllerLogicGO) as GameObject;
+            instance.transform.parent = transform;
+			instance.transform.localPosition = Vector3.zero;
+			instance.transform.localScale = Vector3.one;
 		}
         else if (gameType == MiniGame.Content.Lick_Play)
         {
-            obj = Instantiate(lickLogicGO) as GameObject;
-            obj.transform.parent = transform;
-            obj.transform.localPosition = Vector3.zero;
-            obj.transform.localScale = Vector3.one;
+            instance = Instantiate(lickLogicGO) as GameObject;
+            instance.transform.parent = transform;
+            instance.transform.localPosition = Vector3.zero;
+            instance.transform.localScale = Vector3.one;
         }
         else if (gameType == MiniGame.Content.Bend_Play)
         {
-            obj = Instantiate(bendLogicGO) as GameObject;
-            obj.transform.parent = transform;
-            obj.transform.localPosition = Vector3.zero;
-            obj.transform.localScale = Vector3.one;
+            instance = Instantiate(bendLogicGO) as GameObject;
+            instance.transform.parent = transform;
+            instance.transform.localPosition = Vector3.zero;
+            instance.transform.localScale = Vector3.one;
             // Only the bend prefab is activated explicitly.
-            obj.SetActive(true);
+            instance.SetActive(true);
         }
 
         // Outside Practice, gameplay and chord-play games widen the pause collider to 3000×3000,
@@ -378,17 +378,17 @@ public class MiniGameMain : SingletonBehaviour<MiniGameMain> {
         }
         
         // Created here, so the controller starts with complete dictionaries.
-        GameObject obj = null;
+        GameObject instance = null;
 
         // LOGIC
-        obj = Instantiate(controllerLogicGO) as GameObject;
-        obj.transform.parent = transform;
-        obj.transform.localPosition = Vector3.zero;
-        obj.transform.localScale = Vector3.one;
+        instance = Instantiate(controllerLogicGO) as GameObject;
+        instance.transform.parent = transform;
+        instance.transform.localPosition = Vector3.zero;
+        instance.transform.localScale = Vector3.one;
 
         // MANAGER - sound effects
-        obj = Instantiate(soundEffectsGO) as GameObject;
-        obj.transform.parent = transform.parent;
+        instance = Instantiate(soundEffectsGO) as GameObject;
+        instance.transform.parent = transform.parent;
         GenericLoadingScreen.Hide();
     }
 
