@@ -19,34 +19,34 @@ public static class GlobalEventSystem
 
     public static void RegisterListener(GlobalEvent globalEvent, Listener listener)
     {
-        List<Listener> list;
-        if (!listeners.TryGetValue(globalEvent, out list))
+        List<Listener> eventListeners;
+        if (!listeners.TryGetValue(globalEvent, out eventListeners))
         {
-            list = new List<Listener>();
-            listeners[globalEvent] = list;
+            eventListeners = new List<Listener>();
+            listeners[globalEvent] = eventListeners;
         }
-        list.Add(listener);
+        eventListeners.Add(listener);
     }
 
     /// <summary>Removes the listener once; a listener never registered is ignored.</summary>
     public static void UnregisterListener(GlobalEvent globalEvent, Listener listener)
     {
-        List<Listener> list;
-        if (listeners.TryGetValue(globalEvent, out list))
+        List<Listener> eventListeners;
+        if (listeners.TryGetValue(globalEvent, out eventListeners))
         {
-            list.Remove(listener);
+            eventListeners.Remove(listener);
         }
     }
 
     public static void SendEvent(GlobalEvent globalEvent, UnityEngine.Object sender, string message)
     {
-        List<Listener> list;
-        if (!listeners.TryGetValue(globalEvent, out list))
+        List<Listener> eventListeners;
+        if (!listeners.TryGetValue(globalEvent, out eventListeners))
         {
             return;
         }
         // A copy, so listeners may register or unregister while the event is sent.
-        foreach (Listener listener in list.ToArray())
+        foreach (Listener listener in eventListeners.ToArray())
         {
             listener(sender, message);
         }
