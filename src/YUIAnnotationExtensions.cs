@@ -9,9 +9,8 @@ public static class YUIAnnotationExtensions
     {
         RectTransform component = cObject.GetComponent<RectTransform>();
         // Returns null when the object has no RectTransform.
-        bool flag = component == null;
         YUIAnnotation result;
-        if (flag)
+        if (component == null)
         {
             result = null;
         }
@@ -36,9 +35,8 @@ public static class YUIAnnotationExtensions
     public static YUIAnnotation AnnotateOnHover(this GameObject cObject, string text, YUIFloatingBoxAnchor.Side anchor = YUIFloatingBoxAnchor.Side.Top, float offset = 0f, TooltipOptions options = TooltipOptions.None, string groupTag = null)
     {
         RectTransform component = cObject.GetComponent<RectTransform>();
-        bool flag = component == null;
         YUIAnnotation result;
-        if (flag)
+        if (component == null)
         {
             result = null;
         }
@@ -52,8 +50,7 @@ public static class YUIAnnotationExtensions
     public static YUIAnnotation AnnotateOnHover(this RectTransform cObject, string text, YUIFloatingBoxAnchor.Side anchor = YUIFloatingBoxAnchor.Side.Top, float offset = 0f, TooltipOptions options = TooltipOptions.None, string groupTag = null)
     {
         Selectable selectable = cObject.GetComponent<Selectable>();
-        bool flag = selectable == null;
-        if (flag)
+        if (selectable == null)
         {
             // A target with no Selectable gets a Button with no transition or navigation, plus a
             // transparent raycast area, so it can receive pointer events.
