@@ -32,16 +32,16 @@ public class CarouselScroller : AutoScrollingSnappingScrollView
         // Slides appear in ascending key order.
         foreach (var pair in carouselData.OrderBy(entry => entry.Key))
         {
-            var dictionary = pair.Value.Value;
+            var slideTexts = pair.Value.Value;
 
             // The single & makes both lookups run. The loop stops at the first slide with neither
             // key, so later slides are not shown.
-            if (!dictionary.TryGetValue("title", out string title) & !dictionary.TryGetValue("subtitle", out string subtitle))
+            if (!slideTexts.TryGetValue("title", out string title) & !slideTexts.TryGetValue("subtitle", out string subtitle))
                 break;
 
-            var obj = Instantiate(SlidePrefab, ScrollRect.content, false);
-            obj.SetTexts(title, subtitle);
-            ItemViews.Add(obj.transform);
+            var slide = Instantiate(SlidePrefab, ScrollRect.content, false);
+            slide.SetTexts(title, subtitle);
+            ItemViews.Add(slide.transform);
         }
         // The scroll view is refreshed after slides are added.
         UpdateItems();
