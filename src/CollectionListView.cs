@@ -47,10 +47,9 @@ public class CollectionListView : FilteredSongListView
                 {
                     // Algorithm-built collections have no Id, so the level range goes into the
                     // query dictionary instead.
-                    Dictionary<string,object> dictionary = new Dictionary<string,object>();
-                    dictionary.Add(CollectionsApi.KeyMinLevel, MinLevel);
-                    dictionary.Add(CollectionsApi.KeyMaxLevel, MaxLevel);
-                    Dictionary<string,object> query = dictionary;
+                    Dictionary<string,object> query = new Dictionary<string,object>();
+                    query.Add(CollectionsApi.KeyMinLevel, MinLevel);
+                    query.Add(CollectionsApi.KeyMaxLevel, MaxLevel);
                     CollectionsApi.GetSmartCollectionItems(algorithm, Collection, Items.Count, PageSize, query, ShowMoreFinished);
                 }
             }
@@ -68,13 +67,13 @@ public class CollectionListView : FilteredSongListView
             ShowItems(null, false);
             return;
         }
-        List<IContentData> list = new List<IContentData>();
+        List<IContentData> contentItems = new List<IContentData>();
         foreach (CollectionSongWithDetailsOrTaskWithDetailsDTO result in results)
         {
             switch (result.Type)
             {
                 case CollectionSongWithDetailsOrTaskWithDetailsDTO.ItemType.Song:
-                    list.Add((IContentData)result.SongDetails);
+                    contentItems.Add(result.SongDetails);
                     break;
                 case CollectionSongWithDetailsOrTaskWithDetailsDTO.ItemType.Task:
                     // Tasks are dropped until the syllabus manager has loaded, and also when
@@ -88,7 +87,7 @@ public class CollectionListView : FilteredSongListView
                         Task task = Task.ParseTask(data, null);
                         if (task != null)
                         {
-                            list.Add((IContentData)task);
+                            contentItems.Add(task);
                         }
                     }
                     break;
@@ -97,7 +96,7 @@ public class CollectionListView : FilteredSongListView
         // More pages are assumed only when a full page came back, counted before tasks are
         // dropped. For example, with PageSize 20, 20 results with 3 tasks dropped still asks for
         // more.
-        ShowItems(list, results != null && results.Count == PageSize);
+        ShowItems(contentItems, results != null && results.Count == PageSize);
         UpdateResultCountRow();
     }
 
