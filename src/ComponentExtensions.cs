@@ -6,20 +6,20 @@ using System.Collections;
 public static class ComponentExtensions
 {
 	//For setting things non destructively we can use two functions
-	public static void AddComponentIfDoesNotExist<T> (GameObject obj, ref T comp) where T : MonoBehaviour
+	public static void AddComponentIfDoesNotExist<T> (GameObject gameObject, ref T comp) where T : MonoBehaviour
 	{
 		//If the component doesn't exist then add, otherwise do nothing
 		if(comp == null)
-			comp = obj.AddComponent<T>();
+			comp = gameObject.AddComponent<T>();
 	}
 	
-	public static T AddComponentIfDoesNotExist<T> (GameObject obj) where T : Behaviour
+	public static T AddComponentIfDoesNotExist<T> (GameObject gameObject) where T : Behaviour
 	{
-		// Reuses a component already on obj, so repeated calls never stack a second T.
-		T comp = obj.GetComponent<T>();
+		// Reuses a component already on gameObject, so repeated calls never stack a second T.
+		T comp = gameObject.GetComponent<T>();
 		//If the component doesn't exist then add, otherwise do nothing
 		if(comp == null)
-			comp = obj.AddComponent<T>();
+			comp = gameObject.AddComponent<T>();
 		return comp;
 	}
 	
@@ -28,9 +28,9 @@ public static class ComponentExtensions
 	{
 		Type type = typeof(T);
 		// The object is named after the type's full name and gets T attached at creation.
-		GameObject obj = new GameObject(type.ToString(), type);
-		obj.transform.parent = parent;
-		return obj;
+		GameObject gameObject = new GameObject(type.ToString(), type);
+		gameObject.transform.parent = parent;
+		return gameObject;
 	}
 
 	public static void SetActive(IList<GameObject> objs, bool state)
@@ -154,8 +154,7 @@ public static class ComponentExtensions
 		{
 			current += Time.smoothDeltaTime * speed;
 			current = Mathf.Clamp(current, 0.0f, 1.0f);
-			float val = Mathf.Lerp(start, end, current);
-			lambdaFn(val);
+			lambdaFn(Mathf.Lerp(start, end, current));
 			yield return null;
 		}
 	}
