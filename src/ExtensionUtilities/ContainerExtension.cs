@@ -9,35 +9,35 @@ namespace ExtensionUtilities
 	{
 		public static ScopeConditionCopyNonLazyBinder BindInterfacesAndSelfToExcludingTypeFromInstance<TExclusion>(this DiContainer container, object instance)
 		{
-			var list = instance.GetType().Interfaces().ToList();
+			var boundTypes = instance.GetType().Interfaces().ToList();
 
 			// Only remove when present, because RemoveWithConfirm fails on a missing item.
-			if (list.ContainsItem(typeof(TExclusion)))
+			if (boundTypes.ContainsItem(typeof(TExclusion)))
 			{
-				list.RemoveWithConfirm(typeof(TExclusion));
+				boundTypes.RemoveWithConfirm(typeof(TExclusion));
 			}
 
 			// The concrete type is always bound along with its remaining interfaces.
-			return container.Bind(list.Concat(new[] {instance.GetType()})).FromInstance(instance);
+			return container.Bind(boundTypes.Concat(new[] {instance.GetType()})).FromInstance(instance);
 		}
 		
 		public static ConcreteIdBinderNonGeneric BindInterfacesAndSelfToExcludingTypes<TSourceType>(this DiContainer container, params Type[] excludedTypes)
 		{
-			var list = typeof(TSourceType).Interfaces().ToList();
+			var boundTypes = typeof(TSourceType).Interfaces().ToList();
 
 			// A null exclusion list binds every interface.
 			if (excludedTypes != null)
 			{
 				foreach (var type in excludedTypes)
 				{
-					if (list.ContainsItem(type))
+					if (boundTypes.ContainsItem(type))
 					{
-						list.RemoveWithConfirm(type);
+						boundTypes.RemoveWithConfirm(type);
 					}
 				}
 			}
 
-			return container.Bind(list.Concat(new[] {typeof(TSourceType)}));
+			return container.Bind(boundTypes.Concat(new[] {typeof(TSourceType)}));
 		}
 
 		public static void BindAllInstallers(DiContainer container)
