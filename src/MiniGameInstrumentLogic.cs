@@ -223,8 +223,8 @@ public class MiniGameInstrumentLogic : MonoBehaviour, MiniGameEvaluator.IClient
             return;
         }
         // Needs the evaluator, which exists only if Init got a non-null WelEvaluator.
-        var array = evaluator.LoadFretData(currentTablature.GetFrets(), currentTablature.name);
-        exerSong.SetEventIdsToEvaluate(array);
+        var eventIds = evaluator.LoadFretData(currentTablature.GetFrets(), currentTablature.name);
+        exerSong.SetEventIdsToEvaluate(eventIds);
         // Only the tablature path sends this notification.
         GlobalEventSystem.SendEvent(GlobalEventSystem.GlobalEvent.ExerciseDefinitionChanged, this, null);
     }
@@ -237,21 +237,21 @@ public class MiniGameInstrumentLogic : MonoBehaviour, MiniGameEvaluator.IClient
         }
         // Six slots: notes beyond the sixth are dropped and unused slots hold -1. For example,
         // three notes give [m0, m1, m2, -1, -1, -1]. MIDI numbers above 127 do not fit sbyte.
-        var ary = new sbyte[6];
-        for (var k = 0; k < ary.Length; k++)
+        var midiNotes = new sbyte[6];
+        for (var k = 0; k < midiNotes.Length; k++)
         {
             if (currentSheet.notes.Length > k)
             {
-                ary[k] = (sbyte)MiniGame.NoteToMidi(currentSheet.notes[k].name, currentSheet.notes[k].octave, currentSheet.notes[k].extra);
+                midiNotes[k] = (sbyte)MiniGame.NoteToMidi(currentSheet.notes[k].name, currentSheet.notes[k].octave, currentSheet.notes[k].extra);
                 continue;
             }
-            ary[k] = -1;
+            midiNotes[k] = -1;
         }
         // Called with Keyboard for every sheet, even on string instruments, and before
         // LoadMidiData.
         welObject.SetEvaluatedInstrument(Instrument.Piano);
-        var array = evaluator.LoadMidiData(ary, currentSheet.name);
-        exerSong.SetEventIdsToEvaluate(array);
+        var eventIds = evaluator.LoadMidiData(midiNotes, currentSheet.name);
+        exerSong.SetEventIdsToEvaluate(eventIds);
     }
 
     #endregion
