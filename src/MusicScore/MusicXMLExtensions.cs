@@ -110,13 +110,13 @@ namespace MusicScore {
 		}
 
 		public static int? ToInt (this string str) {
-			int val;
-			return int.TryParse(str, out val) ? val : (int?)null;
+			int parsed;
+			return int.TryParse(str, out parsed) ? parsed : (int?)null;
 		}
 
 		private static float? ToFloat (this string str) {
-			float val;
-			return float.TryParse(str, out val) ? val : (float?)null;
+			float parsed;
+			return float.TryParse(str, out parsed) ? parsed : (float?)null;
 		}
 
 		private static int? GetIntItem(this Time  time , TimeItem name )
