@@ -7,7 +7,7 @@ public static partial class NotificationAnalytics
 	/// </summary>
 	public static void ReminderSent(PushPermissionContext notificationType, PushPermissionSource source)
 	{
-		Dictionary<string, string> dictionary = new Dictionary<string, string>
+		Dictionary<string, string> eventData = new Dictionary<string, string>
 		{
 			{
 				"Source",
@@ -18,12 +18,12 @@ public static partial class NotificationAnalytics
 				notificationType.ToAnalyticsString()
 			}
 		};
-		Analytics.LogEvent("Lesson Reminder Sent", "Game", string.Empty, dictionary, false, true);
+		Analytics.LogEvent("Lesson Reminder Sent", "Game", string.Empty, eventData, false, true);
 	}
 
 	public static void PushPermissionAsked(PushPermissionSource source, bool accessGranted)
 	{
-		Dictionary<string, string> dictionary = new Dictionary<string, string>
+		Dictionary<string, string> eventData = new Dictionary<string, string>
 		{
 			{
 				"Source",
@@ -34,6 +34,6 @@ public static partial class NotificationAnalytics
 				accessGranted.ToString()
 			}
 		};
-		Analytics.LogEvent("Push Permission Asked", "Registration", string.Empty, dictionary, false, true);
+		Analytics.LogEvent("Push Permission Asked", "Registration", string.Empty, eventData, false, true);
 	}
 }
