@@ -47,9 +47,9 @@ public abstract class ScrollableBarGraph<T, U> : BarGraph<T, U>, IFrugalScrollUn
 	{
 		// Call this only after Plot, since this.data is null until then. maxValue and the
 		// displayed bars are left as they are.
-		var list = data.ToList();
-		list.AddRange(this.data);
-		this.data = list.ToArray();
+		var combinedData = data.ToList();
+		combinedData.AddRange(this.data);
+		this.data = combinedData.ToArray();
 	}
 
 	/// <summary>
@@ -60,9 +60,9 @@ public abstract class ScrollableBarGraph<T, U> : BarGraph<T, U>, IFrugalScrollUn
 	{
 		// Call this only after Plot, since this.data is null until then. maxValue and the
 		// displayed bars are left as they are.
-		var list = this.data.ToList();
-		list.AddRange(data);
-		this.data = list.ToArray();
+		var combinedData = this.data.ToList();
+		combinedData.AddRange(data);
+		this.data = combinedData.ToArray();
 	}
 
 	#region IFrugalScrollUnitPopulator implementation
