@@ -7,10 +7,9 @@ public static class OnboardingAnalytics
 {
 	public static void TrackInstrumentSet(Instrument instrument)
 	{
-		Dictionary<string, string> dictionary = new Dictionary<string, string>();
-		dictionary.Add("instrument", instrument.ApiString());
-		dictionary.Add("syllabus", instrument.ApiString());
-		Dictionary<string, string> props = dictionary;
+		Dictionary<string, string> props = new Dictionary<string, string>();
+		props.Add("instrument", instrument.ApiString());
+		props.Add("syllabus", instrument.ApiString());
 		// This event is sent twice under one name. The first send uses instrument and syllabus
 		// keys, both set to the ApiString, with flags false, true. The second, below, uses a
 		// "Starting Instrument" key with flags true, false.
