@@ -896,9 +896,9 @@ public class SheetMusicStaffRenderer : MonoBehaviour
         return ballOffsetX;
     }
     
-    private void HandleVoiceEvaluationChanged(Drasaren.WelEvaluator.VoiceEvaluationState obj)
+    private void HandleVoiceEvaluationChanged(Drasaren.WelEvaluator.VoiceEvaluationState state)
     {
-        pitchCurve.UpdateVoiceEvaluationState(obj);
+        pitchCurve.UpdateVoiceEvaluationState(state);
     }
     
     private void PrepareBallPositionInterpolators()
@@ -1468,9 +1468,9 @@ public class SheetMusicStaffRenderer : MonoBehaviour
 
     private static T[] Prepend<T>([NotNull] T[] array, [NotNull] T element)
     {
-        var list = array.ToList();
-        list.Insert(0, element);
-        return list.ToArray();
+        var prepended = array.ToList();
+        prepended.Insert(0, element);
+        return prepended.ToArray();
     }
 
     /// <summary>
@@ -1888,9 +1888,9 @@ public class SheetMusicStaffRenderer : MonoBehaviour
     }
 
     [Pure]
-    private Staff GetStaff([NotNull] IStaffIndexable obj)
+    private Staff GetStaff([NotNull] IStaffIndexable indexable)
     {
-        return staves[obj.Staff];
+        return staves[indexable.Staff];
     }
 
     /// <summary>
