@@ -415,8 +415,7 @@ public class YUIFloatingBoxAnchor
         this.Offset = offset;
         // TargetAsSelectable is always null at this point, because the chaining constructor
         // assigns it only after this body runs. The lookup therefore runs for every overload.
-        bool flag = this.TargetAsSelectable == null;
-        if (flag)
+        if (this.TargetAsSelectable == null)
         {
             this.TargetAsSelectable = newTarget.GetComponent<Selectable>();
         }
@@ -506,8 +505,7 @@ public class YUIFloatingBoxAnchor
     {
         get
         {
-            bool flag = this.parentMenuPage == null;
-            if (flag)
+            if (this.parentMenuPage == null)
             {
                 // Throws if no MenuPage is above the target. The result is cached after the first
                 // lookup.

@@ -82,8 +82,7 @@ public sealed class YUIAnnotationView : YUIBubbleBoxView
     {
         // In a group with SingleMemberDismissesAll, the group hides every member, including this
         // one. Otherwise only this box is hidden.
-        bool flag = !YUIAnnotation.HandleGroupProperties(AnnotationGroupProperties.SingleMemberDismissesAll, this.annotationTag);
-        if (flag)
+        if (!YUIAnnotation.HandleGroupProperties(AnnotationGroupProperties.SingleMemberDismissesAll, this.annotationTag))
         {
             this.Show(false);
         }
@@ -139,8 +138,7 @@ public sealed class YUIAnnotationView : YUIBubbleBoxView
         {
             this.Dismiss();
         }).AddTo(this);
-        bool flag = base.anchor.TargetAsSelectable != null;
-        if (flag)
+        if (base.anchor.TargetAsSelectable != null)
         {
             base.anchor.TargetAsSelectable.OnPointerClickAsObservable().Subscribe(delegate (PointerEventData _)
             {
