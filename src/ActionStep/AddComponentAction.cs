@@ -34,8 +34,8 @@ namespace ActionStep
 			Debug.Log("AddNewComponent " + componentName);
 			// GameObject.Find returns only active objects, so an inactive target is reported as
 			// not found.
-			GameObject obj = GameObject.Find(objectName);
-			if (obj == null)
+			GameObject targetObject = GameObject.Find(objectName);
+			if (targetObject == null)
 			{
 				Debug.LogWarning("Couldn't find object " + objectName);
 			}
@@ -48,16 +48,16 @@ namespace ActionStep
 				switch (componentName)
 				{
 				case "UILabel":
-					component = obj.AddComponent<UILabel>();
+					component = targetObject.AddComponent<UILabel>();
 					break;
 				case "UISprite":
-					component = obj.AddComponent<UISprite>();
+					component = targetObject.AddComponent<UISprite>();
 					break;
 				case "UI2DSprite":
-					component = obj.AddComponent<UI2DSprite>();
+					component = targetObject.AddComponent<UI2DSprite>();
 					break;
 				case "UITexture":
-					component = obj.AddComponent<UITexture>();
+					component = targetObject.AddComponent<UITexture>();
 					break;
 				default:
 					Debug.LogWarning("Unknown component type " + componentName);

@@ -24,8 +24,8 @@ namespace ActionStep
 			Debug.Log("removing game object: " + objectName);
 			// GameObject.Find returns only active objects, so an inactive one is reported as not
 			// found.
-			GameObject obj = GameObject.Find(objectName);
-			if (obj == null)
+			GameObject targetObject = GameObject.Find(objectName);
+			if (targetObject == null)
 			{
 				Debug.LogWarning("Couldn't find object " + objectName);
 			}
@@ -33,7 +33,7 @@ namespace ActionStep
 			{
 				// Destroy takes effect at the end of the frame, so the object still exists for the
 				// rest of this one.
-				Object.Destroy(obj);
+				Object.Destroy(targetObject);
 			}
 
 			yield break;

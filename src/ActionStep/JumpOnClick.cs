@@ -38,8 +38,8 @@ namespace ActionStep
 
             // GameObject.Find returns only active objects. A missing or inactive object ends the
             // step with a warning and adds no handler.
-            GameObject obj = GameObject.Find(ObjectName);
-            if(obj == null)
+            GameObject targetObject = GameObject.Find(ObjectName);
+            if(targetObject == null)
             {
                 Debug.LogWarning("Couldn't find object " + ObjectName);
                 yield break;
@@ -47,7 +47,7 @@ namespace ActionStep
 
             // Each run adds another UIEventTrigger, so running this step twice on the same object
             // adds a second click handler.
-            UIEventTrigger trigger = obj.AddComponent<UIEventTrigger>();
+            UIEventTrigger trigger = targetObject.AddComponent<UIEventTrigger>();
             if(trigger == null)
             {
                 Debug.LogWarning("Couldn't find component UIEventTrigger");

@@ -31,12 +31,12 @@ namespace ActionStep
 			Debug.Log("Moving object: " + objectName + " of " + x + "/" + y + "/" + z);
 			// GameObject.Find returns only active objects; with no match nothing moves and nothing
 			// is logged.
-			GameObject obj = GameObject.Find(objectName);
-				if (obj != null)
+			GameObject targetObject = GameObject.Find(objectName);
+				if (targetObject != null)
 				{
 					// The offset is added, not assigned; (1,0,0) applied twice moves two units
 					// along x.
-					obj.transform.localPosition += new Vector3(x, y, z);
+					targetObject.transform.localPosition += new Vector3(x, y, z);
 				}
 
 			yield break;

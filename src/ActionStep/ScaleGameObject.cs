@@ -31,12 +31,12 @@ namespace ActionStep
 			Debug.Log("Scaling object: " + objectName + " of " + x + "/" + y + "/" + z);
 			// GameObject.Find returns only active objects; with no match nothing is scaled or
 			// logged.
-			GameObject obj = GameObject.Find(objectName);
-				if (obj != null)
+			GameObject targetObject = GameObject.Find(objectName);
+				if (targetObject != null)
 				{
 					// The values are added to the current scale, so 0.5 turns 1 into 1.5 and
 					// negative values shrink.
-					obj.transform.localScale += new Vector3(x, y, z);
+					targetObject.transform.localScale += new Vector3(x, y, z);
 				}
 
 			yield break;

@@ -37,8 +37,8 @@ namespace ActionStep
         public override IEnumerator Run(object context)
         {
             Debug.Log("SetcomponentParameter");
-            GameObject obj = GameObject.Find(objectName);
-            if (obj == null)
+            GameObject targetObject = GameObject.Find(objectName);
+            if (targetObject == null)
             {
                 Debug.LogWarning("Couldn't find object " + objectName);
             }
@@ -46,7 +46,7 @@ namespace ActionStep
             {
                 // Looked up by type name, so the string must match the component's class name
                 // exactly.
-                Component component = obj.GetComponent(componentName);
+                Component component = targetObject.GetComponent(componentName);
                 if (component == null)
                 {
                     Debug.LogWarning("Couldn't get component " + componentName);
