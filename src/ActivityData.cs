@@ -522,9 +522,9 @@ public partial class ActivityData {
             return;
         }
 
-        var list = history.WeeklyActivity.ToList();
-        list.AddRange(this.weeks.ToList());
-        this.weeks = list.ToArray();
+        var combinedWeeks = history.WeeklyActivity.ToList();
+        combinedWeeks.AddRange(this.weeks.ToList());
+        this.weeks = combinedWeeks.ToArray();
 
         // More history remains while the oldest held week starts after EarliestWeekDate.
         HasMoreHistory = this.weeks.Length != 0 && this.weeks[0].Date > EarliestWeekDate;
