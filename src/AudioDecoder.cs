@@ -68,10 +68,10 @@ public static class AudioDecoder
 	private static NativeAudioFile OpenAudioFile (NativeFileRegion.Handle handle)
 	{
 		// Half the sample rate, never below 16384: 48000 Hz gives 24000, 22050 Hz gives 16384.
-		int val = AudioEngine.SampleRate / 2;
-		val = Math.Max (16384, val);
+		int bufferSize = AudioEngine.SampleRate / 2;
+		bufferSize = Math.Max (16384, bufferSize);
 		
-		var file = new NativeAudioFile (handle, val, true, null);
+		var file = new NativeAudioFile (handle, bufferSize, true, null);
 		
 		return file;
 	}
