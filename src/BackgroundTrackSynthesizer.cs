@@ -177,10 +177,10 @@ public class BackgroundTrackSynthesizer : MonoBehaviour
 		foreach (IMidiPlayer trackSynthesizer in trackSynthesizers)
 		{
 			// Only players that are Unity objects are destroyed; the list is cleared either way.
-			UnityEngine.Object obj = trackSynthesizer as UnityEngine.Object;
-			if (obj != null)
+			UnityEngine.Object unityObject = trackSynthesizer as UnityEngine.Object;
+			if (unityObject != null)
 			{
-				UnityEngine.Object.Destroy(obj);
+				UnityEngine.Object.Destroy(unityObject);
 			}
 		}
 		trackSynthesizers.Clear();
