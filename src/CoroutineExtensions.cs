@@ -12,30 +12,30 @@ public static class CoroutineExtensions
 	/// and 2f wait differently. When the object is inactive in the hierarchy, the callback runs at
 	/// once, the delay is ignored and null is returned, so callers must accept a null Coroutine.
 	/// </summary>
-	public static Coroutine SafelyStartDelayedCoroutine(this MonoBehaviour obj, float delay, Action callback)
+	public static Coroutine SafelyStartDelayedCoroutine(this MonoBehaviour behaviour, float delay, Action callback)
 	{
-		if (!obj.gameObject.activeInHierarchy)
+		if (!behaviour.gameObject.activeInHierarchy)
 		{
 			// Hack for cases where our behaviour is not active, as regular coroutine could not be started.
 			callback();
 			return null;
 		}
-		return obj.StartCoroutine(WaitAndCallback(delay, callback));
+		return behaviour.StartCoroutine(WaitAndCallback(delay, callback));
 	}
 
 	/// <summary>
 	/// Frame-count variant. A delay of 0 runs the callback inside StartCoroutine itself, before
 	/// this method returns.
 	/// </summary>
-	public static Coroutine SafelyStartDelayedCoroutine(this MonoBehaviour obj, int delay, Action callback)
+	public static Coroutine SafelyStartDelayedCoroutine(this MonoBehaviour behaviour, int delay, Action callback)
 	{
-		if (!obj.gameObject.activeInHierarchy)
+		if (!behaviour.gameObject.activeInHierarchy)
 		{
 			// Hack for cases where our behaviour is not active, as regular coroutine could not be started.
 			callback();
 			return null;
 		}
-		return obj.StartCoroutine(BurnFramesAndCallback(delay, callback));
+		return behaviour.StartCoroutine(BurnFramesAndCallback(delay, callback));
 	}
 
 	private static IEnumerator WaitAndCallback(float delay, Action callback)
@@ -68,15 +68,15 @@ public class WeakCallback<TObj, TData> where TObj: UnityEngine.Object
     private readonly WeakReference _obj;
     private readonly Action<TObj, TData> _callback;
     
-    private WeakCallback(TObj obj, Action<TObj, TData> callback)
+    private WeakCallback(TObj target, Action<TObj, TData> callback)
     {
-        _obj = new WeakReference(obj);
+        _obj = new WeakReference(target);
         _callback = callback;
     }    
 
-    public static Action<TData> MakeAction(TObj obj, Action<TObj, TData> callback)
+    public static Action<TData> MakeAction(TObj target, Action<TObj, TData> callback)
     {
-        var cb = new WeakCallback<TObj, TData>(obj, callback);
+        var cb = new WeakCallback<TObj, TData>(target, callback);
         return cb.Call;
     }
 
@@ -94,9 +94,9 @@ public class WeakCallback<TObj, TData> where TObj: UnityEngine.Object
 
 public static class WeakCallbackExtensions
 {
-    public static Action<TData> MakeAction<TObj, TData>(TObj obj, Action<TObj, TData> callback) where TObj : UnityEngine.Object
+    public static Action<TData> MakeAction<TObj, TData>(TObj target, Action<TObj, TData> callback) where TObj : UnityEngine.Object
     {
-        return WeakCallback<TObj, TData>.MakeAction(obj, callback);
+        return WeakCallback<TObj, TData>.MakeAction(target, callback);
     }
 }
 
@@ -217,62 +217,62 @@ public class DataConversionUtils
     /// with the invariant culture, so "1.5" becomes 1.5 on any device locale. Null input always
     /// throws, even with useDefaultIfException.
     /// </summary>
-    public static T Get<T>(object obj, bool useDefaultIfException = false, T defaultValue = default(T))
+    public static T Get<T>(object data, bool useDefaultIfException = false, T defaultValue = default(T))
     {
-        if (obj == null)
+        if (data == null)
             throw new Exception("The given data is null!");
         try
         {
-            if (obj is T)
-                return (T)obj;
-            obj = Convert.ChangeType(obj, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
+            if (data is T)
+                return (T)data;
+            data = Convert.ChangeType(data, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
         }
         catch
         {
-            obj = null;
+            data = null;
         }
 
-        if (useDefaultIfException && obj == null)
-            obj = defaultValue;
-        else if (obj == null)
+        if (useDefaultIfException && data == null)
+            data = defaultValue;
+        else if (data == null)
             throw new Exception("Data couldn't be found or converted into " + typeof(T).Name);
 
-        return (T)obj;
+        return (T)data;
     }
 
     /// <summary>
     /// A missing key gives defaultValue only when useDefaultIfException is set, and otherwise
     /// throws. The same flag decides whether a failed conversion gives the default or throws.
     /// </summary>
-    public static T Get<T>(Dictionary<string, object> obj, string key, bool useDefaultIfException = false, T defaultValue = default(T))
+    public static T Get<T>(Dictionary<string, object> data, string key, bool useDefaultIfException = false, T defaultValue = default(T))
     {
         if (key == null)
             throw new Exception("The given Key is null!");
-        if (obj == null)
+        if (data == null)
             throw new Exception("The given data is null! Key: " + key);
-        object val;
-        if (obj.TryGetValue(key, out val))
+        object value;
+        if (data.TryGetValue(key, out value))
         {
             try
             {
-                if (val is T)
-                    return (T)val;
-                val = Convert.ChangeType(val, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
+                if (value is T)
+                    return (T)value;
+                value = Convert.ChangeType(value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
             }
             catch
             {
-                val = null;
+                value = null;
             }
         }
         else if (!useDefaultIfException)
             throw new Exception("Key '" + key + "' couldn't be found");
 
-        if (useDefaultIfException && val == null)
-            val = defaultValue;
-        else if (val == null)
+        if (useDefaultIfException && value == null)
+            value = defaultValue;
+        else if (value == null)
             throw new Exception("Key '" + key + "' couldn't be converted into " + typeof(T).Name);
 
-        return (T)val;
+        return (T)value;
     }
 
     public static string EncodeToBase64(string source)
