@@ -37,8 +37,8 @@ namespace Drasaren.WelEvaluator
             var resRange = LDEM.analysisRegion;
             var bDiff = 0f;
             for (int i = resRange.firstEventIdx; i <= resRange.lastEventIdx; i++) {
-                float val = LDEM.songFeatureMatrix[i, 7];
-                bDiff += val * val;
+                float eventBendDifficulty = LDEM.songFeatureMatrix[i, 7];
+                bDiff += eventBendDifficulty * eventBendDifficulty;
             }
             // Root mean square over the region: per-event values 0, 0 and 0.69 give about 0.40 for
             // all three events.
