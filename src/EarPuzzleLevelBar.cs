@@ -58,8 +58,7 @@ public class EarPuzzleLevelBar : MonoBehaviour
 
     private bool IsIndexInsideBounds(int index)
     {
-        bool flag = index >= 0 && index < levelIndicators.Count;
-        return flag;
+        return index >= 0 && index < levelIndicators.Count;
     }
 
     #region pool stuff
