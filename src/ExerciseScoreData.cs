@@ -128,11 +128,10 @@ public abstract class ExerciseScoreData
     /// must be positive.
     /// </summary>
     private static List<int> GetRandomTrackIndices(int trackCount, int count) {
-        List<int> list = new List<int>(count);
+        List<int> trackIndices = new List<int>(count);
         for (int i = 0; i < count; i++) {
-            int item = UnityEngine.Random.Range(0, trackCount);
-            list.Add(item);
+            trackIndices.Add(UnityEngine.Random.Range(0, trackCount));
         }
-        return list;
+        return trackIndices;
     }
 }
