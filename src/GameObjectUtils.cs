@@ -64,12 +64,12 @@ public static class GameObjectUtils
 			return null;
 		}
 		int count = gameObjects.Count;
-		T[] array = new T[count];
+		T[] components = new T[count];
 		for (int i = 0; i < count; i++)
 		{
 			// Entries without the component come back null.
-			array[i] = gameObjects[i].GetComponent<T>();
+			components[i] = gameObjects[i].GetComponent<T>();
 		}
-		return array;
+		return components;
 	}
 }
