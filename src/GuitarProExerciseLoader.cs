@@ -51,7 +51,7 @@ public static class GuitarProExerciseLoader
         });
         // @formatter:on
 
-        List<ExerciseEventBase> list = new List<ExerciseEventBase>();
+        List<ExerciseEventBase> events = new List<ExerciseEventBase>();
         for (int rolloutMeasureId = firstMeasureId; rolloutMeasureId <= lastMeasureId; rolloutMeasureId++)
         {
             int scoreMeasureId = timeGrid.GetScoreMeasureIdForRolloutMeasureId(rolloutMeasureId);
@@ -74,7 +74,7 @@ public static class GuitarProExerciseLoader
                 Beat gpBeat = beats[i];
                 TimingPreprocessor.Context ctx = new TimingPreprocessor.Context(rolloutMeasureId, position);
                 GpBeatEvent beatEvt = new GpBeatEvent(gpBeat, i, ctx, detectionMode);
-                list.AddRange(preprocessor.Process(beatEvt));
+                events.AddRange(preprocessor.Process(beatEvt));
                 position += beatEvt.Duration4thNotes;
                 // Wraps the position once it reaches the measure length, e.g. 4.5 in a 4-beat
                 // measure becomes 0.5.
@@ -86,9 +86,9 @@ public static class GuitarProExerciseLoader
         }
 
         // Flush releases events the preprocessor still holds after the last measure.
-        list.AddRange(preprocessor.Flush());
+        events.AddRange(preprocessor.Flush());
         // GpBeats holds only the beat events that came out of the pipeline, in output order.
-        return new EventData(tuningNotes, Enumerable.Select(Enumerable.OfType<GpBeatEvent>(list), GetGpBeat).ToList(), list);
+        return new EventData(tuningNotes, Enumerable.Select(Enumerable.OfType<GpBeatEvent>(events), GetGpBeat).ToList(), events);
     }
 
     public static void GetFretsAndActions(Beat beat, sbyte[] frets = null, ActionType[] actions = null,
