@@ -31,9 +31,9 @@ public static class InteractiveVideoEventActionConverter
     /// </summary>
     public static List<GenericActionEventBase> ConvertGeneric(List<EventData> events)
 	{
-		List<GenericActionEventBase> list = new List<GenericActionEventBase>();
+		List<GenericActionEventBase> genericActionEvents = new List<GenericActionEventBase>();
         if (events == null)
-            return list;
+            return genericActionEvents;
         for (int index = 0; index < events.Count; index++)
 		{
 			if(events[index].GenericActionData != null)
@@ -41,12 +41,12 @@ public static class InteractiveVideoEventActionConverter
                 GenericActionEventBase result = Convert_GenericAction(events[index]);
 				if(result != null)
 				{
-					list.Add(result);
+					genericActionEvents.Add(result);
 				}
 			}
 		}
 
-        return list;
+        return genericActionEvents;
 	}
 
 	/// <summary>
