@@ -67,8 +67,7 @@ public class JSONObject : UnityEngine.Object
 
     public JSONObject GetObject(string key)
     {
-        Dictionary<string, object> dictionary = GetDictionary(key);
-        return new JSONObject(dictionary);
+        return new JSONObject(GetDictionary(key));
     }
 
     public bool GetBool(string key)
