@@ -53,24 +53,24 @@ public class LeaderboardWidget : MonoBehaviour
 		List<LeaderboardItem> friendsLeaderboard = response.Data.Friends;
 		List<LeaderboardItem> globalLeaderboard = response.Data.Global;
 			
-		List<string> list = new List<string>();
+		List<string> userIds = new List<string>();
 		
 		// Try to get items from the friends' leaderboard first.
 		IListExtensions.Shuffle(friendsLeaderboard);
 		// Friends are shuffled and used first, so a friend is always preferred over a global
 		// player and the picks vary between calls.
-		list.AddRange(friendsLeaderboard.Take(NumberOfItems).Select(item => item.UserId));
+		userIds.AddRange(friendsLeaderboard.Take(NumberOfItems).Select(item => item.UserId));
 		
 		// If there wasn't enough items there, then get some more from the global leaderboard.
-		if (list.Count < NumberOfItems)
+		if (userIds.Count < NumberOfItems)
 		{
 			IListExtensions.Shuffle(globalLeaderboard);
 			// Fills only the slots still free, e.g. 1 friend found leaves 3 - 1 = 2 global
 			// players.
-			list.AddRange(globalLeaderboard.Take(NumberOfItems-list.Count).Select(item => item.UserId));
+			userIds.AddRange(globalLeaderboard.Take(NumberOfItems-userIds.Count).Select(item => item.UserId));
 		}
 		
-		return list;
+		return userIds;
 	}
 
 	public void Initialize(SongData songData, TimeSpan animationWaitTime, List<string> userIds)
