@@ -22,12 +22,12 @@ public class MacFileDialog : IFileDialog
     /// </summary>
     public void OpenFileDialog(string title, Dictionary<string, List<string>> extensionsByFilter, Action<string> onFileSelected)
     {
-        List<string> list = new List<string>();
+        List<string> extensions = new List<string>();
         foreach (KeyValuePair<string, List<string>> current in extensionsByFilter)
         {
-            list.AddRange(current.Value);
+            extensions.AddRange(current.Value);
         }
-        string text = string.Join(";", list.ToArray());
+        string text = string.Join(";", extensions.ToArray());
         onFileSelected(NativeString.Decode(MacFileDialog.OpenFileDialogForGp(NativeString.Encode(title), NativeString.Encode(text))));
     }
 }
