@@ -47,11 +47,10 @@ public class MiniGameStarBar : MonoBehaviour {
                 starVal = starsBar.starGold;
                 break;
             }
-            float val = 0;
-            val = ConvertPercentToValue (starVal, starsBar.minSpeed, starsBar.maxSpeed);
-            // With width 232 and val 0.5 the marker sits at 32 + 100 - 14.4 = 117.6; at val 0 it
-            // sits at 32.
-            starLines [i].transform.localPosition = new Vector3 (32 + (val * (bar.width - 32) - 32 * val * 0.9f), 0, 0);
+            float starFraction = ConvertPercentToValue (starVal, starsBar.minSpeed, starsBar.maxSpeed);
+            // With width 232 and starFraction 0.5 the marker sits at 32 + 100 - 14.4 = 117.6; at
+            // starFraction 0 it sits at 32.
+            starLines [i].transform.localPosition = new Vector3 (32 + (starFraction * (bar.width - 32) - 32 * starFraction * 0.9f), 0, 0);
             if (starLines [i].transform.localPosition.x <= 0 || starLines [i].transform.localPosition.x > bar.width) {
                 starLines [i].gameObject.SetActive (false);
             } else {
@@ -63,8 +62,8 @@ public class MiniGameStarBar : MonoBehaviour {
     /// <summary>
     /// Needs SetStars to have run first, since starsBar supplies the range.
     /// </summary>
-    void SetValueForce (int val) {
-        float newValue = ConvertPercentToValue (val, starsBar.minSpeed, starsBar.maxSpeed);
+    void SetValueForce (int progress) {
+        float newValue = ConvertPercentToValue (progress, starsBar.minSpeed, starsBar.maxSpeed);
         currentValue = newValue;
         newestValue = newValue;
         slider.value = newValue;
@@ -72,8 +71,8 @@ public class MiniGameStarBar : MonoBehaviour {
         stepValue = 0;
     }
 
-    void SetValue (int val) {
-        float newValue = ConvertPercentToValue (val, starsBar.minSpeed, starsBar.maxSpeed);
+    void SetValue (int progress) {
+        float newValue = ConvertPercentToValue (progress, starsBar.minSpeed, starsBar.maxSpeed);
         currentValue = newestValue;
         newestValue = newValue;
         // Each tick moves 5% of the gap every 0.05 s, so a rise takes about one second.
@@ -95,8 +94,8 @@ public class MiniGameStarBar : MonoBehaviour {
         }
     }
 
-    float ConvertPercentToValue (int val, int minVal, int maxVal) {
-        // Maps a raw score into the 0..1 slider range, e.g. min 10, max 30, val 20 gives 0.5.
-        return (val - minVal) / ((maxVal - minVal) * 1f);
+    float ConvertPercentToValue (int progress, int minVal, int maxVal) {
+        // Maps a raw score into the 0..1 slider range, e.g. min 10, max 30, progress 20 gives 0.5.
+        return (progress - minVal) / ((maxVal - minVal) * 1f);
     }
 }
