@@ -98,15 +98,15 @@ namespace MusicScore
 
                 if (pitchStepsFromStaffCenterLine != null)
                 {
-                    int val = pitchStepsFromStaffCenterLine.Value;
-                    if (val > maxPitchStep)
+                    int pitchStep = pitchStepsFromStaffCenterLine.Value;
+                    if (pitchStep > maxPitchStep)
                     {
-                        maxPitchStep = val;
+                        maxPitchStep = pitchStep;
                     }
 
-                    if (val < minPitchStep)
+                    if (pitchStep < minPitchStep)
                     {
-                        minPitchStep = val;
+                        minPitchStep = pitchStep;
                     }
 
                     if (note.Beams != null)
@@ -116,7 +116,7 @@ namespace MusicScore
 
                     // A note more than a default stem length from the center line needs a longer
                     // stem to reach the staff.
-                    if (Math.Abs(val) > DefaultStemHeightSteps)
+                    if (Math.Abs(pitchStep) > DefaultStemHeightSteps)
                     {
                         needsToDrawStems = true;
                     }
