@@ -28,18 +28,18 @@ public class NativeIntList
         var count = IntListCount(listHandle);
 
         // Preallocate managed list to avoid incurring copy costs for reallocations
-        var list = new List<int>(count);
+        var values = new List<int>(count);
 
         // Reads happen before destruction, so every item is copied while the nodes are still
         // valid.
         for (int k = 0; k < count; ++k)
         {
-            list.Add(IntListItemAt(listHandle, k));
+            values.Add(IntListItemAt(listHandle, k));
         }
 
         // Release the native list
         IntListDestroy(listHandle);
 
-        return list;
+        return values;
     }
 }

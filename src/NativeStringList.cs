@@ -18,11 +18,11 @@ public static class NativeStringList
 		// Every item is decoded before the list is destroyed, so native items are not read after
 		// destroy.
 		var count = StringListCount(listPtr);
-		var list = new List<string>(count);
+		var strings = new List<string>(count);
 		for (int i = 0; i < count; ++i)
-			list.Add(NativeString.Decode(StringListItemAt(listPtr, i)));
+			strings.Add(NativeString.Decode(StringListItemAt(listPtr, i)));
 		// The native list is always destroyed here; callers must not use listPtr afterwards.
 		StringListDestroy(listPtr);
-		return list;
+		return strings;
 	}
 }
