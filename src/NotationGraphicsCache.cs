@@ -127,8 +127,8 @@ public class NotationGraphicsCache
     static NotationGraphic CreateNew()
     {
         // Appears at the scene root until SetParent moves it.
-        GameObject obj = new GameObject();
-        NotationGraphic p = obj.AddComponent< NotationGraphic >();
+        GameObject gameObject = new GameObject();
+        NotationGraphic p = gameObject.AddComponent< NotationGraphic >();
 
         return p;
     }
