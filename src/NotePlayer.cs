@@ -237,14 +237,14 @@ public class NotePlayer : INotesTrackSynthesizer
 	/// </summary>
 	public static List<PitchBend> CreatePitchBends(IList<float> positions, IList<float> values, float bendRange, TimeRange playbackRange)
 	{
-		var list = new List<PitchBend>();
+		var pitchBends = new List<PitchBend>();
 		for (int i = 1; i < positions.Count; i++)
 		{
 			var startTime = playbackRange.Start + playbackRange.Duration.ScaleBy(positions[i - 1]);
 			var endTime = playbackRange.Start + playbackRange.Duration.ScaleBy(positions[i]);
-			list.Add(new PitchBend(TimeRange.FromStartAndEnd(startTime, endTime), bendRange * values[i-1], bendRange * values[i]));
+			pitchBends.Add(new PitchBend(TimeRange.FromStartAndEnd(startTime, endTime), bendRange * values[i-1], bendRange * values[i]));
 		}
-		return list;
+		return pitchBends;
 	}
 
 	public const int ClickMidiNormalNote = 76;
