@@ -25,11 +25,11 @@ public class PianoTimingFeedbackRunner : MonoBehaviour
     }
 
     public void ShowTimingText(string txt, Vector3 localPosition) {
-        GameObject obj = textsPool[nextTextId];
-        PianoTimingText text = (PianoTimingText)obj.GetComponent(typeof(PianoTimingText));
+        GameObject textObject = textsPool[nextTextId];
+        PianoTimingText text = (PianoTimingText)textObject.GetComponent(typeof(PianoTimingText));
         text.SetText(txt);
-        obj.transform.localPosition = localPosition;
-        obj.SetActive(true);
+        textObject.transform.localPosition = localPosition;
+        textObject.SetActive(true);
         text.RunFadeout();
         // Advances round-robin: 0, 1, 2, 3, 0.
         UpdateNextTextId();
