@@ -449,11 +449,11 @@ public class PlayerProfileDictionary: Dictionary<string, object>
         {
             this[key] = new PlayerProfileDictionary();
         }
-        var val = (PlayerProfileDictionary)this[key];
+        var nestedDictionary = (PlayerProfileDictionary)this[key];
         // Set after construction so writes to the nested dictionary flag dirty just like writes to
         // its parent.
-        val.PartOfUserProfile = this.PartOfUserProfile;
-        return val;
+        nestedDictionary.PartOfUserProfile = this.PartOfUserProfile;
+        return nestedDictionary;
     }
 
     /// <summary>
