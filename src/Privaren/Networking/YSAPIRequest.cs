@@ -65,10 +65,10 @@ namespace Privaren.Networking
 			Uri = Method == HTTPMethod.Get ? urlBuilder.ToUriWithExtraParameters(upcomingPayload) : urlBuilder;
 			if (Method != HTTPMethod.Get)
 			{
-				var dictionary = upcomingPayload.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
+				var payloadDictionary = upcomingPayload.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
 
 				// The builder's own parameters and the extras are serialized together into the body.
-				var json = JsonConvert.SerializeObject(dictionary);
+				var json = JsonConvert.SerializeObject(payloadDictionary);
 				Data = System.Text.Encoding.UTF8.GetBytes(json);
 				// With null headers the Content-Type is not recorded, and Headers stays null,
 				// which the executor accepts.
