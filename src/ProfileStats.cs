@@ -86,8 +86,8 @@ public class ProfileStats
 		public void FormatStats()
 		{
 			FormattedStats = new Dictionary<StatType, string>();
-			StatType[] array = (StatType[])Enum.GetValues(typeof(StatType));
-			foreach (StatType statType in array)
+			StatType[] statTypes = (StatType[])Enum.GetValues(typeof(StatType));
+			foreach (StatType statType in statTypes)
 			{
 				switch (statType)
 				{
