@@ -52,14 +52,14 @@ public class ReachabilityDiagnostic : Diagnostic
         // Cleared first so the retried Run is not blocked by the guard in Run.
         request = null;
         // Anything but a finished 200 counts as a failure, including redirects, 204s and timeouts.
-        var flag = response != null && response.IsSuccess && response.StatusCode == 200 && finishedRequest.State == BestHTTP.HTTPRequestStates.Finished;
+        var succeeded = response != null && response.IsSuccess && response.StatusCode == 200 && finishedRequest.State == BestHTTP.HTTPRequestStates.Finished;
         if (checkAllAddresses)
         {
-            HandleAllAddressesResult(flag);
+            HandleAllAddressesResult(succeeded);
         }
         else
         {
-            HandleAnyAddressResult(flag);
+            HandleAnyAddressResult(succeeded);
         }
     }
 
