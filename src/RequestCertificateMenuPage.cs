@@ -287,11 +287,11 @@ public class RequestCertificateMenuPage : AnimatedMenuPage<RequestCertificateMen
             Debug.LogError("Certificate request failed: " + response.Message);
             if (response.Status == 400)
             {
-                var dictionary = response.DataAsDictionary();
-                if (dictionary.ContainsKey("email"))
+                var fieldErrors = response.DataAsDictionary();
+                if (fieldErrors.ContainsKey("email"))
                 {
                     EmailError.gameObject.SetActive(true);
-                    EmailError.text = (string)dictionary["email"];
+                    EmailError.text = (string)fieldErrors["email"];
                 }
             }
         }
