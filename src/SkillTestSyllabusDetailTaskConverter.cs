@@ -23,12 +23,12 @@ public class SkillTestSyllabusDetailTaskConverter : CustomCreationConverter<Skil
 
         //now populate the parts, each part key is part_X where X can be 1, 2, 3
         int i = 1;
-        JToken val;
+        JToken partToken;
         // Parts are read from part_1 upward, and reading stops at the first missing number. So
         // part_1 and part_3 yield only one part, and the list order follows the numbers.
-        while(child.TryGetValue("part_" + i, out val))
+        while(child.TryGetValue("part_" + i, out partToken))
         {
-            detailTask.Parts.Add(val.ToObject<SkillTestSyllabusDetailTaskPart>());
+            detailTask.Parts.Add(partToken.ToObject<SkillTestSyllabusDetailTaskPart>());
             i++;
         }
 
