@@ -31,14 +31,14 @@ public static class SongPlayRecords
 		{
 			return;
 		}
-		DictionaryData dictionary = syllabusProvider.CurrentSyllabusData.GetChild("songs");
-		if (dictionary == null)
+		DictionaryData songs = syllabusProvider.CurrentSyllabusData.GetChild("songs");
+		if (songs == null)
 		{
 			return;
 		}
-		foreach (KeyValuePair<string, object> songEntry in dictionary)
+		foreach (KeyValuePair<string, object> songEntry in songs)
 		{
-			DictionaryData songParts = dictionary.GetChild(songEntry.Key);
+			DictionaryData songParts = songs.GetChild(songEntry.Key);
 			foreach (KeyValuePair<string, object> partEntry in songParts)
 			{
 				DictionaryData partData = songParts.GetChild(partEntry.Key);
