@@ -231,16 +231,16 @@ public class SongsMenuBar : CustomMenuBar
 
 	private void ShowSongsGuide()
 	{
-		List<GuideStep> list = new List<GuideStep>();
+		List<GuideStep> guideSteps = new List<GuideStep>();
 		GameObject collectionItemForGuide = MenuPage<SongMenuPage>.Instance.GetCollectionItemForGuide();
-		list.Add(new GuideStep("Use the search to find your favourite songs.", inputField.gameObject));
+		guideSteps.Add(new GuideStep("Use the search to find your favourite songs.", inputField.gameObject));
 		if (collectionItemForGuide != null)
 		{
-			list.Add(new GuideStep("Check out the collections to discover the most popular songs in Privaren.", collectionItemForGuide));
+			guideSteps.Add(new GuideStep("Check out the collections to discover the most popular songs in Privaren.", collectionItemForGuide));
 		}
-		list.Add(new GuideStep("Add your own songs by clicking on the plus icon.", createContentButton.gameObject));
-		list.Add(new GuideStep("Switch this toggle to \"My\" to see your songs, collections, favorites, and more.", songPageToggle.gameObject));
-		SongsGuideMenuPage.Show(list);
+		guideSteps.Add(new GuideStep("Add your own songs by clicking on the plus icon.", createContentButton.gameObject));
+		guideSteps.Add(new GuideStep("Switch this toggle to \"My\" to see your songs, collections, favorites, and more.", songPageToggle.gameObject));
+		SongsGuideMenuPage.Show(guideSteps);
 		// Cleared once shown, so first-time users see the tour only once.
 		PrivarenSettings.IsFirstTimeSongsEntry = false;
 	}
