@@ -37,8 +37,8 @@ public class TeachersList : MonoBehaviour
 		{
 			Object.Destroy(item.gameObject);
 		}
-		bool flag = !TeachersManager.Instance.NoTeachers;
-		if (flag)
+		bool hasTeachers = !TeachersManager.Instance.NoTeachers;
+		if (hasTeachers)
 		{
 			foreach (TeacherInfo teacher in TeachersManager.Instance.Teachers)
 			{
@@ -46,6 +46,6 @@ public class TeachersList : MonoBehaviour
 				teacherRow.Init(teacher);
 			}
 		}
-		base.gameObject.SetActive(flag);
+		base.gameObject.SetActive(hasTeachers);
 	}
 }
