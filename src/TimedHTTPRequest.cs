@@ -41,17 +41,17 @@ public class TimedHTTPRequest : HTTPRequest
 
     protected override void CallCallback()
     {
-        bool flag = HttpExtensions.IsFinishedSuccessfully(this) || base.State == HTTPRequestStates.Aborted;
+        bool succeededOrAborted = HttpExtensions.IsFinishedSuccessfully(this) || base.State == HTTPRequestStates.Aborted;
         Action<bool> requestFinished = RequestFinished;
         if (requestFinished != null)
         {
-            requestFinished(flag);
+            requestFinished(succeededOrAborted);
         }
         DateTime? startTime = StartTime;
         TimeSpan value = base.ConnectTimeout;
         // Past StartTime plus ConnectTimeout, the failure goes to the base callback instead of
         // being retried.
-        if (flag || startTime.GetValueOrDefault() + value < DateTime.Now)
+        if (succeededOrAborted || startTime.GetValueOrDefault() + value < DateTime.Now)
         {
             base.CallCallback();
             return;
