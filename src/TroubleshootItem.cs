@@ -16,8 +16,8 @@ public class TroubleshootItem : UnityEngine.MonoBehaviour
 
 	private void OnEnable()
 	{
-		bool flag = ProfileManager.CurrentInstrument == Instrument.Voice;
-		if (!flag)
+		bool isVoice = ProfileManager.CurrentInstrument == Instrument.Voice;
+		if (!isVoice)
 		{
 			return;
 		}
@@ -37,25 +37,25 @@ public class TroubleshootItem : UnityEngine.MonoBehaviour
 	/// </summary>
 	private string ReplaceWords(string words)
 	{
-		string[] array = words.Split(delimiterChars);
-		for (int i = 0; i < array.Length; i++)
+		string[] splitWords = words.Split(delimiterChars);
+		for (int i = 0; i < splitWords.Length; i++)
 		{
-			switch (array[i])
+			switch (splitWords[i])
 			{
 			case "Playing":
-				array[i] = "Singing";
+				splitWords[i] = "Singing";
 				break;
 			case "playing":
-				array[i] = "singing";
+				splitWords[i] = "singing";
 				break;
 			case "Guitar":
-				array[i] = "Microphone";
+				splitWords[i] = "Microphone";
 				break;
 			case "guitar":
-				array[i] = "microphone";
+				splitWords[i] = "microphone";
 				break;
 			}
 		}
-		return string.Join(" ", array);
+		return string.Join(" ", splitWords);
 	}
 }
