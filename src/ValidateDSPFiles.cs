@@ -16,8 +16,8 @@ public class ValidateDSPFiles
             return;
         }
         // Only piano with DNN evaluation needs weights; other instruments get null.
-        bool flag = instrument == Instrument.Piano && VariableDeclarations.Dsp.DNNEvaluationForPiano;
-        if (!flag)
+        bool needsWeights = instrument == Instrument.Piano && VariableDeclarations.Dsp.DNNEvaluationForPiano;
+        if (!needsWeights)
         {
             LanleTor.Instance.GetExerciseSong().GetWelEvaluator().SetEvaluatedInstrument(instrument, null, false);
             return;
