@@ -74,14 +74,14 @@ public sealed class YUIAnnotation : YUIFloatingBox<YUIAnnotationView>
         {
             return false;
         }
-        List<YUIAnnotation> list = YUIAnnotation.groups[groupTag];
+        List<YUIAnnotation> groupMembers = YUIAnnotation.groups[groupTag];
         // Only SingleMemberDismissesAll acts here. Any other property that matches returns true
         // and does nothing.
         if (newGroupProperty != AnnotationGroupProperties.SingleMemberDismissesAll)
         {
             return true;
         }
-        list.ForEach(delegate (YUIAnnotation annotation)
+        groupMembers.ForEach(delegate (YUIAnnotation annotation)
         {
             annotation.Show(false);
         });
