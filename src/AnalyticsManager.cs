@@ -84,12 +84,12 @@ public static class AnalyticsManager
 		string value = string.Empty;
 		// The tests attribute names a feature only when exactly one feature is enabled. With none
 		// or several enabled it is sent as an empty string.
-		List<FeatureToggles.Feature> list = (from feature in FeatureToggles.AllFeatures.Values
+		List<FeatureToggles.Feature> enabledFeatures = (from feature in FeatureToggles.AllFeatures.Values
 		where feature.IsEnabled
 		select feature).ToList<FeatureToggles.Feature>();
-		if (list.Count == 1)
+		if (enabledFeatures.Count == 1)
 		{
-			value = list.First<FeatureToggles.Feature>().Key;
+			value = enabledFeatures.First<FeatureToggles.Feature>().Key;
 		}
 		AnalyticsService.LogEvent("Start Up Menu Opened", new Dictionary<string, object>
 		{
