@@ -161,12 +161,12 @@ public class VoiceBlocks : MGPMBlocks
 	{
 		if (ignoreOctave)
 		{
-			ExerciseEvent exerciseEvent = ExerciseData.FindFirstEventAtOrAfter(BackingTrackState.CurrentPlaybackPositionInAir);
-			ExerciseEvent exerciseEvent2 = ExerciseData.FindLastEventAtOrBefore(BackingTrackState.CurrentPlaybackPositionInAir);
+			ExerciseEvent nextEvent = ExerciseData.FindFirstEventAtOrAfter(BackingTrackState.CurrentPlaybackPositionInAir);
+			ExerciseEvent targetEvent = ExerciseData.FindLastEventAtOrBefore(BackingTrackState.CurrentPlaybackPositionInAir);
 			// While the next event is still the first one, there may be no event at or before
 			// playback yet. The first event then supplies the target octave.
-			exerciseEvent2 = ((exerciseEvent == firstEvent) ? firstEvent : exerciseEvent2);
-			if (exerciseEvent2 != null)
+			targetEvent = ((nextEvent == firstEvent) ? firstEvent : targetEvent);
+			if (targetEvent != null)
 			{
 				for (int i = 0; i < voiceEvaluationState.latestPitchCurvePointsMidi.Length; i++)
 				{
@@ -174,7 +174,7 @@ public class VoiceBlocks : MGPMBlocks
 					// of the current note. This changes the array in place before the pitch curve
 					// reads it.
 					float input = voiceEvaluationState.latestPitchCurvePointsMidi[i] - voiceEvaluator.ExerciseTranspositionSemitonesInstance;
-					int octaveToSet = voiceNoteHelper.GetMidiNoteValue(exerciseEvent2);
+					int octaveToSet = voiceNoteHelper.GetMidiNoteValue(targetEvent);
 					input = VoiceEvaluator.TransposeToTargetNoteOctave(input, octaveToSet);
 					voiceEvaluationState.latestPitchCurvePointsMidi[i] = input;
 				}
@@ -311,12 +311,12 @@ public class VoiceBlocks : MGPMBlocks
 		{
 			return;
 		}
-		Color color2 = color.Value;
+		Color noteColor = color.Value;
 		VoiceNote voiceNote = ev.ClientData.Get<VoiceNote>(this);
 		if (voiceNote != null)
 		{
 			voiceNote.SetEventSuccess(success);
-			voiceNote.SetNoteColor(color2);
+			voiceNote.SetNoteColor(noteColor);
 		}
 		else
 		{
