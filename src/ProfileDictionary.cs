@@ -419,19 +419,19 @@ public class ProfileDictionary : Dictionary<string, object>
 		// instance, and writes through it land in this parent.
 		if(ContainsKey(key))
 		{
-			Type t = this[key].GetType();
-			if(!ReferenceEquals(t, typeof(ProfileDictionary)))
+			Type storedType = this[key].GetType();
+			if(!ReferenceEquals(storedType, typeof(ProfileDictionary)))
 			{
-				var o = this[key] as System.Collections.IDictionary;
-				if(o != null)
+				var storedDictionary = this[key] as System.Collections.IDictionary;
+				if(storedDictionary != null)
 				{
-					this[key] = new ProfileDictionary(o);
+					this[key] = new ProfileDictionary(storedDictionary);
 				}
 				else if(this[key] is System.Collections.IList)
 				// Json.NET workaround: Writes an empty list instead of an empty dictionary.
 				{
-				    var list = this[key] as System.Collections.IList;
-				    if (list != null && list.Count == 0)
+				    var storedList = this[key] as System.Collections.IList;
+				    if (storedList != null && storedList.Count == 0)
 				    {
 				        this[key] = new ProfileDictionary();
 				    }
