@@ -25,10 +25,10 @@ public class AdDefinitionsLoader
         // by this load.
         _definitions = new AdDefinitions();
         string filename = AdDefinitionsPaths.GetRemoteAdsPath(instrument);
-        string filename2 = AdDefinitionsPaths.GetRemoteDefaultAdsPath(instrument);
+        string defaultFilename = AdDefinitionsPaths.GetRemoteDefaultAdsPath(instrument);
         // Passes both the variant-specific remote path and the plain Definitions path for the same
         // instrument.
-        OverrideCacheControlFetchBeforeFetchCondition download = new OverrideCacheControlFetchBeforeFetchCondition(filename, filename2, HTTPMethods.Get, ApiAddresses.CloudFrontBaseUrl);
+        OverrideCacheControlFetchBeforeFetchCondition download = new OverrideCacheControlFetchBeforeFetchCondition(filename, defaultFilename, HTTPMethods.Get, ApiAddresses.CloudFrontBaseUrl);
         download.Execute(delegate(ApiResponse request)
         {
             OnDownloadFinished(request, instrument);
@@ -51,12 +51,12 @@ public class AdDefinitionsLoader
     {
         _definitions = new AdDefinitions();
         string resourcePath = AdDefinitionsPaths.GetLocalAdsPath(instrument);
-        string resourcePath2 = AdDefinitionsPaths.GetLocalDefaultAdsPath(instrument);
+        string defaultResourcePath = AdDefinitionsPaths.GetLocalDefaultAdsPath(instrument);
         // Short-circuit: the default resource is tried only when the variant one is absent. If
         // both are absent, listeners still get empty definitions.
-        if (!TryLoadFromResource(resourcePath) && !TryLoadFromResource(resourcePath2))
+        if (!TryLoadFromResource(resourcePath) && !TryLoadFromResource(defaultResourcePath))
         {
-            Debug.LogError("Could not load ads from local file: " + resourcePath2);
+            Debug.LogError("Could not load ads from local file: " + defaultResourcePath);
             if (_onDefsLoaded != null)
             {
                 _onDefsLoaded(_definitions);
