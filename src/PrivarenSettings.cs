@@ -370,9 +370,9 @@ public class PrivarenSettings
 
     public static bool ApplySavedResolution()
     {
-        string resolution = PlayerPrefs.GetString("SelectedResolution", PrivarenSettings.GetDefaultResolution());
+        string resolution = PlayerPrefs.GetString(SelectedResolutionKey, PrivarenSettings.GetDefaultResolution());
         // Fullscreen defaults to windowed (0) when it was never saved.
-        int savedFullscreen = PlayerPrefs.GetInt("SelectedFullscreen", 0);
+        int savedFullscreen = PlayerPrefs.GetInt(SelectedFullscreenKey, 0);
         // A saved resolution that is not in the available list is replaced by the platform
         // default.
         if (!PrivarenSettings.GetAvailableResolutions().Contains(resolution))
@@ -408,7 +408,7 @@ public class PrivarenSettings
                 // On Linux, only modes wider than 1000 with an aspect ratio of 1.59 to 1.8 are
                 // kept. For example, 1920x1080 (1.78) and 1920x1200 (1.6) stay, while 1280x1024
                 // (1.25) is dropped.
-                if (res.width > 1000)
+                if (res.width > MinPreferredWidth)
                 {
                     aspectRatio = (float)res.width / (float)res.height;
                     if (aspectRatio >= MinAspectRatio && aspectRatio <= MaxAspectRatio)
@@ -481,8 +481,8 @@ public class PrivarenSettings
         }
         PrivarenSettings._currentResolution = resolution;
         PrivarenSettings._currentFullscreen = fullscreen;
-        PlayerPrefs.SetString("SelectedResolution", resolution);
-        PlayerPrefs.SetInt("SelectedFullscreen", fullscreen ? 1 : 0);
+        PlayerPrefs.SetString(SelectedResolutionKey, resolution);
+        PlayerPrefs.SetInt(SelectedFullscreenKey, fullscreen ? 1 : 0);
         Screen.SetResolution(width, height, fullscreen);
     }
 
