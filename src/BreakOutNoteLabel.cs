@@ -16,11 +16,10 @@ public class BreakOutNoteLabel : MonoBehaviour {
   }
 
   /// <summary>
-  /// The height argument is applied as the background's width size, as the paddle also does for its
-  /// height.
+  /// The background takes the height of the label's slot; its width stays as it is.
   /// </summary>
   public void SetBackground(float opacity, float height) {
-    UIRectTransformUtility.SetSizeDeltaX(this.Background.GetComponent<RectTransform>(), height);
+    UIRectTransformUtility.SetSizeDeltaY(this.Background.GetComponent<RectTransform>(), height);
     this.Background.SetOpacity(opacity);
   }
 }

@@ -13,8 +13,8 @@ public class BreakOutJobTests : JobRun
     }
 
     // Job: the break-out shows the note range of its task (A3 to C#4 from the middle of the singer's range) and its
-    // score, and the sung A3 pulls the voice magnet to the range's lowest note, the paddle after it to the play area's
-    // bottom (as far down as it fits).
+    // score, each label's background as tall as its third of the play area, and the sung A3 pulls the voice magnet to
+    // the range's lowest note, the paddle after it to the play area's bottom (as far down as it fits).
     [Fact]
     public void TheSungNoteMovesThePaddleToItsPlaceInTheRange()
     {
@@ -32,6 +32,9 @@ public class BreakOutJobTests : JobRun
         Assert.Contains("  BreakOutMenuPage\n    PlayArea: active\n    shows: \"0\"\n    shows: \"A\"\n    shows: \"B\"\n    shows: \"C#\"\n", screen);
         BreakOutMenuPage page = MenuPage<BreakOutMenuPage>.Instance;
         float height = page.PlayArea.GetComponent<RectTransform>().rect.height;
+        BreakOutNoteLabel[] labels = page.NoteRange.NoteLabelPool.GetComponentsInChildren<BreakOutNoteLabel>();
+        Assert.Equal(3, labels.Length);
+        Assert.All(labels, label => Assert.Equal(height / 3, label.Background.rectTransform.sizeDelta.y, 3));
         RectTransform paddle = page.Paddle.GetComponent<RectTransform>();
         Assert.InRange(page.VoiceMagnet.GetPosition(), -height / 2, -height / 2 + height / 8);
         Assert.Equal((-height + paddle.sizeDelta.x) / 2, paddle.anchoredPosition.y, 3);
