@@ -48,9 +48,7 @@ public class AddressReachabilityCheck : ConnectivityCheck {
 	/// Resets the counters so the next Run starts at the first address with a fresh retry budget.
 	/// </summary>
 	public override void Stop() {
-		if (request == null) return;
-
-		request.Abort();
+		if (request != null) request.Abort();
 		request = null;
 
 		retryCount = 0;

@@ -35,13 +35,12 @@ public class ReachabilityDiagnostic : Diagnostic
 
     public override void Stop()
     {
-        if (request == null)
+        if (request != null)
         {
-            return;
+            request.Abort();
         }
         // Counters reset so the next Run starts again from the first address with no failures
         // counted.
-        request.Abort();
         request = null;
         failCount = 0;
         addressIndex = 0;

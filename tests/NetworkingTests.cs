@@ -148,6 +148,29 @@ public class NetworkingTests : IDisposable
         Assert.Equal("GET", (string)entry["service"]);
     }
 
+    // A reachability check that has passed and is stopped starts again from its first address when run again.
+    [Fact]
+    public void AStoppedReachabilityCheckRunsAgainFromItsFirstAddress()
+    {
+        server.Handler = r => LocalServer.Json(200, "{}");
+        int passed = 0;
+        var check = new AddressReachabilityCheck(new[] { server.BaseUrl + "/health" }, () => passed++, null, null, useHTTPAuth: true);
+
+        for (int round = 1; round <= 2; round++)
+        {
+            check.Run();
+            var sw = Stopwatch.StartNew();
+            while (passed < round && sw.ElapsedMilliseconds < 10000)
+            {
+                EngineLoop.Step();
+                Thread.Sleep(1);
+            }
+            check.Stop();
+        }
+        Assert.Equal(2, passed);
+        Assert.Equal(2, server.Requests.Count);
+    }
+
     // Subscribes and runs frames (the HTTP callbacks come on the main thread) until the source ends.
     static T Await<T>(UniRx.IObservable<T> source)
     {
