@@ -211,9 +211,8 @@ public static partial class LyricsLineBuilder
 		float beatDuration = GetBeatDuration(exercise);
 		double firstStart = times[0].Start;
 		List<Tuple<int, int>> lines = new List<Tuple<int, int>>();
-		// The line count here comes from the last event's length in beats, plus half for rounding,
-		// not from the characters.
-		SplitIntoLines((int)((times[times.Count - 1].Length + 0.5) / (double)beatDuration), 0, syllables.Count - 1, syllables, syllabics, lines);
+		// The line count comes from the characters of all the lyrics, a space after each word.
+		SplitIntoLines(CountLineCharacters(0, syllables.Count - 1, syllabics, syllables), 0, syllables.Count - 1, syllables, syllabics, lines);
 		foreach (Tuple<int, int> line in lines)
 		{
 			int start = line.Item1;
