@@ -88,7 +88,7 @@ public static class DailyLesson {
             // Turns the untyped data into a typed response by serializing and deserializing it.
             // Any exception while parsing or reading it falls back to Available.
             response = JsonConvert.DeserializeObject<DailyLessonStatusResponse>(JsonConvert.SerializeObject(data));
-            StatusCode.Value = response.StatusCode;
+            StatusCode.SetValueAndForceNotify(response.StatusCode);
 
             if (response.StatusCode == DailyLessonStatusCode.Ongoing) {
                 if (response.Metrics != null) {
@@ -121,7 +121,7 @@ public static class DailyLesson {
                 DailyLessonMenuPage.OpenedEvent += OnMenuPageOpened;
                 break;
             case DailyLessonStatusCode.Completed:
-                // The StatusCode change above has already started the timer, so this changes only
+                // Setting StatusCode above has already started the timer, so this changes only
                 // the value read back, not the timer's delay.
                 NextLessonDateTime = response.NextLessonDateTime;
                 break;

@@ -47,4 +47,24 @@ public class DailyLessonTests
         LanleTor.Instance.Shutdown();
         EngineLoop.Reset();
     }
+
+    // Rule: a completed lesson set once more (the profile loaded again) still comes back at the
+    // next midnight.
+    [Fact]
+    public void CompletedLessonSetAgainIsAvailableAgainTheNextDay()
+    {
+        EngineLoop.Reset();
+        var completed = new { status_code = DailyLessonStatusCode.Completed };
+        DailyLesson.SetState(completed);
+        DailyLesson.SetState(completed);
+        Assert.Equal(DailyLessonStatusCode.Completed, DailyLesson.StatusCode.Value);
+
+        var frameTime = EngineLoop.FrameTime;
+        EngineLoop.FrameTime = 86400f; // a frame is a day of game time: the next midnight comes at once
+        try { EngineLoop.Run(3); }
+        finally { EngineLoop.FrameTime = frameTime; }
+
+        Assert.Equal(DailyLessonStatusCode.Available, DailyLesson.StatusCode.Value);
+        EngineLoop.Reset();
+    }
 }
