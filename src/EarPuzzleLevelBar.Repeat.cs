@@ -57,8 +57,8 @@ public class EarPuzzleLevelBar : MonoBehaviour
 		for (int i = 0; i < levels.Count; i++)
 		{
 			EarPuzzleLevelIcon icon = levelIndicatorPool.Get();
-			icon.IconState = levels[i].LevelState;
 			icon.IsSelected = showActiveLevel && levels[i] == EarPuzzleMenuPage.Instance.ActiveLevel;
+			icon.IconState = levels[i].LevelState;
 			// Zero-based index. The icon displays it plus one and passes it back to the click
 			// callback.
 			icon.LevelNumber = i;

@@ -31,8 +31,8 @@ public class EarPuzzleLevelBar : MonoBehaviour
         for (int i = 0; i < levels.Count; i++)
         {
             EarPuzzleLevelIcon icon = levelIndicatorPool.Get();
-            icon.IconState = levels[i].LevelState;
             icon.IsSelected = showActiveLevel && levels[i] == MenuPage<EarPuzzleMenuPage>.Instance.ActiveLevel;
+            icon.IconState = levels[i].LevelState;
             icon.LevelNumber = i;
             icon.ButtonCallback = callback;
             icon.transform.SetAsLastSibling();
