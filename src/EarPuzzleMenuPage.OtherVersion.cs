@@ -214,12 +214,12 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
         if (allLevelsPlayed)
         {
             task.SetCompletion(1f, true);
-            completionState = MinigameAnalyticsUtil.MinigameCompletionState.ExitWithoutCompleting;
+            completionState = MinigameAnalyticsUtil.MinigameCompletionState.ExitAfterCompleting;
         }
         else
         {
             task.SetCompletion(LevelStateToFloat(list), true);
-            completionState = MinigameAnalyticsUtil.MinigameCompletionState.ExitAfterCompleting;
+            completionState = MinigameAnalyticsUtil.MinigameCompletionState.ExitWithoutCompleting;
         }
 
         SendCompletionAnalytics(completionState, list);
