@@ -135,8 +135,8 @@ public static class SongPlayRecords
 	}
 
 	/// <summary>
-	/// True only for a part other than 0 that has no plays, where no play of the previous part
-	/// earned stars. That includes a previous part with no plays at all.
+	/// True only for a part other than 0 that has no plays, where a play of the previous part
+	/// earned stars. A previous part with no plays at all gives false.
 	/// </summary>
 	public static bool HaveCompletedEverythingButNext(string songId, int currentSongPartIndex)
 	{
@@ -154,9 +154,9 @@ public static class SongPlayRecords
 		{
 			if (previousPartPlays[i].StarCount > 0)
 			{
-				return false;
+				return true;
 			}
 		}
-		return true;
+		return false;
 	}
 }

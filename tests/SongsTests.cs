@@ -92,4 +92,17 @@ public class SongsTests
         Assert.Equal(2, calls);
         Assert.Null(property.Value);
     }
+
+    // Rule: only the next part of a song is left when the part before it earned stars and the
+    // next part has no play yet.
+    [Fact]
+    public void OnlyTheNextPartIsLeftWhenThePreviousPartEarnedStars()
+    {
+        SongPlayRecords.ResetSongPlays();
+        SongPlayRecords.RecordSongPlay(new AbstractSongPlayInformation("song", 0, 100, 2));
+
+        Assert.True(SongPlayRecords.HaveCompletedEverythingButNext("song", 1));
+        Assert.False(SongPlayRecords.HaveCompletedEverythingButNext("song", 2));
+        SongPlayRecords.ResetSongPlays();
+    }
 }
