@@ -276,7 +276,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 
 	private void UpdateGuidedMissionState()
 	{
-		if (Mission.CompletionRate < 0f)
+		if (Mission.CompletionRate < 1f)
 		{
 			menuState = MenuState.Normal;
 		}
@@ -284,8 +284,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 		{
 			float num = ProgressSlider.value;
 			// The slider is used as the record of what has been shown. A slider still below the
-			// completion rate counts as a finish not yet displayed. Rates from 0 up to just under
-			// 1 leave menuState unchanged.
+			// completion rate counts as a finish not yet displayed.
 			firstTimeFinish = num < Mission.CompletionRate && Mission.CompletionRate >= 1f;
 			// FinishMission is entered only after the first UpdateUI, because
 			// menuHasBeenInitialized is set after it. A mission that is already finished when

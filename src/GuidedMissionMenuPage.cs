@@ -187,8 +187,8 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 	}
 
 	void UpdateGuidedMissionState() {
-		// A rate from 0 up to but not including 1 leaves the current state unchanged.
-		if (Mission.CompletionRate < 0) {
+		// A rate below 1 returns the page to Normal, also when it is reused for another mission.
+		if (Mission.CompletionRate < 1) {
 			menuState = GuidedMissionMenuState.Normal;
 		}
 		else if (Mission.CompletionRate >= 1) {

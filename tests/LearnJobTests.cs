@@ -153,6 +153,33 @@ screen");
         Assert.Contains("You have earned all the gold stars in this mission", screens[2]);
     }
 
+    // Job: the page of a finished mission, opened again, is reused by a link to a mission not yet done: that mission
+    // shows its play button ("Start"), not the finished one's page.
+    [Fact]
+    public void AMissionPageReusedForAnUnfinishedMissionOffersItsStart()
+    {
+        SignUp("reuse", "Voice");
+        Texts(@"press MissionView[Breathing].OnClicked
+frames 30
+press GuidedMissionTaskView[Breathe].OnClicked
+frames 60
+press RatingMenuPage.OnBackPressed
+frames 60
+press GuidedMissionMenuPage.PlayMission
+frames 60
+key Escape
+frames 30
+press MissionView[Breathing].OnClicked
+frames 30
+link privaren://mission/5eed000000000000000007ec
+frames 30");
+        List<string> screens = Texts("screen");
+
+        Assert.Equal("Your teacher", MenuPage<GuidedMissionMenuPage>.Instance.Mission.Title);
+        Assert.Contains("PlayButtonText: text \"Start\"", screens[0]);
+        Assert.Contains("PlayButton: active", screens[0]);
+    }
+
     // Job: a mission above the guided level opens its tasks as slides; its second task stays locked until the first
     // is done; the last one done brings the mission's end page with what it taught, then its rating question.
     [Fact]
