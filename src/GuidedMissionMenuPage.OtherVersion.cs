@@ -837,6 +837,9 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 				{
 					nextMissionToPlay.Play(false, true, null);
 				}
+				// The next mission is started here, so Close must not start it a second time.
+				menuState = MenuState.PostFinishMenu;
+				firstTimeFinish = false;
 				Close();
 			};
 			RatingMenuPage.Show(Mission, null, onHidden);
