@@ -332,8 +332,8 @@ public class InteractiveVideoMenuPage : AnimatedMenuPage<InteractiveVideoMenuPag
 
 	public void DisableWidgetArea()
 	{
-		WidgetArea.gameObject.SetActive(false);
 		SetupWidgetArea(0);
+		WidgetArea.gameObject.SetActive(false);
 		// Only the first child is destroyed; each setup adds one widget.
 		if (WidgetArea.transform.childCount > 0)
 			Destroy(WidgetArea.transform.GetChild(0).gameObject);

@@ -104,6 +104,19 @@ public class DevMenuJobTests : JobRun
         Assert.Equal("[trainingplan]", scene.Events[6].GenericActionData.Actions.Single());
     }
 
+    // Job: the lesson of video-editor.txt in the preview: once its chase the note (7-8 s) is over, the widget area
+    // that held the game is hidden again.
+    [Fact]
+    public void ThePreviewHidesTheWidgetAreaAfterItsGame()
+    {
+        Start();
+        string steps = File.ReadAllText(StepsFile("video-editor.txt"));
+        Do(steps.Substring(0, steps.IndexOf("frames", steps.IndexOf("PreviewLesson"))).TrimEnd());
+        FramesUntil(() => MenuPage<InteractiveVideoMenuPage>.Instance.UIVideoPlayer.CurrentPlaybackTime.TotalSeconds > 8.2, 80);
+        NoException();
+        Assert.False(MenuPage<InteractiveVideoMenuPage>.Instance.WidgetArea.gameObject.activeSelf);
+    }
+
     // Job: the break-out designer, opened from the creator: the rows and columns, the voice range and the steps chosen
     // (one removed) are saved to the desktop as the level; the designer closes to the creator.
     [Fact]
