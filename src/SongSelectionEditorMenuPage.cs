@@ -21,7 +21,7 @@ public class SongSelectionEditorMenuPage : AnimatedMenuPage<SongSelectionEditorM
 
     /// <summary>
     /// addedSongData and addedInteractiveVideoSongData stay index-aligned: one entry per song,
-    /// unique by SongId, and the two are cleared, added to and replaced together.
+    /// unique by SongId, and the two are cleared and added to together.
     /// </summary>
     List<Song> addedSongData = new List<Song>();
     List<SongSelectionData> addedInteractiveVideoSongData = new List<SongSelectionData>();
@@ -196,9 +196,9 @@ public class SongSelectionEditorMenuPage : AnimatedMenuPage<SongSelectionEditorM
             // until the callback has run. The callback must run once for every id, including a
             // not-found song, or the WaitUntil below never completes.
             SongDataManager.Instance.GetSongDataWithID(interactiveSongData[i].SongId, delegate (Song songData) {
-                // Missing songs and repeated SongIds are dropped together with their SongSelectionData,
-                // along with any SongAction they carried.
-                if (songData != null && !tempAddedSongData.Any(song => song.SongId == songData.SongId))
+                // Missing songs and repeated SongIds, also of a song added while loading, are dropped
+                // together with their SongSelectionData, along with any SongAction they carried.
+                if (songData != null && !tempAddedSongData.Any(song => song.SongId == songData.SongId) && !addedSongData.Any(song => song.SongId == songData.SongId))
                 {
                     tempAddedSongData.Add(songData);
                     tempAddedInteractiveSongData.Add(interactiveSongData[i]);
@@ -209,10 +209,10 @@ public class SongSelectionEditorMenuPage : AnimatedMenuPage<SongSelectionEditorM
             yield return new WaitUntil(() => songSelected);
         }
 
-        // The lists are swapped in only after every lookup has finished. Until then they are
-        // empty, so the save button stays hidden while loading.
-        addedSongData = tempAddedSongData;
-        addedInteractiveVideoSongData = tempAddedInteractiveSongData;
+        // The loaded songs join the lists only after every lookup has finished, after any song
+        // added meanwhile. Until then only such a song shows the save button.
+        addedSongData.AddRange(tempAddedSongData);
+        addedInteractiveVideoSongData.AddRange(tempAddedInteractiveSongData);
         List<IContentData> songs = new List<IContentData>(tempAddedSongData.ToArray());
         contentDataListView.AddItems(songs);
         loadingSongData = false;
