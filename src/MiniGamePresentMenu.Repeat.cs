@@ -612,8 +612,8 @@ Instrument.Piano && MiniGameMain.MiniGameType == MiniGameData.MiniGameType.Lick_
 			MiniGamePresentMenu.OnPresentSheet.Invoke(action);
 		}
 		// Unlike the tablature version, sound is also skipped when the instrument and sheet are
-		// shown together.
-		if (MiniGameMain.MiniGameType != MiniGameData.MiniGameType.Chord_Tap && !SingletonBehaviour<MiniGameMain>.Instance.ScriptInfo.ShowInstrumentAndSheet && MiniGamePresentMenu.OnPlaySynthDelay_Sheet != null)
+		// shown together for a tablature item, whose tablature version plays it.
+		if (MiniGameMain.MiniGameType != MiniGameData.MiniGameType.Chord_Tap && (!SingletonBehaviour<MiniGameMain>.Instance.ScriptInfo.ShowInstrumentAndSheet || MiniGameMain.SheetMiniGame || ProfileManager.CurrentInstrument == Instrument.Piano) && MiniGamePresentMenu.OnPlaySynthDelay_Sheet != null)
 		{
 			MiniGamePresentMenu.OnPlaySynthDelay_Sheet.Invoke(0.5f, action);
 		}

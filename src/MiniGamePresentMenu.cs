@@ -530,9 +530,9 @@ public class MiniGamePresentMenu : MonoBehaviour
 		{
 			MiniGamePresentMenu.OnPresentSheet(s);
 		}
-		// This is skipped when instrument and sheet are both shown, matching the tablature path so
-		// sound is not played twice.
-		if (MiniGameMain.gameType != MiniGame.Content.Chord_Tap && !MiniGameMain.showInstrumentAndSheet && MiniGamePresentMenu.OnPlaySynthDelay_Sheet != null)
+		// This is skipped when instrument and sheet are both shown for a tablature item, whose
+		// tablature path plays it, so sound is not played twice.
+		if (MiniGameMain.gameType != MiniGame.Content.Chord_Tap && (!MiniGameMain.showInstrumentAndSheet || MiniGameMain.sheetMiniGame || MiniGameMain.syllabus == Instrument.Piano) && MiniGamePresentMenu.OnPlaySynthDelay_Sheet != null)
 		{
 			MiniGamePresentMenu.OnPlaySynthDelay_Sheet(0.5f, s);
 		}

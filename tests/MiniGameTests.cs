@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Pieces of the minigames (chase the note, the mini-game end screen), run on the engine stand-in's frame loop.
+// Pieces of the minigames (chase the note, the mini-game end screen, the present screen), run on the engine stand-in's frame loop.
 [Collection("Engine")]
 public class MiniGameTests
 {
@@ -72,5 +72,47 @@ public class MiniGameTests
         EngineLoop.Run(60);
         Assert.True(animator.Stars[1].activeSelf);
         Assert.False(animator.Stars[2].activeSelf);
+    }
+
+    // Rule: piano chord play with the instrument and the sheet shown together plays each chord it presents.
+    [Fact]
+    public void PianoChordPlayPresentsAChordWithItsSound()
+    {
+        EngineLoop.Reset();
+        MiniGameMain.gameType = MiniGame.Content.Chord_Play;
+        MiniGameMain.syllabus = Instrument.Piano;
+        MiniGameMain.showInstrumentAndSheet = true;
+        KeyboardFingerColor.CacheCurrentColorBlindnessMode();
+        // The keyboard's prefab holds its white keys (three reach the chord).
+        var items = EngineLoop.PrefabItems;
+        EngineLoop.PrefabItems = new Dictionary<string, string[]> { { "MiniGame_Keyboard.whiteKeys", new string[3] }, { "MiniGame_Keyboard.whiteKeysHighlight", new string[3] } };
+        var panel = new GameObject("panel").AddComponent<UIPanel>();
+        var holder = new GameObject("holder");
+        holder.transform.parent = new GameObject("frame").transform;
+        holder.transform.parent.parent = panel.transform;
+        new GameObject("present").transform.parent = holder.transform;
+        EngineLoop.AddSceneComponent(holder.transform.GetChild(0).gameObject, typeof(MiniGamePresentMenu));
+        var played = new List<string>();
+        MiniGamePresentMenu.PlaySynthDelay_Sheet play = (delay, sheet) => played.Add(sheet.name);
+        MiniGamePresentMenu.OnPlaySynthDelay_Sheet += play;
+        try
+        {
+            var chord = new MiniGame.SheetNotes("C", "C", "g", new List<MiniGame.SheetNote> { new MiniGame.SheetNote("C", 4, "", 4), new MiniGame.SheetNote("E", 4, "", 4) }, false, null);
+            // The chord play's logic hands the present screen the chord to show.
+            ((MiniGameGeneralLogic.PresentAction<List<MiniGame.SheetNotes>>)typeof(MiniGameGeneralLogic)
+                .GetField("OnShowPresent_Sheet", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null))(new List<MiniGame.SheetNotes> { chord });
+            EngineLoop.Run(3);
+
+            Assert.Equal(new[] { "C" }, played);
+        }
+        finally
+        {
+            MiniGamePresentMenu.OnPlaySynthDelay_Sheet -= play;
+            EngineLoop.PrefabItems = items;
+            MiniGameMain.showInstrumentAndSheet = false;
+            MiniGameMain.syllabus = default(Instrument);
+            MiniGameMain.gameType = 0;
+            EngineLoop.Reset();
+        }
     }
 }
