@@ -234,8 +234,8 @@ namespace MusicScore
                 XmlNode partNode = WriteNode(xmlDoc, scorePartwiseElement, "part");
                 WriteAttribute(xmlDoc, partNode, "id", p.Id);
 
-                WriteMidiInstrumentForPart(xmlDoc, p, scorePartNode);
                 WriteScoreInstrumentForPart(xmlDoc, p, scorePartNode);
+                WriteMidiInstrumentForPart(xmlDoc, p, scorePartNode);
 
                 int measureCounter = 1;
                 foreach (Measure measure in p.Measures)

@@ -264,10 +264,10 @@ namespace MusicScore
                 // part を作る.
                 XmlNode partNode = AddElement(xml, root, "part");
                 AddAttribute(xml, partNode, "id", part.Id);
-                // midi-instrument is appended before score-instrument here, so in the output it
-                // comes first inside score-part.
-                AddMidiInstrument(xml, part, scorePartNode);
+                // score-instrument is appended before midi-instrument, the order MusicXML gives
+                // them inside score-part.
                 AddScoreInstrument(xml, part, scorePartNode);
+                AddMidiInstrument(xml, part, scorePartNode);
 
                 // measure を作る.
                 int measureNumber = 1; // 小節番号.
