@@ -180,13 +180,14 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
 		GenericWaitingScreen.StopWaiting(null);
 
 		// Validate tutorial
-		tutorial = Array.Find(result.Data, t => t.Instrument == ProfileManager.CurrentInstrument);
+		tutorial = result.Data != null ? Array.Find(result.Data, t => t.Instrument == ProfileManager.CurrentInstrument) : null;
 
-		// Array.Find gives null when no entry matches the current instrument.
+		// Null when the download failed or no entry matches the current instrument.
 		if (tutorial == null)
 		{
-			// No tutorial data found for the instrument. This shouldn't happen as only instruments
-			// with tutorial messages can have the skill levels that prompt it to trigger.
+			// No tutorial data found for the instrument. Short of a failed download, this shouldn't
+			// happen as only instruments with tutorial messages can have the skill levels that
+			// prompt it to trigger.
 			Debug.LogError("No tutorial data found for " + ProfileManager.CurrentInstrument);
 			AbortTutorial();
 			return;

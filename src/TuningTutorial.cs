@@ -115,9 +115,9 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
     private void OnDownloadTutorialDataFinished(ApiResponse<TuningTutorialData[]> result)
     {
         GenericWaitingScreen.StopWaiting();
-        // Picks the entry for the current instrument. The result is null when the download holds
-        // no entry for it.
-        tutorial = Array.Find(result.Data, (TuningTutorialData d) => d.Instrument == ProfileManager.CurrentInstrument);
+        // Picks the entry for the current instrument. The result is null when the download failed
+        // or holds no entry for it.
+        tutorial = result.Data != null ? Array.Find(result.Data, (TuningTutorialData d) => d.Instrument == ProfileManager.CurrentInstrument) : null;
         if (tutorial == null)
         {
             Debug.LogError("No tutorial data found for " + ProfileManager.CurrentInstrument);

@@ -50,6 +50,20 @@ screen");
         Assert.DoesNotContain("TunerMenuPage", screens[2]);
     }
 
+    // Rule: where the tuning tutorial's data can't be downloaded, the tutorial ends and the tuner page opens for the
+    // onboarding alone.
+    [Fact]
+    public void TheTuningTutorialEndsToTheTunerWhenItsDataFailsToDownload()
+    {
+        server.Store.CdnFiles.Remove("onboarding/tuningTutorials.json");
+        SignUpOnPages("bob", "secret12", "Guitar");
+        Texts("press OnboardingSkillsMenuPage.SetSkillLevel Beginner\nframes 5\npress TunerIntroMenuPage.OnContinueClicked");
+        FramesUntil(() => MenuPage<TunerMenuPage>.IsTopmost());
+
+        Assert.Null(MenuPage<TuningTutorialMenuPage>.Instance);
+        NoException();
+    }
+
     // Rule: the tuner page as the home's tuner button opens it (once the microphone is allowed) listens in automatic
     // mode: it names the string nearest what it hears, the A, and shows it sharp (the offset in tens of cents, rounded
     // up; the label for sharp).
