@@ -22,6 +22,7 @@ public class VideoEditorChaseNotePopupMenuPage : AnimatedMenuPage<VideoEditorCha
     Action<string, TrainingPianoRollMidiValue> onActionCallback;
     TrainingPianoRollMidiValue currentMidiInfo;
     bool isHarmony;
+    GridPositionMode loadedType;
 
     #region Open/Close
     public static void Show(TrainingPianoRollMidiValue info, bool harmonyPopup, Action<string, TrainingPianoRollMidiValue> callback)
@@ -49,6 +50,7 @@ public class VideoEditorChaseNotePopupMenuPage : AnimatedMenuPage<VideoEditorCha
             SetMidiInfoType((int)currentMidiInfo.Type);
             harmonyInput.text = currentMidiInfo.HarmonyOffset.ToString();
         }
+        loadedType = currentMidiInfo.Type;
         onActionCallback = callback;
 
         Open();
@@ -56,7 +58,9 @@ public class VideoEditorChaseNotePopupMenuPage : AnimatedMenuPage<VideoEditorCha
 
     public override void OnBackPressed()
     {
-        // Reports (empty, null) so the event page drops its selected note.
+        // Undoes a type picked here, then reports (empty, null) so the event page drops its
+        // selected note.
+        currentMidiInfo.Type = loadedType;
         if (onActionCallback != null) onActionCallback(string.Empty, null);
         base.OnBackPressed();
     }

@@ -117,6 +117,20 @@ public class DevMenuJobTests : JobRun
         Assert.False(MenuPage<InteractiveVideoMenuPage>.Instance.WidgetArea.gameObject.activeSelf);
     }
 
+    // Rule: a chase-the-note step reopened and given another type in its pop-up, then backed out of, keeps its type.
+    [Fact]
+    public void AChaseNoteBackedOutOfKeepsItsType()
+    {
+        Start();
+        Do(File.ReadAllText(StepsFile("video-editor.txt")).TrimEnd().Replace("press VideoEditorChaseNotePopupMenuPage.Apply\n",
+            "press VideoEditorChaseNotePopupMenuPage.Apply\npress VideoEditorChaseNoteEventMenuPage.ModifyNote 0\npress VideoEditorChaseNotePopupMenuPage.SetMidiInfoType 0\nkey Escape\n"));
+        NoException();
+        var lesson = JsonConvert.DeserializeObject<InteractiveVideoMetaData>(File.ReadAllText(Path.Combine(desktop, "first-lesson.json")));
+        TrainingPianoRollMidiValue note = lesson.VideoData["warmup"].Events[5].ChaseNote.Steps.Single().MidiInfo.Single();
+        Assert.Equal(GridPositionMode.Absolute, note.Type);
+        Assert.Equal(57, note.MidiValue);
+    }
+
     // Job: the break-out designer, opened from the creator: the rows and columns, the voice range and the steps chosen
     // (one removed) are saved to the desktop as the level; the designer closes to the creator.
     [Fact]
