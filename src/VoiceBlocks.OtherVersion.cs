@@ -623,6 +623,7 @@ public class VoiceBlocks : MGPMBlocks, Privaren.Utilities.TimedRangeCursor<Exerc
 		if (exerciseData != null)
 		{
 			rangeCursor = exerciseData.CreateEventRangeCursor(this);
+			firstEvent = exerciseData.FindFirstEventAtOrAfter(TimeSpan.Zero);
 			PrepareBallPositionInterpolator(false, timeToPositionMapper);
 		}
 	}

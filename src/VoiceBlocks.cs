@@ -75,6 +75,7 @@ public class VoiceBlocks : MGPMBlocks
 			// Start prepares it instead.
 			if (newExerciseData != null && BallPositionInterpolator != null)
 			{
+				firstEvent = newExerciseData.FindFirstEventAtOrAfter(TimeSpan.Zero);
 				PrepareBallPositionInterpolator(false, timeToPositionMapper);
 			}
 		}));
