@@ -111,6 +111,7 @@ public class VoiceBlocks : MGPMBlocks
 		PrepareBallPositionInterpolator(Args.IsBallBouncingBeforeSongDisabled, timeToPositionMapper);
 		VoiceBeatGridRef.Setup();
 		AnnotationProcessor.BallVisible.Subscribe(SetBallVisible).AddTo(this);
+		SongTimeLineUI.BallVisible.Subscribe(SetBallVisible).AddTo(this);
 		AnnotationProcessor.CameraStopped.Subscribe(voiceCameraController.SetCameraStopped).AddTo(this);
 		AnnotationProcessor.CameraOffsetChanged.Subscribe(voiceCameraController.SetCameraToPlaybackPosition).AddTo(this);
 		AnnotationProcessor.CurrentKeytimeChanged.Subscribe(CurrentKeytimeChanged).AddTo(this);
