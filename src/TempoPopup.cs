@@ -85,10 +85,10 @@ public class TempoPopup : PositionedPopup
     {
         // The delta goes through the rounding setter. For example, 120 plus 0.4 stays at 120.
         Tempo += delta;
-        // Returning to the starting tempo counts as unchanged. The dial, sync line and callback
-        // are then left untouched.
+        // Returning to the starting tempo counts as unchanged, but any rotation still turns the
+        // dial and updates the sync line and callback, so they follow it back.
         isTempoChanged = originalTempo != Tempo;
-        if (isTempoChanged)
+        if (delta != 0f)
         {
             dialBg.transform.Rotate(Vector3.back, delta);
             syncLine.Tempo = Tempo;

@@ -60,4 +60,21 @@ screen");
         Assert.Equal(new[] { 0.0, 2, 4, 6 }, EditorUICanvas.Instance.AudioAnalysisData.Chords.Select(c => System.Math.Round(c.Position.Start.TotalSeconds)));
         NoException();
     }
+
+    // Rule: the tempo dial turned up and back to the starting tempo puts the sync line back on it, as the tempo the
+    // popup shows and reports.
+    [Fact]
+    public void TheTempoDialTurnedBackPutsTheSyncLineBackOnTheStartingTempo()
+    {
+        var line = (AudioSyncLine)UnityEngine.EngineLoop.CreateSceneObject(typeof(AudioSyncLine));
+        var popup = (TempoPopup)UnityEngine.EngineLoop.CreateSceneObject(typeof(TempoPopup));
+        line.Tempo = 120;
+        popup.SetTempo(120);
+        popup.InjectDependencies(line, (tempo, changed, syncLine) => { });
+
+        popup.RotateDial(5, tempo => { });
+        popup.RotateDial(-5, tempo => { });
+
+        Assert.Equal(120, line.Tempo);
+    }
 }
