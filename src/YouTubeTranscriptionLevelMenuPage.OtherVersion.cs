@@ -66,6 +66,8 @@ public class YouTubeTranscriptionLevelMenuPage : AnimatedMenuPage<YouTubeTranscr
             easyMelodyMode = Transcription.ChartUsage.ChordBasedMelody;
             intermediateMelodyMode = Transcription.ChartUsage.TransposedBass;
             advancedMelodyMode = Transcription.ChartUsage.Melody;
+            // Shows again what an earlier showing of this kept page hid.
+            HideDisabledModes();
             break;
 
             case YouTubeTranscriptionChoices.Mode.LevelDependentWithHideInActive:

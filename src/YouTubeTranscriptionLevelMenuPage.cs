@@ -78,6 +78,8 @@ public class YouTubeTranscriptionLevelMenuPage : SimpleMenuPage<YouTubeTranscrip
                 // In Default all four slots get a mode, and nothing is hidden or grayed.
                 Instance.intermediateMelodyMode = TranscriptionService.TranscriptionMode.TransposedBass;
                 Instance.advancedMelodyMode = TranscriptionService.TranscriptionMode.Melody;
+                // Shows again what an earlier Show of this kept page hid.
+                HideDisabledModes();
 
                 break;
 
