@@ -82,6 +82,10 @@ public abstract class SongDetailsMenuBase<T> : AnimatedMenuPage<T> where T : Son
         {
             CurrentTab.gameObject.SetActive(false);
             showAction();
+            CurrentTab.SetActive(true);
+            var showChallengeImage = leaderboardInstance == null || CurrentTab != leaderboardInstance.gameObject;
+            ChallengeBackground.BannerImage.gameObject.SetActive(showChallengeImage);
+            GetComponentInChildren<InstrumentBackground>(true).Toggle(showChallengeImage);
         }
         else
         {
