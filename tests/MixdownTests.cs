@@ -41,4 +41,24 @@ public class MixdownTests
         }, mixdown.Body.MeasureTrackPairs.Select(pair => pair.Beats));
         Assert.Equal(new[] { "Intro", "Verse" }, mixdown.CreateTimeSections().Select(section => section.SectionId));
     }
+
+    // Job: the skill test's random pick of a track for each of three sections. The track header at slot 0
+    // is the track whose beats the first section plays there (the header holds for the whole score).
+    [Fact]
+    public void RandomizedScoreKeepsTheFirstSectionsTrackHeaderAtSlotZero()
+    {
+        for (int run = 0; run < 20; run++)
+        {
+            var file = new GpFile();
+            var tracks = new[] { new Track { Name = "Lead" }, new Track { Name = "Rhythm" } };
+            file.Body.Tracks = tracks.ToArray();
+            file.Body.Measures = new[] { "A", "B", "C" }.Select(name => new Measure { PresenceMarker = new Marker { Name = name } }).ToArray();
+            file.Body.MeasureTrackPairs = Enumerable.Range(0, 3).SelectMany(m => new[] { Pair(m, 0), Pair(m, 1) }).ToArray();
+            var lead = file.Body.MeasureTrackPairs[0].Beats;
+
+            MusicRepresentations.ScoreRandomizer.RandomizeGpFile(file);
+
+            Assert.Same(file.Body.MeasureTrackPairs[0].Beats == lead ? tracks[0] : tracks[1], file.Body.Tracks[0]);
+        }
+    }
 }

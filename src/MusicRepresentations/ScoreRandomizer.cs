@@ -47,11 +47,16 @@ namespace MusicRepresentations
 				else if(pickedTrack > 0)
 				{
                     // Swap Tracks
-					var keep = score.Body.Tracks[0];	
-					// Swapping the track objects and the beats of each measure in the section
-					// together keeps the picked track's notes under the header now at slot 0.
-					score.Body.Tracks[0]  =  score.Body.Tracks[pickedTrack];
-					score.Body.Tracks[pickedTrack] = keep;
+					// A track's header holds for the whole score, so only the first section swaps
+					// it: slot 0 keeps the first section's track's settings (as
+					// MusicScoreTimeSection.MixdownTracksFromSections does), and each later section
+					// swaps its beats alone.
+					if (secIndex == 0)
+					{
+						var keep = score.Body.Tracks[0];	
+						score.Body.Tracks[0]  =  score.Body.Tracks[pickedTrack];
+						score.Body.Tracks[pickedTrack] = keep;
+					}
                     
                     // Swap the metameasures
                     for (int measureNumber = section.FirstMeasureIndex; measureNumber <= section.LastMeasureIndex; ++ measureNumber)
