@@ -61,4 +61,29 @@ public class MixdownTests
             Assert.Same(file.Body.MeasureTrackPairs[0].Beats == lead ? tracks[0] : tracks[1], file.Body.Tracks[0]);
         }
     }
+
+    // Job: the skill test's random pick of a track for "Intro" (measure 0, then measure 1 played twice) and
+    // "Verse" (measure 2): the sections count measures as played, the file holds each measure once, so
+    // both of the Intro's measures play the Intro's track.
+    [Fact]
+    public void RandomizedScoreWithARepeatSwapsEachWrittenMeasureOnce()
+    {
+        for (int run = 0; run < 20; run++)
+        {
+            var file = new GpFile();
+            file.Body.Tracks = new[] { new Track { Name = "Lead" }, new Track { Name = "Rhythm" } };
+            file.Body.Measures = new[]
+            {
+                new Measure { PresenceMarker = new Marker { Name = "Intro" } },
+                new Measure { BeginRepeat = true, NumberOfRepetitions = 1 },
+                new Measure { PresenceMarker = new Marker { Name = "Verse" } },
+            };
+            file.Body.MeasureTrackPairs = Enumerable.Range(0, 3).SelectMany(m => new[] { Pair(m, 0), Pair(m, 1) }).ToArray();
+            var lead = file.Body.MeasureTrackPairs.Select(pair => pair.Beats).ToArray();
+
+            MusicRepresentations.ScoreRandomizer.RandomizeGpFile(file);
+
+            Assert.Equal(file.Body.MeasureTrackPairs[0].Beats == lead[0], file.Body.MeasureTrackPairs[2].Beats == lead[2]);
+        }
+    }
 }

@@ -29,6 +29,8 @@ namespace MusicRepresentations
             var trackCount = score.Body.Tracks.Length;
             var timeSections = score.CreateTimeSections();
             var measureTrackPairs = score.Body.MeasureTrackPairs;
+            // The sections count measures in play order (repeats rolled out); the file holds each once.
+            var rolledOut = score.RolledOutMeasureIndices();
 
 			// then iterate through the sections, switching tracks to track 0
 			for(int secIndex = 0; secIndex < timeSections.Count; ++secIndex)
@@ -61,9 +63,11 @@ namespace MusicRepresentations
                     // Swap the metameasures
                     for (int measureNumber = section.FirstMeasureIndex; measureNumber <= section.LastMeasureIndex; ++ measureNumber)
                     {
+                        // A measure played again was swapped where it was first played.
+                        if (Array.IndexOf(rolledOut, rolledOut[measureNumber]) < measureNumber) continue;
                         // Measure-track pairs are stored measure-major, with trackCount entries
                         // per measure; with 3 tracks, measure 2 of track 1 is at index 7.
-                        int firstIndex = trackCount * measureNumber;
+                        int firstIndex = trackCount * rolledOut[measureNumber];
                         int pickedIndex = firstIndex + pickedTrack;
 
                         // simple swap
