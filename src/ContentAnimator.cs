@@ -28,7 +28,7 @@ public class ContentAnimator : MonoBehaviour
         }
     }
 
-    public FadeState AnimationState { get { return interpolator.AnimationState; } }
+    public FadeState AnimationState { get { return Interpolator.AnimationState; } }
 
     public float FadeInDuration { get { return Interpolator.FadeInDuration; } set { Interpolator.FadeInDuration = value; } }
 

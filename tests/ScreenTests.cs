@@ -77,4 +77,18 @@ public class ScreenTests
         Assert.Equal(1, ended);
         Assert.False(updater.enabled);
     }
+
+    // A tab's content reports its fade state before it has been shown or hidden: out.
+    [Fact]
+    public void ContentAnimatorReportsItsStateBeforeItsFirstShow()
+    {
+        EngineLoop.Reset();
+        var content = new GameObject("tab content", typeof(RectTransform));
+        content.SetActive(false);
+        var animator = content.AddComponent<ContentAnimator>();
+        animator.Content = content.AddComponent<CanvasGroup>();
+        content.SetActive(true);
+
+        Assert.Equal(FadeState.Out, animator.AnimationState);
+    }
 }
