@@ -52,7 +52,9 @@ public class OnboardingState
 
 	public bool SkillTestPlayed { get; set; }
 
+	[JsonProperty]
 	public EvaluationScore LeadScore { get; private set; }
+	[JsonProperty]
 	public EvaluationScore RhythmScore { get; private set; }
 	/// <summary>
 	/// This is 0 when there is no result yet.

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -48,6 +49,24 @@ public class OnboardingTests
 
         EngineLoop.Run(3);
         Assert.Equal(1, runs);
+    }
+
+    // Rule: a skill test's score saved with the onboarding comes back when the onboarding is loaded again after a restart.
+    [Fact]
+    public void SavedOnboardingScoresLoadAgain()
+    {
+        var saved = JObject.FromObject(new OnboardingState { SkillLevel = SkillLevel.Beginner });
+        saved["LeadScore"] = JObject.FromObject(new EvaluationScore(3, 80, 70, false));
+        PlayerPrefs.SetString("OnboardingState", saved.ToString());
+        try
+        {
+            OnboardingState.LoadState().SaveState();
+            Assert.Equal(3, OnboardingState.LoadState().AchievedLeadLevel);
+        }
+        finally
+        {
+            OnboardingState.ClearState();
+        }
     }
 
     static Dictionary<string, object> Ad(string title, string ogg, string background, string icon)
