@@ -28,11 +28,11 @@ public static class MicPermissionCheckerForIOS
     [DllImport("__Internal", EntryPoint = "iOSGetMicrophonePermissionStatus")]
     static extern int iOSGetMicrophonePermissionStatus();
     /// <summary>
-    /// There is no platform check here. The native int is cast directly, so its numbering must
-    /// match MicrophonePermission.PermissionState.
+    /// Off iPhone the state is reported as Undetermined. The native int is cast directly, so its
+    /// numbering must match MicrophonePermission.PermissionState.
     /// </summary>
     public static MicrophonePermission.PermissionState GetMicPermissionStatus()
     {
-        return (MicrophonePermission.PermissionState)iOSGetMicrophonePermissionStatus();
+        return Application.platform == RuntimePlatform.IPhonePlayer ? (MicrophonePermission.PermissionState)iOSGetMicrophonePermissionStatus() : MicrophonePermission.PermissionState.Undetermined;
     }
 }

@@ -35,9 +35,9 @@ public static class NVPermissionStatus
 
 	/// <summary>
 	/// The native int is cast directly, so its values must match the PermissionState member
-	/// values.
+	/// values. Platforms other than iOS report Undetermined, as MicrophonePermission.Permission does.
 	/// </summary>
 	public static MicrophonePermission.PermissionState GetMicrophonePermissionStatus() {
-		return (MicrophonePermission.PermissionState)iOSGetMicrophonePermissionStatus();
+		return Application.platform == RuntimePlatform.IPhonePlayer ? (MicrophonePermission.PermissionState)iOSGetMicrophonePermissionStatus() : MicrophonePermission.PermissionState.Undetermined;
 	}
 }

@@ -221,6 +221,14 @@ public class UtilitiesTests
         EngineLoop.Reset();
     }
 
+    // Off iOS the microphone's permission state is asked of no iOS code: it is not yet determined.
+    [Fact]
+    public void MicrophonePermissionStatusOffIOSIsUndetermined()
+    {
+        Assert.Equal(MicrophonePermission.PermissionState.Undetermined, NVPermissionStatus.GetMicrophonePermissionStatus());
+        Assert.Equal(MicrophonePermission.PermissionState.Undetermined, MicPermissionCheckerForIOS.GetMicPermissionStatus());
+    }
+
     // The parts that need no native library: strings and handles handed to native code.
     [Fact]
     public void NativeStringsAndHandlesAreMarshalled()
