@@ -57,6 +57,8 @@ public class NotesResultEffect
 
 		var audioEngine = AudioEngine.Instance;
 
+		NativeHelpers.SafeDispose( ref this.clip );
+		NativeHelpers.SafeDispose( ref this.loopClip );
 		this.clip = SoundClips.LoadSoundClip( audioEngine, firstSound );
 		this.loopClip = SoundClips.LoadSoundClip( audioEngine, secondSound );
 

@@ -407,6 +407,25 @@ public class AudioTests : IDisposable
         Assert.Equal(Path.Combine(Application.streamingAssetsPath, "EncodedAudio", "ui/click.ogg"), clips.LoadPathFromId("click"));
     }
 
+    // A second result sound (a highscore after a highscore) lets the first one's looping clip go instead of leaving it playing.
+    [Fact]
+    public void ASecondResultSoundReleasesTheFirstLoop()
+    {
+        StartedEngine();
+        new GameObject("runner").AddComponent<CoroutineRunner>();
+        var sounds = new MissionResultOrchestration();
+        var loop = typeof(NotesResultEffect).GetField("loopClip", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+        sounds.PlayHighscore();
+        StepUntil(() => loop.GetValue(sounds) != null && ((NativeAudioClip)loop.GetValue(sounds)).IsPlaying, 30);
+        var first = (NativeAudioClip)loop.GetValue(sounds);
+        sounds.PlayHighscore();
+        StepUntil(() => loop.GetValue(sounds) != first, 30);
+
+        Assert.Throws<ObjectDisposedException>(() => first.IsPlaying);
+        sounds.StopAllSounds();
+    }
+
     // Instruments get their sound fonts, voices their range, and the player synth loads.
     [Fact]
     public void SynthsAreMadeForInstrumentsAndPlay()
