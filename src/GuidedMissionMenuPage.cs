@@ -614,7 +614,9 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 
 	/// <summary>
 	/// Ratio of song tasks with 4 stars to song tasks with any stars. Unstarred songs are ignored.
-	/// For example, 3 four-star songs among 4 starred ones gives 0.75.
+	/// For example, 3 four-star songs among 4 starred ones gives 0.75. With no starred song (a mission
+	/// without song tasks) it is the mission's completion, as Mission's badge turns Gold for such a
+	/// mission when it is complete.
 	/// </summary>
 	private float GetGoldProgress() {
 		float goldSongCount = 0f;
@@ -630,7 +632,7 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 			}
 		}
 
-		return goldSongCount / starredSongCount;
+		return starredSongCount > 0f ? goldSongCount / starredSongCount : Mission.CompletionRate;
 	}
 
 	private Color GetBackgroundColor() {

@@ -153,6 +153,29 @@ screen");
         Assert.Contains("You have earned all the gold stars in this mission", screens[2]);
     }
 
+    // Job: a mastered mission without song tasks, opened again, fills its progress bar and lists what it taught.
+    [Fact]
+    public void AMasteredMissionWithoutSongsShowsItsFullProgressAndWhatItTaught()
+    {
+        SignUp("gold", "Voice");
+        List<string> screens = Texts(@"press MissionView[Breathing].OnClicked
+frames 30
+press GuidedMissionTaskView[Breathe].OnClicked
+frames 60
+press RatingMenuPage.OnBackPressed
+frames 60
+press GuidedMissionMenuPage.PlayMission
+frames 60
+key Escape
+frames 30
+press MissionView[Breathing].OnClicked
+frames 30
+screen");
+
+        Assert.Contains("ProgressSlider: slider 1\n", screens[0]);
+        Assert.Contains("shows: \"Breathing from the belly\"", screens[0]);
+    }
+
     // Job: the page of a finished mission, opened again, is reused by a link to a mission not yet done: that mission
     // shows its play button ("Start"), not the finished one's page.
     [Fact]
