@@ -871,9 +871,9 @@ public class GuidedMissionMenuPage : AnimatedMenuPage<GuidedMissionMenuPage>
 
 	private void Populate(List<Task> taskDatas)
 	{
-		// Views are kept, and Initialize is not called again, when both the task count and the
-		// genre are unchanged.
-		if (taskList.Count == taskDatas.Count && activeGenre == GameManager.Genre)
+		// Views are kept, and Initialize is not called again, when the task count, the mission (its
+		// first task) and the genre are unchanged.
+		if (taskList.Count == taskDatas.Count && (taskDatas.Count == 0 || taskList[0].Task == taskDatas[0]) && activeGenre == GameManager.Genre)
 		{
 			return;
 		}
