@@ -165,11 +165,11 @@ public class MiniGameMain : SingletonBehaviour<MiniGameMain>
             scriptInfo.AmountOfChordsInBeginning = 2;
         }
 
-        // This runs after the raise to 2 and clamps to the sheet count even in tablature games, so
-        // a single sheet leaves 1.
-        if (scriptInfo.AmountOfChordsInBeginning > ListOfSheets.Count)
+        // This runs after the raise to 2 and clamps to the sheet count, or the tablature count in
+        // tablature games, so a single sheet or tablature leaves 1.
+        if (scriptInfo.AmountOfChordsInBeginning > (SheetMiniGame ? ListOfSheets.Count : ListOfTablatures.Count))
         {
-            scriptInfo.AmountOfChordsInBeginning = ListOfSheets.Count;
+            scriptInfo.AmountOfChordsInBeginning = SheetMiniGame ? ListOfSheets.Count : ListOfTablatures.Count;
         }
 
         if (MiniGameType == MiniGameType.Question_Quiz)
