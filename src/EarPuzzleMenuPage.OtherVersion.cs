@@ -104,8 +104,9 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 
     private void InitializeData()
     {
-        // Each show starts with a fresh level list and fresh pools.
+        // Each show starts with a fresh level list at its first level and fresh pools.
         PuzzleLevels = new List<EarPuzzleLevel>();
+        CurrentLevelIndex = 0;
 
         levelPool = new SimplePool<EarPuzzleLevel>(InstantiateLevel);
         notePool = new SimplePool<EarPuzzleNote>(InstantiateNote);

@@ -177,8 +177,8 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 		Open();
 		task = puzzleTask;
 
-		// Each show gets fresh pools and a fresh level list, so objects from an earlier show are
-		// not reused.
+		// Each show gets fresh pools, a fresh level list and the first level as the current one, so
+		// objects and the level index from an earlier show are not reused.
 		InitializeData();
 
 		EarPuzzleTaskData data;
@@ -221,6 +221,7 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 	private void InitializeData()
 	{
 		PuzzleLevels = new List<EarPuzzleLevel>();
+		CurrentLevelIndex = 0;
 		levelPool = new Pool<EarPuzzleLevel>(InstantiateLevel);
 		notePool = new Pool<EarPuzzleNote>(InstantiateNote);
 		goalPool = new Pool<EarPuzzleGoal>(InstantiateGoal);

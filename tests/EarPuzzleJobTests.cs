@@ -43,4 +43,28 @@ public class EarPuzzleJobTests : JobRun
         Assert.Contains("shows: \"Completed 1 out of 2 Puzzles!\"", Texts("screen")[0]);
         Assert.Equal(1f / 1024, Syllabi.CurrentSyllabus.Missions.Values.SelectMany(m => m.Tasks).Single(t => t.Id == "task-voice-ear-puzzle").Completion);
     }
+
+    // Job: the puzzle left on its second level, its mission's link opened and the puzzle played again: the page shows
+    // the task anew, its second level not yet played.
+    [Fact]
+    public void ThePuzzlePlayedAgainFromItsLinkStartsAnew()
+    {
+        SignUpToCourseMap("ear", "Voice");
+        Texts("link privaren://mission/5eed0000000000000000ea01");
+        FramesUntil(() => MenuPage<GuidedMissionMenuPage>.IsTopmost(), 30);
+        Texts("press GuidedMissionTaskView[Ear puzzle].OnClicked");
+        FramesUntil(() => MenuPage<MinigameOverviewMenuPage>.IsTopmost(), 30);
+        Texts("press TaskUI.OnPlayClicked\nframes 30\npress EarPuzzleLevel.OnPlayButtonPressed");
+        FramesUntil(() => MenuPage<EarPuzzleMenuPage>.Instance.Header.text == "Going down", 30);
+
+        Texts("link privaren://mission/5eed0000000000000000ea01");
+        FramesUntil(() => MenuPage<GuidedMissionMenuPage>.IsTopmost(), 30);
+        Texts("press GuidedMissionTaskView[Ear puzzle].OnClicked");
+        FramesUntil(() => MenuPage<MinigameOverviewMenuPage>.IsTopmost(), 30);
+        Texts("press TaskUI.OnPlayClicked\nframes 30");
+
+        EarPuzzleMenuPage page = MenuPage<EarPuzzleMenuPage>.Instance;
+        Assert.Equal("Going up", page.Header.text);
+        Assert.Equal(EarPuzzleLevelState.Unplayed, page.PuzzleLevels[1].LevelState);
+    }
 }
