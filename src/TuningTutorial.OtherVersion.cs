@@ -362,6 +362,8 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
 		// If incorrect, the user has the option to skip the step so we wouldn't block them from doing that
 		if (inTune && stringIndex == currentString)
 		{
+			// Off until the next string's TuneString, so more reports while waiting do not advance again
+			TunerHistory.OnTunedString -= HandleTunedString;
 			// Wait for the voiceover to finish before moving on
 			if (AudioEx.IsVoiceoverPlaying())
 			{

@@ -237,9 +237,11 @@ public class TuningTutorial : SingletonBehaviour<TuningTutorial>
     private void HandleTunedString(int index, bool isCorrectString)
     {
         // Tunes of other strings and wrong-string reports are ignored. Advancing waits for any
-        // voiceover still playing.
+        // voiceover still playing; the handler is off until the next string's TuneString, so
+        // more reports while waiting do not advance again.
         if (isCorrectString && index == currentString)
         {
+            TunerHistory.OnTunedString -= HandleTunedString;
             if (VoiceOverPlayer.IsAnyPlaying())
             {
                 StartCoroutine(WaitForVoiceover(delegate

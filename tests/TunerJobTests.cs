@@ -64,6 +64,26 @@ screen");
         NoException();
     }
 
+    // Rule: the string asked for, reported in tune again while a voice-over still plays, moves the tutorial on by one
+    // string only: it asks for the A string next, and not for the D string.
+    [Fact]
+    public void TheTuningTutorialGoesOnOneStringForRepeatedTunesDuringAVoiceOver()
+    {
+        SignUpOnPages("bob", "secret12", "Guitar");
+        Texts("press OnboardingSkillsMenuPage.SetSkillLevel Beginner\nframes 5\npress TunerIntroMenuPage.OnContinueClicked");
+        FramesUntil(() => MenuPage<TuningTutorialMenuPage>.IsTopmost());
+        Texts("frames 60");
+        VoiceOverPlayer.Play("tuneGuitarString1");
+        Assert.True(VoiceOverPlayer.IsAnyPlaying());
+        System.Reflection.FieldInfo tuned = typeof(TunerHistory).GetField("OnTunedString", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        ((TunerHistory.OnTunedStringHandler)tuned.GetValue(null))?.Invoke(0, true);
+        ((TunerHistory.OnTunedStringHandler)tuned.GetValue(null))?.Invoke(0, true);
+        List<string> screens = Texts("frames 30\nscreen");
+
+        Assert.Contains("    shows: \"Now the A string, the next one down.\"\n", screens[0]);
+        Assert.DoesNotContain("Now the D string", screens[0]);
+    }
+
     // Rule: the tuner page as the home's tuner button opens it (once the microphone is allowed) listens in automatic
     // mode: it names the string nearest what it hears, the A, and shows it sharp (the offset in tens of cents, rounded
     // up; the label for sharp).
