@@ -35,7 +35,6 @@ public class NotificationsSettingsMenuPage : TopMenuPage<NotificationsSettingsMe
 	protected override void Awake()
 	{
 		base.Awake();
-		Populate(false);
 		LayoutElement[] pushItems = PushItems;
 		foreach (LayoutElement layoutElement in pushItems)
 		{
@@ -44,6 +43,8 @@ public class NotificationsSettingsMenuPage : TopMenuPage<NotificationsSettingsMe
 		}
 		// The lesson reminder row is shown only on mobile and only for non-teachers.
 		LessonReminderSetting.SetActive(PlatformDefines.Mobile && !SingletonBehaviour<ProfileManager>.Instance.Current.IsTeacher());
+		// Populated after the rows are shown, so the lesson reminder switch is read from its tag.
+		Populate(false);
 	}
 
 	protected override void Open()
