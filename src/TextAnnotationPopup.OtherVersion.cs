@@ -51,9 +51,9 @@ public class TextAnnotationPopup : AnimatedMenuPage<TextAnnotationPopup>
 
     public static void Hide()
     {
-        NotationManager.OnNotationChanged -= Instance.Positon;
         if (Instance == null)
             return;
+        NotationManager.OnNotationChanged -= Instance.Positon;
         Instance.Close();
     }
 
