@@ -29,6 +29,8 @@ namespace MusicRepresentations
             var trackCount = score.Body.Tracks.Length;
             var timeSections = score.CreateTimeSections();
             var measureTrackPairs = score.Body.MeasureTrackPairs;
+            // The sections count measures in play order (repeats rolled out); the file holds each once.
+            var rolledOut = score.RolledOutMeasureIndices();
 
 			// then iterate through the sections, switching tracks to track 0
 			for(int secIndex = 0; secIndex < timeSections.Count; ++secIndex)
@@ -47,18 +49,25 @@ namespace MusicRepresentations
 				else if(pickedTrack > 0)
 				{
                     // Swap Tracks
-					var keep = score.Body.Tracks[0];	
-					// Swapping the track objects and the beats of each measure in the section
-					// together keeps the picked track's notes under the header now at slot 0.
-					score.Body.Tracks[0]  =  score.Body.Tracks[pickedTrack];
-					score.Body.Tracks[pickedTrack] = keep;
+					// A track's header holds for the whole score, so only the first section swaps
+					// it: slot 0 keeps the first section's track's settings (as
+					// MusicScoreTimeSection.MixdownTracksFromSections does), and each later section
+					// swaps its beats alone.
+					if (secIndex == 0)
+					{
+						var keep = score.Body.Tracks[0];	
+						score.Body.Tracks[0]  =  score.Body.Tracks[pickedTrack];
+						score.Body.Tracks[pickedTrack] = keep;
+					}
                     
                     // Swap the metameasures
                     for (int measureNumber = section.FirstMeasureIndex; measureNumber <= section.LastMeasureIndex; ++ measureNumber)
                     {
+                        // A measure played again was swapped where it was first played.
+                        if (Array.IndexOf(rolledOut, rolledOut[measureNumber]) < measureNumber) continue;
                         // Measure-track pairs are stored measure-major, with trackCount entries
                         // per measure; with 3 tracks, measure 2 of track 1 is at index 7.
-                        int firstIndex = trackCount * measureNumber;
+                        int firstIndex = trackCount * rolledOut[measureNumber];
                         int pickedIndex = firstIndex + pickedTrack;
 
                         // simple swap
