@@ -167,9 +167,10 @@ public class MiniGameMain : SingletonBehaviour<MiniGameMain>
 
         // This runs after the raise to 2 and clamps to the sheet count, or the tablature count in
         // tablature games, so a single sheet or tablature leaves 1.
-        if (scriptInfo.AmountOfChordsInBeginning > (SheetMiniGame ? ListOfSheets.Count : ListOfTablatures.Count))
+        int chordCount = SheetMiniGame ? ListOfSheets.Count : ListOfTablatures.Count;
+        if (scriptInfo.AmountOfChordsInBeginning > chordCount)
         {
-            scriptInfo.AmountOfChordsInBeginning = SheetMiniGame ? ListOfSheets.Count : ListOfTablatures.Count;
+            scriptInfo.AmountOfChordsInBeginning = chordCount;
         }
 
         if (MiniGameType == MiniGameType.Question_Quiz)
