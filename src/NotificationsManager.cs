@@ -189,9 +189,9 @@ public class NotificationsManager : System.IDisposable
 		// fetches already running.
 		QueryForMissingDependencies();
 
-		// This is lazy and reads the field on each item, while the loop below advances it. An item
-		// is routed only if it is newer than every item before it in the response.
-		var filteredNotifications = Response.Data.Notifications.Where(notification => notification.Created > mostRecentNotificationCreated);
+		// Taken before the loop below advances the cursor, so every item newer than the cursor
+		// before this response is routed, whatever the response's order.
+		var filteredNotifications = Response.Data.Notifications.Where(notification => notification.Created > mostRecentNotificationCreated).ToList();
 		foreach (Notification notification in filteredNotifications)
 		{
 			OnNewNotificationRecieved(notification);

@@ -202,6 +202,36 @@ screen");
         Assert.Contains("Unsupported announcement type: ", log.ToString());
     }
 
+    // Job: two announcements reach the account made (the server sends the newest first): each is handled, not only
+    // the newest.
+    [Fact]
+    public void EveryAnnouncementOfOneFetchIsHandled()
+    {
+        server.Store.Settings["announcements"] = System.Text.Json.Nodes.JsonNode.Parse(
+            "[{\"headline\": \"New songs\", \"tags\": [\"songs\"]}, {\"headline\": \"New lessons\", \"tags\": [\"lessons\"]}]");
+        TextWriter console = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        try
+        {
+            Run(@"frames 30
+press AuthStartUpMenuPage.OnCreateAccountButtonClick
+type AuthSignUpMenuPage.EmailInput tina@example.com
+press AuthSignUpMenuPage.OnEmailEntered
+type AuthSignUpMenuPage.PasswordInput secret
+press AuthSignUpMenuPage.OnPasswordEntered
+type AuthSignUpMenuPage.UsernameInput tina
+press AuthSignUpMenuPage.OnUsernameEntered
+frames 90");
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.Contains("Unsupported announcement type: songs", log.ToString());
+        Assert.Contains("Unsupported announcement type: lessons", log.ToString());
+    }
+
     // Job: a mission's action task runs its script: a sound, its task completed, the next mission's page opened and
     // moved, then it waits for a click on that page and goes on there, where it names a mission the syllabus does not
     // have (let be). Back: the mission with 2 of its 3 tasks done, the next one open.
