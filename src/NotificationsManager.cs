@@ -40,6 +40,7 @@ public class NotificationsManager : System.IDisposable
 	private State currentState;
 	private Subject<Notification> incomingNotificationsSubject;
 	private IDisposable pauseSubscription;
+	private IDisposable websocketSubscription;
 
 	/// <summary>
 	/// Holds one entry per DependencyId value, filled in Initialize.
@@ -99,7 +100,7 @@ public class NotificationsManager : System.IDisposable
 		incomingNotificationsSubject = new Subject<Notification>();
 		// Subscribes at once, so websocket notifications reach IncomingNotifications from
 		// construction. Fetched ones are pushed into the same subject in OnNotifications.
-		Observable.FromEvent<Notification>(ListenToWebsocket, StopListeningToWebsocket).Subscribe(incomingNotificationsSubject);
+		websocketSubscription = Observable.FromEvent<Notification>(ListenToWebsocket, StopListeningToWebsocket).Subscribe(incomingNotificationsSubject);
 		IncomingNotifications = incomingNotificationsSubject.AsObservable();
 
 		teacherDependency.DependencyUpdatedEvent += OnDependencyUpdated;
@@ -126,6 +127,7 @@ public class NotificationsManager : System.IDisposable
 		}
 
 		StudentManager.Deinit();
+		Disposable.SafeDispose(ref websocketSubscription);
 		Disposable.SafeDispose(ref incomingNotificationsSubject);
 		Disposable.SafeDispose(ref pauseSubscription);
 	}

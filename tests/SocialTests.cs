@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Newtonsoft.Json;
+using UnityEngine;
 using Xunit;
 
 // The social side of the game: in-app notifications (read from the server's JSON into their
@@ -86,6 +88,19 @@ public class SocialTests
         Assert.Equal("3 hours ago", DateTime.UtcNow.AddHours(-3.5).HumanizeUTC());
         Assert.Equal("1 day ago", DateTime.UtcNow.AddHours(-47).HumanizeUTC());
         Assert.Equal("About a minute ago", DateTime.UtcNow.AddSeconds(-30).HumanizeUTC());
+    }
+
+    // Rule: a notifications manager disposed (its scene torn down) stops taking what the notification socket, which
+    // lives on, delivers.
+    [Fact]
+    public void ADisposedNotificationsManagerNoLongerTakesSocketNotifications()
+    {
+        var socket = new NotificationWebSocket();
+        new NotificationsManager(socket, new GameObject().AddComponent<TeachersManager>(), new GameObject().AddComponent<AssignmentsManager>()).Dispose();
+
+        typeof(NotificationWebSocket).GetMethod("OnMessageReceived", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(socket, new object[] { null, AssignmentJson });
+        socket.Dispose();
     }
 
     // Rule: the news page's "newest item shown" time is kept in PlayerPrefs to the tick, and
