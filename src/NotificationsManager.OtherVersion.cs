@@ -379,8 +379,8 @@ public static class NotificationsManager
 	{
 		if (ProfileManager.CurrentProfileId != null)
 		{
-			HashSet<string> hashSet = SingletonBehaviour<ProfileManager>.Instance.Current.EnabledNotificationTopics ?? new HashSet<string>();
-			if (hashSet.Add(topic))
+			HashSet<string> hashSet = SingletonBehaviour<ProfileManager>.Instance.Current.EnabledNotificationTopics;
+			if (hashSet != null && hashSet.Add(topic))
 			{
 				SetNotificationTopics(hashSet);
 			}

@@ -404,12 +404,11 @@ public class NotificationsManager : System.IDisposable
 			return;
 		}
 
-		// A null set means every topic is allowed. Subscribing while it is null replaces that with
-		// a set holding only this topic.
-		var topics = SingletonBehaviour<ProfileManager>.Instance.Current.EnabledNotificationTopics ?? new HashSet<string>();
+		// A null set means every topic is allowed, this one too, so nothing is changed or sent.
+		var topics = SingletonBehaviour<ProfileManager>.Instance.Current.EnabledNotificationTopics;
 		// HashSet.Add returns false for a duplicate, so nothing is sent. The profile's own set is
 		// changed in place.
-		var mutationsMade = topics.Add(Topic);
+		var mutationsMade = topics != null && topics.Add(Topic);
 
 		if (mutationsMade)
 		{

@@ -232,6 +232,18 @@ frames 90");
         Assert.Contains("Unsupported announcement type: lessons", log.ToString());
     }
 
+    // Rule: an account with no stored topics gets every notification; subscribing to one topic keeps the others.
+    [Fact]
+    public void SubscribingToATopicKeepsTheOthersOfAnAccountWithoutTopics()
+    {
+        Onboarded("ann");
+        Run("ann", "frames 10");
+
+        StudentManager.notificationsManager.SubscribeToTopic(NotificationsManager.WeeklyChallengeTopic);
+
+        Assert.True(NotificationsManager.ShouldAllowAlertForTopic(NotificationsManager.SocialTopic));
+    }
+
     // Job: a mission's action task runs its script: a sound, its task completed, the next mission's page opened and
     // moved, then it waits for a click on that page and goes on there, where it names a mission the syllabus does not
     // have (let be). Back: the mission with 2 of its 3 tasks done, the next one open.
