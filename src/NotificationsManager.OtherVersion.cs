@@ -182,6 +182,7 @@ public static class NotificationsManager
 			if (!response.IsSuccess)
 			{
 				Debug.LogWarning("[NotificationsManager] Failed to fetch notifications: " + response);
+				_currentState = State.Idle;
 			}
 			else
 			{
