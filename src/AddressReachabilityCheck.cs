@@ -21,6 +21,7 @@ public class AddressReachabilityCheck : ConnectivityCheck {
 	private readonly bool useHTTPAuth;
 
 	private BestHTTP.HTTPRequest request;
+	private Coroutine retryRun;
 
 	private int retryCount = 0;
 	private int urlIndex = 0;
@@ -45,17 +46,22 @@ public class AddressReachabilityCheck : ConnectivityCheck {
 	}
 
 	/// <summary>
-	/// Resets the counters so the next Run starts at the first address with a fresh retry budget.
+	/// Resets the counters so the next Run starts at the first address with a fresh retry budget,
+	/// and cancels an attempt waiting to be sent.
 	/// </summary>
 	public override void Stop() {
 		if (request != null) request.Abort();
 		request = null;
+		if (retryRun != null) SingletonBehaviour<CoroutineRunner>.Instance.StopCoroutine(retryRun);
 
 		retryCount = 0;
 		urlIndex = 0;
 	}
 
 	private void OnRequestFinished(HTTPRequest finishedRequest, HTTPResponse response) {
+		// A request Stop aborted ends with the check: it is not counted and nothing is retried.
+		if (finishedRequest.State == HTTPRequestStates.Aborted) return;
+
 		request = null;
 
 		// Only a 200 on a finished request counts; any other status, a timeout or a missing
@@ -106,7 +112,7 @@ public class AddressReachabilityCheck : ConnectivityCheck {
 		}
 
 		// The next attempt is scheduled after RetryDelay rather than sent at once.
-		CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, RetryDelay, () => Run());
+		retryRun = CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, RetryDelay, () => Run());
 	}
 
 	// This is used for internet check so we just go checking a bunch of addresses
@@ -139,6 +145,6 @@ public class AddressReachabilityCheck : ConnectivityCheck {
 			OnReRun(false);
 		}
 
-		CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, RetryDelay, () => Run());
+		retryRun = CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, RetryDelay, () => Run());
 	}
 }

@@ -3,6 +3,7 @@ public class ReachabilityDiagnostic : Diagnostic
     private readonly string[] addresses;
     private readonly bool checkAllAddresses;
     private BestHTTP.HTTPRequest request;
+    private UnityEngine.Coroutine retryRun;
     private int failCount;
     private int addressIndex;
 
@@ -40,14 +41,23 @@ public class ReachabilityDiagnostic : Diagnostic
             request.Abort();
         }
         // Counters reset so the next Run starts again from the first address with no failures
-        // counted.
+        // counted, and an attempt waiting to be sent is cancelled.
         request = null;
+        if (retryRun != null)
+        {
+            SingletonBehaviour<CoroutineRunner>.Instance.StopCoroutine(retryRun);
+        }
         failCount = 0;
         addressIndex = 0;
     }
 
     private void OnRequestFinished(BestHTTP.HTTPRequest finishedRequest, BestHTTP.HTTPResponse response)
     {
+        // A request Stop aborted ends with the diagnostic: it is not counted and nothing is retried.
+        if (finishedRequest.State == BestHTTP.HTTPRequestStates.Aborted)
+        {
+            return;
+        }
         // Cleared first so the retried Run is not blocked by the guard in Run.
         request = null;
         // Anything but a finished 200 counts as a failure, including redirects, 204s and timeouts.
@@ -97,7 +107,7 @@ public class ReachabilityDiagnostic : Diagnostic
         {
             OnReRun(success);
         }
-        CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, RetryDelay, Run);
+        retryRun = CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, RetryDelay, Run);
     }
 
     /// <summary>
@@ -129,6 +139,6 @@ public class ReachabilityDiagnostic : Diagnostic
         {
             OnReRun(false);
         }
-        CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, RetryDelay, Run);
+        retryRun = CoroutineExtensions.SafelyStartDelayedCoroutine(SingletonBehaviour<CoroutineRunner>.Instance, RetryDelay, Run);
     }
 }

@@ -171,6 +171,33 @@ public class NetworkingTests : IDisposable
         Assert.Equal(2, server.Requests.Count);
     }
 
+    // A reachability check stopped while its request is out, or while it waits to try again, stays stopped.
+    [Fact]
+    public void AStoppedReachabilityCheckStaysStopped()
+    {
+        new GameObject("runner").AddComponent<CoroutineRunner>();
+        server.Handler = r => LocalServer.Json(500, "{}");
+        int reruns = 0;
+        var check = new AddressReachabilityCheck(new[] { server.BaseUrl + "/health" }, null, null, _ => reruns++, useHTTPAuth: true);
+        Action frames = () => { for (int i = 0; i < 100; i++) { EngineLoop.Step(); Thread.Sleep(5); } };
+
+        check.Run();
+        check.Stop();
+        frames();
+        Assert.Equal(0, reruns);
+
+        check.Run();
+        var sw = Stopwatch.StartNew();
+        while (reruns == 0 && sw.ElapsedMilliseconds < 10000)
+        {
+            EngineLoop.Step();
+            Thread.Sleep(1);
+        }
+        check.Stop();
+        frames();
+        Assert.Equal(1, reruns);
+    }
+
     // Subscribes and runs frames (the HTTP callbacks come on the main thread) until the source ends.
     static T Await<T>(UniRx.IObservable<T> source)
     {
