@@ -20,6 +20,7 @@ public class SongOverviewAndEndMenuPage : AnimatedMenuPage<SongOverviewAndEndMen
 	
 	private SongActionSuggestionBase suggestionManager;	
 	private AdLessonController playtimeManager;
+	private readonly UniRx.CompositeDisposable clickSubscriptions = new UniRx.CompositeDisposable();
 
 	private SongTask songTask;
 	private SongData songData;
@@ -66,13 +67,16 @@ public class SongOverviewAndEndMenuPage : AnimatedMenuPage<SongOverviewAndEndMen
 
 		// Open reads suggestionManager, so every Show method sets it before calling Open.
 		var buttons = suggestionManager.GetSuggestions();
-		primaryActionButton.OnClickAsObservable().Subscribe(_ => DispatchAction(buttons.Item1)).AddTo(this);
+		// Cleared first, so a page shown again (the overview, then the outcome) does not dispatch
+		// the earlier suggestions too.
+		clickSubscriptions.Clear();
+		primaryActionButton.OnClickAsObservable().Subscribe(_ => DispatchAction(buttons.Item1)).AddTo(clickSubscriptions);
 
 		// A None secondary hides its button and gets no click handler.
 		var shouldShowSecondaryButton = buttons.Item2.Type != SongActionType.None;
 		if (shouldShowSecondaryButton)
 		{
-			secondaryActionButton.OnClickAsObservable().Subscribe(_ => DispatchAction(buttons.Item2)).AddTo(this);
+			secondaryActionButton.OnClickAsObservable().Subscribe(_ => DispatchAction(buttons.Item2)).AddTo(clickSubscriptions);
 		}
 		secondaryActionButton.gameObject.SetActive(shouldShowSecondaryButton);
 	}
