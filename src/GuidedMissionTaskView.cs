@@ -159,7 +159,8 @@ public class GuidedMissionTaskView : MonoBehaviour
     protected virtual void SetLocked()
     {
         Title.color = Task.IsLocked ? Colors.Badges.Locked : Colors.White;
-        Icon.color = Task.IsLocked ? Colors.Badges.Locked : Colors.White;
+        if (Icon != null)
+            Icon.color = Task.IsLocked ? Colors.Badges.Locked : Colors.White;
         FavoriteIcon.color = Task.IsLocked ? Colors.Badges.Locked : Colors.White;
     }
 

@@ -203,6 +203,20 @@ frames 30");
         Assert.Contains("PlayButton: active", screens[0]);
     }
 
+    // Rule: a task row without an icon (which the row allows) still lists its task.
+    [Fact]
+    public void ATaskRowWithoutAnIconListsItsTask()
+    {
+        SignUp("noicon", "Voice");
+        Texts("press MissionView[Breathing].OnClicked\nframes 30");
+        GuidedMissionTaskView row = UnityEngine.Object.FindObjectOfType<GuidedMissionTaskView>();
+        row.Icon = null;
+
+        row.Initialize(row.Task);
+
+        Assert.Equal("Breathe", row.Title.text);
+    }
+
     // Job: a mission above the guided level opens its tasks as slides; its second task stays locked until the first
     // is done; the last one done brings the mission's end page with what it taught, then its rating question.
     [Fact]
