@@ -124,6 +124,7 @@ public class LinuxFileBrowserMenuPage : SimpleMenuPage<LinuxFileBrowserMenuPage>
 	private void DirectoryClicked(string path)
 	{
 		MenuSounds.Play(MenuSounds.Sound.BUTTON_CLICK, 1f, false);
+		string previousDirectory = currentDirectory;
 		if (!path.Equals(".."))
 		{
 			currentDirectory = Path.Combine(currentDirectory, path);
@@ -132,7 +133,16 @@ public class LinuxFileBrowserMenuPage : SimpleMenuPage<LinuxFileBrowserMenuPage>
 		{
 			currentDirectory = Directory.GetParent(currentDirectory).ToString();
 		}
-		UpdateIt();
+		try
+		{
+			UpdateIt();
+		}
+		catch (UnauthorizedAccessException)
+		{
+			// A folder that can't be read is not entered: the one it was clicked in is listed again.
+			currentDirectory = previousDirectory;
+			UpdateIt();
+		}
 	}
 
 	private void FileClicked(string path)
