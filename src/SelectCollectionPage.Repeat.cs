@@ -122,7 +122,10 @@ public class SelectCollectionPage : SimpleMenuPage<SelectCollectionPage>
             }
         }
 
-        collectionGridInstance = collectionContent.InstantiateAndPrepare(collectionGridSmallPrefab);
+        // A page shown again fills the grid it made before (Populate clears it) instead of
+        // adding another.
+        if (collectionGridInstance == null)
+            collectionGridInstance = collectionContent.InstantiateAndPrepare(collectionGridSmallPrefab);
         collectionGridInstance.Populate(userCollectionGroup, true, true);
     }
 }

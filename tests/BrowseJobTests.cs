@@ -54,6 +54,22 @@ screen");
         Assert.Contains("shows: \"Warm-ups\"", Page(screens[3], "SongMenuPage"));
     }
 
+    // Rule: the collection choice shown again while it is up lists the player's collections once.
+    [Fact]
+    public void TheCollectionChoiceShownAgainListsTheCollectionsOnce()
+    {
+        GameServer.User sam = Onboarded("sam");
+        server.Store.Collections.Add(new GameServer.Collection { Id = "5eed0000000000000000c011", Title = "Warm-ups", Description = "The open strings", Instrument = "guitar", Owner = sam.Id, Public = true, Created = DateTime.UtcNow, Items = { "guitar-open-e" } });
+        Run("sam", "press TopMenuButton[Songs].OnClicked\nframes 30");
+        SelectCollectionPage.Show("Add to collection", "Add song");
+        Do("frames 30");
+        SelectCollectionPage.Show("Add to collection", "Add song");
+        Do("frames 30\nscreen");
+        List<string> screen = Screens().Last();
+
+        Assert.Single(Page(screen, "SelectCollectionPage"), line => line == "shows: \"Warm-ups\"");
+    }
+
     // Job: the search finds the songs and collections holding the phrase; the filter keeps the syllabus's songs; a
     // phrase no song holds shows the no-results note with the phrase and the filter still on.
     [Fact]
