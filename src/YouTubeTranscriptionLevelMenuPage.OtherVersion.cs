@@ -2,6 +2,7 @@ using UnityEngine.UI;
 using UnityEngine;
 using UniRx;
 using System;
+using System.Collections.Generic;
 
 public class YouTubeTranscriptionLevelMenuPage : AnimatedMenuPage<YouTubeTranscriptionLevelMenuPage>
 {
@@ -22,6 +23,11 @@ public class YouTubeTranscriptionLevelMenuPage : AnimatedMenuPage<YouTubeTranscr
     private Transcription.ChartUsage advancedMelodyMode;
 
     private YouTubeVideo youTubeVideo;
+
+    /// <summary>
+    /// The colours GrayOutObjectAndChildrenColors replaced, put back at the next showing.
+    /// </summary>
+    private readonly Dictionary<Graphic, Color> grayedOutColors = new Dictionary<Graphic, Color>();
 
     /// <summary>
     /// Alpha given to every grayed-out Text and Image.
@@ -52,6 +58,13 @@ public class YouTubeTranscriptionLevelMenuPage : AnimatedMenuPage<YouTubeTranscr
         easyMelodyMode = Transcription.ChartUsage.Undefined;
         intermediateMelodyMode = Transcription.ChartUsage.Undefined;
         advancedMelodyMode = Transcription.ChartUsage.Undefined;
+
+        // An earlier showing of this kept page may have grayed slots that this one enables.
+        foreach (var grayedOut in grayedOutColors)
+        {
+            grayedOut.Key.color = grayedOut.Value;
+        }
+        grayedOutColors.Clear();
 
         switch (RemoteConfig.Current.YouTubeTranscriptionChoicesMode.Value)
         {
@@ -190,12 +203,13 @@ public class YouTubeTranscriptionLevelMenuPage : AnimatedMenuPage<YouTubeTranscr
     /// Each Text and Image becomes its own grayscale value at alpha 0.3. Example: red (1,0,0,1)
     /// turns into about (0.299,0.299,0.299,0.3). GetComponentsInChildren also returns the object's
     /// own components, so those are converted twice. A gray color maps to itself, so the result is
-    /// unchanged.
+    /// unchanged. Each color before graying is kept, so the next showing can put it back.
     /// </summary>
     private static void GrayOutObjectAndChildrenColors(GameObject go)
     {
         foreach (var text in go.GetComponents<Text>())
         {
+            if (!Instance.grayedOutColors.ContainsKey(text)) Instance.grayedOutColors[text] = text.color;
             Color grayColor = text.color;
             grayColor = new Color(grayColor.grayscale, grayColor.grayscale, grayColor.grayscale, FadeOutAlphaValue);
             text.color = grayColor;
@@ -203,6 +217,7 @@ public class YouTubeTranscriptionLevelMenuPage : AnimatedMenuPage<YouTubeTranscr
 
         foreach (var image in go.GetComponents<Image>())
         {
+            if (!Instance.grayedOutColors.ContainsKey(image)) Instance.grayedOutColors[image] = image.color;
             Color grayColor = image.color;
             grayColor = new Color(grayColor.grayscale, grayColor.grayscale, grayColor.grayscale, FadeOutAlphaValue);
             image.color = grayColor;
@@ -210,6 +225,7 @@ public class YouTubeTranscriptionLevelMenuPage : AnimatedMenuPage<YouTubeTranscr
 
         foreach (var text in go.GetComponentsInChildren<Text>())
         {
+            if (!Instance.grayedOutColors.ContainsKey(text)) Instance.grayedOutColors[text] = text.color;
             Color grayColor = text.color;
             grayColor = new Color(grayColor.grayscale, grayColor.grayscale, grayColor.grayscale, FadeOutAlphaValue);
             text.color = grayColor;
@@ -217,6 +233,7 @@ public class YouTubeTranscriptionLevelMenuPage : AnimatedMenuPage<YouTubeTranscr
 
         foreach (var image in go.GetComponentsInChildren<Image>())
         {
+            if (!Instance.grayedOutColors.ContainsKey(image)) Instance.grayedOutColors[image] = image.color;
             Color grayColor = image.color;
             grayColor = new Color(grayColor.grayscale, grayColor.grayscale, grayColor.grayscale, FadeOutAlphaValue);
             image.color = grayColor;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
@@ -43,6 +44,9 @@ public class YouTubeTranscriptionLevelMenuPage : SimpleMenuPage<YouTubeTranscrip
 
     private YouTubeVideo youTubeVideo;
 
+    // The colours GrayOutObjectAndChildrenColors replaced, put back at the next Show.
+    private readonly Dictionary<Graphic, Color> grayedOutColors = new Dictionary<Graphic, Color>();
+
     private const float FadeOutAlphaValue = 0.3f;
     /// <summary>
     /// The modes are rebuilt on every Show. A null video leaves every button inert, because the
@@ -63,6 +67,12 @@ public class YouTubeTranscriptionLevelMenuPage : SimpleMenuPage<YouTubeTranscrip
         Instance.easyMelodyMode = TranscriptionService.TranscriptionMode.Undefined;
         Instance.intermediateMelodyMode = TranscriptionService.TranscriptionMode.Undefined;
         Instance.advancedMelodyMode = TranscriptionService.TranscriptionMode.Undefined;
+
+        // An earlier Show of this kept page may have grayed slots that this one enables.
+        foreach (var grayedOut in Instance.grayedOutColors) {
+            grayedOut.Key.color = grayedOut.Value;
+        }
+        Instance.grayedOutColors.Clear();
 
         switch ((YouTubeTranscriptionChoicesMode)VariableDeclarations.Retention.YouTubeTranscriptionChoicesMode.Value)
         {
@@ -205,22 +215,27 @@ public class YouTubeTranscriptionLevelMenuPage : SimpleMenuPage<YouTubeTranscrip
     /// Every Text and Image on the object and its children becomes its own grayscale at alpha 0.3.
     /// Pure red (1,0,0,1) becomes (0.299,0.299,0.299,0.3). GetComponentsInChildren includes the
     /// object itself, so root components are converted twice. The second pass leaves them
-    /// unchanged, because the grayscale of a gray is the same gray.
+    /// unchanged, because the grayscale of a gray is the same gray. Each colour before graying is
+    /// kept, so the next Show can put it back.
     /// </summary>
     public static void GrayOutObjectAndChildrenColors(GameObject gameObject) {
         foreach (var text in gameObject.GetComponents<Text>()) {
+            if (!Instance.grayedOutColors.ContainsKey(text)) Instance.grayedOutColors[text] = text.color;
             float gray = text.color.grayscale;
             text.color = new Color(gray, gray, gray, FadeOutAlphaValue);
         }
         foreach (var image in gameObject.GetComponents<Image>()) {
+            if (!Instance.grayedOutColors.ContainsKey(image)) Instance.grayedOutColors[image] = image.color;
             float gray = image.color.grayscale;
             image.color = new Color(gray, gray, gray, FadeOutAlphaValue);
         }
         foreach (var text in gameObject.GetComponentsInChildren<Text>()) {
+            if (!Instance.grayedOutColors.ContainsKey(text)) Instance.grayedOutColors[text] = text.color;
             float gray = text.color.grayscale;
             text.color = new Color(gray, gray, gray, FadeOutAlphaValue);
         }
         foreach (var image in gameObject.GetComponentsInChildren<Image>()) {
+            if (!Instance.grayedOutColors.ContainsKey(image)) Instance.grayedOutColors[image] = image.color;
             float gray = image.color.grayscale;
             image.color = new Color(gray, gray, gray, FadeOutAlphaValue);
         }

@@ -56,6 +56,31 @@ screen");
         NoException();
     }
 
+    // Rule: with the transcription choices by level, the locked ones faded, a player who has since reached level 4
+    // sees the page shown again with all four choices in their own colours.
+    [Fact]
+    public void TheTranscriptionChoicesFadedAtLevelThreeShowAgainInTheirColoursAtLevelFour()
+    {
+        const YouTubeTranscriptionChoicesMode byLevel = YouTubeTranscriptionChoicesMode.LevelDependentWithShowInActive;
+        VariableDeclarations.Retention.YouTubeTranscriptionChoicesMode.SetValueOverride((int)byLevel);
+        Onboarded("ann");
+        Run("ann", "frames 10");
+        YouTubeTranscriptionLevelMenuPage.Show(byLevel);
+        var advanced = (UnityEngine.GameObject)typeof(YouTubeTranscriptionLevelMenuPage).GetField("advancedMelodyButton",
+            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .GetValue(MenuPage<YouTubeTranscriptionLevelMenuPage>.Instance);
+        // The button's art, which the blank placeholder lacks.
+        UnityEngine.UI.Image art = advanced.AddComponent<UnityEngine.UI.Image>();
+        YouTubeTranscriptionLevelMenuPage.Show(byLevel);
+        Assert.Equal(0.3f, art.color.a, 3);
+
+        ProfileManager.Instance.Current.SetSkillLevel(4, "Lead");
+        ProfileManager.Instance.Current.SetSkillLevel(4, "Rhythm");
+        YouTubeTranscriptionLevelMenuPage.Show(byLevel);
+
+        Assert.Equal(UnityEngine.Color.white, art.color);
+    }
+
     // Job: with the delayed sign-up on, "play now" plays on the device's own account; buying asks for an account
     // first (the page checks the e-mail, the server refuses a taken one), then the purchase goes on to the payment
     // page, which the server declines.
