@@ -118,9 +118,9 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 
     private void CreateLevels(EarPuzzleLevelData levelData)
     {
-        // Saved states are indexed by level position, so the saved level count must match
-        // levelData's for list[i] to line up.
-        List<EarPuzzleLevelState> list = FloatToLevelState(task.Completion, (task.GameData as EarPuzzleLevelData).Levels.Count);
+        // Saved states are indexed by level position, one for each level of levelData, the
+        // example data too when testing locally.
+        List<EarPuzzleLevelState> list = FloatToLevelState(task.Completion, levelData.Levels.Count);
 
         for (int i = 0; i < levelData.Levels.Count; i++)
         {

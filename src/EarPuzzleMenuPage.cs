@@ -237,10 +237,9 @@ public class EarPuzzleMenuPage : AnimatedMenuPage<EarPuzzleMenuPage>
 	private void CreateLevels(EarPuzzleTaskData puzzleData)
 	{
 		EarPuzzleLevel puzzleLevel;
-		// Gives one state per level of the task's own data, even when testing locally, so
-		// puzzleData must have the same number of levels. Throws when that count exceeds
-		// MaxLevels.
-		var states = FloatToLevelState(task.Completion, (task.GameData as EarPuzzleTaskData).Levels.Count);
+		// Gives one state per level of puzzleData, the example data too when testing locally.
+		// Throws when that count exceeds MaxLevels.
+		var states = FloatToLevelState(task.Completion, puzzleData.Levels.Count);
 
 		for (var level = 0; level < puzzleData.Levels.Count; level++)
 		{

@@ -1,4 +1,5 @@
 using System.Linq;
+using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 
@@ -66,5 +67,28 @@ public class EarPuzzleJobTests : JobRun
         EarPuzzleMenuPage page = MenuPage<EarPuzzleMenuPage>.Instance;
         Assert.Equal("Going up", page.Header.text);
         Assert.Equal(EarPuzzleLevelState.Unplayed, page.PuzzleLevels[1].LevelState);
+    }
+
+    // Job: the page tried on its example data (its local test switch on), three levels where the task has two: each
+    // level is built and the first shows.
+    [Fact]
+    public void ThePuzzleTestedLocallyBuildsEachExampleLevel()
+    {
+        SignUpToCourseMap("ear", "Voice");
+        Texts("link privaren://mission/5eed0000000000000000ea01");
+        FramesUntil(() => MenuPage<GuidedMissionMenuPage>.IsTopmost(), 30);
+        Texts("press GuidedMissionTaskView[Ear puzzle].OnClicked");
+        FramesUntil(() => MenuPage<MinigameOverviewMenuPage>.IsTopmost(), 30);
+        Texts("press TaskUI.OnPlayClicked\nframes 30");
+        MinigameTask task = Syllabi.CurrentSyllabus.Missions.Values.SelectMany(m => m.Tasks).OfType<MinigameTask>().Single(t => t.Id == "task-voice-ear-puzzle");
+        EarPuzzleMenuPage page = MenuPage<EarPuzzleMenuPage>.Instance;
+        var levels = ((EarPuzzleTaskData)task.GameData).Levels;
+        page.TestLocally = true;
+        page.DataExample = JsonConvert.SerializeObject(new EarPuzzleTaskData { Levels = levels.Concat(levels.Take(1)).ToList() });
+
+        EarPuzzleMenuPage.Show(task);
+
+        Assert.Equal(3, page.PuzzleLevels.Count);
+        Assert.Equal("Going up", page.Header.text);
     }
 }
