@@ -261,10 +261,10 @@ public static class MusicScoreAlignmentUtility
             // Trimming happens only when some aligned index points past the last tab measure.
             if (metaData.measureIndexes.Max() > maxIndex)
             {
-                // The arrays are cut at the first entry at or above the last tab index, so that entry
-                // and everything after it are dropped. All three arrays are cut together to stay
+                // The arrays are cut at the first entry past the last tab index, so that entry and
+                // everything after it are dropped. All three arrays are cut together to stay
                 // parallel.
-                var index = Array.FindIndex(metaData.measureIndexes, x => x >= maxIndex);
+                var index = Array.FindIndex(metaData.measureIndexes, x => x > maxIndex);
                 metaData.measureIndexes = metaData.measureIndexes.Take(index).ToArray();
                 metaData.measureStartTimesInAudioSec = metaData.measureStartTimesInAudioSec.Take(index).ToArray();
                 metaData.alignmentConfidences = metaData.alignmentConfidences.Take(index).ToArray();

@@ -43,6 +43,18 @@ public class ContentEditorTests
         Assert.Null(ScoreDataAdjuster.AdjustMeasures(TabWithMeasures(2), null));
     }
 
+    // An alignment running past a three-bar tab keeps the entries of all three bars, the last one too.
+    [Fact]
+    public void AlignmentPastTheTabKeepsTheLastBar()
+    {
+        var alignment = new AlignmentMetaData(new[] { 0, 1, 2, 3 }, new[] { 1f, 3f, 5f, 7f }, new[] { 1f, 1f, 1f, 1f });
+
+        var corrected = MusicScoreAlignmentUtility.CorrectScoreByFrameSelection(TabWithMeasures(3), alignment);
+
+        Assert.Equal(new[] { 0, 1, 2 }, corrected.measureIndexes);
+        Assert.Equal(new[] { 1f, 3f, 5f }, corrected.measureStartTimesInAudioSec);
+    }
+
     // Job: bars 2 and 3 removed in the tab editor (one after the other, as the editor does) take their notes
     // with them; the note of bar 4 moves up two bars.
     [Fact]
