@@ -393,6 +393,23 @@ public class AnalysisTests : IDisposable
         }
     }
 
+    // The time just after the last of the 25 frames (2.5 s) has no frame, though its chunk is loaded.
+    [Fact]
+    public void SpectrumPreloaderHasNoFrameAfterTheLast()
+    {
+        using (var preloader = new SpectrumFilePreloader(new SpectrumFile(SpectrumFileOf()), TimeSpan.FromSeconds(0.1)))
+        {
+            var frame = new float[4];
+            preloader.PreloadIfNecessary(TimeSpan.FromSeconds(2.0));
+            var waited = System.Diagnostics.Stopwatch.StartNew();
+            while (!preloader.ReadFrame(TimeSpan.FromSeconds(2.4), 0, frame) && waited.Elapsed < TimeSpan.FromSeconds(5))
+                System.Threading.Thread.Sleep(10);
+
+            Assert.Equal(240f, frame[0]);
+            Assert.False(preloader.ReadFrame(TimeSpan.FromSeconds(2.5), 0, frame));
+        }
+    }
+
     // Rule: a file that isn't there can't be opened.
     [Fact]
     public void MissingSpectrumFileIsRefused()

@@ -280,7 +280,7 @@ namespace Privaren.Analysis
 				int s = (int)Math.Floor(t.TotalSeconds * file.SampleRate / file.FrameHop);
 				// A time past the last frame yields null indices, which ReadFrame reports as an
 				// unavailable frame.
-				if (s < 0 || s > file.NumberOfFrames)
+				if (s < 0 || s >= file.NumberOfFrames)
 				{
 					ChunkIndex = null;
 					FrameIndexInChunk = null;
