@@ -318,7 +318,7 @@ public class PitchCurve : MonoBehaviour
         {
             if (ceilPitch.Step == keySignatureNotes[keyId])
             {
-                ceilAlter = (int) ceilPitch.Alter == mulValue ? mulValue : 0;
+                ceilAlter = (int) ceilPitch.Alter != mulValue ? mulValue : 0;
             }
             if (floorPitch.Step == keySignatureNotes[keyId])
             {

@@ -89,6 +89,26 @@ public class NotationTests
         Assert.Equal(2, score.Parts.Count);
     }
 
+    // The sung pitch line in G major (F# on the F line): it climbs evenly from E (64) to F natural (65),
+    // a half step below the F line, with no jump when it reaches F.
+    [Fact]
+    public void PitchLineClimbsEvenlyToANoteTheKeyAlters()
+    {
+        var go = new UnityEngine.GameObject("Staff");
+        go.SetActive(false);
+        var staff = go.AddComponent<Staff>();
+        var flags = System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+        typeof(Staff).GetProperty("PreviouslySetKeySignatureFifths").SetValue(staff, (int?)1);
+        typeof(Staff).GetProperty("CenterStaffLinePitch").SetValue(staff, new Pitch(Step.B, 4));
+        typeof(Staff).GetProperty("VerticalPixelsPerStep").SetValue(staff, 10f);
+        var curve = go.AddComponent<PitchCurve>();
+        var screenY = typeof(PitchCurve).GetMethod("GetScreenYPositionFromMidiNote", flags);
+        Func<float, float> y = midi => (float)screenY.Invoke(curve, new object[] { staff, midi, null });
+
+        Assert.Equal(-35f, y(65f), 3);
+        Assert.Equal(-37.5f, y(64.5f), 3);
+    }
+
     // The voice camera glides between pages: slow start, fast middle, slow end, from 0 to 1.
     [Fact]
     public void CameraEasingRunsFromZeroToOneThroughTheMiddle()
