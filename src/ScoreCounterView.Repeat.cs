@@ -26,6 +26,7 @@ public class ScoreCounterView : MonoBehaviour
 	private IEnumerator CountRoutine(int targetValue, int startValue, float delay)
 	{
 		yield return new WaitForSeconds(delay);
+		Disposable.SafeDispose(ref clip);
 		clip = SoundClips.LoadSoundClip(AudioEngine.Instance, SoundClips.ClipId.SES_ScoreCounter);
 		clip.Play(1f, true);
 		float num = 0f;

@@ -32,6 +32,7 @@ public class ScoreCounterView : MonoBehaviour
 	{
 		yield return new WaitForSeconds( countTime );
 		
+		Disposable.SafeDispose( ref this.clip );
 		this.clip = SoundClips.LoadSoundClip(AudioEngine.Instance, SoundClips.ClipId.SES_ScoreCounter);
 		this.clip.Play( PrivarenSettings.SoundEffectVolume, true );
 		float time = 0;

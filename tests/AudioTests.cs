@@ -426,6 +426,24 @@ public class AudioTests : IDisposable
         sounds.StopAllSounds();
     }
 
+    // A second count on the score counter while the first still runs lets the first count's looping clip go.
+    [Fact]
+    public void ASecondScoreCountReleasesTheFirstLoop()
+    {
+        StartedEngine();
+        var counter = new GameObject("counter").AddComponent<ScoreCounterView>();
+        counter.ScoreLabel = counter.gameObject.AddComponent<UnityEngine.UI.Text>();
+        var field = typeof(ScoreCounterView).GetField("clip", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+        counter.CountToValue(100);
+        StepUntil(() => field.GetValue(counter) != null, 30);
+        var first = (NativeAudioClip)field.GetValue(counter);
+        counter.CountToValue(200);
+        StepUntil(() => field.GetValue(counter) != first, 30);
+
+        Assert.Throws<ObjectDisposedException>(() => first.IsPlaying);
+    }
+
     // Instruments get their sound fonts, voices their range, and the player synth loads.
     [Fact]
     public void SynthsAreMadeForInstrumentsAndPlay()
