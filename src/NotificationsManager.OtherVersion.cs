@@ -182,6 +182,7 @@ public static class NotificationsManager
 			if (!response.IsSuccess)
 			{
 				Debug.LogWarning("[NotificationsManager] Failed to fetch notifications: " + response);
+				_currentState = State.Idle;
 			}
 			else
 			{
@@ -379,8 +380,8 @@ public static class NotificationsManager
 	{
 		if (ProfileManager.CurrentProfileId != null)
 		{
-			HashSet<string> hashSet = SingletonBehaviour<ProfileManager>.Instance.Current.EnabledNotificationTopics ?? new HashSet<string>();
-			if (hashSet.Add(topic))
+			HashSet<string> hashSet = SingletonBehaviour<ProfileManager>.Instance.Current.EnabledNotificationTopics;
+			if (hashSet != null && hashSet.Add(topic))
 			{
 				SetNotificationTopics(hashSet);
 			}

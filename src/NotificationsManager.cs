@@ -40,6 +40,7 @@ public class NotificationsManager : System.IDisposable
 	private State currentState;
 	private Subject<Notification> incomingNotificationsSubject;
 	private IDisposable pauseSubscription;
+	private IDisposable websocketSubscription;
 
 	/// <summary>
 	/// Holds one entry per DependencyId value, filled in Initialize.
@@ -99,7 +100,7 @@ public class NotificationsManager : System.IDisposable
 		incomingNotificationsSubject = new Subject<Notification>();
 		// Subscribes at once, so websocket notifications reach IncomingNotifications from
 		// construction. Fetched ones are pushed into the same subject in OnNotifications.
-		Observable.FromEvent<Notification>(ListenToWebsocket, StopListeningToWebsocket).Subscribe(incomingNotificationsSubject);
+		websocketSubscription = Observable.FromEvent<Notification>(ListenToWebsocket, StopListeningToWebsocket).Subscribe(incomingNotificationsSubject);
 		IncomingNotifications = incomingNotificationsSubject.AsObservable();
 
 		teacherDependency.DependencyUpdatedEvent += OnDependencyUpdated;
@@ -126,6 +127,7 @@ public class NotificationsManager : System.IDisposable
 		}
 
 		StudentManager.Deinit();
+		Disposable.SafeDispose(ref websocketSubscription);
 		Disposable.SafeDispose(ref incomingNotificationsSubject);
 		Disposable.SafeDispose(ref pauseSubscription);
 	}
@@ -189,9 +191,9 @@ public class NotificationsManager : System.IDisposable
 		// fetches already running.
 		QueryForMissingDependencies();
 
-		// This is lazy and reads the field on each item, while the loop below advances it. An item
-		// is routed only if it is newer than every item before it in the response.
-		var filteredNotifications = Response.Data.Notifications.Where(notification => notification.Created > mostRecentNotificationCreated);
+		// Taken before the loop below advances the cursor, so every item newer than the cursor
+		// before this response is routed, whatever the response's order.
+		var filteredNotifications = Response.Data.Notifications.Where(notification => notification.Created > mostRecentNotificationCreated).ToList();
 		foreach (Notification notification in filteredNotifications)
 		{
 			OnNewNotificationRecieved(notification);
@@ -402,12 +404,11 @@ public class NotificationsManager : System.IDisposable
 			return;
 		}
 
-		// A null set means every topic is allowed. Subscribing while it is null replaces that with
-		// a set holding only this topic.
-		var topics = SingletonBehaviour<ProfileManager>.Instance.Current.EnabledNotificationTopics ?? new HashSet<string>();
+		// A null set means every topic is allowed, this one too, so nothing is changed or sent.
+		var topics = SingletonBehaviour<ProfileManager>.Instance.Current.EnabledNotificationTopics;
 		// HashSet.Add returns false for a duplicate, so nothing is sent. The profile's own set is
 		// changed in place.
-		var mutationsMade = topics.Add(Topic);
+		var mutationsMade = topics != null && topics.Add(Topic);
 
 		if (mutationsMade)
 		{
