@@ -46,7 +46,7 @@ public class BackingTrackPopup : PositionedPopup
         }
         else
         {
-            manualSyncSwitch.SetValueSilent(active);
+            manualSyncSwitch.SetValueSilent(active, false);
         }
     }
 

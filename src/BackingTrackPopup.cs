@@ -39,7 +39,7 @@ public class BackingTrackPopup : PositionedPopup
         }
         else
         {
-            manualSyncSwitch.SetValueSilent(isActiveAndEnabled);
+            manualSyncSwitch.SetValueSilent(isActiveAndEnabled, false);
         }
     }
 

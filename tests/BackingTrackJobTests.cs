@@ -61,6 +61,22 @@ screen");
         NoException();
     }
 
+    // Rule: the backing-track options opened while manual sync is on show the switch on and leave manual sync alone;
+    // the popup stays open for the user's choice.
+    [Fact]
+    public void TheOptionsOpenedWithManualSyncOnLeaveManualSyncOn()
+    {
+        new UnityEngine.GameObject("runner").AddComponent<CoroutineRunner>();
+        var popup = (BackingTrackPopup)UnityEngine.EngineLoop.CreateSceneObject(typeof(BackingTrackPopup));
+        var actions = new List<EditorAction>();
+        popup.SetActionCallback((action, target) => actions.Add(action));
+        popup.SetManualSyncActive(true, false);
+
+        UnityEngine.EngineLoop.Run(60);
+
+        Assert.DoesNotContain(EditorAction.ManualAlign, actions);
+    }
+
     // Rule: the tempo dial turned up and back to the starting tempo puts the sync line back on it, as the tempo the
     // popup shows and reports.
     [Fact]
